@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Models;
+using LordaLin.Imms.Utilities;
+
+namespace LordaLin.Imms.Actions;
+
+internal static class CalendarProjectionBuilder {
+    public static ICollection<long> GetAssigneeIds(CalendarFiltersModel calendarFiltersModel, User user) {
+        // An empty set stands for "All"; "Selected" returns the filter's own collection, not a
+        // copy.
+        return ((ICollection<long>) (calendarFiltersModel.Type switch {
+            CalendarFiltersModel.AssigneeType.All => new HashSet<long>(),
+            CalendarFiltersModel.AssigneeType.My => new HashSet<long>() { user.Id },
+            CalendarFiltersModel.AssigneeType.Selected => calendarFiltersModel.SelectedAssigneeIds,
+            _ => throw new InvalidEnumArgumentException(nameof (Type))
+        }));
+    }
+
+    public static CalendarEvent CreateActivityEvent(Activity activity) {
+        CalendarEvent calendarEvent1 = new CalendarEvent();
+        calendarEvent1.EntityId = activity.Id;
+        calendarEvent1.EntitySyncId = activity.SyncId;
+        calendarEvent1.Name = activity.Category?.Name;
+        calendarEvent1.Description = activity.Description;
+        DateTime? startDate1 = activity.StartDate;
+        // A missing start or end falls back to the current local time, so such an activity shows
+        // as a zero-length event at now.
+        calendarEvent1.Start = startDate1 ?? DateTime.Now;
+        DateTime? endDate = activity.EndDate;
+        calendarEvent1.End = endDate ?? DateTime.Now;
+        calendarEvent1.ArgbColor = 65535.ToArgbColor();
+        return calendarEvent1;
+    }
+
+    public static CalendarEvent CreateWorkTicketEvent(WT workTicket, bool hasWorkTicketWorkflowPermission) {
+        CalendarEvent calendarEvent1 = new CalendarEvent();
+        calendarEvent1.EntityId = workTicket.Id;
+        calendarEvent1.EntitySyncId = workTicket.SyncId;
+        calendarEvent1.Name = workTicket.Number;
+        calendarEvent1.Description = workTicket.Name;
+        DateTime? scheduled = workTicket.Scheduled;
+        calendarEvent1.Start = scheduled ?? DateTime.Now;
+        calendarEvent1.End = workTicket.CalendarEndDate();
+        CalendarEvent calendarEvent2 = calendarEvent1;
+        int? nullable1;
+        // The state colour is used only with workflow permission; the priority colour is the
+        // fallback, including when the state or its colour is null.
+        if (!hasWorkTicketWorkflowPermission) {
+            int? nullable2 = new int?();
+            nullable1 = nullable2;
+        } else
+            nullable1 = workTicket.State?.Color.ToArgbColor();
+        int? nullable3 = nullable1;
+        calendarEvent2.ArgbColor = nullable3 ?? workTicket.PriorityColor.ToArgbColor();
+        return calendarEvent1;
+    }
+
+    /// <summary>
+    /// One event per merged span; every event shares the case's id, so one case can show several
+    /// times.
+    /// </summary>
+    public static IReadOnlyList<CalendarEvent> CreateCaseEvents(SR @case) {
+        return GetCaseDates(@case).Select<Tuple<DateTime, DateTime>, CalendarEvent>((Func<Tuple<DateTime, DateTime>, CalendarEvent>) (dates => new CalendarEvent() {
+            EntityId = @case.Id,
+            EntitySyncId = @case.SyncId,
+            Name = @case.Number,
+            Description = @case.Name,
+            Start = dates.Item1,
+            End = dates.Item2,
+            ArgbColor = @case.PriorityColor.ToArgbColor()
+        })).ToList<CalendarEvent>();
+    }
+
+    public static CalendarEvent CreateUnavailableBlockEvent(UnavailableScheduleBlock unavailableBlock) {
+        CalendarEvent calendarEvent1 = new CalendarEvent();
+        calendarEvent1.EntityId = unavailableBlock.Id;
+        calendarEvent1.EntitySyncId = unavailableBlock.SyncId;
+        calendarEvent1.Name = unavailableBlock.Category?.Name ?? AppResources.Unavailable;
+        calendarEvent1.Description = unavailableBlock.Description;
+        DateTime? startDateTime = unavailableBlock.StartDateTime;
+        calendarEvent1.Start = startDateTime ?? DateTime.Now;
+        DateTime? endDateTime = unavailableBlock.EndDateTime;
+        calendarEvent1.End = endDateTime ?? DateTime.Now;
+        calendarEvent1.ArgbColor = (-741092353).ToArgbColor();
+        return calendarEvent1;
+    }
+
+    /// <summary>
+    /// Returns no spans when the case has neither a due date nor a scheduled work ticket, so the
+    /// case then gets no calendar events.
+    /// </summary>
+    private static List<Tuple<DateTime, DateTime>> GetCaseDates(SR @case) {
+        List<Tuple<DateTime, DateTime>> source = new List<Tuple<DateTime, DateTime>>();
+        if (@case.DueDate.HasValue) {
+            DateTime date = GetCaseCalendarDueDate(@case.DueDate.Value);
+            // The due time is shown as a 30-minute span ending at the due time.
+            source.Add(new Tuple<DateTime, DateTime>(date.AddMinutes(-30.0), date));
+        }
+        foreach (WT workTicket in @case.WorkTickets) {
+            // Work tickets with no scheduled time add no span.
+            if (workTicket.Scheduled.HasValue)
+                source.Add(new Tuple<DateTime, DateTime>(workTicket.Scheduled.Value, workTicket.CalendarEndDate()));
+        }
+        return CombineOverlappingDates(source);
+    }
+
+    private static DateTime GetCaseCalendarDueDate(DateTime dueDate) {
+        TimeSpan time = dueDate.TimeOfDay;
+        // Due times before 00:30 are pushed forward by 30 minutes, so the 30-minute block ending
+        // at the due time starts on the same day. Example: due 00:10 gives a block of 00:10–00:40.
+        if (time < TimeSpan.FromMinutes(30.0))
+            time += TimeSpan.FromMinutes(30.0);
+        return dueDate.Date.Add(time);
+    }
+
+    private static List<Tuple<DateTime, DateTime>> CombineOverlappingDates(List<Tuple<DateTime, DateTime>> dates) {
+        if (dates.Count == 0)
+            return new List<Tuple<DateTime, DateTime>>();
+        // Sorting by start is what lets one pass merge; each span need only be checked against the
+        // last merged one.
+        List<Tuple<DateTime, DateTime>> tupleList = dates.OrderBy<Tuple<DateTime, DateTime>, DateTime>((Func<Tuple<DateTime, DateTime>, DateTime>) (it => it.Item1)).ToList<Tuple<DateTime, DateTime>>();
+        List<Tuple<DateTime, DateTime>> tupleList2 = new List<Tuple<DateTime, DateTime>>() {
+            tupleList.First<Tuple<DateTime, DateTime>>()
+        };
+        for (int index = 1; index < tupleList.Count; ++index) {
+            Tuple<DateTime, DateTime> tuple1 = tupleList[index];
+            Tuple<DateTime, DateTime> tuple2 = tupleList2.Last<Tuple<DateTime, DateTime>>();
+            // Touching spans merge too: a start equal to the current end counts as overlap.
+            // Example: 09:00–10:00 and 10:00–11:00 become 09:00–11:00.
+            if (tuple1.Item1 <= tuple2.Item2)
+                tupleList2[tupleList2.Count - 1] = new Tuple<DateTime, DateTime>(tuple2.Item1, tuple1.Item2 > tuple2.Item2 ? tuple1.Item2 : tuple2.Item2);
+            else
+                tupleList2.Add(tuple1);
+        }
+        return tupleList2;
+    }
+}

@@ -1,0 +1,16 @@
+using LordaLin.Imms.Client;
+
+namespace LordaLin.Imms.Actions;
+
+/// <summary>
+/// Snapshot of a plain work ticket update, exposing its files for upload handling.
+/// </summary>
+public sealed class CreateWorkTicketUpdateSnapshot : WorkTicketUpdateSnapshot<WTUpdate>, IHasActionWithUpdateFiles
+{
+    public override string Description => "Work Ticket Update: " + Action?.Entity?.Name;
+
+    /// <summary>
+    /// Null when there is no action or no entity update.
+    /// </summary>
+    public ICollection<UpdateFile_DTO>? UpdateFiles => Action?.EntityUpdate?.Files;
+}

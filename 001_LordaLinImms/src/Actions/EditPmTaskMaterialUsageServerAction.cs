@@ -1,0 +1,35 @@
+using LordaLin.Imms.Client;
+using LordaLin.Imms.Data;
+using LordaLin.Imms.Utilities;
+using LordaLin.Imms.Models;
+
+namespace LordaLin.Imms.Actions;
+
+/// <summary>
+/// Server half of a maintenance task material usage edit.
+/// </summary>
+public sealed class EditPmTaskMaterialUsageServerAction(IFileManager fileManager, IEventBus eventBus, IHasUserSession hasUserSession, INetworkStatusMonitor networkStatusMonitor) : MaterialUsageUpdateServerAction<PMTaskMaterialUsageEdit, EditPmTaskMaterialUsageSnapshot>(fileManager, eventBus, hasUserSession, networkStatusMonitor)
+{
+    private long materialUsageId;
+    private long updateId;
+
+    /// <summary>
+    /// Throws if the usage or its update has no server SyncId, so the edit is not sent.
+    /// </summary>
+    protected override async Task CommitUpdates(DataContext dc, ImmsClient client, CancellationToken ct)
+    {
+        var materialUsage = await LoadEntityAsync(dc, ct);
+        materialUsageId = materialUsage.SyncId ?? throw new InvalidOperationException(nameof(materialUsage.SyncId));
+        updateId = materialUsage.Update.SyncId ?? throw new InvalidOperationException(nameof(materialUsage.Update.SyncId));
+
+        // A 0 Id is replaced with the server SyncId, since the DTO may predate server creation.
+        if (Snapshot.Action.Entity.Id == 0) Snapshot.Action.Entity.Id = materialUsageId;
+        if (Snapshot.Action.Entity.Update.Id == 0) Snapshot.Action.Entity.Update.Id = updateId;
+
+        // Snapshot.EntityId is passed as the task id exactly as the local action stored it.
+        var response = await client.PMTask.EditMaterialUsage(Snapshot.EntityId, updateId, materialUsageId, Snapshot.Action, ct);
+        await PersistServerResultAsync(dc, response, ct);
+    }
+
+    protected override HttpRequestMessage GetHttpRequestForLogging(ImmsClient client) => client.PMTask.NewEditMaterialUsageRequest(Snapshot.EntityId, updateId, materialUsageId, Snapshot.Action);
+}

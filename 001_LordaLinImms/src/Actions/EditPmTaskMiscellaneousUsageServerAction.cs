@@ -1,0 +1,53 @@
+using LordaLin.Imms.Actions.Queue;
+using LordaLin.Imms.Client;
+using LordaLin.Imms.Data;
+using LordaLin.Imms.Models;
+using LordaLin.Imms.Utilities;
+
+namespace LordaLin.Imms.Actions;
+
+/// <summary>
+/// Represents an action to edit a PM Task Miscellaneous Usage entity on the server.
+/// </summary>
+public sealed class EditPmTaskMiscellaneousUsageServerAction(
+    IFileManager fileManager,
+    IEventBus eventBus,
+    IHasUserSession hasUserSession,
+    INetworkStatusMonitor networkStatusMonitor
+) : MiscellaneousUsageUpdateServerAction<PMTaskMiscellaneousUsageEdit, EditPmTaskMiscellaneousUsageSnapshot>(fileManager, eventBus, hasUserSession, networkStatusMonitor)
+{
+    private long miscellaneousUsageId;
+    private long updateId;
+
+    /// <inheritdoc />
+    protected override async Task CommitUpdates(DataContext dc, ImmsClient client, CancellationToken ct)
+    {
+        var miscellaneousUsage = await LoadEntityAsync(dc, ct);
+
+        // Both server ids must already be assigned; a null SyncId on the usage or its update stops
+        // the commit with an exception.
+        this.miscellaneousUsageId = miscellaneousUsage.SyncId ?? throw new InvalidOperationException(nameof(miscellaneousUsage.SyncId));
+        this.updateId = miscellaneousUsage.Update.SyncId ?? throw new InvalidOperationException(nameof(miscellaneousUsage.Update.SyncId));
+
+        // An id of 0 in the queued DTO is filled in from the local entity's server id; a non-zero
+        // id is kept as it is.
+        if (Snapshot.Action.Entity.Id == 0)
+            Snapshot.Action.Entity.Id = this.miscellaneousUsageId;
+        
+        if (Snapshot.Action.Entity.Update.Id == 0)
+            Snapshot.Action.Entity.Update.Id = this.updateId;
+
+        // The ids are stored in fields because the logging request is built from them after this
+        // method has set them.
+        var result = await client.PMTask.EditMiscellaneousUsage(Snapshot.EntityId, this.updateId, this.miscellaneousUsageId, Snapshot.Action, ct);
+
+        await PersistServerResultAsync(dc, result, ct);
+    }
+
+    /// <inheritdoc />
+    protected override HttpRequestMessage GetHttpRequestForLogging(ImmsClient client)
+    {
+        // This relies on CommitUpdates having run first; before that, both ids are still 0.
+        return client.PMTask.NewEditMiscellaneousUsageRequest(Snapshot.EntityId, this.updateId, this.miscellaneousUsageId, Snapshot.Action);
+    }
+}

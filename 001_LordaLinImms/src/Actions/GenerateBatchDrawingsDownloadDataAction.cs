@@ -1,0 +1,22 @@
+using LordaLin.Imms.Actions;
+using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Models;
+using LordaLin.Imms.Utilities;
+using Microsoft.EntityFrameworkCore;
+
+namespace LordaLin.Imms.Actions
+{
+	public sealed class GenerateBatchDrawingsDownloadDataAction(
+		IDrawingManager drawingManager,
+		IDownloadManager downloadManager,
+		ICollection<long> drawingContractSyncIds)
+		: BaseDrawingDataAction(drawingManager, downloadManager)
+	{
+		/// <summary>
+		/// A null id list becomes an empty collection, so later code never has to check for null.
+		/// </summary>
+		private readonly ICollection<long> drawingContractSyncIds = drawingContractSyncIds ?? ArraySegment<long>.Empty;
+		
+		public required ISet<long> DrawingSyncIds { get; init; }
+	}
+}

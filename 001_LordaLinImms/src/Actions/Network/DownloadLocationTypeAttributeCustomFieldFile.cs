@@ -1,0 +1,30 @@
+using LordaLin.Imms.Utilities;
+using LordaLin.Imms.Client;
+using LordaLin.Imms.Data;
+
+namespace LordaLin.Imms.Actions.Network;
+
+/// <summary>
+/// Type-level attribute file addressed by file id alone, so the entity id is fixed at zero and
+/// never sent.
+/// </summary>
+public sealed class DownloadLocationTypeAttributeCustomFieldFile : DownloadCustomFieldFileBase
+{
+    public DownloadLocationTypeAttributeCustomFieldFile(
+        IFileManager fileManager,
+        long fileId,
+        byte[] digest,
+        FileManagerType fileType,
+        NetworkActionType actionType = NetworkActionType.Interactive
+    ) : base(fileManager, 0, fileId, digest, fileType, actionType)
+    {
+    }
+
+    protected override Task<HttpResult<Stream>> DownloadAsync(ImmsClient client, CancellationToken ct) =>
+        FileType switch
+        {
+            FileManagerType.File => client.LocationTypeAttribute.FileContent(FileId, ct),
+            FileManagerType.Thumbnail => client.LocationTypeAttribute.FileThumbnail(FileId, ct),
+            _ => throw new ArgumentOutOfRangeException(FileType.ToString())
+        };
+}

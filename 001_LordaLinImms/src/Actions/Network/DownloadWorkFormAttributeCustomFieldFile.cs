@@ -1,0 +1,29 @@
+using LordaLin.Imms.Utilities;
+using LordaLin.Imms.Client;
+using LordaLin.Imms.Data;
+
+namespace LordaLin.Imms.Actions.Network;
+
+/// <summary>
+/// Attribute file addressed by file id alone, so the entity id is fixed at zero and never sent.
+/// </summary>
+public sealed class DownloadWorkFormAttributeCustomFieldFile : DownloadCustomFieldFileBase
+{
+    public DownloadWorkFormAttributeCustomFieldFile(
+        IFileManager fileManager,
+        long fileId,
+        byte[] digest,
+        FileManagerType fileType,
+        NetworkActionType actionType = NetworkActionType.Interactive
+    ) : base(fileManager, 0, fileId, digest, fileType, actionType)
+    {
+    }
+
+    protected override Task<HttpResult<Stream>> DownloadAsync(ImmsClient client, CancellationToken ct) =>
+        FileType switch
+        {
+            FileManagerType.File => client.WorkFormAttribute.FileContent(FileId, ct),
+            FileManagerType.Thumbnail => client.WorkFormAttribute.FileThumbnail(FileId, ct),
+            _ => throw new ArgumentOutOfRangeException(FileType.ToString())
+        };
+}

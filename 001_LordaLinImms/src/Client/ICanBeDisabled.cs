@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Client;
+
+public interface ICanBeDisabled
+{
+    bool Disabled { get; set; }
+}

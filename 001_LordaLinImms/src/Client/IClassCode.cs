@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Client;
+
+public interface IClassCode
+{
+    string? ClassCode { get; set; }
+}

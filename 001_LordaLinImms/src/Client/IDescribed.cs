@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Client;
+
+public interface IDescribed
+{
+    string? Description { get; set; }
+}

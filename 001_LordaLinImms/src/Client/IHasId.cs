@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Client;
+
+    public interface IHasId
+    {
+        long Id { get; set; }
+    }

@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Client;
+
+public interface IHasLastModified
+{
+    DateTime? LastModified { get; set; }
+}

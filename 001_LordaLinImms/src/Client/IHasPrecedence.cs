@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Client;
+
+public interface IHasPrecedence
+{
+    int? Precedence { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Client;
+
+    public interface IHasUUID
+    {
+        string? Uuid { get; set; }
+    }

@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Client;
+
+public interface IHasUUIDAction
+{
+    string? ActionId { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Client;
+
+public interface IMobileUpdateChecker
+{
+    Task CheckForUpdate(CancellationToken ct = default);
+}

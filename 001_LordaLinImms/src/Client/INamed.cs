@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Client;
+
+public interface INamed
+{
+    string? Name { get; set; }
+}

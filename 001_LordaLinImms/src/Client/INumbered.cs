@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Client;
+
+public interface INumbered
+{
+    string? Number { get; set; }
+}

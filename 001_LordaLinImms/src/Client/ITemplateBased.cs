@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Client;
+
+public interface ITemplateBased
+{
+    long? TemplateId { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Client;
+
+public interface ITitled
+{
+    string? Title { get; set; }
+}

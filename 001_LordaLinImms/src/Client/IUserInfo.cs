@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Client;
+
+public interface IUserInfo : IHasId
+{
+    string? FullName { get; set; }
+}

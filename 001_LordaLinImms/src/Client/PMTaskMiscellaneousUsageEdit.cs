@@ -1,0 +1,2 @@
+using System.Text.Json.Serialization;
+namespace LordaLin.Imms.Client{public class PMTaskMiscellaneousUsageEdit:MiscellaneousUsageEdit{}}

@@ -1,0 +1,55 @@
+namespace LordaLin.Imms.Client;
+
+/// <summary>
+/// Posts configurations for production cell data; each call returns a single data object, not a
+/// list.
+/// </summary>
+public sealed class ProductionCellResource : RestResource
+{
+  internal ProductionCellResource(ImmsClient client) : base(client)
+  {
+  }
+
+  /// <summary>
+  /// The configuration goes in the JSON body and the ProductionCell/SRWT route answers with case
+  /// work ticket data.
+  /// </summary>
+  public HttpRequestMessage NewCaseWorkTicketsRequest(ProductionCellCaseWorkTicketConfig arg0)
+  {
+    var uri = new Uri(Client.BaseUri, $"ProductionCell/SRWT");
+
+    return new HttpRequestMessage(HttpMethod.Post, uri)
+    {
+      Content = NewJsonContent(arg0),
+    };
+  }
+
+  public Task<HttpResult<ProductionCellCaseWorkTicketData>> CaseWorkTickets(ProductionCellCaseWorkTicketConfig arg0, CancellationToken ct = default)
+  {
+    return Call<ProductionCellCaseWorkTicketData>(() =>
+    {
+      return NewCaseWorkTicketsRequest(arg0);
+    }, ct);
+  }
+
+  /// <summary>
+  /// Posts a task configuration and returns ProductionCellTaskData.
+  /// </summary>
+  public HttpRequestMessage NewTasksRequest(ProductionCellTaskConfig arg0)
+  {
+    var uri = new Uri(Client.BaseUri, $"ProductionCell/Tasks");
+
+    return new HttpRequestMessage(HttpMethod.Post, uri)
+    {
+      Content = NewJsonContent(arg0),
+    };
+  }
+
+  public Task<HttpResult<ProductionCellTaskData>> Tasks(ProductionCellTaskConfig arg0, CancellationToken ct = default)
+  {
+    return Call<ProductionCellTaskData>(() =>
+    {
+      return NewTasksRequest(arg0);
+    }, ct);
+  }
+}

@@ -1,0 +1,24 @@
+using System.Text.Json.Serialization;
+using FluentValidation;
+
+namespace LordaLin.Imms.Client
+{
+    public partial class SRHistoryDouble_DTO : EavDouble_DTO
+    {
+        #region Members
+
+        /// <summary>
+        /// The back-reference to the history record that holds this value.
+        /// </summary>
+        [JsonPropertyName("history")]
+        public SRHistory_DTO History { get; set; }
+
+        /// <summary>
+        /// The default is this type's class code; it is written as "classCode" unless set
+        /// otherwise.
+        /// </summary>
+        [JsonPropertyName("classCode")]
+        public override string ClassCode { get; set; } = "5d44db38a1ca1cc595edd0f93fdd9673";
+        #endregion
+    }
+}

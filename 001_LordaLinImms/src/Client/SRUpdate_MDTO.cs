@@ -1,0 +1,18 @@
+using System.Text.Json.Serialization;
+// IMMS Class Code: c57ba7ab71a44c660bc5109a94ae2126
+
+namespace LordaLin.Imms.Client;
+/// <summary>
+/// Adds changes to the subscriber list to an update. It keeps the class code of SRUpdate_DTO.
+/// </summary>
+public class SRUpdate_MDTO : SRUpdate_DTO
+{
+    /// <summary>
+    /// Null and empty both serialize, as null and as an empty array.
+    /// </summary>
+    [JsonPropertyName("addNotificationSubscribers")]
+    public ICollection<Person_DTO>? AddNotificationSubscribers { get; set; }
+
+    [JsonPropertyName("deleteNotificationSubscribers")]
+    public ICollection<Person_DTO>? DeleteNotificationSubscribers { get; set; }
+}

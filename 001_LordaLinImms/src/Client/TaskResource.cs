@@ -1,0 +1,69 @@
+namespace LordaLin.Imms.Client;
+
+public sealed class TaskResource : RestResource
+{
+    internal TaskResource(ImmsClient client) : base(client)
+    {
+    }
+
+    /// <summary>
+    ///  GET: [org]/Task -> MobileListResult_of_Task_DTO
+    /// </summary>
+    public HttpRequestMessage NewEntitiesRequest(ISet<long>? contractId, ISet<long>? srId, ISet<long>? deviceId, long? updatedAfter, bool returnAllIds, ISet<string>? metadataLastModified, bool skipDependencies)
+    {
+        // This GET overload filters by query string; the POST overload below sends its filter as a
+        // JSON body instead.
+        UriBuilder uriBuilder = new UriBuilder(new Uri(Client.BaseUri, $"Task"));
+        HttpQueryBuilder queryBuilder = new HttpQueryBuilder();
+        queryBuilder.Add("contractId", contractId);
+        queryBuilder.Add("srId", srId);
+        queryBuilder.Add("deviceId", deviceId);
+        queryBuilder.Add("updatedAfter", updatedAfter);
+        // Sent even when false, like the other boolean flags.
+        queryBuilder.Add("returnAllIds", returnAllIds);
+        queryBuilder.Add("metadataLastModified", metadataLastModified);
+        queryBuilder.Add("skipDependencies", skipDependencies);
+        uriBuilder.Query = queryBuilder.ToString();
+
+        Uri uri = uriBuilder.Uri;
+        return new HttpRequestMessage(HttpMethod.Get, uri);
+    }
+
+    /// <summary>
+    ///  GET: [org]/Task -> MobileListResult_of_Task_DTO
+    /// </summary>
+    public Task<HttpResult<MobileListResult<ImmsTask_DTO>>> Entities(ISet<long>? contractId, ISet<long>? srId, ISet<long>? deviceId, long? updatedAfter, bool returnAllIds, ISet<string>? metadataLastModified, bool skipDependencies, CancellationToken ct = default)
+    {
+        return Call(() => NewEntitiesRequest(contractId, srId, deviceId, updatedAfter, returnAllIds, metadataLastModified, skipDependencies), ct);
+    }
+
+    /// <summary>
+    ///  POST: [org]/Task/entities -> MobileListResult_of_Task_DTO
+    /// </summary>
+    public HttpRequestMessage NewEntitiesRequest(ISet<string>? metadataLastModified, bool skipDependencies, TaskGetAllList? arg2)
+    {
+        // Posting to the separate entities path lets the filter travel in the body instead of a
+        // long query string.
+        UriBuilder uriBuilder = new UriBuilder(new Uri(Client.BaseUri, $"Task/entities"));
+        HttpQueryBuilder queryBuilder = new HttpQueryBuilder();
+        queryBuilder.Add("metadataLastModified", metadataLastModified);
+        queryBuilder.Add("skipDependencies", skipDependencies);
+        // Only the two common flags go in the query; all other criteria live in the body.
+        uriBuilder.Query = queryBuilder.ToString();
+
+        Uri uri = uriBuilder.Uri;
+        // A null argument is still handed to NewJsonContent, so what the body holds for null
+        // depends on that method.
+        return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg2) };
+    }
+
+    /// <summary>
+    ///  POST: [org]/Task/entities -> MobileListResult_of_Task_DTO
+    /// </summary>
+    public Task<HttpResult<MobileListResult<ImmsTask_DTO>>> Entities(ISet<string>? metadataLastModified, bool skipDependencies, TaskGetAllList? arg2, CancellationToken ct = default)
+    {
+        // Overloaded by parameter list with the GET Entities above; both return the same result
+        // type.
+        return Call(() => NewEntitiesRequest(metadataLastModified, skipDependencies, arg2), ct);
+    }
+}

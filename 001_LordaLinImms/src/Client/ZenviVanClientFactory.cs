@@ -1,0 +1,55 @@
+using LordaLin.Imms.Diagnostics;
+using LordaLin.Imms.Models;
+using LordaLin.Imms.Utilities;
+using Microsoft.Extensions.Logging;
+
+namespace LordaLin.Imms.Client;
+
+public sealed class ZenviVanClientFactory : ImmsClientFactory, IZenviVanClientFactory
+{
+    /// <summary>
+    /// The default timeout is 30 minutes. The RequestTimeout property is what gets applied, and
+    /// DefaultRequestTimeout isn't used in this class.
+    /// </summary>
+    private static readonly TimeSpan DefaultRequestTimeout = TimeSpan.FromMinutes(30);
+
+    private readonly ILogger clientLogger;
+    private readonly LordaLin.Imms.Services.IInternalSecureStorageService internalSecureStorageService;
+    private readonly IOAuthProvider oAuthProvider;
+    private readonly IOAuthSecureStorage oAuthSecureStorage;
+    private readonly IOAuthTokenHandlerFilter oAuthTokenHandlerFilter;
+
+    public string UserAgent { get; set; }
+    public TimeSpan RequestTimeout { get; set; }
+
+    protected override ImmsClientSettings NewImmsClientSettings(Uri serverUri)
+    {
+        var settings = base.NewImmsClientSettings(serverUri);
+
+        clientLogger.LogInformation(
+            LoginDiagnosticLog.DetailEvent,
+            "HTTP client created: server={Server} handler={Handler}",
+            LoginDiagnosticFacts.GetServer(serverUri),
+            settings.HttpMessageHandler.GetType().Name);
+
+        settings.UserAgent = UserAgent;
+        settings.LogLevel = HttpLogLevel.Basic;
+        // The HTTP log output goes through the same logger as the client diagnostics.
+        settings.Log = msg =>
+        {
+            clientLogger.LogInformation("{Message}", msg);
+        };
+        settings.RequestTimeout = RequestTimeout;
+        settings.HttpRequestExecutionPolicy = HttpRetryPolicy.Default;
+        // The diagnostic handler wraps the rest of the pipeline, so it sees each request the
+        // pipeline handles.
+        settings.HttpPipeline = next => new LoginDiagnosticHttpHandler(next);
+
+        settings.WithOAuth(
+            oAuthSecureStorage,
+            oAuthProvider,
+            oAuthTokenHandlerFilter);
+
+        return settings;
+    }
+}

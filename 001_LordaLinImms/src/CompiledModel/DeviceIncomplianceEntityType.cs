@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using System.Reflection;
+using LordaLin.Imms.Data.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Storage;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+
+#pragma warning disable 219, 612, 618
+#nullable enable
+
+namespace LordaLin.Imms.CompiledModel
+{
+    /// <summary>
+    /// Holds the foreign key and table settings for DeviceIncompliance.
+    /// </summary>
+    [EntityFrameworkInternal]
+    public class DeviceIncomplianceEntityType
+    {
+        /// <summary>
+        /// Cascade means deleting a device deletes its compliance findings. DeviceId must exist on
+        /// the dependent and Id on the device before this runs, since the null-forgiving lookups
+        /// would fail otherwise.
+        /// </summary>
+        public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
+        {
+            var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DeviceId")! },
+                principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.Cascade);
+
+            var device = declaringEntityType.AddNavigation("Device", runtimeForeignKey, onDependent: true, typeof(Device), propertyInfo: typeof(DeviceIncompliance).GetProperty("Device", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceIncompliance).GetField("<Device>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+
+            var incompliances = principalEntityType.AddNavigation("Incompliances", runtimeForeignKey, onDependent: false, typeof(ICollection<DeviceIncompliance>), propertyInfo: typeof(Device).GetProperty("Incompliances", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Device).GetField("<Incompliances>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+
+            return runtimeForeignKey;
+        }
+
+        public static void CreateAnnotations(RuntimeEntityType runtimeEntityType)
+        {
+            runtimeEntityType.AddAnnotation("Relational:FunctionName", null);
+            // TPH keeps any derived finding types in this one DeviceIncompliance table.
+            runtimeEntityType.AddAnnotation("Relational:MappingStrategy", "TPH");
+            runtimeEntityType.AddAnnotation("Relational:Schema", null);
+            runtimeEntityType.AddAnnotation("Relational:SqlQuery", null);
+            runtimeEntityType.AddAnnotation("Relational:TableName", "DeviceIncompliance");
+            runtimeEntityType.AddAnnotation("Relational:ViewName", null);
+            runtimeEntityType.AddAnnotation("Relational:ViewSchema", null);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
+namespace LordaLin.Imms.Data.Entities.FTS {
+    /// <summary>
+    /// Value search table with its fields inherited from FTS_EavAttributeBase. It keys on RowId
+    /// like its Double and String siblings.
+    /// </summary>
+    public class FTS_WorkFormValueLong : FTS_EavAttributeBase, IEntityTypeConfiguration<FTS_WorkFormValueLong> {
+        public void Configure(EntityTypeBuilder<FTS_WorkFormValueLong> entity) {
+            entity.HasKey(fts => fts.RowId);
+            // The column name must equal the table name. Copying this line from a sibling without
+            // renaming breaks Match.
+            entity.Property(fts => fts.Match).HasColumnName("FTS_WorkFormValueLong");
+        }
+    }
+}

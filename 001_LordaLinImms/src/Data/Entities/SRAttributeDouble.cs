@@ -1,0 +1,42 @@
+using System.ComponentModel.DataAnnotations;
+using LordaLin.Imms.Data.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
+namespace LordaLin.Imms.Data.Entities;
+
+/// <summary>
+/// A floating-point custom-field value attached to an SR.
+/// </summary>
+public class SRAttributeDouble : EavDouble, IEntityTypeConfiguration<SRAttributeDouble>
+{
+    SR? srValue;
+
+    public long? SrId { get; set; }
+
+    public SR? Sr { get => srValue;
+        set => SetProperty(ref srValue, value); }
+
+    public void Configure(EntityTypeBuilder<SRAttributeDouble> entity)
+    {
+        Configure<SRAttributeDouble>(entity);
+
+        // Numeric values are deleted together with their SR.
+        entity.HasOne(p => p.Sr)
+            .WithMany(p => p.DoubleFields)
+            .HasForeignKey(p => p.SrId)
+            .OnDelete(DeleteBehavior.Cascade);
+
+        entity
+            .HasIndex(p => p.Uuid)
+            .IsUnique();
+
+        // Non-unique index, so equal values for one attribute are allowed across SRs.
+        entity
+            .HasIndex(p => new
+            {
+                p.AttributeId,
+                p.Value,
+            });
+    }
+}

@@ -1,0 +1,83 @@
+using LordaLin.Imms.Client;
+
+namespace LordaLin.Imms.Data.Import.Handlers;
+
+/// <summary>
+/// Import handler for links between a subscription and a Contract.
+/// </summary>
+internal sealed class SRSubscriptionContractImportHandler : SyncIdImportHandler
+{
+    internal SRSubscriptionContractImportHandler() : base("SRSubscriptionContract", [typeof(SRSubscriptionContract_DTO)])
+    { }
+
+    protected override System.Data.Common.DbCommand CreateInsertCommand(System.Func<System.Data.Common.DbCommand> dbCommandFactory)
+    {
+        var cmd = dbCommandFactory();
+        // A row that conflicts on Id or a unique key is replaced, not rejected.
+        cmd.CommandText = @"INSERT OR REPLACE INTO SRSubscriptionContract (""Id"", ""SyncId"", ""SyncStatus"", ""SubscriptionId"", ""ContractId"") VALUES(@0, @1, @2, @3, @4)";
+        CreateCommandParameters(cmd);
+        return cmd;
+    }
+
+    protected override System.Data.Common.DbCommand CreateUpdateCommand(System.Func<System.Data.Common.DbCommand> dbCommandFactory)
+    {
+        var cmd = dbCommandFactory();
+        // Runs only when the stored row differs in some column; with EXCEPT a NULL matches a NULL,
+        // so an unchanged row is left as it is.
+        cmd.CommandText = @"UPDATE OR REPLACE SRSubscriptionContract SET ""SyncId"" = @1, ""SyncStatus"" = @2, ""SubscriptionId"" = @3, ""ContractId"" = @4 WHERE Id = @0 AND EXISTS (SELECT ""SyncId"", ""SyncStatus"", ""SubscriptionId"", ""ContractId"" EXCEPT SELECT @1, @2, @3, @4)";
+        CreateCommandParameters(cmd);
+        return cmd;
+    }
+    /// <summary>
+    /// Same layout as the other link handlers: local Id, SyncId, SyncStatus, then the two foreign
+    /// keys, bound by position.
+    /// </summary>
+    private static void CreateCommandParameters(System.Data.Common.DbCommand cmd)
+    {
+        System.Data.Common.DbParameter p0 = cmd.CreateParameter();
+        p0.ParameterName = "@0";
+        p0.Direction = System.Data.ParameterDirection.Input;
+        p0.DbType = System.Data.DbType.Int64;
+        p0.IsNullable = false;
+        cmd.Parameters.Add(p0);
+        System.Data.Common.DbParameter p1 = cmd.CreateParameter();
+        p1.ParameterName = "@1";
+        p1.Direction = System.Data.ParameterDirection.Input;
+        p1.DbType = System.Data.DbType.Int64;
+        p1.IsNullable = true;
+        cmd.Parameters.Add(p1);
+        System.Data.Common.DbParameter p2 = cmd.CreateParameter();
+        p2.ParameterName = "@2";
+        p2.Direction = System.Data.ParameterDirection.Input;
+        p2.DbType = System.Data.DbType.Int32;
+        p2.IsNullable = false;
+        cmd.Parameters.Add(p2);
+        System.Data.Common.DbParameter p3 = cmd.CreateParameter();
+        p3.ParameterName = "@3";
+        p3.Direction = System.Data.ParameterDirection.Input;
+        p3.DbType = System.Data.DbType.Int64;
+        p3.IsNullable = true;
+        cmd.Parameters.Add(p3);
+        System.Data.Common.DbParameter p4 = cmd.CreateParameter();
+        p4.ParameterName = "@4";
+        p4.Direction = System.Data.ParameterDirection.Input;
+        p4.DbType = System.Data.DbType.Int64;
+        p4.IsNullable = true;
+        cmd.Parameters.Add(p4);
+    }
+
+    protected override void BindParameters(System.Data.Common.DbCommand cmd, long id, IClassCode model, IDataModelMapSet modelSet, System.Collections.Generic.IReadOnlyDictionary<string, IDataTableIdMap> idSet)
+    {
+        // Models of other types leave the parameters as they were.
+        if (model is SRSubscriptionContract_DTO dto)
+        {
+            BindId(cmd.Parameters[0], id);
+            BindSyncId(cmd.Parameters[1], dto.Id);
+            BindSyncStatus(cmd.Parameters[2], dto);
+            // Both references go through the id map, so the columns hold local ids, not server
+            // ids.
+            BindForeignKey(cmd.Parameters[3], "SubscriptionId", "SRSubscription", dto.Subscription, modelSet, idSet);
+            BindForeignKey(cmd.Parameters[4], "ContractId", "Contract", dto.Contract, modelSet, idSet);
+        }
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using LordaLin.Imms.Client;
+
+namespace LordaLin.Imms.Data.Import.Handlers;
+
+/// <summary>
+/// Imports links between a device type and an SR task rule.
+/// </summary>
+internal sealed class SRTaskRuleDeviceTypeImportHandler : SyncIdImportHandler
+{
+    internal SRTaskRuleDeviceTypeImportHandler() : base("SRTaskRuleDeviceType", [typeof(SRTaskRuleDeviceType_DTO)]) { }
+
+    protected override DbCommand CreateInsertCommand(Func<DbCommand> dbCommandFactory)
+    {
+        var cmd = dbCommandFactory();
+        // Conflicting rows are deleted and rewritten rather than rejected.
+        cmd.CommandText = @"INSERT OR REPLACE INTO SRTaskRuleDeviceType (""Id"", ""SyncId"", ""SyncStatus"", ""DeviceTypeId"", ""SrTaskRuleId"") VALUES(@0, @1, @2, @3, @4)";
+
+        CreateCommandParameters(cmd);
+
+        return cmd;
+    }
+
+    protected override DbCommand CreateUpdateCommand(Func<DbCommand> dbCommandFactory)
+    {
+        var cmd = dbCommandFactory();
+        // Only rows whose values differ are rewritten; EXCEPT treats matching NULLs as equal,
+        // avoiding needless writes.
+        cmd.CommandText = @"UPDATE OR REPLACE SRTaskRuleDeviceType SET ""SyncId"" = @1, ""SyncStatus"" = @2, ""DeviceTypeId"" = @3, ""SrTaskRuleId"" = @4 WHERE Id = @0 AND EXISTS (SELECT ""SyncId"", ""SyncStatus"", ""DeviceTypeId"", ""SrTaskRuleId"" EXCEPT SELECT @1, @2, @3, @4)";
+
+        CreateCommandParameters(cmd);
+
+        return cmd;
+    }
+
+    /// <summary>
+    /// Shared by the insert and update commands; positions must match BindParameters.
+    /// </summary>
+    private static void CreateCommandParameters(DbCommand cmd)
+    {
+        var id = cmd.CreateParameter();
+        id.ParameterName = "@0";
+        id.Direction = ParameterDirection.Input;
+        id.DbType = DbType.Int64;
+        id.IsNullable = false;
+        cmd.Parameters.Add(id);
+
+        var syncId = cmd.CreateParameter();
+        syncId.ParameterName = "@1";
+        syncId.Direction = ParameterDirection.Input;
+        syncId.DbType = DbType.Int64;
+        syncId.IsNullable = true;
+        cmd.Parameters.Add(syncId);
+
+        var syncStatus = cmd.CreateParameter();
+        syncStatus.ParameterName = "@2";
+        syncStatus.Direction = ParameterDirection.Input;
+        syncStatus.DbType = DbType.Int32;
+        syncStatus.IsNullable = false;
+        cmd.Parameters.Add(syncStatus);
+
+        var deviceTypeId = cmd.CreateParameter();
+        deviceTypeId.ParameterName = "@3";
+        deviceTypeId.Direction = ParameterDirection.Input;
+        deviceTypeId.DbType = DbType.Int64;
+        deviceTypeId.IsNullable = true;
+        cmd.Parameters.Add(deviceTypeId);
+
+        var srTaskRuleId = cmd.CreateParameter();
+        srTaskRuleId.ParameterName = "@4";
+        srTaskRuleId.Direction = ParameterDirection.Input;
+        srTaskRuleId.DbType = DbType.Int64;
+        srTaskRuleId.IsNullable = true;
+        cmd.Parameters.Add(srTaskRuleId);
+    }
+
+    protected override void BindParameters(DbCommand cmd, long id, IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet)
+    {
+        if (model is SRTaskRuleDeviceType_DTO v)
+        {
+            BindId(cmd.Parameters[0], id);
+            BindSyncId(cmd.Parameters[1], v.Id);
+            BindSyncStatus(cmd.Parameters[2], v);
+            BindForeignKey(cmd.Parameters[3], "DeviceTypeId", "DeviceType", v.DeviceType, modelSet, idSet);
+            // The task rule link resolves through the "SRRule" map.
+            BindForeignKey(cmd.Parameters[4], "SrTaskRuleId", "SRRule", v.SrTaskRule, modelSet, idSet);
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
+
+namespace LordaLin.Imms.Diagnostics {
+    public static class Logging {
+        /// <summary>
+        /// Until a factory is assigned, every logger discards its output.
+        /// </summary>
+        public static Func<ILoggerFactory> FactoryProvider { get; set; } = () => NullLoggerFactory.Instance;
+        /// <summary>
+        /// The provider is read on each call, so loggers created before setup stay null loggers.
+        /// </summary>
+        public static ILoggerFactory Factory => FactoryProvider();
+
+        public static ILogger GetLogger(string name) => Factory.CreateLogger(name);
+        
+        public static ILogger GetLogger(Type type) => Factory.CreateLogger(type.FullName!);
+        
+        public static ILogger<T> GetLogger<T>() => Factory.CreateLogger<T>();
+    }
+}

@@ -1,0 +1,11 @@
+namespace LordaLin.Imms.Models;
+
+/// <summary>
+/// Outcome chosen for every task in a bulk action.
+/// </summary>
+public enum BulkActionTaskResult
+{
+    Complete,
+    Save,
+    SaveOpenForm
+}

@@ -1,0 +1,12 @@
+using FluentValidation.Results;
+
+namespace LordaLin.Imms.Models
+{
+    /// <summary>
+    /// Takes a FluentValidation result and turns its errors into what the caller shows.
+    /// </summary>
+    public interface IValidationResultProcessor
+    {
+        void ProcessValidationErrors(ValidationResult result);
+    }
+}

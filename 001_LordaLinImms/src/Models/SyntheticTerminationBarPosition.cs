@@ -1,0 +1,11 @@
+namespace LordaLin.Imms.Models
+{
+    /// <summary>
+    /// Which end of a termination bar is meant.
+    /// </summary>
+    public enum SyntheticTerminationBarPosition
+    {
+        Top,
+        Bottom,
+    }
+}

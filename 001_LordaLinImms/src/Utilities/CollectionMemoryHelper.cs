@@ -1,0 +1,143 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace LordaLin.Imms.Utilities
+{
+    public static class CollectionMemoryHelper
+    {
+        /// <summary>
+        /// Hands batches of up to batchSize items to the processor in order, e.g. 25 items with
+        /// size 10 gives batches of 10, 10 and 5.
+        /// </summary>
+        public static async Task ProcessInBatchesAsync<T>(
+            this IEnumerable<T> source,
+            int batchSize,
+            Func<IReadOnlyList<T>, Task> batchProcessor,
+            bool continueOnCapturedContext = false)
+        {
+            ArgumentNullException.ThrowIfNull(source);
+            ArgumentNullException.ThrowIfNull(batchProcessor);
+            ArgumentOutOfRangeException.ThrowIfNegativeOrZero(batchSize);
+
+            var batch = new List<T>(batchSize);
+
+            foreach (var item in source)
+            {
+                batch.Add(item);
+
+                if (batch.Count == batchSize)
+                {
+                    // The same list instance is cleared after each call, so the processor must not
+                    // keep a reference to it beyond its await.
+                    await batchProcessor(batch).ConfigureAwait(continueOnCapturedContext);
+                    batch.Clear();
+                }
+            }
+
+            if (batch.Count > 0)
+            {
+                await batchProcessor(batch).ConfigureAwait(continueOnCapturedContext);
+            }
+        }
+
+        // Converts an IEnumerable<TSource> into a dictionary where each key maps to a list of values.
+        public static Dictionary<TKey, List<TValue>> GroupToLists<TSource, TKey, TValue>(
+            this IEnumerable<TSource> source,
+            Func<TSource, TKey> keySelector,
+            Func<TSource, TValue> valueSelector)
+            where TKey : notnull
+        {
+            ArgumentNullException.ThrowIfNull(source);
+            ArgumentNullException.ThrowIfNull(keySelector);
+            ArgumentNullException.ThrowIfNull(valueSelector);
+
+            // Keys keep first-seen order of insertion, and values keep source order within each
+            // key.
+            var map = new Dictionary<TKey, List<TValue>>();
+
+            foreach (var item in source)
+            {
+                var key = keySelector(item);
+                var value = valueSelector(item);
+
+                if (!map.TryGetValue(key, out var values))
+                {
+                    values = new List<TValue>();
+                    map[key] = values;
+                }
+
+                values.Add(value);
+            }
+
+            return map;
+        }
+
+        /// <summary>
+        /// Returns up to take items after skipping skip; out-of-range ranges yield an empty or
+        /// shorter list rather than throwing.
+        /// </summary>
+        public static List<T> Slice<T>(this IEnumerable<T> source, Int32 skip, Int32 take)
+        {
+            ArgumentNullException.ThrowIfNull(source);
+
+            ArgumentOutOfRangeException.ThrowIfNegative(skip);
+            ArgumentOutOfRangeException.ThrowIfNegative(take);
+
+            if (take == 0)
+            {
+                return [];
+            }
+
+            if (source is T[] array)
+            {
+                var start = Math.Min(skip, array.Length);
+                // Clamps to the array, e.g. length 10, skip 8, take 5 gives start 8 and count 2.
+                var count = Math.Min(take, Math.Max(0, array.Length - start));
+
+                if (count == 0)
+                {
+                    return [];
+                }
+
+                var slicedList = new List<T>(count);
+                for (int i = start, end = start + count; i < end; i++)
+                {
+                    slicedList.Add(array[i]);
+                }
+
+                return slicedList;
+            }
+
+            if (source is IReadOnlyList<T> list)
+            {
+                var slicedList = new List<T>(take);
+
+                // When skip is past the end, end is below skip and the loop adds nothing.
+                for (int i = skip, end = Math.Min(skip + take, list.Count); i < end; i++)
+                {
+                    slicedList.Add(list[i]);
+                }
+
+                return slicedList;
+            }
+
+            {
+                var slicedList = new List<T>(take);
+
+                using var enumerator = source.GetEnumerator();
+                // Stops early when the sequence runs out, so the second loop then adds nothing.
+                for (var i = 0; i < skip && enumerator.MoveNext(); i++)
+                { }
+
+                for (var i = 0; i < take && enumerator.MoveNext(); i++)
+                {
+                    slicedList.Add(enumerator.Current);
+                }
+
+                return slicedList;
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace LordaLin.Imms.Utilities
+{
+    /// <summary>
+    /// Filters by scheduled date.
+    /// </summary>
+    public enum ScheduledDate
+    {
+        Today,
+        PastDue,
+        All
+    }
+}

@@ -1,0 +1,11 @@
+namespace LordaLin.Imms.Utilities
+{
+    /// <summary>
+    /// Selects how a search is carried out.
+    /// </summary>
+    public enum SearchType
+    {
+        Default,
+        Barcode
+    }
+}

@@ -1,0 +1,11 @@
+namespace LordaLin.Imms.Utilities;
+
+/// <summary>
+/// Overall result of configuring torque alerts.
+/// </summary>
+public enum SnapOnTorqueAlertConfigurationStatus
+{
+    Configured,
+    PartialUnsupported,
+    Failed
+}

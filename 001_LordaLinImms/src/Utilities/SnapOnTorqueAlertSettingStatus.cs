@@ -1,0 +1,12 @@
+namespace LordaLin.Imms.Utilities;
+
+/// <summary>
+/// Per-setting alert result; NotAttempted marks a setting that was never applied.
+/// </summary>
+public enum SnapOnTorqueAlertSettingStatus
+{
+    Configured,
+    Unsupported,
+    Failed,
+    NotAttempted
+}

@@ -1,0 +1,61 @@
+using System.Collections.Immutable;
+using System.Drawing;
+using Microsoft.EntityFrameworkCore;
+
+namespace LordaLin.Imms.ViewModels;
+
+/// <summary>
+/// Completed-work section of a case: loads completed tasks for the case and opens a task's details.
+/// </summary>
+public sealed class CaseDetailsCompletedWorkViewModel(IViewModelNavigator navigator, IAnalyticsManager analyticsManager) : BaseDetailsCompletedWorkViewModel(navigator, analyticsManager)
+{
+    protected override async Task InitializeModelAsync(DataContext dc, CancellationToken ct)
+    {
+        // Matches tasks whose SrId equals the case id and whose status is Completed; both columns
+        // are nullable, hence the casts.
+        var results = await dc.Set<Data.Entities.SRFormTask>()
+            .GetDetails()
+            .Where(it =>
+                it.SrId == (long?)EntityId &&
+                it.Status == (int?)Client.TaskStatus.Completed)
+            .AsNoTracking()
+            .ToArrayAsync(ct);
+
+        var model = new BaseCompletedWorkModel();
+        model.CompletedTasks = [.. results.Select(it => it.ToTaskModel(includeService: true, includeForm: false))];
+        // Model is assigned once after the query, so an empty result still yields a model with an
+        // empty task list.
+        Model = model;
+    }
+
+    protected override async Task HandleTaskClickedAsync((TaskModel Task, Point ButtonLocation) @params, CancellationToken ct)
+    {
+        IDictionary<string, string> analyticsProperties = new Dictionary<string, string>
+        {
+            { "CaseId", EntityId.ToString() },
+            { "CaseFormTaskId", @params.Task.Id.ToString() },
+        };
+        AnalyticsManager.Add(
+            GetType(),
+            "CaseDetailsCompletedWorkTaskClicked",
+            nameof(HandleTaskClickedAsync),
+            analyticsProperties)
+            .RunAndForget(false);
+
+        await Navigator.Navigate<
+            CaseFormTaskDetailsViewModel,
+            BaseFormTaskDetailsViewModel.Parameter
+        >(
+            new()
+            {
+                EntityId = EntityId,
+                FormTaskId = @params.Task.Id,
+                FormButtonLocation = @params.ButtonLocation,
+                BackStack = AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty,
+            },
+            options: ViewPresenterOptionsProvider.GetOptions(
+                accessibilityIdentifier: @params.Task.Id.GetTaskAccessibilityIdentifier(),
+                policy: DuplicateViewModelPolicy.Allow),
+            cancellationToken: ct);
+    }
+}

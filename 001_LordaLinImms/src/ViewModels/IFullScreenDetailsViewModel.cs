@@ -1,0 +1,13 @@
+using System.Reactive;
+using ReactiveUI;
+
+namespace LordaLin.Imms.ViewModels;
+
+/// <summary>
+/// Hides the details sidebar.
+/// </summary>
+public interface IFullScreenDetailsViewModel
+{
+    ReactiveCommand<Unit, Unit> HideSidebarCommand { get; }
+    bool IsHideButtonVisible { get; }
+}

@@ -1,0 +1,48 @@
+namespace LordaLin.Imms.ViewModels;
+
+/// <summary>
+/// Lists only the tasks of this ticket whose status is Completed, newest data read without
+/// tracking.
+/// </summary>
+public sealed class WorkTicketDetailsCompletedWorkViewModel(IViewModelNavigator navigator, IAnalyticsManager analyticsManager) : BaseDetailsCompletedWorkViewModel(navigator, analyticsManager)
+{
+    protected override async Task InitializeModelAsync(DataContext dc, CancellationToken ct)
+    {
+        Model = new BaseCompletedWorkModel()
+        {
+            CompletedTasks = (await dc.Set<WTFormTask>().GetDetails()
+                .Where(it => it.WtId == (long?)EntityId
+                    && it.Status == (int?)Client.TaskStatus.Completed)
+                .AsNoTracking()
+                .ToArrayAsync(ct))
+            .Select(it => it.ToTaskModel(true))
+            .ToList()
+        };
+    }
+
+    protected override async Task HandleTaskClickedAsync((TaskModel TaskModel, Point Location) @params, CancellationToken ct)
+    {
+        var metadata = new Dictionary<string, string>()
+        {
+            { "WorkTicketId", EntityId.ToString() },
+            { "WorkTicketFormTaskId", @params.TaskModel.Id.ToString() }
+        };
+        // Analytics is fire-and-forget so a slow or failing record never delays opening the task.
+        AnalyticsManager.Add(GetType(), "WorkTicketDetailsCompletedWorkTaskClicked", "HandleTaskClickedAsync", metadata)
+            .RunAndForget();
+
+        // On Android phones the back stack is passed through; elsewhere the details open with an
+        // empty stack.
+        await Navigator
+            .Navigate<WorkTicketFormTaskDetailsViewModel, BaseFormTaskDetailsViewModel.Parameter>(
+                new BaseFormTaskDetailsViewModel.Parameter()
+                {
+                    EntityId = EntityId,
+                    FormTaskId = @params.TaskModel.Id,
+                    FormButtonLocation = @params.Location,
+                    BackStack = AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty
+                },
+                ViewPresenterOptionsProvider.GetOptions(null, @params.TaskModel.Id.GetTaskAccessibilityIdentifier(), DuplicateViewModelPolicy.Allow),
+                ct);
+    }
+}

@@ -1,0 +1,37 @@
+using DynamicData;
+using System;
+using Telerik.Windows;
+using Telerik.Windows.Controls;
+using LordaLin.Imms.Wpf.Utilities;
+using LordaLin.Imms.ViewModels;
+using System.Windows.Controls;
+using System.Reactive.Linq;
+using Microsoft.Web.WebView2.Core;
+using Microsoft.Web.WebView2.Wpf;
+using System.Reactive.Disposables;
+using ReactiveUI;
+using TinyHtml.Wpf;
+using System.Windows;
+
+namespace LordaLin.Imms.Wpf.View
+{
+    [WindowPresentation(WindowId = nameof(AccModelWindow), Modal = true, OwnerId = "MainWindow")]
+    public sealed partial class AccModelWindow : WindowView<AccModelViewModel>
+    {
+        /// <summary>
+        /// Shared blank page address the embedded web viewer can be pointed at when it has no real
+        /// content to show.
+        /// </summary>
+        public static readonly Uri BlankPageUri = new("about:blank");
+
+        /// <summary>
+        /// Modal window owned by the main window; its markup stacks an overlay on top of the web
+        /// viewer.
+        /// </summary>
+        public AccModelWindow()
+        {
+            InitializeComponent();
+        }
+
+    }
+}

@@ -1,0 +1,73 @@
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Windows;
+using LordaLin.Imms.ViewModels;
+using LordaLin.Imms.Wpf.Utilities;
+using LordaLin.Imms.Wpf.View.Extensions;
+using ReactiveUI;
+
+namespace LordaLin.Imms.Wpf.View;
+
+[ContentPresentation(WindowId = nameof(AssetEditWindow), ContentId = "AssetEditWindow.AssetEditView")]
+public partial class AssetEditFormView : UserControlView<AssetEditFormViewModel>
+{
+    public AssetEditFormView()
+    {
+        InitializeComponent();
+    }
+
+    protected override void OnActivated(CompositeDisposable disposables)
+    {
+        base.OnActivated(disposables);
+        
+        if (ViewModel == null)
+        {
+            return;
+        }
+
+        BannerLayout.Text = ViewModel?.RestrictedFieldsText;
+        
+        // Each toggle of RefreshUiToggle rebuilds the custom field editors.
+        ViewModel.WhenAnyValue(vm => vm.Model.RefreshUiToggle)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(_ => UpdateCustomFields(disposables))
+            .DisposeWith(disposables);
+        
+        ViewModel.WhenAnyValue(vm => vm.Model.ErrorMessages)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(_ => UpdateErrorMessages())
+            .DisposeWith(disposables);
+
+        // Started after both subscriptions exist so the first changes are already observed.
+        ViewModel.Model.StartChangeMonitoring();
+    }
+
+    private void UpdateCustomFields(CompositeDisposable disposables)
+    {
+        if (ViewModel?.Model?.CustomFieldsModel == null)
+        {
+            return;
+        }
+        
+        CustomFieldsContainer.Visibility = ViewModel.Model.CustomFieldsModel.Groups.Count == 0? Visibility.Collapsed : Visibility.Visible;
+        
+        // The callback asks the model for a UI refresh, which comes back through RefreshUiToggle.
+        CustomFieldsContainer.AddCustomFields(ViewModel.Model.CustomFieldsModel.EntityDetails, ViewModel.CustomFieldFileManager, ViewModel.AutoCompleteProvider, ViewModel.Model.CustomFieldsModel, () => ViewModel?.Model?.SetNeedsUiRefresh(), disposables);
+    }
+
+    private void UpdateErrorMessages()
+    {
+        if (ViewModel == null)
+        {
+            return;
+        }
+
+        ErrorContainer?.Refresh(ViewModel.Model.ErrorMessages);
+
+        // Errors are shown at the bottom, so scroll there only when some exist.
+        if (ViewModel.Model.ErrorMessages.Any())
+        {
+            ScrollViewer.ScrollToBottom();
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using LordaLin.Imms.ViewModels;
+using LordaLin.Imms.Wpf.Utilities;
+using ReactiveUI;
+
+namespace LordaLin.Imms.Wpf.View;
+
+[ContentPresentation(ContentId = "CaseFormTaskDetailsWindow.CaseFormTaskDetailsContent")]
+public sealed partial class CaseFormTaskDetailsListView : UserControlView<CaseFormTaskDetailsListViewModel>
+{
+    public CaseFormTaskDetailsListView()
+    {
+        InitializeComponent();
+    }
+
+    protected override void OnViewModelChanged(CompositeDisposable disposables)
+    {
+        base.OnViewModelChanged(disposables);
+
+        ViewModel?.WhenAnyValue(vm => vm.Model)
+            .Where(model => model != null)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(UpdateUi)
+            .DisposeWith(disposables);
+    }
+
+    private void UpdateUi(Imms.Models.FormTaskDetailsModel model)
+    {
+        if (ViewModel is null)
+        {
+            return;
+        }
+
+        // When both buttons show, each fills one column and the inner margins give a 16-unit gap
+        // between them.
+        if (ViewModel.CanResetFormTask && model.ShowOpenFormButton)
+        {
+            OpenFormButton.Margin = new Thickness(0, 0, 8, 0);
+            ResetButton.Margin = new Thickness(8, 0, 0, 0);
+        }
+        else if (model.ShowOpenFormButton)
+        {
+            // When only the open-form button shows, it spans both columns.
+            OpenFormButton.SetValue(Grid.ColumnSpanProperty, 2);
+        }
+        else if (ViewModel.CanResetFormTask)
+        {
+            // When only reset shows, it moves to column 0 and spans both columns. Nothing here
+            // undoes these settings if the model later changes.
+            ResetButton.SetValue(Grid.ColumnProperty, 0);
+            ResetButton.SetValue(Grid.ColumnSpanProperty, 2);
+        }
+    }
+}

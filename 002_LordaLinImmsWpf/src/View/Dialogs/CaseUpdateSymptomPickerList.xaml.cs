@@ -1,0 +1,46 @@
+using System;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Windows;
+using DynamicData;
+using DynamicData.Binding;
+using LordaLin.Imms.ViewModels;
+using LordaLin.Imms.Wpf.Controls;
+using LordaLin.Imms.Wpf.Utilities;
+using LordaLin.Imms.Wpf.View.Dialogs.Wrappers;
+using ReactiveUI;
+
+namespace LordaLin.Imms.Wpf.View.Dialogs;
+
+[ContentPresentation(WindowId = "CaseUpdateWindow", ContentId = "CaseUpdateWindow.CaseUpdateContent")]
+public partial class CaseUpdateSymptomPickerList : UserControlView<CaseUpdateSymptomPickerListViewModel>
+{
+    private readonly ObservableCollectionExtended<ItemHierarchicalPickerListItem> items = [];
+    
+    public CaseUpdateSymptomPickerList() => InitializeComponent();
+
+    protected override void OnActivated(CompositeDisposable disposables)
+    {
+        base.OnActivated(disposables);
+
+        // The chain is skipped when ViewModel is null. The tree is still given the empty
+        // collection below.
+        ViewModel?.Items.Connect()
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Transform(i => new ItemHierarchicalPickerListItem(ViewModel, i))
+            .Bind(items)
+            .Subscribe()
+            .DisposeWith(disposables);
+
+        ItemHierarchicalPickerList.ItemList.ItemsSource = items;
+
+        if (ViewModel is null)
+            return;
+
+        // The container starts collapsed in XAML and is shown only when the view model asks for
+        // it.
+        SelectButtonContainer.Visibility = ViewModel.ShowSelectButtonIfItemPreselected
+            ? Visibility.Visible
+            : Visibility.Collapsed;
+    }
+}

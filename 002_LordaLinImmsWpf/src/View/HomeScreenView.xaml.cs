@@ -1,0 +1,28 @@
+using System.Reactive.Disposables;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using LordaLin.Imms.Services;
+using LordaLin.Imms.Utilities;
+using LordaLin.Imms.Wpf.Utilities;
+using LordaLin.Imms.ViewModels;
+using LordaLin.Imms.Wpf.View.Layouts;
+using Microsoft.Extensions.Logging;
+using ReactiveUI;
+using Telerik.Windows.Controls;
+
+namespace LordaLin.Imms.Wpf.View;
+
+[ContentPresentation(ContentId = "NavigationView.NavCenterView", Tag = "CenterFrame")]
+public partial class HomeScreenView 
+    : UserControlView<HomeScreenViewModel>
+{
+    /// <summary>
+    /// This view adds no behaviour beyond the base view; the attribute places it in the centre
+    /// frame.
+    /// </summary>
+    public HomeScreenView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,5 @@
+namespace LordaLin.Imms.Wpf.View.Layouts;
+
+
+/// <summary>Actions a profile command bar toolbar column can trigger.</summary>
+public enum ToolbarAction { Refresh, Edit, Confirm, CreateAnother, IssueHistory, PmHistory, ToggleFavorite }

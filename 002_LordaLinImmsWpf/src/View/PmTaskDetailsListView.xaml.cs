@@ -1,0 +1,114 @@
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+using DynamicData;
+using DynamicData.Binding;
+
+using LordaLin.Imms.Models;
+using LordaLin.Imms.Utilities;
+using LordaLin.Imms.ViewModels;
+using LordaLin.Imms.Wpf.Utilities;
+
+using ReactiveMarbles.ObservableEvents;
+
+using ReactiveUI;
+
+using Telerik.Windows.Controls;
+
+namespace LordaLin.Imms.Wpf.View;
+
+[ContentPresentation(ContentId = "NavigationView.NavRightView", Tag = "RightFrame")]
+public partial class PmTaskDetailsListView : UserControlView<PmTaskDetailsListViewModel>
+{
+    private readonly IObservableCollection<TaskCaseListModel> relatedCases = new ObservableCollectionExtended<TaskCaseListModel>();
+    private readonly RadListBoxSelectionHandler<TaskCaseListModel> selectionHandler;
+    
+    /// <summary>
+    /// Reads the related cases with the same Id as one item, so a refreshed list keeps its
+    /// selection.
+    /// </summary>
+    public PmTaskDetailsListView()
+    {
+        InitializeComponent();
+        // The comparer matches cases by Id, so rebuilt model instances of one case still count as
+        // the same selection.
+        selectionHandler = new RadListBoxSelectionHandler<TaskCaseListModel>(CaseList, (x, y) => x?.Id == y?.Id, false);
+    }
+    
+    protected override void OnViewModelChanged(CompositeDisposable disposables)
+    {
+        base.OnViewModelChanged(disposables);
+
+        if (ViewModel != null)
+        {
+            this.BindCommand(ViewModel, vm => vm.ShowRefreshInfoCommand, v => v.RefreshStatusButton)
+                .DisposeWith(disposables);
+        }
+        
+        // Without a model nothing below is wired; only the refresh button stays active.
+        if (ViewModel?.Model == null)
+        {
+            return;
+        }
+        
+        // The red due date is only ever set, never reset, so a later view model that is not past
+        // due keeps red.
+        if (ViewModel.Model.IsPastDue)
+        {
+            DueDate.EntryValueColor = Brushes.Red;
+        }
+
+        ViewModel?.RelatedCases.BindOnMainThread(relatedCases, disposables);
+
+        CaseList.ItemsSource = relatedCases;
+        selectionHandler.SelectionChanged = OnRelatedCaseSelected;
+        
+        //Subscriptions:
+        if (ViewModel != null)
+        {
+            PreviousPmButton.Events().Click.ObserveOn(RxApp.MainThreadScheduler)
+                .Subscribe(_ =>
+                {
+                    // PreviousPm and LastPm are read on each click, so a model that changes after
+                    // binding is picked up; a null one throws here.
+                    ViewModel.ShowPreviousFormCommand.InvokeCommand(ViewModel.Model.PreviousPm.Id);
+                }).DisposeWith(disposables);
+
+            LastPmButton.Events().Click.ObserveOn(RxApp.MainThreadScheduler)
+                .Subscribe(_ =>
+                {
+                    ViewModel.ShowPreviousFormCommand.InvokeCommand(ViewModel.Model.LastPm.Id);
+                }).DisposeWith(disposables);
+        }
+    }
+
+    protected override void OnActivated(CompositeDisposable disposables)
+    {
+        base.OnActivated(disposables);
+        // Hit-test handling and touch events are turned on per activation and turned off again in
+        // OnDeactivated, so the two must stay paired.
+        ScrollViewerHelper.EnableContentHitTestHandling(ContentScrollViewer);
+        RadButtonTouchHelper.RegisterButtonTouchEvents(this);
+    }
+
+    protected override void OnDeactivated()
+    {
+        ScrollViewerHelper.DisableContentHitTestHandling(ContentScrollViewer);
+        RadButtonTouchHelper.UnregisterButtonTouchEvents(this);
+        base.OnDeactivated();
+    }
+    
+    private void OnRelatedCaseSelected(TaskCaseListModel? model)
+    {
+        if (ViewModel == null)
+        {
+            return;
+        }
+        
+        // A null model is passed through when the selection is cleared.
+        ViewModel.ShowRelatedCaseCommand.InvokeCommand(model);
+    }
+}

@@ -1,0 +1,416 @@
+namespace LordaLin.Imms.Wpf.View {
+    [LordaLin.Imms.Wpf.Utilities.WindowPresentation(WindowId = "NewContractListWindow", Modal = true)]
+    public class NewContractListWindow : WindowView<LordaLin.Imms.ViewModels.NewContractListViewModel>, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+        internal System.Windows.Controls.ItemsControl ContractsList;
+        private bool _contentLoaded;
+        private readonly object synchronizationLock = new object();
+        private readonly DynamicData.Binding.IObservableCollection<LordaLin.Imms.Models.ContractPickerModel> contracts = new DynamicData.Binding.ObservableCollectionExtended<LordaLin.Imms.Models.ContractPickerModel>();
+        public NewContractListWindow() {
+            InitializeComponent();
+            System.Windows.Data.BindingOperations.EnableCollectionSynchronization((System.Collections.IEnumerable)contracts, synchronizationLock);
+        }
+        protected override void OnViewModelChanged(System.Reactive.Disposables.CompositeDisposable disposables) {
+            base.OnViewModelChanged(disposables);
+            if ((object)ViewModel == null) {
+                return;
+            }
+            LordaLin.Imms.Utilities.SourceListExtensions.BindOnMainThread<LordaLin.Imms.Models.ContractPickerModel>(((LordaLin.Imms.ViewModels.BaseContractListViewModel<LordaLin.Imms.ViewModels.NewContractListViewModel.Parameter>)ViewModel).Contracts, contracts, disposables);
+            ContractsList.ItemsSource = (System.Collections.IEnumerable)contracts;
+        }
+        private void OnContractClick(object sender, System.Windows.RoutedEventArgs e) {
+            LordaLin.Imms.Utilities.ReactiveCommandExtensions.InvokeCommand<LordaLin.Imms.Models.ContractPickerModel, System.Reactive.Unit>((ReactiveUI.ReactiveCommandBase<LordaLin.Imms.Models.ContractPickerModel, System.Reactive.Unit>)((LordaLin.Imms.ViewModels.BaseContractListViewModel<LordaLin.Imms.ViewModels.NewContractListViewModel.Parameter>)ViewModel).ToggleSelectionCommand, (LordaLin.Imms.Models.ContractPickerModel)(object)((System.Windows.FrameworkElement)sender).Tag);
+        }
+        [System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
+        public void InitializeComponent() {
+            if (_contentLoaded) {
+                return;
+            }
+            _contentLoaded = true;
+            System.Uri c = new System.Uri("/LordaLin.ZenviVan;component/view/newcontractlistwindow.xaml", System.UriKind.Relative);
+            System.Windows.Application.LoadComponent((object)this, c);
+        }
+        [System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
+        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
+            return System.Delegate.CreateDelegate(delegateType, (object)this, handler);
+        }
+        [System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
+            if (connectionId == 1) {
+                ContractsList = (System.Windows.Controls.ItemsControl)target;
+                return;
+            }
+            _contentLoaded = true;
+        }
+        [System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        void System.Windows.Markup.IStyleConnector.Connect(int connectionId, object target) {
+            if (connectionId == 2) {
+                ((System.Windows.Controls.Primitives.ButtonBase)(Telerik.Windows.Controls.RadButton)target).Click += new System.Windows.RoutedEventHandler(OnContractClick);
+            }
+        }
+    }
+    [LordaLin.Imms.Wpf.Utilities.ContentPresentation(ContentId = "NavigationView.NavRightView", Tag = "RightFrame")]
+    public class OffSheetDrawingReferencesView : UserControlView<LordaLin.Imms.ViewModels.OffSheetDrawingReferencesViewModel>, System.Windows.Markup.IComponentConnector {
+        internal System.Windows.Controls.Grid OffSheetReferencesWindow;
+        internal System.Windows.Controls.Expander InputOffSheetReferencesExpander;
+        internal System.Windows.Controls.Expander OutputOffSheetReferencesExpander;
+        private bool _contentLoaded;
+        public OffSheetDrawingReferencesView() {
+            InitializeComponent();
+        }
+        [System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
+        public void InitializeComponent() {
+            if (_contentLoaded) {
+                return;
+            }
+            _contentLoaded = true;
+            System.Uri c = new System.Uri("/LordaLin.ZenviVan;component/view/offsheetdrawingreferencesview.xaml", System.UriKind.Relative);
+            System.Windows.Application.LoadComponent((object)this, c);
+        }
+        [System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
+        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
+            return System.Delegate.CreateDelegate(delegateType, (object)this, handler);
+        }
+        [System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
+            switch (connectionId) {
+            case 1:
+                OffSheetReferencesWindow = (System.Windows.Controls.Grid)target;
+                return;
+            case 2:
+                InputOffSheetReferencesExpander = (System.Windows.Controls.Expander)target;
+                return;
+            case 3:
+                OutputOffSheetReferencesExpander = (System.Windows.Controls.Expander)target;
+                return;
+            default:
+                _contentLoaded = true;
+                return;
+            }
+        }
+    }
+    [LordaLin.Imms.Wpf.Utilities.WindowPresentation(WindowId = "PdfDisplayWindow", Modal = true, OwnerId = "MainWindow")]
+    public sealed class PdfDisplayWindow : WindowView<LordaLin.Imms.ViewModels.PdfDisplayViewModel>, System.Windows.Markup.IComponentConnector {
+        private const string IndexFileName = "index_image.html";
+        private CefSharp.Wpf.ChromiumWebBrowser webBrowser;
+        private LordaLin.Imms.Wpf.Utilities.IPdfFileSession pdfFileSession;
+        internal System.Windows.Controls.DockPanel WebBrowserContainer;
+        internal Telerik.Windows.Controls.RadButton CloseButton;
+        internal System.Windows.Controls.ContentControl MainOverlayView;
+        private bool _contentLoaded;
+        public ReactiveUI.ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> ExportPdfCommand {
+            get;
+        }
+        private readonly System.Threading.SemaphoreSlim updatePdfSemaphore = new System.Threading.SemaphoreSlim(1, 1);
+        private readonly System.Threading.CancellationTokenSource windowLifetimeCancellationTokenSource = new System.Threading.CancellationTokenSource();
+        public PdfDisplayWindow() {
+            InitializeComponent();
+            ExportPdfCommand = ReactiveUI.ReactiveCommand.Create(new System.Action(ExportPdf), (System.IObservable<bool>)null, (System.Reactive.Concurrency.IScheduler)null);
+        }
+        protected override void OnViewModelChanged(System.Reactive.Disposables.CompositeDisposable disposables) {
+            base.OnViewModelChanged(disposables);
+            LordaLin.Imms.ViewModels.PdfDisplayViewModel d = ViewModel;
+            if ((object)d == null) {
+                return;
+            }
+            System.Reactive.Disposables.DisposableMixins.DisposeWith<System.IDisposable>(System.ObservableExtensions.Subscribe<string>(System.Reactive.Linq.Observable.ObserveOn<string>(System.Reactive.Linq.Observable.Where<string>(ReactiveUI.WhenAnyMixin.WhenAnyValue<LordaLin.Imms.ViewModels.PdfDisplayViewModel, string>(d, (System.Linq.Expressions.Expression<System.Func<LordaLin.Imms.ViewModels.PdfDisplayViewModel, string>>)(vm => vm.FilePath)), new System.Func<string, bool>((string model) => {
+                return model != null;
+            } )), ReactiveUI.RxApp.MainThreadScheduler), new System.Action<string>((string _) => {
+                UpdateUi();
+                return;
+            } )), disposables);
+        }
+        protected override void OnClosed(Telerik.Windows.Controls.WindowClosedEventArgs args) {
+            windowLifetimeCancellationTokenSource.Cancel();
+            CleanupWebBrowser();
+            ReleasePdfFileSession();
+            ViewModel?.CleanupDisplayedFile();
+            base.OnClosed(args);
+        }
+        private void UpdateUi() {
+            LordaLin.Imms.Utilities.TaskExtensions.RunAndForget(UpdatePdfAsync(windowLifetimeCancellationTokenSource.Token), false);
+        }
+        private async System.Threading.Tasks.Task UpdatePdfAsync(System.Threading.CancellationToken ct = default) {
+            if ((object)ViewModel == null) {
+                return;
+            }
+            try
+            {
+                await updatePdfSemaphore.WaitAsync(ct);
+                try
+                {
+                    LordaLin.Imms.Wpf.Utilities.IPdfFileSession val = null;
+                    try
+                    {
+                        LordaLin.Imms.Wpf.Utilities.IPdfFileHandler pdfFileHandler = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<LordaLin.Imms.Wpf.Utilities.IPdfFileHandler>(LordaLin.Imms.App.Services);
+                        CleanupWebBrowser();
+                        ReleasePdfFileSession();
+                        val = await pdfFileHandler.AcquireSessionAsync(IndexFileName, ct);
+                        {
+                            await PrepareFilesAsync(val, ct);
+                            ct.ThrowIfCancellationRequested();
+                            webBrowser = LordaLin.Imms.Wpf.Utilities.NutrientBrowserFactory.Create(val.IndexFileUrl);
+                            webBrowser.DownloadHandler = (CefSharp.IDownloadHandler)new LordaLin.Imms.Wpf.Utilities.PdfDownloadHandler(Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<LordaLin.Imms.Wpf.Utilities.WinFileShareHelper>(LordaLin.Imms.App.Services));
+                            webBrowser.JavascriptMessageReceived += OnBrowserJavascriptMessageReceived;
+                            ((System.Windows.Controls.Panel)WebBrowserContainer).Children.Add((System.Windows.UIElement)webBrowser);
+                            pdfFileSession = val;
+                            val = null;
+                        }
+                    }
+                    finally
+                    {
+                        if ((object)val != null)
+                        {
+                            ((global::System.IDisposable)val).Dispose();
+                        }
+                    }
+                }
+                finally
+                {
+                    updatePdfSemaphore.Release();
+                }
+            }
+            catch (System.OperationCanceledException) when (ct.IsCancellationRequested)
+            {
+                return;
+            }
+        }
+        private async System.Threading.Tasks.Task PrepareFilesAsync(LordaLin.Imms.Wpf.Utilities.IPdfFileSession session, System.Threading.CancellationToken ct) {
+            string text = ViewModel?.FilePath;
+            if (string.IsNullOrWhiteSpace(text)) {
+                return;
+            }
+            await session.CopyPdfFileAsync(text, ct);
+        }
+        private void ExportPdf() {
+            TryExecuteJavaScript(webBrowser, "window.page.exportPdf('exportPdf');");
+        }
+        private void AddImageAnnotations() {
+            System.Collections.Generic.IEnumerable<System.IO.FileInfo> enumerable = ViewModel?.GetAnnotationFiles((LordaLin.Imms.Utilities.AnnotationType)0);
+            if (enumerable == null) {
+                return;
+            }
+            int num = 0;
+            foreach (System.IO.FileInfo item in enumerable) {
+                string fullName = item?.FullName;
+                if (!System.IO.File.Exists(fullName)) {
+                    break;
+                }
+                string arg;
+                try {
+                    string defaultMimeType = SixLabors.ImageSharp.Image.DetectFormat(fullName).DefaultMimeType;
+                    SixLabors.ImageSharp.IImageInfo val = SixLabors.ImageSharp.Image.Identify(fullName);
+                    LordaLin.Imms.Models.WinPSPDFKitImageAnnotationModel winPSPDFKitImageAnnotationModel = new LordaLin.Imms.Models.WinPSPDFKitImageAnnotationModel {
+                        Base64Image = System.Convert.ToBase64String(System.IO.File.ReadAllBytes(fullName)),
+                        Description = AppResources.CustomZenviVanAnnotation,
+                        ContentType = (defaultMimeType ?? "image/*")
+                    };
+                    LordaLin.Imms.Models.WinPSPDFKitBaseAnnotationModel.BoundingBox boundingBox = new LordaLin.Imms.Models.WinPSPDFKitBaseAnnotationModel.BoundingBox {
+                        Top = string.Empty,
+                        Left = num.ToString()
+                    };
+                    LordaLin.Imms.Models.WinPSPDFKitBaseAnnotationModel.BoundingBox boundingBox2 = boundingBox;
+                    string? obj = ((val != null) ? val.Width.ToString() : null);
+                    if (obj == null) {
+                        obj = "0";
+                    }
+                    boundingBox2.Width = obj;
+                    LordaLin.Imms.Models.WinPSPDFKitBaseAnnotationModel.BoundingBox boundingBox3 = boundingBox;
+                    string? obj2 = ((val != null) ? val.Height.ToString() : null);
+                    if (obj2 == null) {
+                        obj2 = "0";
+                    }
+                    boundingBox3.Height = obj2;
+                    winPSPDFKitImageAnnotationModel.Rect = boundingBox;
+                    arg = Newtonsoft.Json.JsonConvert.SerializeObject((object)winPSPDFKitImageAnnotationModel);
+                    num += ((val != null) ? val.Width : 0);
+                } catch (System.Exception exception) {
+                    LordaLin.Imms.Diagnostics.ExceptionHandler.OnIgnoredException(exception);
+                    break;
+                }
+                string script = System.FormattableString.Invariant($"'{"addImageAnnotation"}', {arg}");
+                TryExecuteJavaScript(webBrowser, System.FormattableString.Invariant($"window.page.{"addImageAnnotation"}({script});"));
+            }
+        }
+        private void AddFreeTextAnnotations((float pageWidth, float pageHeight) pageDimensions) {
+            System.Collections.Generic.IEnumerable<System.IO.FileInfo> enumerable = ViewModel?.GetAnnotationFiles((LordaLin.Imms.Utilities.AnnotationType)1);
+            if (enumerable == null || pageDimensions.pageWidth == 0f || pageDimensions.pageHeight == 0f) {
+                return;
+            }
+            LordaLin.Imms.Utilities.AnnotationsLayoutHelper annotationsLayoutHelper = new LordaLin.Imms.Utilities.AnnotationsLayoutHelper(pageDimensions.pageHeight, pageDimensions.pageWidth, rightSidePlacement: true);
+            foreach (System.IO.FileInfo item in enumerable) {
+                string label = LordaLin.Imms.Utilities.FileInfoExtensions.TryReadAllText(item);
+                if (!string.IsNullOrWhiteSpace(label)) {
+                    (float x, float y) currentPoint = annotationsLayoutHelper.GetCurrentPoint();
+                    string arg;
+                    try {
+                        LordaLin.Imms.Models.WinPSPDFKitFreeTextAnnotationModel winPSPDFKitFreeTextAnnotationModel = new LordaLin.Imms.Models.WinPSPDFKitFreeTextAnnotationModel {
+                            Contents = label,
+                            Rect = new LordaLin.Imms.Models.WinPSPDFKitBaseAnnotationModel.BoundingBox {
+                                Top = currentPoint.y.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                                Left = currentPoint.x.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                                Width = 150f.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                                Height = 40f.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                            }
+                        };
+                        arg = Newtonsoft.Json.JsonConvert.SerializeObject((object)winPSPDFKitFreeTextAnnotationModel);
+                        annotationsLayoutHelper.NextPoint();
+                    } catch (System.Exception exception) {
+                        LordaLin.Imms.Diagnostics.ExceptionHandler.OnIgnoredException(exception);
+                        break;
+                    }
+                    string script = System.FormattableString.Invariant($"'{"addTextAnnotation"}', {arg}");
+                    TryExecuteJavaScript(webBrowser, System.FormattableString.Invariant($"window.page.{"addTextAnnotation"}({script});"));
+                }
+            }
+        }
+        private static bool TryExecuteJavaScript(CefSharp.Wpf.ChromiumWebBrowser browser, string script) {
+            if (!CanExecuteJavaScript(browser)) {
+                return false;
+            }
+            try {
+                CefSharp.WebBrowserExtensions.ExecuteScriptAsync((CefSharp.IChromiumWebBrowserBase)browser, script);
+                return true;
+            } catch (System.Exception exception) when (IsJavaScriptDispatchUnavailableException(exception)) {
+                LordaLin.Imms.Diagnostics.ExceptionHandler.OnIgnoredException(exception);
+                return false;
+            }
+        }
+        private static bool CanExecuteJavaScript(CefSharp.Wpf.ChromiumWebBrowser browser) {
+            if ((object)browser == null) {
+                return false;
+            }
+            try {
+                return !browser.IsDisposed && browser.CanExecuteJavascriptInMainFrame;
+            } catch (System.Exception exception) when (IsJavaScriptDispatchUnavailableException(exception)) {
+                LordaLin.Imms.Diagnostics.ExceptionHandler.OnIgnoredException(exception);
+                return false;
+            }
+        }
+        private static bool IsJavaScriptDispatchUnavailableException(System.Exception e) {
+            if (!(e is System.ObjectDisposedException)) {
+                System.Reflection.MethodBase? targetSite = e.TargetSite;
+                if (string.Equals(((targetSite != null) ? targetSite.DeclaringType?.FullName : null), "CefSharp.WebBrowserExtensions", System.StringComparison.Ordinal)) {
+                    return string.Equals(e.TargetSite.Name, "ThrowExceptionIfCanExecuteJavascriptInMainFrameFalse", System.StringComparison.Ordinal);
+                }
+                return false;
+            }
+            return true;
+        }
+        private void OnBrowserJavascriptMessageReceived(object? sender, CefSharp.JavascriptMessageReceivedEventArgs e) {
+            string text = (string)e.Message;
+            if (string.IsNullOrEmpty(text)) {
+                return;
+            }
+            System.Collections.Generic.Dictionary<string, string>? dictionary = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, string>>(text);
+            if (dictionary == null || !dictionary.TryGetValue("action", out string value)) {
+                return;
+            }
+            System.Windows.Threading.Dispatcher dispatcher = ((System.Windows.Threading.DispatcherObject)System.Windows.Application.Current)?.Dispatcher;
+            if (dispatcher == null) {
+                return;
+            }
+            string text2 = value;
+            if (!(text2 == "instanceLoaded")) {
+                if (!(text2 == "exportPdf")) {
+                    return;
+                }
+            } else {
+                if (!dictionary.TryGetValue("data", out string value2)) {
+                    return;
+                }
+                dispatcher.BeginInvoke((System.Delegate)new System.Action(delegate {
+                    AddImageAnnotations();
+                    string[] array = value2.Split(',');
+                    if (array != null && array.Length == 2) {
+                        string text3 = array[0];
+                        string text4 = array[1];
+                        if (float.TryParse(text3, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float result) && float.TryParse(text4, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float result2)) {
+                            AddFreeTextAnnotations((result, result2));
+                        }
+                    }
+                }), System.Array.Empty<object?>());
+                return;
+            }
+            if (dictionary.TryGetValue("data", out string value3)) {
+                dispatcher.BeginInvoke((System.Delegate)new System.Action(delegate {
+                    SavePdfFile(value3);
+                }), System.Array.Empty<object?>());
+            }
+        }
+        private void SavePdfFile(string pdfString) {
+            if ((object)ViewModel == null || string.IsNullOrWhiteSpace(pdfString)) {
+                return;
+            }
+            byte[] array = System.Convert.FromBase64String(pdfString);
+            try {
+                System.IO.File.WriteAllBytes(ViewModel.FilePath, array);
+                if (ViewModel.ShouldAllowExternalSave) {
+                    LordaLin.Imms.Utilities.ReactiveCommandExtensions.InvokeCommand<System.Reactive.Unit, System.Reactive.Unit>((ReactiveUI.ReactiveCommandBase<System.Reactive.Unit, System.Reactive.Unit>)ViewModel.ShareCommand, default(System.Reactive.Unit));
+                } else if (ViewModel.ShouldAllowLocalSave) {
+                    LordaLin.Imms.Utilities.ReactiveCommandExtensions.InvokeCommand<System.Reactive.Unit, System.Reactive.Unit>((ReactiveUI.ReactiveCommandBase<System.Reactive.Unit, System.Reactive.Unit>)ViewModel.SaveCommand, default(System.Reactive.Unit));
+                }
+            } catch (System.Exception exception) {
+                LordaLin.Imms.Diagnostics.ExceptionHandler.OnIgnoredException(exception);
+            }
+        }
+        private void CleanupWebBrowser() {
+            if ((object)webBrowser == null) {
+                return;
+            }
+            webBrowser.JavascriptMessageReceived -= OnBrowserJavascriptMessageReceived;
+            if (((System.Windows.Controls.Panel)WebBrowserContainer).Children.Contains((System.Windows.UIElement)webBrowser)) {
+                ((System.Windows.Controls.Panel)WebBrowserContainer).Children.Remove((System.Windows.UIElement)webBrowser);
+            }
+            webBrowser.Dispose();
+            webBrowser = null;
+        }
+        private void ReleasePdfFileSession() {
+            pdfFileSession?.Dispose();
+            pdfFileSession = null;
+        }
+        [System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
+        public void InitializeComponent() {
+            if (_contentLoaded) {
+                return;
+            }
+            _contentLoaded = true;
+            System.Uri c = new System.Uri("/LordaLin.ZenviVan;component/view/pdfdisplaywindow.xaml", System.UriKind.Relative);
+            System.Windows.Application.LoadComponent((object)this, c);
+        }
+        [System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
+        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
+            return System.Delegate.CreateDelegate(delegateType, (object)this, handler);
+        }
+        [System.Diagnostics.DebuggerNonUserCodeAttribute]
+        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
+            switch (connectionId) {
+            case 1:
+                WebBrowserContainer = (System.Windows.Controls.DockPanel)target;
+                return;
+            case 2:
+                CloseButton = (Telerik.Windows.Controls.RadButton)target;
+                return;
+            case 3:
+                MainOverlayView = (System.Windows.Controls.ContentControl)target;
+                return;
+            default:
+                _contentLoaded = true;
+                return;
+            }
+        }
+    }
+}
