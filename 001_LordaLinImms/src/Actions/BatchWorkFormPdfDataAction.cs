@@ -11,8 +11,6 @@ using LordaLin.Imms.Client;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Data.Extensions;
-using Task = System.Threading.Tasks.Task;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Actions;
 

@@ -4,13 +4,9 @@ using Microsoft.EntityFrameworkCore;
 
 using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Client.Caches;
-using LordaLin.Imms.Client.Data;
 using LordaLin.Imms.Client.Utilities;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
-using LordaLin.Imms.Events;
-using LordaLin.Imms.Extensions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;

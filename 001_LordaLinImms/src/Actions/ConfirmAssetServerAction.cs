@@ -1,5 +1,4 @@
 using LordaLin.Imms.Actions.Queue;
-using LordaLin.Imms.Actions.Queue.ServerAction;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;

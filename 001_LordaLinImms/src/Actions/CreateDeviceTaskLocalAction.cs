@@ -12,7 +12,6 @@ using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 // ReSharper disable once CheckNamespace
 namespace LordaLin.Imms.Actions;

@@ -10,7 +10,6 @@ using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Actions;
 

@@ -3,13 +3,10 @@ namespace LordaLin.Imms.Actions
     using System.Threading;
     using Microsoft.EntityFrameworkCore;
     using Newtonsoft.Json;
-    using LordaLin.Imms.Check;
     using LordaLin.Imms.Data;
     using LordaLin.Imms.Data.Entities;
     using LordaLin.Imms.Data.Extensions.Permissions;
     using LordaLin.Imms.Models;
-    using LordaLin.Imms.Resources;
-    using LordaLin.Imms.Tasks.Types.StateTime;
     using LordaLin.Imms.Utilities;
     using pg = LordaLin.Imms.Data.Extensions.DynamicLinq.PredicateGeneric<LordaLin.Imms.Data.Entities.Device>;
 

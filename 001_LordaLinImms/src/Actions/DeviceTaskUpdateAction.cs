@@ -1,13 +1,10 @@
 using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Client.Utilities;
-using LordaLin.Imms.Client.Validators;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Data.Entities.SM;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Data.Extensions.Permissions;
-using LordaLin.Imms.Data.Utilities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;

@@ -5,7 +5,6 @@ using LordaLin.Imms.Client;
 using LordaLin.Imms.Client.Utilities;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Data.Utilities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 

@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using LordaLin.Imms.Actions.Exceptions;
 using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;

@@ -1,8 +1,8 @@
 using LordaLin.Imms.Actions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Data.Extensions;
-using LordaLin.Imms.Models.WorkflowListModel;
+using static LordaLin.Imms.Data.Extensions;
+using static LordaLin.Imms.Models.WorkflowListModel;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 

@@ -1,4 +1,3 @@
-using LordaLin.Imms.BaseModels;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;

@@ -1,6 +1,5 @@
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
-using LordaLin.Imms.Data.Common;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;

@@ -9,7 +9,6 @@ using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 
-using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Actions;
 

@@ -5,7 +5,6 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Models.QueryModels;
-using LordaLin.Imms.Resources;
 using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.Actions;

@@ -3,7 +3,6 @@ using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Queries;
-using LordaLin.Imms.Extensions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Models.QueryModels;
 using LordaLin.Imms.Utilities;

@@ -2,11 +2,11 @@ using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Data.Extensions;
+using static LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.WorkflowListModel;
+using static LordaLin.Imms.Models.WorkflowListModel;
 using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.Actions;

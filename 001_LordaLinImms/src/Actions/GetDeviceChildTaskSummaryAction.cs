@@ -5,8 +5,7 @@ using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
-using StringResources = LordaLin.Imms.Strings.AppResources;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
+using StringResources = LordaLin.Imms.AppResources;
 using Microsoft.EntityFrameworkCore;
 
 namespace LordaLin.Imms.Actions;

@@ -8,7 +8,6 @@ using LordaLin.Imms.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Actions;
 

@@ -5,13 +5,11 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;
-using LordaLin.Imms.Extensions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
-using EntityState = LordaLin.Imms.Data.Entities.EntityState;
-using Task = LordaLin.Imms.Data.Entities.Task;
 
 namespace LordaLin.Imms.Actions;
+using Task = LordaLin.Imms.Data.Entities.Task;
 
 public sealed class GetDeviceTaskPreconditionWarnings : DeviceTaskAction, IDataAction<DeviceTaskPreconditionsModel>
 {

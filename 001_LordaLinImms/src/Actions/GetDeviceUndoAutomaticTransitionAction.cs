@@ -7,7 +7,6 @@ using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Actions;
 

@@ -4,12 +4,11 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.DrawingModel;
+using static LordaLin.Imms.Models.DrawingModel;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using EavAttributeFieldType = LordaLin.Imms.Client.EavAttributeFieldType;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Actions;
 

@@ -4,7 +4,7 @@ using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Diagnostics;
-using LordaLin.Imms.Models.DrawingModel;
+using static LordaLin.Imms.Models.DrawingModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,6 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Diagnostics;
 using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Resources;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Utilities.DataLoader;
 using Microsoft.Extensions.Logging;

@@ -12,7 +12,6 @@ using SR = LordaLin.Imms.Data.Entities.SR;
 using SRAssignee = LordaLin.Imms.Data.Entities.SRAssignee;
 using SRCategory = LordaLin.Imms.Data.Entities.SRCategory;
 using SRState = LordaLin.Imms.Data.Entities.SRState;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 using User = LordaLin.Imms.Data.Entities.User;
 
 namespace LordaLin.Imms.Actions;

@@ -5,7 +5,6 @@ using LordaLin.Imms.Models;
 using Microsoft.Extensions.Logging;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Utilities;
-using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Actions;
 

@@ -4,13 +4,11 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.WorkActivityListModel;
+using static LordaLin.Imms.Models.WorkActivityListModel;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
-using Task = System.Threading.Tasks.Task;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Actions;
 

@@ -10,10 +10,9 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using Task = LordaLin.Imms.Data.Entities.Task;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Actions;
+using Task = LordaLin.Imms.Data.Entities.Task;
 
 /// <summary>
 /// Gets the list of Work Package Models based on the filter criteria.

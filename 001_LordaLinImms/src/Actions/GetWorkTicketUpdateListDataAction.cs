@@ -1,11 +1,11 @@
 using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Data.Extensions;
+using static LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.BaseUpdateListModel;
+using static LordaLin.Imms.Models.BaseUpdateListModel;
 using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.Actions;

@@ -9,7 +9,6 @@ using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using LordaLin.Imms.Data.Queries;
-using LordaLin.Imms.Data.Entities.Types;
 
 namespace LordaLin.Imms.Actions;
 

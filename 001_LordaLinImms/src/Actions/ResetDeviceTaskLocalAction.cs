@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Client.Permissions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
@@ -9,7 +8,6 @@ using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.Validators;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;

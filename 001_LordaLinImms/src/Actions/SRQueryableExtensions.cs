@@ -2,11 +2,8 @@ using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models.QueryModels;
-using LordaLin.Imms.Models.SearchCriteria;
-using LordaLin.Imms.Resources;
 using LordaLin.Imms.Utilities;
 using System.Linq.Expressions;
-using LordaLin.Imms.ExtensionMethods;
 
 namespace LordaLin.Imms.Actions;
 

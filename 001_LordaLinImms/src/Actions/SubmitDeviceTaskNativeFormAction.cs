@@ -9,7 +9,6 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Actions;
 

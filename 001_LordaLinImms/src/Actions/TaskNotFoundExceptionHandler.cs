@@ -16,7 +16,6 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using Task = System.Threading.Tasks.Task;
 namespace LordaLin.Imms.Actions
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using LordaLin.Imms.Variables;
 
 namespace LordaLin.Imms.Actions;
 

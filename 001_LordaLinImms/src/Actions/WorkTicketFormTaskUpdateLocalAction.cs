@@ -7,8 +7,6 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
-using Task = System.Threading.Tasks.Task;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 using LordaLin.Imms.Data.Extensions;
 
 namespace LordaLin.Imms.Actions;

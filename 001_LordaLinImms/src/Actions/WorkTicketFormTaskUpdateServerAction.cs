@@ -8,7 +8,6 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using System.Linq;
-using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Actions;
 /// <summary>

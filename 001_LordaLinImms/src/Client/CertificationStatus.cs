@@ -1,4 +1,3 @@
-using LordaLin.Imms.Login;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel;
 

@@ -1,4 +1,3 @@
-using LordaLin.Imms.JI.Dtos;
 using System.Text.Json.Serialization;
 
 namespace LordaLin.Imms.Client

@@ -1,5 +1,3 @@
-using LordaLin.Imms.Domain;
-using LordaLin.Imms.Domain.Requests.LocationRequests;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;

@@ -1,4 +1,3 @@
-using LordaLin.Imms.Domain;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Threading;

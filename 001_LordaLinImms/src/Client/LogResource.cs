@@ -1,5 +1,3 @@
-using LordaLin.Imms.Domain;
-using LordaLin.Imms.Domain.Requests.LogRequests;
 using System.Net.Http;
 using System.Text;
 using System.Runtime.CompilerServices;

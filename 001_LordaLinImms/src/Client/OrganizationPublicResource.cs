@@ -1,4 +1,3 @@
-using LordaLin.Imms.Domain;
 using System.Net.Http;
 using System.Globalization;
 using System.Runtime.CompilerServices;

@@ -1,4 +1,3 @@
-using LordaLin.Imms.Domain;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Runtime.CompilerServices;

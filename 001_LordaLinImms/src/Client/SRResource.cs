@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 
-using LordaLin.Imms.Abstractions.Parameters;
 using System.Collections.Generic;
 
 namespace LordaLin.Imms.Client

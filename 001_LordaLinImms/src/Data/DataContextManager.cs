@@ -5,7 +5,6 @@ using System.Reflection;
 using DbUp;
 using DbUp.Engine.Output;
 using DbUp.Sqlite.Helpers;
-using LordaLin.Imms.Data.Validation.Interfaces;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Utilities;
 using Microsoft.Data.Sqlite;

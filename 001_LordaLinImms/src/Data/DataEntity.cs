@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Data.Models.Primitive;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Utilities;
 

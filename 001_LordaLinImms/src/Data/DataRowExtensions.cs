@@ -7,7 +7,7 @@ using System.Text;
 using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Utilities;
-using AppConstants = LordaLin.Imms.Data.AppConstants;
+using AppConstants = LordaLin.Imms.AppConstants;
 
 namespace LordaLin.Imms.Data;
 

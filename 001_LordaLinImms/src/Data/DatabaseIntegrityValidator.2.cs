@@ -2,7 +2,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Mapping;
 using Microsoft.EntityFrameworkCore;
 
 namespace LordaLin.Imms.Data

@@ -1,7 +1,6 @@
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Localization;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 

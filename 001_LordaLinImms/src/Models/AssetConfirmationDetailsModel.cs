@@ -1,4 +1,3 @@
-using LordaLin.Imms.Localization;
 
 namespace LordaLin.Imms.Models;
 

@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Queries;
-using LordaLin.Imms.Data.Validators;
 using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;

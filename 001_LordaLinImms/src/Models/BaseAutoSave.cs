@@ -1,4 +1,3 @@
-using LordaLin.Imms.Models.Interfaces;
 
 namespace LordaLin.Imms.Models;
 

@@ -9,7 +9,6 @@ using LordaLin.Imms.Models.Validators;
 using LordaLin.Imms.Utilities;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using LordaLin.Imms.Resources.Strings;
 
 namespace LordaLin.Imms.Models;
 

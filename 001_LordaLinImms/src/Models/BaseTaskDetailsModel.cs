@@ -3,7 +3,6 @@ using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Utilities;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Models
 {

@@ -1,5 +1,3 @@
-using LordaLin.Imms.Client.V1;
-using LordaLin.Imms.Data.Tasks;
 
 namespace LordaLin.Imms.Models;
 

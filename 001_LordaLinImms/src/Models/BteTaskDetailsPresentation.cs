@@ -1,4 +1,3 @@
-using LordaLin.Imms.Resources;
 
 namespace LordaLin.Imms.Models;
 

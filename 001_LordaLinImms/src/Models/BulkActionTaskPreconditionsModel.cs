@@ -2,7 +2,6 @@ using System.Collections.Immutable;
 using System.Reactive;
 using System.Reactive.Disposables;
 using DynamicData;
-using LordaLin.Imms.Resources;
 using LordaLin.Imms.Utilities;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;

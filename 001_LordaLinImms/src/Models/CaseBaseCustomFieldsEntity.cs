@@ -5,7 +5,6 @@ using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 
 using CA = LordaLin.Imms.Data.Entities.SRCategoryAttribute;
-using EntityState = LordaLin.Imms.Data.Entities.EntityState;
 
 namespace LordaLin.Imms.Models;
 

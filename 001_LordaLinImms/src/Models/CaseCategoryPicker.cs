@@ -1,9 +1,7 @@
 using System.Reactive;
 using System.Reactive.Linq;
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Client.V1;
 using LordaLin.Imms.Data;
-using LordaLin.Imms.Data.Cases;
 using LordaLin.Imms.Models;
 using SkiaScene;
 

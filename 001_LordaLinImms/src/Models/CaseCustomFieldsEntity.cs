@@ -13,7 +13,6 @@ using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
-using EntityState = LordaLin.Imms.Data.Entities.EntityState;
 
 namespace LordaLin.Imms.Models;
 

@@ -1,7 +1,6 @@
 using System.Runtime.Serialization;
 using Google.Protobuf;
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Client.V1;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;

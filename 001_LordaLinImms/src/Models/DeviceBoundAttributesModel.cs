@@ -1,6 +1,5 @@
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Data.Enumeration;
 using LordaLin.Imms.Models.Validators;
 using LordaLin.Imms.ViewModels;
 using Microsoft.EntityFrameworkCore;

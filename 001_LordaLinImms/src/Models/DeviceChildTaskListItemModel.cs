@@ -1,5 +1,4 @@
 using LordaLin.Imms.Client;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Models;
 

@@ -1,7 +1,5 @@
 using System.Linq;
 using LordaLin.Imms.Data;
-using LordaLin.Imms.PubSub;
-using LordaLin.Imms.PubSub.Messages;
 using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.Models;

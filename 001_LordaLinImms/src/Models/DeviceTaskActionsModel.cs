@@ -4,7 +4,6 @@ using LordaLin.Imms.Data.Extensions;
 using ReactiveUI.SourceGenerators;
 using System;
 using System.Collections.Generic;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Models
 {

@@ -4,7 +4,6 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using ReactiveUI.SourceGenerators;
-using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Models;
 

@@ -1,7 +1,6 @@
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
-using LordaLin.Imms.Models.Interfaces;
 using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.Models;

@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using Task = LordaLin.Imms.Data.Entities.Task;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Utilities;
 using System.Collections.Generic;
@@ -8,6 +7,7 @@ using System.Threading.Tasks;
 
 namespace LordaLin.Imms.Models
 {
+	using Task = LordaLin.Imms.Data.Entities.Task;
     /// <summary>
     /// Each getter takes the caller's DbContext, so the caller controls its lifetime and
     /// transaction scope.

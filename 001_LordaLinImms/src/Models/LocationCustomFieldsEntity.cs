@@ -5,7 +5,6 @@ using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
 using System.Collections.Immutable;
-using EntityState = LordaLin.Imms.Data.Entities.EntityState;
 
 namespace LordaLin.Imms.Models;
 

@@ -7,10 +7,9 @@ using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using System.Threading.Tasks;
-using Task = LordaLin.Imms.Data.Entities.Task;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Models;
+using Task = LordaLin.Imms.Data.Entities.Task;
 
 public abstract class PmTaskBaseFormEntity : BaseFormEntity
 {

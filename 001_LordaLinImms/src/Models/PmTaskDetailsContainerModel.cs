@@ -10,12 +10,9 @@ using FluentValidation.Results;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Data.Entities.Legacy;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Native.Commands;
-using LordaLin.Imms.Utilities.Extensions;
 using LordaLin.Imms.ViewModels;
 
 namespace LordaLin.Imms.Models;

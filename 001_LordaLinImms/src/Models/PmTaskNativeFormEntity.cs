@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Data.Entities.Works;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Utilities;
 

@@ -7,7 +7,6 @@ using LordaLin.Imms.Data.Extensions.Permissions;
 using Microsoft.EntityFrameworkCore;
 using System.Diagnostics.CodeAnalysis;
 using Feature = LordaLin.Imms.Client.Feature;
-using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Models;
 

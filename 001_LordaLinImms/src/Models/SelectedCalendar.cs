@@ -1,6 +1,5 @@
 using System;
 
-using LordaLin.Imms.Services.Data;
 
 namespace LordaLin.Imms.Models;
 

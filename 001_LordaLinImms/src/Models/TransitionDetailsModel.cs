@@ -4,7 +4,6 @@ using FluentValidation.Results;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models.Validators;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.Utilities.Abstractions;
 using ReactiveUI.SourceGenerators;
 
 namespace LordaLin.Imms.Models;

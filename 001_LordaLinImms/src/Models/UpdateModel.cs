@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
 using DynamicData;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.Utilities.Abstractions;
 using LordaLin.Imms.Data.Entities;
 
 namespace LordaLin.Imms.Models;

@@ -1,8 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using SkiaSharp;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Graphics;
-using SkiaSharp.Views.Maui;
 using LordaLin.Imms.Renderers.Extensions;
 using LordaLin.Imms.ViewModels;
 using TouchTracking;

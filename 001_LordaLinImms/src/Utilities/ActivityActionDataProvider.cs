@@ -9,7 +9,6 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.OperationStatus;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 

@@ -2,7 +2,6 @@ using System.Globalization;
 using System.Runtime.CompilerServices;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Client.Utilities;
-using LordaLin.Imms.Constants;
 using LordaLin.Imms.Models;
 
 namespace LordaLin.Imms.Utilities;

@@ -1,4 +1,3 @@
-using LordaLin.Imms.Constants;
 
 namespace LordaLin.Imms.Utilities;
 

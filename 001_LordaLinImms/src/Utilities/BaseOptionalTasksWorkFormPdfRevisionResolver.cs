@@ -4,7 +4,6 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 
 namespace LordaLin.Imms.Utilities;

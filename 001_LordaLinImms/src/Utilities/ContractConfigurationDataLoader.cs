@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Net;
 using LordaLin.Imms.Actions.Network;
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Client.ImmsResponses;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;

@@ -14,8 +14,6 @@ using LordaLin.Imms.Services;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Views;
 
-using Task = System.Threading.Tasks.Task;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Utilities
 {

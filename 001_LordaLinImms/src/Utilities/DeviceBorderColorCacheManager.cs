@@ -6,7 +6,6 @@ using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;
 using Microsoft.Extensions.Logging;
 using AppTaskStatus = LordaLin.Imms.Client.TaskStatus;
-using Task = System.Threading.Tasks.Task;
 using LordaLin.Imms.Data.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Query;

@@ -11,7 +11,6 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Models.Validators;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.ViewModels;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Utilities;
 

@@ -1,4 +1,3 @@
-using LordaLin.Imms.Resources;
 using System;
 
 namespace LordaLin.Imms.Utilities;

@@ -1,7 +1,6 @@
 using System.Collections.Immutable;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
-using LordaLin.Imms.Data.Core;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;

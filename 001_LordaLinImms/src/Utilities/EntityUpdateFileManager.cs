@@ -3,7 +3,6 @@ using LordaLin.Imms.Actions.Network;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Diagnostics.Exceptions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.ViewModels;
 

@@ -8,7 +8,6 @@ using Microsoft.EntityFrameworkCore;
 
 using LordaLin.Imms.Actions;
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Client.DataContracts;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Diagnostics;

@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using System.Globalization;
-using Imms;
 using LordaLin.Imms.Actions;
 using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
@@ -11,10 +10,7 @@ using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.Settings.Torque;
-using LordaLin.Imms.Resources;
 using LordaLin.Imms.Services;
-using LordaLin.Imms.Services.Storage;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Views;
 using Microsoft.EntityFrameworkCore;

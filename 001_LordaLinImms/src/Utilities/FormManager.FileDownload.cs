@@ -9,8 +9,6 @@ using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
 using System.Threading;
 using System.Threading.Tasks;
-using Task = System.Threading.Tasks.Task;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 using static LordaLin.Imms.Data.Extensions.TaskStatusExtensions;
 
 namespace LordaLin.Imms.Utilities;

@@ -2,7 +2,6 @@ using System.Text.Json;
 
 using LordaLin.Imms.Actions.Network;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Data.Entities.WorkTickets;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities.DataLoader;

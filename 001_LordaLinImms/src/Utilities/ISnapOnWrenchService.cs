@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using LordaLin.Imms.Validation;
 
 namespace LordaLin.Imms.Utilities;
 

@@ -1,7 +1,6 @@
 using DynamicData;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Diagnostics;
-using LordaLin.Imms.Messenger.Implementation.EventBus;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.ViewModels;

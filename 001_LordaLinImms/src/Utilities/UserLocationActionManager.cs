@@ -1,7 +1,7 @@
-using Location = Microsoft.Maui.Devices.Sensors.Location;
 
 namespace LordaLin.Imms.Utilities
 {
+	using Location = Microsoft.Maui.Devices.Sensors.Location;
     /// <summary>
     /// Records the signed-in user's geo-location as a local action queued for the server, absorbing
     /// rejections and local update conflicts rather than failing the caller.

@@ -3,7 +3,6 @@ using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 using TimeSpan = System.TimeSpan;
-using Task = System.Threading.Tasks.Task;
 using Microsoft.Extensions.Logging;
 using Dispatcher = Microsoft.Maui.Dispatching.Dispatcher;
 using LordaLin.Imms.Views;

@@ -1,5 +1,4 @@
 using System;
-using LordaLin.Imms.Core.Entities;
 
 namespace LordaLin.Imms.Utilities
 {

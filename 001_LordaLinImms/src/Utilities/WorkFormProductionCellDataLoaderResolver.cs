@@ -10,7 +10,6 @@ using LordaLin.Imms.ViewModels;
 
 using Microsoft.Extensions.Logging;
 
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Utilities;
 

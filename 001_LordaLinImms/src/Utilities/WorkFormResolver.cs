@@ -8,7 +8,6 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using System.Diagnostics;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Utilities;
 

@@ -1,7 +1,6 @@
 using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using LordaLin.Imms.Actions;
-using LordaLin.Imms.Actions.Extensions;
 using LordaLin.Imms.Actions.Network;
 using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
@@ -12,7 +11,6 @@ using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Models.Search;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.Utilities.Extensions;
 using LordaLin.Imms.Views;
 using Microsoft.Extensions.Logging;
 using ReactiveUI;

@@ -7,7 +7,6 @@ using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.Views.Extensions;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 

@@ -1,14 +1,7 @@
-using DataWorks.Client.Common.Utilities;
 using FluentValidation;
-using LordaLin.Imms.Client.Common.Models;
-using LordaLin.Imms.Client.Contract;
-using LordaLin.Imms.Client.Contract.Entities;
-using LordaLin.Imms.Client.Contract.Models;
-using LordaLin.Imms.Core.Client.Contract.Models;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Resources.Localization;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;

@@ -5,7 +5,6 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.ViewModels.NavigationParameters;
 using LordaLin.Imms.Views;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

@@ -10,10 +10,8 @@ using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Queries;
-using LordaLin.Imms.Infrastructure;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.Validators;
 
 namespace LordaLin.Imms.ViewModels;
 

@@ -1,16 +1,10 @@
 using System.Reactive;
 using System.Reactive.Linq;
-using DataWorks.Client.Common.Utilities;
 using DynamicData;
 using FluentValidation;
-using LordaLin.Imms.Client.Contract;
-using LordaLin.Imms.Core.Client.Contract;
-using LordaLin.Imms.Core.Client.Contract.Entities;
-using LordaLin.Imms.Core.Client.Contract.Models;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Resources.Localization;
 using LordaLin.Imms.Utilities;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;

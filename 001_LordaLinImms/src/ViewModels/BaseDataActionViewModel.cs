@@ -1,10 +1,6 @@
-using DataWorks.Client.Common.Utilities;
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Client.Contract;
-using LordaLin.Imms.Client.Contract.Entities;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Resources.Localization;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 

@@ -1,14 +1,9 @@
 using System.Collections.Immutable;
 using System.Reactive;
-using LordaLin.Imms.Client.Contract;
-using LordaLin.Imms.Core.Client.Contract;
 using LordaLin.Imms.Data;
-using LordaLin.Imms.Helpers;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Resources.Localization;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Services;
-using LordaLin.Imms.Sync;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using ReactiveUI;

@@ -12,7 +12,6 @@ using LordaLin.Imms.Utilities.DataLoader;
 using Microsoft.EntityFrameworkCore;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.ViewModels;
 

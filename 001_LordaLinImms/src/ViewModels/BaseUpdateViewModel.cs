@@ -7,7 +7,6 @@ using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
-using LordaLin.Imms.Data.Extensions.ActivityTypeProviderExtensions;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Models;

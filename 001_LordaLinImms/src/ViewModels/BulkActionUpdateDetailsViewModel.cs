@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.Validators;
 using LordaLin.Imms.Views;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;

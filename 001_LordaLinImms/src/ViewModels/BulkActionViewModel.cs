@@ -3,7 +3,6 @@ using System.Reactive;
 using LordaLin.Imms.Actions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.Views;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;
 using ReactiveUI.SourceGenerators;

@@ -9,8 +9,6 @@ using LordaLin.Imms.Actions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;
-using LordaLin.Imms.Enums.Extensions;
-using LordaLin.Imms.Exceptions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;

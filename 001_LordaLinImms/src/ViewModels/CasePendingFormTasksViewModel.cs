@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using LordaLin.Imms.Actions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Enums.Extensions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;

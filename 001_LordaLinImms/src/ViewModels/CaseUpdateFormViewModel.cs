@@ -16,7 +16,6 @@ using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Reflection;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using ReactiveUI;

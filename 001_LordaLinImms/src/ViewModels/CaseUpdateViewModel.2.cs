@@ -1,17 +1,11 @@
 using System.ComponentModel;
 using System.Drawing;
 using DynamicData;
-using LordaLin.Imms.Configuration;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Data.Queries;
-using LordaLin.Imms.Endpoints;
-using LordaLin.Imms.Endpoints.Api.Models;
-using LordaLin.Imms.Extensions;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Properties;
-using LordaLin.Imms.Reactive;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;
 using Microsoft.EntityFrameworkCore;

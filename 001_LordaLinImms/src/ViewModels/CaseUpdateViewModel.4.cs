@@ -10,7 +10,6 @@ using ReactiveUI;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Views;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.ViewModels.Validators;
 using EditContext = LordaLin.Imms.Data.EditContext;
 using FluentValidation;
 

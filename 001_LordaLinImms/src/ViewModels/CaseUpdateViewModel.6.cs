@@ -14,11 +14,9 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;
-using LordaLin.Imms.Data.Verbs.Queries;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.Validation;
 
 using Microsoft.Maui.Devices.Sensors;
 

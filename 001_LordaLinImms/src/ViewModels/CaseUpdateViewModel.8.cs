@@ -1,12 +1,10 @@
 using System.Drawing;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Data.Enums;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using Microsoft.EntityFrameworkCore;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
 using Maui = Microsoft.Maui.Controls;
 
 namespace LordaLin.Imms.ViewModels;

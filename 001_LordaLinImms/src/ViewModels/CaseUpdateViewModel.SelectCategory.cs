@@ -9,7 +9,6 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.ViewModels.Validators;
 using EditContext = LordaLin.Imms.Data.EditContext;
 using LordaLin.Imms.Views;
 using FluentValidation;

@@ -12,7 +12,6 @@ using LordaLin.Imms.Models;
 using Serilog;
 using LordaLin.Imms.Data;
 using EditContext = LordaLin.Imms.Data.EditContext;
-using LordaLin.Imms.ViewModels.Validators;
 using FluentValidation;
 
 namespace LordaLin.Imms.ViewModels;

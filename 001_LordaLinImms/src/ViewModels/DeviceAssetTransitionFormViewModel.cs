@@ -7,11 +7,8 @@ using System.Reactive.Linq;
 using System.Text.Json.Serialization;
 using LordaLin.Imms.Actions;
 using LordaLin.Imms.Data;
-using LordaLin.Imms.Maui.Extensions;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Sdk;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.ViewModels.Extensions;
 
 namespace LordaLin.Imms.ViewModels;
 

@@ -2,7 +2,6 @@ using System.Collections.Immutable;
 using LordaLin.Imms.Actions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Diagnostics;
-using LordaLin.Imms.Enumerations;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using CrashHelper = LordaLin.Imms.Diagnostics.CrashHelper;

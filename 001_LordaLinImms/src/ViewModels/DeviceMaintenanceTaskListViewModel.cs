@@ -6,10 +6,9 @@ using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
-using LordaLin.Imms.Data.Extensions;
-using LordaLin.Imms.Flags;
+using static LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.EntityTaskListModel;
+using static LordaLin.Imms.Models.EntityTaskListModel;
 using LordaLin.Imms.Utilities;
 using Model = LordaLin.Imms.Models.EntityTaskListModel.Model;
 

@@ -2,8 +2,7 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.Optional;
-using LordaLin.Imms.Models.WorkflowListModel;
+using static LordaLin.Imms.Models.WorkflowListModel;
 using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.ViewModels;

@@ -1,6 +1,5 @@
 using LordaLin.Imms.Actions;
 using LordaLin.Imms.Data;
-using LordaLin.Imms.Extensions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;

@@ -19,7 +19,6 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Views;
 using Microsoft.EntityFrameworkCore;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.ViewModels
 {

@@ -19,11 +19,9 @@ using LordaLin.Imms.Client.Extensions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
-using LordaLin.Imms.Data.QueryExpressions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.ViewModels.Models;
 using LordaLin.Imms.Views;
 
 namespace LordaLin.Imms.ViewModels;

@@ -2,7 +2,7 @@ using System.Reactive;
 using DynamicData;
 using LordaLin.Imms.Actions;
 using LordaLin.Imms.Data;
-using LordaLin.Imms.Models.DrawingModel;
+using static LordaLin.Imms.Models.DrawingModel;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;
 using ReactiveUI;

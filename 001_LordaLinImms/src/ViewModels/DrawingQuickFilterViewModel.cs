@@ -3,7 +3,7 @@ using System.Reactive;
 using LordaLin.Imms.Actions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.DrawingModel;
+using static LordaLin.Imms.Models.DrawingModel;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;
 using ReactiveUI;

@@ -1,15 +1,9 @@
 using DynamicData;
 using DynamicData.Binding;
 using LordaLin.Imms.Actions.Network;
-using LordaLin.Imms.Actions.Records.Work;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Diagnostics;
-using LordaLin.Imms.History.WorkPackages;
-using LordaLin.Imms.Themes;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.Utilities.Display;
-using LordaLin.Imms.Utilities.Drawings;
-using LordaLin.Imms.Utilities.Layers;
 using LordaLin.Imms.Utilities.RemoteDrawings;
 using LordaLin.Imms.Views;
 using Microsoft.EntityFrameworkCore;
@@ -24,7 +18,7 @@ using SkiaSharp;
 using SkiaScene;
 using Splat;
 using TouchTracking;
-using AppResources = LordaLin.Imms.Resources.Strings.AppResources;
+using AppResources = LordaLin.Imms.AppResources;
 
 namespace LordaLin.Imms.ViewModels;
 

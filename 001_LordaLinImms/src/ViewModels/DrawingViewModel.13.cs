@@ -2,18 +2,12 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
 using LordaLin.Imms.Actions;
-using LordaLin.Imms.Actions.Forge;
-using LordaLin.Imms.Configuration;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Diagnostics;
-using LordaLin.Imms.Http;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.Utilities.Drawing;
 using LordaLin.Imms.Views;
-using LordaLin.Imms.Extensions;
-using LordaLin.Imms.Utilities.SKCanvasScene;
 
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Hosting;

@@ -1,6 +1,5 @@
 using LordaLin;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Resources;
 using SkiaSharp;
 using DynamicData;
 using DynamicData.Binding;

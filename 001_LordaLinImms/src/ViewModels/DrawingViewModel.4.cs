@@ -1,5 +1,4 @@
 using DynamicData;
-using EventBusSource;
 using LordaLin.Imms.Actions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;

@@ -1,18 +1,12 @@
 using System.Reflection;
 using ReactiveUI;
 using LordaLin.Imms.Actions;
-using LordaLin.Imms.Collections.Immutable;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.Assemblies;
-using LordaLin.Imms.Presenters;
 using LordaLin.Imms.Renderers.RenderObjects;
-using LordaLin.Imms.Scene;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.Utilities.CommonMarkInterop;
-using LordaLin.Imms.Utilities.CommunityToolkitInterop;
 using LordaLin.Imms.Views;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -24,9 +18,7 @@ using DynamicData;
 using DynamicData.Alias;
 using FluentValidation;
 using static LordaLin.Imms.Data.DataConstants;
-using Device = LordaLin.Imms.Data.Entities.Device;
 using SW = LordaLin.Imms.Renderers.RenderObjects.RenderSideWall;
-using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.ViewModels;
 

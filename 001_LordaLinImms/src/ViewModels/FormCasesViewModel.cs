@@ -13,7 +13,6 @@ using LordaLin.Imms.Views;
 using Microsoft.EntityFrameworkCore;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.ViewModels;
 

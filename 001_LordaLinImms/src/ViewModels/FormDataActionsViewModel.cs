@@ -8,7 +8,6 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.ViewModels;
 

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Reactive.Linq;
 using LordaLin.Imms.Views;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.ViewModels;
 

@@ -12,10 +12,6 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.Resources;
-using LordaLin.Imms.Reactive;
-using LordaLin.Imms.Services.DataExport;
-using LordaLin.Imms.Services.Syncing;
 
 namespace LordaLin.Imms.ViewModels;
 

@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Reactive.Concurrency;
 using DynamicData.PLinq;
-using LordaLin.Imms.Core.ExtensionMethods;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Utilities;
 using ReactiveUI.SourceGenerators;

@@ -11,7 +11,6 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Data.Queries;
-using LordaLin.Imms.Exercises;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using ReactiveUI.SourceGenerators;

@@ -1,12 +1,8 @@
 using System.Reactive;
 using System.Reactive.Disposables;
 using Google.Protobuf;
-using LordaLin.Imms.Extensions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Models.Search;
-using LordaLin.Imms.Models.Search.Query;
-using LordaLin.Imms.Models.Search.Query.SearchParam;
-using LordaLin.Imms.Platforms.Utilities;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Utilities.AppRouter;
 using LordaLin.Imms.Views;

@@ -15,7 +15,6 @@ using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.ViewModels;
 

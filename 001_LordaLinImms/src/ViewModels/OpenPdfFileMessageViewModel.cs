@@ -7,7 +7,6 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.ViewModels.Extensions;
 using Microsoft.Extensions.Logging;
 
 namespace LordaLin.Imms.ViewModels;

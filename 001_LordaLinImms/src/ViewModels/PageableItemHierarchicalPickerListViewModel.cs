@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Resources;
 using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.ViewModels;

@@ -1,17 +1,13 @@
 using System.Reactive.Linq;
 using System.Threading;
 using LordaLin.Imms.Actions.Network;
-using LordaLin.Imms.Config;
 using LordaLin.Imms.Data;
-using LordaLin.Imms.Data.Context;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;
-using LordaLin.Imms.Extensions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.Utilities.Binding;
 using Encoding = System.Text.Encoding;
 using Unit = System.Reactive.Unit;
 

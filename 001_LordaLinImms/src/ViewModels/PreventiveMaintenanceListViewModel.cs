@@ -1,6 +1,5 @@
 using System.Text;
 
-using DevExpress.Mvvm;
 
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;

@@ -1,5 +1,3 @@
-using DevExpress.Maui.Editors;
-using DevExpress.Mvvm;
 
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;

@@ -1,4 +1,3 @@
-using DevExpress.Mvvm;
 
 namespace LordaLin.Imms.ViewModels;
 

@@ -8,7 +8,6 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Models.Search;
-using LordaLin.Imms.Resources;
 using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.ViewModels;

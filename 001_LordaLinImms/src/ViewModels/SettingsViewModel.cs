@@ -21,7 +21,7 @@ using LordaLin.Imms.Views;
 using Microsoft.Extensions.Logging;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using AppResources = LordaLin.Imms.Resources.AppResources;
+using AppResources = LordaLin.Imms.AppResources;
 
 namespace LordaLin.Imms.ViewModels
 {

@@ -1,7 +1,5 @@
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Localization;
-using LordaLin.Imms.MessageBroker.DomainEvents;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using System.Text.RegularExpressions;

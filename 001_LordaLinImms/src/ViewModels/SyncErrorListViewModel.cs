@@ -4,7 +4,6 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
-using LordaLin.Imms.Validation;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;
 using Microsoft.Extensions.Logging;

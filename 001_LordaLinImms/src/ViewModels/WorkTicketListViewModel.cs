@@ -4,17 +4,12 @@ using System.Reactive.Subjects;
 using DynamicData;
 
 using LordaLin.Imms.Actions;
-using LordaLin.Imms.AppLogic.Attributes;
-using LordaLin.Imms.AppLogic.Extensions;
-using LordaLin.Imms.AppLogic.Utilities;
 using LordaLin.Imms.Client.Extensions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Navigation;
-using LordaLin.Imms.UIModels;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;
 

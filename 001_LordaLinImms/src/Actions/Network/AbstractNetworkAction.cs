@@ -2,7 +2,7 @@ using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Import;
 using LordaLin.Imms.Diagnostics;
-using LordaLin.Imms.Diagnostics.Telemetry;
+using static LordaLin.Imms.Diagnostics.Telemetry;
 using LordaLin.Imms.Utilities;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using LordaLin.Imms.Actions.Abstract;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Client.Extensions;
 using LordaLin.Imms.Data;

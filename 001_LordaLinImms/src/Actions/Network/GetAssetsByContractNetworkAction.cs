@@ -1,4 +1,3 @@
-using LordaLin.Imms.Actions.Abstract;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Client.Extensions;
 using LordaLin.Imms.Data;

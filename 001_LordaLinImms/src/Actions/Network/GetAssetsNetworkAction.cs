@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using LordaLin.Imms.Actions.Abstract;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Import;

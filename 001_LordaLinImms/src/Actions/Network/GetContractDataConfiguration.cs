@@ -1,7 +1,6 @@
 using System.Text.Json.Serialization;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities.DataLoader;
-using LordaLin.Imms.Utilities.Serialization;
 using LordaLin.Imms.ViewModels;
 
 namespace LordaLin.Imms.Actions.Network;

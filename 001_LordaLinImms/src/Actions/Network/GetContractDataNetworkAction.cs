@@ -17,7 +17,6 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Utilities.DataLoader;
 using LordaLin.Imms.ViewModels;
-using Device = LordaLin.Imms.Data.Entities.Device;
 using DeviceTask = LordaLin.Imms.Data.Entities.DeviceTask;
 
 namespace LordaLin.Imms.Actions.Network;

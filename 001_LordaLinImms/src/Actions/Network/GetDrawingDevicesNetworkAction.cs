@@ -1,7 +1,6 @@
 using System.Collections.Immutable;
 using System.Diagnostics;
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Data.Import.DataNode;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;

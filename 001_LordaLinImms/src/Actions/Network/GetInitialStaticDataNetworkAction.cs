@@ -6,7 +6,7 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Utilities;
 using Microsoft.Extensions.Logging;
-using AppResources = LordaLin.Imms.ViewModels.AppResources;
+using AppResources = LordaLin.Imms.AppResources;
 
 namespace LordaLin.Imms.Actions.Network;
 

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using LordaLin.Imms.ViewModels;
-using AppResources = LordaLin.Imms.ViewModels.AppResources;
+using AppResources = LordaLin.Imms.AppResources;
 using Microsoft.Extensions.Logging;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Utilities;

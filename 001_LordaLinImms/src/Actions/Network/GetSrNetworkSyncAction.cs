@@ -6,10 +6,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
-using LordaLin.Imms.Data.DataModel;
 using LordaLin.Imms.Data.Import;
-using LordaLin.Imms.Data.UpdateActions;
-using LordaLin.Imms.Exceptions;
 using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.Actions.Network;

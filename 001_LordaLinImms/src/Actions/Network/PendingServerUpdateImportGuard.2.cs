@@ -3,7 +3,7 @@ using System.Text.Json;
 using LordaLin.Imms.Data;
 using Microsoft.Extensions.Logging;
 using Microsoft.EntityFrameworkCore;
-using ImmsDataEntityType = LordaLin.Imms.Data.EntityType;
+using ImmsDataEntityType = LordaLin.Imms.Data.Entities.EntityType;
 
 namespace LordaLin.Imms.Actions.Network;
 

@@ -15,7 +15,6 @@ using System.Collections;
 using System.Reflection;
 using DynamicData;
 using System.Linq.Expressions;
-using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Actions.Queue;
 

@@ -13,7 +13,6 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Diagnostics;
-using LordaLin.Imms.Exceptions;
 using LordaLin.Imms.Utilities;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;

@@ -1,11 +1,9 @@
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Constants;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;
-using LordaLin.Imms.Repository;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

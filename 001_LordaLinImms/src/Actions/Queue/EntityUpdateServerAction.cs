@@ -3,7 +3,6 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
-using LordaLin.Imms.Utilities.ActionQueue;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Metadata;

@@ -1,5 +1,4 @@
 using LordaLin.Imms.Data;
-using LordaLin.Imms.Jira;
 using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.Actions.Queue;

@@ -3,7 +3,6 @@ using System.Text.Json.Serialization;
 using LordaLin.Imms.Actions.Network;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
-using LordaLin.Imms.Data.Caching;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;

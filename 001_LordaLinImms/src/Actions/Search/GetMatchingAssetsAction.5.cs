@@ -4,11 +4,9 @@ using Microsoft.Extensions.Logging;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Entities.FTS;
-using LordaLin.Imms.Data.Enums;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models.Search;
-using LordaLin.Imms.Services.Locations;
 
 namespace LordaLin.Imms.Actions.Search;
 

@@ -1,7 +1,6 @@
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Entities.FTS;
-using LordaLin.Imms.Data.Utils;
 using LordaLin.Imms.Models.Search;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

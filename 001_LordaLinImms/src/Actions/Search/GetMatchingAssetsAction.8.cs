@@ -2,7 +2,6 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Entities.FTS;
 using LordaLin.Imms.Diagnostics;
-using LordaLin.Imms.Models.List;
 using LordaLin.Imms.Models.Search;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using LordaLin.Imms.Actions.Search.Extensions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Data.Enums;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models.Search;

@@ -6,8 +6,6 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Entities.FTS;
 using LordaLin.Imms.Diagnostics;
-using LordaLin.Imms.Extensions.String;
-using LordaLin.Imms.Extensions.Task;
 using LordaLin.Imms.Models.Search;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

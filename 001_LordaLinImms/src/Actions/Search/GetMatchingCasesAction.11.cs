@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using LordaLin.Imms.Data;
-using LordaLin.Imms.Data.Actions;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Entities.FTS;
 using LordaLin.Imms.Diagnostics;

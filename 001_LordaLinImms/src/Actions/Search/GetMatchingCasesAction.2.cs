@@ -3,8 +3,6 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Models.Search;
-using LordaLin.Imms.Utils;
-using LordaLin.Imms.Utils.Search;
 using Microsoft.EntityFrameworkCore;
 using System.Data.Common;
 

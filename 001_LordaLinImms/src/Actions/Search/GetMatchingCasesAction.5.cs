@@ -6,7 +6,6 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Entities.FTS;
 using LordaLin.Imms.Data.Extensions;
-using LordaLin.Imms.Data.Query;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models.Search;
 

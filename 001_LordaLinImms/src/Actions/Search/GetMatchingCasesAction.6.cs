@@ -2,7 +2,6 @@ using System.Text.RegularExpressions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities.FTS;
 using LordaLin.Imms.Diagnostics;
-using LordaLin.Imms.Enumerations;
 using LordaLin.Imms.Models.Extensions;
 using LordaLin.Imms.Models.Search;
 using Microsoft.EntityFrameworkCore;

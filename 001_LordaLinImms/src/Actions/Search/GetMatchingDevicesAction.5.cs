@@ -1,9 +1,7 @@
-using Dapper;
 
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Entities.FTS;
-using LordaLin.Imms.Data.Repositories;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models.Search;
 

@@ -1,4 +1,3 @@
-using Imms.Extensions;
 using LordaLin.Imms.Actions.Search.Extensions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;

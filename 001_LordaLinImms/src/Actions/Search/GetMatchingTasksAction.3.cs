@@ -3,9 +3,7 @@ using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models.Search;
-using LordaLin.Imms.Utilities.Extensions;
 using Microsoft.EntityFrameworkCore;
-using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Actions.Search;
 

@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using LordaLin.Imms.Actions.Search.Extensions;
-using LordaLin.Imms.Application;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models.Search;

@@ -1,7 +1,6 @@
 using FluentValidation;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities.FTS;
-using LordaLin.Imms.Data.Entities.RoomData;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models.Search;
 using Microsoft.EntityFrameworkCore;

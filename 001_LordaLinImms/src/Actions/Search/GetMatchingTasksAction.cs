@@ -3,7 +3,6 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;
-using LordaLin.Imms.Extensions;
 using LordaLin.Imms.Models.Search;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;

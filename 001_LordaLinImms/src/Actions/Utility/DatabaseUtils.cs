@@ -1,5 +1,4 @@
 using LordaLin.Imms.Diagnostics;
-using LordaLin.Imms.Extensions;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Data;

@@ -5,7 +5,6 @@ using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using Activity = LordaLin.Imms.Data.Entities.Activity;
 
 namespace LordaLin.Imms.Actions.Utility;
 

@@ -1,5 +1,4 @@
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Data.Entities.Abstract;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using System.ComponentModel.DataAnnotations.Schema;

@@ -1,4 +1,3 @@
-using LordaLin.Imms.Client.Client.Api;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json.Serialization;
 

@@ -10,7 +10,6 @@ using System.Net.Mail;
 using System.Reflection.Metadata;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
-using LordaLin.Imms.Extensions;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
 namespace LordaLin.Imms.Data.Entities

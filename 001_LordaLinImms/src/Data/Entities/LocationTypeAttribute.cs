@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore;
-using LordaLin.Imms.Data.Annotations;
 using LordaLin.Imms.Client;
 
 namespace LordaLin.Imms.Data.Entities;

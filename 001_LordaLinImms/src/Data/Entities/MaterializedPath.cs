@@ -1,5 +1,4 @@
 using LordaLin.Imms.Client;
-using LordaLin.Linqable;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 

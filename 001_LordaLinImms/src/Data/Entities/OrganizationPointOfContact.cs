@@ -1,4 +1,3 @@
-using LordaLin.Imms.Data.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 

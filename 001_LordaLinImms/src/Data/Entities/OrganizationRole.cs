@@ -1,5 +1,4 @@
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Data.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 

@@ -1,4 +1,3 @@
-using LordaLin.Imms.Data.Utilities;
 using LordaLin.Imms.Client;
 
 using System.Linq;

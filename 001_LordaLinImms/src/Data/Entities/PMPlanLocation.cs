@@ -1,4 +1,3 @@
-using LordaLin.Imms.Data.Contracts;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 

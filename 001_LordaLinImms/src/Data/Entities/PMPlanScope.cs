@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Data.Contracts;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 

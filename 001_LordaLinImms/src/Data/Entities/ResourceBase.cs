@@ -1,4 +1,3 @@
-using LordaLin.Imms.Data.Validation;
 using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Client;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;

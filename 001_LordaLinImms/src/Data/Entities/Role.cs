@@ -4,7 +4,6 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using LordaLin.Imms.Client;
 using System.ComponentModel.DataAnnotations.Schema;
 using Microsoft.EntityFrameworkCore.Update.Internal;
-using LordaLin.Imms.Data.Validation;
 
 namespace LordaLin.Imms.Data.Entities
 {

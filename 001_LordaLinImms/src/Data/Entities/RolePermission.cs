@@ -2,7 +2,6 @@ using System.ComponentModel.DataAnnotations;
 using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Client;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
-using LordaLin.Imms.Data.Validation;
 
 namespace LordaLin.Imms.Data.Entities
 {

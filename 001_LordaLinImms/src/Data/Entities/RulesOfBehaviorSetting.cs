@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using LordaLin.Imms.Data.Validation;
 
 namespace LordaLin.Imms.Data.Entities
 {

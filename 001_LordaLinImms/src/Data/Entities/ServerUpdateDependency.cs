@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
-using LordaLin.Imms.Data.Validation;
 
 namespace LordaLin.Imms.Data.Entities
 {

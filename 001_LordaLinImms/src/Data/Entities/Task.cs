@@ -1,6 +1,5 @@
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Extensions;
-using LordaLin.Imms.Data.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using System;

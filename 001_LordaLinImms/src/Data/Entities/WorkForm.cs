@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Core;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using System.ComponentModel.DataAnnotations.Schema;

@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Core;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 

@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using LordaLin.Imms.Core;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using LordaLin.Imms.Client;

@@ -1,5 +1,4 @@
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Master;
 
 namespace LordaLin.Imms.Data.Extensions;
 

@@ -1,5 +1,4 @@
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Master;
 using Microsoft.EntityFrameworkCore;
 using System.Drawing;
 using System.Linq.Expressions;

@@ -1,4 +1,3 @@
-using LordaLin.Imms.Data.Entities.Permissions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Query;
 using LordaLin.Imms.Data.Entities;

@@ -1,6 +1,6 @@
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Models.WorkflowListModel;
+using static LordaLin.Imms.Models.WorkflowListModel;
 
 namespace LordaLin.Imms.Data.Extensions;
 

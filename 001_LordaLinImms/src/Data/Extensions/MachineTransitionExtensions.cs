@@ -1,5 +1,5 @@
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Models.WorkflowListModel;
+using static LordaLin.Imms.Models.WorkflowListModel;
 
 namespace LordaLin.Imms.Data.Extensions;
 

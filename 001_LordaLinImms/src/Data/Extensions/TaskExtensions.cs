@@ -1,6 +1,5 @@
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Data.Extensions;
 

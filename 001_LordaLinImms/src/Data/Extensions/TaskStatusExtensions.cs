@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 
 namespace LordaLin.Imms.Data.Extensions;

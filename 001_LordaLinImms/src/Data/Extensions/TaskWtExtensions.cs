@@ -3,7 +3,6 @@ using LordaLin.Imms.Actions;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Utilities;
-using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 
 namespace LordaLin.Imms.Data.Extensions;
 

@@ -1,5 +1,4 @@
 using LordaLin.Imms.Data.Entities;
-using AutoMapper;
 namespace LordaLin.Imms.Data.Mappers;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Data.Interfaces;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,7 +1,5 @@
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Client.Interfaces;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Data.Interfaces;
 
 namespace LordaLin.Imms.Data.Mappers;
 

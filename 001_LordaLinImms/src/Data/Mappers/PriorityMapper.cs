@@ -1,6 +1,5 @@
 namespace LordaLin.Imms.Data.Mappers;
 
-using Core;
 
 /// <summary>
 /// Copies a priority's fields both ways between the client record and the stored record, including

@@ -1,6 +1,5 @@
 namespace LordaLin.Imms.Data.Mappers;
 
-using Core;
 
 /// <summary>
 /// Maps priority service terms by copying the shared service term fields and then the owning

@@ -1,6 +1,5 @@
 namespace LordaLin.Imms.Data.Mappers;
 
-using Core;
 
 internal static class PurchaseMapper
 {

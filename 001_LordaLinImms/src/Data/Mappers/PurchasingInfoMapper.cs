@@ -1,6 +1,5 @@
 namespace LordaLin.Imms.Data.Mappers;
 
-using Core;
 
 /// <summary>
 /// Maps purchasing details, such as order and request numbers, statuses, links, drop zone and sync

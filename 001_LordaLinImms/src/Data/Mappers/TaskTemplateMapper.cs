@@ -3,9 +3,9 @@ using System.Linq;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
-using Task = LordaLin.Imms.Data.Entities.Task;
 
 namespace LordaLin.Imms.Data.Mappers;
+using Task = LordaLin.Imms.Data.Entities.Task;
 
 /// <summary>
 /// Copies task template fields both ways; any field added to one direction also needs adding to the

@@ -1,6 +1,5 @@
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.ImmsCommon;
 
 // This is a generated file, any changes will be lost.
 namespace LordaLin.Imms.Data.Mappers

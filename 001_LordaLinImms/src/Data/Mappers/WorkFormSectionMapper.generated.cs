@@ -1,9 +1,7 @@
 using System.Linq;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.ImmsCommon;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
-using Riverside.Extensions;
 
 // This is a generated file, any changes will be lost.
 namespace LordaLin.Imms.Data.Mappers

@@ -1,5 +1,4 @@
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Data.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Models;

@@ -1,4 +1,3 @@
-using CompiledModels;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;

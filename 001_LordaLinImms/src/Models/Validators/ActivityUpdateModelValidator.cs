@@ -4,7 +4,6 @@ using System.Linq;
 using FluentValidation;
 using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Utilities.Context;
 
 namespace LordaLin.Imms.Models.Validators;
 

@@ -3,8 +3,6 @@ using FluentValidation.Validators;
 using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Data.Validation;
-using LordaLin.Imms.MobileApp;
 
 namespace LordaLin.Imms.Models.Validators;
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using FluentValidation;
 using FluentValidation.Results;
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Common;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;

@@ -1,4 +1,3 @@
-using LordaLin.Imms.Resources;
 using LordaLin.Imms.Utilities;
 using FluentValidation;
 using Microsoft.EntityFrameworkCore;

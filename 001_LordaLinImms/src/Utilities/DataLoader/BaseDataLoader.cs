@@ -16,7 +16,6 @@ using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.Activities;
 using LordaLin.Imms.Utilities.DataLoader.Progress;
 using LordaLin.Imms.ViewModels;
 using Microsoft.EntityFrameworkCore;

@@ -16,10 +16,8 @@ using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Queries;
-using LordaLin.Imms.Data.SubscribedEntityStores;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Utilities.Data;
 using LordaLin.Imms.Utilities.DataLoader.Progress;
 using Sentry;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 
-using LordaLin.Imms.Data.Objects;
 
 namespace LordaLin.Imms.Data.Entities.FTS;
 

@@ -1,5 +1,4 @@
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Data.Import.Handlers.Abstract;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

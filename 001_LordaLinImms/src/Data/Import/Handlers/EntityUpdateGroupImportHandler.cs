@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Data.Import.Logic;
 
 namespace LordaLin.Imms.Data.Import.Handlers
 {

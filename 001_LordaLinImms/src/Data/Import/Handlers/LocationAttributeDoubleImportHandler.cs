@@ -4,7 +4,6 @@ namespace LordaLin.Imms.Data.Import.Handlers
     using System.Collections.Generic;
     using System.Data.Common;
     using LordaLin.Imms.Client;
-    using LordaLin.Imms.Data.Import.Handlers.Base;
 
     /// <summary>
     /// DTO handler for LocationAttributeDouble_DTO inserting and updating model data to LocationAttributeDouble tables.

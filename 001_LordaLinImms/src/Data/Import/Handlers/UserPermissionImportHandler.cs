@@ -1,5 +1,4 @@
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Data.Import.Model;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,4 +1,3 @@
-using LordaLin.Imms.Core.Extensions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities.PdfGenerator.Components;
 using QuestPDF.Fluent;

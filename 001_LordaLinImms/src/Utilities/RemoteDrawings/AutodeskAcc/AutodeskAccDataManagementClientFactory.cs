@@ -1,4 +1,3 @@
-using LordaLin.Imms.Utilities.Autodesk.DataManagement;
 
 namespace LordaLin.Imms.Utilities.RemoteDrawings.AutodeskAcc;
 
