@@ -117,6 +117,7 @@ global using Task = System.Threading.Tasks.Task;
 global using Point = Microsoft.Maui.Graphics.Point;
 global using Color = Microsoft.Maui.Graphics.Color;
 global using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
+global using ViewState = LordaLin.Imms.ViewModels.ViewState;
 
 // The namespaces that the global usings above name, declared here so that the usings hold
 // while the files of a namespace wait out of the build.

@@ -620,11 +620,6 @@ public interface IProductionCellConfigurationManager
     Task<List<ProductionCellContractLoadConfiguration>> Process(ISet<long> contractSyncIdsToLoad, CancellationToken ct = default);
 }
 
-public interface IReactiveCommandLockProvider
-{
-    IObservable<bool> Locked { get; }
-}
-
 public interface IRecentScreenManager : IScreenManager, IDisposable
 {
     /// <summary>

@@ -28,7 +28,9 @@ public abstract class ViewModel : ReactiveObject, IViewModel
 
 	ViewModelMetadata IViewModel.Metadata { get; } = new();
 
-	ViewModelActivator IActivatableViewModel.Activator => field ??= new(WhenActivated);
+	ViewModelActivator IActivatableViewModel.Activator => field ??= new();
+
+	protected ViewModel() => ViewForMixins.WhenActivated(this, WhenActivated);
 
 	protected virtual void OnActivated(CompositeDisposable disposables)
 	{ }

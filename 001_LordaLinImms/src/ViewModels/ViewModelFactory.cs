@@ -3,11 +3,6 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace LordaLin.Imms.ViewModels;
 
-public sealed class ViewModelEventArgs(IViewModel viewModel) : EventArgs
-{
-	public IViewModel ViewModel { get; } = viewModel ?? throw new ArgumentNullException(nameof(viewModel));
-}
-
 /// <summary>
 /// Resolves view models from the service container, applies request and parameter, then initializes
 /// them.

@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Utilities;
+
+public interface IReactiveCommandLockProvider
+{
+    IObservable<bool> Locked { get; }
+}
