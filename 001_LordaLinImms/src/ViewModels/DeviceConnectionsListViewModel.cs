@@ -143,7 +143,7 @@ public partial class DeviceConnectionsListViewModel : ViewModelWithBackStack<Dev
     public void ShowDeviceDetails(long deviceId)
     {
         // If we are already showing these details, no need to do it again
-        if (Navigator.ViewPresenter.FindBackStackHeadParameterByTag<DeviceDetailsContainerViewModel.Parameter>(ViewPresenterConstants.RightFrame, out var currentHeadParameter)
+        if (Navigator.ViewPresenter.FindBackStackHeadParameterByTag<DeviceDetailsContainerViewModel.Parameter>(ViewPresenterTags.RightFrameTag, out var currentHeadParameter)
             && currentHeadParameter.EntityId == deviceId)
         {
             return;
