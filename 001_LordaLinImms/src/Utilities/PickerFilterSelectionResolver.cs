@@ -7,7 +7,7 @@ namespace LordaLin.Imms.Utilities;
 /// </summary>
 public static class PickerFilterSelectionResolver
 {
-    public static async Task<HashSet<long>> GetFilterSelectionsAsync(IViewModelNavigator navigator, PickerConfig config, CancellationToken ct = default)
+    public static async Task<HashSet<long>> GetFilterSelectionsAsync(this IViewModelNavigator navigator, PickerConfig config, CancellationToken ct = default)
     {
         if (config is null)
         {
