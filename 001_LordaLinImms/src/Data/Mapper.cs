@@ -3,6 +3,7 @@ using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.Data;
 
+#if MAPPER_INTERFACE_COPY // one-of-several copy: IMapper.cs holds the interface that Mapper implements
 /// <summary>
 /// Maps objects between registered type pairs and keeps a chain of mapping frames so nested and
 /// circular object graphs can be followed.
@@ -25,6 +26,7 @@ public interface IMapper
     void Reset();
 }
 
+#endif
 /// <summary>
 /// Mapping functions are keyed by exact type pair. The first pair registered for an input type
 /// becomes that type's default target when no output type is requested.
