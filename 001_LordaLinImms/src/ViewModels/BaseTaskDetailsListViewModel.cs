@@ -17,7 +17,7 @@ namespace LordaLin.Imms.ViewModels;
 /// created from the task, and runs the navigation commands. Subclasses supply the model, the reset
 /// and the form display.
 /// </summary>
-public abstract class BaseTaskDetailsListViewModel : BaseDetailsFullScreenViewModel<BaseTaskDetailsListViewModel.Parameter>, IDeferredInitializationViewModel
+public abstract partial class BaseTaskDetailsListViewModel : BaseDetailsFullScreenViewModel<BaseTaskDetailsListViewModel.Parameter>, IDeferredInitializationViewModel
 {
 	protected readonly IDataActionExecutor DataActionExecutor;
 	protected readonly IHasUserSession HasUserSession;

@@ -23,7 +23,7 @@ using ReactiveUI.SourceGenerators;
 
 namespace LordaLin.Imms.ViewModels;
 
-public sealed class CaseUpdateFormViewModel : BaseUpdateFormViewModel<CaseUpdateModel, CaseUpdateViewModel, CaseUpdateFormViewModel.Parameter>
+public sealed partial class CaseUpdateFormViewModel : BaseUpdateFormViewModel<CaseUpdateModel, CaseUpdateViewModel, CaseUpdateFormViewModel.Parameter>
 {
     private readonly IFormAutoSaveManager formAutoSaveManager;
     private readonly INetworkActionExecutor networkActionExecutor;

@@ -15,7 +15,7 @@ namespace LordaLin.Imms.ViewModels;
 /// Screen shown when the local database fails its integrity check; offers an automatic repair or a
 /// confirmed reset that ends the user session.
 /// </summary>
-public sealed class DatabaseRecoveryViewModel : ViewModelWithBackStack<DatabaseRecoveryViewModel.Parameter>
+public sealed partial class DatabaseRecoveryViewModel : ViewModelWithBackStack<DatabaseRecoveryViewModel.Parameter>
 {
     private readonly ILogger<DatabaseRecoveryViewModel> logger;
     private readonly IMessagePresenter messagePresenter;

@@ -6,7 +6,7 @@ namespace LordaLin.Imms.ViewModels;
 /// <summary>
 /// Base for screens whose heavy data loading runs after the view is shown.
 /// </summary>
-public abstract class DeferredInitializationViewModel : ViewModel, IDeferredInitializationViewModel
+public abstract partial class DeferredInitializationViewModel : ViewModel, IDeferredInitializationViewModel
 {
     /// <summary>
     /// Allows deferring the initialization of the context until the value is **explicitly**

@@ -8,7 +8,7 @@ namespace LordaLin.Imms.ViewModels;
 /// Back-stack variant of DeferredInitializationViewModel; keeps the same overlay flag and refresh
 /// semaphore, since both base classes are needed.
 /// </summary>
-public abstract class DeferredInitializationViewModelWithBackStack<TParameter>(
+public abstract partial class DeferredInitializationViewModelWithBackStack<TParameter>(
     IViewModelNavigator navigator) : ViewModelWithBackStack<TParameter>(navigator), IDeferredInitializationViewModel 
     where TParameter: IHasViewModelBackStack
 {

@@ -18,7 +18,7 @@ namespace LordaLin.Imms.ViewModels;
 /// Container screen for one device: shows an updates tab only while the device has pending updates,
 /// and always shows the workflow tab.
 /// </summary>
-public class DeviceWorkflowTabContainerViewModel
+public partial class DeviceWorkflowTabContainerViewModel
     : DeviceContainerViewModel<DeviceWorkflowTabContainerViewModel.Parameter>,
         ITabContainerWithTitleViewModel
 {

@@ -13,7 +13,7 @@ namespace LordaLin.Imms.ViewModels;
 /// Form that edits one transition's details and completes Result with the model on a valid save, or
 /// with null if disposed before that.
 /// </summary>
-public sealed class TransitionDetailsViewModel :
+public sealed partial class TransitionDetailsViewModel :
 	FormViewModel<TransitionDetailsViewModel.Parameter>,
 	IViewModel<TransitionDetailsViewModel.Parameter, TransitionDetailsModel>
 {

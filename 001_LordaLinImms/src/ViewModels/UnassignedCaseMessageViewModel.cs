@@ -11,7 +11,7 @@ namespace LordaLin.Imms.ViewModels;
 /// Prompt for an unassigned case; Result always completes with the chosen option, or with
 /// ContinueUnassigned when the screen goes away without a choice.
 /// </summary>
-public sealed class UnassignedCaseMessageViewModel :
+public sealed partial class UnassignedCaseMessageViewModel :
 	ViewModel,
 	IViewModel<UnassignedCaseMessageViewModel.Parameter, UnassignedCaseOptions>
 {
