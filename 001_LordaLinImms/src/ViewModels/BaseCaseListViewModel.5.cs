@@ -3,6 +3,7 @@ namespace LordaLin.Imms.ViewModels;
 public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewModelWithContractFilter<TParameter>, IViewModelWithEntityDetails, IInfiniteScrollLoader, IExportableListViewModel where TParameter : BaseCaseListParameter, new()
 {
 
+#if REACTIVE_PROPERTY_COPY // one-of-several copy: BaseCaseListViewModel.cs builds these from its [Reactive] fields
 	[Reactive] public partial bool SortAscending { get; set; }
 
 	[MemberNotNull(nameof(summaryBarModel))]
@@ -58,6 +59,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 	[MemberNotNull(nameof(systemButtonTitle))]
 	[Reactive]
 	public partial string SystemButtonTitle { get; set; } = "System";
+#endif
 
 
 	#region StatePicker

@@ -140,6 +140,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
         await navigator.Navigate(Navigator, ct);
     }
 
+#if CASE_FORM_COPY // one-of-several copy: CaseUpdateViewModel.cs holds the DoShowCaseUpdateFormAsync its callers use
     /// <summary>
     /// Builds the parameter for the case form from a configuration and opens it; an existing Model
     /// is reused, otherwise a new one is created.
@@ -246,6 +247,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
 
         await navigator.Navigate(Navigator, ct).ConfigureAwait(false);
     }
+#endif
 
     /// <summary>
     /// Returns one notified person per symptom, taken from the newest earlier case in the same

@@ -144,8 +144,6 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
     #endregion
 
-    public ReactiveCommand<Unit, Unit> TogglePinPlacementModeCommand { get; }
-
     #region public API
 
     public void UpdateSceneParameters(SKPoint sceneCenter, float sceneScale)

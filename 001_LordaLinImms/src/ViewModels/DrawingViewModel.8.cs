@@ -45,11 +45,13 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
     public sealed record DrawingWorkPackageData(string WorkPackageName, long WorkPackageId, bool IsP6ActivityId = false);
 
+#if BADGE_UPDATE_COPY // one-of-several copy: DrawingViewModel.4.cs declares it beside its one caller
     private sealed record DeviceBadgeLockoutUpdate(
         long DeviceId,
         int OpenIssuesCount,
         bool HasLockoutCase,
         bool HasLockedComponentsOffDrawing);
+#endif
 
     public sealed partial class Parameter : BaseScreenParameter
     {
