@@ -7,6 +7,7 @@ namespace LordaLin.Imms.Data
 {
     public sealed partial class DataMapper : Mapper
     {
+#if DATA_MAPPER_FIELDS_COPY // one-of-several copy: DataMapper.cs declares these three, with the initializer nothing else sets
         /// <summary>
         /// Keyed by exact input/output type pair; registering the same pair again replaces the
         /// earlier mapping.
@@ -24,6 +25,7 @@ namespace LordaLin.Imms.Data
         /// a null loader means no database lookup.
         /// </summary>
         public Func<DataMapper, TypePair, object, DataEntity> EntityLoader { get; set; }
+#endif
 
         public DataMapper AddCompositeKeyMapping<TInput,
             [DynamicallyAccessedMembers(DynamicallyAccessedMemberTypes.All)] TOutput>(

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 
 namespace LordaLin.Imms.Data;
 
+#if INTEGRITY_OUTCOME_COPY // one-of-several copy: IntegrityMaintenanceOutcome.cs holds the values its callers use
 /// <summary>
 /// Describes the outcome of a pending integrity-maintenance operation that runs after a scoped backup restore,
 /// once the database connection is no longer held by application services.
@@ -46,6 +47,7 @@ public enum IntegrityMaintenanceOutcome
     /// </summary>
     Failed
 }
+#endif
 
 /// <summary>
 /// Provides thread-safe access to data contexts and manages their lifecycle within the application. Supports

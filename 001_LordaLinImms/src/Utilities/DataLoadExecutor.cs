@@ -10,6 +10,7 @@ using Microsoft.Extensions.Logging;
 
 namespace LordaLin.Imms.Utilities;
 
+#if DATA_LOAD_EXECUTOR_INTERFACE_COPY // one-of-several copy: Contracts.cs holds the interface, with the defaults DataLoadExecutor implements
 public interface IDataLoadExecutor
 {
     /// <summary>
@@ -23,6 +24,7 @@ public interface IDataLoadExecutor
     /// </summary>
     Task RunWithAuthenticationHandler(DataLoadConfiguration configuration, CancellationToken ct);
 }
+#endif
 
 public sealed class DataLoadConfiguration
 {

@@ -1,5 +1,6 @@
 namespace LordaLin.Imms.Utilities.DataLoader.Progress;
 
+#if PROGRESS_STEP_COPY // one-of-several copy: DataLoadProgressStep.cs holds the steps the loaders and sequences name
 /// <summary>
 /// Defines the workflows that later need to be processed by the progress indicator.
 ///
@@ -191,6 +192,7 @@ public enum DataLoadProgressStep
     /// </summary>
     ResolvingWorkForms
 }
+#endif
 
 /// <summary>
 /// This is the shortest sequence: category cases, then device data. It has no multi-contract
