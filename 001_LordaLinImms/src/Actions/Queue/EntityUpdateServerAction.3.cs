@@ -313,6 +313,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 		}
 	}
 
+#if EAV_UPLOAD_COPY // one-of-several copy: EntityUpdateServerAction.9.cs holds the UploadEavFilesAsync built on .7's UploadEavFileDtoFileAsync
 	protected async Task UploadEavFilesAsync<TEavFileDto>(DataContext dc, ImmsClient client,
 		IList<TEavFileDto> eavFileDtos, bool isNativeForm, CancellationToken ct)
 		where TEavFileDto : EavFile_DTO
@@ -402,6 +403,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 			fileTupleIt.Dto.Id = (long)newFile.SyncId;
 		}
 	}
+#endif
 
 	protected async Task UploadFormDataFileAsync(DataContext dc, ImmsClient client, CancellationToken ct)
 	{

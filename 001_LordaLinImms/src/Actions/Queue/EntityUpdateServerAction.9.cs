@@ -11,7 +11,7 @@ using System.Diagnostics;
 
 namespace LordaLin.Imms.Actions.Queue;
 
-public abstract partial class EntityUpdateServerAction<TSnapshot>(DependencyContainer dependencies, TSnapshot snapshot) : ServerUpdateAction<TSnapshot>(dependencies, snapshot) 
+public abstract partial class EntityUpdateServerAction<TSnapshot>
     where TSnapshot : IServerUpdateSnapshot, IEntityUpdateSnapshot
 {
 	/// <summary>
