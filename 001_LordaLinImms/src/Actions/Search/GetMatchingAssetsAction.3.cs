@@ -12,7 +12,9 @@ namespace LordaLin.Imms.Actions.Search;
 /// </summary>
 public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollection<AssetSearchListModel>>
 {
+#if ASSET_RELATION_COPY // one-of-several copy: GetMatchingAssetsAction.2.cs declares AssetRelation beside the other match records
   private sealed record AssetRelation (long AssetId, long RelatedId);
+#endif
 
   /// <summary>
   /// Turns ranked attribute-value hits into result rows, keeping the best-ranked hit for each

@@ -16,6 +16,7 @@ namespace LordaLin.Imms.Actions.Search
     {
         #region Private Helpers
 
+#if CASE_ICON_COPY // one-of-several copy: GetMatchingCasesAction.cs holds the positional CaseIconRecord, which deconstructs the same way
         /// <summary>
         /// Stores the ID, category, priority color and open status in a case record.
         /// </summary>
@@ -35,6 +36,7 @@ namespace LordaLin.Imms.Actions.Search
                 IsOpen = this.IsOpen;
             }
         }
+#endif
 
         /// <summary>
         /// Holds match data from a direct search on the Case table, including
@@ -94,6 +96,7 @@ namespace LordaLin.Imms.Actions.Search
             string? Snippet
         ) : ICaseMatch;
 
+#if ATTRIBUTE_CASE_MATCH_COPY // one-of-several copy: GetMatchingCasesAction.3.cs holds the positional AttributeCaseMatch; this part's constructor repeats it
         /// <summary>
         /// Maps match data from case or device attributes to a case ID.
         /// </summary>
@@ -122,6 +125,7 @@ namespace LordaLin.Imms.Actions.Search
                 this.Snippet = Snippet;
             }
         }
+#endif
 
         #endregion // Private Helpers
     }

@@ -5,7 +5,9 @@ namespace LordaLin.Imms.Actions.Search;
 
 public partial class GetMatchingDevicesAction : SearchAction, IDataAction<ICollection<DeviceSearchListModel>>
 {
+#if DIRECT_DEVICE_MATCH_COPY // one-of-several copy: GetMatchingDevicesAction.cs declares DirectDeviceMatch
 	private sealed record DirectDeviceMatch(long DeviceId, double? Rank, string? NameMatch, string? DisplayNameMatch, string? DescriptionMatch, string? UuidMatch, string? NameSnippet, string? DisplayNameSnippet, string? DescriptionSnippet, string? UuidSnippet) : IDeviceMatch;
+#endif
 
 	/// <summary>
 	/// Extra has no counterpart in RelatedDeviceMatch.
