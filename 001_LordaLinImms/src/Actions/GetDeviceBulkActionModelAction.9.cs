@@ -17,7 +17,7 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction, IDataAc
     /// over the devices. Each query is timed and logged on its own, so a slow load can be told
     /// apart from the in-memory assembly that follows.
     /// </summary>
-    public async Task<DeviceBulkActionModel> ExecuteAsync(DataContext dc, CancellationToken ct)
+    public async Task<DeviceBulkActionModel> Execute(DataContext dc, CancellationToken ct = default)
     {
         ArgumentNullException.ThrowIfNull(dc);
 

@@ -5,7 +5,9 @@ using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
+#if REPOSITORY_EXECUTE_COPY // used only by the other version of Execute below
 using FEV = LordaLin.Imms.Client.FieldEditorsValues;
+#endif
 
 namespace LordaLin.Imms.Actions;
 
@@ -19,6 +21,7 @@ public sealed partial class GetDeviceBulkActionModelAction(
 
     public HashSet<long> DeviceIds { get; init; } = [];
 
+#if REPOSITORY_EXECUTE_COPY // other version (Repository, DeviceActionModel … declared nowhere); GetDeviceBulkActionModelAction.9.cs holds Execute
     public async Task<DeviceBulkActionModel> Execute(DataContext dc, CancellationToken ct = default) {
         // SingleAsync throws if the session user's record is missing.
         var user = await dc.Users.SingleAsync(it => it.Id == hasUserSession.UserSession.UserId, ct);
@@ -126,6 +129,7 @@ public sealed partial class GetDeviceBulkActionModelAction(
             transitionNamesWithPdfForm,
             FileUrlUtilities.GetFileUrlDictionary(allFiles, fileManager)).Initialized();
     }
+#endif
 
     private static void BuildDeviceTransitionData(
         Device device,

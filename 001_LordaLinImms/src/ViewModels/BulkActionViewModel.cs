@@ -260,7 +260,7 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
                 // The action runs on a worker thread while a progress message is shown.
                 // Cancellation is passed to both of them.
                 model = await Task.Run(() => new GetDeviceBulkActionModelAction(hasUserSession, fileManager,
-                        dataActionExecutor) { DeviceIds = ids }.Execute(dc, ct), ct)
+                        dataActionExecutor, Logging.GetLogger<GetDeviceBulkActionModelAction>()) { DeviceIds = ids }.Execute(dc, ct), ct)
                     .WithProgressMessage(Navigator, AppResources.LoadingActions, cancellationToken: ct);
                 break;
             // No model is loaded for the Case entity, and the later steps check for a null model
