@@ -13,5 +13,6 @@ namespace LordaLin.Imms.Data
         Deferred,
         RequiresFullSync,
         RequiresSessionReset,
+        Recovered,
     } // IntegrityMaintenanceOutcome
 } // LordaLin.Imms.Data
