@@ -213,43 +213,6 @@ public interface IEntityUpdateFileManager
 
 }
 
-public interface IEventBus
-{
-    event UnhandledExceptionEventHandler UnhandledException;
-
-    event EventHandler<DeadEventArgs> DeadEvent;
-
-    string Id { get; }
-
-    /// <summary>
-    /// Subscriptions can be ended either by disposing the returned handle or by calling Unsubscribe
-    /// with the same delegate or object. Callers should use one path consistently.
-    /// </summary>
-    IDisposable Subscribe<T>(Action<T> subscriber);
-
-    /// <summary>
-    /// This overload lets the caller choose the dispatcher that runs the handler, for example a
-    /// main-thread scheduler.
-    /// </summary>
-    IDisposable Subscribe<T>(Action<T> subscriber, IEventDispatcher dispatcher);
-
-    void Unsubscribe<T>(Action<T> subscriber);
-
-    IDisposable Subscribe(object subscriber);
-
-    void Unsubscribe(object subscriber);
-
-    /// <summary>
-    /// Post returns a Task, so callers that await it can observe completion of delivery.
-    /// </summary>
-    Task Post(object @event);
-}
-
-public interface IEventDispatcher
-{
-    void Schedule(Action action);
-}
-
 public interface IExceptionFeedbackGenerator
 {
     Task CreateFeedbackIfNeeded(Exception e, string serverUri, string username = null, CancellationToken ct = default);

@@ -1,0 +1,6 @@
+namespace LordaLin.Imms.Utilities;
+
+public interface IEventDispatcher
+{
+    void Schedule(Action action);
+}
