@@ -10,8 +10,8 @@ public sealed class SubscribeAttribute : Attribute
 {
     public EventHandlerType HandlerType { get; }
 
-    public SubscribeAttribute(EventHandlerType handlerType = EventHandlerType.Default)
+    public SubscribeAttribute(EventHandlerType eventHandlerType = EventHandlerType.Default)
     {
-        HandlerType = handlerType;
+        HandlerType = eventHandlerType;
     }
 }
