@@ -107,7 +107,7 @@ public sealed class EventBus : IEventBus
         }
         catch (Exception e)
         {
-            UnhandledException?.Invoke(this, new UnhandledExceptionEventArgs(e, false));
+            UnhandledException?.Invoke(this, new System.UnhandledExceptionEventArgs(e, false));
         }
     }
 
