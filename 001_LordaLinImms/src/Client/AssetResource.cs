@@ -46,7 +46,7 @@ namespace LordaLin.Imms.Client
         /// new HttpRequestMessage on each attempt, since a sent message cannot be sent again.
         /// </summary>
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> AllEntities(ISet<long> contractId, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call(() => NewAllEntitiesRequest(contractId, metadataLastModified, skipDependencies), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewAllEntitiesRequest(contractId, metadataLastModified, skipDependencies), ct);
 
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> EntityDeleted(long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call(() => NewEntityDeletedRequest(updatedAfter, metadataLastModified, skipDependencies), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewEntityDeletedRequest(updatedAfter, metadataLastModified, skipDependencies), ct);
 
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<IdListResult>> EntityDeletedIds(long? updatedAfter, CancellationToken ct = default)
-            => Call(() => NewEntityDeletedIdsRequest(updatedAfter), ct);
+            => Call<IdListResult>(() => NewEntityDeletedIdsRequest(updatedAfter), ct);
 
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> Entities(ISet<long> contractId, string searchParams, int offset, int limit, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call(() => NewEntitiesRequest(contractId, searchParams, offset, limit, metadataLastModified, skipDependencies), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewEntitiesRequest(contractId, searchParams, offset, limit, metadataLastModified, skipDependencies), ct);
 
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> EntitySpares(ISet<long> contractId, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call(() => NewEntitySparesRequest(contractId, metadataLastModified, skipDependencies), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewEntitySparesRequest(contractId, metadataLastModified, skipDependencies), ct);
 
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace LordaLin.Imms.Client
         /// One id still returns a MobileListResult, the same shape as the list endpoints.
         /// </summary>
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> EntityById(long id, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call(() => NewEntityByIdRequest(id, metadataLastModified, skipDependencies), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewEntityByIdRequest(id, metadataLastModified, skipDependencies), ct);
 
 
         /// <summary>
@@ -206,7 +206,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> Create(AssetCreate arg0, CancellationToken ct = default)
-            => Call(() => NewCreateRequest(arg0), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewCreateRequest(arg0), ct);
 
 
         /// <summary>
@@ -223,7 +223,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> Assets(AssetIdsData_Dto arg0, CancellationToken ct = default)
-            => Call(() => NewAssetsRequest(arg0), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewAssetsRequest(arg0), ct);
 
 
         /// <summary>
@@ -239,7 +239,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> Edit(long id, AssetEdit arg1, CancellationToken ct = default)
-            => Call(() => NewEditRequest(id, arg1), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewEditRequest(id, arg1), ct);
 
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> Confirm(long id, AssetConfirm arg1, CancellationToken ct = default)
-            => Call(() => NewConfirmRequest(id, arg1), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewConfirmRequest(id, arg1), ct);
 
 
         /// <summary>
@@ -271,7 +271,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> Transit(long id, AssetTransit arg1, CancellationToken ct = default)
-            => Call(() => NewTransitRequest(id, arg1), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewTransitRequest(id, arg1), ct);
 
 
         /// <summary>
@@ -287,7 +287,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> Update(long id, AssetUpdate arg1, CancellationToken ct = default)
-            => Call(() => NewUpdateRequest(id, arg1), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewUpdateRequest(id, arg1), ct);
 
 
     }

@@ -28,7 +28,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<AssetStateMachine_DTO>>> AllEntities(CancellationToken ct = default)
-            => Call(() => NewAllEntitiesRequest(), ct);
+            => Call<MobileListResult<AssetStateMachine_DTO>>(() => NewAllEntitiesRequest(), ct);
 
 
     }

@@ -28,7 +28,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<AssetState_DTO>>> AllEntities(CancellationToken ct = default)
-            => Call(() => NewAllEntitiesRequest(), ct);
+            => Call<MobileListResult<AssetState_DTO>>(() => NewAllEntitiesRequest(), ct);
 
 
     }

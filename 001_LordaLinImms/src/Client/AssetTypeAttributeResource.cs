@@ -26,7 +26,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<AssetTypeAttribute_DTO>>> AllEntities(CancellationToken ct = default)
-            => Call(() => NewAllEntitiesRequest(), ct);
+            => Call<MobileListResult<AssetTypeAttribute_DTO>>(() => NewAllEntitiesRequest(), ct);
 
 
         /// <summary>

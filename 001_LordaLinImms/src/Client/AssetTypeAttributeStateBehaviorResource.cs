@@ -28,7 +28,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<AssetTypeAttributeStateBehavior_DTO>>> AllEntities(CancellationToken ct = default)
-            => Call(() => NewAllEntitiesRequest(), ct);
+            => Call<MobileListResult<AssetTypeAttributeStateBehavior_DTO>>(() => NewAllEntitiesRequest(), ct);
 
 
     }

@@ -28,7 +28,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<AssetType_DTO>>> AllEntities(CancellationToken ct = default)
-            => Call(() => NewAllEntitiesRequest(), ct);
+            => Call<MobileListResult<AssetType_DTO>>(() => NewAllEntitiesRequest(), ct);
 
 
     }

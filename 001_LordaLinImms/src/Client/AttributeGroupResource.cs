@@ -28,7 +28,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<AttributeGroup_DTO>>> AllEntities(CancellationToken ct = default)
-            => Call(() => NewAllEntitiesRequest(), ct);
+            => Call<MobileListResult<AttributeGroup_DTO>>(() => NewAllEntitiesRequest(), ct);
 
 
     }

@@ -28,7 +28,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<AuthenticationProvider_DTO>>> AllEntities(CancellationToken ct = default)
-            => Call(() => NewAllEntitiesRequest(), ct);
+            => Call<MobileListResult<AuthenticationProvider_DTO>>(() => NewAllEntitiesRequest(), ct);
 
 
     }

@@ -84,7 +84,7 @@ namespace LordaLin.Imms.Client
         /// be safe to repeat.
         /// </summary>
         public Task<HttpResult<AuthenticateResult>> Login(LoginParameters arg0, Action<HttpRequestMessage> configure = null, CancellationToken ct = default)
-            => Call(() => { var requestMessage = NewLoginRequest(arg0); configure?.Invoke(requestMessage); return requestMessage; }, ct);
+            => Call<AuthenticateResult>(() => { var requestMessage = NewLoginRequest(arg0); configure?.Invoke(requestMessage); return requestMessage; }, ct);
 
 
         public HttpRequestMessage NewLogoutRequest()
@@ -96,7 +96,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<LogoutResult>> Logout(CancellationToken ct = default)
-            => Call(() => NewLogoutRequest(), ct);
+            => Call<LogoutResult>(() => NewLogoutRequest(), ct);
 
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<AuthenticateResult>> LoginPki(LoginParameters arg0, CancellationToken ct = default)
-            => Call(() => NewLoginPkiRequest(arg0), ct);
+            => Call<AuthenticateResult>(() => NewLoginPkiRequest(arg0), ct);
 
 
         /// <summary>

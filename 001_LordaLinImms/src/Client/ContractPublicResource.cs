@@ -30,7 +30,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<ContractList_PDTO>> Entities(ContractFilters_PIDTO arg0, CancellationToken ct = default)
-            => Call(() => NewEntitiesRequest(arg0), ct);
+            => Call<ContractList_PDTO>(() => NewEntitiesRequest(arg0), ct);
 
 
     }

@@ -26,7 +26,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Contract_DTO>>> AllEntities(CancellationToken ct = default)
-            => Call(() => NewAllEntitiesRequest(), ct);
+            => Call<MobileListResult<Contract_DTO>>(() => NewAllEntitiesRequest(), ct);
 
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace LordaLin.Imms.Client
         /// Returns SR_MDTO items, not Contract_DTO.
         /// </summary>
         public Task<HttpResult<MobileListResult<SR_MDTO>>> EntityById(ISet<long> contractIds, long? dueDate, long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call(() => NewEntityByIdRequest(contractIds, dueDate, updatedAfter, metadataLastModified, skipDependencies), ct);
+            => Call<MobileListResult<SR_MDTO>>(() => NewEntityByIdRequest(contractIds, dueDate, updatedAfter, metadataLastModified, skipDependencies), ct);
 
 
     }

@@ -30,7 +30,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<DeploymentHistoryList_PDTO>> Entities(DeploymentHistoryFilters_PIDTO arg0, CancellationToken ct = default)
-            => Call(() => NewEntitiesRequest(arg0), ct);
+            => Call<DeploymentHistoryList_PDTO>(() => NewEntitiesRequest(arg0), ct);
 
 
     }

@@ -28,7 +28,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<DeviceAttribute_MDTO>>> AllEntities(CancellationToken ct = default)
-            => Call(() => NewAllEntitiesRequest(), ct);
+            => Call<MobileListResult<DeviceAttribute_MDTO>>(() => NewAllEntitiesRequest(), ct);
 
 
     }

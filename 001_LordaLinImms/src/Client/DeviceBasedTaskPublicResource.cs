@@ -30,7 +30,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<DeviceBasedTaskList_PDTO>> Entities(DeviceBasedTaskFilters_PIDTO arg0, CancellationToken ct = default)
-            => Call(() => NewEntitiesRequest(arg0), ct);
+            => Call<DeviceBasedTaskList_PDTO>(() => NewEntitiesRequest(arg0), ct);
 
 
     }

@@ -10,7 +10,7 @@ internal sealed partial class KeyValueArgs
     public IList<KeyValuePair<string, string>> List { get; } = new List<KeyValuePair<string, string>>();
 }
 
-internal sealed class HttpQueryBuilder
+internal sealed class HttpQueryBuilder : IEnumerable<KeyValuePair<string, string>>
 {
     private readonly KeyValueArgs args = new KeyValueArgs();
 
@@ -25,6 +25,10 @@ internal sealed class HttpQueryBuilder
         args.Add(key, value);
         return this;
     }
+
+    public IEnumerator<KeyValuePair<string, string>> GetEnumerator() => args.List.GetEnumerator();
+
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
     /// <summary>
     /// Generate just the query string.

@@ -101,7 +101,7 @@ public sealed class ImmsClient : IDisposable
         HttpMessageHandler httpMessageHandler = HttpHandler;
 
         // if some logging is expected, add a logging handler
-        if (settings.LogLevel != ImmsLogLevel.None)
+        if (settings.LogLevel != HttpLogLevel.None)
             httpMessageHandler = new HttpLoggingHandler(httpMessageHandler, settings.Log, settings.LogLevel);
 
         // if pipeline transformer was defined, apply it

@@ -25,6 +25,6 @@ public sealed class SRStateMachineResource : RestResource
     {
         // The factory is passed rather than a built request, so Call can make a fresh
         // HttpRequestMessage whenever it needs one.
-        return Call(() => NewAllEntitiesRequest(), ct);
+        return Call<MobileListResult<SRStateMachine_DTO>>(() => NewAllEntitiesRequest(), ct);
     }
 }

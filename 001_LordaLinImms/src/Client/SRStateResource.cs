@@ -25,6 +25,6 @@ public sealed class SRStateResource : RestResource
     {
         // A lambda is used so each call builds its own request message, since one message cannot
         // be sent twice.
-        return Call(() => NewAllEntitiesRequest(), ct);
+        return Call<MobileListResult<SRState_MDTO>>(() => NewAllEntitiesRequest(), ct);
     }
 }

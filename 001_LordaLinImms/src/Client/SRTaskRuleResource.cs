@@ -33,6 +33,6 @@ public sealed class SRTaskRuleResource : RestResource
     /// </summary>
     public Task<HttpResult<MobileListResult<SRTaskRule_DTO>>> Entities(ISet<long>? contractIds, ISet<string>? metadataLastModified, bool skipDependencies, CancellationToken ct = default)
     {
-        return Call(() => NewEntitiesRequest(contractIds, metadataLastModified, skipDependencies), ct);
+        return Call<MobileListResult<SRTaskRule_DTO>>(() => NewEntitiesRequest(contractIds, metadataLastModified, skipDependencies), ct);
     }
 }

@@ -36,6 +36,6 @@ public sealed class SRUpdateResource : RestResource
     {
         // Arguments are captured by the lambda, so sets changed before Call builds the request go
         // out in their changed state.
-        return Call(() => NewEntitiesRequest(contractId, srId, categoryId, updatedAfter, metadataLastModified, skipDependencies), ct);
+        return Call<MobileListResult<ImmsEntityUpdate_DTO>>(() => NewEntitiesRequest(contractId, srId, categoryId, updatedAfter, metadataLastModified, skipDependencies), ct);
     }
 }

@@ -32,6 +32,6 @@ public sealed class StaticDataResource : RestResource
     public Task<HttpResult<StaticDataResult>> AllEntities(IList<string>? entity, ISet<long>? contractId, long? updatedAfter, CancellationToken ct = default)
     {
         // The result is a single StaticDataResult rather than a list wrapper.
-        return Call(() => NewAllEntitiesRequest(entity, contractId, updatedAfter), ct);
+        return Call<StaticDataResult>(() => NewAllEntitiesRequest(entity, contractId, updatedAfter), ct);
     }
 }

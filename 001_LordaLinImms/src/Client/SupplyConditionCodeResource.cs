@@ -24,6 +24,6 @@ public sealed class SupplyConditionCodeResource : RestResource
     {
         // Each call builds a new request through the factory, since a request message can be sent
         // only once.
-        return Call(() => NewAllEntitiesRequest(), ct);
+        return Call<MobileListResult<SupplyConditionCode_DTO>>(() => NewAllEntitiesRequest(), ct);
     }
 }

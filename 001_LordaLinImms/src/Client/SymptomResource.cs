@@ -23,6 +23,6 @@ public sealed class SymptomResource : RestResource
     public Task<HttpResult<MobileListResult<Symptom_DTO>>> AllEntities(CancellationToken ct = default)
     {
         // Call receives a factory so it can build the request itself.
-        return Call(() => NewAllEntitiesRequest(), ct);
+        return Call<MobileListResult<Symptom_DTO>>(() => NewAllEntitiesRequest(), ct);
     }
 }

@@ -34,7 +34,7 @@ public sealed class TaskResource : RestResource
     /// </summary>
     public Task<HttpResult<MobileListResult<ImmsTask_DTO>>> Entities(ISet<long>? contractId, ISet<long>? srId, ISet<long>? deviceId, long? updatedAfter, bool returnAllIds, ISet<string>? metadataLastModified, bool skipDependencies, CancellationToken ct = default)
     {
-        return Call(() => NewEntitiesRequest(contractId, srId, deviceId, updatedAfter, returnAllIds, metadataLastModified, skipDependencies), ct);
+        return Call<MobileListResult<ImmsTask_DTO>>(() => NewEntitiesRequest(contractId, srId, deviceId, updatedAfter, returnAllIds, metadataLastModified, skipDependencies), ct);
     }
 
     /// <summary>
@@ -64,6 +64,6 @@ public sealed class TaskResource : RestResource
     {
         // Overloaded by parameter list with the GET Entities above; both return the same result
         // type.
-        return Call(() => NewEntitiesRequest(metadataLastModified, skipDependencies, arg2), ct);
+        return Call<MobileListResult<ImmsTask_DTO>>(() => NewEntitiesRequest(metadataLastModified, skipDependencies, arg2), ct);
     }
 }

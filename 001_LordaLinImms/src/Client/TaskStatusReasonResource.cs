@@ -23,6 +23,6 @@ public sealed class TaskStatusReasonResource : RestResource
     public Task<HttpResult<MobileListResult<TaskStatusReason_MDTO>>> AllEntities(CancellationToken ct = default)
     {
         // The factory lets Call build a fresh request message.
-        return Call(() => NewAllEntitiesRequest(), ct);
+        return Call<MobileListResult<TaskStatusReason_MDTO>>(() => NewAllEntitiesRequest(), ct);
     }
 }

@@ -25,7 +25,7 @@ public sealed class UserResource : RestResource
     /// </summary>
     public Task<HttpResult<MobileListResult<User_MDTO>>> AllEntities(CancellationToken ct = default)
     {
-        return Call(() => NewAllEntitiesRequest(), ct);
+        return Call<MobileListResult<User_MDTO>>(() => NewAllEntitiesRequest(), ct);
     }
 
     /// <summary>
@@ -47,7 +47,7 @@ public sealed class UserResource : RestResource
     {
         // This returns a list wrapper even for a single id, so callers must read the first item
         // and handle an empty list.
-        return Call(() => NewEntityByIdRequest(id), ct);
+        return Call<MobileListResult<User_MDTO>>(() => NewEntityByIdRequest(id), ct);
     }
 
     /// <summary>
@@ -79,7 +79,7 @@ public sealed class UserResource : RestResource
     /// </summary>
     public Task<HttpResult<MobileListResult<Activity_DTO>>> Activities(long id, long? dateStart, long? dateEnd, ISet<long>? contractId, ISet<string>? metadataLastModified, bool skipDependencies, bool associatedReferenceOnly, CancellationToken ct = default)
     {
-        return Call(() => NewActivitiesRequest(id, dateStart, dateEnd, contractId, metadataLastModified, skipDependencies, associatedReferenceOnly), ct);
+        return Call<MobileListResult<Activity_DTO>>(() => NewActivitiesRequest(id, dateStart, dateEnd, contractId, metadataLastModified, skipDependencies, associatedReferenceOnly), ct);
     }
 
     /// <summary>
@@ -109,7 +109,7 @@ public sealed class UserResource : RestResource
     /// </summary>
     public Task<HttpResult<MobileListResult<Activity_DTO>>> Activities(long id, long? dateStart, long? dateEnd, bool includeCreatedBy, bool includeAllUserHasAccessTo, ISet<string>? metadataLastModified, bool skipDependencies, CancellationToken ct = default)
     {
-        return Call(() => NewActivitiesRequest(id, dateStart, dateEnd, includeCreatedBy, includeAllUserHasAccessTo, metadataLastModified, skipDependencies), ct);
+        return Call<MobileListResult<Activity_DTO>>(() => NewActivitiesRequest(id, dateStart, dateEnd, includeCreatedBy, includeAllUserHasAccessTo, metadataLastModified, skipDependencies), ct);
     }
 
     /// <summary>
@@ -133,7 +133,7 @@ public sealed class UserResource : RestResource
     /// </summary>
     public Task<HttpResult<MobileListResult<Asset_MDTO>>> Assets(long id, ISet<string>? metadataLastModified, bool skipDependencies, CancellationToken ct = default)
     {
-        return Call(() => NewAssetsRequest(id, metadataLastModified, skipDependencies), ct);
+        return Call<MobileListResult<Asset_MDTO>>(() => NewAssetsRequest(id, metadataLastModified, skipDependencies), ct);
     }
 
     /// <summary>
@@ -152,7 +152,7 @@ public sealed class UserResource : RestResource
     /// </summary>
     public Task<HttpResult<MobileListResult<ProductionCellPerson_DTO>>> ProductionCells(long id, CancellationToken ct = default)
     {
-        return Call(() => NewProductionCellsRequest(id), ct);
+        return Call<MobileListResult<ProductionCellPerson_DTO>>(() => NewProductionCellsRequest(id), ct);
     }
 
     /// <summary>
@@ -191,7 +191,7 @@ public sealed class UserResource : RestResource
     {
         // The arguments must keep this exact order, since several neighbours share the type bool
         // and a swap would still compile.
-        return Call(() => NewServiceRequestsRequest(id, @new, related, useSchedulingWindow, useRecurrenceSchedulingWindow, metadataLastModified, updatedAfter, associatedReferenceObject, referenceOnly, skipDependencies), ct);
+        return Call<MobileListResult<SR_MDTO>>(() => NewServiceRequestsRequest(id, @new, related, useSchedulingWindow, useRecurrenceSchedulingWindow, metadataLastModified, updatedAfter, associatedReferenceObject, referenceOnly, skipDependencies), ct);
     }
 
     /// <summary>
@@ -218,7 +218,7 @@ public sealed class UserResource : RestResource
     /// </summary>
     public Task<HttpResult<MobileListResult<UnavailableScheduleBlock_DTO>>> UnavailableScheduleBlocks(long id, long? dateStart, long? dateEnd, ISet<string>? metadataLastModified, bool skipDependencies, CancellationToken ct = default)
     {
-        return Call(() => NewUnavailableScheduleBlocksRequest(id, dateStart, dateEnd, metadataLastModified, skipDependencies), ct);
+        return Call<MobileListResult<UnavailableScheduleBlock_DTO>>(() => NewUnavailableScheduleBlocksRequest(id, dateStart, dateEnd, metadataLastModified, skipDependencies), ct);
     }
 
     /// <summary>
@@ -247,7 +247,7 @@ public sealed class UserResource : RestResource
     /// </summary>
     public Task<HttpResult<MobileListResult<WT_MDTO>>> WorkTickets(long id, long? dateStart, long? dateEnd, ISet<string>? metadataLastModified, long? updatedAfter, bool skipDependencies, CancellationToken ct = default)
     {
-        return Call(() => NewWorkTicketsRequest(id, dateStart, dateEnd, metadataLastModified, updatedAfter, skipDependencies), ct);
+        return Call<MobileListResult<WT_MDTO>>(() => NewWorkTicketsRequest(id, dateStart, dateEnd, metadataLastModified, updatedAfter, skipDependencies), ct);
     }
 
     /// <summary>
@@ -291,7 +291,7 @@ public sealed class UserResource : RestResource
     public Task<HttpResult<MobileListResult<User_MDTO>>> UpdateGeolocation(UserCurrentGeolocationUpdate? arg0, CancellationToken ct = default)
     {
         // The updated user comes back as a list wrapper, so callers read it from the list.
-        return Call(() => NewUpdateGeolocationRequest(arg0), ct);
+        return Call<MobileListResult<User_MDTO>>(() => NewUpdateGeolocationRequest(arg0), ct);
     }
 
     /// <summary>
@@ -314,7 +314,7 @@ public sealed class UserResource : RestResource
     public Task<HttpResult<MobileListResult<SR_MDTO>>> ServiceRequestsOpenWork(SROpenWorkConfig? arg0, CancellationToken ct = default)
     {
         // Returns SR_MDTO items like ServiceRequests, so both can share the same handling.
-        return Call(() => NewServiceRequestsOpenWorkRequest(arg0), ct);
+        return Call<MobileListResult<SR_MDTO>>(() => NewServiceRequestsOpenWorkRequest(arg0), ct);
     }
 
     /// <summary>
@@ -336,6 +336,6 @@ public sealed class UserResource : RestResource
     public Task<HttpResult<MobileListResult<WT_MDTO>>> WorkTicketsOpenWork(WTOpenWorkConfig? arg0, CancellationToken ct = default)
     {
         // Returns WT_MDTO items like WorkTickets, so one handler can serve both.
-        return Call(() => NewWorkTicketsOpenWorkRequest(arg0), ct);
+        return Call<MobileListResult<WT_MDTO>>(() => NewWorkTicketsOpenWorkRequest(arg0), ct);
     }
 }

@@ -8,8 +8,8 @@ namespace LordaLin.Imms.Client;
 public sealed class ZenviVanClientFactory : ImmsClientFactory, IZenviVanClientFactory
 {
     /// <summary>
-    /// The default timeout is 30 minutes. The RequestTimeout property is what gets applied, and
-    /// DefaultRequestTimeout isn't used in this class.
+    /// The default timeout is 30 minutes. The RequestTimeout property is what gets applied; the
+    /// constructor starts it at this value.
     /// </summary>
     private static readonly TimeSpan DefaultRequestTimeout = TimeSpan.FromMinutes(30);
 
@@ -21,6 +21,20 @@ public sealed class ZenviVanClientFactory : ImmsClientFactory, IZenviVanClientFa
 
     public string UserAgent { get; set; }
     public TimeSpan RequestTimeout { get; set; }
+
+    public ZenviVanClientFactory(ILogger<ZenviVanClientFactory> clientLogger,
+                                 LordaLin.Imms.Services.IInternalSecureStorageService internalSecureStorageService,
+                                 IOAuthProvider oAuthProvider,
+                                 IOAuthSecureStorage oAuthSecureStorage,
+                                 IOAuthTokenHandlerFilter oAuthTokenHandlerFilter)
+    {
+        this.clientLogger = clientLogger;
+        this.internalSecureStorageService = internalSecureStorageService;
+        this.oAuthProvider = oAuthProvider;
+        this.oAuthSecureStorage = oAuthSecureStorage;
+        this.oAuthTokenHandlerFilter = oAuthTokenHandlerFilter;
+        RequestTimeout = DefaultRequestTimeout;
+    }
 
     protected override ImmsClientSettings NewImmsClientSettings(Uri serverUri)
     {
