@@ -19,7 +19,7 @@ public sealed class DeviceStateMachineResource : RestResource
 
     public HttpRequestMessage NewAllEntitiesRequest()
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceStateMachine");
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceStateMachine");
         return new HttpRequestMessage(HttpMethod.Get, requestUri);
     }
 

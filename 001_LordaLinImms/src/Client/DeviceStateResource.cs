@@ -18,7 +18,7 @@ public sealed class DeviceStateResource : RestResource
 
     public HttpRequestMessage NewAllEntitiesRequest()
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceState");
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceState");
         return new HttpRequestMessage(HttpMethod.Get, requestUri);
     }
 

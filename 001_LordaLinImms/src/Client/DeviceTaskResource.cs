@@ -81,7 +81,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewSearchPowerDBTasksForDeletionRequest()
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/PowerDB/search/deleteResults");
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/PowerDB/search/deleteResults");
         return new HttpRequestMessage(HttpMethod.Get, requestUri);
     }
 
@@ -146,7 +146,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewContentRequest(long deviceTaskId, long formDataId)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{deviceTaskId}/WorkFormData/{formDataId}/content".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{deviceTaskId}/WorkFormData/{formDataId}/content".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Get, requestUri);
     }
 
@@ -164,7 +164,7 @@ public sealed class DeviceTaskResource : RestResource
 
     public HttpRequestMessage NewImageContentRequest(long deviceTaskId, long formImageId)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{deviceTaskId}/WorkFormImage/{formImageId}/content".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{deviceTaskId}/WorkFormImage/{formImageId}/content".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Get, requestUri);
     }
 
@@ -184,7 +184,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewCreateRequest(DeviceTaskCreate arg0)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask");
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask");
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg0) };
     }
 
@@ -271,7 +271,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewEditMaterialUsageRequest(long id, long updateId, long materialUsageId, DeviceTaskMaterialUsageEdit arg3)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{id}/Update/{updateId}/MaterialUsage/{materialUsageId}".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/Update/{updateId}/MaterialUsage/{materialUsageId}".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg3) };
     }
 
@@ -288,7 +288,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewEditMiscellaneousUsageRequest(long id, long updateId, long miscellaneousUsageId, DeviceTaskMiscellaneousUsageEdit arg3)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{id}/Update/{updateId}/MiscellaneousUsage/{miscellaneousUsageId}".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/Update/{updateId}/MiscellaneousUsage/{miscellaneousUsageId}".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg3) };
     }
 
@@ -305,7 +305,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewResetRequest(long id, DeviceTaskReset arg1)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{id}/reset".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/reset".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg1) };
     }
 
@@ -319,7 +319,7 @@ public sealed class DeviceTaskResource : RestResource
 
     public HttpRequestMessage NewUpdateRequest(long id, DeviceTaskUpdate arg1)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{id}/update".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/update".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg1) };
     }
 
@@ -337,7 +337,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewSubmitRequest(long id, DeviceTaskSubmitPDFForm arg1)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{id}/update/PDF".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/update/PDF".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg1) };
     }
 
@@ -355,7 +355,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewSubmitRequest(long id, DeviceTaskSubmitNativeForm arg1)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{id}/update/native".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/update/native".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg1) };
     }
 

@@ -21,7 +21,7 @@ public sealed class DeviceTypeAttributeResource : RestResource
 
     public HttpRequestMessage NewAllEntitiesRequest()
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTypeAttribute");
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTypeAttribute");
         return new HttpRequestMessage(HttpMethod.Get, requestUri);
     }
 
@@ -39,7 +39,7 @@ public sealed class DeviceTypeAttributeResource : RestResource
     /// </summary>
     public HttpRequestMessage NewFileContentRequest(long id)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTypeAttribute/{id}/content".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTypeAttribute/{id}/content".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Get, requestUri);
     }
 
@@ -57,7 +57,7 @@ public sealed class DeviceTypeAttributeResource : RestResource
     /// </summary>
     public HttpRequestMessage NewFileThumbnailRequest(long id)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTypeAttribute/{id}/thumbnail".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTypeAttribute/{id}/thumbnail".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Get, requestUri);
     }
 

@@ -18,7 +18,7 @@ public sealed class DeviceTypeAttributeStateBehaviorResource : RestResource
 
     public HttpRequestMessage NewAllEntitiesRequest()
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTypeAttributeStateBehavior");
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTypeAttributeStateBehavior");
         return new HttpRequestMessage(HttpMethod.Get, requestUri);
     }
 
@@ -36,7 +36,7 @@ public sealed class DeviceTypeAttributeStateBehaviorResource : RestResource
     /// </summary>
     public HttpRequestMessage NewEntitiesRequest(DeviceTypeAttributeStateBehaviorGetData arg0)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTypeAttributeStateBehavior/entities");
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTypeAttributeStateBehavior/entities");
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg0) };
     }
 

@@ -18,7 +18,7 @@ public sealed class DeviceTypeResource : RestResource
 
     public HttpRequestMessage NewAllEntitiesRequest()
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceType");
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceType");
         return new HttpRequestMessage(HttpMethod.Get, requestUri);
     }
 

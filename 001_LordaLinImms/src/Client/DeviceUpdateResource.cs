@@ -18,7 +18,7 @@ public sealed class DeviceUpdateResource : RestResource
 
     public HttpRequestMessage NewEntitiesRequest(DeviceUpdateFetchData arg0)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceUpdate");
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceUpdate");
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg0) };
     }
 

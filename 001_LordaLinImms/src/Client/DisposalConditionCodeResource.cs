@@ -18,7 +18,7 @@ public sealed class DisposalConditionCodeResource : RestResource
 
     public HttpRequestMessage NewAllEntitiesRequest()
     {
-        Uri requestUri = new(Client.BaseUri, $"DisposalConditionCode");
+        Uri requestUri = new Uri(Client.BaseUri, $"DisposalConditionCode");
         return new HttpRequestMessage(HttpMethod.Get, requestUri);
     }
 

@@ -20,7 +20,7 @@ public sealed class DrawingPublicResource : RestResource
 
     public HttpRequestMessage NewCreateRequest(DrawingCreateEdit_IDTO arg0)
     {
-        Uri requestUri = new(Client.BaseUri, $"public/drawings");
+        Uri requestUri = new Uri(Client.BaseUri, $"public/drawings");
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg0) };
     }
 
@@ -38,7 +38,7 @@ public sealed class DrawingPublicResource : RestResource
     /// </summary>
     public HttpRequestMessage NewCreateOrEditByExternalIdRequest(DrawingCreateEditByExternalId_IDTO arg0)
     {
-        Uri requestUri = new(Client.BaseUri, $"public/drawings/createOrEdit/external");
+        Uri requestUri = new Uri(Client.BaseUri, $"public/drawings/createOrEdit/external");
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg0) };
     }
 
@@ -55,7 +55,7 @@ public sealed class DrawingPublicResource : RestResource
     /// </summary>
     public HttpRequestMessage NewResyncAccRequest(AccDrawing_PIDTO arg0)
     {
-        Uri requestUri = new(Client.BaseUri, $"public/drawings/resyncAcc");
+        Uri requestUri = new Uri(Client.BaseUri, $"public/drawings/resyncAcc");
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg0) };
     }
 
@@ -73,7 +73,7 @@ public sealed class DrawingPublicResource : RestResource
     /// </summary>
     public HttpRequestMessage NewEntitiesRequest(DrawingFilters_PIDTO arg0)
     {
-        Uri requestUri = new(Client.BaseUri, $"public/drawings/search");
+        Uri requestUri = new Uri(Client.BaseUri, $"public/drawings/search");
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg0) };
     }
 
@@ -91,7 +91,7 @@ public sealed class DrawingPublicResource : RestResource
     /// </summary>
     public HttpRequestMessage NewEditRequest(long id, DrawingCreateEdit_IDTO arg1)
     {
-        Uri requestUri = new(Client.BaseUri, $"public/drawings/{id}".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"public/drawings/{id}".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg1) };
     }
 

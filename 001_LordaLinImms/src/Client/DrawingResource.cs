@@ -71,7 +71,7 @@ public sealed class DrawingResource : RestResource
 	public HttpRequestMessage NewFileContentRequest(long id)
 		=> new(
 				HttpMethod.Get,
-				new(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"Drawing/{id}/content"))
+				new Uri(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"Drawing/{id}/content"))
 			);
 
 	/// <summary>
@@ -83,7 +83,7 @@ public sealed class DrawingResource : RestResource
 	public HttpRequestMessage NewFileThumbnailRequest(long id)
 		=> new(
 				HttpMethod.Get,
-				new(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"Drawing/{id}/thumbnail"))
+				new Uri(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"Drawing/{id}/thumbnail"))
 			);
 
 	public Task<HttpResult<Stream>> FileThumbnail(long id, CancellationToken ct = default)
@@ -92,7 +92,7 @@ public sealed class DrawingResource : RestResource
 	public HttpRequestMessage NewDevicesForDrawingsRequest(DevicesForDrawingsData arg0)
 		=> new(
 				HttpMethod.Post,
-				new(Client.BaseUri, $"Drawing/DevicesForDrawings")
+				new Uri(Client.BaseUri, $"Drawing/DevicesForDrawings")
 			) { Content = NewJsonContent(arg0) };
 
 	/// <summary>
@@ -106,7 +106,7 @@ public sealed class DrawingResource : RestResource
 	public HttpRequestMessage NewDevicesForDrawingsMapListRequest(DevicesForDrawingsData arg0)
 		=> new(
 				HttpMethod.Post,
-				new(Client.BaseUri, $"Drawing/DevicesForDrawingsMapList")
+				new Uri(Client.BaseUri, $"Drawing/DevicesForDrawingsMapList")
 			) { Content = NewJsonContent(arg0) };
 
 	public Task<HttpResult<MobileListResult<DrawingAssembly_MDTO>>> DevicesForDrawingsMapList(DevicesForDrawingsData arg0, CancellationToken ct = default)

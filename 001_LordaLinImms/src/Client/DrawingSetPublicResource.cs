@@ -19,7 +19,7 @@ public sealed class DrawingSetPublicResource : RestResource
 	public HttpRequestMessage NewCreateRequest(DrawingSetCreateEdit_IDTO arg0)
 		=> new(
 				HttpMethod.Post,
-				new(Client.BaseUri, $"public/drawingsets")
+				new Uri(Client.BaseUri, $"public/drawingsets")
 			) { Content = NewJsonContent(arg0) };
 
 	public Task<HttpResult<DrawingSet_PDTO>> Create(DrawingSetCreateEdit_IDTO arg0, CancellationToken ct = default)
@@ -31,7 +31,7 @@ public sealed class DrawingSetPublicResource : RestResource
 	public HttpRequestMessage NewEntitiesRequest(DrawingSetFilters_PIDTO arg0)
 		=> new(
 				HttpMethod.Post,
-				new(Client.BaseUri, $"public/drawingsets/search")
+				new Uri(Client.BaseUri, $"public/drawingsets/search")
 			) { Content = NewJsonContent(arg0) };
 
 	public Task<HttpResult<DrawingSetList_PDTO>> Entities(DrawingSetFilters_PIDTO arg0, CancellationToken ct = default)
@@ -44,7 +44,7 @@ public sealed class DrawingSetPublicResource : RestResource
 	public HttpRequestMessage NewEditRequest(long id, DrawingSetCreateEdit_IDTO arg1)
 		=> new(
 				HttpMethod.Post,
-				new(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"public/drawingsets/{id}"))
+				new Uri(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"public/drawingsets/{id}"))
 			) { Content = NewJsonContent(arg1) };
 
 	public Task<HttpResult<DrawingSet_PDTO>> Edit(long id, DrawingSetCreateEdit_IDTO arg1, CancellationToken ct = default)

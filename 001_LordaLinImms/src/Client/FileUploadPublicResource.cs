@@ -16,7 +16,7 @@ public sealed class FileUploadPublicResource : RestResource
 	public HttpRequestMessage NewUploadRequest(MultipartFormDataContent arg0)
 		=> new(
 				HttpMethod.Post,
-				new(Client.BaseUri, $"public/file")
+				new Uri(Client.BaseUri, $"public/file")
 			) { Content = arg0 };
 
 	public Task<HttpResult<FileMetaData_PDTO>> Upload(MultipartFormDataContent arg0, CancellationToken ct = default)

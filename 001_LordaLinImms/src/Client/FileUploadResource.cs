@@ -20,7 +20,7 @@ public sealed class FileUploadResource : RestResource
 	public HttpRequestMessage NewUploadRequest(MultipartFormDataContent arg0)
 		=> new(
 				HttpMethod.Post,
-				new(Client.BaseUri, $"File")
+				new Uri(Client.BaseUri, $"File")
 			) { Content = arg0 };
 
 	public Task<HttpResult<MobileListResult<FileMetaData_DTO>>> Upload(MultipartFormDataContent arg0, CancellationToken ct = default)

@@ -16,7 +16,7 @@ public sealed class InstanceSettingResource : RestResource
 	public HttpRequestMessage NewAllEntitiesRequest()
 		=> new(
 				HttpMethod.Get,
-				new(Client.BaseUri, $"InstanceSetting")
+				new Uri(Client.BaseUri, $"InstanceSetting")
 			);
 
 	public Task<HttpResult<MobileListResult<InstanceSetting_MDTO>>> AllEntities(CancellationToken ct = default)
@@ -28,7 +28,7 @@ public sealed class InstanceSettingResource : RestResource
 	public HttpRequestMessage NewLogonBannerRequest()
 		=> new(
 				HttpMethod.Get,
-				new(Client.BaseUri, $"InstanceSetting/LogonBanner")
+				new Uri(Client.BaseUri, $"InstanceSetting/LogonBanner")
 			);
 
 	public Task<HttpResult<BooleanResult>> LogonBanner(CancellationToken ct = default)

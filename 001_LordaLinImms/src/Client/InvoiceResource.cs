@@ -37,7 +37,7 @@ public sealed class InvoiceResource : RestResource
 	public HttpRequestMessage NewFileContentRequest(long id, long updateId, long updateFileId)
 		=> new(
 				HttpMethod.Get,
-				new(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"Invoice/{id}/Update/{updateId}/File/{updateFileId}/content"))
+				new Uri(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"Invoice/{id}/Update/{updateId}/File/{updateFileId}/content"))
 			);
 
 	public Task<HttpResult<Stream>> FileContent(long id, long updateId, long updateFileId, CancellationToken ct = default)
@@ -49,7 +49,7 @@ public sealed class InvoiceResource : RestResource
 	public HttpRequestMessage NewUpdateRequest(long id, Invoice_MDTO arg1)
 		=> new(
 				HttpMethod.Put,
-				new(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"Invoice/{id}"))
+				new Uri(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"Invoice/{id}"))
 			) { Content = NewJsonContent(arg1) };
 
 	/// <summary>

@@ -16,7 +16,7 @@ public sealed class InvoiceStateResource : RestResource
 	public HttpRequestMessage NewAllEntitiesRequest()
 		=> new(
 				HttpMethod.Get,
-				new(Client.BaseUri, $"InvoiceState")
+				new Uri(Client.BaseUri, $"InvoiceState")
 			);
 
 	public Task<HttpResult<MobileListResult<InvoiceState_DTO>>> AllEntities(CancellationToken ct = default)

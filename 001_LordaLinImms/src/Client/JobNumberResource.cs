@@ -32,7 +32,7 @@ public sealed class JobNumberResource : RestResource
 	public HttpRequestMessage NewUpdateRequest(IList<JobNumber_DTO> arg0)
 		=> new(
 				HttpMethod.Post,
-				new(Client.BaseUri, $"JobNumber")
+				new Uri(Client.BaseUri, $"JobNumber")
 			) { Content = NewJsonContent(arg0) };
 
 	public Task<HttpResult<string>> Update(IList<JobNumber_DTO> arg0, CancellationToken ct = default)

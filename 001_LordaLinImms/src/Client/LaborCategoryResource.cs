@@ -16,7 +16,7 @@ public sealed class LaborCategoryResource : RestResource
 	public HttpRequestMessage NewAllEntitiesRequest()
 		=> new(
 				HttpMethod.Get,
-				new(Client.BaseUri, $"LaborCategory")
+				new Uri(Client.BaseUri, $"LaborCategory")
 			);
 
 	public Task<HttpResult<MobileListResult<LaborCategory_DTO>>> AllEntities(CancellationToken ct = default)

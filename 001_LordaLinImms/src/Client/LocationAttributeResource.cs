@@ -16,7 +16,7 @@ public sealed class LocationAttributeResource : RestResource
 	public HttpRequestMessage NewAllEntitiesRequest()
 		=> new(
 				HttpMethod.Get,
-				new(Client.BaseUri, $"LocationAttribute")
+				new Uri(Client.BaseUri, $"LocationAttribute")
 			);
 
 	public Task<HttpResult<MobileListResult<LocationAttribute_MDTO>>> AllEntities(CancellationToken ct = default)

@@ -16,7 +16,7 @@ public sealed class LocationPublicResource : RestResource
 	public HttpRequestMessage NewEntitiesRequest(LocationFilters_PIDTO arg0)
 		=> new(
 				HttpMethod.Post,
-				new(Client.BaseUri, $"public/locations/search")
+				new Uri(Client.BaseUri, $"public/locations/search")
 			) { Content = NewJsonContent(arg0) };
 
 	public Task<HttpResult<LocationList_PDTO>> Entities(LocationFilters_PIDTO arg0, CancellationToken ct = default)

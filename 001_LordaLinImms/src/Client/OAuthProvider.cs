@@ -122,7 +122,7 @@ public abstract class OAuthProvider : IOAuthProvider
         var optionsString = await Storage.GetConfigurationAsync(serverUri.Authority);
         var options = JsonSerializer.Deserialize<OidcClientOptions>(optionsString, JsonSerializerOptions);
         var client = new OidcClient(options);
-        var result = await client.RefreshTokenAsync(refreshToken, ct: ct);
+        var result = await client.RefreshTokenAsync(refreshToken, cancellationToken: ct);
 
         if (result.IsError) 
             return result;

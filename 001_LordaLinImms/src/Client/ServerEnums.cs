@@ -69,8 +69,8 @@ namespace LordaLin.Imms.Client;
         None,
         Basic,
         Headers,
-        BodyHeaders,
-        BodyContent
+        Body,
+        BodyAlways
     }
 
     /// <summary>
