@@ -1,0 +1,157 @@
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json;
+using LordaLin.Imms.Client;
+
+namespace LordaLin.Imms.Tests;
+
+public class ClientTests
+{
+    private const string UserMdtoCode = "3419dcce1eec43e195cec33d0354d9de";
+
+    private static readonly JsonDtoSerializer Serializer = new(null);
+
+    [Fact]
+    public async Task DtoRoundTripKeepsConcreteTypeEnumsAndDates()
+    {
+        var created = new DateTime(2024, 3, 5, 14, 30, 15, 250, DateTimeKind.Local);
+        IList<IModelId> sent = new List<IModelId>
+        {
+            new User_MDTO
+            {
+                Id = 7,
+                Name = "tech",
+                Created = created,
+                AuthenticationProvider = new AuthenticationProvider_DTO { Id = 2, Type = AuthenticationType.OpenidConnect },
+            },
+        };
+
+        using var stream = new MemoryStream();
+        await Serializer.Serialize(sent, stream);
+        string json = Encoding.UTF8.GetString(stream.ToArray());
+        stream.Position = 0;
+        var read = await Serializer.Deserialize<IList<IModelId>>(stream);
+
+        Assert.Contains($"\"classCode\":\"{UserMdtoCode}\"", json);
+        Assert.Contains("\"type\":\"OPENID_CONNECT\"", json);
+        Assert.Contains($"\"created\":{new DateTimeOffset(created).ToUnixTimeMilliseconds()}", json);
+        var user = Assert.IsType<User_MDTO>(Assert.Single(read));
+        Assert.Equal(7, user.Id);
+        Assert.Equal(created, user.Created);
+        Assert.Equal(AuthenticationType.OpenidConnect, user.AuthenticationProvider.Type);
+        Assert.IsType<AuthenticationProvider_DTO>(user.AuthenticationProvider);
+    }
+
+    [Fact]
+    public void UnknownEnumValueIsAJsonError()
+    {
+        Assert.Throws<JsonException>(() =>
+            JsonSerializer.Deserialize<AuthenticationProvider_DTO>("{\"type\":\"NO_SUCH_TYPE\"}", Serializer.Options));
+    }
+
+    [Fact]
+    public async Task EnvelopeGivesDataAndIdsAsCallersReadThem()
+    {
+        string json = $"{{\"apiVersion\":\"3.5.54\",\"data\":[{{\"classCode\":\"{UserMdtoCode}\",\"id\":5,\"name\":\"a\"}}]," +
+                      "\"ids\":[5,6],\"dependencies\":{},\"metadata\":[]}";
+
+        var items = new List<User_MDTO>();
+        var ids = new List<long>();
+        var metadata = new JsonDtoSerializer.MobileListStreamMetadata();
+        await Serializer.DeserializeDataAndIdsFromStreamAsync<User_MDTO>(
+            new MemoryStream(Encoding.UTF8.GetBytes(json)),
+            item => { items.Add(item); return Task.CompletedTask; },
+            ids, metadata);
+        var list = await Serializer.Deserialize<MobileListResult<User_MDTO>>(new MemoryStream(Encoding.UTF8.GetBytes(json)));
+
+        Assert.Equal("a", Assert.Single(items).Name);
+        Assert.Equal(new long[] { 5, 6 }, ids);
+        Assert.True(metadata.IdsPropertySeen);
+        Assert.Equal("3.5.54", list.ApiVersion);
+        Assert.Equal(5, Assert.Single(list.Data).Id);
+        Assert.Equal(new HashSet<long> { 5, 6 }, list.Ids);
+    }
+
+    [Fact]
+    public async Task LoginSendsTheResourceRequestAndParsesTheReply()
+    {
+        var handler = new RecordingHandler(_ => Json(HttpStatusCode.OK,
+            $"{{\"success\":true,\"entity\":{{\"classCode\":\"{UserMdtoCode}\",\"id\":9,\"name\":\"tech\"}}}}"));
+        using var client = NewClient(handler);
+
+        var result = await client.Authentication.Login(new LoginParameters { Username = "tech", Password = "pw", Provider = "Internal" });
+
+        var request = Assert.Single(handler.Requests);
+        Assert.Equal(HttpMethod.Post, request.Method);
+        Assert.Equal("http://imms.test/app/resources/auth/login", request.Uri);
+        Assert.Equal(ImmsClient.SchemaVersion, request.Headers["X-IMMS-Schema-Version"]);
+        Assert.Equal("application/json; charset=utf-8", request.ContentType);
+        using var body = JsonDocument.Parse(request.Body);
+        Assert.Equal("tech", body.RootElement.GetProperty("username").GetString());
+        Assert.Equal("pw", body.RootElement.GetProperty("password").GetString());
+        Assert.True(result.Content.Success);
+        Assert.Equal(9, Assert.IsType<User_MDTO>(result.Content.Entity).Id);
+    }
+
+    [Fact]
+    public async Task UnauthorizedIsAResultForLoginAndAnErrorElsewhere()
+    {
+        var handler = new RecordingHandler(_ => Json(HttpStatusCode.Unauthorized,
+            "{\"success\":false,\"reason\":\"SessionMaxExceeded\",\"errorMessage\":\"too many\"}"));
+        using var client = NewClient(handler);
+
+        var login = await client.Authentication.Login(new LoginParameters { Username = "tech", Password = "pw" });
+        var error = await Assert.ThrowsAsync<HttpStatusCodeException>(() => client.Authentication.Logout());
+
+        Assert.False(login.Content.Success);
+        Assert.Equal(LoginFailed.SessionMaxExceeded, login.Content.Reason);
+        Assert.Equal(HttpStatusCode.Unauthorized, error.StatusCode);
+    }
+
+    [Fact]
+    public async Task ServiceUnavailableIsRetriedAndNotFoundIsNot()
+    {
+        int calls = 0;
+        var handler = new RecordingHandler(request => request.RequestUri!.AbsolutePath.EndsWith("auth/logout")
+            ? ++calls == 1 ? Json(HttpStatusCode.ServiceUnavailable, "busy") : Json(HttpStatusCode.OK, "{\"success\":true}")
+            : Json(HttpStatusCode.NotFound, "gone"));
+        using var client = NewClient(handler, new HttpRetryPolicy { RetryDelay = 1 });
+
+        var logout = await client.Authentication.Logout();
+        var error = await Assert.ThrowsAsync<HttpStatusCodeException>(() => client.Authentication.InvalidateLongestNotUsedSession());
+
+        Assert.True(logout.Content.Success);
+        Assert.Equal(2, calls);
+        Assert.Equal(HttpStatusCode.NotFound, error.StatusCode);
+        Assert.Equal(1, handler.Requests.Count(r => r.Uri.EndsWith("invalidateLongestNotUsedSession")));
+    }
+
+    private static ImmsClient NewClient(HttpMessageHandler handler, HttpRequestExecutionPolicy policy = null) =>
+        new ImmsClientFactory(handlerProvider: () => handler,
+                              configurator: settings => settings.HttpRequestExecutionPolicy = policy)
+            .NewImmsClient(new Uri("http://imms.test/app/"));
+
+    private static HttpResponseMessage Json(HttpStatusCode status, string body) =>
+        new(status) { Content = new StringContent(body, Encoding.UTF8, "application/json") };
+
+    private sealed record SeenRequest(HttpMethod Method, string Uri, Dictionary<string, string> Headers, string ContentType, string Body);
+
+    private sealed class RecordingHandler(Func<HttpRequestMessage, HttpResponseMessage> reply) : HttpMessageHandler
+    {
+        public List<SeenRequest> Requests { get; } = new();
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
+        {
+            Requests.Add(new SeenRequest(
+                request.Method,
+                request.RequestUri!.ToString(),
+                request.Headers.ToDictionary(h => h.Key, h => string.Join(",", h.Value)),
+                request.Content?.Headers.ContentType?.ToString(),
+                request.Content is null ? null : await request.Content.ReadAsStringAsync(ct)));
+            var response = reply(request);
+            response.RequestMessage = request;
+            return response;
+        }
+    }
+}
