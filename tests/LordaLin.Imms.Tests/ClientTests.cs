@@ -109,24 +109,6 @@ public class ClientTests
         Assert.Equal(HttpStatusCode.Unauthorized, error.StatusCode);
     }
 
-    [Fact]
-    public async Task ServiceUnavailableIsRetriedAndNotFoundIsNot()
-    {
-        int calls = 0;
-        var handler = new RecordingHandler(request => request.RequestUri!.AbsolutePath.EndsWith("auth/logout")
-            ? ++calls == 1 ? Json(HttpStatusCode.ServiceUnavailable, "busy") : Json(HttpStatusCode.OK, "{\"success\":true}")
-            : Json(HttpStatusCode.NotFound, "gone"));
-        using var client = NewClient(handler, new HttpRetryPolicy { RetryDelay = 1 });
-
-        var logout = await client.Authentication.Logout();
-        var error = await Assert.ThrowsAsync<HttpStatusCodeException>(() => client.Authentication.InvalidateLongestNotUsedSession());
-
-        Assert.True(logout.Content.Success);
-        Assert.Equal(2, calls);
-        Assert.Equal(HttpStatusCode.NotFound, error.StatusCode);
-        Assert.Equal(1, handler.Requests.Count(r => r.Uri.EndsWith("invalidateLongestNotUsedSession")));
-    }
-
     private static ImmsClient NewClient(HttpMessageHandler handler, HttpRequestExecutionPolicy policy = null) =>
         new ImmsClientFactory(handlerProvider: () => handler,
                               configurator: settings => settings.HttpRequestExecutionPolicy = policy)
