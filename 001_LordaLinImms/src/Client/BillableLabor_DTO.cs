@@ -18,6 +18,8 @@ namespace LordaLin.Imms.Client
         public RateTerm? Rate { get; set; }
         [JsonPropertyName("duration")]
         public int? Duration { get; set; }
+        [JsonPropertyName("hourlyRate")]
+        public Price_DTO HourlyRate { get; set; }
         [JsonPropertyName("description")]
         public string Description { get; set; }
         [JsonPropertyName("disabled")]

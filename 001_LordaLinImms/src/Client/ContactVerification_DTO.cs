@@ -20,6 +20,8 @@ namespace LordaLin.Imms.Client
         public string Destination { get; set; }
         [JsonPropertyName("person")]
         public Person_DTO Person { get; set; }
+        [JsonPropertyName("poc")]
+        public PointOfContact_DTO Poc { get; set; }
         [JsonPropertyName("state")]
         public ContactState? State { get; set; }
         [JsonPropertyName("type")]

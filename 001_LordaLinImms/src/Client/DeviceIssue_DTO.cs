@@ -12,6 +12,8 @@ namespace LordaLin.Imms.Client
         public override string ClassCode { get; set; } = "82606017bd3d9b5820e38521707e7e26";
         [JsonPropertyName("symptoms")]
         public IList<SRSymptom_DTO> Symptoms { get; set; }
+        [JsonPropertyName("cause")]
+        public ProblemCause_DTO Cause { get; set; }
         [JsonPropertyName("disabled")]
         public bool Disabled { get; set; }
         [JsonPropertyName("resolution")]

@@ -10,5 +10,9 @@ namespace LordaLin.Imms.Client
     {
         [JsonPropertyName("classCode")]
         public override string ClassCode { get; set; } = "1a91b546c80c4592ac627aa433580b72";
+        [JsonPropertyName("global")]
+        public bool Global { get; set; }
+        [JsonPropertyName("contracts")]
+        public ICollection<Contract_DTO> Contracts { get; set; }
     }
 }
