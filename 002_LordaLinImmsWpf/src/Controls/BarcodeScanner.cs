@@ -65,7 +65,7 @@ public partial class BarcodeScanner
         Loaded += (sender, args) =>
         {
             // Select previously selected device / first device by default
-            var deviceId = App.Services.GetService<AppSettings>()?.BarcodeScannerDeviceId;
+            var deviceId = Imms.App.Services.GetService<AppSettings>()?.BarcodeScannerDeviceId;
             if (deviceId != null)
             {
                 // A saved ID for a camera that is no longer attached matches nothing, so the first
@@ -100,7 +100,7 @@ public partial class BarcodeScanner
             StartCapturing(tag);
 
             // Save the selected device ID in settings for future use
-            var settings = App.Services.GetService<AppSettings>();
+            var settings = Imms.App.Services.GetService<AppSettings>();
             if (settings != null)
                 settings.BarcodeScannerDeviceId = tag;
         }

@@ -1,5 +1,4 @@
 using LordaLin.Imms.Client;
-using LordaLin.Imms.Extensions;
 using LordaLin.Imms.Models;
 using System.Windows;
 using System.Windows.Controls;

@@ -18,7 +18,7 @@ public class WinDrawingSnapshotProvider : IDrawingSnapshotProvider
 
     private static ISnapshotHandler? GetView()
     {
-        return App.Services.GetRequiredService<IViewModelStore>()
+        return Imms.App.Services.GetRequiredService<IViewModelStore>()
             .OfType<DrawingViewModel>()
             .Cast<IViewModel>()
             .Select(it => it.Metadata.ViewHandle)

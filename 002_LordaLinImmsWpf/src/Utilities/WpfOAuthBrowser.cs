@@ -1,5 +1,5 @@
 using Duende.IdentityModel.OidcClient.Browser;
-using LordaLin.Imms.App;
+using static LordaLin.Imms.App;
 using LordaLin.Imms.Utilities;
 using Microsoft.Maui.ApplicationModel;
 

@@ -7,7 +7,6 @@ using DynamicData.Aggregation;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Wpf.Utilities;
-using LordaLin.Imms.Wpf.View.Controls;
 using LordaLin.Imms.Wpf.View.Dialogs;
 using LordaLin.Imms.Wpf.View.Layouts;
 using LordaLin.Imms.ViewModels;

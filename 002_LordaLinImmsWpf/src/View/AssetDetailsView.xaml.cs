@@ -6,7 +6,6 @@ using System.Windows.Media.Animation;
 using Telerik.Windows.Controls;
 using DynamicData;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Extensions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;

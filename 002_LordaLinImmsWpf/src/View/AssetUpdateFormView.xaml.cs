@@ -4,7 +4,6 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using DynamicData.Binding;
-using LordaLin.Imms.Data.Actions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Wpf.Utilities;

@@ -4,7 +4,6 @@ using DynamicData.Binding;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
-using LordaLin.Imms.Wpf.View.Items;
 using LordaLin.Imms.Wpf.View.Layouts;
 using ReactiveUI;
 using Telerik.Windows.Controls.Map;

@@ -1,6 +1,5 @@
 using LordaLin.Imms.Models;
 using LordaLin.Imms.ViewModels;
-using LordaLin.Imms.Wpf.Services;
 using LordaLin.Imms.Wpf.Utilities;
 using LordaLin.Imms.Wpf.View.Extensions;
 using LordaLin.Imms.Wpf.View.Layouts;

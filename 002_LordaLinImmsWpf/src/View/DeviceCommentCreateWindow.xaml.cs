@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 using System.Windows;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.ViewModels;
-using LordaLin.Imms.Wpf.FileSelection;
 using LordaLin.Imms.Wpf.Utilities;
 using LordaLin.Imms.Wpf.View.Layouts;
 using ReactiveUI;

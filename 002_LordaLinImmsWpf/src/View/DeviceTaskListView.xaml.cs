@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using DynamicData;
 using DynamicData.Binding;
-using LordaLin.Imms.Interfaces;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;

@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Documents;
 using DynamicData.Binding;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Services.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Wpf.View.Adorners;
 

@@ -6,9 +6,8 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using LordaLin.Imms.Data;
-using LordaLin.Imms.Extensions;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.DrawingModel;
+using static LordaLin.Imms.Models.DrawingModel;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using ReactiveUI;
@@ -17,7 +16,6 @@ using DataObject = LordaLin.Imms.Data.DataObject;
 using DynamicData;
 using DynamicData.Alias;
 using DynamicData.Binding;
-using LordaLin.Imms.Wpf.Converters;
 using LordaLin.Imms.Wpf.Utilities;
 
 namespace LordaLin.Imms.Wpf.View;

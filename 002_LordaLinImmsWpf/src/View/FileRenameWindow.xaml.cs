@@ -6,7 +6,6 @@ using System.Windows;
 
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Wpf.Utilities;
-using LordaLin.Imms.Wpf.View.Controls;
 using LordaLin.Imms.Wpf.View.Layouts;
 
 using ReactiveUI;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ReactiveUI;
 using Telerik.Windows.Controls;
-using LordaLin.Imms.CornerstoneProxy;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Views;
 using LordaLin.Imms.Wpf.Utilities;

@@ -4,7 +4,6 @@ using System.Reactive.Linq;
 using System.Windows;
 using DynamicData;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.FilterModels;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Wpf.Utilities;
 using ReactiveUI;

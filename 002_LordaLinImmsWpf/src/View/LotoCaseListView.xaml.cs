@@ -4,8 +4,6 @@ using System.Reactive.Linq;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
-using LordaLin.Imms.Wpf.Controllers;
-using LordaLin.Imms.Wpf.DragHandlers;
 using LordaLin.Imms.Wpf.View.Layouts;
 using LordaLin.Imms.Wpf.Utilities;
 using Microsoft.Extensions.DependencyInjection;

@@ -29,7 +29,7 @@ public partial class MainWindow : WindowView<MainViewModel>
 
         // Window state is persisted only when settings are registered; otherwise the window opens
         // with its default state.
-        if (App.Services.GetService<AppSettings>() is { } appSettings)
+        if (Imms.App.Services.GetService<AppSettings>() is { } appSettings)
         {
             // The key uses the full type name so the stored value does not collide with other
             // windows' entries.
@@ -73,6 +73,6 @@ public partial class MainWindow : WindowView<MainViewModel>
 
     private void MainWindow_OnLoaded(object sender, RoutedEventArgs e)
     {
-        App.Services.GetRequiredService<WinFileShareHelper>().Initialize();
+        Imms.App.Services.GetRequiredService<WinFileShareHelper>().Initialize();
     }
 }

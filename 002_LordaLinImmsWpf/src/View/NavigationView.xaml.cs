@@ -9,12 +9,11 @@ using System.Windows.Input;
 using DynamicData.Binding;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.SelectedCalendar;
+using static LordaLin.Imms.Models.SelectedCalendar;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;
 using LordaLin.Imms.Wpf.Utilities;
-using LordaLin.Imms.Wpf.View.DrawingsAndDevices;
 using LordaLin.Imms.Wpf.View.Layouts;
 using LordaLin.Imms.Wpf.View.Utilities;
 using Microsoft.Extensions.DependencyInjection;
@@ -49,7 +48,7 @@ public partial class NavigationView : UserControlView<NavigationViewModel>
 
         // Everything in this block depends on the MainViewModel found in the store. When there is
         // none, the toolbar buttons and search stay unwired.
-        var mainViewModel = App.Services.GetService<IViewModelStore>()?.OfType<MainViewModel>().FirstOrDefault();
+        var mainViewModel = Imms.App.Services.GetService<IViewModelStore>()?.OfType<MainViewModel>().FirstOrDefault();
         if (mainViewModel is not null)
         {
             DeviceContainerSelectorButton.Events()
@@ -435,7 +434,7 @@ public partial class NavigationView : UserControlView<NavigationViewModel>
                     async Task ScanBarcode()
                     {
                         var scannedData =
-                            await App.Services.GetRequiredService<IBarcodeScanner>().Scan();
+                            await Imms.App.Services.GetRequiredService<IBarcodeScanner>().Scan();
                         // The callback opens search before filling the box. Setting the text
                         // raises TextChanged, which forwards the scanned query as the current
                         // search text.

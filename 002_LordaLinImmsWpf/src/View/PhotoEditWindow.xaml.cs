@@ -90,7 +90,7 @@ public sealed partial class PhotoEditWindow
             try
             {
                 ct.ThrowIfCancellationRequested();
-                var fileHandler = App.Services.GetRequiredService<IPdfFileHandler>();
+                var fileHandler = Imms.App.Services.GetRequiredService<IPdfFileHandler>();
                 // The old browser and session are torn down first, so at most one of each exists
                 // after a reload.
                 CleanupWebBrowser();
@@ -104,7 +104,7 @@ public sealed partial class PhotoEditWindow
                     // browser.
                     webBrowser = NutrientBrowserFactory.Create(session.IndexFileUrl);
                     webBrowser.DownloadHandler = new PdfDownloadHandler(
-                        App.Services.GetRequiredService<WinFileShareHelper>());
+                        Imms.App.Services.GetRequiredService<WinFileShareHelper>());
                     webBrowser.JavascriptMessageReceived += OnBrowserJavascriptMessageReceived;
                     WebBrowserContainer.Children.Add(webBrowser);
                     // Ownership moves to the field; nulling the local stops the finally block from

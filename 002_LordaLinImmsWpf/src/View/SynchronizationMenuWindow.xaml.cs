@@ -80,7 +80,7 @@ public partial class SynchronizationMenuWindow : WindowView<SynchronizationMenuV
 
                            // If no NavigationViewModel is in the store, the menu is only closed
                            // and nothing else happens.
-                           if (App.Services.GetRequiredService<IViewModelStore>() is not { } store ||
+                           if (Imms.App.Services.GetRequiredService<IViewModelStore>() is not { } store ||
                                store.OfType<NavigationViewModel>().FirstOrDefault() is not { } view)
                            {
                                return;

@@ -105,7 +105,7 @@ public sealed partial class WebCameraWindow : Window
 		var device = videoDevices.FirstOrDefault( it => ReferenceEquals( it, videoDevice ) == false );
 		if( device is null )
 		{
-			App.Services.GetRequiredService<IViewModelNavigator>().NavigateMessage( AppResources.CouldntFindCamera ).RunAndForget();
+			Imms.App.Services.GetRequiredService<IViewModelNavigator>().NavigateMessage( AppResources.CouldntFindCamera ).RunAndForget();
 			return;
 		}
 

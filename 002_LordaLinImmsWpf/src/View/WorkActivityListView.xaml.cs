@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using DynamicData;
 using DynamicData.Binding;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.WorkActivityListModel;
+using static LordaLin.Imms.Models.WorkActivityListModel;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Wpf.Utilities;

@@ -1,5 +1,5 @@
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.WorkActivityListModel;
+using static LordaLin.Imms.Models.WorkActivityListModel;
 using LordaLin.Imms.ViewModels;
 using System;
 using System.Windows;

@@ -1,4 +1,3 @@
-using LordaLin.Imms.Models.Util;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Wpf.Utilities;
 using ReactiveUI;

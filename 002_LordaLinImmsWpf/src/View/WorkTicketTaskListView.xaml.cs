@@ -6,7 +6,7 @@ using System.Windows;
 using DynamicData;
 using DynamicData.Binding;
 
-using LordaLin.Imms.Models.EntityTaskListModel;
+using static LordaLin.Imms.Models.EntityTaskListModel;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Wpf.Extensions;

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using CommunityToolkit.Diagnostics;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
-using LordaLin.Imms.Wpf.Base;
 using LordaLin.Imms.Wpf.Utilities;
 using LordaLin.Imms.Wpf.View.Layouts;
 using LordaLin.Imms.Wpf.View.Utilities;

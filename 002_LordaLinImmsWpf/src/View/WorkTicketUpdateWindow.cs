@@ -2,15 +2,10 @@ using System.Reactive.Disposables;
 using System.Windows.Controls;
 using CommunityToolkit.Diagnostics;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.Base;
-using LordaLin.Imms.MT.Spreadsheet;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
-using LordaLin.Imms.Wpf.Base;
-using LordaLin.Imms.Wpf.Presenters;
 using LordaLin.Imms.Wpf.Utilities;
 using LordaLin.Imms.Wpf.View.Utilities;
-using LordaLin.Imms.Wpf.View.Utilities.Dialog;
 using ReactiveUI;
 
 namespace LordaLin.Imms.Wpf.View

@@ -7,7 +7,6 @@ using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Wpf.Utilities;
 using LordaLin.Imms.Wpf.View.Layouts;
-using LordaLin.Resources;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using ReactiveUI;
@@ -274,7 +273,7 @@ namespace LordaLin.Imms.Wpf.View
             {
                 try
                 {
-                    var fileHandler = App.Services.GetRequiredService<IPdfFileHandler>();
+                    var fileHandler = Imms.App.Services.GetRequiredService<IPdfFileHandler>();
                     // Tear down the previous browser before its session, so the old page never
                     // runs without its files.
                     CleanupWebBrowser();
@@ -294,7 +293,7 @@ namespace LordaLin.Imms.Wpf.View
                         // Create a web browser for the pdf
                         webBrowser = NutrientBrowserFactory.Create(session.IndexFileUrl);
                         // DownloadPdfWithoutPrompt will obtain a hook to download files without a prompt
-                        webBrowser.DownloadHandler = new PdfDownloadHandler(App.Services.GetRequiredService<WinFileShareHelper>());
+                        webBrowser.DownloadHandler = new PdfDownloadHandler(Imms.App.Services.GetRequiredService<WinFileShareHelper>());
                         // When index.html sends a javascript message, call handle message.
                         webBrowser.JavascriptMessageReceived += OnBrowserJavascriptMessageReceived;
                         // Add the browser container to this window
@@ -386,7 +385,7 @@ namespace LordaLin.Imms.Wpf.View
             Close();
 
             await 
-                App.Services
+                Imms.App.Services
                 .GetRequiredService<IViewModelNavigator>()
                 .NavigateMessage(AppResources.PdfFormDataFailedToLoad);
         }

@@ -1,7 +1,7 @@
 using System.Reactive;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
-using LordaLin.Imms.Models.BaseUpdateListModel;
+using static LordaLin.Imms.Models.BaseUpdateListModel;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Wpf.Utilities;
 using ReactiveMarbles.ObservableEvents;

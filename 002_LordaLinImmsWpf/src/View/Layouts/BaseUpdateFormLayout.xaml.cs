@@ -4,14 +4,7 @@ using System.Windows;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.ViewModels;
-using LordaLin.Imms.Wpf.AppStartup;
-using LordaLin.Imms.Wpf.View.Converters;
 using LordaLin.Imms.Wpf.View.Dialogs;
-using LordaLin.Imms.Wpf.View.Forms.AddEditForms;
-using LordaLin.Imms.Wpf.View.Items;
-using LordaLin.Imms.Wpf.View.Layouts.InputLayouts;
-using LordaLin.Imms.Wpf.View.Pickers;
-using LordaLin.Imms.Wpf.ViewModel.Dialogs;
 using ReactiveUI;
 using Telerik.Windows.Controls;
 

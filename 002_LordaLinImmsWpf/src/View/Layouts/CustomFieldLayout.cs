@@ -198,7 +198,7 @@ public abstract partial class CustomFieldLayout : UserControl
         // result or a declined prompt leaves the values untouched.
         if (customField.VisibleValues.Any(it => it.Value != null))
         {
-            var result = await App.Services.GetRequiredService<IMessagePresenter>()
+            var result = await Imms.App.Services.GetRequiredService<IMessagePresenter>()
                 .PresentContinueCancel(AppResources.ReplaceCurrentFieldValue, true);
             if (result == null || !await result.Result) return;
         }
@@ -324,7 +324,7 @@ public abstract partial class CustomFieldLayout : UserControl
         private async Task OnScanBarcode()
         {
             // The scan result is passed on unchecked, including an empty or null barcode.
-            var barcode = await App.Services.GetRequiredService<IBarcodeScanner>().Scan();
+            var barcode = await Imms.App.Services.GetRequiredService<IBarcodeScanner>().Scan();
             onBarcodeScanned?.Invoke(this, barcode);
         }
     }

@@ -4,7 +4,6 @@ using DynamicData.Binding;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
-using LordaLin.Imms.Wpf.Input;
 using Telerik.Windows.Controls;
 
 namespace LordaLin.Imms.Wpf.View.Layouts;

@@ -37,7 +37,7 @@ namespace LordaLin.Imms.Wpf.View.Layouts
         /// </summary>
         private static async Task ClearValueAsync(CustomFieldItem customFieldItem, CancellationToken ct = default)
         {
-            var viewModelNavigator = App.Services.GetRequiredService<IViewModelNavigator>();
+            var viewModelNavigator = Imms.App.Services.GetRequiredService<IViewModelNavigator>();
             var parameter = new MessageViewModel.Parameter
             {
                 MessageText = AppResources.ClearTextField,

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using LordaLin.Imms.Constants;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.AutoSuggestBox;
 

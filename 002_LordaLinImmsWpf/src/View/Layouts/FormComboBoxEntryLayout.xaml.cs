@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using LordaLin.Imms.Constants;
 
 namespace LordaLin.Imms.Wpf.View.Layouts;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using LordaLin.Imms.Constants;
 using Telerik.Windows.Controls;
 
 namespace LordaLin.Imms.Wpf.View.Layouts;

@@ -197,7 +197,7 @@ public interface IFilesLayout
 
         if (maxNumberOfFiles <= 0)
         {
-            await ViewModelNavigatorExtensions.NavigateMessage(App.Services.GetRequiredService<IViewModelNavigator>(), AppResources.AttachmentLimit, ct: ct);
+            await ViewModelNavigatorExtensions.NavigateMessage(Imms.App.Services.GetRequiredService<IViewModelNavigator>(), AppResources.AttachmentLimit, ct: ct);
             return null;
         }
 
@@ -261,7 +261,7 @@ public interface IFilesLayout
 
     private static Task ShowAttachmentLimitMessageAsync(CancellationToken ct = default)
     {
-        return ViewModelNavigatorExtensions.NavigateMessage(App.Services.GetRequiredService<IViewModelNavigator>(), AppResources.AttachmentLimit, ct: ct);
+        return ViewModelNavigatorExtensions.NavigateMessage(Imms.App.Services.GetRequiredService<IViewModelNavigator>(), AppResources.AttachmentLimit, ct: ct);
     }
 
     /// <summary>
@@ -317,7 +317,7 @@ public interface IFilesLayout
             };
         cameraWindow.UnauthorizedAccessExceptionThrown = () =>
                                                         {
-                                                            ViewModelNavigatorExtensions.NavigateSettingsMessage(App.Services.GetRequiredService<IViewModelNavigator>(), AppResources.AccessToTheDeviceCameraIsForbidden).RunAndForget();
+                                                            ViewModelNavigatorExtensions.NavigateSettingsMessage(Imms.App.Services.GetRequiredService<IViewModelNavigator>(), AppResources.AccessToTheDeviceCameraIsForbidden).RunAndForget();
                                                             // Fires the callback with null right away. The
                                                             // Closing handler may later fire it again.
                                                             onPhotoTaken(null);
@@ -378,7 +378,7 @@ public interface IFilesLayout
         // limit.
         if (fileDialog.FileNames.Count() > maximumImagesCount)
         {
-            await ViewModelNavigatorExtensions.NavigateMessage(App.Services.GetRequiredService<IViewModelNavigator>(), string.Format(AppResources.MaximumPhotosAllowed, maximumImagesCount), ct: ct);
+            await ViewModelNavigatorExtensions.NavigateMessage(Imms.App.Services.GetRequiredService<IViewModelNavigator>(), string.Format(AppResources.MaximumPhotosAllowed, maximumImagesCount), ct: ct);
         }
 
         var files = new List<FileMetaData>();
@@ -441,7 +441,7 @@ public interface IFilesLayout
 
         cameraWindow.UnauthorizedAccessExceptionThrown = () =>
                                                         {
-                                                            ViewModelNavigatorExtensions.NavigateSettingsMessage(App.Services.GetRequiredService<IViewModelNavigator>(), AppResources.AccessToTheDeviceCameraIsForbidden).RunAndForget();
+                                                            ViewModelNavigatorExtensions.NavigateSettingsMessage(Imms.App.Services.GetRequiredService<IViewModelNavigator>(), AppResources.AccessToTheDeviceCameraIsForbidden).RunAndForget();
                                                             onPhotoTaken(null);
                                                         };
 
@@ -484,7 +484,7 @@ public interface IFilesLayout
                             // without the picker's check.
                             if (FileAttachmentPolicy.IsUnsupportedExecutableExtension(fileName))
                             {
-                                await ViewModelNavigatorExtensions.NavigateMessage(App.Services.GetRequiredService<IViewModelNavigator>(), AppResources.ExecutableFileTypesNotPermitted, ct: ct);
+                                await ViewModelNavigatorExtensions.NavigateMessage(Imms.App.Services.GetRequiredService<IViewModelNavigator>(), AppResources.ExecutableFileTypesNotPermitted, ct: ct);
 
                                 return null;
                             }
@@ -530,7 +530,7 @@ public interface IFilesLayout
                             // Every failure is logged and turned into a null result. The message
                             // is fire-and-forget, so this lambda never throws to the caller.
                             ex.OnIgnoredException();
-                            ViewModelNavigatorExtensions.NavigateMessage(App.Services.GetRequiredService<IViewModelNavigator>(), $"{AppResources.UnableToAttachAFileColon} {ex.Message}", ct: ct).RunAndForget();
+                            ViewModelNavigatorExtensions.NavigateMessage(Imms.App.Services.GetRequiredService<IViewModelNavigator>(), $"{AppResources.UnableToAttachAFileColon} {ex.Message}", ct: ct).RunAndForget();
                             return null;
                         }
                     },
@@ -546,7 +546,7 @@ public interface IFilesLayout
         // Builds temporary metadata carrying only name, type and size, because nothing has been
         // saved yet.
         return FileSizePolicy.ShowUnsupportedFileSizeMessageIfNeeded(
-            App.Services.GetRequiredService<IViewModelNavigator>(),
+            Imms.App.Services.GetRequiredService<IViewModelNavigator>(),
             new FileMetaData
             {
                 OriginalName = fileName,
@@ -564,7 +564,7 @@ public interface IFilesLayout
         // The helper returns true when it has shown a rejection message. False means the file is
         // accepted unchanged.
         if (!await FileSizePolicy.ShowUnsupportedFileSizeMessageIfNeeded(
-                App.Services.GetRequiredService<IViewModelNavigator>(),
+                Imms.App.Services.GetRequiredService<IViewModelNavigator>(),
                 fileMetaData,
                 ct: ct))
         {
@@ -584,6 +584,6 @@ public interface IFilesLayout
 
     private static Task NotifyHashFailureAsync(CancellationToken ct)
     {
-        return ViewModelNavigatorExtensions.NavigateMessage(App.Services.GetRequiredService<IViewModelNavigator>(), AppResources.UnableToAttachAFileColon + " " + AppResources.FailedToSave, ct: ct);
+        return ViewModelNavigatorExtensions.NavigateMessage(Imms.App.Services.GetRequiredService<IViewModelNavigator>(), AppResources.UnableToAttachAFileColon + " " + AppResources.FailedToSave, ct: ct);
     }
 }

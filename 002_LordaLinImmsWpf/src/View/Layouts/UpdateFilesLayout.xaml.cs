@@ -1,6 +1,5 @@
 using DynamicData;
 using LordaLin.Imms.Data.Entities;
-using LordaLin.Imms.Data.Enumerations;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Wpf.Utilities;

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using LordaLin.Imms.Data.ModelConverters;
-using LordaLin.Imms.Logging.Services;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Wpf.Utilities;
 using ArgbToSolidColorBrushConverter = LordaLin.Imms.Wpf.Utilities.ArgbToSolidColorBrushConverter;

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DynamicData;
-using LordaLin.Imms.Models.DrawingModel;
+using static LordaLin.Imms.Models.DrawingModel;
 using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.Wpf.View.Layouts;

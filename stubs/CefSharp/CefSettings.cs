@@ -1,0 +1,6 @@
+// Stand-in for CefSharp.Wpf's CefSettings.
+namespace CefSharp.Wpf;
+
+public class CefSettings : CefSettingsBase
+{
+}

@@ -1,0 +1,6 @@
+// Stand-in for CefSharp's IBrowserProcessHandler.
+namespace CefSharp;
+
+public interface IBrowserProcessHandler : IDisposable
+{
+}

@@ -1,0 +1,7 @@
+// Stand-in for CefSharp's IDownloadItemCallback: cancel/pause/resume a download.
+namespace CefSharp;
+
+public interface IDownloadItemCallback : IDisposable
+{
+    void Cancel();
+}

@@ -1,0 +1,6 @@
+// Stand-in for CefSharp's IWebBrowser.
+namespace CefSharp;
+
+public interface IWebBrowser : IChromiumWebBrowserBase
+{
+}
