@@ -1,0 +1,10 @@
+// Stand-in for Telerik's InputMode: which parts a RadDateTimePicker edits.
+
+namespace Telerik.Windows.Controls;
+
+public enum InputMode
+{
+    DatePicker,
+    TimePicker,
+    DateTimePicker,
+}

@@ -1,0 +1,7 @@
+// Stand-in for Telerik's Label: the WPF Label.
+
+namespace Telerik.Windows.Controls.Primitives;
+
+public class Label : System.Windows.Controls.Label
+{
+}
