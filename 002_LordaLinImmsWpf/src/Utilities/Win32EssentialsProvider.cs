@@ -54,7 +54,7 @@ public sealed partial class Win32EssentialsProvider
 
         var builder = ImmutableDictionary.CreateBuilder<Type, object>();
         builder.Add(typeof(IAppInfo), appInfo);
-        builder.Add(typeof(IBrowser), browser);
+        builder.Add(typeof(Microsoft.Maui.ApplicationModel.IBrowser), browser);
         builder.Add(typeof(IClipboard), clipboard);
         builder.Add(typeof(IConnectivity), connectivity);
         builder.Add(typeof(IDeviceInfo), deviceInfo);
@@ -1113,7 +1113,7 @@ public sealed partial class Win32EssentialsProvider
     }
 
     private sealed class BrowserImpl
-    : IBrowser
+    : Microsoft.Maui.ApplicationModel.IBrowser
     {
         public Task<bool> OpenAsync(Uri uri, BrowserLaunchOptions options)
             => Open(uri.OriginalString);
@@ -1423,6 +1423,8 @@ public sealed partial class Win32EssentialsProvider
     : IClipboard
     {
         public event EventHandler<EventArgs>? ClipboardContentChanged;
+
+        public bool HasText => false;
 
         public Task SetTextAsync(string? text)
         {

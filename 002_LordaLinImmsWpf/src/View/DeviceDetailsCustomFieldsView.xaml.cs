@@ -1,3 +1,5 @@
+using LordaLin.Imms.Wpf.View.Extensions;
+
 namespace LordaLin.Imms.Wpf.View;
 
 /// <summary>
