@@ -12,6 +12,11 @@ public class RadListBox : ListBox
     public static readonly DependencyProperty IsScrollIntoViewEnabledProperty =
         DependencyProperty.Register(nameof(IsScrollIntoViewEnabled), typeof(bool), typeof(RadListBox), new PropertyMetadata(true));
 
+    private RadListBoxItemCollection? radItems;
+
+    /// <summary>The items, with their CollectionChanged event public.</summary>
+    public new RadListBoxItemCollection Items => radItems ??= new RadListBoxItemCollection(base.Items);
+
     public bool EnableSelectionCaching
     {
         get => (bool)GetValue(EnableSelectionCachingProperty);

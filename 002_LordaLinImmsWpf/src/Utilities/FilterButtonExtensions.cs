@@ -1,3 +1,6 @@
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using ReactiveUI;
 using Telerik.Windows.Controls;
 
 namespace LordaLin.Imms.Wpf.Utilities;

@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Data;
 using LordaLin.Imms.Wpf.Resources;
 

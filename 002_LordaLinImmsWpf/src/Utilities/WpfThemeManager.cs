@@ -597,7 +597,7 @@ public static class WpfThemeManager
 
         foreach (WpfWindow window in app.Windows)
         {
-            foreach (WpfBorder border in window.ChildrenOfType<WpfBorder>(includeSelf: true))
+            foreach (WpfBorder border in window.ChildrenOfType<WpfBorder>())
             {
                 var bindingExpression = border.GetBindingExpression(WpfBorder.BackgroundProperty);
 
