@@ -1,3 +1,4 @@
+using System.IO;
 using CefSharp;
 using CefSharp.Wpf;
 
