@@ -1,4 +1,4 @@
-// Stand-in for CefSharp's Cef: there is no Chromium engine here; Initialize records the settings and marks Cef initialized.
+// Stand-in for CefSharp's Cef: Initialize keeps the settings (cache folder, custom schemes) that each browser (WebView2) then uses.
 namespace CefSharp;
 
 public static class Cef

@@ -1,4 +1,4 @@
-// Stand-in for CefSharp.BrowserSubprocess' SelfHost: there are no Chromium subprocesses here, so every start is the main process (-1).
+// Stand-in for CefSharp.BrowserSubprocess's SelfHost: WebView2 runs its own helper processes, so every start is the main process (-1).
 namespace CefSharp.BrowserSubprocess;
 
 public static class SelfHost
