@@ -10,7 +10,6 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using System.Reactive.Disposables;
 using ReactiveUI;
-using TinyHtml.Wpf;
 using System.Windows;
 
 namespace LordaLin.Imms.Wpf.View
