@@ -1,13 +1,14 @@
 // Stand-in for Telerik's RadBadge: a content control with a badge kind.
 using System.Windows;
 using System.Windows.Controls;
+using Telerik.Windows.Controls.Badge;
 
 namespace Telerik.Windows.Controls;
 
 public class RadBadge : ContentControl
 {
     public static readonly DependencyProperty BadgeTypeProperty =
-        DependencyProperty.Register(nameof(BadgeType), typeof(BadgeType), typeof(RadBadge), new PropertyMetadata(BadgeType.Standard));
+        DependencyProperty.Register(nameof(BadgeType), typeof(BadgeType), typeof(RadBadge), new PropertyMetadata(BadgeType.Unread));
 
     public BadgeType BadgeType
     {

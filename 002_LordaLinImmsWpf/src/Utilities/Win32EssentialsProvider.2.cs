@@ -55,6 +55,9 @@ public sealed partial class Win32EssentialsProvider
 
         /// <summary>The preferences by section (shared name) and key, as read from and saved to filePath.</summary>
         private readonly Dictionary<string, IDictionary<string, object>> data = new();
+
+        /// <summary>When data was last read from or written to filePath; MinValue before the first read.</summary>
+        private DateTime updated = DateTime.MinValue;
     }
 
     private sealed partial class VersionTrackingImpl
