@@ -23,6 +23,7 @@ global using LordaLin.Imms.Services;
 global using LordaLin.Imms.Utilities;
 global using LordaLin.Imms.ViewModels;
 global using LordaLin.Imms.Views;
+global using Telerik.Windows.Controls;
 
 global using Task = System.Threading.Tasks.Task;
 global using Device = LordaLin.Imms.Data.Entities.Device;
@@ -32,3 +33,4 @@ global using Location = LordaLin.Imms.Data.Entities.Location;
 global using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 global using ILogger = Microsoft.Extensions.Logging.ILogger;
 global using IBrowser = Duende.IdentityModel.OidcClient.Browser.IBrowser;
+global using InputMode = Telerik.Windows.Controls.InputMode;

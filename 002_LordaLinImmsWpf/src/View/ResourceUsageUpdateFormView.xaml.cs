@@ -10,6 +10,7 @@ using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Wpf.Utilities;
 using ReactiveUI;
 using Telerik.Windows.Controls.AutoSuggestBox;
+using TextChangedEventArgs = Telerik.Windows.Controls.AutoSuggestBox.TextChangedEventArgs;
 
 namespace LordaLin.Imms.Wpf.View;
 

@@ -15,6 +15,7 @@ using ReactiveUI;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.AutoSuggestBox;
 using TextChangeReason=Telerik.Windows.Controls.AutoSuggestBox.TextChangeReason;
+using TextChangedEventArgs=Telerik.Windows.Controls.AutoSuggestBox.TextChangedEventArgs;
 
 namespace LordaLin.Imms.Wpf.View;
 
