@@ -1,6 +1,6 @@
 // Stand-in for Telerik's Label: the WPF Label.
 
-namespace Telerik.Windows.Controls.Primitives;
+namespace Telerik.Windows.Controls;
 
 public class Label : System.Windows.Controls.Label
 {

@@ -1,6 +1,6 @@
 // Stand-in for Telerik's WrapPanel: the WPF WrapPanel.
 
-namespace Telerik.Windows.Controls.Primitives;
+namespace Telerik.Windows.Controls;
 
 public class WrapPanel : System.Windows.Controls.WrapPanel
 {

@@ -24,7 +24,7 @@ public sealed class CefSharpSchemeHandlerFactory : ISchemeHandlerFactory {
         this.logger = Diagnostics.Logging.GetLogger<CefSharpSchemeHandlerFactory>();
     }
 
-    public IResourceHandler Create(IBrowser browser, IFrame frame, string schemeName, IRequest request) {
+    public IResourceHandler Create(CefSharp.IBrowser browser, IFrame frame, string schemeName, IRequest request) {
         ArgumentNullException.ThrowIfNull(browser);
         ArgumentNullException.ThrowIfNull(frame);
         ArgumentNullException.ThrowIfNull(schemeName);

@@ -23,12 +23,12 @@ public sealed class PdfDownloadHandler : IDownloadHandler
         this.fileShareHelper = fileShareHelper ?? throw new ArgumentNullException(nameof(fileShareHelper));
     }
 
-    public bool CanDownload(IWebBrowser chromiumWebBrowser, IBrowser browser, string url, string requestMethod)
+    public bool CanDownload(IWebBrowser chromiumWebBrowser, CefSharp.IBrowser browser, string url, string requestMethod)
     {
         return true;
     }
 
-    public bool OnBeforeDownload(IWebBrowser chromiumWebBrowser, IBrowser browser, DownloadItem downloadItem, IBeforeDownloadCallback callback)
+    public bool OnBeforeDownload(IWebBrowser chromiumWebBrowser, CefSharp.IBrowser browser, DownloadItem downloadItem, IBeforeDownloadCallback callback)
     {
         if (callback.IsDisposed)
             return false;
@@ -50,7 +50,7 @@ public sealed class PdfDownloadHandler : IDownloadHandler
         return true;
     }
 
-    public void OnDownloadUpdated(IWebBrowser chromiumWebBrowser, IBrowser browser, DownloadItem downloadItem, IDownloadItemCallback callback)
+    public void OnDownloadUpdated(IWebBrowser chromiumWebBrowser, CefSharp.IBrowser browser, DownloadItem downloadItem, IDownloadItemCallback callback)
     {
         if (!downloadItem.IsComplete)
             return;

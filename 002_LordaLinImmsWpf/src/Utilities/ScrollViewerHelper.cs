@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using LordaLin.Imms.Utilities;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Input.Touch;
-using Telerik.Windows.Media;
+using TouchEventArgs = Telerik.Windows.Input.Touch.TouchEventArgs;
 
 namespace LordaLin.Imms.Wpf.Utilities;
 

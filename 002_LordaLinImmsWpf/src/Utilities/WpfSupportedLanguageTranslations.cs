@@ -2,7 +2,6 @@ using System.Globalization;
 using Microsoft.Extensions.Logging;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Utilities;
-using ILogger = Microsoft.Extensions.Logging.ILogger;
 
 namespace LordaLin.Imms.Wpf.Utilities;
 

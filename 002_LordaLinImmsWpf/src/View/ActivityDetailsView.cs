@@ -15,7 +15,6 @@ using ScanningListener = LordaLin.Imms.Wpf.Utilities.ScanningListener;
 using ReactiveUI;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Input;
 using Telerik.Windows.Controls.ScheduleView;
 using Telerik.Windows.Input;
 

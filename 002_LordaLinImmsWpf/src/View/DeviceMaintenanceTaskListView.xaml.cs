@@ -15,7 +15,6 @@ namespace LordaLin.Imms.Wpf.View
     using Utilities;
     using LordaLin.Imms.Utilities;
     using System.Reactive.Linq;
-    using Telerik.Windows.Controls.Navigation;
 
     [ContentPresentation(
         ContentId = "NavigationView.NavRightView",

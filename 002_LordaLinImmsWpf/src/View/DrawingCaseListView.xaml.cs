@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.TabControl;
 using Telerik.Windows.Input.Touch;
 
 namespace LordaLin.Imms.Wpf.View;

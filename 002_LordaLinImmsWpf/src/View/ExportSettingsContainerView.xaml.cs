@@ -9,7 +9,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows.Markup;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.TabControl;
 
 namespace LordaLin.Imms.Wpf.View;
 

@@ -12,7 +12,6 @@ using LordaLin.Imms.Wpf.Utilities;
 using LordaLin.Imms.Wpf.View.Adorners;
 using ReactiveUI;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.GridView;
 
 namespace LordaLin.Imms.Wpf.View.Layouts;
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Telerik.Windows.Controls.Data.PropertyGrid;
 
 namespace LordaLin.Imms.Wpf.View.Layouts
 {

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 
-using Telerik.Windows.Diagrams.Core;
 
 namespace LordaLin.Imms.Wpf.View.Layouts;
 

@@ -4,7 +4,6 @@ using System.Windows.Media;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Wpf.Utilities;
 using ArgbToSolidColorBrushConverter = LordaLin.Imms.Wpf.Utilities.ArgbToSolidColorBrushConverter;
-using ILogger = Microsoft.Extensions.Logging.ILogger;
 
 namespace LordaLin.Imms.Wpf.View.Layouts;
 
