@@ -18,7 +18,6 @@ using LordaLin.Imms.Wpf.View.Layouts;
 using ReactiveMarbles.ObservableEvents;
 using ReactiveUI;
 using Telerik.Windows.Controls;
-using Point = System.Drawing.Point;
 
 namespace LordaLin.Imms.Wpf.View;
 
@@ -641,7 +640,7 @@ public sealed partial class CaseUpdateFormView : UserControlView<CaseUpdateFormV
                 deviceLayout.ProblemCauseContainer.EntryValue = deviceModel.ProblemCauseName;
 
                 deviceLayout.ProblemCauseContainer.Click += (_, _) =>
-                    ViewModel.ShowProblemCausesCommand.InvokeCommand((deviceModel.Id, default(Point)));
+                    ViewModel.ShowProblemCausesCommand.InvokeCommand((deviceModel.Id, default(Microsoft.Maui.Graphics.Point)));
                 deviceLayout.ProblemCauseContainer.DeleteCommand = ViewModel.DeleteProblemCausesCommand;
                 deviceLayout.ProblemCauseContainer.DeleteButton.DeleteButton.CommandParameter = deviceModel.Id;
                 deviceLayout.ProblemCauseContainer.DeleteButtonVisibility = deviceModel.Cause is not null
@@ -656,7 +655,7 @@ public sealed partial class CaseUpdateFormView : UserControlView<CaseUpdateFormV
                 deviceLayout.ResolutionContainer.EntryValue = deviceModel.ResolutionName;
 
                 deviceLayout.ResolutionContainer.Click += (_, _) =>
-                    ViewModel.ShowResolutionsCommand.InvokeCommand((deviceModel.Id, default(Point)));
+                    ViewModel.ShowResolutionsCommand.InvokeCommand((deviceModel.Id, default(Microsoft.Maui.Graphics.Point)));
                 deviceLayout.ResolutionContainer.DeleteCommand = ViewModel.DeleteResolutionsCommand;
                 deviceLayout.ResolutionContainer.DeleteButton.DeleteButton.CommandParameter = deviceModel.Id;
                 deviceLayout.ResolutionContainer.DeleteButtonVisibility = deviceModel.Resolution is not null

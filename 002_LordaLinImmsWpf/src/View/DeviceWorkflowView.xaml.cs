@@ -15,7 +15,6 @@ using System.Windows.Media;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Map;
 using ArgbToSolidColorBrushConverter = LordaLin.Imms.Wpf.Utilities.ArgbToSolidColorBrushConverter;
-using Point = System.Drawing.Point;
 
 namespace LordaLin.Imms.Wpf.View;
 
@@ -123,7 +122,7 @@ public partial class DeviceWorkflowView : UserControlView<DeviceWorkflowViewMode
                 if (visibilityPolicy.CanOpenWorkflowItems)
                 {
                     // The point argument is always empty here; only the model is carried.
-                    taskLayout.Click += (sender, args) => ViewModel.TaskClickedCommand.InvokeCommand((taskModel, Point.Empty));
+                    taskLayout.Click += (sender, args) => ViewModel.TaskClickedCommand.InvokeCommand((taskModel, Microsoft.Maui.Graphics.Point.Zero));
                 }
                 WorkflowContainer.Children.Add(taskLayout);
             }
@@ -133,7 +132,7 @@ public partial class DeviceWorkflowView : UserControlView<DeviceWorkflowViewMode
                 var stateUpdateLayout = new WorkflowListItemLayout(stateUpdateModel, visibilityPolicy.CanOpenWorkflowItems);
                 if (visibilityPolicy.CanOpenWorkflowItems)
                 {
-                    stateUpdateLayout.Click += (sender, args) => ViewModel.StateUpdateClickedCommand.InvokeCommand((stateUpdateModel, Point.Empty));
+                    stateUpdateLayout.Click += (sender, args) => ViewModel.StateUpdateClickedCommand.InvokeCommand((stateUpdateModel, Microsoft.Maui.Graphics.Point.Zero));
                 }
                 WorkflowContainer.Children.Add(stateUpdateLayout);
             }
@@ -161,7 +160,7 @@ public partial class DeviceWorkflowView : UserControlView<DeviceWorkflowViewMode
                 {
                     // Optional task rows are always openable once the policy allows creating them.
                     var optionalTaskLayout = new WorkflowListItemLayout(taskTemplateModel, true);
-                    optionalTaskLayout.Click += (sender, args) => ViewModel.OptionalTaskClickedCommand.InvokeCommand((taskTemplateModel, Point.Empty));
+                    optionalTaskLayout.Click += (sender, args) => ViewModel.OptionalTaskClickedCommand.InvokeCommand((taskTemplateModel, Microsoft.Maui.Graphics.Point.Zero));
                     WorkflowContainer.Children.Add(optionalTaskLayout);
                 }
             }
