@@ -30,7 +30,8 @@ public sealed class PdfPage : IDisposable
     {
         if (orientation != PageOrientations.Normal)
             throw new NotSupportedException("Only unrotated rendering is supported.");
-        using var reader = DocLib.Instance.GetDocReader(document, new PageDimensions(bitmap.Width, bitmap.Height));
+        // Scaled so that the page's width in points becomes the bitmap's width in pixels.
+        using var reader = DocLib.Instance.GetDocReader(document, new PageDimensions(bitmap.Width / Width));
         using var page = reader.GetPageReader(Index);
         var image = page.GetImage(); // BGRA, transparent where nothing was drawn
         int w = page.GetPageWidth(), h = page.GetPageHeight();
