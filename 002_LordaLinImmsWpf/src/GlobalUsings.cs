@@ -1,4 +1,5 @@
 global using System.Collections.ObjectModel;
+global using System.IO;
 global using System.Reactive;
 global using System.Reactive.Disposables;
 global using System.Reactive.Linq;
@@ -22,12 +23,12 @@ global using LordaLin.Imms.Services;
 global using LordaLin.Imms.Utilities;
 global using LordaLin.Imms.ViewModels;
 global using LordaLin.Imms.Views;
+global using Telerik.Windows.Controls;
 
 global using Task = System.Threading.Tasks.Task;
-global using Device = LordaLin.Imms.Data.Entities.Device;
 global using Point = System.Windows.Point;
 global using Color = System.Windows.Media.Color;
-global using Location = LordaLin.Imms.Data.Entities.Location;
 global using TaskStatus = LordaLin.Imms.Client.TaskStatus;
 global using ILogger = Microsoft.Extensions.Logging.ILogger;
 global using IBrowser = Duende.IdentityModel.OidcClient.Browser.IBrowser;
+global using InputMode = Telerik.Windows.Controls.InputMode;

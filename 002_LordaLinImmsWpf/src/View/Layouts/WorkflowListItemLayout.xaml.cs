@@ -1,12 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using LordaLin.Imms.Data.ModelConverters;
-using LordaLin.Imms.Logging.Services;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Wpf.Utilities;
 using ArgbToSolidColorBrushConverter = LordaLin.Imms.Wpf.Utilities.ArgbToSolidColorBrushConverter;
-using ILogger = Microsoft.Extensions.Logging.ILogger;
 
 namespace LordaLin.Imms.Wpf.View.Layouts;
 
