@@ -34,7 +34,7 @@ namespace LordaLin.Imms.Diagnostics {
         /// The upload is deferred by SendingDelaySeconds on the default scheduler, so this returns
         /// before the report is sent and any exception from the send is not seen by the caller.
         /// </summary>
-        public static void TrackError(Exception exception, IDictionary<string,string>? properties = null, IEnumerable<SentryAttachment>? attachments = null, bool includeDeviceLog = true) {
+        public static void TrackError(this Exception exception, IDictionary<string,string>? properties = null, IEnumerable<SentryAttachment>? attachments = null, bool includeDeviceLog = true) {
             if (!IsTrackableError(exception)) {
                 return;
             }
@@ -48,7 +48,7 @@ namespace LordaLin.Imms.Diagnostics {
         /// A null session is allowed here and just skips the session tags. The trackable check is
         /// repeated by the overload it calls.
         /// </summary>
-        public static void TrackError(Exception exception, UserSession userSession, IDictionary<string,string>? properties = null, 
+        public static void TrackError(this Exception exception, UserSession userSession, IDictionary<string,string>? properties = null, 
             IEnumerable<SentryAttachment>? attachments = null, bool includeDeviceLog = true) {
             
             if (!IsTrackableError(exception)) {

@@ -157,7 +157,7 @@ public static class ExceptionHandler {
         return false;
     }
 
-    public static void OnIgnoredException(Exception e) {
+    public static void OnIgnoredException(this Exception e) {
         if (e is null) {
             return;
         }

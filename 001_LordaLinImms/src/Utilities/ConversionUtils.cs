@@ -42,4 +42,19 @@ public static class ConversionUtils
 
         return $"{bytes:0.##} {sizes[order]}";
     }
+
+    /// <summary>The byte count as a readable size, e.g. 1536 gives "1.5 KB".</summary>
+    public static string GetFileSize(this long bytes) => BytesToString(bytes);
+
+    /// <summary>A stored RGB colour as an opaque ARGB colour.</summary>
+    public static int ToArgbColor(this int rgbColor) => unchecked((int)0xFF000000) | rgbColor;
+
+    /// <summary>The colour with its alpha channel set from an opacity between 0 and 1.</summary>
+    public static int SetArgbAlphaChannel(this int argbColor, double opacity)
+    {
+        var alpha = (int)Math.Round(Math.Clamp(opacity, 0, 1) * 255);
+        return (argbColor & 0x00FFFFFF) | (alpha << 24);
+    }
+
+    public static HashSet<long> ToOneEntryHashSet(this long value) => [value];
 }

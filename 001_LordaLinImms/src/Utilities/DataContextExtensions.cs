@@ -988,7 +988,7 @@ public static class DataContextExtensions
         return $"{tableReference}.\"{EscapeIdentifier(discriminatorColumn)}\" IN ({filters})";
     }
 
-    internal static string EscapeIdentifier(string identifier)
+    internal static string EscapeIdentifier(this string identifier)
     {
         return identifier.Replace("\"", "\"\"");
     }

@@ -11,7 +11,7 @@ public static class FileExtensions
     /// Returns false for a missing file as well as for a failed delete, so callers cannot tell them
     /// apart.
     /// </summary>
-    public static bool SafeDelete(string? filePath) {
+    public static bool SafeDelete(this string? filePath) {
         if (string.IsNullOrWhiteSpace(filePath) || !File.Exists(filePath)) {
             return false;
         }
@@ -27,7 +27,7 @@ public static class FileExtensions
         return true;
     }
 
-    public static bool SafeDeleteDirectory(string? path) {
+    public static bool SafeDeleteDirectory(this string? path) {
         if (!Directory.Exists(path)) {
             return false;
         }
@@ -44,7 +44,7 @@ public static class FileExtensions
     }
 
     public static async Task<bool> SafeMoveWithRetryAsync(
-        string sourceFile,
+        this string sourceFile,
         string destinationFile,
         int retryCount = 5,
         int retryDelayMs = 1000,

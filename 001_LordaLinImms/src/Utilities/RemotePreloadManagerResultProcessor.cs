@@ -110,7 +110,7 @@ public class RemotePreloadManagerResultProcessor(
 
                 // The move targets the temp folder, so the original can be moved back if anything
                 // below fails.
-                var moveSucceeded = await File.SafeMoveWithRetryAsync(databasePath, temporaryDatabasePath, ct: ct);
+                var moveSucceeded = await FileExtensions.SafeMoveWithRetryAsync(databasePath, temporaryDatabasePath, ct: ct);
                 if (!moveSucceeded)
                 {
                     // If the original never left its place, it is still usable and services may
@@ -134,12 +134,12 @@ public class RemotePreloadManagerResultProcessor(
                 try
                 {
                     // Try to restore the database if the process failed
-                    File.SafeDelete(databasePath);
+                    FileExtensions.SafeDelete(databasePath);
                     if (File.Exists(temporaryDatabasePath))
                     {
                         // The restore ignores cancellation so that a cancelled run can still put
                         // the original back.
-                        var restoreSucceeded = await File.SafeMoveWithRetryAsync(temporaryDatabasePath, databasePath, ct: CancellationToken.None);
+                        var restoreSucceeded = await FileExtensions.SafeMoveWithRetryAsync(temporaryDatabasePath, databasePath, ct: CancellationToken.None);
                         databaseReadyForRestart = restoreSucceeded;
                         if (!restoreSucceeded)
                         {
@@ -213,10 +213,10 @@ public class RemotePreloadManagerResultProcessor(
                 try
                 {
                     displayErrorAction?.Invoke();
-                    File.SafeDelete(databasePath);
+                    FileExtensions.SafeDelete(databasePath);
                     if (File.Exists(temporaryDatabasePath))
                     {
-                        var restoreSucceeded = await File.SafeMoveWithRetryAsync(temporaryDatabasePath, databasePath, ct: CancellationToken.None);
+                        var restoreSucceeded = await FileExtensions.SafeMoveWithRetryAsync(temporaryDatabasePath, databasePath, ct: CancellationToken.None);
                         databaseReadyForRestart = restoreSucceeded;
                         if (!restoreSucceeded)
                         {
@@ -244,8 +244,8 @@ public class RemotePreloadManagerResultProcessor(
             // left alone.
             if (originalDatabaseMoved && !databaseReadyForRestart)
             {
-                File.SafeDelete(databasePath);
-                databaseReadyForRestart = await File.SafeMoveWithRetryAsync(temporaryDatabasePath, databasePath, ct: CancellationToken.None);
+                FileExtensions.SafeDelete(databasePath);
+                databaseReadyForRestart = await FileExtensions.SafeMoveWithRetryAsync(temporaryDatabasePath, databasePath, ct: CancellationToken.None);
 
                 if (!databaseReadyForRestart)
                 {
@@ -353,7 +353,7 @@ public class RemotePreloadManagerResultProcessor(
 
             // No cancellation token is passed, so once past the check above this move cannot be
             // cancelled midway.
-            var moveCurrentSucceeded = await File.SafeMoveWithRetryAsync(databasePath, temporaryDatabasePath);
+            var moveCurrentSucceeded = await FileExtensions.SafeMoveWithRetryAsync(databasePath, temporaryDatabasePath);
             if (!moveCurrentSucceeded)
             {
                 databaseReadyForRestart = File.Exists(databasePath);
@@ -366,7 +366,7 @@ public class RemotePreloadManagerResultProcessor(
             databaseReadyForRestart = false;
 
             // Move new downloaded DB to the session DB location
-            var moveNewSucceeded = await File.SafeMoveWithRetryAsync(newDatabasePath, databasePath, ct: ct);
+            var moveNewSucceeded = await FileExtensions.SafeMoveWithRetryAsync(newDatabasePath, databasePath, ct: ct);
             if (!moveNewSucceeded)
             {
                 throw new IOException($"Failed to move new database from '{newDatabasePath}' to '{databasePath}' after multiple retry attempts");
@@ -382,8 +382,8 @@ public class RemotePreloadManagerResultProcessor(
         {
             if (originalDatabaseMoved && !databaseReadyForRestart)
             {
-                File.SafeDelete(databasePath);
-                databaseReadyForRestart = await File.SafeMoveWithRetryAsync(temporaryDatabasePath, databasePath, ct: CancellationToken.None);
+                FileExtensions.SafeDelete(databasePath);
+                databaseReadyForRestart = await FileExtensions.SafeMoveWithRetryAsync(temporaryDatabasePath, databasePath, ct: CancellationToken.None);
 
                 if (!databaseReadyForRestart)
                 {

@@ -11,7 +11,7 @@ public static class StopwatchUtils
 	/// Equivalent to <see cref="Stopwatch.GetElapsedTime(long)"/>. This wrapper method is required because "Imms.Core" 
 	/// can't reference the "Stopwatch" API directly, as this breaks "DataLoaderUITests".
 	/// </summary>
-	public static TimeSpan GetElapsedTime(long startTimestamp) => Stopwatch.GetElapsedTime(startTimestamp);
+	public static TimeSpan GetElapsedTime(this long startTimestamp) => Stopwatch.GetElapsedTime(startTimestamp);
 
 	/// <summary>
 	/// Equivalent to <see cref="Stopwatch.GetElapsedTime(long, long)"/>. This wrapper method is required because 

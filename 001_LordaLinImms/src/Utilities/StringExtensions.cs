@@ -88,4 +88,7 @@ public static class StringExtensions
 			? @string
 			: @string[..(end + 1)];
 	}
+
+	/// <summary>The title with " *" appended when the field is required.</summary>
+	public static string RequiredString(this string title, bool isRequired) => isRequired ? title + " *" : title;
 }
