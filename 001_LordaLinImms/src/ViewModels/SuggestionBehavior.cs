@@ -1,0 +1,8 @@
+namespace LordaLin.Imms.ViewModels;
+
+/// <summary>How a suggested value is chosen.</summary>
+public enum SuggestionBehavior
+{
+    Auto,
+    Specified,
+}
