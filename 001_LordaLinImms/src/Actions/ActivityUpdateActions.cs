@@ -11,6 +11,7 @@ using LordaLin.Imms.Models.Extensions;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 
@@ -151,7 +152,7 @@ public abstract class ActivityUpdateLocalAction<TServerAction, TSnapshot>(
             activity.BillableLabor =  billableLabor;
 
             // Create or Update is chosen before saving, while a new record still has Id 0.
-            TrackChanges(billableLabor.Id == 0 ? EntityUpdateType.Create : EntityUpdateType.Update, billableLabor);
+            TrackChanges(billableLabor.Id == 0 ? EntityUpdateType.Add : EntityUpdateType.Update, billableLabor);
 
             activityDto.BillableLabor = mapper.Map<BillableLabor_DTO>(billableLabor);  
         }

@@ -12,6 +12,7 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 

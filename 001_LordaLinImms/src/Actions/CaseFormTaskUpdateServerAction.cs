@@ -6,6 +6,7 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 
@@ -28,7 +29,7 @@ public abstract class CaseFormTaskUpdateServerAction<TServerAction, TSnapshot>
     protected long GetCaseFormTaskId() =>
         Snapshot
             .Updates.Where(it =>
-                it.UpdateType is EntityUpdateType.Create or EntityUpdateType.Update
+                it.UpdateType is EntityUpdateType.Add or EntityUpdateType.Update
                 && it.EntityType == typeof(SRFormTask)
             )
             .Select(it => it.EntityId)

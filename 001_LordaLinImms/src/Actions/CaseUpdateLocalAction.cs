@@ -18,6 +18,8 @@ using MapperExtensions = LordaLin.Imms.Data.MapperExtensions;
 using ModelIdExtensions = LordaLin.Imms.Data.ModelIdExtensions;
 using PersonType = LordaLin.Imms.Client.PersonType;
 using SRField = LordaLin.Imms.Client.SRField;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 
 namespace LordaLin.Imms.Actions;
 

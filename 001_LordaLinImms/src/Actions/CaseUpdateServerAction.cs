@@ -16,6 +16,7 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
+using SRUpdate = LordaLin.Imms.Client.SRUpdate;
 
 namespace LordaLin.Imms.Actions;
 

@@ -1,5 +1,6 @@
 using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
+using SRUpdate = LordaLin.Imms.Client.SRUpdate;
 
 namespace LordaLin.Imms.Actions
 {

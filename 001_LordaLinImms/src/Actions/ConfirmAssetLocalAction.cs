@@ -12,6 +12,7 @@ using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 

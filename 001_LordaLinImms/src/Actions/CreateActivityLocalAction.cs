@@ -7,6 +7,7 @@ using LordaLin.Imms.Models.Extensions;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using System.Collections.Immutable;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 

@@ -7,6 +7,8 @@ using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
+using AssetUpdate = LordaLin.Imms.Data.Entities.AssetUpdate;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 #pragma warning disable CS8618 // Non-nullable field must contain a value when exiting constructor.
 

@@ -1,3 +1,5 @@
+using AssetUpdate = LordaLin.Imms.Client.AssetUpdate;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 namespace LordaLin.Imms.Actions;
 
 /// <summary>

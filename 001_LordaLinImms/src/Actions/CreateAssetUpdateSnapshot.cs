@@ -1,3 +1,4 @@
+using AssetUpdate = LordaLin.Imms.Client.AssetUpdate;
 namespace LordaLin.Imms.Actions;
 
 /// <summary>

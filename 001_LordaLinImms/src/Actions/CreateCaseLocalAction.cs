@@ -19,6 +19,7 @@ using EntityUpdateRecord = LordaLin.Imms.Actions.Queue.EntityUpdateRecord;
 using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 using HandleType = LordaLin.Imms.Client.HandleType;
 using ITrackable = LordaLin.Imms.Actions.Queue.ITrackable;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 
 // ReSharper disable ConditionIsAlwaysTrueOrFalse
 

@@ -8,6 +8,8 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.Extensions.Logging;
 using System.Collections.Immutable;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 
 namespace LordaLin.Imms.Actions;
 
@@ -31,7 +33,7 @@ public sealed class CreateCaseTransitLocalAction(IHasUserSession hasUserSession,
 
     public CaseUpdateModel? Model { get; set; }
     public long TransitionId { get; set; }
-    public SRUpdate? UpdateTemplateAction { get; set; }
+    public Client.SRUpdate? UpdateTemplateAction { get; set; }
 
     public override async Task<CreateCaseTransitSnapshot> Execute(DataContext dc, CancellationToken ct = default)
     {

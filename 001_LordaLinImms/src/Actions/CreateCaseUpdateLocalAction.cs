@@ -6,6 +6,7 @@ using LordaLin.Imms.Utilities;
 using Microsoft.Extensions.Logging;
 using System.Collections.Immutable;
 using SR = LordaLin.Imms.Data.Entities.SR;
+using SRUpdate = LordaLin.Imms.Client.SRUpdate;
 
 namespace LordaLin.Imms.Actions;
 

@@ -5,6 +5,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using SRUpdate = LordaLin.Imms.Client.SRUpdate;
 
 namespace LordaLin.Imms.Actions;
 

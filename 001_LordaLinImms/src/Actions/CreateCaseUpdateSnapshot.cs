@@ -1,4 +1,5 @@
 using LordaLin.Imms.Client;
+using SRUpdate = LordaLin.Imms.Client.SRUpdate;
 
 namespace LordaLin.Imms.Actions;
 

@@ -12,6 +12,7 @@ using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 // ReSharper disable once CheckNamespace
 namespace LordaLin.Imms.Actions;

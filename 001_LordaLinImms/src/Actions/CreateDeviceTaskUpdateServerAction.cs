@@ -6,6 +6,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using DeviceTaskUpdate = LordaLin.Imms.Client.DeviceTaskUpdate;
 
 namespace LordaLin.Imms.Actions;
 

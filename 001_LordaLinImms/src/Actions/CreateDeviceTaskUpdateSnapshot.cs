@@ -1,6 +1,7 @@
 using LordaLin.Imms.Client;
 using System.Collections.Generic;
 using System.Linq;
+using DeviceTaskUpdate = LordaLin.Imms.Client.DeviceTaskUpdate;
 
 namespace LordaLin.Imms.Actions;
 

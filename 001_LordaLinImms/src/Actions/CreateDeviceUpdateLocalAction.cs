@@ -7,6 +7,8 @@ using LordaLin.Imms.Utilities;
 using Microsoft.Extensions.Logging;
 using System.Collections.Immutable;
 using System.Diagnostics;
+using DeviceUpdate = LordaLin.Imms.Client.DeviceUpdate;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 

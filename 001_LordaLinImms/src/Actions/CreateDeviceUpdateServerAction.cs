@@ -10,6 +10,7 @@ using System.Diagnostics;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using DeviceUpdate = LordaLin.Imms.Client.DeviceUpdate;
 
 namespace LordaLin.Imms.Actions;
 

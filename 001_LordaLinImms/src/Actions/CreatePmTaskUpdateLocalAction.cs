@@ -1,3 +1,4 @@
+using PMTaskUpdate = LordaLin.Imms.Client.PMTaskUpdate;
 namespace LordaLin.Imms.Actions;
 
 /// <summary>
@@ -39,7 +40,7 @@ public sealed class CreatePmTaskUpdateLocalAction : PmTaskUpdateLocalAction<PMTa
 			: null;
 
 		// Update task
-		PMTaskUpdate taskUpdateEntity = new();
+		Data.Entities.PMTaskUpdate taskUpdateEntity = new();
 		// The same entity instance and timestamp feed both the task change and the update record
 		// so the two stay consistent.
 		PMTask_DTO updatedTask = UpdateLocalEntity(task, taskUpdateEntity, null, statusReason, user, mapper, date);

@@ -1,3 +1,4 @@
+using PMTaskUpdate = LordaLin.Imms.Client.PMTaskUpdate;
 namespace LordaLin.Imms.Actions;
 
 /// <summary>

@@ -5,6 +5,7 @@ using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.Extensions.Logging;
+using PMTaskUpdate = LordaLin.Imms.Client.PMTaskUpdate;
 
 namespace LordaLin.Imms.Actions;
 

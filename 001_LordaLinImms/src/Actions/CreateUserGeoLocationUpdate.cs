@@ -1,3 +1,4 @@
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 namespace LordaLin.Imms.Actions;
 
 public class CreateUserGeoLocationUpdateSnapshot : EntityUpdateSnapshot<UserCurrentGeolocationUpdate>

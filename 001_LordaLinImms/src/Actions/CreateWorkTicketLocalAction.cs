@@ -10,6 +10,8 @@ using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
 namespace LordaLin.Imms.Actions;
 

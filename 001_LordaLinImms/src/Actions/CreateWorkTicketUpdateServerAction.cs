@@ -7,6 +7,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using WTUpdate = LordaLin.Imms.Client.WTUpdate;
 
 namespace LordaLin.Imms.Actions;
 

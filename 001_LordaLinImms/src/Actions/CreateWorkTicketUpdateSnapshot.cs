@@ -1,4 +1,5 @@
 using LordaLin.Imms.Client;
+using WTUpdate = LordaLin.Imms.Client.WTUpdate;
 
 namespace LordaLin.Imms.Actions;
 

@@ -6,6 +6,7 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 
 namespace LordaLin.Imms.Actions;
 

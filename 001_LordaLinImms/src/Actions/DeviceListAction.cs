@@ -1,3 +1,4 @@
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 namespace LordaLin.Imms.Actions
 {
     using System.Threading;

@@ -12,6 +12,8 @@ using Microsoft.EntityFrameworkCore;
 using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
 using System.Reactive.Subjects;
+using DeviceTaskUpdate = LordaLin.Imms.Data.Entities.DeviceTaskUpdate;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 

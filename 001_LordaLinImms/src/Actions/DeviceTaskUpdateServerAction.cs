@@ -6,6 +6,7 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 
@@ -23,7 +24,7 @@ public abstract class DeviceTaskUpdateServerAction<TServerAction, TSnapshot>(
     /// there are none or several.
     /// </summary>
     protected long GetDeviceTaskId() => Snapshot.Updates.Where(it => it.UpdateType
-        is EntityUpdateType.Edit or EntityUpdateType.Delete
+        is EntityUpdateType.Update or EntityUpdateType.Remove
         && it.EntityType == typeof(DeviceTask))
         .Select(it => it.EntityId)
         .Single();

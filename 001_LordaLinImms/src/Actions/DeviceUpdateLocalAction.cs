@@ -9,6 +9,8 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 
 using LordaLin.Imms.Actions.Queue;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 

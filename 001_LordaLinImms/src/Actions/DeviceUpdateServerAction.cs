@@ -9,6 +9,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 
 using LordaLin.Imms.Actions.Queue;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 

@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 

@@ -4,6 +4,7 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using System.Collections.Immutable;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 

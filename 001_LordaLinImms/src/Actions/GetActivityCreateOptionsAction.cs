@@ -11,6 +11,9 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 using System.Linq.Expressions;
+using PMTaskUpdate = LordaLin.Imms.Data.Entities.PMTaskUpdate;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
 namespace LordaLin.Imms.Actions
 {

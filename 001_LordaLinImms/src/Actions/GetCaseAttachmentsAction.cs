@@ -3,6 +3,8 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
 namespace LordaLin.Imms.Actions;
 

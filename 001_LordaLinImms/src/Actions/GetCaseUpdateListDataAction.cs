@@ -7,6 +7,8 @@ using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using static LordaLin.Imms.Models.BaseUpdateListModel;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
 namespace LordaLin.Imms.Actions;
 

@@ -9,6 +9,8 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 using System.Linq.Expressions;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
+using EntityUpdateType = LordaLin.Imms.Client.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 

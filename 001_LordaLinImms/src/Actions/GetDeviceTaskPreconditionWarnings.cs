@@ -7,6 +7,7 @@ using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 namespace LordaLin.Imms.Actions;
 using Task = LordaLin.Imms.Data.Entities.Task;

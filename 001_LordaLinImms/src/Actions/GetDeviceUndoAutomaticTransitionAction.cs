@@ -7,6 +7,7 @@ using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 namespace LordaLin.Imms.Actions;
 

@@ -5,6 +5,7 @@ using LordaLin.Imms.Models;
 using static LordaLin.Imms.Models.DrawingModel;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 namespace LordaLin.Imms.Actions;
 

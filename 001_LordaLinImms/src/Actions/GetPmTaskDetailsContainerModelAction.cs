@@ -9,6 +9,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using PMTaskUpdate = LordaLin.Imms.Data.Entities.PMTaskUpdate;
 
 namespace LordaLin.Imms.Actions;
 

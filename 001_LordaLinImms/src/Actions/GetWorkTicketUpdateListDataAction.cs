@@ -7,6 +7,7 @@ using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Models;
 using static LordaLin.Imms.Models.BaseUpdateListModel;
 using LordaLin.Imms.Utilities;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
 namespace LordaLin.Imms.Actions;
 

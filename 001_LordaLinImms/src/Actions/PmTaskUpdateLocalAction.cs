@@ -9,6 +9,8 @@ using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
+using PMTaskUpdate = LordaLin.Imms.Data.Entities.PMTaskUpdate;
 
 namespace LordaLin.Imms.Actions;
 

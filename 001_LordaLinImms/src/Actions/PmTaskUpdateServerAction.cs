@@ -7,6 +7,8 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
+using PMTaskUpdate = LordaLin.Imms.Data.Entities.PMTaskUpdate;
 
 namespace LordaLin.Imms.Actions;
 
@@ -24,7 +26,7 @@ public abstract class PmTaskUpdateServerAction<TServerAction, TSnapshot> : Entit
     {
         // Single throws unless the snapshot holds exactly one Add or Edit update for a PMTask, so
         // every snapshot handled here must record exactly one such update.
-        return Snapshot.Updates.Where(it => it.UpdateType is EntityUpdateType.Add or EntityUpdateType.Edit
+        return Snapshot.Updates.Where(it => it.UpdateType is EntityUpdateType.Add or EntityUpdateType.Update
             && it.EntityType == typeof(PMTask)).Select(it => it.EntityId).Single();
     }
 

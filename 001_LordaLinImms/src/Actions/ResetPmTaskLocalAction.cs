@@ -1,4 +1,6 @@
 using Microsoft.EntityFrameworkCore;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
+using PMTaskUpdate = LordaLin.Imms.Data.Entities.PMTaskUpdate;
 
 namespace LordaLin.Imms.Actions;
 

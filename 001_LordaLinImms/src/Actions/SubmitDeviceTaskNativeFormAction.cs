@@ -9,6 +9,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
+using DeviceTaskUpdate = LordaLin.Imms.Data.Entities.DeviceTaskUpdate;
 
 namespace LordaLin.Imms.Actions;
 

@@ -1,3 +1,4 @@
+using DeviceTaskUpdate = LordaLin.Imms.Data.Entities.DeviceTaskUpdate;
 namespace LordaLin.Imms.Actions;
 
 /// <summary>

@@ -1,3 +1,4 @@
+using PMTaskUpdate = LordaLin.Imms.Data.Entities.PMTaskUpdate;
 namespace LordaLin.Imms.Actions;
 
 /// <summary>

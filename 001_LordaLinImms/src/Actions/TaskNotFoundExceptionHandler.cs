@@ -16,6 +16,9 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using DeviceTaskUpdate = LordaLin.Imms.Data.Entities.DeviceTaskUpdate;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
+using PMTaskUpdate = LordaLin.Imms.Data.Entities.PMTaskUpdate;
 namespace LordaLin.Imms.Actions
 {
     /// <summary>
@@ -181,7 +184,7 @@ namespace LordaLin.Imms.Actions
             // When no Create or Update entry matches T, FirstOrDefault over long values yields 0
             // rather than null, so the caller's null check does not catch it; the lookup by Id 0
             // then finds no row and the handler returns false.
-            return snapshot.Updates.Where(it => it.UpdateType switch { EntityUpdateType.Create or EntityUpdateType.Update => true, _ => false } && typeof(T).IsAssignableFrom(it.EntityType)).Select(it => it.EntityId).FirstOrDefault();
+            return snapshot.Updates.Where(it => it.UpdateType switch { EntityUpdateType.Add or EntityUpdateType.Update => true, _ => false } && typeof(T).IsAssignableFrom(it.EntityType)).Select(it => it.EntityId).FirstOrDefault();
         }
     }
 

@@ -8,6 +8,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Data.Extensions;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 /// <summary>

@@ -8,6 +8,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using System.Linq;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 /// <summary>
@@ -25,7 +26,7 @@ public abstract class WorkTicketFormTaskUpdateServerAction<TServerAction, TSnaps
         // Single() requires exactly one created or updated WTFormTask in the snapshot; none or
         // several throws.
         return Snapshot.Updates
-            .Where(it => it.UpdateType is EntityUpdateType.Create or EntityUpdateType.Update
+            .Where(it => it.UpdateType is EntityUpdateType.Add or EntityUpdateType.Update
                 && it.EntityType == typeof(WTFormTask))
             .Select(it => it.EntityId)
             .Single();

@@ -10,6 +10,8 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Devices.Sensors;
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
 namespace LordaLin.Imms.Actions;
 

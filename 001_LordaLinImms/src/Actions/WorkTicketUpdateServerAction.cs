@@ -5,6 +5,7 @@ using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
+using WTUpdate = LordaLin.Imms.Client.WTUpdate;
 
 namespace LordaLin.Imms.Actions;
 

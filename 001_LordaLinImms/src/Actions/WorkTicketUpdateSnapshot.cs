@@ -3,6 +3,7 @@ using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Utilities;
+using WTUpdate = LordaLin.Imms.Client.WTUpdate;
 
 namespace LordaLin.Imms.Actions;
 /// <summary>

@@ -8,6 +8,7 @@ using Microsoft.EntityFrameworkCore.Metadata;
 
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
+using AssetUpdate = LordaLin.Imms.Data.Entities.AssetUpdate;
 
 #pragma warning disable 219, 612, 618
 #pragma warning disable EF1001

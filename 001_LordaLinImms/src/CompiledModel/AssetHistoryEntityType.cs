@@ -5,6 +5,7 @@ using LordaLin.Imms.Data.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
+using AssetUpdate = LordaLin.Imms.Data.Entities.AssetUpdate;
 
 namespace LordaLin.Imms.CompiledModel
 {

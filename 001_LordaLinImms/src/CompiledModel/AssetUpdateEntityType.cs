@@ -7,6 +7,7 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Storage;
+using AssetUpdate = LordaLin.Imms.Data.Entities.AssetUpdate;
 
 #pragma warning disable 219, 612, 618
 #nullable disable

@@ -8,6 +8,7 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.EntityFrameworkCore.ValueGeneration;
+using JobState = LordaLin.Imms.Data.Entities.JobState;
 
 #pragma warning disable 219, 612, 618
 #nullable disable

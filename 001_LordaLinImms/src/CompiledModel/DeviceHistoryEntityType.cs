@@ -16,6 +16,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Internal;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.EntityFrameworkCore.Storage.Json;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 #pragma warning disable 219, 612, 618
 #nullable disable

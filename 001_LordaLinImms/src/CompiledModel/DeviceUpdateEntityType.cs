@@ -10,6 +10,7 @@ using Microsoft.EntityFrameworkCore.Storage.Json;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Microsoft.EntityFrameworkCore.ValueGeneration;
 using LordaLin.Imms.Data.Entities;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 #pragma warning disable 219, 612, 618
 #nullable disable

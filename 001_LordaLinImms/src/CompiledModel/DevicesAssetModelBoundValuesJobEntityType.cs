@@ -1,3 +1,4 @@
+using JobState = LordaLin.Imms.Data.Entities.JobState;
 namespace LordaLin.Imms.CompiledModel
 {
     using System;

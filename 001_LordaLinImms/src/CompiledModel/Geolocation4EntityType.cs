@@ -1,3 +1,4 @@
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 namespace LordaLin.Imms.CompiledModel
 {
     using LordaLin.Imms.Data.Entities;

@@ -7,6 +7,7 @@ using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 
 namespace LordaLin.Imms.CompiledModel {
     /// <summary>

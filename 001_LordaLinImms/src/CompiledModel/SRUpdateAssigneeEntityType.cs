@@ -1,3 +1,4 @@
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 namespace LordaLin.Imms.CompiledModel
 {
     using LordaLin.Imms.Data;

@@ -4,6 +4,7 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Metadata.Internal;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
 #pragma warning disable 219, 612, 618
 #nullable disable

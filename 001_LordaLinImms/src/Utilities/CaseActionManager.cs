@@ -16,6 +16,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Views;
+using SRUpdate = LordaLin.Imms.Client.SRUpdate;
 
 namespace LordaLin.Imms.Utilities;
 

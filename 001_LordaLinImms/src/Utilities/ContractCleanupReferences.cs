@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 namespace LordaLin.Imms.Utilities
 {

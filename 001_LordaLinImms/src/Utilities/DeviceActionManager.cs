@@ -13,6 +13,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Views;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 
 namespace LordaLin.Imms.Utilities

@@ -14,6 +14,7 @@ using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities.RemoteDrawings;
 using Microsoft.Extensions.Logging;
+using JobState = LordaLin.Imms.Services.JobState;
 
 namespace LordaLin.Imms.Utilities;
 

@@ -19,6 +19,9 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Views;
+using PMTaskUpdate = LordaLin.Imms.Data.Entities.PMTaskUpdate;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
 namespace LordaLin.Imms.Utilities;
 

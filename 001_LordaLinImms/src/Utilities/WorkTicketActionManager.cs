@@ -13,6 +13,7 @@ using LordaLin.Imms.Views;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
+using WTUpdate = LordaLin.Imms.Client.WTUpdate;
 
 namespace LordaLin.Imms.Utilities;
 

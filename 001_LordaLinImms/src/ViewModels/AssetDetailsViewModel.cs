@@ -20,6 +20,7 @@ using System.Net;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using JobState = LordaLin.Imms.Services.JobState;
 
 namespace LordaLin.Imms.ViewModels;
 

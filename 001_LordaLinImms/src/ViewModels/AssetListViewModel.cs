@@ -23,6 +23,7 @@ using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
+using JobState = LordaLin.Imms.Services.JobState;
 
 namespace LordaLin.Imms.ViewModels;
 

@@ -16,6 +16,7 @@ using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;
 using ReactiveUI;
+using JobState = LordaLin.Imms.Services.JobState;
 
 namespace LordaLin.Imms.ViewModels
 {

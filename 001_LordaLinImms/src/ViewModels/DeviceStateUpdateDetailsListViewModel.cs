@@ -7,6 +7,7 @@ using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;
 using Microsoft.EntityFrameworkCore;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 namespace LordaLin.Imms.ViewModels;
 

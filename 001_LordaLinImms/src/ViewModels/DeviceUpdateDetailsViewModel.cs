@@ -13,6 +13,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using ReactiveUI;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 namespace LordaLin.Imms.ViewModels;
 

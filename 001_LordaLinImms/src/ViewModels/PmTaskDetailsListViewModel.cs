@@ -1,6 +1,7 @@
 using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
 using ReactiveUI.SourceGenerators;
+using PMTaskUpdate = LordaLin.Imms.Data.Entities.PMTaskUpdate;
 
 namespace LordaLin.Imms.ViewModels;
 

@@ -9,6 +9,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;
 using Microsoft.EntityFrameworkCore;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
 namespace LordaLin.Imms.ViewModels
 {

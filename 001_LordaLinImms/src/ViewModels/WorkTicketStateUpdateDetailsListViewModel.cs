@@ -6,6 +6,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
 namespace LordaLin.Imms.ViewModels;
 

@@ -1,6 +1,7 @@
 using System.Collections.Immutable;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Diagnostics;
+using EntityUpdateType = LordaLin.Imms.Client.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions.Network;
 

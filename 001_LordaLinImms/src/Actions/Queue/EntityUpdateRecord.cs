@@ -164,7 +164,7 @@ public static class EntityUpdateRecordExtensions
 
     public static long? GetSyncId(this EntityUpdateRecord record)
     {
-        if ((record.UpdateType is EntityUpdateType.Modify or EntityUpdateType.Delete
+        if ((record.UpdateType is EntityUpdateType.Update or EntityUpdateType.Remove
              ? record.OldValue
              : record.NewValue) is not DataRow dataRow)
         {
@@ -182,7 +182,7 @@ public static class EntityUpdateRecordExtensions
 
     public static string? GetUuid(this EntityUpdateRecord record)
     {
-        if ((record.UpdateType is EntityUpdateType.Modify or EntityUpdateType.Delete
+        if ((record.UpdateType is EntityUpdateType.Update or EntityUpdateType.Remove
              ? record.OldValue
              : record.NewValue) is not DataRow dataRow)
         {
@@ -203,7 +203,7 @@ public static class EntityUpdateRecordExtensions
         // Only additions and modifications without a sync id count as unsynchronized; deletions
         // never do.
         return records
-            .Where(it => it.UpdateType is EntityUpdateType.Add or EntityUpdateType.Modify &&
+            .Where(it => it.UpdateType is EntityUpdateType.Add or EntityUpdateType.Update &&
                          it.GetSyncId().HasValue is false);
     }
     

@@ -10,6 +10,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using JobState = LordaLin.Imms.Services.JobState;
 
 namespace LordaLin.Imms.Actions.Queue;
 

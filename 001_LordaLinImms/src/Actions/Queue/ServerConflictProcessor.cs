@@ -6,6 +6,7 @@ using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 namespace LordaLin.Imms.Actions.Queue;
 
@@ -155,7 +156,7 @@ public class ServerConflictProcessor
     private static long? FindEntityId<T>(IEntityUpdateSnapshot snapshot)
     {
         return snapshot.Updates
-            .Where(it => it.UpdateType is EntityUpdateType.Add or EntityUpdateType.Edit && typeof(T).IsAssignableFrom(it.EntityType))
+            .Where(it => it.UpdateType is EntityUpdateType.Add or EntityUpdateType.Update && typeof(T).IsAssignableFrom(it.EntityType))
             .Select(it => it.EntityId)
             .FirstOrDefault();
     }

@@ -15,6 +15,7 @@ using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Sentry;
+using JobState = LordaLin.Imms.Services.JobState;
 
 namespace LordaLin.Imms.Actions.Queue;
 

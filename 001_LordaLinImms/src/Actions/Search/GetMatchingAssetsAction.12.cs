@@ -6,6 +6,7 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Entities.FTS;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models.Search;
+using AssetUpdate = LordaLin.Imms.Data.Entities.AssetUpdate;
 
 namespace LordaLin.Imms.Actions.Search;
 

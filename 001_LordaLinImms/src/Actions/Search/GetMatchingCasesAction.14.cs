@@ -6,6 +6,7 @@ using LordaLin.Imms.Models.Search;
 using FtsEntityUpdate = LordaLin.Imms.Data.Entities.FTS.FTS_EntityUpdate;
 using Microsoft.Extensions.Logging;
 using LordaLin.Imms.Data.Entities.FTS;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 
 namespace LordaLin.Imms.Actions.Search;
 

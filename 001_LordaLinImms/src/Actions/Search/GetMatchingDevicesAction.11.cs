@@ -12,6 +12,7 @@ using LordaLin.Imms.Models.Search;
 
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 namespace LordaLin.Imms.Actions.Search;
 

@@ -9,6 +9,7 @@ using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using SearchExtensions = LordaLin.Imms.Actions.Search.Extensions.SearchExtensions;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
 namespace LordaLin.Imms.Actions.Search;
 

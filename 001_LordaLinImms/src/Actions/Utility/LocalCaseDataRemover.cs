@@ -5,6 +5,7 @@ using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 
 namespace LordaLin.Imms.Actions.Utility;
 

@@ -5,6 +5,7 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Utilities;
 using System.Runtime.InteropServices;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 namespace LordaLin.Imms.Actions.Utility;
 

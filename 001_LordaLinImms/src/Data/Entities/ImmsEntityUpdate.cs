@@ -3,6 +3,7 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Extensions.Permissions;
+using EntityUpdateType = LordaLin.Imms.Client.EntityUpdateType;
 
 namespace LordaLin.Imms.Data.Entities;
 

@@ -3,6 +3,7 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using static LordaLin.Imms.Models.BaseUpdateListModel;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
 namespace LordaLin.Imms.Data.Extensions;
 

@@ -2,6 +2,7 @@
 
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
+using AssetUpdate = LordaLin.Imms.Data.Entities.AssetUpdate;
 
 namespace LordaLin.Imms.Data.Mappers
 {

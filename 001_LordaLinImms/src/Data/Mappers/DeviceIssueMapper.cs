@@ -1,5 +1,6 @@
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 namespace LordaLin.Imms.Data.Mappers;
 

@@ -1,5 +1,6 @@
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
+using DeviceTaskUpdate = LordaLin.Imms.Data.Entities.DeviceTaskUpdate;
 
 namespace LordaLin.Imms.Data.Mappers;
 

@@ -1,5 +1,6 @@
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
+using JobState = LordaLin.Imms.Data.Entities.JobState;
 
 namespace LordaLin.Imms.Data.Mappers;
 

@@ -3,6 +3,7 @@ using Microsoft.EntityFrameworkCore.ChangeTracking;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 
 namespace LordaLin.Imms.Data.Mappers;
 

@@ -1,5 +1,6 @@
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 
 namespace LordaLin.Imms.Data.Mappers;
 

@@ -6,6 +6,7 @@ using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Models;
 using System.Collections.Immutable;
 using System.Text;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 namespace LordaLin.Imms.Data.Queries;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using LordaLin.Imms.Client;
+using EntityUpdateType = LordaLin.Imms.Client.EntityUpdateType;
 
 namespace LordaLin.Imms.Data.Import.Handlers;
 
