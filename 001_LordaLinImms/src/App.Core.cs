@@ -39,6 +39,7 @@ namespace LordaLin.Imms
     using Utilities.RemoteDrawings.AutodeskAcc;
     using ViewModels;
     using Views;
+    using IBrowser = Duende.IdentityModel.OidcClient.Browser.IBrowser;
 
     /// <summary>
     /// Represents the application.

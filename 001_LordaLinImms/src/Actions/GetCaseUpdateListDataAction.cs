@@ -9,6 +9,7 @@ using Microsoft.EntityFrameworkCore;
 using static LordaLin.Imms.Models.BaseUpdateListModel;
 using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
+using UpdateModel = LordaLin.Imms.Models.BaseUpdateListModel.UpdateModel;
 
 namespace LordaLin.Imms.Actions;
 

@@ -3,6 +3,7 @@ using System.Reactive.Disposables;
 using ReactiveUI.SourceGenerators;
 using Microsoft.EntityFrameworkCore;
 using FluentValidation.Results;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 using LordaLin.Imms.Models.Validators;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;

@@ -8,6 +8,7 @@ using System.Text;
 using DynamicData;
 using Microsoft.EntityFrameworkCore;
 using FluentValidation.Results;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using LordaLin.Imms.Client;

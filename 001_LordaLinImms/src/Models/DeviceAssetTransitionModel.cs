@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Reactive.Disposables;
 using FluentValidation.Results;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;

@@ -1,4 +1,5 @@
 using FluentValidation.Results;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 
 namespace LordaLin.Imms.Models
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using FluentValidation.Results;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 
 using LordaLin.Imms.Models.Validators;
 

@@ -1,6 +1,7 @@
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using FluentValidation.Results;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models.Validators;
 using LordaLin.Imms.Utilities;

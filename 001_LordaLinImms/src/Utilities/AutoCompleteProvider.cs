@@ -3,6 +3,7 @@ using LordaLin.Imms.Diagnostics;
 using Newtonsoft.Json;
 using Microsoft.Extensions.Logging;
 using LordaLin.Imms.Models;
+using JsonSerializer = Newtonsoft.Json.JsonSerializer;
 
 namespace LordaLin.Imms.Utilities;
 

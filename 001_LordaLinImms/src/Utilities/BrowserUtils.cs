@@ -2,6 +2,7 @@ using System.Text.RegularExpressions;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Views;
+using Microsoft.Maui.ApplicationModel;
 
 namespace LordaLin.Imms.Utilities;
 

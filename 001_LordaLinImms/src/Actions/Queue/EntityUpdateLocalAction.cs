@@ -15,6 +15,7 @@ using System.Collections;
 using System.Reflection;
 using DynamicData;
 using System.Linq.Expressions;
+using DataRow = LordaLin.Imms.Data.DataRow;
 
 namespace LordaLin.Imms.Actions.Queue;
 

@@ -2,6 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using Microsoft.EntityFrameworkCore;
+using DataRow = LordaLin.Imms.Data.DataRow;
 
 namespace LordaLin.Imms.Actions.Queue;
 

@@ -8,6 +8,7 @@ using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Storage;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Utilities;
+using DataRow = LordaLin.Imms.Data.DataRow;
 
 namespace LordaLin.Imms.Actions.Queue;
 

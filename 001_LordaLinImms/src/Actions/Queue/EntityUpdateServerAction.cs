@@ -17,6 +17,7 @@ using System.Net.Http;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using DataRow = LordaLin.Imms.Data.DataRow;
 
 namespace LordaLin.Imms.Actions.Queue;
 

@@ -1,4 +1,5 @@
 using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
+using UpdateModel = LordaLin.Imms.Models.BaseUpdateListModel.UpdateModel;
 namespace LordaLin.Imms.Data.Extensions;
 
 /// <summary>

@@ -4,6 +4,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using static LordaLin.Imms.Models.BaseUpdateListModel;
 using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
+using UpdateModel = LordaLin.Imms.Models.BaseUpdateListModel.UpdateModel;
 
 namespace LordaLin.Imms.Data.Extensions;
 

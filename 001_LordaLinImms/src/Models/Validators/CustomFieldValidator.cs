@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using FluentValidation;
 using FluentValidation.Results;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Utilities;

@@ -1,4 +1,5 @@
 using FluentValidation.Results;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 using LordaLin.Imms.Diagnostics;
 
 namespace LordaLin.Imms.Models.Validators;
