@@ -45,9 +45,9 @@ public class AssetEditModelValidator : AbstractValidator<AssetEditModel>
         When(model => model.HasContractsChanged, () =>
         {
             RuleFor(model => model)
-                .OverridePropertyName(nameof(AssetEditModel.Contracts))
                 .MustAsync(async (model, ct) => await DoVerifyAssetContractsAsync(dc, model, userSyncId, ct))
-                .WithMessage(AppResources.ContractsInsufficientPrivilegesToModifyRemove);
+                .WithMessage(AppResources.ContractsInsufficientPrivilegesToModifyRemove)
+                .OverridePropertyName(nameof(AssetEditModel.Contracts));
         });
 
         When(model => !string.IsNullOrWhiteSpace(model.Tag), () =>
@@ -88,15 +88,14 @@ public class AssetEditModelValidator : AbstractValidator<AssetEditModel>
             // A trackable asset needs a tag or a serial number. The failure is reported against
             // the model field.
             RuleFor(model => model)
-                .OverridePropertyName(nameof(AssetEditModel.Model))
                 .Must(HasTagOrSerialNumber)
                 .WithName(AppResources.Model)
-                .WithMessage(AppResources.PropertyNameDashTrackableAssetRequiresEitherASerialNumberOrTag);
+                .WithMessage(AppResources.PropertyNameDashTrackableAssetRequiresEitherASerialNumberOrTag)
+                .OverridePropertyName(nameof(AssetEditModel.Model));
 
             When(model => model.HasTagAndOwner(), () =>
             {
                 RuleFor(model => model)
-                    .OverridePropertyName(nameof(AssetEditModel.Tag))
                     .MustAsync(async (model, ct) =>
                     {
                         // Tag uniqueness is scoped to the owner, so two owners may use the same
@@ -114,13 +113,13 @@ public class AssetEditModelValidator : AbstractValidator<AssetEditModel>
                         return !await query.AnyAsync(ct);
                     })
                     .WithName(AppResources.Tag)
-                    .WithMessage(AppResources.PropertyNameDashAssetWithThisOwnerAndTagAlreadyExists);
+                    .WithMessage(AppResources.PropertyNameDashAssetWithThisOwnerAndTagAlreadyExists)
+                    .OverridePropertyName(nameof(AssetEditModel.Tag));
             });
 
             When(model => model.HasSerialNumberAndManufacturer(), () =>
             {
                 RuleFor(model => model)
-                    .OverridePropertyName(nameof(AssetEditModel.SerialNumber))
                     .MustAsync(async (model, ct) =>
                     {
                         // Serial numbers are unique per manufacturer, reached through the asset's
@@ -137,17 +136,18 @@ public class AssetEditModelValidator : AbstractValidator<AssetEditModel>
                         return !await query.AnyAsync(ct);
                     })
                     .WithName(AppResources.SerialNumber)
-                    .WithMessage(AppResources.PropertyNameDashAssetWithThisManufacturerAndSerialNumberAlreadyExists);
+                    .WithMessage(AppResources.PropertyNameDashAssetWithThisManufacturerAndSerialNumberAlreadyExists)
+                    .OverridePropertyName(nameof(AssetEditModel.SerialNumber));
             });
         });
 
         When(model => !model.IsCreate && !model.CanDeleteContracts, () =>
         {
             RuleFor(model => model)
-                .OverridePropertyName(nameof(AssetEditModel.Contracts))
                 .Must(model => model.OriginalContracts.All(c => model.Contracts.Contains(c)))
                 .WithName(AppResources.Contracts)
-                .WithMessage(AppResources.PropertyNameDashYouDoNotHavePermissionToDeleteAssetContracts);
+                .WithMessage(AppResources.PropertyNameDashYouDoNotHavePermissionToDeleteAssetContracts)
+                .OverridePropertyName(nameof(AssetEditModel.Contracts));
         });
 
         RuleFor(model => model.Location)

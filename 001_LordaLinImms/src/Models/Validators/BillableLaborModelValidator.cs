@@ -11,30 +11,30 @@ public sealed class BillableLaborModelValidator : AbstractValidator<BillableLabo
         When(model => !model.Disabled, () =>
         {
             RuleFor(model => model.Category)
-                .OverridePropertyName("LaborCategory")
                 .NotNull()
                 .WithName(AppResources.LaborCategory)
-                .WithMessage(AppResources.PropertyNameDashValueIsNotSet);
+                .WithMessage(AppResources.PropertyNameDashValueIsNotSet)
+                .OverridePropertyName("LaborCategory");
 
             RuleFor(model => model.Rate)
-                .OverridePropertyName("RateTerm")
                 .NotNull()
                 .WithName(AppResources.RateTerm)
-                .WithMessage(AppResources.PropertyNameDashValueIsNotSet);
+                .WithMessage(AppResources.PropertyNameDashValueIsNotSet)
+                .OverridePropertyName("RateTerm");
 
             RuleFor(model => model.Duration)
-                .OverridePropertyName(nameof(BillableLaborModel.Duration))
                 .NotNull()
                 .WithName(AppResources.BillableTimeSpent)
-                .WithMessage(AppResources.PropertyNameDashValueIsNotSet);
+                .WithMessage(AppResources.PropertyNameDashValueIsNotSet)
+                .OverridePropertyName(nameof(BillableLaborModel.Duration));
 
             // Kept apart from the null check so each failure has its own message; a null duration
             // fails only the first rule.
             RuleFor(model => model.Duration)
-                .OverridePropertyName(nameof(BillableLaborModel.Duration))
                 .GreaterThan(TimeSpan.Zero)
                 .WithName(AppResources.BillableTimeSpent)
-                .WithMessage(AppResources.PropertyNameDashValueMustBeGreaterThanZero);
+                .WithMessage(AppResources.PropertyNameDashValueMustBeGreaterThanZero)
+                .OverridePropertyName(nameof(BillableLaborModel.Duration));
         });
     }
 }
