@@ -37,7 +37,7 @@ namespace LordaLin.Imms.Actions
                 // Any data type other than date, location or service task falls into the general
                 // "Attributes" group.
                 var group = "Attributes";
-                if (cluster.Key == EavDatatype.DateTime)
+                if (cluster.Key == EavDatatype.Datetime)
                 {
                     group = "Dates";
                 }

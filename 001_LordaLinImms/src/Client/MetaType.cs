@@ -1,4 +1,4 @@
-using System.Runtime.Serialization;
+﻿using System.Runtime.Serialization;
 namespace LordaLin.Imms.Client;
 
     /// <summary>
@@ -35,5 +35,16 @@ namespace LordaLin.Imms.Client;
         [EnumMember(Value = "URL")] Url,
         [EnumMember(Value = "Email")] Email,
         [EnumMember(Value = "Signature")] Signature,
-        [EnumMember(Value = "Counter")] Counter
+        [EnumMember(Value = "Counter")] Counter,
+        // Types of other server versions that the code still names; added last so stored numbers stay.
+        [EnumMember(Value = "Text")] Text,
+        [EnumMember(Value = "Decimal")] Decimal,
+        [EnumMember(Value = "Money")] Money,
+        [EnumMember(Value = "Time")] Time,
+        [EnumMember(Value = "Geometry")] Geometry,
+        [EnumMember(Value = "Location")] Location,
+        [EnumMember(Value = "ServiceTask")] ServiceTask,
+        [EnumMember(Value = "RichTextHtml")] RichTextHtml,
+        [EnumMember(Value = "MapAddress")] MapAddress,
+        [EnumMember(Value = "MapAddressList")] MapAddressList
     }

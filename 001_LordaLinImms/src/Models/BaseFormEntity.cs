@@ -882,7 +882,7 @@ public abstract partial class BaseFormEntity : IBaseFormEntity
 
         // Dates are returned as DateTime, not text, so the form filler can apply its own format; a
         // date field holding a non-DateTime value becomes empty.
-        if (value.Attribute.Datatype is EavDatatype.Date or EavDatatype.DateTime)
+        if (value.Attribute.Datatype is EavDatatype.Date or EavDatatype.Datetime)
         {
             return value.Value is DateTime dateTime ? dateTime : string.Empty;
         }

@@ -1188,7 +1188,7 @@ public sealed class DeviceBulkActionModel : BaseBulkActionModel {
             return true;
         }
 
-        if (datatype is EavDatatype.Integer or EavDatatype.Money && comparisonValue is long longValue) {
+        if (datatype is EavDatatype.Long or EavDatatype.Money && comparisonValue is long longValue) {
             key = new(datatype, value.IsDeleted, longValue);
             return true;
         }
@@ -1200,7 +1200,7 @@ public sealed class DeviceBulkActionModel : BaseBulkActionModel {
 
         // Dates are keyed by ticks, so DateTime.Kind plays no part in bucketing. The comparer
         // still decides the final match.
-        if (datatype is EavDatatype.Date or EavDatatype.DateTime && comparisonValue is DateTime dateValue) {
+        if (datatype is EavDatatype.Date or EavDatatype.Datetime && comparisonValue is DateTime dateValue) {
             key = new(datatype, value.IsDeleted, dateValue.Ticks);
             return true;
         }
