@@ -99,6 +99,23 @@ public sealed class UserSession : Settings, IUserSessionData
         set => Store.Set(nameof(HasSynchronized), value);
     }
 
+    /// <summary>The server that builds this session's preload database; null when none is set.</summary>
+    public Uri? PreloadServerUri
+    {
+        get => Store.Get<string?>(nameof(PreloadServerUri)) is { } uri ? new Uri(uri) : null;
+        set => Store.Set(nameof(PreloadServerUri), value?.ToString());
+    }
+
+    /// <summary>The preload job started on the preload server, kept so a restart resumes it.</summary>
+    public RemotePreloadData? RemotePreloadData
+    {
+        get => Store.Get<RemotePreloadData?>(nameof(RemotePreloadData));
+        set => Store.Set(nameof(RemotePreloadData), value);
+    }
+
+    /// <summary>True while a started preload job has not been finished.</summary>
+    public bool IsPreloadingData => RemotePreloadData is not null;
+
     public AuthScheme AuthScheme
     {
         get => Store.Get<AuthScheme>(nameof(AuthScheme), AuthScheme.Default);
