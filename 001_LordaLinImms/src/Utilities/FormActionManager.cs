@@ -279,7 +279,7 @@ public sealed class FormActionManager(
 					EntityId = nativeFormModel.BaseEntity.EntityId,
 					Model = nativeFormModel,
 					Status = taskStatus
-				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), cancellationToken: ct);
+				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), ct: ct);
 				if (nativeExecution is null) return;
 
 				var pmActions = nativeExecution.Snapshot.Updates;
@@ -292,7 +292,7 @@ public sealed class FormActionManager(
 					EntityId = pdfFormModel.BaseEntity.EntityId,
 					Model = pdfFormModel,
 					Status = taskStatus
-				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), cancellationToken: ct);
+				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), ct: ct);
 				if (pdfExecution is null) return;
 
 				break;
@@ -311,7 +311,7 @@ public sealed class FormActionManager(
 				EntityId = model.BaseEntity.EntityId,
 				Model = model,
 				Status = taskStatus
-			}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), cancellationToken: ct);
+			}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), ct: ct);
 		}
 	}
 
@@ -417,7 +417,7 @@ public sealed class FormActionManager(
 					EntityId = nativeFormModel.BaseEntity.EntityId,
 					Model = nativeFormModel,
 					Status = taskStatus
-				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), cancellationToken: ct);
+				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), ct: ct);
 				if (deviceNativeExecution is null) return;
 
 				var deviceActions = deviceNativeExecution.Snapshot.Updates;
@@ -430,7 +430,7 @@ public sealed class FormActionManager(
 					EntityId = pdfFormModel.BaseEntity.EntityId,
 					Model = pdfFormModel,
 					Status = taskStatus
-				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), cancellationToken: ct);
+				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), ct: ct);
 
 				break;
 		}
@@ -471,7 +471,7 @@ public sealed class FormActionManager(
 					EntityId = nativeFormModel.BaseEntity.EntityId,
 					Model = nativeFormModel,
 					Status = taskStatus
-				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), cancellationToken: ct);
+				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), ct: ct);
 				if (srNativeExecution is null) return;
 
 				var srActions = srNativeExecution.Snapshot.Updates;
@@ -484,7 +484,7 @@ public sealed class FormActionManager(
 					EntityId = pdfFormModel.BaseEntity.EntityId,
 					Model = pdfFormModel,
 					Status = taskStatus
-				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), cancellationToken: ct);
+				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), ct: ct);
 
 				break;
 		}
@@ -525,7 +525,7 @@ public sealed class FormActionManager(
 					EntityId = nativeFormModel.BaseEntity.EntityId,
 					Model = nativeFormModel,
 					Status = taskStatus
-				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), cancellationToken: ct);
+				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), ct: ct);
 				if (wtNativeExecution is null) return;
 
 				var wtActions = wtNativeExecution.Snapshot.Updates;
@@ -538,7 +538,7 @@ public sealed class FormActionManager(
 					EntityId = pdfFormModel.BaseEntity.EntityId,
 					Model = pdfFormModel,
 					Status = taskStatus
-				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), cancellationToken: ct);
+				}, (snapshot, _, _) => Task.FromResult(snapshot.GetDependencies().Concat(transitiveDependencies)), ct: ct);
 
 				break;
 		}
@@ -583,7 +583,7 @@ public sealed class FormActionManager(
 			var dependencies = snapshot.GetDependencies();
 			var transitiveDependencies = await GetTransitiveDependenciesAsync(dc2, model, ct2);
 			return dependencies.Concat(transitiveDependencies);
-		}, cancellationToken: ct);
+		}, ct: ct);
 		if (execution is null) return;
 
 		await EventBus.Post(new UpdatesCreatedEvent(new UpdateActionData(
@@ -613,7 +613,7 @@ public sealed class FormActionManager(
 			var dependencies = snapshot.GetDependencies();
 			var transitiveDependencies = await GetTransitiveDependenciesAsync(dc2, model, ct2);
 			return dependencies.Concat(transitiveDependencies);
-		}, cancellationToken: ct);
+		}, ct: ct);
 		if (execution is null) return;
 
 		// Clearing the torque fields is non-fatal: a failure is only logged.
@@ -661,7 +661,7 @@ public sealed class FormActionManager(
 			var dependencies = snapshot.GetDependencies();
 			var transitiveDependencies = await GetTransitiveDependenciesAsync(dc2, model, ct2);
 			return dependencies.Concat(transitiveDependencies);
-		}, cancellationToken: ct);
+		}, ct: ct);
 		if (execution is null) return;
 
 		await EventBus.Post(new UpdatesCreatedEvent(new UpdateActionData(
@@ -691,7 +691,7 @@ public sealed class FormActionManager(
 			var dependencies = snapshot.GetDependencies();
 			var transitiveDependencies = await GetTransitiveDependenciesAsync(dc2, model, ct2);
 			return dependencies.Concat(transitiveDependencies);
-		}, cancellationToken: ct);
+		}, ct: ct);
 		if (execution is null) return;
 
 		await EventBus.Post(new UpdatesCreatedEvent(new UpdateActionData(

@@ -141,7 +141,7 @@ public sealed class FormFileManager : IFormFileManager
         var viewModel = await navigator.Navigate<FileRenameViewModel, FileRenameViewModel.Parameter>(
             parameter: parameter,
             options: ViewPresenterOptionsProvider.GetOptions(
-                duplicatePolicy: DuplicateViewModelPolicy.Allow),
+                duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
             ct: ct);
 
         if (viewModel is null)
@@ -204,7 +204,7 @@ public sealed class FormFileManager : IFormFileManager
         await navigator.Navigate<PdfDisplayViewModel, PdfDisplayViewModel.Parameter>(
             parameter: parameter,
             options: ViewPresenterOptionsProvider.GetOptions(
-                duplicatePolicy: DuplicateViewModelPolicy.Allow),
+                duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
             ct: ct);
 
         return null;

@@ -233,7 +233,7 @@ public sealed partial class ActivityDetailsViewModel : BaseDetailsFullScreenView
         // Only local updates to this activity trigger a refresh, so changes that arrive by other
         // update kinds leave the screen as it is until it is reopened.
         if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Activity, activityId,
-                kind: UpdateActionKind.Local))
+                actionKind: UpdateActionKind.Local))
         {
             // The refresh is not awaited; DisposeToken cancels it once the view model is disposed,
             // and it may close the screen if the update disabled the activity.

@@ -93,7 +93,7 @@ public partial class AssetConfirmationDetailsViewModel : ViewModelWithBackStack<
         // Closes only for a local delete of this asset; deletes of other objects or from other
         // sources are ignored.
         if (@event.UpdateActionData.ContainsActionType(UpdateActionType.Delete)
-            && @event.UpdateActionData.ContainsActionData(UpdateActionObject.Asset, assetId, updateActionKind: UpdateActionKind.Local))
+            && @event.UpdateActionData.ContainsActionData(UpdateActionObject.Asset, assetId, actionKind: UpdateActionKind.Local))
         {
             // Shown asset is deleted locally so the confirmation details window should be closed.
             Navigator.Close(this).RunAndForget();

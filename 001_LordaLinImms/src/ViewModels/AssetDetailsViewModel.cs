@@ -479,7 +479,7 @@ public sealed partial class AssetDetailsViewModel : BaseDetailsFullScreenViewMod
 	private void OnUpdatesCreatedEvent(UpdatesCreatedEvent @event)
 	{
 		//Reload detail page, if one of the updates contains the asset
-		if (!@event.UpdateActionData.ContainsActionData(UpdateActionObject.Asset, AssetId, kind: UpdateActionKind.Local))
+		if (!@event.UpdateActionData.ContainsActionData(UpdateActionObject.Asset, AssetId, actionKind: UpdateActionKind.Local))
 		{
 			return;
 		}

@@ -545,7 +545,7 @@ public sealed partial class AssetListViewModel : ScreenViewModelWithContractFilt
     {
         // Only local asset changes reload the list. A local asset creation also opens the new
         // asset's details.
-        if (!@event.UpdateActionData.ContainsActionData(UpdateActionObject.Asset, kind: UpdateActionKind.Local))
+        if (!@event.UpdateActionData.ContainsActionData(UpdateActionObject.Asset, actionKind: UpdateActionKind.Local))
         {
             return;
         }

@@ -184,7 +184,7 @@ public abstract partial class BasePerCategoryCaseListViewModel<TParameter> : Bas
 		await EventBus.PostAnalyticsEvent(GetType(), "BaseCaseListViewShowCaseCreationForm");
 
 		// ReturnExisting brings back an open creation form rather than stacking a second one.
-		var options = ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.ReturnExisting);
+		var options = ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnExisting);
 
 		await Navigator.Navigate<CaseUpdateViewModel, BaseUpdateViewModel.Parameter>(new BaseUpdateViewModel.Parameter {
 			BackStack = AppDeviceIdiom.IsAndroidPhone ? ToBackStack() : ImmutableStack<ViewModelBackStackEntry>.Empty,

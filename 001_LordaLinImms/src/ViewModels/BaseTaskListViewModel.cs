@@ -410,13 +410,13 @@ public abstract partial class BaseTaskListViewModel
     {
         // DeviceTask changes take priority; when they are present PmTask changes in the same event
         // are not checked.
-        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.DeviceTask, kind: UpdateActionKind.Local))
+        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.DeviceTask, actionKind: UpdateActionKind.Local))
         {
             RefreshIfEntityHasTasksAsync(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.DeviceTask).ToList(), DisposeToken).RunAndForget();
             return;
         }
 
-        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.PmTask, kind: UpdateActionKind.Local))
+        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.PmTask, actionKind: UpdateActionKind.Local))
         {
             RefreshIfEntityHasTasksAsync(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.PmTask).ToList(), DisposeToken).RunAndForget();
         }

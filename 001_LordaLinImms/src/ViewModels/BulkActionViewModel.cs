@@ -172,7 +172,7 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
             Navigator
                 .Navigate(
                     parameter,
-                    ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.ReturnExisting)
+                    ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnExisting)
                 )
                 .RunAndForget();
         }
@@ -216,7 +216,7 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
                 BackStack = viewModel.ToBackStack(),
             };
             var viewModelResult = await Navigator.Navigate(parameter,
-                ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), ct);
+                ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
             // A null result from navigation or from the dialog means the user cancelled, and the
             // whole chain stops here. None of the later steps run and nothing is saved.
             if (viewModelResult is null)
@@ -303,7 +303,7 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
                 BackStack = viewModel.ToBackStack(),
             };
             var viewModelResult = await Navigator.Navigate(parameter,
-                ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), ct);
+                ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
             if (viewModelResult is null)
                 return;
 
@@ -337,7 +337,7 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
                     : ImmutableStack<ViewModelBackStackEntry>.Empty,
             };
             var viewModelResult = await Navigator.Navigate(parameter,
-                ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), ct);
+                ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
             if (viewModelResult is null)
                 return;
 
@@ -395,7 +395,7 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
                         : ImmutableStack<ViewModelBackStackEntry>.Empty,
                 };
                 var viewModelResult = await Navigator.Navigate(parameter,
-                    ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), ct);
+                    ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
                 if (viewModelResult is null)
                     return;
 
@@ -438,7 +438,7 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
                 BackStack = AppDeviceIdiom.IsAndroidPhone ? ToBackStack() : ImmutableStack<ViewModelBackStackEntry>.Empty,
             };
             var viewModelResult = await Navigator.Navigate(parameter,
-                ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), ct);
+                ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
             if (viewModelResult is null)
                 return;
 

@@ -55,7 +55,7 @@ public sealed class CaseDetailsCompletedWorkViewModel(IViewModelNavigator naviga
             },
             options: ViewPresenterOptionsProvider.GetOptions(
                 accessibilityIdentifier: @params.Task.Id.GetTaskAccessibilityIdentifier(),
-                policy: DuplicateViewModelPolicy.Allow),
+                duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
             cancellationToken: ct);
     }
 }

@@ -49,7 +49,7 @@ public sealed class CaseDetailsPendingWorkViewModel(
             TransitionId = transitionId,
             BackStack = AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty
         },
-        ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.ReturnNull), ct);
+        ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnNull), ct);
     }
 
     protected override async Task DoShowTaskClickedAsync((long id, Point location) @params, CancellationToken ct)
@@ -95,7 +95,7 @@ public sealed class CaseDetailsPendingWorkViewModel(
             FormButtonLocation = buttonLocation,
             BackStack = AppDeviceIdiom.IsAndroidPhone == true ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty
         },
-        ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow),
+        ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
         ct);
     }
 }

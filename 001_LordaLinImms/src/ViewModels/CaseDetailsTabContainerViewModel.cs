@@ -1220,36 +1220,36 @@ public sealed partial class CaseDetailsTabContainerViewModel : CaseContainerView
     {
         // The checks are an else-if chain, so an event touching several kinds of object runs only
         // the first branch that matches, in this order.
-        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case, CaseId, kind: UpdateActionKind.Local))
+        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case, CaseId, actionKind: UpdateActionKind.Local))
         {
             DataActionExecutor.Run(RefreshViewModelAsync, DisposeToken).RunAndForget();
         }
-        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Device, kind: UpdateActionKind.Local))
+        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Device, actionKind: UpdateActionKind.Local))
         {
             RefreshIfCaseHasDevices(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.Device), DisposeToken).RunAndForget();
         }
-        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case, CaseId, [UpdateActionType.Create], kind: UpdateActionKind.Server))
+        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case, CaseId, [UpdateActionType.Create], actionKind: UpdateActionKind.Server))
         {
             // A server-side create of this case refreshes only the model (tab visibility and
             // counts), not the attached tabs.
             DataActionExecutor.Run(RefreshModelAsync, DisposeToken).RunAndForget();
         }
-        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicket, kind: UpdateActionKind.Local) ||
-                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicket, kind: UpdateActionKind.Server))
+        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicket, actionKind: UpdateActionKind.Local) ||
+                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicket, actionKind: UpdateActionKind.Server))
         {
             RefreshIfCaseHasWorkTickets(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.WorkTicket), DisposeToken).RunAndForget();
         }
-        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.CaseFormTask, kind: UpdateActionKind.Local))
+        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.CaseFormTask, actionKind: UpdateActionKind.Local))
         {
             RefreshIfCaseHasFormTasks(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.CaseFormTask), DisposeToken).RunAndForget();
         }
-        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.DeviceTask, kind: UpdateActionKind.Local))
+        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.DeviceTask, actionKind: UpdateActionKind.Local))
         {
             RefreshIfCaseHasTasks(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.DeviceTask), DisposeToken).RunAndForget();
         }
-        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Material, kind: UpdateActionKind.Local) ||
-                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.MaterialUsage, kind: UpdateActionKind.Local) ||
-                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.MiscellaneousUsage, kind: UpdateActionKind.Local))
+        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Material, actionKind: UpdateActionKind.Local) ||
+                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.MaterialUsage, actionKind: UpdateActionKind.Local) ||
+                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.MiscellaneousUsage, actionKind: UpdateActionKind.Local))
         {
             DataActionExecutor.Run(RefreshViewModelAsync, DisposeToken).RunAndForget();
         }

@@ -201,7 +201,7 @@ namespace LordaLin.Imms.ViewModels
             };
             await navigator.Navigate<LocationDetailsContainerViewModel, LocationDetailsContainerViewModel.Parameter>(
                 parameter,
-                ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow),
+                ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
                 ct);
         }
 

@@ -87,7 +87,7 @@ public sealed class CasePendingFormTasksListViewModel : BasePendingFormTasksList
         [Subscribe]
         private void OnUpdatesCreatedEvent(UpdatesCreatedEvent @event)
         {
-            if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.CaseFormTask, updateActionKind: UpdateActionKind.Local))
+            if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.CaseFormTask, actionKind: UpdateActionKind.Local))
                 DataActionExecutor.Run(RefreshAsync, DisposeToken).RunAndForget(false);
         }
     }

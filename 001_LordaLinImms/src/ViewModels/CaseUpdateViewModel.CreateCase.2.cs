@@ -62,7 +62,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
         };
         // Allow lets this picker open again even if an instance of the same view model is already
         // on screen.
-        var options = ViewPresenterOptionsProvider.GetOptions(overridesDuplicateViewModelPolicy:DuplicateViewModelPolicy.Allow);
+        var options = ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy:DuplicateViewModelPolicy.Allow);
         var request = new ViewModelRequest(typeof(CaseUpdateItemPickerListViewModel), parameter, options);
         var navigator = new BaseEntityUpdateNavigator<CaseUpdateItemPickerListViewModel, HashSet<long>?> {
             Request = request,
@@ -107,7 +107,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
             Cases = [.. cases.Select(it => new RecentCaseListModel(fieldBehaviorModel, it))],
             BackStack = backStack,
         };
-        var options = ViewPresenterOptionsProvider.GetOptions(overridesDuplicateViewModelPolicy:DuplicateViewModelPolicy.Allow);
+        var options = ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy:DuplicateViewModelPolicy.Allow);
         var request = new ViewModelRequest(typeof(CaseUpdateRecentCasesViewModel), parameter, options);
         var navigator = new BaseEntityUpdateNavigator<CaseUpdateRecentCasesViewModel, long?> {
             Request = request,
@@ -236,7 +236,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
             DefaultFieldBehaviors = defaultFieldBehaviorModel,
         };
         // Ignore keeps a second form for the same view model from opening.
-        var pickerOption = ViewPresenterOptionsProvider.GetOptions(overridesDuplicateViewModelPolicy:DuplicateViewModelPolicy.Ignore);
+        var pickerOption = ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy:DuplicateViewModelPolicy.Ignore);
         var request = new ViewModelRequest(typeof(CaseUpdateViewModel), parameter, pickerOption);
         var navigator = new CaseUpdateViewModelNavigator<CaseUpdateViewModel> {
             ResultAction = async (result, viewModel, ct2) => {

@@ -274,7 +274,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
         };
 
         var options = ViewPresenterOptionsProvider.GetOptions(
-            duplicatePolicy: DuplicateViewModelPolicy.Allow);
+            duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow);
         var request = new ViewModelRequest(
             typeof(CaseUpdateItemPickerListViewModel), parameter, options);
 

@@ -91,7 +91,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
             ContractId = contract.Id,
             BackStack = backStack,
         };
-        var options = ViewPresenterOptionsProvider.GetOptions(overridesDuplicateViewModelPolicy:DuplicateViewModelPolicy.Ignore);
+        var options = ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy:DuplicateViewModelPolicy.Ignore);
         var request = new ViewModelRequest(typeof(CaseUpdateViewModel), parameter, options);
 
         var navigator = new BaseEntityUpdateNavigator<CaseUpdateViewModel, bool> {

@@ -127,7 +127,7 @@ public sealed partial class DeviceChildTaskListViewModel : ViewModelWithBackStac
         // query runs.
         if (!@event.UpdateActionData.ContainsActionData(
                 UpdateActionObject.DeviceTask,
-                kind: UpdateActionKind.Local)) return;
+                actionKind: UpdateActionKind.Local)) return;
 
         // Fire-and-forget on DisposeToken, so a reload still running when the view model is
         // disposed gets cancelled.

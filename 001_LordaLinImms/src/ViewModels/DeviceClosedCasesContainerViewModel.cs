@@ -92,7 +92,7 @@ public sealed class DeviceClosedCasesContainerViewModel
         if (@event.UpdateActionData.ContainsActionData(
                 UpdateActionObject.Device,
                 DeviceId,
-                kind: UpdateActionKind.Local))
+                actionKind: UpdateActionKind.Local))
         {
             DataActionExecutor.Run(RefreshViewModelAsync, DisposeToken).RunAndForget();
             return;
@@ -101,7 +101,7 @@ public sealed class DeviceClosedCasesContainerViewModel
         // Any local case update leads to RefreshIfDeviceHasCases with the changed case ids.
         if (@event.UpdateActionData.ContainsActionData(
                 UpdateActionObject.Case,
-                kind: UpdateActionKind.Local))
+                actionKind: UpdateActionKind.Local))
         {
             RefreshIfDeviceHasCases(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.Case), DisposeToken).RunAndForget();
         }

@@ -1031,19 +1031,19 @@ public sealed partial class DeviceDetailsContainerViewModel : DeviceContainerVie
     {
         // Checks are made in order and stop at the first match: a local change to this device
         // reloads the whole screen, before task and case changes are looked at.
-        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Device, DeviceId, kind: UpdateActionKind.Local))
+        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Device, DeviceId, actionKind: UpdateActionKind.Local))
         {
             DataActionExecutor.Run(RefreshViewModelAsync, DisposeToken).RunAndForget();
             return;
         }
         
-        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.DeviceTask, kind: UpdateActionKind.Local))
+        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.DeviceTask, actionKind: UpdateActionKind.Local))
         {
             RefreshIfDeviceHasTasks(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.DeviceTask), DisposeToken).RunAndForget();
             return;
         }
         
-        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case, kind: UpdateActionKind.Local))
+        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case, actionKind: UpdateActionKind.Local))
         {
             RefreshIfDeviceHasCases(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.Case), DisposeToken).RunAndForget();
         }

@@ -393,7 +393,7 @@ public sealed partial class DeviceDetailsViewModel
                 TaskTemplateName = summary.TaskTemplateName,
                 BackStack = this.BackStack
             },
-            ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow),
+            ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
             ct);
     }
 
@@ -426,10 +426,10 @@ public sealed partial class DeviceDetailsViewModel
             hasUserSession.IsSyntheticTerminationFormSheetActive();
 
         var options = isExistingAppleFormSheetActive
-            ? ViewPresenterOptionsProvider.GetOptions("SyntheticTerminationOverlay", duplicatePolicy: DuplicateViewModelPolicy.Allow)
+            ? ViewPresenterOptionsProvider.GetOptions("SyntheticTerminationOverlay", duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow)
             : AppDeviceIdiom.IsApple && AppDeviceIdiom.IsNotPhone
-                ? ViewPresenterOptionsProvider.GetOptions("CenterFrame", duplicatePolicy: DuplicateViewModelPolicy.Allow)
-                : ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow);
+                ? ViewPresenterOptionsProvider.GetOptions("CenterFrame", duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow)
+                : ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow);
 
         await this.navigator.Navigate<SyntheticTerminationDrawingViewModel, SyntheticTerminationDrawingViewModel.Parameter>(
             new SyntheticTerminationDrawingViewModel.Parameter
@@ -462,7 +462,7 @@ public sealed partial class DeviceDetailsViewModel
         {
             case DeviceDetailsModel.StatusEntityType.DeviceUpdate:
                 // ReturnExisting reuses an open status view instead of stacking a duplicate one.
-                var updateOptions = ViewPresenterOptionsProvider.GetOptions(null, AppConstants.DeviceStatusIdentifier, duplicatePolicy: DuplicateViewModelPolicy.ReturnExisting);
+                var updateOptions = ViewPresenterOptionsProvider.GetOptions(null, AppConstants.DeviceStatusIdentifier, duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnExisting);
                 await this.navigator.Navigate<DeviceStateUpdateDetailsViewModel, BaseStateUpdateDetailsViewModel.Parameter>(
                     new BaseStateUpdateDetailsViewModel.Parameter { 
                         EntityUpdateId = this.Model.StatusEntityId.Value,
@@ -473,7 +473,7 @@ public sealed partial class DeviceDetailsViewModel
                     ct);
                 break;
             case DeviceDetailsModel.StatusEntityType.DeviceTask:
-                var taskOptions = ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.ReturnExisting);
+                var taskOptions = ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnExisting);
                 await this.navigator.Navigate<DeviceTaskDetailsListViewModel, BaseTaskDetailsListViewModel.Parameter>(
                     new BaseTaskDetailsListViewModel.Parameter { 
                         EntityId = this.Model.StatusEntityId.Value, 
@@ -499,7 +499,7 @@ public sealed partial class DeviceDetailsViewModel
 
         await this.navigator.Navigate<LocationDetailsContainerViewModel, 
             LocationDetailsContainerViewModel.Parameter>(param, 
-                ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow),
+                ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
                 ct);
     }
 
@@ -522,7 +522,7 @@ public sealed partial class DeviceDetailsViewModel
      
         var navigation = await this.navigator.Navigate<DeviceCustomFieldsViewModel, DeviceCustomFieldsViewModel.Parameter>(
             param,
-            ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow),
+            ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
             ct);
 
         // A null navigation means the view was not shown, so there is no result to wait for.
@@ -536,7 +536,7 @@ public sealed partial class DeviceDetailsViewModel
         {
             await this.deviceActionManager.CreateDeviceUpdate(
                 model, 
-                options: ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow),
+                options: ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
                 ct: ct);
         }
     }
@@ -562,7 +562,7 @@ public sealed partial class DeviceDetailsViewModel
 
         await this.navigator.Navigate<DeviceGoToContainerViewModel, DeviceGoToContainerViewModel.Parameter>(
             param, 
-            ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow),
+            ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
             ct);
     }
 
@@ -585,7 +585,7 @@ public sealed partial class DeviceDetailsViewModel
         await this.navigator.Navigate<DeviceComponentsListViewModel, 
             DeviceComponentsListViewModel.Parameter>(
                 param, 
-                ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), 
+                ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), 
                 ct);
     }
 
@@ -608,7 +608,7 @@ public sealed partial class DeviceDetailsViewModel
         await this.navigator.Navigate<DeviceConnectionsListViewModel, 
             DeviceConnectionsListViewModel.Parameter>(
                 param, 
-                ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), 
+                ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), 
                 ct);
     }
 
@@ -632,7 +632,7 @@ public sealed partial class DeviceDetailsViewModel
         await this.navigator.Navigate<DeviceDetailsContainerViewModel, 
             DeviceDetailsContainerViewModel.Parameter>(
                 viewModel, 
-                ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), 
+                ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), 
                 ct);
     }
 
@@ -654,7 +654,7 @@ public sealed partial class DeviceDetailsViewModel
         await this.navigator.Navigate<DeviceDetailsContainerViewModel, 
             DeviceDetailsContainerViewModel.Parameter>(
                 viewModel, 
-                ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), 
+                ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), 
                 ct);
     }
 

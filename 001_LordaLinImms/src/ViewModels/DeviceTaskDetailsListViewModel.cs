@@ -738,12 +738,12 @@ namespace LordaLin.Imms.ViewModels
         {
             // Local changes to this task, or to any device, reload the whole screen. Case-only
             // changes refresh just the related cases list.
-            if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.DeviceTask, TaskId, kind: UpdateActionKind.Local) ||
-                @event.UpdateActionData.ContainsActionData(UpdateActionObject.Device, kind: UpdateActionKind.Local))
+            if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.DeviceTask, TaskId, actionKind: UpdateActionKind.Local) ||
+                @event.UpdateActionData.ContainsActionData(UpdateActionObject.Device, actionKind: UpdateActionKind.Local))
             {
                 RefreshViewModelAsync(DisposeToken).RunAndForget();
             }
-            else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case, kind: UpdateActionKind.Local))
+            else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case, actionKind: UpdateActionKind.Local))
             {
                 UpdateRelatedCases(DisposeToken).RunAndForget();
             }

@@ -663,7 +663,7 @@ public sealed partial class DeviceTaskListViewModel
         {
             EntityId = taskId,
             BackStack = AppDeviceIdiom.IsNotPhone ? [] : ToBackStack()
-        }, ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), ct);
+        }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
     }
 
     private async Task OpenFormAsync(long id, CancellationToken ct = default)
@@ -684,7 +684,7 @@ public sealed partial class DeviceTaskListViewModel
         {
             TaskId = id,
             BackStack = AppDeviceIdiom.IsAndroidPhone ? ToBackStack() : []
-        }, ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), ct);
+        }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
     }
 
     /// <summary>
@@ -768,7 +768,7 @@ public sealed partial class DeviceTaskListViewModel
         // ReturnExisting reuses a case screen that is already open.
         await Navigator.Navigate<CaseUpdateViewModel, BaseUpdateViewModel.Parameter>(new()
             {CaseDeviceIds = caseDeviceIds, BackStack = AppDeviceIdiom.IsAndroidPhone ? ToBackStack() : []}
-            , ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.ReturnExisting)
+            , ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnExisting)
             , ct).AwaitInitialization();
     }
 
@@ -789,7 +789,7 @@ public sealed partial class DeviceTaskListViewModel
     private void OnUpdatesCreatedEvent(UpdatesCreatedEvent @event)
     {
         // Only local device-task updates trigger a page-0 reload.
-        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.DeviceTask, kind: UpdateActionKind.Local))
+        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.DeviceTask, actionKind: UpdateActionKind.Local))
         {
             ((IIsSelectable)this).UpdateAllSelectableIds([]);
             CanLoadMore = false;

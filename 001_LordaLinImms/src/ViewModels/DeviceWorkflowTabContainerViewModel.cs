@@ -160,18 +160,18 @@ public class DeviceWorkflowTabContainerViewModel
     private void OnUpdatesCreatedEvent(UpdatesCreatedEvent @event)
     {
         if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Device, DeviceId,
-                kind: UpdateActionKind.Local))
+                actionKind: UpdateActionKind.Local))
         {
             DataActionExecutor.Run(RefreshViewModelAsync, DisposeToken).RunAndForget();
         }
         else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.DeviceTask,
-                     kind: UpdateActionKind.Local))
+                     actionKind: UpdateActionKind.Local))
         {
             RefreshIfDeviceHasTasks(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.DeviceTask),
                 DisposeToken).RunAndForget();
         }
         else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case,
-                     kind: UpdateActionKind.Local))
+                     actionKind: UpdateActionKind.Local))
         {
             RefreshIfDeviceHasCases(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.Case),
                 DisposeToken).RunAndForget();

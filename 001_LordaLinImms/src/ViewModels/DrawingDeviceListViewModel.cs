@@ -189,7 +189,7 @@ public sealed partial class DrawingDeviceListViewModel : PageableListViewModel<D
         };
         await Navigator.Navigate<DeviceDetailsContainerViewModel, DeviceDetailsContainerViewModel.Parameter>(
             detailsParameter, ViewPresenterOptionsProvider.GetOptions(
-                duplicatePolicy: DuplicateViewModelPolicy.Allow), ct);
+                duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
         
         onItemSelected?.Invoke(deviceId, DrawingObjectType.Device);
     }
@@ -942,7 +942,7 @@ public sealed partial class DrawingDeviceListViewModel : PageableListViewModel<D
                 Entity = BulkActionEntity.Device,
                 Ids = ObjectSelectionManager.GetSelected(SelectedObjectType.Device),
                 BackStack = AppDeviceIdiom.IsAndroidPhone ? ToBackStack() : []
-            }, ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), ct);
+            }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
     }
 
     private async Task DoShowCaseCreate(CancellationToken ct)
@@ -960,7 +960,7 @@ public sealed partial class DrawingDeviceListViewModel : PageableListViewModel<D
             {
                 CaseDeviceIds = caseDeviceIds,
                 BackStack = AppDeviceIdiom.IsAndroidPhone ? ToBackStack() : []
-            }, ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.ReturnExisting), ct)
+            }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnExisting), ct)
             .AwaitInitialization();
     }
 

@@ -877,7 +877,7 @@ public sealed partial class DrawingListViewModel : SearchableBaseScreenViewModel
     {
         if (!@event.UpdateActionData.ContainsActionType(UpdateActionType.UpdateUiScreen)
             || !@event.UpdateActionData.ContainsActionData(UpdateActionObject.Drawing,
-                updateActionKind: UpdateActionKind.Local)) return;
+                actionKind: UpdateActionKind.Local)) return;
 
         DataActionExecutor.Run(RefreshAsync, DisposeToken).RunAndForget();
     }

@@ -144,7 +144,7 @@ public class DrawingQuickFilterViewModel : ViewModelWithBackStack<DrawingQuickFi
                     ValueSelectedAction = valueSelectedAction,
                 },
                 ViewPresenterOptionsProvider.GetOptions(
-                    duplicatePolicy: DuplicateViewModelPolicy.Allow),
+                    duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
                 ct2);
         }
         else if (workActivity.HasValue)
@@ -163,7 +163,7 @@ public class DrawingQuickFilterViewModel : ViewModelWithBackStack<DrawingQuickFi
                     ValueSelectedAction = valueSelectedAction,
                 },
                 ViewPresenterOptionsProvider.GetOptions(
-                    duplicatePolicy: DuplicateViewModelPolicy.Allow),
+                    duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
                 ct2);
         }
     }

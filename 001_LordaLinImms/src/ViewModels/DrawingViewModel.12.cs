@@ -207,7 +207,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
                 IsSingleValue = true,
                 CanClearValue = true,
                 SelectOnClose = true
-            }, ViewPresenterOptionsProvider.GetOptions(overridePolicy: DuplicateViewModelPolicy.Allow), ct);
+            }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
         if (vm is null) return;
         var selectedIds = await vm.Result;
         var selected = selectedIds is { Count: > 0 }

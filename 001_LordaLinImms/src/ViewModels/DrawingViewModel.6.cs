@@ -508,7 +508,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
         navigator
             .Navigate<DeviceDetailsContainerViewModel, DeviceDetailsContainerViewModel.Parameter>(
-                parameter, ViewPresenterOptionsProvider.GetOptions(policy:DuplicateViewModelPolicy.Allow)).RunAndForget();
+                parameter, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy:DuplicateViewModelPolicy.Allow)).RunAndForget();
     }
 
     private void OnRepositionStateChanged(object? sender, DrawingPinRepositionEventArgs e)

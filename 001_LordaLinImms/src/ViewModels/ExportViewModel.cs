@@ -87,7 +87,7 @@ public class ExportViewModel : ViewModelWithBackStack<ViewModelBackStackParamete
             SelectedDeviceIds = objectSelectionManager.GetSelected(SelectedObjectType.Device).ToList(),
         };
 
-        var options = ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow);
+        var options = ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow);
 
         var settingsViewModel = await Navigator.Navigate<ExportSettingsContainerViewModel, ExportSettingsContainerViewModel.Parameter>(viewModelParameter, options, ct);
 

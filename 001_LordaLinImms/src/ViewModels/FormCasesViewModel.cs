@@ -165,7 +165,7 @@ public sealed partial class FormCasesViewModel : ViewModelWithBackStack<FormCase
 	{
 		// Only locally made case updates trigger a refresh; other update kinds or objects are
 		// ignored.
-		if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case, updateKind: UpdateActionKind.Local))
+		if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case, actionKind: UpdateActionKind.Local))
 		{
 			this.dataActionExecutor.Run(async (dc, ct) =>
 				{

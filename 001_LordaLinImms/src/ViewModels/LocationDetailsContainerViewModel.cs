@@ -257,7 +257,7 @@ public partial class LocationDetailsContainerViewModel : RefreshableContainerVie
         // Only local updates to this location trigger a reload; changes to other entities or of
         // other kinds are ignored.
         if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Location, LocationId,
-                kind: UpdateActionKind.Local))
+                actionKind: UpdateActionKind.Local))
         {
             _ = DataActionExecutor.Run(RefreshViewModelAsync, DisposeToken).RunAndForget();
         }

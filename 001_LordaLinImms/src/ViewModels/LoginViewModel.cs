@@ -1475,7 +1475,7 @@ public sealed partial class LoginViewModel : ViewModel, IViewModelWithRequest
                 ServerUri      = trustedServerUri,
                 LogonBannerUri = logonUri,
             },
-            options: ViewPresenterOptionsProvider.GetOptions(policy: DuplicateViewModelPolicy.Allow), ct: ct);
+            options: ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct: ct);
     }
 
     private Task DoCloseAsync(CancellationToken ct = default)

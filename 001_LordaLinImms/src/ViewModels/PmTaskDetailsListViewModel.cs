@@ -556,13 +556,13 @@ public partial class PmTaskDetailsListViewModel : BaseTaskDetailsListViewModel, 
         if (@event.UpdateActionData.ContainsActionData(
             UpdateActionObject.PmTask,
             objectId: TaskId,
-            updateActionKind: UpdateActionKind.Local))
+            actionKind: UpdateActionKind.Local))
         {
             RefreshViewModelAsync(DisposeToken).RunAndForget(false);
         }
         else if (@event.UpdateActionData.ContainsActionData(
             UpdateActionObject.Case,
-            updateActionKind: UpdateActionKind.Local))
+            actionKind: UpdateActionKind.Local))
         {
             RefreshViewModelAsync(DisposeToken).RunAndForget(false);
             UpdateRelatedCases(DisposeToken).RunAndForget(false);

@@ -241,7 +241,7 @@ public sealed partial class SynchronizationMenuViewModel : ViewModelWithBackStac
 
         // The new case starts its own empty back stack. ReturnExisting brings back an editor that
         // is already open instead of opening a second one.
-        var createModalViewModel = Navigator.Navigate<CaseUpdateViewModel, BaseUpdateViewModel.Parameter>(new() { BackStack = Navigator.GetBackStack(startNewBackStack: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.ReturnExisting), ct);
+        var createModalViewModel = Navigator.Navigate<CaseUpdateViewModel, BaseUpdateViewModel.Parameter>(new() { BackStack = Navigator.GetBackStack(startNewBackStack: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnExisting), ct);
 
         // Waiting here means the command does not complete until the case editor has initialized.
         await createModalViewModel.AwaitInitialization();
@@ -253,7 +253,7 @@ public sealed partial class SynchronizationMenuViewModel : ViewModelWithBackStac
         // taken against the state the user started from.
         currentlySelectedContractSyncIds = ResolveCurrentlySelectedContractIdsAsync();
         await eventBus.PostAnalyticsEvent(GetType(), "SynchronizationMenuAddRemoveContracts", nameof(DoAddRemoveContractsAsync));
-        var vm = await Navigator.Navigate<ContractPickerViewModel, ContractPickerViewModel.Parameter>(new() { CurrentlySelectedContractIds = currentlySelectedContractSyncIds, BackStack = ToBackStack() }, ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), ct);
+        var vm = await Navigator.Navigate<ContractPickerViewModel, ContractPickerViewModel.Parameter>(new() { CurrentlySelectedContractIds = currentlySelectedContractSyncIds, BackStack = ToBackStack() }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
 
         if (vm is null) return;
 
@@ -283,7 +283,7 @@ public sealed partial class SynchronizationMenuViewModel : ViewModelWithBackStac
         {
             return;
         }
-        await Navigator.Navigate<WhatsNewViewModel, ViewModelBackStackParameter>(new() { BackStack = Navigator.GetBackStack(startNewBackStack: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), ct);
+        await Navigator.Navigate<WhatsNewViewModel, ViewModelBackStackParameter>(new() { BackStack = Navigator.GetBackStack(startNewBackStack: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
     }
 
     private async Task DoShowFeedbackAsync(CancellationToken ct = default)
@@ -291,7 +291,7 @@ public sealed partial class SynchronizationMenuViewModel : ViewModelWithBackStac
         await eventBus.PostAnalyticsEvent(GetType(), "ViewFeedback", nameof(DoShowFeedbackAsync));
         await DoCloseAsync(ct);
 
-        await Navigator.Navigate<FeedbackViewModel, ViewModelBackStackParameter>(new() { BackStack = Navigator.GetBackStack(startNewBackStack: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), ct);
+        await Navigator.Navigate<FeedbackViewModel, ViewModelBackStackParameter>(new() { BackStack = Navigator.GetBackStack(startNewBackStack: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
     }
 
     private async Task DoShowUserGuideAsync(CancellationToken ct)
@@ -313,7 +313,7 @@ public sealed partial class SynchronizationMenuViewModel : ViewModelWithBackStac
             DismissButtonText = AppResources.SpanishGuide
         };
 
-        var vm = await Navigator.NavigateMessage(parameter, ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), ct);
+        var vm = await Navigator.NavigateMessage(parameter, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
 
         // When no message view model comes back, neither browser tab is opened.
         if (vm is null) return;
@@ -333,7 +333,7 @@ public sealed partial class SynchronizationMenuViewModel : ViewModelWithBackStac
         await eventBus.PostAnalyticsEvent(GetType(), "ViewSettings", nameof(DoShowSettingsAsync));
         await DoCloseAsync(ct);
 
-        await Navigator.Navigate<SettingsViewModel, ViewModelBackStackParameter>(new() { BackStack = Navigator.GetBackStack(startNewBackStack: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow), ct);
+        await Navigator.Navigate<SettingsViewModel, ViewModelBackStackParameter>(new() { BackStack = Navigator.GetBackStack(startNewBackStack: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
     }
 
     private async Task DoArchiveCurrentUserProfileAsync(CancellationToken ct = default)

@@ -220,7 +220,7 @@ public sealed partial class SyntheticTerminationDrawingViewModel : ViewModelWith
                 BackStack = backStack,
                 UseSyntheticTerminationPresentation = true,
             },
-            ViewPresenterOptionsProvider.GetOptions(policy: DuplicateViewModelPolicy.Allow)), ct);
+            ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow)), ct);
 
         await CompleteOpenTerminationTaskAsync(viewModel, previousSelectedTaskId, ct);
     }

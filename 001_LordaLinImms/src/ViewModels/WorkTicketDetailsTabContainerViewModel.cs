@@ -1103,21 +1103,21 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
     {
         // Local ticket changes reload everything. A server-created SR with this id reloads only
         // the model and tab state.
-        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicket, WorkTicketId, kind: UpdateActionKind.Local))
+        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicket, WorkTicketId, actionKind: UpdateActionKind.Local))
         {
             DataActionExecutor.Run(RefreshViewModelAsync, DisposeToken).RunAndForget();
         }
-        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.SR, WorkTicketId, [UpdateActionType.Create], kind: UpdateActionKind.Server))
+        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.SR, WorkTicketId, [UpdateActionType.Create], actionKind: UpdateActionKind.Server))
         {
             DataActionExecutor.Run(RefreshModelAsync, DisposeToken).RunAndForget();
         }
-        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicketFormTask, null, kind: UpdateActionKind.Local))
+        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicketFormTask, null, actionKind: UpdateActionKind.Local))
         {
             RefreshIfWorkTicketHasFormTasks(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.WorkTicketFormTask)).RunAndForget();
         }
-        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.SRUpdate, null, kind: UpdateActionKind.Local) ||
-                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.WTUpdate, null, kind: UpdateActionKind.Local) ||
-                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.Activity, null, kind: UpdateActionKind.Local))
+        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.SRUpdate, null, actionKind: UpdateActionKind.Local) ||
+                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.WTUpdate, null, actionKind: UpdateActionKind.Local) ||
+                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.Activity, null, actionKind: UpdateActionKind.Local))
         {
             DataActionExecutor.Run(RefreshViewModelAsync, DisposeToken).RunAndForget();
         }

@@ -54,7 +54,7 @@ namespace LordaLin.Imms.ViewModels
 
             // If the form task is deleted, then close this view model
             if (@event.UpdateActionData.ContainsActionType(UpdateActionType.Delete)
-                && @event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicketFormTask, entityId: FormTaskId))
+                && @event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicketFormTask, id: FormTaskId))
             {
                 // Closing runs without being awaited so the event handler returns at once; it only
                 // fires when the update both deletes and touches this exact form task id, so

@@ -793,7 +793,7 @@ public sealed partial class WorkTicketListViewModel : ScreenViewModelWithContrac
     [Subscribe(EventHandlerType.MainThread)]
     private void OnUpdatesCreatedEvent(UpdatesCreatedEvent @event)
     {
-        if (!@event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicket, kind: UpdateActionKind.Local))
+        if (!@event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicket, actionKind: UpdateActionKind.Local))
         {
             return;
         }

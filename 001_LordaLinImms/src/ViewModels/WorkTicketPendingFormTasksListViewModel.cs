@@ -106,7 +106,7 @@ namespace LordaLin.Imms.ViewModels
         private void OnUpdatesCreatedEvent(UpdatesCreatedEvent @event)
         {
             if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicketFormTask,
-                                                           kind: UpdateActionKind.Local))
+                                                           actionKind: UpdateActionKind.Local))
                 DataActionExecutor.Run(RefreshAsync, DisposeToken).RunAndForget();
         }
     }

@@ -76,7 +76,7 @@ public class WorkTicketPendingFormTasksViewModel : BasePendingFormTasksViewModel
         if (@event.UpdateActionData
                   .ContainsActionData(UpdateActionObject.WorkTicketFormTask,
                                       workTicketId: EntityId,
-                                      kind: UpdateActionKind.Server,
+                                      actionKind: UpdateActionKind.Server,
                                       updateActionTypes: new List<UpdateActionType>
                                                          {
                                                              UpdateActionType.Create
