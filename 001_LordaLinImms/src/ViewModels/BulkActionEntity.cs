@@ -1,10 +1,8 @@
 namespace LordaLin.Imms.ViewModels;
 
-/// <summary>
-/// Explicit values for bulk action entities.
-/// </summary>
+/// <summary>The kind of entity a bulk action changes.</summary>
 public enum BulkActionEntity
 {
-    Device = 0,
-    Case = 1,
+    Device,
+    Case,
 }
