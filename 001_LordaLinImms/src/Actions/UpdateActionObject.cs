@@ -23,4 +23,5 @@ public enum UpdateActionObject
     MaterialUsage = 10,
     MiscellaneousUsage = 11,
     Drawing = 12,
+    Comment = 13,
 }

@@ -408,7 +408,6 @@ public sealed partial class CustomField : ReactiveObject
         CustomFieldType.Form => FormDisplayType switch
         {
             null => false,
-            LordaLin.Imms.Utilities.FormDisplayType.None => false,
             _ => true
         },
         _ => IsReadOnly

@@ -672,7 +672,7 @@ public sealed class DeviceTaskActionManager(
                        ?? throw new InvalidOperationException(nameof(user));
 
             var displayType = task.CanBeUpdated(user)
-                ? FormDisplayType.Edit
+                ? FormDisplayType.Editable
                 : FormDisplayType.ReadOnly;
 
             await formManager.ShowDeviceTaskForm(dc, taskId, displayType: displayType, ct: ct);

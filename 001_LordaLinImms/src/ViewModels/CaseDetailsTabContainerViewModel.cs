@@ -1247,7 +1247,7 @@ public sealed partial class CaseDetailsTabContainerViewModel : CaseContainerView
         {
             RefreshIfCaseHasTasks(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.DeviceTask), DisposeToken).RunAndForget();
         }
-        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Material, actionKind: UpdateActionKind.Local) ||
+        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.MaterialUsage, actionKind: UpdateActionKind.Local) ||
                  @event.UpdateActionData.ContainsActionData(UpdateActionObject.MaterialUsage, actionKind: UpdateActionKind.Local) ||
                  @event.UpdateActionData.ContainsActionData(UpdateActionObject.MiscellaneousUsage, actionKind: UpdateActionKind.Local))
         {

@@ -71,7 +71,7 @@ public sealed class CaseFormTaskDetailsListViewModel : BaseFormTaskDetailsListVi
             await Close(ct);
             // Completed tasks open read-only; any other status opens for editing. Only a form that
             // returns Completed triggers the case transition.
-            if (await FormManager.ShowCaseFormTaskForm(dc, FormTaskId, task.IsCompleted ? FormDisplayType.View : FormDisplayType.Edit, ct: ct) == TaskStatus.Completed)
+            if (await FormManager.ShowCaseFormTaskForm(dc, FormTaskId, task.IsCompleted ? FormDisplayType.ReadOnly : FormDisplayType.Editable, ct: ct) == TaskStatus.Completed)
             {
                 // Sr is non-null here because GetCaseFormTaskAsync always assigns it from the
                 // joined row.

@@ -522,8 +522,8 @@ namespace LordaLin.Imms.ViewModels
                 // Edit mode needs a task that isn't completed and can still be updated. Every
                 // other case opens the form read-only.
                 var formDisplayType = Model.Completed is null && Model.CanBeUpdated
-                    ? FormDisplayType.Edit
-                    : FormDisplayType.Completed;
+                    ? FormDisplayType.Editable
+                    : FormDisplayType.ReadOnly;
                 await FormManager.ShowDeviceTaskForm(dc, TaskId, null, formDisplayType, false, false, ct);
             }, ct);
         }

@@ -430,8 +430,8 @@ public partial class PmTaskDetailsListViewModel : BaseTaskDetailsListViewModel, 
         // The form is editable only while the task is not completed and can still be updated;
         // otherwise it opens read-only with actions.
         var displayType = Model.Completed == null && Model.CanBeUpdated
-            ? FormDisplayType.ReadWriteWithActions
-            : FormDisplayType.ReadOnlyWithActions;
+            ? FormDisplayType.Editable
+            : FormDisplayType.ReadOnly;
 
         var result = await this.pmTaskWorkflowManager.ShowForm(this.TaskId,
             await GetPmTaskContextAsync(ct), displayType: displayType, ct: ct);

@@ -1107,7 +1107,7 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
         {
             DataActionExecutor.Run(RefreshViewModelAsync, DisposeToken).RunAndForget();
         }
-        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.SR, WorkTicketId, [UpdateActionType.Create], actionKind: UpdateActionKind.Server))
+        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case, WorkTicketId, [UpdateActionType.Create], actionKind: UpdateActionKind.Server))
         {
             DataActionExecutor.Run(RefreshModelAsync, DisposeToken).RunAndForget();
         }
@@ -1115,8 +1115,8 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
         {
             RefreshIfWorkTicketHasFormTasks(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.WorkTicketFormTask)).RunAndForget();
         }
-        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.SRUpdate, null, actionKind: UpdateActionKind.Local) ||
-                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.WTUpdate, null, actionKind: UpdateActionKind.Local) ||
+        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case, null, actionKind: UpdateActionKind.Local) ||
+                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicket, null, actionKind: UpdateActionKind.Local) ||
                  @event.UpdateActionData.ContainsActionData(UpdateActionObject.Activity, null, actionKind: UpdateActionKind.Local))
         {
             DataActionExecutor.Run(RefreshViewModelAsync, DisposeToken).RunAndForget();

@@ -70,7 +70,7 @@ namespace LordaLin.Imms.ViewModels
 
                 // A completed task reopens its form in the completed data-entry mode rather than
                 // ordinary entry.
-                var type = task.IsCompleted ? FormDisplayType.DataEntryComplete : FormDisplayType.DataEntry;
+                var type = task.IsCompleted ? FormDisplayType.ReadOnly : FormDisplayType.Editable;
 
                 var status = await FormManager.ShowWorkTicketFormTaskForm(dc, FormTaskId, type, ct: ct);
                 // The workflow transition is created only when the form flow reports Completed;

@@ -595,8 +595,8 @@ internal abstract class DataModelImportHandler : IDataModelImportHandler
 
     protected void BindSyncStatus(DbParameter p, IClassCode model)
     {
-        // Reference-only models are marked ReferenceOnly. Every other model is marked Synced.
-        BindSyncStatus(p, model is IModelId { ReferenceOnly: true } ? DataSyncStatus.ReferenceOnly : DataSyncStatus.Synced);
+        // Reference-only models are marked IsReference. Every other model is marked Synchronized.
+        BindSyncStatus(p, model is IModelId { ReferenceOnly: true } ? DataSyncStatus.IsReference : DataSyncStatus.Synchronized);
     }
 
     protected void BindDiscriminator(DbParameter p, string type)
