@@ -194,7 +194,7 @@ internal sealed class PendingServerUpdateImportGuard
 				// mid-refresh protects the local row. Jobs in the excluded set never block.
 				if (pendingJobs.Any(it =>
 					!_excludedJobIds.Contains(it.JobId) &&
-					(it.Status is ServerUpdateStatus.Waiting or ServerUpdateStatus.Error or
+					(it.Status is ServerUpdateStatus.Queued or ServerUpdateStatus.Error or
 					 ServerUpdateStatus.Conflict or ServerUpdateStatus.Rollback or
 					 ServerUpdateStatus.Discard or ServerUpdateStatus.DiscardRollback ||
 					 it.Created > _refreshStartedAt ||
