@@ -58,7 +58,7 @@ public class ResetCaseFormTaskLocalAction : CaseFormTaskUpdateLocalAction<SRForm
         {
             ActionId = Guid.NewGuid().ToString(),
             SkipDependencies = true,
-            PreserveTaskData = Status is TaskStatus.Completed or TaskStatus.Scheduled,
+            PreserveTaskData = Status is TaskStatus.Completed or TaskStatus.Paused,
             Entity = resetTaskEntity
         };
 
@@ -107,7 +107,7 @@ public class ResetCaseFormTaskLocalAction : CaseFormTaskUpdateLocalAction<SRForm
 
         // Completed or Scheduled keeps the form data and only refreshes the audit fields; any
         // other status removes the form data.
-        if (task.Status is TaskStatus.Completed or TaskStatus.Scheduled)
+        if (task.Status is TaskStatus.Completed or TaskStatus.Paused)
         {
             task.UpdatedBy = user;
             task.Updated = date;

@@ -85,7 +85,7 @@ namespace LordaLin.Imms.Actions
             {
                 ActionId = Guid.NewGuid().ToString(),
                 SkipDependencies = true,
-                PreserveTaskData = Status is LordaLin.Imms.Client.TaskStatus.Correction or LordaLin.Imms.Client.TaskStatus.Submitted,
+                PreserveTaskData = Status is LordaLin.Imms.Client.TaskStatus.Rejected or LordaLin.Imms.Client.TaskStatus.PendingApproval,
                 Entity = remoteEntity
             };
 

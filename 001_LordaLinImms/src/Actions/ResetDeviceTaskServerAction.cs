@@ -128,8 +128,8 @@ namespace LordaLin.Imms.Actions
 
         private static bool IsPreserveDataResetAllowed(LordaLin.Imms.Client.TaskStatus? status)
         {
-            return status is LordaLin.Imms.Client.TaskStatus.Correction
-                or LordaLin.Imms.Client.TaskStatus.Submitted;
+            return status is LordaLin.Imms.Client.TaskStatus.Rejected
+                or LordaLin.Imms.Client.TaskStatus.PendingApproval;
         }
 
         /// <summary>

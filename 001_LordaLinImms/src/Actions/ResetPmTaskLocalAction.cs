@@ -50,7 +50,7 @@ public class ResetPmTaskLocalAction(IHasUserSession hasUserSession, IFileManager
         {
             ActionId = Guid.NewGuid().ToString(),
             SkipDependencies = true,
-            PreserveTaskData = Status is TaskStatus.FullyCompleted or TaskStatus.PartiallyCompleted,
+            PreserveTaskData = Status is TaskStatus.Completed or TaskStatus.UnableToPerform,
             Entity = localEntity
         };
 
@@ -97,7 +97,7 @@ public class ResetPmTaskLocalAction(IHasUserSession hasUserSession, IFileManager
         // A completed target keeps the form and only restamps who saved it and when; any other
         // target removes the form update, the form record and, for native forms, every field
         // value.
-        if (task.Status is TaskStatus.FullyCompleted or TaskStatus.PartiallyCompleted)
+        if (task.Status is TaskStatus.Completed or TaskStatus.UnableToPerform)
         {
             task.FormSavedBy = user;
             task.FormSavedDate = date;

@@ -45,7 +45,7 @@ public class ResetWorkTicketFormTaskLocalAction(IHasUserSession hasUserSession, 
         {
             ActionId = Guid.NewGuid().ToString(),
             SkipDependencies = true,
-            PreserveTaskData = Status is TaskStatus.FullyCompleted or TaskStatus.PartiallyCompleted,
+            PreserveTaskData = Status is TaskStatus.Completed or TaskStatus.UnableToPerform,
             Entity = localEntity
         };
 
@@ -81,7 +81,7 @@ public class ResetWorkTicketFormTaskLocalAction(IHasUserSession hasUserSession, 
 
         // A completed target keeps the form data and restamps the update fields; any other target
         // removes the form record, and for native forms all of its field values.
-        if (task.Status is TaskStatus.FullyCompleted or TaskStatus.PartiallyCompleted)
+        if (task.Status is TaskStatus.Completed or TaskStatus.UnableToPerform)
         {
             task.UpdatedBy = user;
             task.Updated = date;

@@ -589,8 +589,8 @@ public sealed class DeviceTaskActionManager(
             UserId = HasUserSession.UserSession.UserId,
             EntityId = task.Id,
             Status = task.Status == TaskStatus.Completed && !resetToOpen
-                ? TaskStatus.OpenNotWorkable
-                : TaskStatus.OpenReadyToWork
+                ? TaskStatus.Paused
+                : TaskStatus.Open
         }, ct: ct);
         
         if (result != null)
@@ -687,7 +687,7 @@ public sealed class DeviceTaskActionManager(
     }
 
     private static bool IsProgressRequired(DeviceTask task, TaskStatus status) =>
-        status is TaskStatus.InProgress or TaskStatus.OnHoldReadyToResume && (task.TaskTemplate?.AllowPercentComplete ?? false);
+        status is TaskStatus.InProgress or TaskStatus.Paused && (task.TaskTemplate?.AllowPercentComplete ?? false);
     
     private static Task<DeviceTask> GetDeviceTaskAsync(DbContext dc, string taskUuid, CancellationToken ct)
     {

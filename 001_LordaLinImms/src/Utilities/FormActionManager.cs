@@ -198,7 +198,7 @@ public sealed class FormActionManager(
 		var task = await model.BaseEntity.GetTaskAsync(dc, ct);
 		// The incoming status is ignored on reset: a completed task stays Completed unless it was
 		// UnableToPerform, and everything else becomes Pending.
-		taskStatus = task.IsCompleted && task.Status != TaskStatus.UnableToPerform ? TaskStatus.Completed : TaskStatus.Pending;
+		taskStatus = task.IsCompleted && task.Status != TaskStatus.UnableToPerform ? TaskStatus.Completed : TaskStatus.Open;
 
 		switch (task)
 		{
@@ -720,7 +720,7 @@ public sealed class FormActionManager(
 		var task = await model.BaseEntity.GetTaskAsync(dc, ct);
 		if (task is DeviceTask deviceTask)
 		{
-			if (taskStatus is TaskStatus.Completed or TaskStatus.Pending)
+			if (taskStatus is TaskStatus.Completed or TaskStatus.Open)
 			{
 				isProgressRequired = deviceTask.TaskTemplate?.AllowPercentComplete == true;
 				progress = deviceTask.Progress;

@@ -207,7 +207,7 @@ public sealed partial class FormManager
     private static bool ShouldDownloadMissingNativeFormData(Data.Entities.Task task)
     {
         return task.Status.IsCompleted() ||
-               task.Status is TaskStatus.Assigned or TaskStatus.Ready;
+               task.Status is TaskStatus.Open or TaskStatus.InProgress;
     }
 
     /// <summary>

@@ -120,10 +120,10 @@ public partial class DeviceDetailsNextDueMaintenanceTaskViewModel : ViewModel, I
                 // device has real tasks at all rather than that more than one is due.
                 hasMoreDuePmTasks = true;
                 var status = pmTask.Status;
-                // Complete, Incomplete and UnableToPerform count as closed. Any other status,
+                // Completed, Approved and UnableToPerform count as closed. Any other status,
                 // including ones added later, counts as due.
-                if (status is not (TaskStatus.Complete
-                    or TaskStatus.Incomplete
+                if (status is not (TaskStatus.Completed
+                    or TaskStatus.Approved
                     or TaskStatus.UnableToPerform))
                 {
                     hasDuePmTask = true;

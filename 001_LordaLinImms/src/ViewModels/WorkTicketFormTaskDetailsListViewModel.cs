@@ -160,7 +160,7 @@ namespace LordaLin.Imms.ViewModels
 
             // Completed or Closed tasks can always be reset once the permission check passes; only
             // other statuses fall through to the state-history comparison.
-            if (formTask.Status is TaskStatus.Completed or TaskStatus.Closed)
+            if (formTask.Status is TaskStatus.Completed or TaskStatus.Approved)
                 return true;
 
             if (formTask.Wt is null)

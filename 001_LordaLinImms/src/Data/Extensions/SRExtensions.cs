@@ -267,7 +267,7 @@ namespace LordaLin.Imms.Data.Extensions
             // A PM task counts as done once it has left NotStarted and InProgress, so any other
             // status, whatever it is, adds to the done count. Example: statuses NotStarted,
             // InProgress, Completed, plus one other give (2, 4).
-            return (tasks.Count(it => it.Status is not (TaskStatus.NotStarted or TaskStatus.InProgress)), tasks.Count);
+            return (tasks.Count(it => it.Status is not (TaskStatus.Open or TaskStatus.InProgress)), tasks.Count);
         }
 
         private static string? ResolveIssueType(SR @case)
