@@ -175,7 +175,7 @@ namespace LordaLin.Imms.Actions
             await dc.Set<ImmsTask>().Where(it => it.Id == taskUpdate.Task.Id).ExecuteDeleteWithBackoffAsync(ct);
             // The delete is announced as local, so listeners refresh their view without sending a
             // delete to the server.
-            await eventBus.Post(new UpdatesCreatedEvent(new TryGetResult<UpdateActionData>(new UpdateActionData(taskUpdate.Task.Id, UpdateActionType.Delete, taskUpdate.Task is DeviceTask ? UpdateActionObject.DeviceTask : UpdateActionObject.PmTask, UpdateActionKind.Local, null))));
+            await eventBus.Post(new UpdatesCreatedEvent(new UpdateActionData(taskUpdate.Task.Id, UpdateActionType.Delete, taskUpdate.Task is DeviceTask ? UpdateActionObject.DeviceTask : UpdateActionObject.PmTask, UpdateActionKind.Local, null)));
             return true;
         }
 

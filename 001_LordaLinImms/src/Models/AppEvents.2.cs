@@ -51,7 +51,7 @@ public sealed class UpdatesCreatedEvent : IAppEvent
 {
     public IImmutableSet<UpdateActionData> UpdateActionData { get; }
 
-    public UpdatesCreatedEvent(IEnumerable<UpdateActionData> updateActionData)
+    public UpdatesCreatedEvent(params IEnumerable<UpdateActionData> updateActionData)
     {
         // The incoming sequence is copied into an immutable hash set, so later changes to the
         // caller's collection do not reach subscribers and duplicate entries collapse to one. A

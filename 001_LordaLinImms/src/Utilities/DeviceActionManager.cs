@@ -338,7 +338,7 @@ namespace LordaLin.Imms.Utilities
             // A null result means nothing was queued, so no event is posted.
             if (result != null)
             {
-                await EventBus.Post(new UpdatesCreatedEvent(RecordWithObject.Create(new UpdateActionData(deviceId, UpdateActionType.Edit, UpdateActionObject.Device))));
+                await EventBus.Post(new UpdatesCreatedEvent(new UpdateActionData(deviceId, UpdateActionType.Edit, UpdateActionObject.Device)));
             }
         }
 
@@ -366,7 +366,7 @@ namespace LordaLin.Imms.Utilities
 
             if (result != null)
             {
-                await EventBus.Post(new UpdatesCreatedEvent(RecordWithObject.Create(new UpdateActionData(deviceId, UpdateActionType.Edit, UpdateActionObject.Device))));
+                await EventBus.Post(new UpdatesCreatedEvent(new UpdateActionData(deviceId, UpdateActionType.Edit, UpdateActionObject.Device)));
             }
         }
 
@@ -401,7 +401,7 @@ namespace LordaLin.Imms.Utilities
 
                 await CreateThumbnails(dc, updates, ct);
 
-                await EventBus.Post(new UpdatesCreatedEvent(RecordWithObject.Create(new UpdateActionData(model.Device.Id, UpdateActionType.Edit, UpdateActionObject.Device))));
+                await EventBus.Post(new UpdatesCreatedEvent(new UpdateActionData(model.Device.Id, UpdateActionType.Edit, UpdateActionObject.Device)));
             }
         }
 
@@ -430,7 +430,7 @@ namespace LordaLin.Imms.Utilities
 
             var action = await DoCreateDeviceUpdateAsync(dc, model, transitionDetailsModel, ct);
 
-            await EventBus.Post(new UpdatesCreatedEvent(RecordWithObject.Create(action)));
+            await EventBus.Post(new UpdatesCreatedEvent(action));
 
             return null;
         }
@@ -650,7 +650,7 @@ namespace LordaLin.Imms.Utilities
 
             await CreateThumbnails(dc, updates, ct);
 
-            await EventBus.Post(new UpdatesCreatedEvent(RecordWithObject.Create(new UpdateActionData(taskId, UpdateActionType.Edit, UpdateActionObject.DeviceTask))));
+            await EventBus.Post(new UpdatesCreatedEvent(new UpdateActionData(taskId, UpdateActionType.Edit, UpdateActionObject.DeviceTask)));
 
             // The second flag is true when the task update's snapshot also contains a DeviceUpdate
             // record.

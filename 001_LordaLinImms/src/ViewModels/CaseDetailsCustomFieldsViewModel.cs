@@ -111,7 +111,7 @@ public sealed class CaseDetailsCustomFieldsViewModel(
         // file's sync id and digest; ids not in entityCustomFieldFileIds are skipped.
         return dc.Set<SRAttributeFile>()
             .AsNoTracking()
-            .Where(it => it.SyncStatus == SyncStatus.Synced
+            .Where(it => it.SyncStatus == DataSyncStatus.Synchronized
                 && it.Value != null
                 && entityCustomFieldFileIds.Contains(it.Id))
             .Select(it => new DownloadSrCustomFieldFile(FileManager!, entitySyncId, it.SyncId!.Value, it.Value!.Digest, FileManagerType.Thumbnail, NetworkActionType.NonInteractive))

@@ -273,7 +273,7 @@ public class DeviceDetailsCustomFieldsViewModel : BaseDetailsCustomFieldsViewMod
             .AsNoTracking()
             .Where(it =>
                 entityCustomFieldFileIds.Contains(it.Id) &&
-                it.SyncStatus == SyncStatus.Synchronized &&
+                it.SyncStatus == DataSyncStatus.Synchronized &&
                 it.Value != null)
             .Select(it => new DownloadDeviceCustomFieldFile(
                 FileManager,

@@ -775,7 +775,7 @@ public partial class DeviceListViewModel : ScreenViewModelWithContractFilter<Dev
     [Subscribe]
     private void OnEntitySynchronizedEvent(EntitySynchronizedEvent @event)
     {
-        if (@event.ActionObject != ActionObject.Device) return;
+        if (@event.ActionObject != UpdateActionObject.Device) return;
 
         // A generic device sync keeps only the device open in the panel, if there is one.
         QueueSynchronizedDeviceRefresh(GetSelectedEntityIdReplacementSet());

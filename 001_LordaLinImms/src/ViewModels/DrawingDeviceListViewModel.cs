@@ -1773,7 +1773,7 @@ public sealed partial class DrawingDeviceListViewModel : PageableListViewModel<D
     [Subscribe]
     private void OnEntitySynchronizedEvent(EntitySynchronizedEvent @event)
     {
-        if (((IViewModel)this).Metadata.ViewDestroyed || @event.ActionObject != ActionObject.Device)
+        if (((IViewModel)this).Metadata.ViewDestroyed || @event.ActionObject != UpdateActionObject.Device)
         {
             return;
         }

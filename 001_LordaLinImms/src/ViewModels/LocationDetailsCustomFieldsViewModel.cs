@@ -94,7 +94,7 @@ public class LocationDetailsCustomFieldsViewModel : BaseDetailsCustomFieldsViewM
         // SyncId and digest; the null-forgiving operators rely on this filter.
         var locationFileList = await dc.Set<LocationAttributeFile>()
             .Where(it => entityCustomFieldFileIds.Contains(it.Id) &&
-                it.SyncStatus == SyncStatus.Synced &&
+                it.SyncStatus == DataSyncStatus.Synchronized &&
                 it.Value != null)
             .AsNoTracking()
             .Select(it => new DownloadLocationCustomFieldFile(
