@@ -241,7 +241,7 @@ public sealed class CreateDeviceTransitLocalAction(IHasUserSession hasUserSessio
 
         if (model.Transition?.Target is null)
         {
-            throw new InvalidOperationException($"{nameof(AssetUnInstallModel)}.{nameof(AssetUnInstallModel.Transition)}.{nameof(AssetTransition.Target)}");
+            throw new InvalidOperationException($"{nameof(AssetUnInstallModel)}.{nameof(AssetUnInstallModel.Transition)}.{nameof(AssetMachineTransition.Target)}");
         }
 
         if (model.Location is null)
@@ -296,7 +296,7 @@ public sealed class CreateDeviceTransitLocalAction(IHasUserSession hasUserSessio
 
         if (model.Transition?.Target is null)
         {
-            throw new InvalidOperationException($"{nameof(AssetInstallModel)}.{nameof(AssetInstallModel.Transition)}.{nameof(AssetTransition.Target)}");
+            throw new InvalidOperationException($"{nameof(AssetInstallModel)}.{nameof(AssetInstallModel.Transition)}.{nameof(AssetMachineTransition.Target)}");
         }
 
         _ = TrackChanges(EntityUpdateType.Update, asset);

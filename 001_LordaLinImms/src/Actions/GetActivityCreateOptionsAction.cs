@@ -14,6 +14,7 @@ using System.Linq.Expressions;
 using PMTaskUpdate = LordaLin.Imms.Data.Entities.PMTaskUpdate;
 using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
+using SRCategoryStateFieldBehaviorKey = (long? ContractId, long? CategoryId, long? StateId);
 
 namespace LordaLin.Imms.Actions
 {
