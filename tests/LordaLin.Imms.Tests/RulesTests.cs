@@ -42,4 +42,49 @@ public class RulesTests
         Assert.True(await decorated(default));
         Assert.Equal(2, runs);
     }
+
+    static CameraScannerCandidate Candidate(string value, CameraScannerRect bounds, CameraScannerTargetKind kind = CameraScannerTargetKind.Barcode) =>
+        new("id", value, kind, bounds, 1, null, false, default);
+
+    [Fact]
+    public void CameraScannerCandidateMatcher_MatchesSameTextByOverlapOrNearCentre()
+    {
+        var target = Candidate("ABC", new CameraScannerRect(0.1, 0.1, 0.2, 0.1));
+
+        Assert.True(CameraScannerCandidateMatcher.IsSameTarget(target, Candidate(" ABC ", new CameraScannerRect(0.12, 0.1, 0.2, 0.1))));
+        // No overlap, but the centre moved less than 15% of the width.
+        Assert.True(CameraScannerCandidateMatcher.IsSameTarget(target, Candidate("ABC", new CameraScannerRect(0.1, 0.21, 0.2, 0.1))));
+        Assert.False(CameraScannerCandidateMatcher.IsSameTarget(target, Candidate("ABC", new CameraScannerRect(0.6, 0.6, 0.2, 0.1))));
+        Assert.False(CameraScannerCandidateMatcher.IsSameTarget(target, Candidate("ABD", new CameraScannerRect(0.1, 0.1, 0.2, 0.1))));
+        Assert.False(CameraScannerCandidateMatcher.IsSameTarget(target, Candidate("ABC", new CameraScannerRect(0.1, 0.1, 0.2, 0.1), CameraScannerTargetKind.TextItem)));
+    }
+
+    [Fact]
+    public void CameraScannerTextCandidateBuilder_OffersARowOnlyForHorizontalLines()
+    {
+        var row = new CameraScannerRect(0.1, 0.1, 0.6, 0.1);
+        CameraScannerTextItem[] horizontal =
+        [
+            new("PUMP", new CameraScannerRect(0.1, 0.1, 0.2, 0.1), 0.9),
+            new("-", new CameraScannerRect(0.32, 0.1, 0.05, 0.1), 0.8),
+            new("12", new CameraScannerRect(0.4, 0.1, 0.2, 0.1), 0.7),
+            new("X", new CameraScannerRect(0.65, 0.1, 0.05, 0.1), 0.3),
+        ];
+
+        var candidates = CameraScannerTextCandidateBuilder.Build("line", horizontal, row);
+
+        // Punctuation and low-confidence items never become item targets.
+        Assert.Equal(["PUMP", "12"], candidates.Where(it => it.Kind == CameraScannerTargetKind.TextItem).Select(it => it.Value));
+        var rowCandidate = Assert.Single(candidates, it => it.Kind == CameraScannerTargetKind.TextRow);
+        Assert.Equal("PUMP - 12", rowCandidate.Value);
+        Assert.Equal(0.7, rowCandidate.Confidence);
+        Assert.Equal(row, rowCandidate.TargetBounds);
+
+        CameraScannerTextItem[] vertical =
+        [
+            new("PUMP", new CameraScannerRect(0.1, 0.1, 0.1, 0.2), 0.9),
+            new("12", new CameraScannerRect(0.1, 0.4, 0.1, 0.2), 0.9),
+        ];
+        Assert.DoesNotContain(CameraScannerTextCandidateBuilder.Build("line", vertical, row), it => it.Kind == CameraScannerTargetKind.TextRow);
+    }
 }
