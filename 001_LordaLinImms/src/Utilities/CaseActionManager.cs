@@ -537,18 +537,19 @@ public sealed class CaseActionManager(
         var userSyncId = HasUserSession.UserSession.UserId.ToString(CultureInfo.InvariantCulture);
 
         // This is only evaluated when an id exists. It counts as true when any local or recorded
-        // dependency on this case belongs to a job that is pending, paused, executing, failed or
-        // skipped. Succeeded jobs are excluded.
+        // dependency on this case belongs to a job that still needs a run (queued, failed,
+        // conflicted, or being rolled back or discarded). Finished jobs are excluded.
         var hasPendingQueueDependency = model.EntityDetails.Id is { } id
             && await dc.Set<ServerUpdateDependency>().AnyAsync(it =>
                 (it.Type == (int)EntityUpdateRecord.Type.Local || it.Type == (int)EntityUpdateRecord.Type.Recorded)
                 && it.Name == typeof(SR).GetFullName()
                 && it.Reference == id.ToString(CultureInfo.InvariantCulture)
-                && (it.Job.Status == (int)Job.RunStatus.Pending
-                    || it.Job.Status == (int)Job.RunStatus.Paused
-                    || it.Job.Status == (int)Job.RunStatus.Executing
-                    || it.Job.Status == (int)Job.RunStatus.Failed
-                    || it.Job.Status == (int)Job.RunStatus.Skipped),
+                && (it.Job!.Status == ServerUpdateStatus.Queued
+                    || it.Job.Status == ServerUpdateStatus.Error
+                    || it.Job.Status == ServerUpdateStatus.Conflict
+                    || it.Job.Status == ServerUpdateStatus.Rollback
+                    || it.Job.Status == ServerUpdateStatus.Discard
+                    || it.Job.Status == ServerUpdateStatus.DiscardRollback),
                 ct);
         // Deleted cases are matched by case number, the model's Name, not by id. Results are
         // ordered newest deletion first, with id as the tie-breaker, so FirstOrDefault below picks
