@@ -544,7 +544,7 @@ public sealed class ServerUpdateQueueService(
         base.OnNetworkStatusChanged(sender, e);
 
         if (IsRunning && e.IsServerConnectionReady() && PendingJobsCount == 0 && !IsNetworkQueueInBackground)
-            RunAndForget(RunQueuedUpdatesIfServerQueueDrained(), OnUnhandledException);
+            RunQueuedUpdatesIfServerQueueDrained().RunAndForget(e => ExceptionHandler.OnUnhandledException(e));
     }
 
     private Task RunQueuedUpdatesIfServerQueueDrained(bool currentJobStillRunning = false) {
@@ -578,7 +578,7 @@ public sealed class ServerUpdateQueueService(
         base.OnNetworkQueueEnteredForeground();
 
         if (IsRunning && PendingJobsCount == 0)
-            RunAndForget(RunQueuedUpdatesIfServerQueueDrained(), OnUnhandledException);
+            RunQueuedUpdatesIfServerQueueDrained().RunAndForget(e => ExceptionHandler.OnUnhandledException(e));
     }
 
     /// <summary>
@@ -1803,7 +1803,7 @@ public sealed class ServerUpdateQueueService(
         if (PendingJobsCount > 0)
             RunQueue();
         else
-            RunAndForget(RunQueuedUpdatesIfServerQueueDrained(), OnUnhandledException);
+            RunQueuedUpdatesIfServerQueueDrained().RunAndForget(e => ExceptionHandler.OnUnhandledException(e));
     }
 
     /// <summary>
