@@ -68,7 +68,7 @@ public abstract partial class WorkTicketContainerViewModel<TParameter>(
         var workTicketCategory = WorkTicket.Category;
         // State machine links are attached to the no-tracking category copy, which is the only
         // place they are kept.
-        workTicketCategory.WtMachines = await Queries.WTStateMachineLinkQueries.GetWtStateMachineLinks(dc, WorkTicket.Category.Id, WorkTicket.Contract.Id, ct);
+        workTicketCategory.WtMachines = await Data.Queries.WTStateMachineLinkQueries.GetWtStateMachineLinks(dc, WorkTicket.Category.Id, WorkTicket.Contract.Id, ct);
 
         Title = WorkTicket.Number ?? AppResources.NotAvailable;
         TitleCache.Store<WT>(WorkTicketId, Title);
