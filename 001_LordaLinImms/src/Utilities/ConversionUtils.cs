@@ -6,7 +6,7 @@ namespace LordaLin.Imms.Utilities;
 
 public static class ConversionUtils
 {
-    public static string CompletionPercentage(double totalCount, double completeCount)
+    public static string CompletionPercentage(this double totalCount, double completeCount)
     {
         // Written as a negation so that NaN and zero or negative totals all yield "0%".
         if (!(totalCount > 0))

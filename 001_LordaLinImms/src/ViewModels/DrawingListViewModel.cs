@@ -509,7 +509,7 @@ public sealed partial class DrawingListViewModel : SearchableBaseScreenViewModel
         switch (drawingSet.TypeMarker)
         {
             case IModelWithTypeMarker.Type.AllDrawings:
-            case IModelWithTypeMarker.Type.DrawingSet:
+            case IModelWithTypeMarker.Type.Drawing:
                 RefreshDrawingList(drawingSet);
                 RefreshLocationHierarchyAsync(drawingSet);
                 LoadActiveLockCountsForDrawingSet(drawingSet);
