@@ -7,5 +7,8 @@ public enum BulkActionTaskResult
 {
     Complete,
     Save,
-    SaveOpenForm
+    SaveOpenForm,
+    // Results that leave the task in progress instead of completing it.
+    Cancelled,
+    TechnicianNotAuthorized,
 }

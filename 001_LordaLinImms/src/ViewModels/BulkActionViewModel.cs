@@ -415,8 +415,8 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
                 model.TaskResult = bulkActionUpdateDetailsModel.ShowFormMenu
                     ? BulkActionTaskResult.SaveOpenForm
                     : bulkActionUpdateDetailsModel.ActivityType == BulkActionActivityType.DeviceTaskCompletion
-                        ? BulkActionTaskResult.SaveOpenTask
-                        : BulkActionTaskResult.SaveOnly;
+                        ? BulkActionTaskResult.Complete
+                        : BulkActionTaskResult.Save;
             }
         }
 
@@ -486,21 +486,21 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
     /// <summary>
     /// Gets the type of bulk action activity to perform based on the current state of the model.
     /// </summary>
-    /// <returns>A BulkActionActivityType value indicating the selected activity type. For devices, returns SingleUpdate
-    /// if a selected transition name is present; otherwise, returns DeviceTask if a selected task template identifier
-    /// is set; otherwise, returns MultiUpdate. For cases, returns CaseSingleUpdate if a selected transition name is
-    /// present; otherwise, returns CaseMultiUpdate.</returns>
+    /// <returns>A BulkActionActivityType value indicating the selected activity type. For devices, returns DeviceTransition
+    /// if a selected transition name is present; otherwise, returns DeviceTaskCompletion if a selected task template identifier
+    /// is set; otherwise, returns DeviceUpdate. For cases, returns CaseTransition if a selected transition name is
+    /// present; otherwise, returns CaseUpdate.</returns>
     BulkActionActivityType GetActivityType() =>
         entity switch
         {
             BulkActionEntity.Device => (model.SelectedTransitionName is not null
-                ? BulkActionActivityType.SingleUpdate
+                ? BulkActionActivityType.DeviceTransition
                 : model.SelectedTaskTemplateId is not null
-                    ? BulkActionActivityType.DeviceTask
-                    : BulkActionActivityType.MultiUpdate),
+                    ? BulkActionActivityType.DeviceTaskCompletion
+                    : BulkActionActivityType.DeviceUpdate),
             BulkActionEntity.Case => (!string.IsNullOrWhiteSpace(model.SelectedTransitionName)
-                ? BulkActionActivityType.CaseSingleUpdate
-                : BulkActionActivityType.CaseMultiUpdate),
+                ? BulkActionActivityType.CaseTransition
+                : BulkActionActivityType.CaseUpdate),
             _ => throw new ArgumentOutOfRangeException(nameof(entity)),
         };
 }
