@@ -49,7 +49,7 @@ internal sealed class HttpLoggingHandler : DelegatingHandler
             if (request.Content != null)
             {
                 LogHeaders(id, request.Content.Headers);
-                if (logLevel >= HttpLogLevel.Body)
+                if (logLevel >= HttpLogLevel.BodyHeaders)
                     await LogBody(id, request.Content);
             }
             log($"[#{id}] --> END {request.Method}");
@@ -58,14 +58,14 @@ internal sealed class HttpLoggingHandler : DelegatingHandler
         var stopwatch = Stopwatch.StartNew();
         var response = await base.SendAsync(request, ct);
 
-        // On a 409 Conflict the request body is written even below BodyAlways, since overrideCheck
+        // On a 409 Conflict the request body is written even below BodyContent, since overrideCheck
         // skips the level check in LogBody.
-        if (response.StatusCode == System.Net.HttpStatusCode.Conflict && logLevel < HttpLogLevel.BodyAlways && request.Content != null)
+        if (response.StatusCode == System.Net.HttpStatusCode.Conflict && logLevel < HttpLogLevel.BodyContent && request.Content != null)
             await LogBody(id, request.Content, true);
 
         // Buffering the response lets LogBody read it here and still leaves it readable for the
         // caller; the elapsed time therefore includes the download.
-        if (logLevel >= HttpLogLevel.Body)
+        if (logLevel >= HttpLogLevel.BodyHeaders)
             await response.Content.LoadIntoBufferAsync();
 
         stopwatch.Stop();
@@ -84,7 +84,7 @@ internal sealed class HttpLoggingHandler : DelegatingHandler
         {
             LogHeaders(id, response.Headers);
             LogHeaders(id, response.Content.Headers);
-            if (logLevel >= HttpLogLevel.Body)
+            if (logLevel >= HttpLogLevel.BodyHeaders)
                 await LogBody(id, response.Content);
             // The END line reuses the request's scheme and version, not the response's.
             log($"[#{id}] <-- END {request.RequestUri.Scheme.ToUpper()}/{request.Version}");
@@ -114,7 +114,7 @@ internal sealed class HttpLoggingHandler : DelegatingHandler
     private static readonly string[] TextContentTypes = { "html", "text", "xml", "json", "txt", "x-www-form-urlencoded" };
     /// <summary>
     /// Always writes the stream length when Content-Length is missing; text bodies are written only
-    /// at BodyAlways or with overrideCheck.
+    /// at BodyContent or with overrideCheck.
     /// </summary>
     private async Task LogBody(long id, HttpContent content, bool overrideCheck = false)
     {
@@ -127,7 +127,7 @@ internal sealed class HttpLoggingHandler : DelegatingHandler
         }
 
         if (!overrideCheck &&
-            logLevel < HttpLogLevel.BodyAlways)
+            logLevel < HttpLogLevel.BodyContent)
         {
             return;
         }

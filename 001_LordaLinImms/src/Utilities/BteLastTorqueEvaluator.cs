@@ -57,30 +57,30 @@ public static class BteLastTorqueEvaluator
         var allowedDecimalPlaces = SnapOnWrenchTorqueQuantizer.GetAllowedDecimalPlaces(target.Value, precision);
         if (convertedPeak < target.Value)
         {
-            // A reading just under target is treated as in tolerance when both round to the same
-            // value at the wrench's allowed decimal places; otherwise it is Low.
+            // A reading just under target is accepted with review when both round to the same
+            // value at the wrench's allowed decimal places; otherwise it needs rework (under).
             var status = Math.Round(convertedPeak, allowedDecimalPlaces, MidpointRounding.AwayFromZero) ==
                 Math.Round(target.Value, allowedDecimalPlaces, MidpointRounding.AwayFromZero)
-                    ? BteLastTorqueStatus.InTolerance
-                    : BteLastTorqueStatus.Low;
+                    ? BteLastTorqueStatus.AcceptedWithReview
+                    : BteLastTorqueStatus.ReworkRequiredUnder;
             return new(peak, displayUnit, status, target.Value, targetDisplayUnit);
         }
 
-        // Pass covers the target up to 3% above it. Example: target 50 passes readings from 50 to
+        // Accepted covers the target up to 3% above it. Example: target 50 passes readings from 50 to
         // 51.5.
         var maximum = target.Value * 1.03M;
         if (convertedPeak <= maximum)
         {
-            return new(peak, displayUnit, BteLastTorqueStatus.Pass, target.Value, targetDisplayUnit);
+            return new(peak, displayUnit, BteLastTorqueStatus.Accepted, target.Value, targetDisplayUnit);
         }
 
-        // Above 103% of target, a reading up to 106% still counts as in tolerance; beyond that it
-        // is High. Example: target 50 gives Pass up to 51.5, InTolerance up to 53, High above 53.
+        // Above 103% of target, a reading up to 106% is still accepted with review; beyond that it
+        // needs rework (over). Example: target 50 is Accepted up to 51.5, AcceptedWithReview up to 53, ReworkRequiredOver above.
         var withinUpperTolerance = convertedPeak <= target.Value * 1.06M;
         return new(
             peak,
             displayUnit,
-            withinUpperTolerance ? BteLastTorqueStatus.InTolerance : BteLastTorqueStatus.High,
+            withinUpperTolerance ? BteLastTorqueStatus.AcceptedWithReview : BteLastTorqueStatus.ReworkRequiredOver,
             target.Value,
             targetDisplayUnit);
     }

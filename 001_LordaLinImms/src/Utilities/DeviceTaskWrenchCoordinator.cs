@@ -1764,7 +1764,7 @@ internal sealed class DeviceTaskWrenchCoordinator
         if (change.AddedRecord == null || change.AddedRecord.RecordId != records[^1].RecordId)
             return;
         torqueResultPrompter.Cancel();
-        if (!detailsModel.Status.IsIncomplete() || lastTorque?.Status is null or BteLastTorqueStatus.Equal ||
+        if (!detailsModel.Status.IsIncomplete() || lastTorque?.Status is null or BteLastTorqueStatus.None ||
             isResultSuppressed())
         {
             return;

@@ -766,8 +766,8 @@ public abstract partial class BaseUpdateViewModel : FormViewModelWithLockableSav
             Model = new ResourceUsageUpdateModel
             {
                 Type = isMaterialUsage
-                    ? ResourceUsageModelType.Material
-                    : ResourceUsageModelType.Tool
+                    ? ResourceUsageModelType.MaterialUsage
+                    : ResourceUsageModelType.MiscellaneousUsage
             },
             SkipDataCreation = true
         };

@@ -562,7 +562,7 @@ public sealed partial class PdfFormViewModel : TaskFormViewModel
 
         // When the PDF yields no result, the user is asked to pick one. Closing the picker or
         // choosing Undefined again stops the chain, and Model.Result is left unchanged.
-        if (result == FormResult.Undefined)
+        if (result == FormResult.NotSet)
         {
             var viewModel =
                 await Navigator.Navigate<FormResultViewModel, ViewModelBackStackParameter>(
@@ -580,7 +580,7 @@ public sealed partial class PdfFormViewModel : TaskFormViewModel
 
             result = await viewModel.Result;
 
-            if (result == FormResult.Undefined)
+            if (result == FormResult.NotSet)
             {
                 return;
             }

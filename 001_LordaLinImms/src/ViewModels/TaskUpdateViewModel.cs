@@ -238,8 +238,8 @@ public sealed partial class TaskUpdateViewModel(
                     {
                         // Default type
                         Type = isMaterialUsage
-                            ? ResourceUsageModelType.Material
-                            : ResourceUsageModelType.Tool
+                            ? ResourceUsageModelType.MaterialUsage
+                            : ResourceUsageModelType.MiscellaneousUsage
                     },
                     SkipDataCreation = true
                 },

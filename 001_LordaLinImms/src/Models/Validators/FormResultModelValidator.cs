@@ -13,10 +13,10 @@ namespace LordaLin.Imms.Models.Validators
         /// </summary>
         public FormResultModelValidator()
         {
-            // FormResult.None stands for no choice yet, so the overall result must be some other
+            // FormResult.NotSet stands for no choice yet, so the overall result must be some other
             // value.
             RuleFor(model => model.Result)
-                .Must(it => it != FormResult.None)
+                .Must(it => it != FormResult.NotSet)
                 .WithName(AppResources.OverallResults)
                 .WithMessage(AppResources.PropertyNameDashValueIsNotSet);
             return;
