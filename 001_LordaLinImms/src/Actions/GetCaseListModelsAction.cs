@@ -73,7 +73,7 @@ public sealed partial class GetCaseListModelsAction(
     public long? CategoryId { get; init; }
     public ExportConfiguration? ExportConfig { get; init; }
     public bool FilterByCurrentUserUpdates { get; init; } = false;
-    public LotoMyCaseOwnershipMode LotoMyCaseOwnership { get; init; } = LotoMyCaseOwnershipMode.None;
+    public LotoMyCaseOwnershipMode LotoMyCaseOwnership { get; init; } = LotoMyCaseOwnershipMode.AssignedOnly;
     public bool ScopeTotalCountToContractIds { get; init; } = false;
     public async Task<CaseListDataModel> Execute(DataContext dc, CancellationToken ct = default)
     {

@@ -147,12 +147,12 @@ public abstract partial class BaseBulkActionModel : IHasEntityCustomFieldsModel,
             return false;
         }
 
-        // Only Simple and Complicated form types count as having forms; every other value returns
+        // Only Native and Pdf form types count as having forms; every other value returns
         // false.
         switch (taskTemplate.FormType)
         {
-            case WorkFormType.Simple:
-            case WorkFormType.Complicated:
+            case WorkFormType.Native:
+            case WorkFormType.Pdf:
                 return true;
         }
 

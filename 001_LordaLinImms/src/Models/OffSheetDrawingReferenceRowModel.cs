@@ -48,7 +48,7 @@ public sealed class OffSheetDrawingReferenceRowModel
 	public string PrimaryLineText => FeederDisplayText ?? string.Empty;
 
 	public string DirectionDisplayText =>
-		Direction == OffSheetReferenceDirection.Output
+		Direction == OffSheetReferenceDirection.Downstream
 			? AppResources.OutputOffSheetReferences
 			: AppResources.InputOffSheetReferences;
 
@@ -56,7 +56,7 @@ public sealed class OffSheetDrawingReferenceRowModel
 	/// Output rows show the current device first; input rows show the referenced device first.
 	/// </summary>
 	public string FirstEquipmentLineText =>
-		Direction == OffSheetReferenceDirection.Output
+		Direction == OffSheetReferenceDirection.Downstream
 			? CurrentDeviceName ?? string.Empty
 			: ReferenceDeviceText;
 
@@ -66,7 +66,7 @@ public sealed class OffSheetDrawingReferenceRowModel
 	/// </summary>
 	public string SecondEquipmentLineText =>
 		ReferenceIndicator + " " +
-		(Direction == OffSheetReferenceDirection.Output
+		(Direction == OffSheetReferenceDirection.Downstream
 			? ReferenceDeviceText
 			: CurrentDeviceName ?? string.Empty);
 }

@@ -475,9 +475,9 @@ public partial class ResourceUsageUpdateModel : ReactiveObject, ISanitizable, ID
         var result = skuUnits
             switch
             {
-                MeasureCategory.Weight => true,
+                MeasureCategory.Mass => true,
                 MeasureCategory.Length => true,
-                MeasureCategory.Item => true,
+                MeasureCategory.Count => true,
                 _ => false
             };
 

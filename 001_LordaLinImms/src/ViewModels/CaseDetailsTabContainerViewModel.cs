@@ -710,7 +710,7 @@ public sealed partial class CaseDetailsTabContainerViewModel : CaseContainerView
             ct,
             DisposeToken,
             CaseDetailsRefreshTimeout,
-            refreshMode == DetailsRefreshMode.Manual ? DetailsRefreshGateBehavior.WaitForActionGate : DetailsRefreshGateBehavior.AutomaticOptionalRefreshGate,
+            refreshMode == DetailsRefreshMode.Manual ? DetailsRefreshGateBehavior.Wait : DetailsRefreshGateBehavior.SkipIfBusy,
             progressCt => Navigator.DisplayProgressAsync(null, progressCt),
             async (progressController, progressCancellationToken, refreshCt, refreshStartedAt) =>
             {

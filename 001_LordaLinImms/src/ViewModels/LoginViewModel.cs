@@ -862,7 +862,7 @@ public sealed partial class LoginViewModel : ViewModel, IViewModelWithRequest
         // without a completed check.
         if (!BranchBehaviors.IsServerCompatibilityEnabled ||
             lastServerCompatibilityResult.Status == ServerCompatibilityStatus.Compatible ||
-            (ReAuthenticating && lastServerCompatibilityResult.Status == ServerCompatibilityStatus.Missing))
+            (ReAuthenticating && lastServerCompatibilityResult.Status == ServerCompatibilityStatus.Unknown))
         {
             return true;
         }
@@ -878,7 +878,7 @@ public sealed partial class LoginViewModel : ViewModel, IViewModelWithRequest
         if (BranchBehaviors.IsServerCompatibilityEnabled &&
             !BranchBehaviors.IsServerCompatibilityDismissAble &&
             lastServerCompatibilityResult.Status != ServerCompatibilityStatus.Compatible &&
-            !(ReAuthenticating && lastServerCompatibilityResult.Status == ServerCompatibilityStatus.Missing))
+            !(ReAuthenticating && lastServerCompatibilityResult.Status == ServerCompatibilityStatus.Unknown))
         {
             _ = TrySetDiagnostic(uri, lastServerCompatibilityResult.Status == ServerCompatibilityStatus.Incompatible
                 ? LoginDiagnosticCode.ServerIncompatible

@@ -91,7 +91,7 @@ public partial class LotoCaseListViewModel
     /// The All ownership mode groups everything by default; any other mode starts on My.
     /// </summary>
     protected override EntityGrouping GetDefaultGrouping(User user)
-        => LotoMyCaseOwnership == LotoMyCaseOwnershipMode.All
+        => LotoMyCaseOwnership == LotoMyCaseOwnershipMode.CreatedAssignedOrWatched
             ? EntityGrouping.All
             : EntityGrouping.My;
 

@@ -306,8 +306,8 @@ public sealed partial class TaskUpdateViewModel(
         return new ActivityRelatedObjectModel
         {
             RelatedObjectType = Model.TaskModel.IsPmTask
-                ? ActivityRelatedObjectType.PreventiveMaintenance
-                : ActivityRelatedObjectType.Task,
+                ? ActivityRelatedObjectType.PmTask
+                : ActivityRelatedObjectType.DeviceTask,
             TaskModel = Model.TaskModel
         };
     }

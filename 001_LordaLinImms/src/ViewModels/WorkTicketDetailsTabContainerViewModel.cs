@@ -510,7 +510,7 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
             ct,
             DisposeToken,
             WorkTicketDetailsRefreshTimeout,
-            refreshMode is DetailsRefreshMode.Manual ? DetailsRefreshGateBehavior.WaitForLock : DetailsRefreshGateBehavior.SkipIfBusy,
+            refreshMode is DetailsRefreshMode.Manual ? DetailsRefreshGateBehavior.Wait : DetailsRefreshGateBehavior.SkipIfBusy,
             progressCt => Navigator.DisplayProgressAsync(cancellationToken: progressCt),
             async (progressController, progressCancellationToken, refreshCt, refreshStartedAt) => await DataActionExecutor.Run(async (dc, dataCt) =>
             {
