@@ -49,7 +49,7 @@ public sealed class UserSessionManager : IUserSessionManager
                 var loginCode = outcome == SessionInitializationOutcome.Failed &&
                     sessionData.Uri != null &&
                     AppConstants.GoogleDomains.Any(pattern => pattern.IsMatch(sessionData.Uri.Host))
-                    ? LoginDiagnosticCode.GoogleAuthenticationError
+                    ? LoginDiagnosticCode.SessionInitialization
                     : LoginDiagnosticCode.None;
                 IViewPresenterOptions? options = ViewPresenterOptionsProvider.GetOptions();
                 if (loginCode != LoginDiagnosticCode.None)

@@ -881,8 +881,8 @@ public sealed partial class LoginViewModel : ViewModel, IViewModelWithRequest
             !(ReAuthenticating && lastServerCompatibilityResult.Status == ServerCompatibilityStatus.Unknown))
         {
             _ = TrySetDiagnostic(uri, lastServerCompatibilityResult.Status == ServerCompatibilityStatus.Incompatible
-                ? LoginDiagnosticCode.ServerIncompatible
-                : LoginDiagnosticCode.CompatibilityUnverified);
+                ? LoginDiagnosticCode.IncompatibleServer
+                : LoginDiagnosticCode.CompatibilityCheck);
         }
     }
 
@@ -936,7 +936,7 @@ public sealed partial class LoginViewModel : ViewModel, IViewModelWithRequest
     {
         // A first attempt fails as credential submission, a continuation after OAuth or redirect
         // as external continuation.
-        var phase = initialLogin ? LoginDiagnosticCode.LoginCredentialSubmission : LoginDiagnosticCode.ExternalLoginContinuation;
+        var phase = initialLogin ? LoginDiagnosticCode.InitialBackendChallenge : LoginDiagnosticCode.ExternalLoginContinuation;
         try
         {
             ThrowIfLoginObsolete(uri, ct);
