@@ -1,4 +1,3 @@
-using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 namespace LordaLin.Imms.Actions
 {
     using System.Threading;
@@ -9,6 +8,7 @@ namespace LordaLin.Imms.Actions
     using LordaLin.Imms.Data.Extensions.Permissions;
     using LordaLin.Imms.Models;
     using LordaLin.Imms.Utilities;
+    using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
     using pg = LordaLin.Imms.Data.Extensions.DynamicLinq.PredicateGeneric<LordaLin.Imms.Data.Entities.Device>;
 
     public abstract class DeviceListAction : DeviceAction

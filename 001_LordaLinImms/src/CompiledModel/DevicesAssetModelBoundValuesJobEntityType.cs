@@ -1,4 +1,3 @@
-using JobState = LordaLin.Imms.Data.Entities.JobState;
 namespace LordaLin.Imms.CompiledModel
 {
     using System;
@@ -12,6 +11,7 @@ namespace LordaLin.Imms.CompiledModel
     using LordaLin.Imms.Client;
     using LordaLin.Imms.Data;
     using LordaLin.Imms.Data.Entities;
+    using JobState = LordaLin.Imms.Data.Entities.JobState;
 
     [EntityFrameworkInternal]
     public class DevicesAssetModelBoundValuesJobEntityType

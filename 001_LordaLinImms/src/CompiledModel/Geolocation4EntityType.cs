@@ -1,4 +1,3 @@
-using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 namespace LordaLin.Imms.CompiledModel
 {
     using LordaLin.Imms.Data.Entities;
@@ -11,6 +10,7 @@ namespace LordaLin.Imms.CompiledModel
     using Microsoft.EntityFrameworkCore.Storage;
     using Microsoft.EntityFrameworkCore.Storage.Json;
     using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+    using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
     [EntityFrameworkInternal]
     public class Geolocation4EntityType

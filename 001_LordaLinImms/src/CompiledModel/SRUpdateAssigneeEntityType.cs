@@ -1,4 +1,3 @@
-using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 namespace LordaLin.Imms.CompiledModel
 {
     using LordaLin.Imms.Data;
@@ -6,6 +5,7 @@ namespace LordaLin.Imms.CompiledModel
     using Microsoft.EntityFrameworkCore;
     using Microsoft.EntityFrameworkCore.Infrastructure;
     using Microsoft.EntityFrameworkCore.Metadata;
+    using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 
     /// <summary>
     /// Runtime metadata for SRUpdateAssignee, the row that assigns one user to one SRUpdate. It

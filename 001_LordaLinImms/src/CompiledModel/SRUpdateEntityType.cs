@@ -1,10 +1,10 @@
-using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 namespace LordaLin.Imms.CompiledModel
 {
     using LordaLin.Imms.Data.Entities;
     using Microsoft.EntityFrameworkCore;
     using Microsoft.EntityFrameworkCore.Infrastructure;
     using Microsoft.EntityFrameworkCore.Metadata;
+    using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 
     /// <summary>
     /// Runtime metadata for SRUpdate, one subtype stored in the shared EntityUpdate table. Rows

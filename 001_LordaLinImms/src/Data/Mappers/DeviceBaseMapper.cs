@@ -1,10 +1,10 @@
-using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 namespace LordaLin.Imms.Data.Mappers;
 
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Client;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 /// <summary>
 /// The hierarchy members are copied first; every reference is then replaced with what the mapper
