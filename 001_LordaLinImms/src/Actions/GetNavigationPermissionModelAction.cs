@@ -339,6 +339,58 @@ public sealed partial class GetNavigationPermissionModelAction : IDataAction<Nav
       return result;
    }
 
+   /// <summary>
+   /// True when the user may file a manual case under a category of one of the types in a visible
+   /// contract; excluded categories do not count.
+   /// </summary>
+   private async Task<bool> HasCreatableManualCaseCategoryAsync(
+      DataContext dc,
+      ISet<long> visibleContractIds,
+      IReadOnlyCollection<MaintenanceCategoryType> categoryTypes,
+      IReadOnlyCollection<long>? excludedSrCategoryIds = null,
+      CancellationToken ct = default)
+   {
+      HashSet<long> categoryIds = await CaseCategoryAvailabilityQuery.GetAvailableManualCaseCategoryIdsAsync(
+         dc, user, visibleContractIds, categoryTypes, excludedCategoryIds: excludedSrCategoryIds, ct: ct);
+      return categoryIds.Count > 0;
+   }
+
+   /// <summary>
+   /// The LOTO entry shows when a LOTO category exists and either the user can file a manual case
+   /// under one, or a visible contract already has a LOTO case.
+   /// </summary>
+   private async Task<bool> HasVisibleLotoCaseMenuEntryAsync(
+      DataContext dc,
+      ISet<long> visibleContractIds,
+      bool canCreateCase,
+      CancellationToken ct)
+   {
+      HashSet<long> lotoSrCategoryIds = await GetLotoSrCategoryIdsAsync(dc, ct);
+      if (lotoSrCategoryIds.Count == 0 || visibleContractIds.Count == 0)
+      {
+         return false;
+      }
+
+      if (canCreateCase && (await CaseCategoryAvailabilityQuery.GetAvailableManualCaseCategoryIdsAsync(
+             dc, user, visibleContractIds, includedCategoryIds: lotoSrCategoryIds, ct: ct)).Count > 0)
+      {
+         return true;
+      }
+
+      foreach (HashSet<long> contractIdsChunk in GetVisibleContractChunks(visibleContractIds, lotoSrCategoryIds.Count))
+      {
+         if (await dc.Set<SR>()
+                .NonRefOnly()
+                .AnyAsync(sr => sr.ContractId != null && contractIdsChunk.Contains(sr.ContractId!.Value) &&
+                   sr.CategoryId != null && lotoSrCategoryIds.Contains(sr.CategoryId!.Value), ct))
+         {
+            return true;
+         }
+      }
+
+      return false;
+   }
+
    private static IEnumerable<HashSet<long>> GetVisibleContractChunks(
       ISet<long> visibleContractIds,
       int reservedSqlParameters)
