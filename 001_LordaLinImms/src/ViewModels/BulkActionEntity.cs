@@ -1,8 +1,10 @@
 namespace LordaLin.Imms.ViewModels;
 
-/// <summary>The kind of entity a bulk action changes.</summary>
+/// <summary>
+/// Explicit values for bulk action entities.
+/// </summary>
 public enum BulkActionEntity
 {
-    Device,
-    Case,
+    Device = 0,
+    Case = 1,
 }
