@@ -4,6 +4,7 @@ namespace LordaLin.Imms.CompiledModel
     using Microsoft.EntityFrameworkCore;
     using Microsoft.EntityFrameworkCore.Infrastructure;
     using Microsoft.EntityFrameworkCore.Metadata;
+    using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 
     /// <summary>
     /// Runtime metadata for SRUpdate, one subtype stored in the shared EntityUpdate table. Rows

@@ -1,25 +1,15 @@
 namespace LordaLin.Imms.Utilities;
 
 /// <summary>
-/// The machine's physical memory at one moment, in bytes, with the managed heap of this process.
-/// <see cref="Undefined"/> (all zero) stands for "unknown", so callers test TotalMemory for 0.
+/// A snapshot of the machine's physical memory (bytes) and of the managed heap at the time it
+/// was taken. <see cref="Undefined"/> (all zero) stands for "unknown".
 /// </summary>
-public readonly struct MemoryUsage
+public readonly struct MemoryUsage(long totalMemory, long freeMemory)
 {
-    public static readonly MemoryUsage Undefined = default;
+    public static MemoryUsage Undefined => default;
 
-    public MemoryUsage(long totalMemory, long freeMemory)
-    {
-        TotalMemory = totalMemory;
-        FreeMemory = freeMemory;
-        ManagedMemory = GC.GetTotalMemory(false);
-    }
-
-    public long TotalMemory { get; }
-
-    public long FreeMemory { get; }
-
+    public long TotalMemory { get; } = totalMemory;
+    public long FreeMemory { get; } = freeMemory;
     public long UsedMemory => TotalMemory - FreeMemory;
-
-    public long ManagedMemory { get; }
+    public long ManagedMemory { get; } = GC.GetTotalMemory(false);
 }

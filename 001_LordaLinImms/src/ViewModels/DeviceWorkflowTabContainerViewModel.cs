@@ -11,6 +11,7 @@ using Microsoft.EntityFrameworkCore;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Splat;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 namespace LordaLin.Imms.ViewModels;
 
@@ -159,18 +160,18 @@ public partial class DeviceWorkflowTabContainerViewModel
     private void OnUpdatesCreatedEvent(UpdatesCreatedEvent @event)
     {
         if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Device, DeviceId,
-                kind: UpdateActionKind.Local))
+                actionKind: UpdateActionKind.Local))
         {
             DataActionExecutor.Run(RefreshViewModelAsync, DisposeToken).RunAndForget();
         }
         else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.DeviceTask,
-                     kind: UpdateActionKind.Local))
+                     actionKind: UpdateActionKind.Local))
         {
             RefreshIfDeviceHasTasks(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.DeviceTask),
                 DisposeToken).RunAndForget();
         }
         else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case,
-                     kind: UpdateActionKind.Local))
+                     actionKind: UpdateActionKind.Local))
         {
             RefreshIfDeviceHasCases(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.Case),
                 DisposeToken).RunAndForget();

@@ -1,6 +1,7 @@
 using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
 using ReactiveUI.SourceGenerators;
+using PMTaskUpdate = LordaLin.Imms.Data.Entities.PMTaskUpdate;
 
 namespace LordaLin.Imms.ViewModels;
 
@@ -429,8 +430,8 @@ public partial class PmTaskDetailsListViewModel : BaseTaskDetailsListViewModel, 
         // The form is editable only while the task is not completed and can still be updated;
         // otherwise it opens read-only with actions.
         var displayType = Model.Completed == null && Model.CanBeUpdated
-            ? FormDisplayType.ReadWriteWithActions
-            : FormDisplayType.ReadOnlyWithActions;
+            ? FormDisplayType.Editable
+            : FormDisplayType.ReadOnly;
 
         var result = await this.pmTaskWorkflowManager.ShowForm(this.TaskId,
             await GetPmTaskContextAsync(ct), displayType: displayType, ct: ct);
@@ -555,13 +556,13 @@ public partial class PmTaskDetailsListViewModel : BaseTaskDetailsListViewModel, 
         if (@event.UpdateActionData.ContainsActionData(
             UpdateActionObject.PmTask,
             objectId: TaskId,
-            updateActionKind: UpdateActionKind.Local))
+            actionKind: UpdateActionKind.Local))
         {
             RefreshViewModelAsync(DisposeToken).RunAndForget(false);
         }
         else if (@event.UpdateActionData.ContainsActionData(
             UpdateActionObject.Case,
-            updateActionKind: UpdateActionKind.Local))
+            actionKind: UpdateActionKind.Local))
         {
             RefreshViewModelAsync(DisposeToken).RunAndForget(false);
             UpdateRelatedCases(DisposeToken).RunAndForget(false);

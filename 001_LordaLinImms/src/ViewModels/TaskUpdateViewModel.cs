@@ -238,8 +238,8 @@ public sealed partial class TaskUpdateViewModel(
                     {
                         // Default type
                         Type = isMaterialUsage
-                            ? ResourceUsageModelType.Material
-                            : ResourceUsageModelType.Tool
+                            ? ResourceUsageModelType.MaterialUsage
+                            : ResourceUsageModelType.MiscellaneousUsage
                     },
                     SkipDataCreation = true
                 },
@@ -306,8 +306,8 @@ public sealed partial class TaskUpdateViewModel(
         return new ActivityRelatedObjectModel
         {
             RelatedObjectType = Model.TaskModel.IsPmTask
-                ? ActivityRelatedObjectType.PreventiveMaintenance
-                : ActivityRelatedObjectType.Task,
+                ? ActivityRelatedObjectType.PmTask
+                : ActivityRelatedObjectType.DeviceTask,
             TaskModel = Model.TaskModel
         };
     }

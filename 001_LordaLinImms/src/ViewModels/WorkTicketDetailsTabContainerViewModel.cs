@@ -18,6 +18,8 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
 namespace LordaLin.Imms.ViewModels;
 
@@ -508,7 +510,7 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
             ct,
             DisposeToken,
             WorkTicketDetailsRefreshTimeout,
-            refreshMode is DetailsRefreshMode.Manual ? DetailsRefreshGateBehavior.WaitForLock : DetailsRefreshGateBehavior.SkipIfBusy,
+            refreshMode is DetailsRefreshMode.Manual ? DetailsRefreshGateBehavior.Wait : DetailsRefreshGateBehavior.SkipIfBusy,
             progressCt => Navigator.DisplayProgressAsync(cancellationToken: progressCt),
             async (progressController, progressCancellationToken, refreshCt, refreshStartedAt) => await DataActionExecutor.Run(async (dc, dataCt) =>
             {
@@ -1101,21 +1103,21 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
     {
         // Local ticket changes reload everything. A server-created SR with this id reloads only
         // the model and tab state.
-        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicket, WorkTicketId, kind: UpdateActionKind.Local))
+        if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicket, WorkTicketId, actionKind: UpdateActionKind.Local))
         {
             DataActionExecutor.Run(RefreshViewModelAsync, DisposeToken).RunAndForget();
         }
-        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.SR, WorkTicketId, [UpdateActionType.Create], kind: UpdateActionKind.Server))
+        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case, WorkTicketId, [UpdateActionType.Create], actionKind: UpdateActionKind.Server))
         {
             DataActionExecutor.Run(RefreshModelAsync, DisposeToken).RunAndForget();
         }
-        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicketFormTask, null, kind: UpdateActionKind.Local))
+        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicketFormTask, null, actionKind: UpdateActionKind.Local))
         {
             RefreshIfWorkTicketHasFormTasks(@event.UpdateActionData.GetActionDataIds(UpdateActionObject.WorkTicketFormTask)).RunAndForget();
         }
-        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.SRUpdate, null, kind: UpdateActionKind.Local) ||
-                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.WTUpdate, null, kind: UpdateActionKind.Local) ||
-                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.Activity, null, kind: UpdateActionKind.Local))
+        else if (@event.UpdateActionData.ContainsActionData(UpdateActionObject.Case, null, actionKind: UpdateActionKind.Local) ||
+                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.WorkTicket, null, actionKind: UpdateActionKind.Local) ||
+                 @event.UpdateActionData.ContainsActionData(UpdateActionObject.Activity, null, actionKind: UpdateActionKind.Local))
         {
             DataActionExecutor.Run(RefreshViewModelAsync, DisposeToken).RunAndForget();
         }

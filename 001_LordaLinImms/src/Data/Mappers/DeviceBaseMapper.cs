@@ -4,6 +4,7 @@ using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Client;
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 /// <summary>
 /// The hierarchy members are copied first; every reference is then replaced with what the mapper
