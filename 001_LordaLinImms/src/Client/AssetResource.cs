@@ -24,7 +24,7 @@ namespace LordaLin.Imms.Client
         /// Query string from contract ids, metadata timestamps and the dependency flag.
         /// HttpQueryBuilder decides how the sets and the bool are written.
         /// </summary>
-        public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId, ISet<string> metadataLastModified, bool skipDependencies)
+        public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId, ISet<string> metadataLastModified = null, bool skipDependencies = true, bool cacheControl = false)
         {
             // A relative path with no leading slash resolves against BaseUri by RFC 3986 rules. If
             // BaseUri does not end in '/', its last segment is replaced, not kept.
@@ -38,15 +38,14 @@ namespace LordaLin.Imms.Client
             var result0 = uri.Uri;
 
             return new HttpRequestMessage(HttpMethod.Get, result0)
-                {
-                };
+                { Headers = { CacheControl = cacheControl ? new() { NoCache = true } : null } };
         }
         /// <summary>
         /// The factory is passed as a delegate and not as a built message. Call can then create a
         /// new HttpRequestMessage on each attempt, since a sent message cannot be sent again.
         /// </summary>
-        public Task<HttpResult<MobileListResult<Asset_MDTO>>> AllEntities(ISet<long> contractId, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call<MobileListResult<Asset_MDTO>>(() => NewAllEntitiesRequest(contractId, metadataLastModified, skipDependencies), ct);
+        public Task<HttpResult<MobileListResult<Asset_MDTO>>> AllEntities(ISet<long> contractId, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, bool cacheControl = false)
+            => Call<MobileListResult<Asset_MDTO>>(() => NewAllEntitiesRequest(contractId, metadataLastModified, skipDependencies, cacheControl: cacheControl), ct);
 
 
         /// <summary>
@@ -118,7 +117,7 @@ namespace LordaLin.Imms.Client
         /// <summary>
         /// Same parameters as NewAllEntitiesRequest, sent to the "Asset/spare" path.
         /// </summary>
-        public HttpRequestMessage NewEntitySparesRequest(ISet<long> contractId, ISet<string> metadataLastModified, bool skipDependencies)
+        public HttpRequestMessage NewEntitySparesRequest(ISet<long> contractId, ISet<string> metadataLastModified = null, bool skipDependencies = true)
         {
             var uri = new UriBuilder(new Uri(Client.BaseUri, $"Asset/spare"));
             var querybuilder0 = new HttpQueryBuilder();
@@ -132,7 +131,7 @@ namespace LordaLin.Imms.Client
                 {
                 };
         }
-        public Task<HttpResult<MobileListResult<Asset_MDTO>>> EntitySpares(ISet<long> contractId, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
+        public Task<HttpResult<MobileListResult<Asset_MDTO>>> EntitySpares(ISet<long> contractId, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default)
             => Call<MobileListResult<Asset_MDTO>>(() => NewEntitySparesRequest(contractId, metadataLastModified, skipDependencies), ct);
 
 
@@ -141,7 +140,7 @@ namespace LordaLin.Imms.Client
         /// current culture. For example, 1234 gives "Asset/1234", never "Asset/1.234".
         /// EscapeDataString guards the segment, including a leading '-' from a negative id.
         /// </summary>
-        public HttpRequestMessage NewEntityByIdRequest(long id, ISet<string> metadataLastModified, bool skipDependencies)
+        public HttpRequestMessage NewEntityByIdRequest(long id, ISet<string> metadataLastModified = null, bool skipDependencies = true, bool cacheControl = false)
         {
             var uri = new UriBuilder(new Uri(Client.BaseUri, Invariant($"Asset/{Uri.EscapeDataString(Invariant($"{id}"))}")));
             var querybuilder0 = new HttpQueryBuilder();
@@ -151,14 +150,13 @@ namespace LordaLin.Imms.Client
             var result0 = uri.Uri;
 
             return new HttpRequestMessage(HttpMethod.Get, result0)
-                {
-                };
+                { Headers = { CacheControl = cacheControl ? new() { NoCache = true } : null } };
         }
         /// <summary>
         /// One id still returns a MobileListResult, the same shape as the list endpoints.
         /// </summary>
-        public Task<HttpResult<MobileListResult<Asset_MDTO>>> EntityById(long id, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call<MobileListResult<Asset_MDTO>>(() => NewEntityByIdRequest(id, metadataLastModified, skipDependencies), ct);
+        public Task<HttpResult<MobileListResult<Asset_MDTO>>> EntityById(long id, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, bool cacheControl = false)
+            => Call<MobileListResult<Asset_MDTO>>(() => NewEntityByIdRequest(id, metadataLastModified, skipDependencies, cacheControl: cacheControl), ct);
 
 
         /// <summary>

@@ -119,7 +119,7 @@ namespace LordaLin.Imms.Client
         /// Form-encoded. Both fields are always added, and FormContentBuilder decides what happens
         /// when a value is null.
         /// </summary>
-        public HttpRequestMessage NewTokenRequest(string audience, string issuer)
+        public HttpRequestMessage NewTokenRequest(string audience, string issuer = null)
         {
             var uri = new Uri(Client.BaseUri, Invariant($"auth/token"));
 
@@ -134,7 +134,7 @@ namespace LordaLin.Imms.Client
         /// <summary>
         /// The token comes back as the raw response string.
         /// </summary>
-        public Task<HttpResult<string>> Token(string audience, string issuer, CancellationToken ct = default)
+        public Task<HttpResult<string>> Token(string audience, string issuer = null, CancellationToken ct = default)
             => CallVoid(() => NewTokenRequest(audience, issuer), ct);
 
 

@@ -14,7 +14,7 @@ public sealed class DeviceLinkResource : RestResource
     }
 
     /// <summary>Creates HTTP request for REST operation 'getEntities'.</summary>
-        public HttpRequestMessage NewEntitiesRequest([global::System.Diagnostics.CodeAnalysis.DisallowNull] ISet<long> id, [global::System.Diagnostics.CodeAnalysis.DisallowNull] bool fetchDeviceInfo, [global::System.Diagnostics.CodeAnalysis.DisallowNull] long? updatedAfter, [global::System.Diagnostics.CodeAnalysis.DisallowNull] ISet<string>? metadataLastModified, [global::System.Diagnostics.CodeAnalysis.DisallowNull] bool skipDependencies)
+        public HttpRequestMessage NewEntitiesRequest([global::System.Diagnostics.CodeAnalysis.DisallowNull] ISet<long> id, [global::System.Diagnostics.CodeAnalysis.DisallowNull] bool fetchDeviceInfo = false, [global::System.Diagnostics.CodeAnalysis.DisallowNull] long? updatedAfter = null, [global::System.Diagnostics.CodeAnalysis.DisallowNull] ISet<string>? metadataLastModified = null, [global::System.Diagnostics.CodeAnalysis.DisallowNull] bool skipDependencies = true, bool isParentId = false)
         {
             // Client.BaseUri must end with a slash for "DeviceLink" to be appended to its path;
             // without one, the last path segment of the base is replaced.
@@ -38,10 +38,10 @@ public sealed class DeviceLinkResource : RestResource
         }
 
     /// <summary>Invokes REST operation 'getEntities'.</summary>
-        public Task<HttpResult<MobileListResult<DeviceLink_DTO>>> Entities([global::System.Diagnostics.CodeAnalysis.DisallowNull] ISet<long> id, [global::System.Diagnostics.CodeAnalysis.DisallowNull] bool fetchDeviceInfo, [global::System.Diagnostics.CodeAnalysis.DisallowNull] long? updatedAfter, [global::System.Diagnostics.CodeAnalysis.DisallowNull] ISet<string>? metadataLastModified, [global::System.Diagnostics.CodeAnalysis.DisallowNull] bool skipDependencies, CancellationToken ct = default)
+        public Task<HttpResult<MobileListResult<DeviceLink_DTO>>> Entities([global::System.Diagnostics.CodeAnalysis.DisallowNull] ISet<long> id, [global::System.Diagnostics.CodeAnalysis.DisallowNull] bool fetchDeviceInfo = false, [global::System.Diagnostics.CodeAnalysis.DisallowNull] long? updatedAfter = null, [global::System.Diagnostics.CodeAnalysis.DisallowNull] ISet<string>? metadataLastModified = null, [global::System.Diagnostics.CodeAnalysis.DisallowNull] bool skipDependencies = true, CancellationToken ct = default, bool isParentId = false)
         {
             // The request is built inside a delegate so that Call receives a factory instead of a
             // finished message.
-            return Call<MobileListResult<DeviceLink_DTO>>(() => NewEntitiesRequest(id, fetchDeviceInfo, updatedAfter, metadataLastModified, skipDependencies), ct);
+            return Call<MobileListResult<DeviceLink_DTO>>(() => NewEntitiesRequest(id, fetchDeviceInfo, updatedAfter, metadataLastModified, skipDependencies, isParentId: isParentId), ct);
         }
 }

@@ -40,7 +40,7 @@ namespace LordaLin.Imms.Client
         { return this.Call<MobileListResult<PowerDBDeviceGuid_DTO>>(() => NewSearchPowerDBAssetsForDeletionRequest(), ct); }
         
         /// <summary>Build a GET HttpRequestMessage for AllEntities</summary>
-        public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId, ISet<long> deviceId, long? updatedAfter, bool returnAllIds, ISet<string> metadataLastModified, bool skipDependencies)
+        public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId = null, ISet<long> deviceId = null, long? updatedAfter = null, bool returnAllIds = false, ISet<string> metadataLastModified = null, bool skipDependencies = true)
         {
             // This GET and the POST to the same "Device/all" path differ only in method. Here the
             // filters go in the query string, while the POST overload carries the ids in the body.
@@ -49,7 +49,7 @@ namespace LordaLin.Imms.Client
         }
         /// <summary>GET   /Device/all</summary>
         /// <summary>Mobile entity list</summary>
-        public Task<HttpResult<MobileListResult<Device_MDTO>>> AllEntities(ISet<long> contractId, ISet<long> deviceId, long? updatedAfter, bool returnAllIds, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
+        public Task<HttpResult<MobileListResult<Device_MDTO>>> AllEntities(ISet<long> contractId = null, ISet<long> deviceId = null, long? updatedAfter = null, bool returnAllIds = false, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default)
         { return this.Call<MobileListResult<Device_MDTO>>(() => NewAllEntitiesRequest(contractId, deviceId, updatedAfter, returnAllIds, metadataLastModified, skipDependencies), ct); }
         
         /// <summary>Build a GET HttpRequestMessage for AllEntityIds</summary>
@@ -78,7 +78,7 @@ namespace LordaLin.Imms.Client
         { return this.Call<MobileListResult<Device_MDTO>>(() => NewEntitiesRequest(searchParams, offset, limit, metadataLastModified, skipDependencies), ct); }
         
         /// <summary>Build a GET HttpRequestMessage for EntityById</summary>
-        public HttpRequestMessage NewEntityByIdRequest(long id, ISet<string> metadataLastModified, bool skipDependencies, bool fetchFileFields)
+        public HttpRequestMessage NewEntityByIdRequest(long id, ISet<string> metadataLastModified = null, bool skipDependencies = true, bool fetchFileFields = false, ISet<long>? contractIds = null, bool includeDeviceLinks = false, bool includeDeviceTasks = false)
         {
             // The id is written into the path by string interpolation. The
             // ToString(CultureInfo.InvariantCulture) that follows is called on the finished
@@ -87,8 +87,8 @@ namespace LordaLin.Imms.Client
             return new HttpRequestMessage(HttpMethod.Get, uri);
         }
         /// <summary>GET   /Device/{id}</summary>
-        public Task<HttpResult<MobileListResult<Device_MDTO>>> EntityById(long id, ISet<string> metadataLastModified, bool skipDependencies, bool fetchFileFields, CancellationToken ct = default)
-        { return this.Call<MobileListResult<Device_MDTO>>(() => NewEntityByIdRequest(id, metadataLastModified, skipDependencies, fetchFileFields), ct); }
+        public Task<HttpResult<MobileListResult<Device_MDTO>>> EntityById(long id, ISet<string> metadataLastModified = null, bool skipDependencies = true, bool fetchFileFields = false, CancellationToken ct = default, ISet<long>? contractIds = null, bool includeDeviceLinks = false, bool includeDeviceTasks = false)
+        { return this.Call<MobileListResult<Device_MDTO>>(() => NewEntityByIdRequest(id, metadataLastModified, skipDependencies, fetchFileFields, contractIds: contractIds, includeDeviceLinks: includeDeviceLinks, includeDeviceTasks: includeDeviceTasks), ct); }
         
         /// <summary>Build a GET HttpRequestMessage for DrawingsForEntity</summary>
         public HttpRequestMessage NewDrawingsForEntityRequest(long id, ISet<string> metadataLastModified, long? updatedAfter, bool skipDependencies)
@@ -145,13 +145,13 @@ namespace LordaLin.Imms.Client
         { return this.Call<MobileListResult<SR_MDTO>>(() => NewCaseEntitiesForDeviceRequest(id, exclusionId, metadataLastModified, updatedAfter, includeChildren, immediateChildrenOnly, skipDependencies), ct); }
         
         /// <summary>Build a GET HttpRequestMessage for UpdatesForHierarchy</summary>
-        public HttpRequestMessage NewUpdatesForHierarchyRequest(long id, ISet<string> metadataLastModified, bool includeChildren, bool immediateChildrenOnly, ISet<EntityUpdateType> skipTypes, long? updatedAfter)
+        public HttpRequestMessage NewUpdatesForHierarchyRequest(long id, ISet<string> metadataLastModified = null, bool includeChildren = false, bool immediateChildrenOnly = false, ISet<EntityUpdateType> skipTypes = null, long? updatedAfter = null)
         {
             var uri = new UriBuilder(new Uri(Client.BaseUri, $"Device/{id}/Update".ToString(CultureInfo.InvariantCulture))) { Query = new HttpQueryBuilder() { { "metadataLastModified", metadataLastModified }, { "includeChildren", includeChildren }, { "immediateChildrenOnly", immediateChildrenOnly }, { "skipTypes", skipTypes }, { "updatedAfter", updatedAfter } }.ToString() }.Uri;
             return new HttpRequestMessage(HttpMethod.Get, uri);
         }
         /// <summary>GET   /Device/{id}/Update</summary>
-        public Task<HttpResult<MobileListResult<DeviceUpdate_DTO>>> UpdatesForHierarchy(long id, ISet<string> metadataLastModified, bool includeChildren, bool immediateChildrenOnly, ISet<EntityUpdateType> skipTypes, long? updatedAfter, CancellationToken ct = default)
+        public Task<HttpResult<MobileListResult<DeviceUpdate_DTO>>> UpdatesForHierarchy(long id, ISet<string> metadataLastModified = null, bool includeChildren = false, bool immediateChildrenOnly = false, ISet<EntityUpdateType> skipTypes = null, long? updatedAfter = null, CancellationToken ct = default)
         { return this.Call<MobileListResult<DeviceUpdate_DTO>>(() => NewUpdatesForHierarchyRequest(id, metadataLastModified, includeChildren, immediateChildrenOnly, skipTypes, updatedAfter), ct); }
         
         /// <summary>Build a GET HttpRequestMessage for FileContent</summary>

@@ -24,7 +24,7 @@ public sealed class DeviceTaskResource : RestResource
     /// Nullable ids and timestamps go to the query builder as they are, so how a null is sent
     /// depends on the builder rather than on this method.
     /// </summary>
-    public HttpRequestMessage NewEntitiesForDevicesRequest(long? deviceId, bool includeChildren, bool immediateChildrenOnly, long? updatedAfter, bool skipDependencies)
+    public HttpRequestMessage NewEntitiesForDevicesRequest(long? deviceId, bool includeChildren = false, bool immediateChildrenOnly = false, long? updatedAfter = null, bool skipDependencies = true)
     {
         HttpQueryBuilder queryBuilder = new();
         queryBuilder.Add("deviceId", deviceId);
@@ -44,7 +44,7 @@ public sealed class DeviceTaskResource : RestResource
     /// Passing updatedAfter limits the result to tasks changed since that value, which allows
     /// incremental sync instead of a full reload.
     /// </summary>
-    public async Task<HttpResult<MobileListResult<DeviceTask_DTO>>> EntitiesForDevices(long? deviceId, bool includeChildren, bool immediateChildrenOnly, long? updatedAfter, bool skipDependencies, CancellationToken ct = default)
+    public async Task<HttpResult<MobileListResult<DeviceTask_DTO>>> EntitiesForDevices(long? deviceId, bool includeChildren = false, bool immediateChildrenOnly = false, long? updatedAfter = null, bool skipDependencies = true, CancellationToken ct = default)
     {
         return await Call<MobileListResult<DeviceTask_DTO>>(() => NewEntitiesForDevicesRequest(deviceId, includeChildren, immediateChildrenOnly, updatedAfter, skipDependencies), ct);
     }

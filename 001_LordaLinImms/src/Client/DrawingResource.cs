@@ -22,7 +22,7 @@ public sealed class DrawingResource : RestResource
 	/// The sets are passed to HttpQueryBuilder under their own names, so the query string carries
 	/// exactly these keys and the server binds them by name.
 	/// </summary>
-	public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId, long? updatedAfter, ISet<string> associatedReferenceObject)
+	public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId, long? updatedAfter = null, ISet<string> associatedReferenceObject = null)
 		=> new(
 				HttpMethod.Get,
 				new UriBuilder(new Uri(Client.BaseUri, "Drawing"))
@@ -33,7 +33,7 @@ public sealed class DrawingResource : RestResource
 	/// The request is built inside a lambda, so Call gets a factory and can create a fresh
 	/// HttpRequestMessage whenever it sends, rather than reusing a single instance.
 	/// </summary>
-	public Task<HttpResult<MobileListResult<Drawing_MDTO>>> AllEntities(ISet<long> contractId, long? updatedAfter, ISet<string> associatedReferenceObject, CancellationToken ct = default)
+	public Task<HttpResult<MobileListResult<Drawing_MDTO>>> AllEntities(ISet<long> contractId, long? updatedAfter = null, ISet<string> associatedReferenceObject = null, CancellationToken ct = default)
 		=> Call<MobileListResult<Drawing_MDTO>>(() => NewAllEntitiesRequest(contractId, updatedAfter, associatedReferenceObject), ct);
 
 	/// <summary>

@@ -19,13 +19,13 @@ public sealed class DrawingSetResource : RestResource
 	/// A null updatedAfter is handed to HttpQueryBuilder along with the contract set, so its
 	/// handling of null decides whether the key is sent.
 	/// </summary>
-	public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId, long? updatedAfter)
+	public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId, long? updatedAfter = null)
 		=> new(
 				HttpMethod.Get,
 				new UriBuilder(new Uri(Client.BaseUri, "DrawingSet"))
 					{ Query = new HttpQueryBuilder() { { "contractId", contractId }, { "updatedAfter", updatedAfter } }.ToString() }.Uri
 			);
 
-	public Task<HttpResult<MobileListResult<DrawingSet_DTO>>> AllEntities(ISet<long> contractId, long? updatedAfter, CancellationToken ct = default)
+	public Task<HttpResult<MobileListResult<DrawingSet_DTO>>> AllEntities(ISet<long> contractId, long? updatedAfter = null, CancellationToken ct = default)
 		=> Call<MobileListResult<DrawingSet_DTO>>(() => NewAllEntitiesRequest(contractId, updatedAfter), ct);
 }

@@ -20,12 +20,12 @@ public sealed class LocationResource : RestResource {
 	/// Every parameter is passed to the query builder, including false flags and the sets, so the
 	/// query string depends on how HttpQueryBuilder writes null, false and empty values.
 	/// </summary>
-	public HttpRequestMessage NewEntitiesRequest(long? parentId, ISet<long> contractId, bool includeChildren, ISet<string> metadataLastModified, bool skipDependencies, ISet<string> associatedReferenceObject) {
+	public HttpRequestMessage NewEntitiesRequest(long? parentId, ISet<long> contractIds = null, bool recursive = false, ISet<string> metadataLastModified = null, bool skipDependencies = true, ISet<string> associatedReferenceObject = null, long? updatedAfter = null, bool requestDrawings = false) {
 		var _uriBuilder = new UriBuilder(new Uri(Client.BaseUri, $"Location"));
 		var _query = new HttpQueryBuilder();
 		_query.Add("parentId", parentId);
-		_query.Add("contractId", contractId);
-		_query.Add("includeChildren", includeChildren);
+		_query.Add("contractId", contractIds);
+		_query.Add("includeChildren", recursive);
 		_query.Add("metadataLastModified", metadataLastModified);
 		_query.Add("skipDependencies", skipDependencies);
 		_query.Add("associatedReferenceObject", associatedReferenceObject);
@@ -39,8 +39,8 @@ public sealed class LocationResource : RestResource {
 	/// The request is passed as a lambda rather than built once, so Call gets a new message each
 	/// time it invokes the factory; an HttpRequestMessage cannot be sent twice.
 	/// </summary>
-	public Task<HttpResult<MobileListResult<Location_MDTO>>> Entities(long? parentId, ISet<long> contractId, bool includeChildren, ISet<string> metadataLastModified, bool skipDependencies, ISet<string> associatedReferenceObject, CancellationToken ct = default) =>
-		Call<MobileListResult<Location_MDTO>>(() => NewEntitiesRequest(parentId, contractId, includeChildren, metadataLastModified, skipDependencies, associatedReferenceObject), ct);
+	public Task<HttpResult<MobileListResult<Location_MDTO>>> Entities(long? parentId, ISet<long> contractIds = null, bool recursive = false, ISet<string> metadataLastModified = null, bool skipDependencies = true, ISet<string> associatedReferenceObject = null, CancellationToken ct = default, long? updatedAfter = null, bool requestDrawings = false) =>
+		Call<MobileListResult<Location_MDTO>>(() => NewEntitiesRequest(parentId, contractIds, recursive, metadataLastModified, skipDependencies, associatedReferenceObject, updatedAfter: updatedAfter, requestDrawings: requestDrawings), ct);
 	/// <summary>
 	/// Offset and limit are always sent even when zero, so paging depends on how the server reads
 	/// them. For example, offset 20 with limit 10 asks for the third page of ten.
@@ -59,7 +59,7 @@ public sealed class LocationResource : RestResource {
 	}
 	public Task<HttpResult<MobileListResult<Location_MDTO>>> Search(string searchParams, int offset, int limit, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default) =>
 		Call<MobileListResult<Location_MDTO>>(() => NewSearchRequest(searchParams, offset, limit, metadataLastModified, skipDependencies), ct);
-	public HttpRequestMessage NewEntityByIdRequest(long id, ISet<string> metadataLastModified, bool skipDependencies) {
+	public HttpRequestMessage NewEntityByIdRequest(long id, ISet<string> metadataLastModified = null, bool skipDependencies = true, ISet<string>? serviceRequestOrigins = null, bool sortForMobile = false) {
 		// Formatting the id with the invariant culture keeps digits and the minus sign free of
 		// culture rules, so id 42 always gives "Location/42".
 		var _uriBuilder = new UriBuilder(new Uri(Client.BaseUri, $"Location/{id}".ToString(CultureInfo.InvariantCulture)));
@@ -70,8 +70,8 @@ public sealed class LocationResource : RestResource {
 		var _uri = _uriBuilder.Uri;
 		return new HttpRequestMessage(HttpMethod.Get, _uri);
 	}
-	public Task<HttpResult<MobileListResult<Location_MDTO>>> EntityById(long id, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default) =>
-		Call<MobileListResult<Location_MDTO>>(() => NewEntityByIdRequest(id, metadataLastModified, skipDependencies), ct);
+	public Task<HttpResult<MobileListResult<Location_MDTO>>> EntityById(long id, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, ISet<string>? serviceRequestOrigins = null, bool sortForMobile = false) =>
+		Call<MobileListResult<Location_MDTO>>(() => NewEntityByIdRequest(id, metadataLastModified, skipDependencies, serviceRequestOrigins: serviceRequestOrigins, sortForMobile: sortForMobile), ct);
 	/// <summary>
 	/// includeSublocations is separate from skipDependencies, so both flags appear in the query
 	/// whatever their values.

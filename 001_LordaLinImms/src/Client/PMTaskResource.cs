@@ -16,7 +16,7 @@ public sealed class PMTaskResource : RestResource
   /// Builds the GET that lists tasks filtered by device, forms and change time; every filter
   /// travels in the query string.
   /// </summary>
-  public HttpRequestMessage NewEntitiesForDevicesAndFormsRequest(long? deviceId, ISet<long> formId, bool includeChildren, bool immediateChildrenOnly, long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies)
+  public HttpRequestMessage NewEntitiesForDevicesAndFormsRequest(long? deviceId, ISet<long> formId = null, bool includeChildren = false, bool immediateChildrenOnly = false, long? updatedAfter = null, ISet<string> metadataLastModified = null, bool skipDependencies = true, bool isModelCodeOnly = false)
   {
     // The relative path resolves against Client.BaseUri, so a base URI without a trailing slash
     // would replace its last segment instead of appending.
@@ -44,11 +44,11 @@ public sealed class PMTaskResource : RestResource
   /// The request is built inside a delegate so Call can create a fresh message for each attempt,
   /// since an HttpRequestMessage can be sent only once.
   /// </summary>
-  public Task<HttpResult<MobileListResult<PMTask_DTO>>> EntitiesForDevicesAndForms(long? deviceId, ISet<long> formId, bool includeChildren, bool immediateChildrenOnly, long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
+  public Task<HttpResult<MobileListResult<PMTask_DTO>>> EntitiesForDevicesAndForms(long? deviceId, ISet<long> formId = null, bool includeChildren = false, bool immediateChildrenOnly = false, long? updatedAfter = null, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, bool isModelCodeOnly = false)
   {
     return Call<MobileListResult<PMTask_DTO>>(() =>
     {
-      return NewEntitiesForDevicesAndFormsRequest(deviceId, formId, includeChildren, immediateChildrenOnly, updatedAfter, metadataLastModified, skipDependencies);
+      return NewEntitiesForDevicesAndFormsRequest(deviceId, formId, includeChildren, immediateChildrenOnly, updatedAfter, metadataLastModified, skipDependencies, isModelCodeOnly: isModelCodeOnly);
     }, ct);
   }
 

@@ -13,13 +13,13 @@ public sealed class SRFormTaskResource : RestResource
   /// updatedAfter and metadataLastModified allow incremental fetches; skipDependencies is always
   /// sent, true or false.
   /// </summary>
-  public HttpRequestMessage NewEntitiesRequest(ISet<long> contractId, ISet<long> srId, long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies)
+  public HttpRequestMessage NewEntitiesRequest(ISet<long> contractIds = null, ISet<long> srId = null, long? updatedAfter = null, ISet<string> metadataLastModified = null, bool skipDependencies = true, bool? showAllAvailable = null, ISet<string>? serviceRequestOrigins = null, bool sortForMobile = false)
   {
     var uriBuilder = new UriBuilder(new Uri(Client.BaseUri, $"SRFormTask"));
 
     var queryBuilder = new HttpQueryBuilder();
 
-    queryBuilder.Add("contractId", contractId);
+    queryBuilder.Add("contractId", contractIds);
     queryBuilder.Add("srId", srId);
     queryBuilder.Add("updatedAfter", updatedAfter);
     queryBuilder.Add("metadataLastModified", metadataLastModified);
@@ -30,11 +30,11 @@ public sealed class SRFormTaskResource : RestResource
     return new HttpRequestMessage(HttpMethod.Get, uriBuilder.Uri);
   }
 
-  public Task<HttpResult<MobileListResult<SRFormTask_DTO>>> Entities(ISet<long> contractId, ISet<long> srId, long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
+  public Task<HttpResult<MobileListResult<SRFormTask_DTO>>> Entities(ISet<long> contractIds = null, ISet<long> srId = null, long? updatedAfter = null, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, bool? showAllAvailable = null, ISet<string>? serviceRequestOrigins = null, bool sortForMobile = false)
   {
     return Call<MobileListResult<SRFormTask_DTO>>(() =>
     {
-      return NewEntitiesRequest(contractId, srId, updatedAfter, metadataLastModified, skipDependencies);
+      return NewEntitiesRequest(contractIds, srId, updatedAfter, metadataLastModified, skipDependencies, showAllAvailable: showAllAvailable, serviceRequestOrigins: serviceRequestOrigins, sortForMobile: sortForMobile);
     }, ct);
   }
 }

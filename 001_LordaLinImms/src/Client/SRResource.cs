@@ -68,13 +68,13 @@ namespace LordaLin.Imms.Client
             => Download(() => NewZippedWorkFormDataRequest(id), ct);
         // --- allEntities --------------------------------------------------------------
 
-        public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId, ISet<long> srId, ISet<long> categoryId, long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies)
+        public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId = null, ISet<long> caseSyncIds = null, ISet<long> categoryIds = null, long? updatedAfter = null, ISet<string> metadataLastModified = null, bool skipDependencies = true, bool includeExtendedInfo = false, bool includeCitations = false)
         {
             var b = new UriBuilder(new Uri(Client.BaseUri, $"SR/all"));
             var q = new HttpQueryBuilder();
             q.Add("contractId", contractId);
-            q.Add("srId", srId);
-            q.Add("categoryId", categoryId);
+            q.Add("srId", caseSyncIds);
+            q.Add("categoryId", categoryIds);
             q.Add("updatedAfter", updatedAfter);
             q.Add("metadataLastModified", metadataLastModified);
             q.Add("skipDependencies", skipDependencies);
@@ -83,8 +83,8 @@ namespace LordaLin.Imms.Client
             return new HttpRequestMessage(HttpMethod.Get, uri);
         }
 
-        public Task<HttpResult<MobileListResult<SR_MDTO>>> AllEntities(ISet<long> contractId, ISet<long> srId, ISet<long> categoryId, long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call<MobileListResult<SR_MDTO>>(() => NewAllEntitiesRequest(contractId, srId, categoryId, updatedAfter, metadataLastModified, skipDependencies), ct);
+        public Task<HttpResult<MobileListResult<SR_MDTO>>> AllEntities(ISet<long> contractId = null, ISet<long> caseSyncIds = null, ISet<long> categoryIds = null, long? updatedAfter = null, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, bool includeExtendedInfo = false, bool includeCitations = false)
+            => Call<MobileListResult<SR_MDTO>>(() => NewAllEntitiesRequest(contractId, caseSyncIds, categoryIds, updatedAfter, metadataLastModified, skipDependencies, includeExtendedInfo: includeExtendedInfo, includeCitations: includeCitations), ct);
 
         // --- contractWorkPerformed -----------------------------------------------------
 
@@ -108,7 +108,7 @@ namespace LordaLin.Imms.Client
 
         // --- contractWorkPerformedIds --------------------------------------------------
 
-        public HttpRequestMessage NewContractWorkPerformedIdsRequest(int resolveInLastDays, long? updatedAfter)
+        public HttpRequestMessage NewContractWorkPerformedIdsRequest(int? resolveInLastDays = null, long? updatedAfter = null, long? disciplineId = null)
         {
             var b = new UriBuilder(new Uri(Client.BaseUri, $"SR/contractworkperformedIds"));
             var q = new HttpQueryBuilder();
@@ -119,8 +119,8 @@ namespace LordaLin.Imms.Client
             return new HttpRequestMessage(HttpMethod.Get, uri);
         }
 
-        public Task<HttpResult<IdListResult>> ContractWorkPerformedIds(int resolveInLastDays, long? updatedAfter, CancellationToken ct = default)
-            => Call<IdListResult>(() => NewContractWorkPerformedIdsRequest(resolveInLastDays, updatedAfter), ct);
+        public Task<HttpResult<IdListResult>> ContractWorkPerformedIds(int? resolveInLastDays = null, long? updatedAfter = null, CancellationToken ct = default, long? disciplineId = null)
+            => Call<IdListResult>(() => NewContractWorkPerformedIdsRequest(resolveInLastDays, updatedAfter, disciplineId: disciplineId), ct);
 
         // --- entities -----------------------------------------------------------------
 
@@ -237,7 +237,7 @@ namespace LordaLin.Imms.Client
 
         // --- entityById ---------------------------------------------------------------
 
-        public HttpRequestMessage NewEntityByIdRequest(long id, ISet<string> metadataLastModified, bool skipDependencies)
+        public HttpRequestMessage NewEntityByIdRequest(long id, ISet<string> metadataLastModified = null, bool skipDependencies = true, bool updateSyncTimestamp = false)
         {
             // FormattableString.Invariant formats the id with the invariant culture, so the path
             // segment does not depend on the thread's current culture. For example, id 42 always
@@ -251,12 +251,12 @@ namespace LordaLin.Imms.Client
             return new HttpRequestMessage(HttpMethod.Get, uri);
         }
 
-        public Task<HttpResult<MobileListResult<SR_MDTO>>> EntityById(long id, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call<MobileListResult<SR_MDTO>>(() => NewEntityByIdRequest(id, metadataLastModified, skipDependencies), ct);
+        public Task<HttpResult<MobileListResult<SR_MDTO>>> EntityById(long id, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, bool updateSyncTimestamp = false)
+            => Call<MobileListResult<SR_MDTO>>(() => NewEntityByIdRequest(id, metadataLastModified, skipDependencies, updateSyncTimestamp: updateSyncTimestamp), ct);
 
         // --- deviceForSR ----------------------------------------------------------------
 
-        public HttpRequestMessage NewDeviceForSRRequest(long id, ISet<string> metadataLastModified, bool skipDependencies)
+        public HttpRequestMessage NewDeviceForSRRequest(long id, ISet<string> metadataLastModified = null, bool skipDependencies = true, bool updateSyncTimestamp = false)
         {
             var b = new UriBuilder(new Uri(Client.BaseUri, FormattableString.Invariant($"SR/{id}/Device")));
             var q = new HttpQueryBuilder();
@@ -267,8 +267,8 @@ namespace LordaLin.Imms.Client
             return new HttpRequestMessage(HttpMethod.Get, uri);
         }
 
-        public Task<HttpResult<MobileListResult<Device_MDTO>>> DeviceForSR(long id, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call<MobileListResult<Device_MDTO>>(() => NewDeviceForSRRequest(id, metadataLastModified, skipDependencies), ct);
+        public Task<HttpResult<MobileListResult<Device_MDTO>>> DeviceForSR(long id, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, bool updateSyncTimestamp = false)
+            => Call<MobileListResult<Device_MDTO>>(() => NewDeviceForSRRequest(id, metadataLastModified, skipDependencies, updateSyncTimestamp: updateSyncTimestamp), ct);
 
         // --- fileContent ------------------------------------------------------------
 

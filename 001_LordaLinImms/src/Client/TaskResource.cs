@@ -9,7 +9,7 @@ public sealed class TaskResource : RestResource
     /// <summary>
     ///  GET: [org]/Task -> MobileListResult_of_Task_DTO
     /// </summary>
-    public HttpRequestMessage NewEntitiesRequest(ISet<long>? contractId, ISet<long>? srId, ISet<long>? deviceId, long? updatedAfter, bool returnAllIds, ISet<string>? metadataLastModified, bool skipDependencies)
+    public HttpRequestMessage NewEntitiesRequest(ISet<long>? contractId = null, ISet<long>? srId = null, ISet<long>? deviceIds = null, long? updatedAfter = null, bool returnAllIds = false, ISet<string>? metadataLastModified = null, bool skipDependencies = true, ISet<long>? workCenterIds = null, ISet<long>? productionCellIds = null, long? taskTypeId = null, bool? incomplete = null)
     {
         // This GET overload filters by query string; the POST overload below sends its filter as a
         // JSON body instead.
@@ -17,7 +17,7 @@ public sealed class TaskResource : RestResource
         HttpQueryBuilder queryBuilder = new HttpQueryBuilder();
         queryBuilder.Add("contractId", contractId);
         queryBuilder.Add("srId", srId);
-        queryBuilder.Add("deviceId", deviceId);
+        queryBuilder.Add("deviceId", deviceIds);
         queryBuilder.Add("updatedAfter", updatedAfter);
         // Sent even when false, like the other boolean flags.
         queryBuilder.Add("returnAllIds", returnAllIds);
@@ -32,22 +32,22 @@ public sealed class TaskResource : RestResource
     /// <summary>
     ///  GET: [org]/Task -> MobileListResult_of_Task_DTO
     /// </summary>
-    public Task<HttpResult<MobileListResult<ImmsTask_DTO>>> Entities(ISet<long>? contractId, ISet<long>? srId, ISet<long>? deviceId, long? updatedAfter, bool returnAllIds, ISet<string>? metadataLastModified, bool skipDependencies, CancellationToken ct = default)
+    public Task<HttpResult<MobileListResult<ImmsTask_DTO>>> Entities(ISet<long>? contractId = null, ISet<long>? srId = null, ISet<long>? deviceIds = null, long? updatedAfter = null, bool returnAllIds = false, ISet<string>? metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, ISet<long>? workCenterIds = null, ISet<long>? productionCellIds = null, long? taskTypeId = null, bool? incomplete = null)
     {
-        return Call<MobileListResult<ImmsTask_DTO>>(() => NewEntitiesRequest(contractId, srId, deviceId, updatedAfter, returnAllIds, metadataLastModified, skipDependencies), ct);
+        return Call<MobileListResult<ImmsTask_DTO>>(() => NewEntitiesRequest(contractId, srId, deviceIds, updatedAfter, returnAllIds, metadataLastModified, skipDependencies, workCenterIds: workCenterIds, productionCellIds: productionCellIds, taskTypeId: taskTypeId, incomplete: incomplete), ct);
     }
 
     /// <summary>
     ///  POST: [org]/Task/entities -> MobileListResult_of_Task_DTO
     /// </summary>
-    public HttpRequestMessage NewEntitiesRequest(ISet<string>? metadataLastModified, bool skipDependencies, TaskGetAllList? arg2)
+    public HttpRequestMessage NewEntitiesRequest(ISet<string>? metadataLastModified, bool ReturnPartial, TaskGetAllList? arg2)
     {
         // Posting to the separate entities path lets the filter travel in the body instead of a
         // long query string.
         UriBuilder uriBuilder = new UriBuilder(new Uri(Client.BaseUri, $"Task/entities"));
         HttpQueryBuilder queryBuilder = new HttpQueryBuilder();
         queryBuilder.Add("metadataLastModified", metadataLastModified);
-        queryBuilder.Add("skipDependencies", skipDependencies);
+        queryBuilder.Add("skipDependencies", ReturnPartial);
         // Only the two common flags go in the query; all other criteria live in the body.
         uriBuilder.Query = queryBuilder.ToString();
 
@@ -60,10 +60,10 @@ public sealed class TaskResource : RestResource
     /// <summary>
     ///  POST: [org]/Task/entities -> MobileListResult_of_Task_DTO
     /// </summary>
-    public Task<HttpResult<MobileListResult<ImmsTask_DTO>>> Entities(ISet<string>? metadataLastModified, bool skipDependencies, TaskGetAllList? arg2, CancellationToken ct = default)
+    public Task<HttpResult<MobileListResult<ImmsTask_DTO>>> Entities(ISet<string>? metadataLastModified, bool ReturnPartial, TaskGetAllList? arg2, CancellationToken ct = default)
     {
         // Overloaded by parameter list with the GET Entities above; both return the same result
         // type.
-        return Call<MobileListResult<ImmsTask_DTO>>(() => NewEntitiesRequest(metadataLastModified, skipDependencies, arg2), ct);
+        return Call<MobileListResult<ImmsTask_DTO>>(() => NewEntitiesRequest(metadataLastModified, ReturnPartial, arg2), ct);
     }
 }

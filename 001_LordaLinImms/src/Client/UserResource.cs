@@ -53,14 +53,14 @@ public sealed class UserResource : RestResource
     /// <summary>
     ///  GET: [org]/User/{id}/Activity -> MobileListResult_of_Activity_DTO
     /// </summary>
-    public HttpRequestMessage NewActivitiesRequest(long id, long? dateStart, long? dateEnd, ISet<long>? contractId, ISet<string>? metadataLastModified, bool skipDependencies, bool associatedReferenceOnly)
+    public HttpRequestMessage NewActivitiesRequest(long id, long? startDate = null, long? dateEnd = null, ISet<long>? contractId = null, ISet<string>? metadataLastModified = null, bool skipDependencies = true, bool associatedReferenceOnly = false, long? updatedAfter = null, bool useSrAssignee = false)
     {
         // The id goes in the path and every other filter goes in the query string.
         UriBuilder uriBuilder = new UriBuilder(new Uri(Client.BaseUri, $"User/{id.ToString(CultureInfo.InvariantCulture)}/Activity"));
         HttpQueryBuilder queryBuilder = new HttpQueryBuilder();
         // Start and end are raw longs; their unit and epoch must match what the service expects,
         // and a null bound leaves that side open per HttpQueryBuilder.
-        queryBuilder.Add("dateStart", dateStart);
+        queryBuilder.Add("dateStart", startDate);
         queryBuilder.Add("dateEnd", dateEnd);
         queryBuilder.Add("contractId", contractId);
         queryBuilder.Add("metadataLastModified", metadataLastModified);
@@ -77,9 +77,9 @@ public sealed class UserResource : RestResource
     /// <summary>
     ///  GET: [org]/User/{id}/Activity -> MobileListResult_of_Activity_DTO
     /// </summary>
-    public Task<HttpResult<MobileListResult<Activity_DTO>>> Activities(long id, long? dateStart, long? dateEnd, ISet<long>? contractId, ISet<string>? metadataLastModified, bool skipDependencies, bool associatedReferenceOnly, CancellationToken ct = default)
+    public Task<HttpResult<MobileListResult<Activity_DTO>>> Activities(long id, long? startDate = null, long? dateEnd = null, ISet<long>? contractId = null, ISet<string>? metadataLastModified = null, bool skipDependencies = true, bool associatedReferenceOnly = false, CancellationToken ct = default, long? updatedAfter = null, bool useSrAssignee = false)
     {
-        return Call<MobileListResult<Activity_DTO>>(() => NewActivitiesRequest(id, dateStart, dateEnd, contractId, metadataLastModified, skipDependencies, associatedReferenceOnly), ct);
+        return Call<MobileListResult<Activity_DTO>>(() => NewActivitiesRequest(id, startDate, dateEnd, contractId, metadataLastModified, skipDependencies, associatedReferenceOnly, updatedAfter: updatedAfter, useSrAssignee: useSrAssignee), ct);
     }
 
     /// <summary>
@@ -115,7 +115,7 @@ public sealed class UserResource : RestResource
     /// <summary>
     ///  GET: [org]/User/{id}/Asset -> MobileListResult_of_MobileAsset
     /// </summary>
-    public HttpRequestMessage NewAssetsRequest(long id, ISet<string>? metadataLastModified, bool skipDependencies)
+    public HttpRequestMessage NewAssetsRequest(long id, ISet<string>? metadataLastModified = null, bool skipDependencies = true, string? status = null)
     {
         // Asset lookup takes no date range or contract filter, only the two common flags.
         UriBuilder uriBuilder = new UriBuilder(new Uri(Client.BaseUri, $"User/{id.ToString(CultureInfo.InvariantCulture)}/Asset"));
@@ -131,9 +131,9 @@ public sealed class UserResource : RestResource
     /// <summary>
     ///  GET: [org]/User/{id}/Asset -> MobileListResult_of_MobileAsset
     /// </summary>
-    public Task<HttpResult<MobileListResult<Asset_MDTO>>> Assets(long id, ISet<string>? metadataLastModified, bool skipDependencies, CancellationToken ct = default)
+    public Task<HttpResult<MobileListResult<Asset_MDTO>>> Assets(long id, ISet<string>? metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, string? status = null)
     {
-        return Call<MobileListResult<Asset_MDTO>>(() => NewAssetsRequest(id, metadataLastModified, skipDependencies), ct);
+        return Call<MobileListResult<Asset_MDTO>>(() => NewAssetsRequest(id, metadataLastModified, skipDependencies, status: status), ct);
     }
 
     /// <summary>
@@ -158,7 +158,7 @@ public sealed class UserResource : RestResource
     /// <summary>
     ///  GET: [org]/User/{id}/SR -> MobileListResult_of_MobileServiceRequest
     /// </summary>
-    public HttpRequestMessage NewServiceRequestsRequest(long id, bool @new, bool related, bool useSchedulingWindow, bool useRecurrenceSchedulingWindow, ISet<string>? metadataLastModified, long? updatedAfter, ISet<string>? associatedReferenceObject, bool referenceOnly, bool skipDependencies)
+    public HttpRequestMessage NewServiceRequestsRequest(long id, bool @new = false, bool related = false, bool useSchedulingWindow = false, bool useRecurrenceSchedulingWindow = false, ISet<string>? metadataLastModified = null, long? updatedAfter = null, ISet<string>? associatedReferenceObject = null, bool referenceOnly = false, bool skipDependencies = true, bool includeWT = false, bool includeCustomer = false, long? fromDate = null, long? toDate = null, bool dedupeIncompleteSrForAnonymized = false, bool useSrAssignee = false)
     {
         // The id is formatted with InvariantCulture so the path segment is always plain digits.
         UriBuilder uriBuilder = new UriBuilder(new Uri(Client.BaseUri, $"User/{id.ToString(CultureInfo.InvariantCulture)}/SR"));
@@ -187,21 +187,21 @@ public sealed class UserResource : RestResource
     /// <summary>
     ///  GET: [org]/User/{id}/SR -> MobileListResult_of_MobileServiceRequest
     /// </summary>
-    public Task<HttpResult<MobileListResult<SR_MDTO>>> ServiceRequests(long id, bool @new, bool related, bool useSchedulingWindow, bool useRecurrenceSchedulingWindow, ISet<string>? metadataLastModified, long? updatedAfter, ISet<string>? associatedReferenceObject, bool referenceOnly, bool skipDependencies, CancellationToken ct = default)
+    public Task<HttpResult<MobileListResult<SR_MDTO>>> ServiceRequests(long id, bool @new = false, bool related = false, bool useSchedulingWindow = false, bool useRecurrenceSchedulingWindow = false, ISet<string>? metadataLastModified = null, long? updatedAfter = null, ISet<string>? associatedReferenceObject = null, bool referenceOnly = false, bool skipDependencies = true, CancellationToken ct = default, bool includeWT = false, bool includeCustomer = false, long? fromDate = null, long? toDate = null, bool dedupeIncompleteSrForAnonymized = false, bool useSrAssignee = false)
     {
         // The arguments must keep this exact order, since several neighbours share the type bool
         // and a swap would still compile.
-        return Call<MobileListResult<SR_MDTO>>(() => NewServiceRequestsRequest(id, @new, related, useSchedulingWindow, useRecurrenceSchedulingWindow, metadataLastModified, updatedAfter, associatedReferenceObject, referenceOnly, skipDependencies), ct);
+        return Call<MobileListResult<SR_MDTO>>(() => NewServiceRequestsRequest(id, @new, related, useSchedulingWindow, useRecurrenceSchedulingWindow, metadataLastModified, updatedAfter, associatedReferenceObject, referenceOnly, skipDependencies, includeWT: includeWT, includeCustomer: includeCustomer, fromDate: fromDate, toDate: toDate, dedupeIncompleteSrForAnonymized: dedupeIncompleteSrForAnonymized, useSrAssignee: useSrAssignee), ct);
     }
 
     /// <summary>
     ///  GET: [org]/User/{id}/UnavailableScheduleBlock -> MobileListResult_of_UnavailableScheduleBlock_MDTO
     /// </summary>
-    public HttpRequestMessage NewUnavailableScheduleBlocksRequest(long id, long? dateStart, long? dateEnd, ISet<string>? metadataLastModified, bool skipDependencies)
+    public HttpRequestMessage NewUnavailableScheduleBlocksRequest(long UserId, long? dateStart = null, long? dateEnd = null, ISet<string>? metadataLastModified = null, bool skipDependencies = true, DateTime? UpdatedAfter = null, bool ReturnAllIds = false)
     {
         // The date bounds are raw longs whose unit must match the service; null ones are handled
         // by HttpQueryBuilder.
-        UriBuilder uriBuilder = new UriBuilder(new Uri(Client.BaseUri, $"User/{id.ToString(CultureInfo.InvariantCulture)}/UnavailableScheduleBlock"));
+        UriBuilder uriBuilder = new UriBuilder(new Uri(Client.BaseUri, $"User/{UserId.ToString(CultureInfo.InvariantCulture)}/UnavailableScheduleBlock"));
         HttpQueryBuilder queryBuilder = new HttpQueryBuilder();
         queryBuilder.Add("dateStart", dateStart);
         queryBuilder.Add("dateEnd", dateEnd);
@@ -214,24 +214,24 @@ public sealed class UserResource : RestResource
     }
 
     /// <summary>
-    ///  GET: [org]/User/{id}/UnavailableScheduleBlock -> MobileListResult_of_UnavailableScheduleBlock_MDTO
+    ///  GET: [org]/User/{UserId}/UnavailableScheduleBlock -> MobileListResult_of_UnavailableScheduleBlock_MDTO
     /// </summary>
-    public Task<HttpResult<MobileListResult<UnavailableScheduleBlock_DTO>>> UnavailableScheduleBlocks(long id, long? dateStart, long? dateEnd, ISet<string>? metadataLastModified, bool skipDependencies, CancellationToken ct = default)
+    public Task<HttpResult<MobileListResult<UnavailableScheduleBlock_DTO>>> UnavailableScheduleBlocks(long UserId, long? dateStart = null, long? dateEnd = null, ISet<string>? metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, DateTime? UpdatedAfter = null, bool ReturnAllIds = false)
     {
-        return Call<MobileListResult<UnavailableScheduleBlock_DTO>>(() => NewUnavailableScheduleBlocksRequest(id, dateStart, dateEnd, metadataLastModified, skipDependencies), ct);
+        return Call<MobileListResult<UnavailableScheduleBlock_DTO>>(() => NewUnavailableScheduleBlocksRequest(UserId, dateStart, dateEnd, metadataLastModified, skipDependencies, UpdatedAfter: UpdatedAfter, ReturnAllIds: ReturnAllIds), ct);
     }
 
     /// <summary>
     ///  GET: [org]/User/{id}/WT -> MobileListResult_of_MobileWorkTicket
     /// </summary>
-    public HttpRequestMessage NewWorkTicketsRequest(long id, long? dateStart, long? dateEnd, ISet<string>? metadataLastModified, long? updatedAfter, bool skipDependencies)
+    public HttpRequestMessage NewWorkTicketsRequest(long id, long? startDate = null, long? endDate = null, ISet<string>? metadataLastModified = null, long? updatedAfter = null, bool skipDependencies = true, long? locationId = null, bool includeUnassigned = false)
     {
         // The updatedAfter parameter follows metadataLastModified in this signature, unlike the
         // Task overloads.
         UriBuilder uriBuilder = new UriBuilder(new Uri(Client.BaseUri, $"User/{id.ToString(CultureInfo.InvariantCulture)}/WT"));
         HttpQueryBuilder queryBuilder = new HttpQueryBuilder();
-        queryBuilder.Add("dateStart", dateStart);
-        queryBuilder.Add("dateEnd", dateEnd);
+        queryBuilder.Add("dateStart", startDate);
+        queryBuilder.Add("dateEnd", endDate);
         queryBuilder.Add("metadataLastModified", metadataLastModified);
         // Together with the date range, this narrows the tickets returned.
         queryBuilder.Add("updatedAfter", updatedAfter);
@@ -245,9 +245,9 @@ public sealed class UserResource : RestResource
     /// <summary>
     ///  GET: [org]/User/{id}/WT -> MobileListResult_of_MobileWorkTicket
     /// </summary>
-    public Task<HttpResult<MobileListResult<WT_MDTO>>> WorkTickets(long id, long? dateStart, long? dateEnd, ISet<string>? metadataLastModified, long? updatedAfter, bool skipDependencies, CancellationToken ct = default)
+    public Task<HttpResult<MobileListResult<WT_MDTO>>> WorkTickets(long id, long? startDate = null, long? endDate = null, ISet<string>? metadataLastModified = null, long? updatedAfter = null, bool skipDependencies = true, CancellationToken ct = default, long? locationId = null, bool includeUnassigned = false)
     {
-        return Call<MobileListResult<WT_MDTO>>(() => NewWorkTicketsRequest(id, dateStart, dateEnd, metadataLastModified, updatedAfter, skipDependencies), ct);
+        return Call<MobileListResult<WT_MDTO>>(() => NewWorkTicketsRequest(id, startDate, endDate, metadataLastModified, updatedAfter, skipDependencies, locationId: locationId, includeUnassigned: includeUnassigned), ct);
     }
 
     /// <summary>

@@ -19,11 +19,11 @@ public sealed class WTFormTaskResource : RestResource
 	/// All five filters go into the query string in this order; how null sets or a null
 	/// updatedAfter are left out is decided by HttpQueryBuilder.
 	/// </summary>
-	public HttpRequestMessage NewEntitiesRequest(ISet<long> contractId, ISet<long> wtId, long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies)
+	public HttpRequestMessage NewEntitiesRequest(ISet<long> contractIds = null, ICollection<long>? wtIds = null, long? updatedAfter = null, ISet<string> metadataLastModified = null, bool skipDependencies = true, bool? showAllAvailable = null, ISet<string>? serviceRequestOrigins = null, bool sortForMobile = false, bool includeData = false)
 	{
 		var queryBuilder = new HttpQueryBuilder();
-		queryBuilder.Add("contractId", contractId);
-		queryBuilder.Add("wtId", wtId);
+		queryBuilder.Add("contractId", contractIds);
+		queryBuilder.Add("wtId", wtIds);
 		queryBuilder.Add("updatedAfter", updatedAfter);
 		queryBuilder.Add("metadataLastModified", metadataLastModified);
 		// skipDependencies is always sent, even when false, since a bool has no null state.
@@ -40,9 +40,9 @@ public sealed class WTFormTaskResource : RestResource
 	/// <param name="contractId">A list can be optionally supplied for filtering the response</param>
 	/// <param name="wtId">A list can be optionally supplied for filtering the response</param>
 	/// <returns>A contractual list of submitted forms 1.0</returns>
-	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> Entities(ISet<long> contractId, ISet<long> wtId, long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
+	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> Entities(ISet<long> contractIds = null, ICollection<long>? wtIds = null, long? updatedAfter = null, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, bool? showAllAvailable = null, ISet<string>? serviceRequestOrigins = null, bool sortForMobile = false, bool includeData = false)
 	{
-		return Call<MobileListResult<WTFormTask_DTO>>(() => NewEntitiesRequest(contractId, wtId, updatedAfter, metadataLastModified, skipDependencies), ct);
+		return Call<MobileListResult<WTFormTask_DTO>>(() => NewEntitiesRequest(contractIds, wtIds, updatedAfter, metadataLastModified, skipDependencies, showAllAvailable: showAllAvailable, serviceRequestOrigins: serviceRequestOrigins, sortForMobile: sortForMobile, includeData: includeData), ct);
 	}
 
 	public HttpRequestMessage NewExportRequest(long id)

@@ -21,7 +21,7 @@ public sealed class WTResource : RestResource
 	// GET WT
 	//
 
-	public HttpRequestMessage NewEntitiesRequest(ISet<long> contractId, ISet<long> stateId, long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies)
+	public HttpRequestMessage NewEntitiesRequest(ICollection<long>? contractIds = null, ISet<long> stateId = null, long? updatedAfter = null, ISet<string> metadataLastModified = null, bool skipDependencies = true, ICollection<long>? workTicketRefs = null, long? minimumSyncInfoId = null, bool returnAll = false)
 	{
 		// The relative path has no leading slash, so it is appended to BaseUri only when BaseUri
 		// ends with a slash; otherwise the last segment of BaseUri is replaced.
@@ -29,7 +29,7 @@ public sealed class WTResource : RestResource
 		// Parameter names come from nameof, so renaming a method parameter also renames the query
 		// key the server receives.
 		var query = new HttpQueryBuilder()
-			.Add(nameof(contractId), contractId)
+			.Add("contractId", contractIds)
 			.Add(nameof(stateId), stateId)
 			.Add(nameof(updatedAfter), updatedAfter)
 			.Add(nameof(metadataLastModified), metadataLastModified)
@@ -47,8 +47,8 @@ public sealed class WTResource : RestResource
 	/// The lambda defers building the request until Call runs it, so a request that has been sent
 	/// is never reused if Call sends again.
 	/// </summary>
-	public Task<HttpResult<MobileListResult<WT_MDTO>>> Entities(ISet<long> contractId, ISet<long> stateId, long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewEntitiesRequest(contractId, stateId, updatedAfter, metadataLastModified, skipDependencies), ct);
+	public Task<HttpResult<MobileListResult<WT_MDTO>>> Entities(ICollection<long>? contractIds = null, ISet<long> stateId = null, long? updatedAfter = null, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, ICollection<long>? workTicketRefs = null, long? minimumSyncInfoId = null, bool returnAll = false)
+		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewEntitiesRequest(contractIds, stateId, updatedAfter, metadataLastModified, skipDependencies, workTicketRefs: workTicketRefs, minimumSyncInfoId: minimumSyncInfoId, returnAll: returnAll), ct);
 
 	//
 	// GET WT/FormTask/WorkFormData
@@ -103,7 +103,7 @@ public sealed class WTResource : RestResource
 	// GET WT/{id}
 	//
 
-	public HttpRequestMessage NewEntityByIdRequest(long id, ISet<string> metadataLastModified, bool fetchUpdates, bool skipDependencies)
+	public HttpRequestMessage NewEntityByIdRequest(long id, ISet<string> metadataLastModified = null, bool fetchUpdates = false, bool skipDependencies = true, bool includeData = false, bool includeSignatures = false)
 	{
 		// The id is formatted into the path with the current culture, which for a long adds no
 		// group separators, so the segment is plain digits, including a leading minus sign for
@@ -120,8 +120,8 @@ public sealed class WTResource : RestResource
 		return request;
 	}
 
-	public Task<HttpResult<MobileListResult<WT_MDTO>>> EntityById(long id, ISet<string> metadataLastModified, bool fetchUpdates, bool skipDependencies, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewEntityByIdRequest(id, metadataLastModified, fetchUpdates, skipDependencies), ct);
+	public Task<HttpResult<MobileListResult<WT_MDTO>>> EntityById(long id, ISet<string> metadataLastModified = null, bool fetchUpdates = false, bool skipDependencies = true, CancellationToken ct = default, bool includeData = false, bool includeSignatures = false)
+		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewEntityByIdRequest(id, metadataLastModified, fetchUpdates, skipDependencies, includeData: includeData, includeSignatures: includeSignatures), ct);
 
 	//
 	// GET WT/{id}/FormTask/{formTaskId}/WorkFormData/{formDataId}/content
@@ -411,15 +411,15 @@ public sealed class WTUpdateResource : RestResource
 	// GET WTUpdate
 	//
 
-	public HttpRequestMessage NewEntitiesRequest(ISet<long> contractId, ISet<long> wtId, ISet<long> categoryId, long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies)
+	public HttpRequestMessage NewEntitiesRequest(ICollection<long>? contractIds = null, ICollection<long>? workTicketIdSyncIds = null, ISet<long> categoryIds = null, long? updatedAfter = null, ISet<string> metadataLastModified = null, bool skipDependencies = true, long? minimumSyncInfoId = null, bool returnAll = false)
 	{
 		// The same query-building pattern as WT applies, with an extra filter on wtId and
 		// categoryId.
 		var uriBuilder = new UriBuilder(new Uri(this.Client.BaseUri, $"WTUpdate"));
 		var query = new HttpQueryBuilder()
-			.Add(nameof(contractId), contractId)
-			.Add(nameof(wtId), wtId)
-			.Add(nameof(categoryId), categoryId)
+			.Add("contractId", contractIds)
+			.Add("wtId", workTicketIdSyncIds)
+			.Add("categoryId", categoryIds)
 			.Add(nameof(updatedAfter), updatedAfter)
 			.Add(nameof(metadataLastModified), metadataLastModified)
 			.Add(nameof(skipDependencies), skipDependencies)
@@ -430,8 +430,8 @@ public sealed class WTUpdateResource : RestResource
 		return request;
 	}
 
-	public Task<HttpResult<MobileListResult<ImmsEntityUpdate_DTO>>> Entities(ISet<long> contractId, ISet<long> wtId, ISet<long> categoryId, long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-		=> this.Call<MobileListResult<ImmsEntityUpdate_DTO>>(() => this.NewEntitiesRequest(contractId, wtId, categoryId, updatedAfter, metadataLastModified, skipDependencies), ct);
+	public Task<HttpResult<MobileListResult<ImmsEntityUpdate_DTO>>> Entities(ICollection<long>? contractIds = null, ICollection<long>? workTicketIdSyncIds = null, ISet<long> categoryIds = null, long? updatedAfter = null, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, long? minimumSyncInfoId = null, bool returnAll = false)
+		=> this.Call<MobileListResult<ImmsEntityUpdate_DTO>>(() => this.NewEntitiesRequest(contractIds, workTicketIdSyncIds, categoryIds, updatedAfter, metadataLastModified, skipDependencies, minimumSyncInfoId: minimumSyncInfoId, returnAll: returnAll), ct);
 }
 
 #pragma warning restore CS1591, UF2910, UF9002, UF9003, UF9005, UF9006, UF9007, UF9008, UF9011, UF9012, UF9013, UF9014, UF9016, UF9017, UF9018, UF9019, UF9020, UF9021, UF9022, UF9023, UF9024, UF9025, UF9026, UF9027, UF9028, UF9029, UF9030, UF9031, UF9032, UF9033, UF9034, UF9035, UF9036

@@ -23,7 +23,7 @@ public sealed class JwtPreloadTokenProvider : IPreloadTokenProvider
         var immClient = clientFactory.NewImmsClient(serverUri);
         // Fetches a fresh token from the main server on every call, so each preload job carries a
         // newly issued token.
-        var accessToken = await immClient.Authentication.Token(AppConstants.PreloadServerClientId, cancellationToken: ct);
+        var accessToken = await immClient.Authentication.Token(AppConstants.PreloadServerClientId, ct: ct);
         var obj = new JObject
         {
             {"version", Version}, // DO NOT CHANGE

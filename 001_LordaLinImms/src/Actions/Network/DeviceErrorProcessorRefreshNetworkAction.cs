@@ -54,7 +54,7 @@ public sealed class DeviceErrorProcessorRefreshNetworkAction : DeviceNetworkActi
             contractIds: null,
             includeDeviceLinks: true,
             includeDeviceTasks: true,
-            cancellationToken: ct);
+            ct: ct);
 
         // IMPORTANT: scope SUB-QUERIES to the same single device id.
         // This avoids pulling record_update graph for every SR found for the device. records can have thousands of records.
@@ -75,9 +75,9 @@ public sealed class DeviceErrorProcessorRefreshNetworkAction : DeviceNetworkActi
             deviceIds: deviceIds,
             taskTypeId: null,
             incomplete: false,
-            null,
-            true,
-            cancellationToken: ct);
+            metadataLastModified: null,
+            skipDependencies: true,
+            ct: ct);
 
         var tasks = tasksResult.Content.Data;
         // Removing the tasks here, before import, leaves the local rows with those ids unchanged.

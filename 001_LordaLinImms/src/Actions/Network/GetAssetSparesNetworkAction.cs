@@ -35,7 +35,7 @@ public class GetAssetSparesNetworkAction(DataLoadConfiguration configuration) : 
         ArgumentNullException.ThrowIfNull(client);
 
         ct.ThrowIfCancellationRequested();
-        spares = await client.Asset.EntitySpares(ContractIds, cancellationToken: ct);
+        spares = await client.Asset.EntitySpares(ContractIds, ct: ct);
     }
 
     /// <inheritdoc />

@@ -68,7 +68,7 @@ public sealed class GetSrsByContractNetworkAction : AbstractNetworkAction
         result = await client.SR.AllEntities(
             new HashSet<long> { this.contractId },
             null, categoryIds, updatedAfter, null,
-            includeExtendedInfo: true, ct);
+            includeExtendedInfo: true, ct: ct);
 
         await ImportDataAsync(dc, result, ct);
         // The result is released after import so the full payload is not held in memory. Dispose

@@ -138,8 +138,8 @@ public class GetUserAssignedWorkNetworkAction : AbstractTwoStepNetworkAction
                                                      toDate: null,
                                                      dedupeIncompleteSrForAnonymized: false,
                                                      useSrAssignee: true,
-                                                     ct);
-      workTicketResult = await client.User.WorkTickets(UserId, startDate: null, endDate: null, locationId: null, updatedAfter: UpdatedAfter, includeUnassigned: true, ct);
+                                                     ct: ct);
+      workTicketResult = await client.User.WorkTickets(UserId, startDate: null, endDate: null, locationId: null, updatedAfter: UpdatedAfter, includeUnassigned: true, ct: ct);
       assetResult = await client.User.Assets(UserId, status: null, ct: ct);
       activitiesResult = await client.User.Activities(UserId, startDate: new DateTimeOffset(activitiesStartDate).ToUnixTimeMilliseconds(), updatedAfter: null, useSrAssignee: true, ct: ct);
    }
@@ -563,9 +563,9 @@ public class GetUserAssignedWorkNetworkAction : AbstractTwoStepNetworkAction
                                                                                          client!,
                                                                                          () => client!.User.NewActivitiesRequest(
                                                                                                                                 UserId,
-                                                                                                                                new DateTimeOffset(activitiesStartDate).ToUnixTimeMilliseconds(),
-                                                                                                                                null,
-                                                                                                                                true),
+                                                                                                                                startDate: new DateTimeOffset(activitiesStartDate).ToUnixTimeMilliseconds(),
+                                                                                                                                updatedAfter: null,
+                                                                                                                                useSrAssignee: true),
                                                                                          () => importBuilder,
                                                                                          returnedIds: null,
                                                                                          async _ =>

@@ -45,7 +45,7 @@ public sealed class GetWorkTicketsByContractNetworkAction : AbstractNetworkActio
                     client,
                     () => client.WT.NewEntitiesRequest(
                         contractIds: [contractId],
-                        workTicketIds: null,
+                        workTicketRefs: null,
                         updatedAfter: updatedAfter,
                         minimumSyncInfoId: null,
                         returnAll: true),

@@ -88,7 +88,7 @@ public sealed class UpdateLocationsNetworkAction : AbstractTwoStepNetworkAction
         {
             Progress?.Report(new ProgressUpdate { Message = AppResources.LoadingLocation });
             Logger.LogInformation("Loading single location ...");
-            result = await client.Location.EntityById(LocationId.Value, cancellationToken: ct);
+            result = await client.Location.EntityById(LocationId.Value, ct: ct);
             Logger.LogInformation("Single location loaded: Elapsed: {Elapsed}", stepWatch.Elapsed);
         }
         else
@@ -111,7 +111,7 @@ public sealed class UpdateLocationsNetworkAction : AbstractTwoStepNetworkAction
                 recursive: true,
                 updatedAfter: null,
                 requestDrawings: true,
-                ImmutableHashSet.Create("Drawing"),
+                associatedReferenceObject: ImmutableHashSet.Create("Drawing"),
                 ct: ct);
 
             Logger.LogInformation("Location hierarchy loaded: Elapsed: {Elapsed}", stepWatch.Elapsed);
@@ -153,7 +153,7 @@ public sealed class UpdateLocationsNetworkAction : AbstractTwoStepNetworkAction
                     recursive: true,
                     updatedAfter: null,
                     requestDrawings: true,
-                    ImmutableHashSet.Create("Drawing"),
+                    associatedReferenceObject: ImmutableHashSet.Create("Drawing"),
                     ct: ct);
             }
         }
@@ -236,7 +236,7 @@ public sealed class UpdateLocationsNetworkAction : AbstractTwoStepNetworkAction
                 recursive: true,
                 updatedAfter: null,
                 requestDrawings: true,
-                ImmutableHashSet.Create("Drawing")),
+                associatedReferenceObject: ImmutableHashSet.Create("Drawing")),
             importBuilderFactory: () => IncludeOnlyEssentialForPreload
                 ? new EssentialLocationImportBuilder(importBuilder)
                 : importBuilder,
