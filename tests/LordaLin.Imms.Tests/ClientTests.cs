@@ -109,6 +109,19 @@ public class ClientTests
         Assert.Equal(HttpStatusCode.Unauthorized, error.StatusCode);
     }
 
+    [Fact]
+    public void CallersParameterNamesReachTheQueryKeysTheServerReads()
+    {
+        using var client = NewClient(new RecordingHandler(_ => Json(HttpStatusCode.OK, "{}")));
+
+        var updates = client.SRUpdate.NewEntitiesRequest(caseSyncIds: new HashSet<long> { 4 }, includeCitations: true);
+        var asset = client.Asset.NewEntityByIdRequest(3, cacheControl: true);
+
+        Assert.Contains("srId=4", updates.RequestUri!.Query);
+        Assert.Contains("skipDependencies=true", updates.RequestUri.Query);
+        Assert.True(asset.Headers.CacheControl!.NoCache);
+    }
+
     private static ImmsClient NewClient(HttpMessageHandler handler, HttpRequestExecutionPolicy policy = null) =>
         new ImmsClientFactory(handlerProvider: () => handler,
                               configurator: settings => settings.HttpRequestExecutionPolicy = policy)
