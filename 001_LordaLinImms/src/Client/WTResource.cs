@@ -27,7 +27,7 @@ public sealed class WTResource : RestResource
 		// ends with a slash; otherwise the last segment of BaseUri is replaced.
 		var uriBuilder = new UriBuilder(new Uri(this.Client.BaseUri, $"WT"));
 		// Parameter names come from nameof, so renaming a method parameter also renames the query
-		// key the server receives.
+		// key the server receives; contractIds keeps the server's key "contractId".
 		var query = new HttpQueryBuilder()
 			.Add("contractId", contractIds)
 			.Add(nameof(stateId), stateId)
