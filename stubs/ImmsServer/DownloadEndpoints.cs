@@ -1,0 +1,93 @@
+// Stand-in for the maintenance server: the static-data and per-contract downloads (updatedAfter, ids lists, deletions).
+using LordaLin.Imms.Client;
+
+namespace ImmsServer;
+
+/// <summary>
+/// Lists from the state: each takes contractId(s) and updatedAfter (epoch ms) and returns the
+/// live entities changed since; "ids" lists every live one when returnAllIds or updatedAfter is sent.
+/// </summary>
+public static class DownloadEndpoints
+{
+    /// <summary>Path → kind of the plain per-contract lists the loaders call.</summary>
+    private static readonly (string Path, string Kind)[] Lists =
+    [
+        ("SR/all", "SR"), ("SR", "SR"), ("WT", "WT"), ("Device/all", "Device"), ("Device", "Device"), ("Asset", "Asset"),
+        ("Location", "Location"), ("Task", "Task"), ("DeviceTask", "DeviceTask"), ("PMTask", "PMTask"), ("Activity", "Activity"),
+        ("DrawingSet", "DrawingSet"), ("Drawing", "Drawing"), ("SRFormTask", "SRFormTask"), ("WTFormTask", "WTFormTask"),
+        ("DeviceTaskTemplate", "DeviceTaskTemplate"), ("DeviceTaskSetTemplate", "DeviceTaskSetTemplate"), ("SRTaskRule", "SRTaskRule"),
+        ("JobNumber", "JobNumber"), ("LaborCategory", "LaborCategory"), ("DeviceLink", "DeviceLink"), ("InstanceSetting", "InstanceSetting"),
+    ];
+
+    public static void Map(RouteGroupBuilder secured)
+    {
+        secured.MapGet("StaticData", StaticData);
+        foreach (var (path, kind) in Lists)
+        {
+            secured.MapGet(path, (HttpRequest request, ServerState state) => List(request, state, kind));
+            if (!path.Contains('/'))
+                secured.MapGet(path + "/{id:long}", (long id, ServerState state) =>
+                    Wire.List(state, state.Query(kind, null, null, new HashSet<long> { id }).Data));
+        }
+        secured.MapGet("SRUpdate", (HttpRequest request, ServerState state) => Updates(request, state, "SR", "srId"));
+        secured.MapGet("WTUpdate", (HttpRequest request, ServerState state) => Updates(request, state, "WT", "wtId"));
+        secured.MapGet("SR/ids", (HttpRequest request, ServerState state) => Ids(request, state, "SR"));
+        secured.MapGet("Device/ids", (HttpRequest request, ServerState state) => Ids(request, state, "Device"));
+        secured.MapGet("SR/deleted/entityIds", (HttpRequest request, ServerState state) =>
+            Wire.Json(state, new IdListResult { Data = state.DeletedIds("SR", Wire.Time(request, "deletedAfter")) }));
+        secured.MapGet("Asset/deletedIds", (HttpRequest request, ServerState state) =>
+            Wire.Json(state, new IdListResult { Data = state.DeletedIds("Asset", Wire.Time(request, "updatedAfter")) }));
+        secured.MapGet("User/{userId:long}/{kind}", (long userId, string kind, HttpRequest request, ServerState state) =>
+            List(request, state, kind, dto => Mentions(dto, userId)));
+    }
+
+    /// <summary>GET StaticData?entity=…&amp;contractId=…&amp;updatedAfter=: the named lists, and every live id of each.</summary>
+    private static IResult StaticData(HttpRequest request, ServerState state)
+    {
+        HashSet<long> contracts = Wire.Longs(request, "contractId");
+        DateTime? updatedAfter = Wire.Time(request, "updatedAfter");
+        var result = new StaticDataResult { Entities = new Dictionary<string, IList<IModelId>>(), AllEntityIds = new Dictionary<string, ISet<long>>() };
+        foreach (string name in request.Query["entity"].SelectMany(v => (v ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)).Distinct())
+        {
+            // The contract list itself is not cut down to the contracts asked for.
+            var (data, ids) = state.Query(name, name == "Contract" ? null : contracts, updatedAfter);
+            result.Entities[name] = data.Cast<IModelId>().ToList();
+            result.AllEntityIds[name] = new SortedSet<long>(ids);
+        }
+        return Wire.Json(state, result);
+    }
+
+    private static IResult List(HttpRequest request, ServerState state, string kind, Func<EntityWithId_DTO, bool> filter = null)
+    {
+        HashSet<long> contracts = Wire.Longs(request, "contractId");
+        contracts.UnionWith(Wire.Longs(request, "contractIds"));
+        HashSet<long> only = Wire.Longs(request, "id");
+        only.UnionWith(Wire.Longs(request, kind == "SR" ? "srId" : kind == "Device" ? "deviceId" : "id"));
+        HashSet<long> categories = Wire.Longs(request, "categoryId");
+        DateTime? updatedAfter = Wire.Time(request, "updatedAfter");
+        var (data, ids) = state.Query(kind, contracts, updatedAfter, only, dto =>
+            (filter is null || filter(dto)) && (categories.Count == 0 || EntityGraph.Get(dto, "Category") is not EntityWithId_DTO c || categories.Contains(c.Id)));
+        bool withIds = Wire.Bool(request, "returnAllIds") || updatedAfter is not null;
+        return Wire.List(state, data, withIds ? ids : null);
+    }
+
+    /// <summary>The updates of the cases (work tickets) in the contracts, of those changed after updatedAfter.</summary>
+    private static IResult Updates(HttpRequest request, ServerState state, string kind, string idKey)
+    {
+        var (parents, _) = state.Query(kind, Wire.Longs(request, "contractId"), Wire.Time(request, "updatedAfter"), Wire.Longs(request, idKey));
+        var updates = parents.SelectMany(p => (EntityGraph.Get(p, "AllUpdates") ?? EntityGraph.Get(p, "Updates")) as IEnumerable<object> ?? [])
+            .OfType<IModelId>();
+        return Wire.List(state, updates);
+    }
+
+    private static IResult Ids(HttpRequest request, ServerState state, string kind) =>
+        Wire.Json(state, new IdListResult { Data = state.Query(kind, Wire.Longs(request, "contractId"), null).Ids });
+
+    /// <summary>Whether a user-scoped list holds the entity: the user is named in it (assigned, created by, …).</summary>
+    private static bool Mentions(EntityWithId_DTO dto, long userId)
+    {
+        bool found = false;
+        EntityGraph.Walk(dto, part => found |= part is User_DTO user && user.Id == userId);
+        return found;
+    }
+}

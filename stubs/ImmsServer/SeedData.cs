@@ -1,0 +1,23 @@
+// Stand-in for the maintenance server: the shape of seed.json (read with the client's own JsonDtoSerializer).
+using System.Text.Json.Serialization;
+using LordaLin.Imms.Client;
+
+namespace ImmsServer;
+
+/// <summary>
+/// What the stand-in starts with: the API version it reports, the login providers, the users,
+/// and the entities by kind ("Contract", "Priority", "SR", "Device", …), each a DTO with its classCode.
+/// </summary>
+public sealed class SeedData
+{
+    [JsonPropertyName("apiVersion")]
+    public string ApiVersion { get; set; }
+    [JsonPropertyName("logonBanner")]
+    public bool LogonBanner { get; set; }
+    [JsonPropertyName("providers")]
+    public List<AuthenticationProvider_DTO> Providers { get; set; } = [];
+    [JsonPropertyName("users")]
+    public List<SeedUser> Users { get; set; } = [];
+    [JsonPropertyName("entities")]
+    public Dictionary<string, List<IModelId>> Entities { get; set; } = [];
+}

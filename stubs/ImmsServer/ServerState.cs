@@ -1,0 +1,292 @@
+// Stand-in for the maintenance server: its whole state (users, sessions, entities by kind, files, logs) and the work on it.
+using System.Reflection;
+using System.Security.Cryptography;
+using LordaLin.Imms.Client;
+
+namespace ImmsServer;
+
+/// <summary>
+/// Users with passwords and permissions, sessions, the entities by kind with their last change
+/// and deletion time, the uuid → id map, the actionIds already done, and the files with their
+/// SHA-512 digests. One lock guards it all.
+/// </summary>
+public sealed class ServerState
+{
+    private readonly object gate = new();
+    private readonly List<SeedUser> users;
+    private readonly Dictionary<string, (long UserId, DateTime LastUsed)> sessions = [];
+    private readonly Dictionary<string, List<StoredEntity>> entities = new(StringComparer.OrdinalIgnoreCase);
+    private readonly Dictionary<string, long> idsByUuid = [];
+    private readonly Dictionary<string, EntityWithId_DTO> doneActions = [];
+    private readonly Dictionary<long, StoredFile> files = [];
+    private readonly Dictionary<long, long> fileOfOwner = [];
+    private long lastId;
+
+    public JsonDtoSerializer Serializer { get; } = new(null);
+    public string ApiVersion { get; }
+    public bool LogonBanner { get; }
+    public IReadOnlyList<AuthenticationProvider_DTO> Providers { get; }
+    public List<RequestLogCreate> Logs { get; } = [];
+
+    private ServerState(SeedData seed)
+    {
+        ApiVersion = seed.ApiVersion;
+        LogonBanner = seed.LogonBanner;
+        Providers = seed.Providers;
+        users = seed.Users;
+        DateTime now = DateTime.UtcNow;
+        foreach (var (kind, list) in seed.Entities)
+            entities[kind] = list.OfType<EntityWithId_DTO>().Select(dto => new StoredEntity { Kind = kind, Dto = dto, LastModified = now }).ToList();
+        entities["User"] = users.Select(u => new StoredEntity { Kind = "User", Dto = u.User, LastModified = now }).ToList();
+        foreach (StoredEntity stored in entities.Values.SelectMany(l => l))
+            EntityGraph.Walk(stored.Dto, dto => lastId = Math.Max(lastId, dto.Id));
+        foreach (StoredEntity stored in entities.Values.SelectMany(l => l))
+            AssignIds(stored.Dto, now);
+    }
+
+    public static ServerState Load(string seedPath)
+    {
+        var serializer = new JsonDtoSerializer(null);
+        using FileStream stream = System.IO.File.OpenRead(seedPath);
+        return new ServerState((SeedData)serializer.Deserialize(typeof(SeedData), stream).GetAwaiter().GetResult());
+    }
+
+    // ---- users and sessions
+
+    /// <summary>The user whose name and password match (provider, when given, must be the user's), else why not.</summary>
+    public (User_MDTO User, LoginFailed? Reason) CheckLogin(string name, string password, string provider)
+    {
+        SeedUser user = users.FirstOrDefault(u => string.Equals(u.User.Name, name, StringComparison.OrdinalIgnoreCase));
+        if (user is null || user.Password != password)
+            return (null, LoginFailed.InvalidNamePassword);
+        if (provider is not null && user.User.AuthenticationProvider?.Name is string own && own != provider)
+            return (null, LoginFailed.ProviderNotFound);
+        return (user.User, null);
+    }
+
+    public string NewSession(long userId)
+    {
+        string token = Convert.ToHexString(RandomNumberGenerator.GetBytes(24));
+        lock (gate)
+            sessions[token] = (userId, DateTime.UtcNow);
+        return token;
+    }
+
+    /// <summary>The session's user (and the session marked as used), or null for no or an ended session.</summary>
+    public User_MDTO SessionUser(string token)
+    {
+        lock (gate)
+        {
+            if (token is null || !sessions.TryGetValue(token, out var session))
+                return null;
+            sessions[token] = (session.UserId, DateTime.UtcNow);
+            return users.First(u => u.User.Id == session.UserId).User;
+        }
+    }
+
+    public bool EndSession(string token)
+    {
+        lock (gate)
+            return token is not null && sessions.Remove(token);
+    }
+
+    /// <summary>Ends the user's session that was used longest ago.</summary>
+    public bool EndLongestNotUsedSession(long userId)
+    {
+        lock (gate)
+        {
+            var oldest = sessions.Where(s => s.Value.UserId == userId).OrderBy(s => s.Value.LastUsed).Select(s => s.Key).FirstOrDefault();
+            return oldest is not null && sessions.Remove(oldest);
+        }
+    }
+
+    // ---- entities
+
+    /// <summary>
+    /// The live entities of a kind in the given contracts (entities that name no contract always
+    /// count) and, of those, the ones changed after updatedAfter; ids lists every live one.
+    /// </summary>
+    public (List<EntityWithId_DTO> Data, List<long> Ids) Query(string kind, ICollection<long> contractIds, DateTime? updatedAfter,
+                                                              ICollection<long> onlyIds = null, Func<EntityWithId_DTO, bool> filter = null)
+    {
+        lock (gate)
+        {
+            var live = Stored(kind).Where(s => s.Deleted is null
+                    && (onlyIds is not { Count: > 0 } || onlyIds.Contains(s.Dto.Id))
+                    && (filter is null || filter(s.Dto))
+                    && (contractIds is not { Count: > 0 } || EntityGraph.ContractIds(s.Dto).ToList() is var ids && (ids.Count == 0 || ids.Any(contractIds.Contains))))
+                .ToList();
+            return (live.Where(s => updatedAfter is null || s.LastModified > updatedAfter).Select(s => s.Dto).ToList(),
+                    live.Select(s => s.Dto.Id).ToList());
+        }
+    }
+
+    /// <summary>Ids of the entities of a kind deleted after the time given.</summary>
+    public List<long> DeletedIds(string kind, DateTime? deletedAfter)
+    {
+        lock (gate)
+            return Stored(kind).Where(s => s.Deleted is DateTime d && (deletedAfter is null || d > deletedAfter)).Select(s => s.Dto.Id).ToList();
+    }
+
+    /// <summary>Marks an entity deleted (it leaves the lists and the ids, and enters the deleted ids).</summary>
+    public bool Delete(string kind, long id)
+    {
+        lock (gate)
+        {
+            StoredEntity stored = Stored(kind).FirstOrDefault(s => s.Dto.Id == id && s.Deleted is null);
+            if (stored is null)
+                return false;
+            stored.Deleted = stored.LastModified = DateTime.UtcNow;
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// Does an upload action (SRCreate, SRUpdate, WTTransit, …): creates the entity it carries
+    /// (id null) or merges it into entity id, adds its entityUpdate to the entity's updates, moves
+    /// it to the transition's target state, adds the custom-field values of the valueLists, hands out ids for everything new (the same id for a
+    /// uuid already known), and returns the entity. A repeated actionId returns the first result.
+    /// </summary>
+    public EntityWithId_DTO Apply(string kind, object action, long? id, IEnumerable<string> valueLists)
+    {
+        lock (gate)
+        {
+            string actionId = (action as IHasUUIDAction)?.ActionId;
+            if (actionId is not null && doneActions.TryGetValue(actionId, out EntityWithId_DTO done))
+                return done;
+            var sent = EntityGraph.Get(action, "Entity") as EntityWithId_DTO;
+            StoredEntity stored;
+            if (id is null)
+            {
+                if (sent is null)
+                    throw new BadHttpRequestException("The action carries no entity.");
+                stored = sent is IHasUUID { Uuid: string uuid } && idsByUuid.TryGetValue(uuid, out long known)
+                    ? Stored(kind).FirstOrDefault(s => s.Dto.Id == known) : null;
+                if (stored is null)
+                {
+                    sent.Id = 0;
+                    stored = new StoredEntity { Kind = kind, Dto = sent };
+                    Stored(kind).Add(stored);
+                }
+            }
+            else
+            {
+                stored = Stored(kind).FirstOrDefault(s => s.Dto.Id == id && s.Deleted is null)
+                    ?? throw new BadHttpRequestException($"{kind} {id} not found", StatusCodes.Status404NotFound);
+                if (sent is not null)
+                    EntityGraph.Merge(stored.Dto, sent);
+            }
+            if (EntityGraph.Get(action, "EntityUpdate") is EntityWithId_DTO update)
+            {
+                if (!EntityGraph.AddTo(stored.Dto, "AllUpdates", update))
+                    EntityGraph.AddTo(stored.Dto, "Updates", update);
+            }
+            foreach (string list in valueLists)
+            {
+                foreach (object value in EntityGraph.Get(action, list) as System.Collections.IEnumerable ?? Array.Empty<object>())
+                    EntityGraph.AddTo(stored.Dto, "CustomFieldValues", value);
+            }
+            if (EntityGraph.Get(action, "EntityTransition") is MachineTransition_DTO { Target: not null } transition)
+            {
+                PropertyInfo state = stored.Dto.GetType().GetProperty("State");
+                if (state is not null && state.PropertyType.IsInstanceOfType(transition.Target))
+                    state.SetValue(stored.Dto, transition.Target);
+            }
+            DateTime now = DateTime.UtcNow;
+            stored.LastModified = now;
+            if (stored.Dto is IHasLastModified changed)
+                changed.LastModified = now;
+            AssignIds(stored.Dto, now);
+            if (actionId is not null)
+                doneActions[actionId] = stored.Dto;
+            return stored.Dto;
+        }
+    }
+
+    /// <summary>
+    /// Does an edit of a part of an entity (a material usage of an update, …): merges the action's
+    /// entity into the part with that id and returns the part.
+    /// </summary>
+    public EntityWithId_DTO ApplyToPart(string kind, long id, long partId, object action)
+    {
+        lock (gate)
+        {
+            StoredEntity stored = Stored(kind).FirstOrDefault(s => s.Dto.Id == id && s.Deleted is null)
+                ?? throw new BadHttpRequestException($"{kind} {id} not found", StatusCodes.Status404NotFound);
+            EntityWithId_DTO part = null;
+            EntityGraph.Walk(stored.Dto, dto => part ??= dto.Id == partId && !dto.ReferenceOnly ? dto : null);
+            if (part is null)
+                throw new BadHttpRequestException($"{kind} {id} has no part {partId}", StatusCodes.Status404NotFound);
+            if (EntityGraph.Get(action, "Entity") is EntityWithId_DTO sent)
+                EntityGraph.Merge(part, sent);
+            stored.LastModified = DateTime.UtcNow;
+            AssignIds(stored.Dto, stored.LastModified);
+            return part;
+        }
+    }
+
+    // ---- files
+
+    /// <summary>Keeps a file under a new id and returns its metadata with the SHA-512 digest.</summary>
+    public FileMetaData_DTO AddFile(string name, string contentType, byte[] content)
+    {
+        lock (gate)
+        {
+            var file = new StoredFile { Id = ++lastId, Name = name, ContentType = contentType, Content = content, Digest = SHA512.HashData(content) };
+            files[file.Id] = file;
+            return Metadata(file);
+        }
+    }
+
+    /// <summary>A file by its own id, or by the id of the entity part that holds it (update file, file value, drawing, …).</summary>
+    public StoredFile File(long id)
+    {
+        lock (gate)
+            return files.GetValueOrDefault(id) ?? (fileOfOwner.TryGetValue(id, out long fileId) ? files.GetValueOrDefault(fileId) : null);
+    }
+
+    private static FileMetaData_DTO Metadata(StoredFile file) => new()
+    {
+        Id = file.Id,
+        Digest = file.Digest,
+        OriginalName = file.Name,
+        ContentType = file.ContentType,
+        Size = file.Content.Length,
+        LastModified = DateTime.UtcNow,
+    };
+
+    private List<StoredEntity> Stored(string kind)
+    {
+        if (!entities.TryGetValue(kind, out List<StoredEntity> list))
+            entities[kind] = list = [];
+        return list;
+    }
+
+    /// <summary>
+    /// New parts (id 0 or below) get the id their uuid already has, else the next id; each part
+    /// that holds an uploaded file's metadata is noted so the file downloads find it by the part's id.
+    /// </summary>
+    private void AssignIds(EntityWithId_DTO root, DateTime now)
+    {
+        EntityGraph.Walk(root, dto =>
+        {
+            string uuid = (dto as IHasUUID)?.Uuid;
+            if (dto.Id <= 0)
+            {
+                dto.Id = uuid is not null && idsByUuid.TryGetValue(uuid, out long known) ? known : ++lastId;
+                if (dto is IHasLastModified changed)
+                    changed.LastModified = now;
+            }
+            if (uuid is not null)
+                idsByUuid.TryAdd(uuid, dto.Id);
+            foreach (PropertyInfo property in dto.GetType().GetProperties().Where(p => p.PropertyType == typeof(FileMetaData_DTO)))
+            {
+                if (property.GetValue(dto) is FileMetaData_DTO { Id: > 0 } metadata && files.TryGetValue(metadata.Id, out StoredFile file))
+                {
+                    fileOfOwner[dto.Id] = file.Id;
+                    metadata.Digest ??= file.Digest;
+                }
+            }
+        });
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for the maintenance server: one entity it holds, with the times that updatedAfter and the deletion queries read.
+using LordaLin.Imms.Client;
+
+namespace ImmsServer;
+
+/// <summary>An entity of one kind (the resource or static-data name), its last change and its deletion time.</summary>
+public sealed class StoredEntity
+{
+    public string Kind { get; init; }
+    public EntityWithId_DTO Dto { get; set; }
+    public DateTime LastModified { get; set; }
+    public DateTime? Deleted { get; set; }
+}
