@@ -6,8 +6,8 @@ using Microsoft.AspNetCore.Hosting.Server.Features;
 namespace ImmsServer;
 
 /// <summary>
-/// Builds the stand-in: Kestrel on 127.0.0.1 at the "Port" setting (command line --port=N or
-/// appsettings.json; 0 takes any free port), the state read from the "Seed" file, and the
+/// Builds the stand-in: Kestrel at the "Host" (127.0.0.1 in appsettings.json) and "Port" settings
+/// (command line --port=N or appsettings.json; 0 takes any free port), the state read from the "Seed" file, and the
 /// endpoints the client calls.
 /// </summary>
 public static class StandIn
@@ -16,7 +16,7 @@ public static class StandIn
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
         int port = builder.Configuration.GetValue("Port", 0);
-        builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
+        builder.WebHost.UseUrls($"http://{builder.Configuration["Host"] ?? "localhost"}:{port}");
         string seed = Path.Combine(AppContext.BaseDirectory, builder.Configuration["Seed"] ?? "seed.json");
         builder.Services.AddSingleton(ServerState.Load(seed));
 

@@ -1,0 +1,178 @@
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Security.Cryptography;
+using ImmsServer;
+using LordaLin.Imms.Client;
+using Microsoft.AspNetCore.Builder;
+
+namespace LordaLin.Imms.Tests;
+
+/// <summary>
+/// The server jobs (login, contract download, case upload, attachment upload) through the client's
+/// own ImmsClientFactory and resources, against the stand-in started on a free port of this machine.
+/// </summary>
+public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>
+{
+    private const long ContractId = 100;
+    private readonly StandInServer server;
+
+    public ServerJobTests(StandInServer server) => this.server = server;
+
+    /// <summary>The stand-in, started once for the class with the seed file and Port=0.</summary>
+    public sealed class StandInServer : IAsyncLifetime
+    {
+        private WebApplication app;
+        public Uri Address { get; private set; }
+
+        public async Task InitializeAsync()
+        {
+            app = StandIn.Build(["--Port=0"]);
+            await app.StartAsync();
+            Address = StandIn.Address(app);
+        }
+
+        public async Task DisposeAsync() => await app.DisposeAsync();
+    }
+
+    private ImmsClient NewClient() => new ImmsClientFactory().NewImmsClient(server.Address);
+
+    private static async Task<ImmsClient> LoggedIn(ImmsClient client)
+    {
+        using var login = await client.Authentication.Login(new LoginParameters { Username = "tech", Password = "tech-pass", Provider = "Internal" });
+        Assert.True(login.Content.Success);
+        return client;
+    }
+
+    [Fact]
+    public async Task LoginWithTheRightPasswordOpensASessionUntilLogout()
+    {
+        ImmsClient client = NewClient();
+        using var providers = await client.AuthenticationProvider.AllEntities();
+        string provider = Assert.Single(providers.Content.Data).Name;
+
+        using var login = await client.Authentication.Login(new LoginParameters { Username = "tech", Password = "tech-pass", Provider = provider });
+
+        Assert.True(login.Content.Success);
+        Assert.Equal("tech", login.Content.Entity.Name);
+        Assert.Equal(provider, login.Content.Entity.AuthenticationProvider.Name);
+        Assert.Contains(login.Content.Entity.Permissions, p => p.Entity == "Case" && p.Mode == PermissionMode.Create);
+        Assert.NotNull(client.Cookies.GetCookieHeader(server.Address));
+        using (var alive = await client.Authentication.Test())
+            Assert.Equal(HttpStatusCode.OK, alive.StatusCode);
+
+        using var logout = await client.Authentication.Logout();
+        Assert.True(logout.Content.Success);
+        var ended = await Assert.ThrowsAsync<HttpStatusCodeException>(() => client.Authentication.Test());
+        Assert.Equal(HttpStatusCode.Unauthorized, ended.StatusCode);
+    }
+
+    [Fact]
+    public async Task LoginWithAWrongPasswordIsRefusedAndOpensNoSession()
+    {
+        ImmsClient client = NewClient();
+
+        using var login = await client.Authentication.Login(new LoginParameters { Username = "tech", Password = "auditor-pass", Provider = "Internal" });
+
+        Assert.Equal(HttpStatusCode.Unauthorized, login.StatusCode);
+        Assert.False(login.Content.Success);
+        Assert.Equal(LoginFailed.InvalidNamePassword, login.Content.Reason);
+        Assert.Null(login.Content.Entity);
+        var test = await Assert.ThrowsAsync<HttpStatusCodeException>(() => client.Authentication.Test());
+        Assert.Equal(HttpStatusCode.Unauthorized, test.StatusCode);
+        await Assert.ThrowsAsync<HttpStatusCodeException>(() => client.StaticData.AllEntities(["Contract"], null, null));
+    }
+
+    [Fact]
+    public async Task ContractDownloadGivesTheStaticDataAndTheContractsCasesAsTheirOwnTypes()
+    {
+        ImmsClient client = await LoggedIn(NewClient());
+
+        using var statics = await client.StaticData.AllEntities(["Contract", "User", "Priority"], new HashSet<long> { ContractId }, null);
+        using var cases = await client.SR.AllEntities(new HashSet<long> { ContractId }, null, null, null, null, true);
+
+        var contract = Assert.IsType<Contract_DTO>(Assert.Single(statics.Content.Entities["Contract"]));
+        Assert.Equal(ContractId, contract.Id);
+        Assert.Equal(statics.Content.Entities["Priority"].Select(p => p.Id).Order(), statics.Content.AllEntityIds["Priority"].Order());
+        Assert.All(statics.Content.Entities["User"], u => Assert.IsType<User_MDTO>(u));
+        SR_MDTO seeded = Assert.Single(cases.Content.Data, c => c.Number == "SR-300");
+        Assert.Equal(ContractId, seeded.Contract.Id);
+        Assert.IsType<SRState_DTO>(seeded.State);
+
+        // An incremental download after now gives no entities but still every live id.
+        long later = DateTimeOffset.UtcNow.AddMinutes(1).ToUnixTimeMilliseconds();
+        using var none = await client.StaticData.AllEntities(["Priority"], new HashSet<long> { ContractId }, later);
+        Assert.Empty(none.Content.Entities["Priority"]);
+        Assert.Equal(2, none.Content.AllEntityIds["Priority"].Count);
+    }
+
+    [Fact]
+    public async Task CaseCreatedOfflineReachesTheServerOnceAndComesBackWithItsServerIds()
+    {
+        ImmsClient client = await LoggedIn(NewClient());
+        long before = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - 1;
+        string caseUuid = Guid.NewGuid().ToString(), updateUuid = Guid.NewGuid().ToString();
+        SRCreate NewAction() => new()
+        {
+            ActionId = "create-" + caseUuid,
+            Entity = new SR_MDTO { Uuid = caseUuid, Name = "Noisy bearing", Contract = new Contract_DTO { Id = ContractId, ReferenceOnly = true } },
+            EntityUpdate = new SRUpdate_MDTO { Uuid = updateUuid, Description = "Heard at start-up" },
+        };
+
+        using var created = await client.SR.Create(NewAction());
+        using var repeated = await client.SR.Create(NewAction());
+        using var next = await client.SR.AllEntities(new HashSet<long> { ContractId }, null, null, before, null, true);
+        using var updates = await client.SRUpdate.Entities(new HashSet<long> { ContractId }, null, null, before, null, true);
+
+        SR_MDTO reply = Assert.Single(created.Content.Data);
+        Assert.True(reply.Id > 0);
+        Assert.Equal(caseUuid, reply.Uuid);
+        ImmsEntityUpdate_DTO update = Assert.Single(reply.AllUpdates);
+        Assert.Equal(updateUuid, update.Uuid);
+        Assert.True(update.Id > 0 && update.Id != reply.Id);
+        Assert.Equal(reply.Id, Assert.Single(repeated.Content.Data).Id);
+
+        SR_MDTO downloaded = Assert.Single(next.Content.Data, c => c.Uuid == caseUuid);
+        Assert.Equal(reply.Id, downloaded.Id);
+        Assert.DoesNotContain(next.Content.Data, c => c.Number == "SR-300");
+        Assert.Contains(300L, next.Content.Ids);
+        Assert.Contains(reply.Id, next.Content.Ids);
+        Assert.Contains(updates.Content.Data, u => u.Id == update.Id && u.Uuid == updateUuid);
+    }
+
+    [Fact]
+    public async Task AttachmentUploadedWithAnUpdateIsServedBackByItsIds()
+    {
+        ImmsClient client = await LoggedIn(NewClient());
+        byte[] photo = RandomNumberGenerator.GetBytes(4096);
+        var content = new MultipartFormDataContent();
+        var part = new ByteArrayContent(photo);
+        part.Headers.ContentType = new MediaTypeHeaderValue("image/jpeg");
+        content.Add(part, "file", "seal.jpg");
+
+        using var uploaded = await client.FileUpload.Upload(content);
+        FileMetaData_DTO metadata = Assert.Single(uploaded.Content.Data);
+        Assert.Equal(SHA512.HashData(photo), metadata.Digest);
+
+        string fileUuid = Guid.NewGuid().ToString();
+        using var updated = await client.SR.Update(300, new SRUpdate
+        {
+            ActionId = Guid.NewGuid().ToString(),
+            EntityUpdate = new SRUpdate_MDTO
+            {
+                Uuid = Guid.NewGuid().ToString(),
+                Description = "Photo of the seal",
+                Files = [new UpdateFile_DTO { Uuid = fileUuid, FileName = "seal.jpg", MetaData = new FileMetaData_DTO { Id = metadata.Id } }],
+            },
+        });
+        ImmsEntityUpdate_DTO update = Assert.Single(Assert.Single(updated.Content.Data).AllUpdates, u => u.Description == "Photo of the seal");
+        UpdateFile_DTO file = Assert.Single(update.Files);
+        Assert.Equal(fileUuid, file.Uuid);
+        Assert.Equal(metadata.Digest, file.MetaData.Digest);
+
+        using var download = await client.SR.FileContent(300, update.Id, file.Id);
+        using var bytes = new MemoryStream();
+        await download.Content.CopyToAsync(bytes);
+        Assert.Equal(photo, bytes.ToArray());
+    }
+}
