@@ -37,6 +37,36 @@ public static class DownloadEndpoints
             Wire.Json(state, new IdListResult { Data = state.DeletedIds("SR", Wire.Time(request, "deletedAfter")) }));
         secured.MapGet("Asset/deletedIds", (HttpRequest request, ServerState state) =>
             Wire.Json(state, new IdListResult { Data = state.DeletedIds("Asset", Wire.Time(request, "updatedAfter")) }));
+        secured.MapPost("Device/devices", async (HttpRequest request, ServerState state) =>
+        {
+            var body = await Wire.Read<DevicePostIdsGetData>(state, request);
+            return Wire.List(state, state.Query("Device", null, null, body.DeviceIds?.ToHashSet() ?? []).Data);
+        });
+        secured.MapPost("Device/contractids", async (HttpRequest request, ServerState state) =>
+        {
+            var body = await Wire.Read<DevicePostIdsGetData>(state, request);
+            var devices = state.Query("Device", null, null, body.DeviceIds?.ToHashSet() ?? []).Data;
+            return Wire.List(state, devices.Select(d => new DeviceContractMap_MDTO { Id = d.Id, DeviceId = d.Id, ContractIds = EntityGraph.ContractIds(d).ToList() }));
+        });
+        secured.MapPost("DeviceUpdate", async (HttpRequest request, ServerState state) =>
+        {
+            var body = await Wire.Read<DeviceUpdateFetchData>(state, request);
+            return Wire.List(state, state.Updates("Device", body.ContractIds, null, body.DeviceIds));
+        });
+        secured.MapPost("Task/entities", async (HttpRequest request, ServerState state) =>
+        {
+            var body = await Wire.Read<TaskGetAllList>(state, request);
+            var refs = new HashSet<long>((body.DeviceIds ?? new HashSet<long>()).Concat(body.SrIds ?? new HashSet<long>()));
+            var (data, ids) = state.Query("Task", null, null, null, dto => refs.Count == 0 || Refers(dto, refs));
+            return Wire.List(state, data, body.ReturnAllIds ? ids : null);
+        });
+        secured.MapPost("DeviceTypeAttributeStateBehavior/entities", async (HttpRequest request, ServerState state) =>
+        {
+            var body = await Wire.Read<DeviceTypeAttributeStateBehaviorGetData>(state, request);
+            var types = body.DeviceTypeIds ?? new HashSet<long>();
+            return Wire.List(state, state.Query("DeviceTypeAttributeStateBehavior", body.ContractIds, null, null,
+                dto => types.Count == 0 || EntityGraph.Get(dto, "DeviceType") is EntityWithId_DTO t && types.Contains(t.Id)).Data);
+        });
         secured.MapGet("User/{userId:long}/{kind}", (long userId, string kind, HttpRequest request, ServerState state) =>
             List(request, state, kind, dto => Mentions(dto, userId)));
     }
@@ -74,10 +104,15 @@ public static class DownloadEndpoints
     /// <summary>The updates of the cases (work tickets) in the contracts, of those changed after updatedAfter.</summary>
     private static IResult Updates(HttpRequest request, ServerState state, string kind, string idKey)
     {
-        var (parents, _) = state.Query(kind, Wire.Longs(request, "contractId"), Wire.Time(request, "updatedAfter"), Wire.Longs(request, idKey));
-        var updates = parents.SelectMany(p => (EntityGraph.Get(p, "AllUpdates") ?? EntityGraph.Get(p, "Updates")) as IEnumerable<object> ?? [])
-            .OfType<IModelId>();
-        return Wire.List(state, updates);
+        return Wire.List(state, state.Updates(kind, Wire.Longs(request, "contractId"), Wire.Time(request, "updatedAfter"), Wire.Longs(request, idKey)));
+    }
+
+    /// <summary>Whether the entity refers to (holds a part with) one of the ids.</summary>
+    private static bool Refers(EntityWithId_DTO dto, ISet<long> ids)
+    {
+        bool found = false;
+        EntityGraph.Walk(dto, part => found |= !ReferenceEquals(part, dto) && ids.Contains(part.Id));
+        return found;
     }
 
     private static IResult Ids(HttpRequest request, ServerState state, string kind) =>

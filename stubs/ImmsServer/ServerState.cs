@@ -41,7 +41,10 @@ public sealed class ServerState
         foreach (StoredEntity stored in entities.Values.SelectMany(l => l))
             EntityGraph.Walk(stored.Dto, dto => lastId = Math.Max(lastId, dto.Id));
         foreach (StoredEntity stored in entities.Values.SelectMany(l => l))
+        {
             AssignIds(stored.Dto, now);
+            stored.Updates.AddRange(((EntityGraph.Get(stored.Dto, "AllUpdates") ?? EntityGraph.Get(stored.Dto, "Updates")) as IEnumerable<object> ?? []).OfType<EntityWithId_DTO>());
+        }
     }
 
     public static ServerState Load(string seedPath)
@@ -121,6 +124,14 @@ public sealed class ServerState
         }
     }
 
+    /// <summary>The updates of the live entities of a kind (in the contracts, of those ids) changed after updatedAfter.</summary>
+    public List<EntityWithId_DTO> Updates(string kind, ICollection<long> contractIds, DateTime? updatedAfter, ICollection<long> parentIds)
+    {
+        var (parents, _) = Query(kind, contractIds, updatedAfter, parentIds);
+        lock (gate)
+            return Stored(kind).Where(s => parents.Contains(s.Dto)).SelectMany(s => s.Updates).ToList();
+    }
+
     /// <summary>Ids of the entities of a kind deleted after the time given.</summary>
     public List<long> DeletedIds(string kind, DateTime? deletedAfter)
     {
@@ -178,6 +189,7 @@ public sealed class ServerState
             }
             if (EntityGraph.Get(action, "EntityUpdate") is EntityWithId_DTO update)
             {
+                stored.Updates.Add(update);
                 if (!EntityGraph.AddTo(stored.Dto, "AllUpdates", update))
                     EntityGraph.AddTo(stored.Dto, "Updates", update);
             }

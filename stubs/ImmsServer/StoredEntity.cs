@@ -10,4 +10,6 @@ public sealed class StoredEntity
     public EntityWithId_DTO Dto { get; set; }
     public DateTime LastModified { get; set; }
     public DateTime? Deleted { get; set; }
+    /// <summary>The updates (comments, transitions, …) sent for it, also where its DTO has no list that takes them.</summary>
+    public List<EntityWithId_DTO> Updates { get; } = [];
 }
