@@ -90,6 +90,9 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>
 
         using var statics = await client.StaticData.AllEntities(["Contract", "User", "Priority"], new HashSet<long> { ContractId }, null);
         using var cases = await client.SR.AllEntities(new HashSet<long> { ContractId }, null, null, null, null, true);
+        using var devices = await client.Device.AllEntities(new HashSet<long> { ContractId }, null, null, true, null, true);
+        using var deviceContracts = await client.Device.DeviceContractIds(new DevicePostIdsGetData { DeviceIds = [200] });
+        using var otherContract = await client.Device.AllEntities(new HashSet<long> { ContractId + 1 }, null, null, true, null, true);
 
         var contract = Assert.IsType<Contract_DTO>(Assert.Single(statics.Content.Entities["Contract"]));
         Assert.Equal(ContractId, contract.Id);
@@ -98,6 +101,10 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>
         SR_MDTO seeded = Assert.Single(cases.Content.Data, c => c.Number == "SR-300");
         Assert.Equal(ContractId, seeded.Contract.Id);
         Assert.IsType<SRState_DTO>(seeded.State);
+        Assert.Equal(200, Assert.Single(devices.Content.Data).Id);
+        Assert.Equal([200L], devices.Content.Ids);
+        Assert.Equal([ContractId], Assert.Single(deviceContracts.Content.Data).ContractIds);
+        Assert.Empty(otherContract.Content.Data);
 
         // An incremental download after now gives no entities but still every live id.
         long later = DateTimeOffset.UtcNow.AddMinutes(1).ToUnixTimeMilliseconds();
