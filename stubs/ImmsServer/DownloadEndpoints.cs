@@ -67,6 +67,27 @@ public static class DownloadEndpoints
             return Wire.List(state, state.Query("DeviceTypeAttributeStateBehavior", body.ContractIds, null, null,
                 dto => types.Count == 0 || EntityGraph.Get(dto, "DeviceType") is EntityWithId_DTO t && types.Contains(t.Id)).Data);
         });
+        secured.MapPost("SR/refresh", async (HttpRequest request, ServerState state) =>
+        {
+            var body = await Wire.Read<SRsGet>(state, request);
+            return Wire.List(state, state.Query("SR", null, body.UpdatedAfter, body.SrIds?.ToHashSet() ?? []).Data);
+        });
+        secured.MapPost("Asset/assets", async (HttpRequest request, ServerState state) =>
+            Wire.List(state, state.Query("Asset", null, null, (await Wire.Read<AssetIdsData_Dto>(state, request)).AssetIds?.ToHashSet() ?? []).Data));
+        secured.MapPost("PMTask/tasks", async (HttpRequest request, ServerState state) =>
+            Wire.List(state, state.Query("PMTask", null, null, (await Wire.Read<PMTaskIdsGetList>(state, request)).TaskIds?.ToHashSet() ?? []).Data));
+        secured.MapGet("Device/{id:long}/SR", (long id, ServerState state) =>
+            Wire.List(state, state.Query("SR", null, null, null, dto => Refers(dto, new HashSet<long> { id })).Data));
+        secured.MapGet("Device/{id:long}/Update", (long id, HttpRequest request, ServerState state) =>
+            Wire.List(state, state.Updates("Device", null, Wire.Time(request, "updatedAfter"), new HashSet<long> { id })));
+        secured.MapGet("SR/{id:long}/Device", (long id, ServerState state) =>
+        {
+            var (cases, _) = state.Query("SR", null, null, new HashSet<long> { id });
+            var deviceIds = new HashSet<long>();
+            foreach (var sr in cases)
+                EntityGraph.Walk(sr, part => { if (part is Device_DTO) deviceIds.Add(part.Id); });
+            return Wire.List(state, deviceIds.Count == 0 ? [] : state.Query("Device", null, null, deviceIds).Data);
+        });
         secured.MapGet("User/{userId:long}/{kind}", (long userId, string kind, HttpRequest request, ServerState state) =>
             List(request, state, kind, dto => Mentions(dto, userId)));
     }

@@ -155,7 +155,7 @@ public sealed class ServerState
     /// <summary>
     /// Does an upload action (SRCreate, SRUpdate, WTTransit, …): creates the entity it carries
     /// (id null) or merges it into entity id, adds its entityUpdate to the entity's updates, moves
-    /// it to the transition's target state, adds the custom-field values of the valueLists, hands out ids for everything new (the same id for a
+    /// it to the transition's target state, keeps submitted form data, adds the custom-field values of the valueLists, hands out ids for everything new (the same id for a
     /// uuid already known), and returns the entity. A repeated actionId returns the first result.
     /// </summary>
     public EntityWithId_DTO Apply(string kind, object action, long? id, IEnumerable<string> valueLists)
@@ -198,6 +198,9 @@ public sealed class ServerState
                 foreach (object value in EntityGraph.Get(action, list) as System.Collections.IEnumerable ?? Array.Empty<object>())
                     EntityGraph.AddTo(stored.Dto, "CustomFieldValues", value);
             }
+            if (EntityGraph.Get(action, "FormData") is EntityWithId_DTO formData
+                && stored.Dto.GetType().GetProperty("FormData") is PropertyInfo formProperty && formProperty.PropertyType.IsInstanceOfType(formData))
+                formProperty.SetValue(stored.Dto, formData);
             if (EntityGraph.Get(action, "EntityTransition") is MachineTransition_DTO { Target: not null } transition)
             {
                 PropertyInfo state = stored.Dto.GetType().GetProperty("State");
@@ -212,6 +215,18 @@ public sealed class ServerState
             if (actionId is not null)
                 doneActions[actionId] = stored.Dto;
             return stored.Dto;
+        }
+    }
+
+    /// <summary>Adds a part kept as its own kind (a form task) to the list of its parent entity.</summary>
+    public void Attach(string parentKind, long parentId, string list, EntityWithId_DTO child)
+    {
+        lock (gate)
+        {
+            StoredEntity parent = Stored(parentKind).FirstOrDefault(s => s.Dto.Id == parentId && s.Deleted is null)
+                ?? throw new BadHttpRequestException($"{parentKind} {parentId} not found", StatusCodes.Status404NotFound);
+            EntityGraph.AddTo(parent.Dto, list, child);
+            parent.LastModified = DateTime.UtcNow;
         }
     }
 

@@ -24,6 +24,26 @@ public static class UploadEndpoints
         ("Asset/{id:long}/confirm", "Asset", typeof(AssetConfirm)),
         ("Activity", "Activity", typeof(ActivityCreate)), ("Activity/{id:long}", "Activity", typeof(ActivityEdit)),
         ("Location/{id:long}", "Location", typeof(LocationEdit)),
+        ("DeviceTask/{id:long}/reset", "DeviceTask", typeof(DeviceTaskReset)),
+        ("DeviceTask/{id:long}/update/PDF", "DeviceTask", typeof(DeviceTaskSubmitPDFForm)),
+        ("DeviceTask/{id:long}/update/native", "DeviceTask", typeof(DeviceTaskSubmitNativeForm)),
+        ("PMTask/{id:long}/reset", "PMTask", typeof(PMTaskReset)),
+        ("PMTask/{id:long}/submit/PDF", "PMTask", typeof(PMTaskSubmitPDFForm)),
+        ("PMTask/{id:long}/submit/native", "PMTask", typeof(PMTaskSubmitNativeForm)),
+        ("PMTask/{id:long}/SR/{srId:long}", "PMTask", typeof(PMTaskSetFollowupSR)),
+        ("SR/{parentId:long}/FormTask/{id:long}/reset", "SRFormTask", typeof(SRFormTaskReset)),
+        ("SR/{parentId:long}/FormTask/{id:long}/submit/PDF", "SRFormTask", typeof(SRFormTaskSubmitPDF)),
+        ("SR/{parentId:long}/FormTask/{id:long}/submit/native", "SRFormTask", typeof(SRFormTaskSubmitNative)),
+        ("WT/{parentId:long}/FormTask/{id:long}/reset", "WTFormTask", typeof(WTFormTaskReset)),
+        ("WT/{parentId:long}/FormTask/{id:long}/submit/PDF", "WTFormTask", typeof(WTFormTaskSubmitPDF)),
+        ("WT/{parentId:long}/FormTask/{id:long}/submit/native", "WTFormTask", typeof(WTFormTaskSubmitNative)),
+    ];
+
+    /// <summary>Path → parent kind, child kind and action type of the creates of a part kept as its own kind (form tasks).</summary>
+    private static readonly (string Path, string ParentKind, string Kind, Type Action)[] Children =
+    [
+        ("SR/{parentId:long}/FormTask", "SR", "SRFormTask", typeof(SRFormTaskCreate)),
+        ("WT/{parentId:long}/FormTask", "WT", "WTFormTask", typeof(WTFormTaskCreate)),
     ];
 
     /// <summary>Kind → the action types of its material and miscellaneous usage edits.</summary>
@@ -48,6 +68,16 @@ public static class UploadEndpoints
                 long? id = request.RouteValues.TryGetValue("id", out object value) ? long.Parse((string)value!) : null;
                 var entity = state.Apply(kind, body, id, ValueLists);
                 return Wire.List(state, [entity]);
+            });
+        }
+        foreach (var (path, parentKind, kind, action) in Children)
+        {
+            secured.MapPost(path, async (long parentId, HttpRequest request, ServerState state) =>
+            {
+                object body = await Wire.Read(state, request, action);
+                var child = state.Apply(kind, body, null, ValueLists);
+                state.Attach(parentKind, parentId, "FormTasks", child);
+                return Wire.List(state, [child]);
             });
         }
         foreach (var (kind, material, miscellaneous) in Usages)
