@@ -16,7 +16,7 @@ public static class DownloadEndpoints
         ("Location", "Location"), ("Task", "Task"), ("DeviceTask", "DeviceTask"), ("PMTask", "PMTask"), ("Activity", "Activity"),
         ("DrawingSet", "DrawingSet"), ("Drawing", "Drawing"), ("SRFormTask", "SRFormTask"), ("WTFormTask", "WTFormTask"),
         ("DeviceTaskTemplate", "DeviceTaskTemplate"), ("DeviceTaskSetTemplate", "DeviceTaskSetTemplate"), ("SRTaskRule", "SRTaskRule"),
-        ("JobNumber", "JobNumber"), ("LaborCategory", "LaborCategory"), ("DeviceLink", "DeviceLink"), ("InstanceSetting", "InstanceSetting"),
+        ("WorkForm", "WorkForm"), ("JobNumber", "JobNumber"), ("LaborCategory", "LaborCategory"), ("DeviceLink", "DeviceLink"), ("InstanceSetting", "InstanceSetting"),
     ];
 
     public static void Map(RouteGroupBuilder secured)
@@ -88,6 +88,36 @@ public static class DownloadEndpoints
                 EntityGraph.Walk(sr, part => { if (part is Device_DTO) deviceIds.Add(part.Id); });
             return Wire.List(state, deviceIds.Count == 0 ? [] : state.Query("Device", null, null, deviceIds).Data);
         });
+        secured.MapPost("SR/contractsdevices", async (HttpRequest request, ServerState state) =>
+        {
+            var body = await Wire.Read<SRForContractsAndDevicesGetList>(state, request);
+            var devices = body.DeviceIds ?? new HashSet<long>();
+            return Wire.List(state, state.Query("SR", null, null, null, dto => Refers(dto, devices)).Data);
+        });
+        secured.MapPost("PMTask/recentCompleted", async (HttpRequest request, ServerState state) =>
+        {
+            var devices = await Wire.Read<HashSet<long>>(state, request);
+            return Wire.List(state, state.Query("PMTask", null, null, null, dto => Refers(dto, devices)).Data);
+        });
+        secured.MapPost("User/SR/openWork", async (HttpRequest request, ServerState state) => OpenWork(state, "SR", await Wire.Read<SROpenWorkConfig>(state, request)));
+        secured.MapPost("User/WT/openWork", async (HttpRequest request, ServerState state) => OpenWork(state, "WT", await Wire.Read<WTOpenWorkConfig>(state, request)));
+        secured.MapPost("Drawing/DevicesForDrawingsMapList", async (HttpRequest request, ServerState state) =>
+        {
+            var body = await Wire.Read<DevicesForDrawingsData>(state, request);
+            var drawings = body.DrawingIds?.ToHashSet() ?? [];
+            return Wire.List(state, state.Query("DrawingAssembly", body.ContractIds, null, null,
+                dto => drawings.Count == 0 || EntityGraph.Get(dto, "Drawing") is EntityWithId_DTO d && drawings.Contains(d.Id)).Data);
+        });
+        secured.MapGet("SR/contractworkperformedIds", (HttpContext http, ServerState state) =>
+        {
+            long userId = Wire.User(http).Id;
+            int days = (int)(Wire.Long(http.Request, "resolveInLastDays") ?? 0);
+            DateTime? since = days > 0 ? DateTime.UtcNow.AddDays(-days) : Wire.Time(http.Request, "updatedAfter");
+            var (cases, _) = state.Query("SR", null, since, null, dto => Mentions(dto, userId));
+            return Wire.Json(state, new IdListResult { Data = cases.SelectMany(EntityGraph.ContractIds).Distinct().ToList() });
+        });
+        secured.MapGet("User/{userId:long}/Activity/userRelated", (long userId, HttpRequest request, ServerState state) =>
+            List(request, state, "Activity", dto => Mentions(dto, userId)));
         secured.MapGet("User/{userId:long}/{kind}", (long userId, string kind, HttpRequest request, ServerState state) =>
             List(request, state, kind, dto => Mentions(dto, userId)));
     }
@@ -138,6 +168,14 @@ public static class DownloadEndpoints
 
     private static IResult Ids(HttpRequest request, ServerState state, string kind) =>
         Wire.Json(state, new IdListResult { Data = state.Query(kind, Wire.Longs(request, "contractId"), null).Ids });
+
+    /// <summary>The cases (work tickets) of the users given, changed after updatedAfter.</summary>
+    private static IResult OpenWork(ServerState state, string kind, AbstractOpenWorkConfig config)
+    {
+        var users = config.UserIds ?? new HashSet<long>();
+        DateTime? after = config.UpdatedAfter is long ms ? DateTimeOffset.FromUnixTimeMilliseconds(ms).UtcDateTime : null;
+        return Wire.List(state, state.Query(kind, null, after, null, dto => users.Any(u => Mentions(dto, u))).Data);
+    }
 
     /// <summary>Whether a user-scoped list holds the entity: the user is named in it (assigned, created by, …).</summary>
     private static bool Mentions(EntityWithId_DTO dto, long userId)

@@ -28,7 +28,11 @@ public static class FileEndpoints
             secured.MapGet("{kind}/{id:long}/Update/{updateId:long}/File/{fileId:long}/" + what, (long fileId, ServerState state) => Send(state, fileId));
             secured.MapGet("{kind}/{id:long}/" + what, (long id, ServerState state) => Send(state, id));
         }
+        secured.MapGet("{kind}/{taskId:long}/WorkFormImage/{imageId:long}/content", (long imageId, ServerState state) => Send(state, imageId));
+        // Blank forms (Drawing|WorkFormRevision/zip) and filled forms ({SR|WT}/FormTask/WorkFormData, {DeviceTask|PMTask}/WorkFormData).
         secured.MapGet("{kind}/zip", (HttpRequest request, ServerState state) => Zip(state, Wire.Longs(request, "id")));
+        secured.MapGet("{kind}/WorkFormData", (HttpRequest request, ServerState state) => Zip(state, Wire.Longs(request, "id")));
+        secured.MapGet("{kind}/FormTask/WorkFormData", (HttpRequest request, ServerState state) => Zip(state, Wire.Longs(request, "id")));
     }
 
     private static IResult Send(ServerState state, long id) =>
