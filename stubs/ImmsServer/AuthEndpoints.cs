@@ -17,8 +17,6 @@ public static class AuthEndpoints
         resources.MapGet("AuthenticationProvider", (ServerState state) => Wire.List(state, state.Providers));
         resources.MapGet("InstanceSetting/LogonBanner", (ServerState state) => Wire.Json(state, new BooleanResult { Result = state.LogonBanner }));
         resources.MapPost("auth/login", Login);
-        resources.MapPost("auth/pkilogin", (ServerState state) =>
-            Wire.Json(state, new AuthenticateResult { Success = false, Reason = LoginFailed.ProviderNotFound, ErrorMessage = "No PKI provider here." }, StatusCodes.Status401Unauthorized));
     }
 
     /// <summary>The group of endpoints that need a session.</summary>
