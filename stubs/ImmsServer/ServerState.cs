@@ -154,9 +154,11 @@ public sealed class ServerState
 
     /// <summary>
     /// Does an upload action (SRCreate, SRUpdate, WTTransit, …): creates the entity it carries
-    /// (id null) or merges it into entity id, adds its entityUpdate to the entity's updates, moves
-    /// it to the transition's target state, keeps submitted form data, adds the custom-field values of the valueLists, hands out ids for everything new (the same id for a
-    /// uuid already known), and returns the entity. A repeated actionId returns the first result.
+    /// (id null) or merges it into entity id, adds its entityUpdate (unless its uuid is held) to the
+    /// entity's updates, moves it to the transition's target state, keeps submitted form data, adds
+    /// the custom-field values of the valueLists, hands out ids for everything new (the same id for a
+    /// uuid already known), and returns the entity. A repeated actionId or created uuid returns the
+    /// entity without doing the action again.
     /// </summary>
     public EntityWithId_DTO Apply(string kind, object action, long? id, IEnumerable<string> valueLists)
     {
@@ -171,14 +173,13 @@ public sealed class ServerState
             {
                 if (sent is null)
                     throw new BadHttpRequestException("The action carries no entity.");
-                stored = sent is IHasUUID { Uuid: string uuid } && idsByUuid.TryGetValue(uuid, out long known)
-                    ? Stored(kind).FirstOrDefault(s => s.Dto.Id == known) : null;
-                if (stored is null)
-                {
-                    sent.Id = 0;
-                    stored = new StoredEntity { Kind = kind, Dto = sent };
-                    Stored(kind).Add(stored);
-                }
+                // A create of a uuid already held is a repeat: the entity as it stands is the answer.
+                if (sent is IHasUUID { Uuid: string uuid } && idsByUuid.TryGetValue(uuid, out long known)
+                    && Stored(kind).FirstOrDefault(s => s.Dto.Id == known) is StoredEntity existing)
+                    return existing.Dto;
+                sent.Id = 0;
+                stored = new StoredEntity { Kind = kind, Dto = sent };
+                Stored(kind).Add(stored);
             }
             else
             {
@@ -187,7 +188,8 @@ public sealed class ServerState
                 if (sent is not null)
                     EntityGraph.Merge(stored.Dto, sent);
             }
-            if (EntityGraph.Get(action, "EntityUpdate") is EntityWithId_DTO update)
+            if (EntityGraph.Get(action, "EntityUpdate") is EntityWithId_DTO update
+                && !(update is IHasUUID { Uuid: string updateUuid } && idsByUuid.ContainsKey(updateUuid)))
             {
                 stored.Updates.Add(update);
                 if (!EntityGraph.AddTo(stored.Dto, "AllUpdates", update))
