@@ -148,6 +148,34 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>
     }
 
     [Fact]
+    public async Task CaseTransitionMovesTheCaseToTheTargetStateForTheNextDownload()
+    {
+        ImmsClient client = await LoggedIn(NewClient());
+        using var open = await client.SR.Create(new SRCreate
+        {
+            ActionId = Guid.NewGuid().ToString(),
+            Entity = new SR_MDTO { Uuid = Guid.NewGuid().ToString(), Name = "Worn belt", Contract = new Contract_DTO { Id = ContractId, ReferenceOnly = true } },
+        });
+        long caseId = Assert.Single(open.Content.Data).Id;
+        long before = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - 1;
+
+        using var closed = await client.SR.Transit(caseId, new SRTransit
+        {
+            ActionId = Guid.NewGuid().ToString(),
+            EntityTransition = new SRMachineTransition_DTO { Id = 45, Target = new SRState_DTO { Id = 41, Name = "Closed" } },
+            EntityUpdate = new SRUpdate_MDTO { Uuid = Guid.NewGuid().ToString(), Description = "Belt replaced" },
+        });
+        using var next = await client.SR.AllEntities(new HashSet<long> { ContractId }, new HashSet<long> { caseId }, null, before, null, true);
+
+        Assert.Equal(41, Assert.Single(closed.Content.Data).State.Id);
+        SR_MDTO downloaded = Assert.Single(next.Content.Data);
+        Assert.Equal(41, downloaded.State.Id);
+        Assert.Contains(downloaded.AllUpdates, u => u.Description == "Belt replaced" && u.Id > 0);
+        var unknown = await Assert.ThrowsAsync<HttpStatusCodeException>(() => client.SR.Transit(caseId + 100000, new SRTransit { ActionId = Guid.NewGuid().ToString() }));
+        Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
+    }
+
+    [Fact]
     public async Task AttachmentUploadedWithAnUpdateIsServedBackByItsIds()
     {
         ImmsClient client = await LoggedIn(NewClient());
