@@ -1,4 +1,4 @@
-// Stand-in for the maintenance server: starts the host on 127.0.0.1 at the port of the "Port" setting or --port argument (0 = any free port) and prints the address.
+// Stand-in for the maintenance server: starts the host at the "Host" and "Port" settings (appsettings.json: 127.0.0.1, port 0 = any free port; --port=N overrides) and prints the address.
 using ImmsServer;
 
 var app = StandIn.Build(args);

@@ -6,7 +6,8 @@ namespace ImmsServer;
 
 /// <summary>
 /// What the stand-in starts with: the API version it reports, the login providers, the users,
-/// and the entities by kind ("Contract", "Priority", "SR", "Device", …), each a DTO with its classCode.
+/// the entities by kind ("Contract", "Priority", "SR", "Device", …), each a DTO with its classCode,
+/// and the ids of those that stand deleted.
 /// </summary>
 public sealed class SeedData
 {
@@ -20,4 +21,7 @@ public sealed class SeedData
     public List<SeedUser> Users { get; set; } = [];
     [JsonPropertyName("entities")]
     public Dictionary<string, List<IModelId>> Entities { get; set; } = [];
+    /// <summary>Ids by kind of entities that stand deleted (deleted at start), for the deletion queries.</summary>
+    [JsonPropertyName("deleted")]
+    public Dictionary<string, List<long>> Deleted { get; set; } = [];
 }

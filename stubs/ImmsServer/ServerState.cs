@@ -45,6 +45,9 @@ public sealed class ServerState
             AssignIds(stored.Dto, now);
             stored.Updates.AddRange(((EntityGraph.Get(stored.Dto, "AllUpdates") ?? EntityGraph.Get(stored.Dto, "Updates")) as IEnumerable<object> ?? []).OfType<EntityWithId_DTO>());
         }
+        foreach (var (kind, ids) in seed.Deleted)
+            foreach (long id in ids)
+                Delete(kind, id);
     }
 
     public static ServerState Load(string seedPath)
@@ -140,7 +143,7 @@ public sealed class ServerState
     }
 
     /// <summary>Marks an entity deleted (it leaves the lists and the ids, and enters the deleted ids).</summary>
-    public bool Delete(string kind, long id)
+    private bool Delete(string kind, long id)
     {
         lock (gate)
         {

@@ -93,6 +93,7 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>
         using var devices = await client.Device.AllEntities(new HashSet<long> { ContractId }, null, null, true, null, true);
         using var deviceContracts = await client.Device.DeviceContractIds(new DevicePostIdsGetData { DeviceIds = [200] });
         using var otherContract = await client.Device.AllEntities(new HashSet<long> { ContractId + 1 }, null, null, true, null, true);
+        using var deleted = await client.SR.EntityIds((long?)null);
 
         var contract = Assert.IsType<Contract_DTO>(Assert.Single(statics.Content.Entities["Contract"]));
         Assert.Equal(ContractId, contract.Id);
@@ -101,6 +102,8 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>
         SR_MDTO seeded = Assert.Single(cases.Content.Data, c => c.Number == "SR-300");
         Assert.Equal(ContractId, seeded.Contract.Id);
         Assert.IsType<SRState_DTO>(seeded.State);
+        Assert.Contains(301L, deleted.Content.Data);
+        Assert.DoesNotContain(cases.Content.Data, c => c.Id == 301);
         Assert.Equal(200, Assert.Single(devices.Content.Data).Id);
         Assert.Equal([200L], devices.Content.Ids);
         Assert.Equal([ContractId], Assert.Single(deviceContracts.Content.Data).ContractIds);
