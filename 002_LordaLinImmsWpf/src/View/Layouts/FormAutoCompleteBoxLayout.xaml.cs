@@ -8,7 +8,7 @@ using Telerik.Windows.Controls.AutoSuggestBox;
 namespace LordaLin.Imms.Wpf.View.Layouts;
 
 /// <summary>
-/// Interaction logic for FormAutoSuggestBoxLayout.xaml
+/// Interaction logic for FormAutoCompleteBoxLayout.xaml
 /// </summary>
 public partial class FormAutoCompleteBoxLayout : UserControl
 {
