@@ -149,10 +149,10 @@ internal static class ViewDef
 	public const string BulkActionEntityContentId = $"BulkActionEntityWindow.BulkActionEntityContent";
 
 	/// <summary>
-	/// Attached property registered under the name "ViewDef"; XAML sets it through GetId/SetId, and
-	/// it defaults to an empty string.
+	/// Attached property ViewDef.Id; XAML sets it through GetId/SetId, and it defaults to an empty
+	/// string.
 	/// </summary>
-	public static readonly DependencyProperty IdProperty = DependencyProperty.RegisterAttached( "ViewDef", typeof( string ), typeof( ViewDef ),
+	public static readonly DependencyProperty IdProperty = DependencyProperty.RegisterAttached( "Id", typeof( string ), typeof( ViewDef ),
 		new PropertyMetadata( string.Empty ) );
 
 	/// <summary>
