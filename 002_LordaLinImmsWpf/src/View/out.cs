@@ -1,8 +1,6 @@
 namespace LordaLin.Imms.Wpf.View {
     [LordaLin.Imms.Wpf.Utilities.WindowPresentation(WindowId = "NewContractListWindow", Modal = true)]
-    public class NewContractListWindow : WindowView<LordaLin.Imms.ViewModels.NewContractListViewModel>, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
-        internal System.Windows.Controls.ItemsControl ContractsList;
-        private bool _contentLoaded;
+    public partial class NewContractListWindow : WindowView<LordaLin.Imms.ViewModels.NewContractListViewModel> {
         private readonly object synchronizationLock = new object();
         private readonly DynamicData.Binding.IObservableCollection<LordaLin.Imms.Models.ContractPickerModel> contracts = new DynamicData.Binding.ObservableCollectionExtended<LordaLin.Imms.Models.ContractPickerModel>();
         public NewContractListWindow() {
@@ -20,93 +18,18 @@ namespace LordaLin.Imms.Wpf.View {
         private void OnContractClick(object sender, System.Windows.RoutedEventArgs e) {
             LordaLin.Imms.Utilities.ReactiveCommandExtensions.InvokeCommand<LordaLin.Imms.Models.ContractPickerModel, System.Reactive.Unit>((ReactiveUI.ReactiveCommandBase<LordaLin.Imms.Models.ContractPickerModel, System.Reactive.Unit>)((LordaLin.Imms.ViewModels.BaseContractListViewModel<LordaLin.Imms.ViewModels.NewContractListViewModel.Parameter>)ViewModel).ToggleSelectionCommand, (LordaLin.Imms.Models.ContractPickerModel)(object)((System.Windows.FrameworkElement)sender).Tag);
         }
-        [System.Diagnostics.DebuggerNonUserCodeAttribute]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri c = new System.Uri("/LordaLin.ZenviVan;component/view/newcontractlistwindow.xaml", System.UriKind.Relative);
-            System.Windows.Application.LoadComponent((object)this, c);
-        }
-        [System.Diagnostics.DebuggerNonUserCodeAttribute]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
-        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
-            return System.Delegate.CreateDelegate(delegateType, (object)this, handler);
-        }
-        [System.Diagnostics.DebuggerNonUserCodeAttribute]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            if (connectionId == 1) {
-                ContractsList = (System.Windows.Controls.ItemsControl)target;
-                return;
-            }
-            _contentLoaded = true;
-        }
-        [System.Diagnostics.DebuggerNonUserCodeAttribute]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IStyleConnector.Connect(int connectionId, object target) {
-            if (connectionId == 2) {
-                ((System.Windows.Controls.Primitives.ButtonBase)(Telerik.Windows.Controls.RadButton)target).Click += new System.Windows.RoutedEventHandler(OnContractClick);
-            }
-        }
     }
     [LordaLin.Imms.Wpf.Utilities.ContentPresentation(ContentId = "NavigationView.NavRightView", Tag = "RightFrame")]
-    public class OffSheetDrawingReferencesView : UserControlView<LordaLin.Imms.ViewModels.OffSheetDrawingReferencesViewModel>, System.Windows.Markup.IComponentConnector {
-        internal System.Windows.Controls.Grid OffSheetReferencesWindow;
-        internal System.Windows.Controls.Expander InputOffSheetReferencesExpander;
-        internal System.Windows.Controls.Expander OutputOffSheetReferencesExpander;
-        private bool _contentLoaded;
+    public partial class OffSheetDrawingReferencesView : UserControlView<LordaLin.Imms.ViewModels.OffSheetDrawingReferencesViewModel> {
         public OffSheetDrawingReferencesView() {
             InitializeComponent();
         }
-        [System.Diagnostics.DebuggerNonUserCodeAttribute]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri c = new System.Uri("/LordaLin.ZenviVan;component/view/offsheetdrawingreferencesview.xaml", System.UriKind.Relative);
-            System.Windows.Application.LoadComponent((object)this, c);
-        }
-        [System.Diagnostics.DebuggerNonUserCodeAttribute]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
-        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
-            return System.Delegate.CreateDelegate(delegateType, (object)this, handler);
-        }
-        [System.Diagnostics.DebuggerNonUserCodeAttribute]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId) {
-            case 1:
-                OffSheetReferencesWindow = (System.Windows.Controls.Grid)target;
-                return;
-            case 2:
-                InputOffSheetReferencesExpander = (System.Windows.Controls.Expander)target;
-                return;
-            case 3:
-                OutputOffSheetReferencesExpander = (System.Windows.Controls.Expander)target;
-                return;
-            default:
-                _contentLoaded = true;
-                return;
-            }
-        }
     }
     [LordaLin.Imms.Wpf.Utilities.WindowPresentation(WindowId = "PdfDisplayWindow", Modal = true, OwnerId = "MainWindow")]
-    public sealed class PdfDisplayWindow : WindowView<LordaLin.Imms.ViewModels.PdfDisplayViewModel>, System.Windows.Markup.IComponentConnector {
+    public sealed partial class PdfDisplayWindow : WindowView<LordaLin.Imms.ViewModels.PdfDisplayViewModel> {
         private const string IndexFileName = "index_image.html";
         private CefSharp.Wpf.ChromiumWebBrowser webBrowser;
         private LordaLin.Imms.Wpf.Utilities.IPdfFileSession pdfFileSession;
-        internal System.Windows.Controls.DockPanel WebBrowserContainer;
-        internal Telerik.Windows.Controls.RadButton CloseButton;
-        internal System.Windows.Controls.ContentControl MainOverlayView;
-        private bool _contentLoaded;
         public ReactiveUI.ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> ExportPdfCommand {
             get;
         }
@@ -377,40 +300,6 @@ namespace LordaLin.Imms.Wpf.View {
         private void ReleasePdfFileSession() {
             pdfFileSession?.Dispose();
             pdfFileSession = null;
-        }
-        [System.Diagnostics.DebuggerNonUserCodeAttribute]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri c = new System.Uri("/LordaLin.ZenviVan;component/view/pdfdisplaywindow.xaml", System.UriKind.Relative);
-            System.Windows.Application.LoadComponent((object)this, c);
-        }
-        [System.Diagnostics.DebuggerNonUserCodeAttribute]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
-        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
-            return System.Delegate.CreateDelegate(delegateType, (object)this, handler);
-        }
-        [System.Diagnostics.DebuggerNonUserCodeAttribute]
-        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.11.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId) {
-            case 1:
-                WebBrowserContainer = (System.Windows.Controls.DockPanel)target;
-                return;
-            case 2:
-                CloseButton = (Telerik.Windows.Controls.RadButton)target;
-                return;
-            case 3:
-                MainOverlayView = (System.Windows.Controls.ContentControl)target;
-                return;
-            default:
-                _contentLoaded = true;
-                return;
-            }
         }
     }
 }
