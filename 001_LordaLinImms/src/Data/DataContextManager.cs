@@ -632,11 +632,11 @@ public sealed class DataContextManager(
         var validator = new DatabaseIntegrityValidator(pendingCheck.ConnectionString, logger);
         var integrityResult = await validator.ValidateDatabaseAsync(ct);
 
-        // Corruption below Critical is logged and still counts as a pass, which restarts the
-        // cooldown. At Critical the sidecar is invalidated so the next startup checks again.
-        if (integrityResult.CorruptionLevel < CorruptionLevel.Critical)
+        // Corruption below Severe is logged and still counts as a pass, which restarts the
+        // cooldown. From Severe up the sidecar is invalidated so the next startup checks again.
+        if (integrityResult.CorruptionLevel < DatabaseCorruptionLevel.Severe)
         {
-            if (integrityResult.CorruptionLevel > CorruptionLevel.None)
+            if (integrityResult.CorruptionLevel > DatabaseCorruptionLevel.None)
             {
                 logger.LogWarning(
                     "Minor database corruption detected but proceeding: {Message}",

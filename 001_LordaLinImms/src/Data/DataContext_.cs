@@ -29,7 +29,7 @@ namespace LordaLin.Imms.Data;
 /// synchronized as needed. Always dispose the context when finished to release database connections and resources.
 /// Common usage includes querying entities using LINQ, adding or updating records, and handling database transactions
 /// within a unit of work.</remarks>
-public sealed class DataContext : DbContext
+public sealed partial class DataContext : DbContext
 {
     /// <summary>
     /// Gets or sets the callback, if any, that is invoked during disposal of this instance.

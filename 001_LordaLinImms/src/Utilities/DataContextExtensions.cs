@@ -922,7 +922,7 @@ public static class DataContextExtensions
 
     internal static (IEntityType EntityType, StoreObjectIdentifier StoreObject, string TableName) GetEntityInfo<[DynamicallyAccessedMembers(
         DynamicallyAccessedMemberTypes.All)] TEntity>(
-        DataContext dc)
+        this DataContext dc)
         where TEntity : class
     {
         var entityType = dc.Model.FindEntityType(typeof(TEntity))

@@ -61,7 +61,7 @@ public sealed class PostSynchronizationCleanUp
         ArgumentNullException.ThrowIfNull(configuration);
 
         // Custom cleanup for production cell contract loads.
-        if (configuration.DataLoaderType is DataLoaderType.ProductionCellContractLoader)
+        if (configuration.DataLoaderType is DataLoaderType.ProductionCell)
         {
             await dataActionExecutor
                 .Run(async (dc, ct) =>

@@ -205,7 +205,7 @@ public sealed class ProductionCellConfigurationManager : IProductionCellConfigur
             productionCellLoadConfigurations.Add(new ProductionCellLoadConfiguration
             {
                 ProductionCellSyncId = productionCell.Id,
-                LoadConfiguration = new DataLoadConfiguration(DataLoaderType.ProductionCellLoader)
+                LoadConfiguration = new DataLoadConfiguration(DataLoaderType.ProductionCell)
                 {
                     RequiredTaskTemplateTypesSyncIds = taskTemplateTypes,
                     RequiredUserTaskTemplateSyncIds = [],

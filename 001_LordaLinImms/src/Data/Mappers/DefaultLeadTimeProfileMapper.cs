@@ -13,7 +13,7 @@ internal static class DefaultLeadTimeProfileMapper
     /// Overwrites every listed member of the stored profile, so a member left null in the transfer
     /// form clears the stored value rather than keeping it.
     /// </summary>
-    internal static LordaLin.Imms.Data.Entities.DefaultLeadTimeProfile Map(LordaLin.Imms.Client.DefaultLeadTimeProfile_DTO input, LordaLin.Imms.Data.Entities.DefaultLeadTimeProfile output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Data.Entities.DefaultLeadTimeProfile Map(LordaLin.Imms.Client.DefaultLeadTimeProfile_DTO input, LordaLin.Imms.Data.Entities.DefaultLeadTimeProfile output, LordaLin.Imms.Data.IMapper mapper)
     {
         // The shared id members are copied first. The members below are then set on top of them.
         LordaLin.Imms.Data.Mappers.EntityWithIdMapper.Map((LordaLin.Imms.Client.EntityWithId_DTO)input, (LordaLin.Imms.Data.Entities.EntityWithId)output, mapper);
@@ -36,7 +36,7 @@ internal static class DefaultLeadTimeProfileMapper
     /// <summary>
     /// Reverse direction: the stored sets become plain arrays, and null sets stay null.
     /// </summary>
-    internal static LordaLin.Imms.Client.DefaultLeadTimeProfile_DTO Map(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfile input, LordaLin.Imms.Client.DefaultLeadTimeProfile_DTO output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Client.DefaultLeadTimeProfile_DTO Map(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfile input, LordaLin.Imms.Client.DefaultLeadTimeProfile_DTO output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.EntityWithIdMapper.Map((LordaLin.Imms.Data.Entities.EntityWithId)input, (LordaLin.Imms.Client.EntityWithId_DTO)output, mapper);
         output.Created = input.Created;

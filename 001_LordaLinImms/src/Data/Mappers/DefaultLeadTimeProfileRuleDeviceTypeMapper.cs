@@ -12,7 +12,7 @@ internal static class DefaultLeadTimeProfileRuleDeviceTypeMapper
     /// Both references are mapped as new objects rather than into the output's current ones, so
     /// they replace whatever the stored link held.
     /// </summary>
-    internal static LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRuleDeviceType Map(LordaLin.Imms.Client.DefaultLeadTimeProfileRuleDeviceType_DTO input, LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRuleDeviceType output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRuleDeviceType Map(LordaLin.Imms.Client.DefaultLeadTimeProfileRuleDeviceType_DTO input, LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRuleDeviceType output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.EntityWithIdMapper.Map((LordaLin.Imms.Client.EntityWithId_DTO)input, (LordaLin.Imms.Data.Entities.EntityWithId)output, mapper);
         output.DeviceType = mapper.Map<LordaLin.Imms.Data.Entities.DeviceType>(input.DeviceType);
@@ -26,7 +26,7 @@ internal static class DefaultLeadTimeProfileRuleDeviceTypeMapper
     /// Reverse direction of the link. It has the same members in the same order as the forward
     /// direction.
     /// </summary>
-    internal static LordaLin.Imms.Client.DefaultLeadTimeProfileRuleDeviceType_DTO Map(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRuleDeviceType input, LordaLin.Imms.Client.DefaultLeadTimeProfileRuleDeviceType_DTO output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Client.DefaultLeadTimeProfileRuleDeviceType_DTO Map(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRuleDeviceType input, LordaLin.Imms.Client.DefaultLeadTimeProfileRuleDeviceType_DTO output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.EntityWithIdMapper.Map((LordaLin.Imms.Data.Entities.EntityWithId)input, (LordaLin.Imms.Client.EntityWithId_DTO)output, mapper);
         output.DeviceType = mapper.Map<LordaLin.Imms.Client.DeviceType_DTO>(input.DeviceType);

@@ -13,7 +13,7 @@ internal static class DefaultLeadTimeProfileRuleMapper
     /// LeadTimeDays and Type are copied as they are. No range or consistency check is made here,
     /// for example that FromState differs from ToState.
     /// </summary>
-    internal static LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule Map(LordaLin.Imms.Client.DefaultLeadTimeProfileRule_DTO input, LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule Map(LordaLin.Imms.Client.DefaultLeadTimeProfileRule_DTO input, LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.EntityWithIdMapper.Map((LordaLin.Imms.Client.EntityWithId_DTO)input, (LordaLin.Imms.Data.Entities.EntityWithId)output, mapper);
         // A null DeviceTypes stays null. A non-null one replaces the stored set with a new one, so
@@ -32,7 +32,7 @@ internal static class DefaultLeadTimeProfileRuleMapper
     /// <summary>
     /// Reverse direction: DeviceTypes becomes an array, and a null set stays null.
     /// </summary>
-    internal static LordaLin.Imms.Client.DefaultLeadTimeProfileRule_DTO Map(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule input, LordaLin.Imms.Client.DefaultLeadTimeProfileRule_DTO output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Client.DefaultLeadTimeProfileRule_DTO Map(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule input, LordaLin.Imms.Client.DefaultLeadTimeProfileRule_DTO output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.EntityWithIdMapper.Map((LordaLin.Imms.Data.Entities.EntityWithId)input, (LordaLin.Imms.Client.EntityWithId_DTO)output, mapper);
         output.DeviceTypes = input.DeviceTypes?.Map<LordaLin.Imms.Client.DefaultLeadTimeProfileRuleDeviceType_DTO>(mapper).ToArray();

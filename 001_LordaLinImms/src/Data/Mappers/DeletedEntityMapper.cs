@@ -10,7 +10,7 @@ internal static class DeletedEntityMapper
     /// The base map works through the IClassCode and DataEntity views. This map then adds the
     /// deletion members.
     /// </summary>
-    internal static LordaLin.Imms.Data.Entities.DeletedEntity Map(LordaLin.Imms.Client.DeletedEntity_DTO input, LordaLin.Imms.Data.Entities.DeletedEntity output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Data.Entities.DeletedEntity Map(LordaLin.Imms.Client.DeletedEntity_DTO input, LordaLin.Imms.Data.Entities.DeletedEntity output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.DataEntityMapper.Map((LordaLin.Imms.Client.IClassCode)input, (DataEntity)output, mapper);
         output.Deleted = input.Deleted;
@@ -25,7 +25,7 @@ internal static class DeletedEntityMapper
     /// Reverse direction. The base map runs first here too, so the deletion members set below are
     /// not overwritten by it.
     /// </summary>
-    internal static LordaLin.Imms.Client.DeletedEntity_DTO Map(LordaLin.Imms.Data.Entities.DeletedEntity input, LordaLin.Imms.Client.DeletedEntity_DTO output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Client.DeletedEntity_DTO Map(LordaLin.Imms.Data.Entities.DeletedEntity input, LordaLin.Imms.Client.DeletedEntity_DTO output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.DataEntityMapper.Map((DataEntity)input, (LordaLin.Imms.Client.IClassCode)output, mapper);
         output.Deleted = input.Deleted;

@@ -11,7 +11,7 @@ internal static class DeletedImmsTaskMapper
     /// DeletedTaskMapper fills the form, the template and the deletion members first. This level
     /// adds Contract and Device.
     /// </summary>
-    internal static LordaLin.Imms.Data.Entities.DeletedImmsTask Map(LordaLin.Imms.Client.DeletedImmsTask_DTO input, LordaLin.Imms.Data.Entities.DeletedImmsTask output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Data.Entities.DeletedImmsTask Map(LordaLin.Imms.Client.DeletedImmsTask_DTO input, LordaLin.Imms.Data.Entities.DeletedImmsTask output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.DeletedTaskMapper.Map((LordaLin.Imms.Client.DeletedTask_DTO)input, (LordaLin.Imms.Data.Entities.DeletedTask)output, mapper);
         // Contract and Device are mapped as new objects, not merged into the output's current
@@ -24,7 +24,7 @@ internal static class DeletedImmsTaskMapper
     /// <summary>
     /// Reverse direction, in the same order as the forward direction.
     /// </summary>
-    internal static LordaLin.Imms.Client.DeletedImmsTask_DTO Map(LordaLin.Imms.Data.Entities.DeletedImmsTask input, LordaLin.Imms.Client.DeletedImmsTask_DTO output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Client.DeletedImmsTask_DTO Map(LordaLin.Imms.Data.Entities.DeletedImmsTask input, LordaLin.Imms.Client.DeletedImmsTask_DTO output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.DeletedTaskMapper.Map((LordaLin.Imms.Data.Entities.DeletedTask)input, (LordaLin.Imms.Client.DeletedTask_DTO)output, mapper);
         output.Contract = mapper.Map<LordaLin.Imms.Client.Contract_DTO>(input.Contract);

@@ -11,7 +11,7 @@ internal static class DeletedTaskMapper
     /// DeletedEntityMapper sets the deletion members and Uuid first. Then Form and TaskTemplate are
     /// replaced with freshly mapped objects.
     /// </summary>
-    internal static LordaLin.Imms.Data.Entities.DeletedTask Map(LordaLin.Imms.Client.DeletedTask_DTO input, LordaLin.Imms.Data.Entities.DeletedTask output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Data.Entities.DeletedTask Map(LordaLin.Imms.Client.DeletedTask_DTO input, LordaLin.Imms.Data.Entities.DeletedTask output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.DeletedEntityMapper.Map((LordaLin.Imms.Client.DeletedEntity_DTO)input, (LordaLin.Imms.Data.Entities.DeletedEntity)output, mapper);
         output.Form = mapper.Map<LordaLin.Imms.Data.Entities.WorkForm>(input.Form);
@@ -22,7 +22,7 @@ internal static class DeletedTaskMapper
     /// <summary>
     /// Reverse direction, in the same member order.
     /// </summary>
-    internal static LordaLin.Imms.Client.DeletedTask_DTO Map(LordaLin.Imms.Data.Entities.DeletedTask input, LordaLin.Imms.Client.DeletedTask_DTO output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Client.DeletedTask_DTO Map(LordaLin.Imms.Data.Entities.DeletedTask input, LordaLin.Imms.Client.DeletedTask_DTO output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.DeletedEntityMapper.Map((LordaLin.Imms.Data.Entities.DeletedEntity)input, (LordaLin.Imms.Client.DeletedEntity_DTO)output, mapper);
         output.Form = mapper.Map<LordaLin.Imms.Client.WorkForm_DTO>(input.Form);

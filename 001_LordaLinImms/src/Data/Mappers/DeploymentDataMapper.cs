@@ -11,7 +11,7 @@ internal static class DeploymentDataMapper
     /// <summary>
     /// Category, Comment and Date are copied as they are. Sr and Wt are mapped as new objects.
     /// </summary>
-    internal static LordaLin.Imms.Data.Entities.DeploymentData Map(LordaLin.Imms.Client.DeploymentData_DTO input, LordaLin.Imms.Data.Entities.DeploymentData output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Data.Entities.DeploymentData Map(LordaLin.Imms.Client.DeploymentData_DTO input, LordaLin.Imms.Data.Entities.DeploymentData output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.DataComponentMapper.Map((LordaLin.Imms.Client.IClassCode)input, (DataComponent)output, mapper);
         output.Category = input.Category;
@@ -26,7 +26,7 @@ internal static class DeploymentDataMapper
     /// Reverse direction. DataComponentMapper handles the shared members through the IClassCode
     /// view.
     /// </summary>
-    internal static LordaLin.Imms.Client.DeploymentData_DTO Map(LordaLin.Imms.Data.Entities.DeploymentData input, LordaLin.Imms.Client.DeploymentData_DTO output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Client.DeploymentData_DTO Map(LordaLin.Imms.Data.Entities.DeploymentData input, LordaLin.Imms.Client.DeploymentData_DTO output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.DataComponentMapper.Map((DataComponent)input, (LordaLin.Imms.Client.IClassCode)output, mapper);
         output.Category = input.Category;

@@ -8,7 +8,7 @@ namespace LordaLin.Imms.Data.Mappers;
 /// </summary>
 internal static class DeploymentHistoryMapper
 {
-    internal static LordaLin.Imms.Data.Entities.DeploymentHistory Map(LordaLin.Imms.Client.DeploymentHistory_DTO input, LordaLin.Imms.Data.Entities.DeploymentHistory output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Data.Entities.DeploymentHistory Map(LordaLin.Imms.Client.DeploymentHistory_DTO input, LordaLin.Imms.Data.Entities.DeploymentHistory output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.EntityWithIdMapper.Map((LordaLin.Imms.Client.EntityWithId_DTO)input, (LordaLin.Imms.Data.Entities.EntityWithId)output, mapper);
         output.Asset = mapper.Map<LordaLin.Imms.Data.Entities.Asset>(input.Asset);
@@ -27,7 +27,7 @@ internal static class DeploymentHistoryMapper
     /// Reverse direction. Unlike the forward direction, this one always builds new transfer objects
     /// for InstallData and UninstallData instead of reusing the output's.
     /// </summary>
-    internal static LordaLin.Imms.Client.DeploymentHistory_DTO Map(LordaLin.Imms.Data.Entities.DeploymentHistory input, LordaLin.Imms.Client.DeploymentHistory_DTO output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Client.DeploymentHistory_DTO Map(LordaLin.Imms.Data.Entities.DeploymentHistory input, LordaLin.Imms.Client.DeploymentHistory_DTO output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.EntityWithIdMapper.Map((LordaLin.Imms.Data.Entities.EntityWithId)input, (LordaLin.Imms.Client.EntityWithId_DTO)output, mapper);
         output.Asset = mapper.Map<LordaLin.Imms.Client.Asset_DTO>(input.Asset);

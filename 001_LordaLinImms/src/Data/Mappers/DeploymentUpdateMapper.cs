@@ -12,7 +12,7 @@ internal static class DeploymentUpdateMapper
     /// ImmsEntityUpdateMapper fills the shared update members first. Both history entries are then
     /// mapped as new objects.
     /// </summary>
-    internal static LordaLin.Imms.Data.Entities.DeploymentUpdate Map(LordaLin.Imms.Client.DeploymentUpdate_DTO input, LordaLin.Imms.Data.Entities.DeploymentUpdate output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Data.Entities.DeploymentUpdate Map(LordaLin.Imms.Client.DeploymentUpdate_DTO input, LordaLin.Imms.Data.Entities.DeploymentUpdate output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.ImmsEntityUpdateMapper.Map((LordaLin.Imms.Client.ImmsEntityUpdate_DTO)input, (LordaLin.Imms.Data.Entities.ImmsEntityUpdate)output, mapper);
         // The install and uninstall entries are mapped on their own, so they need not be the same
@@ -25,7 +25,7 @@ internal static class DeploymentUpdateMapper
     /// <summary>
     /// Reverse direction, with the same order of steps.
     /// </summary>
-    internal static LordaLin.Imms.Client.DeploymentUpdate_DTO Map(LordaLin.Imms.Data.Entities.DeploymentUpdate input, LordaLin.Imms.Client.DeploymentUpdate_DTO output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Client.DeploymentUpdate_DTO Map(LordaLin.Imms.Data.Entities.DeploymentUpdate input, LordaLin.Imms.Client.DeploymentUpdate_DTO output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.ImmsEntityUpdateMapper.Map((LordaLin.Imms.Data.Entities.ImmsEntityUpdate)input, (LordaLin.Imms.Client.ImmsEntityUpdate_DTO)output, mapper);
         output.InstallDeploymentHistory = mapper.Map<LordaLin.Imms.Client.DeploymentHistory_DTO>(input.InstallDeploymentHistory);

@@ -8,7 +8,7 @@ namespace LordaLin.Imms.Data.Mappers;
 /// </summary>
 internal static class DesignConnectorElementRuleMapper
 {
-    internal static LordaLin.Imms.Data.Entities.DesignConnectorElementRule Map(LordaLin.Imms.Client.DesignConnectorElementRule_DTO input, LordaLin.Imms.Data.Entities.DesignConnectorElementRule output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Data.Entities.DesignConnectorElementRule Map(LordaLin.Imms.Client.DesignConnectorElementRule_DTO input, LordaLin.Imms.Data.Entities.DesignConnectorElementRule output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.EntityWithIdMapper.Map((LordaLin.Imms.Client.EntityWithId_DTO)input, (LordaLin.Imms.Data.Entities.EntityWithId)output, mapper);
         // Maps into the existing Attribute instance, so a stored attribute component is updated in
@@ -31,7 +31,7 @@ internal static class DesignConnectorElementRuleMapper
     /// Reverse direction. Here Attribute is also mapped into the output's existing transfer object
     /// when there is one.
     /// </summary>
-    internal static LordaLin.Imms.Client.DesignConnectorElementRule_DTO Map(LordaLin.Imms.Data.Entities.DesignConnectorElementRule input, LordaLin.Imms.Client.DesignConnectorElementRule_DTO output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Client.DesignConnectorElementRule_DTO Map(LordaLin.Imms.Data.Entities.DesignConnectorElementRule input, LordaLin.Imms.Client.DesignConnectorElementRule_DTO output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.EntityWithIdMapper.Map((LordaLin.Imms.Data.Entities.EntityWithId)input, (LordaLin.Imms.Client.EntityWithId_DTO)output, mapper);
         output.Attribute = mapper.Map<LordaLin.Imms.Data.Entities.DesignConnectorElementRuleAttribute, LordaLin.Imms.Client.DesignConnectorElementRuleAttribute_DTO>(input.Attribute, output.Attribute);

@@ -12,7 +12,7 @@ internal static class DesignConnectorProfileMapper
     /// Every listed member is overwritten from the input, including the audit members Created,
     /// CreatedBy, Updated and UpdatedBy.
     /// </summary>
-    internal static LordaLin.Imms.Data.Entities.DesignConnectorProfile Map(LordaLin.Imms.Client.DesignConnectorProfile_DTO input, LordaLin.Imms.Data.Entities.DesignConnectorProfile output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Data.Entities.DesignConnectorProfile Map(LordaLin.Imms.Client.DesignConnectorProfile_DTO input, LordaLin.Imms.Data.Entities.DesignConnectorProfile output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.EntityWithIdMapper.Map((LordaLin.Imms.Client.EntityWithId_DTO)input, (LordaLin.Imms.Data.Entities.EntityWithId)output, mapper);
         output.Created = input.Created;
@@ -35,7 +35,7 @@ internal static class DesignConnectorProfileMapper
     /// <summary>
     /// Reverse direction: both sets become arrays, and null sets stay null.
     /// </summary>
-    internal static LordaLin.Imms.Client.DesignConnectorProfile_DTO Map(LordaLin.Imms.Data.Entities.DesignConnectorProfile input, LordaLin.Imms.Client.DesignConnectorProfile_DTO output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Client.DesignConnectorProfile_DTO Map(LordaLin.Imms.Data.Entities.DesignConnectorProfile input, LordaLin.Imms.Client.DesignConnectorProfile_DTO output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.EntityWithIdMapper.Map((LordaLin.Imms.Data.Entities.EntityWithId)input, (LordaLin.Imms.Client.EntityWithId_DTO)output, mapper);
         output.Created = input.Created;

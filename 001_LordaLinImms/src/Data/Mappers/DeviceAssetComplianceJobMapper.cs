@@ -11,7 +11,7 @@ internal static class DeviceAssetComplianceJobMapper
     /// The job state members are mapped first, then Device is replaced with a freshly mapped
     /// device.
     /// </summary>
-    internal static LordaLin.Imms.Data.Entities.DeviceAssetComplianceJob Map(LordaLin.Imms.Client.DeviceAssetComplianceJob_DTO input, LordaLin.Imms.Data.Entities.DeviceAssetComplianceJob output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Data.Entities.DeviceAssetComplianceJob Map(LordaLin.Imms.Client.DeviceAssetComplianceJob_DTO input, LordaLin.Imms.Data.Entities.DeviceAssetComplianceJob output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.JobStateMapper.Map((LordaLin.Imms.Client.JobState_DTO)input, (LordaLin.Imms.Data.Entities.JobState)output, mapper);
         output.Device = mapper.Map<LordaLin.Imms.Data.Entities.Device>(input.Device);
@@ -21,7 +21,7 @@ internal static class DeviceAssetComplianceJobMapper
     /// <summary>
     /// Reverse direction, with the job state first and then Device.
     /// </summary>
-    internal static LordaLin.Imms.Client.DeviceAssetComplianceJob_DTO Map(LordaLin.Imms.Data.Entities.DeviceAssetComplianceJob input, LordaLin.Imms.Client.DeviceAssetComplianceJob_DTO output, AutoMapper.IMapper mapper)
+    internal static LordaLin.Imms.Client.DeviceAssetComplianceJob_DTO Map(LordaLin.Imms.Data.Entities.DeviceAssetComplianceJob input, LordaLin.Imms.Client.DeviceAssetComplianceJob_DTO output, LordaLin.Imms.Data.IMapper mapper)
     {
         LordaLin.Imms.Data.Mappers.JobStateMapper.Map((LordaLin.Imms.Data.Entities.JobState)input, (LordaLin.Imms.Client.JobState_DTO)output, mapper);
         output.Device = mapper.Map<LordaLin.Imms.Client.Device_DTO>(input.Device);

@@ -10,5 +10,9 @@ namespace LordaLin.Imms.Utilities.DataLoader
         ByCategory = 2,
         UserCases = 3,
         ProductionCell = 4,
+        ByProfile = 5,
+        BySpecificTails = 6,
+        Shell = 7,
+        ProductionWorker = 8,
     }
 }

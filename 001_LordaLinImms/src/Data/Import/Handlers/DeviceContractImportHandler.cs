@@ -36,7 +36,7 @@ internal sealed class DeviceContractImportHandler : CompositeKeyImportHandler
 	public override bool SupportsTargetedIdMap(IDataModelMapSet modelSet) =>
 		base.SupportsTargetedIdMap(modelSet)
 		&& !modelSet.Keys.Contains(nameof(Device))
-		&& !modelSet.Keys.Contains(nameof(Data.Contract));
+		&& !modelSet.Keys.Contains(nameof(Data.Entities.Contract));
 
 	public override bool TryAdd(IDataModelMapSet modelSet, IClassCode value, DataModelPath path)
 	{
@@ -71,11 +71,11 @@ internal sealed class DeviceContractImportHandler : CompositeKeyImportHandler
 	/// <paramref name="idSet"/>.
 	/// </summary>
 	protected override ITuple ToLocalKey(ITuple key, IReadOnlyDictionary<string, IDataTableIdMap> idSet) =>
-		CompositeKeyImportHandler.ToLocalKey(nameof(Device), nameof(Data.Contract), key, idSet);
+		CompositeKeyImportHandler.ToLocalKey(nameof(Device), nameof(Data.Entities.Contract), key, idSet);
 
 	protected override bool TryToLocalKey(ITuple key,
 		IReadOnlyDictionary<string, IDataTableIdMap> idSet, out ITuple localKey) =>
-		CompositeKeyImportHandler.TryToLocalKey(nameof(Device), nameof(Data.Contract), key, idSet, out localKey);
+		CompositeKeyImportHandler.TryToLocalKey(nameof(Device), nameof(Data.Entities.Contract), key, idSet, out localKey);
 
 	/// <inheritdoc />
 	protected override DbCommand CreateInsertCommand(Func<DbCommand> dbCommandFactory)
@@ -155,7 +155,7 @@ internal sealed class DeviceContractImportHandler : CompositeKeyImportHandler
 		// Synchronized outright.
 		this.BindSyncId(cmd.Parameters[1], null);
 		this.BindSyncStatus(cmd.Parameters[2], DataSyncStatus.Synchronized);
-		this.BindForeignKey(cmd.Parameters[3], ContractIdColumn, nameof(Data.Contract), contract_dto.Contract, modelSet, idSet);
+		this.BindForeignKey(cmd.Parameters[3], ContractIdColumn, nameof(Data.Entities.Contract), contract_dto.Contract, modelSet, idSet);
 		this.BindForeignKey(cmd.Parameters[4], DeviceIdColumn, nameof(Device), contract_dto.Device, modelSet, idSet);
 	}
 }

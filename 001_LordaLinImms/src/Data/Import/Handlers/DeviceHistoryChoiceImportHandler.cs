@@ -103,9 +103,9 @@ internal sealed class DeviceHistoryChoiceImportHandler : UuidImportHandler
 		this.BindSyncStatus(cmd.Parameters[2], history_dto);
 		// Foreign keys are resolved from server Ids to local PKs through the named model's Id map
 		// in idSet.
-		this.BindForeignKey(cmd.Parameters[3], "AttributeId", nameof(Data.EavAttribute), history_dto.Attribute, modelSet, idSet);
+		this.BindForeignKey(cmd.Parameters[3], "AttributeId", nameof(Data.Entities.EavAttribute), history_dto.Attribute, modelSet, idSet);
 		this.BindValue(cmd.Parameters[4], "Uuid", typeof(string), history_dto.Uuid);
-		this.BindForeignKey(cmd.Parameters[5], "ValueId", nameof(Data.AttributeChoice), history_dto.Value, modelSet, idSet);
-		this.BindForeignKey(cmd.Parameters[6], "HistoryId", nameof(Data.DeviceHistory), history_dto.History, modelSet, idSet);
+		this.BindForeignKey(cmd.Parameters[5], "ValueId", nameof(Data.Entities.AttributeChoice), history_dto.Value, modelSet, idSet);
+		this.BindForeignKey(cmd.Parameters[6], "HistoryId", nameof(Data.Entities.DeviceHistory), history_dto.History, modelSet, idSet);
 	}
 }

@@ -101,11 +101,11 @@ internal sealed class DeviceHistoryDatetimeImportHandler : UuidImportHandler
 		this.BindId(cmd.Parameters[0], id);
 		this.BindSyncId(cmd.Parameters[1], history_dto.Id);
 		this.BindSyncStatus(cmd.Parameters[2], history_dto);
-		this.BindForeignKey(cmd.Parameters[3], "AttributeId", nameof(Data.EavAttribute), history_dto.Attribute, modelSet, idSet);
+		this.BindForeignKey(cmd.Parameters[3], "AttributeId", nameof(Data.Entities.EavAttribute), history_dto.Attribute, modelSet, idSet);
 		this.BindValue(cmd.Parameters[4], "Uuid", typeof(string), history_dto.Uuid);
 		// The DateTime value is stored through the provider's DateTime conversion, so its text or
 		// number form is what the EXCEPT guard compares.
 		this.BindValue(cmd.Parameters[5], "Value", typeof(DateTime), history_dto.Value);
-		this.BindForeignKey(cmd.Parameters[6], "HistoryId", nameof(Data.DeviceHistory), history_dto.History, modelSet, idSet);
+		this.BindForeignKey(cmd.Parameters[6], "HistoryId", nameof(Data.Entities.DeviceHistory), history_dto.History, modelSet, idSet);
 	}
 }

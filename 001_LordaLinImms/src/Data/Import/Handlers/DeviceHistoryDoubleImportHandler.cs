@@ -101,11 +101,11 @@ internal sealed class DeviceHistoryDoubleImportHandler : UuidImportHandler
 		this.BindId(cmd.Parameters[0], id);
 		this.BindSyncId(cmd.Parameters[1], history_dto.Id);
 		this.BindSyncStatus(cmd.Parameters[2], history_dto);
-		this.BindForeignKey(cmd.Parameters[3], "AttributeId", nameof(Data.EavAttribute), history_dto.Attribute, modelSet, idSet);
+		this.BindForeignKey(cmd.Parameters[3], "AttributeId", nameof(Data.Entities.EavAttribute), history_dto.Attribute, modelSet, idSet);
 		this.BindValue(cmd.Parameters[4], "Uuid", typeof(string), history_dto.Uuid);
 		// Doubles are compared exactly by the update guard, so a value differing only in its last
 		// bit still counts as changed.
 		this.BindValue(cmd.Parameters[5], "Value", typeof(double), history_dto.Value);
-		this.BindForeignKey(cmd.Parameters[6], "HistoryId", nameof(Data.DeviceHistory), history_dto.History, modelSet, idSet);
+		this.BindForeignKey(cmd.Parameters[6], "HistoryId", nameof(Data.Entities.DeviceHistory), history_dto.History, modelSet, idSet);
 	}
 }
