@@ -5,11 +5,11 @@ namespace LordaLin.Imms.Data;
 
 public sealed class CompositeNetworkAction : ICompositeNetworkAction
 {
-    public INetworkAction NetworkAction { [return: NotNull] get; }
+    public INetworkAction NetworkAction { [return: System.Diagnostics.CodeAnalysis.NotNull] get; }
     
-    public Func<Task> RunBefore { [return: NotNull]  get; }
+    public Func<Task> RunBefore { [return: System.Diagnostics.CodeAnalysis.NotNull]  get; }
 
-    public Func<Task> RunAfter { [return: NotNull] get;  }
+    public Func<Task> RunAfter { [return: System.Diagnostics.CodeAnalysis.NotNull] get;  }
     
     /// <summary>
     /// Copies the inner action and its steps; a missing step becomes a no-op so Execute can await

@@ -15,7 +15,6 @@ using System.Reflection;
 using System.Reflection.Metadata.Ecma335;
 using System.Threading;
 using System.Threading.Tasks;
-using static LordaLin.Imms.Utilities.StringUtilities;
 
 namespace LordaLin.Imms.Data;
 

@@ -1,8 +1,6 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json.Serialization;
 
-using static LordaLin.Imms.Client.Constants;
-
 namespace LordaLin.Imms.Data.Entities
 {
     public class AssetUpdate : DeploymentUpdate, IEntityTypeConfiguration<AssetUpdate>

@@ -2,7 +2,7 @@ using LordaLin.Imms.Client;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using System.ComponentModel.DataAnnotations;
-using static LordaLin.Imms.Data.Entities.DataEntity;
+using static LordaLin.Imms.Data.DataEntity;
 
 namespace LordaLin.Imms.Data.Entities
 {

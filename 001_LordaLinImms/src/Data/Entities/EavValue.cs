@@ -6,6 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
 namespace LordaLin.Imms.Data.Entities;
 
+#if EAV_VALUE_INTERFACE_COPY // one-of-several copy: Data/IEavValue.cs declares IEavValue with Value and the members its callers use (Attribute, AttributeId, Uuid, SyncId, Id)
 /// <summary>
 /// Non-generic surface of an EAV value.
 /// </summary>
@@ -16,6 +17,7 @@ public interface IEavValue
     /// </summary>
     object? Value { get; set; }
 } // interface: IEavValue
+#endif
 
 /// <summary>
 /// Base class for a typed EAV value assigned to an attribute.

@@ -23,7 +23,7 @@ public class WorkFormDeviceType: DataEntity, IHasCompositeKey, IEntityTypeConfig
     /// <summary>
     /// This loads the two navigations that CompositeKey reads.
     /// </summary>
-    public override IQueryable<DataEntity> IncludeCompositeKey(IQueryable<DataEntity> q) => q.Cast<WorkFormDeviceType>().Include(it => it.DeviceType).Include(it => it.WorkForm);
+    public IQueryable<DataEntity> IncludeCompositeKey(IQueryable<DataEntity> q) => q.Cast<WorkFormDeviceType>().Include(it => it.DeviceType).Include(it => it.WorkForm);
 
     public void Configure(EntityTypeBuilder<WorkFormDeviceType> entity) {
         Configure<WorkFormDeviceType>(entity);
