@@ -111,7 +111,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(ActivityCategory).GetField("<Type>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // The backing field name follows the compiler's auto-property pattern; renaming or
             // reshaping the property breaks this lookup.
             runtimeEntityType.AddProperty(

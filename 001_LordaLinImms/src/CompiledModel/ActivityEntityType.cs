@@ -135,7 +135,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(Activity).GetField("<IntegrationResult>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // Mileage and Duration are nullable ints, so a missing reading is stored as null
             // rather than 0.
             var mileage = runtimeEntityType.AddProperty(

@@ -56,7 +56,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("<Compliance>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // Created, LastModified and Updated all pass through the same custom DateTime
             // converter, so any change to that converter affects all three columns the same way.
             var created = runtimeEntityType.AddProperty(
@@ -173,7 +173,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("<Usability>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // The single primary key is Id alone. The foreign keys below look up the principal's
             // key by its "Id" property, so each principal type must also be keyed on Id.

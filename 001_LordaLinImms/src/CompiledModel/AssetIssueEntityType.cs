@@ -438,7 +438,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(AssetIssue).GetProperty("ResolutionType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 fieldInfo: typeof(AssetIssue).GetField("<ResolutionType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             
             runtimeEntityType.AddProperty(
                 "ResolutionUUID",

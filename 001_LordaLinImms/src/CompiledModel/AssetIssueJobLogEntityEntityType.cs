@@ -61,7 +61,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLogEntity).GetField("entityType", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string),
+                providerPropertyType: typeof(string),
                 sentinel: null);
 
             var syncId = runtimeEntityType.AddProperty(

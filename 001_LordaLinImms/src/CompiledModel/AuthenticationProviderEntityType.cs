@@ -69,7 +69,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(AuthenticationProvider).GetProperty("ExternalUserSystem", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(AuthenticationProvider).GetField("<ExternalUserSystem>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             runtimeEntityType.AddProperty(
                 "Invisible",
@@ -106,7 +106,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(AuthenticationProvider).GetProperty("ReactivationPolicy", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(AuthenticationProvider).GetField("<ReactivationPolicy>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // SyncId may be null, for example on a record that has not been synced yet.
             var SyncId = runtimeEntityType.AddProperty(
@@ -131,7 +131,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(AuthenticationProvider).GetProperty("Type", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(AuthenticationProvider).GetField("<Type>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // The 40-character limit is part of the model; SQLite does not enforce declared text
             // lengths itself.

@@ -86,7 +86,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.BenchmarkTimeMetric).GetProperty("Type", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.BenchmarkTimeMetric).GetField("<Type>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var key = runtimeEntityType.AddKey(
                 new[] { id });

@@ -242,7 +242,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(Contract).GetField("<SrExternalNumber>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             runtimeEntityType.AddProperty(
                 "SrTaskRuleGenerations",
                 typeof(bool),
@@ -265,7 +265,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(Contract).GetField("<Status>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             var syncId = runtimeEntityType.AddProperty(
                 "SyncId",
                 typeof(long?),

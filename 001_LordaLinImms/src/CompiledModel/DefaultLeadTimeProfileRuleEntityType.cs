@@ -115,7 +115,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetField("<Type>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var key = runtimeEntityType.AddKey(
                 new[] { id });

@@ -66,7 +66,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(DesignConnectorElementRuleAttribute).GetProperty("Operand", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(DesignConnectorElementRuleAttribute).GetField("<Operand>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var value = runtimeEntityType.AddProperty(
                 "Value",

@@ -96,7 +96,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(DeviceBase).GetField("<Criticality>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             runtimeEntityType.AddProperty(
                 "CriticalityNum",

@@ -63,7 +63,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetField("<Units>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var width = runtimeEntityType.AddProperty(
                 "Width",

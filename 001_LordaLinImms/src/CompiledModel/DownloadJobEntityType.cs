@@ -103,7 +103,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(DownloadJob).GetField("<RecoveryType>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var status = runtimeEntityType.AddProperty(
                 "Status",
@@ -137,7 +137,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(DownloadJob).GetProperty("Type", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(DownloadJob).GetField("<Type>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             type.SetSentinelFromProviderValue("Drawing");
 

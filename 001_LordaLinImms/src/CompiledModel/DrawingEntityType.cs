@@ -136,7 +136,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var lastModified = runtimeEntityType.AddProperty(
                 "LastModified",

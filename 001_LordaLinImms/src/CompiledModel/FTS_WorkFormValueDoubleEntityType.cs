@@ -30,8 +30,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyCount: 4,
                 foreignKeyCount: 0,
                 unnamedIndexCount: 0,
-                keyCount: 1,
-                indexCount: 0);
+                keyCount: 1);
 
             // RowId is the sole key column. A value of 0 counts as unset, so the database
             // generates the id on insert, and changing it after a save throws.

@@ -28,8 +28,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyCount: 4,
                 foreignKeyCount: 0,
                 unnamedIndexCount: 0,
-                keyCount: 1,
-                indexCount: 0);
+                keyCount: 1);
 
             // When RowId is 0 it is treated as unset and generated on add. It cannot change after
             // the row is saved, because that would throw.

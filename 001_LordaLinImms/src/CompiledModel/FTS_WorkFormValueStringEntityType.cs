@@ -29,8 +29,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyCount: 4,
                 foreignKeyCount: 0,
                 unnamedIndexCount: 0,
-                keyCount: 1,
-                indexCount: 0);
+                keyCount: 1);
 
             // A RowId of 0 is the sentinel for "not yet assigned", so the database generates the
             // id on add. Changing it after a save throws.

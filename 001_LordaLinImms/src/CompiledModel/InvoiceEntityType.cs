@@ -87,7 +87,7 @@ namespace LordaLin.Imms.CompiledModel {
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<IntegrationResult>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var LastModified = runtimeEntityType.AddProperty(
                 "LastModified",

@@ -63,7 +63,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(EavAssociation).GetField("<Behavior>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var choiceDefaultValueId = runtimeEntityType.AddProperty(
                 "ChoiceDefaultValueId",
@@ -148,7 +148,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(AssetTypeAttribute).GetField("<ValueOwner>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var key = runtimeEntityType.AddKey(new[] { id });
             runtimeEntityType.SetPrimaryKey(key);

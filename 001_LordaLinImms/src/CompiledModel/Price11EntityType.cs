@@ -58,7 +58,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(Price).GetProperty("Currency", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(Price).GetField("<Currency>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // The key is the owner's id, so each invoice has at most one GrandTotal row.
             var key = runtimeEntityType.AddKey(

@@ -58,7 +58,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(Price).GetProperty("Currency", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(Price).GetField("<Currency>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // Keyed by the invoice id alone, so there is exactly one Tax per invoice.
             var key = runtimeEntityType.AddKey(

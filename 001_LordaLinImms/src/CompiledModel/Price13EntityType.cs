@@ -50,7 +50,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetField("<Currency>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string),
+                providerPropertyType: typeof(string),
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never);
 
             // The key is the owner's id alone, which allows at most one Total per invoice.

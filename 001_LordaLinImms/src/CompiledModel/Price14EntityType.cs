@@ -48,7 +48,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetField("<Currency>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string),
+                providerPropertyType: typeof(string),
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never);
 
             // A single-column key on the owner's id means each invoice holds at most one

@@ -62,7 +62,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(Price).GetField("<Currency>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // The owner's key is the only key, so each labour rate holds at most one hourly rate.
             var key = runtimeEntityType.AddKey(

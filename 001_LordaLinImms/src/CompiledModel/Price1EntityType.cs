@@ -63,7 +63,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(Price).GetField("<Currency>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // Keyed only by the owner's key, so each warranty holds at most one cost.
             var key = runtimeEntityType.AddKey(

@@ -62,7 +62,7 @@ namespace LordaLin.Imms.CompiledModel
                 nullable: true,
                 valueGenerated: ValueGenerated.Never,
                 sentinel: null,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // The primary key is the owner's key alone, which allows at most one material-usage
             // total per charge summary.

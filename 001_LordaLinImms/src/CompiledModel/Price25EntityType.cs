@@ -62,7 +62,7 @@ namespace LordaLin.Imms.CompiledModel
                 nullable: true,
                 valueGenerated: ValueGenerated.Never,
                 sentinel: null,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // Keyed by the owner's key alone, which allows only one miscellaneous-expense total
             // per charge summary.

@@ -54,7 +54,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(Price).GetField("<Currency>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // The foreign key to the owner also serves as the primary key, which makes the
             // relationship one to one.

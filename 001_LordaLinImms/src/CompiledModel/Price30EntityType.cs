@@ -53,7 +53,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(Price).GetField("<Currency>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // The key reuses the owner key, so each ServiceTerms has at most one initial trip
             // cost.

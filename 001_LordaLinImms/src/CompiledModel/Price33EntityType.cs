@@ -57,7 +57,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetProperty("Currency", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetField("<Currency>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // The key is the owner's id alone, which allows at most one TotalMaterialUsage per
             // ChargeSummary.

@@ -63,7 +63,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(Price).GetProperty("Currency", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 typeof(Price).GetField("<Currency>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // The key is the owner's id itself, which allows at most one price per purchase row.
             var key = runtimeEntityType.AddKey(

@@ -63,7 +63,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(Price).GetProperty("Currency", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 typeof(Price).GetField("<Currency>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // Keying on the owner id limits each warranty row to one cost.
             var key = runtimeEntityType.AddKey(

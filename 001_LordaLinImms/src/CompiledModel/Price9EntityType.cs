@@ -61,7 +61,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetField("<Currency>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // The key is the owner's key, giving exactly one Price row per BudgetItem.
             var key = runtimeEntityType.AddKey(

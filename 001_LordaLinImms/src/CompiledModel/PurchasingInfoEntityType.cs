@@ -124,7 +124,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(PurchasingInfo).GetField("<RequestStatus>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             runtimeEntityType.AddProperty(
                 "RequestUrl",

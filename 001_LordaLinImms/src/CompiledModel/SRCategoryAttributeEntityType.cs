@@ -70,7 +70,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(EavAssociation).GetField("<Behavior>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var CategoryId = runtimeEntityType.AddProperty(
                 "CategoryId",

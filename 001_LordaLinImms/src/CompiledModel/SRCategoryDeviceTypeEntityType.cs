@@ -71,7 +71,7 @@ namespace LordaLin.Imms.CompiledModel
 				typeof(SRCategoryDeviceTypeEnforcement?),
 				propertyInfo: typeof(SRCategoryDeviceType).GetProperty("Enforcement", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
 				fieldInfo: typeof(SRCategoryDeviceType).GetField("<Enforcement>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-				providerClrType: typeof(string),
+				providerPropertyType: typeof(string),
 				sentinel: null);
 			var syncId = runtimeEntityType.AddProperty(
 				"SyncId",

@@ -47,7 +47,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(SRCategory).GetField("<BillingType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // Non-nullable flags use false as the sentinel, so false is treated as "not set" and
             // the database default, if any, applies on insert.
@@ -92,7 +92,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(SRCategory).GetField("<EstimateLookupType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var estimateRowOffset = runtimeEntityType.AddProperty(
                 "EstimateRowOffset",
@@ -109,7 +109,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(SRCategory).GetField("<EstimateType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var estimateWorksheetName = runtimeEntityType.AddProperty(
                 "EstimateWorksheetName",
@@ -160,7 +160,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(SRCategory).GetField("<Type>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // This column is shared with other entity types in the "EntityCategory" table, so it
             // is stored under the name "SRCategory_Type" instead of "Type"; renaming it here
             // without a matching schema change breaks reads and writes of this column.

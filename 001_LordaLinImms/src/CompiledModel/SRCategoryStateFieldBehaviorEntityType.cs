@@ -45,14 +45,14 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(FieldBehavior?),
                 propertyInfo: typeof(SRCategoryStateFieldBehavior).GetProperty("Behavior", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(SRCategoryStateFieldBehavior).GetField("<Behavior>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var field = runtimeEntityType.AddProperty(
                 "Field",
                 typeof(SRField?),
                 propertyInfo: typeof(SRCategoryStateFieldBehavior).GetProperty("Field", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(SRCategoryStateFieldBehavior).GetField("<Field>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var stateId = runtimeEntityType.AddProperty(
                 "StateId",

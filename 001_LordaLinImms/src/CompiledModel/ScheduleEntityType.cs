@@ -79,7 +79,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetProperty("RecurrenceType", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetField("<RecurrenceType>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var startDate = runtimeEntityType.AddProperty(
                 "StartDate",

@@ -79,7 +79,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(ServerUpdateDependencyType),
                 propertyInfo: typeof(ServerUpdateDependency).GetProperty("Type", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(ServerUpdateDependency).GetField("type", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             type.SetSentinelFromProviderValue("Entity");
 
             var key = runtimeEntityType.AddKey(

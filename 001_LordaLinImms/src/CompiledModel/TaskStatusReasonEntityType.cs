@@ -106,7 +106,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(TaskStatusReason).GetField("<Status>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             // SyncId comes from the base class. Its unique index still allows many rows with a
             // null SyncId, because SQLite treats nulls as distinct.

@@ -88,7 +88,7 @@ namespace LordaLin.Imms.CompiledModel
                 nullable: true,
                 beforeSaveBehavior: global::Microsoft.EntityFrameworkCore.Metadata.PropertySaveBehavior.Save,
                 afterSaveBehavior: global::Microsoft.EntityFrameworkCore.Metadata.PropertySaveBehavior.Save,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var userId = runtimeEntityType.AddProperty(
                 "UserId",

@@ -76,7 +76,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.UserPermission).GetField("mode", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string),
+                providerPropertyType: typeof(string),
                 sentinel: null);
 
             var syncId = runtimeEntityType.AddProperty(

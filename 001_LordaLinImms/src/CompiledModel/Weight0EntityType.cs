@@ -42,7 +42,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Weight).GetField("<Units>k__BackingField", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // Value is nullable, so a weight with no value saves as null rather than 0.
             runtimeEntityType.AddProperty(
                 "Value",

@@ -67,7 +67,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(WorkFormSection).GetField("<Layout>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             var Name = runtimeEntityType.AddProperty(
                 "Name",
                 typeof(string),

@@ -138,7 +138,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(WorkProgressReport).GetField("<StateCompletion>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
 
             var StateId = runtimeEntityType.AddProperty(
                 "StateId",
