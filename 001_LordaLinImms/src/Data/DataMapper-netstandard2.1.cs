@@ -158,9 +158,9 @@ namespace LordaLin.Imms.Data
             switch (output)
             {
                 case DataEntity outputDataEntity:
-                    // HasKey is set only when a key was found; IsReference is added on top for
+                    // Synchronized is set only when a key was found; IsReference is added on top for
                     // reference-only inputs.
-                    outputDataEntity.SyncStatus = key != null ? DataSyncStatus.HasKey : 0;
+                    outputDataEntity.SyncStatus = key != null ? DataSyncStatus.Synchronized : 0;
                     if (IsRef(input))
                         outputDataEntity.SyncStatus |= DataSyncStatus.IsReference;
                     break;

@@ -13,5 +13,6 @@ namespace LordaLin.Imms.Data
         NotSynchronized = 0,
         Synchronized = 1,
         IsReference = 2,
+        Deleted = 4,
     } // DataSyncStatus
 } // LordaLin.Imms.Data

@@ -596,7 +596,7 @@ internal abstract class DataModelImportHandler : IDataModelImportHandler
     protected void BindSyncStatus(DbParameter p, IClassCode model)
     {
         // Reference-only models are marked ReferenceOnly. Every other model is marked Synced.
-        BindSyncStatus(p, model is IModelId { ReferenceOnly: true } ? DataSyncStatus.ReferenceOnly : DataSyncStatus.Synced);
+        BindSyncStatus(p, model is IModelId { ReferenceOnly: true } ? DataSyncStatus.IsReference : DataSyncStatus.Synchronized);
     }
 
     protected void BindDiscriminator(DbParameter p, string type)

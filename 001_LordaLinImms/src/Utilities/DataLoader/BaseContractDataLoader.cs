@@ -245,9 +245,7 @@ public abstract class BaseContractDataLoader : BaseDataLoader
         CancellationToken ct)
     {
         var devices = await dc
-            .Set<Device>()
-            .Where(it => it.TopLevelSystem)
-            .Where(it => contractSyncIds.Contains(it.ContractId ?? 0))
+            .GetSynchronizedTopLevelSystemsForContractSyncIds(contractSyncIds)
             .ToListAsync(ct);
 
         // A top level system is selected only when it is the only one. With none or several, the

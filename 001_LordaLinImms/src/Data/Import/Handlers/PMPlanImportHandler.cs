@@ -122,13 +122,13 @@ internal sealed class PMPlanImportHandler : SyncIdImportHandler
             BindForeignKey(cmd.Parameters[3], nameof(PMPlan.ContractId), nameof(Contract), dto.Contract, modelSet, idSet);
             // Created and Updated are bound as DateTime? so a missing timestamp can be stored as
             // NULL.
-            BindValue(cmd.Parameters[4], nameof(EntityAudit.Created), typeof(DateTime?), dto.Created);
-            BindForeignKey(cmd.Parameters[5], nameof(EntityAudit.CreatedById), nameof(Person), dto.CreatedBy, modelSet, idSet);
+            BindValue(cmd.Parameters[4], nameof(PMPlan.Created), typeof(DateTime?), dto.Created);
+            BindForeignKey(cmd.Parameters[5], nameof(PMPlan.CreatedById), nameof(Person), dto.CreatedBy, modelSet, idSet);
             BindValue(cmd.Parameters[6], nameof(PMPlan.DaysInterval), typeof(int), dto.DaysInterval);
             BindValue(cmd.Parameters[7], nameof(PMPlan.Description), typeof(string), dto.Description);
             BindValue(cmd.Parameters[8], nameof(PMPlan.Name), typeof(string), dto.Name);
-            BindValue(cmd.Parameters[9], nameof(EntityAudit.Updated), typeof(DateTime?), dto.Updated);
-            BindForeignKey(cmd.Parameters[10], nameof(EntityAudit.UpdatedById), nameof(Person), dto.UpdatedBy, modelSet, idSet);
+            BindValue(cmd.Parameters[9], nameof(PMPlan.Updated), typeof(DateTime?), dto.Updated);
+            BindForeignKey(cmd.Parameters[10], nameof(PMPlan.UpdatedById), nameof(Person), dto.UpdatedBy, modelSet, idSet);
         }
     }
 }
