@@ -117,6 +117,7 @@ global using Task = System.Threading.Tasks.Task;
 global using Point = Microsoft.Maui.Graphics.Point;
 global using Color = Microsoft.Maui.Graphics.Color;
 global using PropertyChangingEventHandler = System.ComponentModel.PropertyChangingEventHandler;
+global using PropertyChangingEventArgs = System.ComponentModel.PropertyChangingEventArgs;
 global using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 // The namespaces that the global usings above name, declared here so that the usings hold

@@ -17,6 +17,9 @@ using Newtonsoft.Json;
 
 namespace LordaLin.Imms.Data;
 
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
+using INavigation = Microsoft.EntityFrameworkCore.Metadata.INavigation;
+
 /// <summary>
 /// Defines a database record <see cref="LordaLin.Imms.Client.IHasUUID.Uuid"/>
 /// </summary>

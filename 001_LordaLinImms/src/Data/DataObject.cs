@@ -55,15 +55,17 @@ namespace LordaLin.Imms.Data
         /// Name of the property. Automatically supplied by the compiler via
         /// <see cref="CallerMemberNameAttribute"/> if not specified explicitly.
         /// </param>
-        protected void SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = "")
+        /// <returns>True when the value changed and the notifications were raised.</returns>
+        protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = "")
         {
             // Equal values return early, so handlers never see a no-op change.
-            if (Equals(field, value)) return;
+            if (Equals(field, value)) return false;
 
             // Changing is raised before assignment so handlers can still read the old value.
             RaisePropertyChanging(propertyName);
             field = value;
             RaisePropertyChanged(propertyName);
+            return true;
         }
 
         /// <summary>Raises <see cref="PropertyChanging"/> for <paramref name="propertyName"/>.</summary>
