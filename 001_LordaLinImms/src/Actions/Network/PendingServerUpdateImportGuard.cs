@@ -189,12 +189,12 @@ internal sealed class PendingServerUpdateImportGuard
 					})
 					.ToListAsync(ct);
 				// A dependency blocks the import if its job is still queued or unresolved
-				// (waiting, error, conflict, rollback or discard states), or if the job was
+				// (error, conflict, rollback or discard states), or if the job was
 				// created or touched after the refresh began, so even a job that finished
 				// mid-refresh protects the local row. Jobs in the excluded set never block.
 				if (pendingJobs.Any(it =>
 					!_excludedJobIds.Contains(it.JobId) &&
-					(it.Status is ServerUpdateStatus.Waiting or ServerUpdateStatus.Error or
+					(it.Status is ServerUpdateStatus.Queued or ServerUpdateStatus.Error or
 					 ServerUpdateStatus.Conflict or ServerUpdateStatus.Rollback or
 					 ServerUpdateStatus.Discard or ServerUpdateStatus.DiscardRollback ||
 					 it.Created > _refreshStartedAt ||

@@ -138,11 +138,11 @@ namespace LordaLin.Imms.Data.Entities
                 return null;
             }
 
-            // Only Credentials and OpenidConnect have message text; Pki, other types and a null
+            // Only Internal (user name and password) and OpenidConnect have message text; Pki, other types and a null
             // Type return null.
             return Type switch
             {
-                AuthenticationType.Credentials => AppResources.LoginWithZenviVanUsernameAndPassword,
+                AuthenticationType.Internal => AppResources.LoginWithZenviVanUsernameAndPassword,
                 AuthenticationType.OpenidConnect => AppResources.LoginWithCompanySingleSignOn,
                 _ => null
             };
@@ -157,7 +157,7 @@ namespace LordaLin.Imms.Data.Entities
         /// A null ExternalUserSystem counts as not OpenID, so the fields show unless Type is Pki.
         /// </summary>
         private bool IsNotOpenIdExternalUserSystem() =>
-            ExternalUserSystem != ExternalUserSystem.DefaultOpenidconnect &&
-            ExternalUserSystem != ExternalUserSystem.Keycloak;
+            ExternalUserSystem != Client.ExternalUserSystem.DefaultOpenidconnect &&
+            ExternalUserSystem != Client.ExternalUserSystem.Keycloak;
     }
 }

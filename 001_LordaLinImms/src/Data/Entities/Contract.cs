@@ -276,7 +276,7 @@ namespace LordaLin.Imms.Data.Entities
         /// Only the two Required values make the number mandatory; Optional values and null do not.
         /// </summary>
         public bool IsExternalNumberRequired =>
-            SrExternalNumber is SRExternalNumber.RequiredUnique or SRExternalNumber.RequiredNonUnique;
+            SrExternalNumber is SRExternalNumber.RequiredUnique or SRExternalNumber.Required;
         /// <summary>
         /// Uniqueness applies to both the optional and the required unique modes, so it is
         /// independent of whether the number is required.

@@ -173,9 +173,9 @@ namespace LordaLin.Imms.Data.Entities
 		/// <summary>
 		/// These flags read the backing field; with DeviceClass null, all four are false.
 		/// </summary>
-		public bool IsSystem => _deviceClass == DeviceClass.System;
-		public bool IsLinkType => _deviceClass == DeviceClass.Link;
-		public bool IsTerminationType => _deviceClass == DeviceClass.LinkPoint;
-		public bool IsComponentType => _deviceClass == DeviceClass.Component;
+		public bool IsSystem => _deviceClass == Client.DeviceClass.System;
+		public bool IsLinkType => _deviceClass == Client.DeviceClass.Link;
+		public bool IsTerminationType => _deviceClass == Client.DeviceClass.LinkPoint;
+		public bool IsComponentType => _deviceClass == Client.DeviceClass.Component;
 	}
 }

@@ -95,7 +95,7 @@ namespace LordaLin.Imms.Data.Entities
         /// <summary>
         /// The default is taken from the first non-null of DefaultValue, DefaultFile, then
         /// ChoiceDefaultValue, so a stored text value hides any file or choice. When isEditable is
-        /// false the behaviour is forced to Default, and otherwise a null Behavior becomes Hidden.
+        /// false the behaviour is forced to ReadOnly, and otherwise a null Behavior becomes Hidden.
         /// Order is read from Attribute when this is not a WorkFormAttribute, which requires
         /// Attribute to be loaded.
         /// </summary>
@@ -105,7 +105,7 @@ namespace LordaLin.Imms.Data.Entities
             Attribute = Attribute,
             DefaultValue = (object?)DefaultValue ?? (object?)DefaultFile ?? ChoiceDefaultValue,
             InstanceCountMax = InstanceCountMax,
-            DefaultBehavior = isEditable ? Behavior ?? FieldBehavior.Hidden : FieldBehavior.Default,
+            DefaultBehavior = isEditable ? Behavior ?? FieldBehavior.Hidden : FieldBehavior.ReadOnly,
             Order = this is WorkFormAttribute m ? m.Order ?? 0 : Attribute.Order ?? 0,
             ObjectName = GetType().Name,
             IsVisibleForEmptyContracts = true,

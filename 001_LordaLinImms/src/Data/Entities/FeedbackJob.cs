@@ -79,11 +79,11 @@ namespace LordaLin.Imms.Data.Entities
 
 
         /// <summary>
-        /// Relies on enum order: every status at or before Executing counts as runnable, so
+        /// Relies on enum order: every status at or before Error (Queued, Error) counts as runnable, as the feedback queue reads it, so
         /// reordering FeedbackStatus changes this.
         /// </summary>
         public bool CanExecute
-            => Status <= FeedbackStatus.Executing;
+            => Status <= FeedbackStatus.Error;
 
         public void Configure(EntityTypeBuilder<FeedbackJob> entity)
         {

@@ -81,9 +81,9 @@ public class LaborRate : EntityWithId, IEntityTypeConfiguration<LaborRate>
         // distinct under the unique index.
         var labor = new LaborCategory { Id = DefaultId1, Name = string.Empty };
         List<LaborRate> result = [
-            new LaborRate { Id = DefaultId1, RateTerm = RateTerm.Doubletime, LaborCategory = labor },
-            new LaborRate { Id = DefaultId2, RateTerm = RateTerm.Overtime, LaborCategory = labor },
-            new LaborRate { Id = DefaultId3, RateTerm = RateTerm.Regular, LaborCategory = labor }
+            new LaborRate { Id = DefaultId1, RateTerm = Client.RateTerm.Doubletime, LaborCategory = labor },
+            new LaborRate { Id = DefaultId2, RateTerm = Client.RateTerm.Overtime, LaborCategory = labor },
+            new LaborRate { Id = DefaultId3, RateTerm = Client.RateTerm.Regular, LaborCategory = labor }
         ];
         return result;
     }

@@ -56,16 +56,16 @@ namespace LordaLin.Imms.Data.Entities
         /// True for fresh, failed or conflicted jobs and for the rollback or cancel states, which
         /// still need a run to finish. Any status not listed here is never picked up again.
         /// </summary>
-        public bool CanExecute => Status is ServerUpdateStatus.Pending or ServerUpdateStatus.Error
-            or ServerUpdateStatus.Conflict or ServerUpdateStatus.RollbackPending or ServerUpdateStatus.Cancelling
-            or ServerUpdateStatus.Cancelled;
+        public bool CanExecute => Status is ServerUpdateStatus.Queued or ServerUpdateStatus.Error
+            or ServerUpdateStatus.Conflict or ServerUpdateStatus.Rollback or ServerUpdateStatus.Discard
+            or ServerUpdateStatus.DiscardRollback;
 
         /// <summary>
         /// The subset of runnable states where the run winds the job down instead of applying the
         /// update.
         /// </summary>
-        public bool IsPendingCompletion => Status is ServerUpdateStatus.RollbackPending
-            or ServerUpdateStatus.Cancelling or ServerUpdateStatus.Cancelled;
+        public bool IsPendingCompletion => Status is ServerUpdateStatus.Rollback
+            or ServerUpdateStatus.Discard or ServerUpdateStatus.DiscardRollback;
 
         public void Configure(EntityTypeBuilder<ServerUpdateJob> entity)
         {
