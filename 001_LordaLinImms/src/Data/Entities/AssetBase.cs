@@ -36,7 +36,7 @@ namespace LordaLin.Imms.Data.Entities
         private AssetModel? model;
         private Organization? owner;
         private Asset? parent;
-        private float? perSkuRemain;
+        private float? perSKURemain;
         private Purchase? purchase;
         private bool purchased;
         private string? serialNum;
@@ -90,7 +90,7 @@ namespace LordaLin.Imms.Data.Entities
         public Organization? Owner { get => owner; set => SetProperty(ref owner, value); }
         public long? ParentId { get; set; }
         public override Asset? Parent { get => parent; set => SetProperty(ref parent, value); }
-        public float? PerSKURemain { get => perSkuRemain; set => SetProperty(ref perSkuRemain, value); }
+        public float? PerSKURemain { get => perSKURemain; set => SetProperty(ref perSKURemain, value); }
         public Purchase? Purchase { get => purchase; set => SetProperty(ref purchase, value); }
         public bool Purchased { get => purchased; set => SetProperty(ref purchased, value); }
         public string? SerialNum { get => serialNum; set => SetProperty(ref serialNum, value); }

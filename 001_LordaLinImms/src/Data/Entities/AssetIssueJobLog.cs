@@ -95,6 +95,7 @@ public class AssetIssueJobLog : JobState , IHasUUID , IEntityTypeConfiguration<A
     /// <summary>
     /// Total number of Locations from OMM record.
     /// </summary>
+    [BackingField(nameof(_locationCount))]
     public long LocationCountUnique
     {
         // The backing field is named _locationCount while the property is LocationCountUnique;

@@ -37,6 +37,7 @@ namespace LordaLin.Imms.Data.Entities
         /// Get or sets the external user system that this authentication provider integrates with
         /// to provide a means for authenticating users.
         /// </summary>
+        [BackingField(nameof(externalUsersSystem))]
         public ExternalUserSystem? ExternalUserSystem { get => externalUsersSystem; set => SetProperty(ref externalUsersSystem, value); }
 
         /// <summary>

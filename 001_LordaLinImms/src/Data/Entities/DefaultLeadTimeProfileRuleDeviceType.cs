@@ -23,6 +23,7 @@ public class DefaultLeadTimeProfileRuleDeviceType : EntityWithId,
 
 	[Required] public long LeadTimeProfileRuleId { get; set; }
 
+	[BackingField(nameof(lpRule))]
 	public DefaultLeadTimeProfileRule LeadTimeProfileRule
 	{
 		get => lpRule;

@@ -12,6 +12,7 @@ public class DeviceAttribute : EavAttribute, IEntityTypeConfiguration<DeviceAttr
 	/// <summary>
 	/// Global is stored only here; nothing in this class reads it.
 	/// </summary>
+	[BackingField(nameof(isGlobal))]
 	public bool Global
 	{
 		get => this.isGlobal;

@@ -17,6 +17,7 @@ public class Dimensions : DataComponent
 
 	[DataComponentDefined]
 	[Required]
+	[BackingField(nameof(_isDefined))]
 	public bool Defined
 	{
 		get => _isDefined;

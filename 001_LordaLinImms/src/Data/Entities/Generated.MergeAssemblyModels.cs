@@ -177,6 +177,7 @@ namespace LordaLin.Imms.Data.Entities
         [InverseProperty(nameof(AssemblyTemplateElementAttributeChoiceCondition.TemplateElement))]
         public ICollection<AssemblyTemplateElementAttributeChoiceCondition>? ChoiceConditions { get => choiceConditions; set => SetProperty(ref choiceConditions, value); }
         [InverseProperty(nameof(AssemblyTemplateElementAttributeChoice.Element))]
+        [BackingField(nameof(choiceAttributes))]
         public ICollection<AssemblyTemplateElementAttributeChoice>? ChoiceFields { get => choiceAttributes; set => SetProperty(ref choiceAttributes, value); }
         [MaxLength(4096)]
         public string? Description { get => description; set => SetProperty(ref description, value); }
@@ -184,6 +185,7 @@ namespace LordaLin.Imms.Data.Entities
         [MaxLength(2048)]
         public string? DisplayName { get => displayName; set => SetProperty(ref displayName, value); }
         [InverseProperty(nameof(AssemblyTemplateElementAttributeDouble.Element))]
+        [BackingField(nameof(doubleAttributes))]
         public ICollection<AssemblyTemplateElementAttributeDouble>? DoubleFields { get => doubleAttributes; set => SetProperty(ref doubleAttributes, value); }
         public long? ElementPeerId { get; set; }
 
@@ -191,6 +193,7 @@ namespace LordaLin.Imms.Data.Entities
         public long? ElementPortTypeId { get; set; }
         public DeviceType? ElementPortType { get => elementPortType; set => SetProperty(ref elementPortType, value); }
         [InverseProperty(nameof(AssemblyTemplateElementAttributeFile.Element))]
+        [BackingField(nameof(fileAttributes))]
         public ICollection<AssemblyTemplateElementAttributeFile>? FileFields { get => fileAttributes; set => SetProperty(ref fileAttributes, value); }
         public long? FollowLinkPeerId { get; set; }
 
@@ -205,6 +208,7 @@ namespace LordaLin.Imms.Data.Entities
         public long? LinkTypeId { get; set; }
         public DeviceLinkType? LinkType { get => linkType; set => SetProperty(ref linkType, value); }
         [InverseProperty(nameof(AssemblyTemplateElementAttributeLong.Element))]
+        [BackingField(nameof(longAttributes))]
         public ICollection<AssemblyTemplateElementAttributeLong>? LongFields { get => longAttributes; set => SetProperty(ref longAttributes, value); }
         public bool MultiInstance { get => multiInstance; set => SetProperty(ref multiInstance, value); }
         [MaxLength(2048)]
@@ -218,6 +222,7 @@ namespace LordaLin.Imms.Data.Entities
         public bool RequireMatchedAttributes { get => requireMatchedAttributes; set => SetProperty(ref requireMatchedAttributes, value); }
         public bool Required { get => required; set => SetProperty(ref required, value); }
         [InverseProperty(nameof(AssemblyTemplateElementAttributeString.Element))]
+        [BackingField(nameof(stringAttributes))]
         public ICollection<AssemblyTemplateElementAttributeString>? StringFields { get => stringAttributes; set => SetProperty(ref stringAttributes, value); }
         public long? TargetElementPeerId { get; set; }
 
@@ -229,6 +234,7 @@ namespace LordaLin.Imms.Data.Entities
 
         public AssemblyTemplate? Template { get => template; set => SetProperty(ref template, value); }
         [InverseProperty(nameof(AssemblyTemplateElementAttributeDatetime.Element))]
+        [BackingField(nameof(timeAttributes))]
         public ICollection<AssemblyTemplateElementAttributeDatetime>? TimeFields { get => timeAttributes; set => SetProperty(ref timeAttributes, value); }
         public long? TypeId { get; set; }
 

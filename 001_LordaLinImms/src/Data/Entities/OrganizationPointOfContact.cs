@@ -18,6 +18,7 @@ public class OrganizationPointOfContact : EntityWithId, IEntityTypeConfiguration
    
    private PointOfContact point;
    public long? PointOfContactId { get; set; }
+   [BackingField(nameof(point))]
    public PointOfContact PointOfContact {
       get => point;
       set => SetProperty(ref point, value);

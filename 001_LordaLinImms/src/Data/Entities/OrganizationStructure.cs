@@ -16,6 +16,7 @@ public class OrganizationStructure : DataComponent {
 
    [Required]
    [DataComponentDefined]
+   [BackingField(nameof(hasStructure))]
    public bool Defined {
       get => hasStructure;
       set => SetProperty(ref hasStructure, value);

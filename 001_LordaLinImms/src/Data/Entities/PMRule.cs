@@ -82,6 +82,7 @@ public class PMRule : EntityWithId, INamed, IDescribed, IHasLastModified, IHasCo
     /// <summary>
     /// The backing field keeps the other spelling; only the property name reaches the mapped model.
     /// </summary>
+    [BackingField(nameof(_maxHoursPerOccurrance))]
     public int MaxHoursPerOccurrence { get => _maxHoursPerOccurrance; set => SetProperty(ref _maxHoursPerOccurrance, value); }
     public int MaxHoursPerWT { get => _maxHoursPerWT; set => SetProperty(ref _maxHoursPerWT, value); }
     public string? Name { get => _name; set => SetProperty(ref _name, value); }
@@ -92,6 +93,7 @@ public class PMRule : EntityWithId, INamed, IDescribed, IHasLastModified, IHasCo
     /// Together with CertificationStartDate this holds the certification settings; the start date
     /// is nullable and may be absent even when certification is required.
     /// </summary>
+    [BackingField(nameof(_requiresCertificaton))]
     public bool RequiresCertification { get => _requiresCertificaton; set => SetProperty(ref _requiresCertificaton, value); }
     /// <summary>
     /// Owned type, so its columns live in the rule's table and have no key of their own.

@@ -63,6 +63,7 @@ public class Permission : EntityWithId, IEntityTypeConfiguration<Permission> {
 
    private string group;
    [MaxLength(10485760)]
+   [BackingField(nameof(group))]
    public string Grouping {
       get => group;
       set => SetProperty(ref group, value);

@@ -12,8 +12,8 @@ namespace LordaLin.Imms.Data.Entities
     /// </summary>
     public abstract class SKU : EntityWithId
     {
-        private decimal? _perSkuAmount;
-        private MeasureUnit? _perSkuUnits;
+        private decimal? _perSKUAmount;
+        private MeasureUnit? _perSKUUnits;
         private Dimensions _skuDimensions;
         private MeasureCategory? _skuMeasureCategory;
         private string _skuNumber;
@@ -23,14 +23,14 @@ namespace LordaLin.Imms.Data.Entities
 
         public decimal? PerSKUAmount
         {
-            get { return _perSkuAmount; }
-            set { this.SetProperty(ref _perSkuAmount, value, nameof(PerSKUAmount)); }
+            get { return _perSKUAmount; }
+            set { this.SetProperty(ref _perSKUAmount, value, nameof(PerSKUAmount)); }
         }
 
         public MeasureUnit? PerSKUUnits
         {
-            get { return _perSkuUnits; }
-            set { this.SetProperty(ref _perSkuUnits, value, nameof(PerSKUUnits)); }
+            get { return _perSKUUnits; }
+            set { this.SetProperty(ref _perSKUUnits, value, nameof(PerSKUUnits)); }
         }
 
         public Dimensions SkuDimensions

@@ -18,6 +18,7 @@ public class SRAssignee : Assignee, IHasCompositeKey, IEntityTypeConfiguration<S
 
     public long? SrId { get; set; }
 
+    [BackingField(nameof(srValue))]
     public SR? Sr { get => srValue;
         set => SetProperty(ref srValue, value); }
 

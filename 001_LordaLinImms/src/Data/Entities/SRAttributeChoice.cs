@@ -14,6 +14,7 @@ public class SRAttributeChoice : EavChoiceValue, IEntityTypeConfiguration<SRAttr
 
     public long? SrId { get; set; }
 
+    [BackingField(nameof(srValue))]
     public SR? Sr { get => srValue;
         set => SetProperty(ref srValue, value); }
 

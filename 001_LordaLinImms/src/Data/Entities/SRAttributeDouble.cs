@@ -14,6 +14,7 @@ public class SRAttributeDouble : EavDouble, IEntityTypeConfiguration<SRAttribute
 
     public long? SrId { get; set; }
 
+    [BackingField(nameof(srValue))]
     public SR? Sr { get => srValue;
         set => SetProperty(ref srValue, value); }
 

@@ -27,24 +27,29 @@ public class SRCategoryAttribute : EavAssociation<SRAttribute>, IHasContract, IE
 
     public long? CategoryId { get; set; }
 
+    [BackingField(nameof(categoryValue))]
     public SRCategory? Category { get => categoryValue;
         set => SetProperty(ref categoryValue, value); }
 
     [InverseProperty("Association")]
+    [BackingField(nameof(choiceConditionsValue))]
     public ICollection<SRCategoryAttributeCondition>? ChoiceConditions { get => choiceConditionsValue;
         set => SetProperty(ref choiceConditionsValue, value); }
 
     public long? ContractId { get; set; }
 
+    [BackingField(nameof(contractValue))]
     public Contract? Contract { get => contractValue;
         set => SetProperty(ref contractValue, value); }
 
     [InverseProperty("Association")]
+    [BackingField(nameof(stateBehaviorsValue))]
     public ICollection<SRCategoryAttributeStateBehavior>? StateBehaviors { get => stateBehaviorsValue;
         set => SetProperty(ref stateBehaviorsValue, value); }
 
     public long? SymptomConditionId { get; set; }
 
+    [BackingField(nameof(symptomConditionValue))]
     public SRCategoryAttributeSymptomCondition? SymptomCondition { get => symptomConditionValue;
         set => SetProperty(ref symptomConditionValue, value); }
 

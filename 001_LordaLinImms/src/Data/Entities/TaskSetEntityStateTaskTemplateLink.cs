@@ -38,6 +38,7 @@ public class TaskSetEntityStateTaskTemplateLink : EntityWithId, IEntityTypeConfi
         set => SetProperty(ref repeating, value);
     }
     public long? TaskSetEntityStateId { get; set; }
+    [BackingField(nameof(link))]
     public TaskSetEntityStateLink? TaskSetEntityState
     {
         get => link;

@@ -14,6 +14,7 @@ public class WTDeviceIssue : EntityWithId, IHasUUID,
 
     [Required]
     public long DeviceIssueId { get; set; }
+    [BackingField(nameof(device_issue))]
     public DeviceIssue DeviceIssue
     {
         get => device_issue;

@@ -71,6 +71,7 @@ public class Warranty : DataComponent
   /// <summary>
   /// Gets or sets the warranty RMA number, if applicable, for reporting that a device is defective.
   /// </summary>
+  [BackingField(nameof(warrantyRma))]
   public string WarrantyRMA
   {
     get => warrantyRma;

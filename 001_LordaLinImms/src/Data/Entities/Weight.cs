@@ -33,6 +33,7 @@ public class Weight : DataComponent
   /// Gets or sets the weight value.
   /// </summary>
   [Required]
+  [BackingField(nameof(amount))]
   public float? Value
   {
     get => amount;

@@ -35,6 +35,7 @@ public class WorkCalendar : EntityWithId, IEntityTypeConfiguration<WorkCalendar>
   /// Gets a list of the contract(s) making use of the calendar.
   /// </summary>
   [InverseProperty("Calendar")]
+  [BackingField(nameof(con))]
   public ICollection<Contract> Contracts
   {
     get => con;
@@ -46,6 +47,7 @@ public class WorkCalendar : EntityWithId, IEntityTypeConfiguration<WorkCalendar>
   /// Gets a list of the holiday exceptions to the calendar.
   /// </summary>
   [InverseProperty("Calendar")]
+  [BackingField(nameof(hols))]
   public ICollection<Holiday> Holidays
   {
     get => hols;
@@ -56,6 +58,7 @@ public class WorkCalendar : EntityWithId, IEntityTypeConfiguration<WorkCalendar>
   /// <summary>
   /// Gets or sets the string representing the timezone for dates and times scheduled within the calendar.
   /// </summary>
+  [BackingField(nameof(tz))]
   public string TimeZoneId
   {
     get => tz;
@@ -66,6 +69,7 @@ public class WorkCalendar : EntityWithId, IEntityTypeConfiguration<WorkCalendar>
   /// <summary>
   /// Gets or sets one or more characters used to represent the weekend days in the calendar.
   /// </summary>
+  [BackingField(nameof(wknd))]
   public string Weekend
   {
     get => wknd;
@@ -76,6 +80,7 @@ public class WorkCalendar : EntityWithId, IEntityTypeConfiguration<WorkCalendar>
   /// <summary>
   /// Gets or sets the time (in minutes after midnight) that a regular day's work ends for this calendar.
   /// </summary>
+  [BackingField(nameof(pm))]
   public int WorkMinutesEnd
   {
     get => pm;
@@ -86,6 +91,7 @@ public class WorkCalendar : EntityWithId, IEntityTypeConfiguration<WorkCalendar>
   /// <summary>
   /// Gets or sets the time (in minutes after midnight) that a regular day's work begins for this calendar.
   /// </summary>
+  [BackingField(nameof(am))]
   public int WorkMinutesStart
   {
     get => am;

@@ -49,6 +49,7 @@ public class WorkForm : EntityWithId, INamed, IDescribed, ICanBeDisabled, IHasLa
   /// Gets a list of contracts that are currently using this form. Which are in need of recalculation when the form is modified or deleted.
   /// </summary>
   [InverseProperty("WorkForm")]
+  [BackingField(nameof(con))]
   public ICollection<ContractWorkForm> Contracts
   {
     get => con;
@@ -59,6 +60,7 @@ public class WorkForm : EntityWithId, INamed, IDescribed, ICanBeDisabled, IHasLa
   /// <summary>
   /// Gets or sets the create time.
   /// </summary>
+  [BackingField(nameof(cre))]
   public DateTime? Created
   {
     get => cre;
@@ -75,6 +77,7 @@ public class WorkForm : EntityWithId, INamed, IDescribed, ICanBeDisabled, IHasLa
   /// <summary>
   /// Gets or sets the user who created the entry.
   /// </summary>
+  [BackingField(nameof(crb))]
   public User CreatedBy
   {
     get => crb;
@@ -91,6 +94,7 @@ public class WorkForm : EntityWithId, INamed, IDescribed, ICanBeDisabled, IHasLa
   /// <summary>
   /// Gets or sets the current (live) revision of the form.
   /// </summary>
+  [BackingField(nameof(rev))]
   public WorkFormRevision Current
   {
     get => rev;
@@ -102,6 +106,7 @@ public class WorkForm : EntityWithId, INamed, IDescribed, ICanBeDisabled, IHasLa
   /// Gets or sets a longer description of the entity.
   /// </summary>
   [MaxLength(16384)]
+  [BackingField(nameof(desc))]
   public string Description
   {
     get => desc;
@@ -113,6 +118,7 @@ public class WorkForm : EntityWithId, INamed, IDescribed, ICanBeDisabled, IHasLa
   /// Gets a list of equipment types eligable for using this form.
   /// </summary>
   [InverseProperty("WorkForm")]
+  [BackingField(nameof(dev))]
   public ICollection<WorkFormDeviceType> DeviceTypes
   {
     get => dev;
@@ -123,6 +129,7 @@ public class WorkForm : EntityWithId, INamed, IDescribed, ICanBeDisabled, IHasLa
   /// <summary>
   /// Gets or sets a value that provides an indication that the entity is or is-not disabled.
   /// </summary>
+  [BackingField(nameof(dis))]
   public bool Disabled
   {
     get => dis;
@@ -138,6 +145,7 @@ public class WorkForm : EntityWithId, INamed, IDescribed, ICanBeDisabled, IHasLa
   /// the PMPlanWorkForm was last modified and not that Form itself was modified. The LastModified timestamp
   /// represents the last time the actual form was modified.
   /// </remarks>
+  [BackingField(nameof(mod))]
   public DateTime? LastModified
   {
     get => mod;
@@ -149,6 +157,7 @@ public class WorkForm : EntityWithId, INamed, IDescribed, ICanBeDisabled, IHasLa
   /// Gets or sets a short string that is used as a globally unique name for the entry. This can be used
   /// by search algorithms that provide seed data to web pages.
   /// </summary>
+  [BackingField(nameof(nm))]
   public string Name
   {
     get => nm;
@@ -160,6 +169,7 @@ public class WorkForm : EntityWithId, INamed, IDescribed, ICanBeDisabled, IHasLa
   /// Gets a list of associations between this form, plan, and equipment the plan.
   /// </summary>
   [InverseProperty("Form")]
+  [BackingField(nameof(pln))]
   public ICollection<PMPlanWorkForm> PmPlanWorkForms
   {
     get => pln;
@@ -171,6 +181,7 @@ public class WorkForm : EntityWithId, INamed, IDescribed, ICanBeDisabled, IHasLa
   /// Gets a list of all revisisons of the form, including the original.
   /// </summary>
   [InverseProperty("Form")]
+  [BackingField(nameof(revs))]
   public ICollection<WorkFormRevision> Revisions
   {
     get => revs;
@@ -181,6 +192,7 @@ public class WorkForm : EntityWithId, INamed, IDescribed, ICanBeDisabled, IHasLa
   /// <summary>
   /// Gets or sets the update time.
   /// </summary>
+  [BackingField(nameof(upd))]
   public DateTime? Updated
   {
     get => upd;
@@ -197,6 +209,7 @@ public class WorkForm : EntityWithId, INamed, IDescribed, ICanBeDisabled, IHasLa
   /// <summary>
   /// Gets or sets the user that last updated the entry.
   /// </summary>
+  [BackingField(nameof(upb))]
   public User UpdatedBy
   {
     get => upb;

@@ -43,6 +43,7 @@ public class WorkFormAttribute : EavAssociation<WorkFormAttributeDefinition>, IH
   /// Gets the list of choices used to fill the value of a DropDown attribute, or null if the DropDown is not used.
   /// </summary>
   [NotMapped]
+  [BackingField(nameof(ch))]
   public ICollection<AttributeChoice> Choices
   {
     get => ch;
@@ -69,6 +70,7 @@ public class WorkFormAttribute : EavAssociation<WorkFormAttributeDefinition>, IH
   /// <summary>
   /// Gets or sets a value range that defines whether the current attribute value passed or failed.
   /// </summary>
+  [BackingField(nameof(pass))]
   public ValueRange PassCondition
   {
     get => pass;
@@ -87,6 +89,7 @@ public class WorkFormAttribute : EavAssociation<WorkFormAttributeDefinition>, IH
   /// Gets or sets an section into which the attribute is inserted when rendering the form. IF null
   /// the attribute would be inserted at the bottom of the page.
   /// </summary>
+  [BackingField(nameof(sec))]
   public WorkFormSection Section
   {
     get => sec;

@@ -35,6 +35,7 @@ public class WorkFormAttributeDefinition : EavAttribute, IEntityTypeConfiguratio
   /// Gets a list of associations between the attribute definition and the work form it is assigned to.
   /// </summary>
   [InverseProperty("Attribute")]
+  [BackingField(nameof(assoc))]
   public ICollection<WorkFormAttribute> Associations
   {
     get => assoc;
@@ -50,6 +51,7 @@ public class WorkFormAttributeDefinition : EavAttribute, IEntityTypeConfiguratio
   /// to and from the form fields. The Blazor application will eventually undergo a similar change so that it can reuse the form
   /// view.
   /// </summary>
+  [BackingField(nameof(path))]
   public string FieldPath
   {
     get => path;

@@ -29,6 +29,7 @@ public class WorkFormCategory : EntityWithId, INamed, ICanBeDisabled, IHasLastMo
   /// <summary>
   /// Gets or sets the create time.
   /// </summary>
+  [BackingField(nameof(cre))]
   public DateTime? Created
   {
     get => cre;
@@ -45,6 +46,7 @@ public class WorkFormCategory : EntityWithId, INamed, ICanBeDisabled, IHasLastMo
   /// <summary>
   /// Gets or sets the user who created the entry.
   /// </summary>
+  [BackingField(nameof(crb))]
   public User CreatedBy
   {
     get => crb;
@@ -55,6 +57,7 @@ public class WorkFormCategory : EntityWithId, INamed, ICanBeDisabled, IHasLastMo
   /// <summary>
   /// Gets or sets a value that provides an indication that the entity is or is-not disabled.
   /// </summary>
+  [BackingField(nameof(dis))]
   public bool Disabled
   {
     get => dis;
@@ -70,6 +73,7 @@ public class WorkFormCategory : EntityWithId, INamed, ICanBeDisabled, IHasLastMo
   /// the PMPlanWorkForm was last modified and not that Form itself was modified. The LastModified timestamp
   /// represents the last time the actual form was modified.
   /// </remarks>
+  [BackingField(nameof(mod))]
   public DateTime? LastModified
   {
     get => mod;
@@ -81,6 +85,7 @@ public class WorkFormCategory : EntityWithId, INamed, ICanBeDisabled, IHasLastMo
   /// Gets or sets a short string that is used as a globally unique name for the entry. This can be used
   /// by search algorithms that provide seed data to web pages.
   /// </summary>
+  [BackingField(nameof(nm))]
   public string Name
   {
     get => nm;
@@ -93,6 +98,7 @@ public class WorkFormCategory : EntityWithId, INamed, ICanBeDisabled, IHasLastMo
   /// updating the category, such as whether or not to delete associated serial numbers when choosing
   /// a new type. This can also be used to control sort order and color on the front-end.
   /// </summary>
+  [BackingField(nameof(typ))]
   public WorkFormCategoryType? Type
   {
     get => typ;
@@ -103,6 +109,7 @@ public class WorkFormCategory : EntityWithId, INamed, ICanBeDisabled, IHasLastMo
   /// <summary>
   /// Gets or sets the update time.
   /// </summary>
+  [BackingField(nameof(upd))]
   public DateTime? Updated
   {
     get => upd;
@@ -119,6 +126,7 @@ public class WorkFormCategory : EntityWithId, INamed, ICanBeDisabled, IHasLastMo
   /// <summary>
   /// Gets or sets the user that last updated the entry.
   /// </summary>
+  [BackingField(nameof(upb))]
   public User UpdatedBy
   {
     get => upb;

@@ -68,8 +68,8 @@ namespace LordaLin.Imms.Data.Entities
         /// True indicates this form is "sealed", i.e. adding sections is not allowed.
         /// False indicates sections can still be added.
         /// </summary>
-        public bool Sealed { get => isSealed; set => SetProperty(ref isSealed, value); }
-        private bool isSealed;
+        public bool Sealed { get => _sealed; set => SetProperty(ref _sealed, value); }
+        private bool _sealed;
 
         /// <summary>
         /// The sections in this form.
