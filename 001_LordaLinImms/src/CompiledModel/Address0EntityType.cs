@@ -49,7 +49,7 @@ public class Address0EntityType
             "Address1",
             typeof(string),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetProperty("Address1", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("<Address1>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("address1", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
             propertyAccessMode: PropertyAccessMode.Field,
             nullable: true);
 
@@ -57,7 +57,7 @@ public class Address0EntityType
             "Address2",
             typeof(string),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetProperty("Address2", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("<Address2>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("address2", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
             propertyAccessMode: PropertyAccessMode.Field,
             nullable: true);
 
@@ -65,7 +65,7 @@ public class Address0EntityType
             "City",
             typeof(string),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetProperty("City", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("<City>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("city", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
             propertyAccessMode: PropertyAccessMode.Field,
             nullable: true);
 
@@ -75,7 +75,7 @@ public class Address0EntityType
             "Country",
             typeof(Nullable<global::LordaLin.Imms.Client.InternationalCountry>),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetProperty("Country", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("<Country>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("country", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
             propertyAccessMode: PropertyAccessMode.Field,
             nullable: true,
             providerPropertyType: typeof(string));
@@ -85,7 +85,7 @@ public class Address0EntityType
             "Defined",
             typeof(bool),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetProperty("Defined", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("<Defined>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("defined", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
             propertyAccessMode: PropertyAccessMode.Field,
             sentinel: false);
 
@@ -95,7 +95,7 @@ public class Address0EntityType
             "Region",
             typeof(Nullable<global::LordaLin.Imms.Client.InternationalRegion>),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetProperty("Region", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("<Region>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("region", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
             propertyAccessMode: PropertyAccessMode.Field,
             nullable: true,
             providerPropertyType: typeof(string));
@@ -104,7 +104,7 @@ public class Address0EntityType
             "Region2",
             typeof(string),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetProperty("Region2", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("<Region2>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("region2", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
             propertyAccessMode: PropertyAccessMode.Field,
             nullable: true);
 
@@ -113,7 +113,7 @@ public class Address0EntityType
             "Validated",
             typeof(Nullable<bool>),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetProperty("Validated", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("<Validated>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("validated", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
             propertyAccessMode: PropertyAccessMode.Field,
             nullable: true);
 
@@ -121,7 +121,7 @@ public class Address0EntityType
             "ZipCode",
             typeof(string),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetProperty("ZipCode", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("<ZipCode>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Address).GetField("zipCode", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
             propertyAccessMode: PropertyAccessMode.Field,
             nullable: true);
 
@@ -153,7 +153,7 @@ public class Address0EntityType
             onDependent: false,
             typeof(global::LordaLin.Imms.Data.Entities.Address),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Location).GetProperty("Address", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Location).GetField("<Address>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Location).GetField("address", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
             propertyAccessMode: PropertyAccessMode.Field,
             eagerLoaded: true,
             lazyLoadingEnabled: true);

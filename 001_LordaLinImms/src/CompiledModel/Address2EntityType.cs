@@ -40,7 +40,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Address1",
                 typeof(string),
                 propertyInfo: typeof(Address).GetProperty("Address1", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(Address).GetField("<Address1>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(Address).GetField("address1", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 nullable: true,
                 propertyAccessMode: PropertyAccessMode.Field);
 
@@ -48,7 +48,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Address2",
                 typeof(string),
                 propertyInfo: typeof(Address).GetProperty("Address2", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(Address).GetField("<Address2>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(Address).GetField("address2", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 nullable: true,
                 propertyAccessMode: PropertyAccessMode.Field);
 
@@ -56,7 +56,7 @@ namespace LordaLin.Imms.CompiledModel
                 "City",
                 typeof(string),
                 propertyInfo: typeof(Address).GetProperty("City", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(Address).GetField("<City>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(Address).GetField("city", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 nullable: true,
                 propertyAccessMode: PropertyAccessMode.Field);
 
@@ -64,7 +64,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Country",
                 typeof(InternationalCountry?),
                 propertyInfo: typeof(Address).GetProperty("Country", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(Address).GetField("<Country>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(Address).GetField("country", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -73,7 +73,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Defined",
                 typeof(bool),
                 propertyInfo: typeof(Address).GetProperty("Defined", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(Address).GetField("<Defined>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(Address).GetField("defined", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -81,7 +81,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Region",
                 typeof(InternationalRegion?),
                 propertyInfo: typeof(Address).GetProperty("Region", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(Address).GetField("<Region>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(Address).GetField("region", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -90,7 +90,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Region2",
                 typeof(string),
                 propertyInfo: typeof(Address).GetProperty("Region2", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(Address).GetField("<Region2>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(Address).GetField("region2", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 nullable: true,
                 propertyAccessMode: PropertyAccessMode.Field);
 
@@ -98,7 +98,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Validated",
                 typeof(bool?),
                 propertyInfo: typeof(Address).GetProperty("Validated", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(Address).GetField("<Validated>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(Address).GetField("validated", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 nullable: true,
                 propertyAccessMode: PropertyAccessMode.Field);
 
@@ -106,7 +106,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ZipCode",
                 typeof(string),
                 propertyInfo: typeof(Address).GetProperty("ZipCode", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(Address).GetField("<ZipCode>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(Address).GetField("zipCode", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 nullable: true,
                 propertyAccessMode: PropertyAccessMode.Field);
 
@@ -131,7 +131,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(Address),
                 propertyInfo: typeof(PersonBase).GetProperty("Address", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(PersonBase).GetField("<Address>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(PersonBase).GetField("address", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
 

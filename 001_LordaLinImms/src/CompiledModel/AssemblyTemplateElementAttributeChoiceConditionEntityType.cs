@@ -95,7 +95,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AttributeChoice),
                 propertyInfo: typeof(AssemblyTemplateElementAttributeChoiceCondition).GetProperty("Choice", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElementAttributeChoiceCondition).GetField("<Choice>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElementAttributeChoiceCondition).GetField("choice", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -112,7 +112,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssemblyTemplateElement),
                 propertyInfo: typeof(AssemblyTemplateElementAttributeChoiceCondition).GetProperty("TemplateElement", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElementAttributeChoiceCondition).GetField("<TemplateElement>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElementAttributeChoiceCondition).GetField("templateElement", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             var choiceConditions = principalEntityType.AddNavigation("ChoiceConditions",
@@ -120,7 +120,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<AssemblyTemplateElementAttributeChoiceCondition>),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("ChoiceConditions", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<ChoiceConditions>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("choiceConditions", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -159,7 +159,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElement),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElementAttributeChoice).GetProperty("Element", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElementAttributeChoice).GetField("<Element>k__BackingField", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElementAttributeChoice).GetField("element", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
                 eagerLoaded: true);
             // The principal-side collection navigation shares this unique foreign key; with the
@@ -169,7 +169,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.AssemblyTemplateElementAttributeChoice>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElement).GetProperty("ChoiceFields", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElement).GetField("<ChoiceFields>k__BackingField", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElement).GetField("choiceAttributes", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
                 eagerLoaded: true);
 
@@ -191,7 +191,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.AttributeChoice),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.EavChoiceValue).GetProperty("Value", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavChoiceValue).GetField("<Value>k__BackingField", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavChoiceValue).GetField("_value", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
                 eagerLoaded: true);
 

@@ -74,7 +74,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(EavAttribute),
                 propertyInfo: typeof(EavValue<FileMetaData>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(EavValue<FileMetaData>).GetField("<Attribute>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(EavValue<FileMetaData>).GetField("_attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // The constraint name ends in "1", which keeps it apart from other constraints on the
@@ -97,7 +97,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssemblyTemplateElement),
                 propertyInfo: typeof(AssemblyTemplateElementAttributeFile).GetProperty("Element", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElementAttributeFile).GetField("<Element>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElementAttributeFile).GetField("_element", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // This is the inverse collection on the element, and both navigations share the same
@@ -107,7 +107,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<AssemblyTemplateElementAttributeFile>),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("FileFields", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<FileFields>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("fileAttributes", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

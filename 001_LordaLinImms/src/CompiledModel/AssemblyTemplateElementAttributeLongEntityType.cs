@@ -82,7 +82,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(EavValue<long>).GetProperty("Uuid", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(EavValue<long>).GetField("<Uuid>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(EavValue<long>).GetField("_uuid", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 afterSaveBehavior: PropertySaveBehavior.Save,
@@ -93,7 +93,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Value",
                 typeof(long),
                 propertyInfo: typeof(EavLong).GetProperty("Value", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(EavLong).GetField("<Value>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(EavLong).GetField("_value", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 valueGenerated: ValueGenerated.Never,
@@ -140,7 +140,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(EavAttribute),
                 propertyInfo: typeof(EavValue<long>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(EavValue<long>).GetField("<Attribute>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(EavValue<long>).GetField("_attribute", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -166,7 +166,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssemblyTemplateElement),
                 propertyInfo: typeof(AssemblyTemplateElementAttributeLong).GetProperty("Element", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElementAttributeLong).GetField("<Element>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElementAttributeLong).GetField("_element", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             var longFields = principalEntityType.AddNavigation("LongFields",
@@ -174,7 +174,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<AssemblyTemplateElementAttributeLong>),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("LongFields", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<LongFields>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("longAttributes", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

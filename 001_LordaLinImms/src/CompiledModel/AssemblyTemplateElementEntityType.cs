@@ -43,7 +43,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ChangeDirection",
                 typeof(bool),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("ChangeDirection", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<ChangeDirection>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("changeDirection", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -51,7 +51,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("Description", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<Description>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("description", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 4096);
@@ -60,7 +60,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Disabled",
                 typeof(bool),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("Disabled", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<Disabled>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("disabled", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -68,7 +68,7 @@ namespace LordaLin.Imms.CompiledModel
                 "DisplayName",
                 typeof(string),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("DisplayName", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<DisplayName>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("displayName", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 2048);
@@ -101,7 +101,7 @@ namespace LordaLin.Imms.CompiledModel
                 "InitDeviceAttributes",
                 typeof(bool),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("InitDeviceAttributes", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<InitDeviceAttributes>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("initDeviceAttributes", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -109,7 +109,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LinkRule",
                 typeof(LordaLin.Imms.Client.AssemblyLinkRule?),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("LinkRule", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<LinkRule>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("linkRule", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -126,7 +126,7 @@ namespace LordaLin.Imms.CompiledModel
                 "MultiInstance",
                 typeof(bool),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("MultiInstance", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<MultiInstance>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("multiInstance", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -134,7 +134,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("Name", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<Name>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("name", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 2048);
@@ -143,7 +143,7 @@ namespace LordaLin.Imms.CompiledModel
                 "NameOnly",
                 typeof(bool),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("NameOnly", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<NameOnly>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("nameOnly", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -151,7 +151,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Order",
                 typeof(int?),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("Order", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<Order>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("order", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -167,7 +167,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Quantity",
                 typeof(int),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("Quantity", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<Quantity>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("quantity", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0);
 
@@ -175,7 +175,7 @@ namespace LordaLin.Imms.CompiledModel
                 "RequireMatchedAttributes",
                 typeof(bool),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("RequireMatchedAttributes", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<RequireMatchedAttributes>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("requireMatchedAttributes", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -183,7 +183,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Required",
                 typeof(bool),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("Required", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<Required>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("required", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -239,7 +239,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("Uuid", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<Uuid>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("uuid", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36);
@@ -294,7 +294,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssemblyTemplateElement),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("ElementPeer", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<ElementPeer>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("elementPeer", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -311,7 +311,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceType),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("ElementPortType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<ElementPortType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("elementPortType", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -328,7 +328,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssemblyTemplateElement),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("FollowLinkPeer", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<FollowLinkPeer>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("followLinkPeer", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -345,7 +345,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceLinkType),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("LinkType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<LinkType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("linkType", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -362,14 +362,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssemblyTemplateElement),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("Parent", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<Parent>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("parent", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             principalEntityType.AddNavigation("Children",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<AssemblyTemplateElement>),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("Children", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<Children>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("children", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -386,7 +386,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssemblyTemplateElement),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("TargetElementPeer", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<TargetElementPeer>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("targetElementPeer", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -403,7 +403,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceType),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("TargetPortType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<TargetPortType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("targetPortType", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -420,14 +420,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.AssemblyTemplate),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("Template", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<Template>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("template", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             principalEntityType.AddNavigation("Elements",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<AssemblyTemplateElement>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplate).GetProperty("Elements", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplate).GetField("<Elements>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplate).GetField("elements", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -444,7 +444,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceType),
                 propertyInfo: typeof(AssemblyTemplateElement).GetProperty("Type", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssemblyTemplateElement).GetField("<Type>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(AssemblyTemplateElement).GetField("type", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

@@ -88,7 +88,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(EavValue<DateTime>).GetProperty("Uuid", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(EavValue<DateTime>).GetField("<Uuid>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(EavValue<DateTime>).GetField("_uuid", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36,
@@ -101,7 +101,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Value",
                 typeof(DateTime),
                 propertyInfo: typeof(EavDatetime).GetProperty("Value", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(EavDatetime).GetField("<Value>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(EavDatetime).GetField("_value", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 valueGenerated: ValueGenerated.Never,
                 valueConverter: new DateTimeValueConverter());
@@ -154,7 +154,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Data.Entities.Asset),
                 propertyInfo: typeof(AssetAttributeDatetime).GetProperty("Asset", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(AssetAttributeDatetime).GetField("<Asset>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(AssetAttributeDatetime).GetField("asset", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field);
 
             var timeFields = principalEntityType.AddNavigation("TimeFields",
@@ -162,7 +162,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<AssetAttributeDatetime>),
                 propertyInfo: typeof(Asset).GetProperty("TimeFields", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(Asset).GetField("<TimeFields>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(Asset).GetField("_timeFields", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -184,7 +184,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(EavAttribute),
                 propertyInfo: typeof(EavValue<DateTime>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(EavValue<DateTime>).GetField("<Attribute>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(EavValue<DateTime>).GetField("_attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -53,7 +53,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Compliance",
                 typeof(LordaLin.Imms.Client.AssetConditionCompliance?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetProperty("Compliance", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("<Compliance>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("compliance", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -63,7 +63,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Created",
                 typeof(DateTime?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetProperty("Created", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("<Created>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("created", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new LordaLin.Imms.Data.DateTimeValueConverter());
@@ -80,7 +80,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetProperty("Description", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("<Description>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("description", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 4096,
@@ -91,7 +91,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Disabled",
                 typeof(bool),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetProperty("Disabled", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("<Disabled>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("disabled", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
             var disposalConditionCodeId = runtimeEntityType.AddProperty(
@@ -105,7 +105,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LastModified",
                 typeof(DateTime?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetProperty("LastModified", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("<LastModified>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("lastModified", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new LordaLin.Imms.Data.DateTimeValueConverter());
@@ -113,7 +113,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetProperty("Name", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("<Name>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("name", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -147,7 +147,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Title",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetProperty("Title", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("<Title>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("title", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -155,7 +155,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Updated",
                 typeof(DateTime?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetProperty("Updated", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("<Updated>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("updated", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new LordaLin.Imms.Data.DateTimeValueConverter());
@@ -170,7 +170,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Usability",
                 typeof(LordaLin.Imms.Client.AssetConditionUsability?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetProperty("Usability", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("<Usability>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("usability", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -239,7 +239,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetProperty("CreatedBy", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("<CreatedBy>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("createdBy", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -264,7 +264,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DisposalConditionCode),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetProperty("DisposalConditionCode", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("<DisposalConditionCode>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("disposalConditionCode", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -287,7 +287,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.SupplyConditionCode),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetProperty("SupplyConditionCode", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("<SupplyConditionCode>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("supplyConditionCode", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -310,7 +310,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetProperty("UpdatedBy", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("<UpdatedBy>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetConditionCode).GetField("updatedBy", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -83,7 +83,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ChildrenCount",
                 typeof(int),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("ChildrenCount", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<ChildrenCount>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("childrenCount", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0);
 
@@ -109,7 +109,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Confirmed",
                 typeof(DateTime?),
                 propertyInfo: typeof(AssetBase).GetProperty("Confirmed", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Confirmed>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("confirmed", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -118,7 +118,7 @@ namespace LordaLin.Imms.CompiledModel
                 "CostCode",
                 typeof(string),
                 propertyInfo: typeof(AssetBase).GetProperty("CostCode", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<CostCode>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("costCode", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -126,7 +126,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Created",
                 typeof(DateTime?),
                 propertyInfo: typeof(AssetBase).GetProperty("Created", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Created>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("created", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -144,7 +144,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("Description", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<Description>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("description", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 4096);
@@ -155,7 +155,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Disabled",
                 typeof(bool),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("Disabled", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<Disabled>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("disabled", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -163,7 +163,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Expires",
                 typeof(DateTime?),
                 propertyInfo: typeof(AssetBase).GetProperty("Expires", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Expires>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("expires", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -174,7 +174,7 @@ namespace LordaLin.Imms.CompiledModel
                 "FullPathName",
                 typeof(string),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("FullPathName", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<FullPathName>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("fullPathName", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -183,7 +183,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Job",
                 typeof(string),
                 propertyInfo: typeof(AssetBase).GetProperty("Job", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Job>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("job", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -191,7 +191,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LastModified",
                 typeof(DateTime?),
                 propertyInfo: typeof(AssetBase).GetProperty("LastModified", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<LastModified>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("lastModified", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -216,7 +216,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Leased",
                 typeof(bool),
                 propertyInfo: typeof(AssetBase).GetProperty("Leased", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Leased>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("leased", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -232,7 +232,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Manufactured",
                 typeof(DateTime?),
                 propertyInfo: typeof(AssetBase).GetProperty("Manufactured", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Manufactured>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("manufactured", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -241,7 +241,7 @@ namespace LordaLin.Imms.CompiledModel
                 "MarkedForPurge",
                 typeof(bool),
                 propertyInfo: typeof(Asset).GetProperty("MarkedForPurge", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<MarkedForPurge>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_markedForPurge", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -257,7 +257,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("Name", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<Name>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("name", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -265,7 +265,7 @@ namespace LordaLin.Imms.CompiledModel
                 "NotPermittedAttributesWithValues",
                 typeof(string),
                 propertyInfo: typeof(Asset).GetProperty("NotPermittedAttributesWithValues", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<NotPermittedAttributesWithValues>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_notPermittedAttributesWithValues", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -289,7 +289,7 @@ namespace LordaLin.Imms.CompiledModel
                 "PerSKURemain",
                 typeof(float?),
                 propertyInfo: typeof(AssetBase).GetProperty("PerSKURemain", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<PerSKURemain>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("perSKURemain", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -297,7 +297,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Purchased",
                 typeof(bool),
                 propertyInfo: typeof(AssetBase).GetProperty("Purchased", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Purchased>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("purchased", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -305,7 +305,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SerialNum",
                 typeof(string),
                 propertyInfo: typeof(AssetBase).GetProperty("SerialNum", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<SerialNum>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("serialNum", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -313,7 +313,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ServiceAgePercent",
                 typeof(float?),
                 propertyInfo: typeof(Asset).GetProperty("ServiceAgePercent", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<ServiceAgePercent>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_serviceAgePercent", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -321,7 +321,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ServiceEnd",
                 typeof(DateTime?),
                 propertyInfo: typeof(Asset).GetProperty("ServiceEnd", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<ServiceEnd>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_serviceEnd", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -330,7 +330,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ServiceHours",
                 typeof(int?),
                 propertyInfo: typeof(AssetBase).GetProperty("ServiceHours", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<ServiceHours>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("serviceHours", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -338,7 +338,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ServiceStart",
                 typeof(DateTime?),
                 propertyInfo: typeof(Asset).GetProperty("ServiceStart", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<ServiceStart>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_serviceStart", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -347,7 +347,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ServiceUpdated",
                 typeof(DateTime?),
                 propertyInfo: typeof(Asset).GetProperty("ServiceUpdated", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<ServiceUpdated>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_serviceUpdated", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -356,7 +356,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SkuCount",
                 typeof(int?),
                 propertyInfo: typeof(AssetBase).GetProperty("SkuCount", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<SkuCount>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("skuCount", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -364,7 +364,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SkuFraction",
                 typeof(float?),
                 propertyInfo: typeof(AssetBase).GetProperty("SkuFraction", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<SkuFraction>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("skuFraction", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -372,7 +372,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SortFullPathName",
                 typeof(string),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("SortFullPathName", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<SortFullPathName>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("sortFullPathName", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -381,7 +381,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SortName",
                 typeof(string),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("SortName", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<SortName>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("sortName", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -418,7 +418,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Tag",
                 typeof(string),
                 propertyInfo: typeof(AssetBase).GetProperty("Tag", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Tag>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("tag", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -426,7 +426,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UnderWarranty",
                 typeof(bool),
                 propertyInfo: typeof(AssetBase).GetProperty("UnderWarranty", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<UnderWarranty>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("underWarranty", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -435,7 +435,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UpdateNotes",
                 typeof(string),
                 propertyInfo: typeof(AssetBase).GetProperty("UpdateNotes", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<UpdateNotes>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("updateNotes", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 8000);
@@ -444,7 +444,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Updated",
                 typeof(DateTime?),
                 propertyInfo: typeof(AssetBase).GetProperty("Updated", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Updated>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("updated", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -461,7 +461,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UsefulAgePercent",
                 typeof(float?),
                 propertyInfo: typeof(Asset).GetProperty("UsefulAgePercent", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<UsefulAgePercent>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_usefulAgePercent", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -469,7 +469,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UsefulEnd",
                 typeof(DateTime?),
                 propertyInfo: typeof(Asset).GetProperty("UsefulEnd", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<UsefulEnd>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_usefulEnd", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -478,7 +478,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UsefulHours",
                 typeof(int?),
                 propertyInfo: typeof(AssetBase).GetProperty("UsefulHours", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<UsefulHours>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("usefulHours", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -486,7 +486,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UsefulStart",
                 typeof(DateTime?),
                 propertyInfo: typeof(Asset).GetProperty("UsefulStart", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<UsefulStart>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_usefulStart", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -495,7 +495,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UsefulUpdated",
                 typeof(DateTime?),
                 propertyInfo: typeof(Asset).GetProperty("UsefulUpdated", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<UsefulUpdated>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_usefulUpdated", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -504,7 +504,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("Uuid", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<Uuid>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("uuid", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36);
@@ -574,7 +574,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(AssetBase).GetProperty("AssignedTo", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<AssignedTo>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("assignedTo", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -597,7 +597,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetConditionCode),
                 propertyInfo: typeof(AssetBase).GetProperty("ConditionCode", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<ConditionCode>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("conditionCode", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -616,7 +616,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(AssetBase).GetProperty("ConfirmBy", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<ConfirmBy>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("confirmBy", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -639,7 +639,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(AssetBase).GetProperty("CreatedBy", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<CreatedBy>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("createdBy", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -663,7 +663,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetStateUpdateRecord),
                 propertyInfo: typeof(AssetBase).GetProperty("LastStateUpdate", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<LastStateUpdate>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("lastStateUpdate", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -686,7 +686,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetUpdate),
                 propertyInfo: typeof(AssetBase).GetProperty("LastUpdate", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<LastUpdate>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("lastUpdate", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -709,7 +709,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Location),
                 propertyInfo: typeof(AssetBase).GetProperty("Location", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Location>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("location", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             principalEntityType.AddNavigation("Assets",
@@ -717,7 +717,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<Asset>),
                 propertyInfo: typeof(Location).GetProperty("Assets", PublicMember),
-                fieldInfo: typeof(Location).GetField("<Assets>k__BackingField", BackingField),
+                fieldInfo: typeof(Location).GetField("assets", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -739,7 +739,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetModel),
                 propertyInfo: typeof(AssetBase).GetProperty("Model", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Model>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("model", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             principalEntityType.AddNavigation("Assets",
@@ -770,7 +770,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Organization),
                 propertyInfo: typeof(AssetBase).GetProperty("Owner", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Owner>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("owner", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -794,7 +794,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Asset),
                 propertyInfo: typeof(AssetBase).GetProperty("Parent", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Parent>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("parent", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             principalEntityType.AddNavigation("Children",
@@ -802,7 +802,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<Asset>),
                 propertyInfo: typeof(AssetBase).GetProperty("Children", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Children>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("children", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -824,7 +824,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetState),
                 propertyInfo: typeof(AssetBase).GetProperty("State", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<State>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("state", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -843,7 +843,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(AssetBase).GetProperty("UpdatedBy", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<UpdatedBy>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("updatedBy", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

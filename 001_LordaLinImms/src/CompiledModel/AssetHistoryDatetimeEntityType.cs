@@ -65,7 +65,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Value",
                 typeof(global::System.DateTime),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavDatetime).GetProperty("Value", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavDatetime).GetField("<Value>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavDatetime).GetField("_value", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: false,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());
@@ -142,7 +142,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.AssetHistory),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetHistoryDatetime).GetProperty("History", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetHistoryDatetime).GetField("<History>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetHistoryDatetime).GetField("history", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             // TimeFields is the inverse collection, so adding an item to it sets HistoryId on save
@@ -152,7 +152,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.AssetHistoryDatetime>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetHistory).GetProperty("TimeFields", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetHistory).GetField("<TimeFields>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetHistory).GetField("timeFields", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;

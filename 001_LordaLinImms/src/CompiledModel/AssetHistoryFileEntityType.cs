@@ -84,7 +84,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.AssetHistoryFile>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetAttribute).GetProperty("HistoryFiles", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetAttribute).GetField("<HistoryFiles>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetAttribute).GetField("historyFiles", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
             return runtimeForeignKey;
         }
 
@@ -101,13 +101,13 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.AssetHistory),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetHistoryFile).GetProperty("History", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetHistoryFile).GetField("<History>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetHistoryFile).GetField("_history", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
             principalEntityType.AddNavigation("FileFields",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.AssetHistoryFile>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetHistory).GetProperty("FileFields", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetHistory).GetField("<FileFields>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetHistory).GetField("fileFields", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
             return runtimeForeignKey;
         }
 

@@ -90,7 +90,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<string>).GetProperty("Uuid", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<string>).GetField("<Uuid>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<string>).GetField("_uuid", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36);
@@ -101,7 +101,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Value",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavString).GetProperty("Value", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavString).GetField("<Value>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavString).GetField("_value", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -151,7 +151,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.EavAttribute),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<string>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<string>).GetField("<Attribute>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<string>).GetField("_attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -174,7 +174,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.AssetHistory),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetHistoryString).GetProperty("History", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetHistoryString).GetField("<History>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetHistoryString).GetField("_history", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // Inverse side of the same foreign key, so AssetHistory.StringFields and
@@ -185,7 +185,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<global::LordaLin.Imms.Data.Entities.AssetHistoryString>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetHistory).GetProperty("StringFields", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetHistory).GetField("<StringFields>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetHistory).GetField("stringFields", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

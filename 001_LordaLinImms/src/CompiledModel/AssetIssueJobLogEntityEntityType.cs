@@ -122,7 +122,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLog),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLogEntity).GetProperty("AssetIssueJobLog", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLogEntity).GetField("assetIssueJobLog", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLogEntity).GetField("_assetIssueJobLog", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 Microsoft.EntityFrameworkCore.PropertyAccessMode.FieldDuringConstruction,
                 lazyLoadingEnabled: false,
                 eagerLoaded: true);
@@ -134,7 +134,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.AssetIssueJobLogEntity>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("Entities", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<Entities>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_entities", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 Microsoft.EntityFrameworkCore.PropertyAccessMode.FieldDuringConstruction,
                 lazyLoadingEnabled: false,
                 eagerLoaded: true);

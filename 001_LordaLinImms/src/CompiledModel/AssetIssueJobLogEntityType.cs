@@ -58,7 +58,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AssetCountUnique",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("AssetCountUnique", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<AssetCountUnique>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_assetCountUnique", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -66,7 +66,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AssetIssueCreatedCount",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("AssetIssueCreatedCount", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<AssetIssueCreatedCount>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_assetIssueCreatedCount", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -74,7 +74,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AssetIssueDeletedCount",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("AssetIssueDeletedCount", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<AssetIssueDeletedCount>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_assetIssueDeletedCount", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -82,7 +82,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AssetModelCountUnique",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("AssetModelCountUnique", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<AssetModelCountUnique>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_assetModelCountUnique", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -90,7 +90,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AssetModelManufacturerCountUnique",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("AssetModelManufacturerCountUnique", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<AssetModelManufacturerCountUnique>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_assetModelManufacturerCountUnique", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -98,7 +98,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AssetOwnerCountUnique",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("AssetOwnerCountUnique", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<AssetOwnerCountUnique>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_assetOwnerCountUnique", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -106,7 +106,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AssetTypeCountUnique",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("AssetTypeCountUnique", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<AssetTypeCountUnique>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_assetTypeCountUnique", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -196,7 +196,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("Description", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<Description>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_description", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 8192,
@@ -206,7 +206,7 @@ namespace LordaLin.Imms.CompiledModel
                 "DeviceCountUnique",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("DeviceCountUnique", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<DeviceCountUnique>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_deviceCountUnique", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -214,7 +214,7 @@ namespace LordaLin.Imms.CompiledModel
                 "DeviceIssueCountTotal",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("DeviceIssueCountTotal", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<DeviceIssueCountTotal>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_deviceIssueCountTotal", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -222,7 +222,7 @@ namespace LordaLin.Imms.CompiledModel
                 "DeviceTypeCountUnique",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("DeviceTypeCountUnique", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<DeviceTypeCountUnique>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_deviceTypeCountUnique", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -230,7 +230,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ElapsedTimeMilliseconds",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("ElapsedTimeMilliseconds", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<ElapsedTimeMilliseconds>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_elapsedTimeMilliseconds", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -242,7 +242,7 @@ namespace LordaLin.Imms.CompiledModel
                 "JobState",
                 typeof(LordaLin.Imms.Client.AssetIssueJobState?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("JobState", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<JobState>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_jobState", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string),
@@ -254,7 +254,7 @@ namespace LordaLin.Imms.CompiledModel
                 "JobType",
                 typeof(LordaLin.Imms.Client.AssetIssueJobType?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("JobType", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<JobType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_jobType", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string),
@@ -274,7 +274,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LocationCountUnique",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("LocationCountUnique", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<LocationCountUnique>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_locationCount", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -292,7 +292,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("Name", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<Name>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_name", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -301,7 +301,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ProblemCauseCountUnique",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("ProblemCauseCountUnique", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<ProblemCauseCountUnique>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_problemCauseCountUnique", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -320,7 +320,7 @@ namespace LordaLin.Imms.CompiledModel
                 "RangeEnd",
                 typeof(DateTime?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("RangeEnd", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<RangeEnd>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_rangeEnd", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new LordaLin.Imms.Data.DateTimeValueConverter(),
@@ -330,7 +330,7 @@ namespace LordaLin.Imms.CompiledModel
                 "RangeStart",
                 typeof(DateTime?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("RangeStart", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<RangeStart>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_rangeStart", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new LordaLin.Imms.Data.DateTimeValueConverter(),
@@ -340,7 +340,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ResolutionCountUnique",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("ResolutionCountUnique", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<ResolutionCountUnique>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_resolutionCountUnique", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -348,7 +348,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SrContractCountUnique",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("SrContractCountUnique", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<SrContractCountUnique>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_srContractCountUnique", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -356,7 +356,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SrCountIssues",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("SrCountIssues", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<SrCountIssues>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_srCountIssues", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -364,7 +364,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SrCountTotal",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("SrCountTotal", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<SrCountTotal>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_srCountTotal", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -413,7 +413,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SymptomCountUnique",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("SymptomCountUnique", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<SymptomCountUnique>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_symptomCountUnique", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -451,7 +451,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetProperty("Uuid", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("<Uuid>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_uuid", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36,

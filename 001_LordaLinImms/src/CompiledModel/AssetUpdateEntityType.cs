@@ -58,7 +58,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetHistory),
                 propertyInfo: typeof(AssetUpdate).GetProperty("History", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssetUpdate).GetField("<History>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic));
+                fieldInfo: typeof(AssetUpdate).GetField("history", BindingFlags.Instance | BindingFlags.NonPublic));
 
             return runtimeForeignKey;
         }

@@ -53,7 +53,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Disabled",
                 typeof(bool),
                 propertyInfo: typeof(AttributeChoice).GetProperty("Disabled", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AttributeChoice).GetField("<Disabled>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AttributeChoice).GetField("disabled", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -61,7 +61,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Magnitude",
                 typeof(int?),
                 propertyInfo: typeof(Choice).GetProperty("Magnitude", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Choice).GetField("<Magnitude>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Choice).GetField("_magnitude", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -85,7 +85,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(Choice).GetProperty("Uuid", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Choice).GetField("<Uuid>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Choice).GetField("_uuid", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36);
@@ -94,7 +94,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Value",
                 typeof(string),
                 propertyInfo: typeof(Choice).GetProperty("Value", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Choice).GetField("<Value>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Choice).GetField("_value", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -131,14 +131,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(EavAttribute),
                 propertyInfo: typeof(AttributeChoice).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AttributeChoice).GetField("<Attribute>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic));
+                fieldInfo: typeof(AttributeChoice).GetField("attribute", BindingFlags.Instance | BindingFlags.NonPublic));
 
             var choiceValues = principalEntityType.AddNavigation("ChoiceValues",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<AttributeChoice>),
                 propertyInfo: typeof(EavAttribute).GetProperty("ChoiceValues", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(EavAttribute).GetField("<ChoiceValues>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic));
+                fieldInfo: typeof(EavAttribute).GetField("_choiceValues", BindingFlags.Instance | BindingFlags.NonPublic));
 
             return runtimeForeignKey;
         }

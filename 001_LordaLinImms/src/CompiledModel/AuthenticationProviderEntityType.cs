@@ -44,21 +44,21 @@ namespace LordaLin.Imms.CompiledModel
                 "Disabled",
                 typeof(bool),
                 propertyInfo: typeof(AuthenticationProvider).GetProperty("Disabled", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AuthenticationProvider).GetField("<Disabled>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AuthenticationProvider).GetField("disabled", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 sentinel: false);
 
             runtimeEntityType.AddProperty(
                 "ExternalUserIdHint",
                 typeof(string),
                 propertyInfo: typeof(AuthenticationProvider).GetProperty("ExternalUserIdHint", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AuthenticationProvider).GetField("<ExternalUserIdHint>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AuthenticationProvider).GetField("externalUserIdHint", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 nullable: true);
 
             runtimeEntityType.AddProperty(
                 "ExternalUserIdRegex",
                 typeof(string),
                 propertyInfo: typeof(AuthenticationProvider).GetProperty("ExternalUserIdRegex", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AuthenticationProvider).GetField("<ExternalUserIdRegex>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AuthenticationProvider).GetField("externalUserIdRegex", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 nullable: true);
 
             // Stored as the enum member's name, not its number, so renaming a member leaves
@@ -67,7 +67,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ExternalUserSystem",
                 typeof(ExternalUserSystem?),
                 propertyInfo: typeof(AuthenticationProvider).GetProperty("ExternalUserSystem", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AuthenticationProvider).GetField("<ExternalUserSystem>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AuthenticationProvider).GetField("externalUsersSystem", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 nullable: true,
                 providerPropertyType: typeof(string));
 
@@ -75,14 +75,14 @@ namespace LordaLin.Imms.CompiledModel
                 "Invisible",
                 typeof(bool),
                 propertyInfo: typeof(AuthenticationProvider).GetProperty("Invisible", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AuthenticationProvider).GetField("<Invisible>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AuthenticationProvider).GetField("invisible", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 sentinel: false);
 
             runtimeEntityType.AddProperty(
                 "LogoutUrl",
                 typeof(string),
                 propertyInfo: typeof(AuthenticationProvider).GetProperty("LogoutUrl", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AuthenticationProvider).GetField("<LogoutUrl>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AuthenticationProvider).GetField("logoutUrl", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 nullable: true);
 
             // Name is kept in a variable because the unique index below needs it.
@@ -90,21 +90,21 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(AuthenticationProvider).GetProperty("Name", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AuthenticationProvider).GetField("<Name>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AuthenticationProvider).GetField("name", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 nullable: true);
 
             runtimeEntityType.AddProperty(
                 "Order",
                 typeof(int),
                 propertyInfo: typeof(AuthenticationProvider).GetProperty("Order", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AuthenticationProvider).GetField("<Order>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AuthenticationProvider).GetField("order", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 sentinel: 0);
 
             runtimeEntityType.AddProperty(
                 "ReactivationPolicy",
                 typeof(AccountReactivationPolicy?),
                 propertyInfo: typeof(AuthenticationProvider).GetProperty("ReactivationPolicy", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AuthenticationProvider).GetField("<ReactivationPolicy>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AuthenticationProvider).GetField("reactivationPolicy", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 nullable: true,
                 providerPropertyType: typeof(string));
 
@@ -129,7 +129,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Type",
                 typeof(AuthenticationType?),
                 propertyInfo: typeof(AuthenticationProvider).GetProperty("Type", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AuthenticationProvider).GetField("<Type>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AuthenticationProvider).GetField("type", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 nullable: true,
                 providerPropertyType: typeof(string));
 
@@ -139,7 +139,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UserPrompt",
                 typeof(string),
                 propertyInfo: typeof(AuthenticationProvider).GetProperty("UserPrompt", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AuthenticationProvider).GetField("<UserPrompt>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AuthenticationProvider).GetField("userPrompt", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 maxLength: 40,
                 nullable: true);
 

@@ -86,7 +86,7 @@ public class AuthenticationProviderPropertyEntityType
             "Value",
             typeof(string),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AuthenticationProviderProperty).GetProperty("Value", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AuthenticationProviderProperty).GetField("<Value>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AuthenticationProviderProperty).GetField("value", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
             maxLength: 2000,
             nullable: true,
             valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
@@ -128,7 +128,7 @@ public class AuthenticationProviderPropertyEntityType
 
         // Properties is the collection on the provider side, so both navigations share this one
         // foreign key.
-        principalEntityType.AddNavigation("Properties", runtimeForeignKey, onDependent: false, typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.AuthenticationProviderProperty>), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AuthenticationProvider).GetProperty("Properties", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AuthenticationProvider).GetField("<Properties>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+        principalEntityType.AddNavigation("Properties", runtimeForeignKey, onDependent: false, typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.AuthenticationProviderProperty>), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AuthenticationProvider).GetProperty("Properties", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AuthenticationProvider).GetField("properties", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
         return runtimeForeignKey;
     }

@@ -16,7 +16,7 @@ public class AutoProcessorEntityType
         var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CreatedById")! }, principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!, principalEntityType,
             deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull);
 
-        declaringEntityType.AddNavigation("CreatedBy", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.User), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AutoProcessor).GetProperty("CreatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AutoProcessor).GetField("<CreatedBy>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+        declaringEntityType.AddNavigation("CreatedBy", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.User), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AutoProcessor).GetProperty("CreatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AutoProcessor).GetField("createdBy", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
         return runtimeForeignKey;
     }
@@ -29,7 +29,7 @@ public class AutoProcessorEntityType
         var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UpdatedById")! }, principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!, principalEntityType,
             deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull);
 
-        declaringEntityType.AddNavigation("UpdatedBy", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.User), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AutoProcessor).GetProperty("UpdatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AutoProcessor).GetField("<UpdatedBy>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+        declaringEntityType.AddNavigation("UpdatedBy", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.User), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AutoProcessor).GetProperty("UpdatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AutoProcessor).GetField("updatedBy", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
         return runtimeForeignKey;
     }

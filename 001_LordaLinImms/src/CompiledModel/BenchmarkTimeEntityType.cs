@@ -41,7 +41,7 @@ namespace LordaLin.Imms.CompiledModel
                     "AtRiskNotified",
                     typeof(bool?),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("AtRiskNotified", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<AtRiskNotified>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("atRiskNotified", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true);
 
@@ -49,7 +49,7 @@ namespace LordaLin.Imms.CompiledModel
                     "CalendarMilestone",
                     typeof(int?),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("CalendarMilestone", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<CalendarMilestone>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("calendarMilestone", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true);
 
@@ -60,7 +60,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Compliance",
                     typeof(global::LordaLin.Imms.Client.SLACompliance?),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("Compliance", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<Compliance>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("compliance", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true,
                     providerPropertyType: typeof(string));
@@ -69,7 +69,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Milestone",
                     typeof(int?),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("Milestone", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<Milestone>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("milestone", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true);
 
@@ -79,7 +79,7 @@ namespace LordaLin.Imms.CompiledModel
                     "MilestoneDate",
                     typeof(global::System.DateTime?),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("MilestoneDate", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<MilestoneDate>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("milestoneDate", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true,
                     valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());
@@ -88,7 +88,7 @@ namespace LordaLin.Imms.CompiledModel
                     "NetCalendarTime",
                     typeof(int?),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("NetCalendarTime", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<NetCalendarTime>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("netCalendarTime", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true);
 
@@ -96,7 +96,7 @@ namespace LordaLin.Imms.CompiledModel
                     "NetWorkTime",
                     typeof(int?),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("NetWorkTime", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<NetWorkTime>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("netWorkTime", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true);
 
@@ -104,7 +104,7 @@ namespace LordaLin.Imms.CompiledModel
                     "PastDueNotified",
                     typeof(bool?),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("PastDueNotified", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<PastDueNotified>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("pastDueNotified", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true);
 
@@ -120,7 +120,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Status",
                     typeof(global::LordaLin.Imms.Client.SLAStatus?),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("Status", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<Status>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("status", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true,
                     providerPropertyType: typeof(string));
@@ -154,7 +154,7 @@ namespace LordaLin.Imms.CompiledModel
                     "TargetDate",
                     typeof(global::System.DateTime?),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("TargetDate", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<TargetDate>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("targetDate", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true,
                     valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());
@@ -165,7 +165,7 @@ namespace LordaLin.Imms.CompiledModel
                     "TimerFirstStart",
                     typeof(long?),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("TimerFirstStart", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<TimerFirstStart>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("timerFirstStart", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true);
 
@@ -173,7 +173,7 @@ namespace LordaLin.Imms.CompiledModel
                     "TimerStart",
                     typeof(long?),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("TimerStart", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<TimerStart>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("timerStart", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true);
 
@@ -181,7 +181,7 @@ namespace LordaLin.Imms.CompiledModel
                     "TotalCalendarTime",
                     typeof(int?),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("TotalCalendarTime", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<TotalCalendarTime>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("totalCalendarTime", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true);
 
@@ -189,7 +189,7 @@ namespace LordaLin.Imms.CompiledModel
                     "TotalWorkTime",
                     typeof(int?),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("TotalWorkTime", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<TotalWorkTime>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("totalWorkTime", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true);
 
@@ -197,7 +197,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Type",
                     typeof(global::LordaLin.Imms.Client.MetricType?),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("Type", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<Type>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("type", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true,
                     providerPropertyType: typeof(string));
@@ -206,7 +206,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Uuid",
                     typeof(string),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("Uuid", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<Uuid>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("uuid", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                     propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                     nullable: true,
                     maxLength: 36);
@@ -264,14 +264,14 @@ namespace LordaLin.Imms.CompiledModel
                     onDependent: true,
                     typeof(global::LordaLin.Imms.Data.Entities.SR),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetProperty("Sr", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("<Sr>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BenchmarkTime).GetField("sr", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
                 principalEntityType.AddNavigation("BenchmarkTimes",
                     runtimeForeignKey,
                     onDependent: false,
                     typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.BenchmarkTime>),
                     propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetProperty("BenchmarkTimes", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("<BenchmarkTimes>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                    fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("benchmarkTimes", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
                 return runtimeForeignKey;
             }

@@ -39,7 +39,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.BenchmarkTimeMetric).GetProperty("Description", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.BenchmarkTimeMetric).GetField("<Description>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.BenchmarkTimeMetric).GetField("description", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 nullable: true,
                 maxLength: 8000);
 
@@ -47,14 +47,14 @@ namespace LordaLin.Imms.CompiledModel
                 "Disabled",
                 typeof(bool),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.BenchmarkTimeMetric).GetProperty("Disabled", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.BenchmarkTimeMetric).GetField("<Disabled>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.BenchmarkTimeMetric).GetField("disabled", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 sentinel: false);
 
             var name0 = runtimeEntityType.AddProperty(
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.BenchmarkTimeMetric).GetProperty("Name", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.BenchmarkTimeMetric).GetField("<Name>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.BenchmarkTimeMetric).GetField("name", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 nullable: true,
                 maxLength: 1000);
 
@@ -84,7 +84,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Type",
                 typeof(LordaLin.Imms.Client.MetricType?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.BenchmarkTimeMetric).GetProperty("Type", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.BenchmarkTimeMetric).GetField("<Type>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.BenchmarkTimeMetric).GetField("type", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 nullable: true,
                 providerPropertyType: typeof(string));
 

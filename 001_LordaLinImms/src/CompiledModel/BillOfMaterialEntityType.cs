@@ -60,7 +60,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Created",
                 typeof(DateTime?),
                 propertyInfo: typeof(BillOfMaterial).GetProperty("Created", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(BillOfMaterial).GetField("<Created>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(BillOfMaterial).GetField("created", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -88,7 +88,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Status",
                 typeof(BillOfMaterialStatus?),
                 propertyInfo: typeof(BillOfMaterial).GetProperty("Status", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(BillOfMaterial).GetField("<Status>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(BillOfMaterial).GetField("status", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -118,7 +118,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Updated",
                 typeof(DateTime?),
                 propertyInfo: typeof(BillOfMaterial).GetProperty("Updated", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(BillOfMaterial).GetField("<Updated>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(BillOfMaterial).GetField("updated", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -174,7 +174,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(BillOfMaterial).GetProperty("CreatedBy", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(BillOfMaterial).GetField("<CreatedBy>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(BillOfMaterial).GetField("createdBy", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }
@@ -194,7 +194,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SR),
                 propertyInfo: typeof(BillOfMaterial).GetProperty("Sr", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(BillOfMaterial).GetField("<Sr>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(BillOfMaterial).GetField("sr", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // This is the inverse side, placed on SR. It has to be registered against the same
@@ -205,7 +205,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(BillOfMaterial),
                 propertyInfo: typeof(SR).GetProperty("BillOfMaterial", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SR).GetField("<BillOfMaterial>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SR).GetField("billOfMaterial", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }
@@ -225,7 +225,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(BillOfMaterial).GetProperty("UpdatedBy", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(BillOfMaterial).GetField("<UpdatedBy>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(BillOfMaterial).GetField("updatedBy", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }

@@ -215,7 +215,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.LaborCategory),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BillableLabor).GetProperty("Category", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BillableLabor).GetField("<Category>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BillableLabor).GetField("category", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferProperty,
                 eagerLoaded: true);
 
@@ -240,7 +240,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BillableLabor).GetProperty("Update", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BillableLabor).GetField("<Update>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BillableLabor).GetField("update", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferProperty,
                 eagerLoaded: true);
             // Inverse collection on the batch side. It is eager-loaded, so loading a batch also
@@ -251,7 +251,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.BillableLabor>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetProperty("BillableLaborEntries", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField("<BillableLaborEntries>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField("billableLaborEntries", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferProperty,
                 eagerLoaded: true);
 

@@ -45,7 +45,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Defined",
                 typeof(bool),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetProperty("Defined", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("<Defined>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("_defined", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -53,7 +53,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Email",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetProperty("Email", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("<Email>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("_email", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -62,7 +62,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Email2",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetProperty("Email2", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("<Email2>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("_email2", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -71,7 +71,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Fax",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetProperty("Fax", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("<Fax>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("_fax", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -80,7 +80,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Mobile",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetProperty("Mobile", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("<Mobile>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("_mobile", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -89,7 +89,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Pager",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetProperty("Pager", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("<Pager>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("_pager", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -98,7 +98,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Phone",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetProperty("Phone", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("<Phone>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("_phone", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -107,7 +107,7 @@ namespace LordaLin.Imms.CompiledModel
                 "TextMessage",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetProperty("TextMessage", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("<TextMessage>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("_textMessage", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -116,7 +116,7 @@ namespace LordaLin.Imms.CompiledModel
                 "WebSite",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetProperty("WebSite", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("<WebSite>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContactInfo).GetField("_webSite", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -154,7 +154,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::LordaLin.Imms.Data.Entities.ContactInfo),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PersonBase).GetProperty("ContactInfo", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PersonBase).GetField("<ContactInfo>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PersonBase).GetField("contactInfo", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 eagerLoaded: true,
                 lazyLoadingEnabled: true);

@@ -69,7 +69,7 @@ namespace LordaLin.Imms.CompiledModel
                 "FileName",
                 typeof(string),
                 propertyInfo: typeof(ContractFormTemplate).GetProperty("FileName", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ContractFormTemplate).GetField("<FileName>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(ContractFormTemplate).GetField("fileName", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 nullable: true,
                 maxLength: 255,
                 afterSaveBehavior: PropertySaveBehavior.Save);
@@ -119,7 +119,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Contract),
                 propertyInfo: typeof(ContractFormTemplate).GetProperty("Contract", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ContractFormTemplate).GetField("<Contract>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(ContractFormTemplate).GetField("contract", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
             // Inverse collection on Contract sharing the same foreign key, so fixup keeps Contract
             // and its ContractFormTemplates in step.
             principalEntityType.AddNavigation("ContractFormTemplates",
@@ -127,7 +127,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<ContractFormTemplate>),
                 propertyInfo: typeof(Contract).GetProperty("ContractFormTemplates", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Contract).GetField("<ContractFormTemplates>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(Contract).GetField("contractFormTemplates", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
             return runtimeForeignKey;
         }
 
@@ -149,7 +149,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(FileMetaData),
                 propertyInfo: typeof(ContractFormTemplate).GetProperty("FileMetaData", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ContractFormTemplate).GetField("<FileMetaData>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(ContractFormTemplate).GetField("fileMetaData", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
             return runtimeForeignKey;
         }
 

@@ -155,7 +155,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<ContractLocation>),
                 propertyInfo: typeof(Contract).GetProperty("Locations", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(Contract).GetField("<Locations>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Contract).GetField("locations", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
             return runtimeForeignKey;
@@ -181,7 +181,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(JobNumber),
                 propertyInfo: typeof(ContractLocation).GetProperty("DefaultJobNumber", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(ContractLocation).GetField("<DefaultJobNumber>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(ContractLocation).GetField("defaultJobNumber", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
             var locations = principalEntityType.AddNavigation("Locations",

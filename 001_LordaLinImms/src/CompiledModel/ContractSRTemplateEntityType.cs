@@ -54,7 +54,7 @@ namespace LordaLin.Imms.CompiledModel
                 "DatePattern",
                 typeof(LordaLin.Imms.Client.DatePatternFormat?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate).GetProperty("DatePattern", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate).GetField("<DatePattern>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate).GetField("datePattern", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -65,7 +65,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Length",
                 typeof(int),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate).GetProperty("Length", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate).GetField("<Length>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate).GetField("length", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0);
 
@@ -75,7 +75,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SrPattern",
                 typeof(LordaLin.Imms.Client.SRTemplatePattern?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate).GetProperty("SrPattern", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate).GetField("<SrPattern>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate).GetField("srPattern", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -84,7 +84,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Start",
                 typeof(int),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate).GetProperty("Start", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate).GetField("<Start>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate).GetField("start", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0);
 
@@ -149,7 +149,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Contract),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate).GetProperty("Contract", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate).GetField("<Contract>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate).GetField("contract", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // This is the inverse navigation on Contract. Both navigations share one foreign key,
@@ -159,7 +159,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(LordaLin.Imms.Data.Entities.ContractSRTemplate),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Contract).GetProperty("SrTemplate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Contract).GetField("<SrTemplate>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Contract).GetField("srTemplate", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }

@@ -63,7 +63,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Contract),
                 propertyInfo: typeof(ContractServiceTerms).GetProperty("Contract", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ContractServiceTerms).GetField("<Contract>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(ContractServiceTerms).GetField("contract", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
 
             // Both sides are eager loaded, so loading a contract brings its terms and loading
@@ -73,7 +73,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ContractServiceTerms),
                 propertyInfo: typeof(Contract).GetProperty("ContractServiceTerms", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Contract).GetField("<ContractServiceTerms>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Contract).GetField("contractServiceTerms", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
 
             return contractServiceTermsContractServiceTerms1;

@@ -82,7 +82,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ContractIds",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ContractTemplateJob).GetProperty("ContractIds", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContractTemplateJob).GetField("<ContractIds>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContractTemplateJob).GetField("contractIds", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -183,7 +183,7 @@ namespace LordaLin.Imms.CompiledModel
                 "TemplateId",
                 typeof(long?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ContractTemplateJob).GetProperty("TemplateId", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContractTemplateJob).GetField("<TemplateId>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContractTemplateJob).GetField("templateId", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -191,7 +191,7 @@ namespace LordaLin.Imms.CompiledModel
                 "TemplateSections",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ContractTemplateJob).GetProperty("TemplateSections", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContractTemplateJob).GetField("<TemplateSections>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ContractTemplateJob).GetField("templateSections", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 maxLength: 10485760);
 

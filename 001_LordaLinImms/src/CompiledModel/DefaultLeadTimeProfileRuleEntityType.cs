@@ -67,7 +67,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LeadTimeDays",
                 typeof(int),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetProperty("LeadTimeDays", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetField("<LeadTimeDays>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetField("leadTimeDays", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0);
 
@@ -112,7 +112,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Type",
                 typeof(LordaLin.Imms.Client.LeadTimeType?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetProperty("Type", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetField("<Type>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetField("type", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -159,7 +159,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceState),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetProperty("FromState", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetField("<FromState>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetField("fromState", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -183,14 +183,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfile),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetProperty("LeadTimeProfile", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetField("<LeadTimeProfile>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetField("leadTimeProfile", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             var rules = principalEntityType.AddNavigation("Rules",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfile).GetProperty("Rules", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfile).GetField("<Rules>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfile).GetField("rules", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -211,7 +211,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceState),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetProperty("ToState", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetField("<ToState>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DefaultLeadTimeProfileRule).GetField("toState", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

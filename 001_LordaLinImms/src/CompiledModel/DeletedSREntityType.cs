@@ -51,7 +51,7 @@ namespace LordaLin.Imms.CompiledModel
 				"Deleted",
 				typeof(global::System.DateTime?),
 				propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.DeletedEntity).GetProperty("Deleted", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-				fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DeletedEntity).GetField("<Deleted>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+				fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DeletedEntity).GetField("deleted", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
 				nullable: true,
 				valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());
 
@@ -66,7 +66,7 @@ namespace LordaLin.Imms.CompiledModel
 				"Number",
 				typeof(string),
 				propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.DeletedSR).GetProperty("Number", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-				fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DeletedSR).GetField("<Number>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+				fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DeletedSR).GetField("number", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
 				nullable: true);
 
 			var syncId = runtimeEntityType.AddProperty(
@@ -89,7 +89,7 @@ namespace LordaLin.Imms.CompiledModel
 				"Uuid",
 				typeof(string),
 				propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.DeletedEntity).GetProperty("Uuid", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-				fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DeletedEntity).GetField("<Uuid>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+				fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DeletedEntity).GetField("uuid", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
 				nullable: true,
 				maxLength: 36);
 
@@ -138,7 +138,7 @@ namespace LordaLin.Imms.CompiledModel
 				onDependent: true,
 				typeof(global::LordaLin.Imms.Data.Entities.Contract),
 				propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.DeletedSR).GetProperty("Contract", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-				fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DeletedSR).GetField("<Contract>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+				fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DeletedSR).GetField("contract", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 			return runtimeForeignKey;
 		}
 
@@ -159,7 +159,7 @@ namespace LordaLin.Imms.CompiledModel
 				onDependent: true,
 				typeof(global::LordaLin.Imms.Data.Entities.User),
 				propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.DeletedEntity).GetProperty("DeletedBy", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-				fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DeletedEntity).GetField("<DeletedBy>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+				fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DeletedEntity).GetField("deletedBy", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 			return runtimeForeignKey;
 		}
 

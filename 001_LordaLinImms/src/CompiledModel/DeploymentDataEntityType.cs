@@ -45,7 +45,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Category",
                 typeof(DeploymentCategory?),
                 propertyInfo: typeof(DeploymentData).GetProperty("Category", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeploymentData).GetField("<Category>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeploymentData).GetField("category", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -54,7 +54,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Comment",
                 typeof(string),
                 propertyInfo: typeof(DeploymentData).GetProperty("Comment", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeploymentData).GetField("<Comment>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeploymentData).GetField("comment", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueGenerated: ValueGenerated.Never,
@@ -64,7 +64,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Date",
                 typeof(DateTime?),
                 propertyInfo: typeof(DeploymentData).GetProperty("Date", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeploymentData).GetField("<Date>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeploymentData).GetField("date", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 valueGenerated: ValueGenerated.Never,
                 valueConverter: new DateTimeValueConverter());

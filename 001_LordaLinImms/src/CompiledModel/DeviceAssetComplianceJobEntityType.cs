@@ -249,7 +249,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Device),
                 propertyInfo: typeof(DeviceAssetComplianceJob).GetProperty("Device", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceAssetComplianceJob).GetField("<Device>k__BackingField", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceAssetComplianceJob).GetField("device", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

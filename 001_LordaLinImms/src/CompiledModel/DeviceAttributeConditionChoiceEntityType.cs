@@ -75,7 +75,7 @@ namespace LordaLin.Imms.CompiledModel
                 "WidgetOrder",
                 typeof(int),
                 propertyInfo: typeof(EavAttributeCondition).GetProperty("WidgetOrder", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(EavAttributeCondition).GetField("<WidgetOrder>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(EavAttributeCondition).GetField("_widgetOrder", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0);
 
@@ -104,14 +104,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(EavAttribute),
                 propertyInfo: typeof(EavAttributeCondition).GetProperty("Attribute", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(EavAttributeCondition).GetField("<Attribute>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(EavAttributeCondition).GetField("_attribute", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             var navigation0 = principalEntityType.AddNavigation("ConditionChoices",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<DeviceAttributeConditionChoice>),
                 propertyInfo: typeof(DeviceAttribute).GetProperty("ConditionChoices", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceAttribute).GetField("<ConditionChoices>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceAttribute).GetField("conditionChoices", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -129,7 +129,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AttributeChoice),
                 propertyInfo: typeof(EavAttributeConditionChoice).GetProperty("Choice", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(EavAttributeConditionChoice).GetField("<Choice>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(EavAttributeConditionChoice).GetField("_choice", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -143,7 +143,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<LordaLin.Imms.Data.Entities.DeviceAttributeContract>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceAttribute).GetProperty("Contracts", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceAttribute).GetField("<Contracts>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceAttribute).GetField("contracts", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);

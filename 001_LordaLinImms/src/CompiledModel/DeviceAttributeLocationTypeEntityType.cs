@@ -98,7 +98,7 @@ namespace LordaLin.Imms.CompiledModel
                 "WidgetOrder",
                 typeof(int),
                 propertyInfo: typeof(EavAttributeCondition).GetProperty("WidgetOrder", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(EavAttributeCondition).GetField("<WidgetOrder>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(EavAttributeCondition).GetField("_widgetOrder", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0);
 

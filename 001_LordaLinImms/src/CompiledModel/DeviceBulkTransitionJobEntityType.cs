@@ -75,7 +75,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Comment",
                 typeof(string),
                 propertyInfo: typeof(DeviceBulkTransitionJob).GetProperty("Comment", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceBulkTransitionJob).GetField("<Comment>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceBulkTransitionJob).GetField("comment", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -110,7 +110,7 @@ namespace LordaLin.Imms.CompiledModel
                 "DeviceIds",
                 typeof(string),
                 propertyInfo: typeof(DeviceBulkTransitionJob).GetProperty("DeviceIds", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceBulkTransitionJob).GetField("<DeviceIds>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceBulkTransitionJob).GetField("deviceIds", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -119,7 +119,7 @@ namespace LordaLin.Imms.CompiledModel
                 "EffectiveTime",
                 typeof(DateTime?),
                 propertyInfo: typeof(DeviceBulkTransitionJob).GetProperty("EffectiveTime", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceBulkTransitionJob).GetField("<EffectiveTime>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceBulkTransitionJob).GetField("effectiveTime", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -128,7 +128,7 @@ namespace LordaLin.Imms.CompiledModel
                 "EnforceDependencyTransition",
                 typeof(bool),
                 propertyInfo: typeof(DeviceBulkTransitionJob).GetProperty("EnforceDependencyTransition", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceBulkTransitionJob).GetField("<EnforceDependencyTransition>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceBulkTransitionJob).GetField("enforceDependencyTransition", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: false,
                 sentinel: false);
@@ -219,7 +219,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Undo",
                 typeof(bool),
                 propertyInfo: typeof(DeviceBulkTransitionJob).GetProperty("Undo", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceBulkTransitionJob).GetField("<Undo>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceBulkTransitionJob).GetField("undo", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: false,
                 sentinel: false);
@@ -291,7 +291,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 clrType: typeof(DeviceState),
                 propertyInfo: typeof(DeviceBulkTransitionJob).GetProperty("TargetState", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance),
-                fieldInfo: typeof(DeviceBulkTransitionJob).GetField("<TargetState>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(DeviceBulkTransitionJob).GetField("targetState", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -126,7 +126,7 @@ public class DeviceContractEntityType
             onDependent: false,
             typeof(ICollection<LordaLin.Imms.Data.Entities.DeviceContract>),
             propertyInfo: typeof(LordaLin.Imms.Data.Entities.Contract).GetProperty("Devices", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-            fieldInfo: typeof(LordaLin.Imms.Data.Entities.Contract).GetField("<Devices>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+            fieldInfo: typeof(LordaLin.Imms.Data.Entities.Contract).GetField("devices", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
             propertyAccessMode: PropertyAccessMode.Field);
 
         return runtimeForeignKey;
@@ -157,7 +157,7 @@ public class DeviceContractEntityType
             onDependent: false,
             typeof(ICollection<LordaLin.Imms.Data.Entities.DeviceContract>),
             propertyInfo: typeof(LordaLin.Imms.Data.Entities.Device).GetProperty("Contracts", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-            fieldInfo: typeof(LordaLin.Imms.Data.Entities.Device).GetField("<Contracts>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+            fieldInfo: typeof(LordaLin.Imms.Data.Entities.Device).GetField("contracts", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
             propertyAccessMode: PropertyAccessMode.Field);
 
         return runtimeForeignKey;

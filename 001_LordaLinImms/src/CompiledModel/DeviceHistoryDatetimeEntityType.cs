@@ -88,7 +88,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Value",
                 typeof(DateTime),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.EavDatetime).GetProperty("Value", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavDatetime).GetField("<Value>k__BackingField", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavDatetime).GetField("_value", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 valueConverter: new LordaLin.Imms.Data.DateTimeValueConverter());
             // The sentinel is given as a provider value and passed back through
@@ -167,7 +167,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceHistory),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistoryDatetime).GetProperty("History", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistoryDatetime).GetField("<History>k__BackingField", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistoryDatetime).GetField("history", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
                 eagerLoaded: true);
 
             // The inverse collection on DeviceHistory shares this foreign key, so History and
@@ -178,7 +178,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.DeviceHistoryDatetime>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistory).GetProperty("TimeFields", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistory).GetField("<TimeFields>k__BackingField", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistory).GetField("timeFields", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
                 eagerLoaded: true);
 
             return runtimeForeignKey;

@@ -107,7 +107,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(EavValue<long>).GetProperty("Uuid", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(EavValue<long>).GetField("<Uuid>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(EavValue<long>).GetField("_uuid", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueGenerated: ValueGenerated.Never,
@@ -122,7 +122,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Value",
                 typeof(long),
                 propertyInfo: typeof(EavLong).GetProperty("Value", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(EavLong).GetField("<Value>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(EavLong).GetField("_value", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: false,
                 valueGenerated: ValueGenerated.Never,
@@ -179,7 +179,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(EavAttribute),
                 propertyInfo: typeof(EavValue<long>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(EavValue<long>).GetField("<Attribute>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(EavValue<long>).GetField("_attribute", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 lazyLoadingEnabled: true);
 
@@ -203,7 +203,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(DeviceHistory),
                 propertyInfo: typeof(DeviceHistoryLong).GetProperty("History", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceHistoryLong).GetField("<History>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceHistoryLong).GetField("history", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 lazyLoadingEnabled: true);
             // Inverse collection on the history entry, sharing the foreign key created above so
@@ -213,7 +213,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<DeviceHistoryLong>),
                 propertyInfo: typeof(DeviceHistory).GetProperty("LongFields", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceHistory).GetField("<LongFields>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceHistory).GetField("longFields", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 lazyLoadingEnabled: true);
 

@@ -98,7 +98,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(EavValue<string>).GetProperty("Uuid", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(EavValue<string>).GetField("<Uuid>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(EavValue<string>).GetField("_uuid", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36,
@@ -109,7 +109,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Value",
                 typeof(string),
                 propertyInfo: typeof(EavString).GetProperty("Value", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(EavString).GetField("<Value>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(EavString).GetField("_value", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760,
@@ -150,7 +150,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.ClientSetNull);
 
-            var eavAttribute = declaringEntityType.AddNavigation("Attribute", runtimeForeignKey, onDependent: true, typeof(EavAttribute), propertyInfo: typeof(EavValue<string>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(EavValue<string>).GetField("<Attribute>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+            var eavAttribute = declaringEntityType.AddNavigation("Attribute", runtimeForeignKey, onDependent: true, typeof(EavAttribute), propertyInfo: typeof(EavValue<string>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(EavValue<string>).GetField("_attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
 
             return runtimeForeignKey;
         }
@@ -166,9 +166,9 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.ClientSetNull);
 
-            var history = declaringEntityType.AddNavigation("History", runtimeForeignKey, onDependent: true, typeof(DeviceHistory), propertyInfo: typeof(DeviceHistoryString).GetProperty("History", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceHistoryString).GetField("<History>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+            var history = declaringEntityType.AddNavigation("History", runtimeForeignKey, onDependent: true, typeof(DeviceHistory), propertyInfo: typeof(DeviceHistoryString).GetProperty("History", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceHistoryString).GetField("history", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
 
-            var stringFields = principalEntityType.AddNavigation("StringFields", runtimeForeignKey, onDependent: false, typeof(ICollection<DeviceHistoryString>), propertyInfo: typeof(DeviceHistory).GetProperty("StringFields", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceHistory).GetField("<StringFields>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+            var stringFields = principalEntityType.AddNavigation("StringFields", runtimeForeignKey, onDependent: false, typeof(ICollection<DeviceHistoryString>), propertyInfo: typeof(DeviceHistory).GetProperty("StringFields", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceHistory).GetField("stringFields", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
 
             return runtimeForeignKey;
         }

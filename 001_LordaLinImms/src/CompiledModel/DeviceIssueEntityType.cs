@@ -94,7 +94,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Disabled",
                 typeof(bool),
                 propertyInfo: typeof(DeviceIssue).GetProperty("Disabled", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceIssue).GetField("<Disabled>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceIssue).GetField("_disabled", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 valueGenerated: ValueGenerated.Never,
                 sentinel: false);
@@ -163,7 +163,7 @@ namespace LordaLin.Imms.CompiledModel
                 "TimeOccurred",
                 typeof(DateTime?),
                 propertyInfo: typeof(DeviceIssueBase).GetProperty("TimeOccurred", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceIssueBase).GetField("<TimeOccurred>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceIssueBase).GetField("_timeOccurred", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -172,7 +172,7 @@ namespace LordaLin.Imms.CompiledModel
                 "TimeRestored",
                 typeof(DateTime?),
                 propertyInfo: typeof(DeviceIssueBase).GetProperty("TimeRestored", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceIssueBase).GetField("<TimeRestored>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceIssueBase).GetField("_timeRestored", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -183,7 +183,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(DeviceIssueBase).GetProperty("Uuid", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceIssueBase).GetField("<Uuid>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceIssueBase).GetField("_uuid", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36);
@@ -256,7 +256,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Asset),
                 propertyInfo: typeof(DeviceIssueBase).GetProperty("Asset", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceIssueBase).GetField("<Asset>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceIssueBase).GetField("_asset", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }
@@ -275,7 +275,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(ProblemCause),
                 propertyInfo: typeof(DeviceIssue).GetProperty("Cause", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceIssue).GetField("<Cause>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceIssue).GetField("_cause", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // The navigation is declared on ProblemCause through the same foreign key, which keeps
@@ -285,7 +285,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<DeviceIssue>),
                 propertyInfo: typeof(ProblemCause).GetProperty("DeviceIssues", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ProblemCause).GetField("<DeviceIssues>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(ProblemCause).GetField("deviceIssues", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }
@@ -305,7 +305,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Device),
                 propertyInfo: typeof(DeviceIssueBase).GetProperty("Device", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceIssueBase).GetField("<Device>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceIssueBase).GetField("_device", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }
@@ -325,7 +325,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Location),
                 propertyInfo: typeof(DeviceIssueBase).GetProperty("Location", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceIssueBase).GetField("<Location>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceIssueBase).GetField("_location", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }
@@ -344,7 +344,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Resolution),
                 propertyInfo: typeof(DeviceIssue).GetProperty("Resolution", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceIssue).GetField("<Resolution>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceIssue).GetField("_resolution", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             var deviceIssues = principalEntityType.AddNavigation("DeviceIssues",
@@ -352,7 +352,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<DeviceIssue>),
                 propertyInfo: typeof(Resolution).GetProperty("DeviceIssues", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Resolution).GetField("<DeviceIssues>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Resolution).GetField("_deviceIssues", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }
@@ -371,7 +371,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(DeviceState),
                 propertyInfo: typeof(DeviceIssueBase).GetProperty("ResolveBefore", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceIssueBase).GetField("<ResolveBefore>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceIssueBase).GetField("_resolveBefore", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }
@@ -392,7 +392,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SR),
                 propertyInfo: typeof(DeviceIssueBase).GetProperty("Sr", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceIssueBase).GetField("<Sr>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceIssueBase).GetField("_sr", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // This inverse navigation is added to the principal type. Code that navigates from an
@@ -402,7 +402,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<DeviceIssue>),
                 propertyInfo: typeof(SR).GetProperty("Devices", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SR).GetField("<Devices>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SR).GetField("devices", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }

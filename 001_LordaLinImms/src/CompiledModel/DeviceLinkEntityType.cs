@@ -48,7 +48,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Disabled",
                 typeof(bool),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetProperty("Disabled", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("<Disabled>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("_disabled", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 nullable: false,
                 sentinel: false);
 
@@ -92,7 +92,7 @@ namespace LordaLin.Imms.CompiledModel
                 "MarkedForPurge",
                 typeof(bool),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetProperty("MarkedForPurge", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("<MarkedForPurge>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("_markedForPurge", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 nullable: false,
                 sentinel: false);
 

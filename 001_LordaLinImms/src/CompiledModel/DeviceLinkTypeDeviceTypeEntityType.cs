@@ -71,7 +71,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(DeviceLinkTypeDeviceType).GetProperty("Name", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(DeviceLinkTypeDeviceType).GetField("<Name>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(DeviceLinkTypeDeviceType).GetField("_name", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
 
@@ -157,7 +157,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(DeviceType),
                 propertyInfo: typeof(DeviceLinkTypeDeviceType).GetProperty("DeviceType", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(DeviceLinkTypeDeviceType).GetField("<DeviceType>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(DeviceLinkTypeDeviceType).GetField("_deviceType", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             var linkType = principalEntityType.AddNavigation("LinkType",
@@ -165,7 +165,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<DeviceLinkTypeDeviceType>),
                 propertyInfo: typeof(DeviceType).GetProperty("LinkType", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(DeviceType).GetField("<LinkType>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(DeviceType).GetField("_linkType", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -189,7 +189,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(DeviceLinkType),
                 propertyInfo: typeof(DeviceLinkTypeDeviceType).GetProperty("LinkType", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(DeviceLinkTypeDeviceType).GetField("<LinkType>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(DeviceLinkTypeDeviceType).GetField("_linkType", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             var templates = principalEntityType.AddNavigation("Templates",
@@ -197,7 +197,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<DeviceLinkTypeDeviceType>),
                 propertyInfo: typeof(DeviceLinkType).GetProperty("Templates", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(DeviceLinkType).GetField("<Templates>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(DeviceLinkType).GetField("_templates", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -221,7 +221,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(DeviceType),
                 propertyInfo: typeof(DeviceLinkTypeDeviceType).GetProperty("PointType", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(DeviceLinkTypeDeviceType).GetField("<PointType>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(DeviceLinkTypeDeviceType).GetField("_pointType", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -92,7 +92,7 @@ namespace LordaLin.Imms.CompiledModel
                 "DeviceIds",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.DevicePlannedDateGeneratorJob).GetProperty("DeviceIds", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DevicePlannedDateGeneratorJob).GetField("<DeviceIds>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DevicePlannedDateGeneratorJob).GetField("_deviceIds", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 maxLength: 10485760,
                 nullable: true);
 

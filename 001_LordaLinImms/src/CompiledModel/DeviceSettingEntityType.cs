@@ -42,28 +42,28 @@ namespace LordaLin.Imms.CompiledModel
                 "EnforceEavValidationOnContractAdd",
                 typeof(bool?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceSetting).GetProperty("EnforceEavValidationOnContractAdd", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceSetting).GetField("<EnforceEavValidationOnContractAdd>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceSetting).GetField("_enforceEavValidationOnContractAdd", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field);
 
             runtimeEntityType.AddProperty(
                 "EnforceEavValidationOnCreate",
                 typeof(bool?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceSetting).GetProperty("EnforceEavValidationOnCreate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceSetting).GetField("<EnforceEavValidationOnCreate>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceSetting).GetField("_enforceEavValidationOnCreate", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field);
 
             runtimeEntityType.AddProperty(
                 "EnforceEavValidationOnEdit",
                 typeof(bool?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceSetting).GetProperty("EnforceEavValidationOnEdit", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceSetting).GetField("<EnforceEavValidationOnEdit>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceSetting).GetField("_enforceEavValidationOnEdit", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field);
 
             runtimeEntityType.AddProperty(
                 "EnforceEavValidationOnStateChange",
                 typeof(bool?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceSetting).GetProperty("EnforceEavValidationOnStateChange", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceSetting).GetField("<EnforceEavValidationOnStateChange>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceSetting).GetField("_enforceEavValidationOnStateChange", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field);
 
             var key = runtimeEntityType.AddKey(
@@ -88,7 +88,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(LordaLin.Imms.Data.Entities.DeviceSetting),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetProperty("DeviceSetting", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("<DeviceSetting>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("_DeviceSetting", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
 

@@ -96,7 +96,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Type",
                 typeof(DeviceStateDependencyType?),
                 propertyInfo: typeof(DeviceStateDependency).GetProperty("Type", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceStateDependency).GetField("<Type>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceStateDependency).GetField("type", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -138,13 +138,13 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(DeviceStateMachine),
                 propertyInfo: typeof(DeviceStateDependency).GetProperty("ChildLifeCycle", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceStateDependency).GetField("<ChildLifeCycle>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(DeviceStateDependency).GetField("childLifeCycle", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
             principalEntityType.AddNavigation("ChildDeviceStateDependencies",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<DeviceStateDependency>),
                 propertyInfo: typeof(DeviceStateMachine).GetProperty("ChildDeviceStateDependencies", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceStateMachine).GetField("<ChildDeviceStateDependencies>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(DeviceStateMachine).GetField("childDeviceStateDependencies", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -162,7 +162,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(DeviceState),
                 propertyInfo: typeof(DeviceStateDependency).GetProperty("ChildState", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceStateDependency).GetField("<ChildState>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(DeviceStateDependency).GetField("childState", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -180,13 +180,13 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(DeviceStateMachine),
                 propertyInfo: typeof(DeviceStateDependency).GetProperty("ParentLifeCycle", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceStateDependency).GetField("<ParentLifeCycle>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(DeviceStateDependency).GetField("parentLifeCycle", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
             principalEntityType.AddNavigation("ParentDeviceStateDependencies",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<DeviceStateDependency>),
                 propertyInfo: typeof(DeviceStateMachine).GetProperty("ParentDeviceStateDependencies", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceStateMachine).GetField("<ParentDeviceStateDependencies>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(DeviceStateMachine).GetField("parentDeviceStateDependencies", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -204,7 +204,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(DeviceState),
                 propertyInfo: typeof(DeviceStateDependency).GetProperty("State", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceStateDependency).GetField("<State>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(DeviceStateDependency).GetField("state", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

@@ -74,14 +74,14 @@ namespace LordaLin.Imms.CompiledModel
                 "Formula",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetProperty("Formula", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetField("<Formula>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetField("formula", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 nullable: true,
                 maxLength: 2048);
             runtimeEntityType.AddProperty(
                 "FormulaHours",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetProperty("FormulaHours", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetField("<FormulaHours>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetField("formulaHours", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 nullable: true,
                 maxLength: 2048);
             var syncId = runtimeEntityType.AddProperty(
@@ -106,7 +106,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UnitOfMeasure",
                 typeof(LordaLin.Imms.Client.MeasureUnit?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetProperty("UnitOfMeasure", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetField("<UnitOfMeasure>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetField("unitOfMeasure", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 nullable: true,
                 providerPropertyType: typeof(string));
             var key = runtimeEntityType.AddKey(
@@ -153,14 +153,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplate),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetProperty("DeviceTaskTemplate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetField("<DeviceTaskTemplate>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetField("deviceTaskTemplate", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             var deviceTypes = principalEntityType.AddNavigation("DeviceTypes",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplate).GetProperty("DeviceTypes", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplate).GetField("<DeviceTypes>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplate).GetField("deviceTypes", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -181,7 +181,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceType),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetProperty("DeviceType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetField("<DeviceType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetField("deviceType", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -202,7 +202,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.WorkForm),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetProperty("Form", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetField("<Form>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceTaskTemplateDeviceType).GetField("form", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

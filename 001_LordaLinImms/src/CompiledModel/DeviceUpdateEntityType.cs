@@ -99,13 +99,13 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(DeviceIssue),
                 propertyInfo: typeof(DeviceUpdate).GetProperty("DeviceIssue", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(DeviceUpdate).GetField("<DeviceIssue>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance));
+                fieldInfo: typeof(DeviceUpdate).GetField("_deviceIssue", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance));
             principalEntityType.AddNavigation("DeviceUpdates",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<DeviceUpdate>),
                 propertyInfo: typeof(DeviceIssue).GetProperty("DeviceUpdates", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(DeviceIssue).GetField("<DeviceUpdates>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance));
+                fieldInfo: typeof(DeviceIssue).GetField("_deviceUpdates", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -125,7 +125,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(DeviceHistory),
                 propertyInfo: typeof(DeviceUpdate).GetProperty("History", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(DeviceUpdate).GetField("<History>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance));
+                fieldInfo: typeof(DeviceUpdate).GetField("_history", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -144,7 +144,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Asset),
                 propertyInfo: typeof(DeviceUpdate).GetProperty("InstalledAsset", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(DeviceUpdate).GetField("<InstalledAsset>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance));
+                fieldInfo: typeof(DeviceUpdate).GetField("_installedAsset", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -163,7 +163,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Asset),
                 propertyInfo: typeof(DeviceUpdate).GetProperty("UninstalledAsset", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(DeviceUpdate).GetField("<UninstalledAsset>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance));
+                fieldInfo: typeof(DeviceUpdate).GetField("_uninstalledAsset", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }

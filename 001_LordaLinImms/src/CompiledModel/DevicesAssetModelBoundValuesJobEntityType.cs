@@ -131,7 +131,7 @@ namespace LordaLin.Imms.CompiledModel
                 "EavAttributes",
                 typeof(string),
                 propertyInfo: typeof(DevicesAssetModelBoundValuesJob).GetProperty("EavAttributes", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DevicesAssetModelBoundValuesJob).GetField("<EavAttributes>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DevicesAssetModelBoundValuesJob).GetField("_eavAttributes", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -253,7 +253,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetModel),
                 propertyInfo: typeof(DevicesAssetModelBoundValuesJob).GetProperty("AssetModel", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DevicesAssetModelBoundValuesJob).GetField("<AssetModel>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(DevicesAssetModelBoundValuesJob).GetField("_assetModel", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

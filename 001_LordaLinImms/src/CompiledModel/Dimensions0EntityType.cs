@@ -36,7 +36,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Defined",
                 typeof(bool),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetProperty("Defined", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetField("<Defined>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetField("_isDefined", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -44,7 +44,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Height",
                 typeof(float?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetProperty("Height", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetField("<Height>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetField("_height", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
 
@@ -52,7 +52,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Length",
                 typeof(float?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetProperty("Length", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetField("<Length>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetField("_length", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
 
@@ -60,7 +60,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Units",
                 typeof(global::LordaLin.Imms.Client.MeasureUnit?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetProperty("Units", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetField("<Units>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetField("_units", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -69,7 +69,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Width",
                 typeof(float?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetProperty("Width", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetField("<Width>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Dimensions).GetField("_width", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
 
@@ -98,7 +98,7 @@ namespace LordaLin.Imms.CompiledModel
 
             // Eager loading means every query for a product brings its dimensions along with no
             // Include call; the navigation exists only on the product side.
-            principalEntityType.AddNavigation("SkuDimensions", runtimeForeignKey, onDependent: false, typeof(global::LordaLin.Imms.Data.Entities.Dimensions), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SKU).GetProperty("SkuDimensions", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SKU).GetField("<SkuDimensions>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field, eagerLoaded: true);
+            principalEntityType.AddNavigation("SkuDimensions", runtimeForeignKey, onDependent: false, typeof(global::LordaLin.Imms.Data.Entities.Dimensions), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SKU).GetProperty("SkuDimensions", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SKU).GetField("_skuDimensions", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field, eagerLoaded: true);
             return runtimeForeignKey;
         }
 

@@ -42,7 +42,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Attempts",
                 typeof(int),
                 propertyInfo: typeof(DownloadJob).GetProperty("Attempts", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<Attempts>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_Attempts", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0);
 
@@ -50,7 +50,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Created",
                 typeof(DateTime),
                 propertyInfo: typeof(DownloadJob).GetProperty("Created", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<Created>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_Created", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 valueConverter: new DateTimeValueConverter());
 
@@ -60,7 +60,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Digest",
                 typeof(byte[]),
                 propertyInfo: typeof(DownloadJob).GetProperty("Digest", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<Digest>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_Digest", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -68,7 +68,7 @@ namespace LordaLin.Imms.CompiledModel
                 "EntityId",
                 typeof(long),
                 propertyInfo: typeof(DownloadJob).GetProperty("EntityId", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<EntityId>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_EntityId", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -76,7 +76,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ErrorMessage",
                 typeof(string),
                 propertyInfo: typeof(DownloadJob).GetProperty("ErrorMessage", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<ErrorMessage>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_ErrorMessage", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -84,7 +84,7 @@ namespace LordaLin.Imms.CompiledModel
                 "FileId",
                 typeof(long?),
                 propertyInfo: typeof(DownloadJob).GetProperty("FileId", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<FileId>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_FileId", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -92,7 +92,7 @@ namespace LordaLin.Imms.CompiledModel
                 "FileSize",
                 typeof(long),
                 propertyInfo: typeof(DownloadJob).GetProperty("FileSize", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<FileSize>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_FileSize", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -100,7 +100,7 @@ namespace LordaLin.Imms.CompiledModel
                 "RecoveryType",
                 typeof(RecoveryType?),
                 propertyInfo: typeof(DownloadJob).GetProperty("RecoveryType", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<RecoveryType>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_RecoveryType", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -109,7 +109,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Status",
                 typeof(DownloadStatus),
                 propertyInfo: typeof(DownloadJob).GetProperty("Status", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<Status>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_Status", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             status.SetSentinelFromProviderValue(0);
@@ -135,7 +135,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Type",
                 typeof(DownloadType),
                 propertyInfo: typeof(DownloadJob).GetProperty("Type", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<Type>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_Type", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 providerPropertyType: typeof(string));
 
@@ -145,7 +145,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Updated",
                 typeof(DateTime),
                 propertyInfo: typeof(DownloadJob).GetProperty("Updated", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<Updated>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_Updated", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 valueConverter: new DateTimeValueConverter());
 
@@ -155,7 +155,7 @@ namespace LordaLin.Imms.CompiledModel
                 "WhatsNewAppVersion",
                 typeof(string),
                 propertyInfo: typeof(DownloadJob).GetProperty("WhatsNewAppVersion", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<WhatsNewAppVersion>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_WhatsNewAppVersion", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -163,7 +163,7 @@ namespace LordaLin.Imms.CompiledModel
                 "WhatsNewMediaId",
                 typeof(string),
                 propertyInfo: typeof(DownloadJob).GetProperty("WhatsNewMediaId", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<WhatsNewMediaId>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_WhatsNewMediaId", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -171,7 +171,7 @@ namespace LordaLin.Imms.CompiledModel
                 "WhatsNewMediaUrl",
                 typeof(string),
                 propertyInfo: typeof(DownloadJob).GetProperty("WhatsNewMediaUrl", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<WhatsNewMediaUrl>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_WhatsNewMediaUrl", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -179,7 +179,7 @@ namespace LordaLin.Imms.CompiledModel
                 "WorkFormDataConfigElements",
                 typeof(ICollection<WorkFormDataDownloadConfiguration>),
                 propertyInfo: typeof(DownloadJob).GetProperty("WorkFormDataConfigElements", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<WorkFormDataConfigElements>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_WorkFormDataConfigElements", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new WorkFormDataConfigElementsValueConverter(),
@@ -189,7 +189,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ZipIdDigests",
                 typeof(IDictionary<long, byte[]>),
                 propertyInfo: typeof(DownloadJob).GetProperty("ZipIdDigests", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DownloadJob).GetField("<ZipIdDigests>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DownloadJob).GetField("_ZipIdDigests", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new ZipIdDigestsValueConverter(),

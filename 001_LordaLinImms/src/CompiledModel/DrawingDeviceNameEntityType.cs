@@ -62,7 +62,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ElementName",
                 typeof(string),
                 propertyInfo: typeof(DrawingDeviceName).GetProperty("ElementName", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DrawingDeviceName).GetField("<ElementName>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DrawingDeviceName).GetField("elementName", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -70,7 +70,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ExternalId",
                 typeof(string),
                 propertyInfo: typeof(DrawingDeviceName).GetProperty("ExternalId", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DrawingDeviceName).GetField("<ExternalId>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DrawingDeviceName).GetField("externalId", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -78,7 +78,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(DrawingDeviceName).GetProperty("Name", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DrawingDeviceName).GetField("<Name>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DrawingDeviceName).GetField("name", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -106,7 +106,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Type",
                 typeof(string),
                 propertyInfo: typeof(DrawingDeviceName).GetProperty("Type", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DrawingDeviceName).GetField("<Type>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DrawingDeviceName).GetField("type", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 8000);
@@ -152,7 +152,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Drawing),
                 propertyInfo: typeof(DrawingDeviceName).GetProperty("Drawing", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DrawingDeviceName).GetField("<Drawing>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DrawingDeviceName).GetField("drawing", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             var devices = principalEntityType.AddNavigation("Devices",
@@ -160,7 +160,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<DrawingDeviceName>),
                 propertyInfo: typeof(Drawing).GetProperty("Devices", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Drawing).GetField("<Devices>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Drawing).GetField("_Devices", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -45,7 +45,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AllowSrPlacement",
                 typeof(bool),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("AllowSrPlacement", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<AllowSrPlacement>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_AllowSrPlacement", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -62,7 +62,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Created",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("Created", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<Created>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_Created", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter(),
                 nullable: true);
@@ -80,7 +80,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("Description", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<Description>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_Description", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 8000);
@@ -98,7 +98,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ExternalId",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("ExternalId", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<ExternalId>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_ExternalId", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -106,7 +106,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ExternalName",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("ExternalName", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<ExternalName>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_ExternalName", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -123,7 +123,7 @@ namespace LordaLin.Imms.CompiledModel
                 "FileName",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("FileName", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<FileName>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_FileName", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 1000);
@@ -132,7 +132,7 @@ namespace LordaLin.Imms.CompiledModel
                 "FileType",
                 typeof(global::LordaLin.Imms.Client.DrawingFileType?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("FileType", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<FileType>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_FileType", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null,
@@ -142,7 +142,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LastModified",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("LastModified", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<LastModified>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_LastModified", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter(),
                 nullable: true);
@@ -160,7 +160,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ModelName",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("ModelName", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<ModelName>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_ModelName", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -168,7 +168,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ModelVersion",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("ModelVersion", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<ModelVersion>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_ModelVersion", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -177,7 +177,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ModelVersionDate",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("ModelVersionDate", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<ModelVersionDate>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_ModelVersionDate", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter(),
                 nullable: true);
@@ -186,7 +186,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("Name", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<Name>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_Name", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -194,7 +194,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ProjectName",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("ProjectName", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<ProjectName>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_ProjectName", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -202,7 +202,7 @@ namespace LordaLin.Imms.CompiledModel
                 "PublishingType",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("PublishingType", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<PublishingType>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_PublishingType", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -210,7 +210,7 @@ namespace LordaLin.Imms.CompiledModel
                 "RemoteFileURL",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("RemoteFileURL", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<RemoteFileURL>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_RemoteFileURL", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 2048);
@@ -241,7 +241,7 @@ namespace LordaLin.Imms.CompiledModel
                 "TotalDeviceCount",
                 typeof(long),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("TotalDeviceCount", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<TotalDeviceCount>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_TotalDeviceCount", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: false,
                 sentinel: 0L);
@@ -250,7 +250,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Updated",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("Updated", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<Updated>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_Updated", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter(),
                 nullable: true);
@@ -268,7 +268,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Urn",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("Urn", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<Urn>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_Urn", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -276,7 +276,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("Uuid", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<Uuid>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_Uuid", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36);
@@ -352,7 +352,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.DrawingCategory),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("Category", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<Category>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_Category", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
             return runtimeForeignKey;
@@ -379,7 +379,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("CreatedBy", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<CreatedBy>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_CreatedBy", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
             return runtimeForeignKey;
@@ -403,7 +403,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.DrawingSet),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("DrawingSet", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<DrawingSet>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_DrawingSet", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
             // Loading or fixing up a DrawingSet fills this collection through its backing field,
@@ -413,7 +413,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<global::LordaLin.Imms.Data.Entities.Drawing>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.DrawingSet).GetProperty("Drawings", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DrawingSet).GetField("<Drawings>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DrawingSet).GetField("drawings", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
             return runtimeForeignKey;
@@ -435,7 +435,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.FileMetaData),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("FileMetaData", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<FileMetaData>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_FileMetaData", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
             return runtimeForeignKey;
@@ -457,7 +457,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.Location),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("Location", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<Location>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_Location", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
             return runtimeForeignKey;
@@ -480,7 +480,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetProperty("UpdatedBy", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("<UpdatedBy>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Drawing).GetField("_UpdatedBy", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
             return runtimeForeignKey;

@@ -77,14 +77,14 @@ namespace LordaLin.Imms.CompiledModel
                 "X",
                 typeof(float),
                 propertyInfo: typeof(DrawingPin).GetProperty("X", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DrawingPin).GetField("<X>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DrawingPin).GetField("x", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 sentinel: 0f);
 
             var y = runtimeEntityType.AddProperty(
                 "Y",
                 typeof(float),
                 propertyInfo: typeof(DrawingPin).GetProperty("Y", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DrawingPin).GetField("<Y>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DrawingPin).GetField("y", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 sentinel: 0f);
 
             var key = runtimeEntityType.AddKey(

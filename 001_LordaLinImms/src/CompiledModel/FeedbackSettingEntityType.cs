@@ -169,7 +169,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(FeedbackSetting),
                 propertyInfo: typeof(InstanceSetting).GetProperty("FeedbackSetting", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(InstanceSetting).GetField("<FeedbackSetting>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(InstanceSetting).GetField("_FeedbackSetting", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true,
                 lazyLoadingEnabled: true);

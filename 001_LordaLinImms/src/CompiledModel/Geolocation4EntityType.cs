@@ -105,7 +105,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(Geolocation),
                 propertyInfo: typeof(WTUpdate).GetProperty("Geolocation", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(WTUpdate).GetField("<Geolocation>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(WTUpdate).GetField("geolocation", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
 

@@ -84,7 +84,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(Geolocation),
                 propertyInfo: typeof(CurrentGeolocation).GetProperty("Geolocation", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(CurrentGeolocation).GetField("<Geolocation>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(CurrentGeolocation).GetField("geolocation", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
 

@@ -62,7 +62,7 @@ public class ImmsTaskSetTemplateEntityType
             onDependent: true,
             typeof(global::LordaLin.Imms.Data.Entities.Contract),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsTaskSetTemplate).GetProperty("Contract", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsTaskSetTemplate).GetField("<Contract>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsTaskSetTemplate).GetField("contract", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
         return runtimeForeignKey;
     }

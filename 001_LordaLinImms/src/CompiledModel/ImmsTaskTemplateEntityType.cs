@@ -68,7 +68,7 @@ public class ImmsTaskTemplateEntityType
             onDependent: true,
             typeof(global::LordaLin.Imms.Data.Entities.Contract),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsTaskTemplate).GetProperty("Contract", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsTaskTemplate).GetField("<Contract>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsTaskTemplate).GetField("contract", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
         return runtimeForeignKey;
     }

@@ -65,7 +65,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AllowGeolocation",
                 typeof(bool),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetProperty("AllowGeolocation", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("<AllowGeolocation>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("_AllowGeolocation", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -75,7 +75,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AllowJobNumbers",
                 typeof(bool),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetProperty("AllowJobNumbers", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("<AllowJobNumbers>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("_AllowJobNumbers", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -83,7 +83,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AllowSrDescription",
                 typeof(bool),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetProperty("AllowSrDescription", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("<AllowSrDescription>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("_AllowSrDescription", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -92,7 +92,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AssetModelLifetimeServiceHours",
                 typeof(int?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetProperty("AssetModelLifetimeServiceHours", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("<AssetModelLifetimeServiceHours>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("_AssetModelLifetimeServiceHours", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -100,7 +100,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AssetModelLifetimeUsefulHours",
                 typeof(int?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetProperty("AssetModelLifetimeUsefulHours", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("<AssetModelLifetimeUsefulHours>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("_AssetModelLifetimeUsefulHours", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -109,7 +109,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AutodeskClientId",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetProperty("AutodeskClientId", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("<AutodeskClientId>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("_AutodeskClientId", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -119,7 +119,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LotoSrCategories",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetProperty("LotoSrCategories", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("<LotoSrCategories>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("_LotoSrCategories", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -127,7 +127,7 @@ namespace LordaLin.Imms.CompiledModel
                 "MicrosoftClientId",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetProperty("MicrosoftClientId", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("<MicrosoftClientId>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("_MicrosoftClientId", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -135,7 +135,7 @@ namespace LordaLin.Imms.CompiledModel
                 "MicrosoftTenant",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetProperty("MicrosoftTenant", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("<MicrosoftTenant>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("_MicrosoftTenant", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -143,7 +143,7 @@ namespace LordaLin.Imms.CompiledModel
                 "PreloadServerUrl",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetProperty("PreloadServerUrl", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("<PreloadServerUrl>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("_PreloadServerUrl", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -151,7 +151,7 @@ namespace LordaLin.Imms.CompiledModel
                 "RequireTaskStatusReason",
                 typeof(bool),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetProperty("RequireTaskStatusReason", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("<RequireTaskStatusReason>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("_RequireTaskStatusReason", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -159,7 +159,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ShowPerCategoryCaseScreens",
                 typeof(bool),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetProperty("ShowPerCategoryCaseScreens", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("<ShowPerCategoryCaseScreens>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("_ShowPerCategoryCaseScreens", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -187,7 +187,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UseNewSrCreate",
                 typeof(bool),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetProperty("UseNewSrCreate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("<UseNewSrCreate>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.InstanceSetting).GetField("_UseNewSrCreate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 

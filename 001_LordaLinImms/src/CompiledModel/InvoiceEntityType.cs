@@ -51,7 +51,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Created",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("Created", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<Created>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_Created", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());
@@ -72,7 +72,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("Description", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<Description>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_Description", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 32000);
@@ -84,7 +84,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "IntegrationResult",
                 typeof(global::LordaLin.Imms.Client.InvoiceIntegrationResult?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("IntegrationResult", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<IntegrationResult>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_IntegrationResult", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -93,7 +93,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "LastModified",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("LastModified", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<LastModified>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_LastModified", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());
@@ -123,7 +123,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Number",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("Number", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<Number>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_Number", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -131,7 +131,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Posted",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("Posted", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<Posted>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_Posted", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());
@@ -142,7 +142,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Revision",
                 typeof(int),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("Revision", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<Revision>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_Revision", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0);
 
@@ -191,7 +191,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "TaxRate",
                 typeof(decimal?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("TaxRate", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<TaxRate>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_TaxRate", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -199,7 +199,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "TotalBillableHours",
                 typeof(decimal?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("TotalBillableHours", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<TotalBillableHours>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_TotalBillableHours", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -207,7 +207,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Updated",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("Updated", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<Updated>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_Updated", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());
@@ -291,7 +291,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("CreatedBy", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<CreatedBy>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_CreatedBy", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -317,7 +317,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.InvoiceStateUpdateRecord),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("LastStateUpdate", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<LastStateUpdate>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_LastStateUpdate", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -341,7 +341,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.InvoiceUpdate),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("LastUpdate", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<LastUpdate>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_LastUpdate", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -366,7 +366,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SR),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("Sr", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<Sr>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_Sr", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -390,7 +390,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.InvoiceState),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("State", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<State>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_State", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -412,7 +412,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetProperty("UpdatedBy", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("<UpdatedBy>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Invoice).GetField("_UpdatedBy", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

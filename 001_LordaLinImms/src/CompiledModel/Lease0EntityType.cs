@@ -112,7 +112,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(Lease),
                 propertyInfo: typeof(AssetBase).GetProperty("Lease", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(AssetBase).GetField("<Lease>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssetBase).GetField("lease", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
 

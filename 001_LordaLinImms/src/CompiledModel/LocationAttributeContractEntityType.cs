@@ -135,7 +135,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 targetEntityType: typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.LocationAttributeContract>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.LocationAttribute).GetProperty("Contracts", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.LocationAttribute).GetField("<Contracts>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.LocationAttribute).GetField("contracts", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;

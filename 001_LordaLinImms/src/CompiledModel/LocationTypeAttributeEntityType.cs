@@ -57,7 +57,7 @@ public class LocationTypeAttributeEntityType
             "Behavior",
             typeof(FieldBehavior?),
             propertyInfo: typeof(EavAssociation).GetProperty("Behavior", PublicMember),
-            fieldInfo: typeof(EavAssociation).GetField("<Behavior>k__BackingField", PrivateMember),
+            fieldInfo: typeof(EavAssociation).GetField("behavior", PrivateMember),
             propertyAccessMode: PropertyAccessMode.Field,
             nullable: true,
             providerPropertyType: typeof(string));
@@ -84,7 +84,7 @@ public class LocationTypeAttributeEntityType
             "DefaultValue",
             typeof(string),
             propertyInfo: typeof(EavAssociation).GetProperty("DefaultValue", PublicMember),
-            fieldInfo: typeof(EavAssociation).GetField("<DefaultValue>k__BackingField", PrivateMember),
+            fieldInfo: typeof(EavAssociation).GetField("defaultValue", PrivateMember),
             propertyAccessMode: PropertyAccessMode.Field,
             nullable: true,
             maxLength: 10485760);
@@ -94,7 +94,7 @@ public class LocationTypeAttributeEntityType
             "Formula",
             typeof(string),
             propertyInfo: typeof(EavAssociation).GetProperty("Formula", PublicMember),
-            fieldInfo: typeof(EavAssociation).GetField("<Formula>k__BackingField", PrivateMember),
+            fieldInfo: typeof(EavAssociation).GetField("formula", PrivateMember),
             propertyAccessMode: PropertyAccessMode.Field,
             nullable: true,
             maxLength: 8000);
@@ -103,7 +103,7 @@ public class LocationTypeAttributeEntityType
             "InstanceCountMax",
             typeof(int?),
             propertyInfo: typeof(EavAssociation).GetProperty("InstanceCountMax", PublicMember),
-            fieldInfo: typeof(EavAssociation).GetField("<InstanceCountMax>k__BackingField", PrivateMember),
+            fieldInfo: typeof(EavAssociation).GetField("instanceCountMax", PrivateMember),
             propertyAccessMode: PropertyAccessMode.Field,
             nullable: true);
 
@@ -113,7 +113,7 @@ public class LocationTypeAttributeEntityType
             "LastModified",
             typeof(System.DateTime?),
             propertyInfo: typeof(EavAssociation).GetProperty("LastModified", PublicMember),
-            fieldInfo: typeof(EavAssociation).GetField("<LastModified>k__BackingField", PrivateMember),
+            fieldInfo: typeof(EavAssociation).GetField("lastModified", PrivateMember),
             propertyAccessMode: PropertyAccessMode.Field,
             nullable: true,
             valueConverter: new DateTimeValueConverter());
@@ -149,7 +149,7 @@ public class LocationTypeAttributeEntityType
             "Uuid",
             typeof(string),
             propertyInfo: typeof(EavAssociation).GetProperty("Uuid", PublicMember),
-            fieldInfo: typeof(EavAssociation).GetField("<Uuid>k__BackingField", PrivateMember),
+            fieldInfo: typeof(EavAssociation).GetField("uuid", PrivateMember),
             propertyAccessMode: PropertyAccessMode.Field,
             nullable: true,
             maxLength: 36);
@@ -191,7 +191,7 @@ public class LocationTypeAttributeEntityType
             onDependent: true,
             typeof(LocationAttribute),
             propertyInfo: typeof(EavAssociation<LocationAttribute>).GetProperty("Attribute", PublicMember),
-            fieldInfo: typeof(EavAssociation).GetField("<Attribute>k__BackingField", PrivateMember),
+            fieldInfo: typeof(EavAssociation).GetField("attribute", PrivateMember),
             propertyAccessMode: PropertyAccessMode.Field);
 
         return runtimeForeignKey;
@@ -213,7 +213,7 @@ public class LocationTypeAttributeEntityType
             onDependent: true,
             typeof(AttributeChoice),
             propertyInfo: typeof(EavAssociation).GetProperty("ChoiceDefaultValue", PublicMember),
-            fieldInfo: typeof(EavAssociation).GetField("<ChoiceDefaultValue>k__BackingField", PrivateMember),
+            fieldInfo: typeof(EavAssociation).GetField("choiceDefaultValue", PrivateMember),
             propertyAccessMode: PropertyAccessMode.Field);
 
         return runtimeForeignKey;
@@ -235,7 +235,7 @@ public class LocationTypeAttributeEntityType
             onDependent: true,
             typeof(FileMetaData),
             propertyInfo: typeof(EavAssociation).GetProperty("DefaultFile", PublicMember),
-            fieldInfo: typeof(EavAssociation).GetField("<DefaultFile>k__BackingField", PrivateMember),
+            fieldInfo: typeof(EavAssociation).GetField("defaultFile", PrivateMember),
             propertyAccessMode: PropertyAccessMode.Field);
 
         return runtimeForeignKey;
@@ -257,7 +257,7 @@ public class LocationTypeAttributeEntityType
             onDependent: true,
             typeof(LocationType),
             propertyInfo: typeof(LocationTypeAttribute).GetProperty("LocationType", PublicMember),
-            fieldInfo: typeof(LocationTypeAttribute).GetField("<LocationType>k__BackingField", PrivateMember),
+            fieldInfo: typeof(LocationTypeAttribute).GetField("locationType", PrivateMember),
             propertyAccessMode: PropertyAccessMode.Field);
 
         // Inverse side, so loading a location type can fill its Attributes collection with these
@@ -267,7 +267,7 @@ public class LocationTypeAttributeEntityType
             onDependent: false,
             typeof(ICollection<LocationTypeAttribute>),
             propertyInfo: typeof(LocationType).GetProperty("Attributes", PublicMember),
-            fieldInfo: typeof(LocationType).GetField("<Attributes>k__BackingField", PrivateMember),
+            fieldInfo: typeof(LocationType).GetField("attributes", PrivateMember),
             propertyAccessMode: PropertyAccessMode.Field);
 
         return runtimeForeignKey;

@@ -43,7 +43,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Path",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.MaterializedPath).GetProperty("Path", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.MaterializedPath).GetField("<Path>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.MaterializedPath).GetField("path", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // Keying by the owner's id allows at most one path per location.

@@ -113,7 +113,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Organization),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.OrganizationPointOfContact).GetProperty("Organization", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.OrganizationPointOfContact).GetField("<Organization>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.OrganizationPointOfContact).GetField("organization", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
                 lazyLoadingEnabled: true);
 
             // Inverse collection on Organization, populated by lazy loading when it is first
@@ -123,7 +123,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.OrganizationPointOfContact>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Organization).GetProperty("PointsOfContact", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Organization).GetField("<PointsOfContact>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Organization).GetField("pointsOfContact", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
                 lazyLoadingEnabled: true);
             return runtimeForeignKey;
         }
@@ -143,7 +143,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.PointOfContact),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.OrganizationPointOfContact).GetProperty("PointOfContact", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.OrganizationPointOfContact).GetField("<PointOfContact>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.OrganizationPointOfContact).GetField("point", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
                 lazyLoadingEnabled: true);
             return runtimeForeignKey;
         }

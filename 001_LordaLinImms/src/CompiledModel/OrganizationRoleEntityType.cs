@@ -61,7 +61,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Role",
                 typeof(global::LordaLin.Imms.Client.OrganizationRoleEnum?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationRole).GetProperty("Role", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationRole).GetField("<Role>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationRole).GetField("role", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 nullable: true,
                 providerPropertyType: typeof(string),
                 sentinel: null);
@@ -122,14 +122,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.Organization),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationRole).GetProperty("Organization", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationRole).GetField("<Organization>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationRole).GetField("organization", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public));
 
             var roles = principalEntityType.AddNavigation("Roles",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<global::LordaLin.Imms.Data.Entities.OrganizationRole>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Organization).GetProperty("Roles", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Organization).GetField("<Roles>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Organization).GetField("roles", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public));
             return runtimeForeignKey;
         }
 

@@ -44,7 +44,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Company",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationStructure).GetProperty("Company", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationStructure).GetField("<Company>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationStructure).GetField("company", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 nullable: true,
                 sentinel: null);
 
@@ -54,14 +54,14 @@ namespace LordaLin.Imms.CompiledModel
                 "Defined",
                 typeof(bool),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationStructure).GetProperty("Defined", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationStructure).GetField("<Defined>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationStructure).GetField("hasStructure", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 sentinel: false);
 
             var division = runtimeEntityType.AddProperty(
                 "Division",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationStructure).GetProperty("Division", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationStructure).GetField("<Division>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationStructure).GetField("division", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 nullable: true,
                 sentinel: null);
 
@@ -69,7 +69,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Number",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationStructure).GetProperty("Number", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationStructure).GetField("<Number>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.OrganizationStructure).GetField("number", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 nullable: true,
                 sentinel: null);
 
@@ -104,7 +104,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::LordaLin.Imms.Data.Entities.OrganizationStructure),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.User).GetProperty("OrganizationStructure", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.User).GetField("<OrganizationStructure>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.User).GetField("organizationStructure", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public),
                 eagerLoaded: true);
             return runtimeForeignKey;
         }

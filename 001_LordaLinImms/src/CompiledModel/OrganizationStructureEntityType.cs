@@ -119,7 +119,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(LordaLin.Imms.Data.Entities.OrganizationStructure),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Organization).GetProperty("OrganizationStructure",
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Organization).GetField("<OrganizationStructure>k__BackingField",
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Organization).GetField("organizationStructure",
                     BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);

@@ -156,7 +156,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(ICollection<LordaLin.Imms.Data.Entities.OrganizationUser>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Organization).GetProperty("Employees",
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Organization).GetField("<Employees>k__BackingField",
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Organization).GetField("employees",
                     BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 

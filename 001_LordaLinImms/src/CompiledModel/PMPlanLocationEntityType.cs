@@ -147,7 +147,7 @@ public class PMPlanLocationEntityType
             onDependent: true,
             typeof(global::LordaLin.Imms.Data.Entities.Location),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PMPlanLocation).GetProperty("Location", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMPlanLocation).GetField("<Location>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMPlanLocation).GetField("_location", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
             propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferProperty);
 
         var pmPlanLocations = principalEntityType.AddNavigation("PmPlanLocations",
@@ -155,7 +155,7 @@ public class PMPlanLocationEntityType
             onDependent: false,
             typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.PMPlanLocation>),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Location).GetProperty("PmPlanLocations", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Location).GetField("<PmPlanLocations>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Location).GetField("pmPlanLocations", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
             propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferProperty);
 
         return runtimeForeignKey;
@@ -181,7 +181,7 @@ public class PMPlanLocationEntityType
             onDependent: true,
             typeof(global::LordaLin.Imms.Data.Entities.PMPlan),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PMPlanScope).GetProperty("Plan", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMPlanScope).GetField("<Plan>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMPlanScope).GetField("_plan", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
             propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferProperty);
 
         var locations = principalEntityType.AddNavigation("Locations",
@@ -189,7 +189,7 @@ public class PMPlanLocationEntityType
             onDependent: false,
             typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.PMPlanLocation>),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PMPlan).GetProperty("Locations", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMPlan).GetField("<Locations>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMPlan).GetField("locations", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
             propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferProperty);
 
         return runtimeForeignKey;

@@ -111,14 +111,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(PMRule),
                 propertyInfo: typeof(PMRuleAssignee).GetProperty("Rule", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(PMRuleAssignee).GetField("<Rule>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(PMRuleAssignee).GetField("_rule", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             var assigned = principalEntityType.AddNavigation("Assigned",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<PMRuleAssignee>),
                 propertyInfo: typeof(PMRule).GetProperty("Assigned", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(PMRule).GetField("<Assigned>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(PMRule).GetField("_assigned", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -135,7 +135,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(Assignee).GetProperty("User", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Assignee).GetField("<User>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(Assignee).GetField("user", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

@@ -128,7 +128,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.Device),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRuleDevice).GetProperty("Device", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRuleDevice).GetField("<Device>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRuleDevice).GetField("_device", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -150,14 +150,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.PMRule),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRuleAssociation).GetProperty("Rule", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRuleAssociation).GetField("<Rule>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRuleAssociation).GetField("_rule", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             var devices = principalEntityType.AddNavigation("Devices",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.PMRuleDevice>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRule).GetProperty("Devices", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRule).GetField("<Devices>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRule).GetField("_devices", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -179,7 +179,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.WorkForm),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRuleWorkFormAssociation).GetProperty("WorkForm", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRuleWorkFormAssociation).GetField("<WorkForm>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRuleWorkFormAssociation).GetField("workForm", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

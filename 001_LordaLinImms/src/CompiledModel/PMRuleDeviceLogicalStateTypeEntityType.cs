@@ -42,7 +42,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LogicalStateType",
                 typeof(global::LordaLin.Imms.Client.DeviceLogicalStateType?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRuleDeviceLogicalStateType).GetProperty("LogicalStateType", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRuleDeviceLogicalStateType).GetField("<LogicalStateType>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRuleDeviceLogicalStateType).GetField("_logicalStateType", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -111,7 +111,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.PMRule),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRuleDeviceLogicalStateType).GetProperty("Rule", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRuleDeviceLogicalStateType).GetField("<Rule>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRuleDeviceLogicalStateType).GetField("_rule", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.FieldDuringConstruction);
 
             // The rule side of the same foreign key exposes the links as a collection. Rule and
@@ -122,7 +122,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.PMRuleDeviceLogicalStateType>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRule).GetProperty("DeviceLogicalStateTypes", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRule).GetField("<DeviceLogicalStateTypes>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRule).GetField("_deviceLogicalStateTypes", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.FieldDuringConstruction);
 
             return runtimeForeignKey;

@@ -113,7 +113,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(DeviceType),
                 propertyInfo: typeof(PMRuleDeviceType).GetProperty("DeviceType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(PMRuleDeviceType).GetField("<DeviceType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(PMRuleDeviceType).GetField("deviceType", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             var pmRuleDeviceTypes = principalEntityType.AddNavigation("PmRuleDeviceTypes",
@@ -121,7 +121,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<PMRuleDeviceType>),
                 propertyInfo: typeof(DeviceType).GetProperty("PmRuleDeviceTypes", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DeviceType).GetField("<PmRuleDeviceTypes>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DeviceType).GetField("_pmRuleDeviceTypes", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -139,7 +139,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(PMRule),
                 propertyInfo: typeof(PMRuleAssociation).GetProperty("Rule", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(PMRuleAssociation).GetField("<Rule>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(PMRuleAssociation).GetField("_rule", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             var deviceTypes = principalEntityType.AddNavigation("DeviceTypes",
@@ -147,7 +147,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<PMRuleDeviceType>),
                 propertyInfo: typeof(PMRule).GetProperty("DeviceTypes", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(PMRule).GetField("<DeviceTypes>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(PMRule).GetField("_deviceTypes", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -164,7 +164,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(WorkForm),
                 propertyInfo: typeof(PMRuleWorkFormAssociation).GetProperty("WorkForm", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(PMRuleWorkFormAssociation).GetField("<WorkForm>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(PMRuleWorkFormAssociation).GetField("workForm", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

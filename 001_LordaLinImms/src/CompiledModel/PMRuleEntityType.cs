@@ -42,7 +42,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AssociationType",
                 typeof(PMRuleAssociationType?),
                 propertyInfo: typeof(PMRule).GetProperty("AssociationType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<AssociationType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(PMRule).GetField("_associationType", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 nullable: true,
                 providerPropertyType: typeof(string));
 
@@ -57,7 +57,7 @@ namespace LordaLin.Imms.CompiledModel
                 "CertificationStartDate",
                 typeof(DateTime?),
                 propertyInfo: typeof(PMRule).GetProperty("CertificationStartDate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<CertificationStartDate>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(PMRule).GetField("_certificationStartDate", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
 
@@ -72,14 +72,14 @@ namespace LordaLin.Imms.CompiledModel
                 "CreatePMWorkTickets",
                 typeof(bool),
                 propertyInfo: typeof(PMRule).GetProperty("CreatePMWorkTickets", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<CreatePMWorkTickets>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(PMRule).GetField("_createPMWorkTickets", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 sentinel: false);
 
             var created = runtimeEntityType.AddProperty(
                 "Created",
                 typeof(DateTime?),
                 propertyInfo: typeof(PMRule).GetProperty("Created", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<Created>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(PMRule).GetField("_created", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 nullable: true,
                 valueGenerated: ValueGenerated.Never,
                 valueConverter: new DateTimeValueConverter());
@@ -95,7 +95,7 @@ namespace LordaLin.Imms.CompiledModel
                 "DefaultPriority",
                 typeof(PriorityEnum?),
                 propertyInfo: typeof(PMRule).GetProperty("DefaultPriority", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<DefaultPriority>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(PMRule).GetField("_defaultPriority", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 nullable: true,
                 providerPropertyType: typeof(string));
 
@@ -103,7 +103,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(PMRule).GetProperty("Description", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<Description>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(PMRule).GetField("_description", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 nullable: true,
                 maxLength: 16384);
 
@@ -111,7 +111,7 @@ namespace LordaLin.Imms.CompiledModel
                 "InAdvance",
                 typeof(int),
                 propertyInfo: typeof(PMRule).GetProperty("InAdvance", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<InAdvance>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(PMRule).GetField("_inAdvance", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 sentinel: 0);
 
             var jobNumberId = runtimeEntityType.AddProperty(
@@ -125,7 +125,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LastModified",
                 typeof(DateTime?),
                 propertyInfo: typeof(PMRule).GetProperty("LastModified", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<LastModified>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(PMRule).GetField("_lastModified", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 nullable: true,
                 valueGenerated: ValueGenerated.Never,
                 valueConverter: new DateTimeValueConverter());
@@ -141,28 +141,28 @@ namespace LordaLin.Imms.CompiledModel
                 "MaxHoursPerOccurrence",
                 typeof(int),
                 propertyInfo: typeof(PMRule).GetProperty("MaxHoursPerOccurrence", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<MaxHoursPerOccurrence>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(PMRule).GetField("_maxHoursPerOccurrance", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 sentinel: 0);
 
             var maxHoursPerWT = runtimeEntityType.AddProperty(
                 "MaxHoursPerWT",
                 typeof(int),
                 propertyInfo: typeof(PMRule).GetProperty("MaxHoursPerWT", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<MaxHoursPerWT>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(PMRule).GetField("_maxHoursPerWT", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 sentinel: 0);
 
             var name = runtimeEntityType.AddProperty(
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(PMRule).GetProperty("Name", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<Name>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(PMRule).GetField("_name", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 nullable: true);
 
             var nextScheduledDate = runtimeEntityType.AddProperty(
                 "NextScheduledDate",
                 typeof(DateTime?),
                 propertyInfo: typeof(PMRule).GetProperty("NextScheduledDate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<NextScheduledDate>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(PMRule).GetField("_nextScheduledDate", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
 
@@ -170,14 +170,14 @@ namespace LordaLin.Imms.CompiledModel
                 "RequiresCertification",
                 typeof(bool),
                 propertyInfo: typeof(PMRule).GetProperty("RequiresCertification", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<RequiresCertification>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(PMRule).GetField("_requiresCertificaton", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 sentinel: false);
 
             var status = runtimeEntityType.AddProperty(
                 "Status",
                 typeof(PMRuleStatus?),
                 propertyInfo: typeof(PMRule).GetProperty("Status", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<Status>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(PMRule).GetField("_status", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 nullable: true,
                 providerPropertyType: typeof(string));
 
@@ -199,7 +199,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Updated",
                 typeof(DateTime?),
                 propertyInfo: typeof(PMRule).GetProperty("Updated", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<Updated>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(PMRule).GetField("_updated", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 nullable: true,
                 valueGenerated: ValueGenerated.Never,
                 valueConverter: new DateTimeValueConverter());
@@ -257,7 +257,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRCategory),
                 propertyInfo: typeof(PMRule).GetProperty("Category", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<Category>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(PMRule).GetField("_category", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -275,7 +275,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Contract),
                 propertyInfo: typeof(PMRule).GetProperty("Contract", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<Contract>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(PMRule).GetField("_contract", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -293,7 +293,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SecurityUser),
                 propertyInfo: typeof(PMRule).GetProperty("CreatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<CreatedBy>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(PMRule).GetField("_createdBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -311,7 +311,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.JobNumber),
                 propertyInfo: typeof(PMRule).GetProperty("JobNumber", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<JobNumber>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(PMRule).GetField("_jobNumber", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -329,7 +329,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.PMRuleUpdate),
                 propertyInfo: typeof(PMRule).GetProperty("LastUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<LastUpdate>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(PMRule).GetField("_lastUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -347,7 +347,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SecurityUser),
                 propertyInfo: typeof(PMRule).GetProperty("UpdatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(PMRule).GetField("<UpdatedBy>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(PMRule).GetField("_updatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

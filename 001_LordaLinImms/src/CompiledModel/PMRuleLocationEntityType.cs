@@ -156,7 +156,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.PMRuleLocation>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRule).GetProperty("Locations", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRule).GetField("<Locations>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PMRule).GetField("_locations", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance));
 
             return runtimeForeignKey;
         }

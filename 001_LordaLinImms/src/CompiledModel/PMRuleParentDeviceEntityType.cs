@@ -110,7 +110,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Device),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleParentDevice).GetProperty("Parent", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleParentDevice).GetField("<Parent>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleParentDevice).GetField("parent", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
             return runtimeForeignKey;
         }
@@ -132,7 +132,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.PMRule),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleAssociation).GetProperty("Rule", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleAssociation).GetField("<Rule>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleAssociation).GetField("_rule", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
 
             // Inverse side: PMRule.ParentDevices is the collection built from the same foreign
@@ -142,7 +142,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<LordaLin.Imms.Data.Entities.PMRuleParentDevice>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.PMRule).GetProperty("ParentDevices", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.PMRule).GetField("<ParentDevices>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.PMRule).GetField("_parentDevices", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
             return runtimeForeignKey;
         }
 

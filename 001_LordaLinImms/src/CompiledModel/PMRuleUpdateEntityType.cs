@@ -61,7 +61,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.PMRule),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleUpdate).GetProperty("Rule", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleUpdate).GetField("<Rule>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleUpdate).GetField("rule", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
             return runtimeForeignKey;
         }

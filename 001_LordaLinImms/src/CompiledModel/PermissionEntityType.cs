@@ -63,7 +63,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Created",
                 typeof(DateTime?),
                 propertyInfo: typeof(Permission).GetProperty("Created", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Permission).GetField("<Created>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Permission).GetField("created", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -80,7 +80,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Updated",
                 typeof(DateTime?),
                 propertyInfo: typeof(Permission).GetProperty("Updated", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Permission).GetField("<Updated>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Permission).GetField("updated", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -110,7 +110,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Category",
                 typeof(PermissionCategory?),
                 propertyInfo: typeof(Permission).GetProperty("Category", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Permission).GetField("<Category>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Permission).GetField("category", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -122,7 +122,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ContainerRequired",
                 typeof(bool),
                 propertyInfo: typeof(Permission).GetProperty("ContainerRequired", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Permission).GetField("<ContainerRequired>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Permission).GetField("containerRequired", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 valueGenerated: ValueGenerated.Never,
                 beforeSaveBehavior: PropertySaveBehavior.Save,
@@ -133,7 +133,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(Permission).GetProperty("Description", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Permission).GetField("<Description>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Permission).GetField("description", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 8000);
@@ -142,7 +142,7 @@ namespace LordaLin.Imms.CompiledModel
                 "DisplayName",
                 typeof(string),
                 propertyInfo: typeof(Permission).GetProperty("DisplayName", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Permission).GetField("<DisplayName>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Permission).GetField("displayName", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 1024);
@@ -151,7 +151,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Entity",
                 typeof(string),
                 propertyInfo: typeof(Permission).GetProperty("Entity", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Permission).GetField("<Entity>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Permission).GetField("entity", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 1024);
@@ -162,7 +162,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Grouping",
                 typeof(string),
                 propertyInfo: typeof(Permission).GetProperty("Grouping", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Permission).GetField("<Grouping>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Permission).GetField("group", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -173,7 +173,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Mode",
                 typeof(PermissionMode?),
                 propertyInfo: typeof(Permission).GetProperty("Mode", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Permission).GetField("<Mode>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Permission).GetField("mode", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -182,7 +182,7 @@ namespace LordaLin.Imms.CompiledModel
                 "PersistenceEntity",
                 typeof(string),
                 propertyInfo: typeof(Permission).GetProperty("PersistenceEntity", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Permission).GetField("<PersistenceEntity>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Permission).GetField("persistenceEntity", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -193,7 +193,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Scope",
                 typeof(PermissionScope?),
                 propertyInfo: typeof(Permission).GetProperty("Scope", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Permission).GetField("<Scope>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Permission).GetField("scope", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -204,7 +204,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SingleMode",
                 typeof(bool),
                 propertyInfo: typeof(Permission).GetProperty("SingleMode", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Permission).GetField("<SingleMode>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Permission).GetField("singleMode", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 valueGenerated: ValueGenerated.Never,
                 beforeSaveBehavior: PropertySaveBehavior.Save,
@@ -217,7 +217,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SubCategory",
                 typeof(string),
                 propertyInfo: typeof(Permission).GetProperty("SubCategory", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Permission).GetField("<SubCategory>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Permission).GetField("subCategory", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -273,7 +273,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(Permission).GetProperty("CreatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Permission).GetField("<CreatedBy>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Permission).GetField("createdBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
 
             return runtimeForeignKey;
@@ -297,7 +297,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(Permission).GetProperty("UpdatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Permission).GetField("<UpdatedBy>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Permission).GetField("updatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
 
             return runtimeForeignKey;

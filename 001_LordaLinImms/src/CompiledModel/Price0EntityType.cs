@@ -48,7 +48,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Amount",
                 typeof(Nullable<decimal>),
                 propertyInfo: typeof(Price).GetProperty("Amount", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(Price).GetField("<Amount>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(Price).GetField("amount", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
 
             // The enum is stored as text, so a renamed enum member no longer reads back from
             // existing rows.
@@ -56,7 +56,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Currency",
                 typeof(Nullable<InternationalCurrency>),
                 propertyInfo: typeof(Price).GetProperty("Currency", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(Price).GetField("<Currency>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Price).GetField("currency", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 nullable: true,
                 providerPropertyType: typeof(string));
 
@@ -84,7 +84,7 @@ namespace LordaLin.Imms.CompiledModel
             // Include needed.
             principalEntityType.AddNavigation("PurchasePrice", runtimeForeignKey, onDependent: false, typeof(Price),
                 propertyInfo: typeof(Purchase).GetProperty("PurchasePrice", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(Purchase).GetField("<PurchasePrice>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Purchase).GetField("_purchasePrice", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
 
             return runtimeForeignKey;

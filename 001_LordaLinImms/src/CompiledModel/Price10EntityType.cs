@@ -47,7 +47,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Amount",
                 typeof(Nullable<decimal>),
                 propertyInfo: typeof(Price).GetProperty("Amount", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(Price).GetField("<Amount>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(Price).GetField("amount", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
 
             // Stored as a string, so existing rows depend on the enum member names staying the
             // same.
@@ -55,7 +55,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Currency",
                 typeof(Nullable<InternationalCurrency>),
                 propertyInfo: typeof(Price).GetProperty("Currency", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(Price).GetField("<Currency>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Price).GetField("currency", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 nullable: true,
                 providerPropertyType: typeof(string));
 
@@ -82,7 +82,7 @@ namespace LordaLin.Imms.CompiledModel
             // Loaded with every invoice query, with no Include needed.
             principalEntityType.AddNavigation("Discount", runtimeForeignKey, onDependent: false, typeof(Price),
                 propertyInfo: typeof(Invoice).GetProperty("Discount", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(Invoice).GetField("<Discount>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Invoice).GetField("_Discount", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
 
             return runtimeForeignKey;

@@ -43,7 +43,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Amount",
                 typeof(Nullable<decimal>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetProperty("Amount", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetField("<Amount>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetField("amount", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             // Currency is written as text, so existing rows depend on the enum member names
             // staying the same; null stays null.
@@ -51,7 +51,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Currency",
                 typeof(Nullable<LordaLin.Imms.Client.InternationalCurrency>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetProperty("Currency", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetField("<Currency>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetField("currency", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 nullable: true,
                 providerPropertyType: typeof(string));
 

@@ -47,7 +47,7 @@ namespace LordaLin.Imms.CompiledModel
             // materialization.
             var amount = runtimeEntityType.AddProperty("Amount", typeof(decimal?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetProperty("Amount", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetField("<Amount>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetField("amount", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // The enum is stored as text (providerPropertyType string), so renaming an
@@ -55,7 +55,7 @@ namespace LordaLin.Imms.CompiledModel
             // recorded.
             var currency = runtimeEntityType.AddProperty("Currency", typeof(global::LordaLin.Imms.Client.InternationalCurrency?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetProperty("Currency", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetField("<Currency>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetField("currency", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));

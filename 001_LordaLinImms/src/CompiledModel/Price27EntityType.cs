@@ -41,14 +41,14 @@ namespace LordaLin.Imms.CompiledModel
             // Field access bypasses the Price property setters when values are loaded.
             var amount = runtimeEntityType.AddProperty("Amount", typeof(decimal?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetProperty("Amount", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetField("<Amount>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetField("amount", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // Currency is persisted as its enum name in text, so renaming a member leaves saved
             // rows unreadable. Null means the currency is unknown.
             var currency = runtimeEntityType.AddProperty("Currency", typeof(global::LordaLin.Imms.Client.InternationalCurrency?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetProperty("Currency", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetField("<Currency>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Price).GetField("currency", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));

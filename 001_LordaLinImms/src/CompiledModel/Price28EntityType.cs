@@ -44,7 +44,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Amount",
                 typeof(decimal?),
                 propertyInfo: typeof(Price).GetProperty("Amount", BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(Price).GetField("<Amount>k__BackingField", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(Price).GetField("amount", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // The nullable currency enum is stored through a string provider type, so renaming an
@@ -53,7 +53,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Currency",
                 typeof(global::LordaLin.Imms.Client.InternationalCurrency?),
                 propertyInfo: typeof(Price).GetProperty("Currency", BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(Price).GetField("<Currency>k__BackingField", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(Price).GetField("currency", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -85,7 +85,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(Price),
                 propertyInfo: typeof(ServiceBudget).GetProperty("Allotted", BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(ServiceBudget).GetField("<Allotted>k__BackingField", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(ServiceBudget).GetField("_allotted", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
             

@@ -88,7 +88,7 @@ namespace LordaLin.Imms.CompiledModel
                 ownership: true);
 
             // Eager loading returns the price with every purchase query, with no Include needed.
-            principalEntityType.AddNavigation("PurchasePrice", runtimeForeignKey, onDependent: false, clrType: typeof(Price), propertyInfo: typeof(Purchase).GetProperty("PurchasePrice", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Purchase).GetField("<PurchasePrice>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+            principalEntityType.AddNavigation("PurchasePrice", runtimeForeignKey, onDependent: false, clrType: typeof(Price), propertyInfo: typeof(Purchase).GetProperty("PurchasePrice", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Purchase).GetField("_purchasePrice", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
 
             return runtimeForeignKey;
         }

@@ -88,7 +88,7 @@ namespace LordaLin.Imms.CompiledModel
                 ownership: true);
 
             // Eager loading makes WarrantyCost come back with every warranty query.
-            principalEntityType.AddNavigation("WarrantyCost", runtimeForeignKey, onDependent: false, clrType: typeof(Price), propertyInfo: typeof(Warranty).GetProperty("WarrantyCost", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Warranty).GetField("<WarrantyCost>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+            principalEntityType.AddNavigation("WarrantyCost", runtimeForeignKey, onDependent: false, clrType: typeof(Price), propertyInfo: typeof(Warranty).GetProperty("WarrantyCost", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Warranty).GetField("warrantyCost", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
 
             return runtimeForeignKey;
         }

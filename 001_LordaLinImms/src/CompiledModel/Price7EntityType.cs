@@ -39,7 +39,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Amount",
                 typeof(decimal?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetProperty("Amount", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetField("<Amount>k__BackingField", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Static)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetField("amount", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Static)!,
                 propertyAccessMode: PropertyAccessMode.Field);
             // The enum is saved as a string, so renaming a member breaks reading rows already
             // stored under the old name.
@@ -47,7 +47,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Currency",
                 typeof(LordaLin.Imms.Client.InternationalCurrency?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetProperty("Currency", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetField("<Currency>k__BackingField", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Static)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetField("currency", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Static)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -79,7 +79,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 targetEntityType: typeof(LordaLin.Imms.Data.Entities.Price),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.ResourceBase).GetProperty("Cost", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ResourceBase).GetField("<Cost>k__BackingField", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Static),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ResourceBase).GetField("_cost", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Static),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
             return runtimeForeignKey;

@@ -39,7 +39,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Amount",
                 typeof(decimal?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetProperty("Amount", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetField("<Amount>k__BackingField", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Static)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetField("amount", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Static)!,
                 propertyAccessMode: PropertyAccessMode.Field);
             // Stored as a string, so renaming an enum member stops existing rows from mapping back
             // to it.
@@ -47,7 +47,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Currency",
                 typeof(LordaLin.Imms.Client.InternationalCurrency?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetProperty("Currency", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetField("<Currency>k__BackingField", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Static)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Price).GetField("currency", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Static)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -79,7 +79,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 targetEntityType: typeof(LordaLin.Imms.Data.Entities.Price),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.BillableLabor).GetProperty("HourlyRate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.BillableLabor).GetField("<HourlyRate>k__BackingField", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Static),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.BillableLabor).GetField("hourlyRate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Static),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
             return runtimeForeignKey;

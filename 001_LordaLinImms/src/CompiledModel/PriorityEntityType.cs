@@ -53,28 +53,28 @@ namespace LordaLin.Imms.CompiledModel
                 "AcknowledgeRealThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("AcknowledgeRealThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<AcknowledgeRealThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("acknowledgeRealThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "AcknowledgeRealWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("AcknowledgeRealWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<AcknowledgeRealWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("acknowledgeRealWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "AcknowledgeWorkThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("AcknowledgeWorkThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<AcknowledgeWorkThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("acknowledgeWorkThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "AcknowledgeWorkWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("AcknowledgeWorkWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<AcknowledgeWorkWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("acknowledgeWorkWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             // Color is a non-nullable int, so the column is required. Sentinel 0 is the CLR
@@ -84,7 +84,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Color",
                 typeof(int),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Color", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Color>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("color", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 sentinel: 0);
             // The ContractId handle is kept in a local because two of the indexes at the end of
@@ -101,7 +101,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Description", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Description>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("description", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 8000);
@@ -111,35 +111,35 @@ namespace LordaLin.Imms.CompiledModel
                 "Disabled",
                 typeof(bool),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Disabled", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Disabled>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("disabled", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 sentinel: false);
             runtimeEntityType.AddProperty(
                 "InitialResponseRealThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("InitialResponseRealThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<InitialResponseRealThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("initialResponseRealThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "InitialResponseRealWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("InitialResponseRealWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<InitialResponseRealWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("initialResponseRealWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "InitialResponseWorkThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("InitialResponseWorkThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<InitialResponseWorkThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("initialResponseWorkThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "InitialResponseWorkWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("InitialResponseWorkWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<InitialResponseWorkWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("initialResponseWorkWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             // The stored form of LastModified is decided entirely by DateTimeValueConverter, not
@@ -149,7 +149,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LastModified",
                 typeof(global::System.DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("LastModified", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<LastModified>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("lastModified", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());
@@ -159,112 +159,112 @@ namespace LordaLin.Imms.CompiledModel
                 "Metric5RealThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric5RealThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric5RealThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric5RealThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Metric5RealWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric5RealWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric5RealWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric5RealWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Metric5WorkThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric5WorkThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric5WorkThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric5WorkThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Metric5WorkWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric5WorkWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric5WorkWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric5WorkWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Metric6RealThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric6RealThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric6RealThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric6RealThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Metric6RealWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric6RealWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric6RealWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric6RealWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Metric6WorkThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric6WorkThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric6WorkThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric6WorkThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Metric6WorkWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric6WorkWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric6WorkWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric6WorkWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Metric7RealThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric7RealThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric7RealThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric7RealThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Metric7RealWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric7RealWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric7RealWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric7RealWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Metric7WorkThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric7WorkThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric7WorkThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric7WorkThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Metric7WorkWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric7WorkWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric7WorkWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric7WorkWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Metric8RealThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric8RealThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric8RealThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric8RealThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Metric8RealWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric8RealWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric8RealWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric8RealWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Metric8WorkThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric8WorkThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric8WorkThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric8WorkThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Metric8WorkWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Metric8WorkWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Metric8WorkWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("metric8WorkWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             // Multiplier is nullable, so code using it in arithmetic has to decide what a missing
@@ -273,7 +273,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Multiplier",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Multiplier", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Multiplier>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("multiplier", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             // Name is nullable with no maxLength, so an empty or missing name is accepted at the
@@ -282,35 +282,35 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Name", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Name>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("name", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "OnSiteRealThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("OnSiteRealThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<OnSiteRealThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("onSiteRealThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "OnSiteRealWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("OnSiteRealWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<OnSiteRealWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("onSiteRealWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "OnSiteWorkThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("OnSiteWorkThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<OnSiteWorkThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("onSiteWorkThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "OnSiteWorkWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("OnSiteWorkWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<OnSiteWorkWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("onSiteWorkWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             // providerPropertyType string stores PriorityEnum as text, so the column holds enum
@@ -321,7 +321,7 @@ namespace LordaLin.Imms.CompiledModel
                 "PriorityEnum",
                 typeof(global::LordaLin.Imms.Client.PriorityEnum?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("PriorityEnum", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<PriorityEnum>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("priorityEnum", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -331,35 +331,35 @@ namespace LordaLin.Imms.CompiledModel
                 "PriorityNum",
                 typeof(int),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("PriorityNum", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<PriorityNum>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("priorityNum", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 sentinel: 0);
             runtimeEntityType.AddProperty(
                 "ResolutionRealThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("ResolutionRealThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<ResolutionRealThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("resolutionRealThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "ResolutionRealWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("ResolutionRealWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<ResolutionRealWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("resolutionRealWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "ResolutionWorkThreshold",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("ResolutionWorkThreshold", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<ResolutionWorkThreshold>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("resolutionWorkThreshold", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "ResolutionWorkWarning",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("ResolutionWorkWarning", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<ResolutionWorkWarning>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("resolutionWorkWarning", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             // SyncId, like Id, comes from DataEntity and its field "syncId", so it must be looked
@@ -426,12 +426,12 @@ namespace LordaLin.Imms.CompiledModel
             // The dependent-side navigation Priority.Contract also uses field access through its
             // auto-property backing field. Loading fills the field without raising change
             // notifications.
-            declaringEntityType.AddNavigation("Contract", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.Contract), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Contract", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!, fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("<Contract>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!, propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
+            declaringEntityType.AddNavigation("Contract", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.Contract), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetProperty("Contract", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!, fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Priority).GetField("contract", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!, propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
             // The principal-side collection Contract.Priorities is registered here against
             // Contract, not Priority. The Contract type must expose an auto-implemented
             // ICollection<Priority> property of that name, or the GetProperty and GetField lookups
             // return null.
-            principalEntityType.AddNavigation("Priorities", runtimeForeignKey, onDependent: false, typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.Priority>), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Contract).GetProperty("Priorities", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!, fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Contract).GetField("<Priorities>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!, propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
+            principalEntityType.AddNavigation("Priorities", runtimeForeignKey, onDependent: false, typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.Priority>), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Contract).GetProperty("Priorities", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!, fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Contract).GetField("priorities", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!, propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;
         }

@@ -153,7 +153,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(ProductionCellPerson).GetProperty("Assignee", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ProductionCellPerson).GetField("<Assignee>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(ProductionCellPerson).GetField("_assignee", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.FieldDuringConstruction);
             return runtimeForeignKey;
         }
@@ -174,7 +174,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(ProductionCell),
                 propertyInfo: typeof(ProductionCellPerson).GetProperty("ProductionCell", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ProductionCellPerson).GetField("<ProductionCell>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(ProductionCellPerson).GetField("_productionCell", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.FieldDuringConstruction);
             return runtimeForeignKey;
         }

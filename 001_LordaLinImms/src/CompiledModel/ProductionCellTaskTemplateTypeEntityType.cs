@@ -120,7 +120,7 @@ namespace LordaLin.Imms.CompiledModel
           onDependent: true,
           typeof(LordaLin.Imms.Data.Entities.ProductionCell),
           propertyInfo: typeof(LordaLin.Imms.Data.Entities.ProductionCellTaskTemplateType).GetProperty("ProductionCell", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
-          fieldInfo: typeof(LordaLin.Imms.Data.Entities.ProductionCellTaskTemplateType).GetField("<ProductionCell>k__BackingField", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
+          fieldInfo: typeof(LordaLin.Imms.Data.Entities.ProductionCellTaskTemplateType).GetField("_productionCell", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
           propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
       return runtimeForeignKey;
@@ -143,7 +143,7 @@ namespace LordaLin.Imms.CompiledModel
           onDependent: true,
           typeof(LordaLin.Imms.Data.Entities.TaskTemplateType),
           propertyInfo: typeof(LordaLin.Imms.Data.Entities.ProductionCellTaskTemplateType).GetProperty("TaskTemplateType", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
-          fieldInfo: typeof(LordaLin.Imms.Data.Entities.ProductionCellTaskTemplateType).GetField("<TaskTemplateType>k__BackingField", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
+          fieldInfo: typeof(LordaLin.Imms.Data.Entities.ProductionCellTaskTemplateType).GetField("_taskTemplateType", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
           propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
       return runtimeForeignKey;

@@ -48,7 +48,7 @@ namespace LordaLin.Imms.CompiledModel
           "Description",
           typeof(string),
           propertyInfo: typeof(LordaLin.Imms.Data.Entities.ProductionLine).GetProperty("Description", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
-          fieldInfo: typeof(LordaLin.Imms.Data.Entities.ProductionLine).GetField("<Description>k__BackingField", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
+          fieldInfo: typeof(LordaLin.Imms.Data.Entities.ProductionLine).GetField("_description", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
           propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
           nullable: true,
           maxLength: 8000);
@@ -57,7 +57,7 @@ namespace LordaLin.Imms.CompiledModel
           "Name",
           typeof(string),
           propertyInfo: typeof(LordaLin.Imms.Data.Entities.ProductionLine).GetProperty("Name", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
-          fieldInfo: typeof(LordaLin.Imms.Data.Entities.ProductionLine).GetField("<Name>k__BackingField", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
+          fieldInfo: typeof(LordaLin.Imms.Data.Entities.ProductionLine).GetField("_name", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
           propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
           nullable: true);
       var syncId = runtimeEntityType.AddProperty(

@@ -56,7 +56,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Defined",
                 typeof(bool),
                 propertyInfo: typeof(Purchase).GetProperty("Defined", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Purchase).GetField("<Defined>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Purchase).GetField("_defined", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField,
                 valueGenerated: ValueGenerated.Never,
                 sentinel: false);
@@ -67,7 +67,7 @@ namespace LordaLin.Imms.CompiledModel
                 "PurchaseDate",
                 typeof(DateTime?),
                 propertyInfo: typeof(Purchase).GetProperty("PurchaseDate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Purchase).GetField("<PurchaseDate>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Purchase).GetField("_purchaseDate", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -76,7 +76,7 @@ namespace LordaLin.Imms.CompiledModel
                 "PurchaseNotes",
                 typeof(string),
                 propertyInfo: typeof(Purchase).GetProperty("PurchaseNotes", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Purchase).GetField("<PurchaseNotes>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Purchase).GetField("_purchaseNotes", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField,
                 nullable: true);
 
@@ -84,7 +84,7 @@ namespace LordaLin.Imms.CompiledModel
                 "PurchaseOrder",
                 typeof(string),
                 propertyInfo: typeof(Purchase).GetProperty("PurchaseOrder", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Purchase).GetField("<PurchaseOrder>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Purchase).GetField("_purchaseOrder", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField,
                 nullable: true);
 
@@ -128,7 +128,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(Purchase),
                 propertyInfo: typeof(AssetBase).GetProperty("Purchase", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(AssetBase).GetField("<Purchase>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(AssetBase).GetField("purchase", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField,
                 eagerLoaded: true);
 
@@ -151,7 +151,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Organization),
                 propertyInfo: typeof(Purchase).GetProperty("PurchaseVendor", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Purchase).GetField("<PurchaseVendor>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Purchase).GetField("_purchaseVendor", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField,
                 eagerLoaded: false);
 

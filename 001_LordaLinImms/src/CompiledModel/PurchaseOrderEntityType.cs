@@ -50,7 +50,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Created",
                 typeof(global::System.DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetProperty("Created", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetField("<Created>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetField("_created", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 nullable: true,
                 sentinel: null,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());
@@ -58,7 +58,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "ExternalId",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetProperty("ExternalId", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetField("<ExternalId>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetField("_externalId", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 nullable: true,
                 sentinel: null);
             // Id, SyncId and SyncStatus are read from DataEntity and its private fields, so
@@ -83,7 +83,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Updated",
                 typeof(global::System.DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetProperty("Updated", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetField("<Updated>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetField("_updated", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 nullable: true,
                 sentinel: null,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());
@@ -120,7 +120,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.BillOfMaterial),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetProperty("Bom", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetField("<Bom>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetField("_bom", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

@@ -44,7 +44,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetProperty("Description", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetField("<Description>k__BackingField", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetField("_description", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             var purchaseOrderId = runtimeEntityType.AddProperty(
@@ -60,14 +60,14 @@ namespace LordaLin.Imms.CompiledModel
                 "RequestLineNumber",
                 typeof(int),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetProperty("RequestLineNumber", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetField("<RequestLineNumber>k__BackingField", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetField("_requestLineNumber", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 sentinel: 0);
             var requestLineStatus = runtimeEntityType.AddProperty(
                 "RequestLineStatus",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetProperty("RequestLineStatus", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetField("<RequestLineStatus>k__BackingField", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetField("_requestLineStatus", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
             var syncId = runtimeEntityType.AddProperty(
@@ -125,7 +125,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetProperty("PurchaseOrder", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetField("<PurchaseOrder>k__BackingField", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetField("_purchaseOrder", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
             // Lines on PurchaseOrder is the inverse of the PurchaseOrder navigation; both share
             // the one foreign key, so setting either side keeps the other and PurchaseOrderId in
@@ -135,7 +135,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.PurchaseOrderLine>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetProperty("Lines", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetField("<Lines>k__BackingField", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetField("_lines", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
             return runtimeForeignKey;
         }

@@ -50,7 +50,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Body",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetProperty("Body", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("<Body>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("_body", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
@@ -64,7 +64,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Date",
                 typeof(global::System.DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetProperty("Date", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("<Date>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("_date", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
@@ -77,7 +77,7 @@ namespace LordaLin.Imms.CompiledModel
                 "FailureReason",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetProperty("FailureReason", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("<FailureReason>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("_failureReason", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
@@ -91,7 +91,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Headers",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetProperty("Headers", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("<Headers>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("_headers", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
@@ -105,7 +105,7 @@ namespace LordaLin.Imms.CompiledModel
                 "IpAddress",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetProperty("IpAddress", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("<IpAddress>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("_ipAddress", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
@@ -116,7 +116,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Method",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetProperty("Method", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("<Method>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("_method", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
@@ -128,7 +128,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Path",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetProperty("Path", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("<Path>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("_path", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
@@ -140,7 +140,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Source",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetProperty("Source", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("<Source>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("_source", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
@@ -153,7 +153,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Successful",
                 typeof(bool),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetProperty("Successful", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("<Successful>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("_successful", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: false,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
@@ -232,7 +232,7 @@ namespace LordaLin.Imms.CompiledModel
             // Because eagerLoaded is true, User is loaded with every RequestLog query without an
             // explicit Include. The lookups here allow public and non-public members, so the User
             // property and its backing field can be either.
-            declaringEntityType.AddNavigation("User", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.User), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetProperty("User", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("<User>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), eagerLoaded: true);
+            declaringEntityType.AddNavigation("User", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.User), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetProperty("User", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("_user", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), eagerLoaded: true);
 
             return runtimeForeignKey;
         }

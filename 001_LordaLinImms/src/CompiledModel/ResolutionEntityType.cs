@@ -43,7 +43,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Approved",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("Approved", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("<Approved>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_approved", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -60,7 +60,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Created",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("Created", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("<Created>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_created", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -77,7 +77,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("Description", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("<Description>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_description", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 8000);
@@ -86,7 +86,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Disabled",
                 typeof(bool),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("Disabled", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("<Disabled>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_disabled", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -94,7 +94,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LastModified",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("LastModified", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("<LastModified>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_lastModified", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -103,7 +103,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("Name", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("<Name>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_name", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -127,7 +127,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Updated",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("Updated", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("<Updated>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_updated", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -144,7 +144,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("Uuid", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("<Uuid>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_uuid", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36);
@@ -189,7 +189,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("ApprovedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("<ApprovedBy>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_approvedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.FieldDuringConstruction,
                 eagerLoaded: true);
 
@@ -208,7 +208,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("CreatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("<CreatedBy>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_createdBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.FieldDuringConstruction,
                 eagerLoaded: true);
 
@@ -227,7 +227,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("UpdatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("<UpdatedBy>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_updatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.FieldDuringConstruction,
                 eagerLoaded: true);
 

@@ -88,7 +88,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Value",
                 typeof(global::System.DateTime),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavDatetime).GetProperty("Value", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavDatetime).GetField("<Value>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavDatetime).GetField("_value", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());
             // The sentinel is given as a provider-side value, so EF Core runs it back through
@@ -171,7 +171,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SR),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRAttributeDatetime).GetProperty("Sr", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRAttributeDatetime).GetField("<Sr>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRAttributeDatetime).GetField("srValue", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
             // This is the inverse of Sr, so changing either side is fixed up on the other by the
             // change tracker.
@@ -180,7 +180,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.SRAttributeDatetime>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetProperty("TimeFields", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("<TimeFields>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("timeFields", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic)!,
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;

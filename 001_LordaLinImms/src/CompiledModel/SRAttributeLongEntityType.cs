@@ -87,7 +87,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<long>).GetProperty("Uuid", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<long>).GetField("<Uuid>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<long>).GetField("_uuid", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36);
@@ -99,7 +99,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Value",
                 typeof(long),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavLong).GetProperty("Value", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavLong).GetField("<Value>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavLong).GetField("_value", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -151,7 +151,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.EavAttribute),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<long>).GetProperty("Attribute", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<long>).GetField("<Attribute>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<long>).GetField("_attribute", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -176,7 +176,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SR),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRAttributeLong).GetProperty("Sr", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRAttributeLong).GetField("<Sr>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRAttributeLong).GetField("srValue", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             // The collection is bound through SR's auto-property backing field. Because access
@@ -186,7 +186,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.SRAttributeLong>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetProperty("LongFields", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("<LongFields>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("longFields", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -86,7 +86,7 @@ namespace LordaLin.Imms.CompiledModel
                 "WidgetOrder",
                 typeof(int),
                 propertyInfo: typeof(EavConditionChoice).GetProperty("WidgetOrder", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(EavConditionChoice).GetField("<WidgetOrder>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(EavConditionChoice).GetField("_widgetOrder", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0);
 
@@ -115,11 +115,11 @@ namespace LordaLin.Imms.CompiledModel
                 deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
-            declaringEntityType.AddNavigation("Association", runtimeForeignKey, onDependent: true, clrType: typeof(EavAssociation), propertyInfo: typeof(EavConditionChoice).GetProperty("Association", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(EavConditionChoice).GetField("<Association>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
+            declaringEntityType.AddNavigation("Association", runtimeForeignKey, onDependent: true, clrType: typeof(EavAssociation), propertyInfo: typeof(EavConditionChoice).GetProperty("Association", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(EavConditionChoice).GetField("_association", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
             // The inverse collection sits on SRCategoryAttribute, while Association is typed as
             // EavAssociation, so the principal passed in must be the SRCategoryAttribute entity
             // type for this navigation to resolve.
-            principalEntityType.AddNavigation("ChoiceConditions", runtimeForeignKey, onDependent: false, clrType: typeof(ICollection<SRCategoryAttributeCondition>), propertyInfo: typeof(SRCategoryAttribute).GetProperty("ChoiceConditions", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(SRCategoryAttribute).GetField("<ChoiceConditions>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
+            principalEntityType.AddNavigation("ChoiceConditions", runtimeForeignKey, onDependent: false, clrType: typeof(ICollection<SRCategoryAttributeCondition>), propertyInfo: typeof(SRCategoryAttribute).GetProperty("ChoiceConditions", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(SRCategoryAttribute).GetField("choiceConditionsValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
         }
@@ -135,7 +135,7 @@ namespace LordaLin.Imms.CompiledModel
                 deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
-            declaringEntityType.AddNavigation("Choice", runtimeForeignKey, onDependent: true, clrType: typeof(AttributeChoice), propertyInfo: typeof(EavConditionChoice).GetProperty("Choice", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(EavConditionChoice).GetField("<Choice>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
+            declaringEntityType.AddNavigation("Choice", runtimeForeignKey, onDependent: true, clrType: typeof(AttributeChoice), propertyInfo: typeof(EavConditionChoice).GetProperty("Choice", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(EavConditionChoice).GetField("_choice", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
         }

@@ -67,7 +67,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Behavior",
                 typeof(FieldBehavior?),
                 propertyInfo: typeof(EavAssociation).GetProperty("Behavior", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(EavAssociation).GetField("<Behavior>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(EavAssociation).GetField("behavior", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -110,7 +110,7 @@ namespace LordaLin.Imms.CompiledModel
                 "DefaultValue",
                 typeof(string),
                 propertyInfo: typeof(EavAssociation).GetProperty("DefaultValue", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(EavAssociation).GetField("<DefaultValue>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(EavAssociation).GetField("defaultValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -119,7 +119,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Formula",
                 typeof(string),
                 propertyInfo: typeof(EavAssociation).GetProperty("Formula", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(EavAssociation).GetField("<Formula>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(EavAssociation).GetField("formula", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 8000);
@@ -128,7 +128,7 @@ namespace LordaLin.Imms.CompiledModel
                 "InstanceCountMax",
                 typeof(int?),
                 propertyInfo: typeof(EavAssociation).GetProperty("InstanceCountMax", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(EavAssociation).GetField("<InstanceCountMax>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(EavAssociation).GetField("instanceCountMax", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -138,7 +138,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LastModified",
                 typeof(DateTime?),
                 propertyInfo: typeof(EavAssociation).GetProperty("LastModified", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(EavAssociation).GetField("<LastModified>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(EavAssociation).GetField("lastModified", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -178,7 +178,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(EavAssociation).GetProperty("Uuid", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(EavAssociation).GetField("<Uuid>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(EavAssociation).GetField("uuid", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36);
@@ -246,7 +246,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRAttribute),
                 propertyInfo: typeof(EavAssociation<SRAttribute>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(EavAssociation).GetField("<Attribute>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
+                fieldInfo: typeof(EavAssociation).GetField("attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
 
             return runtimeForeignKey;
         }
@@ -268,7 +268,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRCategory),
                 propertyInfo: typeof(SRCategoryAttribute).GetProperty("Category", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(SRCategoryAttribute).GetField("<Category>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
+                fieldInfo: typeof(SRCategoryAttribute).GetField("categoryValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
 
             return runtimeForeignKey;
         }
@@ -290,7 +290,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Data.Entities.AttributeChoice),
                 propertyInfo: typeof(EavAssociation).GetProperty("ChoiceDefaultValue", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(EavAssociation).GetField("<ChoiceDefaultValue>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
+                fieldInfo: typeof(EavAssociation).GetField("choiceDefaultValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
 
             return runtimeForeignKey;
         }
@@ -312,7 +312,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Contract),
                 propertyInfo: typeof(SRCategoryAttribute).GetProperty("Contract", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(SRCategoryAttribute).GetField("<Contract>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
+                fieldInfo: typeof(SRCategoryAttribute).GetField("contractValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
 
             return runtimeForeignKey;
         }
@@ -333,7 +333,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(FileMetaData),
                 propertyInfo: typeof(EavAssociation).GetProperty("DefaultFile", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(EavAssociation).GetField("<DefaultFile>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
+                fieldInfo: typeof(EavAssociation).GetField("defaultFile", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
 
             return runtimeForeignKey;
         }
@@ -353,7 +353,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRCategoryAttributeSymptomCondition),
                 propertyInfo: typeof(SRCategoryAttribute).GetProperty("SymptomCondition", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(SRCategoryAttribute).GetField("<SymptomCondition>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
+                fieldInfo: typeof(SRCategoryAttribute).GetField("symptomConditionValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
 
             return runtimeForeignKey;
         }

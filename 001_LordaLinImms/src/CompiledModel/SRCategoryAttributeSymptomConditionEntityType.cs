@@ -51,7 +51,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Criteria",
                 typeof(global::LordaLin.Imms.Client.EavConditionCriteria?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRCategoryAttributeSymptomCondition).GetProperty("Criteria", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRCategoryAttributeSymptomCondition).GetField("<Criteria>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRCategoryAttributeSymptomCondition).GetField("_criteria", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -59,7 +59,7 @@ namespace LordaLin.Imms.CompiledModel
                 "IncludeDescendants",
                 typeof(bool),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRCategoryAttributeSymptomCondition).GetProperty("IncludeDescendants", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRCategoryAttributeSymptomCondition).GetField("<IncludeDescendants>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRCategoryAttributeSymptomCondition).GetField("_includeDescendants", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 sentinel: false);
             // SyncId is nullable yet backs a unique index further down. Each non-null value may
@@ -113,7 +113,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SRCategoryAttribute),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRCategoryAttributeSymptomCondition).GetProperty("Association", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRCategoryAttributeSymptomCondition).GetField("<Association>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRCategoryAttributeSymptomCondition).GetField("_association", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;

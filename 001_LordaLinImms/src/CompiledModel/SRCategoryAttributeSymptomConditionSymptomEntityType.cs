@@ -102,7 +102,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRCategoryAttributeSymptomCondition),
                 propertyInfo: typeof(SRCategoryAttributeSymptomConditionSymptom).GetProperty("Condition", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategoryAttributeSymptomConditionSymptom).GetField("<Condition>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategoryAttributeSymptomConditionSymptom).GetField("_condition", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             var symptoms = principalEntityType.AddNavigation("Symptoms",
@@ -110,7 +110,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<SRCategoryAttributeSymptomConditionSymptom>),
                 propertyInfo: typeof(SRCategoryAttributeSymptomCondition).GetProperty("Symptoms", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategoryAttributeSymptomCondition).GetField("<Symptoms>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategoryAttributeSymptomCondition).GetField("_symptoms", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -130,7 +130,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Symptom),
                 propertyInfo: typeof(SRCategoryAttributeSymptomConditionSymptom).GetProperty("Symptom", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategoryAttributeSymptomConditionSymptom).GetField("<Symptom>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategoryAttributeSymptomConditionSymptom).GetField("_symptom", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

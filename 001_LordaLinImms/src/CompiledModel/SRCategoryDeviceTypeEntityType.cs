@@ -70,7 +70,7 @@ namespace LordaLin.Imms.CompiledModel
 				"Enforcement",
 				typeof(SRCategoryDeviceTypeEnforcement?),
 				propertyInfo: typeof(SRCategoryDeviceType).GetProperty("Enforcement", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-				fieldInfo: typeof(SRCategoryDeviceType).GetField("<Enforcement>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+				fieldInfo: typeof(SRCategoryDeviceType).GetField("_enforcement", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
 				providerPropertyType: typeof(string),
 				sentinel: null);
 			var syncId = runtimeEntityType.AddProperty(
@@ -123,7 +123,7 @@ namespace LordaLin.Imms.CompiledModel
 				onDependent: true,
 				typeof(SRCategory),
 				propertyInfo: typeof(SRCategoryDeviceType).GetProperty("Category", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-				fieldInfo: typeof(SRCategoryDeviceType).GetField("<Category>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+				fieldInfo: typeof(SRCategoryDeviceType).GetField("_category", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
 			return runtimeForeignKey;
 		}
@@ -144,7 +144,7 @@ namespace LordaLin.Imms.CompiledModel
 				onDependent: true,
 				typeof(DeviceType),
 				propertyInfo: typeof(SRCategoryDeviceType).GetProperty("DeviceType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-				fieldInfo: typeof(SRCategoryDeviceType).GetField("<DeviceType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+				fieldInfo: typeof(SRCategoryDeviceType).GetField("_deviceType", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
 			return runtimeForeignKey;
 		}

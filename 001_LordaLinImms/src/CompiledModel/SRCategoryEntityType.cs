@@ -44,7 +44,7 @@ namespace LordaLin.Imms.CompiledModel
                 "BillingType",
                 typeof(SRCategoryBillingType?),
                 propertyInfo: typeof(SRCategory).GetProperty("BillingType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<BillingType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategory).GetField("billingTypeValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -55,7 +55,7 @@ namespace LordaLin.Imms.CompiledModel
                 "CreatedManually",
                 typeof(bool),
                 propertyInfo: typeof(SRCategory).GetProperty("CreatedManually", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<CreatedManually>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategory).GetField("createdManuallyValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -63,7 +63,7 @@ namespace LordaLin.Imms.CompiledModel
                 "EnforceBudgetFunding",
                 typeof(bool),
                 propertyInfo: typeof(SRCategory).GetProperty("EnforceBudgetFunding", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<EnforceBudgetFunding>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategory).GetField("enforceBudgetFundingValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -73,7 +73,7 @@ namespace LordaLin.Imms.CompiledModel
                 "EstimateColumnOffset",
                 typeof(int?),
                 propertyInfo: typeof(SRCategory).GetProperty("EstimateColumnOffset", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<EstimateColumnOffset>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategory).GetField("estimateColumnOffsetValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -81,7 +81,7 @@ namespace LordaLin.Imms.CompiledModel
                 "EstimateFieldName",
                 typeof(string),
                 propertyInfo: typeof(SRCategory).GetProperty("EstimateFieldName", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<EstimateFieldName>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategory).GetField("estimateFieldNameValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -89,7 +89,7 @@ namespace LordaLin.Imms.CompiledModel
                 "EstimateLookupType",
                 typeof(SREstimateLookupType?),
                 propertyInfo: typeof(SRCategory).GetProperty("EstimateLookupType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<EstimateLookupType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategory).GetField("estimateLookupTypeValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -98,7 +98,7 @@ namespace LordaLin.Imms.CompiledModel
                 "EstimateRowOffset",
                 typeof(int?),
                 propertyInfo: typeof(SRCategory).GetProperty("EstimateRowOffset", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<EstimateRowOffset>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategory).GetField("estimateRowOffsetValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -106,7 +106,7 @@ namespace LordaLin.Imms.CompiledModel
                 "EstimateType",
                 typeof(SREstimateType?),
                 propertyInfo: typeof(SRCategory).GetProperty("EstimateType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<EstimateType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategory).GetField("estimateTypeValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -115,7 +115,7 @@ namespace LordaLin.Imms.CompiledModel
                 "EstimateWorksheetName",
                 typeof(string),
                 propertyInfo: typeof(SRCategory).GetProperty("EstimateWorksheetName", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<EstimateWorksheetName>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategory).GetField("estimateWorksheetNameValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -123,7 +123,7 @@ namespace LordaLin.Imms.CompiledModel
                 "IncludeMetrics",
                 typeof(bool),
                 propertyInfo: typeof(SRCategory).GetProperty("IncludeMetrics", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<IncludeMetrics>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategory).GetField("includeMetricsValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -133,7 +133,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Order",
                 typeof(int?),
                 propertyInfo: typeof(SRCategory).GetProperty("Order", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<Order>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategory).GetField("orderValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -149,7 +149,7 @@ namespace LordaLin.Imms.CompiledModel
                 "RequireBudget",
                 typeof(bool),
                 propertyInfo: typeof(SRCategory).GetProperty("RequireBudget", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<RequireBudget>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategory).GetField("requireBudgetValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -157,7 +157,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Type",
                 typeof(MaintenanceCategoryType?),
                 propertyInfo: typeof(SRCategory).GetProperty("Type", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<Type>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategory).GetField("typeValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -203,7 +203,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Permission),
                 propertyInfo: typeof(SRCategory).GetProperty("Permission", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<Permission>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategory).GetField("permissionValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -64,7 +64,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Behavior",
                 typeof(FieldBehavior?),
                 propertyInfo: typeof(SRCategoryFieldBehavior).GetProperty("Behavior", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategoryFieldBehavior).GetField("<Behavior>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategoryFieldBehavior).GetField("_behavior", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 providerPropertyType: typeof(string));
 
@@ -85,7 +85,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Field",
                 typeof(SRField?),
                 propertyInfo: typeof(SRCategoryFieldBehavior).GetProperty("Field", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategoryFieldBehavior).GetField("<Field>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategoryFieldBehavior).GetField("_field", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 providerPropertyType: typeof(string));
 
@@ -147,7 +147,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRCategory),
                 propertyInfo: typeof(SRCategoryFieldBehavior).GetProperty("Category", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategoryFieldBehavior).GetField("<Category>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategoryFieldBehavior).GetField("_category", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // Inverse collection on the category; its members are the rows whose CategoryId equals
@@ -157,7 +157,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<SRCategoryFieldBehavior>),
                 propertyInfo: typeof(SRCategory).GetProperty("DefaultBehaviors", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<DefaultBehaviors>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategory).GetField("defaultBehaviorsValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -44,14 +44,14 @@ namespace LordaLin.Imms.CompiledModel
                 "Behavior",
                 typeof(FieldBehavior?),
                 propertyInfo: typeof(SRCategoryStateFieldBehavior).GetProperty("Behavior", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategoryStateFieldBehavior).GetField("<Behavior>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategoryStateFieldBehavior).GetField("_behavior", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 providerPropertyType: typeof(string));
 
             var field = runtimeEntityType.AddProperty(
                 "Field",
                 typeof(SRField?),
                 propertyInfo: typeof(SRCategoryStateFieldBehavior).GetProperty("Field", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategoryStateFieldBehavior).GetField("<Field>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategoryStateFieldBehavior).GetField("_field", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 providerPropertyType: typeof(string));
 
             var stateId = runtimeEntityType.AddProperty(
@@ -112,7 +112,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRState),
                 propertyInfo: typeof(SRCategoryStateFieldBehavior).GetProperty("State", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategoryStateFieldBehavior).GetField("<State>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(SRCategoryStateFieldBehavior).GetField("_state", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -129,7 +129,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRStateMachineLink),
                 propertyInfo: typeof(SRCategoryStateFieldBehavior).GetProperty("StateMachineLink", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategoryStateFieldBehavior).GetField("<StateMachineLink>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(SRCategoryStateFieldBehavior).GetField("_stateMachineLink", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

@@ -125,7 +125,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRCategory),
                 propertyInfo: typeof(SRCategorySymptom).GetProperty("Category", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategorySymptom).GetField("<Category>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategorySymptom).GetField("_category", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }
@@ -146,7 +146,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Symptom),
                 propertyInfo: typeof(SRCategorySymptom).GetProperty("Symptom", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategorySymptom).GetField("<Symptom>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRCategorySymptom).GetField("_symptom", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }

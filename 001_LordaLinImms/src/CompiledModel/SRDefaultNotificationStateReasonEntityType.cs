@@ -142,7 +142,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRDefaultNotification),
                 propertyInfo: typeof(SRDefaultNotificationStateReason).GetProperty("Notification", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRDefaultNotificationStateReason).GetField("<Notification>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRDefaultNotificationStateReason).GetField("_notification", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // Reasons on SRDefaultNotification holds link rows, not SRStateReason entities. Reach
@@ -153,7 +153,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<SRDefaultNotificationStateReason>),
                 propertyInfo: typeof(SRDefaultNotification).GetProperty("Reasons", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRDefaultNotification).GetField("<Reasons>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRDefaultNotification).GetField("_reasons", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }
@@ -176,7 +176,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRStateReason),
                 propertyInfo: typeof(SRDefaultNotificationStateReason).GetProperty("Reason", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRDefaultNotificationStateReason).GetField("<Reason>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRDefaultNotificationStateReason).GetField("_reason", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // Notifications on SRStateReason likewise holds link rows, not notifications.
@@ -186,7 +186,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<SRDefaultNotificationStateReason>),
                 propertyInfo: typeof(SRStateReason).GetProperty("Notifications", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRStateReason).GetField("<Notifications>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRStateReason).GetField("notifications", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }

@@ -57,7 +57,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "ActualStart",
                 typeof(DateTime?),
                 propertyInfo: typeof(SR).GetProperty("ActualStart", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<ActualStart>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("actualStart", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
 
@@ -65,7 +65,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "AllTasks",
                 typeof(long?),
                 propertyInfo: typeof(SR).GetProperty("AllTasks", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<AllTasks>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("allTasks", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true);
 
             // Every foreign-key column here is nullable, so a request can be saved with no budget,
@@ -96,7 +96,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Closed",
                 typeof(DateTime?),
                 propertyInfo: typeof(SR).GetProperty("Closed", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Closed>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("closed", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
 
@@ -104,21 +104,21 @@ namespace LordaLin.Imms.CompiledModel {
                 "CompletedTasks",
                 typeof(long?),
                 propertyInfo: typeof(SR).GetProperty("CompletedTasks", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<CompletedTasks>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("completedTasks", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true);
 
             var completedTasksPercent = runtimeEntityType.AddProperty(
                 "CompletedTasksPercent",
                 typeof(long?),
                 propertyInfo: typeof(SR).GetProperty("CompletedTasksPercent", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<CompletedTasksPercent>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("completedTasksPercent", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true);
 
             var completedTimePercent = runtimeEntityType.AddProperty(
                 "CompletedTimePercent",
                 typeof(long?),
                 propertyInfo: typeof(SR).GetProperty("CompletedTimePercent", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<CompletedTimePercent>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("completedTimePercent", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true);
 
             var contractId = runtimeEntityType.AddProperty(
@@ -132,14 +132,14 @@ namespace LordaLin.Imms.CompiledModel {
                 "Cpi",
                 typeof(double?),
                 propertyInfo: typeof(SR).GetProperty("Cpi", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Cpi>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("cpi", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true);
 
             var created = runtimeEntityType.AddProperty(
                 "Created",
                 typeof(DateTime?),
                 propertyInfo: typeof(SR).GetProperty("Created", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Created>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("created", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
 
@@ -170,7 +170,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(SR).GetProperty("Description", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Description>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("description", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 maxLength: 32000);
 
@@ -192,7 +192,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "DueDate",
                 typeof(DateTime?),
                 propertyInfo: typeof(SR).GetProperty("DueDate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<DueDate>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("dueDate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
 
@@ -202,14 +202,14 @@ namespace LordaLin.Imms.CompiledModel {
                 "DueDateAutoAssigned",
                 typeof(bool),
                 propertyInfo: typeof(SR).GetProperty("DueDateAutoAssigned", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<DueDateAutoAssigned>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("dueDateAutoAssigned", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 sentinel: false);
 
             var earnedMinutes = runtimeEntityType.AddProperty(
                 "EarnedMinutes",
                 typeof(int?),
                 propertyInfo: typeof(SR).GetProperty("EarnedMinutes", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<EarnedMinutes>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("earnedMinutes", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true);
 
             var estimateFileId = runtimeEntityType.AddProperty(
@@ -223,14 +223,14 @@ namespace LordaLin.Imms.CompiledModel {
                 "EstimatedMinutes",
                 typeof(int?),
                 propertyInfo: typeof(SR).GetProperty("EstimatedMinutes", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<EstimatedMinutes>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("estimatedMinutes", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true);
 
             var externalNumber = runtimeEntityType.AddProperty(
                 "ExternalNumber",
                 typeof(string),
                 propertyInfo: typeof(SR).GetProperty("ExternalNumber", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<ExternalNumber>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("externalNumber", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true);
 
             // Non-nullable int, so a request without a value stores 0. No foreign key or index is
@@ -239,7 +239,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "GroupingEntityBuildId",
                 typeof(int),
                 propertyInfo: typeof(SR).GetProperty("GroupingEntityBuildId", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<GroupingEntityBuildId>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("groupingEntityBuildId", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 sentinel: 0);
 
             var initialCauseId = runtimeEntityType.AddProperty(
@@ -260,7 +260,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "LastModified",
                 typeof(DateTime?),
                 propertyInfo: typeof(SR).GetProperty("LastModified", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<LastModified>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("lastModified", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
 
@@ -268,7 +268,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "LastStateChange",
                 typeof(DateTime?),
                 propertyInfo: typeof(SR).GetProperty("LastStateChange", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<LastStateChange>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("lastStateChange", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
 
@@ -283,7 +283,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "LastTaskCompleted",
                 typeof(DateTime?),
                 propertyInfo: typeof(SR).GetProperty("LastTaskCompleted", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<LastTaskCompleted>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("lastTaskCompleted", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
 
@@ -291,7 +291,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "LastUpdateComment",
                 typeof(string),
                 propertyInfo: typeof(SR).GetProperty("LastUpdateComment", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<LastUpdateComment>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("lastUpdateComment", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 maxLength: 8000);
 
@@ -313,7 +313,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(SR).GetProperty("Name", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Name>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("name", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 maxLength: 1000);
 
@@ -321,7 +321,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "NotPermittedAttributesWithValues",
                 typeof(string),
                 propertyInfo: typeof(SR).GetProperty("NotPermittedAttributesWithValues", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<NotPermittedAttributesWithValues>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("notPermittedAttributesWithValues", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true);
 
             // Nullable but covered by a unique index. Many requests may have no Number, but two
@@ -330,14 +330,14 @@ namespace LordaLin.Imms.CompiledModel {
                 "Number",
                 typeof(string),
                 propertyInfo: typeof(SR).GetProperty("Number", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Number>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("number", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true);
 
             var occurrenceDate = runtimeEntityType.AddProperty(
                 "OccurrenceDate",
                 typeof(DateTime?),
                 propertyInfo: typeof(SR).GetProperty("OccurrenceDate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<OccurrenceDate>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("occurrenceDate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
 
@@ -347,7 +347,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Origin",
                 typeof(Client.Origin?),
                 propertyInfo: typeof(SR).GetProperty("Origin", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Origin>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("origin", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 providerPropertyType: typeof(string));
 
@@ -355,14 +355,14 @@ namespace LordaLin.Imms.CompiledModel {
                 "OverBudget",
                 typeof(bool),
                 propertyInfo: typeof(SR).GetProperty("OverBudget", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<OverBudget>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("overBudget", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 sentinel: false);
 
             var plannedStart = runtimeEntityType.AddProperty(
                 "PlannedStart",
                 typeof(DateTime?),
                 propertyInfo: typeof(SR).GetProperty("PlannedStart", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<PlannedStart>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("plannedStart", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
 
@@ -384,14 +384,14 @@ namespace LordaLin.Imms.CompiledModel {
                 "RemainingMinutes",
                 typeof(int?),
                 propertyInfo: typeof(SR).GetProperty("RemainingMinutes", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<RemainingMinutes>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("remainingMinutes", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true);
 
             var reportedOn = runtimeEntityType.AddProperty(
                 "ReportedOn",
                 typeof(DateTime?),
                 propertyInfo: typeof(SR).GetProperty("ReportedOn", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<ReportedOn>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("reportedOn", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
 
@@ -408,7 +408,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "SourceRuleGroupingEntityId",
                 typeof(long?),
                 propertyInfo: typeof(SR).GetProperty("SourceRuleGroupingEntityId", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<SourceRuleGroupingEntityId>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("sourceRuleGroupingEntityId", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true);
 
             var sourceRuleId = runtimeEntityType.AddProperty(
@@ -463,14 +463,14 @@ namespace LordaLin.Imms.CompiledModel {
                 "TotalActivityMinutes",
                 typeof(int),
                 propertyInfo: typeof(SR).GetProperty("TotalActivityMinutes", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<TotalActivityMinutes>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("totalActivityMinutes", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 sentinel: 0);
 
             var totalBillableLaborMinutes = runtimeEntityType.AddProperty(
                 "TotalBillableLaborMinutes",
                 typeof(int),
                 propertyInfo: typeof(SR).GetProperty("TotalBillableLaborMinutes", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<TotalBillableLaborMinutes>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("totalBillableLaborMinutes", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 sentinel: 0);
 
             var transferredFromId = runtimeEntityType.AddProperty(
@@ -484,7 +484,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Updated",
                 typeof(DateTime?),
                 propertyInfo: typeof(SR).GetProperty("Updated", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Updated>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("updated", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
 
@@ -501,7 +501,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(SR).GetProperty("Uuid", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Uuid>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+                fieldInfo: typeof(SR).GetField("uuid", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
                 nullable: true,
                 maxLength: 36);
 
@@ -643,7 +643,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(ServiceBudget),
                 propertyInfo: typeof(SR).GetProperty("Budget", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Budget>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("budget", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -662,7 +662,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(SRCategory),
                 propertyInfo: typeof(SR).GetProperty("Category", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Category>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("category", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -680,7 +680,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(ProblemCause),
                 propertyInfo: typeof(SR).GetProperty("Cause", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Cause>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("cause", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             // ProblemCause.Srs is the inverse of Cause only. InitialCause, which also points to
             // ProblemCause, has no inverse, so this collection lists requests by current cause,
@@ -690,7 +690,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: false,
                 typeof(ICollection<SR>),
                 propertyInfo: typeof(ProblemCause).GetProperty("Srs", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(ProblemCause).GetField("<Srs>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(ProblemCause).GetField("srs", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -708,7 +708,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(Contract),
                 propertyInfo: typeof(SR).GetProperty("Contract", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Contract>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("contract", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -727,7 +727,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(SR).GetProperty("CreatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<CreatedBy>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("createdBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -746,7 +746,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(WorkFormAttributeDefinition),
                 propertyInfo: typeof(SR).GetProperty("CreatedFromField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<CreatedFromField>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("createdFromField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -763,7 +763,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(ImmsTask),
                 propertyInfo: typeof(SR).GetProperty("CreatedFromTask", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<CreatedFromTask>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("createdFromTask", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -780,7 +780,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(Device),
                 propertyInfo: typeof(SR).GetProperty("Device", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Device>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("device", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -797,7 +797,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(DrawingPin),
                 propertyInfo: typeof(SR).GetProperty("DrawingPin", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<DrawingPin>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("drawingPin", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -814,7 +814,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(FileMetaData),
                 propertyInfo: typeof(SR).GetProperty("EstimateFile", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<EstimateFile>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("estimateFile", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -833,7 +833,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(ProblemCause),
                 propertyInfo: typeof(SR).GetProperty("InitialCause", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<InitialCause>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("initialCause", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -850,7 +850,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(JobNumber),
                 propertyInfo: typeof(SR).GetProperty("JobNumber", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<JobNumber>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("jobNumber", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -870,7 +870,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(SRStateUpdateRecord),
                 propertyInfo: typeof(SR).GetProperty("LastStateUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<LastStateUpdate>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("lastStateUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -890,7 +890,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(SRUpdate),
                 propertyInfo: typeof(SR).GetProperty("LastUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<LastUpdate>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("lastUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -907,7 +907,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(Location),
                 propertyInfo: typeof(SR).GetProperty("Location", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Location>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("location", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -925,14 +925,14 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(PMRule),
                 propertyInfo: typeof(SR).GetProperty("PmRule", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<PmRule>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("pmRule", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             var srs = principalEntityType.AddNavigation("Srs",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<SR>),
                 propertyInfo: typeof(PMRule).GetProperty("Srs", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(PMRule).GetField("<Srs>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(PMRule).GetField("_srs", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -950,7 +950,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(Priority),
                 propertyInfo: typeof(SR).GetProperty("Priority", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Priority>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("priority", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -967,7 +967,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(Resolution),
                 propertyInfo: typeof(SR).GetProperty("Resolution", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<Resolution>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("resolution", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             // Resolution.Srs is the inverse here. Deleting a resolution clears ResolutionId and
             // keeps the requests.
@@ -976,7 +976,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: false,
                 typeof(ICollection<SR>),
                 propertyInfo: typeof(Resolution).GetProperty("Srs", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(Resolution).GetField("<Srs>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(Resolution).GetField("_srs", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -994,7 +994,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(SRTaskRule),
                 propertyInfo: typeof(SR).GetProperty("SourceRule", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<SourceRule>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("sourceRule", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             // The navigation type is SRTaskRule, but Srs is looked up on SRRule. With DeclaredOnly
             // the property must be declared on SRRule itself, or the lookup returns null.
@@ -1003,7 +1003,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: false,
                 typeof(ICollection<SR>),
                 propertyInfo: typeof(SRRule).GetProperty("Srs", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SRRule).GetField("<Srs>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SRRule).GetField("srs", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -1022,7 +1022,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(LocationType),
                 propertyInfo: typeof(SR).GetProperty("SourceRuleLocationType", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<SourceRuleLocationType>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("sourceRuleLocationType", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -1040,7 +1040,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(SRState),
                 propertyInfo: typeof(SR).GetProperty("State", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<State>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("state", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -1057,7 +1057,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(SRStateReason),
                 propertyInfo: typeof(SR).GetProperty("StateReason", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<StateReason>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("stateReason", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -1077,7 +1077,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(SR),
                 propertyInfo: typeof(SR).GetProperty("TransferredFrom", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<TransferredFrom>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("transferredFrom", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             // The inverse of TransferredFrom on the same type. TransferredTo holds every request
             // whose TransferredFromId equals this request's Id.
@@ -1086,7 +1086,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: false,
                 typeof(ICollection<SR>),
                 propertyInfo: typeof(SR).GetProperty("TransferredTo", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<TransferredTo>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("transferredTo", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -1103,7 +1103,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(SR).GetProperty("UpdatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-                fieldInfo: typeof(SR).GetField("<UpdatedBy>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
+                fieldInfo: typeof(SR).GetField("updatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }

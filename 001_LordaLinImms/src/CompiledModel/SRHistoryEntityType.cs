@@ -78,7 +78,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Created",
                 typeof(DateTime?),
                 propertyInfo: typeof(SRHistory).GetProperty("Created", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRHistory).GetField("<Created>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRHistory).GetField("created", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null,
@@ -97,7 +97,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LastModified",
                 typeof(DateTime?),
                 propertyInfo: typeof(SRHistory).GetProperty("LastModified", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRHistory).GetField("<LastModified>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRHistory).GetField("lastModified", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null,
@@ -118,7 +118,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(SRHistory).GetProperty("Name", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRHistory).GetField("<Name>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRHistory).GetField("name", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 1000,
@@ -129,7 +129,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Number",
                 typeof(string),
                 propertyInfo: typeof(SRHistory).GetProperty("Number", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRHistory).GetField("<Number>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRHistory).GetField("number", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -147,7 +147,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ReportedOn",
                 typeof(DateTime?),
                 propertyInfo: typeof(SRHistory).GetProperty("ReportedOn", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRHistory).GetField("<ReportedOn>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRHistory).GetField("reportedOn", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null,
@@ -200,7 +200,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Transaction",
                 typeof(SRTransactionType?),
                 propertyInfo: typeof(SRHistory).GetProperty("Transaction", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRHistory).GetField("<Transaction>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRHistory).GetField("transaction", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string),
@@ -270,7 +270,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRCategory),
                 propertyInfo: typeof(SRHistory).GetProperty("Category", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRHistory).GetField("<Category>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRHistory).GetField("category", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: false);
             return runtimeForeignKey;
@@ -294,7 +294,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Contract),
                 propertyInfo: typeof(SRHistory).GetProperty("Contract", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRHistory).GetField("<Contract>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRHistory).GetField("contract", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: false);
             return runtimeForeignKey;
@@ -318,7 +318,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(SRHistory).GetProperty("CreatedBy", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRHistory).GetField("<CreatedBy>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRHistory).GetField("createdBy", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: false);
             return runtimeForeignKey;
@@ -340,7 +340,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Location),
                 propertyInfo: typeof(SRHistory).GetProperty("Location", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRHistory).GetField("<Location>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRHistory).GetField("location", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: false);
             return runtimeForeignKey;
@@ -362,7 +362,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Priority),
                 propertyInfo: typeof(SRHistory).GetProperty("Priority", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRHistory).GetField("<Priority>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRHistory).GetField("priority", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: false);
             return runtimeForeignKey;
@@ -386,7 +386,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.SR),
                 propertyInfo: typeof(SRHistory).GetProperty("Sr", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRHistory).GetField("<Sr>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRHistory).GetField("sr", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: false);
             return runtimeForeignKey;
@@ -409,7 +409,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.SRState),
                 propertyInfo: typeof(SRHistory).GetProperty("State", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRHistory).GetField("<State>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRHistory).GetField("state", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: false);
             return runtimeForeignKey;

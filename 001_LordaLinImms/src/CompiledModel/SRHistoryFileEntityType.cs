@@ -77,7 +77,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(EavAttribute),
                 propertyInfo: typeof(EavValue<FileMetaData>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Instance),
-                fieldInfo: typeof(EavValue<FileMetaData>).GetField("<Attribute>k__BackingField", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Instance));
+                fieldInfo: typeof(EavValue<FileMetaData>).GetField("_attribute", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }
@@ -99,7 +99,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRHistory),
                 propertyInfo: typeof(SRHistoryFile).GetProperty("History", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Instance),
-                fieldInfo: typeof(SRHistoryFile).GetField("<History>k__BackingField", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Instance));
+                fieldInfo: typeof(SRHistoryFile).GetField("history", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Instance));
 
             // Inverse side: SRHistory.FileFields lists the files of that history entry.
             principalEntityType.AddNavigation("FileFields",
@@ -107,7 +107,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<SRHistoryFile>),
                 propertyInfo: typeof(SRHistory).GetProperty("FileFields", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Instance),
-                fieldInfo: typeof(SRHistory).GetField("<FileFields>k__BackingField", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Instance));
+                fieldInfo: typeof(SRHistory).GetField("fileFields", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }

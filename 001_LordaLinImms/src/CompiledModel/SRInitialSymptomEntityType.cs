@@ -72,7 +72,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetProperty("Uuid", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetField("<Uuid>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetField("uuid", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 nullable: true,
                 maxLength: 36);
 

@@ -68,7 +68,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SR),
                 propertyInfo: typeof(SRStateUpdateRecord).GetProperty("Sr", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRStateUpdateRecord).GetField("<Sr>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(SRStateUpdateRecord).GetField("sr", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             // Inverse side, letting SR.StateUpdateRecords load every record whose SrId matches.
             var stateUpdateRecords = principalEntityType.AddNavigation("StateUpdateRecords",
@@ -76,7 +76,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<SRStateUpdateRecord>),
                 propertyInfo: typeof(SR).GetProperty("StateUpdateRecords", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SR).GetField("<StateUpdateRecords>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(SR).GetField("stateUpdateRecords", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

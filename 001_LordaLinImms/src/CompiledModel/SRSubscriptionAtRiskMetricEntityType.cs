@@ -122,7 +122,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(BenchmarkTimeMetric),
                 propertyInfo: typeof(SRSubscriptionBenchmarkTimeMetric).GetProperty("Metric", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRSubscriptionBenchmarkTimeMetric).GetField("<Metric>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(SRSubscriptionBenchmarkTimeMetric).GetField("_metric", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -142,14 +142,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRSubscription),
                 propertyInfo: typeof(SRSubscriptionOption).GetProperty("Subscription", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRSubscriptionOption).GetField("<Subscription>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(SRSubscriptionOption).GetField("subscription", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             var atRiskMetrics = principalEntityType.AddNavigation("AtRiskMetrics",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<SRSubscriptionAtRiskMetric>),
                 propertyInfo: typeof(SRSubscription).GetProperty("AtRiskMetrics", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRSubscription).GetField("<AtRiskMetrics>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(SRSubscription).GetField("_atRiskMetrics", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

@@ -122,7 +122,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Device),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscriptionDevice).GetProperty("Device", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscriptionDevice).GetField("<Device>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscriptionDevice).GetField("_device", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -142,7 +142,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.SRSubscription),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscriptionOption).GetProperty("Subscription", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscriptionOption).GetField("<Subscription>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscriptionOption).GetField("subscription", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // This is the inverse collection on SRSubscription, so both sides of this one foreign
@@ -152,7 +152,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<LordaLin.Imms.Data.Entities.SRSubscriptionDevice>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscription).GetProperty("Devices", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscription).GetField("<Devices>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscription).GetField("_devices", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

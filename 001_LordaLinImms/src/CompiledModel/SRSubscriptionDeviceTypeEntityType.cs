@@ -115,7 +115,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceType),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscriptionDeviceType).GetProperty("DeviceType", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscriptionDeviceType).GetField("<DeviceType>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!);
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscriptionDeviceType).GetField("_deviceType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!);
             return runtimeForeignKey;
         }
 
@@ -136,7 +136,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.SRSubscription),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscriptionOption).GetProperty("Subscription", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscriptionOption).GetField("<Subscription>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!);
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscriptionOption).GetField("subscription", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!);
             // This is the inverse collection on SRSubscription, so links added to
             // Subscription.DeviceTypes fill in SubscriptionId on save. DeviceType gets no inverse
             // navigation here.
@@ -145,7 +145,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.SRSubscriptionDeviceType>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscription).GetProperty("DeviceTypes", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscription).GetField("<DeviceTypes>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!);
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRSubscription).GetField("_deviceTypes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!);
             return runtimeForeignKey;
         }
 

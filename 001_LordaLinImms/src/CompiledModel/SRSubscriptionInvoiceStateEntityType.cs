@@ -113,7 +113,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.InvoiceState),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscriptionInvoiceState).GetProperty("State", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscriptionInvoiceState).GetField("<State>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscriptionInvoiceState).GetField("_state", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.FieldDuringConstruction);
             return runtimeForeignKey;
         }
@@ -135,7 +135,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SRSubscription),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscriptionOption).GetProperty("Subscription", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscriptionOption).GetField("<Subscription>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscriptionOption).GetField("subscription", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.FieldDuringConstruction);
 
             var invoiceStates = principalEntityType.AddNavigation("InvoiceStates",
@@ -143,7 +143,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.SRSubscriptionInvoiceState>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscription).GetProperty("InvoiceStates", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscription).GetField("<InvoiceStates>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscription).GetField("_invoiceStates", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.FieldDuringConstruction);
             return runtimeForeignKey;
         }

@@ -123,7 +123,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(Person),
                 propertyInfo: typeof(SRSubscriptionPerson).GetProperty("Person", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRSubscriptionPerson).GetField("<Person>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRSubscriptionPerson).GetField("person", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -143,7 +143,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(SRSubscription),
                 propertyInfo: typeof(SRSubscriptionOption).GetProperty("Subscription", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRSubscriptionOption).GetField("<Subscription>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRSubscriptionOption).GetField("subscription", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // The inverse collection on SRSubscription ties both ends to this one foreign key.
@@ -153,7 +153,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: false,
                 typeof(ICollection<SRSubscriptionPerson>),
                 propertyInfo: typeof(SRSubscription).GetProperty("Subscribers", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRSubscription).GetField("<Subscribers>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRSubscription).GetField("_subscribers", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

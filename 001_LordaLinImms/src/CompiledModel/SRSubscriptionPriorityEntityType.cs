@@ -45,7 +45,7 @@ namespace LordaLin.Imms.CompiledModel
                 "PriorityEnum",
                 typeof(PriorityEnum?),
                 propertyInfo: typeof(SRSubscriptionPriority).GetProperty("PriorityEnum", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(SRSubscriptionPriority).GetField("<PriorityEnum>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(SRSubscriptionPriority).GetField("priorityEnum", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -98,10 +98,10 @@ namespace LordaLin.Imms.CompiledModel
 
             declaringEntityType.AddNavigation("Subscription", runtimeForeignKey, onDependent: true, typeof(SRSubscription),
                 propertyInfo: typeof(SRSubscriptionOption).GetProperty("Subscription", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(SRSubscriptionOption).GetField("<Subscription>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(SRSubscriptionOption).GetField("subscription", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field);
             principalEntityType.AddNavigation("Priorities", runtimeForeignKey, onDependent: false, typeof(ICollection<SRSubscriptionPriority>), propertyInfo: typeof(SRSubscription).GetProperty("Priorities", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(SRSubscription).GetField("<Priorities>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(SRSubscription).GetField("_priorities", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -110,7 +110,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRState),
                 propertyInfo: typeof(SRSubscriptionSRState).GetProperty("State", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(SRSubscriptionSRState).GetField("<State>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
+                fieldInfo: typeof(SRSubscriptionSRState).GetField("state", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
 
             return runtimeForeignKey;
         }
@@ -131,7 +131,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRSubscription),
                 propertyInfo: typeof(SRSubscriptionOption).GetProperty("Subscription", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(SRSubscriptionOption).GetField("<Subscription>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
+                fieldInfo: typeof(SRSubscriptionOption).GetField("subscription", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
             // The inverse navigation shares this foreign key, so adding a row to States sets its
             // SubscriptionId.
             var states = principalEntityType.AddNavigation("States",
@@ -139,7 +139,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<SRSubscriptionSRState>),
                 propertyInfo: typeof(SRSubscription).GetProperty("States", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(SRSubscription).GetField("<States>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
+                fieldInfo: typeof(SRSubscription).GetField("_states", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!);
 
             return runtimeForeignKey;
         }

@@ -122,7 +122,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRSubscription),
                 propertyInfo: typeof(SRSubscriptionOption).GetProperty("Subscription", BindingFlags.Public |BindingFlags.NonPublic |BindingFlags.Instance |BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRSubscriptionOption).GetField("<Subscription>k__BackingField", BindingFlags.Public |BindingFlags.NonPublic |BindingFlags.Instance |BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRSubscriptionOption).GetField("subscription", BindingFlags.Public |BindingFlags.NonPublic |BindingFlags.Instance |BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // The inverse collection on SRSubscription lets links be loaded from the subscription
@@ -132,7 +132,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<SRSubscriptionSymptom>),
                 propertyInfo: typeof(SRSubscription).GetProperty("Symptoms", BindingFlags.Public |BindingFlags.NonPublic |BindingFlags.Instance |BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRSubscription).GetField("<Symptoms>k__BackingField", BindingFlags.Public |BindingFlags.NonPublic |BindingFlags.Instance |BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRSubscription).GetField("_symptoms", BindingFlags.Public |BindingFlags.NonPublic |BindingFlags.Instance |BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -151,7 +151,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Symptom),
                 propertyInfo: typeof(SRSubscriptionSymptom).GetProperty("Symptom", BindingFlags.Public |BindingFlags.NonPublic |BindingFlags.Instance |BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRSubscriptionSymptom).GetField("<Symptom>k__BackingField", BindingFlags.Public |BindingFlags.NonPublic |BindingFlags.Instance |BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRSubscriptionSymptom).GetField("symptom", BindingFlags.Public |BindingFlags.NonPublic |BindingFlags.Instance |BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -107,7 +107,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.Device),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRuleDevice).GetProperty("Device", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRuleDevice).GetField("<Device>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRuleDevice).GetField("_device", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -130,7 +130,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SRTaskRule),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRuleDevice).GetProperty("SrTaskRule", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRuleDevice).GetField("<SrTaskRule>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRuleDevice).GetField("_srTaskRule", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             // Despite its name, this collection holds SRTaskRuleDevice link rows, not Device
             // entities.
@@ -139,7 +139,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.SRTaskRuleDevice>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRule).GetProperty("Devices", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRule).GetField("<Devices>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRule).GetField("_devices", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

@@ -109,7 +109,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDevice),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDeviceTaskSetTemplate).GetProperty("SrTaskRuleDevice", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDeviceTaskSetTemplate).GetField("<SrTaskRuleDevice>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDeviceTaskSetTemplate).GetField("_srTaskRuleDevice", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             // Inverse collection on SRTaskRuleDevice, so loading a device rule can fill in its
             // template links.
@@ -118,7 +118,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.SRTaskRuleDeviceTaskSetTemplate>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDevice).GetProperty("DeviceTaskSetTemplates", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDevice).GetField("<DeviceTaskSetTemplates>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDevice).GetField("_deviceTaskSetTemplates", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -138,7 +138,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplate),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDeviceTaskSetTemplate).GetProperty("TaskSetTemplate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDeviceTaskSetTemplate).GetField("<TaskSetTemplate>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDeviceTaskSetTemplate).GetField("_taskSetTemplate", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

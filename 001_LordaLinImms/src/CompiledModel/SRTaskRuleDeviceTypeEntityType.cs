@@ -124,7 +124,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(DeviceType),
                 propertyInfo: typeof(SRTaskRuleDeviceType).GetProperty("DeviceType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRTaskRuleDeviceType).GetField("<DeviceType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRTaskRuleDeviceType).GetField("_deviceType", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -147,14 +147,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRTaskRule),
                 propertyInfo: typeof(SRTaskRuleDeviceType).GetProperty("SrTaskRule", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRTaskRuleDeviceType).GetField("<SrTaskRule>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRTaskRuleDeviceType).GetField("_srTaskRule", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             principalEntityType.AddNavigation("DeviceTypes",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<SRTaskRuleDeviceType>),
                 propertyInfo: typeof(SRTaskRule).GetProperty("DeviceTypes", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRTaskRule).GetField("<DeviceTypes>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(SRTaskRule).GetField("_deviceTypes", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -95,14 +95,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDeviceType),
                 propertyInfo: typeof(SRTaskRuleDeviceTypeTaskSetTemplate).GetProperty("SrTaskRuleDeviceType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRTaskRuleDeviceTypeTaskSetTemplate).GetField("<SrTaskRuleDeviceType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(SRTaskRuleDeviceTypeTaskSetTemplate).GetField("_srTaskRuleDeviceType", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             var deviceTaskSetTemplates = principalEntityType.AddNavigation("DeviceTaskSetTemplates",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.SRTaskRuleDeviceTypeTaskSetTemplate>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDeviceType).GetProperty("DeviceTaskSetTemplates", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDeviceType).GetField("<DeviceTaskSetTemplates>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDeviceType).GetField("_deviceTaskSetTemplates", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
 
             return runtimeForeignKey;
@@ -120,7 +120,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplate),
                 propertyInfo: typeof(SRTaskRuleDeviceTypeTaskSetTemplate).GetProperty("TaskSetTemplate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRTaskRuleDeviceTypeTaskSetTemplate).GetField("<TaskSetTemplate>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(SRTaskRuleDeviceTypeTaskSetTemplate).GetField("_taskSetTemplate", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

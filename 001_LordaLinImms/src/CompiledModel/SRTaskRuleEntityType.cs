@@ -35,7 +35,7 @@ namespace LordaLin.Imms.CompiledModel
 
             runtimeEntityType.AddProperty("AssociationType", typeof(LordaLin.Imms.Client.SRRuleAssociationType?), 
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRule).GetProperty("AssociationType", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRule).GetField("<AssociationType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRule).GetField("_associationType", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -48,7 +48,7 @@ namespace LordaLin.Imms.CompiledModel
 
             runtimeEntityType.AddProperty("GroupingStrategy", typeof(LordaLin.Imms.Client.SRTaskRuleGroupingStrategy?), 
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRule).GetProperty("GroupingStrategy", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRule).GetField("<GroupingStrategy>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRule).GetField("_groupingStrategy", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string),
@@ -56,7 +56,7 @@ namespace LordaLin.Imms.CompiledModel
 
             runtimeEntityType.AddProperty("TaskGeneration", typeof(LordaLin.Imms.Client.SRTaskRuleTaskGeneration?), 
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRule).GetProperty("TaskGeneration", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRule).GetField("<TaskGeneration>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRule).GetField("_taskGeneration", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string),
@@ -79,7 +79,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.LocationType),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRule).GetProperty("GroupingLocationType", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRule).GetField("<GroupingLocationType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRule).GetField("_groupingLocationType", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

@@ -110,7 +110,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.Location),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRuleLocation).GetProperty("Location", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRuleLocation).GetField("<Location>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRuleLocation).GetField("_location", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -134,7 +134,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SRTaskRule),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRuleLocation).GetProperty("SrTaskRule", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRuleLocation).GetField("<SrTaskRule>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRuleLocation).GetField("_srTaskRule", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             // This inverse navigation lets SRTaskRule.Locations reach the link rows. Link rows
@@ -144,7 +144,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.SRTaskRuleLocation>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRule).GetProperty("Locations", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRule).GetField("<Locations>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRTaskRule).GetField("_locations", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -35,7 +35,7 @@ namespace LordaLin.Imms.CompiledModel
                 "DaysPattern",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetProperty("DaysPattern", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetField("<DaysPattern>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetField("_daysPattern", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -43,7 +43,7 @@ namespace LordaLin.Imms.CompiledModel
                 "EndDate",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetProperty("EndDate", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetField("<EndDate>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetField("_endDate", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());
@@ -52,7 +52,7 @@ namespace LordaLin.Imms.CompiledModel
                 "MaxOccurrences",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetProperty("MaxOccurrences", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetField("<MaxOccurrences>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetField("_maxOccurrences", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -60,7 +60,7 @@ namespace LordaLin.Imms.CompiledModel
                 "MinuteOfDay",
                 typeof(int?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetProperty("MinuteOfDay", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetField("<MinuteOfDay>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetField("_minuteOfDay", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -68,7 +68,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Pattern",
                 typeof(byte[]),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetProperty("Pattern", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetField("<Pattern>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetField("_pattern", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 64);
@@ -77,7 +77,7 @@ namespace LordaLin.Imms.CompiledModel
                 "RecurrenceType",
                 typeof(global::LordaLin.Imms.Client.RecurrenceType?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetProperty("RecurrenceType", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetField("<RecurrenceType>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetField("_recurrenceType", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 providerPropertyType: typeof(string));
 
@@ -85,7 +85,7 @@ namespace LordaLin.Imms.CompiledModel
                 "StartDate",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetProperty("StartDate", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetField("<StartDate>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Schedule).GetField("_startDate", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());

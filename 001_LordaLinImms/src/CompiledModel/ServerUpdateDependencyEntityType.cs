@@ -52,13 +52,13 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(ServerUpdateDependency).GetProperty("Name", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ServerUpdateDependency).GetField("name", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(ServerUpdateDependency).GetField("_name", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             var reference = runtimeEntityType.AddProperty(
                 "Reference",
                 typeof(string),
                 propertyInfo: typeof(ServerUpdateDependency).GetProperty("Reference", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ServerUpdateDependency).GetField("reference", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(ServerUpdateDependency).GetField("_reference", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             var syncId = runtimeEntityType.AddProperty(
                 "SyncId",
@@ -78,7 +78,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Type",
                 typeof(ServerUpdateDependencyType),
                 propertyInfo: typeof(ServerUpdateDependency).GetProperty("Type", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ServerUpdateDependency).GetField("type", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(ServerUpdateDependency).GetField("_type", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 providerPropertyType: typeof(string));
             type.SetSentinelFromProviderValue("Entity");
 
@@ -110,14 +110,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(ServerUpdateJob),
                 propertyInfo: typeof(ServerUpdateDependency).GetProperty("Job", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ServerUpdateDependency).GetField("<Job>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(ServerUpdateDependency).GetField("_job", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             var dependencies = principalEntityType.AddNavigation("Dependencies",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ISet<ServerUpdateDependency>),
                 propertyInfo: typeof(ServerUpdateJob).GetProperty("Dependencies", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ServerUpdateJob).GetField("<Dependencies>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(ServerUpdateJob).GetField("_dependencies", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

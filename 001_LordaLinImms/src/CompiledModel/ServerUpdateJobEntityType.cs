@@ -47,7 +47,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Attempts",
                 typeof(int),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetProperty("Attempts", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("<Attempts>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("_attempts", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0);
 
@@ -55,7 +55,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Conflicts",
                 typeof(int),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetProperty("Conflicts", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("<Conflicts>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("_conflicts", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0);
 
@@ -66,7 +66,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Created",
                 typeof(DateTime),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetProperty("Created", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("<Created>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("_created", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter())
                 .SetSentinelFromProviderValue(new DateTime(1, 1, 1, 4, 57, 0, 0, DateTimeKind.Utc));
@@ -77,7 +77,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetProperty("Description", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("<Description>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("_description", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -85,7 +85,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ErrorMessage",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetProperty("ErrorMessage", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("<ErrorMessage>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("_errorMessage", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -96,7 +96,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Status",
                 typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateStatus),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetProperty("Status", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("status", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("_status", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 providerPropertyType: typeof(string))
                 .SetSentinelFromProviderValue("Queued");
@@ -107,7 +107,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Strategy",
                 typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateStrategy),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetProperty("Strategy", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("<Strategy>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("_strategy", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 providerPropertyType: typeof(string))
                 .SetSentinelFromProviderValue("Default");
@@ -136,7 +136,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Type",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetProperty("Type", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("<Type>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("_type", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // Updated uses the same converter and provider-side sentinel as Created, so both
@@ -146,7 +146,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Updated",
                 typeof(DateTime),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetProperty("Updated", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("<Updated>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("_updated", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter())
                 .SetSentinelFromProviderValue(new DateTime(1, 1, 1, 4, 57, 0, 0, DateTimeKind.Utc));

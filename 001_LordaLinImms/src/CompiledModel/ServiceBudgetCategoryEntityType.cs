@@ -118,14 +118,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SRCategory),
                 propertyInfo: typeof(ServiceBudgetCategory).GetProperty("Category", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ServiceBudgetCategory).GetField("<Category>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(ServiceBudgetCategory).GetField("_category", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             var contractBudgets = principalEntityType.AddNavigation("ContractBudgets",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<ServiceBudgetCategory>),
                 propertyInfo: typeof(SRCategory).GetProperty("ContractBudgets", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(SRCategory).GetField("<ContractBudgets>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(SRCategory).GetField("contractBudgetsValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -141,14 +141,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(ServiceBudget),
                 propertyInfo: typeof(ServiceBudgetCategory).GetProperty("ServiceBudget", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ServiceBudgetCategory).GetField("<ServiceBudget>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(ServiceBudgetCategory).GetField("_serviceBudget", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             var categories = principalEntityType.AddNavigation("Categories",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<ServiceBudgetCategory>),
                 propertyInfo: typeof(ServiceBudget).GetProperty("Categories", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ServiceBudget).GetField("<Categories>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(ServiceBudget).GetField("_categories", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

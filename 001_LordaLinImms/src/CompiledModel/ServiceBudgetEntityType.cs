@@ -56,7 +56,7 @@ namespace LordaLin.Imms.CompiledModel
                 name: "Created",
                 clrType: typeof(DateTime?),
                 propertyInfo: typeof(ServiceBudget).GetProperty("Created", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(ServiceBudget).GetField("<Created>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(ServiceBudget).GetField("_created", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -72,7 +72,7 @@ namespace LordaLin.Imms.CompiledModel
                 name: "End",
                 clrType: typeof(DateTime?),
                 propertyInfo: typeof(ServiceBudget).GetProperty("End", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(ServiceBudget).GetField("<End>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(ServiceBudget).GetField("_end", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -81,7 +81,7 @@ namespace LordaLin.Imms.CompiledModel
                 name: "Name",
                 clrType: typeof(string),
                 propertyInfo: typeof(ServiceBudget).GetProperty("Name", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(ServiceBudget).GetField("<Name>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(ServiceBudget).GetField("_name", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -89,7 +89,7 @@ namespace LordaLin.Imms.CompiledModel
                 name: "Number",
                 clrType: typeof(string),
                 propertyInfo: typeof(ServiceBudget).GetProperty("Number", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(ServiceBudget).GetField("<Number>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(ServiceBudget).GetField("_number", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -97,7 +97,7 @@ namespace LordaLin.Imms.CompiledModel
                 name: "Start",
                 clrType: typeof(DateTime?),
                 propertyInfo: typeof(ServiceBudget).GetProperty("Start", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(ServiceBudget).GetField("<Start>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(ServiceBudget).GetField("_start", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -126,7 +126,7 @@ namespace LordaLin.Imms.CompiledModel
                 name: "Updated",
                 clrType: typeof(DateTime?),
                 propertyInfo: typeof(ServiceBudget).GetProperty("Updated", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(ServiceBudget).GetField("<Updated>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(ServiceBudget).GetField("_updated", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -183,7 +183,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Contract),
                 propertyInfo: typeof(ServiceBudget).GetProperty("Contract", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(ServiceBudget).GetField("<Contract>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public),
+                fieldInfo: typeof(ServiceBudget).GetField("_contract", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public),
                 propertyAccessMode: PropertyAccessMode.PreferFieldDuringConstruction,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -207,7 +207,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(ServiceBudget).GetProperty("CreatedBy", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(ServiceBudget).GetField("<CreatedBy>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public),
+                fieldInfo: typeof(ServiceBudget).GetField("_createdBy", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public),
                 propertyAccessMode: PropertyAccessMode.PreferFieldDuringConstruction,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -231,7 +231,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(ServiceBudget).GetProperty("UpdatedBy", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(ServiceBudget).GetField("<UpdatedBy>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public),
+                fieldInfo: typeof(ServiceBudget).GetField("_updatedBy", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public),
                 propertyAccessMode: PropertyAccessMode.PreferFieldDuringConstruction,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);

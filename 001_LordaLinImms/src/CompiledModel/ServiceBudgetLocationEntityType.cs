@@ -119,7 +119,7 @@ public class ServiceBudgetLocationEntityType
             onDependent: true,
             typeof(global::LordaLin.Imms.Data.Entities.Location),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServiceBudgetLocation).GetProperty("Location", BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServiceBudgetLocation).GetField("<Location>k__BackingField", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServiceBudgetLocation).GetField("_location", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
             propertyAccessMode: PropertyAccessMode.Field);
 
         // Both ends share one foreign key, so setting Location on a row and adding the row to
@@ -129,7 +129,7 @@ public class ServiceBudgetLocationEntityType
             onDependent: false,
             typeof(ICollection<global::LordaLin.Imms.Data.Entities.ServiceBudgetLocation>),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Location).GetProperty("Locations", BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Location).GetField("<Locations>k__BackingField", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Location).GetField("locations", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
             propertyAccessMode: PropertyAccessMode.Field);
         return runtimeForeignKey;
     }
@@ -150,7 +150,7 @@ public class ServiceBudgetLocationEntityType
             onDependent: true,
             typeof(global::LordaLin.Imms.Data.Entities.ServiceBudget),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServiceBudgetLocation).GetProperty("ServiceBudget", BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServiceBudgetLocation).GetField("<ServiceBudget>k__BackingField", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServiceBudgetLocation).GetField("_serviceBudget", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
             propertyAccessMode: PropertyAccessMode.Field);
 
         // The collection on ServiceBudget is also named Locations but holds ServiceBudgetLocation
@@ -160,7 +160,7 @@ public class ServiceBudgetLocationEntityType
             onDependent: false,
             typeof(ICollection<global::LordaLin.Imms.Data.Entities.ServiceBudgetLocation>),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServiceBudget).GetProperty("Locations", BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServiceBudget).GetField("<Locations>k__BackingField", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServiceBudget).GetField("_locations", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
             propertyAccessMode: PropertyAccessMode.Field);
         return runtimeForeignKey;
     }

@@ -29,7 +29,7 @@ public class ServiceTermsEntityType
             onDependent: true,
             typeof(global::LordaLin.Imms.Data.Entities.PaymentTerms),
             propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServiceTerms).GetProperty("PaymentTerms", BindingFlags.Public | BindingFlags.DeclaredOnly | BindingFlags.Instance),
-            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServiceTerms).GetField("<PaymentTerms>k__BackingField", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
+            fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServiceTerms).GetField("_paymentTerms", BindingFlags.NonPublic | BindingFlags.DeclaredOnly | BindingFlags.Instance),
             propertyAccessMode: PropertyAccessMode.Field);
         return runtimeForeignKey;
     }

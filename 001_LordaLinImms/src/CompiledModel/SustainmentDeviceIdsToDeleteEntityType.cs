@@ -50,7 +50,7 @@ namespace LordaLin.Imms.CompiledModel
                 "DeviceToDeleteSyncId",
                 typeof(long),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SustainmentDeviceIdsToDelete).GetProperty("DeviceToDeleteSyncId", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SustainmentDeviceIdsToDelete).GetField("<DeviceToDeleteSyncId>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SustainmentDeviceIdsToDelete).GetField("deviceToDeleteSyncId", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 valueGenerated: ValueGenerated.Never,
                 sentinel: 0L);

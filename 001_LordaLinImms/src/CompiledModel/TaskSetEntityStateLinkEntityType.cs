@@ -67,7 +67,7 @@ namespace LordaLin.Imms.CompiledModel
                 "AutoTransition",
                 typeof(bool),
                 propertyInfo: typeof(TaskSetEntityStateLink).GetProperty("AutoTransition", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(TaskSetEntityStateLink).GetField("<AutoTransition>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(TaskSetEntityStateLink).GetField("autoTransition", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -149,7 +149,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.EntityState),
                 propertyInfo: typeof(TaskSetEntityStateLink).GetProperty("ScopeState", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(TaskSetEntityStateLink).GetField("<ScopeState>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(TaskSetEntityStateLink).GetField("scopeState", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -172,7 +172,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(TaskSetTemplate),
                 propertyInfo: typeof(TaskSetEntityStateLink).GetProperty("TaskSetTemplate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(TaskSetEntityStateLink).GetField("<TaskSetTemplate>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(TaskSetEntityStateLink).GetField("taskSetTemplate", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // The template's EntityStates collection holds link rows, not states, and it is
@@ -182,7 +182,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<TaskSetEntityStateLink>),
                 propertyInfo: typeof(TaskSetTemplate).GetProperty("EntityStates", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(TaskSetTemplate).GetField("<EntityStates>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(TaskSetTemplate).GetField("_entityStates", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -39,7 +39,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Optional",
                 typeof(bool),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateTaskTemplateLink).GetProperty("Optional", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateTaskTemplateLink).GetField("<Optional>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateTaskTemplateLink).GetField("optional", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: false,
                 sentinel: false);
@@ -47,7 +47,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Repeating",
                 typeof(bool),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateTaskTemplateLink).GetProperty("Repeating", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateTaskTemplateLink).GetField("<Repeating>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateTaskTemplateLink).GetField("repeating", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: false,
                 sentinel: false);
@@ -111,14 +111,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateLink),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateTaskTemplateLink).GetProperty("TaskSetEntityState", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateTaskTemplateLink).GetField("<TaskSetEntityState>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateTaskTemplateLink).GetField("link", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             var taskTemplates = principalEntityType.AddNavigation("TaskTemplates",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.TaskSetEntityStateTaskTemplateLink>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateLink).GetProperty("TaskTemplates", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateLink).GetField("<TaskTemplates>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateLink).GetField("taskTemplates", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }
@@ -136,14 +136,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.ImmsTaskTemplate),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateTaskTemplateLink).GetProperty("TaskTemplate", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateTaskTemplateLink).GetField("<TaskTemplate>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.TaskSetEntityStateTaskTemplateLink).GetField("taskTemplate", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             var taskSetEntityStateLinks = principalEntityType.AddNavigation("TaskSetEntityStateLinks",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.TaskSetEntityStateTaskTemplateLink>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsTaskTemplate).GetProperty("TaskSetEntityStateLinks", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsTaskTemplate).GetField("<TaskSetEntityStateLinks>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsTaskTemplate).GetField("taskSetEntityStateLinks", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }

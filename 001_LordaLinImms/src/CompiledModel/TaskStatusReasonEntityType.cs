@@ -57,7 +57,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Created",
                 typeof(DateTime?),
                 propertyInfo: typeof(TaskStatusReason).GetProperty("Created", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(TaskStatusReason).GetField("<Created>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(TaskStatusReason).GetField("created", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -76,7 +76,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Disabled",
                 typeof(bool),
                 propertyInfo: typeof(TaskStatusReason).GetProperty("Disabled", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(TaskStatusReason).GetField("<Disabled>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(TaskStatusReason).GetField("disabled", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -84,7 +84,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LastModified",
                 typeof(DateTime?),
                 propertyInfo: typeof(TaskStatusReason).GetProperty("LastModified", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(TaskStatusReason).GetField("<LastModified>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(TaskStatusReason).GetField("lastModified", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -93,7 +93,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(TaskStatusReason).GetProperty("Name", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(TaskStatusReason).GetField("<Name>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(TaskStatusReason).GetField("name", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -103,7 +103,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Status",
                 typeof(global::LordaLin.Imms.Client.TaskStatus?),
                 propertyInfo: typeof(TaskStatusReason).GetProperty("Status", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(TaskStatusReason).GetField("<Status>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(TaskStatusReason).GetField("status", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -132,7 +132,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Updated",
                 typeof(DateTime?),
                 propertyInfo: typeof(TaskStatusReason).GetProperty("Updated", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(TaskStatusReason).GetField("<Updated>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(TaskStatusReason).GetField("updated", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -185,7 +185,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(TaskStatusReason).GetProperty("CreatedBy", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(TaskStatusReason).GetField("<CreatedBy>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(TaskStatusReason).GetField("createdBy", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -205,7 +205,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(TaskStatusReason).GetProperty("UpdatedBy", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(TaskStatusReason).GetField("<UpdatedBy>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(TaskStatusReason).GetField("updatedBy", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

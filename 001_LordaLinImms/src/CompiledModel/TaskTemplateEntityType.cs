@@ -39,7 +39,7 @@ namespace LordaLin.Imms.CompiledModel
             declaringEntityType.AddNavigation("CreatedBy", runtimeForeignKey, onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplate).GetProperty("CreatedBy", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplate).GetField("<CreatedBy>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplate).GetField("createdBy", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }
@@ -57,7 +57,7 @@ namespace LordaLin.Imms.CompiledModel
             declaringEntityType.AddNavigation("Permission", runtimeForeignKey, onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Permission),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplate).GetProperty("Permission", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplate).GetField("<Permission>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplate).GetField("permission", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }
@@ -75,7 +75,7 @@ namespace LordaLin.Imms.CompiledModel
             declaringEntityType.AddNavigation("Type", runtimeForeignKey, onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.TaskTemplateType),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplate).GetProperty("Type", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplate).GetField("<Type>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplate).GetField("type", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // Inverse collection on TaskTemplateType. Templates and Type must stay one
@@ -83,7 +83,7 @@ namespace LordaLin.Imms.CompiledModel
             principalEntityType.AddNavigation("Templates", runtimeForeignKey, onDependent: false,
                 typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.TaskTemplate>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplateType).GetProperty("Templates", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplateType).GetField("<Templates>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplateType).GetField("templates", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }
@@ -101,7 +101,7 @@ namespace LordaLin.Imms.CompiledModel
             declaringEntityType.AddNavigation("UpdatedBy", runtimeForeignKey, onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplate).GetProperty("UpdatedBy", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplate).GetField("<UpdatedBy>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplate).GetField("updatedBy", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }

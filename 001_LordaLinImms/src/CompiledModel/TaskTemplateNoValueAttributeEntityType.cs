@@ -119,7 +119,7 @@ namespace LordaLin.Imms.CompiledModel
             declaringEntityType.AddNavigation("Attribute", runtimeForeignKey, onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.EavAttribute),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplateNoValueAttribute).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplateNoValueAttribute).GetField("<Attribute>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplateNoValueAttribute).GetField("attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }
@@ -137,7 +137,7 @@ namespace LordaLin.Imms.CompiledModel
             declaringEntityType.AddNavigation("TaskTemplate", runtimeForeignKey, onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.TaskTemplate),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplateNoValueAttribute).GetProperty("TaskTemplate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplateNoValueAttribute).GetField("<TaskTemplate>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplateNoValueAttribute).GetField("taskTemplate", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // Inverse collection TaskTemplate.NoValueAttributes. It shares this foreign key with
@@ -145,7 +145,7 @@ namespace LordaLin.Imms.CompiledModel
             principalEntityType.AddNavigation("NoValueAttributes", runtimeForeignKey, onDependent: false,
                 typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.TaskTemplateNoValueAttribute>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplate).GetProperty("NoValueAttributes", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplate).GetField("<NoValueAttributes>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.TaskTemplate).GetField("_noValueAttributes", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
             return runtimeForeignKey;
         }

@@ -127,14 +127,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(TaskSetEntityStateTaskTemplateLink),
                 propertyInfo: typeof(TaskToTaskTemplatePrecondition).GetProperty("Link", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(TaskToTaskTemplatePrecondition).GetField("<Link>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(TaskToTaskTemplatePrecondition).GetField("link", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
 
             var preconditions = principalEntityType.AddNavigation("Preconditions",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<TaskToTaskTemplatePrecondition>),
                 propertyInfo: typeof(TaskSetEntityStateTaskTemplateLink).GetProperty("Preconditions", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(TaskSetEntityStateTaskTemplateLink).GetField("<Preconditions>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(TaskSetEntityStateTaskTemplateLink).GetField("_preconditions", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -160,7 +160,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(TaskTemplate),
                 propertyInfo: typeof(TaskToTaskTemplatePrecondition).GetProperty("PrecedingTaskTemplate", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(TaskToTaskTemplatePrecondition).GetField("<PrecedingTaskTemplate>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(TaskToTaskTemplatePrecondition).GetField("precedingTaskTemplate", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

@@ -41,7 +41,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Progress",
                 typeof(int?),
                 propertyInfo: typeof(TaskUpdate).GetProperty("Progress", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(TaskUpdate).GetField("<Progress>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(TaskUpdate).GetField("progress", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -50,7 +50,7 @@ namespace LordaLin.Imms.CompiledModel
                 "TaskReset",
                 typeof(bool),
                 propertyInfo: typeof(TaskUpdate).GetProperty("TaskReset", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(TaskUpdate).GetField("<TaskReset>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(TaskUpdate).GetField("taskReset", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -60,7 +60,7 @@ namespace LordaLin.Imms.CompiledModel
                 "TaskStatus",
                 typeof(TaskStatus?),
                 propertyInfo: typeof(TaskUpdate).GetProperty("TaskStatus", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(TaskUpdate).GetField("<TaskStatus>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(TaskUpdate).GetField("taskStatus", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -97,7 +97,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(TaskStatusReason),
                 propertyInfo: typeof(TaskUpdate).GetProperty("TaskStatusReason", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(TaskUpdate).GetField("<TaskStatusReason>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(TaskUpdate).GetField("taskStatusReason", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

@@ -58,7 +58,7 @@ namespace LordaLin.Imms.CompiledModel
                 "OrderNum",
                 typeof(int),
                 propertyInfo: typeof(TaskWT).GetProperty("OrderNum", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(TaskWT).GetField("<OrderNum>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(TaskWT).GetField("orderNum", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: false,
                 sentinel: 0);
@@ -141,14 +141,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(ImmsTask),
                 propertyInfo: typeof(TaskWT).GetProperty("Task", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(TaskWT).GetField("<Task>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(TaskWT).GetField("task", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             principalEntityType.AddNavigation("Wts",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<TaskWT>),
                 propertyInfo: typeof(ImmsTask).GetProperty("Wts", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ImmsTask).GetField("<Wts>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(ImmsTask).GetField("wts", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -172,7 +172,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(WT),
                 propertyInfo: typeof(TaskWT).GetProperty("Wt", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(TaskWT).GetField("<Wt>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(TaskWT).GetField("wt", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             principalEntityType.AddNavigation("Tasks",
                 runtimeForeignKey,

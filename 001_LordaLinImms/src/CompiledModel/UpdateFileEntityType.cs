@@ -42,7 +42,7 @@ namespace LordaLin.Imms.CompiledModel
                 "FileName",
                 typeof(string),
                 propertyInfo: typeof(UpdateFile).GetProperty("FileName", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(UpdateFile).GetField("<FileName>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(UpdateFile).GetField("fileName", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 1000);
@@ -83,7 +83,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(UpdateFile).GetProperty("Uuid", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(UpdateFile).GetField("<Uuid>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(UpdateFile).GetField("uuid", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36);
@@ -121,7 +121,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(FileMetaData),
                 propertyInfo: typeof(UpdateFile).GetProperty("MetaData", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(UpdateFile).GetField("<MetaData>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(UpdateFile).GetField("metaData", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
             return runtimeForeignKey;
         }
 
@@ -137,7 +137,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(EntityUpdate),
                 propertyInfo: typeof(UpdateFile).GetProperty("Update", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(UpdateFile).GetField("<Update>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(UpdateFile).GetField("update", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             var files = principalEntityType.AddNavigation("Files",
                 runtimeForeignKey,

@@ -48,7 +48,7 @@ namespace LordaLin.Imms.CompiledModel
                 "FileMetaDataId",
                 typeof(long?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Thumbnail).GetProperty("FileMetaDataId", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Thumbnail).GetField("\u003CFileMetaDataId\u003Ek__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Thumbnail).GetField("<FileMetaDataId>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
@@ -59,7 +59,7 @@ namespace LordaLin.Imms.CompiledModel
                 "FileName",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Thumbnail).GetProperty("FileName", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Thumbnail).GetField("\u003CFileName\u003Ek__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Thumbnail).GetField("fileName", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
@@ -72,7 +72,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Height",
                 typeof(int),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Thumbnail).GetProperty("Height", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Thumbnail).GetField("\u003CHeight\u003Ek__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Thumbnail).GetField("height", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
                 sentinel: 0);
@@ -109,7 +109,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ThumbnailForId",
                 typeof(long?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.UpdateFileThumbnail).GetProperty("ThumbnailForId", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.UpdateFileThumbnail).GetField("\u003CThumbnailForId\u003Ek__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.UpdateFileThumbnail).GetField("<ThumbnailForId>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
@@ -119,7 +119,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Width",
                 typeof(int),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Thumbnail).GetProperty("Width", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Thumbnail).GetField("\u003CWidth\u003Ek__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Thumbnail).GetField("width", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
                 sentinel: 0);
@@ -171,7 +171,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.FileMetaData),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Thumbnail).GetProperty("FileMetaData", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Thumbnail).GetField("\u003CFileMetaData\u003Ek__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Thumbnail).GetField("fileMetaData", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -193,7 +193,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.UpdateFile),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.UpdateFileThumbnail).GetProperty("ThumbnailFor", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.UpdateFileThumbnail).GetField("\u003CThumbnailFor\u003Ek__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.UpdateFileThumbnail).GetField("thumbnailFor", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
             // Inverse collection on UpdateFile. It is filled through the Thumbnails backing field,
             // so that field must exist on UpdateFile under this compiler-generated name.
@@ -202,7 +202,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.UpdateFileThumbnail>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.UpdateFile).GetProperty("Thumbnails", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.UpdateFile).GetField("\u003CThumbnails\u003Ek__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.UpdateFile).GetField("thumbnails", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;

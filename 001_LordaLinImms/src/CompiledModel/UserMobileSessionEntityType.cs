@@ -44,14 +44,14 @@ namespace LordaLin.Imms.CompiledModel {
                 "MobileApplicationId",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.UserMobileSession).GetProperty("MobileApplicationId", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.UserMobileSession).GetField("<MobileApplicationId>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.UserMobileSession).GetField("mobileApplicationId", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             var mobileDeviceToken = runtimeEntityType.AddProperty(
                 "MobileDeviceToken",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.UserMobileSession).GetProperty("MobileDeviceToken", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.UserMobileSession).GetField("<MobileDeviceToken>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.UserMobileSession).GetField("mobileDeviceToken", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // Keying on UserId alone allows at most one session row per user.
@@ -83,7 +83,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: false,
                 typeof(global::LordaLin.Imms.Data.Entities.UserMobileSession),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.User).GetProperty("MobileSession", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.User).GetField("<MobileSession>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.User).GetField("mobileSession", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
 

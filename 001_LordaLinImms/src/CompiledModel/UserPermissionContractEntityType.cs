@@ -158,7 +158,7 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: false,
                 typeof(ICollection<global::LordaLin.Imms.Data.Entities.UserPermissionContract>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.UserPermission).GetProperty("Contracts", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.UserPermission).GetField("<Contracts>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.UserPermission).GetField("contracts", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -45,7 +45,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Max",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.ValueRange).GetProperty("Max", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ValueRange).GetField("<Max>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ValueRange).GetField("max", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -53,7 +53,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Min",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.ValueRange).GetProperty("Min", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ValueRange).GetField("<Min>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ValueRange).GetField("min", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -63,7 +63,7 @@ namespace LordaLin.Imms.CompiledModel
                 "OwnerSyncId",
                 typeof(long),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.ValueRange).GetProperty("OwnerSyncId", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ValueRange).GetField("<OwnerSyncId>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ValueRange).GetField("ownerSyncId", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0L);
 
@@ -71,7 +71,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Regex",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.ValueRange).GetProperty("Regex", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ValueRange).GetField("<Regex>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ValueRange).GetField("regex", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -79,7 +79,7 @@ namespace LordaLin.Imms.CompiledModel
                 "RegexMessage",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.ValueRange).GetProperty("RegexMessage", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ValueRange).GetField("<RegexMessage>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.ValueRange).GetField("regexMessage", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 

@@ -79,7 +79,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(WT),
                 propertyInfo: typeof(WTStateUpdateRecord).GetProperty("Wt", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(WTStateUpdateRecord).GetField("<Wt>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(WTStateUpdateRecord).GetField("wt", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             var stateUpdateRecords = principalEntityType.AddNavigation("StateUpdateRecords",

@@ -47,7 +47,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Defined",
                 typeof(bool),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetProperty("Defined", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetField("<Defined>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetField("defined", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
             // Both dates pass through the same converter, so start and end are stored and read in
@@ -56,7 +56,7 @@ namespace LordaLin.Imms.CompiledModel
                 "WarrantyEnd",
                 typeof(DateTime?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetProperty("WarrantyEnd", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetField("<WarrantyEnd>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetField("warrantyEnd", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new LordaLin.Imms.Data.DateTimeValueConverter());
@@ -64,21 +64,21 @@ namespace LordaLin.Imms.CompiledModel
                 "WarrantyNotes",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetProperty("WarrantyNotes", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetField("<WarrantyNotes>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetField("warrantyNotes", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
             var warrantyRMA = runtimeEntityType.AddProperty(
                 "WarrantyRMA",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetProperty("WarrantyRMA", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetField("<WarrantyRMA>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetField("warrantyRma", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
             var warrantyStart = runtimeEntityType.AddProperty(
                 "WarrantyStart",
                 typeof(DateTime?),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetProperty("WarrantyStart", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetField("<WarrantyStart>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetField("warrantyStart", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new LordaLin.Imms.Data.DateTimeValueConverter());
@@ -126,7 +126,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(LordaLin.Imms.Data.Entities.Warranty),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssetBase).GetProperty("Warranty", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetBase).GetField("<Warranty>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssetBase).GetField("warranty", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
 
@@ -147,7 +147,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Organization),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetProperty("WarrantyVendor", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetField("<WarrantyVendor>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.Warranty).GetField("warrantyVendor", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -56,7 +56,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Defined",
                 typeof(bool),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetProperty("Defined", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetField("<Defined>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetField("defined", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 sentinel: false);
 
@@ -66,7 +66,7 @@ namespace LordaLin.Imms.CompiledModel
                 "WarrantyEnd",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetProperty("WarrantyEnd", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetField("<WarrantyEnd>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetField("warrantyEnd", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 nullable: true,
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());
@@ -75,7 +75,7 @@ namespace LordaLin.Imms.CompiledModel
                 "WarrantyNotes",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetProperty("WarrantyNotes", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetField("<WarrantyNotes>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetField("warrantyNotes", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 nullable: true);
 
@@ -83,7 +83,7 @@ namespace LordaLin.Imms.CompiledModel
                 "WarrantyRMA",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetProperty("WarrantyRMA", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetField("<WarrantyRMA>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetField("warrantyRma", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 nullable: true);
 
@@ -93,7 +93,7 @@ namespace LordaLin.Imms.CompiledModel
                 "WarrantyStart",
                 typeof(DateTime?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetProperty("WarrantyStart", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetField("<WarrantyStart>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetField("warrantyStart", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 nullable: true,
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 valueConverter: new global::LordaLin.Imms.Data.DateTimeValueConverter());

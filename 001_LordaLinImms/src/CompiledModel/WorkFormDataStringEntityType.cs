@@ -76,7 +76,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormDataValue).GetProperty("Uuid", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormDataValue).GetField("<Uuid>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormDataValue).GetField("uuid", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36);
@@ -136,7 +136,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.WorkFormData),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormDataValue).GetProperty("Snapshot", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormDataValue).GetField("<Snapshot>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormDataValue).GetField("snapshot", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 eagerLoaded: false,
                 propertyAccessMode: PropertyAccessMode.PreferProperty);
 
@@ -148,7 +148,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.WorkFormDataString>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormNativeData).GetProperty("DataStringValues", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormNativeData).GetField("<DataStringValues>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormNativeData).GetField("dataStringValues", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 eagerLoaded: false,
                 propertyAccessMode: PropertyAccessMode.PreferProperty);
             return runtimeForeignKey;
@@ -170,7 +170,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.WorkFormValueString),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormDataString).GetProperty("Value", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormDataString).GetField("<Value>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormDataString).GetField("value", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 eagerLoaded: false,
                 propertyAccessMode: PropertyAccessMode.PreferProperty);
             return runtimeForeignKey;

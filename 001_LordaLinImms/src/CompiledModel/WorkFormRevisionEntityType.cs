@@ -38,11 +38,11 @@ namespace LordaLin.Imms.CompiledModel
 
             // Navigations are read and written through the compiler-generated backing field, so
             // renaming the Form auto-property breaks the field lookup.
-            declaringEntityType.AddNavigation("Form", runtimeForeignKey, onDependent: true, typeof(LordaLin.Imms.Data.Entities.WorkForm), propertyInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormRevision).GetProperty("Form", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance), fieldInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormRevision).GetField("<Form>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
+            declaringEntityType.AddNavigation("Form", runtimeForeignKey, onDependent: true, typeof(LordaLin.Imms.Data.Entities.WorkForm), propertyInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormRevision).GetProperty("Form", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance), fieldInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormRevision).GetField("form", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
 
             // The inverse collection lets a form reach its revisions; it shares the same foreign
             // key, so both ends stay in step when tracked.
-            principalEntityType.AddNavigation("Revisions", runtimeForeignKey, onDependent: false, typeof(ICollection<LordaLin.Imms.Data.Entities.WorkFormRevision>), propertyInfo: typeof(LordaLin.Imms.Data.Entities.WorkForm).GetProperty("Revisions", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance), fieldInfo: typeof(LordaLin.Imms.Data.Entities.WorkForm).GetField("<Revisions>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
+            principalEntityType.AddNavigation("Revisions", runtimeForeignKey, onDependent: false, typeof(ICollection<LordaLin.Imms.Data.Entities.WorkFormRevision>), propertyInfo: typeof(LordaLin.Imms.Data.Entities.WorkForm).GetProperty("Revisions", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance), fieldInfo: typeof(LordaLin.Imms.Data.Entities.WorkForm).GetField("revs", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
         }

@@ -122,7 +122,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade);
 
-            declaringEntityType.AddNavigation("Choice", runtimeForeignKey, onDependent: true, typeof(LordaLin.Imms.Data.Entities.AttributeChoice), propertyInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormSectionConditionChoice).GetProperty("Choice", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance), fieldInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormSectionConditionChoice).GetField("<Choice>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
+            declaringEntityType.AddNavigation("Choice", runtimeForeignKey, onDependent: true, typeof(LordaLin.Imms.Data.Entities.AttributeChoice), propertyInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormSectionConditionChoice).GetProperty("Choice", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance), fieldInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormSectionConditionChoice).GetField("choice", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
         }
@@ -138,11 +138,11 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade);
 
-            declaringEntityType.AddNavigation("Condition", runtimeForeignKey, onDependent: true, typeof(LordaLin.Imms.Data.Entities.WorkFormSectionCondition), propertyInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormSectionConditionChoice).GetProperty("Condition", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance), fieldInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormSectionConditionChoice).GetField("<Condition>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
+            declaringEntityType.AddNavigation("Condition", runtimeForeignKey, onDependent: true, typeof(LordaLin.Imms.Data.Entities.WorkFormSectionCondition), propertyInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormSectionConditionChoice).GetProperty("Condition", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance), fieldInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormSectionConditionChoice).GetField("condition", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
 
             // Choices on the condition is the inverse of this key, so adding an item to that
             // collection sets ConditionId when changes are detected.
-            principalEntityType.AddNavigation("Choices", runtimeForeignKey, onDependent: false, typeof(ICollection<LordaLin.Imms.Data.Entities.WorkFormSectionConditionChoice>), propertyInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormSectionCondition).GetProperty("Choices", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance), fieldInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormSectionCondition).GetField("<Choices>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
+            principalEntityType.AddNavigation("Choices", runtimeForeignKey, onDependent: false, typeof(ICollection<LordaLin.Imms.Data.Entities.WorkFormSectionConditionChoice>), propertyInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormSectionCondition).GetProperty("Choices", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance), fieldInfo: typeof(LordaLin.Imms.Data.Entities.WorkFormSectionCondition).GetField("choices", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
         }

@@ -96,7 +96,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(WorkFormAttribute),
                 propertyInfo: typeof(WorkFormSectionCondition).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(WorkFormSectionCondition).GetField("<Attribute>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(WorkFormSectionCondition).GetField("attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -115,7 +115,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(WorkFormSection),
                 propertyInfo: typeof(WorkFormSectionCondition).GetProperty("Section", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(WorkFormSectionCondition).GetField("<Section>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(WorkFormSectionCondition).GetField("section", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             var condition = principalEntityType.AddNavigation("Condition",
@@ -123,7 +123,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(WorkFormSectionCondition),
                 propertyInfo: typeof(WorkFormSection).GetProperty("Condition", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(WorkFormSection).GetField("<Condition>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(WorkFormSection).GetField("condition", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -121,7 +121,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.DeviceType),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormSectionDeviceType).GetProperty("DeviceType", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormSectionDeviceType).GetField("<DeviceType>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormSectionDeviceType).GetField("deviceType", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -140,7 +140,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.WorkFormSection),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormSectionDeviceType).GetProperty("Section", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormSectionDeviceType).GetField("<Section>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormSectionDeviceType).GetField("section", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             // This is the inverse collection on WorkFormSection. Its DeviceTypes property holds
@@ -150,7 +150,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.WorkFormSectionDeviceType>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormSection).GetProperty("DeviceTypes", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormSection).GetField("<DeviceTypes>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.WorkFormSection).GetField("deviceTypes", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;

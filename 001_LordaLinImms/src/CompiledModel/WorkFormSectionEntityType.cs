@@ -48,7 +48,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(WorkFormSection).GetProperty("Description", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(WorkFormSection).GetField("<Description>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(WorkFormSection).GetField("description", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 8000);
@@ -56,7 +56,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LastModified",
                 typeof(DateTime?),
                 propertyInfo: typeof(WorkFormSection).GetProperty("LastModified", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(WorkFormSection).GetField("<LastModified>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(WorkFormSection).GetField("lastModified", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -64,7 +64,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Layout",
                 typeof(SectionPrintLayoutType?),
                 propertyInfo: typeof(WorkFormSection).GetProperty("Layout", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(WorkFormSection).GetField("<Layout>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(WorkFormSection).GetField("layout", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -72,14 +72,14 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(WorkFormSection).GetProperty("Name", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(WorkFormSection).GetField("<Name>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(WorkFormSection).GetField("name", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
             var OrderNum = runtimeEntityType.AddProperty(
                 "OrderNum",
                 typeof(int),
                 propertyInfo: typeof(WorkFormSection).GetProperty("OrderNum", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(WorkFormSection).GetField("<OrderNum>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(WorkFormSection).GetField("orderNum", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0);
             var ParentSectionId = runtimeEntityType.AddProperty(
@@ -93,7 +93,7 @@ namespace LordaLin.Imms.CompiledModel
                 "PrintConfig",
                 typeof(string),
                 propertyInfo: typeof(WorkFormSection).GetProperty("PrintConfig", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(WorkFormSection).GetField("<PrintConfig>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(WorkFormSection).GetField("printConfig", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 2000);
@@ -159,14 +159,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(WorkFormSection),
                 propertyInfo: typeof(WorkFormSection).GetProperty("ParentSection", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(WorkFormSection).GetField("<ParentSection>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(WorkFormSection).GetField("parentSection", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             var SubSections = principalEntityType.AddNavigation("SubSections",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(ICollection<WorkFormSection>),
                 propertyInfo: typeof(WorkFormSection).GetProperty("SubSections", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(WorkFormSection).GetField("<SubSections>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(WorkFormSection).GetField("subSections", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -186,14 +186,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(WorkFormRevision),
                 propertyInfo: typeof(WorkFormSection).GetProperty("Revision", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(WorkFormSection).GetField("<Revision>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(WorkFormSection).GetField("revision", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             var Sections = principalEntityType.AddNavigation("Sections",
                 runtimeForeignKey0,
                 onDependent: false,
                 typeof(ICollection<WorkFormSection>),
                 propertyInfo: typeof(WorkFormRevision).GetProperty("Sections", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(WorkFormRevision).GetField("<Sections>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(WorkFormRevision).GetField("sections", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey0;
         }
