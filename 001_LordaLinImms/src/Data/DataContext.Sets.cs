@@ -6,28 +6,29 @@ namespace LordaLin.Imms.Data;
 
 /// <summary>
 /// The entity sets and helpers that callers reach through a <see cref="DataContext"/> instance.
-/// Each set is <see cref="DbContext.Set{TEntity}()"/> of its entity, so the model stays the one
-/// that the entity configurations build.
+/// EF Core names a root entity's table after a DbSet property, so the sets are plain queries and
+/// every table keeps its entity's name, the one the import handlers write; ImmsTasks, whose
+/// callers need a DbSet, is of a derived type that shares its root's table.
 /// </summary>
 public sealed partial class DataContext
 {
-    public DbSet<User> Users => Set<User>();
+    public IQueryable<User> Users => Set<User>();
 
     public DbSet<ImmsTask> ImmsTasks => Set<ImmsTask>();
 
-    public DbSet<TaskSetTemplate> TaskSetTemplates => Set<TaskSetTemplate>();
+    public IQueryable<TaskSetTemplate> TaskSetTemplates => Set<TaskSetTemplate>();
 
-    public DbSet<TaskTemplate> TaskTemplates => Set<TaskTemplate>();
+    public IQueryable<TaskTemplate> TaskTemplates => Set<TaskTemplate>();
 
-    public DbSet<Asset> Assets => Set<Asset>();
+    public IQueryable<Asset> Assets => Set<Asset>();
 
-    public DbSet<EavAttribute> EavAttributes => Set<EavAttribute>();
+    public IQueryable<EavAttribute> EavAttributes => Set<EavAttribute>();
 
-    public DbSet<DeviceState> DeviceStates => Set<DeviceState>();
+    public IQueryable<DeviceState> DeviceStates => Set<DeviceState>();
 
-    public DbSet<ProductionCell> ProductionCells => Set<ProductionCell>();
+    public IQueryable<ProductionCell> ProductionCells => Set<ProductionCell>();
 
-    public DbSet<SRCategory> SrCategories => Set<SRCategory>();
+    public IQueryable<SRCategory> SrCategories => Set<SRCategory>();
 
     /// <summary>
     /// The queryable set of an entity type known at compile time; the typed form of the
