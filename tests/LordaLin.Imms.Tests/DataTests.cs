@@ -1,0 +1,68 @@
+using LordaLin.Imms.Utilities.DataLoader;
+using Microsoft.Data.Sqlite;
+
+namespace LordaLin.Imms.Tests;
+
+public class DataTests
+{
+    /// <summary>The schema scripts the core embeds for DbUp, in the order DbUp runs them (by name).</summary>
+    private static void CreateSchema(SqliteConnection connection)
+    {
+        var assembly = typeof(DataLoaderType).Assembly;
+        var scripts = assembly.GetManifestResourceNames()
+            .Where(it => it.StartsWith("LordaLin.Imms.Data.Migrations.", StringComparison.Ordinal) && it.EndsWith(".sql", StringComparison.OrdinalIgnoreCase))
+            .Order(StringComparer.Ordinal)
+            .ToList();
+        Assert.NotEmpty(scripts);
+        foreach (var name in scripts)
+        {
+            using var reader = new StreamReader(assembly.GetManifestResourceStream(name)!);
+            using var command = connection.CreateCommand();
+            command.CommandText = reader.ReadToEnd();
+            command.ExecuteNonQuery();
+        }
+    }
+
+    private static List<long> SearchAssets(SqliteConnection connection, string query)
+    {
+        // The shape the search actions query: the table-named column equals the query, by rank.
+        using var command = connection.CreateCommand();
+        command.CommandText = "SELECT RowId FROM FTS_Asset WHERE FTS_Asset = $query ORDER BY Rank";
+        command.Parameters.AddWithValue("$query", query);
+        using var reader = command.ExecuteReader();
+        var ids = new List<long>();
+        while (reader.Read())
+            ids.Add(reader.GetInt64(0));
+        return ids;
+    }
+
+    private static void Execute(SqliteConnection connection, string sql, params (string Name, object Value)[] parameters)
+    {
+        using var command = connection.CreateCommand();
+        command.CommandText = sql;
+        foreach (var (name, value) in parameters)
+            command.Parameters.AddWithValue(name, value);
+        command.ExecuteNonQuery();
+    }
+
+    [Fact]
+    public void NewDatabaseSchemaKeepsFullTextIndexInStepWithItsTable()
+    {
+        using var connection = new SqliteConnection("Data Source=:memory:");
+        connection.Open();
+        CreateSchema(connection);
+
+        Execute(connection,
+            "INSERT INTO Asset (Id, Name, Tag, SyncStatus, MarkedForPurge, ChildrenCount, Disabled, Leased, Purchased, UnderWarranty) " +
+            "VALUES ($id, $name, $tag, 0, 0, 0, 0, 0, 0, 0)",
+            ("$id", 7L), ("$name", "Feed pump"), ("$tag", "P-100"));
+        Assert.Equal([7L], SearchAssets(connection, "pump"));
+
+        Execute(connection, "UPDATE Asset SET Name = $name WHERE Id = $id", ("$id", 7L), ("$name", "Drain valve"));
+        Assert.Empty(SearchAssets(connection, "pump"));
+        Assert.Equal([7L], SearchAssets(connection, "valve"));
+
+        Execute(connection, "DELETE FROM Asset WHERE Id = $id", ("$id", 7L));
+        Assert.Empty(SearchAssets(connection, "valve"));
+    }
+}
