@@ -50,7 +50,7 @@ public class UserRoleEntityType
             "ContainerId",
             typeof(long?),
             propertyInfo: typeof(LordaLin.Imms.Data.Entities.UserRole).GetProperty("ContainerId", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
-            fieldInfo: typeof(LordaLin.Imms.Data.Entities.UserRole).GetField("<ContainerId>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(LordaLin.Imms.Data.Entities.UserRole).GetField("containerId", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
             propertyAccessMode: PropertyAccessMode.Field,
             nullable: true);
 
@@ -134,7 +134,7 @@ public class UserRoleEntityType
             onDependent: true,
             typeof(LordaLin.Imms.Data.Entities.Role),
             propertyInfo: typeof(LordaLin.Imms.Data.Entities.UserRole).GetProperty("Role", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
-            fieldInfo: typeof(LordaLin.Imms.Data.Entities.UserRole).GetField("<Role>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(LordaLin.Imms.Data.Entities.UserRole).GetField("role", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
             propertyAccessMode: PropertyAccessMode.Field);
 
         return runtimeForeignKey;
@@ -154,7 +154,7 @@ public class UserRoleEntityType
             onDependent: true,
             typeof(LordaLin.Imms.Data.Entities.User),
             propertyInfo: typeof(LordaLin.Imms.Data.Entities.UserRole).GetProperty("User", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
-            fieldInfo: typeof(LordaLin.Imms.Data.Entities.UserRole).GetField("<User>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(LordaLin.Imms.Data.Entities.UserRole).GetField("user", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
             propertyAccessMode: PropertyAccessMode.Field);
 
         // Only the user side has an inverse collection (User.Roles); the role side in
@@ -164,7 +164,7 @@ public class UserRoleEntityType
             onDependent: false,
             typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.UserRole>),
             propertyInfo: typeof(LordaLin.Imms.Data.Entities.User).GetProperty("Roles", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
-            fieldInfo: typeof(LordaLin.Imms.Data.Entities.User).GetField("<Roles>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
+            fieldInfo: typeof(LordaLin.Imms.Data.Entities.User).GetField("roles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
             propertyAccessMode: PropertyAccessMode.Field);
 
         return runtimeForeignKey;

@@ -37,7 +37,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Data",
                 typeof(byte[]),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdatePayload).GetProperty("Data", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdatePayload).GetField("<Data>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdatePayload).GetField("_data", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             // The entity's own JobId holds the foreign key. Its sentinel is 0, so a JobId of 0
             // counts as unset, not as a real job id.
@@ -68,7 +68,7 @@ namespace LordaLin.Imms.CompiledModel {
                 "Type",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdatePayload).GetProperty("Type", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdatePayload).GetField("<Type>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdatePayload).GetField("_type", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             // Id alone is the primary key; after a save it is never changed, because
             // afterSaveBehavior Throw rejects any edit.
@@ -108,13 +108,13 @@ namespace LordaLin.Imms.CompiledModel {
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdatePayload).GetProperty("Job", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdatePayload).GetField("<Job>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdatePayload).GetField("_job", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             // The inverse navigation lets a job reach its single payload. onDependent false marks
             // the job as the principal side.
             principalEntityType.AddNavigation("Payload", runtimeForeignKey, onDependent: false, typeof(global::LordaLin.Imms.Data.Entities.ServerUpdatePayload), 
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetProperty("Payload", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("<Payload>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ServerUpdateJob).GetField("_payload", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
