@@ -6,6 +6,8 @@ using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.Data.Extensions;
 
+using Color = System.Drawing.Color;
+
 public static class AssetExtensions
 {
     /// <summary>

@@ -4,6 +4,8 @@ using System.Drawing;
 
 namespace LordaLin.Imms.Data.Extensions;
 
+using Color = System.Drawing.Color;
+
 public static class TaskStatusExtensions
 {
     public static bool CanInProgress(this TaskStatus? status)

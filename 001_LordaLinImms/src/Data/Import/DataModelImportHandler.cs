@@ -19,6 +19,8 @@ using Newtonsoft.Json.Converters;
 
 namespace LordaLin.Imms.Data.Import;
 
+using Activity = System.Diagnostics.Activity;
+
 [RequiresUnreferencedCode("Uses Activator.CreateInstance to instantiate handler types from assembly scanning")]
 internal abstract class DataModelImportHandler : IDataModelImportHandler
 {
