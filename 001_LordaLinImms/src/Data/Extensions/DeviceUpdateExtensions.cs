@@ -5,6 +5,8 @@ using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.Data.Extensions;
 
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
+
 public static class DeviceUpdateExtensions
 {
     /// <summary>

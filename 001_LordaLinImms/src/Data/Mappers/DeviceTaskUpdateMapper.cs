@@ -3,6 +3,8 @@ using LordaLin.Imms.Data.Entities;
 
 namespace LordaLin.Imms.Data.Mappers;
 
+using DeviceTaskUpdate = LordaLin.Imms.Data.Entities.DeviceTaskUpdate;
+
 /// <summary>
 /// Converts device task updates: shared task update fields, the device history entry and the
 /// referenced model version.

@@ -8,6 +8,8 @@ using Microsoft.EntityFrameworkCore;
 
 namespace LordaLin.Imms.Data.Queries;
 
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
+
 public static class DeviceQueries
 {
     

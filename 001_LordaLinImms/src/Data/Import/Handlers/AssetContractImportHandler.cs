@@ -23,7 +23,7 @@ internal sealed class AssetContractImportHandler : CompositeKeyImportHandler
     /// <summary>
     /// These columns form the composite lookup key, both stored as 64-bit integers.
     /// </summary>
-    protected override IReadOnlyList<(string Name, DbType DbType)> TargetedLookupColumns => [(AssetIdColumn, DbType.Int64), (ContractIdColumn, DbType.Int64)];
+    protected override IReadOnlyList<(string Column, DbType DbType)> TargetedLookupColumns => [(AssetIdColumn, DbType.Int64), (ContractIdColumn, DbType.Int64)];
 
     internal AssetContractImportHandler() : base(nameof(AssetContract), typeof(AssetContract_DTO))
     {

@@ -20,7 +20,7 @@ namespace LordaLin.Imms.Data.Import.Handlers
         /// changing the order would make keys from the server and keys from the database stop
         /// matching.
         /// </summary>
-        protected override IReadOnlyList<(string Name, DbType type)> TargetedLookupColumns =>
+        protected override IReadOnlyList<(string Column, DbType DbType)> TargetedLookupColumns =>
             new[] {
                 (ContractIdColumn, DbType.Int64),
                 (WorkFormIdColumn, DbType.Int64),

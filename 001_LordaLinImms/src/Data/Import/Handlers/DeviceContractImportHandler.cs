@@ -17,7 +17,7 @@ internal sealed class DeviceContractImportHandler : CompositeKeyImportHandler
 	private const string ContractIdColumn = "ContractId";
 
 	/// <inheritdoc />
-	protected override IReadOnlyList<(string ColumnName, DbType DbType)> TargetedLookupColumns =>
+	protected override IReadOnlyList<(string Column, DbType DbType)> TargetedLookupColumns =>
 		new[]
 		{
 			(ColumnName: DeviceIdColumn, DbType: DbType.Int64),

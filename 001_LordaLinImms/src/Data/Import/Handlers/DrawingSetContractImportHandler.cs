@@ -22,7 +22,7 @@ namespace LordaLin.Imms.Data.Import.Handlers
         /// These are the columns that make up the composite key. Their order matches the tuple
         /// order built in TryAdd and LoadIdMap, with DrawingSet first and Contract second.
         /// </summary>
-        protected override IReadOnlyList<(string Column, DbType Type)> TargetedLookupColumns => new List<(string Column, DbType Type)>
+        protected override IReadOnlyList<(string Column, DbType DbType)> TargetedLookupColumns => new List<(string Column, DbType DbType)>
         {
             (DrawingSetIdColumn, DbType.Int64),
             (ContractIdColumn, DbType.Int64),

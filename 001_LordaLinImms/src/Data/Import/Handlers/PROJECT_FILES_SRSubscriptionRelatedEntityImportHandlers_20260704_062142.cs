@@ -283,7 +283,7 @@ namespace LordaLin.Imms.Data.Import.Handlers
         /// A new array is returned on each read, so callers cannot change the handler's lookup
         /// columns.
         /// </summary>
-        protected override IReadOnlyList<(string ColumnName, DbType DbType)> TargetedLookupColumns
+        protected override IReadOnlyList<(string Column, DbType DbType)> TargetedLookupColumns
         {
             get
             {

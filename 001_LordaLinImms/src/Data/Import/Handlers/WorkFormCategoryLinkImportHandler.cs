@@ -44,7 +44,7 @@ internal sealed class WorkFormCategoryLinkImportHandler : CompositeKeyImportHand
         public DateTime? LastModified { get => Category.LastModified; set => Category.LastModified = value; }
     }
 
-    protected override IReadOnlyList<(string Name, DbType Type)> TargetedLookupColumns =>
+    protected override IReadOnlyList<(string Column, DbType DbType)> TargetedLookupColumns =>
     [
         (FormIdColumn, DbType.Int64),
         (CategoryIdColumn, DbType.Int64)

@@ -22,7 +22,7 @@ internal sealed class WorkFormDeviceTypeImportHandler : CompositeKeyImportHandle
 	/// Gives the order of the key columns; it must match the tuple order used in TryAdd and
 	/// LoadIdMap, which is DeviceType first, then WorkForm.
 	/// </summary>
-	protected override IReadOnlyList<(string column, System.Data.DbType type)> TargetedLookupColumns => [(DeviceTypeIdColumn, System.Data.DbType.Int64), (WorkFormIdColumn, System.Data.DbType.Int64)];
+	protected override IReadOnlyList<(string Column, DbType DbType)> TargetedLookupColumns => [(DeviceTypeIdColumn, System.Data.DbType.Int64), (WorkFormIdColumn, System.Data.DbType.Int64)];
 
 	internal WorkFormDeviceTypeImportHandler() : base("WorkFormDeviceType", [typeof(WorkFormDeviceType_DTO)]) { }
 
