@@ -1,5 +1,7 @@
 namespace LordaLin.Imms.Data.Extensions;
 
+using UpdateModel = LordaLin.Imms.Models.BaseUpdateListModel.UpdateModel;
+
 /// <summary>
 /// Provides useful extensions to the <see cref="SRUpdate"/> entity.
 /// </summary>

@@ -6,6 +6,8 @@ using static LordaLin.Imms.Models.BaseUpdateListModel;
 
 namespace LordaLin.Imms.Data.Extensions;
 
+using UpdateModel = LordaLin.Imms.Models.BaseUpdateListModel.UpdateModel;
+
 /// <summary>
 /// Provides extension methods for querying and updating WorkTicketUpdate entities within the application.
 /// </summary>

@@ -11,7 +11,7 @@ namespace LordaLin.Imms.Data.Import;
 /// </summary>
 internal abstract class CompositeKeyImportHandler : DataModelImportHandler
 {
-    protected CompositeKeyImportHandler(string tableName, IReadOnlyCollection<Type> inputTypes)
+    protected CompositeKeyImportHandler(string tableName, params IReadOnlyCollection<Type> inputTypes)
         : base(tableName, inputTypes)
     {
     }

@@ -101,7 +101,7 @@ internal abstract class DataModelImportHandler : IDataModelImportHandler
                 it => (IReadOnlyList<IDataModelImportHandler>)it.Select(x => x.Value).ToArray());
     }
 
-    protected DataModelImportHandler(string tableName, IReadOnlyCollection<Type> inputTypes)
+    protected DataModelImportHandler(string tableName, params IReadOnlyCollection<Type> inputTypes)
     {
         TableName = tableName ?? throw new ArgumentNullException(nameof(tableName));
         InputTypes = inputTypes ?? throw new ArgumentNullException(nameof(inputTypes));

@@ -10,7 +10,7 @@ namespace LordaLin.Imms.Data.Import;
 /// </summary>
 internal abstract class SyncIdImportHandler : DataModelImportHandler
 {
-    protected SyncIdImportHandler(string tableName, IReadOnlyCollection<Type> inputTypes) : base(tableName, inputTypes) { }
+    protected SyncIdImportHandler(string tableName, params IReadOnlyCollection<Type> supportedTypes) : base(tableName, supportedTypes) { }
 
     public override int Order => 0;
 

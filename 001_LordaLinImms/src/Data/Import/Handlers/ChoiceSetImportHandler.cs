@@ -109,10 +109,10 @@ namespace LordaLin.Imms.Data.Import.Handlers
 				BindId(cmd.Parameters[0], id);
 				BindSyncId(cmd.Parameters[1], choiceSet_DTO.Id);
 				BindSyncStatus(cmd.Parameters[2], choiceSet_DTO);
-						BindValue(cmd.Parameters[3], columnName: "Description", propertyType: typeof(string), refValue: choiceSet_DTO.Description);
-						BindValue(cmd.Parameters[4], columnName: "Name", propertyType: typeof(string), refValue: choiceSet_DTO.Name);
-						BindValue(cmd.Parameters[5], columnName: "Ordinal", propertyType: typeof(bool), refValue: choiceSet_DTO.Ordinal);
-						BindValue(cmd.Parameters[6], columnName: "Uuid", propertyType: typeof(string), refValue: choiceSet_DTO.Uuid);
+						BindValue(cmd.Parameters[3], "Description", typeof(string), choiceSet_DTO.Description);
+						BindValue(cmd.Parameters[4], "Name", typeof(string), choiceSet_DTO.Name);
+						BindValue(cmd.Parameters[5], "Ordinal", typeof(bool), choiceSet_DTO.Ordinal);
+						BindValue(cmd.Parameters[6], "Uuid", typeof(string), choiceSet_DTO.Uuid);
 					BindDiscriminator(cmd.Parameters[7], nameof(ChoiceSet));
 
 			}

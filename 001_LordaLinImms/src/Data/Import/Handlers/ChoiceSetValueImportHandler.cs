@@ -94,13 +94,13 @@ namespace LordaLin.Imms.Data.Import.Handlers
 				BindId(cmd.Parameters[0], id);
 				BindSyncId(cmd.Parameters[1], choiceSetValue_DTO.Id);
 				BindSyncStatus(cmd.Parameters[2], choiceSetValue_DTO);
-						BindValue(cmd.Parameters[3], columnName: "Magnitude", propertyType: typeof(int?), refValue: choiceSetValue_DTO.Magnitude);
-						BindValue(cmd.Parameters[4], columnName: "Uuid", propertyType: typeof(string), refValue: choiceSetValue_DTO.Uuid);
-						BindValue(cmd.Parameters[5], columnName: "Value", propertyType: typeof(string), refValue: choiceSetValue_DTO.Value);
+						BindValue(cmd.Parameters[3], "Magnitude", typeof(int?), choiceSetValue_DTO.Magnitude);
+						BindValue(cmd.Parameters[4], "Uuid", typeof(string), choiceSetValue_DTO.Uuid);
+						BindValue(cmd.Parameters[5], "Value", typeof(string), choiceSetValue_DTO.Value);
 						// Maps the server-side ChoiceSet reference to the local ChoiceSet Id
 						// through idSet and modelSet, so the parent must be known to these maps
 						// for the link to resolve.
-						BindForeignKey(cmd.Parameters[6], parameterName: "ChoiceSetId", targetTableName: "ChoiceSet", refValue: choiceSetValue_DTO.ChoiceSet, modelSet: modelSet, idSet: idSet);
+						BindForeignKey(cmd.Parameters[6], "ChoiceSetId", "ChoiceSet", choiceSetValue_DTO.ChoiceSet, modelSet: modelSet, idSet: idSet);
 					}
 
 		}

@@ -146,20 +146,20 @@ namespace LordaLin.Imms.Data.Import.Handlers
 				BindId(cmd.Parameters[0], id);
 				BindSyncId(cmd.Parameters[1], contactVerification_DTO.Id);
 				BindSyncStatus(cmd.Parameters[2], contactVerification_DTO);
-						BindValue(cmd.Parameters[3], columnName: "Challenge", propertyType: typeof(string), refValue: contactVerification_DTO.Challenge);
-						BindValue(cmd.Parameters[4], columnName: "ChallengeAttempts", propertyType: typeof(int), refValue: contactVerification_DTO.ChallengeAttempts);
-						BindValue(cmd.Parameters[5], columnName: "Description", propertyType: typeof(string), refValue: contactVerification_DTO.Description);
-						BindValue(cmd.Parameters[6], columnName: "Destination", propertyType: typeof(string), refValue: contactVerification_DTO.Destination);
+						BindValue(cmd.Parameters[3], "Challenge", typeof(string), contactVerification_DTO.Challenge);
+						BindValue(cmd.Parameters[4], "ChallengeAttempts", typeof(int), contactVerification_DTO.ChallengeAttempts);
+						BindValue(cmd.Parameters[5], "Description", typeof(string), contactVerification_DTO.Description);
+						BindValue(cmd.Parameters[6], "Destination", typeof(string), contactVerification_DTO.Destination);
 						BindDiscriminator(cmd.Parameters[7], nameof(ContactVerification));
 
 						// Person and PointOfContact references become local Ids, and either may be
 						// null.
-						BindForeignKey(cmd.Parameters[8], parameterName: "PersonId", targetTableName: "Person", refValue: contactVerification_DTO.Person, modelSet: modelSet, idSet: idSet);
-						BindForeignKey(cmd.Parameters[9], parameterName: "PocId", targetTableName: "PointOfContact", refValue: contactVerification_DTO.Poc, modelSet: modelSet, idSet: idSet);
-						BindValue(cmd.Parameters[10], columnName: "State", propertyType: typeof(ContactState?), refValue: contactVerification_DTO.State);
-						BindValue(cmd.Parameters[11], columnName: "Type", propertyType: typeof(ContactType?), refValue: contactVerification_DTO.Type);
-						BindValue(cmd.Parameters[12], columnName: "Updated", propertyType: typeof(DateTime?), refValue: contactVerification_DTO.Updated);
-						BindValue(cmd.Parameters[13], columnName: "Uuid", propertyType: typeof(string), refValue: contactVerification_DTO.Uuid);
+						BindForeignKey(cmd.Parameters[8], "PersonId", "Person", contactVerification_DTO.Person, modelSet: modelSet, idSet: idSet);
+						BindForeignKey(cmd.Parameters[9], "PocId", "PointOfContact", contactVerification_DTO.Poc, modelSet: modelSet, idSet: idSet);
+						BindValue(cmd.Parameters[10], "State", typeof(ContactState?), contactVerification_DTO.State);
+						BindValue(cmd.Parameters[11], "Type", typeof(ContactType?), contactVerification_DTO.Type);
+						BindValue(cmd.Parameters[12], "Updated", typeof(DateTime?), contactVerification_DTO.Updated);
+						BindValue(cmd.Parameters[13], "Uuid", typeof(string), contactVerification_DTO.Uuid);
 					}
 
 			// The subtype checks come after the base block so their discriminator replaces the

@@ -78,8 +78,8 @@ namespace LordaLin.Imms.Data.Import.Handlers
 				BindSyncId(cmd.Parameters[1], contractDefaultAssignee_DTO.Id);
 				BindSyncStatus(cmd.Parameters[2], contractDefaultAssignee_DTO);
 					// UserId points to the Person table, not a separate user table.
-					BindForeignKey(cmd.Parameters[3], parameterName: "UserId", targetTableName: "Person", refValue: contractDefaultAssignee_DTO.User, modelSet: modelSet, idSet: idSet);
-						BindForeignKey(cmd.Parameters[4], parameterName: "ContractId", targetTableName: "Contract", refValue: contractDefaultAssignee_DTO.Contract, modelSet: modelSet, idSet: idSet);
+					BindForeignKey(cmd.Parameters[3], "UserId", "Person", contractDefaultAssignee_DTO.User, modelSet: modelSet, idSet: idSet);
+						BindForeignKey(cmd.Parameters[4], "ContractId", "Contract", contractDefaultAssignee_DTO.Contract, modelSet: modelSet, idSet: idSet);
 					}
 
 		}

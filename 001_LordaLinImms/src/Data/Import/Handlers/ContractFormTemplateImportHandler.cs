@@ -89,9 +89,9 @@ namespace LordaLin.Imms.Data.Import.Handlers
 				BindSyncStatus(cmd.Parameters[2], contractFormTemplate_DTO);
 						// Both references are mapped to local Ids through idSet, so the linked
 						// Contract and FileMetaData rows must already have known Ids.
-						BindForeignKey(cmd.Parameters[3], parameterName: "ContractId", targetTableName: "Contract", refValue: contractFormTemplate_DTO.Contract, modelSet: modelSet, idSet: idSet);
-						BindForeignKey(cmd.Parameters[4], parameterName: "FileMetaDataId", targetTableName: "FileMetaData", refValue: contractFormTemplate_DTO.FileMetaData, modelSet: modelSet, idSet: idSet);
-						BindValue(cmd.Parameters[5], columnName: "FileName", propertyType: typeof(string), refValue: contractFormTemplate_DTO.FileName);
+						BindForeignKey(cmd.Parameters[3], "ContractId", "Contract", contractFormTemplate_DTO.Contract, modelSet: modelSet, idSet: idSet);
+						BindForeignKey(cmd.Parameters[4], "FileMetaDataId", "FileMetaData", contractFormTemplate_DTO.FileMetaData, modelSet: modelSet, idSet: idSet);
+						BindValue(cmd.Parameters[5], "FileName", typeof(string), contractFormTemplate_DTO.FileName);
 					}
 
 		}
