@@ -11,7 +11,7 @@ internal abstract class BinaryKeyImportHandler : CustomKeyImportHandler
 {
     private readonly string binaryKeyColumn;
 
-    protected BinaryKeyImportHandler(string tableName, string binaryKeyColumn, IReadOnlyCollection<Type> inputTypes) : base(tableName, inputTypes)
+    protected BinaryKeyImportHandler(string tableName, string binaryKeyColumn, params IReadOnlyCollection<Type> inputTypes) : base(tableName, inputTypes)
     {
         // The column name goes straight into SQL text, so it must not be null.
         this.binaryKeyColumn = binaryKeyColumn ?? throw new ArgumentNullException(nameof(binaryKeyColumn));

@@ -8,7 +8,7 @@ namespace LordaLin.Imms.Data.Import;
 /// </summary>
 internal abstract class CustomKeyImportHandler : DataModelImportHandler
 {
-    protected CustomKeyImportHandler(string tableName, IReadOnlyCollection<Type> inputTypes) : base(tableName, inputTypes) { }
+    protected CustomKeyImportHandler(string tableName, params IReadOnlyCollection<Type> inputTypes) : base(tableName, inputTypes) { }
 
     public override int Order => 0;
 

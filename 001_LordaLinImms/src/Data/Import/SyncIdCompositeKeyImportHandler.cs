@@ -11,7 +11,7 @@ namespace LordaLin.Imms.Data.Import;
 /// </summary>
 internal abstract class SyncIdCompositeKeyImportHandler : CustomKeyImportHandler
 {
-    protected SyncIdCompositeKeyImportHandler(string tableName, IReadOnlyCollection<Type> inputTypes)
+    protected SyncIdCompositeKeyImportHandler(string tableName, params IReadOnlyCollection<Type> inputTypes)
         : base(tableName, inputTypes)
     {
     }

@@ -13,7 +13,7 @@ internal abstract class UuidImportHandler : CustomKeyImportHandler
 {
     private const string UuidColumn = "Uuid";
 
-    protected UuidImportHandler(string tableName, IReadOnlyCollection<Type> inputTypes) : base(tableName, inputTypes) { }
+    protected UuidImportHandler(string tableName, params IReadOnlyCollection<Type> inputTypes) : base(tableName, inputTypes) { }
 
     protected override object GetKey(IModelId value) => ((IHasUUID)value).Uuid;
 

@@ -13,7 +13,7 @@ namespace LordaLin.Imms.Data.Import.Handlers;
 internal sealed class DisposalConditionCodeImportHandler : SyncIdImportHandler
 {
     internal DisposalConditionCodeImportHandler()
-    : base(tableName: "DisposalConditionCode", modelTypes: [typeof(DisposalConditionCode_DTO)])
+    : base(tableName: "DisposalConditionCode", [typeof(DisposalConditionCode_DTO)])
     { }
 
 

@@ -12,7 +12,7 @@ namespace LordaLin.Imms.Data.Import.Handlers;
 internal sealed class DrawingAssemblyImportHandler : SyncIdImportHandler
 {
     internal DrawingAssemblyImportHandler()
-    : base(tableName: "DrawingAssembly", modelTypes: [typeof(DrawingAssembly_MDTO)])
+    : base(tableName: "DrawingAssembly", [typeof(DrawingAssembly_MDTO)])
     { }
 
 

@@ -12,7 +12,7 @@ namespace LordaLin.Imms.Data.Import.Handlers;
 internal sealed class DrawingDeviceNameImportHandler : SyncIdImportHandler
 {
     internal DrawingDeviceNameImportHandler()
-    : base(tableName: "DrawingDeviceName", modelTypes: [typeof(DrawingDeviceName_DTO)])
+    : base(tableName: "DrawingDeviceName", [typeof(DrawingDeviceName_DTO)])
     { }
 
 

@@ -16,7 +16,7 @@ namespace LordaLin.Imms.Data.Import.Handlers
         /// below.
         /// </summary>
         internal LocationAttributeDatetimeImportHandler()
-            : base(modelTableName: "LocationAttributeDatetime", typeof(LocationAttributeDatetime_DTO))
+            : base("LocationAttributeDatetime", typeof(LocationAttributeDatetime_DTO))
         {
         }
 

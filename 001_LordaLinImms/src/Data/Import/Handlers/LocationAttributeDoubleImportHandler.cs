@@ -15,7 +15,7 @@ namespace LordaLin.Imms.Data.Import.Handlers
         /// LocationAttributeDouble_DTO models; the name must match the table used in the SQL below.
         /// </summary>
         internal LocationAttributeDoubleImportHandler()
-            : base(modelTableName: "LocationAttributeDouble", typeof(LocationAttributeDouble_DTO))
+            : base("LocationAttributeDouble", typeof(LocationAttributeDouble_DTO))
         {
         }
 

@@ -15,7 +15,7 @@ namespace LordaLin.Imms.Data.Import.Handlers
         /// LocationAttributeLong_DTO models; the name must match the table used in the SQL below.
         /// </summary>
         internal LocationAttributeLongImportHandler()
-            : base(modelTableName: "LocationAttributeLong", typeof(LocationAttributeLong_DTO))
+            : base("LocationAttributeLong", typeof(LocationAttributeLong_DTO))
         {
         }
 

@@ -15,7 +15,7 @@ namespace LordaLin.Imms.Data.Import.Handlers
         /// LocationAttributeString_DTO models; the name must match the table used in the SQL below.
         /// </summary>
         internal LocationAttributeStringImportHandler()
-            : base(modelTableName: "LocationAttributeString", typeof(LocationAttributeString_DTO))
+            : base("LocationAttributeString", typeof(LocationAttributeString_DTO))
         {
         }
 

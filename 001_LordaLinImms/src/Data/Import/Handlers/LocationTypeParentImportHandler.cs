@@ -11,7 +11,7 @@ namespace LordaLin.Imms.Data.Import.Handlers;
 /// </summary>
 internal sealed class LocationTypeParentImportHandler() : CompositeKeyImportHandler(
   tableName: "LocationTypeParent",
-  sourceClasses: [typeof(LocationType_DTO)])
+  [typeof(LocationType_DTO)])
 {
   private const string LocationTypeIdColumn = "TypeId";
   private const string LocationTypeParentIdColumn = "ParentId";

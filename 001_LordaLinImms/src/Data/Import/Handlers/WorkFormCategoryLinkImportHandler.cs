@@ -52,7 +52,7 @@ internal sealed class WorkFormCategoryLinkImportHandler : CompositeKeyImportHand
 
     internal WorkFormCategoryLinkImportHandler() : base(
         tableName: "WorkFormCategoryLink",
-        supportedTypes: [typeof(WorkFormCategory_DTO)])
+        [typeof(WorkFormCategory_DTO)])
     { }
 
     public override bool TryAdd(IDataModelMapSet modelSet, IClassCode value, DataModelPath path)

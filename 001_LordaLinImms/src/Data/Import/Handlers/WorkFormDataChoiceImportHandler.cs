@@ -14,7 +14,7 @@ internal sealed class WorkFormDataChoiceImportHandler : SyncIdImportHandler
 {
     internal WorkFormDataChoiceImportHandler() : base(
         tableName: "WorkFormDataChoice",
-        supportedTypes: [typeof(WorkFormDataChoice_DTO)])
+        [typeof(WorkFormDataChoice_DTO)])
     { }
 
     protected override DbCommand CreateInsertCommand(Func<DbCommand> dbCommandFactory)

@@ -14,7 +14,7 @@ internal sealed class WorkFormDataDatetimeImportHandler : SyncIdImportHandler
 {
     internal WorkFormDataDatetimeImportHandler() : base(
         tableName: "WorkFormDataDatetime",
-        supportedTypes: [typeof(WorkFormDataDatetime_DTO)])
+        [typeof(WorkFormDataDatetime_DTO)])
     { }
 
     protected override DbCommand CreateInsertCommand(Func<DbCommand> dbCommandFactory)

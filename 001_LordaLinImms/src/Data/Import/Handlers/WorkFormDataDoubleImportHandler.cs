@@ -14,7 +14,7 @@ internal sealed class WorkFormDataDoubleImportHandler : SyncIdImportHandler
 {
     internal WorkFormDataDoubleImportHandler() : base(
         tableName: "WorkFormDataDouble",
-        supportedTypes: [typeof(WorkFormDataDouble_DTO)])
+        [typeof(WorkFormDataDouble_DTO)])
     { }
 
     protected override DbCommand CreateInsertCommand(Func<DbCommand> dbCommandFactory)

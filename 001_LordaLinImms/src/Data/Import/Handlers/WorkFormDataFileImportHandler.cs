@@ -14,7 +14,7 @@ internal sealed class WorkFormDataFileImportHandler : SyncIdImportHandler
 {
     internal WorkFormDataFileImportHandler() : base(
         tableName: "WorkFormDataFile",
-        supportedTypes: [typeof(WorkFormDataFile_DTO)])
+        [typeof(WorkFormDataFile_DTO)])
     { }
 
     protected override DbCommand CreateInsertCommand(Func<DbCommand> dbCommandFactory)
