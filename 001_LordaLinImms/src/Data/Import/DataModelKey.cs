@@ -12,7 +12,7 @@ public readonly struct DataModelKey : ITuple, IEquatable<DataModelKey>
 {
     private static readonly IEqualityComparer KeyComparer = StructuralEqualityComparer<object?>.Default;
 
-    public DataModelKey(long id, object? key)
+    public DataModelKey(long id = 0L, object? key = null)
     {
         Id = id;
         Key = key;

@@ -220,7 +220,7 @@ public static class DataModelMap {
 				if (TryGetKeyValueExact(dictionary, new DataModelKey(key.Id), out keyValue)) {
 					return true;
 				}
-				if (TryGetKeyValueExact(dictionary, new DataModelKey(Key: key.Key), out keyValue)) {
+				if (TryGetKeyValueExact(dictionary, new DataModelKey(key: key.Key), out keyValue)) {
 					return true;
 				}
 			}

@@ -3,6 +3,8 @@ using LordaLin.Imms.Data.Entities;
 
 namespace LordaLin.Imms.Data.Mappers;
 
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
+
 internal static partial class DeviceIssueMapper
 {
     /// <summary>

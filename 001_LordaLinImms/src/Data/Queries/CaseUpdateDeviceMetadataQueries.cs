@@ -9,6 +9,8 @@ using System.Text;
 
 namespace LordaLin.Imms.Data.Queries;
 
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
+
 internal static class CaseUpdateDeviceMetadataQueries
 {
 	/// <summary>

@@ -13,8 +13,8 @@ namespace LordaLin.Imms.Data.Import.Handlers {
 		/// Initializes a new instance the <see cref="DeviceBulkTransitionJobImportHandler"/> class.
 		/// </summary>
 		internal DeviceBulkTransitionJobImportHandler()
-			: base(table: "DeviceBulkTransitionJob",
-				  types: new Type[] { typeof(global::LordaLin.Imms.Client.DeviceBulkTransitionJob_DTO)}
+			: base("DeviceBulkTransitionJob",
+				  new Type[] { typeof(global::LordaLin.Imms.Client.DeviceBulkTransitionJob_DTO)}
 			) {
 		}
 

@@ -13,8 +13,8 @@ namespace LordaLin.Imms.Data.Import.Handlers {
 		/// Initializes a new instance the <see cref="DeviceComplianceJobImportHandler"/> class.
 		/// </summary>
 		internal DeviceComplianceJobImportHandler()
-			: base(table: "DeviceComplianceJob",
-				  types: new Type[] { typeof(global::LordaLin.Imms.Client.DeviceComplianceJob_DTO)}
+			: base("DeviceComplianceJob",
+				  new Type[] { typeof(global::LordaLin.Imms.Client.DeviceComplianceJob_DTO)}
 			) {
 		}
 

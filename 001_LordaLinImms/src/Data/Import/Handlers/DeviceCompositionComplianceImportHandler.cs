@@ -13,8 +13,8 @@ namespace LordaLin.Imms.Data.Import.Handlers {
 		/// Initializes a new instance the <see cref="DeviceCompositionComplianceImportHandler"/> class.
 		/// </summary>
 		internal DeviceCompositionComplianceImportHandler()
-			: base(table: "DeviceCompositionCompliance",
-				  types: new Type[] { typeof(global::LordaLin.Imms.Client.DeviceCompositionCompliance_DTO)}
+			: base("DeviceCompositionCompliance",
+				  new Type[] { typeof(global::LordaLin.Imms.Client.DeviceCompositionCompliance_DTO)}
 			) {
 		}
 
