@@ -3240,7 +3240,7 @@ namespace LordaLin.Imms.CompiledModel
             // Key text matches the Snippet function name above, including the trailing int.
             annotations["LordaLin.Imms.Data.DataContext.Snippet(string,string,string,string,string,int)"] = function0;
             ((Microsoft.EntityFrameworkCore.Infrastructure.RuntimeAnnotatableBase)this).AddAnnotation("Relational:DbFunctions", (object)annotations);
-            ((Microsoft.EntityFrameworkCore.Infrastructure.RuntimeAnnotatableBase)this).AddAnnotation("ProductVersion", "10.0.6");
+            ((Microsoft.EntityFrameworkCore.Infrastructure.RuntimeAnnotatableBase)this).AddAnnotation("ProductVersion", "10.0.15");
         }
     }
 }
