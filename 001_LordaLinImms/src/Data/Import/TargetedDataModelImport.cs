@@ -144,7 +144,7 @@ internal sealed class TargetedDataModelImport(
         {
             // Every table name in the model set must have a registered handler, otherwise the
             // dictionary lookup throws.
-            handlers.Add(DataModelImportHandler.ByTable[it.Name]);
+            handlers.Add((DataModelImportHandler)DataModelImportHandler.ByTable[it.Name]);
         }
 
         // Handlers run in ascending Order, so a handler can read the id maps already built by

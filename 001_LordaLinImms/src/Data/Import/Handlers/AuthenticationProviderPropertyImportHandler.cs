@@ -149,6 +149,13 @@ public override bool TryAdd(
             : IClassCode
             , IHasId
         {
+            public Property(long id, string name, string value)
+            {
+                Id = id;
+                Name = name;
+                Value = value;
+            }
+
             public string ClassCode { get; set; }
             public long Id { get; set; }
             
