@@ -117,6 +117,8 @@ global using LordaLin.Imms.Utilities.RemoteDrawings.SharePoint;
 global using Task = System.Threading.Tasks.Task;
 global using Point = Microsoft.Maui.Graphics.Point;
 global using Color = Microsoft.Maui.Graphics.Color;
+global using PropertyChangingEventHandler = System.ComponentModel.PropertyChangingEventHandler;
+global using PropertyChangingEventArgs = System.ComponentModel.PropertyChangingEventArgs;
 global using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 global using ViewState = LordaLin.Imms.ViewModels.ViewState;
 

@@ -42,7 +42,6 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(global::LordaLin.Imms.Data.DataEntity).GetField("id", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
                 nullable: false,
-                primitiveCollection: false,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.OnAdd,
                 afterSaveBehavior: global::Microsoft.EntityFrameworkCore.Metadata.PropertySaveBehavior.Throw,
                 beforeSaveBehavior: global::Microsoft.EntityFrameworkCore.Metadata.PropertySaveBehavior.Save,
@@ -83,7 +82,6 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElementLinkTargetType).GetField("<TargetTypeId>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
                 nullable: false,
-                primitiveCollection: false,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
                 afterSaveBehavior: global::Microsoft.EntityFrameworkCore.Metadata.PropertySaveBehavior.Save,
                 beforeSaveBehavior: global::Microsoft.EntityFrameworkCore.Metadata.PropertySaveBehavior.Save,
@@ -96,7 +94,6 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElementLinkTargetType).GetField("<TemplateElementId>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
                 nullable: false,
-                primitiveCollection: false,
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.Never,
                 afterSaveBehavior: global::Microsoft.EntityFrameworkCore.Metadata.PropertySaveBehavior.Save,
                 beforeSaveBehavior: global::Microsoft.EntityFrameworkCore.Metadata.PropertySaveBehavior.Save,
@@ -146,7 +143,7 @@ namespace LordaLin.Imms.CompiledModel
 
             // Lazy loading is enabled on the navigation, so reading TargetType on a tracked entity
             // whose navigation is not loaded may trigger its own query.
-            declaringEntityType.AddNavigation("TargetType", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.DeviceType), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElementLinkTargetType).GetProperty("TargetType", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElementLinkTargetType).GetField("<TargetType>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField, eagerLoaded: false, lazyLoadingEnabled: true);
+            declaringEntityType.AddNavigation("TargetType", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.DeviceType), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElementLinkTargetType).GetProperty("TargetType", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElementLinkTargetType).GetField("_targetType", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField, eagerLoaded: false, lazyLoadingEnabled: true);
 
             return runtimeForeignKey;
         }
@@ -163,11 +160,11 @@ namespace LordaLin.Imms.CompiledModel
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
                 required: true);
 
-            declaringEntityType.AddNavigation("TemplateElement", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElement), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElementLinkTargetType).GetProperty("TemplateElement", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElementLinkTargetType).GetField("<TemplateElement>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField, eagerLoaded: false, lazyLoadingEnabled: true);
+            declaringEntityType.AddNavigation("TemplateElement", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElement), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElementLinkTargetType).GetProperty("TemplateElement", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElementLinkTargetType).GetField("_templateElement", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField, eagerLoaded: false, lazyLoadingEnabled: true);
             // Inverse collection on AssemblyTemplateElement. It shares the foreign key with
             // TemplateElement above, so both navigations describe one relationship, and fix-up
             // keeps them in step.
-            principalEntityType.AddNavigation("LinkTargetTypes", runtimeForeignKey, onDependent: false, typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.AssemblyTemplateElementLinkTargetType>), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElement).GetProperty("LinkTargetTypes", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElement).GetField("<LinkTargetTypes>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField, eagerLoaded: false, lazyLoadingEnabled: true);
+            principalEntityType.AddNavigation("LinkTargetTypes", runtimeForeignKey, onDependent: false, typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.AssemblyTemplateElementLinkTargetType>), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElement).GetProperty("LinkTargetTypes", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssemblyTemplateElement).GetField("linkTargetTypes", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField, eagerLoaded: false, lazyLoadingEnabled: true);
 
             return runtimeForeignKey;
         }

@@ -15,7 +15,6 @@ using System.Reflection;
 using System.Reflection.Metadata.Ecma335;
 using System.Threading;
 using System.Threading.Tasks;
-using static LordaLin.Imms.Utilities.StringUtilities;
 
 namespace LordaLin.Imms.Data;
 
@@ -29,7 +28,7 @@ namespace LordaLin.Imms.Data;
 /// synchronized as needed. Always dispose the context when finished to release database connections and resources.
 /// Common usage includes querying entities using LINQ, adding or updating records, and handling database transactions
 /// within a unit of work.</remarks>
-public sealed class DataContext : DbContext
+public sealed partial class DataContext : DbContext
 {
     /// <summary>
     /// Gets or sets the callback, if any, that is invoked during disposal of this instance.

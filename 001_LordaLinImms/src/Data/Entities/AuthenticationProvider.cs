@@ -37,6 +37,7 @@ namespace LordaLin.Imms.Data.Entities
         /// Get or sets the external user system that this authentication provider integrates with
         /// to provide a means for authenticating users.
         /// </summary>
+        [BackingField(nameof(externalUsersSystem))]
         public ExternalUserSystem? ExternalUserSystem { get => externalUsersSystem; set => SetProperty(ref externalUsersSystem, value); }
 
         /// <summary>
@@ -138,11 +139,11 @@ namespace LordaLin.Imms.Data.Entities
                 return null;
             }
 
-            // Only Credentials and OpenidConnect have message text; Pki, other types and a null
+            // Only Internal (user name and password) and OpenidConnect have message text; Pki, other types and a null
             // Type return null.
             return Type switch
             {
-                AuthenticationType.Credentials => AppResources.LoginWithZenviVanUsernameAndPassword,
+                AuthenticationType.Internal => AppResources.LoginWithZenviVanUsernameAndPassword,
                 AuthenticationType.OpenidConnect => AppResources.LoginWithCompanySingleSignOn,
                 _ => null
             };
@@ -157,7 +158,7 @@ namespace LordaLin.Imms.Data.Entities
         /// A null ExternalUserSystem counts as not OpenID, so the fields show unless Type is Pki.
         /// </summary>
         private bool IsNotOpenIdExternalUserSystem() =>
-            ExternalUserSystem != ExternalUserSystem.DefaultOpenidconnect &&
-            ExternalUserSystem != ExternalUserSystem.Keycloak;
+            ExternalUserSystem != Client.ExternalUserSystem.DefaultOpenidconnect &&
+            ExternalUserSystem != Client.ExternalUserSystem.Keycloak;
     }
 }

@@ -8,6 +8,8 @@ using UpdateModel = LordaLin.Imms.Models.BaseUpdateListModel.UpdateModel;
 
 namespace LordaLin.Imms.Data.Extensions;
 
+using UpdateModel = LordaLin.Imms.Models.BaseUpdateListModel.UpdateModel;
+
 /// <summary>
 /// Provides extension methods for querying and updating WorkTicketUpdate entities within the application.
 /// </summary>

@@ -4,6 +4,8 @@ using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 namespace LordaLin.Imms.Data.Mappers;
 
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
+
 internal static partial class DeviceIssueMapper
 {
     /// <summary>

@@ -10,6 +10,8 @@ using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 namespace LordaLin.Imms.Data.Queries;
 
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
+
 internal static class CaseUpdateDeviceMetadataQueries
 {
 	/// <summary>
