@@ -69,8 +69,8 @@ namespace LordaLin.Imms.Client;
         None,
         Basic,
         Headers,
-        Body,
-        BodyAlways
+        BodyHeaders,
+        BodyContent
     }
 
     /// <summary>
