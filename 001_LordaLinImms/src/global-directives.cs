@@ -112,6 +112,7 @@ global using LordaLin.Imms.Utilities.PdfGenerator.Layouts;
 global using LordaLin.Imms.Utilities.RemoteDrawings;
 global using LordaLin.Imms.Utilities.RemoteDrawings.AutodeskAcc;
 global using LordaLin.Imms.Utilities.RemoteDrawings.SharePoint;
+global using LordaLin.Imms.Protos;
 
 global using Task = System.Threading.Tasks.Task;
 global using Point = Microsoft.Maui.Graphics.Point;

@@ -7,6 +7,7 @@ using LordaLin.Imms.Renderers.TweenSupport.Betwixt;
 using LordaLin.Imms.Utilities;
 using SkiaSharp;
 using SkiaScene;
+using Splat;
 
 namespace LordaLin.Imms.Renderers
 {
@@ -63,6 +64,17 @@ namespace LordaLin.Imms.Renderers
         private const float VelocityThreshold = 100.0f;
 
 		private CancellationTokenSource inertiaAnimationCancellationTokenSource;
+
+		/// <summary>
+		/// Starts untransformed (view point = canvas point); the main thread for animation redraws
+		/// comes from the app's service locator.
+		/// </summary>
+		public SplnxScene(ISKSceneRenderer sceneRenderer)
+		{
+			this.sceneRenderer = sceneRenderer ?? throw new ArgumentNullException(nameof(sceneRenderer));
+			mainThread = Locator.Current.GetService<IMainThread>();
+			matrix = SKMatrix.Identity;
+		}
 
 		public void Render(SKCanvas canvas)
 		{

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
-using Autodesk.DataManagement.Model.Navigation;
 using DynamicData.Binding;
 using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Data;

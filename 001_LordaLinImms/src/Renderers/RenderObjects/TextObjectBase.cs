@@ -1,6 +1,7 @@
 using LordaLin.Imms.Renderers.Extensions;
 using SkiaSharp;
 using Topten.RichTextKit;
+using Style = Topten.RichTextKit.Style;
 
 namespace LordaLin.Imms.Renderers.RenderObjects;
 
@@ -81,7 +82,7 @@ public abstract class TextObjectBase : RenderObjectBase {
 	protected virtual void UpdateTransparency(float scale, float minScale) {
 		// When LowUpperBorder <= minScale the range would be zero or negative, so the text is
 		// drawn fully opaque instead.
-		if (CurrentScale == LevelOfDetail.Low && LowUpperBorder > minScale) {
+		if (CurrentScale == Scale.Small && LowUpperBorder > minScale) {
 			var range = LowUpperBorder - minScale;
 			var normed = (scale - minScale) / range;
 			// Alpha grows linearly from the minimum scale up to LowUpperBorder. For example,

@@ -7,6 +7,7 @@ using QuestPDF.Drawing;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
+using Unit = QuestPDF.Infrastructure.Unit;
 
 namespace LordaLin.Imms.Utilities.PdfGenerator.Layouts;
 
