@@ -566,7 +566,7 @@ public sealed class GetDrawingExportModelAction : IDataAction<DrawingExportModel
         };
 
         // Encode with size constraint check
-        var encoded = ProtobufUtils.Encode(in drawingSearch);
+        var encoded = ProtobufUtils.Encode(drawingSearch);
         if (encoded is null)
             return;
 
@@ -574,7 +574,7 @@ public sealed class GetDrawingExportModelAction : IDataAction<DrawingExportModel
         if (encoded.Length > MaxQrCharacterCount)
         {
             drawingSearch.DeviceIds.Clear();
-            encoded = ProtobufUtils.Encode(in drawingSearch);
+            encoded = ProtobufUtils.Encode(drawingSearch);
 
             if (encoded is null)
                 return;

@@ -65,7 +65,7 @@ public static class SplnxSceneExtensions {
 			Directory.CreateDirectory(outputDirectory);
 		}
 
-		using var orientedBitmap = new SKBitmap(desiredWidth, desiredHeight, opaque: false);
+		using var orientedBitmap = new SKBitmap(desiredWidth, desiredHeight, isOpaque: false);
 		using var orientedCanvas = new SKCanvas(orientedBitmap);
 		// The axes are scaled separately, so when the aspect ratios differ the image is stretched
 		// rather than letterboxed.

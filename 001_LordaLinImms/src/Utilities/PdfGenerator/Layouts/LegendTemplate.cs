@@ -2,6 +2,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities.PdfGenerator.Components;
 using QuestPDF.Fluent;
 using QuestPDF.Infrastructure;
+using ProgressBar = LordaLin.Imms.Utilities.PdfGenerator.Components.ProgressBar;
 using static LordaLin.Imms.Models.WorkActivityListModel;
 
 namespace LordaLin.Imms.Utilities.PdfGenerator.Layouts;
