@@ -25,6 +25,6 @@ internal sealed class AlignmentElement : Container
         Child.Draw(canvas, SKRect.Create(x, y, width, height), context);
     }
 
-    protected override Element CopyWith(Element child) =>
+    protected override Element CopyWith(Element child, bool first, bool last) =>
         new AlignmentElement { Horizontal = Horizontal, Vertical = Vertical, Child = child };
 }

@@ -12,5 +12,5 @@ internal sealed class BackgroundElement(string color) : Container
         Child?.Draw(canvas, area, context);
     }
 
-    protected override Element CopyWith(Element child) => new BackgroundElement(color) { Child = child };
+    protected override Element CopyWith(Element child, bool first, bool last) => new BackgroundElement(color) { Child = child };
 }

@@ -18,6 +18,6 @@ internal sealed class BorderElement : Container
         if (Right > 0) canvas.DrawRect(area.Right - Right / 2, area.Top - Top / 2, Right, area.Height + (Top + Bottom) / 2, paint);
     }
 
-    protected override Element CopyWith(Element child) =>
-        new BorderElement { Left = Left, Top = Top, Right = Right, Bottom = Bottom, Color = Color, Child = child };
+    protected override Element CopyWith(Element child, bool first, bool last) =>
+        new BorderElement { Left = Left, Top = first ? Top : 0, Right = Right, Bottom = last ? Bottom : 0, Color = Color, Child = child };
 }

@@ -21,10 +21,21 @@ internal class Container : Element, IContainer
         var parts = Child.Split().ToList();
         if (parts.Count == 1 && ReferenceEquals(parts[0], Child))
             return [this];
-        var copies = parts.Select(CopyWith).ToList();
-        return copies.Any(it => it is null) ? [this] : copies!;
+        var copies = parts.Select((part, i) => CopyWith(part, i == 0, i == parts.Count - 1)).ToList();
+        if (copies.Any(it => it is null))
+            return [this];
+        for (var i = 0; i < parts.Count; i++)
+        {
+            copies[i]!.Repeat = parts[i].Repeat.Select(it => CopyWith(it, false, false)!).ToList();
+            copies[i]!.RepeatGroup = parts[i].RepeatGroup;
+        }
+
+        return copies!;
     }
 
-    /// <summary>This wrapper around another child, for a piece of a child cut between pages; null when the wrapper can't be repeated.</summary>
-    protected virtual Element? CopyWith(Element child) => GetType() == typeof(Container) ? child : null;
+    /// <summary>
+    /// This wrapper around another child, for a piece of a child cut between pages (the first and
+    /// last pieces keep the top and bottom edges); null when the wrapper can't be repeated.
+    /// </summary>
+    protected virtual Element? CopyWith(Element child, bool first, bool last) => GetType() == typeof(Container) ? child : null;
 }

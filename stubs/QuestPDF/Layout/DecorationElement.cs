@@ -19,5 +19,17 @@ internal sealed class DecorationElement : Element
         Content.Draw(canvas, new SKRect(area.Left, area.Top + before, area.Right, area.Bottom), context);
     }
 
-    public override IEnumerable<Element> Split() => [.. Before.Split(), .. Content.Split()];
+    /// <summary>The block before the content is drawn again above content that continues on a new page.</summary>
+    public override IEnumerable<Element> Split()
+    {
+        var before = Before.Split().ToList();
+        var content = Content.Split().ToList();
+        foreach (var part in content)
+        {
+            part.Repeat = [.. before, .. part.Repeat];
+            part.RepeatGroup ??= this;
+        }
+
+        return [.. before, .. content];
+    }
 }

@@ -14,5 +14,5 @@ internal sealed class DefaultTextStyleElement(Func<TextStyle, TextStyle> style) 
 
     public override float NaturalWidth(LayoutContext context) => base.NaturalWidth(Inner(context));
 
-    protected override Element CopyWith(Element child) => new DefaultTextStyleElement(style) { Child = child };
+    protected override Element CopyWith(Element child, bool first, bool last) => new DefaultTextStyleElement(style) { Child = child };
 }

@@ -63,6 +63,18 @@ internal sealed class DocumentLayout
                 // A block that does not fit goes to the next page, unless the page is still empty.
                 if (placed.Count > 0 && used + blockHeight > available)
                     break;
+
+                // A block that continues its table or decoration at the top of a page gets its
+                // header drawn again above it.
+                if (placed.Count == 0 && index > 0 && block.RepeatGroup != null && blocks[index - 1].RepeatGroup == block.RepeatGroup)
+                {
+                    foreach (var repeated in block.Repeat)
+                    {
+                        var repeatedHeight = repeated.Measure(width, context);
+                        placed.Add((repeated, header + used, repeatedHeight));
+                        used += repeatedHeight;
+                    }
+                }
                 placed.Add((block, header + used, blockHeight));
                 used += blockHeight;
             }

@@ -16,4 +16,12 @@ internal abstract class Element : IElement
 
     /// <summary>The pieces this element can be cut into between pages; an element that can't be cut is one piece.</summary>
     public virtual IEnumerable<Element> Split() => [this];
+
+    /// <summary>
+    /// For a piece cut from a table or decoration: what is drawn again above it when it continues the
+    /// group (<see cref="RepeatGroup"/>) on a new page, such as the table's header rows.
+    /// </summary>
+    public List<Element> Repeat { get; set; } = [];
+
+    public object? RepeatGroup { get; set; }
 }

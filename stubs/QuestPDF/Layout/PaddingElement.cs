@@ -15,6 +15,6 @@ internal sealed class PaddingElement : Container
 
     public override float NaturalWidth(LayoutContext context) => base.NaturalWidth(context) + Left + Right;
 
-    protected override Element CopyWith(Element child) =>
-        new PaddingElement { Left = Left, Top = Top, Right = Right, Bottom = Bottom, Child = child };
+    protected override Element CopyWith(Element child, bool first, bool last) =>
+        new PaddingElement { Left = Left, Top = first ? Top : 0, Right = Right, Bottom = last ? Bottom : 0, Child = child };
 }

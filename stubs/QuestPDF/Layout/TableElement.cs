@@ -39,5 +39,17 @@ internal sealed class TableElement : Element
         }
     }
 
-    public override IEnumerable<Element> Split() => Rows();
+    /// <summary>Header rows are drawn again above the rows that continue the table on a new page.</summary>
+    public override IEnumerable<Element> Split()
+    {
+        var rows = Rows();
+        var headers = rows.Take((HeaderCells.Count + Math.Max(1, Columns.Count) - 1) / Math.Max(1, Columns.Count)).ToList<Element>();
+        foreach (var row in rows.Skip(headers.Count))
+        {
+            row.Repeat = headers;
+            row.RepeatGroup = this;
+        }
+
+        return rows;
+    }
 }

@@ -31,5 +31,5 @@ internal sealed class VisibilityElement : Container
 
     public override IEnumerable<Element> Split() => !Condition ? [] : FirstPageOnly is null ? base.Split() : [this];
 
-    protected override Element CopyWith(Element child) => child;
+    protected override Element CopyWith(Element child, bool first, bool last) => child;
 }
