@@ -8,6 +8,15 @@ public static class MicrosoftDependencyResolverExtensions
     public static void UseMicrosoftDependencyResolver(this IServiceCollection services) =>
         Locator.SetLocator(new MicrosoftDependencyResolver(services));
 
-    public static void UseMicrosoftDependencyResolver(this IServiceProvider serviceProvider) =>
-        Locator.SetLocator(new MicrosoftDependencyResolver(serviceProvider));
+    /// <summary>
+    /// The registrations are in the collection already, so the resolver-changed callbacks (which
+    /// register again, e.g. ReactiveUI's) are held back: the built provider takes no registrations.
+    /// </summary>
+    public static void UseMicrosoftDependencyResolver(this IServiceProvider serviceProvider)
+    {
+        using (Locator.SuppressResolverCallbackChangedNotifications())
+        {
+            Locator.SetLocator(new MicrosoftDependencyResolver(serviceProvider));
+        }
+    }
 }
