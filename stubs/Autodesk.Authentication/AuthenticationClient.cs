@@ -25,7 +25,7 @@ public class AuthenticationClient(SDKManager.SDKManager sdkManager)
         if (prompt != null) query.Add("prompt=" + Uri.EscapeDataString(prompt));
         if (codeChallenge != null) query.Add("code_challenge=" + Uri.EscapeDataString(codeChallenge));
         if (codeChallengeMethod != null) query.Add("code_challenge_method=" + Uri.EscapeDataString(codeChallengeMethod));
-        return new Uri(sdkManager.BaseAddress, "/authentication/v2/authorize?" + string.Join("&", query)).ToString();
+        return new Uri(sdkManager.BaseAddress, "/authentication/v2/authorize?" + string.Join("&", query)).AbsoluteUri;
     }
 
     public Task<ThreeLeggedToken?> GetThreeLeggedTokenAsync(string clientId, string code, string redirectUri,
