@@ -1,4 +1,4 @@
-// Stand-in for the maintenance server: login providers, logon banner, login with a password check and a session cookie, keep-alive, logout.
+// Stand-in for the maintenance server: login providers, logon banner, login with a password check (or single sign-on through the identity provider stand-in) and a session cookie, keep-alive, logout.
 using Microsoft.Extensions.DependencyInjection;
 using LordaLin.Imms.Client;
 
@@ -47,11 +47,34 @@ public static class AuthEndpoints
     private static async Task<IResult> Login(HttpContext http, ServerState state)
     {
         var parameters = await Wire.Read<LoginParameters>(state, http.Request);
+        // A single sign-on provider's users have no password: they sign in through the identity provider only.
+        if (parameters.ProviderType == AuthenticationType.OpenidConnect || state.Providers.Any(p => p.Name == parameters.Provider && p.Type == AuthenticationType.OpenidConnect))
+            return SingleSignOn(http, state, parameters);
         var (user, reason) = state.CheckLogin(parameters.Username, parameters.Password, parameters.Provider);
         if (user is null)
             return Wire.Json(state, new AuthenticateResult { Success = false, Reason = reason, ErrorMessage = "Invalid user name or password." },
                              StatusCodes.Status401Unauthorized);
         // Path "/" so the cookie also matches the server URI without /resources/.
+        http.Response.Cookies.Append(SessionCookie, state.NewSession(user.Id), new CookieOptions { Path = "/", HttpOnly = true });
+        return Wire.Json(state, new AuthenticateResult { Success = true, Entity = user });
+    }
+
+    /// <summary>
+    /// Without tokens: the OAuth parameters (metadata_url = the identity provider stand-in on this
+    /// server, client id, scope). With the access token that provider issued: a session for its user.
+    /// </summary>
+    private static IResult SingleSignOn(HttpContext http, ServerState state, LoginParameters parameters)
+    {
+        if (!state.Providers.Any(p => p.Name == parameters.Provider && p.Type == AuthenticationType.OpenidConnect))
+            return Wire.Json(state, new AuthenticateResult { Success = false, Reason = LoginFailed.ProviderNotFound }, StatusCodes.Status401Unauthorized);
+        if (string.IsNullOrEmpty(parameters.OidcAccessToken))
+        {
+            var oauth = new OAuthParameterModel { MetaDataUrl = OidcEndpoints.Issuer(http.Request).OriginalString, ClientId = "zenvivan", RequestScope = "openid profile" };
+            return Wire.Json(state, new AuthenticateResult { Success = false, RedirectParametersJSON = System.Text.Json.JsonSerializer.Serialize(oauth) });
+        }
+        string name = http.RequestServices.GetRequiredService<IdentityProvider>().UserOf(parameters.OidcAccessToken);
+        if (state.ProviderUser(name, parameters.Provider) is not User_MDTO user)
+            return Wire.Json(state, new AuthenticateResult { Success = false, Reason = LoginFailed.InvalidNamePassword }, StatusCodes.Status401Unauthorized);
         http.Response.Cookies.Append(SessionCookie, state.NewSession(user.Id), new CookieOptions { Path = "/", HttpOnly = true });
         return Wire.Json(state, new AuthenticateResult { Success = true, Entity = user });
     }

@@ -70,6 +70,10 @@ public sealed class ServerState
         return (user.User, null);
     }
 
+    /// <summary>The user of that name signed in by the provider of that name (single sign-on), else null.</summary>
+    public User_MDTO ProviderUser(string name, string provider) =>
+        users.FirstOrDefault(u => string.Equals(u.User.Name, name, StringComparison.OrdinalIgnoreCase) && u.User.AuthenticationProvider?.Name == provider)?.User;
+
     public string NewSession(long userId)
     {
         string token = Convert.ToHexString(RandomNumberGenerator.GetBytes(24));

@@ -1,7 +1,9 @@
-// Stand-in for the maintenance server: builds the host, its state from the seed file, and the routes under /resources/.
+// Stand-in for the maintenance server: builds the host, its state from the seed file, the routes under /resources/, and the stand-ins for the outside services (identity provider, issue tracker, remote-drawing stores).
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 
 namespace ImmsServer;
 
@@ -16,7 +18,17 @@ public static class StandIn
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
         int port = builder.Configuration.GetValue("Port", 0);
-        builder.WebHost.UseUrls($"http://{builder.Configuration["Host"] ?? "localhost"}:{port}");
+        string host = builder.Configuration["Host"] ?? "localhost";
+        // The remote-drawing stores are reached over HTTPS only: a second listener ("HttpsPort") with a
+        // certificate made at start, which the caller trusts (Certificate).
+        var certificate = NewCertificate(host);
+        builder.WebHost.UseUrls($"http://{host}:{port}", $"https://{host}:{builder.Configuration.GetValue("HttpsPort", 0)}");
+        builder.WebHost.ConfigureKestrel(kestrel => kestrel.ConfigureHttpsDefaults(https => https.ServerCertificate = certificate));
+        builder.Services.AddSingleton(certificate);
+        builder.Services.AddSingleton(new IdentityProvider(builder.Configuration["Oidc:User"]));
+        builder.Services.AddSingleton(new IssueTracker(builder.Configuration["Tracker:User"], builder.Configuration["Tracker:Token"]));
+        builder.Services.AddSingleton(new RemoteDrawingStore(builder.Configuration.GetSection("RemoteDrawings").Get<List<RemoteDrawing>>() ?? [],
+                                                             builder.Configuration["Aps:StorageHost"]));
         string seed = Path.Combine(AppContext.BaseDirectory, builder.Configuration["Seed"] ?? "seed.json");
         builder.Services.AddSingleton(ServerState.Load(seed));
 
@@ -38,10 +50,29 @@ public static class StandIn
         DownloadEndpoints.Map(secured);
         UploadEndpoints.Map(secured);
         FileEndpoints.Map(secured);
+        // The outside services jobs reach, each on its own routes.
+        OidcEndpoints.Map(app);
+        TrackerEndpoints.Map(app);
+        RemoteDrawingEndpoints.Map(app);
         return app;
     }
 
     /// <summary>The bound address (after StartAsync), e.g. http://127.0.0.1:43117/.</summary>
-    public static Uri Address(WebApplication app) =>
-        new(app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First().TrimEnd('/') + "/");
+    public static Uri Address(WebApplication app) => Bound(app, "http://");
+
+    /// <summary>The bound HTTPS address (after StartAsync), e.g. https://127.0.0.1:43118/.</summary>
+    public static Uri HttpsAddress(WebApplication app) => Bound(app, "https://");
+
+    private static Uri Bound(WebApplication app, string scheme) =>
+        new(app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses
+               .First(a => a.StartsWith(scheme, StringComparison.OrdinalIgnoreCase)).TrimEnd('/') + "/");
+
+    /// <summary>A self-signed certificate for the host, made at start.</summary>
+    private static X509Certificate2 NewCertificate(string host)
+    {
+        using var key = RSA.Create(2048);
+        var request = new CertificateRequest($"CN={host}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        using var made = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddDays(7));
+        return X509CertificateLoader.LoadPkcs12(made.Export(X509ContentType.Pfx), null);
+    }
 }

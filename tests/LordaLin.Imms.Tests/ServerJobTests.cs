@@ -49,7 +49,7 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>
     {
         ImmsClient client = NewClient();
         using var providers = await client.AuthenticationProvider.AllEntities();
-        string provider = Assert.Single(providers.Content.Data).Name;
+        string provider = Assert.Single(providers.Content.Data, p => p.Type == AuthenticationType.Internal).Name;
 
         using var login = await client.Authentication.Login(new LoginParameters { Username = "tech", Password = "tech-pass", Provider = provider });
 

@@ -9,7 +9,7 @@ namespace LordaLin.Imms.Utilities;
 /// <summary>
 /// Jira Cloud REST API v3 client for creating issues and attaching files.
 /// </summary>
-public sealed class JiraFeedbackClient : IDisposable
+public sealed class JiraFeedbackClient : IJiraFeedbackClient
 {
     /// <summary>
     /// 81920 bytes is the same buffer size used for both the file stream and the synchronous copy,

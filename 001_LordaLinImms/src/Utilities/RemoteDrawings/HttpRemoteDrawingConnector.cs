@@ -50,7 +50,7 @@ public sealed class HttpRemoteDrawingConnector : IRemoteDrawingConnector
             response.Content.Dispose();
             return RemoteDrawingConnectorDownloadResult.Failure(
                 RemoteDrawingErrorCode.AuthorizationFailed,
-                httpStatusCode: response.StatusCode);
+                statusCode: response.StatusCode);
         }
 
         // With redirects off, a 3xx reply reaches this point and counts as a failure.
@@ -59,7 +59,7 @@ public sealed class HttpRemoteDrawingConnector : IRemoteDrawingConnector
             response.Content.Dispose();
             return RemoteDrawingConnectorDownloadResult.Failure(
                 RemoteDrawingErrorCode.DownloadFailed,
-                httpStatusCode: response.StatusCode);
+                statusCode: response.StatusCode);
         }
 
         // This check only covers a declared length. A missing header passes, and the loop below
@@ -68,7 +68,7 @@ public sealed class HttpRemoteDrawingConnector : IRemoteDrawingConnector
         {
             return RemoteDrawingConnectorDownloadResult.Failure(
                 RemoteDrawingErrorCode.DownloadFailed,
-                httpStatusCode: response.StatusCode);
+                statusCode: response.StatusCode);
         }
 
         await using var content = await response.Content.ReadAsStreamAsync(ct).ConfigureAwait(false);
@@ -86,7 +86,7 @@ public sealed class HttpRemoteDrawingConnector : IRemoteDrawingConnector
                 await stream.DisposeAsync().ConfigureAwait(false);
                 return RemoteDrawingConnectorDownloadResult.Failure(
                     RemoteDrawingErrorCode.DownloadFailed,
-                    httpStatusCode: response.StatusCode);
+                    statusCode: response.StatusCode);
             }
             await stream.WriteAsync(buffer.AsMemory(0, read), ct).ConfigureAwait(false);
         }

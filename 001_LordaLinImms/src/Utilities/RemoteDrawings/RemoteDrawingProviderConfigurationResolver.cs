@@ -58,8 +58,8 @@ public static class RemoteDrawingProviderConfigurationResolver
 		Uri authority = new($"https://login.microsoftonline.com/{tenant}/v2.0");
 
 		RemoteDrawingProviderConfiguration configuration = new(
-			ProviderId: "sharepoint",
-			StoragePrefix: "sharepoint",
+			ProviderName: "sharepoint",
+			ConnectorName: "sharepoint",
 			Authority: authority,
 			ClientId: clientId,
 			Scope: RemoteDrawingProviderConfigurationResolver.MicrosoftGraphScope,
@@ -138,8 +138,8 @@ public static class RemoteDrawingProviderConfigurationResolver
 		}
 
 		RemoteDrawingProviderConfiguration configuration = new(
-			ProviderId: "autodesk-acc",
-			StoragePrefix: "autodesk-acc",
+			ProviderName: "autodesk-acc",
+			ConnectorName: "autodesk-acc",
 			Authority: RemoteDrawingProviderConfigurationResolver.AutodeskAccAuthority,
 			ClientId: settings.ClientId.Trim(),
 			Scope: settings.Scope.Trim(),
