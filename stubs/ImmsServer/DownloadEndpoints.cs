@@ -16,7 +16,7 @@ public static class DownloadEndpoints
         ("Location", "Location"), ("Task", "Task"), ("DeviceTask", "DeviceTask"), ("PMTask", "PMTask"), ("Activity", "Activity"),
         ("DrawingSet", "DrawingSet"), ("Drawing", "Drawing"), ("SRFormTask", "SRFormTask"), ("WTFormTask", "WTFormTask"),
         ("DeviceTaskTemplate", "DeviceTaskTemplate"), ("DeviceTaskSetTemplate", "DeviceTaskSetTemplate"), ("SRTaskRule", "SRTaskRule"),
-        ("WorkForm", "WorkForm"), ("JobNumber", "JobNumber"), ("LaborCategory", "LaborCategory"), ("DeviceLink", "DeviceLink"), ("InstanceSetting", "InstanceSetting"),
+        ("WorkForm", "WorkForm"), ("JobNumber", "JobNumber"), ("LaborCategory", "LaborCategory"), ("DeviceLink", "DeviceLink"),
     ];
 
     public static void Map(RouteGroupBuilder secured)

@@ -50,6 +50,7 @@ public static class StandIn
         DownloadEndpoints.Map(secured);
         UploadEndpoints.Map(secured);
         FileEndpoints.Map(secured);
+        InstanceSettingEndpoints.Map(secured);
         // The outside services jobs reach, each on its own routes.
         OidcEndpoints.Map(app);
         TrackerEndpoints.Map(app);

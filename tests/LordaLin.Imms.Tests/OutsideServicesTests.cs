@@ -136,11 +136,21 @@ public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInSe
         Assert.True((await provider.RefreshAccessTokenAsync(server.Address)).IsError);
     }
 
+    /// <summary>The instance setting the server sends, where the connectors' client ids come from.</summary>
+    private async Task<InstanceSetting_MDTO> ServedInstanceSetting()
+    {
+        ImmsClient client = new ImmsClientFactory().NewImmsClient(server.Address);
+        using var login = await client.Authentication.Login(new LoginParameters { Username = "tech", Password = "tech-pass", Provider = "Internal" });
+        using var settings = await client.InstanceSetting.AllEntities();
+        return Assert.Single(settings.Content.Data);
+    }
+
     [Fact]
     public async Task AccDrawingIsListedAndDownloadedByTheAccConnector()
     {
         RemoteDrawing drawing = server.App.Services.GetRequiredService<RemoteDrawingStore>().Drawings[0];
-        var configuration = RemoteDrawingProviderConfigurationResolver.Resolve(new AutodeskAccRemoteDrawingSettings { Enabled = true, ClientId = "zenvivan-acc" });
+        InstanceSetting_MDTO instance = await ServedInstanceSetting();
+        var configuration = RemoteDrawingProviderConfigurationResolver.Resolve(new AutodeskAccRemoteDrawingSettings { Enabled = true, ClientId = instance.AutodeskClientId });
         Assert.True(configuration.IsSuccess, configuration.ErrorMessage);
         var connector = new AutodeskAccRemoteDrawingConnector(configuration.Configuration, new AutodeskAccDataManagementClientFactory(),
             new AutodeskAccRemoteDrawingAuthorizationService(), server.OutsideHttpClient(), TimeSpan.Zero);
@@ -157,7 +167,8 @@ public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInSe
     public async Task SharePointDrawingIsFoundByItsShareLinkAndDownloadedByTheSharePointConnector()
     {
         RemoteDrawing drawing = server.App.Services.GetRequiredService<RemoteDrawingStore>().Drawings[0];
-        var configuration = RemoteDrawingProviderConfigurationResolver.ResolveSharePoint(Guid.NewGuid().ToString("D"), null, new Uri(drawing.ShareLink).Host);
+        InstanceSetting_MDTO instance = await ServedInstanceSetting();
+        var configuration = RemoteDrawingProviderConfigurationResolver.ResolveSharePoint(instance.MicrosoftClientId, instance.MicrosoftTenant, new Uri(drawing.ShareLink).Host);
         Assert.True(configuration.IsSuccess, configuration.ErrorMessage);
         var connector = new SharePointRemoteDrawingConnector(configuration.Configuration, server.OutsideHttpClient());
         var link = new Uri(drawing.ShareLink);
