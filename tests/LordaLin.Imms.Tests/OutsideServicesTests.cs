@@ -131,9 +131,10 @@ public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInSe
         Assert.Equal(refreshed.RefreshToken, await storage.GetRefreshTokenAsync(server.Address.Authority));
         using var login = await client.Authentication.Login(SsoLogin(await storage.GetAccessTokenAsync(server.Address.Authority)));
         Assert.True(login.Content.Success);
-        // The refresh token is used once: the one replaced no longer refreshes.
+        // A refused refresh (the replaced token is spent) reports the error and keeps the stored access token.
         await storage.SaveRefreshTokenAsync(server.Address.Authority, first.RefreshToken);
         Assert.True((await provider.RefreshAccessTokenAsync(server.Address)).IsError);
+        Assert.Equal(refreshed.AccessToken, await storage.GetAccessTokenAsync(server.Address.Authority));
     }
 
     /// <summary>The instance setting the server sends, where the connectors' client ids come from.</summary>
