@@ -5,6 +5,9 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using static LordaLin.Imms.Models.BaseUpdateListModel;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
+using UpdateModel = LordaLin.Imms.Models.BaseUpdateListModel.UpdateModel;
 
 namespace LordaLin.Imms.Actions;
 

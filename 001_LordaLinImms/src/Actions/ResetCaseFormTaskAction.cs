@@ -11,6 +11,7 @@ using System.Collections.Immutable;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 
 namespace LordaLin.Imms.Actions;
 
@@ -57,7 +58,7 @@ public class ResetCaseFormTaskLocalAction : CaseFormTaskUpdateLocalAction<SRForm
         {
             ActionId = Guid.NewGuid().ToString(),
             SkipDependencies = true,
-            PreserveTaskData = Status is TaskStatus.Completed or TaskStatus.Scheduled,
+            PreserveTaskData = Status is TaskStatus.Completed or TaskStatus.Paused,
             Entity = resetTaskEntity
         };
 
@@ -106,7 +107,7 @@ public class ResetCaseFormTaskLocalAction : CaseFormTaskUpdateLocalAction<SRForm
 
         // Completed or Scheduled keeps the form data and only refreshes the audit fields; any
         // other status removes the form data.
-        if (task.Status is TaskStatus.Completed or TaskStatus.Scheduled)
+        if (task.Status is TaskStatus.Completed or TaskStatus.Paused)
         {
             task.UpdatedBy = user;
             task.Updated = date;

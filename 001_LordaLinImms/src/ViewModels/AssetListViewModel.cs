@@ -23,6 +23,7 @@ using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
+using JobState = LordaLin.Imms.Services.JobState;
 
 namespace LordaLin.Imms.ViewModels;
 
@@ -544,7 +545,7 @@ public sealed partial class AssetListViewModel : ScreenViewModelWithContractFilt
     {
         // Only local asset changes reload the list. A local asset creation also opens the new
         // asset's details.
-        if (!@event.UpdateActionData.ContainsActionData(UpdateActionObject.Asset, kind: UpdateActionKind.Local))
+        if (!@event.UpdateActionData.ContainsActionData(UpdateActionObject.Asset, actionKind: UpdateActionKind.Local))
         {
             return;
         }

@@ -16,6 +16,7 @@ using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;
 using ReactiveUI;
+using JobState = LordaLin.Imms.Services.JobState;
 
 namespace LordaLin.Imms.ViewModels
 {
@@ -200,7 +201,7 @@ namespace LordaLin.Imms.ViewModels
             };
             await navigator.Navigate<LocationDetailsContainerViewModel, LocationDetailsContainerViewModel.Parameter>(
                 parameter,
-                ViewPresenterOptionsProvider.GetOptions(duplicatePolicy: DuplicateViewModelPolicy.Allow),
+                ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
                 ct);
         }
 

@@ -9,6 +9,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;
 using Microsoft.EntityFrameworkCore;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
 namespace LordaLin.Imms.ViewModels
 {
@@ -69,7 +70,7 @@ namespace LordaLin.Imms.ViewModels
 
                 // A completed task reopens its form in the completed data-entry mode rather than
                 // ordinary entry.
-                var type = task.IsCompleted ? FormDisplayType.DataEntryComplete : FormDisplayType.DataEntry;
+                var type = task.IsCompleted ? FormDisplayType.ReadOnly : FormDisplayType.Editable;
 
                 var status = await FormManager.ShowWorkTicketFormTaskForm(dc, FormTaskId, type, ct: ct);
                 // The workflow transition is created only when the form flow reports Completed;
@@ -159,7 +160,7 @@ namespace LordaLin.Imms.ViewModels
 
             // Completed or Closed tasks can always be reset once the permission check passes; only
             // other statuses fall through to the state-history comparison.
-            if (formTask.Status is TaskStatus.Completed or TaskStatus.Closed)
+            if (formTask.Status is TaskStatus.Completed or TaskStatus.Approved)
                 return true;
 
             if (formTask.Wt is null)
