@@ -189,7 +189,7 @@ internal sealed class PendingServerUpdateImportGuard
 					})
 					.ToListAsync(ct);
 				// A dependency blocks the import if its job is still queued or unresolved
-				// (waiting, error, conflict, rollback or discard states), or if the job was
+				// (error, conflict, rollback or discard states), or if the job was
 				// created or touched after the refresh began, so even a job that finished
 				// mid-refresh protects the local row. Jobs in the excluded set never block.
 				if (pendingJobs.Any(it =>
