@@ -6,11 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata.Builders;
 
 namespace LordaLin.Imms.Data.Entities;
 
-<<<<<<< HEAD
 #if ENTITY_IEAVVALUE_COPY // one-of-several copy: Data/IEavValue.cs holds the fuller IEavValue its callers use; EavValue<T> implements that one
-=======
-#if EAV_VALUE_INTERFACE_COPY // one-of-several copy: Data/IEavValue.cs declares IEavValue with Value and the members its callers use (Attribute, AttributeId, Uuid, SyncId, Id)
->>>>>>> data
 /// <summary>
 /// Non-generic surface of an EAV value.
 /// </summary>

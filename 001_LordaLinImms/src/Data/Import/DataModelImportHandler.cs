@@ -595,11 +595,7 @@ internal abstract class DataModelImportHandler : IDataModelImportHandler
 
     protected void BindSyncStatus(DbParameter p, IClassCode model)
     {
-<<<<<<< HEAD
         // Reference-only models are marked IsReference. Every other model is marked Synchronized.
-=======
-        // Reference-only models are marked ReferenceOnly. Every other model is marked Synced.
->>>>>>> data
         BindSyncStatus(p, model is IModelId { ReferenceOnly: true } ? DataSyncStatus.IsReference : DataSyncStatus.Synchronized);
     }
 
