@@ -189,6 +189,7 @@ namespace LordaLin.Imms
             services.UseMemoryLogger();
             services.UseLowMemoryEventLogger();
             services.UseSessionMemoryCacheLowMemoryEventHandler();
+            services.GetRequiredService<INetworkClientResetService>();
 
             // Touch the Serilog log pipeline synchronously before file I/O or EF touch it anywhere else.
             services.GetRequiredService<IAppRunDiagnostics>().StartRun();

@@ -23,10 +23,14 @@ public sealed class ServerUpdateQueueService(
     IServiceFactory serviceFactory,
     IDataActionExecutor dataActionExecutor,
     IServerUpdateSnapshotSerializer snapshotSerializer,
-    ServerUpdateJobErrorProcessor serverUpdateJobErrorProcessor,
-    ServerConflictProcessor serverConflictProcessor,
+    INetworkStatusMonitor networkStatusMonitor,
+    INetworkActionExecutor networkActionExecutor,
+    IEventBus eventBus,
+    IBackgroundMonitor backgroundMonitor,
     IAppRunDiagnostics? appRunDiagnostics = null
-) : NetworkServerQueueService<ServerUpdateJob>, IServerUpdateQueueService {
+) : NetworkServerQueueService<ServerUpdateJob>(networkStatusMonitor, networkActionExecutor, eventBus, backgroundMonitor), IServerUpdateQueueService {
+    private readonly ServerUpdateJobErrorProcessor serverUpdateJobErrorProcessor = new(serviceFactory, networkActionExecutor, dataActionExecutor);
+    private readonly ServerConflictProcessor serverConflictProcessor = new(serviceFactory, networkActionExecutor, dataActionExecutor);
     public static readonly int MaxRetryAttempts = 20;
     public static readonly int MaxConflictRetryAttempts = 3;
 

@@ -1,0 +1,78 @@
+using LordaLin.Imms.Data;
+using LordaLin.Imms.Diagnostics;
+using LordaLin.Imms.Models;
+using LordaLin.Imms.ViewModels;
+
+namespace LordaLin.Imms.Utilities;
+
+/// <summary>
+/// "Synchronize now": downloads what changed on the server for the session's load configuration
+/// with the existing loaders, then uploads the pending server updates, all under one progress view.
+/// The result is the upload's, so a blocked queue means the synchronization did not succeed.
+/// </summary>
+public sealed class DataSynchronizationProvider : IDataSynchronizationProvider
+{
+    private static readonly PendingServerUpdatesSynchronizationResult NotSynchronized = new(false, false);
+
+    private readonly IViewModelNavigator navigator;
+    private readonly IDataActionExecutor dataActionExecutor;
+    private readonly IHasUserSession hasUserSession;
+    private readonly IDataSynchronizationManager dataSynchronizationManager;
+    private readonly IMessagePresenter messagePresenter;
+    private readonly IEventBus eventBus;
+
+    public DataSynchronizationProvider(
+        IViewModelNavigator navigator,
+        IDataActionExecutor dataActionExecutor,
+        IHasUserSession hasUserSession,
+        IDataSynchronizationManager dataSynchronizationManager,
+        IMessagePresenter messagePresenter,
+        IEventBus eventBus)
+    {
+        this.navigator = navigator ?? throw new ArgumentNullException(nameof(navigator));
+        this.dataActionExecutor = dataActionExecutor ?? throw new ArgumentNullException(nameof(dataActionExecutor));
+        this.hasUserSession = hasUserSession ?? throw new ArgumentNullException(nameof(hasUserSession));
+        this.dataSynchronizationManager = dataSynchronizationManager ?? throw new ArgumentNullException(nameof(dataSynchronizationManager));
+        this.messagePresenter = messagePresenter ?? throw new ArgumentNullException(nameof(messagePresenter));
+        this.eventBus = eventBus ?? throw new ArgumentNullException(nameof(eventBus));
+    }
+
+    public async Task<PendingServerUpdatesSynchronizationResult> SynchronizeDataAsync(CancellationToken ct = default)
+    {
+        // Null when the user has no readable contract or chose none; nothing is synchronized.
+        var configuration = await LoadConfigurationProvider.GetSyncLoadConfigurationAsync(navigator, dataActionExecutor, hasUserSession, ct);
+        if (configuration is null)
+        {
+            return NotSynchronized;
+        }
+
+        await using var progressContext = await navigator.DisplayProgressAsync(ct: ct);
+        if (!await progressContext.IsProgressContextValidAsync(navigator, ct))
+        {
+            return NotSynchronized;
+        }
+
+        configuration.Progress = progressContext.ViewModel.Progress;
+        progressContext.Report(AppResources.SynchronizingData);
+
+        try
+        {
+            await dataSynchronizationManager.SynchronizeDataAsync(configuration, ct);
+            var result = await dataSynchronizationManager.SynchronizePendingServerUpdatesAsync(progressContext, ct);
+            await eventBus.Post(new DataSynchronizedEvent());
+            return result;
+        }
+        catch (Exception e) when (e is not OperationCanceledException)
+        {
+            ExceptionHandler.OnIgnoredException(e);
+            messagePresenter.Present(
+                AppResources.ErrorSynchronizingDataIfPersistsContactSystemAdmin,
+                dismissButtonText: AppResources.Dismiss, cancellationToken: ct)
+                .RunAndForget(false);
+            return NotSynchronized;
+        }
+    }
+
+    public Task<PendingServerUpdatesSynchronizationResult> SynchronizePendingServerUpdatesAsync(ProgressContext progressContext, CancellationToken ct = default)
+        => dataSynchronizationManager.SynchronizePendingServerUpdatesAsync(progressContext, ct);
+}
