@@ -7,7 +7,7 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
-using static LordaLin.Imms.Utilities.SplnxLoader;
+using LordaLin.Imms.Utilities.SplnxLoader;
 
 namespace LordaLin.Imms.Utilities;
 

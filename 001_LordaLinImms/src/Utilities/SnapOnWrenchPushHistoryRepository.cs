@@ -57,7 +57,7 @@ public interface ISnapOnWrenchPushHistoryRepository
     void RecordSuccessfulActivation(
         string serialNumber,
         int slotId,
-        Task.SnapOnWrenchTaskConnectionSnapshot? connectionSnapshot)
+        SnapOnWrenchTaskConnectionSnapshot? connectionSnapshot)
         => RecordSuccessfulActivation(serialNumber, slotId);
 
     /// <summary>
@@ -89,7 +89,7 @@ public interface ISnapOnWrenchPushHistoryRepository
     /// </summary>
     int? GetLastActivatedSlot(
         string serialNumber,
-        Task.SnapOnWrenchTaskConnectionSnapshot? connectionSnapshot)
+        SnapOnWrenchTaskConnectionSnapshot? connectionSnapshot)
         => default;
 
     /// <summary>

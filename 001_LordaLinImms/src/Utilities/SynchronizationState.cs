@@ -1,5 +1,5 @@
 using LordaLin.Imms.Models;
-using static LordaLin.Imms.Utilities.DataLoader;
+using LordaLin.Imms.Utilities.DataLoader;
 
 namespace LordaLin.Imms.Utilities;
 

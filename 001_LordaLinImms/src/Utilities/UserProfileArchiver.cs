@@ -1,3 +1,5 @@
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Devices;
 using System.IO.Compression;
 
 namespace LordaLin.Imms.Utilities;
