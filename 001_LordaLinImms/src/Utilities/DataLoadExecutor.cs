@@ -277,7 +277,7 @@ public sealed class DataLoadExecutor : IDataLoadExecutor
                 logger.LogError(ex, "Session preload failed");
                 // Fire-and-forget because an exception filter cannot await; the message is shown
                 // after the load has unwound.
-                messagePresenter.Present(ex.Message, dismissButtonText: AppResources.Dismiss, cancellationToken: ct)
+                messagePresenter.Present(ex.Message, dismissText: AppResources.Dismiss, ct: ct)
                     .RunAndForget(false);
                 return true;
 
@@ -286,7 +286,7 @@ public sealed class DataLoadExecutor : IDataLoadExecutor
                 CrashHelper.TrackError(e);
                 messagePresenter.Present(
                     AppResources.ErrorSynchronizingDataIfPersistsContactSystemAdmin,
-                    dismissButtonText: AppResources.Dismiss, cancellationToken: ct)
+                    dismissText: AppResources.Dismiss, ct: ct)
                     .RunAndForget(false);
                 return true;
         }

@@ -46,7 +46,7 @@ public sealed class DataSynchronizationProvider : IDataSynchronizationProvider
             return NotSynchronized;
         }
 
-        await using var progressContext = await navigator.DisplayProgressAsync(ct: ct);
+        await using var progressContext = await navigator.DisplayProgressAsync(null, ct);
         if (!await progressContext.IsProgressContextValidAsync(navigator, ct))
         {
             return NotSynchronized;
@@ -67,7 +67,7 @@ public sealed class DataSynchronizationProvider : IDataSynchronizationProvider
             ExceptionHandler.OnIgnoredException(e);
             messagePresenter.Present(
                 AppResources.ErrorSynchronizingDataIfPersistsContactSystemAdmin,
-                dismissButtonText: AppResources.Dismiss, cancellationToken: ct)
+                dismissText: AppResources.Dismiss, ct: ct)
                 .RunAndForget(false);
             return NotSynchronized;
         }

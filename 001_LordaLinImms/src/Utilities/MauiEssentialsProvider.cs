@@ -28,7 +28,7 @@ public sealed class MauiEssentialsProvider : IMauiEssentialsProvider
             [typeof(IEmail)] = Email.Default,
             [typeof(IFilePicker)] = FilePicker.Default,
             [typeof(IFileSystem)] = FileSystem.Current,
-            [typeof(IGeolocation)] = Geolocation.Default,
+            [typeof(IGeolocation)] = Microsoft.Maui.Devices.Sensors.Geolocation.Default,
             [typeof(IMap)] = Map.Default,
             [typeof(IPreferences)] = Preferences.Default,
             [typeof(ISecureStorage)] = SecureStorage.Default,

@@ -4,16 +4,17 @@ namespace LordaLin.Imms.Utilities;
 
 public static class TaskExtensions
 {
-    public static void RunAndForget(this Task task, bool ignoreExceptions = false) =>
+    public static Task RunAndForget(this Task task, bool ignoreExceptions = false) =>
         task.RunAndForget(ignoreExceptions ? ExceptionHandler.OnIgnoredException : DefaultExceptionHandler);
 
     /// <summary>
-    /// The task is not awaited. Faults go only to exceptionHandler, and the caller never sees them.
+    /// The task is not awaited. Faults go to exceptionHandler; the same task is returned, and
+    /// callers discard it.
     /// </summary>
-    public static void RunAndForget(this Task task, Action<Exception> exceptionHandler)
+    public static Task RunAndForget(this Task task, Action<Exception> exceptionHandler)
     {
         task.ConfigureAwait(false);
-        task.HandleExceptions(exceptionHandler);
+        return task.HandleExceptions(exceptionHandler);
     }
 
     public static Task IgnoreExceptions(this Task task) =>
