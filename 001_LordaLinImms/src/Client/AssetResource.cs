@@ -24,7 +24,7 @@ namespace LordaLin.Imms.Client
         /// Query string from contract ids, metadata timestamps and the dependency flag.
         /// HttpQueryBuilder decides how the sets and the bool are written.
         /// </summary>
-        public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId, ISet<string> metadataLastModified, bool skipDependencies)
+        public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId, ISet<string> metadataLastModified = null, bool skipDependencies = true, bool cacheControl = false)
         {
             // A relative path with no leading slash resolves against BaseUri by RFC 3986 rules. If
             // BaseUri does not end in '/', its last segment is replaced, not kept.
@@ -38,15 +38,14 @@ namespace LordaLin.Imms.Client
             var result0 = uri.Uri;
 
             return new HttpRequestMessage(HttpMethod.Get, result0)
-                {
-                };
+                { Headers = { CacheControl = cacheControl ? new() { NoCache = true } : null } };
         }
         /// <summary>
         /// The factory is passed as a delegate and not as a built message. Call can then create a
         /// new HttpRequestMessage on each attempt, since a sent message cannot be sent again.
         /// </summary>
-        public Task<HttpResult<MobileListResult<Asset_MDTO>>> AllEntities(ISet<long> contractId, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call(() => NewAllEntitiesRequest(contractId, metadataLastModified, skipDependencies), ct);
+        public Task<HttpResult<MobileListResult<Asset_MDTO>>> AllEntities(ISet<long> contractId, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, bool cacheControl = false)
+            => Call<MobileListResult<Asset_MDTO>>(() => NewAllEntitiesRequest(contractId, metadataLastModified, skipDependencies, cacheControl: cacheControl), ct);
 
 
         /// <summary>
@@ -68,7 +67,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> EntityDeleted(long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call(() => NewEntityDeletedRequest(updatedAfter, metadataLastModified, skipDependencies), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewEntityDeletedRequest(updatedAfter, metadataLastModified, skipDependencies), ct);
 
 
         /// <summary>
@@ -87,7 +86,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<IdListResult>> EntityDeletedIds(long? updatedAfter, CancellationToken ct = default)
-            => Call(() => NewEntityDeletedIdsRequest(updatedAfter), ct);
+            => Call<IdListResult>(() => NewEntityDeletedIdsRequest(updatedAfter), ct);
 
 
         /// <summary>
@@ -112,13 +111,13 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> Entities(ISet<long> contractId, string searchParams, int offset, int limit, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call(() => NewEntitiesRequest(contractId, searchParams, offset, limit, metadataLastModified, skipDependencies), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewEntitiesRequest(contractId, searchParams, offset, limit, metadataLastModified, skipDependencies), ct);
 
 
         /// <summary>
         /// Same parameters as NewAllEntitiesRequest, sent to the "Asset/spare" path.
         /// </summary>
-        public HttpRequestMessage NewEntitySparesRequest(ISet<long> contractId, ISet<string> metadataLastModified, bool skipDependencies)
+        public HttpRequestMessage NewEntitySparesRequest(ISet<long> contractId, ISet<string> metadataLastModified = null, bool skipDependencies = true)
         {
             var uri = new UriBuilder(new Uri(Client.BaseUri, $"Asset/spare"));
             var querybuilder0 = new HttpQueryBuilder();
@@ -132,8 +131,8 @@ namespace LordaLin.Imms.Client
                 {
                 };
         }
-        public Task<HttpResult<MobileListResult<Asset_MDTO>>> EntitySpares(ISet<long> contractId, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call(() => NewEntitySparesRequest(contractId, metadataLastModified, skipDependencies), ct);
+        public Task<HttpResult<MobileListResult<Asset_MDTO>>> EntitySpares(ISet<long> contractId, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default)
+            => Call<MobileListResult<Asset_MDTO>>(() => NewEntitySparesRequest(contractId, metadataLastModified, skipDependencies), ct);
 
 
         /// <summary>
@@ -141,7 +140,7 @@ namespace LordaLin.Imms.Client
         /// current culture. For example, 1234 gives "Asset/1234", never "Asset/1.234".
         /// EscapeDataString guards the segment, including a leading '-' from a negative id.
         /// </summary>
-        public HttpRequestMessage NewEntityByIdRequest(long id, ISet<string> metadataLastModified, bool skipDependencies)
+        public HttpRequestMessage NewEntityByIdRequest(long id, ISet<string> metadataLastModified = null, bool skipDependencies = true, bool cacheControl = false)
         {
             var uri = new UriBuilder(new Uri(Client.BaseUri, Invariant($"Asset/{Uri.EscapeDataString(Invariant($"{id}"))}")));
             var querybuilder0 = new HttpQueryBuilder();
@@ -151,14 +150,13 @@ namespace LordaLin.Imms.Client
             var result0 = uri.Uri;
 
             return new HttpRequestMessage(HttpMethod.Get, result0)
-                {
-                };
+                { Headers = { CacheControl = cacheControl ? new() { NoCache = true } : null } };
         }
         /// <summary>
         /// One id still returns a MobileListResult, the same shape as the list endpoints.
         /// </summary>
-        public Task<HttpResult<MobileListResult<Asset_MDTO>>> EntityById(long id, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
-            => Call(() => NewEntityByIdRequest(id, metadataLastModified, skipDependencies), ct);
+        public Task<HttpResult<MobileListResult<Asset_MDTO>>> EntityById(long id, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, bool cacheControl = false)
+            => Call<MobileListResult<Asset_MDTO>>(() => NewEntityByIdRequest(id, metadataLastModified, skipDependencies, cacheControl: cacheControl), ct);
 
 
         /// <summary>
@@ -206,7 +204,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> Create(AssetCreate arg0, CancellationToken ct = default)
-            => Call(() => NewCreateRequest(arg0), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewCreateRequest(arg0), ct);
 
 
         /// <summary>
@@ -223,7 +221,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> Assets(AssetIdsData_Dto arg0, CancellationToken ct = default)
-            => Call(() => NewAssetsRequest(arg0), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewAssetsRequest(arg0), ct);
 
 
         /// <summary>
@@ -239,7 +237,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> Edit(long id, AssetEdit arg1, CancellationToken ct = default)
-            => Call(() => NewEditRequest(id, arg1), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewEditRequest(id, arg1), ct);
 
 
         /// <summary>
@@ -255,7 +253,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> Confirm(long id, AssetConfirm arg1, CancellationToken ct = default)
-            => Call(() => NewConfirmRequest(id, arg1), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewConfirmRequest(id, arg1), ct);
 
 
         /// <summary>
@@ -271,7 +269,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> Transit(long id, AssetTransit arg1, CancellationToken ct = default)
-            => Call(() => NewTransitRequest(id, arg1), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewTransitRequest(id, arg1), ct);
 
 
         /// <summary>
@@ -287,7 +285,7 @@ namespace LordaLin.Imms.Client
                 };
         }
         public Task<HttpResult<MobileListResult<Asset_MDTO>>> Update(long id, AssetUpdate arg1, CancellationToken ct = default)
-            => Call(() => NewUpdateRequest(id, arg1), ct);
+            => Call<MobileListResult<Asset_MDTO>>(() => NewUpdateRequest(id, arg1), ct);
 
 
     }

@@ -24,7 +24,7 @@ public sealed class DeviceTaskResource : RestResource
     /// Nullable ids and timestamps go to the query builder as they are, so how a null is sent
     /// depends on the builder rather than on this method.
     /// </summary>
-    public HttpRequestMessage NewEntitiesForDevicesRequest(long? deviceId, bool includeChildren, bool immediateChildrenOnly, long? updatedAfter, bool skipDependencies)
+    public HttpRequestMessage NewEntitiesForDevicesRequest(long? deviceId, bool includeChildren = false, bool immediateChildrenOnly = false, long? updatedAfter = null, bool skipDependencies = true)
     {
         HttpQueryBuilder queryBuilder = new();
         queryBuilder.Add("deviceId", deviceId);
@@ -44,7 +44,7 @@ public sealed class DeviceTaskResource : RestResource
     /// Passing updatedAfter limits the result to tasks changed since that value, which allows
     /// incremental sync instead of a full reload.
     /// </summary>
-    public async Task<HttpResult<MobileListResult<DeviceTask_DTO>>> EntitiesForDevices(long? deviceId, bool includeChildren, bool immediateChildrenOnly, long? updatedAfter, bool skipDependencies, CancellationToken ct = default)
+    public async Task<HttpResult<MobileListResult<DeviceTask_DTO>>> EntitiesForDevices(long? deviceId, bool includeChildren = false, bool immediateChildrenOnly = false, long? updatedAfter = null, bool skipDependencies = true, CancellationToken ct = default)
     {
         return await Call<MobileListResult<DeviceTask_DTO>>(() => NewEntitiesForDevicesRequest(deviceId, includeChildren, immediateChildrenOnly, updatedAfter, skipDependencies), ct);
     }
@@ -81,7 +81,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewSearchPowerDBTasksForDeletionRequest()
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/PowerDB/search/deleteResults");
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/PowerDB/search/deleteResults");
         return new HttpRequestMessage(HttpMethod.Get, requestUri);
     }
 
@@ -146,7 +146,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewContentRequest(long deviceTaskId, long formDataId)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{deviceTaskId}/WorkFormData/{formDataId}/content".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{deviceTaskId}/WorkFormData/{formDataId}/content".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Get, requestUri);
     }
 
@@ -164,7 +164,7 @@ public sealed class DeviceTaskResource : RestResource
 
     public HttpRequestMessage NewImageContentRequest(long deviceTaskId, long formImageId)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{deviceTaskId}/WorkFormImage/{formImageId}/content".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{deviceTaskId}/WorkFormImage/{formImageId}/content".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Get, requestUri);
     }
 
@@ -184,7 +184,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewCreateRequest(DeviceTaskCreate arg0)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask");
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask");
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg0) };
     }
 
@@ -271,7 +271,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewEditMaterialUsageRequest(long id, long updateId, long materialUsageId, DeviceTaskMaterialUsageEdit arg3)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{id}/Update/{updateId}/MaterialUsage/{materialUsageId}".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/Update/{updateId}/MaterialUsage/{materialUsageId}".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg3) };
     }
 
@@ -288,7 +288,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewEditMiscellaneousUsageRequest(long id, long updateId, long miscellaneousUsageId, DeviceTaskMiscellaneousUsageEdit arg3)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{id}/Update/{updateId}/MiscellaneousUsage/{miscellaneousUsageId}".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/Update/{updateId}/MiscellaneousUsage/{miscellaneousUsageId}".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg3) };
     }
 
@@ -305,7 +305,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewResetRequest(long id, DeviceTaskReset arg1)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{id}/reset".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/reset".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg1) };
     }
 
@@ -319,7 +319,7 @@ public sealed class DeviceTaskResource : RestResource
 
     public HttpRequestMessage NewUpdateRequest(long id, DeviceTaskUpdate arg1)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{id}/update".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/update".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg1) };
     }
 
@@ -337,7 +337,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewSubmitRequest(long id, DeviceTaskSubmitPDFForm arg1)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{id}/update/PDF".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/update/PDF".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg1) };
     }
 
@@ -355,7 +355,7 @@ public sealed class DeviceTaskResource : RestResource
     /// </summary>
     public HttpRequestMessage NewSubmitRequest(long id, DeviceTaskSubmitNativeForm arg1)
     {
-        Uri requestUri = new(Client.BaseUri, $"DeviceTask/{id}/update/native".ToString(CultureInfo.InvariantCulture));
+        Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/update/native".ToString(CultureInfo.InvariantCulture));
         return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg1) };
     }
 

@@ -22,7 +22,7 @@ public sealed class DrawingResource : RestResource
 	/// The sets are passed to HttpQueryBuilder under their own names, so the query string carries
 	/// exactly these keys and the server binds them by name.
 	/// </summary>
-	public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId, long? updatedAfter, ISet<string> associatedReferenceObject)
+	public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId, long? updatedAfter = null, ISet<string> associatedReferenceObject = null)
 		=> new(
 				HttpMethod.Get,
 				new UriBuilder(new Uri(Client.BaseUri, "Drawing"))
@@ -33,7 +33,7 @@ public sealed class DrawingResource : RestResource
 	/// The request is built inside a lambda, so Call gets a factory and can create a fresh
 	/// HttpRequestMessage whenever it sends, rather than reusing a single instance.
 	/// </summary>
-	public Task<HttpResult<MobileListResult<Drawing_MDTO>>> AllEntities(ISet<long> contractId, long? updatedAfter, ISet<string> associatedReferenceObject, CancellationToken ct = default)
+	public Task<HttpResult<MobileListResult<Drawing_MDTO>>> AllEntities(ISet<long> contractId, long? updatedAfter = null, ISet<string> associatedReferenceObject = null, CancellationToken ct = default)
 		=> Call<MobileListResult<Drawing_MDTO>>(() => NewAllEntitiesRequest(contractId, updatedAfter, associatedReferenceObject), ct);
 
 	/// <summary>
@@ -71,7 +71,7 @@ public sealed class DrawingResource : RestResource
 	public HttpRequestMessage NewFileContentRequest(long id)
 		=> new(
 				HttpMethod.Get,
-				new(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"Drawing/{id}/content"))
+				new Uri(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"Drawing/{id}/content"))
 			);
 
 	/// <summary>
@@ -83,7 +83,7 @@ public sealed class DrawingResource : RestResource
 	public HttpRequestMessage NewFileThumbnailRequest(long id)
 		=> new(
 				HttpMethod.Get,
-				new(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"Drawing/{id}/thumbnail"))
+				new Uri(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"Drawing/{id}/thumbnail"))
 			);
 
 	public Task<HttpResult<Stream>> FileThumbnail(long id, CancellationToken ct = default)
@@ -92,7 +92,7 @@ public sealed class DrawingResource : RestResource
 	public HttpRequestMessage NewDevicesForDrawingsRequest(DevicesForDrawingsData arg0)
 		=> new(
 				HttpMethod.Post,
-				new(Client.BaseUri, $"Drawing/DevicesForDrawings")
+				new Uri(Client.BaseUri, $"Drawing/DevicesForDrawings")
 			) { Content = NewJsonContent(arg0) };
 
 	/// <summary>
@@ -106,7 +106,7 @@ public sealed class DrawingResource : RestResource
 	public HttpRequestMessage NewDevicesForDrawingsMapListRequest(DevicesForDrawingsData arg0)
 		=> new(
 				HttpMethod.Post,
-				new(Client.BaseUri, $"Drawing/DevicesForDrawingsMapList")
+				new Uri(Client.BaseUri, $"Drawing/DevicesForDrawingsMapList")
 			) { Content = NewJsonContent(arg0) };
 
 	public Task<HttpResult<MobileListResult<DrawingAssembly_MDTO>>> DevicesForDrawingsMapList(DevicesForDrawingsData arg0, CancellationToken ct = default)

@@ -1,10 +1,12 @@
+using System.Runtime.Serialization;
+
 namespace LordaLin.Imms.Client;
 
 /// <summary>
-/// The currency of an amount of money.
+/// Currency of a price; the wire values are upper snake case.
 /// </summary>
 public enum InternationalCurrency
 {
-    [global::System.Runtime.Serialization.EnumMember(Value = "USD")]
+    [EnumMember(Value = "USD")]
     Usd = 0,
 }

@@ -1,14 +1,16 @@
+using System.Runtime.Serialization;
+
 namespace LordaLin.Imms.Client;
 
 /// <summary>
-/// The logical state types an inventory (asset) state can carry; the value is the Kind a logical state stores.
+/// Logical role of an inventory (asset) state; the wire values are upper snake case.
 /// </summary>
 public enum InventoryLogicalStateType
 {
-    [global::System.Runtime.Serialization.EnumMember(Value = "CAN_BE_DEPLOYED")]
+    [EnumMember(Value = "CAN_BE_DEPLOYED")]
     CanBeDeployed = 0,
-    [global::System.Runtime.Serialization.EnumMember(Value = "DEFAULT_INSTALLATION_STATE")]
+    [EnumMember(Value = "DEFAULT_INSTALLATION_STATE")]
     DefaultInstallationState = 1,
-    [global::System.Runtime.Serialization.EnumMember(Value = "DISPOSE_TARGET")]
+    [EnumMember(Value = "DISPOSE_TARGET")]
     DisposeTarget = 2,
 }

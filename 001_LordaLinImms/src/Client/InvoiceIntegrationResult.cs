@@ -1,7 +1,9 @@
+using System.Runtime.Serialization;
+
 namespace LordaLin.Imms.Client;
 
 /// <summary>
-/// The outcome of handing an invoice to the integrated system. No member is named by the code yet; values arrive from the server.
+/// Outcome of an invoice export to an outside system. No code names a member yet.
 /// </summary>
 public enum InvoiceIntegrationResult
 {

@@ -1,7 +1,9 @@
+using System.Runtime.Serialization;
+
 namespace LordaLin.Imms.Client;
 
 /// <summary>
-/// The kind of an invoice item. No member is named by the code yet; values arrive from the server.
+/// Kind of an invoice item. No code names a member yet.
 /// </summary>
 public enum InvoiceItemType
 {

@@ -1,7 +1,9 @@
+using System.Runtime.Serialization;
+
 namespace LordaLin.Imms.Client;
 
 /// <summary>
-/// The kind of a lead time rule. No member is named by the code yet; values arrive from the server.
+/// Kind of a default lead time rule. No code names a member yet.
 /// </summary>
 public enum LeadTimeType
 {

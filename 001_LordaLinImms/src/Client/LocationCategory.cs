@@ -1,12 +1,14 @@
+using System.Runtime.Serialization;
+
 namespace LordaLin.Imms.Client;
 
 /// <summary>
-/// The category of a location.
+/// Kind of a location; the wire values are upper snake case.
 /// </summary>
 public enum LocationCategory
 {
-    [global::System.Runtime.Serialization.EnumMember(Value = "SERVICE")]
+    [EnumMember(Value = "SERVICE")]
     Service = 0,
-    [global::System.Runtime.Serialization.EnumMember(Value = "WAREHOUSE")]
+    [EnumMember(Value = "WAREHOUSE")]
     Warehouse = 1,
 }

@@ -84,7 +84,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ChildrenCount",
                 typeof(int),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("ChildrenCount", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<ChildrenCount>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("childrenCount", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: 0);
 
@@ -110,7 +110,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Confirmed",
                 typeof(DateTime?),
                 propertyInfo: typeof(AssetBase).GetProperty("Confirmed", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Confirmed>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("confirmed", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -119,7 +119,7 @@ namespace LordaLin.Imms.CompiledModel
                 "CostCode",
                 typeof(string),
                 propertyInfo: typeof(AssetBase).GetProperty("CostCode", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<CostCode>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("costCode", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -127,7 +127,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Created",
                 typeof(DateTime?),
                 propertyInfo: typeof(AssetBase).GetProperty("Created", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Created>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("created", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -145,7 +145,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Description",
                 typeof(string),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("Description", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<Description>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("description", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 4096);
@@ -156,7 +156,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Disabled",
                 typeof(bool),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("Disabled", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<Disabled>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("disabled", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -164,7 +164,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Expires",
                 typeof(DateTime?),
                 propertyInfo: typeof(AssetBase).GetProperty("Expires", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Expires>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("expires", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -175,7 +175,7 @@ namespace LordaLin.Imms.CompiledModel
                 "FullPathName",
                 typeof(string),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("FullPathName", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<FullPathName>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("fullPathName", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -184,7 +184,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Job",
                 typeof(string),
                 propertyInfo: typeof(AssetBase).GetProperty("Job", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Job>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("job", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -192,7 +192,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LastModified",
                 typeof(DateTime?),
                 propertyInfo: typeof(AssetBase).GetProperty("LastModified", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<LastModified>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("lastModified", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -217,7 +217,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Leased",
                 typeof(bool),
                 propertyInfo: typeof(AssetBase).GetProperty("Leased", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Leased>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("leased", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -233,7 +233,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Manufactured",
                 typeof(DateTime?),
                 propertyInfo: typeof(AssetBase).GetProperty("Manufactured", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Manufactured>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("manufactured", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -242,7 +242,7 @@ namespace LordaLin.Imms.CompiledModel
                 "MarkedForPurge",
                 typeof(bool),
                 propertyInfo: typeof(Asset).GetProperty("MarkedForPurge", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<MarkedForPurge>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_markedForPurge", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -258,7 +258,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("Name", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<Name>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("name", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -266,7 +266,7 @@ namespace LordaLin.Imms.CompiledModel
                 "NotPermittedAttributesWithValues",
                 typeof(string),
                 propertyInfo: typeof(Asset).GetProperty("NotPermittedAttributesWithValues", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<NotPermittedAttributesWithValues>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_notPermittedAttributesWithValues", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -290,7 +290,7 @@ namespace LordaLin.Imms.CompiledModel
                 "PerSKURemain",
                 typeof(float?),
                 propertyInfo: typeof(AssetBase).GetProperty("PerSKURemain", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<PerSKURemain>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("perSKURemain", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -298,7 +298,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Purchased",
                 typeof(bool),
                 propertyInfo: typeof(AssetBase).GetProperty("Purchased", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Purchased>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("purchased", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -306,7 +306,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SerialNum",
                 typeof(string),
                 propertyInfo: typeof(AssetBase).GetProperty("SerialNum", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<SerialNum>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("serialNum", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -314,7 +314,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ServiceAgePercent",
                 typeof(float?),
                 propertyInfo: typeof(Asset).GetProperty("ServiceAgePercent", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<ServiceAgePercent>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_serviceAgePercent", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -322,7 +322,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ServiceEnd",
                 typeof(DateTime?),
                 propertyInfo: typeof(Asset).GetProperty("ServiceEnd", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<ServiceEnd>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_serviceEnd", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -331,7 +331,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ServiceHours",
                 typeof(int?),
                 propertyInfo: typeof(AssetBase).GetProperty("ServiceHours", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<ServiceHours>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("serviceHours", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -339,7 +339,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ServiceStart",
                 typeof(DateTime?),
                 propertyInfo: typeof(Asset).GetProperty("ServiceStart", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<ServiceStart>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_serviceStart", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -348,7 +348,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ServiceUpdated",
                 typeof(DateTime?),
                 propertyInfo: typeof(Asset).GetProperty("ServiceUpdated", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<ServiceUpdated>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_serviceUpdated", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -357,7 +357,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SkuCount",
                 typeof(int?),
                 propertyInfo: typeof(AssetBase).GetProperty("SkuCount", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<SkuCount>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("skuCount", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -365,7 +365,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SkuFraction",
                 typeof(float?),
                 propertyInfo: typeof(AssetBase).GetProperty("SkuFraction", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<SkuFraction>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("skuFraction", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -373,7 +373,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SortFullPathName",
                 typeof(string),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("SortFullPathName", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<SortFullPathName>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("sortFullPathName", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -382,7 +382,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SortName",
                 typeof(string),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("SortName", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<SortName>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("sortName", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -419,7 +419,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Tag",
                 typeof(string),
                 propertyInfo: typeof(AssetBase).GetProperty("Tag", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Tag>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("tag", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -427,7 +427,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UnderWarranty",
                 typeof(bool),
                 propertyInfo: typeof(AssetBase).GetProperty("UnderWarranty", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<UnderWarranty>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("underWarranty", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -436,7 +436,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UpdateNotes",
                 typeof(string),
                 propertyInfo: typeof(AssetBase).GetProperty("UpdateNotes", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<UpdateNotes>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("updateNotes", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 8000);
@@ -445,7 +445,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Updated",
                 typeof(DateTime?),
                 propertyInfo: typeof(AssetBase).GetProperty("Updated", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Updated>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("updated", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -462,7 +462,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UsefulAgePercent",
                 typeof(float?),
                 propertyInfo: typeof(Asset).GetProperty("UsefulAgePercent", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<UsefulAgePercent>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_usefulAgePercent", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -470,7 +470,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UsefulEnd",
                 typeof(DateTime?),
                 propertyInfo: typeof(Asset).GetProperty("UsefulEnd", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<UsefulEnd>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_usefulEnd", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -479,7 +479,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UsefulHours",
                 typeof(int?),
                 propertyInfo: typeof(AssetBase).GetProperty("UsefulHours", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<UsefulHours>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("usefulHours", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -487,7 +487,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UsefulStart",
                 typeof(DateTime?),
                 propertyInfo: typeof(Asset).GetProperty("UsefulStart", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<UsefulStart>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_usefulStart", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -496,7 +496,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UsefulUpdated",
                 typeof(DateTime?),
                 propertyInfo: typeof(Asset).GetProperty("UsefulUpdated", PublicMember),
-                fieldInfo: typeof(Asset).GetField("<UsefulUpdated>k__BackingField", BackingField),
+                fieldInfo: typeof(Asset).GetField("_usefulUpdated", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -505,7 +505,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(HierarchicalObject<Asset>).GetProperty("Uuid", PublicMember),
-                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("<Uuid>k__BackingField", BackingField),
+                fieldInfo: typeof(HierarchicalObject<Asset>).GetField("uuid", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36);
@@ -575,7 +575,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(AssetBase).GetProperty("AssignedTo", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<AssignedTo>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("assignedTo", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -598,7 +598,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetConditionCode),
                 propertyInfo: typeof(AssetBase).GetProperty("ConditionCode", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<ConditionCode>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("conditionCode", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -617,7 +617,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(AssetBase).GetProperty("ConfirmBy", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<ConfirmBy>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("confirmBy", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -640,7 +640,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(AssetBase).GetProperty("CreatedBy", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<CreatedBy>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("createdBy", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -664,7 +664,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetStateUpdateRecord),
                 propertyInfo: typeof(AssetBase).GetProperty("LastStateUpdate", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<LastStateUpdate>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("lastStateUpdate", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -687,7 +687,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetUpdate),
                 propertyInfo: typeof(AssetBase).GetProperty("LastUpdate", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<LastUpdate>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("lastUpdate", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -710,7 +710,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Location),
                 propertyInfo: typeof(AssetBase).GetProperty("Location", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Location>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("location", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             principalEntityType.AddNavigation("Assets",
@@ -718,7 +718,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<Asset>),
                 propertyInfo: typeof(Location).GetProperty("Assets", PublicMember),
-                fieldInfo: typeof(Location).GetField("<Assets>k__BackingField", BackingField),
+                fieldInfo: typeof(Location).GetField("assets", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -740,7 +740,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetModel),
                 propertyInfo: typeof(AssetBase).GetProperty("Model", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Model>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("model", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             principalEntityType.AddNavigation("Assets",
@@ -771,7 +771,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Organization),
                 propertyInfo: typeof(AssetBase).GetProperty("Owner", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Owner>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("owner", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -795,7 +795,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Asset),
                 propertyInfo: typeof(AssetBase).GetProperty("Parent", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Parent>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("parent", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             principalEntityType.AddNavigation("Children",
@@ -803,7 +803,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<Asset>),
                 propertyInfo: typeof(AssetBase).GetProperty("Children", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<Children>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("children", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -825,7 +825,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetState),
                 propertyInfo: typeof(AssetBase).GetProperty("State", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<State>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("state", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -844,7 +844,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(AssetBase).GetProperty("UpdatedBy", PublicMember),
-                fieldInfo: typeof(AssetBase).GetField("<UpdatedBy>k__BackingField", BackingField),
+                fieldInfo: typeof(AssetBase).GetField("updatedBy", BackingField),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

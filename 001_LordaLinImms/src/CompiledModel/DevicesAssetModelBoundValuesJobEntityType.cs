@@ -1,4 +1,3 @@
-using JobState = LordaLin.Imms.Data.Entities.JobState;
 namespace LordaLin.Imms.CompiledModel
 {
     using System;
@@ -12,6 +11,7 @@ namespace LordaLin.Imms.CompiledModel
     using LordaLin.Imms.Client;
     using LordaLin.Imms.Data;
     using LordaLin.Imms.Data.Entities;
+    using JobState = LordaLin.Imms.Data.Entities.JobState;
 
     [EntityFrameworkInternal]
     public class DevicesAssetModelBoundValuesJobEntityType
@@ -132,7 +132,7 @@ namespace LordaLin.Imms.CompiledModel
                 "EavAttributes",
                 typeof(string),
                 propertyInfo: typeof(DevicesAssetModelBoundValuesJob).GetProperty("EavAttributes", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DevicesAssetModelBoundValuesJob).GetField("<EavAttributes>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(DevicesAssetModelBoundValuesJob).GetField("_eavAttributes", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -254,7 +254,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetModel),
                 propertyInfo: typeof(DevicesAssetModelBoundValuesJob).GetProperty("AssetModel", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(DevicesAssetModelBoundValuesJob).GetField("<AssetModel>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(DevicesAssetModelBoundValuesJob).GetField("_assetModel", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

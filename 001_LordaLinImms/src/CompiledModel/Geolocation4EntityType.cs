@@ -1,4 +1,3 @@
-using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 namespace LordaLin.Imms.CompiledModel
 {
     using LordaLin.Imms.Data.Entities;
@@ -11,6 +10,7 @@ namespace LordaLin.Imms.CompiledModel
     using Microsoft.EntityFrameworkCore.Storage;
     using Microsoft.EntityFrameworkCore.Storage.Json;
     using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+    using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 
     [EntityFrameworkInternal]
     public class Geolocation4EntityType
@@ -106,7 +106,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(Geolocation),
                 propertyInfo: typeof(WTUpdate).GetProperty("Geolocation", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(WTUpdate).GetField("<Geolocation>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(WTUpdate).GetField("geolocation", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
 

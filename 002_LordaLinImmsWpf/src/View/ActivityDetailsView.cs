@@ -7,7 +7,6 @@ using DynamicData.Aggregation;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Wpf.Utilities;
-using LordaLin.Imms.Wpf.View.Controls;
 using LordaLin.Imms.Wpf.View.Dialogs;
 using LordaLin.Imms.Wpf.View.Layouts;
 using LordaLin.Imms.ViewModels;
@@ -16,7 +15,6 @@ using ScanningListener = LordaLin.Imms.Wpf.Utilities.ScanningListener;
 using ReactiveUI;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Input;
 using Telerik.Windows.Controls.ScheduleView;
 using Telerik.Windows.Input;
 

@@ -548,7 +548,7 @@ public sealed class ServerUpdateQueueService(
         base.OnNetworkStatusChanged(sender, e);
 
         if (IsRunning && e.IsServerConnectionReady() && PendingJobsCount == 0 && !IsNetworkQueueInBackground)
-            RunAndForget(RunQueuedUpdatesIfServerQueueDrained(), OnUnhandledException);
+            RunQueuedUpdatesIfServerQueueDrained().RunAndForget(e => ExceptionHandler.OnUnhandledException(e));
     }
 
     private Task RunQueuedUpdatesIfServerQueueDrained(bool currentJobStillRunning = false) {
@@ -582,7 +582,7 @@ public sealed class ServerUpdateQueueService(
         base.OnNetworkQueueEnteredForeground();
 
         if (IsRunning && PendingJobsCount == 0)
-            RunAndForget(RunQueuedUpdatesIfServerQueueDrained(), OnUnhandledException);
+            RunQueuedUpdatesIfServerQueueDrained().RunAndForget(e => ExceptionHandler.OnUnhandledException(e));
     }
 
     /// <summary>
@@ -1807,7 +1807,7 @@ public sealed class ServerUpdateQueueService(
         if (PendingJobsCount > 0)
             RunQueue();
         else
-            RunAndForget(RunQueuedUpdatesIfServerQueueDrained(), OnUnhandledException);
+            RunQueuedUpdatesIfServerQueueDrained().RunAndForget(e => ExceptionHandler.OnUnhandledException(e));
     }
 
     /// <summary>

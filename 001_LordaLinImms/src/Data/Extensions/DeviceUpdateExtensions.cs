@@ -6,6 +6,8 @@ using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
 
 namespace LordaLin.Imms.Data.Extensions;
 
+using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
+
 public static class DeviceUpdateExtensions
 {
     /// <summary>

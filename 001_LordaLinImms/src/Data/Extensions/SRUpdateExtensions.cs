@@ -2,6 +2,8 @@ using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 using UpdateModel = LordaLin.Imms.Models.BaseUpdateListModel.UpdateModel;
 namespace LordaLin.Imms.Data.Extensions;
 
+using UpdateModel = LordaLin.Imms.Models.BaseUpdateListModel.UpdateModel;
+
 /// <summary>
 /// Provides useful extensions to the <see cref="SRUpdate"/> entity.
 /// </summary>

@@ -4,6 +4,8 @@ using DeviceTaskUpdate = LordaLin.Imms.Data.Entities.DeviceTaskUpdate;
 
 namespace LordaLin.Imms.Data.Mappers;
 
+using DeviceTaskUpdate = LordaLin.Imms.Data.Entities.DeviceTaskUpdate;
+
 /// <summary>
 /// Converts device task updates: shared task update fields, the device history entry and the
 /// referenced model version.

@@ -1,14 +1,13 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using LordaLin.Imms.Constants;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.AutoSuggestBox;
 
 namespace LordaLin.Imms.Wpf.View.Layouts;
 
 /// <summary>
-/// Interaction logic for FormAutoSuggestBoxLayout.xaml
+/// Interaction logic for FormAutoCompleteBoxLayout.xaml
 /// </summary>
 public partial class FormAutoCompleteBoxLayout : UserControl
 {
