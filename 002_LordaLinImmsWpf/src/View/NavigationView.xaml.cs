@@ -253,11 +253,11 @@ public partial class NavigationView : UserControlView<NavigationViewModel>
 
                     switch (mainViewSideBarWidth)
                     {
-                        case MainViewSideBarWidth.Small:
+                        case MainViewSideBarWidth.Normal:
                             NavRightView.Width = 250;
                             NavRightView.Visibility = Visibility.Visible;
                             break;
-                        case MainViewSideBarWidth.Large:
+                        case MainViewSideBarWidth.Wide:
                             NavRightView.Width = 400;
                             NavRightView.Visibility = Visibility.Visible;
                             break;
@@ -269,8 +269,8 @@ public partial class NavigationView : UserControlView<NavigationViewModel>
 
                             ViewModel.IsCenterVisible = false;
                             break;
-                        case MainViewSideBarWidth.NoneWithCenter:
-                        case MainViewSideBarWidth.NoneOnlyCenter:
+                        case MainViewSideBarWidth.None:
+                        case MainViewSideBarWidth.FullHidden:
                             NavRightView.Visibility = Visibility.Collapsed;
                             break;
                         default:
@@ -282,7 +282,7 @@ public partial class NavigationView : UserControlView<NavigationViewModel>
 
                     // Keeps the drop-down selection in step with the width, however the width was
                     // changed. Setting it raises the SelectionChanged handler below, which writes
-                    // the same preference back. NoneOnlyCenter has no item with a matching Tag, so
+                    // the same preference back. FullHidden has no item with a matching Tag, so
                     // the selection becomes null and that handler returns early.
                     SidePanelModeListBox.SelectedItem = SidePanelModeListBox.Items.OfType<FrameworkElement>()
                         .FirstOrDefault(x => Equals(x.Tag, mainViewSideBarWidth));
@@ -494,22 +494,22 @@ public partial class NavigationView : UserControlView<NavigationViewModel>
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(it =>
                 {
-                    // Device and Drawings both highlight the Drawings item. Points not listed keep
+                    // Drawing and DrawingSelector both highlight the Drawings item. Points not listed keep
                     // the current selection.
                     NavView.SelectedItem = it switch
                     {
-                        NavigationPoint.Home => HomeNavItem,
-                        NavigationPoint.Device => DrawingsNavItem,
-                        NavigationPoint.Drawings => DrawingsNavItem,
-                        NavigationPoint.DeviceList => DevicesNavItem,
+                        NavigationPoint.HomeScreen => HomeNavItem,
+                        NavigationPoint.Drawing => DrawingsNavItem,
+                        NavigationPoint.DrawingSelector => DrawingsNavItem,
+                        NavigationPoint.Devices => DevicesNavItem,
                         NavigationPoint.DeviceTasks => DeviceTasksNavItem,
                         NavigationPoint.Cases => CasesNavItem,
                         NavigationPoint.LotoCases => LotoCasesNavItem,
-                        NavigationPoint.ProcedureForms => PlansAndPermitsNavItem,
-                        NavigationPoint.IssueForms => IssuesNavItem,
-                        NavigationPoint.PmForms => PreventiveMaintenanceNavItem,
+                        NavigationPoint.PlansAndPermits => PlansAndPermitsNavItem,
+                        NavigationPoint.Issues => IssuesNavItem,
+                        NavigationPoint.PreventiveMaintenance => PreventiveMaintenanceNavItem,
                         NavigationPoint.Assets => AssetsNavItem,
-                        NavigationPoint.WorkTicket => WorkTicketsNavItem,
+                        NavigationPoint.WorkTickets => WorkTicketsNavItem,
                         NavigationPoint.Calendar => CalendarNavItem,
                         NavigationPoint.WorkPackages => WorkPackagesNavItem,
                         _ => NavView.SelectedItem,
@@ -837,8 +837,8 @@ public partial class NavigationView : UserControlView<NavigationViewModel>
 
     private void DisplaySelectSystemPopupIfNeeded(NavigationPoint navigationPoint)
     {
-        // Only the Drawings point shows the hint. Every other point leaves the popup as it is.
-        if (navigationPoint == NavigationPoint.Drawings)
+        // Only the DrawingSelector point shows the hint. Every other point leaves the popup as it is.
+        if (navigationPoint == NavigationPoint.DrawingSelector)
         {
             SelectSystemToViewDrawingsPopup.IsOpen = true;
         }

@@ -88,7 +88,7 @@ public partial class AttachmentFileLayout : UserControl
     /// Runs on the Main handler type and reloads all items once thumbnails are created, picking up
     /// files that were missing before.
     /// </summary>
-    [Subscribe(EventHandlerType.Main)]
+    [Subscribe(EventHandlerType.MainThread)]
     private void OnThumbnailCreatedComplete(ThumbnailsCreatedEvent @event)
     {
         BuildItems();

@@ -281,7 +281,7 @@ public sealed class CustomFieldFileFieldLayout : CustomFieldLayout, IFilesLayout
     /// Handles the event synchronously on the bus. The lists are rebuilt only when at least one of
     /// the event's metadata ids belongs to this field, so events for other fields cause no redraw.
     /// </summary>
-    [Subscribe(EventHandlerType.Sync)]
+    [Subscribe(EventHandlerType.MainThread)]
     private void OnThumbnailCreatedComplete(ThumbnailsCreatedEvent @event)
     {
         var metaDataIds = @event.FileMetaDataIds;

@@ -152,7 +152,7 @@ namespace LordaLin.Imms.Wpf.View.Layouts
         /// Runs on the main handler. Only values whose file metadata id is in the event are
         /// refreshed, and values with no item currently shown are skipped.
         /// </summary>
-        [Subscribe(EventHandlerType.Main)]
+        [Subscribe(EventHandlerType.MainThread)]
         private void OnThumbnailCreatedComplete(ThumbnailsCreatedEvent @event)
         {
             var fileMetaDataIds = @event.FileMetaDataIds;

@@ -304,7 +304,7 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
     /// <summary>
     /// Runs on every ThumbnailsCreatedEvent on the bus, including ones raised for other layouts.
     /// </summary>
-    [Subscribe(eventHandlerType: EventHandlerType.Instance)]
+    [Subscribe(eventHandlerType: EventHandlerType.MainThread)]
     private void OnThumbnailCreatedComplete(ThumbnailsCreatedEvent @event)
     {
         this.BuildItems();

@@ -1,0 +1,24 @@
+// Stand-in for Telerik's RadTimePicker: a RadDateTimePicker for the time of day only, read and written as SelectedTime.
+using System.Windows;
+
+namespace Telerik.Windows.Controls;
+
+public class RadTimePicker : RadDateTimePicker
+{
+    public static readonly DependencyProperty SelectedTimeProperty =
+        DependencyProperty.Register(nameof(SelectedTime), typeof(TimeSpan?), typeof(RadTimePicker),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+                (d, e) => ((RadTimePicker)d).SetCurrentValue(SelectedValueProperty, DateTime.Today + (TimeSpan?)e.NewValue)));
+
+    public RadTimePicker()
+    {
+        InputMode = InputMode.TimePicker;
+        SelectionChanged += (_, _) => SetCurrentValue(SelectedTimeProperty, SelectedValue?.TimeOfDay);
+    }
+
+    public TimeSpan? SelectedTime
+    {
+        get => (TimeSpan?)GetValue(SelectedTimeProperty);
+        set => SetValue(SelectedTimeProperty, value);
+    }
+}
