@@ -16,32 +16,6 @@ namespace LordaLin.Imms.Wpf.View;
 
 public partial class DeviceCaseListView : UserControlView<DeviceCaseListViewModel>
 {
-    // IMPORTANT! Backing fields must not be removed. Violators to be found and subjected to public humiliation.
-    internal SectionHeaderLayout LotoSectionHeader = null!;
-    /// <summary>
-    /// Each section below is handled the same way: a header, a closed-cases entry and a list,
-    /// refreshed together by UpdateUi.
-    /// </summary>
-    internal RadButton LotoCreateCaseButton = null!;
-    internal RadListBox LotoList = null!;
-    internal DetailsShowMoreEntryLayout LotoClosedLayout = null!;
-    internal SectionHeaderLayout RelatedLotoSectionHeader = null!;
-    internal RadListBox RelatedLotoList = null!;
-    internal DetailsShowMoreEntryLayout RelatedLotoClosedLayout = null!;
-    internal SectionHeaderLayout IssuesSectionHeader = null!;
-    internal RadListBox IssuesList = null!;
-    internal DetailsShowMoreEntryLayout IssuesClosedLayout = null!;
-    internal SectionHeaderLayout RelatedIssuesSectionHeader = null!;
-    internal RadListBox RelatedIssuesList = null!;
-    internal DetailsShowMoreEntryLayout RelatedIssuesClosedLayout = null!;
-    internal SectionHeaderLayout CasesSectionHeader = null!;
-    internal RadButton NonLotoCreateCaseButton = null!;
-    internal RadListBox CasesList = null!;
-    internal DetailsShowMoreEntryLayout CasesClosedLayout = null!;
-    internal SectionHeaderLayout RelatedCasesSectionHeader = null!;
-    internal RadListBox RelatedCasesList = null!;
-    internal DetailsShowMoreEntryLayout RelatedCasesClosedLayout = null!;
-
     public DeviceCaseListView()
     {
         InitializeComponent();

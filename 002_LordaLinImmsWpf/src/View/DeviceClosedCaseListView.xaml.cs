@@ -16,10 +16,6 @@ namespace LordaLin.Imms.Wpf.View;
 
 public partial class DeviceClosedCaseListView : UserControlView<DeviceClosedCaseListViewModel>
 {
-    // IMPORTANT! Backing fields must not be removed. Violators to be found and subjected to public humiliation.
-    internal SectionHeaderLayout SectionHeader = null!;
-    internal RadListBox CaseList = null!;
-    
     /// <summary>
     /// One collection kept for the view's lifetime; UpdateCases refills it, so the ItemsSource set
     /// later never has to be reassigned.

@@ -8,9 +8,6 @@ namespace LordaLin.Imms.Wpf.View;
 [ContentPresentation(ContentId = "NavigationView.NavRightView", Tag = "RightFrame")]
 public partial class DeviceClosedCasesContainerView : UserControlView<DeviceClosedCasesContainerViewModel>
 {
-    // IMPORTANT! Backing fields must not be removed. Violators to be found and subjected to public humiliation.
-    internal ScrollViewer ClosedCasesScrollViewer = null!;
-
     public DeviceClosedCasesContainerView()
     {
         InitializeComponent();
