@@ -8,16 +8,16 @@ public sealed class CheckmarkTypeConverter : IValueConverter
 {
   public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
   {
-    // Undetermined maps to null for a three-state checkbox, and MandatoryCheck displays the same
-    // as Checked. Null, any other type and undefined enum values throw.
+    // PartialSelected maps to null for a three-state checkbox, and OnlySelected displays the same
+    // as Selected. Null, any other type and undefined enum values throw.
     return
       value is CheckmarkType ct
         ? ct switch
           {
-            CheckmarkType.Unchecked      => false,
-            CheckmarkType.Undetermined   => (bool?)null,
-            CheckmarkType.Checked        => true,
-            CheckmarkType.MandatoryCheck => true,
+            CheckmarkType.NotSelected     => false,
+            CheckmarkType.PartialSelected => (bool?)null,
+            CheckmarkType.Selected        => true,
+            CheckmarkType.OnlySelected    => true,
             _ => throw new ArgumentOutOfRangeException()
           }
         : throw new InvalidOperationException(nameof(value));

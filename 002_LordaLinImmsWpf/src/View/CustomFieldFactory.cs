@@ -64,8 +64,8 @@ public sealed class CustomFieldFactory
             throw new ArgumentNullException();
         }
 
-        // Date and DateTime share one layout, as do Float and Money. Url uses a hyperlink layout
-        // when ShouldDisplayHyperlink is true, and a plain URL editor otherwise. File and Image
+        // Date and Datetime share one layout, as do Double and Money. Url uses a hyperlink layout
+        // when ShouldDisplayHyperlink is true, and a plain URL editor otherwise. File and Signature
         // layouts also receive the entity details and file manager. Any data type not listed here
         // throws ArgumentOutOfRangeException.
         return dataType.Value switch
@@ -76,13 +76,13 @@ public sealed class CustomFieldFactory
             EavDatatype.Choice
                 => new CustomFieldChoiceFieldLayout(customField, this.disposables),
 
-            EavDatatype.DateTime
+            EavDatatype.Datetime
                 => new CustomFieldDateFieldLayout(customField, this.disposables),
 
             EavDatatype.Date
                 => new CustomFieldDateFieldLayout(customField, this.disposables),
 
-            EavDatatype.Float
+            EavDatatype.Double
                 => new CustomFieldDoubleFieldLayout(customField, this.autoCompleteProvider, this.disposables),
 
             EavDatatype.Money
@@ -108,7 +108,7 @@ public sealed class CustomFieldFactory
                         ? new CustomFieldUrlFieldLayout(customField, this.autoCompleteProvider, this.disposables)
                         : new CustomFieldHyperlinkFieldLayout(customField, this.disposables, this.customFieldFileManager),
 
-            EavDatatype.Image
+            EavDatatype.Signature
                 => new CustomFieldSignatureFieldLayout(customField, this.disposables, this.customFieldFileManager, this.entityDetails),
 
             _ => throw new ArgumentOutOfRangeException()

@@ -163,12 +163,12 @@ public partial class DeviceCaseListView : UserControlView<DeviceCaseListViewMode
     
     private void OnClosedIssuesClick(object sender, RoutedEventArgs e)
     {
-        ViewModel?.ClosedCaseClickedCommand?.InvokeCommand(ClosedCasesType.ProblemCases);
+        ViewModel?.ClosedCaseClickedCommand?.InvokeCommand(ClosedCasesType.Issues);
     }
     
     private void OnClosedRelatedIssuesClick(object sender, RoutedEventArgs e)
     {
-        ViewModel?.ClosedCaseClickedCommand?.InvokeCommand(ClosedCasesType.RelatedProblemCases);
+        ViewModel?.ClosedCaseClickedCommand?.InvokeCommand(ClosedCasesType.RelatedIssues);
     }
     
     private void OnClosedCasesClick(object sender, RoutedEventArgs e)

@@ -67,7 +67,7 @@ public partial class AttachmentFileLayout : UserControl
     /// </summary>
     private BitmapImage GetThumbnail(FileMetaData file)
     {
-        string filePath = FileManager.GetPath(FileManagerType.Thumbnails, file.Digest);
+        string filePath = FileManager.GetPath(FileManagerType.Thumbnail, file.Digest);
 
         if (!File.Exists(filePath))
             return null;

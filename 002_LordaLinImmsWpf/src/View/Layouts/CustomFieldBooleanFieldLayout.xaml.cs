@@ -50,7 +50,7 @@ public sealed class CustomFieldBooleanFieldLayout : CustomFieldLayout
 
         // The copy button text lists each earlier value as "Yes" only when it is 1L, so null and
         // any other value read as "No".
-        if (CustomField.Type == CustomFieldType.ReadOnly && CustomField.PreviousValues.Count > 0)
+        if (CustomField.Type == CustomFieldType.Form && CustomField.PreviousValues.Count > 0)
         {
             CopyPreviousValues.Content = string.Join(", ", CustomField.PreviousValues.Select(it =>
                 it.Value is 1L ? "Yes" : "No"

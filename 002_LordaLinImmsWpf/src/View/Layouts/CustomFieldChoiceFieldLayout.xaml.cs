@@ -139,7 +139,7 @@ public class CustomFieldChoiceFieldLayout : CustomFieldLayout
 
         CustomFieldValueItems.AddRange(customFieldValueItems);
 
-        if (CustomField.Type == CustomFieldType.ReadOnly && CustomField.PreviousValues.Count > 0)
+        if (CustomField.Type == CustomFieldType.Form && CustomField.PreviousValues.Count > 0)
         {
             // Only earlier choice values with non-blank text enter the copy button text, joined
             // with ", ".

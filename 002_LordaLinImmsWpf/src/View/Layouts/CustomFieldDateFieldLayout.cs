@@ -41,7 +41,7 @@ namespace LordaLin.Imms.Wpf.View.Layouts
             CustomFieldValueItems.Clear();
             CustomFieldValueItems.AddRange(dateFieldValueItems);
 
-            if (CustomField.Type == CustomFieldType.Normal && CustomField.PreviousValues.Count > 0)
+            if (CustomField.Type == CustomFieldType.Form && CustomField.PreviousValues.Count > 0)
             {
                 CopyPreviousValues.Content = string.Join(", ", CustomField.PreviousValues.Select(it =>
                 {

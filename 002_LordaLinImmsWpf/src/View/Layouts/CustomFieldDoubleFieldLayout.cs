@@ -41,7 +41,7 @@ namespace LordaLin.Imms.Wpf.View.Layouts
             CustomFieldValueItems.Clear();
             CustomFieldValueItems.AddRange(doubleFieldValueItems);
 
-            if (CustomField.Type == CustomFieldType.Normal && CustomField.PreviousValues.Count > 0)
+            if (CustomField.Type == CustomFieldType.Form && CustomField.PreviousValues.Count > 0)
             {
                 // Previous values are joined as they are, with no formatting, unlike the date
                 // layout.

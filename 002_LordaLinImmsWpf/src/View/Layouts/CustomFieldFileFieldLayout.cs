@@ -118,7 +118,7 @@ public sealed class CustomFieldFileFieldLayout : CustomFieldLayout, IFilesLayout
         // list, so each value is shown exactly once.
         var thumbFileValues = allFileValues.Where(customFieldValue =>
             customFieldValue is { IsDefault: false, IsNewFile: true, FileData: not null } &&
-            customFieldValue.FileData.HasThumbnail && customFieldFileManager.FileManager.Exists(FileManagerType.Temp,
+            customFieldValue.FileData.HasThumbnail && customFieldFileManager.FileManager.Exists(FileManagerType.Thumbnail,
                 customFieldValue.FileData.Digest)).ToArray();
 
         // Both lists are fully rebuilt on each call. Any earlier item instances are dropped, so
@@ -368,7 +368,7 @@ public sealed class CustomFieldFileFieldLayout : CustomFieldLayout, IFilesLayout
                 return;
             }
 
-            var path = fileManager.GetPath(FileManagerType.Temp, model.FileData.Digest);
+            var path = fileManager.GetPath(FileManagerType.Thumbnail, model.FileData.Digest);
             // Quietly shows no image until the file exists. The IsThumbnailDownloaded subscription
             // retries later.
             if (!System.IO.File.Exists(path))

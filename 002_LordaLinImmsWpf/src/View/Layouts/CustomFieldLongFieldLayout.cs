@@ -39,7 +39,7 @@ public sealed class CustomFieldLongFieldLayout : CustomFieldNumericLayout
         CustomFieldValueItems.AddRange(customFieldValues);
         // Only NumberIndicator fields offer the copy button. Its content lists previous values
         // comma-separated, for example "3, 7". The button's visibility is not changed here.
-        if (CustomField.Type == CustomFieldType.NumberIndicator && CustomField.PreviousValues.Count > 0)
+        if (CustomField.Type == CustomFieldType.Form && CustomField.PreviousValues.Count > 0)
         {
             CopyPreviousValues.Content = string.Join(", ",
                 CustomField.PreviousValues.Select(it => it.Value));

@@ -58,7 +58,7 @@ namespace LordaLin.Imms.Wpf.View.Layouts
 
             // The copy-previous button is set up only for text areas that have previous values.
             // Values are joined with ", ", so "A" and "B" give "A, B".
-            if (CustomField.Type == CustomFieldType.TextArea && CustomField.PreviousValues.Count > 0)
+            if (CustomField.Type == CustomFieldType.Form && CustomField.PreviousValues.Count > 0)
             {
                 CopyPreviousValues.Content = string.Join(", ", CustomField.PreviousValues.Select(it => it.Value));
                 CopyPreviousValues.Command = new AsyncCommand(() => HandleCopyPreviousValuesClick(CustomField));

@@ -92,7 +92,7 @@ namespace LordaLin.Imms.Wpf.View.Layouts
             // Determine if file is cached. It should be by this time, but this will
             // allow proper handling in case it wasn't.
             var thumbnailFilename = customFieldFileManager.FileManager
-                .GetPath(FileManagerType.CacheThumbnail, fileMetaData.Digest);
+                .GetPath(FileManagerType.Thumbnail, fileMetaData.Digest);
             if (!File.Exists(thumbnailFilename))
             {
                 return;

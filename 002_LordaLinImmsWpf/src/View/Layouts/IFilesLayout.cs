@@ -575,7 +575,7 @@ public interface IFilesLayout
         // before the save is left in place.
         FileSizePolicy.DeleteRejectedFileIfCreated(
             FileManager,
-            FileManagerType.Local,
+            FileManagerType.File,
             fileMetaData?.Digest,
             existedBeforeSave);
 
