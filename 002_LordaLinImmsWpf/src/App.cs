@@ -276,7 +276,7 @@ public partial class App : Application
             }
             // The dispatcher exception is marked handled only when the exception handler reports
             // that it dealt with it; otherwise WPF's default unhandled behaviour applies.
-            if (ExceptionHandler.OnUnhandledException(args.Exception, isTerminating: true, triggerCrashReport: true))
+            if (ExceptionHandler.OnUnhandledException(args.Exception, terminating: true))
             {
                 args.Handled = true;
             }
@@ -297,8 +297,7 @@ public partial class App : Application
                 {
                     CrashHelper.TrackCrash(
                         args.Exception,
-                        Imms.App.Services.GetRequiredService<IHasUserSession>().UserSession,
-                        triggerCrashReport: true
+                        Imms.App.Services.GetRequiredService<IHasUserSession>().UserSession
                     );
                 }
             }

@@ -21,7 +21,7 @@ namespace LordaLin.Imms.Wpf.View
             // matched by Id.
             this.selectionHandler = new (
                 this.OptionalTasks,
-                equalityComparer: static (x, y) => x?.Id == y?.Id,
+                equals: static (x, y) => x?.Id == y?.Id,
                 shouldClearSelection: false);
         }
 

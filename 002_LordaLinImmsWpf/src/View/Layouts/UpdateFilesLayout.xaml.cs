@@ -187,7 +187,7 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
             return;
         }
 
-        formFileManager.DisplayFile(file: it.File, fileList: files).RunAndForget();
+        formFileManager.DisplayFile(file: it.File, files: files).RunAndForget();
     }
 
     private void OnRenameButtonClick(object sender, RoutedEventArgs eventArgs)
@@ -211,7 +211,7 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
             return;
         }
 
-        formFileManager.DeleteFile(file: it.File, fileList: files);
+        formFileManager.DeleteFile(file: it.File, files: files);
     }
 
     private async Task DoTakePhoto(CancellationToken ct = default)
@@ -227,7 +227,7 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
 
         // Thumbnails are built in the background; the item is added first as a plain entry and
         // moves to the thumbnail grid when ThumbnailsCreatedEvent triggers a rebuild.
-        formFileManager.CreateThumbnails(fileList: [result], ct: ct).RunAndForget();
+        formFileManager.CreateThumbnails(fileMetaData: [result], ct: ct).RunAndForget();
 
         files.Add(item: result);
     }
@@ -255,7 +255,7 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
             return;
         }
 
-        formFileManager.CreateThumbnails(fileList: result, ct: ct).RunAndForget();
+        formFileManager.CreateThumbnails(fileMetaData: result, ct: ct).RunAndForget();
 
         files.AddRange(collection: result);
     }
@@ -282,7 +282,7 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
             return;
         }
 
-        formFileManager.CreateThumbnails(fileList: [result], ct: ct).RunAndForget();
+        formFileManager.CreateThumbnails(fileMetaData: [result], ct: ct).RunAndForget();
 
         files.Add(item: result);
     }
@@ -296,7 +296,7 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
             return;
         }
 
-        formFileManager.CreateThumbnails(fileList: [result], ct: ct).RunAndForget();
+        formFileManager.CreateThumbnails(fileMetaData: [result], ct: ct).RunAndForget();
 
         files.Add(item: result);
     }
