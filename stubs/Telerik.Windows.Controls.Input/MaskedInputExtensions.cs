@@ -1,4 +1,4 @@
-// Stand-in for Telerik's MaskedInputExtensions: MaxTextLength limits a text input's length.
+// Stand-in for Telerik's MaskedInputExtensions: MaxTextLength (attached, or set as an extension) limits a text input's length.
 using System.Windows;
 using System.Windows.Controls;
 
@@ -16,5 +16,5 @@ public static class MaskedInputExtensions
 
     public static int GetMaxTextLength(DependencyObject obj) => (int)obj.GetValue(MaxTextLengthProperty);
 
-    public static void SetMaxTextLength(DependencyObject obj, int value) => obj.SetValue(MaxTextLengthProperty, value);
+    public static void SetMaxTextLength(this DependencyObject obj, int value) => obj.SetValue(MaxTextLengthProperty, value);
 }
