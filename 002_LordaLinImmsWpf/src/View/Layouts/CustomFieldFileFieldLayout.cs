@@ -16,7 +16,6 @@ using LordaLin.Imms.Wpf.Utilities;
 using ReactiveMarbles.ObservableEvents;
 using ReactiveUI;
 using Telerik.Windows.Controls;
-using ImmsStringResources = LordaLin.Imms.Resources.Languages.BL.StringResources;
 using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.Wpf.View.Layouts;

@@ -3,7 +3,6 @@ using System.Reactive.Disposables;
 using DynamicData;
 using LordaLin.Imms.Models;
 using ReactiveUI;
-using ImmsStringResources = LordaLin.Imms.Resources.Languages.BL.StringResources;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;
 

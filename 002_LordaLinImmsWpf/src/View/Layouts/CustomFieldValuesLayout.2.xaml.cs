@@ -1,4 +1,5 @@
 using LordaLin.Imms.Data;
+using DataObject = LordaLin.Imms.Data.DataObject;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using System;
