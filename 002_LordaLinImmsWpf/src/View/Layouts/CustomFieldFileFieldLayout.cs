@@ -16,7 +16,6 @@ using LordaLin.Imms.Wpf.Utilities;
 using ReactiveMarbles.ObservableEvents;
 using ReactiveUI;
 using Telerik.Windows.Controls;
-using ImmsStringResources = LordaLin.Imms.Resources.Languages.BL.StringResources;
 using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.Wpf.View.Layouts;
@@ -118,7 +117,7 @@ public sealed class CustomFieldFileFieldLayout : CustomFieldLayout, IFilesLayout
         // list, so each value is shown exactly once.
         var thumbFileValues = allFileValues.Where(customFieldValue =>
             customFieldValue is { IsDefault: false, IsNewFile: true, FileData: not null } &&
-            customFieldValue.FileData.HasThumbnail && customFieldFileManager.FileManager.Exists(FileManagerType.Temp,
+            customFieldValue.FileData.HasThumbnail && customFieldFileManager.FileManager.Exists(FileManagerType.Thumbnail,
                 customFieldValue.FileData.Digest)).ToArray();
 
         // Both lists are fully rebuilt on each call. Any earlier item instances are dropped, so
@@ -281,7 +280,7 @@ public sealed class CustomFieldFileFieldLayout : CustomFieldLayout, IFilesLayout
     /// Handles the event synchronously on the bus. The lists are rebuilt only when at least one of
     /// the event's metadata ids belongs to this field, so events for other fields cause no redraw.
     /// </summary>
-    [Subscribe(EventHandlerType.Sync)]
+    [Subscribe(EventHandlerType.MainThread)]
     private void OnThumbnailCreatedComplete(ThumbnailsCreatedEvent @event)
     {
         var metaDataIds = @event.FileMetaDataIds;
@@ -368,7 +367,7 @@ public sealed class CustomFieldFileFieldLayout : CustomFieldLayout, IFilesLayout
                 return;
             }
 
-            var path = fileManager.GetPath(FileManagerType.Temp, model.FileData.Digest);
+            var path = fileManager.GetPath(FileManagerType.Thumbnail, model.FileData.Digest);
             // Quietly shows no image until the file exists. The IsThumbnailDownloaded subscription
             // retries later.
             if (!System.IO.File.Exists(path))
