@@ -11,12 +11,9 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
 
-using DeviceCommentType = LordaLin.Imms.Client.DeviceCommentType;
-using DrawingPinType = LordaLin.Imms.Client.DrawingPinType;
 using MaintenanceCategoryType = LordaLin.Imms.Client.MaintenanceCategoryType;
 using MapperExtensions = LordaLin.Imms.Data.MapperExtensions;
 using ModelIdExtensions = LordaLin.Imms.Data.ModelIdExtensions;
-using PersonType = LordaLin.Imms.Client.PersonType;
 using SRField = LordaLin.Imms.Client.SRField;
 using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;

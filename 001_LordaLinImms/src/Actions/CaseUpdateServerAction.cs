@@ -337,13 +337,13 @@ public abstract class CaseUpdateServerAction<TServerAction, TSnapshot>(IFileMana
             var autoId = caseUpdateSnapshot.GetEntityId(typeof(SR));
             var updateMessage = new UpdateActionData(autoId, UpdateActionType.Edit, UpdateActionObject.Case,
                 UpdateActionKind.Local);
-            await EventBus.Post(new UpdatesCreatedEvent(new TransceiveData<UpdateActionData>(updateMessage)));
+            await EventBus.Post(new UpdatesCreatedEvent(updateMessage));
         }
         else
         {
             var updateMessage = new UpdateActionData(0, UpdateActionType.Delete, UpdateActionObject.Case,
                 UpdateActionKind.Local);
-            await EventBus.Post(new UpdatesCreatedEvent(new TransceiveData<UpdateActionData>(updateMessage)));
+            await EventBus.Post(new UpdatesCreatedEvent(updateMessage));
         }
     }
 }

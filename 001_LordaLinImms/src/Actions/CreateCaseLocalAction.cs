@@ -13,12 +13,9 @@ using System.Diagnostics;
 
 using ClientEntityUpdateType = LordaLin.Imms.Client.EntityUpdateType;
 using ClientEntityUpdateRecord = LordaLin.Imms.Actions.Queue.EntityUpdateRecord;
-using ClientUpdateDelayBehaviour = LordaLin.Imms.Client.UpdateDelayBehaviour;
 using Common = LordaLin.Imms.Utilities.IFileManager;
 using EntityUpdateRecord = LordaLin.Imms.Actions.Queue.EntityUpdateRecord;
 using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
-using HandleType = LordaLin.Imms.Client.HandleType;
-using ITrackable = LordaLin.Imms.Actions.Queue.ITrackable;
 using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 
 // ReSharper disable ConditionIsAlwaysTrueOrFalse

@@ -11,7 +11,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.Logging;
 using Entities = LordaLin.Imms.Data.Entities;
-using DeviceTaskUpdate = LordaLin.Imms.Data.Entities.DeviceTaskUpdate;
+using DeviceTaskUpdate = LordaLin.Imms.Client.DeviceTaskUpdate;
 
 namespace LordaLin.Imms.Actions;
 

@@ -102,9 +102,8 @@ public sealed class CreateWorkTicketServerAction(
 
         await EventBus.Post(
             new Models.UpdatesCreatedEvent(
-                new TimestampedTransferObject<UpdateActionData>(
-                    new UpdateActionData(workTicket.Id, UpdateActionType.Create, UpdateActionObject.WorkTicket,
-                        UpdateActionKind.Server, null))));
+                new UpdateActionData(workTicket.Id, UpdateActionType.Create, UpdateActionObject.WorkTicket,
+                    UpdateActionKind.Server, null)));
     }
 
     protected override HttpRequestMessage GetHttpRequestForLogging(ImmsClient client)

@@ -489,6 +489,34 @@ public abstract partial class DeviceAction : BaseAction
         return (state?.Color ?? 8388863, state?.Name ?? AppResources.NSlashA);
     }
 
+    /// <summary>
+    /// The last completed task of each device, latest completion first: only tasks of a workflow (a task set)
+    /// unless <paramref name="forceLastCompletedTask"/> takes any completed task. Devices without one are absent.
+    /// </summary>
+    protected static async Task<Dictionary<long, LastCompletedWorkflowTaskModel>> GetLastCompletedWorkflowDeviceTasksAsync(
+        DbContext dc, ISet<long> deviceIds, bool forceLastCompletedTask, CancellationToken ct)
+    {
+        var tasks = await dc.Set<DeviceTask>()
+            .Where(it => it.DeviceId != null && deviceIds.Contains(it.DeviceId.Value) && it.Completed != null)
+            .Where(it => forceLastCompletedTask || it.TaskSetId != null)
+            .Select(it => new LastCompletedWorkflowTaskModel
+            {
+                Id = it.Id,
+                DeviceId = it.DeviceId!.Value,
+                Name = it.Name,
+                TemplateId = it.TaskTemplateId,
+                SetTemplateId = it.TaskSet.TaskSetTemplateId,
+                TemplateName = it.TaskTemplate.Name,
+                TemplateColor = it.TaskTemplate.Color,
+                Completed = it.Completed,
+                OrderNum = it.OrderNum,
+            })
+            .AsNoTracking()
+            .ToListAsync(ct);
+        return tasks.GroupBy(it => it.DeviceId)
+            .ToDictionary(it => it.Key, it => it.OrderByDescending(task => task.Completed).First());
+    }
+
     protected async Task<IDictionary<long, (int color, string description)>> GetColorsAndDescriptionsAsync(
         DbContext dc,
         ICollection<Device> devices,

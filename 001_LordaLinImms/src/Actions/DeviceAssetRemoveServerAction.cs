@@ -46,7 +46,7 @@ public sealed class DeviceAssetRemoveServerAction(IFileManager fileManager, IEve
 		await base.Rollback(dc, discarding, ct);
 
 		var entityId = Snapshot.GetEntityId(typeof(Device));
-		await EventBus.Post(new UpdatesCreatedEvent(new TimeoutParam<UpdateActionData>(new UpdateActionData(entityId, UpdateActionType.Edit, UpdateActionObject.Device, UpdateActionKind.Local))));
+		await EventBus.Post(new UpdatesCreatedEvent(new UpdateActionData(entityId, UpdateActionType.Edit, UpdateActionObject.Device, UpdateActionKind.Local)));
 	}
 
 	protected override HttpRequestMessage GetHttpRequestForLogging(ImmsClient client) => client.Device.NewRemoveAssetRequest(Snapshot.Action);

@@ -1,7 +1,7 @@
 using LordaLin.Imms.Actions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using static LordaLin.Imms.Data.Extensions;
+using LordaLin.Imms.Data.Extensions;
 using static LordaLin.Imms.Models.WorkflowListModel;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;

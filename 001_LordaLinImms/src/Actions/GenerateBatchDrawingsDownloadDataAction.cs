@@ -18,5 +18,16 @@ namespace LordaLin.Imms.Actions
 		private readonly ICollection<long> drawingContractSyncIds = drawingContractSyncIds ?? ArraySegment<long>.Empty;
 		
 		public required ISet<long> DrawingSyncIds { get; init; }
+
+		/// <summary>
+		/// The drawings asked for; when contracts are given, only those whose set is built from one of them.
+		/// </summary>
+		protected override Task<List<Drawing>> GetDrawingsAsync(DataContext dc, CancellationToken ct) =>
+			dc.Set<Drawing>()
+				.Where(it => DrawingSyncIds.Contains(it.SyncId))
+				.Where(it => drawingContractSyncIds.Count == 0
+					|| it.DrawingSet.Contracts!.Any(c => drawingContractSyncIds.Contains(c.Contract!.SyncId)))
+				.AsNoTrackingWithIdentityResolution()
+				.ToListAsync(ct);
 	}
 }

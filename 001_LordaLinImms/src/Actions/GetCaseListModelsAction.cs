@@ -11,7 +11,7 @@ using Microsoft.EntityFrameworkCore;
 namespace LordaLin.Imms.Actions;
 
 using LordaLin.Imms.Data;
-using Extensions;
+using Data.Extensions;
 using Microsoft.Extensions.Logging;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -2,7 +2,7 @@ using System.Collections;
 using LordaLin.Imms;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using static LordaLin.Imms.Data.Extensions;
+using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;

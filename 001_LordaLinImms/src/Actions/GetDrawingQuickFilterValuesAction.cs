@@ -8,7 +8,6 @@ using static LordaLin.Imms.Models.DrawingModel;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using EavAttributeFieldType = LordaLin.Imms.Client.EavAttributeFieldType;
 
 namespace LordaLin.Imms.Actions;
 

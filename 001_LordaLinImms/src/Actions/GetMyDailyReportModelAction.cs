@@ -14,7 +14,7 @@ public sealed class GetMyDailyReportModelAction : BaseHomeScreenAction, IDataAct
 {
     private const string TypeName = nameof(GetMyDailyReportModelAction);
 
-    public DataLoader.DataLoaderType DataLoaderType
+    public DataLoaderType DataLoaderType
     {
         get;
         init;

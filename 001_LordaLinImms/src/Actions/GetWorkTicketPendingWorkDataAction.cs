@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using static LordaLin.Imms.Data.Extensions;
+using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;

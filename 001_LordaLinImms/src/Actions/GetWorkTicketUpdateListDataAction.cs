@@ -1,7 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
-using static LordaLin.Imms.Data.Extensions;
+using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Models;

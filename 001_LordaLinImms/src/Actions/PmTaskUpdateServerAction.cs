@@ -183,7 +183,7 @@ public abstract class PmTaskUpdateServerAction<TServerAction, TSnapshot> : Entit
         await base.Rollback(dc, discarding, ct);
         // GetPmTaskId reads the snapshot, not the database, so the id is still available after the
         // rollback.
-        await EventBus.Post(new UpdatesCreatedEvent(new TypedPayload<UpdateActionData>(
-            new UpdateActionData(GetPmTaskId(), UpdateActionType.Edit, UpdateActionObject.PmTask, UpdateActionKind.Local))));
+        await EventBus.Post(new UpdatesCreatedEvent(
+            new UpdateActionData(GetPmTaskId(), UpdateActionType.Edit, UpdateActionObject.PmTask, UpdateActionKind.Local)));
     }
 }

@@ -6,7 +6,6 @@ using static LordaLin.Imms.Diagnostics.Telemetry;
 using LordaLin.Imms.Utilities;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
-using ActivitySource = LordaLin.Imms.Diagnostics.Telemetry.ActivitySource;
 
 namespace LordaLin.Imms.Actions.Network;
 
@@ -54,8 +53,6 @@ public abstract class AbstractNetworkAction : IDisposable
         // can stop between the two phases.
         await MemoryPressureMonitor.CheckBeforeOperationAsync(
             $"{typeName}.Build",
-            logMemoryStats: true,
-            highPressureThreshold: 2,
             cancellationToken: ct);
 
         // The build covers the whole data list at once, so the full list and the built import are
@@ -97,8 +94,6 @@ public abstract class AbstractNetworkAction : IDisposable
 
         await MemoryPressureMonitor.CheckBeforeOperationAsync(
             $"{typeName}.RunImport",
-            logMemoryStats: true,
-            highPressureThreshold: 2,
             cancellationToken: ct);
 
         var changes = await import.RunImport(dc, ct);
@@ -166,8 +161,6 @@ public abstract class AbstractNetworkAction : IDisposable
 
         await MemoryPressureMonitor.CheckBeforeOperationAsync(
             $"{typeName}.StreamBuild",
-            logMemoryStats: true,
-            highPressureThreshold: 2,
             cancellationToken: ct);
 
 
@@ -183,13 +176,10 @@ public abstract class AbstractNetworkAction : IDisposable
         var totalItems = await StreamingImportHelper.FetchAndImportStreamingAsync<T>(
             client,
             requestFactory,
-            builderFactory: () => builder,
-            itemCounter: null,
-            onItemAsync: async item =>
+            builderAccessor: () => builder,
+            itemCallback: async item =>
             {
-                // Add may return a different builder, so the result is stored back; the next flush
-                // and the final flush both use this variable.
-                builder = builder.Add(item);
+                // The helper has already added the item to the current builder.
                 currentChunkCount++;
 
                 // With a chunk size of 10000 and 25000 items, two chunks are flushed here and the
@@ -211,7 +201,7 @@ public abstract class AbstractNetworkAction : IDisposable
 
                 }
             },
-            ct).ConfigureAwait(false);
+            ct: ct).ConfigureAwait(false);
 
         // When zero items stream in, nothing was added and nothing was flushed, so no import runs
         // and the step ends with a NoData tag.

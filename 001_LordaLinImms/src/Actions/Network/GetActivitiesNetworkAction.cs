@@ -68,7 +68,7 @@ public class GetActivitiesNetworkAction : AbstractNetworkAction, ITwoStepNetwork
                             null,
                             true),
                         () => import,
-                        cancellationToken: ct)
+                        ct: ct)
                     .ConfigureAwait(false);
                 Logger.LogInformation("Streamed {Count} activities.", count);
                 // With zero streamed items the import never runs, so local activities are kept

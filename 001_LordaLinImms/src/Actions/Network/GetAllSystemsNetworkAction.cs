@@ -62,7 +62,7 @@ public class GetAllSystemsNetworkAction : DeviceNetworkAction, ITwoStepNetworkAc
                             null,
                             true),
                         () => import,
-                        cancellationToken: ct)
+                        ct: ct)
                     .ConfigureAwait(false);
                 logger.LogInformation("Streamed {Count} systems.", count);
                 if (count > 0)

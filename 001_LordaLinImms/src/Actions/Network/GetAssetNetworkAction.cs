@@ -129,9 +129,8 @@ public class GetAssetNetworkAction : AbstractNetworkAction
         var count = await StreamingImportHelper.FetchAndImportStreamingAsync(
             client,
             requestFactory: () => client.Asset.NewEntityByIdRequest(AssetId, cacheControl: true),
-            importBuilderFactory: () => importBuilder,
-            options: null,
-            processItem: async asset =>
+            builderAccessor: () => importBuilder,
+            itemCallback: async asset =>
             {
                 currentChunkAssets.Add(asset);
                 currentChunkCount++;
@@ -143,7 +142,7 @@ public class GetAssetNetworkAction : AbstractNetworkAction
                     await FlushChunkAsync();
                 }
             },
-            cancellationToken: ct
+            ct: ct
         ).ConfigureAwait(false);
 
         if (count == 0)

@@ -124,9 +124,8 @@ public sealed class GetAssetsByContractNetworkAction : AbstractNetworkAction
         var count = await StreamingImportHelper.FetchAndImportStreamingAsync(
             client,
             requestFactory: () => client.Asset.NewAllEntitiesRequest(contractSyncIds, cacheControl: true),
-            importBuilderFactory: () => importBuilder,
-            options: null,
-            processItem: async asset =>
+            builderAccessor: () => importBuilder,
+            itemCallback: async asset =>
             {
                 currentChunkAssets.Add(asset);
                 currentChunkCount++;
@@ -138,7 +137,7 @@ public sealed class GetAssetsByContractNetworkAction : AbstractNetworkAction
                     await FlushChunkAsync();
                 }
             },
-            cancellationToken: ct
+            ct: ct
         ).ConfigureAwait(false);
 
         if (count == 0)

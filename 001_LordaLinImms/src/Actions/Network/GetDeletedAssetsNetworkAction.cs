@@ -47,6 +47,6 @@ public class GetDeletedAssetsNetworkAction : AbstractTwoStepNetworkAction
         Logger.LogInformation("{TypeName} deleting {AssetIdsCount} assets"
             , TypeName, assetIds.Count);
 
-        await dc.BatchDeleteObjectsBySyncIdsAsync<Asset>(assetIds, cancellationToken: ct);
+        await dc.BatchDeleteObjectsBySyncIdsAsync<Asset>(assetIds, ct: ct);
     }
 }

@@ -96,7 +96,7 @@ public class GetDeletedCasesNetworkAction : AbstractTwoStepNetworkAction
             , TypeName, caseIds.Count);
 
         // All fetched ids are passed, including duplicates and ids without a local match.
-        await dc.BatchDeleteObjectsBySyncIdsAsync<SR>(caseIds, cancellationToken: ct);
+        await dc.BatchDeleteObjectsBySyncIdsAsync<SR>(caseIds, ct: ct);
         await transaction.CommitAsync(ct);
     }
 }

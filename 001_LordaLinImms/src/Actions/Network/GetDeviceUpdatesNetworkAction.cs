@@ -113,8 +113,7 @@ public sealed class GetDeviceUpdatesNetworkAction(
 
         await MemoryPressureMonitor.CheckBeforeOperationAsync(
             $"{TypeName}.StreamBuild",
-            logContext: true,
-            ct: ct);
+            cancellationToken: ct);
 
         var chunkSize = StreamingImportHelper.ResolveChunkSize(
             BranchBehaviors.ImportChunkSize,

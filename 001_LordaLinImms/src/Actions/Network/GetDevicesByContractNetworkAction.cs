@@ -382,8 +382,8 @@ namespace LordaLin.Imms.Actions.Network
                 client,
                 requestFactory,
                 () => importRef.Value,
-                capturedIdsHashSet: shouldCaptureAllIds ? allServerDeviceIds : null,
-                onItemReceived: async device =>
+                idsOut: shouldCaptureAllIds ? allServerDeviceIds : null,
+                itemCallback: async device =>
                 {
                     DeviceSyncIds.Add(device.Id);
                     currentChunkDevices.Add(device);
@@ -526,7 +526,7 @@ namespace LordaLin.Imms.Actions.Network
                         return;
                     }
 
-                    await dc.BatchDeleteObjectsBySyncIdsAsync<Data.Entities.Device>(idsToDelete, isUserContext: false, ct);
+                    await dc.BatchDeleteObjectsBySyncIdsAsync<Data.Entities.Device>(idsToDelete, false, ct);
 
                     break;
 

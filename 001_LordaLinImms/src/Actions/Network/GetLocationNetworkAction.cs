@@ -125,9 +125,7 @@ public sealed class GetLocationNetworkAction : AbstractNetworkAction, INetworkAc
          client,
          () => client.Location.NewEntityByIdRequest(LocationId, null, true),
          () => importBuilder,
-         runBeforeImport: null,
-         chunkSize,
-         onItemAsync: async location =>
+         itemCallback: async location =>
          {
              currentChunkLocations.Add(location);
              currentChunkCount++;

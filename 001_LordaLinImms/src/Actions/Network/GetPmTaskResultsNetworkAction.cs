@@ -88,7 +88,7 @@ public class GetPmTaskResultsNetworkAction : AbstractNetworkAction
                 Logger.LogWarning("{TypeName} returned tasks without a case.", TypeName);
 
             var chunkSize = StreamingImportHelper.ResolveChunkSize(BranchBehaviors.ImportChunkSize,
-                defaultChunkSize: 10_000, actionName: TypeName);
+                defaultChunkSize: 10_000, scope: TypeName);
 
             // Dedupes by completed-task Id across both chunks of this response, so the same result
             // reaches at most one chunk.

@@ -146,8 +146,8 @@ public sealed class GetSrUpdatesNetworkAction(ISet<long> srIds) : AbstractNetwor
             await StreamingImportHelper.FetchAndImportStreamingAsync<ImmsEntityUpdate_DTO>(
                 client,
                 () => client.SRUpdate.NewEntitiesRequest(caseSyncIds: ids, includeCitations: true),
-                getImportBuilder: () => importBuilder,
-                onItemImported: async _ =>
+                builderAccessor: () => importBuilder,
+                itemCallback: async _ =>
                 {
                     totalItems++;
                     currentChunkCount++;

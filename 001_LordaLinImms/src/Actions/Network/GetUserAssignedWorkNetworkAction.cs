@@ -388,7 +388,7 @@ public class GetUserAssignedWorkNetworkAction : AbstractTwoStepNetworkAction
                                                                                         }
                                                                                      },
                                                                                      ct,
-                                                                                     metadataCapture: metadata).ConfigureAwait(false);
+                                                                                     metadata: metadata).ConfigureAwait(false);
       if (count == 0)
       {
          Logger.LogInformation("Assigned-work case stream returned no data.");
@@ -459,7 +459,7 @@ public class GetUserAssignedWorkNetworkAction : AbstractTwoStepNetworkAction
                                                                                        }
                                                                                     },
                                                                                     ct,
-                                                                                    metadataCapture: metadata).ConfigureAwait(false);
+                                                                                    metadata: metadata).ConfigureAwait(false);
       if (count == 0)
       {
          Logger.LogInformation("Assigned-work work-ticket stream returned no data.");
@@ -507,7 +507,7 @@ public class GetUserAssignedWorkNetworkAction : AbstractTwoStepNetworkAction
                                                                                        client!,
                                                                                        () => client!.User.NewAssetsRequest(UserId),
                                                                                        () => importBuilder,
-                                                                                       returnedIds: null,
+                                                                                       idsOut: null,
                                                                                        async asset =>
                                                                                        {
                                                                                           currentChunkAssets.Add(asset);
@@ -567,7 +567,7 @@ public class GetUserAssignedWorkNetworkAction : AbstractTwoStepNetworkAction
                                                                                                                                 updatedAfter: null,
                                                                                                                                 useSrAssignee: true),
                                                                                          () => importBuilder,
-                                                                                         returnedIds: null,
+                                                                                         idsOut: null,
                                                                                          async _ =>
                                                                                          {
                                                                                             currentChunkCount++;

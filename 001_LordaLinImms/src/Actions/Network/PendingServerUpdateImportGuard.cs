@@ -177,8 +177,8 @@ internal sealed class PendingServerUpdateImportGuard
 				var pendingJobs = await dc.Set<ServerUpdateDependency>()
 					.AsNoTracking()
 					.Where(it =>
-						(it.Type == ServerUpdateDependencyType.Strong ||
-						 it.Type == ServerUpdateDependencyType.Action) &&
+						(it.Type == ServerUpdateDependencyType.Entity ||
+						 it.Type == ServerUpdateDependencyType.Transitive) &&
 						it.Name == entityTypeName &&
 						references.Contains(it.Reference))
 					.Select(it => new {

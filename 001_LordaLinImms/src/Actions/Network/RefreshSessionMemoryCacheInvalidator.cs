@@ -31,9 +31,9 @@ internal static class RefreshSessionMemoryCacheInvalidator
         var batch = new CacheScanBatch();
         // Method prefixes match by plain StartsWith, so any key beginning with the method key is
         // removed.
-        batch.AddMethodPrefix(typeof(GetCalendarModelAction), nameof(GetCalendarModelAction.GetActivitiesAsync));
-        batch.AddMethodPrefix(typeof(GetCalendarModelAction), nameof(GetCalendarModelAction.GetCasesAsync));
-        batch.AddMethodPrefix(typeof(GetCalendarModelAction), nameof(GetCalendarModelAction.GetWorkTicketsAsync));
+        batch.AddMethodPrefix(typeof(GetCalendarModelAction), "GetActivitiesAsync");
+        batch.AddMethodPrefix(typeof(GetCalendarModelAction), "GetCasesAsync");
+        batch.AddMethodPrefix(typeof(GetCalendarModelAction), "GetWorkTicketsAsync");
         batch.RemoveFrom(SessionMemoryCache.Default);
     }
 
@@ -271,11 +271,11 @@ internal static class RefreshSessionMemoryCacheInvalidator
             RemoveExact(local, typeof(CaseQueries), nameof(CaseQueries.GetCaseUpdateAttachmentsCountAsync), caseId);
             localScan.AddIdPrefix(typeof(CaseQueries), nameof(CaseQueries.GetOtherTasksAsync), caseId);
 
-            RemoveExact(local, typeof(CaseAction), nameof(CaseAction.GetCaseAsync), caseId);
+            RemoveExact(local, typeof(CaseAction), "GetCaseAsync", caseId);
             RemoveExact(local, typeof(CaseAction), nameof(CaseAction.GetTaskSetTemplateIdAsync), caseId);
-            RemoveExact(local, typeof(CaseCustomFieldsEntity), nameof(CaseCustomFieldsEntity.GetCaseCustomFieldValuesAsync), caseId);
-            RemoveExact(local, typeof(CaseTransitionUtils), nameof(CaseTransitionUtils.GetCaseAsync), caseId);
-            RemoveExact(local, typeof(FormActionManager), nameof(FormActionManager.GetCaseAsync), caseId);
+            RemoveExact(local, typeof(CaseCustomFieldsEntity), "GetCaseCustomFieldValuesAsync", caseId);
+            RemoveExact(local, typeof(CaseTransitionUtils), "GetCaseAsync", caseId);
+            RemoveExact(local, typeof(FormActionManager), "GetCaseAsync", caseId);
             RemoveTitle(local, typeof(SR), caseId);
             RemoveCaseAutomaticTransitionCaches(local, typeof(GetCaseAutomaticTransitionAfterDeviceTaskUpdateAction), caseId);
             RemoveCaseAutomaticTransitionCaches(local, typeof(GetCaseAutomaticTransitionAfterPmTaskUpdateAction), caseId);
@@ -290,7 +290,7 @@ internal static class RefreshSessionMemoryCacheInvalidator
         {
             RemoveExact(local, typeof(WorkTicketQueries), nameof(WorkTicketQueries.GetWorkTicketAsync), workTicketId);
             localScan.AddIdPrefix(typeof(WorkTicketQueries), nameof(WorkTicketQueries.GetOtherTasksAsync), workTicketId);
-            RemoveExact(local, typeof(WorkTicketActionManager), nameof(WorkTicketActionManager.GetWorkTicketCaseIdAsync), workTicketId);
+            RemoveExact(local, typeof(WorkTicketActionManager), "GetWorkTicketCaseIdAsync", workTicketId);
             RemoveTitle(local, typeof(WT), workTicketId);
         }
 
@@ -307,9 +307,9 @@ internal static class RefreshSessionMemoryCacheInvalidator
         // of them.
         if (targets.CaseIds.Count != 0 || targets.WorkTicketIds.Count != 0)
         {
-            localScan.AddMethodPrefix(typeof(GetCalendarModelAction), nameof(GetCalendarModelAction.GetActivitiesAsync));
-            localScan.AddMethodPrefix(typeof(GetCalendarModelAction), nameof(GetCalendarModelAction.GetCasesAsync));
-            localScan.AddMethodPrefix(typeof(GetCalendarModelAction), nameof(GetCalendarModelAction.GetWorkTicketsAsync));
+            localScan.AddMethodPrefix(typeof(GetCalendarModelAction), "GetActivitiesAsync");
+            localScan.AddMethodPrefix(typeof(GetCalendarModelAction), "GetCasesAsync");
+            localScan.AddMethodPrefix(typeof(GetCalendarModelAction), "GetWorkTicketsAsync");
         }
 
         foreach (var deviceId in targets.DeviceIds)
@@ -320,14 +320,14 @@ internal static class RefreshSessionMemoryCacheInvalidator
             RemoveExact(local, typeof(DeviceQueries), nameof(DeviceQueries.GetDeviceConnectionsCountAsync), deviceId);
             RemoveExact(local, typeof(DeviceContractQueries), nameof(DeviceContractQueries.GetContractIdsAsync), deviceId);
             RemoveExact(local, typeof(DeviceContractQueries), nameof(DeviceContractQueries.GetContractsAsync), deviceId);
-            RemoveExact(local, typeof(DeviceBaseCustomFieldsEntity), nameof(DeviceBaseCustomFieldsEntity.GetDeviceCustomFieldValuesAsync), deviceId);
-            RemoveExact(local, typeof(DeviceAction), nameof(DeviceAction.GetDeviceWithDetailsAsync), deviceId);
-            RemoveExact(local, typeof(DeviceAction), nameof(DeviceAction.GetDeviceActiveContractsAsync), deviceId);
+            RemoveExact(local, typeof(DeviceBaseCustomFieldsEntity), "GetDeviceCustomFieldValuesAsync", deviceId);
+            RemoveExact(local, typeof(DeviceAction), "GetDeviceWithDetailsAsync", deviceId);
+            RemoveExact(local, typeof(DeviceAction), "GetDeviceActiveContractsAsync", deviceId);
             RemoveExact(local, typeof(DeviceAction), nameof(DeviceAction.GetDeviceAsync), deviceId);
-            RemoveExact(local, typeof(DeviceAction), nameof(DeviceAction.GetSrTaskRuleDeviceTaskSetTemplatesAsync), deviceId);
-            RemoveExact(local, typeof(DeviceActionManager), nameof(DeviceActionManager.GetPmTasksAsync), deviceId);
-            RemoveExact(local, typeof(DeviceSelectAssetViewModel), nameof(DeviceSelectAssetViewModel.GetSelectableAssetsAsync), deviceId);
-            localScan.AddIdPrefix(typeof(GetDeviceWorkflowModelAction), nameof(GetDeviceWorkflowModelAction.GetOtherDeviceTasksAsync), deviceId);
+            RemoveExact(local, typeof(DeviceAction), "GetSrTaskRuleDeviceTaskSetTemplatesAsync", deviceId);
+            RemoveExact(local, typeof(DeviceActionManager), "GetPmTasksAsync", deviceId);
+            RemoveExact(local, typeof(DeviceSelectAssetViewModel), "GetSelectableAssetsAsync", deviceId);
+            localScan.AddIdPrefix(typeof(GetDeviceWorkflowModelAction), "GetOtherDeviceTasksAsync", deviceId);
             RemoveTitle(local, typeof(Device), deviceId);
         }
 
@@ -337,19 +337,19 @@ internal static class RefreshSessionMemoryCacheInvalidator
             // list is refreshed when any device changes.
             local.Remove(CacheKey.For(typeof(DeviceContractQueries), nameof(DeviceContractQueries.GetContractsAsync)));
             localScan.AddMethodPrefix(typeof(DeviceQueries), nameof(DeviceQueries.GetSelectedDeviceIdsInHierarchyAsync));
-            localScan.AddSetScan(typeof(DeviceAction), nameof(DeviceAction.GetMachineIdsAsync), targets.DeviceIds);
-            localScan.AddSetScan(typeof(DeviceAction), nameof(DeviceAction.GetTaskTemplatesWithoutTaskSetTemplateAsync), targets.DeviceIds);
-            localScan.AddSetScan(typeof(CaseUpdateViewModel), nameof(CaseUpdateViewModel.GetDevicesAsync), targets.DeviceIds);
-            localScan.AddSetScan(typeof(GetDeviceBulkActionModelAction), nameof(GetDeviceBulkActionModelAction.GetDevicesAsync), targets.DeviceIds);
-            localScan.AddSetScan(typeof(GetDeviceBulkActionModelAction), nameof(GetDeviceBulkActionModelAction.GetDeviceStateUpdatesAsync), targets.DeviceIds);
-            localScan.AddSetScan(typeof(GetDeviceBulkActionModelAction), nameof(GetDeviceBulkActionModelAction.GetTasksAsync), targets.DeviceIds);
-            localScan.AddSetScan(typeof(GetDeviceBulkActionModelAction), nameof(GetDeviceBulkActionModelAction.GetIncompletePmTasksAsync), targets.DeviceIds);
-            localScan.AddMethodPrefix(typeof(DeviceListViewModel), nameof(DeviceListViewModel.GetDeviceStatesAsync));
-            localScan.AddMethodPrefix(typeof(DeviceListViewModel), nameof(DeviceListViewModel.GetDeviceTypesAsync));
+            localScan.AddSetScan(typeof(DeviceAction), "GetMachineIdsAsync", targets.DeviceIds);
+            localScan.AddSetScan(typeof(DeviceAction), "GetTaskTemplatesWithoutTaskSetTemplateAsync", targets.DeviceIds);
+            localScan.AddSetScan(typeof(CaseUpdateViewModel), "GetDevicesAsync", targets.DeviceIds);
+            localScan.AddSetScan(typeof(GetDeviceBulkActionModelAction), "GetDevicesAsync", targets.DeviceIds);
+            localScan.AddSetScan(typeof(GetDeviceBulkActionModelAction), "GetDeviceStateUpdatesAsync", targets.DeviceIds);
+            localScan.AddSetScan(typeof(GetDeviceBulkActionModelAction), "GetTasksAsync", targets.DeviceIds);
+            localScan.AddSetScan(typeof(GetDeviceBulkActionModelAction), "GetIncompletePmTasksAsync", targets.DeviceIds);
+            localScan.AddMethodPrefix(typeof(DeviceListViewModel), "GetDeviceStatesAsync");
+            localScan.AddMethodPrefix(typeof(DeviceListViewModel), "GetDeviceTypesAsync");
         }
 
         foreach (var taskId in targets.TaskIds)
-            RemoveExact(local, typeof(DeviceTaskAction), nameof(DeviceTaskAction.GetDeviceTaskAsync), taskId);
+            RemoveExact(local, typeof(DeviceTaskAction), "GetDeviceTaskAsync", taskId);
 
         // User entries live in the user cache and are keyed by sync id, so no local id resolution
         // is needed for them.
@@ -371,12 +371,12 @@ internal static class RefreshSessionMemoryCacheInvalidator
     /// </summary>
     private static void RemoveCaseAutomaticTransitionCaches(ISessionMemoryCache cache, Type type, long caseId)
     {
-        RemoveExact(cache, type, nameof(GetCaseAutomaticTransitionAfterDeviceTaskUpdateAction.GetWorkTicketStatesAsync), caseId);
-        RemoveExact(cache, type, nameof(GetCaseAutomaticTransitionAfterDeviceTaskUpdateAction.GetTaskStatusAsync), caseId);
-        RemoveExact(cache, type, nameof(GetCaseAutomaticTransitionAfterDeviceTaskUpdateAction.HasStartedPmTasksAsync), caseId);
-        RemoveExact(cache, type, nameof(GetCaseAutomaticTransitionAfterDeviceTaskUpdateAction.HasFailedPmTasksWithNoFollowupAsync), caseId);
-        RemoveExact(cache, type, nameof(GetCaseAutomaticTransitionAfterDeviceTaskUpdateAction.GetFormTasksAsync), caseId);
-        RemoveExact(cache, type, nameof(GetCaseAutomaticTransitionAfterDeviceTaskUpdateAction.GetCaseForAutoTransitionAsync), caseId);
+        RemoveExact(cache, type, "GetWorkTicketStatesAsync", caseId);
+        RemoveExact(cache, type, "GetTaskStatusAsync", caseId);
+        RemoveExact(cache, type, "HasStartedPmTasksAsync", caseId);
+        RemoveExact(cache, type, "HasFailedPmTasksWithNoFollowupAsync", caseId);
+        RemoveExact(cache, type, "GetFormTasksAsync", caseId);
+        RemoveExact(cache, type, "GetCaseForAutoTransitionAsync", caseId);
     }
 
     private static void RemoveExact(ISessionMemoryCache cache, Type type, string action, long id)

@@ -123,7 +123,7 @@ public static class StreamingImportHelper
 		await using var _ = stream.ConfigureAwait(false);
 
 		var count = 0;
-		await serializer.DeserializeDataAndIdsFromStreamAsync(
+		await serializer.DeserializeDataAndIdsFromStreamAsync<T>(
 			stream,
 			async item =>
 			{

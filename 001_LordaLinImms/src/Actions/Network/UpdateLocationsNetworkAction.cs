@@ -237,10 +237,10 @@ public sealed class UpdateLocationsNetworkAction : AbstractTwoStepNetworkAction
                 updatedAfter: null,
                 requestDrawings: true,
                 associatedReferenceObject: ImmutableHashSet.Create("Drawing")),
-            importBuilderFactory: () => IncludeOnlyEssentialForPreload
+            builderAccessor: () => IncludeOnlyEssentialForPreload
                 ? new EssentialLocationImportBuilder(importBuilder)
                 : importBuilder,
-            onItemAsync: async location =>
+            itemCallback: async location =>
             {
                 // Returned ids are collected across the whole stream, not per chunk, so stale
                 // links are only judged once every chunk is in.

@@ -326,10 +326,10 @@ public sealed class ServerUpdateQueueService(
 
         var typeName = entityType.GetFullName(true);
         var reference = entityId.ToString(CultureInfo.InvariantCulture);
-        // Matches StorageId dependencies by type and id. Transitive dependencies match on any name
+        // Matches Entity dependencies by type and id. Transitive dependencies match on any name
         // or reference, because && binds tighter than or in the pattern. Oldest jobs first.
         var jobs = QueuedJobs
-            .Where(job => job.CanExecute && job.Dependencies.Any(dependency => dependency.Type is ServerUpdateDependencyType.StorageId or ServerUpdateDependencyType.Transitive
+            .Where(job => job.CanExecute && job.Dependencies.Any(dependency => dependency.Type is ServerUpdateDependencyType.Entity or ServerUpdateDependencyType.Transitive
                                                                              && dependency.Name == typeName
                                                                              && dependency.Reference == reference))
             .OrderBy(job => job.Created)

@@ -68,12 +68,12 @@ public static class ServerUpdateQueueServiceExtensions
     {
         ArgumentNullException.ThrowIfNull(queueService);
 
-        // Jobs that cannot execute are skipped, and only primary and transitive dependencies count
+        // Jobs that cannot execute are skipped, and only entity and transitive dependencies count
         // as a pending update.
         return queueService.QueuedJobs.Concat(queueService.RunningJobs)
             .Where(it => it.CanExecute)
             .SelectMany(it => it.Dependencies)
-            .Where(it => it.Type is ServerUpdateDependencyType.Primary or ServerUpdateDependencyType.Transitive);
+            .Where(it => it.Type is ServerUpdateDependencyType.Entity or ServerUpdateDependencyType.Transitive);
     }
 
     public static int CountPendingJobs(this IServerUpdateQueueService queueService, Predicate<ServerUpdateJob> predicate)

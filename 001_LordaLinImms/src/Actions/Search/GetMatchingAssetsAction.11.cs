@@ -13,7 +13,7 @@ namespace LordaLin.Imms.Actions.Search
 		/// Returns an empty set, never null, when the query is blank, nothing matches or a failure
 		/// is caught; cancellation raised before the try propagates.
 		/// </summary>
-		protected override async Task<ISet<AssetSearchListModel>?> GetMatches(DbContext dc, CancellationToken ct)
+		protected async Task<ISet<AssetSearchListModel>?> GetMatches(DbContext dc, CancellationToken ct)
 		{
 			ct.ThrowIfCancellationRequested();
 			if (string.IsNullOrWhiteSpace(FtsSearchQuery)) return new HashSet<AssetSearchListModel>();

@@ -574,7 +574,7 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
                     .Where(it => (it.Name != null && it.Name != it.UniqueIdentifier)
                                  || it.SerialNumber != it.UniqueIdentifier
                                  || (it.AssetId != null && it.AssetId != it.UniqueIdentifier))
-                where a.UniqueIdentifier != null && a.UniqueIdentifier != EMPTY_STRING
+                where a.UniqueIdentifier != null && a.UniqueIdentifier != string.Empty
                 from matchingAsset in dc.Set<Asset>()
                 .Include(it => it.TaskAsset).ThenInclude(it => it.Task).ThenInclude(it => it.TaskType).ThenInclude(it => it.Form)
                 .Include(it => it.TaskAsset)
@@ -593,10 +593,10 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
                     it.AssetId,
                 })
                 let regexPattern = $@"\b{SearchQuery}\b"
-                where  Regex.IsMatch(matchingAsset.Name ?? EMPTY_STRING, regexPattern)
-                                    || Regex.IsMatch(matchingAsset.UniqueIdentifier ?? EMPTY_STRING, regexPattern)
-                                    || Regex.IsMatch(matchingAsset.SerialNumber ?? EMPTY_STRING, regexPattern)
-                                    || Regex.IsMatch(matchingAsset.AssetId ?? EMPTY_STRING, regexPattern)
+                where  Regex.IsMatch(matchingAsset.Name ?? string.Empty, regexPattern)
+                                    || Regex.IsMatch(matchingAsset.UniqueIdentifier ?? string.Empty, regexPattern)
+                                    || Regex.IsMatch(matchingAsset.SerialNumber ?? string.Empty, regexPattern)
+                                    || Regex.IsMatch(matchingAsset.AssetId ?? string.Empty, regexPattern)
                 select new
                 {
                     matchingAsset.TaskAsset.Id,

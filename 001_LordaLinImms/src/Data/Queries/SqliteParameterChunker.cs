@@ -36,7 +36,7 @@ namespace LordaLin.Imms.Data.Queries
         /// queries.
         /// </remarks>
         public static IEnumerable<HashSet<T>> Chunk<T>(
-            IEnumerable<T> values,
+            this IEnumerable<T> values,
             int reservedSqlParameters = 0)
         {
             // This check runs only when enumeration begins, because the method is an iterator.
