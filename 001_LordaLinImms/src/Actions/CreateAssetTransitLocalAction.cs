@@ -145,7 +145,7 @@ public sealed class CreateAssetTransitLocalAction : AssetUpdateLocalAction<Asset
 		return new CreateAssetTransitSnapshot
 		{
 			Action = action,
-			Updates = [.. UpdateRecords.Values]
+			Updates = UpdateRecords.Values.ToHashSet()
 		};
 	}
 

@@ -121,7 +121,7 @@ public class CreateAssetUpdateLocalAction(IHasUserSession hasUserSession, IFileM
 		return new CreateAssetUpdateSnapshot
 		{
 			Action = action,
-			Updates = [.. UpdateRecords.Values],
+			Updates = UpdateRecords.Values.ToHashSet(),
 		};
 	}
 }

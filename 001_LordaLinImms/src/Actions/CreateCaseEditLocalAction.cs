@@ -37,7 +37,7 @@ public sealed class CreateCaseEditLocalAction(IHasUserSession hasUserSession, IF
         var totalWatchStartTimestamp = System.Diagnostics.Stopwatch.GetTimestamp();
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 
-        var user = await LoadUserAsync(dc, ct) ?? throw new InvalidOperationException(nameof(user));
+        var user = await LoadUserAsync(dc, ct) ?? throw new InvalidOperationException("user");
         var @case = await LoadCaseAsync(dc, ct) ?? throw new InvalidOperationException("@case");
 
         var date = DateTime.Now;

@@ -65,19 +65,19 @@ public sealed class CreateCaseFormTaskLocalAction(
             (await dc.Set<SRFormTaskTemplate>()
                 .Include(it => it.Form)!.ThenInclude(it => it.Current)
                 .FirstOrDefaultAsync(it => it.Id == TaskTemplateId, ct))
-            ?? throw new InvalidOperationException(nameof(taskTemplate));
+            ?? throw new InvalidOperationException("taskTemplate");
 
         var taskSetTemplate =
             (await dc.Set<SRFormTaskSetTemplate>()
                 .FirstOrDefaultAsync(it => it.Id == TaskSetTemplateId, ct))
-            ?? throw new InvalidOperationException(nameof(taskSetTemplate));
+            ?? throw new InvalidOperationException("taskSetTemplate");
 
         // The link ties the task template to the task set template; the server request refers to
         // it by its server ID only.
         var taskTemplateLink =
             (await dc.Set<TaskSetEntityStateTaskTemplateLink>()
                 .FirstOrDefaultAsync(it => it.TaskTemplate!.Id == TaskTemplateId && it.TaskSetEntityState!.TaskSetTemplate!.Id == TaskSetTemplateId, ct))
-            ?? throw new InvalidOperationException(nameof(taskTemplateLink));
+            ?? throw new InvalidOperationException("taskTemplateLink");
 
         // Without a server ID the link could not be named in the request, so the task is not
         // created at all.
@@ -90,11 +90,11 @@ public sealed class CreateCaseFormTaskLocalAction(
 
         var @case =
             (await dc.Set<SR>().FirstOrDefaultAsync(it => it.Id == CaseId, ct))
-            ?? throw new InvalidOperationException(nameof(@case));
+            ?? throw new InvalidOperationException("case");
 
         var user =
             await LoadUserAsync(dc, ct)
-            ?? throw new InvalidOperationException(nameof(user));
+            ?? throw new InvalidOperationException("user");
 
         var date = DateTime.Now;
 

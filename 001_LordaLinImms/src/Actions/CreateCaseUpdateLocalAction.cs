@@ -68,7 +68,7 @@ public sealed class CreateCaseUpdateLocalAction(IHasUserSession hasUserSession, 
 		var snapshot = new CreateCaseUpdateSnapshot
 		{
 			Action = caseUpdateAction,
-			Updates = [.. UpdateRecords.Values],
+			Updates = UpdateRecords.Values.ToHashSet(),
 			UpdateTemplate = caseUpdateAction,
 		};
 

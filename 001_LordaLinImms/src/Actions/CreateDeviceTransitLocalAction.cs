@@ -44,10 +44,10 @@ public sealed class CreateDeviceTransitLocalAction(IHasUserSession hasUserSessio
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 
         var user = await LoadUserAsync(dc, ct) ??
-            throw new InvalidOperationException(nameof(user));
+            throw new InvalidOperationException("user");
 
         var device = Device ?? await LoadDeviceAsync(dc, ct) ??
-            throw new InvalidOperationException(nameof(device));
+            throw new InvalidOperationException("device");
 
         _ = device.SyncId ??
             throw new InvalidOperationException($"{nameof(device)}.{nameof(device.SyncId)} == null");
@@ -61,7 +61,7 @@ public sealed class CreateDeviceTransitLocalAction(IHasUserSession hasUserSessio
             .Include(it => it.Target)
                 .ThenInclude(it => it.Reasons)
             .FirstOrDefaultAsync(it => it.Id == TransitionId, ct) ??
-                throw new InvalidOperationException(nameof(transition));
+                throw new InvalidOperationException("transition");
 
         _ = transition.SyncId ??
             throw new InvalidOperationException($"{nameof(transition)}.{nameof(transition.SyncId)} == null");
@@ -163,7 +163,7 @@ public sealed class CreateDeviceTransitLocalAction(IHasUserSession hasUserSessio
 
         logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName, StopwatchUtils.GetElapsedTime(totalWatchStartTimestamp));
 
-        return new CreateDeviceTransitSnapshot { Action = deviceTransit, Updates = [.. UpdateRecords.Values] };
+        return new CreateDeviceTransitSnapshot { Action = deviceTransit, Updates = UpdateRecords.Values.ToHashSet() };
     }
 
     /// <summary>

@@ -97,7 +97,7 @@ public sealed class CreateDeviceUpdateLocalAction : DeviceUpdateLocalAction<Devi
         return new CreateDeviceUpdateSnapshot()
         {
             Action = deviceUpdateAction,
-            Updates = [.. UpdateRecords.Values],
+            Updates = UpdateRecords.Values.ToHashSet(),
         };
     }
 }

@@ -45,17 +45,17 @@ public sealed class CreateWorkTicketFormTaskLocalAction(
 			.Include(it => it.Form)
 			.ThenInclude(it => it.Current)
 			.FirstOrDefaultAsync(it => it.Id == TaskTemplateId, ct)
-			?? throw new InvalidOperationException(nameof(taskTemplate));
+			?? throw new InvalidOperationException("taskTemplate");
 
 		var taskSetTemplate = await dc.Set<WTFormTaskSetTemplate>()
 			.FirstOrDefaultAsync(it => it.Id == TaskSetTemplateId, ct)
-			?? throw new InvalidOperationException(nameof(taskSetTemplate));
+			?? throw new InvalidOperationException("taskSetTemplate");
 
 		var taskTemplateLink = await dc.Set<TaskSetEntityStateTaskTemplateLink>()
 			.FirstOrDefaultAsync(it => it.TaskTemplate.Id == TaskTemplateId
 									&& it.TaskSetEntityState.TaskSetTemplate.Id == TaskSetTemplateId,
 							  ct)
-			?? throw new InvalidOperationException(nameof(taskTemplateLink));
+			?? throw new InvalidOperationException("taskTemplateLink");
 
 		// The server request references the link only by server ID, so a link that was never
 		// synced cannot be sent.
@@ -68,10 +68,10 @@ public sealed class CreateWorkTicketFormTaskLocalAction(
 
 		var workTicket = await dc.Set<WT>()
 			.FirstOrDefaultAsync(it => it.Id == WorkTicketId, ct)
-			?? throw new InvalidOperationException(nameof(workTicket));
+			?? throw new InvalidOperationException("workTicket");
 
 		var user = await LoadUserAsync(dc, ct)
-			?? throw new InvalidOperationException(nameof(user));
+			?? throw new InvalidOperationException("user");
 
 		var date = DateTime.Now;
 

@@ -42,11 +42,11 @@ public sealed class CreateWorkTicketTransitLocalAction(
         // Each lookup throws rather than returning a partial snapshot, so a missing user, ticket
         // or transition stops the action before anything is tracked or saved.
         var user = await LoadUserAsync(dc, ct) ??
-            throw new InvalidOperationException(nameof(user));
+            throw new InvalidOperationException("user");
         var workTicket = await LoadWorkTicketAsync(dc, ct) ??
-            throw new InvalidOperationException(nameof(workTicket));
+            throw new InvalidOperationException("workTicket");
         var transition = await LoadTransitionAsync(dc, ct) ??
-            throw new InvalidOperationException(nameof(transition));
+            throw new InvalidOperationException("transition");
         // The transition must already be known to the server, because its SyncId is sent as the
         // transition id in the queued action.
         var _ = transition.SyncId ??

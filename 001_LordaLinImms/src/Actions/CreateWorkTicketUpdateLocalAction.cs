@@ -32,9 +32,9 @@ public sealed class CreateWorkTicketUpdateLocalAction(
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 
         var user = await LoadUserAsync(dc, ct) ??
-            throw new InvalidOperationException(nameof(user));
+            throw new InvalidOperationException("user");
         var workTicket = await LoadWorkTicketAsync(dc, ct) ??
-            throw new InvalidOperationException(nameof(workTicket));
+            throw new InvalidOperationException("workTicket");
 
         var mapper = new DataMapper();
         var date = DateTime.Now;

@@ -494,7 +494,7 @@ public abstract partial class DeviceAction : BaseAction
     /// unless <paramref name="forceLastCompletedTask"/> takes any completed task. Devices without one are absent.
     /// </summary>
     protected static async Task<Dictionary<long, LastCompletedWorkflowTaskModel>> GetLastCompletedWorkflowDeviceTasksAsync(
-        DbContext dc, ISet<long> deviceIds, bool forceLastCompletedTask, CancellationToken ct)
+        DbContext dc, ICollection<long> deviceIds, bool forceLastCompletedTask, CancellationToken ct)
     {
         var tasks = await dc.Set<DeviceTask>()
             .Where(it => it.DeviceId != null && deviceIds.Contains(it.DeviceId.Value) && it.Completed != null)

@@ -40,7 +40,7 @@ public sealed class EditActivityLocalAction : ActivityUpdateLocalAction<Activity
         var totalWatchStartTimestamp = Stopwatch.GetTimestamp();
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 
-        var activity = await LoadActivityAsync(dc, ct) ?? throw new InvalidOperationException(nameof(activity));
+        var activity = await LoadActivityAsync(dc, ct) ?? throw new InvalidOperationException("activity");
         var mapper = new DataMapper();
 
         var dto = await UpdateActivityFromModel(dc, activity, Model, mapper, ct);

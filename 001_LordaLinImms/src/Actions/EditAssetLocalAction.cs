@@ -76,7 +76,7 @@ public sealed class EditAssetLocalAction(IHasUserSession hasUserSession, IFileMa
         return new EditAssetSnapshot
         {
             Action = assetEdit,
-            Updates = [.. UpdateRecords.Values]
+            Updates = UpdateRecords.Values.ToHashSet()
         };
     }
 }

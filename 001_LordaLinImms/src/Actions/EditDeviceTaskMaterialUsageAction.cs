@@ -25,7 +25,7 @@ public sealed class EditDeviceTaskMaterialUsageLocalAction(IHasUserSession hasUs
         ArgumentNullException.ThrowIfNull(dc);
         if (Model is null) throw new InvalidOperationException(nameof(Model));
 
-        var materialUsage = await LoadMaterialUsageAsync(dc, ct) ?? throw new InvalidOperationException(nameof(materialUsage));
+        var materialUsage = await LoadMaterialUsageAsync(dc, ct) ?? throw new InvalidOperationException("materialUsage");
         var mapper = new DataMapper();
 
         // Tracking precedes the update so the record reflects the state before the edit.
@@ -49,7 +49,7 @@ public sealed class EditDeviceTaskMaterialUsageLocalAction(IHasUserSession hasUs
         {
             EntityId = Model.RelatedObjectId,
             Action = editAction,
-            Updates = [.. UpdateRecords.Values]
+            Updates = UpdateRecords.Values.ToHashSet()
         };
     }
 }

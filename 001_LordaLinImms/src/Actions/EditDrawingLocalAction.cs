@@ -43,7 +43,7 @@ public sealed class EditDrawingLocalAction(IHasUserSession hasUserSession, IFile
         {
             DrawingId = drawingSyncId,
             Action = drawingEdit,
-            Updates = [.. UpdateRecords.Values]
+            Updates = UpdateRecords.Values.ToHashSet()
         };
     }
 

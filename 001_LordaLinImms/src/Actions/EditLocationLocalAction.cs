@@ -77,7 +77,7 @@ public sealed class EditLocationLocalAction(IHasUserSession hasUserSession, IFil
         return new EditLocationSnapshot
         {
             Action = locationEdit,
-            Updates = [.. UpdateRecords.Values]
+            Updates = UpdateRecords.Values.ToHashSet()
         };
     }
 }

@@ -26,7 +26,7 @@ public sealed class EditPmTaskMaterialUsageLocalAction(IHasUserSession hasUserSe
         ArgumentNullException.ThrowIfNull(dc);
         if (Model is null) throw new InvalidOperationException(nameof(Model));
 
-        var materialUsage = await LoadMaterialUsageAsync(dc, ct) ?? throw new InvalidOperationException(nameof(materialUsage));
+        var materialUsage = await LoadMaterialUsageAsync(dc, ct) ?? throw new InvalidOperationException("materialUsage");
         var mapper = new DataMapper();
 
         // Tracking precedes the update so the record reflects the state before the edit.
@@ -50,7 +50,7 @@ public sealed class EditPmTaskMaterialUsageLocalAction(IHasUserSession hasUserSe
         {
             EntityId = Model.RelatedObjectId,
             Action = editAction,
-            Updates = [.. UpdateRecords.Values]
+            Updates = UpdateRecords.Values.ToHashSet()
         };
     }
 }

@@ -27,7 +27,7 @@ public sealed class EditPmTaskMiscellaneousUsageLocalAction(IHasUserSession hasU
         if (Model is null) throw new InvalidOperationException(nameof(Model));
 
         var miscellaneousUsage = await LoadMiscellaneousUsageAsync(dc, ct)
-            ?? throw new InvalidOperationException(nameof(miscellaneousUsage));
+            ?? throw new InvalidOperationException("miscellaneousUsage");
 
         var mapper = new DataMapper();
 
@@ -55,7 +55,7 @@ public sealed class EditPmTaskMiscellaneousUsageLocalAction(IHasUserSession hasU
         {
             EntityId = Model.RelatedObjectId,
             Action = client,
-            Updates = [.. UpdateRecords.Values]
+            Updates = UpdateRecords.Values.ToHashSet()
         };
     }
 }

@@ -23,7 +23,7 @@ public sealed class EditSrMaterialUsageLocalAction : MaterialUsageUpdateLocalAct
         if (Model is null) throw new InvalidOperationException(nameof(Model));
 
         // A missing material usage is an error here, not a silent no-op.
-        var materialUsage = await LoadMaterialUsageAsync(dc, ct) ?? throw new InvalidOperationException(nameof(materialUsage));
+        var materialUsage = await LoadMaterialUsageAsync(dc, ct) ?? throw new InvalidOperationException("materialUsage");
         var mapper = new DataMapper();
 
         // Changes are tracked before the model is applied, so the recorded update captures the
@@ -51,7 +51,7 @@ public sealed class EditSrMaterialUsageLocalAction : MaterialUsageUpdateLocalAct
               .Select(it => it.SyncId!.Value)
               .FirstOrDefaultAsync(ct),
             Action = editAction,
-            Updates = [.. UpdateRecords.Values]
+            Updates = UpdateRecords.Values.ToHashSet()
         };
     }
 }

@@ -41,7 +41,7 @@ public sealed class EditSrMiscellaneousUsageLocalAction(
 
         var miscellaneousUsage =
             await LoadMiscellaneousUsageAsync(dc, ct)
-            ?? throw new InvalidOperationException(nameof(miscellaneousUsage));
+            ?? throw new InvalidOperationException("miscellaneousUsage");
 
         var mapper = new DataMapper();
         // Changes are tracked before the model is applied so the update record keeps the values

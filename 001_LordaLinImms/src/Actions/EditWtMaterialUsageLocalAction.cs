@@ -28,7 +28,7 @@ public sealed class EditWtMaterialUsageLocalAction(IHasUserSession hasUserSessio
 
         if (Model is null) throw new InvalidOperationException(nameof(Model));
 
-        var materialUsage = await LoadMaterialUsageAsync(dc, ct) ?? throw new InvalidOperationException(nameof(materialUsage));
+        var materialUsage = await LoadMaterialUsageAsync(dc, ct) ?? throw new InvalidOperationException("materialUsage");
 
         var mapper = new DataMapper();
 
@@ -56,7 +56,7 @@ public sealed class EditWtMaterialUsageLocalAction(IHasUserSession hasUserSessio
         {
             EntityId = await dc.Set<WT>().Where(it => it.SyncId.HasValue && it.Id == Model.RelatedObjectId).Select(it => it.SyncId!.Value).FirstOrDefaultAsync(ct),
             Action = client,
-            Updates = [.. UpdateRecords.Values]
+            Updates = UpdateRecords.Values.ToHashSet()
         };
     }
 }

@@ -48,7 +48,7 @@ public sealed class EditWtMiscellaneousUsageLocalAction(
 
         var miscellaneousUsage =
             await LoadMiscellaneousUsageAsync(dc, ct)
-            ?? throw new InvalidOperationException(nameof(miscellaneousUsage));
+            ?? throw new InvalidOperationException("miscellaneousUsage");
 
         var mapper = new DataMapper();
         // Change tracking starts before the model is applied so the update record can capture the

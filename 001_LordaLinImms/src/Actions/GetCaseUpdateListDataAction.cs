@@ -39,7 +39,7 @@ public sealed class GetCaseUpdateListDataAction(IFileManager fileManager)
         }
         // A case without a resolvable current user is treated as a broken state and throws, since
         // the permission check needs a user.
-        var user = await GetUserAsync(dc, ct) ?? throw new InvalidOperationException(nameof(user));
+        var user = await GetUserAsync(dc, ct) ?? throw new InvalidOperationException("user");
         var updates = await GetAllCaseUpdatesAsync(dc, ct);
 
         var model = new CaseUpdateListModel

@@ -47,7 +47,7 @@ public class GetDeviceAutomaticTransitionAction : DeviceTaskAction, IDataAction<
         LogActionStart(logger);
 
         var user = await GetUserAsync(dc, ct) ??
-                   throw new InvalidOperationException(nameof(user));
+                   throw new InvalidOperationException("user");
 
         // A DeviceTask passed in takes precedence over the stored one, so its in-memory completion
         // state is what gets checked.

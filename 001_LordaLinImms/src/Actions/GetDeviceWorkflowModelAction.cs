@@ -35,7 +35,7 @@ public sealed class GetDeviceWorkflowModelAction : DeviceAction, IDataAction<Bas
 
         // A missing user is an error, not an empty result, since every permission check below
         // needs one.
-        var user = await GetUserAsync(dc, ct) ?? throw new InvalidOperationException(nameof(user));
+        var user = await GetUserAsync(dc, ct) ?? throw new InvalidOperationException("user");
         var device = await DeviceQueries.GetDeviceAsync(dc, DeviceId, ct);
 
         // With no device or no device type there is nothing to build, so an empty list comes back

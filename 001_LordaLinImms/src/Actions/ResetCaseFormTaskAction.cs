@@ -37,8 +37,8 @@ public class ResetCaseFormTaskLocalAction : CaseFormTaskUpdateLocalAction<SRForm
 
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 
-        var user = await LoadUserAsync(dc, ct) ?? throw new InvalidOperationException(nameof(user));
-        var task = await LoadCaseFormTaskAsync(dc, ct) ?? throw new InvalidOperationException(nameof(task));
+        var user = await LoadUserAsync(dc, ct) ?? throw new InvalidOperationException("user");
+        var task = await LoadCaseFormTaskAsync(dc, ct) ?? throw new InvalidOperationException("task");
 
         // Resetting an open task is refused, so only tasks that have left the Open state can be
         // reset.

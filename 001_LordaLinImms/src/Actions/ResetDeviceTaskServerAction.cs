@@ -110,8 +110,8 @@ namespace LordaLin.Imms.Actions
                 true,
                 new TaskGetAllList
                 {
-                    DeviceIds = [deviceSyncId],
-                    Ids = [taskSyncId]
+                    DeviceIds = new HashSet<long> { deviceSyncId },
+                    Ids = new HashSet<long> { taskSyncId }
                 },
                 ct);
 

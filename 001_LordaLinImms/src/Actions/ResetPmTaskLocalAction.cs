@@ -22,9 +22,9 @@ public class ResetPmTaskLocalAction(IHasUserSession hasUserSession, IFileManager
         var totalWatchStartTimestamp = Stopwatch.GetTimestamp();
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 
-        var user = await LoadUserAsync(dc, ct) ?? throw new InvalidOperationException(nameof(user));
-        var task = await LoadPmTaskAsync(dc, ct) ?? throw new InvalidOperationException(nameof(task));
-        var device = await LoadDeviceAsync(dc, task.DeviceId, ct) ?? throw new InvalidOperationException(nameof(device));
+        var user = await LoadUserAsync(dc, ct) ?? throw new InvalidOperationException("user");
+        var task = await LoadPmTaskAsync(dc, ct) ?? throw new InvalidOperationException("task");
+        var device = await LoadDeviceAsync(dc, task.DeviceId, ct) ?? throw new InvalidOperationException("device");
 
         // Only a task that has left the open state can be reset, and the snapshot needs its case
         // reference, so both are checked before anything is changed.
@@ -56,7 +56,7 @@ public class ResetPmTaskLocalAction(IHasUserSession hasUserSession, IFileManager
 
         await SaveUpdateRecordsAsync(dc, ct);
         logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName, totalWatchStartTimestamp.GetElapsedTime());
-        return new ResetPmTaskSnapshot { Action = pmTaskResetAction, Updates = [.. UpdateRecords.Values] };
+        return new ResetPmTaskSnapshot { Action = pmTaskResetAction, Updates = UpdateRecords.Values.ToHashSet() };
     }
 
     /// <summary>

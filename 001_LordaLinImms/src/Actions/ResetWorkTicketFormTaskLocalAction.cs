@@ -26,8 +26,8 @@ public class ResetWorkTicketFormTaskLocalAction(IHasUserSession hasUserSession, 
         var totalWatchStartTimestamp = Stopwatch.GetTimestamp();
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 
-        var user = await LoadUserAsync(dc, ct) ?? throw new InvalidOperationException(nameof(user));
-        var task = await LoadWorkTicketFormTaskAsync(dc, ct) ?? throw new InvalidOperationException(nameof(task));
+        var user = await LoadUserAsync(dc, ct) ?? throw new InvalidOperationException("user");
+        var task = await LoadWorkTicketFormTaskAsync(dc, ct) ?? throw new InvalidOperationException("task");
 
         if (task.Status == TaskStatus.Open)
         {
@@ -51,7 +51,7 @@ public class ResetWorkTicketFormTaskLocalAction(IHasUserSession hasUserSession, 
 
         await SaveUpdateRecordsAsync(dc, ct);
         logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName, totalWatchStartTimestamp.GetElapsedTime());
-        return new ResetWorkTicketFormTaskSnapshot { Action = pmTaskResetAction, Updates = [.. UpdateRecords.Values] };
+        return new ResetWorkTicketFormTaskSnapshot { Action = pmTaskResetAction, Updates = UpdateRecords.Values.ToHashSet() };
     }
 
     /// <summary>

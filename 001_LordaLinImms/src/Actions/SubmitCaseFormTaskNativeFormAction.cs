@@ -49,9 +49,9 @@ public sealed class SubmitCaseFormTaskNativeFormLocalAction(
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 
         var user = await LoadUserAsync(dc, ct) ??
-                   throw new InvalidOperationException(nameof(user));
+                   throw new InvalidOperationException("user");
         var task = await LoadCaseFormTaskAsync(dc, ct) ??
-                   throw new InvalidOperationException(nameof(task));
+                   throw new InvalidOperationException("task");
         // A completed task cannot be submitted again, and a form revision without a SyncId has no
         // server counterpart to submit against.
         if (task.Status == TaskStatus.Completed) throw new InvalidOperationException("task.Status.Completed");

@@ -49,9 +49,9 @@ public sealed class SubmitCaseFormTaskPdfFormLocalAction(
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 
         var user = await LoadUserAsync(dc, ct) ??
-                   throw new InvalidOperationException(nameof(user));
+                   throw new InvalidOperationException("user");
         var task = await LoadCaseFormTaskAsync(dc, ct) ??
-                   throw new InvalidOperationException(nameof(task));
+                   throw new InvalidOperationException("task");
         if (task.Status == TaskStatus.Completed) throw new InvalidOperationException("task.Status.Completed");
         if (task.FormRevision == null) throw new InvalidOperationException(nameof(task.FormRevision));
         if (!task.FormRevision.SyncId.HasValue) throw new InvalidOperationException(nameof(task.FormRevision.SyncId));

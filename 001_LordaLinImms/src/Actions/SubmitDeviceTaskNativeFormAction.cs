@@ -45,9 +45,9 @@ public sealed class SubmitDeviceTaskNativeFormLocalAction(
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 
         var user = await LoadUserAsync(dc, ct) ??
-                   throw new InvalidOperationException(nameof(user));
+                   throw new InvalidOperationException("user");
         var task = await LoadDeviceTaskAsync(dc, ct) ??
-                   throw new InvalidOperationException(nameof(task));
+                   throw new InvalidOperationException("task");
         if (task.Status == TaskStatus.Completed) throw new InvalidOperationException("task.Status.Completed");
         // Beyond the completed check, the user must be allowed to update this device task before
         // any local change is made.

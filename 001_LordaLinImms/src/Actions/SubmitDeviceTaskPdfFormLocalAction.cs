@@ -30,9 +30,9 @@ public sealed class SubmitDeviceTaskPdfFormLocalAction(
         long totalWatchStartTimestamp = Stopwatch.GetTimestamp();
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 
-        var user = await LoadUserAsync(dc, ct) ?? throw new InvalidOperationException(nameof(user));
+        var user = await LoadUserAsync(dc, ct) ?? throw new InvalidOperationException("user");
 
-        var task = await LoadDeviceTaskAsync(dc, ct) ?? throw new InvalidOperationException(nameof(task));
+        var task = await LoadDeviceTaskAsync(dc, ct) ?? throw new InvalidOperationException("task");
 
         // A completed task takes no further form submissions; every other status may go on.
         if (task.Status == TaskStatus.Completed)

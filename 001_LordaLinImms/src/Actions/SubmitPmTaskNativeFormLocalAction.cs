@@ -28,9 +28,9 @@ public sealed class SubmitPmTaskNativeFormLocalAction(
             throw new InvalidOperationException(nameof(Model));
         }
 
-        var user = await LoadUserAsync(dc, ct) ?? throw new InvalidOperationException(nameof(user));
+        var user = await LoadUserAsync(dc, ct) ?? throw new InvalidOperationException("user");
 
-        var task = await LoadPmTaskAsync(dc, ct) ?? throw new InvalidOperationException(nameof(task));
+        var task = await LoadPmTaskAsync(dc, ct) ?? throw new InvalidOperationException("task");
 
         if (task.Status == TaskStatus.Completed)
         {
@@ -38,7 +38,7 @@ public sealed class SubmitPmTaskNativeFormLocalAction(
         }
 
         // The task's device is required because the PM update records are built against it.
-        var device = await LoadDeviceAsync(dc, task.DeviceId, ct) ?? throw new InvalidOperationException(nameof(device));
+        var device = await LoadDeviceAsync(dc, task.DeviceId, ct) ?? throw new InvalidOperationException("device");
 
         if (task.FormRevision is null)
         {

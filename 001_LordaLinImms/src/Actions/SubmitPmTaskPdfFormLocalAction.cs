@@ -27,16 +27,16 @@ public sealed class SubmitPmTaskPdfFormLocalAction(
             throw new InvalidOperationException(nameof(Model));
         }
 
-        var user = await LoadUserAsync(dc, ct) ?? throw new InvalidOperationException(nameof(user));
+        var user = await LoadUserAsync(dc, ct) ?? throw new InvalidOperationException("user");
 
-        var task = await LoadPmTaskAsync(dc, ct) ?? throw new InvalidOperationException(nameof(task));
+        var task = await LoadPmTaskAsync(dc, ct) ?? throw new InvalidOperationException("task");
 
         if (task.Status == TaskStatus.Completed)
         {
             throw new InvalidOperationException("task.Status.Completed");
         }
 
-        var device = await LoadDeviceAsync(dc, task.DeviceId, ct) ?? throw new InvalidOperationException(nameof(device));
+        var device = await LoadDeviceAsync(dc, task.DeviceId, ct) ?? throw new InvalidOperationException("device");
 
         if (task.FormRevision is null)
         {

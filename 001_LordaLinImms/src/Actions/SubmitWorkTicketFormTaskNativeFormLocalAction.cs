@@ -28,10 +28,10 @@ public sealed class SubmitWorkTicketFormTaskNativeFormLocalAction(IHasUserSessio
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 
         var user = await LoadUserAsync(dc, ct)
-            ?? throw new InvalidOperationException(nameof(user));
+            ?? throw new InvalidOperationException("user");
 
         var task = await LoadWorkTicketFormTaskAsync(dc, ct)
-            ?? throw new InvalidOperationException(nameof(task));
+            ?? throw new InvalidOperationException("task");
 
         // A task already completed locally cannot be submitted again.
         if (task.Status == Client.TaskStatus.Completed)

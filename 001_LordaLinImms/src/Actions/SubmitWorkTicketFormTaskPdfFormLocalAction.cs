@@ -27,10 +27,10 @@ public sealed class SubmitWorkTicketFormTaskPdfFormLocalAction(IHasUserSession h
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 
         var user = await LoadUserAsync(dc, ct)
-            ?? throw new InvalidOperationException(nameof(user));
+            ?? throw new InvalidOperationException("user");
 
         var workTicketFormTask = await LoadWorkTicketFormTaskAsync(dc, ct)
-            ?? throw new InvalidOperationException(nameof(workTicketFormTask));
+            ?? throw new InvalidOperationException("workTicketFormTask");
 
         // A task already completed locally cannot be submitted again.
         if (workTicketFormTask.Status == Client.TaskStatus.Completed)

@@ -23,10 +23,10 @@ namespace LordaLin.Imms.Actions
 			// Both the current user and the case must exist locally, otherwise building the model
 			// throws instead of returning a partial update.
 			var user = await Data.Queries.UserQueries.GetUserAsync(dc, HasUserSession, ct)
-				?? throw new InvalidOperationException(nameof(user));
+				?? throw new InvalidOperationException("user");
 			var @case =
 				await Data.Queries.CaseQueries.GetCaseWithCustomFieldsAsync(dc, caseId, ct)
-				?? throw new InvalidOperationException(nameof(@case));
+				?? throw new InvalidOperationException("case");
 			// No dependency or depender data is passed, so the model is built from the case and
 			// transition alone.
 			var updateModel = await CaseUpdateViewModel.GetCaseUpdateModelAsync

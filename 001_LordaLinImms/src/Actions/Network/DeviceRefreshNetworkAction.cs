@@ -79,7 +79,7 @@ public sealed class DeviceRefreshNetworkAction : DeviceNetworkAction
                     // PendingServerUpdateImportRejectedException and the whole import is skipped.
                     await importGuard.ThrowIfDeviceImportShouldBeSkippedAsync(
                         dc2,
-                        [DeviceId],
+                        new HashSet<long> { DeviceId },
                         ct2,
                         incomingCaseSyncIds: incomingCaseSyncIds,
                         incomingFormTaskSyncIds: incomingFormTaskSyncIds);

@@ -336,7 +336,7 @@ public class GetContractDataNetworkAction : AbstractNetworkAction
 
         progress?.Report($"{AppResources.LoadingContract} {contractName} {AppResources.Assets}{AppResources.Ellipsis}");
 
-        await new GetAssetsByContractNetworkAction([contractSyncId], updatedAfter: assetsUpdatedAfter, DataLoaderType.Contract).Execute(dc, client, ct);
+        await new GetAssetsByContractNetworkAction(new HashSet<long> { contractSyncId }, updatedAfter: assetsUpdatedAfter, DataLoaderType.Contract).Execute(dc, client, ct);
     }
 
     /// <summary>

@@ -106,7 +106,7 @@ public sealed class GetSrsByContractNetworkAction : AbstractNetworkAction
                     var chunkResult = new MobileListResult<SR_MDTO>
                     {
                         Data = [.. chunk],
-                        Ids = [.. chunk.Select(sr => sr.Id)]
+                        Ids = chunk.Select(sr => sr.Id).ToHashSet()
                     };
                     // Ids from every chunk are collected so that stale-row pruning after the
                     // stream sees the full returned set, not only the last chunk.

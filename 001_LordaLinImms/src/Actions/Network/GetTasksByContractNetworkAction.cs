@@ -56,7 +56,7 @@ public sealed class GetTasksByContractNetworkAction(long contractSyncId,
 
 		var taskGetAllListServerAction = new TaskGetAllList
 		{
-			ContractIds = [ contractSyncId ],
+			ContractIds = new HashSet<long> { contractSyncId },
 			ReturnAllIds = isIncremental,
 			SrIds = caseSyncIds,
 			DeviceIds = DeviceIdsFilter

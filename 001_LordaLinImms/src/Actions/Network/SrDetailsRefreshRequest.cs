@@ -25,7 +25,7 @@ public static class SrDetailsRefreshRequestFactory
 		// only changes after the given time are requested.
 		var request = new SRsGet
 		{
-			SrIds = [context.CaseSyncId],
+			SrIds = new HashSet<long> { context.CaseSyncId },
 			UpdatedAfter = context.RefreshMode == DetailsRefreshMode.FullRefresh
 				? null
 				: context.UpdatedAfter,

@@ -480,7 +480,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 			.Select(it => it.EntityId)
 			.Single();
 
-		return dc.Set<EntityUpdate>().FindAsync([entityUpdateId], ct);
+		return dc.Set<EntityUpdate>().FindAsync(new object[] { entityUpdateId }, ct);
 	}
 
 	protected ValueTask<TaskSet?> LoadTaskSetAsync(DbContext dc, CancellationToken ct)
@@ -493,7 +493,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 			.Select(it => it.EntityId)
 			.Single();
 
-		return dc.Set<TaskSet>().FindAsync([entityUpdateId], ct);
+		return dc.Set<TaskSet>().FindAsync(new object[] { entityUpdateId }, ct);
 	}
 
 	protected async Task ProcessUploadFilesAsync(DataContext dc, ImmsClient client, CancellationToken ct)

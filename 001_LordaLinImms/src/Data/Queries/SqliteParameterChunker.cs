@@ -21,6 +21,11 @@ namespace LordaLin.Imms.Data.Queries
         private const int ConservativeBudgetDivisor = 3;
 
         /// <summary>
+        /// <c>ids.Chunk()</c>: <see cref="Chunk{T}(IEnumerable{T}, int)"/> with no reserved parameters.
+        /// </summary>
+        public static IEnumerable<HashSet<T>> Chunk<T>(this IEnumerable<T> values) => Chunk(values, 0);
+
+        /// <summary>
         /// Splits an identifier collection into chunks that stay within SQLite's
         /// expression-tree depth limit.
         /// </summary>
@@ -36,7 +41,7 @@ namespace LordaLin.Imms.Data.Queries
         /// queries.
         /// </remarks>
         public static IEnumerable<HashSet<T>> Chunk<T>(
-            this IEnumerable<T> values,
+            IEnumerable<T> values,
             int reservedSqlParameters = 0)
         {
             // This check runs only when enumeration begins, because the method is an iterator.
