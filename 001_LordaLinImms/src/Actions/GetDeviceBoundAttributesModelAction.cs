@@ -45,7 +45,7 @@ public class GetDeviceBoundAttributesModelAction : IDataAction<DeviceBoundAttrib
         if (typeId is null)
         {
             logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName,
-                GetElapsedTime(totalStartTimestamp));
+                totalStartTimestamp.GetElapsedTime());
             return DeviceBoundAttributesModel.CreateEmpty();
         }
 
@@ -61,7 +61,7 @@ public class GetDeviceBoundAttributesModelAction : IDataAction<DeviceBoundAttrib
         if (deviceAttributes.Count == 0)
         {
             logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName,
-                GetElapsedTime(totalStartTimestamp));
+                totalStartTimestamp.GetElapsedTime());
             return DeviceBoundAttributesModel.CreateEmpty();
         }
 
@@ -87,7 +87,7 @@ public class GetDeviceBoundAttributesModelAction : IDataAction<DeviceBoundAttrib
                 []);
 
             logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName,
-                GetElapsedTime(totalStartTimestamp));
+                totalStartTimestamp.GetElapsedTime());
 
             return deviceAssetAttributeMapOnlyModel;
         }
@@ -103,7 +103,7 @@ public class GetDeviceBoundAttributesModelAction : IDataAction<DeviceBoundAttrib
                     dc, DeviceId, deviceAssetAttributeIdMap.Keys.ToHashSet(), ct));
 
             logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName,
-                GetElapsedTime(totalStartTimestamp));
+                totalStartTimestamp.GetElapsedTime());
 
             return deviceAssetAttributesModel;
         }
@@ -131,7 +131,7 @@ public class GetDeviceBoundAttributesModelAction : IDataAction<DeviceBoundAttrib
                 []);
 
             logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName,
-                GetElapsedTime(totalStartTimestamp));
+                totalStartTimestamp.GetElapsedTime());
 
             return deviceAssetAttributesModelAssetOnly;
         }
@@ -161,7 +161,7 @@ public class GetDeviceBoundAttributesModelAction : IDataAction<DeviceBoundAttrib
             deviceCustomFields);
 
         logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName,
-            GetElapsedTime(totalStartTimestamp));
+            totalStartTimestamp.GetElapsedTime());
 
         return deviceAssetAttributesModel;
     }

@@ -940,7 +940,7 @@ public static class DataContextExtensions
         return (entityType, storeObject, tableName);
     }
 
-    internal static string GetColumnName(IEntityType entityType, StoreObjectIdentifier storeObject, string propertyName)
+    internal static string GetColumnName(this IEntityType entityType, StoreObjectIdentifier storeObject, string propertyName)
     {
         var column = entityType.FindProperty(propertyName)?.GetColumnName(storeObject);
 

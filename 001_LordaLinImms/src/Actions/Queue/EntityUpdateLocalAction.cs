@@ -16,6 +16,7 @@ using System.Reflection;
 using DynamicData;
 using System.Linq.Expressions;
 using DataRow = LordaLin.Imms.Data.DataRow;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace LordaLin.Imms.Actions.Queue;
 

@@ -18,6 +18,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using DataRow = LordaLin.Imms.Data.DataRow;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace LordaLin.Imms.Actions.Queue;
 

@@ -16,6 +16,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Sentry;
 using JobState = LordaLin.Imms.Services.JobState;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace LordaLin.Imms.Actions.Queue;
 
