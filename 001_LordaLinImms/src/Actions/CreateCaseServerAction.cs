@@ -94,7 +94,7 @@ namespace LordaLin.Imms.Actions
 				// timestamp or posts an event.
 				DetailsRefreshTimestampStore.StoreCreatedCaseRefreshTimestamp(HasUserSession, @case.SyncId, DateTime.Now);
 
-				await EventBus.Post(new UpdatesCreatedEvent(new(new(@case.Id, UpdateActionType.Create, UpdateActionObject.Case, UpdateActionKind.Server))));
+				await EventBus.Post(new UpdatesCreatedEvent(new UpdateActionData(@case.Id, UpdateActionType.Create, UpdateActionObject.Case, UpdateActionKind.Server)));
 			}
 			finally
 			{

@@ -56,7 +56,7 @@ public sealed class CreateDeviceTransitServerAction : DeviceUpdateServerAction<D
             await tx.CommitAsync(ct);
 
             // Posted only after commit, so listeners never see the edit before it is saved.
-            await EventBus.Post(new UpdatesCreatedEvent(new(new(device.Id, UpdateActionType.Edit, UpdateActionObject.Device, UpdateActionKind.Local))));
+            await EventBus.Post(new UpdatesCreatedEvent(new UpdateActionData(device.Id, UpdateActionType.Edit, UpdateActionObject.Device, UpdateActionKind.Local)));
         }
         finally
         {

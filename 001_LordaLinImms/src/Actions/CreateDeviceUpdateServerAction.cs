@@ -107,7 +107,7 @@ public sealed class CreateDeviceUpdateServerAction : DeviceUpdateServerAction<De
             DiagnosticMemoryLogger.LogDiagnosticMemory(logger, nameof(CommitUpdates), "completed");
 
             // Raised only after the commit succeeds.
-            await EventBus.Post(new UpdatesCreatedEvent(new(new(device.Id, UpdateActionType.Edit, UpdateActionObject.Device, UpdateActionKind.Local))));
+            await EventBus.Post(new UpdatesCreatedEvent(new UpdateActionData(device.Id, UpdateActionType.Edit, UpdateActionObject.Device, UpdateActionKind.Local)));
         }
         finally
         {

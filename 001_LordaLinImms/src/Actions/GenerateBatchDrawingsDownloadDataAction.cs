@@ -9,7 +9,7 @@ namespace LordaLin.Imms.Actions
 	public sealed class GenerateBatchDrawingsDownloadDataAction(
 		IDrawingManager drawingManager,
 		IDownloadManager downloadManager,
-		ICollection<long> drawingContractSyncIds)
+		ICollection<long>? drawingContractSyncIds = null)
 		: BaseDrawingDataAction(drawingManager, downloadManager)
 	{
 		/// <summary>
@@ -17,16 +17,17 @@ namespace LordaLin.Imms.Actions
 		/// </summary>
 		private readonly ICollection<long> drawingContractSyncIds = drawingContractSyncIds ?? ArraySegment<long>.Empty;
 		
-		public required ISet<long> DrawingSyncIds { get; init; }
+		public ISet<long>? DrawingSyncIds { get; init; }
 
 		/// <summary>
-		/// The drawings asked for; when contracts are given, only those whose set is built from one of them.
+		/// The drawings asked for (all when no ids are given); when contracts are given, only those whose set is
+		/// built from one of them.
 		/// </summary>
 		protected override Task<List<Drawing>> GetDrawingsAsync(DataContext dc, CancellationToken ct) =>
 			dc.Set<Drawing>()
-				.Where(it => DrawingSyncIds.Contains(it.SyncId))
+				.Where(it => DrawingSyncIds == null || DrawingSyncIds.Contains(it.SyncId!.Value))
 				.Where(it => drawingContractSyncIds.Count == 0
-					|| it.DrawingSet.Contracts!.Any(c => drawingContractSyncIds.Contains(c.Contract!.SyncId)))
+					|| it.DrawingSet.Contracts!.Any(c => drawingContractSyncIds.Contains(c.Contract!.SyncId!.Value)))
 				.AsNoTrackingWithIdentityResolution()
 				.ToListAsync(ct);
 	}

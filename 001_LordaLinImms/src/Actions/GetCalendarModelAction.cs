@@ -35,7 +35,7 @@ public class GetCalendarModelAction : BaseAction, IDataAction<CalendarModel>
 
         ct.ThrowIfCancellationRequested();
 
-        var totalWatchStartTimestamp = StopwatchUtils.GetTimestamp();
+        var totalWatchStartTimestamp = Stopwatch.GetTimestamp();
 
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 

@@ -24,7 +24,7 @@ public class GetCaseAdditionalDetailsModelAction(long caseId) : IDataAction<Case
 
         ct.ThrowIfCancellationRequested();
 
-        var totalStartTimestamp = StopwatchUtils.GetTimestamp();
+        var totalStartTimestamp = Stopwatch.GetTimestamp();
 
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 

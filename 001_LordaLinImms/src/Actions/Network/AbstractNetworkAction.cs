@@ -18,7 +18,7 @@ public abstract class AbstractNetworkAction : IDisposable
     protected async Task ImportDataAsync<T>(DataContext dc, HttpResult<MobileListResult<T>> result, CancellationToken ct = default) where T : EntityWithId_DTO
     {
         var typeName = GetType().Name;
-        using var activity = ActivitySource.StartActivity($"{typeName}.Import", ActivityKind.Internal);
+        using var activity = Telemetry.ActivitySource.StartActivity($"{typeName}.Import", ActivityKind.Internal);
         activity?.SetTag("ImportType", "Standard");
         activity?.SetTag("DtoType", typeof(T).Name);
 
@@ -135,7 +135,7 @@ public abstract class AbstractNetworkAction : IDisposable
                 CancellationToken ct = default) where T : class, IClassCode
     {
         var typeName = GetType().Name;
-        using var activity = ActivitySource.StartActivity($"{typeName}.ImportStreaming", ActivityKind.Internal);
+        using var activity = Telemetry.ActivitySource.StartActivity($"{typeName}.ImportStreaming", ActivityKind.Internal);
         activity?.SetTag("ImportType", "Streaming");
         activity?.SetTag("DtoType", typeof(T).Name);
 

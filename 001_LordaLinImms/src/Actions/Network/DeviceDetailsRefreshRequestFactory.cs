@@ -14,7 +14,7 @@ public static class DeviceDetailsRefreshRequestFactory
         var includeProductionOnlyState = context.IsProductionUser;
         var includeProductionOnlyWork = context.IsProductionUser;
         var includeUpdatedAfterFilter =
-            context.RefreshMode == DetailsRefreshMode.Incremental
+            context.RefreshMode == DetailsRefreshMode.Automatic
             && context.IsProductionUser;
 
         return new DevicesGet

@@ -126,7 +126,7 @@ public class GetAssetNetworkAction : AbstractNetworkAction
         var importBuilder = DataImport.NewDataModelImport(dc);
         var currentChunkAssets = new List<Asset_MDTO>(chunkSize);
         
-        var count = await StreamingImportHelper.FetchAndImportStreamingAsync(
+        var count = await StreamingImportHelper.FetchAndImportStreamingAsync<Asset_MDTO>(
             client,
             requestFactory: () => client.Asset.NewEntityByIdRequest(AssetId, cacheControl: true),
             builderAccessor: () => importBuilder,

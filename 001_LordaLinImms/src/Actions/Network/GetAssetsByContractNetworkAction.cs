@@ -121,7 +121,7 @@ public sealed class GetAssetsByContractNetworkAction : AbstractNetworkAction
         var importBuilder = DataImport.NewDataModelImport(dc);
         var currentChunkAssets = new List<Asset_MDTO>(chunkSize);
 
-        var count = await StreamingImportHelper.FetchAndImportStreamingAsync(
+        var count = await StreamingImportHelper.FetchAndImportStreamingAsync<Asset_MDTO>(
             client,
             requestFactory: () => client.Asset.NewAllEntitiesRequest(contractSyncIds, cacheControl: true),
             builderAccessor: () => importBuilder,

@@ -138,9 +138,7 @@ public sealed class GetLocationNetworkAction : AbstractNetworkAction, INetworkAc
                  await CommitChunkAsync();
              }
          },
-         ct,
-         onProgress: null,
-         onReadBufferAllocated: null).ConfigureAwait(false);
+         ct: ct).ConfigureAwait(false);
 
         // An empty stream returns before any commit, so no relations are removed.
         if (count == 0)

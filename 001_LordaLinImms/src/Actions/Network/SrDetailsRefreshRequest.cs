@@ -26,7 +26,7 @@ public static class SrDetailsRefreshRequestFactory
 		var request = new SRsGet
 		{
 			SrIds = new HashSet<long> { context.CaseSyncId },
-			UpdatedAfter = context.RefreshMode == DetailsRefreshMode.FullRefresh
+			UpdatedAfter = context.RefreshMode == DetailsRefreshMode.Manual
 				? null
 				: context.UpdatedAfter,
 		};

@@ -281,5 +281,5 @@ namespace LordaLin.Imms.Actions.Queue
     /// <summary>
     /// The result of processing a snapshot.
     /// </summary>
-    public record ServerUpdateSnapshotProcessorResult(Type Type, bool CanAddToQueue, string? ErrorMessage = null);
+    public record ServerUpdateSnapshotProcessorResult(Type? Type = null, bool CanAddToQueue = true, string? ErrorMessage = null);
 }
