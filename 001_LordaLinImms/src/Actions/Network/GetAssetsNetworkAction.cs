@@ -11,7 +11,7 @@ namespace LordaLin.Imms.Actions.Network;
 /// <summary>
 /// A network action that retrieves a list of assets 
 /// </summary>
-public sealed class GetAssetsNetworkAction : AbstractNetworkAction
+public sealed class GetAssetsNetworkAction : AbstractNetworkAction, INetworkAction
 {
     private const string TypeName = nameof(GetAssetsNetworkAction);
     private readonly ILogger logger = Logging.GetLogger<GetAssetsNetworkAction>();

@@ -46,7 +46,7 @@ public sealed class GetContractByCategoryDataNetworkActionConfiguration
 /// </remarks>
 public class GetContractByCategoryDataNetworkAction(
     GetContractByCategoryDataNetworkActionConfiguration configuration,
-    DataLoaderType dataLoaderType) : AbstractNetworkAction
+    DataLoaderType dataLoaderType) : AbstractNetworkAction, INetworkAction
 {
     private const string TypeName = nameof(GetContractByCategoryDataNetworkAction);
     private readonly DataLoaderType loaderType = dataLoaderType;

@@ -21,7 +21,7 @@ using DeviceTask = LordaLin.Imms.Data.Entities.DeviceTask;
 
 namespace LordaLin.Imms.Actions.Network;
 
-public class GetContractDataNetworkAction : AbstractNetworkAction
+public class GetContractDataNetworkAction : AbstractNetworkAction, INetworkAction
 {
     private GetContractDataConfiguration configuration;
 

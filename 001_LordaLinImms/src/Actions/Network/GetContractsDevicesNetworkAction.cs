@@ -11,7 +11,7 @@ namespace LordaLin.Imms.Actions.Network;
 /// Pulls service requests for a set of devices, streaming the import when the branch allows it and
 /// the client serializes JSON, otherwise downloading the whole list.
 /// </summary>
-public sealed class GetContractsDevicesNetworkAction : AbstractNetworkAction
+public sealed class GetContractsDevicesNetworkAction : AbstractNetworkAction, INetworkAction
 {
     public GetContractsDevicesNetworkAction(
         HashSet<long> deviceSyncIds,

@@ -20,7 +20,7 @@ namespace LordaLin.Imms.Actions.Network;
 /// </summary>
 /// <remarks>This action is typically used to synchronize drawing sets and drawings for multiple contracts in
 /// batches, reducing network load and improving performance for large data sets.</remarks>
-public class GetDrawingSetDrawingsNetworkAction : AbstractNetworkAction
+public class GetDrawingSetDrawingsNetworkAction : AbstractNetworkAction, INetworkAction
 {
     /// <summary>
     /// Asks the drawing endpoint to include each drawing's drawing set.

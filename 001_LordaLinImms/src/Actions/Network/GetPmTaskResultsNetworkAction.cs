@@ -15,7 +15,7 @@ namespace LordaLin.Imms.Actions.Network;
 /// <summary>
 /// Fetches requested PM task results from ImmsApi and saves the latest completed PM Task for each task.
 /// </summary>
-public class GetPmTaskResultsNetworkAction : AbstractNetworkAction
+public class GetPmTaskResultsNetworkAction : AbstractNetworkAction, INetworkAction
 {
     /// <summary>
     /// Upper bound on task ids handed to each batch callback; each batch makes two server requests.

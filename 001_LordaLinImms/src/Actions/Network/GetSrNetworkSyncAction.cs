@@ -76,7 +76,7 @@ public sealed class GetSrUpdatesByContractNetworkAction(long contractId, ISet<lo
 /// Fetches updates for a set of service requests in batches of 200 ids, streaming when enabled and
 /// otherwise downloading everything before one import.
 /// </summary>
-public sealed class GetSrUpdatesNetworkAction(ISet<long> srIds) : AbstractNetworkAction
+public sealed class GetSrUpdatesNetworkAction(ISet<long> srIds) : AbstractNetworkAction, INetworkAction
 {
     private const int BatchSize = 200;
     private const string TypeName = nameof(GetSrUpdatesNetworkAction);

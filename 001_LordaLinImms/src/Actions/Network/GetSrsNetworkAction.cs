@@ -11,7 +11,7 @@ namespace LordaLin.Imms.Actions.Network;
 /// Fetches service requests by id in batches and imports the merged result once, after every batch
 /// has been fetched.
 /// </summary>
-public sealed class GetSrsNetworkAction(ISet<long> srIds) : AbstractNetworkAction
+public sealed class GetSrsNetworkAction(ISet<long> srIds) : AbstractNetworkAction, INetworkAction
 {
     private const int BatchSize = 200;
     private const string TypeName = nameof(GetSrsNetworkAction);

@@ -10,7 +10,7 @@ namespace LordaLin.Imms.Actions.Network;
 /// Pulls update records for a given set of work ticket sync ids, sending them to the server in
 /// batches of BatchSize.
 /// </summary>
-public class GetWtUpdatesNetworkAction : AbstractNetworkAction
+public class GetWtUpdatesNetworkAction : AbstractNetworkAction, INetworkAction
 {
     private const int BatchSize = 200;
     private const string TypeName = nameof(GetWtUpdatesNetworkAction);

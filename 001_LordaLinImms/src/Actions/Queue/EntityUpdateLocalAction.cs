@@ -16,9 +16,10 @@ using System.Reflection;
 using DynamicData;
 using System.Linq.Expressions;
 using DataRow = LordaLin.Imms.Data.DataRow;
-using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace LordaLin.Imms.Actions.Queue;
+
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 /// <summary>
 /// Base for actions that record a worker's offline edits locally. Every touched entity is

@@ -12,6 +12,8 @@ using DataRow = LordaLin.Imms.Data.DataRow;
 
 namespace LordaLin.Imms.Actions.Queue;
 
+using INavigation = Microsoft.EntityFrameworkCore.Metadata.INavigation;
+
 public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdateAction<TSnapshot>
     where TSnapshot : IServerUpdateSnapshot, IEntityUpdateSnapshot
 {

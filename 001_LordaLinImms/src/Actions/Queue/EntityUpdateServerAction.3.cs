@@ -475,7 +475,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 	{
 		// Single() throws unless the snapshot holds exactly one insert of an EntityUpdate subtype.
 		var entityUpdateId = Snapshot.Updates
-			.Where(it => it.UpdateType == EntityUpdateRecordUpdateType.Insert &&
+			.Where(it => it.UpdateType == EntityUpdateType.Add &&
 			             it.EntityType.IsSubclassOf(typeof(EntityUpdate)))
 			.Select(it => it.EntityId)
 			.Single();
@@ -488,7 +488,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 		// This matches TaskSet exactly rather than subclasses, and Single() still requires exactly
 		// one such insert.
 		var entityUpdateId = Snapshot.Updates
-			.Where(it => it is { UpdateType: EntityUpdateRecordUpdateType.Insert, EntityType: var sstype } &&
+			.Where(it => it is { UpdateType: EntityUpdateType.Add, EntityType: var sstype } &&
 			             sstype == typeof(TaskSet))
 			.Select(it => it.EntityId)
 			.Single();

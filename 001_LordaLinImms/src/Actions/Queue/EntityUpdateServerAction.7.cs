@@ -48,7 +48,7 @@ namespace LordaLin.Imms.Actions.Queue
 									// Marked recoverable, so a missing connection counts as
 									// transient and is left to the retry helper and caller instead
 									// of failing the queue item for good.
-									throw new UploadFileFailedException("Server connection is not ready for file upload", IsRecoverable: true);
+									throw new UploadFileFailedException("Server connection is not ready for file upload", isRecoverable: true);
 								}
 
 								if (Logger.IsEnabled(LogLevel.Information))
@@ -106,7 +106,7 @@ namespace LordaLin.Imms.Actions.Queue
 			{
 				Logger.LogInformation("Uploading file FileMetaData_DTO: [ID: {Id}, Name: {Name}, Digest: {Digest}] failed with no results", fileDto.Id, fileDto.OriginalName ?? string.Empty, Convert.ToHexString(fileDto.Digest));
 
-				throw new UploadFileFailedException("Uploading file failed with no results", IsRecoverable: true);
+				throw new UploadFileFailedException("Uploading file failed with no results", isRecoverable: true);
 			}
 		
 			// Any status other than 200 fails, including other 2xx codes. Whether the caller may
@@ -116,7 +116,7 @@ namespace LordaLin.Imms.Actions.Queue
 				Logger.LogInformation("Uploading file FileMetaData: [ID: {Id}, Name: {Name}, Digest: {Digest}] failed with status code {StatusCode}. ElapsedMs: {ElapsedMs}", fileDto.Id, fileDto.OriginalName ?? string.Empty, Convert.ToHexString(fileDto.Digest), result.StatusCode, elapsed.ElapsedMilliseconds);
 
 				throw new UploadFileFailedException("Uploading file failed with status code " + result.StatusCode,
-					IsRecoverable: HttpRetryHelper.IsRecoverable(result.StatusCode));
+					isRecoverable: HttpRetryHelper.IsRecoverable(result.StatusCode));
 			}
 
 			// Both a null Content and an empty Data list are treated as a recoverable failure
@@ -126,7 +126,7 @@ namespace LordaLin.Imms.Actions.Queue
 				Logger.LogWarning("Uploading file FileMetaData: [ID: {Id}, Name: {Name}, Digest: {Digest}] failed - empty response data", fileDto.Id, fileDto.OriginalName ?? string.Empty, Convert.ToHexString(fileDto.Digest));
 
 				throw new UploadFileFailedException("Uploading file failed - empty response data from server",
-					IsRecoverable: true);
+					isRecoverable: true);
 			}
 
 			// Single() throws when the server returns more than one item; an empty list was
@@ -136,13 +136,13 @@ namespace LordaLin.Imms.Actions.Queue
 			if (newFileDto.Digest == null)
 			{
 				Logger.LogWarning("Uploading file FileMetaData: [ID: {Id}, Name: {Name}] failed - server returned invalid Digest: {ServerId}", fileDto.Id, fileDto.OriginalName ?? string.Empty, newFileDto.Id);
-				throw new UploadFileFailedException($"Uploading file failed - server returned invalid Digest: {newFileDto.Id}", IsRecoverable: true);
+				throw new UploadFileFailedException($"Uploading file failed - server returned invalid Digest: {newFileDto.Id}", isRecoverable: true);
 			}
 
 			if (newFileDto.Id <= 0)
 			{
 				Logger.LogWarning("Uploading file FileMetaData: [ID: {Id}, Name: {Name}, Digest: {Digest}] failed - server returned invalid ID: {ServerId}", fileDto.Id, fileDto.OriginalName ?? string.Empty, Convert.ToHexString(fileDto.Digest), newFileDto.Id);
-				throw new UploadFileFailedException($"Uploading file failed - server returned invalid ID: {newFileDto.Id}", IsRecoverable: true);
+				throw new UploadFileFailedException($"Uploading file failed - server returned invalid ID: {newFileDto.Id}", isRecoverable: true);
 			}
 
 			// The lookup uses the digest the server returned. When several local rows share it,
@@ -181,7 +181,7 @@ namespace LordaLin.Imms.Actions.Queue
 				Logger.LogError("File upload completed but SyncId was not properly set: [LocalID: {Id}, ServerID: {ServerId}, Name: {Name}, Digest: {Digest}]", fileMetaData.Id, newFileDto.Id, fileMetaData.OriginalName ?? string.Empty, Convert.ToHexString(fileMetaData.Digest));
 				throw new UploadFileFailedException(
 					$"File upload completed but SyncId was not properly set. Server ID: {newFileDto.Id}",
-					IsRecoverable: true);
+					isRecoverable: true);
 			}
 
 			Logger.LogInformation("File uploaded FileMetaData: [ID: {Id}, SyncID: {SyncId}, Name: {Name}, Digest: {Digest}]", fileMetaData.Id, fileMetaData.SyncId, fileMetaData.OriginalName ?? string.Empty, Convert.ToHexString(fileMetaData.Digest));
@@ -238,7 +238,7 @@ namespace LordaLin.Imms.Actions.Queue
 
 			throw new UploadFileFailedException(
 				FileSizePolicy.GetUnsupportedFileSizeMessage(fileName, size),
-				IsRecoverable: false);
+				isRecoverable: false);
 		}
 
 		private static MultipartFormDataContent CreateUploadMultipartFormDataContent()

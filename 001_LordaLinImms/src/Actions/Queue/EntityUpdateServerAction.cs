@@ -18,9 +18,10 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using DataRow = LordaLin.Imms.Data.DataRow;
-using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace LordaLin.Imms.Actions.Queue;
+
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 /// <summary>
 ///     Abstract base for actions that send entity updates to the server. Attachments are committed first, then
@@ -437,7 +438,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
         // Owned types share the owner's table, so their columns are searched through
         // dependent-to-principal ownership navigations.
         foreach (var navigation in entityType.GetNavigations().Where(navigation =>
-                     navigation.ForeignKey.IsOwnership && navigation.IsDependentToPrincipal()))
+                     navigation.ForeignKey.IsOwnership && navigation.IsOnDependent))
         {
             property = FindPropertyByColumnName(navigation.TargetEntityType, storeObject, columnName,
                 visitedEntityTypes);

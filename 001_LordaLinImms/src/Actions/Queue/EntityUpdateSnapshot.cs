@@ -42,4 +42,9 @@ public static class EntityUpdateSnapshotExtensions
         // Single throws when the snapshot has no update, or more than one, for exactly this type.
         return snapshot.Updates.Where(it => it.EntityType == type).Select(it => it.EntityId).Single();
     }
+
+    /// <summary>
+    /// <see cref="GetEntityId(IEntityUpdateSnapshot, Type)"/> for <typeparamref name="T"/>.
+    /// </summary>
+    public static long GetEntityId<T>(this IEntityUpdateSnapshot snapshot) => snapshot.GetEntityId(typeof(T));
 }

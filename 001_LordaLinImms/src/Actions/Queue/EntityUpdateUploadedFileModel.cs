@@ -7,6 +7,9 @@ namespace LordaLin.Imms.Actions.Queue;
 /// </summary>
 public sealed class UploadFileIdEmptyException : Exception
 {
+    [System.Diagnostics.CodeAnalysis.SetsRequiredMembers]
+    public UploadFileIdEmptyException(string message, string fileType) : base(message) => FileType = fileType;
+
     public required string FileType { get; init; }
 }
 

@@ -16,9 +16,10 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Sentry;
 using JobState = LordaLin.Imms.Services.JobState;
-using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace LordaLin.Imms.Actions.Queue;
+
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 public sealed class ServerUpdateQueueService(
     IServiceFactory serviceFactory,

@@ -88,7 +88,7 @@ public sealed class SustainmentAllWorkDataLoader : BaseSustainmentDataLoader
         await LoadRecentActivitiesAsync(contractSyncIds, ct);
         await DoLoadUnavailableScheduleBlocksAsync(ct);
 
-        ReportStep(DataLoadProgressStep.LoadingDrawingSetsAndDrawings, new DataLoadProgressTokens(), force: false);
+        ReportStep(DataLoadProgressStep.LoadingDrawingSetsAndDrawings, new DataLoadProgressTokens());
 
         await drawingLoader.LoadDrawingsAsync(ct);
         // Disposed assets can only be judged device-less once drawings are in, so this runs after
@@ -108,7 +108,7 @@ public sealed class SustainmentAllWorkDataLoader : BaseSustainmentDataLoader
 
     protected override Task ResolveWorkFormDataAsync(CancellationToken ct)
     {
-        ReportStep(DataLoadProgressStep.ResolvingWorkForms, force: false);
+        ReportStep(DataLoadProgressStep.ResolvingWorkForms);
         var resolver = new WorkFormByAssignmentDataLoaderResolver(DataActionExecutor, DownloadManager, FileManager) { Progress = null };
         return resolver.Resolve(ct);
     }

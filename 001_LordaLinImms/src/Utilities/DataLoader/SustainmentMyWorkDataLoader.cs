@@ -66,7 +66,7 @@ public sealed class SustainmentMyWorkDataLoader : BaseSustainmentDataLoader
         await LoadRecentActivitiesAsync(contractSyncIds, ct);
         await DoLoadUnavailableScheduleBlocksAsync(ct);
 
-        ReportStep(DataLoadProgressStep.LoadingDrawingSetsAndDrawings, new DataLoadProgressTokens(), force: false);
+        ReportStep(DataLoadProgressStep.LoadingDrawingSetsAndDrawings, new DataLoadProgressTokens());
 
         await drawingLoader.LoadDrawingsAsync(ct);
         await DataActionExecutor.Run(RemoveDisposedAssetsWithoutDevicesAsync, ct);
@@ -84,7 +84,7 @@ public sealed class SustainmentMyWorkDataLoader : BaseSustainmentDataLoader
 
     protected override Task ResolveWorkFormDataAsync(CancellationToken ct)
     {
-        ReportStep(DataLoadProgressStep.ResolvingWorkForms, force: false);
+        ReportStep(DataLoadProgressStep.ResolvingWorkForms);
         var resolver = new WorkFormByAssignmentDataLoaderResolver(DataActionExecutor, DownloadManager, FileManager) { Progress = null };
         return resolver.Resolve(ct);
     }

@@ -106,7 +106,7 @@ public sealed class UserCasesDataLoader : BaseDataLoader
                 UserId = Configuration.HasUserSession.UserSession.UserId,
                 UseSchedulingWindow = Configuration.HasUserSession.UsePmSchedulingWindowEnabled(),
                 Progress = Configuration.Progress
-            }.WithPreAction(() => ReportStep(DataLoadProgressStep.LoadingAssignedWork, new DataLoadProgressTokens(), force: false)),
+            }.WithPreAction(() => ReportStep(DataLoadProgressStep.LoadingAssignedWork, new DataLoadProgressTokens())),
             NetworkActionExecutor,
             DataActionExecutor,
             MemoryMonitor,
@@ -123,7 +123,7 @@ public sealed class UserCasesDataLoader : BaseDataLoader
                 new UpdateLocationsNetworkAction(Configuration)
                 {
                     ContractIds = contractSyncIdsToSynchronize
-                }.WithPreAction(() => ReportStep(DataLoadProgressStep.LoadingLocations, new DataLoadProgressTokens(), force: false)),
+                }.WithPreAction(() => ReportStep(DataLoadProgressStep.LoadingLocations, new DataLoadProgressTokens())),
                 NetworkActionExecutor,
                 DataActionExecutor,
                 MemoryMonitor,
@@ -200,7 +200,7 @@ public sealed class UserCasesDataLoader : BaseDataLoader
         // Clears the cache again because this method can be reached on its own path as well as
         // from LoadDataAsync.
         SessionMemoryCache.User.RemoveAll();
-        ReportStep(DataLoadProgressStep.RefreshingUserPermissions, new DataLoadProgressTokens(), force: false);
+        ReportStep(DataLoadProgressStep.RefreshingUserPermissions, new DataLoadProgressTokens());
         // Static contract data is fetched first so the permission check below reads current
         // rights.
         await NetworkActionExecutor.Run(new GetUserContractStaticDataNetworkAction(), ct);
