@@ -47,7 +47,7 @@ public sealed class CaseErrorProcessorRefreshNetworkAction : AbstractNetworkActi
                 // Runs inside the import, before any data is written; if local work changed after
                 // the refresh started, it throws and the catch below ends the run without
                 // importing.
-                await importGuard.ThrowIfCaseImportShouldBeSkippedAsync(dc, CaseId, ct: ct);
+                await importGuard.ThrowIfCaseImportShouldBeSkippedAsync(dc, CaseId, null, null, null, ct);
                 await caseResult.RemoveEssentialSrRelationsAsync(dc, ct);
             })
             .AddRange(caseResult.Content!.Data!, ct)

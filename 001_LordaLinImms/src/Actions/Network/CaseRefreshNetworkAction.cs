@@ -64,7 +64,7 @@ public sealed class CaseRefreshNetworkAction : AbstractNetworkAction
         var diBuilder = DataImport.NewDataModelImport(dc)
             .RunBeforeImport(async (dc, ct) =>
             {
-                await importGuard.ThrowIfCaseImportShouldBeSkippedAsync(dc, CaseId, ct: ct);
+                await importGuard.ThrowIfCaseImportShouldBeSkippedAsync(dc, CaseId, null, null, null, ct);
                 // Existing relations are removed and file records are linked before the import,
                 // and SaveChangesAsync persists those changes before the imported rows are added.
                 await result.RemoveAllSrRelationsAsync(dc, ct);

@@ -86,15 +86,15 @@ public class GetContractByCategoryDataNetworkAction(
         progress?.Report($"{AppResources.LoadingContract} {contractName} {AppResources.Cases}{AppResources.Ellipsis}");
         // Cases are loaded before case updates so that the updates have their cases stored
         // locally.
-        await new GetSrsByContractNetworkAction(contractSyncId, categoryIds, dataLoaderType: loaderType).Execute(dc, client, ct);
+        await new GetSrsByContractNetworkAction(contractSyncId, categoryIds, updatedAfter: null, dataLoaderType: loaderType).Execute(dc, client, ct);
         progress?.Report($"{AppResources.LoadingContract} {contractName} {AppResources.Case} {AppResources.Updates}{AppResources.Ellipsis}");
-        await new GetSrUpdatesByContractNetworkAction(contractSyncId, categoryIds).Execute(dc, client, ct);
+        await new GetSrUpdatesByContractNetworkAction(contractSyncId, categoryIds, updatedAfter: null).Execute(dc, client, ct);
         // Work ticket updates are requested only when this contract already has work ticket
         // workflows and work tickets stored locally; otherwise that network call is skipped.
         if (await DoGetHasWorkTicketsForSynchronizingContractAsync(dc, ct))
         {
             progress?.Report($"{AppResources.LoadingContract} {contractName} {AppResources.WorkTicket} {AppResources.Updates}{AppResources.Ellipsis}");
-            await new GetWtUpdatesByContractNetworkAction(contractSyncId, categoryIds).Execute(dc, client, ct);
+            await new GetWtUpdatesByContractNetworkAction(contractSyncId, categoryIds, updatedAfter: null).Execute(dc, client, ct);
         }
 
         logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName, totalWatch.Elapsed);

@@ -199,6 +199,7 @@ public class GetContractDataNetworkAction : AbstractNetworkAction, INetworkActio
         await new GetSrsByContractNetworkAction
         (
             contractSyncId,
+            categoryIds: null,
             updatedAfter: casesUpdatedAfter,
             dataLoaderType: configuration.DataLoaderType
         )
@@ -286,7 +287,7 @@ public class GetContractDataNetworkAction : AbstractNetworkAction, INetworkActio
         {
             progress?.Report($"{AppResources.LoadingContract} {contractName} {AppResources.WorkTickets}{AppResources.Ellipsis}");
 
-            await new GetWorkTicketsByContractNetworkAction(contractSyncId).Execute(dc, client, ct);
+            await new GetWorkTicketsByContractNetworkAction(contractSyncId, updatedAfter: null).Execute(dc, client, ct);
         }
 
         // Work ticket updates are requested only when this contract has at least one work flow
@@ -301,7 +302,7 @@ public class GetContractDataNetworkAction : AbstractNetworkAction, INetworkActio
             // Finally, get WT updates
             progress?.Report($"{AppResources.LoadingContract} {contractName} {AppResources.WorkTicketUpdates}{AppResources.Ellipsis}");
 
-            await new GetWtUpdatesByContractNetworkAction(contractSyncId, updatedAfter: tasksUpdatedAfter).Execute(dc, client, ct);
+            await new GetWtUpdatesByContractNetworkAction(contractSyncId, categoryIds: null, updatedAfter: tasksUpdatedAfter).Execute(dc, client, ct);
         }
     }
 

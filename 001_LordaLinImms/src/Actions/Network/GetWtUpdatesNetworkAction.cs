@@ -60,7 +60,7 @@ public class GetWtUpdatesNetworkAction : AbstractNetworkAction, INetworkAction
     {
         // A bad or missing configured chunk size resolves to 10000 items per import.
         var chunkSize = StreamingImportHelper.ResolveChunkSize(
-            BranchBehaviors.ImportChunkSize, fallback: 10000, TypeName);
+            BranchBehaviors.ImportChunkSize, 10000, TypeName);
 
         IDataImportBuilder<IClassCode> importBuilder = DataImport.NewDataModelImport(dc);
         var currentChunkCount = 0;

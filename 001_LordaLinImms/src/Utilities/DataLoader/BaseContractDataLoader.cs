@@ -199,7 +199,7 @@ public abstract class BaseContractDataLoader : BaseDataLoader
         // Contracts without a SyncId can't be keyed and are skipped. Requested ids with no
         // matching contract are simply absent from the result.
         return await DataActionExecutor.Run(
-            function: (dc, ct2) => dc
+            action: (dc, ct2) => dc
                 .Set<Contract>()
                 .Where(it => it.SyncId != null && contractSyncIds.Contains(it.SyncId.Value))
                 .Select(it => new { SyncId = it.SyncId!.Value, it.Name })
@@ -216,7 +216,7 @@ public abstract class BaseContractDataLoader : BaseDataLoader
         if (contractSyncIds is { Count: > 0 })
         {
             await DataActionExecutor.Run(
-                function: (dc, ct2) => localSettingManager.SaveLastStaticDataSync(dc, DateTime.Now, ct2),
+                action: (dc, ct2) => localSettingManager.SaveLastStaticDataSync(dc, DateTime.Now, ct2),
                 ct: ct);
         }
 
@@ -235,7 +235,7 @@ public abstract class BaseContractDataLoader : BaseDataLoader
         }
 
         await DataActionExecutor.Run(
-            function: (dc, ct2) => DoAutoSelectTopLevelSystemIfOnlyOneAsync(dc, contractSyncIds, ct2),
+            action: (dc, ct2) => DoAutoSelectTopLevelSystemIfOnlyOneAsync(dc, contractSyncIds, ct2),
             ct: ct);
     }
 
@@ -309,8 +309,8 @@ public abstract class BaseContractDataLoader : BaseDataLoader
             {
                 ReportStep(DataLoadProgressStep.LoadingLocations);
             }),
-            networkActionExecutor: NetworkActionExecutor,
-            dataActionExecutor: DataActionExecutor,
+            networkExec: NetworkActionExecutor,
+            dataExec: DataActionExecutor,
             memoryMonitor: MemoryMonitor,
             ct: ct);
 
@@ -323,8 +323,8 @@ public abstract class BaseContractDataLoader : BaseDataLoader
             {
                 ReportStep(DataLoadProgressStep.LoadingDrawingSetsAndDrawingsAfterLocations);
             }),
-            networkActionExecutor: NetworkActionExecutor,
-            dataActionExecutor: DataActionExecutor,
+            networkExec: NetworkActionExecutor,
+            dataExec: DataActionExecutor,
             memoryMonitor: MemoryMonitor,
             ct: ct);
     }
@@ -339,7 +339,7 @@ public abstract class BaseContractDataLoader : BaseDataLoader
     protected async Task DoRecoverUnusedDiskSpaceIfEnabledAsync(CancellationToken ct)
     {
         await DataActionExecutor.Run(
-            function: async (dc, ct2) => await DatabaseUtils.RecoverUnusedDiskSpaceAsync(
+            action: async (dc, ct2) => await DatabaseUtils.RecoverUnusedDiskSpaceAsync(
                 dc,
                 BranchBehaviors.IsAggressiveSqliteSpaceRecoveryEnabled,
                 ct2,
@@ -359,7 +359,7 @@ public abstract class BaseContractDataLoader : BaseDataLoader
         }
 
         await DataActionExecutor.Run(
-            function: async (dc, ct2) =>
+            action: async (dc, ct2) =>
             {
                 // Local primary keys are collected here, not sync ids, because the delete action
                 // works on local contract ids.
