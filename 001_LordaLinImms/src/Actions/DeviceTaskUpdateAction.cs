@@ -247,12 +247,14 @@ public abstract class DeviceTaskUpdateLocalAction<TServerAction, TSnapshot>(
         var transition = undo
             ? await new GetDeviceUndoAutomaticTransitionAction
             {
+                HasUserSession = HasUserSession,
                 DeviceId = device.Id,
                 DeviceTaskId = deviceTask.Id,
                 UserId = UserId,
             }.Execute(dc, ct)
             : await new GetDeviceAutomaticTransitionAction(FileManager, HasUserSession)
             {
+                HasUserSession = HasUserSession,
                 DeviceId = device.Id,
                 DeviceTaskId = deviceTask.Id,
                 DeviceTask = deviceTask,

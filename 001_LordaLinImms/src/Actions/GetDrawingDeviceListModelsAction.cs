@@ -123,6 +123,7 @@ public sealed partial class GetDrawingDeviceListModelsAction : DeviceListAction,
             // Use GetDeviceListFilterSegmentDevicesAction
             var action2 = new GetDeviceListFilterSegmentDevicesAction
             {
+                HasUserSession = HasUserSession,
                 UserId = UserId,
                 DeviceIds = [.. deviceIds!],
                 WorkActivity = WorkActivity,
@@ -439,6 +440,7 @@ public sealed partial class GetDrawingDeviceListModelsAction : DeviceListAction,
     {
         var action = new GetDeviceListFilterSegmentsAction
         {
+            HasUserSession = HasUserSession,
             UserId = UserId,
             DeviceIds = [.. deviceIds],
             WorkActivity = WorkActivity

@@ -85,6 +85,7 @@ public sealed class GetDrawingExportLegendTableAction : DeviceListAction, IDataA
         // holds, and they are read back right after.
         var activitiesAction = new GetWorkActivityListModelActivitiesAction
         {
+            HasUserSession = HasUserSession,
             DeviceIds = workActivityListModel.DeviceIds,
             WorkActivities = workActivityListModel.WorkActivities
         };

@@ -310,6 +310,7 @@ public sealed class GetDrawingExportModelAction : IDataAction<DrawingExportModel
         {
             coloringValueModels = await new GetDrawingCustomColoringValuesAction
             {
+                HasUserSession = HasUserSession,
                 DeviceIds = deviceIds,
                 Option = option
             }.Execute(dc, ct);
@@ -403,6 +404,7 @@ public sealed class GetDrawingExportModelAction : IDataAction<DrawingExportModel
         {
             var itemTables = await new GetDrawingExportItemTableListAction
             {
+                HasUserSession = HasUserSession,
                 WorkActivity = WorkActivity,
                 DeviceIds = deviceIds,
                 ItemModels = [.. deviceListDataModel.Models.Select(m => new ExportItem(m))],
@@ -531,6 +533,7 @@ public sealed class GetDrawingExportModelAction : IDataAction<DrawingExportModel
             // ordered by attribute name so the text lines come out stable.
             var customFieldValues = await new GetDeviceCustomFieldValuesAction
             {
+                HasUserSession = HasUserSession,
                 AttributeIds = exportConfig.SelectedAttributeIds,
                 DeviceIds = SelectedDeviceIds.ToList(),
                 FileManager = FileManager

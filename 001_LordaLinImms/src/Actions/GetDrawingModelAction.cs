@@ -197,6 +197,7 @@ public sealed class GetDrawingModelAction: IDataAction<DrawingModel>
         {
             return await new GetDrawingDeviceModelsAction
             {
+                HasUserSession = HasUserSession,
                 DrawingModel = drawingModel,
             }.Execute(dc, ct);
         }
