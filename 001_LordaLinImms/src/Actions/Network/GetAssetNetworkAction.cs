@@ -126,12 +126,11 @@ public class GetAssetNetworkAction : AbstractNetworkAction
         var importBuilder = DataImport.NewDataModelImport(dc);
         var currentChunkAssets = new List<Asset_MDTO>(chunkSize);
         
-        var count = await StreamingImportHelper.FetchAndImportStreamingAsync(
+        var count = await StreamingImportHelper.FetchAndImportStreamingAsync<Asset_MDTO>(
             client,
             requestFactory: () => client.Asset.NewEntityByIdRequest(AssetId, cacheControl: true),
-            importBuilderFactory: () => importBuilder,
-            options: null,
-            processItem: async asset =>
+            builderAccessor: () => importBuilder,
+            itemCallback: async asset =>
             {
                 currentChunkAssets.Add(asset);
                 currentChunkCount++;
@@ -143,7 +142,7 @@ public class GetAssetNetworkAction : AbstractNetworkAction
                     await FlushChunkAsync();
                 }
             },
-            cancellationToken: ct
+            ct: ct
         ).ConfigureAwait(false);
 
         if (count == 0)

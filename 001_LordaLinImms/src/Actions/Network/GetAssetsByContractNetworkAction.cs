@@ -121,12 +121,11 @@ public sealed class GetAssetsByContractNetworkAction : AbstractNetworkAction
         var importBuilder = DataImport.NewDataModelImport(dc);
         var currentChunkAssets = new List<Asset_MDTO>(chunkSize);
 
-        var count = await StreamingImportHelper.FetchAndImportStreamingAsync(
+        var count = await StreamingImportHelper.FetchAndImportStreamingAsync<Asset_MDTO>(
             client,
             requestFactory: () => client.Asset.NewAllEntitiesRequest(contractSyncIds, cacheControl: true),
-            importBuilderFactory: () => importBuilder,
-            options: null,
-            processItem: async asset =>
+            builderAccessor: () => importBuilder,
+            itemCallback: async asset =>
             {
                 currentChunkAssets.Add(asset);
                 currentChunkCount++;
@@ -138,7 +137,7 @@ public sealed class GetAssetsByContractNetworkAction : AbstractNetworkAction
                     await FlushChunkAsync();
                 }
             },
-            cancellationToken: ct
+            ct: ct
         ).ConfigureAwait(false);
 
         if (count == 0)

@@ -125,9 +125,7 @@ public sealed class GetLocationNetworkAction : AbstractNetworkAction, INetworkAc
          client,
          () => client.Location.NewEntityByIdRequest(LocationId, null, true),
          () => importBuilder,
-         runBeforeImport: null,
-         chunkSize,
-         onItemAsync: async location =>
+         itemCallback: async location =>
          {
              currentChunkLocations.Add(location);
              currentChunkCount++;
@@ -140,9 +138,7 @@ public sealed class GetLocationNetworkAction : AbstractNetworkAction, INetworkAc
                  await CommitChunkAsync();
              }
          },
-         ct,
-         onProgress: null,
-         onReadBufferAllocated: null).ConfigureAwait(false);
+         ct: ct).ConfigureAwait(false);
 
         // An empty stream returns before any commit, so no relations are removed.
         if (count == 0)

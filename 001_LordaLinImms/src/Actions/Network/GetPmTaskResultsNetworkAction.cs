@@ -15,7 +15,7 @@ namespace LordaLin.Imms.Actions.Network;
 /// <summary>
 /// Fetches requested PM task results from ImmsApi and saves the latest completed PM Task for each task.
 /// </summary>
-public class GetPmTaskResultsNetworkAction : AbstractNetworkAction
+public class GetPmTaskResultsNetworkAction : AbstractNetworkAction, INetworkAction
 {
     /// <summary>
     /// Upper bound on task ids handed to each batch callback; each batch makes two server requests.
@@ -88,7 +88,7 @@ public class GetPmTaskResultsNetworkAction : AbstractNetworkAction
                 Logger.LogWarning("{TypeName} returned tasks without a case.", TypeName);
 
             var chunkSize = StreamingImportHelper.ResolveChunkSize(BranchBehaviors.ImportChunkSize,
-                defaultChunkSize: 10_000, actionName: TypeName);
+                defaultChunkSize: 10_000, scope: TypeName);
 
             // Dedupes by completed-task Id across both chunks of this response, so the same result
             // reaches at most one chunk.

@@ -10,7 +10,7 @@ namespace LordaLin.Imms.Actions.Network;
 /// Pulls update records for a given set of work ticket sync ids, sending them to the server in
 /// batches of BatchSize.
 /// </summary>
-public class GetWtUpdatesNetworkAction : AbstractNetworkAction
+public class GetWtUpdatesNetworkAction : AbstractNetworkAction, INetworkAction
 {
     private const int BatchSize = 200;
     private const string TypeName = nameof(GetWtUpdatesNetworkAction);
@@ -60,7 +60,7 @@ public class GetWtUpdatesNetworkAction : AbstractNetworkAction
     {
         // A bad or missing configured chunk size resolves to 10000 items per import.
         var chunkSize = StreamingImportHelper.ResolveChunkSize(
-            BranchBehaviors.ImportChunkSize, fallback: 10000, TypeName);
+            BranchBehaviors.ImportChunkSize, 10000, TypeName);
 
         IDataImportBuilder<IClassCode> importBuilder = DataImport.NewDataModelImport(dc);
         var currentChunkCount = 0;

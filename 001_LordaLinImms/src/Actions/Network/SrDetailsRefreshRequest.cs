@@ -25,8 +25,8 @@ public static class SrDetailsRefreshRequestFactory
 		// only changes after the given time are requested.
 		var request = new SRsGet
 		{
-			SrIds = [context.CaseSyncId],
-			UpdatedAfter = context.RefreshMode == DetailsRefreshMode.FullRefresh
+			SrIds = new HashSet<long> { context.CaseSyncId },
+			UpdatedAfter = context.RefreshMode == DetailsRefreshMode.Manual
 				? null
 				: context.UpdatedAfter,
 		};

@@ -19,6 +19,8 @@ using DataRow = LordaLin.Imms.Data.DataRow;
 
 namespace LordaLin.Imms.Actions.Queue;
 
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
+
 /// <summary>
 /// Base for actions that record a worker's offline edits locally. Every touched entity is
 /// registered in UpdateRecords, and SaveUpdateRecordsAsync then writes them all in one transaction,

@@ -475,12 +475,12 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 	{
 		// Single() throws unless the snapshot holds exactly one insert of an EntityUpdate subtype.
 		var entityUpdateId = Snapshot.Updates
-			.Where(it => it.UpdateType == EntityUpdateRecordUpdateType.Insert &&
+			.Where(it => it.UpdateType == EntityUpdateType.Add &&
 			             it.EntityType.IsSubclassOf(typeof(EntityUpdate)))
 			.Select(it => it.EntityId)
 			.Single();
 
-		return dc.Set<EntityUpdate>().FindAsync([entityUpdateId], ct);
+		return dc.Set<EntityUpdate>().FindAsync(new object[] { entityUpdateId }, ct);
 	}
 
 	protected ValueTask<TaskSet?> LoadTaskSetAsync(DbContext dc, CancellationToken ct)
@@ -488,12 +488,12 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 		// This matches TaskSet exactly rather than subclasses, and Single() still requires exactly
 		// one such insert.
 		var entityUpdateId = Snapshot.Updates
-			.Where(it => it is { UpdateType: EntityUpdateRecordUpdateType.Insert, EntityType: var sstype } &&
+			.Where(it => it is { UpdateType: EntityUpdateType.Add, EntityType: var sstype } &&
 			             sstype == typeof(TaskSet))
 			.Select(it => it.EntityId)
 			.Single();
 
-		return dc.Set<TaskSet>().FindAsync([entityUpdateId], ct);
+		return dc.Set<TaskSet>().FindAsync(new object[] { entityUpdateId }, ct);
 	}
 
 	protected async Task ProcessUploadFilesAsync(DataContext dc, ImmsClient client, CancellationToken ct)
