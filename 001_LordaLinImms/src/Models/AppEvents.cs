@@ -1,6 +1,7 @@
 using System.Collections.Immutable;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Utilities;
+using DataLoader = LordaLin.Imms.Utilities.DataLoader;
 
 // ReSharper disable once CheckNamespace
 namespace LordaLin.Imms.Models;

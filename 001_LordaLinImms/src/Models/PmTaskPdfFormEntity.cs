@@ -6,7 +6,6 @@ using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Data.Extensions.Permissions;
 using Microsoft.EntityFrameworkCore;
 using System.Diagnostics.CodeAnalysis;
-using Feature = LordaLin.Imms.Client.Feature;
 
 namespace LordaLin.Imms.Models;
 

@@ -50,6 +50,11 @@ public abstract class SRFieldBehaviorModel
         Enabled = true;
     }
 
+    /// <summary>
+    /// Instance form of <see cref="SRFieldBehaviorUtils.IsVisibleBehavior"/>: visible unless the merged behavior hides the field.
+    /// </summary>
+    public bool IsVisibleBehavior(SRField field) => SRFieldBehaviorUtils.IsVisibleBehavior(this, field);
+
     public bool IsRequired(SRField field)
         => MergedBehaviors.GetOrDefault(field, FieldBehavior.Optional) == FieldBehavior.Required;
 

@@ -3,6 +3,7 @@ using LordaLin.Imms.Utilities;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using DataLoader = LordaLin.Imms.Utilities.DataLoader;
 
 namespace LordaLin.Imms.Models;
 

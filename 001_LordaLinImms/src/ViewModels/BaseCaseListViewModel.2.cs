@@ -7,6 +7,7 @@ using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Views;
 using DynamicData;
 using SkiaSharp;
+using DataLoader = LordaLin.Imms.Utilities.DataLoader;
 
 namespace LordaLin.Imms.ViewModels;
 

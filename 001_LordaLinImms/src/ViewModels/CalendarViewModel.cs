@@ -1,4 +1,5 @@
 using System.Text;
+using System.Text.Json.Serialization;
 using LordaLin.Imms.Models;
 using ReactiveUI.SourceGenerators;
 

@@ -3,6 +3,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Subjects;
 using System.Runtime.Serialization;
 using System.Text.Json.Serialization;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
 using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
 using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 

@@ -13,8 +13,8 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
     /// Opens the symptom picker for a case and hands the chosen ids back to the case form through
     /// OnSymptomsSelectedAsync.
     /// </summary>
-    private async Task ExecuteSelectSymptoms(Contract contract, SRCategory category, EntityCustomFieldsModel customFieldsModel, CancellationToken ct,
-        SRFieldBehaviorFormModel fieldBehaviorFormModel, IImmutableStack<ViewModelBackStackEntry> backStack)
+    private async Task DoShowSymptomSelectionAsync(IImmutableStack<ViewModelBackStackEntry> backStack, Contract contract, SRCategory category,
+        EntityCustomFieldsModel customFieldsModel, SRFieldBehaviorFormModel fieldBehaviorFormModel, CancellationToken ct)
     {
         ct.ThrowIfCancellationRequested();
         
@@ -42,5 +42,30 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
             ResultAction = (selectedIds, navigator, viewModel, token) =>
                 OnSymptomsSelectedAsync(selectedIds, navigator, viewModel, contract, category, customFieldsModel, token)
         }.Navigate(Navigator, ct);
+    }
+    /// <summary>
+    /// A null selection means the picker was cancelled, so the flow closes; otherwise the case form
+    /// opens with the chosen symptoms and the persons notified on earlier cases with them.
+    /// </summary>
+    private async Task OnSymptomsSelectedAsync(HashSet<long>? selectedIds, BaseEntityUpdateNavigator<CaseUpdateSymptomPickerListViewModel, HashSet<long>> navigator,
+        CaseUpdateSymptomPickerListViewModel viewModel, Contract contract, SRCategory category, EntityCustomFieldsModel customFieldsModel, CancellationToken ct)
+    {
+        if (selectedIds == null)
+        {
+            await Close(viewModel, ct);
+            return;
+        }
+
+        await DataActionExecutor.Run(async (DataContext dc, CancellationToken ct2) =>
+        {
+            var symptoms = await GetSymptomsAsync(dc, selectedIds, ct2);
+            await DoShowCaseUpdateFormAsync(new CaseCreateModelBuilder.Configuration
+            {
+                Contract = contract,
+                Category = category,
+                Symptoms = symptoms,
+                NotifiedPersons = await GetNotifiedPersonsFromPreviousCaseAsync(dc, contract, category, symptoms, ct2),
+            }, customFieldsModel, ct2);
+        }, ct);
     }
 }

@@ -19,6 +19,7 @@ namespace LordaLin.Imms.ViewModels;
 // 案件登録に関する処理
 public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
 {
+#if CATEGORY_PICKER_COPY // other version of ShowCategorySelectionIfNeededAsync (CaseUpdateViewModel.CreateCase.cs holds the one its callers use); nothing calls it
     /// <summary>
     /// Shows the category picker with the preselected category pinned on top, then, once a choice
     /// is made, gathers symptoms and notified persons and opens the case entry form.
@@ -91,13 +92,14 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
 
         await navigator.Navigate(Navigator, ct);
     }
+#endif
 
     /// <summary>
     /// Lists recent cases for the category; an id of zero means "none of these", any other id is a
     /// template to start from.
     /// </summary>
-    async Task ShowCaseRecentCasesAsync(IImmutableStack<ViewModelBackStackEntry> backStack, Contract contract, SRCategory category,
-        EntityCustomFieldsModel customFieldsModel, IEnumerable<SR> cases, CancellationToken ct)
+    async Task DoShowRecentCasesAsync(IImmutableStack<ViewModelBackStackEntry> backStack, Contract contract, SRCategory category,
+        IEnumerable<SR> cases, EntityCustomFieldsModel customFieldsModel, CancellationToken ct)
     {
         ct.ThrowIfCancellationRequested();
 

@@ -64,7 +64,7 @@ public partial class DeviceMaintenanceTaskListViewModel : ViewModelWithBackStack
         TitleCache.Apply<Data.Entities.Device>(deviceId, cachedTitle => Title = cachedTitle);
     }
 
-    private async Task RefreshModelAsync(IDataContext dc, CancellationToken ct = default)
+    private async Task RefreshModelAsync(DbContext dc, CancellationToken ct = default)
     {
         var device =
             await dc.Set<Data.Entities.Device>()

@@ -31,7 +31,7 @@ public sealed class DeviceOptionalTasksViewModel : BaseOptionalTasksViewModel
     /// <summary>
     /// A missing device returns early and leaves IsTaskCreationEnabled at its current value.
     /// </summary>
-    protected override async Task SetIsTaskCreation(IDataContext dc, CancellationToken ct = default)
+    protected override async Task SetIsTaskCreation(DbContext dc, CancellationToken ct = default)
     {
         var device = await dc.GetDeviceAsync(EntityId, ct);
 

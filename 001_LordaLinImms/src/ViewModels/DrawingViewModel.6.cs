@@ -17,8 +17,6 @@ using System.Reactive.Disposables;
 using DynamicData;
 using DynamicData.Alias;
 using FluentValidation;
-using static LordaLin.Imms.Data.DataConstants;
-using SW = LordaLin.Imms.Renderers.RenderObjects.RenderSideWall;
 
 namespace LordaLin.Imms.ViewModels;
 

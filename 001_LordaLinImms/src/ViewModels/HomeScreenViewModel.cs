@@ -4,8 +4,6 @@ using LordaLin.Imms.Utilities;
 using ReactiveUI;
 using System.Reactive;
 using System.Windows.Input;
-using PastDueRestrictionModel = LordaLin.Imms.ViewModels.TaskBasesListViewModel.PastDueRestrictionModel;
-using DueTodayRestrictionModel = LordaLin.Imms.ViewModels.TaskBasesListViewModel.DueTodayRestrictionModel;
 using System.Reactive.Linq;
 
 namespace LordaLin.Imms.ViewModels;

@@ -19,6 +19,7 @@ using LordaLin.Imms.Utilities.DataLoader;
 using LordaLin.Imms.Views;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
+using DataLoader = LordaLin.Imms.Utilities.DataLoader;
 
 namespace LordaLin.Imms.ViewModels;
 
