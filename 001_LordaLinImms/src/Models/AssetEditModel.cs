@@ -18,13 +18,13 @@ public sealed partial class AssetEditModel : BaseAssetModel
     private readonly SerialDisposable changeMonitoring = new();
     private bool isChangeMonitoring;
 
-    [Reactive] [SafeHtml] private string? job;
-    [Reactive] [SafeHtml] private string? costCode;
-    [Reactive] [SafeHtml] private string? description;
-    [Reactive] [SafeHtml] private string? purchaseOrder;
-    [Reactive] [SafeHtml] private string? purchaseNotes;
-    [Reactive] [SafeHtml] private string? tag;
-    [Reactive] [SafeHtml] private string? serialNumber;
+    [Reactive] [property: SafeHtml] private string? job;
+    [Reactive] [property: SafeHtml] private string? costCode;
+    [Reactive] [property: SafeHtml] private string? description;
+    [Reactive] [property: SafeHtml] private string? purchaseOrder;
+    [Reactive] [property: SafeHtml] private string? purchaseNotes;
+    [Reactive] [property: SafeHtml] private string? tag;
+    [Reactive] [property: SafeHtml] private string? serialNumber;
 
     [Reactive] private IEnumerable<Contract> contracts = [];
     [Reactive] private IEnumerable<string> errorMessages = [];

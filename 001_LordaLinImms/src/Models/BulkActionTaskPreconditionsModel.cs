@@ -35,7 +35,7 @@ public sealed partial class BulkActionTaskPreconditionsModel : ReactiveObject, I
 
     public string ActionName { get; init; }
 
-    [SafeHtml]
+    [property: SafeHtml]
     [Reactive]
     private string description;
 

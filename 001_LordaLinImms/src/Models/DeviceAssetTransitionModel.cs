@@ -26,7 +26,7 @@ public sealed partial class DeviceAssetTransitionModel : BaseAssetModel, IValida
     [Reactive] private DateTime? expectedReleaseDate;
     [Reactive] private string expectedReleaseDateError;
     [Reactive] private DateTime effectiveTime;
-    [SafeHtml] [Reactive] private string comments;
+    [property: SafeHtml] [Reactive] private string comments;
     [Reactive] private IEnumerable<string> errorMessages = [];
     [Reactive] private bool refreshUiToggle;
 

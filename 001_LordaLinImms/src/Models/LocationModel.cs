@@ -99,7 +99,7 @@ namespace LordaLin.Imms.Models
         public long? LocationSyncId { get; set; }
 
         [Reactive]
-        [SafeHtml]
+        [property: SafeHtml]
         private string? description;
 
         public EntityCustomFieldsModel CustomFieldsModel { get; set; } = null!;

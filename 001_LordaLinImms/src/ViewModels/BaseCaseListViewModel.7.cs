@@ -99,7 +99,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
         }, viewOptions, ct).AwaitInitialization();
     }
 
-    public async Task<BaseExportModel> GetExportModelAsync(DataContext dc, ExportConfiguration config, CancellationToken ct)
+    public async Task<BaseExportModel> DoExportItemsAsync(DataContext dc, ExportConfiguration config, CancellationToken ct = default)
     {
         switch (config)
         {

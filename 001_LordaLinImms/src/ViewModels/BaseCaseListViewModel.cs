@@ -648,6 +648,7 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 
 	#region Export (From ExportManager)
 
+#if CASE_EXPORT_COPY // other version of DoExportItemsAsync (concrete BaseExportModel, ProcessSummaryData); BaseCaseListViewModel.7.cs holds the one ExportManager calls through IExportableListViewModel
 	public async Task<BaseExportModel> DoExportItemsAsync(
 		DataContext dc,
 		ExportConfiguration config,
@@ -744,5 +745,6 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 		return result;
 	}
 
+#endif
 	#endregion // From ExportManager
 }
