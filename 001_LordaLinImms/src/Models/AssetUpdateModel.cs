@@ -59,7 +59,7 @@ public sealed partial class AssetUpdateModel : BaseAssetModel
     /// <summary>
     /// Gets the description value.
     /// </summary>
-    [Reactive, property: SafeHtml] 
+    [Reactive] [property: SafeHtml] 
     private string? description;
 
     /// <summary>

@@ -46,7 +46,7 @@ public abstract partial class BaseActivityActionModel : ReactiveObject, ISanitiz
     protected readonly CompositeDisposable Disposables = [];
     protected readonly ChangeMonitor ChangeMonitor = new();
 
-    [Reactive, property: SafeHtml] private string? description;
+    [Reactive] [property: SafeHtml] private string? description;
 
     [Reactive] private Contract? contract;
 

@@ -45,7 +45,7 @@ public abstract partial class BaseFormEntity : IBaseFormEntity
     public abstract Task<User?> GetFormSavedByAsync(DbContext dc, CancellationToken ct = default);
     public abstract Task<DateTime?> GetFormCompletedDateAsync(DbContext dc, CancellationToken ct = default);
     public abstract Task<bool> ShouldShowResultAsync(DbContext dc, CancellationToken ct = default);
-    public abstract Task<FormResult?> GetFormResultAsync(DbContext dc, CancellationToken ct = default);
+    public abstract Task<FormResult> GetFormResultAsync(DbContext dc, CancellationToken ct = default);
     public abstract Task<string?> GetFormCommentsAsync(DbContext dc, CancellationToken ct = default);
     public abstract Task<bool> CanUpdateFormAsync(DbContext dc, CancellationToken ct = default);
     public abstract Task<bool> CanResetFormAsync(DbContext dc, CancellationToken ct = default);

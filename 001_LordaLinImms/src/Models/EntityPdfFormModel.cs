@@ -1,3 +1,5 @@
+using System.Collections;
+
 namespace LordaLin.Imms.Models;
 
 public sealed class EntityPdfFormModel : EntityBaseFormModel

@@ -84,7 +84,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
         DataActionExecutor.Run(DoFilterListAsync, DisposeToken).RunAndForget(false);
     }
 
-    private async Task DoDisplayCaseCreationForm(CancellationToken ct)
+    protected virtual async Task DoDisplayCaseCreationForm(CancellationToken ct = default)
     {
         await EventBus.PostAnalyticsEvent(GetType(), "BaseCaseListViewShowCaseCreationForm");
 

@@ -204,7 +204,7 @@ public sealed partial class BulkActionExceptionListViewModel : ViewModelWithBack
         return Task.CompletedTask;
     }
 
-    public sealed record Parameter : ViewModelBackStackParameter
+    public sealed class Parameter : ViewModelBackStackParameter
     {
         public required int EntityCount { get; init; }
 

@@ -156,7 +156,7 @@ public sealed partial class BulkActionFormSelectionViewModel : ViewModelWithBack
         Navigator.Close(this).RunAndForget(false);
     }
 
-    public sealed record Parameter : ViewModelBackStackParameter
+    public sealed class Parameter : ViewModelBackStackParameter
     {
         public string Title { get; set; }
 

@@ -123,7 +123,7 @@ public sealed partial class BulkActionTaskPreconditionsViewModel : FormViewModel
         await DoSaveAsync(ct);
     }
 
-    public sealed record Parameter : ViewModelBackStackParameter
+    public sealed class Parameter : ViewModelBackStackParameter
     {
         public required BulkActionTaskPreconditionsModel Model { get; init; }
 

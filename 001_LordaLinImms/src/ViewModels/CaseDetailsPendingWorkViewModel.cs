@@ -52,10 +52,10 @@ public sealed class CaseDetailsPendingWorkViewModel(
         ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnNull), ct);
     }
 
-    protected override async Task DoShowTaskClickedAsync((long id, Point location) @params, CancellationToken ct)
+    protected override async Task DoShowTaskClickedAsync((long EntityId, Point ButtonLocation) @params, CancellationToken ct)
     {
         // Returns silently when the id no longer matches a task in the loaded model.
-        var task = Model.Tasks.FirstOrDefault(it => it.Id == @params.id);
+        var task = Model.Tasks.FirstOrDefault(it => it.Id == @params.EntityId);
 
         // should only be the case...
         if (Equals(task, null) == true)
@@ -72,7 +72,7 @@ public sealed class CaseDetailsPendingWorkViewModel(
         }
 
         // show it...
-        await caseFormTaskActionManager.ShowTask(@params.id, AppDeviceIdiom.IsAndroidPhone == true ? BackStack : [], @params.location, ct);
+        await caseFormTaskActionManager.ShowTask(@params.EntityId, AppDeviceIdiom.IsAndroidPhone == true ? BackStack : [], @params.ButtonLocation, ct);
     }
 
     protected override Task DoShowWorkflowAsync(CancellationToken ct)

@@ -57,25 +57,25 @@ public sealed class CasePendingFormTasksListViewModel : BasePendingFormTasksList
         /// The base handler runs first, then the task opens. Only Android phones pass the current
         /// back stack; other idioms start with an empty one.
         /// </summary>
-        protected override async Task TaskClicked((TaskModel Task, Point FormButtonLocation) @params, CancellationToken ct = default)
+        protected override async Task TaskClicked((TaskModel, Point ButtonLocation) @params, CancellationToken ct = default)
         {
             await base.TaskClicked(@params, ct);
 
-            await caseFormTaskActionManager.ShowTask(@params.Task.Id,
+            await caseFormTaskActionManager.ShowTask(@params.Item1.Id,
                 AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty,
-                @params.FormButtonLocation, ct);
+                @params.ButtonLocation, ct);
         }
 
         /// <summary>
         /// DuplicateViewModelPolicy.Allow lets this screen open even while another optional tasks
         /// screen is already shown. Only the clicked template is passed.
         /// </summary>
-        protected override Task OptionalTaskClicked((WorkflowListModel.OptionalTaskTemplateModel Task, Point FormButtonLocation) @params,
+        protected override Task OptionalTaskClicked((WorkflowListModel.OptionalTaskTemplateModel, Point ButtonLocation) @params,
             CancellationToken ct = default) => Navigator.Navigate<CaseOptionalTasksViewModel, BaseOptionalTasksViewModel.Parameter>(new()
             {
                 EntityId = EntityId,
-                OptionalTasks = [@params.Task],
-                FormButtonLocation = @params.FormButtonLocation,
+                OptionalTasks = [@params.Item1],
+                FormButtonLocation = @params.ButtonLocation,
                 BackStack = AppDeviceIdiom.IsAndroidPhone ? ToBackStack() : ImmutableStack<ViewModelBackStackEntry>.Empty
             }, ViewPresenterOptionsProvider.GetOptions(
                 duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);

@@ -8,7 +8,7 @@ namespace LordaLin.Imms.ViewModels;
 
 public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
 {
-	protected override async Task SelectBudgetForContractAndCategoryAsync( BaseUpdateModel model, DbContext dc, Point buttonLocation, CancellationToken ct )
+	public override async Task ShowServiceBudgetSelectionAsync( DbContext dc, BaseUpdateModel model, Point buttonLocation, CancellationToken ct )
 	{
 		ArgumentNullException.ThrowIfNull(dc);
 		ArgumentNullException.ThrowIfNull(model);

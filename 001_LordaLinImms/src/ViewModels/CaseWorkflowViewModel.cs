@@ -61,24 +61,24 @@ public sealed class CaseWorkflowViewModel : BaseWorkflowViewModel
     /// Only an Android phone carries the current back stack into the opened task; on other devices
     /// the task starts with an empty stack.
     /// </summary>
-    protected override Task TaskClicked((TaskModel Model, Point Point) @params, CancellationToken ct) =>
+    protected override Task TaskClicked((TaskModel element, Point location) @params, CancellationToken ct) =>
         caseFormTaskActionManager.ShowTask(
-            @params.Model.Id,
+            @params.element.Id,
             AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty,
-            @params.Point,
+            @params.location,
             ct
         );
 
     protected override Task OptionalTaskClicked(
-        (WorkflowListModel.OptionalTaskTemplateModel Model, Point Point) @params,
+        (WorkflowListModel.OptionalTaskTemplateModel element, Point location) @params,
         CancellationToken ct
     )
     {
         BaseOptionalTasksViewModel.Parameter parameter = new()
         {
             EntityId = EntityId,
-            OptionalTasks = [@params.Model],
-            FormButtonLocation = @params.Point,
+            OptionalTasks = [@params.element],
+            FormButtonLocation = @params.location,
             BackStack = AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty
         };
 
@@ -96,14 +96,14 @@ public sealed class CaseWorkflowViewModel : BaseWorkflowViewModel
     }
 
     protected override Task StateUpdateClicked(
-        (WorkflowListModel.StateUpdateModel Model, Point Point) @params,
+        (WorkflowListModel.StateUpdateModel element, Point location) @params,
         CancellationToken ct
     )
     {
         BaseStateUpdateDetailsViewModel.Parameter parameter = new()
         {
-            EntityUpdateId = @params.Model.Id,
-            FormButtonLocation = @params.Point,
+            EntityUpdateId = @params.element.Id,
+            FormButtonLocation = @params.location,
             BackStack = AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty
         };
 
@@ -113,7 +113,7 @@ public sealed class CaseWorkflowViewModel : BaseWorkflowViewModel
             parameter,
             ViewPresenterOptionsProvider.GetOptions(
                 accessibilityIdentifier: null,
-                pageAccessibilityIdentifier: @params.Model.Id.GetStateUpdateAccessibilityIdentifier(),
+                pageAccessibilityIdentifier: @params.element.Id.GetStateUpdateAccessibilityIdentifier(),
                 duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow
             ),
             ct

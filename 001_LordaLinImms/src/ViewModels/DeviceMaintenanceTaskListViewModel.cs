@@ -6,7 +6,7 @@ using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
-using static LordaLin.Imms.Data.Extensions;
+using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Models;
 using static LordaLin.Imms.Models.EntityTaskListModel;
 using LordaLin.Imms.Utilities;

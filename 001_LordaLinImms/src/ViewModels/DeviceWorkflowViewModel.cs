@@ -54,16 +54,16 @@ public sealed class DeviceWorkflowViewModel(
         HasNoWorkflows = workflowModels.Count == 0;
     }
 
-    protected override Task TaskClicked((TaskModel Model, Point ButtonLocation) @params, CancellationToken ct) =>
-        deviceTaskActionManager.ShowTask(@params.Model.Id, BackStack, @params.ButtonLocation, ct);
+    protected override Task TaskClicked((TaskModel element, Point location) @params, CancellationToken ct) =>
+        deviceTaskActionManager.ShowTask(@params.element.Id, BackStack, @params.location, ct);
 
-    protected override Task OptionalTaskClicked((WorkflowListModel.OptionalTaskTemplateModel OptionalTask, Point ButtonLocation) @params, CancellationToken ct)
+    protected override Task OptionalTaskClicked((WorkflowListModel.OptionalTaskTemplateModel element, Point location) @params, CancellationToken ct)
     {
         var parameter = new BaseOptionalTasksViewModel.Parameter
         {
             EntityId = EntityId,
-            OptionalTasks = [@params.OptionalTask],
-            FormButtonLocation = @params.ButtonLocation,
+            OptionalTasks = [@params.element],
+            FormButtonLocation = @params.location,
             BackStack = AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty
         };
         return Navigator.Navigate<DeviceOptionalTasksViewModel, BaseOptionalTasksViewModel.Parameter>(parameter,
@@ -71,16 +71,16 @@ public sealed class DeviceWorkflowViewModel(
             ct);
     }
 
-    protected override Task StateUpdateClicked((WorkflowListModel.StateUpdateModel StateUpdate, Point ButtonLocation) @params, CancellationToken ct)
+    protected override Task StateUpdateClicked((WorkflowListModel.StateUpdateModel element, Point location) @params, CancellationToken ct)
     {
         var parameter = new BaseStateUpdateDetailsViewModel.Parameter
         {
-            EntityUpdateId = @params.StateUpdate.Id,
-            FormButtonLocation = @params.ButtonLocation,
+            EntityUpdateId = @params.element.Id,
+            FormButtonLocation = @params.location,
             BackStack = AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty
         };
         var options = ViewPresenterOptionsProvider.GetOptions(null,
-            @params.StateUpdate.Id.GetStateUpdateAccessibilityIdentifier(), DuplicateViewModelPolicy.Allow);
+            @params.element.Id.GetStateUpdateAccessibilityIdentifier(), DuplicateViewModelPolicy.Allow);
         return Navigator.Navigate<DeviceStateUpdateDetailsViewModel, BaseStateUpdateDetailsViewModel.Parameter>(
             parameter, options, ct);
     }

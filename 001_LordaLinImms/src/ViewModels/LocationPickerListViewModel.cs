@@ -91,7 +91,7 @@ public sealed class LocationPickerListViewModel(IDataActionExecutor dataActionEx
             }, ct);
     }
 
-    protected override async Task<PickerItem?> GetPickerItemAsync(PickerItem pickerItem, CancellationToken ct)
+    protected override async Task<PickerItem> GetPickerItemAsync(PickerItem pickerItem, CancellationToken ct)
     {
         return await DataActionExecutor
             .Run(async (dc, ct) =>

@@ -63,7 +63,7 @@ namespace LordaLin.Imms.ViewModels
             return user is not null && user.CanUpdateWorkTicket(workTicket);
         }
 
-        protected override async Task TaskClicked((TaskModel, Point) @params, CancellationToken ct = default)
+        protected override async Task TaskClicked((TaskModel, Point ButtonLocation) @params, CancellationToken ct = default)
         {
             // The base handling runs first, then the task opens at the tapped point.
             await base.TaskClicked(@params, ct);
@@ -76,7 +76,7 @@ namespace LordaLin.Imms.ViewModels
         }
 
         protected override Task OptionalTaskClicked(
-            (WorkflowListModel.OptionalTaskTemplateModel, Point) @params,
+            (WorkflowListModel.OptionalTaskTemplateModel, Point ButtonLocation) @params,
             CancellationToken ct = default)
         {
             // A single-template list is passed, so the optional task screen shows only the

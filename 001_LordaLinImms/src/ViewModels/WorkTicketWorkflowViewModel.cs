@@ -47,20 +47,20 @@ namespace LordaLin.Imms.ViewModels
             HasNoWorkflows = workflowModels.Count == 0;
         }
 
-        protected override Task TaskClicked((TaskModel model, Point formButtonLocation) @params, CancellationToken ct)
+        protected override Task TaskClicked((TaskModel element, Point location) @params, CancellationToken ct)
         {
             // Only Android phones pass the current back stack along, so back navigation returns
             // here; other idioms start the task with an empty stack.
-            return workTicketFormTaskActionManager.ShowTask(@params.model.Id, AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty, @params.formButtonLocation, ct);
+            return workTicketFormTaskActionManager.ShowTask(@params.element.Id, AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty, @params.location, ct);
         }
 
-        protected override Task OptionalTaskClicked((WorkflowListModel.OptionalTaskTemplateModel model, Point formButtonLocation) @params, CancellationToken ct)
+        protected override Task OptionalTaskClicked((WorkflowListModel.OptionalTaskTemplateModel element, Point location) @params, CancellationToken ct)
         {
             var parameter = new BaseOptionalTasksViewModel.Parameter()
             {
                 EntityId = EntityId,
-                OptionalTasks = [@params.model],
-                FormButtonLocation = @params.formButtonLocation,
+                OptionalTasks = [@params.element],
+                FormButtonLocation = @params.location,
                 BackStack = AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty
             };
 
@@ -68,16 +68,16 @@ namespace LordaLin.Imms.ViewModels
             return Navigator.Navigate<WorkTicketOptionalTasksViewModel, BaseOptionalTasksViewModel.Parameter>(parameter, ViewPresenterOptionsProvider.GetOptions(null, null, DuplicateViewModelPolicy.Allow), ct);
         }
 
-        protected override Task StateUpdateClicked((WorkflowListModel.StateUpdateModel model, Point formButtonLocation) @params, CancellationToken ct)
+        protected override Task StateUpdateClicked((WorkflowListModel.StateUpdateModel element, Point location) @params, CancellationToken ct)
         {
             var parameter = new BaseStateUpdateDetailsViewModel.Parameter()
             {
-                EntityUpdateId = @params.model.Id,
-                FormButtonLocation = @params.formButtonLocation,
+                EntityUpdateId = @params.element.Id,
+                FormButtonLocation = @params.location,
                 BackStack = AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty
             };
 
-            return Navigator.Navigate<WorkTicketStateUpdateDetailsViewModel, BaseStateUpdateDetailsViewModel.Parameter>(parameter, ViewPresenterOptionsProvider.GetOptions(null, @params.model.Id.GetStateUpdateAccessibilityIdentifier(), DuplicateViewModelPolicy.Allow), ct);
+            return Navigator.Navigate<WorkTicketStateUpdateDetailsViewModel, BaseStateUpdateDetailsViewModel.Parameter>(parameter, ViewPresenterOptionsProvider.GetOptions(null, @params.element.Id.GetStateUpdateAccessibilityIdentifier(), DuplicateViewModelPolicy.Allow), ct);
         }
         /// <summary>
         /// Checks the server-side rule before opening the update form; a non-blank message stops
