@@ -84,7 +84,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
         DataActionExecutor.Run(DoFilterListAsync, DisposeToken).RunAndForget(false);
     }
 
-    private async Task DoDisplayCaseCreationForm(CancellationToken ct)
+    protected virtual async Task DoDisplayCaseCreationForm(CancellationToken ct = default)
     {
         await EventBus.PostAnalyticsEvent(GetType(), "BaseCaseListViewShowCaseCreationForm");
 
@@ -99,7 +99,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
         }, viewOptions, ct).AwaitInitialization();
     }
 
-    public async Task<BaseExportModel> GetExportModelAsync(DataContext dc, ExportConfiguration config, CancellationToken ct)
+    public async Task<BaseExportModel> DoExportItemsAsync(DataContext dc, ExportConfiguration config, CancellationToken ct = default)
     {
         switch (config)
         {

@@ -6,7 +6,7 @@ using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
-using static LordaLin.Imms.Data.Extensions;
+using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Models;
 using static LordaLin.Imms.Models.EntityTaskListModel;
 using LordaLin.Imms.Utilities;
@@ -64,7 +64,7 @@ public partial class DeviceMaintenanceTaskListViewModel : ViewModelWithBackStack
         TitleCache.Apply<Data.Entities.Device>(deviceId, cachedTitle => Title = cachedTitle);
     }
 
-    private async Task RefreshModelAsync(IDataContext dc, CancellationToken ct = default)
+    private async Task RefreshModelAsync(DbContext dc, CancellationToken ct = default)
     {
         var device =
             await dc.Set<Data.Entities.Device>()
