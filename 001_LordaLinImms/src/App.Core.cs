@@ -40,6 +40,7 @@ namespace LordaLin.Imms
     using ViewModels;
     using Views;
     using IBrowser = Duende.IdentityModel.OidcClient.Browser.IBrowser;
+    using SearchHandler = LordaLin.Imms.Utilities.SearchHandler;
 
     /// <summary>
     /// Represents the application.
@@ -111,7 +112,7 @@ namespace LordaLin.Imms
 
             // Errors that reach ReactiveUI pipelines are routed to the shared handler as
             // non-terminating and unobserved instead of being rethrown.
-            RxApp.DefaultExceptionHandler = Observer.Create<Exception>(e => ExceptionHandler.OnUnhandledException(e, isTerminating: false, unobserved: true));
+            RxApp.DefaultExceptionHandler = Observer.Create<Exception>(e => ExceptionHandler.OnUnhandledException(e, terminating: false, canBeHandled: true));
 
             Essentials.Get<IVersionTracking>().Track();
 
@@ -234,7 +235,7 @@ namespace LordaLin.Imms
 
                     if (BranchBehaviors.IsSentryCrashReportingEnabled)
                     {
-                        CrashHelper.TrackCrash(args.Exception, userSession, shouldCrash: true);
+                        CrashHelper.TrackCrash(args.Exception, userSession);
                     }
                 }
                 catch (Exception exception)
@@ -414,7 +415,7 @@ namespace LordaLin.Imms
                 .AddSingleton<IRemoteDrawingBrowser, RemoteDrawingOidcBrowser>()
                 .AddSingleton<IRemoteDrawingSessionGuard, RemoteDrawingSessionGuard>()
                 .AddSingleton<IRemoteDrawingAuthorizationService>(p => p.GetRequiredService<AutodeskAccRemoteDrawingAuthorizationService>())
-                .AddSingleton(p => new AutodeskAccRemoteDrawingAuthorizationService(p.GetRequiredService<AppSettings>()))
+                .AddSingleton(p => new AutodeskAccRemoteDrawingAuthorizationService(p.GetRequiredService<IRemoteDrawingBrowser>, timeProvider: p.GetRequiredService<TimeProvider>()))
                 .AddSingleton<IAutodeskAccDataManagementClientFactory, AutodeskAccDataManagementClientFactory>()
                 .AddSingleton<IRemoteDrawingConnectorRegistry>(p => new UserSessionRemoteDrawingConnectorRegistry(
                     p.GetRequiredService<IHasUserSession>(),
@@ -552,7 +553,7 @@ namespace LordaLin.Imms
             var bus = new EventBus("Default", eventDispatcher: new MainThreadEventDispatcher(p.GetRequiredService<Utilities.IMainThread>()));
             // Exceptions thrown by event handlers are reported as non-terminating instead of
             // bringing the app down.
-            bus.UnhandledException += (_, args) => ExceptionHandler.OnUnhandledException((Exception)args.ExceptionObject, isTerminating: false, unobserved: true);
+            bus.UnhandledException += (_, args) => ExceptionHandler.OnUnhandledException((Exception)args.ExceptionObject, terminating: false, canBeHandled: true);
             return bus;
         }
 

@@ -10,6 +10,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
+using SearchHandler = LordaLin.Imms.Utilities.SearchHandler;
 #if __ANDROID__
 using LordaLin.Imms.Platforms.Android.Utilities;
 #endif
@@ -62,7 +63,7 @@ public partial class MainViewModel
 		hasUserSession.SaveToSearchHistory(query);
 		eventBus.Post(new SearchHistoryUpdatedEvent()).RunAndForget();
 
-		var type = isBarcodeSearch ? SearchType.Barcode : SearchType.Normal;
+		var type = isBarcodeSearch ? SearchType.Barcode : SearchType.Default;
 		var searchListModels = await searchHandler.Search(query, DeviceContainer.SystemId, type, activeCt);
 
 		if (searchListModels is null || !currentSearch.IsCurrent)

@@ -115,6 +115,69 @@ public sealed partial class MainViewModel : ViewModelWithBackStack<ViewModelBack
 	public ReactiveCommand<Unit, Unit> DisplayWorkActivityCommand { get; }
 	public ReactiveCommand<Unit, Unit> DisplayCaseFilterCommand { get; }
 
+	public MainViewModel(
+		IViewModelNavigator navigator,
+		IEventBus eventBus,
+		IHasUserSession hasUserSession,
+		IUserSessionManager userSessionManager,
+		ISearchHandler searchHandler,
+		IDataActionExecutor dataActionExecutor,
+		ICrashManager crashManager,
+		IDataSynchronizationProvider dataSynchronizationProvider,
+		IRecentScreenManager recentScreenManager,
+		IMessagePresenter messagePresenter,
+		IButtonStateManager buttonStateManager,
+		IDataLoadManager dataLoadManager,
+		IDeviceDisplayManager deviceDisplayManager,
+		ISessionKeepAliveService sessionKeepAliveService,
+		IDrawingNavigator drawingNavigator,
+		IUserLocationManager userLocationManager,
+		IAppUriHandler appUriHandler,
+		IDataContextManager dataContextManager)
+		: base(navigator)
+	{
+		this.eventBus = eventBus ?? throw new ArgumentNullException(nameof(eventBus));
+		this.hasUserSession = hasUserSession ?? throw new ArgumentNullException(nameof(hasUserSession));
+		this.userSessionManager = userSessionManager ?? throw new ArgumentNullException(nameof(userSessionManager));
+		this.searchHandler = searchHandler ?? throw new ArgumentNullException(nameof(searchHandler));
+		this.dataActionExecutor = dataActionExecutor ?? throw new ArgumentNullException(nameof(dataActionExecutor));
+		this.crashManager = crashManager ?? throw new ArgumentNullException(nameof(crashManager));
+		this.dataSynchronizationProvider = dataSynchronizationProvider ?? throw new ArgumentNullException(nameof(dataSynchronizationProvider));
+		this.recentScreenManager = recentScreenManager ?? throw new ArgumentNullException(nameof(recentScreenManager));
+		this.messagePresenter = messagePresenter ?? throw new ArgumentNullException(nameof(messagePresenter));
+		this.buttonStateManager = buttonStateManager ?? throw new ArgumentNullException(nameof(buttonStateManager));
+		this.dataLoadManager = dataLoadManager ?? throw new ArgumentNullException(nameof(dataLoadManager));
+		this.deviceDisplayManager = deviceDisplayManager ?? throw new ArgumentNullException(nameof(deviceDisplayManager));
+		this.sessionKeepAliveService = sessionKeepAliveService ?? throw new ArgumentNullException(nameof(sessionKeepAliveService));
+		this.drawingNavigator = drawingNavigator ?? throw new ArgumentNullException(nameof(drawingNavigator));
+		this.userLocationManager = userLocationManager ?? throw new ArgumentNullException(nameof(userLocationManager));
+		this.appUriHandler = appUriHandler ?? throw new ArgumentNullException(nameof(appUriHandler));
+		this.dataContextManager = dataContextManager ?? throw new ArgumentNullException(nameof(dataContextManager));
+
+		// The side bar may not take the full width over the drawing screens.
+		nonFullScreenPoints = [NavigationPoint.Drawing, NavigationPoint.DrawingDevices, NavigationPoint.DrawingSelector];
+		canExecuteCommands = new BehaviorSubject<bool>(true);
+		localSearchCoordinator = new LocalSearchCoordinator(this.eventBus, () => IsGlobalSearch);
+		searchSubmissionGate = new LatestExecutionGate();
+
+		deviceContainer = DeviceContainer.Default;
+		workActivity = WorkActivity.AllWork;
+		selectedCalendar = SelectedCalendar.DayCalendar;
+		caseFilterName = AppResources.CaseFilter;
+		isFullScreenAllowed = true;
+		isPlaceholderTextVisible = true;
+
+		DisplayProjectHierarchyCommand = LockableReactiveCommand.CreateFromTask(DoShowProjectHierarchyAsync, canExecuteCommands);
+		DisplayWorkActivityCommand = LockableReactiveCommand.CreateFromTask(DoShowWorkActivityListAsync, canExecuteCommands);
+		DisplayCaseFilterCommand = LockableReactiveCommand.CreateFromTask(DoShowCaseFilterListAsync, canExecuteCommands);
+		ActivateSearchCommand = ReactiveCommand.Create<bool>(DoActivateSearch, canExecuteCommands);
+		DeactivateSearchCommand = ReactiveCommand.Create(() => DoDeactivateSearch());
+
+		crashManager.CrashCountChanged += OnCrashManagerLogCountChanged;
+		buttonStateManager.StateChanged += OnButtonStateChanged;
+		this.eventBus.Subscribe(this);
+	}
+
 	protected override void OnViewCreated(ViewStateFlags flags)
 	{
 		base.OnViewCreated(flags);
@@ -707,6 +770,53 @@ public sealed partial class MainViewModel : ViewModelWithBackStack<ViewModelBack
 		else
 		{
 			DoUserLogout();
+		}
+	}
+
+	/// <summary>
+	/// One pass of the first download: the required data, the previous-PM-results choice, the
+	/// contracts to load and the load itself. Returns false when the pass must run again (its
+	/// progress view was closed before the load started), true when the preload is over; the
+	/// session counts as loaded only if the load completed (it sets HasSynchronized).
+	/// </summary>
+	private async Task<bool> DoPreloadAsync(UserSession userSession, CancellationToken ct)
+	{
+		IsApplicationPreloading = true;
+		canExecuteCommands.OnNext(false);
+
+		try
+		{
+			await using (var pc = await Navigator.DisplayProgressAsync(ct: ct))
+			{
+				if (!await pc.IsProgressContextValidAsync(Navigator, ct))
+				{
+					return false;
+				}
+
+				await dataLoadManager.LoadRequiredDataAsync(userSession, pc.ViewModel.Progress, pc.ViewModel.GetCancellationToken());
+			}
+
+			await DoSetupDownloadPreviousPmResultsAsync(ct);
+
+			var configuration = await LoadConfigurationProvider.GetInitialLoadConfigurationAsync(Navigator, dataActionExecutor, hasUserSession, this, ct);
+			if (configuration is null)
+			{
+				return true;
+			}
+
+			await DoLocalDataPreloadAsync(configuration, ct);
+			return true;
+		}
+		catch (Exception ex) when (ex is not OperationCanceledException)
+		{
+			ExceptionHandler.OnIgnoredException(ex);
+			await DoDisplayResultErrorAsync($"{AppResources.PreloadFailedDueToAnErrorColon} {ex.Message}", ct);
+			return true;
+		}
+		finally
+		{
+			canExecuteCommands.OnNext(true);
+			IsApplicationPreloading = false;
 		}
 	}
 
