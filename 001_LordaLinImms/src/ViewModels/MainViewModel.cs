@@ -721,7 +721,7 @@ public sealed partial class MainViewModel : ViewModelWithBackStack<ViewModelBack
 
 	private void TryPerformPendingIntegrityCheck()
 	{
-		if (Metadata.ViewState != ViewState.Appeared || !dataContextManager.HasPendingIntegrityCheck)
+		if (((IViewModel)this).Metadata.ViewState != ViewState.Appeared || !dataContextManager.HasPendingIntegrityCheck)
 		{
 			return;
 		}

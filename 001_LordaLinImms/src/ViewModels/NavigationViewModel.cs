@@ -373,6 +373,9 @@ public sealed partial class NavigationViewModel : ViewModelWithBackStack<ViewMod
         eventBus.Post(new NavigationPointChangeEvent(NavigationPoint.None)).RunAndForget();
     }
 
+    /// <summary>The session store key under which the navigation drawer's expanded state is kept (HasUserSessionExtensions.SetNavDrawerExpanded).</summary>
+    public const string NavigationMenuExpandedKey = nameof(NavigationMenuExpandedKey);
+
     public static bool IsDrawingAndDevicesNavigationPoint(NavigationPoint navigationPoint) =>
         navigationPoint is NavigationPoint.DrawingDevices or NavigationPoint.Drawing or NavigationPoint.DrawingSelector;
 
