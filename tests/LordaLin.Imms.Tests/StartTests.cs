@@ -88,7 +88,7 @@ public class StartTests
     }
 
     private sealed class PlatformOAuthProvider(IOAuthSecureStorage storage, Func<IBrowser> browserProvider)
-        : OAuthProvider("imms-test://oauth2redirect/", LoginParametersClientType.PartnerAdministration, storage, browserProvider);
+        : OAuthProvider("imms-test://oauth2redirect/", LoginParametersClientType.Windows, storage, browserProvider);
 
     private sealed class NoBrowser : IBrowser
     {
@@ -139,7 +139,7 @@ public class StartTests
                 typeof(Microsoft.Maui.ApplicationModel.IVersionTracking), typeof(Microsoft.Maui.Devices.IDeviceInfo),
                 typeof(IPreferences), typeof(ISecureStorage), typeof(Microsoft.Maui.Networking.IConnectivity),
                 typeof(Microsoft.Maui.ApplicationModel.Communication.IEmail), typeof(IFilePicker),
-                typeof(Microsoft.Maui.ApplicationModel.IPermissions), typeof(Microsoft.Maui.Devices.Sensors.IGeolocation),
+                typeof(IPermissions), typeof(Microsoft.Maui.Devices.Sensors.IGeolocation),
             })
             {
                 bindings[type] = EmptyEssential.Create(type);
