@@ -5,6 +5,8 @@ using Microsoft.Maui.Devices.Sensors;
 
 namespace LordaLin.Imms.Services
 {
+    using Location = Microsoft.Maui.Devices.Sensors.Location;
+
     /// <summary>
     /// The service is scoped to a session and runs in the background.
     /// </summary>

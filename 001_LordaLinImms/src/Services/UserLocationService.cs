@@ -17,6 +17,8 @@ using System.Threading.Tasks;
 
 namespace LordaLin.Imms.Services;
 
+using Location = Microsoft.Maui.Devices.Sensors.Location;
+
 /// <summary>
 /// Pulls the device position while the app is in the foreground and location pull is enabled, and
 /// reports it for the signed-in user. All foreground state (enabled, isInBackground, foregroundCts,

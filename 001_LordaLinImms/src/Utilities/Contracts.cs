@@ -140,7 +140,7 @@ public interface IDeviceTaskActionManager
     /// The point type is fully qualified because Microsoft.Maui.Graphics, also imported here, has
     /// its own Point. Leaving the default means no form button location is supplied.
     /// </summary>
-    Task ShowTask(long taskId, IImmutableStack<ViewModelBackStackEntry> backStack = null, System.Drawing.Point formButtonLocation = default, CancellationToken ct = default);
+    Task ShowTask(long taskId, IImmutableStack<ViewModelBackStackEntry> backStack = null, Point formButtonLocation = default, CancellationToken ct = default);
 }
 
 public interface IDiskSpaceAvailabilityService

@@ -193,7 +193,7 @@ public sealed class DataLoadExecutor : IDataLoadExecutor
         // The progress context is disposed after the finally below, so finalisation runs while
         // progress is still shown.
         await using var progressContext
-            = await navigator.DisplayProgressAsync(cancellationToken: ct);
+            = await navigator.DisplayProgressAsync(ct: ct);
 
         if (!await progressContext.IsProgressContextValidAsync(navigator, ct))
         {

@@ -165,7 +165,7 @@ public sealed class EntityUpdateFileManager : IEntityUpdateFileManager
         // Progress and error dialogs appear only for full file downloads; other file types
         // download silently.
         var displayProgress = fileType == FileManagerType.File;
-        await using var progressContext = displayProgress ? await navigator.DisplayProgressAsync(cancellationToken: ct) : null;
+        await using var progressContext = displayProgress ? await navigator.DisplayProgressAsync(ct: ct) : null;
         if (displayProgress)
             progressContext!.Report(title: AppResources.DownloadingFile);
 

@@ -359,7 +359,7 @@ public sealed class FormActionManager(
 				}
 				else
 				{
-					await using var torquePc = await navigator.DisplayProgressAsync(cancellationToken: ct);
+					await using var torquePc = await navigator.DisplayProgressAsync(ct: ct);
 					torquePc.Report(AppResources.SavingDeviceUpdate);
 					await _bteTorqueCustomFieldWriter.WriteAsync(task.Id, completedDeviceId, torquePc, ct);
 				}
@@ -568,7 +568,7 @@ public sealed class FormActionManager(
 		ct.ThrowIfCancellationRequested();
 
 		var formName = await model.BaseEntity.GetFormTitleAsync(dc, ct);
-		await using var pc = await navigator.DisplayProgressAsync(cancellationToken: ct);
+		await using var pc = await navigator.DisplayProgressAsync(ct: ct);
 
 		pc.Report(AppResources.ResettingForm + " " + formName);
 
@@ -598,7 +598,7 @@ public sealed class FormActionManager(
 		ct.ThrowIfCancellationRequested();
 
 		var formName = await model.BaseEntity.GetFormTitleAsync(dc, ct);
-		await using var pc = await navigator.DisplayProgressAsync(cancellationToken: ct);
+		await using var pc = await navigator.DisplayProgressAsync(ct: ct);
 
 		pc.Report(AppResources.ResettingForm + " " + formName);
 
@@ -646,7 +646,7 @@ public sealed class FormActionManager(
 		ct.ThrowIfCancellationRequested();
 
 		var formName = await model.BaseEntity.GetFormTitleAsync(dc, ct);
-		await using var pc = await navigator.DisplayProgressAsync(cancellationToken: ct);
+		await using var pc = await navigator.DisplayProgressAsync(ct: ct);
 
 		pc.Report(AppResources.ResettingForm + " " + formName);
 
@@ -676,7 +676,7 @@ public sealed class FormActionManager(
 		ct.ThrowIfCancellationRequested();
 
 		var formName = await model.BaseEntity.GetFormTitleAsync(dc, ct);
-		await using var pc = await navigator.DisplayProgressAsync(cancellationToken: ct);
+		await using var pc = await navigator.DisplayProgressAsync(ct: ct);
 
 		pc.Report(AppResources.ResettingForm + " " + formName);
 

@@ -123,7 +123,7 @@ namespace LordaLin.Imms.Utilities
                 // action with a fresh context.
                 await Task.Run(async () =>
                 {
-                    var prompt = await messagePresenter.Present(AppResources.FailedPMTaskWouldYouLikeToSelectAFollowupCaseFor + " " + task.Device?.Name + "?", isQuestion: true, yesText: AppResources.Yes, ct: ct);
+                    var prompt = await messagePresenter.Present(AppResources.FailedPMTaskWouldYouLikeToSelectAFollowupCaseFor + " " + task.Device?.Name + "?", hasConfirmButton: true, confirmationText: AppResources.Yes, ct: ct);
                     if (prompt is not null && await prompt.Result)
                     {
                         await SelectFollowUpCase(id, context, ct);
