@@ -31,7 +31,7 @@ public static class BteLastTorqueEvaluator
         var displayUnit = recordedUnitKnown
             ? SnapOnTorqueUnitParser.ToDisplayString(recordedUnit)
             : torqueUnit?.Trim() ?? string.Empty;
-        if (target is null || target.Kind == SnapOnExpectedTorqueSelectionKind.None)
+        if (target is null || target.Kind == SnapOnExpectedTorqueSelectionKind.Absent)
         {
             return new(peak, displayUnit, BteLastTorqueStatus.None, 0M, null);
         }

@@ -16,7 +16,7 @@ public static class EntityGroupingExtensions
         // shows blank text until it is added here.
         return grouping switch
         {
-            EntityGrouping.MyEntities => AppResources.My,
+            EntityGrouping.My => AppResources.My,
             EntityGrouping.Initiated => AppResources.Initiated,
             EntityGrouping.Watching => AppResources.Watching,
             EntityGrouping.All => AppResources.All,

@@ -328,7 +328,7 @@ namespace LordaLin.Imms.Utilities
                             pressure,
                             operationName,
                             GC.GetTotalMemory(false) / BytesPerMegabyte,
-                            StringCache.GetStats().UniqueStrings,
+                            StringCache.GetStats().CachedCount,
                             memInfo.HighMemoryLoadThresholdBytes / BytesPerMegabyte,
                             memInfo.MemoryLoadBytes / BytesPerMegabyte
                         );
@@ -428,7 +428,7 @@ namespace LordaLin.Imms.Utilities
                             pressure,
                             operationName,
                             GC.GetTotalMemory(false) / BytesPerMegabyte,
-                            StringCache.GetStats().UniqueStrings,
+                            StringCache.GetStats().CachedCount,
                             memInfo.HighMemoryLoadThresholdBytes / BytesPerMegabyte,
                             memInfo.MemoryLoadBytes / BytesPerMegabyte
                         );

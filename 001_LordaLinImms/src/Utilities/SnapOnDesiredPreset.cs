@@ -20,7 +20,7 @@ public static class SnapOnDesiredPresetBuilder
     {
         ArgumentNullException.ThrowIfNull(band);
 
-        if (band.Kind != SnapOnExpectedTorqueBandKind.Success)
+        if (band.Kind != SnapOnWrenchPresetBandKind.Success)
         {
             throw new ArgumentException("Band must be Success.", nameof(band));
         }
@@ -73,12 +73,12 @@ public static class SnapOnDesiredPresetBuilder
             MinTorque: desired.MinTorque,
             TargetTorque: desired.TargetTorque,
             MaxTorque: desired.MaxTorque,
-            RampTime: 0,
-            RampAngle: 0,
-            AngleOffset: 0,
-            Repetitions: 1,
-            Direction: SnapOnWrenchPresetDirectionAndLock.ClockwiseLockDisabled,
-            false);
+            MinAngle: 0,
+            TargetAngle: 0,
+            MaxAngle: 0,
+            BatchSize: 1,
+            DirectionAndLock: SnapOnWrenchPresetDirectionAndLock.ClockwiseLockDisabled,
+            SkipOverTorque: false);
     }
 
     public static bool MatchesOnTool(this SnapOnDesiredPreset desired, SnapOnWrenchPresetWriteRequest onTool)

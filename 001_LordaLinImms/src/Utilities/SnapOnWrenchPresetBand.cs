@@ -47,7 +47,7 @@ public static class SnapOnWrenchPresetBand
             }
 
             return new SnapOnWrenchPresetBandResult(
-                SnapOnWrenchPresetBandKind.ConversionFailure,
+                SnapOnWrenchPresetBandKind.Invalid,
                 MinTorque: decimal.Zero,
                 MaxTorque: decimal.Zero,
                 Direction: null,
@@ -179,7 +179,7 @@ public static class SnapOnWrenchPresetBand
                 rangeMax ?? decimal.Zero))
         {
             return new SnapOnWrenchPresetBandResult(
-                SnapOnWrenchPresetBandKind.ConversionFailure,
+                SnapOnWrenchPresetBandKind.Invalid,
                 MinTorque: decimal.Zero,
                 MaxTorque: decimal.Zero,
                 Direction: null,

@@ -4,6 +4,8 @@ using SkiaSharp;
 
 namespace LordaLin.Imms.Renderers.RenderObjects;
 
+using Point = LordaLin.Imms.Utilities.SplnxLoader.Point;
+
 /// <summary>
 /// Device on the drawing (i.e. polygon). Represents an assembly (eg. gauge).
 /// </summary>

@@ -28,8 +28,8 @@ public sealed class RemoteSplnxValidator : IRemoteSplnxValidator
 			}
 
 			await using FileStream read = File.OpenRead(tempPath);
-			// Clothoid and feature data are skipped; the check is only that the document loads.
-			SplnxDocumentModel? doc = await SplnxDocumentModel.LoadAsync(read, loadClothoid: false, loadFeatures: false, ct);
+			// The backing image is skipped; the check is only that the document loads.
+			SplnxDocumentModel? doc = await SplnxDocumentModel.LoadAsync(read, loadImage: false, ct: ct);
 
 			return doc is not null;
 		}

@@ -3,6 +3,8 @@ using System.Globalization;
 
 namespace LordaLin.Imms.Utilities.SplnxLoader;
 
+using Color = System.Drawing.Color;
+
 internal static class ColorConverter
 {
     /// <summary>

@@ -12,6 +12,9 @@ using LordaLin.Imms.Models;
 
 namespace LordaLin.Imms.Utilities.SplnxLoader;
 
+using Color = System.Drawing.Color;
+using LoadOptions = System.Xml.Linq.LoadOptions;
+
 /// <summary>
 /// Reads the oldest layout: assemblies, properties and geometry come from SVG groups with embedded
 /// metadata; units, categories and materials start empty.
