@@ -20,4 +20,22 @@ public class UtilitiesRulesTests
         Assert.False(properties.ContainsKey("Blank"));
         Assert.Equal("Tasks", properties["Screen"]);
     }
+
+    [Fact]
+    public void WrenchPreset_BandBecomesAWriteRequestThatMatchesTheToolByTrimmedNameAndExactTorques()
+    {
+        Assert.Equal(SnapOnWrenchPresetBandKind.Invalid, SnapOnWrenchPresetBand.BuildTorqueBand(0m, SnapOnTorqueUnit.FootPound, null).Kind);
+        Assert.Throws<ArgumentException>(() => SnapOnDesiredPresetBuilder.FromSuccessfulBand("Bolt A", new SnapOnWrenchPresetBandResult(SnapOnWrenchPresetBandKind.Invalid)));
+
+        var band = SnapOnWrenchPresetBand.BuildTorqueBand(50m, SnapOnTorqueUnit.FootPound, null);
+        Assert.Equal(SnapOnWrenchPresetBandKind.Success, band.Kind);
+        var desired = SnapOnDesiredPresetBuilder.FromSuccessfulBand(" Bolt A ", band);
+        var request = desired.ToWriteRequest(3);
+
+        Assert.Equal((3, "Bolt A", 50m, 0, 1, SnapOnWrenchPresetDirectionAndLock.ClockwiseLockDisabled, false),
+            (request.PresetId, request.Name, request.TargetTorque, request.TargetAngle, request.BatchSize, request.DirectionAndLock, request.SkipOverTorque));
+        Assert.True(desired.MatchesOnTool(request with { Name = "bolt a " }));
+        Assert.False(desired.MatchesOnTool(request with { MaxTorque = request.MaxTorque + 1m }));
+        Assert.False(desired.MatchesOnTool(request with { Name = "Bolt B" }));
+    }
 }
