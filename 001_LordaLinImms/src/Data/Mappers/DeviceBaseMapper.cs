@@ -1,7 +1,5 @@
 namespace LordaLin.Imms.Data.Mappers;
 
-using DeviceUpdate = LordaLin.Imms.Data.Entities.DeviceUpdate;
-
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using LordaLin.Imms.Data.Entities;
