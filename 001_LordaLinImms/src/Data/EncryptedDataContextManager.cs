@@ -128,7 +128,7 @@ public sealed class EncryptedDataContextManager : IDataContextManager
             {
                 logger.LogInformation("Plaintext database detected, performing migration to encrypted format");
 
-                var migrationBackup = await migrationService!.MigratePlaintextToEncryptedAsync(databasePath, encryptionKey, createBackup: true, ct);
+                await migrationService!.MigratePlaintextToEncryptedAsync(databasePath, encryptionKey, deleteOldOnSuccess: false, ct);
             }
 
             // Validate encryption key and migrate legacy passphrase databases to raw key format.
@@ -477,7 +477,7 @@ public sealed class EncryptedDataContextManager : IDataContextManager
                     // Migrate to encrypted format after copying from embedded resource
                     if (!string.IsNullOrWhiteSpace(currentEncryptionKey))
                     {
-                        var migrationBackup = await migrationService!.MigratePlaintextToEncryptedAsync(databasePath, currentEncryptionKey, createBackup: true, ct);
+                        await migrationService!.MigratePlaintextToEncryptedAsync(databasePath, currentEncryptionKey, deleteOldOnSuccess: false, ct);
                     }
                 }
                 else

@@ -39,7 +39,7 @@ internal static class ActivityMapper
         {
             // DTO input altered to remove Activity object from nested ImmsEntityUpdate
             // as Activity is being mapped/created further up in the call stack.
-            var updateModel = input.Update?.GetType() == typeof(ImmsEntityUpdate_DTO) ? input.Update.ToRefOnly(proactive: false) : input.Update;
+            var updateModel = input.Update?.GetType() == typeof(ImmsEntityUpdate_DTO) ? input.Update.ToRefOnly(validateId: false) : input.Update;
             output.Update = mapper.Map<ImmsEntityUpdate>(updateModel);
         }
         output.Uuid = input.Uuid;

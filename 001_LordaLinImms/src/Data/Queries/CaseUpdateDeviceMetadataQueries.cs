@@ -223,7 +223,7 @@ internal static class CaseUpdateDeviceMetadataQueries
 				.GetDeviceMachineTransitionsAsync(
 					dc,
 					machineId,
-					userId: 0,
+					fromStateId: 0,
 					ct);
 		}
 		var completedStateIdsByDeviceId = await GetCompletedTargetStateIdsByDeviceIdAsync(
@@ -346,7 +346,7 @@ internal static class CaseUpdateDeviceMetadataQueries
 				.GetDeviceMachineTransitionsAsync(
 					dc,
 					machineId,
-					userId: 0,
+					fromStateId: 0,
 					ct);
 		}
 

@@ -35,9 +35,11 @@ namespace LordaLin.Imms.Data.Queries
         /// below 1000, minus room for a sibling parameterized column in join/union
         /// queries.
         /// </remarks>
+        /// <param name="parametersPerItem">SQL parameters each value takes in the query.</param>
         public static IEnumerable<HashSet<T>> Chunk<T>(
             IEnumerable<T> values,
-            int reservedSqlParameters = 0)
+            int reservedSqlParameters = 0,
+            int parametersPerItem = 1)
         {
             // This check runs only when enumeration begins, because the method is an iterator.
             ArgumentNullException.ThrowIfNull(values);
@@ -58,7 +60,7 @@ namespace LordaLin.Imms.Data.Queries
             // size even when reservations exceed the limit.
             var pageSize = Math.Max(
                 1,
-                Math.Min(budgetAwareChunkSize, maximumParametersPerQuery));
+                Math.Min(budgetAwareChunkSize, maximumParametersPerQuery / Math.Max(1, parametersPerItem)));
 
             foreach (var chunk in values.Chunk(pageSize))
             {
@@ -67,5 +69,11 @@ namespace LordaLin.Imms.Data.Queries
                 yield return chunk.ToHashSet();
             }
         }
+
+        /// <summary>
+        /// Splits an identifier collection into chunks with no parameters reserved, as the
+        /// queries call it on their id sets.
+        /// </summary>
+        public static IEnumerable<HashSet<T>> Chunk<T>(this IEnumerable<T> values) => Chunk(values, 0);
     }
 }

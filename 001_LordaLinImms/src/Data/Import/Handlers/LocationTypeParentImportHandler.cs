@@ -46,7 +46,7 @@ internal sealed class LocationTypeParentImportHandler() : CompositeKeyImportHand
     // Existing rows are keyed by the local (TypeId, ParentId) pair, so ToLocalKey has to produce
     // the same shape and order.
     return await LoadIdMap<ITuple>(
-        sql: $"SELECT {IdColumn}, {LocationTypeIdColumn}, {LocationTypeParentIdColumn} " +
+        query: $"SELECT {IdColumn}, {LocationTypeIdColumn}, {LocationTypeParentIdColumn} " +
              $"FROM {TableName}",
         reader => Tuple.Create(
             reader.GetInt64(LocationTypeIdColumn),

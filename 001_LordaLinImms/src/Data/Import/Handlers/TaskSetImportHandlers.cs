@@ -86,8 +86,8 @@ internal sealed class TaskSetEntityStateLinkImportHandler : SyncIdCompositeKeyIm
   {
     // Targeted loading matches on the same two foreign-key columns as LoadIdMap.
     return LoadTargetedIdMap(modelSet, idSet, idGenerator, dbCommandFactory,
-      (TaskSetTemplateIdColumn, DbType.Int64),
-      (ScopeStateIdColumn, DbType.Int64),
+      [(TaskSetTemplateIdColumn, DbType.Int64),
+      (ScopeStateIdColumn, DbType.Int64)],
       ct);
   }
 
