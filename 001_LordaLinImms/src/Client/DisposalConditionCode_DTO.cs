@@ -11,7 +11,7 @@ namespace LordaLin.Imms.Client
         [JsonPropertyName("classCode")]
         public override string ClassCode { get; set; } = "158adf8e9ea1286e0d21e9dc2911f1a8";
         [JsonPropertyName("color")]
-        public int Color { get; set; }
+        public int? Color { get; set; }
         [JsonPropertyName("compliance")]
         public AssetConditionCompliance? Compliance { get; set; }
         [JsonPropertyName("created")]

@@ -20,6 +20,8 @@ namespace LordaLin.Imms.Client
         public string Description { get; set; }
         [JsonPropertyName("geolocationType")]
         public GeolocationType? GeolocationType { get; set; }
+        [JsonPropertyName("allowedParents")]
+        public IList<LocationType_DTO> AllowedParents { get; set; }
         [JsonPropertyName("attributes")]
         public IList<LocationTypeAttribute_DTO> Attributes { get; set; }
     }

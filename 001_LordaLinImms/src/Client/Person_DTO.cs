@@ -11,5 +11,11 @@ namespace LordaLin.Imms.Client
         [JsonPropertyName("classCode")]
         public override string ClassCode { get; set; } = "c495d5d28c3d87bbe9ca9be1756420af";
         public Person_DTO() : base() { }
+        [JsonPropertyName("contactVerifications")]
+        public ICollection<ContactVerification_DTO> ContactVerifications { get; set; }
+        [JsonPropertyName("emailVerifications")]
+        public ICollection<EmailVerification_DTO> EmailVerifications { get; set; }
+        [JsonPropertyName("mobileVerifications")]
+        public ICollection<MobileVerification_DTO> MobileVerifications { get; set; }
     }
 }

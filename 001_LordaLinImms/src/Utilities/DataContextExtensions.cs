@@ -38,7 +38,7 @@ public static class DataContextExtensions
     /// Each handle can be completed only once; a second Commit or Rollback throws
     /// InvalidOperationException.
     /// </summary>
-    private sealed class TransactionHandler(IDbContextTransaction transaction, bool ambient) : IDbContextTransaction
+    private sealed class TransactionHandler(IDbContextTransaction transaction, bool ambient) : IDbContextTransaction, IInfrastructure<DbTransaction>
     {
         private readonly IDbContextTransaction transaction = transaction ?? throw new ArgumentNullException(nameof(transaction));
 

@@ -18,7 +18,7 @@ internal static class AuthenticationProviderMapper {
         output.Order = input.Order;
         // A null property map from the server leaves the entity with a null set rather than an
         // empty one, so existing stored properties are not merged but replaced by null.
-        output.Properties = input.Properties?.Map(mapper).ToObservableHashSet();
+        output.Properties = input.Properties?.Map<Entities.AuthenticationProviderProperty>(mapper).ToObservableHashSet();
         output.ReactivationPolicy = input.ReactivationPolicy;
         output.Type = input.Type;
         output.UserPrompt = input.UserPrompt;
@@ -44,7 +44,7 @@ internal static class AuthenticationProviderMapper {
         // Properties are read without a null check here, unlike the inbound direction; the set
         // becomes a name-to-value dictionary, so two properties sharing a name would collide on
         // the key.
-        output.Properties = input.Properties.Map(mapper).ToDictionary(it => it.Key, it => it.Value);
+        output.Properties = input.Properties.Map<KeyValuePair<string, string>>(mapper).ToDictionary(it => it.Key, it => it.Value);
         output.ReactivationPolicy = input.ReactivationPolicy;
         output.Type = input.Type;
         output.UserPrompt = input.UserPrompt;

@@ -10,7 +10,7 @@ internal static class BillOfMaterialMapper {
         output.Created = input.Created;
         output.CreatedBy = mapper.Map<Entities.User>(input.CreatedBy);
         // A null line list from the server becomes a null set, not an empty one.
-        output.Items = input.Items?.Map(mapper).ToObservableHashSet();
+        output.Items = input.Items?.Map<Entities.BillOfMaterialItem>(mapper).ToObservableHashSet();
         output.MailingAddress = mapper.Map(input.MailingAddress, output.MailingAddress);
         output.Sr = mapper.Map<Entities.SR>(input.Sr);
         output.Status = input.Status;
@@ -28,7 +28,7 @@ internal static class BillOfMaterialMapper {
 
         output.Created = input.Created;
         output.CreatedBy = mapper.Map<Client.User_DTO>(input.CreatedBy);
-        output.Items = input.Items?.Map(mapper).ToArray();
+        output.Items = input.Items?.Map<Client.BillOfMaterialItem_DTO>(mapper).ToArray();
         output.MailingAddress = mapper.Map(input.MailingAddress, output.MailingAddress);
         output.Sr = mapper.Map<Client.SR_DTO>(input.Sr);
         output.Status = input.Status;

@@ -8,7 +8,7 @@ internal static class BudgetCategoryMapper {
         EntityWithIdMapper.Map(input, output, mapper);
 
         // A null asset-type list becomes a null set on the entity rather than an empty set.
-        output.AssetTypes = input.AssetTypes?.Map(mapper).ToObservableHashSet();
+        output.AssetTypes = input.AssetTypes?.Map<Entities.AssetType>(mapper).ToObservableHashSet();
         output.Created = input.Created;
         output.CreatedBy = mapper.Map<Entities.User>(input.CreatedBy);
         output.Description = input.Description;
@@ -30,7 +30,7 @@ internal static class BudgetCategoryMapper {
     internal static Client.BudgetCategory_DTO Map(Entities.BudgetCategory input, Client.BudgetCategory_DTO output, IMapper mapper) {
         EntityWithIdMapper.Map(input, output, mapper);
 
-        output.AssetTypes = input.AssetTypes?.Map(mapper).ToArray();
+        output.AssetTypes = input.AssetTypes?.Map<Client.AssetType_DTO>(mapper).ToArray();
         output.Created = input.Created;
         output.CreatedBy = mapper.Map<Client.User_DTO>(input.CreatedBy);
         output.Description = input.Description;

@@ -17,7 +17,7 @@ internal static class BudgetMapper {
         output.EndDate = input.EndDate;
         // A null line list becomes a null set; each line is mapped with this budget as its
         // context.
-        output.Items = input.Items?.Map(mapper).ToObservableHashSet();
+        output.Items = input.Items?.Map<Entities.BudgetItem>(mapper).ToObservableHashSet();
         output.LifeExpectancyType = input.LifeExpectancyType;
         output.Name = input.Name;
         output.StartDate = input.StartDate;
@@ -45,7 +45,7 @@ internal static class BudgetMapper {
         output.Description = input.Description;
         output.Device = mapper.Map<Client.Device_DTO>(input.Device);
         output.EndDate = input.EndDate;
-        output.Items = input.Items?.Map(mapper).ToArray();
+        output.Items = input.Items?.Map<Client.BudgetItem_DTO>(mapper).ToArray();
         output.LifeExpectancyType = input.LifeExpectancyType;
         output.Name = input.Name;
         output.StartDate = input.StartDate;

@@ -28,7 +28,7 @@ internal static class SRRuleMapper
         output.SrCategory = mapper.Map<Entities.SRCategory>(input.SrCategory)!;
         // A null SR collection stays null instead of becoming an empty set. On the entity side the
         // result is an observable hash set, so duplicate mapped items collapse into one.
-        output.Srs = input.Srs?.Map(mapper).ToObservableHashSet();
+        output.Srs = input.Srs?.Map<Entities.SR>(mapper).ToObservableHashSet();
         output.Status = input.Status;
         output.Updated = input.Updated;
         output.UpdatedBy = mapper.Map<Entities.User>(input.UpdatedBy);
@@ -54,7 +54,7 @@ internal static class SRRuleMapper
         output.SrCategory = mapper.Map<Client.SRCategory_DTO>(input.SrCategory)!;
         // Toward the client the same collection becomes an array. Its order follows the entity
         // set's enumeration.
-        output.Srs = input.Srs?.Map(mapper).ToArray();
+        output.Srs = input.Srs?.Map<Client.SR_DTO>(mapper).ToArray();
         output.Status = input.Status;
         output.Updated = input.Updated;
         output.UpdatedBy = mapper.Map<Client.User_DTO>(input.UpdatedBy);

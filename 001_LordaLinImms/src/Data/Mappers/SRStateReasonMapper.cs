@@ -14,8 +14,8 @@ internal static class SRStateReasonMapper
 
         // Null collections stay null. Non-null ones become observable hash sets, which drops
         // duplicate mapped entries.
-        output.Notifications = input.Notifications?.Map(mapper).ToObservableHashSet();
-        output.Subscriptions = input.Subscriptions?.Map(mapper).ToObservableHashSet();
+        output.Notifications = input.Notifications?.Map<Entities.SRDefaultNotificationStateReason>(mapper).ToObservableHashSet();
+        output.Subscriptions = input.Subscriptions?.Map<Entities.SRSubscriptionSRStateReason>(mapper).ToObservableHashSet();
         return output;
     }
 
@@ -25,8 +25,8 @@ internal static class SRStateReasonMapper
     {
         StateReasonMapper.Map(input, output, mapper);
 
-        output.Notifications = input.Notifications?.Map(mapper).ToArray();
-        output.Subscriptions = input.Subscriptions?.Map(mapper).ToArray();
+        output.Notifications = input.Notifications?.Map<Client.SRDefaultNotificationStateReason_DTO>(mapper).ToArray();
+        output.Subscriptions = input.Subscriptions?.Map<Client.SRSubscriptionSRStateReason_DTO>(mapper).ToArray();
         return output;
     }
 }
