@@ -72,7 +72,7 @@ public static class DataActionExecutorExtensions
         // share one execution instead of each running the action. The token, file path and line
         // number come from whichever caller creates the entry.
         return cacheSpec.Cache.GetOrCreateAsyncLazy(cacheSpec.Key,
-        onCreate: entry =>
+        factory: entry =>
         {
             // Options are applied to the entry before the factory is returned, so expiry and size
             // rules are in place when the first run starts.
@@ -98,7 +98,7 @@ public static class DataActionExecutorExtensions
         if (cacheSpec is null) throw new ArgumentNullException(nameof(cacheSpec));
 
         return cacheSpec.Cache.GetOrCreateAsyncLazy(cacheSpec.Key,
-        onCreate: entry =>
+        factory: entry =>
         {
             cacheSpec.Options?.Invoke(entry);
             return () => executor.Run(action.Execute, ct, filePath, lineNumber);

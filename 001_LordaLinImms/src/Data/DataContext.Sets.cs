@@ -22,6 +22,8 @@ public sealed partial class DataContext
 
     public IQueryable<Asset> Assets => Set<Asset>();
 
+    public IQueryable<Device> Devices => Set<Device>();
+
     public IQueryable<EavAttribute> EavAttributes => Set<EavAttribute>();
 
     public IQueryable<DeviceState> DeviceStates => Set<DeviceState>();

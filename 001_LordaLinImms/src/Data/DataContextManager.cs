@@ -713,7 +713,7 @@ public sealed class DataContextManager(
                 var fileStream = new FileStream(databasePath, FileMode.CreateNew);
                 await using (fileStream)
                 {
-                    await stream.SafeCopyToAsync(fileStream, cancellationToken: ct);
+                    await stream.SafeCopyToAsync(fileStream, ct);
                 }
             }
         }

@@ -68,7 +68,7 @@ namespace LordaLin.Imms.Data
                 DataEntityRefHelper.UpgradeRefs(dc, mapper, entity, newEntity);
 
                 // Detach the old entity and attach the new one to the context
-                dc.Entry(entity).State = EntityState.Detached;
+                dc.Entry(entity).State = Microsoft.EntityFrameworkCore.EntityState.Detached;
                 dc.Attach(newEntity);
                 // The cache must point at the new instance, or later loads return the detached
                 // entity.

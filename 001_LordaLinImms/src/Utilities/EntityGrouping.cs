@@ -21,6 +21,18 @@ namespace LordaLin.Imms.Utilities
         /// <summary>
         /// "All" filter
         /// </summary>
-        All = My | Initiated | Watching
+        All = My | Initiated | Watching,
+        /// <summary>
+        /// Grouped by work location (production users with all work)
+        /// </summary>
+        ByWorkLocation = 0x04,
+        /// <summary>
+        /// Grouped by job plan task (production users with assigned work)
+        /// </summary>
+        ByJobPlanTask = 0x08,
+        /// <summary>
+        /// Not grouped
+        /// </summary>
+        DontGroup = 0x10
     }
 }

@@ -163,7 +163,7 @@ internal abstract class DataModelImportHandler : IDataModelImportHandler
             return 0;
         }
 
-        using Activity activity = Telemetry.ActivitySource.StartActivity(TableName + "Import", ActivityKind.Internal);
+        using System.Diagnostics.Activity activity = Telemetry.ActivitySource.StartActivity(TableName + "Import", ActivityKind.Internal);
         var sw = Stopwatch.StartNew();
         logger.LogDebug("Saving {Count} entities ...", map.Count);
 

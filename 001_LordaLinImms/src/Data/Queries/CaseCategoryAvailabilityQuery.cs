@@ -315,13 +315,13 @@ internal static class CaseCategoryAvailabilityQuery {
                 categoryTypeParameterCount + includedCategoryIdChunkSize,
                 16);
 
-        foreach (var contractIdChunk in contractIdSet.Chunk(contractIdChunkSize)) {
+        foreach (var contractIdChunk in contractIdSet.Chunk(contractIdChunkSize).Select(static it => it.ToHashSet())) {
             ct.ThrowIfCancellationRequested();
 
             if (includedCategoryIdSet is { Count: > 0 }) {
                 // The included-id chunk size is the type count plus this contract chunk's size, so
                 // it changes with the last, smaller contract chunk.
-                foreach (var includedCategoryIdChunk in includedCategoryIdSet.Chunk(categoryTypeParameterCount + contractIdChunk.Count)) {
+                foreach (var includedCategoryIdChunk in includedCategoryIdSet.Chunk(categoryTypeParameterCount + contractIdChunk.Count).Select(static it => it.ToHashSet())) {
                     await AddAvailableCategoriesAsync(
                             dc,
                             user,

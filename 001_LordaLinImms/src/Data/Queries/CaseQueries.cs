@@ -265,11 +265,11 @@ public static class CaseQueries
                             // A category with a null Type never matches a non-empty type filter.
                             var states = await dc.Set<SRCategory>()
                                 .Where(srCategory => categoryTypeChunk.Count == 0
-                                    || (srCategory.Type is not null
+                                    || (srCategory.Type != null
                                         && categoryTypeChunk.Contains(srCategory.Type.Value)))
                                 .Join(
                                     dc.Set<SR>().Where(sr => contractIdChunk.Count == 0
-                                        || (sr.ContractId is not null
+                                        || (sr.ContractId != null
                                             && contractIdChunk.Contains(sr.ContractId.Value))),
                                     srCategory => srCategory.Id,
                                     sr => sr.CategoryId,
@@ -331,7 +331,7 @@ public static class CaseQueries
                                     || categoryIdChunk.Contains(srCategory.Id))
                                 .Join(
                                     dc.Set<SR>().Where(sr => contractIdChunk.Count == 0
-                                        || (sr.ContractId is not null
+                                        || (sr.ContractId != null
                                             && contractIdChunk.Contains(sr.ContractId.Value))),
                                     srCategory => srCategory.Id,
                                     sr => sr.CategoryId,

@@ -117,7 +117,7 @@ internal static class CaseUpdateDeviceMetadataQueries
 		{
 			// A missing user is an error here, since permission checks need it.
 			var user = await UserQueries.GetUserAsync(dc, hasUserSession, ct)
-				?? throw new InvalidOperationException(nameof(user));
+				?? throw new InvalidOperationException("user");
 			var activeContractIdsByDeviceId = await GetActiveContractIdsByDeviceIdAsync(
 				dc,
 				deviceIds,
@@ -270,7 +270,7 @@ internal static class CaseUpdateDeviceMetadataQueries
 			ct.ThrowIfCancellationRequested();
 			var chunkSet = deviceIdChunk.ToHashSet();
 			var rows = await dc.Set<DeviceUpdate>()
-				.Where(it => it.DeviceId is not null && chunkSet.Contains(it.DeviceId.Value))
+				.Where(it => it.DeviceId != null && chunkSet.Contains(it.DeviceId.Value))
 				.Join(
 					dc.Set<DeviceStateUpdateRecord>(),
 					update => update.StateUpdateId,

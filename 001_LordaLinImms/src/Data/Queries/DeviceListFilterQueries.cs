@@ -36,7 +36,7 @@ public static class DeviceListFilterQueries
                 if (selectedContractIds.Count != 0)
                 {
                     query = query.Where(it =>
-                        selectedContractIds.Contains(it.ContractId));
+                        it.Contracts.Any(c => selectedContractIds.Contains(c.ContractId)));
                 }
 
                 // Distinct runs on id and name before sorting so each state appears once, however
@@ -49,7 +49,7 @@ public static class DeviceListFilterQueries
                     })
                     .Distinct()
                     .OrderBy(it => it.Name)
-                    .Select(it => new FilterIdNameListModel(it.Id, it.Name))
+                    .Select(it => new FilterIdNameListModel { Id = it.Id, Name = it.Name })
                     .ToListAsync(ct);
             });
     }
@@ -69,24 +69,24 @@ public static class DeviceListFilterQueries
             async entry =>
             {
                 IQueryable<Device> query = dc.Devices
-                    .Include(it => it.DeviceType)
+                    .Include(it => it.Type)
                     .AsNoTracking();
 
                 if (selectedContractIds.Count != 0)
                 {
                     query = query.Where(it =>
-                        selectedContractIds.Contains(it.ContractId));
+                        it.Contracts.Any(c => selectedContractIds.Contains(c.ContractId)));
                 }
 
                 return await query
                     .Select(it => new
                     {
-                        it.DeviceType.Id,
-                        it.DeviceType.Name
+                        it.Type.Id,
+                        it.Type.Name
                     })
                     .Distinct()
                     .OrderBy(it => it.Name)
-                    .Select(it => new FilterIdNameListModel(it.Id, it.Name))
+                    .Select(it => new FilterIdNameListModel { Id = it.Id, Name = it.Name })
                     .ToListAsync(ct);
             });
     }

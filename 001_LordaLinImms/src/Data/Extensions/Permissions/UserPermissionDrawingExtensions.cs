@@ -12,7 +12,7 @@ namespace LordaLin.Imms.Data.Extensions.Permissions
         public static bool CanReadDrawing(this User user)
         {
             // The explicit null picks the contract-set overload with no contract scope.
-            return user.HasPermission(PermissionTypes.Drawing, PermissionMode.Read, null);
+            return user.HasPermission(PermissionTypes.Drawing, PermissionMode.Read, (IEnumerable<long>?)null);
         }
 
         public static bool CanReadDrawing(this User user, long contractId)

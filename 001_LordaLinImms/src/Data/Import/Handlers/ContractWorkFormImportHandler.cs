@@ -52,7 +52,7 @@ namespace LordaLin.Imms.Data.Import.Handlers
             // Reads every stored link so existing rows can be matched by their local contract and
             // work form ids.
             return await this.LoadIdMap<ITuple>(
-                $"SELECT {this.IdColumn}, {ContractIdColumn}, {WorkFormIdColumn} FROM {this.TableName}",
+                $"SELECT {IdColumn}, {ContractIdColumn}, {WorkFormIdColumn} FROM {this.TableName}",
                 r => System.Tuple.Create(
                     r.GetInt64(ContractIdColumn),
                     r.GetInt64(WorkFormIdColumn)),
