@@ -71,7 +71,7 @@ public static class DataActionExecutorExtensions
         // The cache holds the task rather than the result, so concurrent callers with the same key
         // share one execution instead of each running the action. The token, file path and line
         // number come from whichever caller creates the entry.
-        return cacheSpec.Cache.GetOrCreateAsyncLazy(cacheSpec.Key,
+        return cacheSpec.Cache.GetOrCreateAsyncLazy<TResult>(cacheSpec.Key,
         factory: entry =>
         {
             // Options are applied to the entry before the factory is returned, so expiry and size
@@ -97,7 +97,7 @@ public static class DataActionExecutorExtensions
         if (action is null) throw new ArgumentNullException(nameof(action));
         if (cacheSpec is null) throw new ArgumentNullException(nameof(cacheSpec));
 
-        return cacheSpec.Cache.GetOrCreateAsyncLazy(cacheSpec.Key,
+        return cacheSpec.Cache.GetOrCreateAsyncLazy<TResult>(cacheSpec.Key,
         factory: entry =>
         {
             cacheSpec.Options?.Invoke(entry);

@@ -35,6 +35,22 @@ public static partial class LotoCaseOwnershipQueryExtensions
     }
 
     /// <summary>
+    /// Gets SR identifiers the user owns for LOTO My Cases: those assigned to the user, and with
+    /// <see cref="LotoMyCaseOwnershipMode.CreatedAssignedOrWatched"/> also those the user created.
+    /// The local database keeps no watch rows, so watched cases count only once assigned or created.
+    /// </summary>
+    public static IQueryable<long> GetLotoMySrIdsForUserId(
+        this DataContext dc,
+        long userId,
+        LotoMyCaseOwnershipMode ownershipMode)
+    {
+        var assigned = dc.GetAssignedSrIdsForUserId(userId);
+        return ownershipMode.IncludesCreatedOrWatchedCases()
+            ? assigned.Union(dc.Set<SR>().Where(sr => sr.CreatedById == userId).Select(sr => sr.Id))
+            : assigned;
+    }
+
+    /// <summary>
     /// Filters case-list models for LOTO My-only ownership.
     /// </summary>
     public static IQueryable<T> WhereLotoMyOwnershipMatches<T>(

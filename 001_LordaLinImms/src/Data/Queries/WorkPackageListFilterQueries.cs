@@ -16,7 +16,8 @@ public static class WorkPackageListFilterQueries
 	const string WorkPackageListViewModelCacheKeyOwner = "LordaLin.Imms.ViewModels.WorkPackageListViewModel";
 
 	/// <summary>
-	/// Returns all active users assigned to at least one SR in a Work Package, ordered by name.
+	/// Returns the users assigned to at least one SR in a Work Package, ordered by name (the local
+	/// user rows carry no active flag).
 	/// </summary>
 	public static Task<List<FilterIdNameListModel>> GetAssignedWorkPackageUsersAsync(this DataContext dc, CancellationToken ct)
 	{
@@ -30,7 +31,7 @@ public static class WorkPackageListFilterQueries
 
 				return await dc.Users
 					.AsNoTracking()
-					.Where(user => user.IsActive && user.AssignedSRs.Any(sr => sr.Category != null && sr.Category.Type == MaintenanceCategoryType.Task))
+					.Where(user => dc.Set<SRAssignee>().Any(a => a.UserId == user.Id && a.Sr != null && a.Sr.Category != null && a.Sr.Category.Type == MaintenanceCategoryType.Task))
 					.OrderBy(user => user.Name ?? string.Empty)
 					.Select(user => new FilterIdNameListModel
 					{
