@@ -37,7 +37,7 @@ public class V0113_ProductionCellUsersEnableRecentCases : DbUp.Engine.IScript
         if (hasUserSession?.UserProfile?.Sessions == null) return string.Empty;
 
         var userSessions = hasUserSession.UserProfile.Sessions.Where(userSession =>
-            userSession.DataLoaderType == DataLoader.DataLoaderType.ProductionCell);
+            userSession.DataLoaderType == Utilities.DataLoader.DataLoaderType.ProductionCell);
         // Only ProductionCell sessions are changed. An existing value, true or false, is kept, so
         // running this again never overrides a choice the user has already made.
         foreach (var userSession in userSessions)
