@@ -1,0 +1,122 @@
+using LordaLin.Imms.Client;
+using LordaLin.Imms.Data;
+using LordaLin.Imms.CompiledModel;
+using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Data.Extensions;
+using LordaLin.Imms.Data.Import;
+using LordaLin.Imms.Utilities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace LordaLin.Imms.Tests;
+
+public class DataJobTests : IDisposable
+{
+    private readonly string folder = Directory.CreateTempSubdirectory("imms-data-").FullName;
+
+    public void Dispose()
+    {
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        Directory.Delete(folder, recursive: true);
+    }
+
+    /// <summary>A database made as the program makes it: the embedded scripts, then the code migrations, with the compiled model.</summary>
+    private async Task<DataContextManager> NewDatabaseAsync()
+    {
+        var options = new DbContextOptionsBuilder<DataContext>().UseModel(DataContextModel.Instance).Options;
+        var scripts = new CustomEmbeddedScriptAndCodeProvider(new ServiceFactory(new ServiceCollection().BuildServiceProvider()));
+        var manager = new DataContextManager(options, scripts);
+        await manager.Initialize(Path.Combine(folder, "imms.db"), DbInitStrategy.PerformUpgrade);
+        return manager;
+    }
+
+    private static User UserWithPermission(string entity, PermissionMode mode, bool global, params long[] contractIds) => new()
+    {
+        Permissions =
+        [
+            new UserPermission
+            {
+                Entity = entity,
+                Mode = mode,
+                Global = global,
+                Contracts = contractIds.Select(id => new UserPermissionContract { ContractId = id }).ToList(),
+            },
+        ],
+    };
+
+    [Fact]
+    public async Task NewDatabaseRoundTripsAnEntityWithItsRelations()
+    {
+        var manager = await NewDatabaseAsync();
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var user = new User { SyncId = 41, Name = "tech" };
+            user.Permissions = [new UserPermission { SyncId = 42, Entity = PermissionTypes.Drawing, Mode = PermissionMode.Read, Global = true, User = user }];
+            dc.Add(user);
+            await dc.SaveChangesAsync();
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var user = await dc.Users.GetUserPermissions().SingleAsync(it => it.SyncId == 41);
+            Assert.Equal("tech", user.Name);
+            var permission = Assert.Single(user.Permissions);
+            Assert.Equal(PermissionMode.Read, permission.Mode);
+            Assert.True(user.CanReadDrawing());
+        }
+
+        await manager.Close();
+    }
+
+    [Fact]
+    public async Task ImportStoresDownloadedDtosAndUpdatesThemBySyncId()
+    {
+        var manager = await NewDatabaseAsync();
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var import = DataImport.NewDataModelImport(dc)
+                .AddRange([new LocationType_DTO { Id = 7, Name = "Building", CanBeRoot = true }, new LocationType_DTO { Id = 8, Name = "Room" }])
+                .Build();
+            await import.RunImport(dc);
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var import = DataImport.NewDataModelImport(dc)
+                .Add(new LocationType_DTO { Id = 8, Name = "Office" })
+                .Build();
+            await import.RunImport(dc);
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var names = await dc.Set<LocationType>().OrderBy(it => it.SyncId).Select(it => new { it.SyncId, it.Name, it.CanBeRoot }).ToListAsync();
+            Assert.Equal(2, names.Count);
+            Assert.Equal((7L, "Building", true), (names[0].SyncId!.Value, names[0].Name, names[0].CanBeRoot));
+            Assert.Equal((8L, "Office"), (names[1].SyncId!.Value, names[1].Name));
+        }
+
+        await manager.Close();
+    }
+
+    [Fact]
+    public void ContractPermissionCoversOnlyItsContractsAndGlobalCoversAll()
+    {
+        var scoped = UserWithPermission(PermissionTypes.Drawing, PermissionMode.Read, global: false, 5);
+        Assert.True(scoped.CanReadDrawing(5));
+        Assert.False(scoped.CanReadDrawing(6));
+        Assert.False(scoped.HasPermission(PermissionTypes.Drawing, PermissionMode.Create, 5L));
+
+        var global = UserWithPermission(PermissionTypes.Drawing, PermissionMode.Read, global: true);
+        Assert.True(global.CanReadDrawing(6));
+    }
+
+    [Fact]
+    public void PermissionsNotLoadedAreAnErrorNotADenial()
+    {
+        var user = new User { Permissions = null };
+        Assert.Throws<InvalidOperationException>(() => user.HasPermission(PermissionTypes.Drawing, PermissionMode.Read, 5L));
+    }
+}
