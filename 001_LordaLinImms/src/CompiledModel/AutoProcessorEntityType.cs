@@ -5,7 +5,7 @@ namespace LordaLin.Imms.CompiledModel;
 /// file.
 /// </summary>
 [global::Microsoft.EntityFrameworkCore.Infrastructure.EntityFrameworkInternal]
-public class AutoProcessorEntityType
+public partial class AutoProcessorEntityType
 {
     /// <summary>
     /// CreatedById is an optional link to a user; deleting that user sets it to null and keeps the

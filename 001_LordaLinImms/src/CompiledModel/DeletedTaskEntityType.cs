@@ -6,7 +6,7 @@ namespace LordaLin.Imms.CompiledModel
     using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
     
     [EntityFrameworkInternal]
-    public class DeletedTaskEntityType
+    public partial class DeletedTaskEntityType
     {
     
         /// <summary>

@@ -477,7 +477,7 @@ namespace LordaLin.Imms.CompiledModel
             var lastUpdate = declaringEntityType.AddNavigation("LastUpdate",
                 runtimeForeignKey,
                 onDependent: true,
-                typeof(DeviceUpdate),
+                typeof(LordaLin.Imms.Data.Entities.DeviceUpdate),
                 propertyInfo: typeof(DeviceBase).GetProperty("LastUpdate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(DeviceBase).GetField("lastUpdate", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);

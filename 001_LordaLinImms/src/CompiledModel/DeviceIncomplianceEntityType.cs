@@ -17,7 +17,7 @@ namespace LordaLin.Imms.CompiledModel
     /// Holds the foreign key and table settings for DeviceIncompliance.
     /// </summary>
     [EntityFrameworkInternal]
-    public class DeviceIncomplianceEntityType
+    public partial class DeviceIncomplianceEntityType
     {
         /// <summary>
         /// Cascade means deleting a device deletes its compliance findings. DeviceId must exist on

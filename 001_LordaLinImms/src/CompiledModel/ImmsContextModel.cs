@@ -179,7 +179,7 @@ namespace LordaLin.Imms.CompiledModel
     }
 
     [EntityFrameworkInternal]
-    public class ChoiceSetEntityType
+    public partial class ChoiceSetEntityType
     {
         public static void CreateAnnotations(RuntimeEntityType runtimeEntityType)
         {

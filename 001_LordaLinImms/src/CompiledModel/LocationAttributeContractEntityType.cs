@@ -122,7 +122,7 @@ namespace LordaLin.Imms.CompiledModel
             var attribute = declaringEntityType.AddNavigation("Attribute",
                 runtimeForeignKey,
                 onDependent: true,
-                targetEntityType: typeof(global::LordaLin.Imms.Data.Entities.LocationAttribute),
+                clrType: typeof(global::LordaLin.Imms.Data.Entities.LocationAttribute),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavAttributeContract<global::LordaLin.Imms.Data.Entities.LocationAttribute>).GetProperty("Attribute", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavAttributeContract<global::LordaLin.Imms.Data.Entities.LocationAttribute>).GetField("<Attribute>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
@@ -133,7 +133,7 @@ namespace LordaLin.Imms.CompiledModel
             var attributeContractsInverse = principalEntityType.AddNavigation("Contracts",
                 runtimeForeignKey,
                 onDependent: false,
-                targetEntityType: typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.LocationAttributeContract>),
+                clrType: typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.LocationAttributeContract>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.LocationAttribute).GetProperty("Contracts", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.LocationAttribute).GetField("contracts", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
@@ -153,7 +153,7 @@ namespace LordaLin.Imms.CompiledModel
             var contract = declaringEntityType.AddNavigation("Contract",
                 runtimeForeignKey,
                 onDependent: true,
-                targetEntityType: typeof(global::LordaLin.Imms.Data.Entities.Contract),
+                clrType: typeof(global::LordaLin.Imms.Data.Entities.Contract),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavAttributeContract<global::LordaLin.Imms.Data.Entities.LocationAttribute>).GetProperty("Contract", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavAttributeContract<global::LordaLin.Imms.Data.Entities.LocationAttribute>).GetField("<Contract>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);

@@ -291,7 +291,7 @@ namespace LordaLin.Imms.CompiledModel
             var createdBy = declaringEntityType.AddNavigation("CreatedBy",
                 runtimeForeignKey,
                 onDependent: true,
-                typeof(SecurityUser),
+                typeof(LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(PMRule).GetProperty("CreatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 fieldInfo: typeof(PMRule).GetField("_createdBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
@@ -345,7 +345,7 @@ namespace LordaLin.Imms.CompiledModel
             var updatedBy = declaringEntityType.AddNavigation("UpdatedBy",
                 runtimeForeignKey,
                 onDependent: true,
-                typeof(SecurityUser),
+                typeof(LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(PMRule).GetProperty("UpdatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 fieldInfo: typeof(PMRule).GetField("_updatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 

@@ -18,7 +18,7 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeEntityType = model.AddEntityType(
                 "LordaLin.Imms.Data.Entities.PMTaskUpdate",
-                typeof(PMTaskUpdate),
+                typeof(LordaLin.Imms.Data.Entities.PMTaskUpdate),
                 baseEntityType,
                 changeTrackingStrategy: ChangeTrackingStrategy.ChangingAndChangedNotificationsWithOriginalValues,
                 discriminatorProperty: "DTYPE",

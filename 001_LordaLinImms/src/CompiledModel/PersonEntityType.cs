@@ -4,7 +4,7 @@
 namespace LordaLin.Imms.CompiledModel
 {
     [global::Microsoft.EntityFrameworkCore.Infrastructure.EntityFrameworkInternal]
-    public class PersonEntityType
+    public partial class PersonEntityType
     {
         /// <summary>
         /// Sets only the relational annotations, with the table named Person; it declares no

@@ -4,7 +4,7 @@
 namespace LordaLin.Imms.CompiledModel
 {
     [global::Microsoft.EntityFrameworkCore.Infrastructure.EntityFrameworkInternal]
-    public class PersonHistoryEntityType
+    public partial class PersonHistoryEntityType
     {
         /// <summary>
         /// Same shape as the Person annotations, but the rows go to the PersonHistory table

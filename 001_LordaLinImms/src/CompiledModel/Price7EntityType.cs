@@ -77,7 +77,7 @@ namespace LordaLin.Imms.CompiledModel
             var costNavigation = principalEntityType.AddNavigation("Cost",
                 runtimeForeignKey,
                 onDependent: false,
-                targetEntityType: typeof(LordaLin.Imms.Data.Entities.Price),
+                clrType: typeof(LordaLin.Imms.Data.Entities.Price),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.ResourceBase).GetProperty("Cost", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.ResourceBase).GetField("_cost", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Static),
                 propertyAccessMode: PropertyAccessMode.Field,

@@ -77,7 +77,7 @@ namespace LordaLin.Imms.CompiledModel
             var hourlyRateNavigation = principalEntityType.AddNavigation("HourlyRate",
                 runtimeForeignKey,
                 onDependent: false,
-                targetEntityType: typeof(LordaLin.Imms.Data.Entities.Price),
+                clrType: typeof(LordaLin.Imms.Data.Entities.Price),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.BillableLabor).GetProperty("HourlyRate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.BillableLabor).GetField("hourlyRate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Static),
                 propertyAccessMode: PropertyAccessMode.Field,

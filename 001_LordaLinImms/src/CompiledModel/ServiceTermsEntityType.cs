@@ -8,7 +8,7 @@ namespace LordaLin.Imms.CompiledModel;
 ///     Internal data structure to hold the static model data that describes this entity.
 /// </summary>
 [global::Microsoft.EntityFrameworkCore.Infrastructure.EntityFrameworkInternal]
-public class ServiceTermsEntityType
+public partial class ServiceTermsEntityType
 {
     /// <summary>
     /// PaymentTerms is optional for service terms. SetNull clears PaymentTermsId on tracked and

@@ -4,7 +4,7 @@
 namespace LordaLin.Imms.CompiledModel
 {
     [global::Microsoft.EntityFrameworkCore.Infrastructure.EntityFrameworkInternalAttribute]
-    public class TaskEntityType
+    public partial class TaskEntityType
     {
         /// <summary>
         /// Every CreateForeignKeyN expects the principal type to already have a key on its "Id"

@@ -10,7 +10,7 @@ using LordaLin.Imms.Data.Entities;
 namespace LordaLin.Imms.CompiledModel
 {
     [global::Microsoft.EntityFrameworkCore.Infrastructure.EntityFrameworkInternal]
-    public class TaskSetEntityType
+    public partial class TaskSetEntityType
     {
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {

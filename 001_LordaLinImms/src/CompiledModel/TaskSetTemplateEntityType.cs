@@ -3,7 +3,7 @@
 namespace LordaLin.Imms.CompiledModel
 {
     [global::Microsoft.EntityFrameworkCore.Infrastructure.EntityFrameworkInternalAttribute]
-    public class TaskSetTemplateEntityType
+    public partial class TaskSetTemplateEntityType
     {
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {

@@ -21,7 +21,7 @@ namespace LordaLin.Imms.CompiledModel
     /// the properties and keys it refers to by name must already be on the entity type.
     /// </summary>
     [EntityFrameworkInternal]
-    public class TaskTemplateEntityType
+    public partial class TaskTemplateEntityType
     {
         /// <summary>
         /// Links CreatedById to User.Id. Deleting a user sets CreatedById to null and keeps the

@@ -1,7 +1,7 @@
 namespace LordaLin.Imms.CompiledModel
 {
     [global::Microsoft.EntityFrameworkCore.Infrastructure.EntityFrameworkInternalAttribute]
-    public class WorkFormDataEntityType
+    public partial class WorkFormDataEntityType
     {
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {

@@ -20,7 +20,7 @@ namespace LordaLin.Imms.CompiledModel
     ///     </para>
     /// </summary>
     [EntityFrameworkInternal]
-    public class WorkFormRevisionEntityType
+    public partial class WorkFormRevisionEntityType
     {
         /// <summary>
         /// Links each revision to its parent work form through FormId, which must match the Id key
