@@ -3,10 +3,13 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.CompiledModel;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
+using LordaLin.Imms.Data.Extensions.Permissions;
 using LordaLin.Imms.Data.Import;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.Extensions.DependencyInjection;
+using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Tests;
 
@@ -51,19 +54,20 @@ public class DataJobTests : IDisposable
 
         await using (var dc = await manager.NewDataContext())
         {
-            var user = new User { SyncId = 41, Name = "tech" };
-            user.Permissions = [new UserPermission { SyncId = 42, Entity = PermissionTypes.Drawing, Mode = PermissionMode.Read, Global = true, User = user }];
-            dc.Add(user);
+            var building = new LocationType { SyncId = 7, Name = "Building", CanBeRoot = true };
+            var room = new LocationType { SyncId = 8, Name = "Room" };
+            room.AllowedParents = new ObservableHashSet<LocationTypeParent> { new() { Type = room, Parent = building } };
+            dc.AddRange(building, room);
             await dc.SaveChangesAsync();
         }
 
         await using (var dc = await manager.NewDataContext())
         {
-            var user = await dc.Users.GetUserPermissions().SingleAsync(it => it.SyncId == 41);
-            Assert.Equal("tech", user.Name);
-            var permission = Assert.Single(user.Permissions);
-            Assert.Equal(PermissionMode.Read, permission.Mode);
-            Assert.True(user.CanReadDrawing());
+            var room = await dc.Set<LocationType>().Include(it => it.AllowedParents).ThenInclude(it => it.Parent).SingleAsync(it => it.SyncId == 8);
+            Assert.Equal("Room", room.Name);
+            var parent = Assert.Single(room.AllowedParents);
+            Assert.Equal("Building", parent.Parent!.Name);
+            Assert.True(parent.Parent.CanBeRoot);
         }
 
         await manager.Close();

@@ -73,7 +73,7 @@ namespace LordaLin.Imms.CompiledModel
                 "ChildrenCount",
                 typeof(int),
                 typeof(HierarchicalObject<Asset>).GetProperty("ChildrenCount", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(HierarchicalObject<Asset>).GetField("<ChildrenCount>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(HierarchicalObject<Asset>).GetField("childrenCount", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 sentinel: 0);
             var conditionCodeId = runtimeEntityType.AddProperty(
@@ -97,7 +97,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Confirmed",
                 typeof(DateTime?),
                 typeof(AssetBase).GetProperty("Confirmed", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<Confirmed>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("confirmed", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -105,14 +105,14 @@ namespace LordaLin.Imms.CompiledModel
                 "CostCode",
                 typeof(string),
                 typeof(AssetBase).GetProperty("CostCode", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<CostCode>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("costCode", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "Created",
                 typeof(DateTime?),
                 typeof(AssetBase).GetProperty("Created", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<Created>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("created", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -129,7 +129,7 @@ namespace LordaLin.Imms.CompiledModel
                 "CustomFieldsMissing",
                 typeof(bool),
                 typeof(AssetHistory).GetProperty("CustomFieldsMissing", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetHistory).GetField("<CustomFieldsMissing>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetHistory).GetField("customFieldsMissing", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 sentinel: false);
             // The stored text is limited to 4096 characters.
@@ -137,7 +137,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Description",
                 typeof(string),
                 typeof(HierarchicalObject<Asset>).GetProperty("Description", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(HierarchicalObject<Asset>).GetField("<Description>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(HierarchicalObject<Asset>).GetField("description", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 4096);
@@ -145,14 +145,14 @@ namespace LordaLin.Imms.CompiledModel
                 "Disabled",
                 typeof(bool),
                 typeof(HierarchicalObject<Asset>).GetProperty("Disabled", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(HierarchicalObject<Asset>).GetField("<Disabled>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(HierarchicalObject<Asset>).GetField("disabled", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 sentinel: false);
             runtimeEntityType.AddProperty(
                 "Expires",
                 typeof(DateTime?),
                 typeof(AssetBase).GetProperty("Expires", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<Expires>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("expires", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -162,7 +162,7 @@ namespace LordaLin.Imms.CompiledModel
                 "FullPathName",
                 typeof(string),
                 typeof(HierarchicalObject<Asset>).GetProperty("FullPathName", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(HierarchicalObject<Asset>).GetField("<FullPathName>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(HierarchicalObject<Asset>).GetField("fullPathName", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -170,14 +170,14 @@ namespace LordaLin.Imms.CompiledModel
                 "Job",
                 typeof(string),
                 typeof(AssetBase).GetProperty("Job", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<Job>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("job", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "LastModified",
                 typeof(DateTime?),
                 typeof(AssetBase).GetProperty("LastModified", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<LastModified>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("lastModified", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -199,7 +199,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Leased",
                 typeof(bool),
                 typeof(AssetBase).GetProperty("Leased", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<Leased>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("leased", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 sentinel: false);
             var locationId = runtimeEntityType.AddProperty(
@@ -213,7 +213,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Manufactured",
                 typeof(DateTime?),
                 typeof(AssetBase).GetProperty("Manufactured", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<Manufactured>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("manufactured", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -228,7 +228,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Name",
                 typeof(string),
                 typeof(HierarchicalObject<Asset>).GetProperty("Name", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(HierarchicalObject<Asset>).GetField("<Name>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(HierarchicalObject<Asset>).GetField("name", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true);
             var ownerId = runtimeEntityType.AddProperty(
@@ -249,7 +249,7 @@ namespace LordaLin.Imms.CompiledModel
                 "PerSKURemain",
                 typeof(float?),
                 typeof(AssetBase).GetProperty("PerSKURemain", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<PerSKURemain>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("perSKURemain", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true);
             var previousId = runtimeEntityType.AddProperty(
@@ -263,42 +263,42 @@ namespace LordaLin.Imms.CompiledModel
                 "Purchased",
                 typeof(bool),
                 typeof(AssetBase).GetProperty("Purchased", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<Purchased>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("purchased", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 sentinel: false);
             runtimeEntityType.AddProperty(
                 "SerialNum",
                 typeof(string),
                 typeof(AssetBase).GetProperty("SerialNum", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<SerialNum>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("serialNum", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "ServiceHours",
                 typeof(int?),
                 typeof(AssetBase).GetProperty("ServiceHours", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<ServiceHours>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("serviceHours", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "SkuCount",
                 typeof(int?),
                 typeof(AssetBase).GetProperty("SkuCount", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<SkuCount>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("skuCount", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "SkuFraction",
                 typeof(float?),
                 typeof(AssetBase).GetProperty("SkuFraction", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<SkuFraction>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("skuFraction", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "SortFullPathName",
                 typeof(string),
                 typeof(HierarchicalObject<Asset>).GetProperty("SortFullPathName", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(HierarchicalObject<Asset>).GetField("<SortFullPathName>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(HierarchicalObject<Asset>).GetField("sortFullPathName", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -306,7 +306,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SortName",
                 typeof(string),
                 typeof(HierarchicalObject<Asset>).GetProperty("SortName", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(HierarchicalObject<Asset>).GetField("<SortName>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(HierarchicalObject<Asset>).GetField("sortName", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 10485760);
@@ -342,14 +342,14 @@ namespace LordaLin.Imms.CompiledModel
                 "Tag",
                 typeof(string),
                 typeof(AssetBase).GetProperty("Tag", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<Tag>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("tag", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true);
             runtimeEntityType.AddProperty(
                 "UnderWarranty",
                 typeof(bool),
                 typeof(AssetBase).GetProperty("UnderWarranty", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<UnderWarranty>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("underWarranty", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 sentinel: false);
             // The stored text is limited to 8000 characters.
@@ -357,7 +357,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UpdateNotes",
                 typeof(string),
                 typeof(AssetBase).GetProperty("UpdateNotes", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<UpdateNotes>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("updateNotes", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 8000);
@@ -365,7 +365,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Updated",
                 typeof(DateTime?),
                 typeof(AssetBase).GetProperty("Updated", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<Updated>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("updated", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true,
                 valueConverter: new DateTimeValueConverter());
@@ -380,7 +380,7 @@ namespace LordaLin.Imms.CompiledModel
                 "UsefulHours",
                 typeof(int?),
                 typeof(AssetBase).GetProperty("UsefulHours", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<UsefulHours>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("usefulHours", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true);
             // The limit is 36 characters, the length of a GUID written as text with hyphens.
@@ -388,7 +388,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 typeof(HierarchicalObject<Asset>).GetProperty("Uuid", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(HierarchicalObject<Asset>).GetField("<Uuid>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(HierarchicalObject<Asset>).GetField("uuid", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36);
@@ -479,7 +479,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Asset),
                 typeof(AssetHistory).GetProperty("Asset", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetHistory).GetField("<Asset>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetHistory).GetField("asset", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -503,7 +503,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 typeof(AssetBase).GetProperty("AssignedTo", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<AssignedTo>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("assignedTo", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -526,7 +526,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetConditionCode),
                 typeof(AssetBase).GetProperty("ConditionCode", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<ConditionCode>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("conditionCode", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -549,7 +549,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 typeof(AssetBase).GetProperty("ConfirmBy", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<ConfirmBy>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("confirmBy", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -572,7 +572,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 typeof(AssetBase).GetProperty("CreatedBy", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<CreatedBy>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("createdBy", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -598,7 +598,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetStateUpdateRecord),
                 typeof(AssetBase).GetProperty("LastStateUpdate", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<LastStateUpdate>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("lastStateUpdate", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -624,7 +624,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetUpdate),
                 typeof(AssetBase).GetProperty("LastUpdate", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<LastUpdate>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("lastUpdate", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -647,7 +647,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Location),
                 typeof(AssetBase).GetProperty("Location", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<Location>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("location", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -670,7 +670,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetModel),
                 typeof(AssetBase).GetProperty("Model", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<Model>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("model", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -694,7 +694,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Organization),
                 typeof(AssetBase).GetProperty("Owner", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<Owner>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("owner", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -718,7 +718,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Asset),
                 typeof(AssetBase).GetProperty("Parent", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<Parent>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("parent", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -744,7 +744,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetHistory),
                 typeof(AssetHistory).GetProperty("Previous", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetHistory).GetField("<Previous>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetHistory).GetField("previous", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -767,7 +767,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(AssetState),
                 typeof(AssetBase).GetProperty("State", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<State>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("state", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -790,7 +790,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(User),
                 typeof(AssetBase).GetProperty("UpdatedBy", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(AssetBase).GetField("<UpdatedBy>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(AssetBase).GetField("updatedBy", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);

@@ -78,7 +78,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.EavAttribute),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<LordaLin.Imms.Data.Entities.FileMetaData>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<LordaLin.Imms.Data.Entities.FileMetaData>).GetField("<Attribute>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<LordaLin.Imms.Data.Entities.FileMetaData>).GetField("_attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
             principalEntityType.AddNavigation("HistoryFiles",
                 runtimeForeignKey,
                 onDependent: false,

@@ -47,7 +47,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Entity",
                 typeof(long?),
                 typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLogEntity).GetProperty("Entity", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLogEntity).GetField("entity", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLogEntity).GetField("_entity", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -58,7 +58,7 @@ namespace LordaLin.Imms.CompiledModel
                 "EntityType",
                 typeof(global::LordaLin.Imms.Client.AssetIssueJobEntityType?),
                 typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLogEntity).GetProperty("EntityType", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLogEntity).GetField("entityType", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLogEntity).GetField("_entityType", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string),

@@ -107,7 +107,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(EavAttribute),
                 typeof(EavValue<FileMetaData>).GetProperty("Attribute", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(EavValue<FileMetaData>).GetField("<Attribute>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance));
+                typeof(EavValue<FileMetaData>).GetField("_attribute", BindingFlags.NonPublic | BindingFlags.Instance));
 
             return runtimeForeignKey;
         }

@@ -106,7 +106,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Status",
                 typeof(global::LordaLin.Imms.Data.Entities.FeedbackStatus),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.FeedbackJob).GetProperty("Status", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.FeedbackJob).GetField("status", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.FeedbackJob).GetField("<Status>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 providerPropertyType: typeof(string));
             // Status is stored as text, so the sentinel is given in provider form and converted
             // back to a FeedbackStatus. An entity whose Status still equals that value counts as

@@ -46,7 +46,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Height",
                 typeof(float?),
                 propertyInfo: typeof(Dimensions).GetProperty("Height", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Dimensions).GetField("<Height>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Dimensions).GetField("_height", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -54,7 +54,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Length",
                 typeof(float?),
                 propertyInfo: typeof(Dimensions).GetProperty("Length", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Dimensions).GetField("<Length>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Dimensions).GetField("_length", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);
@@ -62,7 +62,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Units",
                 typeof(MeasureUnit?),
                 propertyInfo: typeof(Dimensions).GetProperty("Units", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Dimensions).GetField("<Units>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Dimensions).GetField("_units", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -70,7 +70,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Width",
                 typeof(float?),
                 propertyInfo: typeof(Dimensions).GetProperty("Width", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Dimensions).GetField("<Width>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Dimensions).GetField("_width", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 sentinel: null);

@@ -33,7 +33,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.User),
                 typeof(LordaLin.Imms.Data.Entities.DeletedEntity).GetProperty("DeletedBy", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
-                typeof(LordaLin.Imms.Data.Entities.DeletedEntity).GetField("<DeletedBy>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
+                typeof(LordaLin.Imms.Data.Entities.DeletedEntity).GetField("deletedBy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
                 PropertyAccessMode.PreferField,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -61,7 +61,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.WorkForm),
                 typeof(LordaLin.Imms.Data.Entities.DeletedTask).GetProperty("Form", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
-                typeof(LordaLin.Imms.Data.Entities.DeletedTask).GetField("<Form>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
+                typeof(LordaLin.Imms.Data.Entities.DeletedTask).GetField("form", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
                 PropertyAccessMode.PreferField,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -89,7 +89,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.TaskTemplate),
                 typeof(LordaLin.Imms.Data.Entities.DeletedTask).GetProperty("TaskTemplate", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
-                typeof(LordaLin.Imms.Data.Entities.DeletedTask).GetField("<TaskTemplate>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
+                typeof(LordaLin.Imms.Data.Entities.DeletedTask).GetField("taskTemplate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
                 PropertyAccessMode.PreferField,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);

@@ -76,7 +76,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(LordaLin.Imms.Data.Entities.DeploymentData),
                 typeof(LordaLin.Imms.Data.Entities.DeploymentHistory).GetProperty("UninstallData", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
-                typeof(LordaLin.Imms.Data.Entities.DeploymentHistory).GetField("<UninstallData>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
+                typeof(LordaLin.Imms.Data.Entities.DeploymentHistory).GetField("uninstallData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
                 PropertyAccessMode.PreferField,
                 eagerLoaded: true);
 
@@ -103,7 +103,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.SR),
                 typeof(LordaLin.Imms.Data.Entities.DeploymentData).GetProperty("Sr", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
-                typeof(LordaLin.Imms.Data.Entities.DeploymentData).GetField("<Sr>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
+                typeof(LordaLin.Imms.Data.Entities.DeploymentData).GetField("sr", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
                 PropertyAccessMode.PreferField,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -130,7 +130,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.WT),
                 typeof(LordaLin.Imms.Data.Entities.DeploymentData).GetProperty("Wt", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
-                typeof(LordaLin.Imms.Data.Entities.DeploymentData).GetField("<Wt>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
+                typeof(LordaLin.Imms.Data.Entities.DeploymentData).GetField("wt", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!,
                 PropertyAccessMode.PreferField,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);

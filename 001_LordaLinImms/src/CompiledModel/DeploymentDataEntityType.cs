@@ -114,7 +114,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(DeploymentData),
                 typeof(DeploymentHistory).GetProperty("InstallData", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(DeploymentHistory).GetField("<InstallData>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(DeploymentHistory).GetField("installData", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.Field,
                 eagerLoaded: true,
                 lazyLoadingEnabled: true);
@@ -134,7 +134,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(SR),
                 typeof(DeploymentData).GetProperty("Sr", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(DeploymentData).GetField("<Sr>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(DeploymentData).GetField("sr", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -154,7 +154,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(WT),
                 typeof(DeploymentData).GetProperty("Wt", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(DeploymentData).GetField("<Wt>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(DeploymentData).GetField("wt", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);

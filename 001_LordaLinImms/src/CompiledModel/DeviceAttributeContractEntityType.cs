@@ -131,7 +131,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceAttribute),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.EavAttributeContract<LordaLin.Imms.Data.Entities.DeviceAttribute>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavAttributeContract<LordaLin.Imms.Data.Entities.DeviceAttribute>).GetField("<Attribute>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavAttributeContract<LordaLin.Imms.Data.Entities.DeviceAttribute>).GetField("_attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -172,7 +172,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Contract),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.EavAttributeContract<LordaLin.Imms.Data.Entities.DeviceAttribute>).GetProperty("Contract", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavAttributeContract<LordaLin.Imms.Data.Entities.DeviceAttribute>).GetField("<Contract>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavAttributeContract<LordaLin.Imms.Data.Entities.DeviceAttribute>).GetField("_contract", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);

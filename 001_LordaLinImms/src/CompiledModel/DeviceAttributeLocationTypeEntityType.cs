@@ -132,14 +132,14 @@ namespace LordaLin.Imms.CompiledModel
 
             var attribute = declaringEntityType.AddNavigation("Attribute", runtimeForeignKey, onDependent: true, typeof(EavAttribute),
                 typeof(EavAttributeCondition).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(EavAttributeCondition).GetField("<Attribute>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(EavAttributeCondition).GetField("_attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             // Registers the inverse collection on the principal, so loading a DeviceAttribute can
             // fill LocationTypes with these link rows.
             var locationTypes = principalEntityType.AddNavigation("LocationTypes", runtimeForeignKey, onDependent: false, typeof(ICollection<DeviceAttributeLocationType>),
                 typeof(DeviceAttribute).GetProperty("LocationTypes", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(DeviceAttribute).GetField("<LocationTypes>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(DeviceAttribute).GetField("locationTypes", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -155,7 +155,7 @@ namespace LordaLin.Imms.CompiledModel
 
             var locationType = declaringEntityType.AddNavigation("LocationType", runtimeForeignKey, onDependent: true, typeof(LocationType),
                 typeof(DeviceAttributeLocationType).GetProperty("LocationType", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(DeviceAttributeLocationType).GetField("<LocationType>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(DeviceAttributeLocationType).GetField("locationType", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -77,7 +77,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<System.DateTime>).GetProperty("Uuid", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<System.DateTime>).GetField("<Uuid>k__BackingField", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<System.DateTime>).GetField("_uuid", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 maxLength: 36);
@@ -146,7 +146,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.EavAttribute),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<System.DateTime>).GetProperty("Attribute", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<System.DateTime>).GetField("<Attribute>k__BackingField", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<System.DateTime>).GetField("_attribute", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
                 eagerLoaded: true);
 
             return runtimeForeignKey;

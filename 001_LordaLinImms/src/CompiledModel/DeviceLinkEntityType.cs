@@ -168,7 +168,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.EntityLink<LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.DeviceLinkType>).GetProperty("Uuid", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EntityLink<LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.DeviceLinkType>).GetField("<Uuid>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EntityLink<LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.DeviceLinkType>).GetField("_uuid", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 nullable: true,
                 maxLength: 36,
                 sentinel: null);
@@ -246,7 +246,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Device),
                 typeof(LordaLin.Imms.Data.Entities.EntityLink<LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.DeviceLinkType>).GetProperty("From", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EntityLink<LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.DeviceLinkType>).GetField("<From>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EntityLink<LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.DeviceLinkType>).GetField("_from", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -265,7 +265,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Device),
                 typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetProperty("FromPoint", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("<FromPoint>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("_fromPoint", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -282,7 +282,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Device),
                 typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetProperty("FromPort", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("<FromPort>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("_fromPort", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -301,7 +301,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceLinkUpdate),
                 typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetProperty("LastUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("<LastUpdate>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("_lastUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -320,7 +320,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Device),
                 typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetProperty("Provider", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("<Provider>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("_provider", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -339,7 +339,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElement),
                 typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetProperty("Template", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("<Template>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("_template", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -358,7 +358,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Device),
                 typeof(LordaLin.Imms.Data.Entities.EntityLink<LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.DeviceLinkType>).GetProperty("To", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EntityLink<LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.DeviceLinkType>).GetField("<To>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EntityLink<LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.DeviceLinkType>).GetField("_to", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -375,7 +375,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Device),
                 typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetProperty("ToPoint", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("<ToPoint>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("_toPoint", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -392,7 +392,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.Device),
                 typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetProperty("ToPort", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("<ToPort>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceLink).GetField("_toPort", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -411,7 +411,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceLinkType),
                 typeof(LordaLin.Imms.Data.Entities.EntityLink<LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.DeviceLinkType>).GetProperty("Type", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EntityLink<LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.DeviceLinkType>).GetField("<Type>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EntityLink<LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.Device, LordaLin.Imms.Data.Entities.DeviceLinkType>).GetField("_type", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

@@ -97,7 +97,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplate),
                 typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplateDeviceType).GetProperty("DeviceTaskSetTemplate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplateDeviceType).GetField("<DeviceTaskSetTemplate>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplateDeviceType).GetField("deviceTaskSetTemplate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.FieldDuringConstruction);
 
             var deviceTypes = principalEntityType.AddNavigation("DeviceTypes",
@@ -105,7 +105,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.DeviceTaskSetTemplateDeviceType>),
                 typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplate).GetProperty("DeviceTypes", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplate).GetField("<DeviceTypes>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplate).GetField("deviceTypes", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.FieldDuringConstruction);
 
             return runtimeForeignKey;
@@ -124,7 +124,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceType),
                 typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplateDeviceType).GetProperty("DeviceType", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplateDeviceType).GetField("<DeviceType>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplateDeviceType).GetField("deviceType", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.FieldDuringConstruction);
 
             return runtimeForeignKey;

@@ -55,7 +55,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplate),
                 typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplate).GetProperty("Source", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplate).GetField("<Source>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(LordaLin.Imms.Data.Entities.DeviceTaskSetTemplate).GetField("source", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.FieldDuringConstruction);
 
             return runtimeForeignKey;

@@ -121,7 +121,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Drawing),
                 typeof(DrawingPin).GetProperty("Drawing", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(DrawingPin).GetField("<Drawing>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
+                typeof(DrawingPin).GetField("drawing", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

@@ -109,7 +109,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(Journal),
                 typeof(DeviceHistory).GetProperty("Journal", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                typeof(DeviceHistory).GetField("<Journal>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(DeviceHistory).GetField("journal", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
 

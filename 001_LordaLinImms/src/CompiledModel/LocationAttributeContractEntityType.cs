@@ -124,7 +124,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 clrType: typeof(global::LordaLin.Imms.Data.Entities.LocationAttribute),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavAttributeContract<global::LordaLin.Imms.Data.Entities.LocationAttribute>).GetProperty("Attribute", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavAttributeContract<global::LordaLin.Imms.Data.Entities.LocationAttribute>).GetField("<Attribute>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavAttributeContract<global::LordaLin.Imms.Data.Entities.LocationAttribute>).GetField("_attribute", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             // This is the inverse side of the attribute relationship: LocationAttribute.Contracts
@@ -155,7 +155,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 clrType: typeof(global::LordaLin.Imms.Data.Entities.Contract),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavAttributeContract<global::LordaLin.Imms.Data.Entities.LocationAttribute>).GetProperty("Contract", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavAttributeContract<global::LordaLin.Imms.Data.Entities.LocationAttribute>).GetField("<Contract>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavAttributeContract<global::LordaLin.Imms.Data.Entities.LocationAttribute>).GetField("_contract", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
 
             return runtimeForeignKey;

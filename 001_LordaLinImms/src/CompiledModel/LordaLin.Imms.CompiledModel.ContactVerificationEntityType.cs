@@ -28,7 +28,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(Person),
                 propertyInfo: typeof(ContactVerification).GetProperty("Person", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ContactVerification).GetField("<Person>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(ContactVerification).GetField("_person", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             var contactVerifications = principalEntityType.AddNavigation("ContactVerifications",
@@ -36,7 +36,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<ContactVerification>),
                 propertyInfo: typeof(Person).GetProperty("ContactVerifications", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Person).GetField("<ContactVerifications>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Person).GetField("contactVerifications", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -57,7 +57,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(PointOfContact),
                 propertyInfo: typeof(ContactVerification).GetProperty("Poc", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(ContactVerification).GetField("<Poc>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(ContactVerification).GetField("_poc", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             var contactVerifications = principalEntityType.AddNavigation("ContactVerifications",
@@ -65,7 +65,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(ICollection<ContactVerification>),
                 propertyInfo: typeof(PointOfContact).GetProperty("ContactVerifications", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(PointOfContact).GetField("<ContactVerifications>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(PointOfContact).GetField("contactVerifications", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field);
 
             return runtimeForeignKey;

@@ -78,7 +78,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(LordaLin.Imms.Data.Entities.MaterializedPath),
                 propertyInfo: typeof(HierarchicalObject<LordaLin.Imms.Data.Entities.ProblemCause>).GetProperty("MaterializedPath", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public),
-                fieldInfo: typeof(HierarchicalObject<LordaLin.Imms.Data.Entities.ProblemCause>).GetField("<MaterializedPath>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
+                fieldInfo: typeof(HierarchicalObject<LordaLin.Imms.Data.Entities.ProblemCause>).GetField("materializedPath", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true,
                 lazyLoadingEnabled: true);

@@ -76,7 +76,7 @@ namespace LordaLin.Imms.CompiledModel
             principalEntityType.AddNavigation("MaterializedPath", runtimeForeignKey, onDependent: false,
                 typeof(LordaLin.Imms.Data.Entities.MaterializedPath),
                 typeof(LordaLin.Imms.Data.Entities.HierarchicalObject<LordaLin.Imms.Data.Entities.Asset>).GetProperty("MaterializedPath", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(LordaLin.Imms.Data.Entities.HierarchicalObject<LordaLin.Imms.Data.Entities.Asset>).GetField("<MaterializedPath>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(LordaLin.Imms.Data.Entities.HierarchicalObject<LordaLin.Imms.Data.Entities.Asset>).GetField("materializedPath", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.Field,
                 eagerLoaded: true,
                 lazyLoadingEnabled: true);

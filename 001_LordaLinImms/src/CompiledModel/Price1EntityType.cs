@@ -90,7 +90,7 @@ namespace LordaLin.Imms.CompiledModel
                 false,
                 typeof(Price),
                 typeof(Warranty).GetProperty("WarrantyCost", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(Warranty).GetField("<WarrantyCost>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(Warranty).GetField("warrantyCost", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
 

@@ -85,7 +85,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(LordaLin.Imms.Data.Entities.Price),
                 typeof(LordaLin.Imms.Data.Entities.ChargeSummary).GetProperty("GrandTotal", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(LordaLin.Imms.Data.Entities.ChargeSummary).GetField("<GrandTotal>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(LordaLin.Imms.Data.Entities.ChargeSummary).GetField("_grandTotal", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.PreferField,
                 eagerLoaded: true,
                 lazyLoadingEnabled: true);

@@ -83,7 +83,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(LordaLin.Imms.Data.Entities.Price),
                 typeof(LordaLin.Imms.Data.Entities.ChargeSummary).GetProperty("TotalBillableLaborCharge", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(LordaLin.Imms.Data.Entities.ChargeSummary).GetField("<TotalBillableLaborCharge>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(LordaLin.Imms.Data.Entities.ChargeSummary).GetField("_totalBillableLaborCharge", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.PreferField,
                 eagerLoaded: true,
                 lazyLoadingEnabled: true);

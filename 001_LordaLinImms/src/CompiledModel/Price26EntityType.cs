@@ -85,7 +85,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::LordaLin.Imms.Data.Entities.Price),
                 typeof(global::LordaLin.Imms.Data.Entities.SR).GetProperty("EstimatedCost", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("<EstimatedCost>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("estimatedCost", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
 

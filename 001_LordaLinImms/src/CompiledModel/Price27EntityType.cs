@@ -78,7 +78,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::LordaLin.Imms.Data.Entities.Price),
                 typeof(global::LordaLin.Imms.Data.Entities.SR).GetProperty("InitialEstimatedCost", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("<InitialEstimatedCost>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("initialEstimatedCost", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
 

@@ -91,7 +91,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::LordaLin.Imms.Data.Entities.Price),
                 typeof(global::LordaLin.Imms.Data.Entities.ChargeSummary).GetProperty("TotalMaterialUsage", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                typeof(global::LordaLin.Imms.Data.Entities.ChargeSummary).GetField("<TotalMaterialUsage>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(global::LordaLin.Imms.Data.Entities.ChargeSummary).GetField("_totalMaterialUsage", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
 
             return runtimeForeignKey;

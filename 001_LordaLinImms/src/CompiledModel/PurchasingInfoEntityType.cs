@@ -43,7 +43,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Comment",
                 typeof(string),
                 typeof(PurchasingInfo).GetProperty("Comment", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(PurchasingInfo).GetField("<Comment>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(PurchasingInfo).GetField("_comment", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -53,7 +53,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Defined",
                 typeof(bool),
                 typeof(PurchasingInfo).GetProperty("Defined", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(PurchasingInfo).GetField("<Defined>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(PurchasingInfo).GetField("_defined", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
 
@@ -61,7 +61,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Drawing",
                 typeof(string),
                 typeof(PurchasingInfo).GetProperty("Drawing", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(PurchasingInfo).GetField("<Drawing>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(PurchasingInfo).GetField("_drawing", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -69,7 +69,7 @@ namespace LordaLin.Imms.CompiledModel
                 "DropZone",
                 typeof(string),
                 typeof(PurchasingInfo).GetProperty("DropZone", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(PurchasingInfo).GetField("<DropZone>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(PurchasingInfo).GetField("_dropZone", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -78,7 +78,7 @@ namespace LordaLin.Imms.CompiledModel
                 "LineNumber",
                 typeof(int?),
                 typeof(PurchasingInfo).GetProperty("LineNumber", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(PurchasingInfo).GetField("<LineNumber>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(PurchasingInfo).GetField("_lineNumber", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -86,7 +86,7 @@ namespace LordaLin.Imms.CompiledModel
                 "OrderNumber",
                 typeof(string),
                 typeof(PurchasingInfo).GetProperty("OrderNumber", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(PurchasingInfo).GetField("<OrderNumber>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(PurchasingInfo).GetField("_orderNumber", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -94,7 +94,7 @@ namespace LordaLin.Imms.CompiledModel
                 "OrderStatus",
                 typeof(string),
                 typeof(PurchasingInfo).GetProperty("OrderStatus", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(PurchasingInfo).GetField("<OrderStatus>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(PurchasingInfo).GetField("_orderStatus", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -102,7 +102,7 @@ namespace LordaLin.Imms.CompiledModel
                 "OrderUrl",
                 typeof(string),
                 typeof(PurchasingInfo).GetProperty("OrderUrl", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(PurchasingInfo).GetField("<OrderUrl>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(PurchasingInfo).GetField("_orderUrl", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -110,7 +110,7 @@ namespace LordaLin.Imms.CompiledModel
                 "RequestNumber",
                 typeof(string),
                 typeof(PurchasingInfo).GetProperty("RequestNumber", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(PurchasingInfo).GetField("<RequestNumber>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(PurchasingInfo).GetField("_requestNumber", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -121,7 +121,7 @@ namespace LordaLin.Imms.CompiledModel
                 "RequestStatus",
                 typeof(PurchasingInfoStatus?),
                 typeof(PurchasingInfo).GetProperty("RequestStatus", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(PurchasingInfo).GetField("<RequestStatus>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(PurchasingInfo).GetField("_requestStatus", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -130,7 +130,7 @@ namespace LordaLin.Imms.CompiledModel
                 "RequestUrl",
                 typeof(string),
                 typeof(PurchasingInfo).GetProperty("RequestUrl", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(PurchasingInfo).GetField("<RequestUrl>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(PurchasingInfo).GetField("_requestUrl", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -138,7 +138,7 @@ namespace LordaLin.Imms.CompiledModel
                 "SyncError",
                 typeof(string),
                 typeof(PurchasingInfo).GetProperty("SyncError", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(PurchasingInfo).GetField("<SyncError>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(PurchasingInfo).GetField("_syncError", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
 
@@ -175,7 +175,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(PurchasingInfo),
                 typeof(BillOfMaterialItem).GetProperty("PurchasingInfo", BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance),
-                typeof(BillOfMaterialItem).GetField("<PurchasingInfo>k__BackingField", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
+                typeof(BillOfMaterialItem).GetField("purchasingInfo", BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance),
                 propertyAccessMode: PropertyAccessMode.Field,
                 eagerLoaded: true);
 

@@ -127,7 +127,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.InitialDeviceIssue),
                 typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetProperty("InitialDeviceIssue", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetField("<InitialDeviceIssue>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetField("initialDeviceIssue", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             // The principal's Symptoms collection is eager-loaded, so every query for an issue
             // also loads these link rows.
@@ -136,7 +136,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.SRInitialSymptom>),
                 typeof(global::LordaLin.Imms.Data.Entities.InitialDeviceIssue).GetProperty("Symptoms", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                typeof(global::LordaLin.Imms.Data.Entities.InitialDeviceIssue).GetField("<Symptoms>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                typeof(global::LordaLin.Imms.Data.Entities.InitialDeviceIssue).GetField("symptoms", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
 
             return runtimeForeignKey;
@@ -157,14 +157,14 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SR),
                 typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetProperty("Sr", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetField("<Sr>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetField("sr", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             principalEntityType.AddNavigation("InitialSymptoms",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.SRInitialSymptom>),
                 typeof(global::LordaLin.Imms.Data.Entities.SR).GetProperty("InitialSymptoms", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("<InitialSymptoms>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("initialSymptoms", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
 
             return runtimeForeignKey;
@@ -185,7 +185,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.Symptom),
                 typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetProperty("Symptom", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetField("<Symptom>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetField("symptom", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

@@ -99,7 +99,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Uuid",
                 typeof(string),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetProperty("Uuid", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetField("<Uuid>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetField("_uuid", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 nullable: true,
                 maxLength: 36);
 
@@ -148,7 +148,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SR),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetProperty("From", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetField("<From>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetField("_from", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
 
             // FromLinks is the inverse collection on SR. It holds the links for which that record
@@ -181,7 +181,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SR),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetProperty("To", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetField("<To>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetField("_to", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
 
             // ToLinks is the inverse collection on SR. It holds the links for which that record is
@@ -214,7 +214,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SRLinkType),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetProperty("Type", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetField("<Type>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetField("_type", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
             return runtimeForeignKey;
         }

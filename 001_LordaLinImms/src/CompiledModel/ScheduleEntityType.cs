@@ -122,7 +122,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::LordaLin.Imms.Data.Entities.Schedule),
                 typeof(global::LordaLin.Imms.Data.Entities.PMRule).GetProperty("Schedule", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.Public),
-                typeof(global::LordaLin.Imms.Data.Entities.PMRule).GetField("<Schedule>k__BackingField", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
+                typeof(global::LordaLin.Imms.Data.Entities.PMRule).GetField("_schedule", global::System.Reflection.BindingFlags.DeclaredOnly | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic),
                 PropertyAccessMode.Field,
                 eagerLoaded: true,
                 lazyLoadingEnabled: true);

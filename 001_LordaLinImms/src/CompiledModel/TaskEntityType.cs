@@ -22,7 +22,7 @@ namespace LordaLin.Imms.CompiledModel
             // The navigation binds both the public CompletedBy property and its
             // "<CompletedBy>k__BackingField"; renaming the property or turning it into a non-auto
             // property breaks the field lookup, and the field lookup returns null.
-            declaringEntityType.AddNavigation("CompletedBy", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.User), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("CompletedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("<CompletedBy>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+            declaringEntityType.AddNavigation("CompletedBy", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.User), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("CompletedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("completedBy", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -34,7 +34,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CreatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!, principalEntityType, deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull);
 
-            declaringEntityType.AddNavigation("CreatedBy", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.User), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("CreatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("<CreatedBy>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+            declaringEntityType.AddNavigation("CreatedBy", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.User), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("CreatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("createdBy", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -46,7 +46,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("FormDataId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!, principalEntityType, deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull);
 
-            declaringEntityType.AddNavigation("FormData", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.WorkFormData), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("FormData", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("<FormData>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+            declaringEntityType.AddNavigation("FormData", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.WorkFormData), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("FormData", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("formData", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -58,7 +58,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("FormId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!, principalEntityType, deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull);
 
-            declaringEntityType.AddNavigation("Form", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.WorkForm), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("Form", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("<Form>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+            declaringEntityType.AddNavigation("Form", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.WorkForm), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("Form", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("form", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -69,7 +69,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("FormImageId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!, principalEntityType, deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull);
 
-            declaringEntityType.AddNavigation("FormImage", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.WorkFormImage), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("FormImage", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("<FormImage>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+            declaringEntityType.AddNavigation("FormImage", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.WorkFormImage), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("FormImage", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("formImage", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -83,7 +83,7 @@ namespace LordaLin.Imms.CompiledModel
 
             // No inverse navigation is registered on TaskUpdate, so the link can only be followed
             // from the Task side.
-            declaringEntityType.AddNavigation("LastCompletionUpdate", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.TaskUpdate), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("LastCompletionUpdate", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("<LastCompletionUpdate>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+            declaringEntityType.AddNavigation("LastCompletionUpdate", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.TaskUpdate), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("LastCompletionUpdate", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("lastCompletionUpdate", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -94,7 +94,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("StatusReasonId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!, principalEntityType, deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull);
 
-            declaringEntityType.AddNavigation("StatusReason", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.TaskStatusReason), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("StatusReason", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("<StatusReason>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+            declaringEntityType.AddNavigation("StatusReason", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.TaskStatusReason), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("StatusReason", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("statusReason", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -106,12 +106,12 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("TaskSetId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!, principalEntityType, deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
 
-            declaringEntityType.AddNavigation("TaskSet", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.TaskSet), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("TaskSet", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("<TaskSet>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+            declaringEntityType.AddNavigation("TaskSet", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.TaskSet), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("TaskSet", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("taskSet", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             // The reverse side of the cascade: TaskSet.Tasks is the collection that holds every
             // task whose TaskSetId points at that set, bound through its compiler-generated
             // backing field.
-            principalEntityType.AddNavigation("Tasks", runtimeForeignKey, onDependent: false, typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.Task>), typeof(global::LordaLin.Imms.Data.Entities.TaskSet).GetProperty("Tasks", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.TaskSet).GetField("<Tasks>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+            principalEntityType.AddNavigation("Tasks", runtimeForeignKey, onDependent: false, typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.Task>), typeof(global::LordaLin.Imms.Data.Entities.TaskSet).GetProperty("Tasks", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.TaskSet).GetField("tasks", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -123,11 +123,11 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("TaskTemplateId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!, principalEntityType, deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
 
-            declaringEntityType.AddNavigation("TaskTemplate", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.TaskTemplate), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("TaskTemplate", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("<TaskTemplate>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+            declaringEntityType.AddNavigation("TaskTemplate", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.TaskTemplate), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("TaskTemplate", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("taskTemplate", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             // TaskTemplate exposes its dependent tasks as TaskInstances, not Tasks, so any code
             // that looks this navigation up by name must use "TaskInstances".
-            principalEntityType.AddNavigation("TaskInstances", runtimeForeignKey, onDependent: false, typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.Task>), typeof(global::LordaLin.Imms.Data.Entities.TaskTemplate).GetProperty("TaskInstances", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.TaskTemplate).GetField("<TaskInstances>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+            principalEntityType.AddNavigation("TaskInstances", runtimeForeignKey, onDependent: false, typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.Task>), typeof(global::LordaLin.Imms.Data.Entities.TaskTemplate).GetProperty("TaskInstances", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.TaskTemplate).GetField("_taskInstances", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }
@@ -142,7 +142,7 @@ namespace LordaLin.Imms.CompiledModel
 
             // Like the other User links, no collection is added on User, so User has no navigation
             // back to tasks through this key.
-            declaringEntityType.AddNavigation("UpdatedBy", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.User), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("UpdatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("<UpdatedBy>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+            declaringEntityType.AddNavigation("UpdatedBy", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.User), typeof(global::LordaLin.Imms.Data.Entities.Task).GetProperty("UpdatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), typeof(global::LordaLin.Imms.Data.Entities.Task).GetField("updatedBy", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
             return runtimeForeignKey;
         }

@@ -55,7 +55,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Behavior",
                 typeof(FieldBehavior?),
                 typeof(TaskTemplateEavInclude).GetProperty("Behavior", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                typeof(TaskTemplateEavInclude).GetField("<Behavior>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(TaskTemplateEavInclude).GetField("behavior", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
                 providerPropertyType: typeof(string));
@@ -127,7 +127,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(EavAttribute),
                 typeof(TaskTemplateEavInclude).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                typeof(TaskTemplateEavInclude).GetField("<Attribute>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(TaskTemplateEavInclude).GetField("attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.Field);
 
             return runtimeForeignKey;
@@ -148,7 +148,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(TaskTemplate),
                 typeof(TaskTemplateEavInclude).GetProperty("TaskTemplate", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                typeof(TaskTemplateEavInclude).GetField("<TaskTemplate>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(TaskTemplateEavInclude).GetField("taskTemplate", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.Field);
 
             // Inverse collection on the template, so includes loaded through
@@ -158,7 +158,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<TaskTemplateEavInclude>),
                 typeof(TaskTemplate).GetProperty("EavIncludes", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                typeof(TaskTemplate).GetField("<EavIncludes>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                typeof(TaskTemplate).GetField("_eavIncludes", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 PropertyAccessMode.Field);
 
             return runtimeForeignKey;

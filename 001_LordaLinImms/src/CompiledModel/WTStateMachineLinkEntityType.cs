@@ -115,7 +115,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SRCategory),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.CategoryStateMachineLink<global::LordaLin.Imms.Data.Entities.WTStateMachine, global::LordaLin.Imms.Data.Entities.SRCategory>).GetProperty("Category", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.CategoryStateMachineLink<global::LordaLin.Imms.Data.Entities.WTStateMachine, global::LordaLin.Imms.Data.Entities.SRCategory>).GetField("<Category>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.CategoryStateMachineLink<global::LordaLin.Imms.Data.Entities.WTStateMachine, global::LordaLin.Imms.Data.Entities.SRCategory>).GetField("_category", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
             // Inverse collection on the category side, so fixing up one navigation updates the
             // other while tracked.
             var wtMachines = principalEntityType.AddNavigation("WtMachines",
@@ -161,7 +161,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.WTStateMachine),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.CategoryStateMachineLink<global::LordaLin.Imms.Data.Entities.WTStateMachine, global::LordaLin.Imms.Data.Entities.SRCategory>).GetProperty("Machine", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.CategoryStateMachineLink<global::LordaLin.Imms.Data.Entities.WTStateMachine, global::LordaLin.Imms.Data.Entities.SRCategory>).GetField("<Machine>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.CategoryStateMachineLink<global::LordaLin.Imms.Data.Entities.WTStateMachine, global::LordaLin.Imms.Data.Entities.SRCategory>).GetField("_machine", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
             return runtimeForeignKey;
         }
 

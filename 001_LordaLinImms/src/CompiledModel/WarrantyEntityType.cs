@@ -145,7 +145,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::LordaLin.Imms.Data.Entities.Warranty),
                 typeof(global::LordaLin.Imms.Data.Entities.AssetBase).GetProperty("Warranty", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                typeof(global::LordaLin.Imms.Data.Entities.AssetBase).GetField("<Warranty>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                typeof(global::LordaLin.Imms.Data.Entities.AssetBase).GetField("warranty", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 PropertyAccessMode.PreferField,
                 eagerLoaded: true,
                 lazyLoadingEnabled: true);
@@ -172,7 +172,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.Organization),
                 typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetProperty("WarrantyVendor", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetField("<WarrantyVendor>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                typeof(global::LordaLin.Imms.Data.Entities.Warranty).GetField("warrantyVendor", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 PropertyAccessMode.PreferField,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);

@@ -18,7 +18,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.User),
                 typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetProperty("CreatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetField("<CreatedBy>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetField("createdBy", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -38,7 +38,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.Device),
                 typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetProperty("Device", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetField("<Device>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetField("device", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -78,7 +78,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SR),
                 typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetProperty("Sr", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetField("<Sr>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetField("sr", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -98,7 +98,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.Task),
                 typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetProperty("Task", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetField("<Task>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetField("task", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
@@ -117,7 +117,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.WT),
                 typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetProperty("Wt", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetField("<Wt>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetField("wt", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);
