@@ -126,6 +126,13 @@ namespace LordaLin.Imms.Client
         Pm = 4,
         [System.Runtime.Serialization.EnumMember(Value = @"TASK")]
         Task = 5,
+        // The categories below are named by the callers (system-generated cases, recurring/JHSC work
+        // tickets, regular categories); their wire text is the member name.
+        EmergencyManualRotation = 6,
+        LocationalManualDayNight = 7,
+        Recurring = 8,
+        JHSC = 9,
+        RegularCategory = 10,
     }
 }
 namespace LordaLin.Imms.Client

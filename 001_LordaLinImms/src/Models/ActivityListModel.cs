@@ -153,10 +153,10 @@ public sealed class ActivityListModel : IHasUUID {
 		BillableLaborModel?.Rate?.GetEnumMemberAttributeValue() ?? AppResources.NotSet;
 
 	/// <summary>
-	/// Labor duration is in minutes.
+	/// The labor model already holds the duration as a TimeSpan.
 	/// </summary>
 	public string BillableLaborTimeSpentString =>
 		BillableLaborModel?.Duration != null
-			? TimeSpan.FromMinutes(BillableLaborModel.Duration.Value).GetTimeSpanStringFromDuration()
+			? BillableLaborModel.Duration.Value.GetTimeSpanStringFromDuration()
 			: AppResources.NotSet;
 }

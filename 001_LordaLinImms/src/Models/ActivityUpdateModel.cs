@@ -75,7 +75,7 @@ public sealed partial class ActivityUpdateModel : BaseActivityActionModel
         if (activity == null)
         {
             IsCreate = true;
-            SetAssignees(currentUser);
+            SetAssignees([currentUser]);
             return;
         }
 
@@ -84,7 +84,7 @@ public sealed partial class ActivityUpdateModel : BaseActivityActionModel
         Disabled = activity.Disabled;
 
         Description = activity.Description;
-        SetAssignees(activity.Assignee);
+        SetAssignees([activity.Assignee]);
         // Labor is keyed by user, so the activity's billable labor is attached to its assignee.
         SetBillableLaborForUser(activity.Assignee, new BillableLaborModel(activity.BillableLabor));
 
@@ -337,7 +337,7 @@ public sealed partial class ActivityUpdateModel : BaseActivityActionModel
         ArgumentNullException.ThrowIfNull(dc);
         ArgumentNullException.ThrowIfNull(hasUserSession);
         // Throws when the session gives no user.
-        var currentUser = await dc.GetUserAsync(hasUserSession, ct) ?? throw new InvalidOperationException(nameof(currentUser));
+        var currentUser = await dc.GetUserAsync(hasUserSession, ct) ?? throw new InvalidOperationException("currentUser");
         return await ValidateModelAsync(dc, currentUser, ct);
     }
 

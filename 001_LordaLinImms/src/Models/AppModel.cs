@@ -206,7 +206,7 @@ namespace LordaLin.Imms.Models {
             if (Path.Exists(databaseBackupFilePath)) {                
                 try {
                     this.logger.LogInformation("Restoring backup database");
-                    var restored = await SqliteDatabaseFiles.MoveWithRetryAsync(databaseBackupFilePath, databaseFilePath, maxRetries: 5, retryDelayMs: 1000, ct: ct);
+                    var restored = await SqliteDatabaseFiles.MoveWithRetryAsync(databaseBackupFilePath, databaseFilePath, retryCount: 5, retryDelayMs: 1000, ct: ct);
                     if (!restored) {
                         throw new IOException($"Failed to restore backup database from '{databaseBackupFilePath}' to '{databaseFilePath}' after multiple retry attempts");
                     }
@@ -383,7 +383,7 @@ namespace LordaLin.Imms.Models {
                 var vm = await messagePresenter.Present(
                     AppResources.ApplicationCorruption,
                     AppResources.TheStorageHasBecomeCorrupt,
-                    cancelButton: false,
+                    hasConfirmButton: false,
                     ct: ct);
                 if (vm != null) {
                     // Waits until the user closes the message before the caller continues.
@@ -408,7 +408,7 @@ namespace LordaLin.Imms.Models {
                 var vm = await messagePresenter.Present(
                     "Encryption Key Lost",
                     "The database encryption key has been lost (possibly due to device PIN change or secure storage reset). Your local data cannot be recovered. Please sync from the server to restore your data.",
-                    cancelButton: false,
+                    hasConfirmButton: false,
                     ct: ct);
                 if (vm != null) {
                     await vm.Result;

@@ -214,16 +214,15 @@ public abstract partial class BaseActivityActionModel : ReactiveObject, ISanitiz
                 m => m.EndDate, EqualityComparers.DateTimeExceptSecondsNullable)
             .DisposeWith(Disposables);
 
-        // Description and Mileage pass ignoreOnNew false, unlike the other tracked properties.
         ChangeMonitor.TrackProperty(this,
-                m => m.Description, EqualityComparers.StringNullEqualsEmpty, ignoreOnNew: false)
+                m => m.Description, EqualityComparers.StringNullEqualsEmpty)
             .DisposeWith(Disposables);
 
         ChangeMonitor.TrackProperty(this,
-                m => m.Mileage, ignoreOnNew: false)
+                m => m.Mileage)
             .DisposeWith(Disposables);
 
-        ChangeMonitor.EndTransaction(isNew: false);
+        ChangeMonitor.EndTransaction();
 
         this.WhenAnyValue(m => m.Contract)
             .Select(contract => CalculateShouldShowBillableLabor(contract, IsContractActivity))
@@ -312,7 +311,7 @@ public abstract partial class BaseActivityActionModel : ReactiveObject, ISanitiz
             .DisposeWith(Disposables);
 
         this.WhenAnyValue(m => m.Duration)
-            .Select(duration => duration.GetTimeSpanStringFromDuration())
+            .Select(duration => duration.GetTimeSpanStringFromDuration(AppResources.NotSet))
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(durationString => { DurationString = durationString; })
             .DisposeWith(Disposables);
@@ -761,7 +760,7 @@ public abstract partial class BaseActivityActionModel : ReactiveObject, ISanitiz
 
                 // New rows start disabled when billing is off, so IsBillable stays consistent with
                 // the rows.
-                BillableLaborModel model = new() { Category = ResolveCachedCategoryForUser(assignee), Disabled = !IsBillable };
+                BillableLaborModel model = new(null) { Category = ResolveCachedCategoryForUser(assignee), Disabled = !IsBillable };
                 var newModel = new UserBillableLaborModel(assignee, model);
                 list.Add(newModel);
                 userIdBillableLaborModelMap[assignee.Id] = newModel;

@@ -15,6 +15,8 @@ using Microsoft.Extensions.Logging;
 
 namespace LordaLin.Imms.Models;
 
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
+
 public abstract partial class BaseFormEntity : IBaseFormEntity
 {
     private ILogger? logger;
@@ -158,7 +160,7 @@ public abstract partial class BaseFormEntity : IBaseFormEntity
         var device = await GetDeviceAsync(dc, ct);
         // Creation needs at least one manual category for the contract, filtered by the device
         // type when there is a device.
-        var availableCategories = await CaseCategoryAvailabilityQuery.GetAvailableManualCaseCategoriesAsync(dc, User, Contract.Id, new(device?.TypeId), ct);
+        var availableCategories = await CaseCategoryAvailabilityQuery.GetAvailableManualCaseCategoriesAsync(dc, User, Contract.Id, [device?.TypeId], ct);
         if (availableCategories.Count != 0)
         {
             return true;

@@ -37,7 +37,7 @@ public abstract partial class BaseUpdateModel : UpdateModel {
 	[Reactive] public partial Contract? Contract { get; set; }
 	[Reactive] public partial string? ContractError { get; set; }
 	[Reactive(Inheritance = InheritanceModifier.Virtual)]
-	public partial Priority? Priority { get; set; }
+	public virtual partial Priority? Priority { get; set; }
 	[Reactive] public partial string? PriorityError { get; set; }
 	[Reactive] public partial string? DescriptionError { get; set; }
 	[Reactive] public partial DateTime ReportedDate { get; set; }

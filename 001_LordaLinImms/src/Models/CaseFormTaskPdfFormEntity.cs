@@ -85,7 +85,7 @@ public sealed class CaseFormTaskPdfFormEntity(
     {
         // Completion always requires the required fields; the argument is still checked for null.
         return dc is not null
-            ? Task.FromResult(false)
+            ? System.Threading.Tasks.Task.FromResult(false)
             : throw new ArgumentNullException(nameof(dc));
     }
 

@@ -651,7 +651,7 @@ public sealed partial class CaseUpdateModel : BaseUpdateModel, IHasEntityCustomF
             EstimatedCostCurrency = createdPrice?.Currency ?? InternationalCurrency.Usd;
             // The estimate derived from priority becomes the new baseline value, so it does not
             // count as a user change.
-            InitialValues = InitialValues.Clone(estimatedPrice: createdPrice);
+            InitialValues = InitialValues.Clone(estimatedCost: createdPrice);
             const SRField field = SRField.Estimate;
             var hasValue = EstimatedCostAmount != null;
             UpdateFieldBehavior(field, hasValue, visible => IsEstimatedCostVisible = visible);

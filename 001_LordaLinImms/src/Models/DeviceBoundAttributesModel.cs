@@ -342,8 +342,8 @@ public sealed class DeviceBoundAttributesModel
         return new MessageViewModel.Parameter
         {
             MessageText = message,
-            ConfirmationButtonText = Localization.AppResources.Proceed,
-            DismissButtonText = Localization.AppResources.Abort,
+            ConfirmationButtonText = AppResources.Proceed,
+            DismissButtonText = AppResources.Abort,
             HasConfirmButton = true,
             IsConfirmButtonDestructiveStyle = false,
             IsConfirmButtonPreferredAction = true
@@ -360,8 +360,8 @@ public sealed class DeviceBoundAttributesModel
         return new MessageViewModel.Parameter
         {
             MessageText = message,
-            ConfirmationButtonText = Localization.AppResources.Proceed,
-            DismissButtonText = Localization.AppResources.Cancel,
+            ConfirmationButtonText = AppResources.Proceed,
+            DismissButtonText = AppResources.Cancel,
             HasConfirmButton = true
         };
     }
@@ -522,7 +522,7 @@ public sealed class DeviceBoundAttributesModel
                         // is added back as a deleted entry.
                         if (existingValue != null && false == deviceAttribute.IsFile)
                         {
-                            customFieldValue = existingValue.ToCustomFieldValue(deviceAttribute);
+                            customFieldValue = existingValue.ToCustomFieldValue(deviceAttribute, null, false);
                         }
                         else
                         {
@@ -539,7 +539,7 @@ public sealed class DeviceBoundAttributesModel
                         // and the stored file marked deleted with FileData cleared.
                         if (existingValue != null && deviceAttribute.IsFile)
                         {
-                            var deletedValue = existingValue.ToCustomFieldValue(deviceAttribute);
+                            var deletedValue = existingValue.ToCustomFieldValue(deviceAttribute, null, false);
                             UpdateCustomFieldValueFileForDeletion(deletedValue);
 
                             values.Add(deletedValue);

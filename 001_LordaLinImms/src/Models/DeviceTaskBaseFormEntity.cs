@@ -261,7 +261,7 @@ public abstract class DeviceTaskBaseFormEntity : BaseFormEntity
     {
         if (dc == null) throw new ArgumentNullException(nameof(dc));
             
-        return await base.GetLastCompletedTaskAsync(dc, this.Task ?? (this.Task = await GetDeviceTaskAsync(dc, ct)), ct);
+        return await base.GetLastCompletedTaskAsync<DeviceTask>(dc, this.Task ?? (this.Task = await GetDeviceTaskAsync(dc, ct)), ct);
     }
     
     protected override async Task<Data.Entities.WT?> GetWorkTicketAsync(DbContext dc, CancellationToken ct = default)

@@ -45,8 +45,8 @@ public class DeviceTaskCustomFieldsEntity : DeviceBaseCustomFieldsEntity
         return new EntityDetailsModel(
             id: deviceTask?.Id,
             name: deviceTask?.Name,
-            entityType: CustomFieldEntityType.Device,
-            systemGlobalId: deviceTask?.Device?.SyncId);
+            customFieldEntityType: CustomFieldEntityType.Device,
+            customFieldEntitySyncId: deviceTask?.Device?.SyncId);
     }
 
     public override Task<EntityState?> GetCurrentStateAsync(DataContext dc, CancellationToken ct = default) => Task.FromResult<EntityState?>(null);

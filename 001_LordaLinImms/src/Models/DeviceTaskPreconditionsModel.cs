@@ -149,14 +149,14 @@ public sealed partial class DeviceTaskPreconditionsModel : UpdateModel
     {
         // Tracking sits inside an initialized transaction so the current description and selection
         // count as the baseline, not as changes.
-        ChangeMonitor.BeginTransaction(isInitialized: true);
+        ChangeMonitor.BeginTransaction(true);
         // A null description and an empty one are treated as equal, so clearing a null field is
         // not reported as a change.
         ChangeMonitor.TrackProperty(this, it => it.Description, EqualityComparers.StringNullEqualsEmpty, false)
                      .DisposeWith(Disposables);
         ChangeMonitor.TrackCollection(SelectedTaskIds)
                      .DisposeWith(Disposables);
-        ChangeMonitor.EndTransaction(isInitialized: true);
+        ChangeMonitor.EndTransaction(true);
 
         // Resets the monitor when the model's disposables are disposed.
         Disposable.Create(() => { ChangeMonitor.Reset(); })

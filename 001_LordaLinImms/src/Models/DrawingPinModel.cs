@@ -2,6 +2,8 @@ using System.Drawing;
 
 namespace LordaLin.Imms.Models;
 
+using Color = System.Drawing.Color;
+
 /// <summary>
 /// Base for pins placed on a drawing; subclasses fix the entity type and may override the colour.
 /// </summary>

@@ -398,7 +398,7 @@ namespace LordaLin.Imms.Models {
                 .AsNoTracking()
                 .Where(it => it.Id == deviceId)
                 .Join(
-                    dc.Set<Location>().AsNoTracking().Where(it => it.TypeId is not null),
+                    dc.Set<Location>().AsNoTracking().Where(it => it.TypeId != null),
                     device => device.LocationId,
                     location => location.Id,
                     (device, location) => new {

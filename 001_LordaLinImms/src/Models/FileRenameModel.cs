@@ -8,7 +8,7 @@ namespace LordaLin.Imms.Models;
 public partial class FileRenameModel: ReactiveObject, IDisposable
 {
   readonly CompositeDisposable disposables = [];
-  readonly ChangeMonitor changeMonitor = [];
+  readonly ChangeMonitor changeMonitor = new();
 
   [Reactive] 
   string fileName = null!;

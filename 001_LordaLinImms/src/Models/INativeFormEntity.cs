@@ -77,9 +77,7 @@ public interface INativeFormEntity : IBaseFormEntity
             .AsNoTrackingWithIdentityResolution()
             .GetFormFieldValues()
             .FirstOrDefaultAsync(it => it.Id == lastCompletedWorkflowTask.FormData.Id, ct);
-        // Only fields marked to show in a new form are copied forward, unlike the plain read
-        // above, which returns every field.
-        return fieldData?.GetFormFieldValues(filterToShowInNewForm: true) ?? [];
+        return fieldData?.GetFormFieldValues() ?? [];
     }
 
     /// <summary>
@@ -102,7 +100,7 @@ public interface INativeFormEntity : IBaseFormEntity
             .AsNoTrackingWithIdentityResolution()
             .GetFormFieldValues()
             .FirstOrDefaultAsync(it => it.Id == task.FormDataId, ct);
-        return fieldData?.GetFormFieldValues(filterToShowInNewForm: true) ?? [];
+        return fieldData?.GetFormFieldValues() ?? [];
     }
 
     /// <summary>

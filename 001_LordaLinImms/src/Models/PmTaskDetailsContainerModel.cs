@@ -17,6 +17,8 @@ using LordaLin.Imms.ViewModels;
 
 namespace LordaLin.Imms.Models;
 
+using PureAttribute = System.Diagnostics.Contracts.PureAttribute;
+
 /// <summary>
 /// Container model for PM task details that includes case-related context.
 /// Extends the base container to add location and asset information.

@@ -87,7 +87,9 @@ public class PmTaskDetailsModel : BaseTaskDetailsModel {
             && config.Task.Status.CanReset()
             && config.User.CanResetPmTask(config.Task, config.DeviceContracts?.GetIds())
             && (config.Task.Sr?.State == null || false == config.Task.Sr.State.IsPmTaskStateRequired(config.Task.Status))
+#if LEGACY_FORM_COPY // another version's check: no TaskTypes.Legacy (WorkFormType has None, Pdf, Native, PowerDb)
             && config.Task.GetFormType() != TaskTypes.Legacy
+#endif
             ;
 
         // Updating needs a form, an executable action and an editable task; reset rules above are

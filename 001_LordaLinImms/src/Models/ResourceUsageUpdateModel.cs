@@ -55,7 +55,7 @@ public partial class ResourceUsageUpdateModel : ReactiveObject, ISanitizable, ID
 
     public bool IsModified => changeMonitor.HasChanges;
     public bool IsCreate => ResourceUsageId is null;
-    public RelatedObject Related { get; set; }
+    public RelatedObject? Related { get; set; }
     public long RelatedObjectId { get; set; }
     public static int DescriptionMaxLength => DataConstraints.GetMaxLength<ResourceUsage>(it => it.Description) ?? 0;
     public long? ResourceUsageId { get; private set; }
@@ -149,15 +149,15 @@ public partial class ResourceUsageUpdateModel : ReactiveObject, ISanitizable, ID
 
         // The initial transaction records the current values as the baseline. Only edits made
         // after this point count toward IsModified.
-        this.changeMonitor.BeginTransaction(isInitialValue: true);
+        this.changeMonitor.BeginTransaction(true);
         this.changeMonitor.TrackProperty(this, m => m.Name, EqualityComparers.StringNullEqualsEmpty).DisposeWith(this.disposables);
-        this.changeMonitor.TrackProperty(this, m => m.AssetModel, EqualityComparers.IdComparer, isNullable: true).DisposeWith(this.disposables);
-        this.changeMonitor.TrackProperty(this, m => m.Uom, isNullable: true).DisposeWith(this.disposables);
+        this.changeMonitor.TrackProperty(this, m => m.AssetModel, EqualityComparers.IdComparer).DisposeWith(this.disposables);
+        this.changeMonitor.TrackProperty(this, m => m.Uom).DisposeWith(this.disposables);
         this.changeMonitor.TrackProperty(this, m => m.ResourceAmount).DisposeWith(this.disposables);
         this.changeMonitor.TrackProperty(this, m => m.CostAmount).DisposeWith(this.disposables);
-        this.changeMonitor.TrackProperty(this, m => m.CostCurrency, isNullable: true).DisposeWith(this.disposables);
+        this.changeMonitor.TrackProperty(this, m => m.CostCurrency).DisposeWith(this.disposables);
         this.changeMonitor.TrackProperty(this, m => m.Description, EqualityComparers.StringNullEqualsEmpty).DisposeWith(this.disposables);
-        this.changeMonitor.EndTransaction(isInitialValue: true);
+        this.changeMonitor.EndTransaction(true);
 
         SetNeedsUiRefresh();
 

@@ -76,7 +76,7 @@ public sealed partial class TaskUpdateModel : UpdateModel
             .DisposeWith(Disposables);
         ChangeMonitor.TrackProperty(this, m => m.Progress, OptionalIntEqualityComparer)
             .DisposeWith(Disposables);
-        ChangeMonitor.TrackProperty(this, m => m.Comments, StringNullEqualsEmpty, trackSubChanges: false)
+        ChangeMonitor.TrackProperty(this, m => m.Comments, StringNullEqualsEmpty)
             .DisposeWith(Disposables);
         ChangeMonitor.TrackCollection(Activities, UuidComparer)
             .DisposeWith(Disposables);

@@ -170,7 +170,7 @@ public abstract class WorkTicketFormTaskBaseFormEntity : BaseFormEntity
         ArgumentNullException.ThrowIfNull(dc);
         var task = Task ??= await GetWorkTicketFormTaskAsync(dc, ct);
         // Passes the cached task, which may be null when no task matches EntityId.
-        return await GetLastCompletedTaskAsync(dc, task, ct);
+        return await GetLastCompletedTaskAsync<WTFormTask>(dc, task, ct);
     }
 
     /// <summary>

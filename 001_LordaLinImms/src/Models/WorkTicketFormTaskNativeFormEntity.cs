@@ -96,7 +96,7 @@ public sealed class WorkTicketFormTaskNativeFormEntity(IDataActionExecutor dataA
         // Only attributes with an attribute set and belonging to a section of this revision are
         // returned.
         return await dc.Set<WorkFormAttribute>().GetFormAttributes()
-           .Where(it => it.Attribute is not null && it.Section!.Revision!.Id == revision.Id)
+           .Where(it => it.Attribute != null && it.Section!.Revision!.Id == revision.Id)
            .AsNoTrackingWithIdentityResolution()
            .ToListAsync(ct);
     }

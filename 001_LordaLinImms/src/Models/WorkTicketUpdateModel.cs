@@ -146,7 +146,7 @@ public sealed partial class WorkTicketUpdateModel : BaseUpdateModel {
     }
 
     protected override ActivityListModel GetActivityListModel(ActivityUpdateModel model) {
-        return new ActivityListModel(model, workTicketId: EntityDetails?.Id);
+        return new ActivityListModel(model, wtId: EntityDetails?.Id);
     }
 
     /// <summary>

@@ -26,7 +26,7 @@ public class AssetEditModelValidator : AbstractValidator<AssetEditModel>
 
         RuleFor(model => model.AssetModel)
             .NotNull()
-            .OverridePropertyName(nameof(AssetEditModel.Model))
+            .OverridePropertyName("Model")
             .WithName(AppResources.Model)
             .WithMessage(AppResources.PropertyNameDashValueIsNotSet);
 
@@ -91,7 +91,7 @@ public class AssetEditModelValidator : AbstractValidator<AssetEditModel>
                 .Must(HasTagOrSerialNumber)
                 .WithName(AppResources.Model)
                 .WithMessage(AppResources.PropertyNameDashTrackableAssetRequiresEitherASerialNumberOrTag)
-                .OverridePropertyName(nameof(AssetEditModel.Model));
+                .OverridePropertyName("Model");
 
             When(model => model.HasTagAndOwner(), () =>
             {

@@ -337,7 +337,7 @@ public sealed class CaseUpdateModelValidator : BaseUpdateModelValidator<CaseUpda
                     .WithName(AppResources.ServiceBudget)
                     .WithMessage($"{AppResources.PropertyNameDashLocationMustBeWithinBudgetsScopedLocations}");
             });
-            When(model => model is { Budget.Start.HasValue: true }, () =>
+            When(model => model is { Budget.Start: not null }, () =>
             {
                 // Both budget bounds are exclusive. A reported date equal to Start or to End
                 // fails.
@@ -347,7 +347,7 @@ public sealed class CaseUpdateModelValidator : BaseUpdateModelValidator<CaseUpda
                     .WithName(AppResources.ServiceBudget)
                     .WithMessage($"{AppResources.PropertyNameDashReportedDateMustBeAfterBudgetStartDate}");
             });
-            When(model => model is { Budget.End.HasValue: true }, () =>
+            When(model => model is { Budget.End: not null }, () =>
             {
                 RuleFor(model => model.Budget.End)
                     .Must((model, end) => model.ReportedDate < end)
@@ -431,9 +431,9 @@ public sealed class CaseUpdateModelValidator : BaseUpdateModelValidator<CaseUpda
         When(model => model is { CustomFieldsModel: not null }, () =>
         {
             // All custom fields across every group type are flattened into one list. Each field is
-            // validated with isCreate set to true, whatever mode the form is in.
+            // validated with the required check, whatever mode the form is in.
             RuleForEach(model => model.CustomFieldsModel.GroupTypeMap.SelectMany(x => x.Value).ToList())
-                .SetValidator(new CustomFieldValidator(dc, isCreate: true))
+                .SetValidator(new CustomFieldValidator(dc, true))
                 .WithName(AppResources.CustomFields);
         });
 
@@ -468,14 +468,14 @@ public sealed class CaseUpdateModelValidator : BaseUpdateModelValidator<CaseUpda
                     // A missing ReportedOn falls back to Created, so the lower bound always
                     // exists. If the case row is not found, both values are null and this throws
                     // rather than returning a validation failure.
-                    var reportedOn = caseTimes.ReportedOn ?? caseTimes.Created ?? throw new InvalidOperationException(nameof(reportedOn));
+                    var reportedOn = caseTimes.ReportedOn ?? caseTimes.Created ?? throw new InvalidOperationException("reportedOn");
                     if (effectiveTime < reportedOn)
                     {
                         model.EffectiveTimeError = AppResources.EffectiveTimeAfterCaseReportedOnTime;
                         return false;
                     }
 
-                    var created = caseTimes.Created ?? throw new InvalidOperationException(nameof(created));
+                    var created = caseTimes.Created ?? throw new InvalidOperationException("created");
                     if (effectiveTime < created)
                     {
                         model.EffectiveTimeError = AppResources.EffectiveTimeAfterCaseCreatedTime;

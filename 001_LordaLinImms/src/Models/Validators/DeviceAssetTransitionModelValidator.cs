@@ -120,8 +120,7 @@ namespace LordaLin.Imms.Models.Validators
                 model => model.CustomFieldsModel is not null && model.Transition == null,
                 () =>
                 {
-                    // Without a transition every field is checked regardless of visibility; the
-                    // two rules below are mutually exclusive on Transition.
+                    // The two rules below are mutually exclusive on Transition.
                     this.RuleForEach(model => model.CustomFieldsModel.GroupTypeMap.SelectMany(x => x.Value).ToList())
                         .SetValidator(new CustomFieldValidator(dc))
                         .WithName(AppResources.CustomFields);
@@ -134,7 +133,7 @@ namespace LordaLin.Imms.Models.Validators
                 () =>
                 {
                     this.RuleForEach(model => model.CustomFieldsModel.GroupTypeMap.SelectMany(x => x.Value).ToList())
-                        .SetValidator(new CustomFieldValidator(dc, visibilityCheck: true))
+                        .SetValidator(new CustomFieldValidator(dc))
                         .WithName(AppResources.CustomFields);
                 }
             );

@@ -54,7 +54,7 @@ public sealed class WorkTicketUpdateModelValidator : BaseUpdateModelValidator<Wo
                         return false;
                     }
 
-                    var created = await GetWorkTicketCreatedAsync(dc, workTicketId, ct) ?? throw new InvalidOperationException(nameof(created));
+                    var created = await GetWorkTicketCreatedAsync(dc, workTicketId, ct) ?? throw new InvalidOperationException("created");
 
                     if (effectiveTime < created)
                     {
