@@ -85,6 +85,10 @@ namespace LordaLin.Imms.Client
         /// </summary>
         [System.Runtime.Serialization.EnumMember(Value = @"WINDOWS")]
         Windows = 3,
+        /// <summary>
+        /// The WPF program's client type (WpfOAuthProvider); its wire text is the member name.
+        /// </summary>
+        PartnerAdministration = 4,
     }
 }
 namespace LordaLin.Imms.Client
