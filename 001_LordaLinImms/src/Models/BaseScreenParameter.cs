@@ -273,7 +273,7 @@ namespace LordaLin.Imms.Models
         {
             // Turns the stored sync ids for the key into entity ids; a missing key gives an empty
             // set.
-            return (await dc.GetIds<TEntity>(source.Filters.GetOrDefault(key, _ => new HashSet<long>()), ct)).ToHashSet();
+            return (await IdToSyncIdConverter.GetIds<TEntity>(dc, source.Filters.GetOrDefault(key, _ => new HashSet<long>()), ct)).ToHashSet();
         }
     }
 }
