@@ -85,6 +85,10 @@ namespace LordaLin.Imms.Client
         /// </summary>
         [System.Runtime.Serialization.EnumMember(Value = @"WINDOWS")]
         Windows = 3,
+        /// <summary>
+        /// The WPF program's client type (WpfOAuthProvider); its wire text is the member name.
+        /// </summary>
+        PartnerAdministration = 4,
     }
 }
 namespace LordaLin.Imms.Client
@@ -126,6 +130,13 @@ namespace LordaLin.Imms.Client
         Pm = 4,
         [System.Runtime.Serialization.EnumMember(Value = @"TASK")]
         Task = 5,
+        // The categories below are named by the callers (system-generated cases, recurring/JHSC work
+        // tickets, regular categories); their wire text is the member name.
+        EmergencyManualRotation = 6,
+        LocationalManualDayNight = 7,
+        Recurring = 8,
+        JHSC = 9,
+        RegularCategory = 10,
     }
 }
 namespace LordaLin.Imms.Client
