@@ -10,7 +10,7 @@ public abstract partial class DeviceAction : BaseAction
 {
     public long DeviceId { get; init; }
 
-    public required IHasUserSession HasUserSession { get; init; }
+    public IHasUserSession HasUserSession { get; init; }
 
     protected IQueryable<Device> GetDeviceQuery(DbContext dc)
     {

@@ -58,7 +58,7 @@ public sealed class EditSrMiscellaneousUsageLocalAction(
             Entity = mapper.Map<MiscellaneousUsage_DTO>(miscellaneousUsage)
         };
         await SaveUpdateRecordsAsync(dc, ct);
-        var snapshot = new EditSrMiscellaneousUsageSnapshot();
+        var snapshot = new EditSrMiscellaneousUsageSnapshot { Action = action, Updates = [.. UpdateRecords.Values] };
 
         // Resolves the case's server id, which is 0 if the case is missing or has no SyncId.
         snapshot.EntityId =
@@ -66,8 +66,6 @@ public sealed class EditSrMiscellaneousUsageLocalAction(
                 .Where(it => it.SyncId.HasValue && it.Id == Model.RelatedObjectId)
                 .Select(it => it.SyncId!.Value)
                 .FirstOrDefaultAsync(ct);
-        snapshot.Action = action;
-        snapshot.Updates = [.. UpdateRecords.Values];
         return snapshot;
     }
 }

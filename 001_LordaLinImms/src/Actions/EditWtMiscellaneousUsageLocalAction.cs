@@ -70,7 +70,9 @@ public sealed class EditWtMiscellaneousUsageLocalAction(
             TypeName,
             StopwatchUtils.GetElapsedTime(sw)
         );
-        var snapshot = new EditWtMiscellaneousUsageSnapshot();
+        // Copies the update records into the snapshot so that later changes to the dictionary do
+        // not change it.
+        var snapshot = new EditWtMiscellaneousUsageSnapshot { Action = action, Updates = [.. UpdateRecords.Values] };
 
         // Resolves the work ticket's server id. If the ticket has no SyncId or is not found,
         // EntityId falls back to 0, the default of FirstOrDefaultAsync.
@@ -79,10 +81,6 @@ public sealed class EditWtMiscellaneousUsageLocalAction(
                 .Where(it => it.SyncId.HasValue && it.Id == Model.RelatedObjectId)
                 .Select(it => it.SyncId!.Value)
                 .FirstOrDefaultAsync(ct);
-        snapshot.Action = action;
-        // Copies the update records into the snapshot so that later changes to the dictionary do
-        // not change it.
-        snapshot.Updates = [.. UpdateRecords.Values];
         return snapshot;
     }
 }

@@ -23,18 +23,18 @@ public sealed class GetEntityCustomFieldsAction<TEntity> : IDataAction<EntityCus
 	private readonly ILogger logger = Logging.GetLogger<GetEntityCustomFieldsAction<TEntity>>();
 
 	public required long UserSyncId { get; init; }
-	public required bool IsDisplayInForm { get; init; } = true;
-	public required bool IncludeReadOnly { get; init; } = true;
-	public required bool IncludeRestricted { get; init; } = true;
-	public required bool IncludeHidden { get; init; }
-	public required bool IsReadOnly { get; init; }
+	public bool IsDisplayInForm { get; init; } = true;
+	public bool IncludeReadOnly { get; init; } = true;
+	public bool IncludeRestricted { get; init; } = true;
+	public bool IncludeHidden { get; init; }
+	public bool IsReadOnly { get; init; }
 	public required TEntity Entity { get; init; }
-	public required AssetEavValueOwner? ValueOwner { get; set; }
-	public required MachineTransition? Transition { get; init; }
+	public AssetEavValueOwner? ValueOwner { get; set; }
+	public MachineTransition? Transition { get; init; }
 	public required IFileManager FileManager { get; init; }
-	public required string DisplayTag { get; init; }
-	public required string? UpstreamTag { get; set; }
-	public required string? DownstreamTag { get; set; }
+	public string DisplayTag { get; init; }
+	public string? UpstreamTag { get; set; }
+	public string? DownstreamTag { get; set; }
 
 	public async Task<EntityCustomFieldsModel?> Execute(DataContext dc, CancellationToken ct = default)
 	{
