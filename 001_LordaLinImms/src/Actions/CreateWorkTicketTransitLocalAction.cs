@@ -81,7 +81,7 @@ public sealed class CreateWorkTicketTransitLocalAction(
         // latest state record stays active.
         if (transitionedFrom != null && transition.Undo)
         {
-            _ = TrackChanges(EntityUpdateType.Update, transitionedFrom);
+            TrackChanges(EntityUpdateType.Update, transitionedFrom);
             transitionedFrom.Undone = true;
             workTicketUpdate.StateUpdate.UndoneRecord = transitionedFrom;
         }

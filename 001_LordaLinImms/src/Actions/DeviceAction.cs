@@ -454,7 +454,7 @@ public abstract partial class DeviceAction : BaseAction
         }
 
         // A device missing from the dictionary passes null to LastCompletedTask.
-        var task = lastTransitionUpdateDates != null ? device.LastCompletedTask(lastTransitionUpdateDates.GetOrDefault(device.Id, null)) : null;
+        var task = lastTransitionUpdateDates != null ? device.LastCompletedTask(lastTransitionUpdateDates.GetOrDefault(device.Id)) : null;
 
         if (task == null)
         {

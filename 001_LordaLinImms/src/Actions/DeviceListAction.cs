@@ -14,7 +14,7 @@ namespace LordaLin.Imms.Actions
     public abstract class DeviceListAction : DeviceAction
     {
         public List<long> DeviceIds { get; init; } = [];
-        public WorkActivity WorkActivity { get; init; } = null!;
+        public WorkActivity WorkActivity { get; init; }
 
         /// <summary>
         /// Devices without a state or a type are left out, because the later transition and machine

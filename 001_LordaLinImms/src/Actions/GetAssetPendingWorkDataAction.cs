@@ -38,7 +38,7 @@ public sealed class GetAssetPendingWorkDataAction : BaseAction, IDataAction<ILis
         var contractIds = await dc.Set<AssetContract>()
             .Where(it => it.AssetId == assetId && //
                 !it.Contract!.Disabled &&
-                it.Contract.Status == (int)ContractStatus.Active)
+                it.Contract.Status == ContractStatus.Active)
             .Select(it => it.ContractId)
             .Distinct()
             .ToHashSetAsync(ct);

@@ -97,7 +97,7 @@ public class GetDeviceBoundAttributesModelAction : IDataAction<DeviceBoundAttrib
         {
             // Device values are looked up by the map keys, the device attribute ids, not the asset
             // ids.
-            var deviceAssetAttributesModel = new DeviceBoundAttributesModel(
+            var deviceAssetAttributesModelDeviceOnly = new DeviceBoundAttributesModel(
                 deviceAssetAttributeIdMap, [], [], deviceAttributes,
                 await GetDeviceCustomFieldsAsync(
                     dc, DeviceId, deviceAssetAttributeIdMap.Keys.ToHashSet(), ct));
@@ -105,7 +105,7 @@ public class GetDeviceBoundAttributesModelAction : IDataAction<DeviceBoundAttrib
             logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName,
                 totalStartTimestamp.GetElapsedTime());
 
-            return deviceAssetAttributesModel;
+            return deviceAssetAttributesModelDeviceOnly;
         }
 
         // Case 3: Only need asset data (no device attributes)

@@ -114,7 +114,7 @@ namespace LordaLin.Imms.Actions
 
 			// Device type attributes are looked up by device id; a missing entry gives an empty
 			// set.
-			var _deviceAttributeIds = (deviceTypeAttributeDictionary.GetOrDefault(device.Id, null)
+			var _deviceAttributeIds = (deviceTypeAttributeDictionary.GetOrDefault(device.Id)
 										?? Array.Empty<DeviceTypeAttribute>())
 										.Select(it => it.Attribute.Id).ToHashSet();
 
@@ -135,7 +135,7 @@ namespace LordaLin.Imms.Actions
 			long? targetStateId = device.Type?.MachineId is not { } machineId ? null
 				: stateMachinesById.GetValueOrDefault(machineId)?.DefaultInitialState?.Id;
 
-			ICollection<DeviceMachineTransition> _deviceMachineTransitions = deviceTransitionDictionary.GetOrDefault(device.Id, null)
+			ICollection<DeviceMachineTransition> _deviceMachineTransitions = deviceTransitionDictionary.GetOrDefault(device.Id)
 																			  ?? Array.Empty<DeviceMachineTransition>();
 
 			foreach (var taskTemplate in _deviceAvailableTaskTemplates)

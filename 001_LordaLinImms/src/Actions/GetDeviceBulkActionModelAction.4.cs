@@ -51,9 +51,9 @@ public sealed partial class GetDeviceBulkActionModelAction
 				: contractIdChunks.Max(it => it.Count);
 			// The inner loop pairs every type batch with every contract batch, so every
 			// type/contract combination is covered by some query.
-			foreach (var typeIdChunk in typeIds.Chunk(contractIdChunkCount))
+			foreach (var typeIdChunk in SqliteParameterChunker.Chunk(typeIds, contractIdChunkCount))
 			{
-				foreach (var contractIdChunk in contractIds.Chunk(typeIdChunk.Count))
+				foreach (var contractIdChunk in SqliteParameterChunker.Chunk(contractIds, typeIdChunk.Count))
 				{
 					// Cancellation is checked before each batch query, so a long run stops between
 					// round trips.
@@ -136,9 +136,9 @@ public sealed partial class GetDeviceBulkActionModelAction
 			var contractIdChunkCount = contractIdChunks.Count == 0
 				? 0
 				: contractIdChunks.Max(it => it.Count);
-			foreach (var typeIdChunk in typeIds.Chunk(contractIdChunkCount))
+			foreach (var typeIdChunk in SqliteParameterChunker.Chunk(typeIds, contractIdChunkCount))
 			{
-				foreach (var contractIdChunk in contractIds.Chunk(typeIdChunk.Count))
+				foreach (var contractIdChunk in SqliteParameterChunker.Chunk(contractIds, typeIdChunk.Count))
 				{
 					ct.ThrowIfCancellationRequested();
 					taskSetTemplateIds.UnionWith(

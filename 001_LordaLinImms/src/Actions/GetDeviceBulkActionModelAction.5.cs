@@ -80,7 +80,7 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction, IDataAc
                                                     // each is paired with every task-set chunk. Every
                                                     // pair runs as one query.
                                                     foreach (var taskTemplateIdChunk in taskTemplateIds.Chunk(maxTaskSetChunkSize))
-                                                    foreach (var taskSetTemplateIdChunk in taskSetTemplateIds.Chunk(taskTemplateIdChunk.Count))
+                                                    foreach (var taskSetTemplateIdChunk in SqliteParameterChunker.Chunk(taskSetTemplateIds, taskTemplateIdChunk.Length))
                                                     {
                                                         ct.ThrowIfCancellationRequested();
                                                         taskSetTemplateLinks.AddRange(await dc.Set<TaskSetEntityStateTaskTemplateLink>()

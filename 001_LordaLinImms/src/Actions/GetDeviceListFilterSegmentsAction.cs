@@ -121,7 +121,7 @@ public class GetDeviceListFilterSegmentsAction : DeviceListAction, IDataAction<D
         // The completed tab takes the work activity's own name as its label and falls back to an
         // empty name when none is set, so it reads as that activity's name rather than a fixed
         // "Completed" label.
-        Segment completedSegment = new() { Name = WorkActivity.Name ?? string.Empty, Title = $"{WorkActivity?.Name} ({completedDeviceIds.Count})", Value = DeviceFilterSegmentStateOption.Completed };
+        Segment completedSegment = new() { Name = WorkActivity.Name ?? string.Empty, Title = $"{WorkActivity.Name} ({completedDeviceIds.Count})", Value = DeviceFilterSegmentStateOption.Completed };
 
         //? Segment NotReady
         List<long> notReadyDeviceIds = [.. deviceIds.Except(readyDeviceIds).Except(completedDeviceIds)];
@@ -203,7 +203,7 @@ public class GetDeviceListFilterSegmentsAction : DeviceListAction, IDataAction<D
 
         //? Segment Completed
         List<long> completedDeviceIds = [.. taskStatusRows.Where(row => row.Status == TaskStatus.Completed && row.Completed != null).Select(row => row.DeviceId).Distinct()];
-        Segment completedSegment = new() { Name = WorkActivity.Name ?? string.Empty, Title = $"{WorkActivity?.Name} ({completedDeviceIds.Count})", Value = DeviceFilterSegmentTaskTemplateOption.Completed };
+        Segment completedSegment = new() { Name = WorkActivity.Name ?? string.Empty, Title = $"{WorkActivity.Name} ({completedDeviceIds.Count})", Value = DeviceFilterSegmentTaskTemplateOption.Completed };
 
         //? Segment Skipped
         List<long> skippedDeviceIds = [.. taskStatusRows.Where(row => row.Status == TaskStatus.UnableToPerform).Select(row => row.DeviceId).Distinct()];

@@ -40,7 +40,7 @@ public sealed class GetDrawingExportModelAction : IDataAction<DrawingExportModel
     private const string TypeName = nameof(GetDrawingExportModelAction);
 
     public Segment Segment { get; init; } = null!;
-    public WorkActivity WorkActivity { get; init; } = null!;
+    public WorkActivity WorkActivity { get; init; }
     
     public DrawingSnapshotArtifact DrawingSnapshot { get; init; } = null!;
 
@@ -483,9 +483,9 @@ public sealed class GetDrawingExportModelAction : IDataAction<DrawingExportModel
             .Where(it => 
                 deviceIds.Contains(it.DeviceId) &&
                 it.Disabled == false &&
-                it.Sr.Contract.Status == (int) ContractStatus.Active &&
+                it.Sr.Contract.Status == ContractStatus.Active &&
                 it.Sr.Contract.Disabled == false &&
-                it.Sr.Category.Type != (int) MaintenanceCategoryType.Pm &&
+                it.Sr.Category.Type != MaintenanceCategoryType.Pm &&
                 it.Sr.State.Logicals.All(l => !closedSrLogicalStateTypes.Contains(l.Kind)))
             .ToListAsync(ct);
     }

@@ -103,7 +103,7 @@ public sealed class GetDrawingModelAction: IDataAction<DrawingModel>
                     ? null
                     : drawing.DrawingSet.RootDeviceId,
                 IsFloorPlan = drawing.Designator != null
-                    && drawing.Designator.Type == (int)DrawingNCSEnumsType.Type1,
+                    && drawing.Designator.Type == DrawingNCSEnumsType.Type1,
                 Digest = drawing.FileMetaData == null
                     ? null
                     : drawing.FileMetaData.Digest,

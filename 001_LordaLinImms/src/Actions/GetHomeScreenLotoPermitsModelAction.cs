@@ -83,7 +83,7 @@ public sealed class GetHomeScreenLotoPermitsModelAction : IDataAction<HomeScreen
     // list as SQL parameters.
     var categories = await dc.Set<SRCategory>()
       .NonRefOnly()
-      .Where(category => category.Type == (int?)MaintenanceCategoryType.Configuration)
+      .Where(category => category.Type == MaintenanceCategoryType.Configuration)
       .Select(category => new { category.Id, category.Name })
       .AsNoTracking()
       .ToListAsync(ct);

@@ -254,7 +254,7 @@ public sealed class GetHomeScreenModelAction : IDataAction<HomeScreenModel>
     {
         return dc.Set<UserPermission>()
             .AsNoTracking()
-            .Where(it => it.UserId == userId && it.Mode == (int)mode && entitySet.Contains(it.Entity))
+            .Where(it => it.UserId == userId && it.Mode == mode && entitySet.Contains(it.Entity))
             .AnyAsync(it => requireGlobalPermission ? it.Global : it.Global || it.Contracts.Any(), ct);
     }
 

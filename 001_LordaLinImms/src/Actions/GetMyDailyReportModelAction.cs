@@ -99,8 +99,8 @@ public sealed class GetMyDailyReportModelAction : BaseHomeScreenAction, IDataAct
         // the queries below filter on; with no match no report is built and null is returned.
         var userId = await dc.Set<User>()
             .AsNoTracking()
-            .Where(it => it.SyncId == base.UserId)
-            .Select(it => it.Id)
+            .Where(it => it.SyncId == UserId)
+            .Select(it => (long?)it.Id)
             .FirstOrDefaultAsync(ct);
 
         if (!userId.HasValue)

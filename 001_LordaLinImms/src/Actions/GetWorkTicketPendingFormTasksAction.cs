@@ -46,7 +46,7 @@ public sealed class GetWorkTicketPendingFormTasksAction
 
         var formTasks = await dc.Set<WTFormTask>().GetDetails()
             .Where(it => it.Wt.Id == workTicket.Id &&
-                it.Status != (int?)TaskStatus.Completed)
+                it.Status != TaskStatus.Completed)
             .AsNoTrackingWithIdentityResolution()
             .ToListAsync(ct);
 

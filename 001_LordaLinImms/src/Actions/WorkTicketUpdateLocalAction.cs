@@ -129,7 +129,7 @@ public abstract class WorkTicketUpdateLocalAction<TServerAction, TSnapshot> :
 		}
 
 		if (model.Geolocation != null) {
-			workTicketUpdate.Geolocation = new Geolocation() {
+			workTicketUpdate.Geolocation = new Data.Entities.Geolocation() {
 				Latitude = (float)model.Geolocation.Latitude,
 				Longitude = (float)model.Geolocation.Longitude
 			};

@@ -362,18 +362,18 @@ public abstract class EntityUpdateLocalAction<TSnapshot> : IDataAction<TSnapshot
                 if (!TrySnapshotCollectionNavigationEntities(entity, propertyInfo, out var collection, out var childEntities))
                     continue;
 
-                foreach (var childEntity in childEntities)
+                foreach (var collectionChild in childEntities)
                 {
-                    if (ReferenceEquals(childEntity, oldEntity))
+                    if (ReferenceEquals(collectionChild, oldEntity))
                     {
-                        ReplaceCollectionEntity(collection, childEntity, newEntity);
+                        ReplaceCollectionEntity(collection, collectionChild, newEntity);
                         // The new entity's own graph is walked too, so references it holds to the
                         // old instance are rewired as well.
                         ReplaceEntityReferencesInGraph(dc, newEntity, oldEntity, newEntity, visited);
                         continue;
                     }
 
-                    ReplaceEntityReferencesInGraph(dc, childEntity, oldEntity, newEntity, visited);
+                    ReplaceEntityReferencesInGraph(dc, collectionChild, oldEntity, newEntity, visited);
                 }
 
                 continue;
@@ -1367,7 +1367,7 @@ public abstract class EntityUpdateLocalAction<TSnapshot> : IDataAction<TSnapshot
             .ToArray();
 
         var contractsById = await LoadEntitiesByIdAsync<Contract>(dc, models.Select(it => it.Contract.Id).ToHashSet(), ct);
-        var assigneesById = await LoadEntitiesByIdAsync<User>(dc, models.Select(it => it.Assignees.Items[0].Id).ToHashSet(), ct);
+        var assigneesById = await LoadEntitiesByIdAsync<User>(dc, models.Select(it => it.Assignees.Items.First().Id).ToHashSet(), ct);
         var categoriesById = await LoadEntitiesByIdAsync<ActivityCategory>(dc, models.Select(it => it.Category.Id).ToHashSet(), ct);
         var activities = new List<Activity>(models.Length);
 
@@ -1376,7 +1376,7 @@ public abstract class EntityUpdateLocalAction<TSnapshot> : IDataAction<TSnapshot
             var activity = new Activity
             {
                 Contract = await FindLoadedEntityAsync(dc, contractsById, model.Contract.Id, ct),
-                Assignee = await FindLoadedEntityAsync(dc, assigneesById, model.Assignees.Items[0].Id, ct),
+                Assignee = await FindLoadedEntityAsync(dc, assigneesById, model.Assignees.Items.First().Id, ct),
                 Category = await FindLoadedEntityAsync(dc, categoriesById, model.Category.Id, ct),
                 Sr = relatedObjects?.Case,
                 Wt = relatedObjects?.WorkTicket,

@@ -99,7 +99,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
         {
             var itemBySyncId = await set
                 .Where(it => it.SyncId == syncId.Value)
-                .Select(it => it.Id)
+                .Select(it => (long?)it.Id)
                 .FirstOrDefaultAsync(ct);
 
             // A SyncId with no local match falls through to the Uuid lookup instead of returning
