@@ -54,10 +54,10 @@ public sealed class GetDeviceAllCaseTypesModelAction : DeviceAction, IDataAction
     {
         using var scopedLogger = logger.BeginMethodScope();
 
-        var user = await hasUserSession.GetUserAsync(dc, ct);
-        var instanceSetting = await hasUserSession.GetInstanceSettingAsync(dc, ct);
+        var user = await dc.GetUserAsync(hasUserSession, ct);
+        var instanceSetting = await dc.GetInstanceSettingAsync(ct);
         var canCreateIssue = user.CanCreateIssue(GetDevice());
-        var linkDeviceTypeIds = await dc.TypeGetLinkDeviceTypeIds(hasUserSession, ct);
+        var linkDeviceTypeIds = await dc.GetLinkDeviceTypeIdsAsync(ct);
         // Linking a device needs both the right to create an issue on this device and this
         // device's type being in the list of linkable types.
         var canLinkDevice = canCreateIssue && linkDeviceTypeIds.Contains(DeviceTypeId);

@@ -358,36 +358,38 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction, IDataAc
             .Select(MapToTaskTemplateModel)
             .ToList();
 
-        var model = new DeviceBulkActionModel(fileManager, dataActionExecutor, hasUserSession) { User = user };
-
-        model.EntityModels = devices.Select(BaseBulkActionModel.EntityModel.ToEntityModel).ToList();
-        model.Devices = devices;
-        model.DeviceTypeAttributes = deviceTypeAttributes;
-        model.DeviceAttributeIds = deviceAttributeIds;
-        model.DeviceRequiredAttributeIds = deviceRequiredAttributeIds;
-        model.DeviceStateUpdates = deviceUpdates;
-        model.StateMachines = stateMachines;
-        model.Transitions = transitions;
-        // A transition needs an installed asset if either its source state or its target state
-        // requires one.
-        model.AssetRequiredTransitionIds = activeDeviceTransitions.Where(it => it.Source.RequiresAssetInstalled || it.Target.RequiresAssetInstalled).GetIds().ToHashSet();
-        model.TransitionModels = transitionModels;
-        model.DeviceTransitions = deviceTransitions;
-        model.DeviceTransitionAttributeIds = deviceTransitionAttributeIds;
-        model.DeviceTransitionRequiredAttributeIds = deviceTransitionRequiredAttributeIds;
-        model.TaskSetTaskTemplateLinks = taskSetTaskTemplateLinks;
-        model.TaskTemplateModels = taskTemplateModelsList;
-        model.DeviceTaskTemplates = deviceTaskTemplates;
-        model.DeviceAvailableTaskTemplates = deviceAvailableTaskTemplates;
-        model.DeviceTaskTemplateAttributeIds = deviceTaskTemplateAttributeIds;
-        model.DeviceTaskTemplateRequiredAttributeIds = deviceTaskTemplateRequiredAttributeIds;
-        model.DeviceTaskTemplateIncompletePrecedingTaskIds = deviceTaskTemplateIncompletePrecedingTaskIds;
-        model.DeviceOptionalTaskSetTemplateLinks = deviceOptionalTaskSetTemplateLinks;
-        model.DeviceTasks = deviceTasks;
-        model.TaskTemplateFormTypeDictionary = taskTemplateFormTypeDictionary;
-        model.RestrictedAttributeIds = restrictedAttributeIds;
-        model.DeviceExistingCustomFieldAttributeIds = deviceExistingCustomFieldAttributeIds;
-        model.DeviceNotPermittedAttributesWithValuesIds = deviceNotPermittedAttributesWithValuesIds;
+        var model = new DeviceBulkActionModel(fileManager, dataActionExecutor, hasUserSession)
+        {
+            User = user,
+            EntityModels = devices.Select(BaseBulkActionModel.EntityModel.ToEntityModel).ToList(),
+            Devices = devices,
+            DeviceTypeAttributes = deviceTypeAttributes,
+            DeviceAttributeIds = deviceAttributeIds,
+            DeviceRequiredAttributeIds = deviceRequiredAttributeIds,
+            DeviceStateUpdates = deviceUpdates,
+            StateMachines = stateMachines,
+            Transitions = transitions,
+            // A transition needs an installed asset if either its source state or its target state
+            // requires one.
+            AssetRequiredTransitionIds = activeDeviceTransitions.Where(it => it.Source.RequiresAssetInstalled || it.Target.RequiresAssetInstalled).GetIds().ToHashSet(),
+            TransitionModels = transitionModels,
+            DeviceTransitions = deviceTransitions,
+            DeviceTransitionAttributeIds = deviceTransitionAttributeIds,
+            DeviceTransitionRequiredAttributeIds = deviceTransitionRequiredAttributeIds,
+            TaskSetTaskTemplateLinks = taskSetTaskTemplateLinks,
+            TaskTemplateModels = taskTemplateModelsList,
+            DeviceTaskTemplates = deviceTaskTemplates,
+            DeviceAvailableTaskTemplates = deviceAvailableTaskTemplates,
+            DeviceTaskTemplateAttributeIds = deviceTaskTemplateAttributeIds,
+            DeviceTaskTemplateRequiredAttributeIds = deviceTaskTemplateRequiredAttributeIds,
+            DeviceTaskTemplateIncompletePrecedingTaskIds = deviceTaskTemplateIncompletePrecedingTaskIds,
+            DeviceOptionalTaskSetTemplateLinks = deviceOptionalTaskSetTemplateLinks,
+            DeviceTasks = deviceTasks,
+            TaskTemplateFormTypeDictionary = taskTemplateFormTypeDictionary,
+            RestrictedAttributeIds = restrictedAttributeIds,
+            DeviceExistingCustomFieldAttributeIds = deviceExistingCustomFieldAttributeIds,
+            DeviceNotPermittedAttributesWithValuesIds = deviceNotPermittedAttributesWithValuesIds,
+        };
 
         LogActionCompletion(logger, startTimestamp);
 
