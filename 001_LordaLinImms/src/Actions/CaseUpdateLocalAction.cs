@@ -204,7 +204,7 @@ public abstract class CaseUpdateLocalAction<
 				],
 				ct);
 
-			var deviceIssues = new List<DeviceIssue>(model.DeviceModels.Items.Count);
+			var deviceIssues = new List<DeviceIssue>(model.DeviceModels.Items.Count());
 			foreach (var deviceModel in model.DeviceModels.Items)
 			{
 				if (existingDeviceIssues.TryGetValue(
@@ -325,7 +325,7 @@ public abstract class CaseUpdateLocalAction<
 					.Where(it => it.DeviceIssue == null)
 					.ForAll(it => { TrackChanges(EntityUpdateType.Remove, it); });
 
-				var caseSymptoms = new List<SRSymptom>(model.Symptoms.Items.Count);
+				var caseSymptoms = new List<SRSymptom>(model.Symptoms.Items.Count());
 				foreach (var symptom in model.Symptoms.Items)
 				{
 					var srSymptom = new SRSymptom
@@ -353,7 +353,7 @@ public abstract class CaseUpdateLocalAction<
 					.ToHashSet(),
 				ct: ct);
 
-			var assignedUsers = new List<SRAssignee>(model.AssignedUsers.Items.Count);
+			var assignedUsers = new List<SRAssignee>(model.AssignedUsers.Items.Count());
 			foreach (var it in model.AssignedUsers.Items)
 			{
 				var srAssignee = new SRAssignee
@@ -484,7 +484,7 @@ public abstract class CaseUpdateLocalAction<
 				ct);
 		}
 
-		var updateAssignees = new List<SRUpdateAssignee>(model.AssignedUsers.Items.Count);
+		var updateAssignees = new List<SRUpdateAssignee>(model.AssignedUsers.Items.Count());
 		foreach (var it in model.AssignedUsers.Items)
 		{
 			var srAssignee = new SRUpdateAssignee

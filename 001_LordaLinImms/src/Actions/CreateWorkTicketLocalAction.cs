@@ -119,7 +119,7 @@ public sealed class CreateWorkTicketLocalAction(
 
     private async Task AddWorkTicketAssignedUsersAsync(DbContext dc, WT workTicket, CancellationToken ct)
     {
-        var assignedUsers = new List<WTAssignee>(Model.AssignedUsers.Items.Count);
+        var assignedUsers = new List<WTAssignee>(Model.AssignedUsers.Items.Count());
 
         foreach (var user in Model.AssignedUsers.Items)
         {

@@ -38,7 +38,7 @@ public sealed partial class GetCaseListModelsAction : IDataAction<CaseListDataMo
             var chunkSrIds = await (
                     from dt in dc.Set<DeviceTask>()
                         .Where(dt =>
-                            dt.TaskTemplateId is not null &&
+                            dt.TaskTemplateId != null &&
                             templateIdChunk.Contains(dt.TaskTemplateId.Value) &&
                             (dt.Status == TaskStatus.Open ||
                              dt.Status == TaskStatus.InProgress ||

@@ -189,7 +189,7 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction,
             {
                 ct.ThrowIfCancellationRequested();
                 deviceStateUpdates.AddRange(await dc.Set<DeviceStateUpdateRecord>()
-                    .Where(it => deviceIdChunk.Contains(it.DeviceId))
+                    .Where(it => deviceIdChunk.Contains(it.DeviceId.Value))
                     .AsNoTrackingWithIdentityResolution()
                     .ToListAsync(ct));
             }

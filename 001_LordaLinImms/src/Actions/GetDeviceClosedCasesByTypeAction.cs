@@ -56,7 +56,7 @@ public sealed class GetDeviceClosedCasesByTypeAction : DeviceAction, IDataAction
         };
 
         List<DeviceCaseListModel> result = deviceIssues
-            .Select(deviceCase => deviceCase.ToDeviceCaseListModel(instanceSetting))
+            .Select(deviceCase => deviceCase.ToDeviceCaseListModel(instanceSetting, isOpen: false))
             .ToList();
 
         logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName, StopwatchUtils.GetElapsedTime(totalWatchStartTimestamp));

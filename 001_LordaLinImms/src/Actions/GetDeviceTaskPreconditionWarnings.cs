@@ -95,11 +95,10 @@ public sealed class GetDeviceTaskPreconditionWarnings : DeviceTaskAction, IDataA
             .Select(it => it.ToTaskModel(true, false)))
         {
             ActionType = DeviceTaskPreconditionsModel.EntityActionType.TaskCompletion,
-            ActionEntityName = deviceTask.ResolveName
+            ActionEntityName = deviceTask.ResolveName,
+            // The milestone warning is null when none applies; the model is returned either way.
+            MilestoneWarning = await GetDeviceStateWarningsModel(dc, device, deviceUpdates, taskScopeState, ct)
         };
-
-        // The milestone warning is null when none applies; the model is returned either way.
-        model.MilestoneWarning = await GetDeviceStateWarningsModel(dc, device, deviceUpdates, taskScopeState, ct); ;
 
         model.TaskWarnings = await GetPreconditionTaskWarningsAsync(hasUserSession, fileManager, dc, incompleteDeviceTasks, ct);
 

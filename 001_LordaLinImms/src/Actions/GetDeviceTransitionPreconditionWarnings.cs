@@ -46,7 +46,7 @@ public class GetDeviceTransitionPreconditionWarnings(IHasUserSession hasUserSess
 
         if (device == null || device.TypeId == null)
         {
-            return new DeviceTaskPreconditionsModel();
+            return new DeviceTaskPreconditionsModel([]);
         }
 
         // FirstAsync throws if no transition has TransitionId, so a bad id fails here rather than
@@ -54,7 +54,7 @@ public class GetDeviceTransitionPreconditionWarnings(IHasUserSession hasUserSess
         var transition = await GetDeviceTransition(dc, TransitionId, ct);
         if (!await dc.Set<DeviceTask>().AnyAsync(it => it.DeviceId == device.Id, ct))
         {
-            return new DeviceTaskPreconditionsModel();
+            return new DeviceTaskPreconditionsModel([]);
         }
 
         var contractIds = device.GetActiveContractIds();
@@ -89,7 +89,7 @@ public class GetDeviceTransitionPreconditionWarnings(IHasUserSession hasUserSess
             .ToList();
         if (formTasks.Count == 0)
         {
-            return new DeviceTaskPreconditionsModel();
+            return new DeviceTaskPreconditionsModel([]);
         }
 
         // Tasks run by template OrderNum, and Name breaks ties, so tasks sharing an order number
@@ -98,9 +98,11 @@ public class GetDeviceTransitionPreconditionWarnings(IHasUserSession hasUserSess
             .OrderBy(it => it.TaskTemplate.OrderNum)
             .ThenBy(it => it.Name);
 
-        var result = new DeviceTaskPreconditionsModel(ordered.Select(it => it.ToTaskModel(true, false)));
-        result.ActionType = DeviceTaskPreconditionsModel.EntityActionType.StateTransition;
-        result.ActionEntityName = transition.Target?.Name ?? AppResources.NotAvailable;
+        var result = new DeviceTaskPreconditionsModel(ordered.Select(it => it.ToTaskModel(true, false)))
+        {
+            ActionType = DeviceTaskPreconditionsModel.EntityActionType.StateTransition,
+            ActionEntityName = transition.Target?.Name ?? AppResources.NotAvailable
+        };
         // Warnings are built from the unordered filtered list; only the task models carry the
         // display order.
         result.TaskWarnings = await GetPreconditionTaskWarningsAsync(hasUserSession, fileManager, dc, formTasks, ct);

@@ -93,7 +93,7 @@ public class GetDeviceWithCustomFieldsStatusModelAction : DeviceListAction, IDat
 		// Rows with a null Value do not count, so a device whose field row exists but is empty is
 		// filtered out like one with no row at all.
 		var deviceIdsWithCustomFieldValue = await customFields.Where(it
-			=> it.AttributeId == QuickFilter.AttributeId && it.DeviceId.HasValue && DeviceIds.Contains(it.DeviceId.Value) && it.Value is not null)
+			=> it.AttributeId == QuickFilter.AttributeId && it.DeviceId.HasValue && DeviceIds.Contains(it.DeviceId.Value) && it.Value != null)
 			.Select(it => it.DeviceId!.Value).Distinct().ToHashSetAsync(ct);
 		// Only devices holding a value in the chosen field are kept, and they are ordered by
 		// status order. OrderBy is stable, so devices with equal Order keep their set enumeration

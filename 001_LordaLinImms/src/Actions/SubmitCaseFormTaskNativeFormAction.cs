@@ -159,7 +159,7 @@ public sealed class SubmitCaseFormTaskNativeFormServerAction(
         // empty or null list skips both.
         if (Snapshot.Action.FormData.FileValues?.Count > 0)
         {
-            await UploadEavFilesAsync(dc, client, Snapshot.Action.FormData.FileValues, ct: ct);
+            await UploadEavFilesAsync(dc, client, Snapshot.Action.FormData.FileValues, isNativeForm: true, ct: ct);
             await dc.SaveChangesAsync(ct);
         }
     }

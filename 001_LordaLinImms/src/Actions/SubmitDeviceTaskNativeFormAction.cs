@@ -177,7 +177,7 @@ public sealed class SubmitDeviceTaskNativeFormServerAction :
 
         if (Snapshot.Action.FormData.FileValues?.Count > 0)
         {
-            await UploadEavFilesAsync(dc, client, Snapshot.Action.FormData.FileValues, ct: ct);
+            await UploadEavFilesAsync(dc, client, Snapshot.Action.FormData.FileValues, isNativeForm: true, ct: ct);
             await dc.SaveChangesAsync(ct);
         }
     }

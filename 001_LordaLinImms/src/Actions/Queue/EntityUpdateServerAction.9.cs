@@ -22,7 +22,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot>
 	protected async Task UploadEavFilesAsync<TEavFileDto>(DataContext dc, ImmsClient client, IList<TEavFileDto> eavFileDtos, bool isNativeForm, CancellationToken ct = default)
 		where TEavFileDto: EavFile_DTO
 	{
-		var user = await UserQueries.GetUserAsync(dc, HasUserSession.UserSession.UserId, ct);
+		var user = await UserQueries.GetUserAsync(dc, HasUserSession, ct);
 		var loggedInUserId = user?.Id;
 		
 		// Reset per call so the list holds only files uploaded in this pass; it is cleared again
