@@ -85,10 +85,17 @@ public sealed class BatchWorkFormPdfDataAction : IDataAction
             SrFormTaskPdfWorkFormIds = [.. srFormTaskWorkFormIds],
             WtFormTaskPdfWorkFormIds = [.. wtFormTaskWorkFormIds],
             WorkFormPdfData = formData,
-            WorkFormPdfRevisions = [.. formRevisions]
+            WorkFormPdfRevisions = [.. formRevisions],
+            // This batch loads PDF forms only.
+            DeviceTaskNativeWorkFormIds = [],
+            PmTaskNativeWorkFormIds = [],
+            SrFormTaskNativeWorkFormIds = [],
+            WtFormTaskNativeWorkFormIds = [],
+            WorkFormNativeData = null,
+            WorkFormNativeRevisions = null
         };
 
-        var routine = new WorkFormCompositeDownloader(downloadManager, configuration);
+        var routine = new WorkFormCompositeDownloader(downloadManager, configuration, progress: null);
         await routine.DownloadAsync(ct);
 
         logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName, StopwatchUtils.GetElapsedTime(totalStartTimestamp));

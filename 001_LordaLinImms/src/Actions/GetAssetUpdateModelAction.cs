@@ -93,6 +93,8 @@ public sealed class GetAssetUpdateModelAction ( //
         // checkout, so the model never carries another user's pending change.
         var model = new AssetUpdateModel(asset)
         {
+            AssetId = asset.Id,
+            AssetSyncId = asset.SyncId,
             IsBackdatingEnabled = this.hasUserSession.IsBackdatingEnabled(),
             Transition = transition,
             CustomFieldsAllContractsModel = customFields,

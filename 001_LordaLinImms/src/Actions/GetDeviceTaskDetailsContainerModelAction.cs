@@ -101,16 +101,15 @@ public class GetDeviceTaskDetailsContainerModelAction(
         {
             CanBeReset = user.CanResetDeviceTask(deviceTask),
             CanBeUpdated = user.CanUpdateDeviceTask(deviceTask),
-            CompletesWithoutActions = !deviceTask.HasForm && !deviceTask.HasEditableCustomFields() && deviceTask.CanBeUpdated(user)
+            CompletesWithoutActions = !deviceTask.HasForm && !deviceTask.HasEditableCustomFields() && deviceTask.CanBeUpdated(user),
+            // The model viewer is offered only when the device has a model and the task belongs to a
+            // production cell; the second query is skipped when the first check fails.
+            HasAccModel = deviceTask.Device?.HasAccModel == true && await IsInAnyProductionCellAsync(dc, deviceTask, ct),
+            AccModelViewerUrl = deviceTask.Device?.AccModelViewerUrl,
+            TorqueManagementDetails = await new GetTorqueManagementTaskDetailsAction(deviceTask, FileManager, HasUserSession).Execute(dc, ct)
         };
 
-        // The model viewer is offered only when the device has a model and the task belongs to a
-        // production cell; the second query is skipped when the first check fails.
-        detailsModel.HasAccModel = deviceTask.Device?.HasAccModel == true && await IsInAnyProductionCellAsync(dc, deviceTask, ct);
-        detailsModel.AccModelViewerUrl = deviceTask.Device?.AccModelViewerUrl;
-
         DeviceTaskDetailsModel model = detailsModel;
-        model.TorqueManagementDetails = await new GetTorqueManagementTaskDetailsAction(deviceTask, FileManager, HasUserSession).Execute(dc, ct);
 
         var containerModel = new DeviceTaskDetailsContainerModel
         {
