@@ -406,7 +406,7 @@ public sealed class CreateCaseLocalAction : CaseUpdateLocalAction<SRCreate, Crea
         CancellationToken ct)
     {
         SRFormTaskSetTemplate? template =
-            await GetFormTaskSetTemplateAsync(dc, @case, machine, DataEntityExtensions.ChangeTrackingType.Tracking, ct);
+            await CaseAction.GetFormTaskSetTemplateAsync(dc, @case, machine, DataEntityExtensions.ChangeTrackingType.Tracking, ct);
 
         // With no task set template, the case gets an empty set so the DTO mapping later sees a
         // collection, not null.

@@ -47,7 +47,7 @@ public sealed class CreateWorkTicketLocalAction(
         var date = DateTime.Now;
 
         var workTicket = await CreateWorkTicketAsync(dc, user, date, ct);
-        var machine = await GetWorkTicketMachineAsync(dc, workTicket, ct);
+        var machine = await WorkTicketAction.GetWorkTicketMachineAsync(dc, workTicket, ct);
 
         var mapper = new DataMapper();
         var entity = mapper.Map<WT_MDTO>(workTicket);
@@ -141,7 +141,7 @@ public sealed class CreateWorkTicketLocalAction(
         DateTime date,
         CancellationToken ct)
     {
-        var taskSetTemplate = await GetFormTaskSetTemplateAsync(dc, workTicket, machine, DataEntityExtensions.ChangeTrackingType.Tracking, ct);
+        var taskSetTemplate = await WorkTicketAction.GetFormTaskSetTemplateAsync(dc, workTicket, machine, DataEntityExtensions.ChangeTrackingType.Tracking, ct);
         // A ticket whose template lookup finds nothing still gets an empty FormTasks collection
         // instead of null, so the later mapping can enumerate it.
         if (taskSetTemplate == null)

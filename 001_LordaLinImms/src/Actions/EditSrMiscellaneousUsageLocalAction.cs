@@ -58,7 +58,7 @@ public sealed class EditSrMiscellaneousUsageLocalAction(
             Entity = mapper.Map<MiscellaneousUsage_DTO>(miscellaneousUsage)
         };
         await SaveUpdateRecordsAsync(dc, ct);
-        var snapshot = new EditSrMiscellaneousUsageSnapshot { Action = action, Updates = [.. UpdateRecords.Values] };
+        var snapshot = new EditSrMiscellaneousUsageSnapshot { Action = action, Updates = UpdateRecords.Values.ToHashSet() };
 
         // Resolves the case's server id, which is 0 if the case is missing or has no SyncId.
         snapshot.EntityId =

@@ -72,7 +72,7 @@ public sealed class EditWtMiscellaneousUsageLocalAction(
         );
         // Copies the update records into the snapshot so that later changes to the dictionary do
         // not change it.
-        var snapshot = new EditWtMiscellaneousUsageSnapshot { Action = action, Updates = [.. UpdateRecords.Values] };
+        var snapshot = new EditWtMiscellaneousUsageSnapshot { Action = action, Updates = UpdateRecords.Values.ToHashSet() };
 
         // Resolves the work ticket's server id. If the ticket has no SyncId or is not found,
         // EntityId falls back to 0, the default of FirstOrDefaultAsync.

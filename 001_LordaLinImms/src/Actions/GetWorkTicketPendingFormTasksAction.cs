@@ -71,7 +71,7 @@ public sealed class GetWorkTicketPendingFormTasksAction
             AppResources.FormsFor, false, false).ToList();
 
         var formTaskSetTemplate = await GetFormTaskSetTemplateAsync(dc, workTicket,
-            workTicketMachine, ChangeTrackingType.NoTrackingWithIdentityResolution, ct);
+            workTicketMachine, DataEntityExtensions.ChangeTrackingType.NoTrackingWithIdentityResolution, ct);
 
         var optionalTasks = (await GetOptionalTasksAsync(dc, formTasks,
             allowedTransitions.Select(it => it.Target), formTaskSetTemplate, ct)).ToList();

@@ -112,7 +112,7 @@ public class ResetPmTaskLocalAction(IHasUserSession hasUserSession, IFileManager
             switch (workFormData)
             {
                 case WorkFormNativeData nativeData:
-                    nativeData.GetFormFieldValues().ForAll(it => TrackChanges(EntityUpdateType.Remove, it));
+                    nativeData.GetFormFieldValues().ForAll(it => TrackChanges(EntityUpdateType.Remove, (DataEntity)it));
                     TrackChanges(EntityUpdateType.Remove, nativeData);
                     break;
                 case WorkFormPDFData pdfData:

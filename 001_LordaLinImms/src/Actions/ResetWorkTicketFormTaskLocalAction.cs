@@ -92,7 +92,7 @@ public class ResetWorkTicketFormTaskLocalAction(IHasUserSession hasUserSession, 
             switch (workFormData)
             {
                 case WorkFormNativeData nativeData:
-                    nativeData.GetFormFieldValues().ForAll(it => TrackChanges(EntityUpdateType.Remove, it));
+                    nativeData.GetFormFieldValues().ForAll(it => TrackChanges(EntityUpdateType.Remove, (DataEntity)it));
                     TrackChanges(EntityUpdateType.Remove, nativeData);
                     break;
                 case WorkFormPDFData pdfData:

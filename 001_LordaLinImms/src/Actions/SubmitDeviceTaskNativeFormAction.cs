@@ -116,7 +116,7 @@ public sealed class SubmitDeviceTaskNativeFormLocalAction(
 
         // Automatic transitions are created only after the update records are saved, since they
         // depend on the saved task state; they join this submit's update records.
-        var automaticTransitions = await CreateDeviceAutomaticTransitionRecordsIfNeeded(dc, task, ct: ct);
+        var automaticTransitions = await CreateDeviceAutomaticTransitionRecordsIfNeeded(dc, task, undo: false, ct: ct);
         var caseAutomaticTransitions = await CreateCaseAutomaticTransitionRecordsIfNeeded(dc, task, ct);
         var additionalUpdates = automaticTransitions.Union(caseAutomaticTransitions);
 

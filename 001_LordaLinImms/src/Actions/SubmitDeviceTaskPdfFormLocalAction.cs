@@ -120,7 +120,7 @@ public sealed class SubmitDeviceTaskPdfFormLocalAction(
             throw;
         }
 
-        var deviceRecords = await CreateDeviceAutomaticTransitionRecordsIfNeeded(dc, task, forceCaseTransition: false, ct);
+        var deviceRecords = await CreateDeviceAutomaticTransitionRecordsIfNeeded(dc, task, undo: false, ct);
         var caseRecords = await CreateCaseAutomaticTransitionRecordsIfNeeded(dc, task, ct);
         // Union drops records that appear in both the device and the case sets, so each record is
         // returned once.
