@@ -66,7 +66,7 @@ public sealed class CreateCaseLocalAction : CaseUpdateLocalAction<SRCreate, Crea
         SR @case = await CreateCaseAsync(dc, user, date, ct);
 
         // The machine is needed to pick the form task set template for the case.
-        SRStateMachine machine = await GetCaseMachineAsync(dc, @case, ct);
+        SRStateMachine machine = await CaseAction.GetCaseMachineAsync(dc, @case, ct);
 
         DataMapper mapper = new();
 

@@ -117,7 +117,7 @@ public sealed class GetCaseDrawingListModelAction(long caseId) : IDataAction<Cas
     }
 
     private static bool ShouldCalculateDrawings(SRCategory? category, InstanceSetting? instanceSetting) =>
-        category?.Type is MaintenanceCategoryType.Pm or MaintenanceCategoryType.JHSC ||
+        category?.Type is MaintenanceCategoryType.Pm ||
         LotoCategoryResolver.IsLotoCategory(category, instanceSetting);
 
     /// <summary>

@@ -170,7 +170,7 @@ namespace LordaLin.Imms.Actions
                 {
                     // Native field values are removed one by one, including values not changed by
                     // the user, so no orphaned field rows remain after the form is removed.
-                    nativeData.GetFormFieldValues(userChangesOnly: false).ForAll(it => TrackChanges(Remove, (DataEntity)it));
+                    nativeData.GetFormFieldValues().ForAll(it => TrackChanges(Remove, (DataEntity)it));
                     TrackChanges(Remove, nativeData);
                 }
                 else if (workFormData is WorkFormPDFData pdfData)

@@ -47,6 +47,7 @@ public abstract class DownloadFileNetworkAction : AbstractNetworkAction, INetwor
 
         if (client is null) throw new ArgumentNullException(nameof(client));
 
+#if MANDATORY_DOWNLOAD_COPY // other version: NetworkActionType has no Mandatory here (Interactive/NonInteractive) and nothing sets it
         // Mandatory downloads let HttpRequestException propagate; every other action type logs and
         // ignores it.
         if (ActionType == NetworkActionType.Mandatory)
@@ -54,6 +55,7 @@ public abstract class DownloadFileNetworkAction : AbstractNetworkAction, INetwor
             await DownloadFileAsync(client, ct);
             return;
         }
+#endif
 
         try
         {
