@@ -1,6 +1,8 @@
 using EntityUpdateType = LordaLin.Imms.Actions.Queue.EntityUpdateType;
 namespace LordaLin.Imms.Actions;
 
+using Location = Microsoft.Maui.Devices.Sensors.Location;
+
 public class CreateUserGeoLocationUpdateSnapshot : EntityUpdateSnapshot<UserCurrentGeolocationUpdate>
 {
 	public override string Description => $"User: {Action?.Entity?.FullName} with ID: {Action?.Entity?.Id}, geo location updated";
