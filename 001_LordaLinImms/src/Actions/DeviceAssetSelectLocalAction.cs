@@ -65,7 +65,7 @@ public sealed class DeviceAssetSelectLocalAction(IHasUserSession hasUserSession,
 		};
 
 		// Device attributes bound to the asset are saved before the update records are written.
-		await SaveBoundDeviceAttributesAsync(dc, Model.Asset, EntityId, ct: ct);
+		await SaveBoundDeviceAttributesAsync(dc, Model.Asset, EntityId, customFields: null, ct: ct);
 		await SaveUpdateRecordsAsync(dc, ct);
 
 		return new DeviceAssetSelectSnapshot

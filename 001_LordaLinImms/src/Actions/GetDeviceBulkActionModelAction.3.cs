@@ -48,7 +48,7 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction,
         // Only values that still hold a non-deleted value count as existing, so a field whose
         // value was deleted is treated as empty.
         deviceExistingCustomFieldAttributeIdDictionary[device.Id] = device.GetCustomFieldValues()
-            .Where(it => it.ToCustomFieldValue(it.Attribute, fileManager).HasNotDeletedValue())
+            .Where(it => it.ToCustomFieldValue(it.Attribute, fileManager, isCopy: false).HasNotDeletedValue())
             .Select(it => it.Attribute.Id).ToHashSet();
 
         foreach (var typeAttribute in typeAttributes)

@@ -353,7 +353,7 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction, IDataAc
 
         // Only templates linked to at least one loaded device's type reach the model, ordered by
         // OrderNum.
-        var taskTemplateModelsList = allTaskTemplates.Where(it => it.DeviceTypes.Any(kvp => deviceTypeIds.Contains(kvp.DeviceTypeId)))
+        var taskTemplateModelsList = allTaskTemplates.Where(it => it.DeviceTypes.Any(kvp => kvp.DeviceTypeId.HasValue && deviceTypeIds.Contains(kvp.DeviceTypeId.Value)))
             .OrderBy(it => it.OrderNum)
             .Select(MapToTaskTemplateModel)
             .ToList();

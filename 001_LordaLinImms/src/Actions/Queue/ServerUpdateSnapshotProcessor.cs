@@ -257,6 +257,7 @@ namespace LordaLin.Imms.Actions.Queue
                         Comments = result.ErrorMessage,
                         UserInitiatedFeedback = false
                     },
+                    progressContext: null,
                     ct: ct);
             }
 
