@@ -269,7 +269,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
         {
             var existing = await dc.Query<TEntity>()
                 .AsNoTracking()
-                .Where(it => it.Uuid == uuid)
+                .Where(it => EF.Property<string>(it, "Uuid") == uuid)
                 .FirstOrDefaultAsync(ct);
             if (existing != null)
                 return existing.Id;

@@ -521,9 +521,11 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 			await UploadEavFilesAsync(dc, client, hasActionWithEavValues.FileValues, false, ct);
 		}
 
+#if BLUEPRINT_UPLOAD_COPY // other version: IHasActionWithEavValues and the DTOs that implement it carry no BluePrintValues here
 		if (hasActionWithEavValues.BluePrintValues is { Count: not 0 })
 		{
 			await UploadEavFilesAsync(dc, client, hasActionWithEavValues.BluePrintValues, true, ct);
 		}
+#endif
 	}
 }
