@@ -44,5 +44,5 @@ public sealed partial class GetDrawingCaseListModelsAction(
     public ExportConfiguration? ExportConfig { get; init; }
 
     /// <inheritdoc />
-    public int Offset => CalculateOffset(Page, PageSize);
+    public int Offset => Page >= 0 && PageSize > 0 ? Page * PageSize : 0;
 }
