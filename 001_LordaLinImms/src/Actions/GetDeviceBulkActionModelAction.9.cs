@@ -355,7 +355,7 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction, IDataAc
         // OrderNum.
         var taskTemplateModelsList = allTaskTemplates.Where(it => it.DeviceTypes.Any(kvp => kvp.DeviceTypeId.HasValue && deviceTypeIds.Contains(kvp.DeviceTypeId.Value)))
             .OrderBy(it => it.OrderNum)
-            .Select(MapToTaskTemplateModel)
+            .Select(it => ToTaskTemplateModel(it, deviceCountByTaskTemplateId, taskTemplateIdsWithNotReadyTask, taskTemplateIdsWithIncompletePrecedingTask, taskTemplateFormTypeDictionary))
             .ToList();
 
         var model = new DeviceBulkActionModel(fileManager, dataActionExecutor, hasUserSession)
