@@ -10,7 +10,7 @@ public abstract partial class DeviceAction : BaseAction
 {
     public long DeviceId { get; init; }
 
-    public required IHasUserSession HasUserSession { get; init; }
+    public IHasUserSession HasUserSession { get; init; }
 
     protected IQueryable<Device> GetDeviceQuery(DbContext dc)
     {
@@ -454,7 +454,7 @@ public abstract partial class DeviceAction : BaseAction
         }
 
         // A device missing from the dictionary passes null to LastCompletedTask.
-        var task = lastTransitionUpdateDates != null ? device.LastCompletedTask(lastTransitionUpdateDates.GetOrDefault(device.Id, null)) : null;
+        var task = lastTransitionUpdateDates != null ? device.LastCompletedTask(lastTransitionUpdateDates.GetOrDefault(device.Id)) : null;
 
         if (task == null)
         {
