@@ -16,6 +16,7 @@ namespace LordaLin.Imms.Actions.Search;
 public partial class GetMatchingAssetsAction
     : SearchAction, IDataAction<ICollection<AssetSearchListModel>>
 {
+#if ASSET_UPDATE_EXECUTE_COPY // other version of ExecuteAsync: nothing calls it (GetMatchingAssetsAction.cs's Execute is the entry), and it uses PersonRowId, AssetRecord.ReceivedAt/Size/SenderId and a 9-argument AssetSearchListModel, declared nowhere
     /// <summary>
     /// Executes the action against the provided <see cref="DbContext"/>.
     /// </summary>
@@ -112,6 +113,8 @@ public partial class GetMatchingAssetsAction
             return new HashSet<AssetSearchListModel>();
         }
     }
+
+#endif
 
     /// <summary>
     /// Display-level projection of an asset or parent update.

@@ -31,7 +31,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
         // This is the index of the name column in the FTS table, passed to both snippet calls
         // below.
         var nameColumnIndex = "0";
-        var searchQuery     = GetSearchQueryForColumns("name");
+        var searchQuery     = GetSearchQueryForColumns(["name"]);
 
         try
         {

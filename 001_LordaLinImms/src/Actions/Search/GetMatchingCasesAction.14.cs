@@ -16,6 +16,7 @@ namespace LordaLin.Imms.Actions.Search;
 /// </summary>
 public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollection<CaseSearchListModel>>
 {
+#if CASE_UPDATE_EXECUTE_COPY // other version: nothing calls ExecuteOperationAsync, and it uses CaseSearchListModel.SrNumber/Snippet/MatchType/Rank and a parameterless CaseSearchListModel, declared nowhere
     /// <summary>Executes the search and returns matching case list items.</summary>
     /// <param name="dc">The data context to query.</param>
     /// <param name="ct">Cancellation token.</param>
@@ -123,6 +124,8 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
             return new HashSet<CaseSearchListModel>();
         }
     }
+
+#endif
 
     private interface ICaseMatch { long CaseId { get; } double? Rank { get; } }
 }

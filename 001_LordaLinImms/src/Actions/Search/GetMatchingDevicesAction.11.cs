@@ -18,6 +18,7 @@ namespace LordaLin.Imms.Actions.Search;
 
 public partial class GetMatchingDevicesAction : SearchAction, IDataAction<ICollection<DeviceSearchListModel>>
 {
+#if DEVICE_UPDATE_EXECUTE_COPY // other version of the update-description search: nothing calls it (GetMatchingDevicesAction.cs's Execute is the entry), it reads RelatedDeviceMatch.LatestDeviceUpdateId, declared nowhere, and returns the DeviceRecord as the model
     public async Task<ISet<DeviceSearchListModel>> ExecuteAsync(DbContext dc, CancellationToken ct)
     {
         ct.ThrowIfCancellationRequested();
@@ -98,6 +99,8 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
             return new HashSet<DeviceSearchListModel>();
         }
     }
+
+#endif
 
     private interface IDeviceMatch
     {

@@ -223,7 +223,7 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
             const string nameColumnIndex = "0"; // Only the name is allowed
             // Limits the match expression to the name column, so other indexed columns of a
             // location cannot cause a hit.
-            var searchQuery = GetSearchQueryForColumns("name");
+            var searchQuery = GetSearchQueryForColumns(["name"]);
 
             var queryResults = await dc.Set<FTS_Location>()
                 .Where(fts => fts.Match == searchQuery)
@@ -304,7 +304,7 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
 
             // Column "0" is the name column of the device full-text table.
             const string nameColumnIndex = "0"; // Only the name is allowed
-            var searchQuery = GetSearchQueryForColumns("name");
+            var searchQuery = GetSearchQueryForColumns(["name"]);
 
             var queryResults = await dc.Set<FTS_Device>()
                 .Where(fts => fts.Match == searchQuery)
