@@ -3,6 +3,7 @@ using DynamicData;
 using LordaLin.Imms.Actions.Search.Extensions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Data.Entities.FTS;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models.Search;
@@ -123,14 +124,14 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 		int count,
 		CancellationToken ct
 	) {
-		IQueryable<DeviceMatch> query = GetDevicesBySubstringSearch(
+		IQueryable<RelatedDeviceResult> query = GetDevicesBySubstringSearch(
 			dc,
 			QueryFragments,
 			count,
 			excludedIds
 		);
 		
-		List<DeviceMatch> matches = await query
+		List<RelatedDeviceResult> matches = await query
 			.ToListAsync(ct);
 		
 		// IsIdentitySubstringMatch marks these results apart from ranked direct matches.
@@ -138,9 +139,9 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			dc,
 			matches,
 			(record, _, searchQuery) => new DeviceSearchListModel(record) {
-				IdSnippets = searchQuery.FilterValid([record.DisplayName, record.Name]),
+				IdSnippets = SearchExtensions.FilterValid([record.DisplayName, record.Name], searchQuery),
 				IsIdentitySubstringMatch = true,
-				FieldSnippets = searchQuery.FilterValid([record.Uuid]),
+				FieldSnippets = SearchExtensions.FilterValid([record.Uuid], searchQuery),
 				Description = null,
 				MatchingName = HighlightSubstring(record.ResolveName, QueryFragments),
 				Uuid = HighlightSubstring(record.Uuid, QueryFragments)
@@ -168,14 +169,14 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			dc,
 			directDeviceMatches,
 			(record, match, searchQuery) => new DeviceSearchListModel(record) {
-				IdSnippets = searchQuery.FilterValid([
+				IdSnippets = SearchExtensions.FilterValid([
 					match.NameSnippet == null ? null : record.Name,
 					match.DisplayNameSnippet == null ? null : record.DisplayName
-				]),
-				FieldSnippets = searchQuery.FilterValid([
+				], searchQuery),
+				FieldSnippets = SearchExtensions.FilterValid([
 					match.DescriptionSnippet,
 					match.UuidSnippet
-				]),
+				], searchQuery),
 				Description = match.DescriptionSnippet,
 				MatchingName = match.NameSnippet == null ? null : HighlightSubstring(record.ResolveName, QueryFragments),
 				Uuid = HighlightSubstring(record.Uuid, QueryFragments)
@@ -186,24 +187,27 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 	}
 
 	private async Task<ISet<DeviceSearchListModel>> ResolveDevicesWithMatchingTypesAsync(DbContext dc, CancellationToken ct) {
-		IQueryable<AttributeDeviceMatch> ftsQuery = GetMatchingTypesForDevices(
+		IQueryable<RelatedDeviceResult> ftsQuery = GetMatchingTypesForDevices(
 			dc,
 			QueryFragments,
 			100
 		);
 		
-		List<AttributeDeviceMatch> ftsMatches = await ftsQuery
+		List<RelatedDeviceResult> ftsMatches = await ftsQuery
 			.ToListAsync(ct);
 
+#if DEVICE_TYPE_CUSTOM_FIELDS_COPY // other version: ResolveDeviceTypesWithCustomFieldsAsync is declared nowhere and no piece says what a type custom field match is
 		ISet<DeviceSearchListModel> typeMatchingDevices = await ResolveDeviceTypesWithCustomFieldsAsync(dc, ct);
+#else
+		ISet<DeviceSearchListModel> typeMatchingDevices = new HashSet<DeviceSearchListModel>();
+#endif
 		
-		ISet<DeviceSearchListModel> matches = await BuildDeviceAttributeModelsAsync(
+		ISet<DeviceSearchListModel> matches = await BuildDeviceModelsAsync(
 			dc,
 			ftsMatches,
-			(record, attributeName, eav, searchQuery) => new DeviceSearchListModel(record) {
-				FieldSnippets = [eav.AttributeName, eav.AttributeSnippet, eav.ValueSnippet],
-				MatchingAttributeName = eav.AttributeSnippet == null ? null : HighlightSubstring(eav.AttributeName.EscapeHtml(), QueryFragments),
-				MatchingValue = eav.ValueSnippet == null ? null : HighlightSubstring(eav.Value?.ToString() ?? string.Empty, QueryFragments)
+			(record, match, searchQuery) => new DeviceSearchListModel(record) {
+				FieldSnippets = SearchExtensions.FilterValid([match.Snippet], searchQuery),
+				DeviceType = match.Match
 			},
 			SearchQuery,
 			ct
@@ -215,22 +219,23 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 	}
 
 	private async Task<ISet<DeviceSearchListModel>> ResolveDevicesWithMatchingAssetsAsync(DbContext dc, CancellationToken ct) {
-		IQueryable<AttributeDeviceMatch> assetSubstrQuery = GetMatchingAssetsForDevices(
+		IQueryable<AssetDeviceResult> assetSubstrQuery = GetMatchingAssetsForDevices(
 			dc,
 			QueryFragments,
 			100
 		);
 		
-		List<AttributeDeviceMatch> ftsMatches = await assetSubstrQuery
+		List<AssetDeviceResult> ftsMatches = await assetSubstrQuery
 			.ToListAsync(ct);
 
-		return await BuildDeviceAttributeModelsAsync(
+		return await BuildDeviceModelsAsync(
 			dc,
 			ftsMatches,
-			(record, attributeName, eav, searchQuery) => new DeviceSearchListModel(record) {
-				FieldSnippets = [eav.AttributeName, eav.AttributeSnippet, eav.ValueSnippet],
-				MatchingAttributeName = eav.AttributeSnippet == null ? null : HighlightSubstring(eav.AttributeName.EscapeHtml(), QueryFragments),
-				MatchingValue = eav.ValueSnippet == null ? null : HighlightSubstring(eav.Value?.ToString() ?? string.Empty, QueryFragments)
+			(record, match, searchQuery) => new DeviceSearchListModel(record) {
+				FieldSnippets = new[] { match.NameSnippet, match.TagSnippet, match.NumberSnippet }.FilterValid(searchQuery),
+				AssetName = match.NameMatch,
+				AssetTag = match.TagMatch,
+				AssetNumber = match.NumberMatch
 			},
 			SearchQuery,
 			ct
@@ -282,9 +287,9 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			dc,
 			ftsMatches,
 			(record, attributeName, eav, searchQuery) => new DeviceSearchListModel(record) {
-				FieldSnippets = [eav.AttributeName, eav.AttributeSnippet, eav.ValueSnippet],
-				MatchingAttributeName = eav.AttributeSnippet == null ? null : HighlightSubstring(eav.AttributeName.EscapeHtml(), QueryFragments),
-				MatchingValue = eav.ValueSnippet == null ? null : HighlightSubstring(eav.Value?.ToString() ?? string.Empty, QueryFragments)
+				FieldSnippets = SearchExtensions.FilterValid([attributeName, eav.Snippet], searchQuery),
+				StringAttributeName = attributeName,
+				StringField = eav.Match
 			},
 			SearchQuery,
 			ct
@@ -306,9 +311,9 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			dc,
 			ftsMatches,
 			(record, attributeName, eav, searchQuery) => new DeviceSearchListModel(record) {
-				FieldSnippets = [eav.AttributeName, eav.AttributeSnippet, eav.ValueSnippet],
-				MatchingAttributeName = eav.AttributeSnippet == null ? null : HighlightSubstring(eav.AttributeName.EscapeHtml(), QueryFragments),
-				MatchingValue = eav.ValueSnippet == null ? null : HighlightSubstring(eav.Value?.ToString() ?? string.Empty, QueryFragments)
+				FieldSnippets = SearchExtensions.FilterValid([attributeName, eav.Snippet], searchQuery),
+				DoubleAttributeName = attributeName,
+				DoubleField = eav.Match
 			},
 			SearchQuery,
 			ct
@@ -330,9 +335,9 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			dc,
 			ftsMatches,
 			(record, attributeName, eav, searchQuery) => new DeviceSearchListModel(record) {
-				FieldSnippets = [eav.AttributeName, eav.AttributeSnippet, eav.ValueSnippet],
-				MatchingAttributeName = eav.AttributeSnippet == null ? null : HighlightSubstring(eav.AttributeName.EscapeHtml(), QueryFragments),
-				MatchingValue = eav.ValueSnippet == null ? null : HighlightSubstring(eav.Value?.ToString() ?? string.Empty, QueryFragments)
+				FieldSnippets = SearchExtensions.FilterValid([attributeName, eav.Snippet], searchQuery),
+				LongAttributeName = attributeName,
+				LongField = eav.Match
 			},
 			SearchQuery,
 			ct
@@ -355,9 +360,9 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			dc,
 			ftsMatches,
 			(record, attributeName, eav, searchQuery) => new DeviceSearchListModel(record) {
-				FieldSnippets = [eav.AttributeName, eav.AttributeSnippet, eav.ValueSnippet],
-				MatchingAttributeName = eav.AttributeSnippet == null ? null : HighlightSubstring(eav.AttributeName.EscapeHtml(), QueryFragments),
-				MatchingValue = eav.ValueSnippet == null ? null : HighlightSubstring(eav.Value?.ToString() ?? string.Empty, QueryFragments)
+				FieldSnippets = SearchExtensions.FilterValid([attributeName, eav.Snippet], searchQuery),
+				FileAttributeName = attributeName,
+				FileField = eav.Match
 			},
 			SearchQuery,
 			ct
@@ -369,20 +374,21 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 	/// Matches on update notes. Only the snippet is shown as a field.
 	/// </summary>
 	private async Task<ISet<DeviceSearchListModel>> ResolveDevicesWithMatchingUpdateDescriptionAsync(DbContext dc, CancellationToken ct) {
-		IQueryable<DeviceMatch> updateQuery = GetMatchingUpdatesForDevices(
+		IQueryable<RelatedDeviceResult> updateQuery = GetMatchingUpdatesForDevices(
 			dc,
 			QueryFragments,
 			100
 		);
 		
-		List<DeviceMatch> ftsMatches = await updateQuery
+		List<RelatedDeviceResult> ftsMatches = await updateQuery
 			.ToListAsync(ct);
 
 		ISet<DeviceSearchListModel> matches = await BuildDeviceModelsAsync(
 			dc,
 			ftsMatches,
 			(record, match, searchQuery) => new DeviceSearchListModel(record) {
-				FieldSnippets = [match.Snippet]
+				FieldSnippets = [match.Snippet],
+				UpdateDescription = match.Match
 			},
 			SearchQuery,
 			ct
@@ -401,24 +407,24 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 		string searchQuery,
 		CancellationToken ct
 	) {
-		ISet<DeviceSearchListModel> matches = await BuildDeviceModelsAsync(
+		ISet<DeviceSearchListModel> matches = await MapAttributeMatchesAsync(
 			dc,
 			ftsMatches,
-			(record, it, query) => createModel(record, it.AttributeName, it, query),
 			searchQuery,
+			createModel,
 			ct
 		);
 
 		// All behaviors are read once per call and grouped by type attribute, instead of being
 		// queried per match.
 		Dictionary<long, List<DeviceTypeAttributeStateBehavior>> behaviorsByTypeAttribute = (await ResolveTypeStateBehaviorsAsync(dc, ct))
-			.GroupBy(behavior => behavior.TypeAttributeId)
+			.GroupBy(behavior => behavior.AssociationId ?? 0)
 			.ToDictionary(group => group.Key, group => group.ToList());
 
 		foreach (AttributeDeviceMatch match in ftsMatches) {
 			// Models are found again by device id, so only devices that survived the top-100 cut
 			// and record lookup get a visibility flag.
-			DeviceSearchListModel? model = matches.SingleOrDefault(item => item.Record.Id == match.DeviceId);
+			DeviceSearchListModel? model = matches.SingleOrDefault(item => item.Id == match.DeviceId);
 			if (model == null) continue;
 			
 			// Several behaviors can exist per type attribute. The one with the highest Id is taken
@@ -427,7 +433,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 
 			// A device with several matching attributes keeps the flag from its last match in
 			// ftsMatches, because each iteration overwrites it.
-			model.VisibilityHidden = latestBehavior is { Behavior: StateBehavior.HIDE };
+			model.VisibilityHidden = latestBehavior is { Behavior: Client.FieldBehavior.Hidden };
 		}
 
 		return matches;
@@ -501,14 +507,13 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			.AsNoTracking()
 			.Include(device => device.Type)
 			.Where(device => ids.Contains(device.Id))
-			.Select(device => new DeviceSearchListModel.DeviceRecord(
-				device.Id,
-				device.InstanceOf,
-				device.Name,
-				device.DisplayName,
-				device.Uuid,
-				(int)DeviceType.GetTypeFromName(device.Type!.Name)
-			))
+			.Select(device => new DeviceSearchListModel.DeviceRecord {
+				Id = device.Id,
+				Uuid = device.Uuid,
+				Name = device.Name,
+				DisplayName = device.DisplayName,
+				MaterializedPath = device.MaterializedPath.Path
+			})
 			.ToDictionaryAsync(device => device.Id, ct);
 
 		return records;
@@ -535,6 +540,159 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 		return dc.Set<DeviceTypeAttributeStateBehavior>()
 			.AsNoTracking()
 			.ToListAsync(ct);
+	}
+
+	/// <summary>
+	/// Enabled, non-reference devices, for the queries below.
+	/// </summary>
+	private static IQueryable<Device> SearchableDevices(DbContext dc) {
+		return dc.Set<Device>()
+			.Where(device => !device.Disabled && !device.SyncStatus.HasFlag(DataSyncStatus.IsReference));
+	}
+
+	/// <summary>
+	/// Full-text matches on uuid, name, display name and description (FTS_Device columns 0-3), best
+	/// rank first; no fragments match nothing.
+	/// </summary>
+	private IQueryable<DirectDeviceMatch> GetMatchingDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {
+		return dc.Set<FTS_Device>()
+			.Where(fts => fts.Match == FtsSearchQuery)
+			.Join(SearchableDevices(dc), fts => fts.RowId, device => device.Id, (fts, device) => fts)
+			.OrderByDescending(fts => fts.Rank)
+			.Take(fragments.Count == 0 ? 0 : count)
+			.Select(fts => new DirectDeviceMatch(
+				fts.RowId,
+				fts.Rank,
+				DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", HighlightSize),
+				DataContext.Snippet(fts.Match, "2", "<b>", "</b>", "...", HighlightSize),
+				DataContext.Snippet(fts.Match, "3", "<b>", "</b>", "...", HighlightSize),
+				DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+				DataContext.Snippet(fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize),
+				DataContext.Snippet(fts.Match, "2", string.Empty, string.Empty, string.Empty, SnippetSize),
+				DataContext.Snippet(fts.Match, "3", string.Empty, string.Empty, string.Empty, SnippetSize),
+				DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)));
+	}
+
+	/// <summary>
+	/// Devices whose type name matches, each with its type's rank and snippets.
+	/// </summary>
+	private IQueryable<RelatedDeviceResult> GetMatchingTypesForDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {
+		return dc.Set<FTS_DeviceType>()
+			.Where(fts => fts.Match == FtsSearchQuery)
+			.Join(SearchableDevices(dc).Where(device => device.TypeId.HasValue), fts => fts.RowId, device => device.TypeId!.Value, (fts, device) => new { fts, device.Id })
+			.OrderByDescending(it => it.fts.Rank)
+			.Take(fragments.Count == 0 ? 0 : count)
+			.Select(it => new RelatedDeviceResult(
+				it.Id,
+				it.fts.Rank,
+				DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+				DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize),
+				null));
+	}
+
+	/// <summary>
+	/// Devices whose asset matches on name, tag or serial number (FTS_Asset columns 0-2).
+	/// </summary>
+	private IQueryable<AssetDeviceResult> GetMatchingAssetsForDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {
+		string columnSearchQuery = GetSearchQueryForColumns(["name", "tag", "serialNum"]);
+		return dc.Set<FTS_Asset>()
+			.Where(fts => fts.Match == columnSearchQuery)
+			.Join(SearchableDevices(dc).Where(device => device.AssetId.HasValue), fts => fts.RowId, device => device.AssetId!.Value, (fts, device) => new { fts, device.Id })
+			.OrderByDescending(it => it.fts.Rank)
+			.Take(fragments.Count == 0 ? 0 : count)
+			.Select(it => new AssetDeviceResult(
+				it.Id,
+				it.fts.Rank,
+				DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+				DataContext.Snippet(it.fts.Match, "1", "<b>", "</b>", "...", HighlightSize),
+				DataContext.Snippet(it.fts.Match, "2", "<b>", "</b>", "...", HighlightSize),
+				DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize),
+				DataContext.Snippet(it.fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize),
+				DataContext.Snippet(it.fts.Match, "2", string.Empty, string.Empty, string.Empty, SnippetSize)));
+	}
+
+	private IQueryable<AttributeDeviceMatch> GetMatchingStringCustomFieldsForDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {
+		return GetMatchingCustomFieldsForDevices(dc.Set<FTS_DeviceAttributeString>(), dc.Set<DeviceAttributeString>(), fragments, count);
+	}
+
+	private IQueryable<AttributeDeviceMatch> GetMatchingDoubleCustomFieldsForDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {
+		return GetMatchingCustomFieldsForDevices(dc.Set<FTS_DeviceAttributeDouble>(), dc.Set<DeviceAttributeDouble>(), fragments, count);
+	}
+
+	private IQueryable<AttributeDeviceMatch> GetMatchingLongCustomFieldsForDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {
+		return GetMatchingCustomFieldsForDevices(dc.Set<FTS_DeviceAttributeLong>(), dc.Set<DeviceAttributeLong>(), fragments, count);
+	}
+
+	private IQueryable<AttributeDeviceMatch> GetMatchingFileCustomFieldsForDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {
+		// DeviceAttributeFile is no IDeviceAttribute, so its rows are read as GetMatchingDevicesAction.5.cs reads them.
+		return dc.Set<FTS_EavFile>()
+			.Where(fts => fts.Match == FtsSearchQuery)
+			.Join(dc.Set<DeviceAttributeFile>().Where(field => field.DeviceId != null && field.AttributeId != null), fts => fts.RowId, field => field.Id, (fts, field) => new { fts, field })
+			.OrderByDescending(it => it.fts.Rank)
+			.Take(fragments.Count == 0 ? 0 : count)
+			.Select(it => new AttributeDeviceMatch(
+				it.field.DeviceId!.Value,
+				it.field.AttributeId!.Value,
+				it.fts.Rank,
+				DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+				DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)));
+	}
+
+	/// <summary>
+	/// Field rows whose value matches (column 0 of the field's full-text table), with device and
+	/// attribute ids; rows lacking either are dropped.
+	/// </summary>
+	private IQueryable<AttributeDeviceMatch> GetMatchingCustomFieldsForDevices<TFts, TField>(IQueryable<TFts> ftsRows, IQueryable<TField> fields, IReadOnlyList<string> fragments, int count)
+		where TFts : FTS_EntityBase
+		where TField : EntityWithId, IDeviceAttribute {
+		return ftsRows
+			.Where(fts => fts.Match == FtsSearchQuery)
+			.Join(fields.Where(field => field.DeviceId != null && field.AttributeId != null), fts => fts.RowId, field => field.Id, (fts, field) => new { fts, field })
+			.OrderByDescending(it => it.fts.Rank)
+			.Take(fragments.Count == 0 ? 0 : count)
+			.Select(it => new AttributeDeviceMatch(
+				it.field.DeviceId!.Value,
+				it.field.AttributeId!.Value,
+				it.fts.Rank,
+				DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+				DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)));
+	}
+
+	/// <summary>
+	/// Devices whose update description matches, each with the update's rank and snippets.
+	/// </summary>
+	private IQueryable<RelatedDeviceResult> GetMatchingUpdatesForDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {
+		return dc.Set<FTS_EntityUpdate>()
+			.Where(fts => fts.Match == FtsSearchQuery)
+			.Join(dc.Set<Data.Entities.DeviceUpdate>().Where(update => update.DeviceId.HasValue), fts => fts.RowId, update => update.Id, (fts, update) => new { fts, update.DeviceId })
+			.OrderByDescending(it => it.fts.Rank)
+			.Take(fragments.Count == 0 ? 0 : count)
+			.Select(it => new RelatedDeviceResult(
+				it.DeviceId!.Value,
+				it.fts.Rank,
+				DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+				DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize),
+				null));
+	}
+
+	/// <summary>
+	/// Devices not yet excluded whose display name, name or uuid holds every fragment as a
+	/// substring, by id; empty when CanSearchSubstrings says no.
+	/// </summary>
+	private IQueryable<RelatedDeviceResult> GetDevicesBySubstringSearch(DbContext dc, IReadOnlyList<string> fragments, int count, ISet<long> excludedIds) {
+		IReadOnlyCollection<long> boundedExclusions = LimitExcludedIds(excludedIds);
+		IQueryable<Device> query = SearchableDevices(dc).Where(device => !boundedExclusions.Contains(device.Id));
+		foreach (string pattern in SubstringPatterns) {
+			query = query.Where(device =>
+				EF.Functions.Like(device.DisplayName, pattern, LikeEscapeCharacter) ||
+				EF.Functions.Like(device.Name, pattern, LikeEscapeCharacter) ||
+				EF.Functions.Like(device.Uuid, pattern, LikeEscapeCharacter));
+		}
+
+		return query
+			.OrderBy(device => device.Id)
+			.Take(CanSearchSubstrings(count) ? count : 0)
+			.Select(device => new RelatedDeviceResult(device.Id, null, null, null, null));
 	}
 
 	private sealed partial record DirectDeviceMatch(

@@ -22,6 +22,11 @@ public class DeviceSearchListModel(DeviceSearchListModel.DeviceRecord device) : 
 
     public string AssetNumber { get; init; }
 
+    /// <summary>
+    /// Set when the latest state behavior of the matched custom field's type attribute hides it.
+    /// </summary>
+    public bool VisibilityHidden { get; set; }
+
     public override string Match
     {
         get
