@@ -555,11 +555,10 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 	/// rank first; no fragments match nothing.
 	/// </summary>
 	private IQueryable<DirectDeviceMatch> GetMatchingDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {
-		return dc.Set<FTS_Device>()
-			.Where(fts => fts.Match == FtsSearchQuery)
+		return MatchingRows(dc.Set<FTS_Device>())
 			.Join(SearchableDevices(dc), fts => fts.RowId, device => device.Id, (fts, device) => fts)
 			.OrderByDescending(fts => fts.Rank)
-			.Take(fragments.Count == 0 ? 0 : count)
+			.Take(count)
 			.Select(fts => new DirectDeviceMatch(
 				fts.RowId,
 				fts.Rank,
@@ -577,11 +576,10 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 	/// Devices whose type name matches, each with its type's rank and snippets.
 	/// </summary>
 	private IQueryable<RelatedDeviceResult> GetMatchingTypesForDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {
-		return dc.Set<FTS_DeviceType>()
-			.Where(fts => fts.Match == FtsSearchQuery)
+		return MatchingRows(dc.Set<FTS_DeviceType>())
 			.Join(SearchableDevices(dc).Where(device => device.TypeId.HasValue), fts => fts.RowId, device => device.TypeId!.Value, (fts, device) => new { fts, device.Id })
 			.OrderByDescending(it => it.fts.Rank)
-			.Take(fragments.Count == 0 ? 0 : count)
+			.Take(count)
 			.Select(it => new RelatedDeviceResult(
 				it.Id,
 				it.fts.Rank,
@@ -595,11 +593,10 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 	/// </summary>
 	private IQueryable<AssetDeviceResult> GetMatchingAssetsForDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {
 		string columnSearchQuery = GetSearchQueryForColumns(["name", "tag", "serialNum"]);
-		return dc.Set<FTS_Asset>()
-			.Where(fts => fts.Match == columnSearchQuery)
+		return MatchingRows(dc.Set<FTS_Asset>(), columnSearchQuery)
 			.Join(SearchableDevices(dc).Where(device => device.AssetId.HasValue), fts => fts.RowId, device => device.AssetId!.Value, (fts, device) => new { fts, device.Id })
 			.OrderByDescending(it => it.fts.Rank)
-			.Take(fragments.Count == 0 ? 0 : count)
+			.Take(count)
 			.Select(it => new AssetDeviceResult(
 				it.Id,
 				it.fts.Rank,
@@ -625,11 +622,10 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 
 	private IQueryable<AttributeDeviceMatch> GetMatchingFileCustomFieldsForDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {
 		// DeviceAttributeFile is no IDeviceAttribute, so its rows are read as GetMatchingDevicesAction.5.cs reads them.
-		return dc.Set<FTS_EavFile>()
-			.Where(fts => fts.Match == FtsSearchQuery)
+		return MatchingRows(dc.Set<FTS_EavFile>())
 			.Join(dc.Set<DeviceAttributeFile>().Where(field => field.DeviceId != null && field.AttributeId != null), fts => fts.RowId, field => field.Id, (fts, field) => new { fts, field })
 			.OrderByDescending(it => it.fts.Rank)
-			.Take(fragments.Count == 0 ? 0 : count)
+			.Take(count)
 			.Select(it => new AttributeDeviceMatch(
 				it.field.DeviceId!.Value,
 				it.field.AttributeId!.Value,
@@ -645,11 +641,10 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 	private IQueryable<AttributeDeviceMatch> GetMatchingCustomFieldsForDevices<TFts, TField>(IQueryable<TFts> ftsRows, IQueryable<TField> fields, IReadOnlyList<string> fragments, int count)
 		where TFts : FTS_EntityBase
 		where TField : EntityWithId, IDeviceAttribute {
-		return ftsRows
-			.Where(fts => fts.Match == FtsSearchQuery)
+		return MatchingRows(ftsRows)
 			.Join(fields.Where(field => field.DeviceId != null && field.AttributeId != null), fts => fts.RowId, field => field.Id, (fts, field) => new { fts, field })
 			.OrderByDescending(it => it.fts.Rank)
-			.Take(fragments.Count == 0 ? 0 : count)
+			.Take(count)
 			.Select(it => new AttributeDeviceMatch(
 				it.field.DeviceId!.Value,
 				it.field.AttributeId!.Value,
@@ -662,11 +657,10 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 	/// Devices whose update description matches, each with the update's rank and snippets.
 	/// </summary>
 	private IQueryable<RelatedDeviceResult> GetMatchingUpdatesForDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {
-		return dc.Set<FTS_EntityUpdate>()
-			.Where(fts => fts.Match == FtsSearchQuery)
+		return MatchingRows(dc.Set<FTS_EntityUpdate>())
 			.Join(dc.Set<Data.Entities.DeviceUpdate>().Where(update => update.DeviceId.HasValue), fts => fts.RowId, update => update.Id, (fts, update) => new { fts, update.DeviceId })
 			.OrderByDescending(it => it.fts.Rank)
-			.Take(fragments.Count == 0 ? 0 : count)
+			.Take(count)
 			.Select(it => new RelatedDeviceResult(
 				it.DeviceId!.Value,
 				it.fts.Rank,

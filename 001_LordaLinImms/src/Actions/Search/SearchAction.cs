@@ -58,6 +58,19 @@ public abstract class SearchAction
     }
 
     /// <summary>
+    /// Rows of a full-text table matching FtsSearchQuery, or the given column-restricted form of
+    /// it; with no fragments none, without running MATCH on an empty expression.
+    /// </summary>
+    protected IQueryable<TFts> MatchingRows<TFts>(IQueryable<TFts> rows, string? matchQuery = null)
+        where TFts : Data.Entities.FTS.FTS_EntityBase
+    {
+        var query = matchQuery ?? FtsSearchQuery;
+        return QueryFragments.Count == 0
+            ? rows.Where(fts => false)
+            : rows.Where(fts => fts.Match == query);
+    }
+
+    /// <summary>
     /// Substring search runs only when results are still wanted and at least one fragment has three
     /// or more characters.
     /// </summary>
