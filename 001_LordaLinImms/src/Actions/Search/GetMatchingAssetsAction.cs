@@ -124,6 +124,7 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
       .ToHashSet();
   }
 
+#if ASSET_ITEM_MODEL_COPY // other version: these resolvers query ItemModel, ItemTypeModel and SearchExtensions.IEquals/AREquals/Defined, which this project doesn't have; the #else part queries this project's full-text tables as GetMatchingAssetsAction.4/.10/.11.cs do
   /// <summary>
   /// Direct matches compare the query exactly against the id and each identity column. This result
   /// is not capped, so it can hold more than 100 assets; Execute then returns early only when the
@@ -220,6 +221,128 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
       ct);
   }
 
+#else
+  /// <summary>
+  /// Full-text matches on name, tag, serial number, cost code and job (FTS_Asset columns 0-4) of
+  /// non-reference assets, the best 100 by rank.
+  /// </summary>
+  private async Task<ISet<AssetSearchListModel>> ResolveAssetAsync(DbContext dc, CancellationToken ct)
+  {
+    var directMatches = await this.MatchingRows(dc.Set<FTS_Asset>())
+      .Join(
+        dc.Set<Asset>().Where(asset => !asset.SyncStatus.HasFlag(DataSyncStatus.IsReference)),
+        fts => fts.RowId,
+        asset => asset.Id,
+        (fts, asset) => fts)
+      .OrderByDescending(fts => fts.Rank)
+      .Take(100)
+      .Select(fts => new DirectAssetMatch(
+        fts.RowId,
+        fts.Rank,
+        DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+        DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", HighlightSize),
+        DataContext.Snippet(fts.Match, "2", "<b>", "</b>", "...", HighlightSize),
+        DataContext.Snippet(fts.Match, "3", "<b>", "</b>", "...", HighlightSize),
+        DataContext.Snippet(fts.Match, "4", "<b>", "</b>", "...", HighlightSize),
+        DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize),
+        DataContext.Snippet(fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize),
+        DataContext.Snippet(fts.Match, "2", string.Empty, string.Empty, string.Empty, SnippetSize),
+        DataContext.Snippet(fts.Match, "3", string.Empty, string.Empty, string.Empty, SnippetSize),
+        DataContext.Snippet(fts.Match, "4", string.Empty, string.Empty, string.Empty, SnippetSize)))
+      .AsNoTracking()
+      .ToListAsync(ct);
+
+    return await this.BuildAssetModelsAsync(
+      dc,
+      directMatches,
+      (asset, match, searchQuery) => new AssetSearchListModel(asset.Id, HighlightSubstring(asset.Name, this.QueryFragments))
+      {
+        IdSnippets = new[] { match.NameSnippet, match.TagSnippet, match.SerialNumSnippet }.FilterValid(searchQuery),
+        FieldSnippets = new[] { match.CostCodeSnippet, match.JobSnippet }.FilterValid(searchQuery),
+        Tag = match.TagMatch,
+        SerialNum = match.SerialNumMatch,
+        CostCode = match.CostCodeMatch,
+        Job = match.JobMatch
+      },
+      SearchQuery,
+      ct);
+  }
+
+  /// <summary>
+  /// Non-reference assets whose model matches on name or clear name (FTS_AssetModel columns 0-1).
+  /// </summary>
+  private async Task<ISet<AssetSearchListModel>> ResolveAssetsWithMatchingModelAsync(DbContext dc, CancellationToken ct)
+  {
+    var matches = await this.MatchingRows(dc.Set<FTS_AssetModel>())
+      .Join(
+        dc.Set<Asset>().Where(asset => asset.ModelId.HasValue && !asset.SyncStatus.HasFlag(DataSyncStatus.IsReference)),
+        fts => fts.RowId,
+        asset => asset.ModelId!.Value,
+        (fts, asset) => new { fts, asset.Id })
+      .OrderByDescending(it => it.fts.Rank)
+      .Take(AppConstants.SqliteInChunkSize)
+      .Select(it => new ModelAssetResult(
+        it.Id,
+        it.fts.Rank,
+        DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+        DataContext.Snippet(it.fts.Match, "1", "<b>", "</b>", "...", HighlightSize),
+        DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize),
+        DataContext.Snippet(it.fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize)))
+      .AsNoTracking()
+      .ToListAsync(ct);
+
+    return await this.BuildAssetModelsAsync(
+      dc,
+      matches,
+      (asset, match, searchQuery) => new AssetSearchListModel(asset.Id, asset.Name)
+      {
+        FieldSnippets = new[] { match.NameSnippet, match.ClearNameSnippet }.FilterValid(searchQuery),
+        ModelName = match.NameMatch,
+        ModelClearName = match.ClearNameMatch
+      },
+      SearchQuery,
+      ct);
+  }
+
+  /// <summary>
+  /// Non-reference assets whose model's type name matches (FTS_AssetType column 0).
+  /// </summary>
+  private async Task<ISet<AssetSearchListModel>> ResolveAssetsWithMatchingTypeAsync(DbContext dc, CancellationToken ct)
+  {
+    var matches = await this.MatchingRows(dc.Set<FTS_AssetType>())
+      .Join(
+        dc.Set<AssetModel>().Where(model => model.TypeId.HasValue),
+        fts => fts.RowId,
+        model => model.TypeId!.Value,
+        (fts, model) => new { fts, ModelId = model.Id })
+      .Join(
+        dc.Set<Asset>().Where(asset => asset.ModelId.HasValue && !asset.SyncStatus.HasFlag(DataSyncStatus.IsReference)),
+        it => it.ModelId,
+        asset => asset.ModelId!.Value,
+        (it, asset) => new { it.fts, asset.Id })
+      .OrderByDescending(it => it.fts.Rank)
+      .Take(AppConstants.SqliteInChunkSize)
+      .Select(it => new RelatedAssetMatch(
+        it.Id,
+        it.fts.Rank,
+        DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+        DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+      .AsNoTracking()
+      .ToListAsync(ct);
+
+    return await this.BuildAssetModelsAsync(
+      dc,
+      matches,
+      (asset, match, searchQuery) => new AssetSearchListModel(asset.Id, asset.Name)
+      {
+        FieldSnippets = new[] { match.Snippet }.FilterValid(searchQuery),
+        ModelTypeName = match.Match
+      },
+      SearchQuery,
+      ct);
+  }
+#endif
+
   private async Task<ISet<AssetSearchListModel>> ResolveAssetsWithCustomFieldsAsync(DbContext dc, CancellationToken ct)
   {
     // Honours cancellation before the four field queries start; each query also takes the token.
@@ -239,6 +362,7 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
     return result;
   }
 
+#if ASSET_ITEM_MODEL_COPY // other version: these resolvers query ModelData, TypeData, FileData, ModelValueModel, TypeValueModel, UpdateDescriptionModel, UpdateEventModel and CreateAttributeMatchModel, which this project doesn't have; the #else part queries this project's full-text tables as GetMatchingAssetsAction.5/.6/.7/.8/.12.cs do
   private async Task<ISet<AssetSearchListModel>> ResolveAssetStringFieldsAsync(DbContext dc, CancellationToken ct)
   {
     var modelAssets = dc.Set<ModelData<long, string>>()
@@ -499,6 +623,172 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
       searchQuery,
       ct);
   }
+
+#else
+  // Custom-field values of each kind (column 0 of the kind's full-text table); the attribute name
+  // comes from BuildAttributeResultsAsync (GetMatchingAssetsAction.3.cs).
+  private async Task<ISet<AssetSearchListModel>> ResolveAssetStringFieldsAsync(DbContext dc, CancellationToken ct)
+  {
+    var matches = await this.MatchingRows(dc.Set<FTS_AssetAttributeString>())
+      .Join(
+        dc.Set<AssetAttributeString>().Where(field => field.AssetId != null && field.AttributeId != null),
+        fts => fts.RowId,
+        field => field.Id,
+        (fts, field) => new { fts, field })
+      .OrderByDescending(it => it.fts.Rank)
+      .Take(AppConstants.SqliteInChunkSize)
+      .Select(it => new AttributeAssetMatch(
+        it.field.AssetId!.Value,
+        it.field.AttributeId!.Value,
+        it.fts.Rank,
+        DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+        DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+      .AsNoTracking()
+      .ToListAsync(ct);
+
+    return await this.BuildAttributeResultsAsync(
+      dc,
+      matches,
+      (asset, attributeName, match, searchQuery) => new AssetSearchListModel(asset.Id, asset.Name)
+      {
+        FieldSnippets = new[] { attributeName, match.Snippet }.FilterValid(searchQuery),
+        StringAttributeName = attributeName,
+        StringField = match.Match
+      },
+      SearchQuery,
+      ct);
+  }
+
+  private async Task<ISet<AssetSearchListModel>> ResolveAssetLongFieldsAsync(DbContext dc, CancellationToken ct)
+  {
+    var matches = await this.MatchingRows(dc.Set<FTS_AssetAttributeLong>())
+      .Join(
+        dc.Set<AssetAttributeLong>().Where(field => field.AssetId != null && field.AttributeId != null),
+        fts => fts.RowId,
+        field => field.Id,
+        (fts, field) => new { fts, field })
+      .OrderByDescending(it => it.fts.Rank)
+      .Take(AppConstants.SqliteInChunkSize)
+      .Select(it => new AttributeAssetMatch(
+        it.field.AssetId!.Value,
+        it.field.AttributeId!.Value,
+        it.fts.Rank,
+        DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+        DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+      .AsNoTracking()
+      .ToListAsync(ct);
+
+    return await this.BuildAttributeResultsAsync(
+      dc,
+      matches,
+      (asset, attributeName, match, searchQuery) => new AssetSearchListModel(asset.Id, asset.Name)
+      {
+        FieldSnippets = new[] { attributeName, match.Snippet }.FilterValid(searchQuery),
+        LongAttributeName = attributeName,
+        LongField = match.Match
+      },
+      SearchQuery,
+      ct);
+  }
+
+  private async Task<ISet<AssetSearchListModel>> ResolveAssetDoubleFieldsAsync(DbContext dc, CancellationToken ct)
+  {
+    var matches = await this.MatchingRows(dc.Set<FTS_AssetAttributeDouble>())
+      .Join(
+        dc.Set<AssetAttributeDouble>().Where(field => field.AssetId != null && field.AttributeId != null),
+        fts => fts.RowId,
+        field => field.Id,
+        (fts, field) => new { fts, field })
+      .OrderByDescending(it => it.fts.Rank)
+      .Take(AppConstants.SqliteInChunkSize)
+      .Select(it => new AttributeAssetMatch(
+        it.field.AssetId!.Value,
+        it.field.AttributeId!.Value,
+        it.fts.Rank,
+        DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+        DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+      .AsNoTracking()
+      .ToListAsync(ct);
+
+    return await this.BuildAttributeResultsAsync(
+      dc,
+      matches,
+      (asset, attributeName, match, searchQuery) => new AssetSearchListModel(asset.Id, asset.Name)
+      {
+        FieldSnippets = new[] { attributeName, match.Snippet }.FilterValid(searchQuery),
+        DoubleAttributeName = attributeName,
+        DoubleField = match.Match
+      },
+      SearchQuery,
+      ct);
+  }
+
+  private async Task<ISet<AssetSearchListModel>> ResolveAssetFileFieldsAsync(DbContext dc, CancellationToken ct)
+  {
+    var matches = await this.MatchingRows(dc.Set<FTS_EavFile>())
+      .Join(
+        dc.Set<AssetAttributeFile>().Where(field => field.AssetId != null && field.AttributeId != null),
+        fts => fts.RowId,
+        field => field.Id,
+        (fts, field) => new { fts, field })
+      .OrderByDescending(it => it.fts.Rank)
+      .Take(AppConstants.SqliteInChunkSize)
+      .Select(it => new AttributeAssetMatch(
+        it.field.AssetId!.Value,
+        it.field.AttributeId!.Value,
+        it.fts.Rank,
+        DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+        DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+      .AsNoTracking()
+      .ToListAsync(ct);
+
+    return await this.BuildAttributeResultsAsync(
+      dc,
+      matches,
+      (asset, attributeName, match, searchQuery) => new AssetSearchListModel(asset.Id, asset.Name)
+      {
+        FieldSnippets = new[] { attributeName, match.Snippet }.FilterValid(searchQuery),
+        FileAttributeName = attributeName,
+        FileField = match.Match
+      },
+      SearchQuery,
+      ct);
+  }
+
+  /// <summary>
+  /// Assets whose update description matches (FTS_EntityUpdate column 0).
+  /// </summary>
+  private async Task<ISet<AssetSearchListModel>> ResolveAssetsWithMatchingUpdateDescriptionAsync(DbContext dc, CancellationToken ct)
+  {
+    var matches = await this.MatchingRows(dc.Set<FTS_EntityUpdate>())
+      .Join(
+        dc.Set<Data.Entities.AssetUpdate>().Where(update => update.AssetId.HasValue),
+        fts => fts.RowId,
+        update => update.Id,
+        (fts, update) => new { fts, update.AssetId })
+      .OrderByDescending(it => it.fts.Rank)
+      .Take(AppConstants.SqliteInChunkSize)
+      .Select(it => new RelatedAssetMatch(
+        it.AssetId!.Value,
+        it.fts.Rank,
+        DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+        DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+      .AsNoTracking()
+      .ToListAsync(ct);
+
+    return await this.BuildAssetModelsAsync(
+      dc,
+      matches,
+      (asset, match, searchQuery) => new AssetSearchListModel(asset.Id, asset.Name)
+      {
+        FieldSnippets = new[] { match.Snippet }.FilterValid(searchQuery),
+        UpdateDescription = match.Match
+      },
+      SearchQuery,
+      ct);
+  }
+
+#endif
 
   /// <summary>
   /// Shared by every attribute source: trims matches to the best 100 distinct assets, loads those
