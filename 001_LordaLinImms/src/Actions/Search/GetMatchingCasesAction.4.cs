@@ -2,6 +2,7 @@ namespace LordaLin.Imms.Actions.Search;
 
 public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollection<CaseSearchListModel>>
 {
+#if CASE_ATTRIBUTE_EXECUTE_COPY // other version: nothing calls this ExecuteAsync (GetMatchingCasesAction.cs's BuildCaseAttributeModelsAsync does the job), and its public signature names the action's private records
     public async Task<ISet<CaseSearchListModel>> ExecuteAsync(
         Func<CaseRecord, string, AttributeCaseMatch, string, CaseSearchListModel> createModel,
         DbContext dc, IReadOnlyCollection<AttributeCaseMatch> matches, string searchQuery,
@@ -34,6 +35,8 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
             .OfType<CaseSearchListModel>()
             .ToHashSet();
     }
+
+#endif
 
     public static async Task PopulateCaseIconsAsync(DbContext dc, ICollection<CaseSearchListModel> matchingCases,
         CancellationToken ct = default)

@@ -21,6 +21,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
     /// Returns an empty set for a blank query or on any failure other than cancellation raised
     /// before the try block, so callers never get null.
     /// </summary>
+#if CASE_FTS_COPY // other version: nothing calls it (GetMatchingCasesAction.cs's ResolveCasesAsync does this search), and it uses ExternalNumberSearch, NameSearch, NumberSearch, declared nowhere
     private async Task<ISet<CaseSearchListModel>> TryGetMatchingCaseFTSAsync(DbContext dc, CancellationToken ct)
     {
         ct.ThrowIfCancellationRequested();
@@ -69,6 +70,8 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
             return new HashSet<CaseSearchListModel>();
         }
     }
+
+#endif
 
     private async Task<ISet<CaseSearchListModel>> SearchByIdentitySubstringsAsync(DbContext dc, int count, ISet<long> excludedIds, CancellationToken ct)
     {

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using LordaLin.Imms.Actions.Search.Extensions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Data.Entities.FTS;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models.Search;
 using LordaLin.Imms.Utilities;
@@ -59,6 +60,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
         return matchingCases;
     }
 
+#if CASE_SUB_ACTIONS_COPY // other version: these resolvers run GetMatchingCases*Action classes declared nowhere, set CaseSearchListModel members (Category, MatchingProperty, SerialNumber, IsPm …) and SR members (CategoryLabel, IsOpen) this project lacks; the #else part queries the full-text tables as GetMatchingCasesAction.4/.9-.14.cs do
     private async Task<ISet<CaseSearchListModel>> ResolveCasesBySubstringAsync(DbContext dc, ISet<long> excludedIds, int count, CancellationToken ct)
     {
         // A null delimiter list is passed as empty so the substring action always receives a list.
@@ -170,6 +172,172 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
         return await BuildCaseAttributeModelsAsync(dc, matches, static (record, snippet, attributeMatch, query) => new CaseSearchListModel(record.Id, record.Number) { FieldSnippets = new[] { snippet }.FilterValid(query), MatchingProperty = attributeMatch.MatchingProperty, Category = attributeMatch.Category }, SearchQuery, ct);
     }
 
+#else
+    private async Task<ISet<CaseSearchListModel>> ResolveCasesBySubstringAsync(DbContext dc, ISet<long> excludedIds, int count, CancellationToken ct)
+    {
+        // GetMatchingCasesAction.9.cs holds this search on the case's number, name and external number.
+        return await SearchByIdentitySubstringsAsync(dc, count, excludedIds, ct);
+    }
+
+    private static async Task PopulateCaseIconStatesAsync(DbContext dc, ICollection<CaseSearchListModel> matchingCases, CancellationToken ct)
+    {
+        // GetMatchingCasesAction.4.cs sets the category, icon and priority colour this project's model shows.
+        await PopulateCaseIconsAsync(dc, matchingCases, ct);
+    }
+
+    /// <summary>
+    /// Full-text matches on the case's name, number and external number (FTS_SR columns 0-2) of
+    /// non-reference cases, the best 100 by rank.
+    /// </summary>
+    private async Task<ISet<CaseSearchListModel>> ResolveCasesAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_SR>())
+            .Join(dc.Set<SR>().Where(sr => !sr.SyncStatus.HasFlag(DataSyncStatus.IsReference)), fts => fts.RowId, sr => sr.Id, (fts, sr) => fts)
+            .OrderByDescending(fts => fts.Rank)
+            .Take(100)
+            .Select(fts => new DirectCaseMatch(
+                fts.RowId,
+                fts.Rank,
+                DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", HighlightSize),
+                DataContext.Snippet(fts.Match, "2", "<b>", "</b>", "...", HighlightSize),
+                DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize),
+                DataContext.Snippet(fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize),
+                DataContext.Snippet(fts.Match, "2", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return await BuildCaseModelsAsync(dc, matches, (record, match, query) => new CaseSearchListModel(record.Id, HighlightSubstring(record.Number, QueryFragments)) { IdSnippets = new[] { match.NumberSnippet }.FilterValid(query), FieldSnippets = new[] { match.NameSnippet, match.ExternalNumberSnippet }.FilterValid(query), Summary = match.NameMatch, ExternalNumber = match.ExternalNumberMatch }, SearchQuery, ct);
+    }
+
+    /// <summary>
+    /// Cases holding a device whose asset name matches (FTS_Asset column 0).
+    /// </summary>
+    private async Task<ISet<CaseSearchListModel>> ResolveCasesWithMatchingDeviceAssetsAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_Asset>(), GetSearchQueryForColumns(["name"]))
+            .Join(dc.Set<Device>().Where(device => device.AssetId.HasValue), fts => fts.RowId, device => device.AssetId!.Value, (fts, device) => new { fts, DeviceId = device.Id })
+            .Join(dc.Set<DeviceIssue>(), it => it.DeviceId, issue => issue.DeviceId, (it, issue) => new { it.fts, issue.SrId })
+            .Join(dc.Set<SR>().Where(sr => !sr.SyncStatus.HasFlag(DataSyncStatus.IsReference)), it => it.SrId, sr => sr.Id, (it, sr) => new { it.fts, CaseId = sr.Id })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new RelatedCaseMatch(it.CaseId, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return await BuildCaseModelsAsync(dc, matches, static (record, match, query) => new CaseSearchListModel(record.Id, record.Number) { FieldSnippets = new[] { match.Snippet }.FilterValid(query), DeviceAssetName = match.Match }, SearchQuery, ct);
+    }
+
+    /// <summary>
+    /// Cases holding a device whose name or display name matches (FTS_Device columns 1-2).
+    /// </summary>
+    private async Task<ISet<CaseSearchListModel>> ResolveCasesWithMatchingDevicesAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_Device>(), GetSearchQueryForColumns(["name", "displayName"]))
+            .Join(dc.Set<DeviceIssue>(), fts => fts.RowId, issue => issue.DeviceId, (fts, issue) => new { fts, issue.SrId })
+            .Join(dc.Set<SR>().Where(sr => !sr.SyncStatus.HasFlag(DataSyncStatus.IsReference)), it => it.SrId, sr => sr.Id, (it, sr) => new { it.fts, CaseId = sr.Id })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new DeviceCaseResult(it.CaseId, it.fts.Rank, DataContext.Snippet(it.fts.Match, "1", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "2", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize), DataContext.Snippet(it.fts.Match, "2", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        // The device is named as DeviceSearchListModel.DeviceRecord.ResolveName names it: "Display (Name)", or the name alone.
+        return await BuildCaseModelsAsync(dc, matches, static (record, match, query) => new CaseSearchListModel(record.Id, record.Number) { FieldSnippets = new[] { match.NameSnippet, match.DisplayNameSnippet }.FilterValid(query), DeviceName = !string.IsNullOrWhiteSpace(match.DisplayNameMatch) ? $"{match.DisplayNameMatch} ({match.NameMatch})" : match.NameMatch }, SearchQuery, ct);
+    }
+
+    /// <summary>
+    /// Cases whose PM task is on a device whose name matches (FTS_Device column 1).
+    /// </summary>
+    private async Task<ISet<CaseSearchListModel>> ResolveCasesWithMatchingPmTaskDevicesAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_Device>(), GetSearchQueryForColumns(["name"]))
+            .Join(dc.Set<PMTask>().Where(task => task.DeviceId.HasValue && task.SrId.HasValue), fts => fts.RowId, task => task.DeviceId!.Value, (fts, task) => new { fts, task.SrId })
+            .Join(dc.Set<SR>().Where(sr => !sr.SyncStatus.HasFlag(DataSyncStatus.IsReference)), it => it.SrId!.Value, sr => sr.Id, (it, sr) => new { it.fts, CaseId = sr.Id })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new RelatedCaseMatch(it.CaseId, it.fts.Rank, DataContext.Snippet(it.fts.Match, "1", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return await BuildCaseModelsAsync(dc, matches, static (record, match, query) => new CaseSearchListModel(record.Id, record.Number) { FieldSnippets = new[] { match.Snippet }.FilterValid(query), PmTaskDeviceName = match.Match }, SearchQuery, ct);
+    }
+
+    private async Task<ISet<CaseSearchListModel>> ResolveCasesWithMatchingLocationsAsync(DbContext dc, CancellationToken ct)
+    {
+        // GetMatchingCasesAction.12.cs holds this search on the location's name.
+        return await InvokeAsync(dc, ct);
+    }
+
+    /// <summary>
+    /// Cases whose job number matches (FTS_JobNumber column 0).
+    /// </summary>
+    private async Task<ISet<CaseSearchListModel>> ResolveCasesWithMatchingJobNumbersAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_JobNumber>())
+            .Join(dc.Set<SR>().Where(sr => sr.JobNumberId.HasValue && !sr.SyncStatus.HasFlag(DataSyncStatus.IsReference)), fts => fts.RowId, sr => sr.JobNumberId!.Value, (fts, sr) => new { fts, CaseId = sr.Id })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new RelatedCaseMatch(it.CaseId, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return await BuildCaseModelsAsync(dc, matches, static (record, match, query) => new CaseSearchListModel(record.Id, record.Number) { FieldSnippets = new[] { match.Snippet }.FilterValid(query), JobNumber = match.Match }, SearchQuery, ct);
+    }
+
+    private async Task<ISet<CaseSearchListModel>> ResolveCaseStringFieldsAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_SrAttributeString>())
+            .Join(dc.Set<SRAttributeString>().Where(field => field.SrId != null && field.AttributeId != null), fts => fts.RowId, field => field.Id, (fts, field) => new { fts, field })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new AttributeCaseMatch(it.field.SrId!.Value, it.field.AttributeId!.Value, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return await BuildCaseAttributeModelsAsync(dc, matches, static (record, attributeName, attributeMatch, query) => new CaseSearchListModel(record.Id, record.Number) { FieldSnippets = new[] { attributeName, attributeMatch.Snippet }.FilterValid(query), StringAttributeName = attributeName, StringField = attributeMatch.Match }, SearchQuery, ct);
+    }
+
+    private async Task<ISet<CaseSearchListModel>> ResolveCaseLongFieldsAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_SrAttributeLong>())
+            .Join(dc.Set<SRAttributeLong>().Where(field => field.SrId != null && field.AttributeId != null), fts => fts.RowId, field => field.Id, (fts, field) => new { fts, field })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new AttributeCaseMatch(it.field.SrId!.Value, it.field.AttributeId!.Value, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return await BuildCaseAttributeModelsAsync(dc, matches, static (record, attributeName, attributeMatch, query) => new CaseSearchListModel(record.Id, record.Number) { FieldSnippets = new[] { attributeName, attributeMatch.Snippet }.FilterValid(query), LongAttributeName = attributeName, LongField = attributeMatch.Match }, SearchQuery, ct);
+    }
+
+    private async Task<ISet<CaseSearchListModel>> ResolveCaseDoubleFieldsAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_SrAttributeDouble>())
+            .Join(dc.Set<SRAttributeDouble>().Where(field => field.SrId != null && field.AttributeId != null), fts => fts.RowId, field => field.Id, (fts, field) => new { fts, field })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new AttributeCaseMatch(it.field.SrId!.Value, it.field.AttributeId!.Value, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return await BuildCaseAttributeModelsAsync(dc, matches, static (record, attributeName, attributeMatch, query) => new CaseSearchListModel(record.Id, record.Number) { FieldSnippets = new[] { attributeName, attributeMatch.Snippet }.FilterValid(query), DoubleAttributeName = attributeName, DoubleField = attributeMatch.Match }, SearchQuery, ct);
+    }
+
+    private async Task<ISet<CaseSearchListModel>> ResolveCaseFileFieldsAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_EavFile>())
+            .Join(dc.Set<SRAttributeFile>().Where(field => field.SrId != null && field.AttributeId != null), fts => fts.RowId, field => field.Id, (fts, field) => new { fts, field })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new AttributeCaseMatch(it.field.SrId!.Value, it.field.AttributeId!.Value, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return await BuildCaseAttributeModelsAsync(dc, matches, static (record, attributeName, attributeMatch, query) => new CaseSearchListModel(record.Id, record.Number) { FieldSnippets = new[] { attributeName, attributeMatch.Snippet }.FilterValid(query), FileAttributeName = attributeName, FileField = attributeMatch.Match }, SearchQuery, ct);
+    }
+#endif
+
     /// <summary>
     /// Joins string, double, long and file custom field matches into one set; each kind is capped
     /// at 100 cases on its own, so the union can exceed 100.
@@ -190,6 +358,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
         return allCustomFieldCases;
     }
 
+#if CASE_SUB_ACTIONS_COPY // other version: GetMatchingCasesWithUpdateDescriptionAction is declared nowhere; the #else part queries as GetMatchingCasesAction.14.cs does
     private async Task<ISet<CaseSearchListModel>> ResolveCasesWithMatchingUpdateDescriptionAsync(DbContext dc, CancellationToken ct)
     {
         var action = new GetMatchingCasesWithUpdateDescriptionAction(SearchQuery);
@@ -197,9 +366,29 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
         return await BuildCaseModelsAsync(dc, matches, static (record, match, query) => new CaseSearchListModel(record.Id, record.Number) { FieldSnippets = new[] { match.SnippetContent }.FilterValid(query), UpdateDescription = match.MatchContent }, SearchQuery, ct);
     }
 
+#else
+    /// <summary>
+    /// Cases whose update description matches (FTS_EntityUpdate column 0).
+    /// </summary>
+    private async Task<ISet<CaseSearchListModel>> ResolveCasesWithMatchingUpdateDescriptionAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_EntityUpdate>())
+            .Join(dc.Set<Data.Entities.SRUpdate>().Where(update => update.SrId.HasValue), fts => fts.RowId, update => update.Id, (fts, update) => new { fts, update.SrId })
+            .Join(dc.Set<SR>().Where(sr => !sr.SyncStatus.HasFlag(DataSyncStatus.IsReference)), it => it.SrId!.Value, sr => sr.Id, (it, sr) => new { it.fts, CaseId = sr.Id })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new RelatedCaseMatch(it.CaseId, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return await BuildCaseModelsAsync(dc, matches, static (record, match, query) => new CaseSearchListModel(record.Id, record.Number) { FieldSnippets = new[] { match.Snippet }.FilterValid(query), UpdateDescription = match.Match }, SearchQuery, ct);
+    }
+#endif
+
     /// <summary>
     /// Turns attribute matches into list models: keeps the best 100 ranked matches with distinct
-    /// case ids, loads the case numbers, and builds one model per match whose case still exists.
+    /// case ids, loads the case numbers and attribute names, and builds one model per match whose
+    /// case and attribute still exist.
     /// </summary>
     private async Task<ISet<CaseSearchListModel>> BuildCaseAttributeModelsAsync(DbContext dc, IReadOnlyCollection<AttributeCaseMatch> matches, Func<CaseRecord, string, AttributeCaseMatch, string, CaseSearchListModel> createModel, string searchQuery, CancellationToken ct)
     {
@@ -216,8 +405,11 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
         {
             return new HashSet<CaseSearchListModel>();
         }
-        // Matches whose case was not returned by the lookup yield null and are dropped by OfType.
-        return topMatches.Select(match => cases.TryGetValue(match.CaseId, out var record) ? createModel(record, match.SnippetContent, match, searchQuery) : default).OfType<CaseSearchListModel>().ToHashSet();
+        // The attribute's name is handed to createModel, as GetMatchingCasesAction.4.cs does.
+        var attributeIds = topMatches.Select(it => it.AttributeId).Distinct().ToList();
+        var attributes = await dc.Set<EavAttribute>().Where(attribute => attributeIds.Contains(attribute.Id)).Select(attribute => new { attribute.Id, attribute.Name }).AsNoTracking().ToDictionaryAsync(attribute => attribute.Id, attribute => attribute.Name, ct);
+        // Matches whose case or attribute was not returned by the lookups yield null and are dropped by OfType.
+        return topMatches.Select(match => cases.TryGetValue(match.CaseId, out var record) && attributes.TryGetValue(match.AttributeId, out var attributeName) ? createModel(record, attributeName, match, searchQuery) : default).OfType<CaseSearchListModel>().ToHashSet();
     }
 
     /// <summary>
