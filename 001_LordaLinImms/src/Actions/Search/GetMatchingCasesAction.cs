@@ -229,7 +229,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
     }
 
     /// <summary>
-    /// Cases holding a device whose name or display name matches (FTS_Device columns 1-2).
+    /// Cases holding a device whose name or display name matches (FTS_Device columns 0-1).
     /// </summary>
     private async Task<ISet<CaseSearchListModel>> ResolveCasesWithMatchingDevicesAsync(DbContext dc, CancellationToken ct)
     {
@@ -238,7 +238,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
             .Join(dc.Set<SR>().Where(sr => !sr.SyncStatus.HasFlag(DataSyncStatus.IsReference)), it => it.SrId, sr => sr.Id, (it, sr) => new { it.fts, CaseId = sr.Id })
             .OrderByDescending(it => it.fts.Rank)
             .Take(AppConstants.SqliteInChunkSize)
-            .Select(it => new DeviceCaseResult(it.CaseId, it.fts.Rank, DataContext.Snippet(it.fts.Match, "1", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "2", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize), DataContext.Snippet(it.fts.Match, "2", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .Select(it => new DeviceCaseResult(it.CaseId, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "1", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize), DataContext.Snippet(it.fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize)))
             .AsNoTracking()
             .ToListAsync(ct);
 
@@ -247,7 +247,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
     }
 
     /// <summary>
-    /// Cases whose PM task is on a device whose name matches (FTS_Device column 1).
+    /// Cases whose PM task is on a device whose name matches (FTS_Device column 0).
     /// </summary>
     private async Task<ISet<CaseSearchListModel>> ResolveCasesWithMatchingPmTaskDevicesAsync(DbContext dc, CancellationToken ct)
     {
@@ -256,7 +256,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
             .Join(dc.Set<SR>().Where(sr => !sr.SyncStatus.HasFlag(DataSyncStatus.IsReference)), it => it.SrId!.Value, sr => sr.Id, (it, sr) => new { it.fts, CaseId = sr.Id })
             .OrderByDescending(it => it.fts.Rank)
             .Take(AppConstants.SqliteInChunkSize)
-            .Select(it => new RelatedCaseMatch(it.CaseId, it.fts.Rank, DataContext.Snippet(it.fts.Match, "1", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .Select(it => new RelatedCaseMatch(it.CaseId, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
             .AsNoTracking()
             .ToListAsync(ct);
 

@@ -562,14 +562,14 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			.Select(fts => new DirectDeviceMatch(
 				fts.RowId,
 				fts.Rank,
+				DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
 				DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", HighlightSize),
 				DataContext.Snippet(fts.Match, "2", "<b>", "</b>", "...", HighlightSize),
 				DataContext.Snippet(fts.Match, "3", "<b>", "</b>", "...", HighlightSize),
-				DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+				DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize),
 				DataContext.Snippet(fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize),
 				DataContext.Snippet(fts.Match, "2", string.Empty, string.Empty, string.Empty, SnippetSize),
-				DataContext.Snippet(fts.Match, "3", string.Empty, string.Empty, string.Empty, SnippetSize),
-				DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)));
+				DataContext.Snippet(fts.Match, "3", string.Empty, string.Empty, string.Empty, SnippetSize)));
 	}
 
 	/// <summary>

@@ -260,6 +260,84 @@ public partial class GetMatchingWorkTicketsAction(string searchQuery, char[]? de
         }
     }
 
+    /// <summary>
+    /// Tickets holding a device issue whose device name matches, as the PM-task device search below
+    /// finds them through tasks.
+    /// </summary>
+    private async Task<ISet<WorkTicketSearchListModel>> ResolveWorkTicketsWithMatchingDevicesAsync(
+        DbContext dc,
+        CancellationToken ct)
+    {
+        ct.ThrowIfCancellationRequested();
+
+        if (string.IsNullOrWhiteSpace(FtsSearchQuery))
+        {
+            return new HashSet<WorkTicketSearchListModel>();
+        }
+
+        var nameColumnIndex = "0";
+        var searchQuery = GetSearchQueryForColumns(["name"]);
+
+        try
+        {
+            var deviceMatches = await dc.Set<FTS_Device>()
+                .Where(it => it.Match == searchQuery)
+                .OrderByDescending(fts => fts.Rank)
+                .Select(fts => new RelatedWorkTicketSeed(
+                    fts.RowId,
+                    fts.Rank,
+                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", 20),
+                    DataContext.Snippet(fts.Match, nameColumnIndex, "", "", "", -1)))
+                .Take(AppConstants.SqliteInChunkSize)
+                .AsNoTracking()
+                .ToListAsync(ct);
+            if (deviceMatches.Count == 0)
+            {
+                return new HashSet<WorkTicketSearchListModel>();
+            }
+
+            var deviceIds = deviceMatches.Select(it => it.RelatedId).ToList();
+            var relatedWorkTickets = await dc.Set<WTDeviceIssue>()
+                .Join(dc.Set<DeviceIssue>()
+                        .Where(it => deviceIds.Contains(it.DeviceId)),
+                    wtIssue => wtIssue.DeviceIssueId,
+                    issue => issue.Id,
+                    (wtIssue, issue) => new WorkTicketRelation(wtIssue.WtId, issue.DeviceId))
+                .Distinct()
+                .AsNoTracking()
+                .ToListAsync(ct);
+
+            return await BuildWorkTicketModelsAsync(
+                dc,
+                deviceMatches
+                    .Join(relatedWorkTickets,
+                        fts => fts.RelatedId,
+                        relation => relation.RelatedId,
+                        (fts, relation) => new { fts, relation })
+                    .OrderByDescending(it => it.fts.Rank)
+                    .Select(it => new RelatedWorkTicketMatch(
+                        it.relation.WorkTicketId,
+                        it.fts.Rank,
+                        it.fts.Match,
+                        it.fts.Snippet))
+                    .ToList(),
+                (record, match, query) => new WorkTicketSearchListModel(
+                    record.Id,
+                    record.Number) {
+                    FieldSnippets = SearchExtensions.FilterValid(new[] { match.Snippet }, query),
+                    DeviceName = match.Match
+                },
+                SearchQuery,
+                ct);
+        }
+        catch (Exception ex)
+        {
+            logger.LogError(ex, "Failed to resolve work tickets with matching devices");
+            CrashHelper.TrackError(ex);
+            return new HashSet<WorkTicketSearchListModel>();
+        }
+    }
+
     private async Task<ISet<WorkTicketSearchListModel>> ResolveWorkTicketsWithMatchingPmTaskDevicesAsync(
         DbContext dc,
         CancellationToken ct)
