@@ -1,6 +1,7 @@
 using LordaLin.Imms.Actions.Search.Extensions;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Data.Entities.FTS;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models.Search;
@@ -55,6 +56,7 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
         return matchingTasks;
     }
 
+#if TASK_REVISION_COPY // other version: these resolvers query RevisionValue, TaskAssetRevision, ImmsMediaFile, Revision, TaskType, TaskAsset and use ManySearchListModel, SearchExtensions.WithSnippets and form-result records, none of which this project has; the #else part queries this project's full-text tables as GetMatchingTasksAction.2-.12.cs do
     private async Task<HashSet<TaskSearchListModel>> ResolveTasksBySubstringAsync(DbContext dc,
         ISet<long> excludedIds, int count, CancellationToken ct)
     {
@@ -725,4 +727,273 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
 
         return results;
     }
+#else
+    private async Task<HashSet<TaskSearchListModel>> ResolveTasksBySubstringAsync(DbContext dc,
+        ISet<long> excludedIds, int count, CancellationToken ct)
+    {
+        // GetMatchingTasksAction.10.cs holds this search on the task's form name.
+        return await ExecuteAsync(dc, count, excludedIds, ct);
+    }
+
+    /// <summary>
+    /// Tasks whose form matches on name or description (FTS_WorkForm columns 0-1), the best 100 by
+    /// rank.
+    /// </summary>
+    private async Task<HashSet<TaskSearchListModel>> ResolveTasksAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_WorkForm>())
+            .Join(dc.Set<ImmsTask>().Where(task => !task.SyncStatus.HasFlag(DataSyncStatus.IsReference)).Where(task => task.FormId.HasValue), fts => fts.RowId, task => task.FormId!.Value, (fts, task) => new { fts, TaskId = task.Id })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(100)
+            .Select(it => new FormTaskMatch(it.TaskId, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "1", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize), DataContext.Snippet(it.fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return await BuildTaskModelsAsync(dc, matches, match => match.TaskId, match => match.Rank, (model, match) =>
+        {
+            model.IdSnippets = new[] { match.NameSnippet }.FilterValid(SearchQuery);
+            model.FieldSnippets = new[] { match.DescriptionSnippet }.FilterValid(SearchQuery);
+        }, ct);
+    }
+
+    /// <summary>
+    /// Tasks on a device whose name matches (FTS_Device column 0, as the other searches name it).
+    /// </summary>
+    private async Task<List<TaskSearchListModel>> ResolveTasksWithMatchingDevicesAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_Device>(), GetSearchQueryForColumns(["name"]))
+            .Join(dc.Set<ImmsTask>().Where(task => !task.SyncStatus.HasFlag(DataSyncStatus.IsReference)).Where(task => task.DeviceId.HasValue), fts => fts.RowId, task => task.DeviceId!.Value, (fts, task) => new { fts, TaskId = task.Id })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new TaskMatch(it.TaskId, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return (await BuildTaskModelsAsync(dc, matches, match => match.TaskId, match => match.Rank, (model, match) =>
+        {
+            model.FieldSnippets = new[] { match.Snippet }.FilterValid(SearchQuery);
+            model.DeviceName = match.Match;
+        }, ct)).ToList();
+    }
+
+    /// <summary>
+    /// Tasks on an asset whose name, tag or serial number matches (FTS_Asset columns 0-2).
+    /// </summary>
+    private async Task<List<TaskSearchListModel>> ResolveTasksWithMatchingAssetsAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_Asset>(), GetSearchQueryForColumns(["name", "tag", "serialNum"]))
+            .Join(dc.Set<ImmsTask>().Where(task => !task.SyncStatus.HasFlag(DataSyncStatus.IsReference)).Where(task => task.AssetId.HasValue), fts => fts.RowId, task => task.AssetId!.Value, (fts, task) => new { fts, TaskId = task.Id })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new AssetTaskMatch(it.TaskId, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "1", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "2", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize), DataContext.Snippet(it.fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize), DataContext.Snippet(it.fts.Match, "2", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return (await BuildTaskModelsAsync(dc, matches, match => match.TaskId, match => match.Rank, (model, match) =>
+        {
+            model.FieldSnippets = new[] { match.NameSnippet, match.TagSnippet, match.SerialNumSnippet }.FilterValid(SearchQuery);
+            model.AssetName = match.NameMatch;
+            model.AssetTag = match.TagMatch;
+            model.AssetSerialNum = match.SerialNumMatch;
+        }, ct)).ToList();
+    }
+
+    /// <summary>
+    /// Joins the string, double, long and file form-field value matches into one set.
+    /// </summary>
+    private async Task<HashSet<TaskSearchListModel>> ResolveFormsWithMatchingFormFieldValuesAsync(
+        DbContext dc,
+        CancellationToken ct)
+    {
+        ct.ThrowIfCancellationRequested();
+        var modelResults = new HashSet<TaskSearchListModel>(await ResolveFormStringFieldValuesAsync(dc, ct));
+        modelResults.UnionWith(await ResolveFormDoubleFieldValuesAsync(dc, ct));
+        modelResults.UnionWith(await ResolveFormLongFieldValuesAsync(dc, ct));
+        modelResults.UnionWith(await ResolveFormFileFieldValuesAsync(dc, ct));
+        return modelResults;
+    }
+
+    // Form-field values of each kind (column 0 of the kind's full-text table), through the form data
+    // that holds them to its task; the attribute's name comes from BuildAttributeTaskModelsAsync.
+    private async Task<List<TaskSearchListModel>> ResolveFormStringFieldValuesAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_WorkFormValueString>())
+            .Join(dc.Set<WorkFormValueString>().Where(value => value.FormDataId != null && value.AttributeId != null), fts => fts.RowId, value => value.Id, (fts, value) => new { fts, value })
+            .Join(dc.Set<WorkFormData>().Where(data => data.TaskId != null), it => it.value.FormDataId!.Value, data => data.Id, (it, data) => new { it.fts, it.value.AttributeId, data.TaskId })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new AttributeTaskMatch(it.TaskId!.Value, it.AttributeId!.Value, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return (await BuildAttributeTaskModelsAsync(dc, matches, (model, attributeName, match) =>
+        {
+            model.FieldSnippets = new[] { attributeName, match.Snippet }.FilterValid(SearchQuery);
+            model.StringAttributeName = attributeName;
+            model.StringField = match.Match;
+        }, ct)).ToList();
+    }
+
+    private async Task<List<TaskSearchListModel>> ResolveFormDoubleFieldValuesAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_WorkFormValueDouble>())
+            .Join(dc.Set<WorkFormValueDouble>().Where(value => value.FormDataId != null && value.AttributeId != null), fts => fts.RowId, value => value.Id, (fts, value) => new { fts, value })
+            .Join(dc.Set<WorkFormData>().Where(data => data.TaskId != null), it => it.value.FormDataId!.Value, data => data.Id, (it, data) => new { it.fts, it.value.AttributeId, data.TaskId })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new AttributeTaskMatch(it.TaskId!.Value, it.AttributeId!.Value, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return (await BuildAttributeTaskModelsAsync(dc, matches, (model, attributeName, match) =>
+        {
+            model.FieldSnippets = new[] { attributeName, match.Snippet }.FilterValid(SearchQuery);
+            model.DoubleAttributeName = attributeName;
+            model.DoubleField = match.Match;
+        }, ct)).ToList();
+    }
+
+    private async Task<List<TaskSearchListModel>> ResolveFormLongFieldValuesAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_WorkFormValueLong>())
+            .Join(dc.Set<WorkFormValueLong>().Where(value => value.FormDataId != null && value.AttributeId != null), fts => fts.RowId, value => value.Id, (fts, value) => new { fts, value })
+            .Join(dc.Set<WorkFormData>().Where(data => data.TaskId != null), it => it.value.FormDataId!.Value, data => data.Id, (it, data) => new { it.fts, it.value.AttributeId, data.TaskId })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new AttributeTaskMatch(it.TaskId!.Value, it.AttributeId!.Value, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return (await BuildAttributeTaskModelsAsync(dc, matches, (model, attributeName, match) =>
+        {
+            model.FieldSnippets = new[] { attributeName, match.Snippet }.FilterValid(SearchQuery);
+            model.LongAttributeName = attributeName;
+            model.LongField = match.Match;
+        }, ct)).ToList();
+    }
+
+    private async Task<List<TaskSearchListModel>> ResolveFormFileFieldValuesAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_EavFile>())
+            .Join(dc.Set<WorkFormValueFile>().Where(value => value.FormDataId != null && value.AttributeId != null), fts => fts.RowId, value => value.Id, (fts, value) => new { fts, value })
+            .Join(dc.Set<WorkFormData>().Where(data => data.TaskId != null), it => it.value.FormDataId!.Value, data => data.Id, (it, data) => new { it.fts, it.value.AttributeId, data.TaskId })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new AttributeTaskMatch(it.TaskId!.Value, it.AttributeId!.Value, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return (await BuildAttributeTaskModelsAsync(dc, matches, (model, attributeName, match) =>
+        {
+            model.FieldSnippets = new[] { attributeName, match.Snippet }.FilterValid(SearchQuery);
+            model.FileAttributeName = attributeName;
+            model.FileField = match.Match;
+        }, ct)).ToList();
+    }
+
+    /// <summary>
+    /// Tasks whose completed form file name matches (FTS_WorkFormData column 0).
+    /// </summary>
+    private async Task<List<TaskSearchListModel>> ResolveFormWithMatchingFilesAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_WorkFormData>())
+            .Join(dc.Set<WorkFormData>().Where(data => data.TaskId != null), fts => fts.RowId, data => data.Id, (fts, data) => new { fts, TaskId = data.TaskId!.Value })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new TaskMatch(it.TaskId, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return (await BuildTaskModelsAsync(dc, matches, match => match.TaskId, match => match.Rank, (model, match) =>
+        {
+            model.FieldSnippets = new[] { match.Snippet }.FilterValid(SearchQuery);
+            model.FileName = match.Match;
+        }, ct)).ToList();
+    }
+
+    /// <summary>
+    /// Tasks on an asset whose update description matches (FTS_EntityUpdate column 0).
+    /// </summary>
+    private async Task<List<TaskSearchListModel>> ResolveAssetsWithMatchingUpdateDescriptionAsync(DbContext dc, CancellationToken ct)
+    {
+        var matches = await MatchingRows(dc.Set<FTS_EntityUpdate>())
+            .Join(dc.Set<Data.Entities.AssetUpdate>().Where(update => update.AssetId.HasValue), fts => fts.RowId, update => update.Id, (fts, update) => new { fts, update.AssetId })
+            .Join(dc.Set<ImmsTask>().Where(task => !task.SyncStatus.HasFlag(DataSyncStatus.IsReference)).Where(task => task.AssetId.HasValue), it => it.AssetId!.Value, task => task.AssetId!.Value, (it, task) => new { it.fts, TaskId = task.Id })
+            .OrderByDescending(it => it.fts.Rank)
+            .Take(AppConstants.SqliteInChunkSize)
+            .Select(it => new TaskMatch(it.TaskId, it.fts.Rank, DataContext.Snippet(it.fts.Match, "0", "<b>", "</b>", "...", HighlightSize), DataContext.Snippet(it.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        return (await BuildTaskModelsAsync(dc, matches, match => match.TaskId, match => match.Rank, (model, match) =>
+        {
+            model.FieldSnippets = new[] { match.Snippet }.FilterValid(SearchQuery);
+            model.UpdateDescription = match.Match;
+        }, ct)).ToList();
+    }
+
+    /// <summary>
+    /// Loads the names of the matched attributes and builds the models as BuildTaskModelsAsync does;
+    /// a match whose attribute is not found is dropped.
+    /// </summary>
+    private async Task<HashSet<TaskSearchListModel>> BuildAttributeTaskModelsAsync(DbContext dc, IReadOnlyCollection<AttributeTaskMatch> matches, Action<TaskSearchListModel, string, AttributeTaskMatch> fill, CancellationToken ct)
+    {
+        var attributeIds = matches.Select(match => match.AttributeId).Distinct().ToList();
+        var attributes = attributeIds.Count == 0
+            ? new Dictionary<long, string>()
+            : await dc.Set<EavAttribute>()
+                .Where(attribute => attributeIds.Contains(attribute.Id))
+                .Select(attribute => new { attribute.Id, attribute.Name })
+                .AsNoTracking()
+                .ToDictionaryAsync(attribute => attribute.Id, attribute => attribute.Name, ct);
+
+        return await BuildTaskModelsAsync(dc, matches.Where(match => attributes.ContainsKey(match.AttributeId)), match => match.TaskId, match => match.Rank,
+            (model, match) => fill(model, attributes[match.AttributeId], match), ct);
+    }
+
+    /// <summary>
+    /// Keeps the best-ranked match of each task, at most 100, loads those non-reference tasks' names
+    /// (the form's name when the task has none) and kinds, and builds one model per match whose task
+    /// was found.
+    /// </summary>
+    private async Task<HashSet<TaskSearchListModel>> BuildTaskModelsAsync<TMatch>(DbContext dc, IEnumerable<TMatch> matches, Func<TMatch, long> taskIdOf, Func<TMatch, double?> rankOf, Action<TaskSearchListModel, TMatch> fill, CancellationToken ct)
+    {
+        var topMatches = TakeTopDistinctBy(matches, rankOf, taskIdOf, 100);
+        var ids = topMatches.Select(taskIdOf).ToList();
+        if (ids.Count == 0)
+            return [];
+
+        var tasks = await dc.Set<ImmsTask>().Where(task => !task.SyncStatus.HasFlag(DataSyncStatus.IsReference))
+            .Where(task => ids.Contains(task.Id))
+            .Select(task => new
+            {
+                task.Id,
+                Name = task.Name ?? dc.Set<WorkForm>().Where(form => form.Id == task.FormId).Select(form => form.Name).FirstOrDefault(),
+                IsDeviceTask = task is DeviceTask
+            })
+            .AsNoTracking()
+            .ToDictionaryAsync(task => task.Id, ct);
+
+        return topMatches
+            .Where(match => tasks.ContainsKey(taskIdOf(match)))
+            .Select(match =>
+            {
+                var task = tasks[taskIdOf(match)];
+                TaskSearchListModel model = task.IsDeviceTask
+                    ? new DeviceTaskSearchListModel(task.Id, task.Name ?? string.Empty)
+                    : new PmTaskSearchListModel(task.Id, task.Name ?? string.Empty);
+                fill(model, match);
+                return model;
+            })
+            .ToHashSet();
+    }
+
+    private sealed record TaskMatch(long TaskId, double? Rank, string? Match, string? Snippet);
+
+    private sealed record FormTaskMatch(long TaskId, double? Rank, string? NameMatch, string? DescriptionMatch, string? NameSnippet, string? DescriptionSnippet);
+
+    private sealed record AssetTaskMatch(long TaskId, double? Rank, string? NameMatch, string? TagMatch, string? SerialNumMatch, string? NameSnippet, string? TagSnippet, string? SerialNumSnippet);
+
+    private sealed record AttributeTaskMatch(long TaskId, long AttributeId, double? Rank, string? Match, string? Snippet);
+#endif
 }
