@@ -107,7 +107,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 		if (((IViewModel)this).Metadata.ViewDestroyed || DisposeToken.IsCancellationRequested) return;
 		// Show the details for this newly created case: this will not
 		// interfere with another task since it only updates the status bar.
-		_ = ShowEntityDetailsAsync(createAction.Id, DisposeToken).RunAndForget();
+		_ = ShowEntityDetails(createAction.Id, DisposeToken).RunAndForget();
 	}
 
 	private void OnDataSynchronized(DataSynchronizedEvent @event) {

@@ -251,7 +251,7 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 		ShowSortPickerCommand = LockableReactiveCommand.CreateFromLockableTask(DoShowSortPickerAsync, CanExecuteCommands);
 		ShowCaseCreationFormCommand = LockableReactiveCommand.CreateFromLockableTask(DoDisplayCaseCreationForm, CanExecuteCommands);
 		ShowEntityDetailsCommand = LockableReactiveCommand.Create<long>(
-			entityId => ShowEntityDetailsAsync(entityId, DisposeToken).RunAndForget(),
+			entityId => ShowEntityDetails(entityId, DisposeToken).RunAndForget(),
 			CanExecuteCommands);
 		ResetFiltersToDefaultCommand = LockableReactiveCommand.CreateFromLockableTask(DoResetFiltersToDefaultAsync, CanExecuteCommands);
 		SynchronizeUserCasesCommand = LockableReactiveCommand.CreateFromLockableTask(DoSynchronizeUserCasesAsync, CanExecuteCommands);
@@ -303,6 +303,7 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 		base.OnViewDestroyed(flags);
 	}
 
+#if DETAIL_SELECTION_COPY // other version of the details selection (uses DetailSelectionRequestLifecycle members and sidebar helpers that are not declared); BaseCaseListViewModel.8.cs ShowEntityDetails fits the declared API and is the one called
 	/// <summary>
 	/// Shows the details sidebar for this entity.
 	/// </summary>
@@ -446,6 +447,8 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 			CrashTracker.CaptureException(e);
 		}
 	}
+
+#endif
 
 	protected virtual void OnCurrentEntityDetailsShown(long entityId)
 	{
@@ -627,7 +630,7 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 
 		if (ScreenParameter.ShouldOpenSidebar && SelectedEntityId > 0)
 		{
-			await ShowEntityDetailsAsync(SelectedEntityId, ct);
+			await ShowEntityDetails(SelectedEntityId, ct);
 		}
 		else
 		{

@@ -1,4 +1,5 @@
 namespace LordaLin.Imms.ViewModels;
+using Task = System.Threading.Tasks.Task;
 
 using Actions;
 using Client;
@@ -766,14 +767,14 @@ public abstract partial class BaseTaskListViewModel
     {
         return
         [
-            new ItemPickerListViewModel.PickerItem((long)TaskStatus.Open, TaskStatus.Open.ToReadableString() , StatusColor: TaskStatus.Open.GetStatusArgbColor()),
-            new ItemPickerListViewModel.PickerItem((long)TaskStatus.InProgress, TaskStatus.InProgress.ToReadableString(), StatusColor: TaskStatus.InProgress.GetStatusArgbColor()),
-            new ItemPickerListViewModel.PickerItem((long)TaskStatus.Paused, TaskStatus.Paused.ToReadableString(), StatusColor: TaskStatus.Paused.GetStatusArgbColor()),
-            new ItemPickerListViewModel.PickerItem((long)TaskStatus.PendingApproval, TaskStatus.PendingApproval.ToReadableString(), StatusColor: TaskStatus.PendingApproval.GetStatusArgbColor()),
-            new ItemPickerListViewModel.PickerItem((long)TaskStatus.Completed, TaskStatus.Completed.ToReadableString(), StatusColor: TaskStatus.Completed.GetStatusArgbColor()),
-            new ItemPickerListViewModel.PickerItem((long)TaskStatus.Approved, TaskStatus.Approved.ToReadableString(), StatusColor: TaskStatus.Approved.GetStatusArgbColor()),
-            new ItemPickerListViewModel.PickerItem((long)TaskStatus.Rejected, TaskStatus.Rejected.ToReadableString(), StatusColor: TaskStatus.Rejected.GetStatusArgbColor()),
-            new ItemPickerListViewModel.PickerItem((long)TaskStatus.UnableToPerform, TaskStatus.UnableToPerform.ToReadableString(), StatusColor: TaskStatus.UnableToPerform.GetStatusArgbColor())
+            new ItemPickerListViewModel.PickerItem((long)TaskStatus.Open, TaskStatus.Open.ToReadableString(), null, statusArgbColor: TaskStatus.Open.GetStatusArgbColor()),
+            new ItemPickerListViewModel.PickerItem((long)TaskStatus.InProgress, TaskStatus.InProgress.ToReadableString(), null, statusArgbColor: TaskStatus.InProgress.GetStatusArgbColor()),
+            new ItemPickerListViewModel.PickerItem((long)TaskStatus.Paused, TaskStatus.Paused.ToReadableString(), null, statusArgbColor: TaskStatus.Paused.GetStatusArgbColor()),
+            new ItemPickerListViewModel.PickerItem((long)TaskStatus.PendingApproval, TaskStatus.PendingApproval.ToReadableString(), null, statusArgbColor: TaskStatus.PendingApproval.GetStatusArgbColor()),
+            new ItemPickerListViewModel.PickerItem((long)TaskStatus.Completed, TaskStatus.Completed.ToReadableString(), null, statusArgbColor: TaskStatus.Completed.GetStatusArgbColor()),
+            new ItemPickerListViewModel.PickerItem((long)TaskStatus.Approved, TaskStatus.Approved.ToReadableString(), null, statusArgbColor: TaskStatus.Approved.GetStatusArgbColor()),
+            new ItemPickerListViewModel.PickerItem((long)TaskStatus.Rejected, TaskStatus.Rejected.ToReadableString(), null, statusArgbColor: TaskStatus.Rejected.GetStatusArgbColor()),
+            new ItemPickerListViewModel.PickerItem((long)TaskStatus.UnableToPerform, TaskStatus.UnableToPerform.ToReadableString(), null, statusArgbColor: TaskStatus.UnableToPerform.GetStatusArgbColor())
         ];
     }
 
