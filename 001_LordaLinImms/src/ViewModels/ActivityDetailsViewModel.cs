@@ -84,7 +84,7 @@ public sealed partial class ActivityDetailsViewModel : BaseDetailsFullScreenView
         // bindings briefly see null or the disabled model before the close.
         if (Model is null || Model.Disabled)
         {
-            await Navigator.Close(this, cancellationToken: ct);
+            await Navigator.Close(this, ct: ct);
         }
     }
 

@@ -239,7 +239,7 @@ public partial class ActivityUpdateFormViewModel : ViewModelWithBackStack<Activi
         var assignees = Model.Assignees.Items.ToList();
         assignees.Add(Model.User);
         // Analytics is fire-and-forget here so it does not delay the assignee update.
-        analyticsManager.Add(GetType(), "ActivityUpdateFormViewAddCurrentUser", AnalyticsEventProperties.WithId(Model.User?.SyncId, "User")).RunAndForget();
+        analyticsManager.Add(GetType(), "ActivityUpdateFormViewAddCurrentUser", eventProperties: AnalyticsEventProperties.WithId(Model.User?.SyncId, "User")).RunAndForget();
         await Model.SetAssigneesAndUpdateRateTermIfNeededAsync(
             assignees.OrderBy(it => it.FullName),
             activityActionDataProvider,
@@ -262,7 +262,7 @@ public partial class ActivityUpdateFormViewModel : ViewModelWithBackStack<Activi
     
     private async Task DoSaveAsync(CancellationToken ct = default)
     {
-        await analyticsManager.Add(GetType(), "ActivityUpdateFormViewSave", AnalyticsEventProperties.WithProperty("Uuid", Model.Uuid));
+        await analyticsManager.Add(GetType(), "ActivityUpdateFormViewSave", eventProperties: AnalyticsEventProperties.WithProperty("Uuid", Model.Uuid));
 
         // Order matters: the description is filled in and errors are cleared and sanitized before
         // validation, so validation sees the final values.
@@ -308,7 +308,7 @@ public partial class ActivityUpdateFormViewModel : ViewModelWithBackStack<Activi
 
     private async Task DoDeleteActivityAsync(CancellationToken ct = default)
     {
-        await analyticsManager.Add(GetType(), "ActivityUpdateFormViewDelete", AnalyticsEventProperties.WithProperty("Uuid", Model.Uuid));
+        await analyticsManager.Add(GetType(), "ActivityUpdateFormViewDelete", eventProperties: AnalyticsEventProperties.WithProperty("Uuid", Model.Uuid));
 
         if ((await messagePresenter.Present(
                 message: IsBillableList

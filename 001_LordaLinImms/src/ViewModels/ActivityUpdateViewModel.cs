@@ -167,7 +167,7 @@ public sealed class ActivityUpdateViewModel : BaseDataActionViewModel<ActivityUp
         {
             await Navigator.NavigateMessage(
                 AppResources.NoActivityCategoriesFound,
-                cancellationToken: ct);
+                ct: ct);
             return;
         }
 
@@ -277,7 +277,7 @@ public sealed class ActivityUpdateViewModel : BaseDataActionViewModel<ActivityUp
         {
             await Navigator.NavigateMessage(
                 AppResources.NoLaborCategoriesFound,
-                cancellationToken: ct);
+                ct: ct);
             return;
         }
 
@@ -362,7 +362,7 @@ public sealed class ActivityUpdateViewModel : BaseDataActionViewModel<ActivityUp
         var primaryLabor = model.GetPrimaryLabor();
         if (primaryLabor?.Category is null)
         {
-            await Navigator.NavigateMessage(AppResources.NoRateTermsFound, cancellationToken: ct);
+            await Navigator.NavigateMessage(AppResources.NoRateTermsFound, ct: ct);
             return;
         }
 
@@ -376,7 +376,7 @@ public sealed class ActivityUpdateViewModel : BaseDataActionViewModel<ActivityUp
 
         if (laborRates.Count == 0)
         {
-            await Navigator.NavigateMessage(AppResources.NoRateTermsFound, cancellationToken: ct);
+            await Navigator.NavigateMessage(AppResources.NoRateTermsFound, ct: ct);
             return;
         }
 
@@ -1010,8 +1010,8 @@ public sealed class ActivityUpdateViewModel : BaseDataActionViewModel<ActivityUp
                 ExceptionHandler.OnIgnoredException(ex);
                 await Navigator.NavigateMessage(
                     AppResources.UnableToUpdateActivity + "\n" + AppResources.PleaseTrySynchronizingTheApplication,
-                    cancellationToken: ct);
-                await Navigator.Close(this, cancellationToken: ct);
+                    ct: ct);
+                await Navigator.Close(this, ct: ct);
                 return;
             }
         }
@@ -1049,9 +1049,9 @@ public sealed class ActivityUpdateViewModel : BaseDataActionViewModel<ActivityUp
                 var contract = await GetContractAsync(dc, contractId.Value, ct);
                 if (contract is null)
                 {
-                    await Navigator.Close(this, cancellationToken: ct);
+                    await Navigator.Close(this, ct: ct);
                     await MessagePresenter.Present(AppResources.NoAvailableContractsFound,
-                        cancellationToken: ct);
+                        ct: ct);
                     return;
                 }
 
@@ -1347,14 +1347,14 @@ public sealed class ActivityUpdateViewModel : BaseDataActionViewModel<ActivityUp
     {
         if (AppDeviceIdiom.IsNotPhone)
         {
-            await Navigator.Close(this, cancellationToken: ct);
+            await Navigator.Close(this, ct: ct);
             return;
         }
 
         if (AppDeviceIdiom.IsAndroidPhone)
         {
             // Android only: close intermediate picker opened with BackStack
-            await Navigator.Close(viewModel, cancellationToken: ct);
+            await Navigator.Close(viewModel, ct: ct);
         }
 
         if (CanGoBack)
@@ -1363,7 +1363,7 @@ public sealed class ActivityUpdateViewModel : BaseDataActionViewModel<ActivityUp
         }
         else
         {
-            await Navigator.Close(this, cancellationToken: ct);
+            await Navigator.Close(this, ct: ct);
         }
     }
 

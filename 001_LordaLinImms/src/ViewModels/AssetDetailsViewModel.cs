@@ -230,7 +230,7 @@ public sealed partial class AssetDetailsViewModel : BaseDetailsFullScreenViewMod
 					});
 					Logger.LogInformation("No access or does not exist Asset: {Name}", Model.AssetDetailsModel.Name);
 					await dataActionExecutor.Run(async (dc, ct) =>
-						await dc.BatchDeleteObjectsBySyncIdsAsync<Asset>([Model.AssetDetailsModel.SyncId!.Value], cancellationToken: ct), ct);
+						await dc.BatchDeleteObjectsBySyncIdsAsync<Asset>([Model.AssetDetailsModel.SyncId!.Value], ct: ct), ct);
 					await RefreshUiAsync(Model.AssetDetailsModel.SyncId!.Value, ct);
 				}
 				else if (exception is UnauthorizedOperationCanceledException)
@@ -289,7 +289,7 @@ public sealed partial class AssetDetailsViewModel : BaseDetailsFullScreenViewMod
 		message = new EmailMessage(AppResources.Asset + " " + (Model.AssetDetailsModel.SerialNumber ?? Model.AssetDetailsModel.Tag), "\n\n" +
 			UrlHelper.EntityDetailsUrl(hasUserSession, "Asset", Model.AssetDetailsModel.SyncId!.Value));
 
-		await EmailUtils.OpenClientAsync(Navigator, message, cancellationToken: ct);
+		await EmailUtils.OpenClientAsync(Navigator, message, ct: ct);
 	}
 
 	private async Task DoCopyLinkAsync(CancellationToken ct)
@@ -299,7 +299,7 @@ public sealed partial class AssetDetailsViewModel : BaseDetailsFullScreenViewMod
 		if (Model.AssetDetailsModel is not { SyncId: not null }) return;
 		// Copies an Asset detail page's Link 
 		await clipboard.SetTextAsync(UrlHelper.EntityDetailsUrl(hasUserSession, "Asset", Model.AssetDetailsModel.SyncId!.Value) ?? "");
-		await Navigator.NavigateMessage(AppResources.CopiedLinkToClipboard, cancellationToken: ct);
+		await Navigator.NavigateMessage(AppResources.CopiedLinkToClipboard, ct: ct);
 	}
 
 	private async Task DoSetConfirmationAsync(CancellationToken ct)
@@ -471,7 +471,7 @@ public sealed partial class AssetDetailsViewModel : BaseDetailsFullScreenViewMod
 
 	private async Task CloseViewModelAsync(CancellationToken ct)
 	{
-		await Navigator.Close(this, cancellationToken: ct);
+		await Navigator.Close(this, ct: ct);
 		EventBus.Post(new DisplaySideBarEvent()).RunAndForget();
 	}
 

@@ -214,19 +214,19 @@ namespace LordaLin.Imms.ViewModels
         {
             // Logging is awaited before the list opens, so a failure in analytics stops the picker
             // from showing.
-            await analyticsManager.Add(GetType(), "AssetUpdateFormViewShowManufacturers", AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
+            await analyticsManager.Add(GetType(), "AssetUpdateFormViewShowManufacturers", eventProperties: AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
             await dataActionExecutor.Run((dc, ct) => assetEditViewModel!.ShowManufacturersListAsync(dc, Model, ct), ct);
         }
 
         private async Task DoDisplayAssetModelsAsync(CancellationToken ct)
         {
-            await analyticsManager.Add(GetType(), "AssetUpdateFormViewShowAssetModels", AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
+            await analyticsManager.Add(GetType(), "AssetUpdateFormViewShowAssetModels", eventProperties: AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
             await dataActionExecutor.Run((dc, ct) => assetEditViewModel!.ShowAssetModelsListAsync(dc, Model, ct), ct);
         }
 
         private async Task DoDisplayOwnersAsync(CancellationToken ct)
         {
-            await analyticsManager.Add(GetType(), "AssetUpdateFormViewShowOwners", AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
+            await analyticsManager.Add(GetType(), "AssetUpdateFormViewShowOwners", eventProperties: AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
             await dataActionExecutor.Run((dc, ct) => assetEditViewModel!.ShowOwnersListAsync(dc, Model, ct), ct);
         }
 
@@ -234,13 +234,13 @@ namespace LordaLin.Imms.ViewModels
         {
             // Analytics for the delete actions is fire-and-forget, so the field is cleared at once
             // even if logging fails.
-            analyticsManager.Add(GetType(), "AssetUpdateFormViewDeleteOwner", AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId)).RunAndForget();
+            analyticsManager.Add(GetType(), "AssetUpdateFormViewDeleteOwner", eventProperties: AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId)).RunAndForget();
             Model.SetOwner(null);
         }
 
         private async Task DoDisplayContractsAsync(CancellationToken ct)
         {
-            await analyticsManager.Add(GetType(), "AssetUpdateFormViewShowContracts", AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
+            await analyticsManager.Add(GetType(), "AssetUpdateFormViewShowContracts", eventProperties: AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
             await dataActionExecutor.Run((dc, ct) => assetEditViewModel!.ShowContractsListAsync(dc, Model, ct), ct);
         }
 
@@ -253,55 +253,55 @@ namespace LordaLin.Imms.ViewModels
                 return;
             }
 
-            await analyticsManager.Add(GetType(), "AssetUpdateFormViewShowLocations", AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
+            await analyticsManager.Add(GetType(), "AssetUpdateFormViewShowLocations", eventProperties: AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
             await dataActionExecutor.Run((dc, ct) => assetEditViewModel!.ShowLocationsListAsync(dc, Model, ct), ct);
         }
 
         private void DoDeleteLocation()
         {
-            analyticsManager.Add(GetType(), "AssetUpdateFormViewDeleteLocation", AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId)).RunAndForget();
+            analyticsManager.Add(GetType(), "AssetUpdateFormViewDeleteLocation", eventProperties: AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId)).RunAndForget();
             Model.SetLocation(null);
         }
 
         private async Task DoDisplayConditionCodesAsync(CancellationToken ct)
         {
-            await analyticsManager.Add(GetType(), "AssetUpdateFormViewShowConditionCodes", AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
+            await analyticsManager.Add(GetType(), "AssetUpdateFormViewShowConditionCodes", eventProperties: AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
             await dataActionExecutor.Run((dc, ct) => assetEditViewModel!.ShowAssetConditionCodesListAsync(dc, Model, ct), ct);
         }
 
         private void DoDeleteConditionCode()
         {
-            analyticsManager.Add(GetType(), "AssetUpdateFormViewDeleteConditionCode", AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId)).RunAndForget();
+            analyticsManager.Add(GetType(), "AssetUpdateFormViewDeleteConditionCode", eventProperties: AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId)).RunAndForget();
             Model.SetConditionCode(null);
         }
 
         private async Task DoDisplayAssignedToAsync(CancellationToken ct)
         {
-            await analyticsManager.Add(GetType(), "AssetUpdateFormViewShowAssignedTo", AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
+            await analyticsManager.Add(GetType(), "AssetUpdateFormViewShowAssignedTo", eventProperties: AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
             await dataActionExecutor.Run((dc, ct) => assetEditViewModel!.ShowAssignedToListAsync(dc, Model, ct), ct);
         }
 
         private void DoDeleteAssignedTo()
         {
-            analyticsManager.Add(GetType(), "AssetUpdateFormViewDeleteAssignedTo", AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId)).RunAndForget();
+            analyticsManager.Add(GetType(), "AssetUpdateFormViewDeleteAssignedTo", eventProperties: AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId)).RunAndForget();
             Model.SetAssignedTo(null);
         }
 
         private void DoDeleteManufacturedDate()
         {
-            analyticsManager.Add(GetType(), "AssetUpdateFormViewDeleteManufacturedDate", AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId)).RunAndForget();
+            analyticsManager.Add(GetType(), "AssetUpdateFormViewDeleteManufacturedDate", eventProperties: AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId)).RunAndForget();
             Model.Manufactured = null;
         }
 
         private void DoDeletePurchaseDate()
         {
-            analyticsManager.Add(GetType(), "AssetUpdateFormViewDeletePurchaseDate", AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId)).RunAndForget();
+            analyticsManager.Add(GetType(), "AssetUpdateFormViewDeletePurchaseDate", eventProperties: AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId)).RunAndForget();
             Model.PurchaseDate = null;
         }
 
         private async Task SaveAsync(CancellationToken ct)
         {
-            await analyticsManager.Add(GetType(), "AssetUpdateFormViewSave", AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
+            await analyticsManager.Add(GetType(), "AssetUpdateFormViewSave", eventProperties: AnalyticsEventProperties.WithId(Model.AssetModel?.SyncId));
 
             // The rest of the flow runs only when the save reports success; on failure the form
             // stays open with its errors.

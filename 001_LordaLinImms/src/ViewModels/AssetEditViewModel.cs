@@ -63,7 +63,7 @@ public sealed partial class AssetEditViewModel : BaseAssetViewModel<AssetEditVie
 
 		// On Android phones the current back stack is handed to the form so that back navigation
 		// returns here. On other devices it starts empty.
-		await Navigator.Navigate(new AssetEditFormViewModel.Parameter
+		await Navigator.Navigate<AssetEditFormViewModel, AssetEditFormViewModel.Parameter>(new AssetEditFormViewModel.Parameter
 		{
 			Model = assetEditModel,
 			AssetEditViewModel = this,
@@ -180,7 +180,7 @@ public sealed partial class AssetEditViewModel : BaseAssetViewModel<AssetEditVie
 			IsSingleValue = true
 		};
 
-		var viewModel = await Navigator.Navigate(parameter, ViewPresenterOptionsProvider.GetOptions("NavigationProxy"), ct);
+		var viewModel = await Navigator.Navigate<ItemPickerListViewModel, ItemPickerListViewModel.Parameter>(parameter, ViewPresenterOptionsProvider.GetOptions("NavigationProxy"), ct);
 		if (viewModel == null)
 		{
 			MessagePresenter.Present(AppResources.UnknownErrorOccurredPleaseTryAgain, ct: ct).RunAndForget();
@@ -262,7 +262,7 @@ public sealed partial class AssetEditViewModel : BaseAssetViewModel<AssetEditVie
 			IsSingleValue = true
 		};
 
-		var viewModel = await Navigator.Navigate(parameter, ViewPresenterOptionsProvider.GetOptions("NavigationProxy"), ct);
+		var viewModel = await Navigator.Navigate<ItemPickerListViewModel, ItemPickerListViewModel.Parameter>(parameter, ViewPresenterOptionsProvider.GetOptions("NavigationProxy"), ct);
 		if (viewModel == null)
 		{
 			return;
@@ -337,7 +337,7 @@ public sealed partial class AssetEditViewModel : BaseAssetViewModel<AssetEditVie
 			IsSingleValue = true
 		};
 
-		var viewModel = await Navigator.Navigate(parameter, ViewPresenterOptionsProvider.GetOptions("NavigationProxy"), ct);
+		var viewModel = await Navigator.Navigate<ItemPickerListViewModel, ItemPickerListViewModel.Parameter>(parameter, ViewPresenterOptionsProvider.GetOptions("NavigationProxy"), ct);
 		if (viewModel == null)
 		{
 			return;
@@ -403,7 +403,7 @@ public sealed partial class AssetEditViewModel : BaseAssetViewModel<AssetEditVie
 			Items = items
 		};
 
-		var viewModel = await Navigator.Navigate(parameter, ViewPresenterOptionsProvider.GetOptions("NavigationProxy"), ct);
+		var viewModel = await Navigator.Navigate<ItemPickerListViewModel, ItemPickerListViewModel.Parameter>(parameter, ViewPresenterOptionsProvider.GetOptions("NavigationProxy"), ct);
 		if (viewModel == null)
 		{
 			return;
@@ -474,7 +474,7 @@ public sealed partial class AssetEditViewModel : BaseAssetViewModel<AssetEditVie
 			SelectOnClose = true
 		};
 
-		var viewModel = await Navigator.Navigate(parameter, ViewPresenterOptionsProvider.GetOptions("NavigationProxy"), ct);
+		var viewModel = await Navigator.Navigate<ItemPickerListViewModel, ItemPickerListViewModel.Parameter>(parameter, ViewPresenterOptionsProvider.GetOptions("NavigationProxy"), ct);
 		if (viewModel == null)
 		{
 			return;
@@ -535,7 +535,7 @@ public sealed partial class AssetEditViewModel : BaseAssetViewModel<AssetEditVie
 			IsSingleValue = true
 		};
 
-		var viewModel = await Navigator.Navigate(parameter, ViewPresenterOptionsProvider.GetOptions("NavigationProxy"), ct);
+		var viewModel = await Navigator.Navigate<ItemPickerListViewModel, ItemPickerListViewModel.Parameter>(parameter, ViewPresenterOptionsProvider.GetOptions("NavigationProxy"), ct);
 		if (viewModel == null)
 		{
 			return;
@@ -743,7 +743,7 @@ public sealed partial class AssetEditViewModel : BaseAssetViewModel<AssetEditVie
 		}
 
 		Title = assetEditModel.GetFormTitle;
-		await Navigator.Navigate(new AssetEditFormViewModel.Parameter
+		await Navigator.Navigate<AssetEditFormViewModel, AssetEditFormViewModel.Parameter>(new AssetEditFormViewModel.Parameter
 		{
 			Model = assetEditModel,
 			AssetEditViewModel = this,

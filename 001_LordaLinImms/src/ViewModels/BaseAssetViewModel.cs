@@ -21,6 +21,6 @@ public abstract class BaseAssetViewModel<TParameter> : BaseDataActionViewModel<T
     {
         // The returned task completes according to NavigateMessage and is tied to the given
         // cancellation token.
-        return Navigator.NavigateMessage(messageText, cancellationToken: ct);
+        return Navigator.NavigateMessage(messageText, ct: ct);
     }
 }

@@ -205,7 +205,7 @@ public abstract partial class BaseTaskDetailsListViewModel : BaseDetailsFullScre
 
 	protected async Task ShowMessageAndClose(string message, CancellationToken ct = default)
 	{
-		await MessagePresenter.Present(message, cancellationToken: ct);
+		await MessagePresenter.Present(message, ct: ct);
 		await GoBack(ct);
 	}
 

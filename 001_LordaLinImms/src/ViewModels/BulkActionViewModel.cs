@@ -134,7 +134,7 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
         // command runs and the returned task completes at once, without waiting for the navigation
         // to finish.
         if (!CanGoBack)
-            return Navigator.Close(this, cancellationToken: ct);
+            return Navigator.Close(this, ct: ct);
 
         GoBackCommand.InvokeCommand();
         return Task.CompletedTask;
@@ -215,7 +215,7 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
                 ExceptionModels = model.ExceptionModels,
                 BackStack = viewModel.ToBackStack(),
             };
-            var viewModelResult = await Navigator.Navigate(parameter,
+            var viewModelResult = await Navigator.Navigate<BulkActionExceptionListViewModel, BulkActionExceptionListViewModel.Parameter>(parameter,
                 ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
             // A null result from navigation or from the dialog means the user cancelled, and the
             // whole chain stops here. None of the later steps run and nothing is saved.
@@ -261,7 +261,7 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
                 // Cancellation is passed to both of them.
                 model = await Task.Run(() => new GetDeviceBulkActionModelAction(hasUserSession, fileManager,
                         dataActionExecutor, Logging.GetLogger<GetDeviceBulkActionModelAction>()) { DeviceIds = ids }.Execute(dc, ct), ct)
-                    .WithProgressMessage(Navigator, AppResources.LoadingActions, cancellationToken: ct);
+                    .WithProgressMessage(Navigator, AppResources.LoadingActions, ct: ct);
                 break;
             // No model is loaded for the Case entity, and the later steps check for a null model
             // before they use it.
@@ -302,7 +302,7 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
                 Model = model,
                 BackStack = viewModel.ToBackStack(),
             };
-            var viewModelResult = await Navigator.Navigate(parameter,
+            var viewModelResult = await Navigator.Navigate<BulkActionCustomFieldSelectionViewModel, BulkActionCustomFieldSelectionViewModel.Parameter>(parameter,
                 ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
             if (viewModelResult is null)
                 return;
@@ -336,7 +336,7 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
                     ? ToBackStack()
                     : ImmutableStack<ViewModelBackStackEntry>.Empty,
             };
-            var viewModelResult = await Navigator.Navigate(parameter,
+            var viewModelResult = await Navigator.Navigate<BulkActionCustomFieldsViewModel, BulkActionCustomFieldsViewModel.Parameter>(parameter,
                 ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
             if (viewModelResult is null)
                 return;
@@ -394,7 +394,7 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
                         ? ToBackStack()
                         : ImmutableStack<ViewModelBackStackEntry>.Empty,
                 };
-                var viewModelResult = await Navigator.Navigate(parameter,
+                var viewModelResult = await Navigator.Navigate<BulkActionUpdateDetailsViewModel, BulkActionUpdateDetailsViewModel.Parameter>(parameter,
                     ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
                 if (viewModelResult is null)
                     return;
@@ -437,7 +437,7 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
                 BulkActionViewModel = this,
                 BackStack = AppDeviceIdiom.IsAndroidPhone ? ToBackStack() : ImmutableStack<ViewModelBackStackEntry>.Empty,
             };
-            var viewModelResult = await Navigator.Navigate(parameter,
+            var viewModelResult = await Navigator.Navigate<BulkActionTaskPreconditionsViewModel, BulkActionTaskPreconditionsViewModel.Parameter>(parameter,
                 ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
             if (viewModelResult is null)
                 return;

@@ -56,6 +56,6 @@ public sealed class CaseDetailsCompletedWorkViewModel(IViewModelNavigator naviga
             options: ViewPresenterOptionsProvider.GetOptions(
                 accessibilityIdentifier: @params.Task.Id.GetTaskAccessibilityIdentifier(),
                 duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
-            cancellationToken: ct);
+            ct: ct);
     }
 }

@@ -238,7 +238,7 @@ namespace LordaLin.Imms.ViewModels
                 if (drawing.FileMetaData is not DrawingFileMetaData fileMetaData)
                     return;
 
-                var pc = await navigator.DisplayProgressAsync(cancellationToken: ct);
+                var pc = await navigator.DisplayProgressAsync(ct: ct);
                 pc.Report(AppResources.DownloadingDrawing);
                 // Kept so OnJobStateChanged can dismiss this progress display when the job ends.
                 cancelProgress = () => pc.Dispose();

@@ -199,7 +199,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
         }
 
         var geolocation =
-            await userLocationService.GetLocation(cancellationToken: ct);
+            await userLocationService.GetLocation(ct: ct);
 
         var tcs = @case.Assigned;
 

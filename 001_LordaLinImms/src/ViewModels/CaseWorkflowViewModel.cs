@@ -136,7 +136,7 @@ public sealed class CaseWorkflowViewModel : BaseWorkflowViewModel
         // proceed.
         if (!string.IsNullOrWhiteSpace(errorMessage))
         {
-            await Navigator.NavigateMessage(errorMessage, cancellationToken: ct);
+            await Navigator.NavigateMessage(errorMessage, ct: ct);
 
             return;
         }

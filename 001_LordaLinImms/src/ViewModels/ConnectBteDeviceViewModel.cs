@@ -310,7 +310,7 @@ public sealed partial class ConnectBteDeviceViewModel : ViewModel, IViewModelWit
         closeRequested = true;
         RetireActivation();
         if (navigator is not null)
-            await navigator.Close(this, cancellationToken: ct);
+            await navigator.Close(this, ct: ct);
     }
 
     private void InvalidateScan()
