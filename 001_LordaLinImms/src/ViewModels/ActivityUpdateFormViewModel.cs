@@ -251,7 +251,7 @@ public partial class ActivityUpdateFormViewModel : ViewModelWithBackStack<Activi
         // A confirmation is asked only when a non-blank description differs from the entity update
         // description; a dismissed or declined prompt leaves the description unchanged.
         if (!string.IsNullOrWhiteSpace(Model.Description) && Model.Description != Model.EntityUpdateDescription && 
-            (await App.Services.GetRequiredService<IMessagePresenter>().PresentContinueCancel(AppResources.CopyDescription, url: null, ct: ct) is not {} answer ||
+            (await App.Services.GetRequiredService<IMessagePresenter>().PresentContinueCancel(AppResources.CopyDescription, ct: ct) is not {} answer ||
             !await answer.Result))
         {
             return;
@@ -311,12 +311,12 @@ public partial class ActivityUpdateFormViewModel : ViewModelWithBackStack<Activi
         await analyticsManager.Add(GetType(), "ActivityUpdateFormViewDelete", eventProperties: AnalyticsEventProperties.WithProperty("Uuid", Model.Uuid));
 
         if ((await messagePresenter.Present(
-                message: IsBillableList
+                messageText: IsBillableList
                     ? AppResources.ThisWillDeleteTheBillableActivityRecordAreYouSure
                     : AppResources.ThisWillDeleteTheActivityRecordAreYouSure,
-                cancellable: true,
-                positiveCaption: AppResources.Delete,
-                negativeCaption: AppResources.Cancel,
+                hasConfirmButton: true,
+                confirmationText: AppResources.Delete,
+                dismissText: AppResources.Cancel,
                 ct: ct)) is not {} answer ||
             !await answer.Result)
         {

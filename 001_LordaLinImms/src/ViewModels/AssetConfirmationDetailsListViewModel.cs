@@ -84,7 +84,7 @@ public partial class AssetConfirmationDetailsListViewModel : ViewModel, IViewMod
         // cancels.
         await eventBus.PostAnalyticsEvent(GetType(), "AssetConfirmationDetailsResetConfirmation", nameof(DoResetConfirmationAsync), AnalyticsEventProperties.WithId(assetSyncId, "SyncId"));
 
-        var yesNoViewModel = await messagePresenter.Present(AppResources.ThisWillResetAssetConfirmationAreYouSure, canCancel: true, AppResources.Reset, AppResources.Cancel, ct: ct);
+        var yesNoViewModel = await messagePresenter.Present(AppResources.ThisWillResetAssetConfirmationAreYouSure, hasConfirmButton: true, AppResources.Reset, AppResources.Cancel, ct: ct);
         // A null presenter result and a "false" answer are both treated as cancel, and nothing is
         // changed.
         if (yesNoViewModel is null || await yesNoViewModel.Result is false)

@@ -375,7 +375,7 @@ namespace LordaLin.Imms.ViewModels
             // dismissed dialog (null) or a declined one cancels the save.
             if (await Model.IsDisposingWithActiveWarrantyAsync(dc, ct))
             {
-                var result = await messagePresenter.Present(AppResources.WarrantyNotExpiredDisposedAssetWarning, true, AppResources.Continue, token: ct);
+                var result = await messagePresenter.Present(AppResources.WarrantyNotExpiredDisposedAssetWarning, true, AppResources.Continue, ct: ct);
                 if (result is null || !await result.Result)
                 {
                     return false;
@@ -398,7 +398,7 @@ namespace LordaLin.Imms.ViewModels
         {
             await analyticsManager.Add(GetType(), "AssetUpdateFormViewScanBarcode");
 
-            var result = await barcodeScanner.Scan(token: ct);
+            var result = await barcodeScanner.Scan(ct: ct);
 
             if (!string.IsNullOrWhiteSpace(result))
             {

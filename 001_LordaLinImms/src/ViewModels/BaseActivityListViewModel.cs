@@ -240,7 +240,7 @@ public abstract partial class BaseActivityListViewModel : ViewModel
 
         var picker = await navigator.Navigate<ItemSortViewModel, ItemSortListViewModel.Parameter>(parameter,
             ViewPresenterOptionsProvider.GetOptions(
-                uniqueViewModelGroupType: Billable ? 
+                accessibilityIdentifier: Billable ? 
                     AppConstants.BillableActivityListSortButtonIdentifier :
                     AppConstants.ActivityListSortButtonIdentifier,
                 duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);

@@ -216,7 +216,7 @@ public abstract partial class BaseTaskDetailsListViewModel : BaseDetailsFullScre
 			return;
 		}
 
-		await EventBus.PostAnalyticsEvent(GetType(), "BaseTaskDetailsListViewShowDeviceDetails", properties: model.SyncId.WithId(nameof(model.SyncId)).WithId(model.DeviceSyncId, nameof(model.DeviceSyncId)));
+		await EventBus.PostAnalyticsEvent(GetType(), "BaseTaskDetailsListViewShowDeviceDetails", eventProperties: AnalyticsEventProperties.WithId(model.SyncId, nameof(model.SyncId)).WithId(model.DeviceSyncId, nameof(model.DeviceSyncId)));
 		await Navigator.Navigate<DeviceDetailsContainerViewModel, DeviceDetailsContainerViewModel.Parameter>(
 			new()
 			{
@@ -236,7 +236,7 @@ public abstract partial class BaseTaskDetailsListViewModel : BaseDetailsFullScre
 			return;
 		}
 
-		await EventBus.PostAnalyticsEvent(GetType(), "BaseTaskDetailsListViewShowCaseDetails", properties: model.SyncId.WithId(nameof(model.SyncId)).WithId(model.CaseSyncId, nameof(model.CaseSyncId)));
+		await EventBus.PostAnalyticsEvent(GetType(), "BaseTaskDetailsListViewShowCaseDetails", eventProperties: AnalyticsEventProperties.WithId(model.SyncId, nameof(model.SyncId)).WithId(model.CaseSyncId, nameof(model.CaseSyncId)));
 		await ShowCaseDetailsAsync(model.CaseId.Value, ct);
 	}
 
@@ -249,7 +249,7 @@ public abstract partial class BaseTaskDetailsListViewModel : BaseDetailsFullScre
 			return;
 		}
 
-		await EventBus.PostAnalyticsEvent(GetType(), "BaseTaskDetailsListViewShowWorkTicketDetails", properties: model.SyncId.WithId(nameof(model.SyncId)).WithId(model.WorkTicketSyncId, nameof(model.WorkTicketSyncId)));
+		await EventBus.PostAnalyticsEvent(GetType(), "BaseTaskDetailsListViewShowWorkTicketDetails", eventProperties: AnalyticsEventProperties.WithId(model.SyncId, nameof(model.SyncId)).WithId(model.WorkTicketSyncId, nameof(model.WorkTicketSyncId)));
 		await ShowWorkTicketDetailsAsync(model.WorkTicketId.Value, ct);
 	}
 
@@ -280,7 +280,7 @@ public abstract partial class BaseTaskDetailsListViewModel : BaseDetailsFullScre
 			return;
 		}
 
-		await EventBus.PostAnalyticsEvent(GetType(), "BaseTaskDetailsListViewCreateRelatedCase", properties: model.SyncId.WithId(nameof(model.SyncId)));
+		await EventBus.PostAnalyticsEvent(GetType(), "BaseTaskDetailsListViewCreateRelatedCase", eventProperties: AnalyticsEventProperties.WithId(model.SyncId, nameof(model.SyncId)));
 		await Navigator.Navigate<CaseUpdateViewModel, BaseUpdateViewModel.Parameter>(
 				new()
 				{

@@ -135,7 +135,7 @@ public abstract partial class BaseUpdateListViewModel : BaseAttachmentListViewMo
         };
 
         var picker = await Navigator.Navigate<ItemPickerViewModel, ItemPickerListViewModel.Parameter>(options,
-            ViewPresenterOptionsProvider.GetOptions(button: AppConstants.BaseUpdateListFilterButtonIdentifier,
+            ViewPresenterOptionsProvider.GetOptions(accessibilityIdentifier: AppConstants.BaseUpdateListFilterButtonIdentifier,
                 duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
         // A null picker means nothing was shown, so the filter stays unchanged.
         if (picker == null)

@@ -104,7 +104,7 @@ public sealed partial class BulkActionCustomFieldsViewModel : FormViewModelWithL
 
         // Allowing duplicates lets the entity list be opened again even if an earlier instance is
         // still on the stack.
-        var options = ViewPresenterOptionsProvider.GetOptions(name: "NavigationProxy", duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow);
+        var options = ViewPresenterOptionsProvider.GetOptions(tag: "NavigationProxy", duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow);
         await Navigator.Navigate<BulkActionEntityViewModel, BulkActionEntityViewModel.Parameter>(
             new BulkActionEntityViewModel.Parameter
             {

@@ -40,19 +40,19 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
         if (deviceCount > CaseDeviceLimit)
         {
             _ = await messagePresenter.Present(
-                message: string.Format(
+                messageText: string.Format(
                     AppResources.YouCanOnlyBulkCreateUpToXIssuesAtOneTime,
                     CaseDeviceLimit),
-                isError: false, ct: ct);
+                ct: ct);
             return false;
         }
 
         if (deviceCount <= 1) return true;
 
         var model = await messagePresenter.PresentContinueCancel(
-            message: string.Format(
+            messageText: string.Format(
                 AppResources.YoureCreatingCasesForXSystemElements, deviceCount) +
-                " " + AppResources.AreYouSure, isWarning: true, ct: ct);
+                " " + AppResources.AreYouSure, ct: ct);
 
         return model is not null && await model.Result;
     }
@@ -356,7 +356,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
         if (!result.Success && !string.IsNullOrWhiteSpace(result.Message))
         {
             var model = await MessagePresenter.Present(
-                message: result.Message, options: GetRootViewPresenterOptions(), ct: ct);
+                messageText: result.Message, options: GetRootViewPresenterOptions(), ct: ct);
             if (model != null) await model.Result;
             return false;
         }

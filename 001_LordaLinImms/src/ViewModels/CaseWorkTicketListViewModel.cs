@@ -212,8 +212,8 @@ namespace LordaLin.Imms.ViewModels
 			// Logged before navigating, so the event is recorded even if navigation fails or is
 			// cancelled.
 			await analyticsManager.Add(
-				GetType(), nameof(ViewCreateWorkTicketForm), nameof(DoCreateWorkTicket),
-				caseSyncId.WithId("CaseId"));
+				GetType(), nameof(AppConstants.Analytics.ViewCreateWorkTicketForm), nameof(DoCreateWorkTicket),
+				AnalyticsEventProperties.WithId(caseSyncId, "CaseId"));
 
 			// Only on an Android phone does the new form keep this list's back stack; elsewhere it
 			// starts with an empty one.
@@ -226,7 +226,7 @@ namespace LordaLin.Imms.ViewModels
 						: ImmutableStack<ViewModelBackStackEntry>.Empty
 				},
 				options: ViewPresenterOptionsProvider.GetOptions(
-					DuplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
+					duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
 				ct: ct);
 		}
 
@@ -238,7 +238,7 @@ namespace LordaLin.Imms.ViewModels
 					BackStack = BackStack
 				},
 				options: ViewPresenterOptionsProvider.GetOptions(
-					DuplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
+					duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
 				ct: ct);
 	}
 }

@@ -88,7 +88,7 @@ public sealed class CaseWorkflowViewModel : BaseWorkflowViewModel
             parameter,
             ViewPresenterOptionsProvider.GetOptions(
                 accessibilityIdentifier: null,
-                pageAccessibilityIdentifier: null,
+                accessibilityIdentifier: null,
                 duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow
             ),
             ct
@@ -113,7 +113,7 @@ public sealed class CaseWorkflowViewModel : BaseWorkflowViewModel
             parameter,
             ViewPresenterOptionsProvider.GetOptions(
                 accessibilityIdentifier: null,
-                pageAccessibilityIdentifier: @params.element.Id.GetStateUpdateAccessibilityIdentifier(),
+                accessibilityIdentifier: @params.element.Id.GetStateUpdateAccessibilityIdentifier(),
                 duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow
             ),
             ct
@@ -155,7 +155,7 @@ public sealed class CaseWorkflowViewModel : BaseWorkflowViewModel
                 parameter,
                 ViewPresenterOptionsProvider.GetOptions(
                     accessibilityIdentifier: null,
-                    pageAccessibilityIdentifier: null,
+                    accessibilityIdentifier: null,
                     duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnExisting
                 ),
                 ct

@@ -67,7 +67,7 @@ public sealed partial class ContractSynchronizationListViewModel
             throw new ArgumentNullException(nameof(hasUserSession));
 
         CloseCommand = ReactiveCommand.CreateFromTask(
-            SynchronizedTaskNoWait(DoCloseWindowAsync));
+            FuncDecorator.SynchronizedTaskNoWait(DoCloseWindowAsync));
 
         SelectContractsCommand = ReactiveCommand.CreateFromTask(
             DoSelectContractsAsync,

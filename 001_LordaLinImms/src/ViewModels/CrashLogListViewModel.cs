@@ -34,7 +34,7 @@ public class CrashLogListViewModel : ViewModelWithBackStack<ViewModelBackStackPa
         this.email = email ?? throw new ArgumentNullException(nameof(email));
 
         CloseWindowCommand = ReactiveCommand.CreateFromTask(
-            SynchronizedTaskNoWait(DoCloseWindowAsync));
+            FuncDecorator.SynchronizedTaskNoWait(DoCloseWindowAsync));
 
         DeleteCrashLogsCommand = ReactiveCommand.CreateFromTask(DeleteCrashLogsAsync);
     }
