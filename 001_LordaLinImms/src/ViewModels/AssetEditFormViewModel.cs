@@ -150,7 +150,7 @@ namespace LordaLin.Imms.ViewModels
             await dataActionExecutor.Run(async (dc, ct) =>
             {
                 // we need to set this first because the ContractsLabel depends on this being set first..
-                var user = await UserQueries.GetUserAsync(dc, hasUserSession, ct) ?? throw new InvalidOperationException(nameof(user));
+                var user = await UserQueries.GetUserAsync(dc, hasUserSession, ct) ?? throw new InvalidOperationException("user");
                 var canEditGlobal = !Model.IsCreate && user.CanEditGlobalAsset();
 
                 // Existing assets that the user may edit globally show an optional contracts
@@ -344,7 +344,7 @@ namespace LordaLin.Imms.ViewModels
             // actually be stored.
             Model.Sanitize();
 
-            var user = await UserQueries.GetUserAsync(dc, hasUserSession, ct) ?? throw new InvalidOperationException(nameof(user));
+            var user = await UserQueries.GetUserAsync(dc, hasUserSession, ct) ?? throw new InvalidOperationException("user");
             if (!Model.IsCreate)
             {
                 // An edit needs an existing asset id; reaching this without one is a caller error,

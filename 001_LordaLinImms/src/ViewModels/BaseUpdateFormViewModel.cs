@@ -333,7 +333,7 @@ public abstract partial class BaseUpdateFormViewModel<TUpdateModel, TUpdateViewM
     /// Overload without a location opens the symptom picker at Point.Empty.
     /// </summary>
     public Task DoShowSymptomsForDevice(long? deviceId = null, CancellationToken ct = default)
-        => DoShowSymptomsForDevice(deviceId, Point.Empty, ct);
+        => DoShowSymptomsForDevice(deviceId, default, ct);
 
     public Task DoShowSymptomsForDevice(long? deviceId = null, Point buttonLocation = default, CancellationToken ct = default)
         => BaseUpdateViewModel.ShowSymptomSelectionAsync(Model!, deviceId, buttonLocation, ct);

@@ -348,7 +348,7 @@ public abstract partial class BaseUpdateViewModel : FormViewModelWithLockableSav
             SelectedIds = devices,
             ForceSelection = true,
             IsSingleValue = false,
-            PickerButtonLocation = buttonLocation,
+            PickerButtonLocation = new((int)buttonLocation.X, (int)buttonLocation.Y),
             SelectOnClose = AppDeviceIdiom.IsWindows,
             CanSelectChildren = false,
             Context = model.Contract == null ? null : new HashSet<Contract> { model.Contract }
@@ -462,7 +462,7 @@ public abstract partial class BaseUpdateViewModel : FormViewModelWithLockableSav
             Title = AppResources.Locations,
             SelectedIds = model.Location != null ? [model.Location.Id] : new(),
             IsSingleValue = true,
-            PickerButtonLocation = buttonLocation,
+            PickerButtonLocation = new((int)buttonLocation.X, (int)buttonLocation.Y),
             SelectOnClose = true,
             Context = model.Contract == null
                 ? null
@@ -512,7 +512,7 @@ public abstract partial class BaseUpdateViewModel : FormViewModelWithLockableSav
             Title = AppResources.Issues,
             SelectedIds = symptoms.GetIds().ToHashSet(),
             ForceSelection = model.FieldBehaviorModel.IsCurrentlyRequiredForFormValidation(SRField.Symptom, true),
-            PickerButtonLocation = buttonLocation,
+            PickerButtonLocation = new((int)buttonLocation.X, (int)buttonLocation.Y),
             SelectOnClose = AppDeviceIdiom.IsWindows,
             IsOnlyLeafItemSelectable = true,
             CategoryId = model.Category is { Type: MaintenanceCategoryType.Problem } ? model.Category.Id : 0L
@@ -906,8 +906,8 @@ public abstract partial class BaseUpdateViewModel : FormViewModelWithLockableSav
 
         // Both the current user and the device must exist; a missing one is treated as an
         // invariant failure, not as an empty result.
-        var user = await UserQueries.GetUserAsync(dc, hasUserSession, ct) ?? throw new InvalidOperationException(nameof(user));
-        var device = await DeviceQueries.GetDeviceAsync(dc, id, ct) ?? throw new InvalidOperationException(nameof(device));
+        var user = await UserQueries.GetUserAsync(dc, hasUserSession, ct) ?? throw new InvalidOperationException("user");
+        var device = await DeviceQueries.GetDeviceAsync(dc, id, ct) ?? throw new InvalidOperationException("device");
 
         var transitions = await DeviceAction.GetTransitionsAsync(dc, device, ct: ct);
         var activeContractIds = device.GetActiveContractIds();

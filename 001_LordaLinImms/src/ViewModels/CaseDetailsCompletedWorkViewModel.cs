@@ -3,6 +3,7 @@ using System.Drawing;
 using Microsoft.EntityFrameworkCore;
 
 namespace LordaLin.Imms.ViewModels;
+using Point = System.Drawing.Point;
 
 /// <summary>
 /// Completed-work section of a case: loads completed tasks for the case and opens a task's details.

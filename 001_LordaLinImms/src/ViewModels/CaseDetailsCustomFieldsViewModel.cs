@@ -128,12 +128,12 @@ public sealed class CaseDetailsCustomFieldsViewModel(
         // Saving never writes the fields directly; it builds a full case update carrying the
         // edited model and hands it to the case action manager, and throws if the case or the user
         // is gone.
-        var @case = await CaseQueries.GetCaseWithCustomFieldsAsync(dc, EntityId, ct) ?? throw new InvalidOperationException(nameof(@case));
+        var @case = await CaseQueries.GetCaseWithCustomFieldsAsync(dc, EntityId, ct) ?? throw new InvalidOperationException("case");
 
         // Logged before the update is built, so a save that later fails is still recorded.
         await EventBus.PostAnalyticsEvent(GetType(), "CaseDetailsCustomFieldsViewSave", nameof(SaveAsync), AnalyticsEventProperties.WithId(@case.SyncId));
 
-        var user = await UserQueries.GetUserAsync(dc, HasUserSession, ct) ?? throw new InvalidOperationException(nameof(user));
+        var user = await UserQueries.GetUserAsync(dc, HasUserSession, ct) ?? throw new InvalidOperationException("user");
 
         var caseUpdateModel = await CaseUpdateViewModel.GetCaseUpdateModelAsync(dc,
             FileManager!, @case, null, user, HasUserSession, userLocationService, null, null, ct);

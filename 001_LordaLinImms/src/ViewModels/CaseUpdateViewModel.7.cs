@@ -32,7 +32,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
         // The user must resolve for the case's contract, since permissions and the suggestion
         // query depend on it; otherwise this throws.
         var user = await UserQueries.GetUserForContractAsync(dc, hasUserSession, @case.Contract.Id, ct) ??
-                   throw new InvalidOperationException(nameof(user));
+                   throw new InvalidOperationException("user");
 
         var instanceSetting = await GetInstanceSettingAsync(dc, ct);
         // Job numbers need all three conditions; the query runs last, so it is skipped when the
@@ -127,7 +127,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
         
         // Throws when the session user cannot be resolved for the contract.
         var user = await UserQueries.GetUserForContractAsync(dc, HasUserSession, contract.Id, ct) ??
-                   throw new InvalidOperationException(nameof(user));
+                   throw new InvalidOperationException("user");
                    
         var notifyQuery = dc.Set<SR>()
             .Include(it => it.PersonNotificationSubscribers)

@@ -147,7 +147,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
             var validContracts = enabledContracts.ToList();
             var user = await dc.GetUserForContractsAsync(
                 HasUserSession, validContracts.Select(c => c.Id).ToHashSet(), ct) ??
-                    throw new InvalidOperationException(nameof(user));
+                    throw new InvalidOperationException("user");
 
             // Filter by user permissions if any.
             var list = validContracts
@@ -373,7 +373,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
         var categories = (await DataActionExecutor.Run(async (dc, ct) =>
         {
             var user = await dc.GetUserForContractAsync(HasUserSession, contract.Id, ct) ??
-                throw new InvalidOperationException(nameof(user));
+                throw new InvalidOperationException("user");
 
             var categories = await dc.GetAvailableManualCaseCategoriesAsync(
                 user, contract.Id, caseDevices.Select(it => it.TypeId), ct);

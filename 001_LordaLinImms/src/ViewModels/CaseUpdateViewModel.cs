@@ -344,7 +344,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
 			Title = AppResources.ProblemCauses,
 			SelectedIds = selectedIds,
 			IsSingleValue = true,
-			PickerButtonLocation = buttonLocation
+			PickerButtonLocation = new((int)buttonLocation.X, (int)buttonLocation.Y)
 		};
 		ProblemCausePickerViewModel vm = await Navigator.Navigate<ProblemCausePickerViewModel, ItemHierarchicalPickerListViewModel.Parameter>(parameter, GetViewPresenterOptions(), ct);
 		if (vm == null)
