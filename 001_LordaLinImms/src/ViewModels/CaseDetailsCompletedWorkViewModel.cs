@@ -13,12 +13,12 @@ public sealed class CaseDetailsCompletedWorkViewModel(IViewModelNavigator naviga
     protected override async Task InitializeModelAsync(DataContext dc, CancellationToken ct)
     {
         // Matches tasks whose SrId equals the case id and whose status is Completed; both columns
-        // are nullable, hence the casts.
+        // are nullable.
         var results = await dc.Set<Data.Entities.SRFormTask>()
             .GetDetails()
             .Where(it =>
                 it.SrId == (long?)EntityId &&
-                it.Status == (int?)Client.TaskStatus.Completed)
+                it.Status == Client.TaskStatus.Completed)
             .AsNoTracking()
             .ToArrayAsync(ct);
 
@@ -29,12 +29,12 @@ public sealed class CaseDetailsCompletedWorkViewModel(IViewModelNavigator naviga
         Model = model;
     }
 
-    protected override async Task HandleTaskClickedAsync((TaskModel Task, Point ButtonLocation) @params, CancellationToken ct)
+    protected override async Task HandleTaskClickedAsync((TaskModel task, Point buttonCoordinates) @params, CancellationToken ct)
     {
         IDictionary<string, string> analyticsProperties = new Dictionary<string, string>
         {
             { "CaseId", EntityId.ToString() },
-            { "CaseFormTaskId", @params.Task.Id.ToString() },
+            { "CaseFormTaskId", @params.task.Id.ToString() },
         };
         AnalyticsManager.Add(
             GetType(),
@@ -50,12 +50,12 @@ public sealed class CaseDetailsCompletedWorkViewModel(IViewModelNavigator naviga
             new()
             {
                 EntityId = EntityId,
-                FormTaskId = @params.Task.Id,
-                FormButtonLocation = @params.ButtonLocation,
+                FormTaskId = @params.task.Id,
+                FormButtonLocation = new(@params.buttonCoordinates.X, @params.buttonCoordinates.Y),
                 BackStack = AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty,
             },
             options: ViewPresenterOptionsProvider.GetOptions(
-                accessibilityIdentifier: @params.Task.Id.GetTaskAccessibilityIdentifier(),
+                accessibilityIdentifier: @params.task.Id.GetTaskAccessibilityIdentifier(),
                 duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
             ct: ct);
     }

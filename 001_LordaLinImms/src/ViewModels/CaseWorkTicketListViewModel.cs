@@ -218,7 +218,7 @@ namespace LordaLin.Imms.ViewModels
 			// Only on an Android phone does the new form keep this list's back stack; elsewhere it
 			// starts with an empty one.
 			await navigator.Navigate<WorkTicketUpdateViewModel, BaseUpdateViewModel.Parameter>(
-				param: new BaseUpdateViewModel.Parameter
+				parameter: new BaseUpdateViewModel.Parameter
 				{
 					WorkTicketCaseId = CaseId,
 					BackStack = AppDeviceIdiom.IsAndroidPhone
@@ -232,7 +232,7 @@ namespace LordaLin.Imms.ViewModels
 
 		private Task DoShowWorkTicketDetailsAsync(long workTicketId, CancellationToken ct)
 			=> navigator.Navigate<WorkTicketDetailsTabContainerViewModel, WorkTicketDetailsTabContainerViewModel.Parameter>(
-				param: new WorkTicketDetailsTabContainerViewModel.Parameter
+				parameter: new WorkTicketDetailsTabContainerViewModel.Parameter
 				{
 					EntityId = workTicketId,
 					BackStack = BackStack

@@ -88,7 +88,6 @@ public sealed class CaseWorkflowViewModel : BaseWorkflowViewModel
             parameter,
             ViewPresenterOptionsProvider.GetOptions(
                 accessibilityIdentifier: null,
-                accessibilityIdentifier: null,
                 duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow
             ),
             ct
@@ -112,7 +111,6 @@ public sealed class CaseWorkflowViewModel : BaseWorkflowViewModel
         return Navigator.Navigate<CaseStateUpdateDetailsViewModel, BaseStateUpdateDetailsViewModel.Parameter>(
             parameter,
             ViewPresenterOptionsProvider.GetOptions(
-                accessibilityIdentifier: null,
                 accessibilityIdentifier: @params.element.Id.GetStateUpdateAccessibilityIdentifier(),
                 duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow
             ),
@@ -154,7 +152,6 @@ public sealed class CaseWorkflowViewModel : BaseWorkflowViewModel
             .Navigate<CaseUpdateViewModel, BaseUpdateViewModel.Parameter>(
                 parameter,
                 ViewPresenterOptionsProvider.GetOptions(
-                    accessibilityIdentifier: null,
                     accessibilityIdentifier: null,
                     duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnExisting
                 ),
