@@ -51,7 +51,7 @@ public sealed partial class ActivityUpdateEntityListViewModel : ViewModelWithBac
         base.SetParameter(parameter);
 
         // Any type other than Case gets the work ticket title.
-        string title = parameter.Type == ActivityEntityType.Case ? AppResources.Case : AppResources.WorkTicket;
+        string title = parameter.Type == ActivityEntityType.Sr ? AppResources.Case : AppResources.WorkTicket;
 
         Title = AppResources.Select + " " + title;
         Type = parameter.Type;

@@ -327,9 +327,9 @@ public partial class ActivityUpdateFormViewModel : ViewModelWithBackStack<Activi
         // Model, so unsaved edits are never written by a delete. Only the first labor entry is
         // disabled; with an empty collection or a null first Model no labor entry is touched.
         if (deleteModel.UserBillableLaborModels is { Count: > 0 } &&
-            deleteModel.UserBillableLaborModels.Items[0].Model is not null)
+            deleteModel.UserBillableLaborModels.Items.First().Model is not null)
         {
-            deleteModel.UserBillableLaborModels.Items[0].Model!.Disabled = true;
+            deleteModel.UserBillableLaborModels.Items.First().Model!.Disabled = true;
         }
 
         // On a billable list only the labor entry is disabled and the activity itself stays

@@ -514,9 +514,9 @@ public sealed class ActivityUpdateViewModel : BaseDataActionViewModel<ActivityUp
         {
             if (AppDeviceIdiom.IsAndroidPhone)
             {
-                Navigator.Close(this, cancellationToken: ct).RunAndForget();
+                Navigator.Close(this, ct: ct).RunAndForget();
             }
-        }, awaitable: true, ct);
+        }, ct: ct);
     }
 
     private static IViewPresenterOptions GetViewPresenterOptions() =>
@@ -622,7 +622,7 @@ public sealed class ActivityUpdateViewModel : BaseDataActionViewModel<ActivityUp
         // passed. Example: 480 means 08:00.
         if (startDate is null && contract.Calendar?.WorkMinutesStart is > 0)
         {
-            var workStart = dayStart.AddMinutes(contract.Calendar.WorkMinutesStart.Value);
+            var workStart = dayStart.AddMinutes(contract.Calendar.WorkMinutesStart);
             if (workStart < dateNow) startDate = workStart;
         }
 
@@ -1305,7 +1305,7 @@ public sealed class ActivityUpdateViewModel : BaseDataActionViewModel<ActivityUp
 
         await model.UpdateCachedUserLaborCategoryMapAsync(hasUserSession, activityActionDataProvider, ct);
 
-        if (model.UserBillableLaborModels.Items.Count > 0)
+        if (model.UserBillableLaborModels.Count > 0)
         {
             foreach (var labor in model.UserBillableLaborModels.Snapshot())
             {

@@ -472,7 +472,7 @@ public sealed partial class AssetDetailsViewModel : BaseDetailsFullScreenViewMod
 	private async Task CloseViewModelAsync(CancellationToken ct)
 	{
 		await Navigator.Close(this, ct: ct);
-		EventBus.Post(new DisplaySideBarEvent()).RunAndForget();
+		EventBus.Post(new DisplaySideBarEvent(false)).RunAndForget();
 	}
 
 	[Subscribe(EventHandlerType.MainThread)]

@@ -175,7 +175,7 @@ namespace LordaLin.Imms.ViewModels
                 }
                 else if (availableContracts.Count == 1)
                 {
-                    Model.SetContracts(new tp<Contract>(availableContracts.First()));
+                    Model.SetContracts([availableContracts.First()]);
                 }
             }, ct);
         }
@@ -207,7 +207,7 @@ namespace LordaLin.Imms.ViewModels
         public void CloseIfNotDirty(bool overrideCheck)
         {
             analyticsManager.Add(GetType(), "AssetUpdateFormViewTryClose").RunAndForget();
-            assetEditViewModel!.CloseIfNotDirty(overrideCheck: overrideCheck).RunAndForget();
+            assetEditViewModel!.CloseIfNotDirty(null, overrideCheck).RunAndForget();
         }
 
         private async Task DoDisplayManufacturersAsync(CancellationToken ct)

@@ -148,7 +148,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
         // Only categories of the Configuration type with a non-null name can match; an empty set
         // of names yields no IDs.
         return await dc.Set<SRCategory>()
-            .Where(category => category.Type == (int)MaintenanceCategoryType.Configuration
+            .Where(category => category.Type == MaintenanceCategoryType.Configuration
                             && category.Name != null
                             && lotoCategoryNames.Contains(category.Name.ToLower()))
             .Select(category => category.Id)

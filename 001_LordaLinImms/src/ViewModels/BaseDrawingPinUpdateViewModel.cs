@@ -147,7 +147,7 @@ public abstract partial class BaseDrawingPinUpdateViewModel<TUpdateModel> : View
 			await UpdateDrawingPin(dc, drawingPinRepositionManager.CurrentPin!, ct);
 		}, ct);
 
-		eventBus.PostAnalyticsEvent(GetType(), "DrawingPinRepositionConfirm", methodName: nameof(HandleConfirmRepositionPinClickedAsync), properties: AnalyticsEventProperties.WithId(EntitySyncId, "SyncId"))
+		eventBus.PostAnalyticsEvent(GetType(), "DrawingPinRepositionConfirm", methodName: nameof(HandleConfirmRepositionPinClickedAsync), eventProperties: AnalyticsEventProperties.WithId(EntitySyncId, "SyncId"))
 			.RunAndForget();
 
 		drawingPinRepositionManager.Reset();

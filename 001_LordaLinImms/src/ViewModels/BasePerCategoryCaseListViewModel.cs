@@ -272,7 +272,7 @@ public abstract partial class BasePerCategoryCaseListViewModel<TParameter> : Bas
 		var dataLoadConfiguration = new DataLoadConfiguration {
 			DataLoaderType = Utilities.DataLoader.DataLoaderType.ByCategory,
 			ContractSyncIdsToLoad = contractSyncIdsToSynchronize,
-			CategoryIds = [behaviorCategoryId]
+			CategoryIds = new HashSet<long> { behaviorCategoryId }
 		};
 
 		await DataLoadExecutor.RunWithAuthenticationHandler(dataLoadConfiguration, ct);
@@ -301,7 +301,7 @@ public abstract partial class BasePerCategoryCaseListViewModel<TParameter> : Bas
 		EventBus.PostAnalyticsEvent(GetType(), "BasePerCategoryCaseListViewCategoryFilter").RunAndForget();
 
 		// Positions outside the list, such as -1 from a cleared picker, are ignored.
-		if (position < 0 || position >= categories.Items.Count) {
+		if (position < 0 || position >= categories.Count) {
 			return;
 		}
 

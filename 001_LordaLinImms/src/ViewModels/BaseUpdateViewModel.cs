@@ -849,7 +849,7 @@ public abstract partial class BaseUpdateViewModel : FormViewModelWithLockableSav
 
     private static async Task SetLocationIfNeededAsync(DbContext dc, BaseUpdateModel model, CancellationToken ct = default)
     {
-        if (model.Location != null || model.DeviceModels.Items.Count == 0)
+        if (model.Location != null || model.DeviceModels.Count == 0)
         {
             return;
         }

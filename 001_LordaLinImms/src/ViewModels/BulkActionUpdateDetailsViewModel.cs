@@ -216,7 +216,7 @@ public sealed partial class BulkActionUpdateDetailsViewModel :
         {
             autoCompleteProvider.AddItemsAndSave(
                 hasUserSession.GetBulkActionUpdatePreviousCommentsUuid(),
-                comment);
+                [comment]);
         }
 
         // TrySetResult completes Result only once; later saves after the first valid one do not

@@ -170,7 +170,7 @@ public sealed partial class BulkActionViewModel : ViewModelWithBackStack<BulkAct
             };
 
             Navigator
-                .Navigate(
+                .Navigate<DeviceBulkActionListViewModel, DeviceBulkActionListViewModel.Parameter>(
                     parameter,
                     ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnExisting)
                 )

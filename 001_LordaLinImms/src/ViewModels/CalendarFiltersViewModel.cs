@@ -104,7 +104,7 @@ namespace LordaLin.Imms.ViewModels
             var parameter = new ItemPickerListViewModel.Parameter
             {
                 Title = AppResources.Persons,
-                SelectedIds = Model.SelectedAssigneeIds,
+                SelectedIds = Model.SelectedAssigneeIds.ToHashSet(),
                 Items = items,
                 SelectOnClose = true
             };

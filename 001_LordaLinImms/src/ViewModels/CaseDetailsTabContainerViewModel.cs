@@ -466,7 +466,7 @@ public sealed partial class CaseDetailsTabContainerViewModel : CaseContainerView
             return;
         }
 
-        var emailMessage = new EmailMessage(Case.Category?.Name + " " + Case.Number, "\n\n" + UrlHelper.EntityDetailsUrl(hasUserSession, "SR", Case.SyncId.Value));
+        var emailMessage = new Microsoft.Maui.ApplicationModel.Communication.EmailMessage(Case.Category?.Name + " " + Case.Number, "\n\n" + UrlHelper.EntityDetailsUrl(hasUserSession, "SR", Case.SyncId.Value));
         await EmailUtils.OpenClientAsync(Navigator, emailMessage, ct: ct);
     }
 
@@ -634,7 +634,7 @@ public sealed partial class CaseDetailsTabContainerViewModel : CaseContainerView
             .RunAndForget();
         // The phone check here is enforced on its own, apart from HasZoomMenu, so the command does
         // nothing on phones even if it is run.
-        if (App.Essentials.Get<IDeviceInfo>().Idiom == DeviceIdiom.Phone)
+        if (App.Essentials.Get<Microsoft.Maui.Devices.IDeviceInfo>().Idiom == Microsoft.Maui.Devices.DeviceIdiom.Phone)
         {
             return;
         }

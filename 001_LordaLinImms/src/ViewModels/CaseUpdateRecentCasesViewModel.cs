@@ -30,7 +30,7 @@ public sealed partial class CaseUpdateRecentCasesViewModel : ViewModelWithBackSt
 	/// One shared gate for all three commands, so only one of create, select or close can run at a
 	/// time.
 	/// </summary>
-	private readonly BehaviorSubject<bool> canExecuteCommands = new(initialValue: true);
+	private readonly BehaviorSubject<bool> canExecuteCommands = new(true);
 	
 	public CaseUpdateRecentCasesViewModel(
 		IViewModelNavigator navigator,

@@ -81,7 +81,7 @@ namespace LordaLin.Imms.ViewModels
 
             // Allow lets a second form open even when one is already on the navigation stack.
             await Navigator.Navigate<CaseUpdateFormViewModel, CaseUpdateFormViewModel.Parameter>(parameter,
-                options: Utilities.ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct: ct);
+                options: ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct: ct);
         }
 
         private async Task DoShowCategorySelectionAsync(

@@ -344,7 +344,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
             result = await new ContractConfigurationDataLoader(
                 networkActionExecutor, networkStatusMonitor,
                 DataActionExecutor, HasUserSession, pc.ViewModel.Progress,
-                    [contractSyncId])
+                    new HashSet<long> { contractSyncId })
                 .LoadDataAsync(pc.ViewModel.GetCancellationToken());
         }
 
