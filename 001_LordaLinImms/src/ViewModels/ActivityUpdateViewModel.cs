@@ -1019,14 +1019,14 @@ public sealed class ActivityUpdateViewModel : BaseDataActionViewModel<ActivityUp
         model!.OtherActivities = otherActivities;
         model.EntityUpdateDescription = entityUpdateDescription;
 
-        await (await Navigator.Navigate<ActivityUpdateFormViewModel, ActivityUpdateFormViewModel.Parameter>(
+        await Navigator.Navigate<ActivityUpdateFormViewModel, ActivityUpdateFormViewModel.Parameter>(
             new ActivityUpdateFormViewModel.Parameter
             {
                 Model = model,
                 ActivityUpdateViewModel = this,
                 IsBillableList = isBillableList,
                 SkipDataCreation = skipDataCreation
-            }, ViewPresenterOptionsProvider.GetOptions(), ct)).AwaitInitialization();
+            }, ViewPresenterOptionsProvider.GetOptions(), ct).AwaitInitialization();
     }
 
     public string Title => AppResources.Activity;
@@ -1327,14 +1327,14 @@ public sealed class ActivityUpdateViewModel : BaseDataActionViewModel<ActivityUp
             model.TaskModel = relatedObjectModel.TaskModel;
         }
 
-        await (await Navigator.Navigate<ActivityUpdateFormViewModel, ActivityUpdateFormViewModel.Parameter>(
+        await Navigator.Navigate<ActivityUpdateFormViewModel, ActivityUpdateFormViewModel.Parameter>(
             new ActivityUpdateFormViewModel.Parameter
             {
                 Model = model,
                 ActivityUpdateViewModel = this,
                 IsBillableList = isBillableList,
                 SkipDataCreation = skipDataCreation
-            }, ViewPresenterOptionsProvider.GetOptions(), ct)).AwaitInitialization();
+            }, ViewPresenterOptionsProvider.GetOptions(), ct).AwaitInitialization();
     }
 
     /// <summary>

@@ -125,7 +125,7 @@ public abstract partial class BaseAttachmentListViewModel : DeferredInitializati
 
     protected Task<UpdateFile?> GetUpdateFileAsync(long syncId, CancellationToken ct) =>
         DataActionExecutor.Run(
-            queryAsync: (dc, ct2) =>
+            action: (dc, ct2) =>
                 dc.Set<UpdateFile>()
                 .Include(it => it.MetaData)
                 .FirstOrDefaultAsync(it => it.SyncId == syncId && it.MetaData != null, ct2), 
@@ -139,7 +139,7 @@ public abstract partial class BaseAttachmentListViewModel : DeferredInitializati
         where T : DownloadUpdateFileBase
     {
         return (await DataActionExecutor.Run(
-            queryAsync: (dc, ct2) =>
+            action: (dc, ct2) =>
             {
                 return dc.Set<UpdateFile>()
                     .Join(

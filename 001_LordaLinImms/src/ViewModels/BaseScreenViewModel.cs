@@ -211,7 +211,7 @@ public abstract partial class BaseScreenViewModel<TParameter> : ViewModelWithBac
 
         // A system whose SyncId is not valid is treated as missing, with no database lookup.
         var device = ScreenParameter.DeviceContainer.IsValidSystem
-            ? await DataActionExecutor.Run(dc => GetDeviceAsync(dc, ScreenParameter.DeviceContainer.SystemSyncId!.Value,
+            ? await DataActionExecutor.Run((dc, _) => GetDeviceAsync(dc, ScreenParameter.DeviceContainer.SystemSyncId!.Value,
                 ct), ct)
             : null;
 
@@ -389,9 +389,9 @@ public abstract partial class BaseScreenViewModel<TParameter> : ViewModelWithBac
         }
 
         await UpdateRecentScreenDataAsync(ct);
-        // save: false passes the updated parameter to the manager without the save flag set,
+        // shouldInsert: false passes the updated parameter to the manager without the insert flag set,
         // unlike the other Save calls here.
-        RecentScreenManager.Save(ScreenParameter, save: false);
+        RecentScreenManager.Save(ScreenParameter, shouldInsert: false);
     }
 
     private async Task RefreshScreenAsync(CancellationToken ct)

@@ -49,7 +49,7 @@ public sealed partial class CaseRelatedTaskViewModel : ViewModel, IRefreshableVi
         // thread.
         ShowTaskCommand = LockableReactiveCommand.CreateFromTask(
             DoShowTaskAsync,
-            this.WhenAnyValue(vm => vm.Model.TaskModel, taskModel => taskModel is not null).ObserveOn(RxApp.MainThreadScheduler));
+            this.WhenAnyValue<CaseRelatedTaskViewModel, bool, TaskModel>(vm => vm.Model.TaskModel, taskModel => taskModel is not null).ObserveOn(RxApp.MainThreadScheduler));
     }
 
     public Task RefreshAsync(DataContext dc, CancellationToken ct = default) =>
