@@ -30,16 +30,16 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
     /// assignable users. The dc context is used throughout and must stay alive until the returned
     /// task finishes.
     /// </summary>
-    public async Task<CaseUpdateModel> Initialize(
+    public static async Task<CaseUpdateModel> GetCaseUpdateModelAsync(
         DataContext dc,
-        FileManager fileManager,
-        SRWorkflowTransition? transition,
-        IUserLocationService userLocationService,
+        IFileManager fileManager,
         SR @case,
+        SRMachineTransition? transition,
         User? user,
         IHasUserSession? hasUserSession,
-        ITimeZoneOffsetProvider? timeZoneOffsetProvider,
-        IActivityActionDataProvider? activityActionDataProvider,
+        IUserLocationService userLocationService,
+        ITimeZoneOffsetProvider? timeZoneOffsetProvider = null,
+        IActivityActionDataProvider? activityActionDataProvider = null,
         CancellationToken ct = default)
     {
         ArgumentNullException.ThrowIfNull(dc);

@@ -19,7 +19,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
     /// Builds the edit model for an existing case, combining instance settings, user permissions
     /// and per-state field behaviors to decide which fields show.
     /// </summary>
-    private static async Task<CaseUpdateModel> AwaitAndCreateCaseUpdateModelAsync(
+    public static async Task<CaseUpdateModel> GetCaseUpdateModelForEditAsync(
         DataContext dc,
         SR @case,
         IHasUserSession hasUserSession,
