@@ -138,7 +138,7 @@ where TParameter : BaseCaseListParameter, new()
 
         // Reload as many items as either list currently holds, so paging position survives the
         // refresh; with none loaded, do a normal first-page load.
-        var loadedItemCount = Math.Max(cachedAllCases.Items.Count, filteredCases.Items.Count);
+        var loadedItemCount = Math.Max(cachedAllCases.Count, filteredCases.Count);
         if (loadedItemCount == 0)
         {
             await DoFilterListAsync(dc, ct);

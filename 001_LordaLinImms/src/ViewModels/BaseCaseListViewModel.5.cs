@@ -71,7 +71,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 		await DataActionExecutor.Run(async (dc, ct) =>
 		{
 			var states = await GetStatesAsync(dc, ct);
-			items = [.. states.Select(it => new ItemPickerListViewModel.PickerItem(it.Id, it.Name, color: it.Color.ToArgbColor()))];
+			items = [.. states.Select(it => new ItemPickerListViewModel.PickerItem(it.Id, it.Name, null, statusArgbColor: it.Color.ToArgbColor()))];
 			// Default ids come from the same state list as the items, so they refer only to states
 			// the picker shows.
 			defaultIds = GetDefaultSelectedStateIds(states);
@@ -207,8 +207,8 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 		ContractButtonTitle = await PickerTitleResolver.GetButtonTitle<Contract>(dc, ContractIds, "Contract", AppResources.Contracts, ct: ct);
 		CategoryButtonTitle = await PickerTitleResolver.GetButtonTitle<SRCategory>(dc, SrCategoryIds, "Category", AppResources.Categories, ct: ct);
 		StateButtonTitle = await PickerTitleResolver.GetButtonTitle<SRState>(dc, SrStateIds, "Status", AppResources.Statuses, ct: ct);
-		// Priorities are resolved with allHaveSameName set, unlike the other filters.
-		PriorityButtonTitle = await PickerTitleResolver.GetButtonTitle<Priority>(dc, PriorityIds, "Priority", AppResources.Priorities, allHaveSameName: true, ct: ct);
+		// Priorities are resolved with checkDuplicateNames set, unlike the other filters.
+		PriorityButtonTitle = await PickerTitleResolver.GetButtonTitle<Priority>(dc, PriorityIds, "Priority", AppResources.Priorities, checkDuplicateNames: true, ct: ct);
 		SymptomButtonTitle = await PickerTitleResolver.GetButtonTitle<Symptom>(dc, SymptomIds, "Issue", AppResources.Issues, ct: ct);
 		SystemButtonTitle = await PickerTitleResolver.GetButtonTitle<Device>(dc, SystemIds, "System", AppResources.Systems, ct: ct);
 		LocationButtonTitle = await PickerTitleResolver.GetButtonTitle<Location>(dc, LocationIds, "Location", AppResources.Locations, ct: ct);

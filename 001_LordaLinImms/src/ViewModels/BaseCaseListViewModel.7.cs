@@ -23,7 +23,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
         // Captured before the cache callback so the permission filter sees the contract ids in
         // effect at call time; a set keeps membership checks cheap across all users.
         ICollection<long> contractIds = new HashSet<long>(GetEffectiveContractIds());
-        var result = await SessionMemoryCache.GetOrCreateAsync(cacheKey, async entry =>
+        var result = await SessionMemoryCache.Default.GetOrCreateAsync(cacheKey, async entry =>
         {
             entry.WithProlongedExpiration();
             // Only enabled users are loaded, ordered by full name in the database, and the

@@ -138,7 +138,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
         DataActionExecutor.Run(DoFilterListAsync, DisposeToken).RunAndForget(false);
     }
 
-    internal async Task<HashSet<long>> GetLotoCategoryIdsAsync(DataContext dc, CancellationToken ct)
+    internal async Task<HashSet<long>> GetLotoSrCategoryIdsAsync(DataContext dc, CancellationToken ct)
     {
         var instanceSetting = await InstanceSettingQueries.GetInstanceSettingAsync(dc, ct);
         // Names are lowercased once here and the category name is lowercased in the query, so

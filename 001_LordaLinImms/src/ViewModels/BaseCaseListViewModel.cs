@@ -550,6 +550,7 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 		return user.GetDefaultEntityGrouping();
 	}
 
+#if LOTO_CATEGORY_COPY // other version (maintenance-action guides and special contexts the data model does not hold); BaseCaseListViewModel.Pickers.cs holds the one the subclasses call, matching categories by the instance's LOTO names as GetNavigationPermissionModelAction does
 	protected static async Task<HashSet<long>> GetLotoSrCategoryIdsAsync(
 		DataContext dc,
 		CancellationToken ct)
@@ -576,6 +577,7 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 			.Distinct()
 			.ToHashSetAsync(ct);
 	}
+#endif
 
 	protected virtual async Task<ICollection<CaseExportableItemModel>> GetExportableCasesAsync(
 		DataContext dc,
