@@ -59,6 +59,8 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 		ExportConfiguration? config,
 		CancellationToken ct);
 
+	protected abstract Task<ICollection<CaseListModel>> LoadCaseListModelsByIdsAsync(DataContext dc, ISet<long> caseIds, CancellationToken ct);
+
 	protected virtual HashSet<long> IncludedSrCategoryIds => [];
 
 	protected virtual HashSet<long> ExcludedSrCategoryIds => [];

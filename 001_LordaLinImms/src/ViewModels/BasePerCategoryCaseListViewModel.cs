@@ -134,7 +134,7 @@ public abstract partial class BasePerCategoryCaseListViewModel<TParameter> : Bas
 	{
 		var caseListContractIds = await GetCaseListContractIdsAsync(dc, ct);
 
-		return new GetCaseListModelsAction(TimeZoneOffsetProvider) {
+		return new GetCaseListModelsAction(TimeZoneOffsetProvider, Logging.GetLogger<GetCaseListModelsAction>()) {
 			HasUserSession = HasUserSession,
 
 			Grouping = Grouping,

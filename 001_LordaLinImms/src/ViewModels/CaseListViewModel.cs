@@ -89,7 +89,7 @@ public class CaseListViewModel(
     /// <summary>
     /// Secondary views ignore the screen grouping and always query all groupings.
     /// </summary>
-    private GetCaseListModelsAction CreateCaseListModelsAction(int page, ExportConfiguration? config, ISet<long>? caseIds = null) => new(TimeZoneOffsetProvider)
+    private GetCaseListModelsAction CreateCaseListModelsAction(int page, ExportConfiguration? config, ISet<long>? caseIds = null) => new(TimeZoneOffsetProvider, Logging.GetLogger<GetCaseListModelsAction>())
     {
         HasUserSession = HasUserSession,
         Grouping = IsSecondaryView ? EntityGrouping.All : Grouping,
