@@ -36,6 +36,16 @@ public abstract partial class BaseUpdateViewModel : FormViewModelWithLockableSav
 
     [Reactive] private string title = null!;
 
+    protected BaseUpdateViewModel(IHasUserSession hasUserSession, IDataActionExecutor dataActionExecutor, IViewModelNavigator navigator, IAnalyticsManager analyticsManager, IActivityActionDataProvider activityActionDataProvider, ITimeZoneOffsetProvider timeZoneOffsetProvider, IUserLocationService userLocationService, IMessagePresenter messagePresenter, IEventBus eventBus)
+        : base(navigator, analyticsManager, messagePresenter, eventBus)
+    {
+        HasUserSession = hasUserSession ?? throw new ArgumentNullException(nameof(hasUserSession));
+        DataActionExecutor = dataActionExecutor ?? throw new ArgumentNullException(nameof(dataActionExecutor));
+        ActivityActionDataProvider = activityActionDataProvider ?? throw new ArgumentNullException(nameof(activityActionDataProvider));
+        TimeZoneOffsetProvider = timeZoneOffsetProvider ?? throw new ArgumentNullException(nameof(timeZoneOffsetProvider));
+        UserLocationService = userLocationService ?? throw new ArgumentNullException(nameof(userLocationService));
+    }
+
     public sealed class Parameter : ViewModelBackStackParameter
     {
         public long? EntityId { get; init; }
