@@ -632,15 +632,15 @@ public sealed partial class AssetListViewModel : ScreenViewModelWithContractFilt
     private Task DoShowUserPickerAsync(CancellationToken ct)
     {
         return this.ShowPickerWithDbQueryAsync<User>(
-            eventName: "AssetListViewShowUserPicker",
-            key: AssignedToKey,
-            title: AppResources.Users,
-            buttonIdentifier: AppConstants.AssetListAssignedToFilterButtonIdentifier,
-            selectedIds: userIds,
-            itemLoader: (dc, ct2) => dc.GetUsersForItemPickerListAsync(ct2),
-            onSelected: ids => userIds = ids,
-            onTitleChanged: title => UserButtonTitle = title,
-            onFiltered: DoFilterListAsync,
+            analyticsEvent: "AssetListViewShowUserPicker",
+            titleKey: AssignedToKey,
+            pluralLabel: AppResources.Users,
+            accessibilityId: AppConstants.AssetListAssignedToFilterButtonIdentifier,
+            currentSelection: userIds,
+            getItems: (dc, ct2) => dc.GetUsersForItemPickerListAsync(ct2),
+            updateSelection: ids => userIds = ids,
+            updateButtonTitle: title => UserButtonTitle = title,
+            refreshList: DoFilterListAsync,
             ct: ct
         );
     }
@@ -648,15 +648,15 @@ public sealed partial class AssetListViewModel : ScreenViewModelWithContractFilt
     private Task DoShowStatusPickerAsync(CancellationToken ct)
     {
         return this.ShowPickerWithDbQueryAsync<AssetState>(
-            eventName: "AssetListViewShowStatusPicker",
-            key: StatusKey,
-            title: AppResources.Statuses,
-            buttonIdentifier: AppConstants.AssetListStatusFilterButtonIdentifier,
-            selectedIds: statusIds,
-            itemLoader: GetStatesAsync,
-            onSelected: ids => statusIds = ids,
-            onTitleChanged: title => StatusButtonTitle = title,
-            onFiltered: DoFilterListAsync,
+            analyticsEvent: "AssetListViewShowStatusPicker",
+            titleKey: StatusKey,
+            pluralLabel: AppResources.Statuses,
+            accessibilityId: AppConstants.AssetListStatusFilterButtonIdentifier,
+            currentSelection: statusIds,
+            getItems: GetStatesAsync,
+            updateSelection: ids => statusIds = ids,
+            updateButtonTitle: title => StatusButtonTitle = title,
+            refreshList: DoFilterListAsync,
             ct: ct
         );
     }
@@ -664,44 +664,44 @@ public sealed partial class AssetListViewModel : ScreenViewModelWithContractFilt
     private Task DoShowUsabilityPickerAsync(CancellationToken ct)
     {
         return this.ShowPickerWithLocalDataAsync(
-            eventName: "AssetListViewShowUsabilityPicker",
-            key: UsabilityKey,
-            buttonIdentifier: AppConstants.AssetListUsabilityFilterButtonIdentifier,
-            selectedIds: GetSelectedUsabilityIds(),
-            itemLoader: GetUsabilityStates,
-            onSelected: ids => usabilityIds = SetSelectedUsabilityIds(ids),
-            onTitleChanged: DoSetUsabilityButtonTitle,
-            onFiltered: DoFilterListAsync,
+            analyticsEvent: "AssetListViewShowUsabilityPicker",
+            titleKey: UsabilityKey,
+            accessibilityId: AppConstants.AssetListUsabilityFilterButtonIdentifier,
+            currentSelection: GetSelectedUsabilityIds(),
+            getItems: GetUsabilityStates,
+            updateSelection: ids => usabilityIds = SetSelectedUsabilityIds(ids),
+            updateButtonTitle: DoSetUsabilityButtonTitle,
+            refreshList: DoFilterListAsync,
             ct: ct);
     }
     
      private Task DoShowManufacturerPickerAsync(CancellationToken ct)
      {
          return this.ShowPickerWithDbQueryAsync<Organization>(
-             eventName: "AssetListViewShowManufacturerPicker",
-             key: ManufacturerKey,
-             title: AppResources.Manufacturers,
-             buttonIdentifier: AppConstants.AssetListManufacturerFilterButtonIdentifier,
-             selectedIds: manufacturerIds,
-             itemLoader: GetManufacturersAsync,
-             onSelected: ids => manufacturerIds = ids,
-             onTitleChanged: title => ManufacturerButtonTitle = title,
-             onFiltered: DoFilterListAsync,
+             analyticsEvent: "AssetListViewShowManufacturerPicker",
+             titleKey: ManufacturerKey,
+             pluralLabel: AppResources.Manufacturers,
+             accessibilityId: AppConstants.AssetListManufacturerFilterButtonIdentifier,
+             currentSelection: manufacturerIds,
+             getItems: GetManufacturersAsync,
+             updateSelection: ids => manufacturerIds = ids,
+             updateButtonTitle: title => ManufacturerButtonTitle = title,
+             refreshList: DoFilterListAsync,
              ct: ct);
     }
      
      private Task DoShowModelPickerAsync(CancellationToken ct)
      {
          return this.ShowPickerWithDbQueryAsync<AssetModel>(
-             eventName: "AssetListViewShowModelPicker",
-             key: ModelKey,
-             title: AppResources.Models,
-             buttonIdentifier: AppConstants.AssetListModelFilterButtonIdentifier,
-             selectedIds: modelIds,
-             itemLoader: GetModelsAsync,
-             onSelected: ids => modelIds = ids,
-             onTitleChanged: title => ModelButtonTitle = title,
-             onFiltered: DoFilterListAsync,
+             analyticsEvent: "AssetListViewShowModelPicker",
+             titleKey: ModelKey,
+             pluralLabel: AppResources.Models,
+             accessibilityId: AppConstants.AssetListModelFilterButtonIdentifier,
+             currentSelection: modelIds,
+             getItems: GetModelsAsync,
+             updateSelection: ids => modelIds = ids,
+             updateButtonTitle: title => ModelButtonTitle = title,
+             refreshList: DoFilterListAsync,
              ct: ct);
     }
 
@@ -718,35 +718,34 @@ public sealed partial class AssetListViewModel : ScreenViewModelWithContractFilt
          }
 
          await this.ShowPickerWithDbQueryAsync<Contract>(
-             eventName: "AssetListViewShowContractPicker",
-             key: ContractKey,
-             title: AppResources.Contracts,
-             buttonIdentifier: AppConstants.AssetListContractFilterButtonIdentifier,
-             selectedIds: ContractIds,
-             itemLoader: (_, _) => Task.FromResult(contracts
+             analyticsEvent: "AssetListViewShowContractPicker",
+             titleKey: ContractKey,
+             pluralLabel: AppResources.Contracts,
+             accessibilityId: AppConstants.AssetListContractFilterButtonIdentifier,
+             currentSelection: ContractIds,
+             getItems: (_, _) => Task.FromResult(contracts
                  .OrderBy(it => it.Name)
                  .Select(it => new ItemPickerListViewModel.PickerItem(it.Id, it.Name))
                  .ToList()),
-             onSelected: ids => ContractIds = ids,
-             onTitleChanged: title => ContractButtonTitle = title,
-             onFiltered: DoFilterListAsync,
-             validateChanges: true,
-             defaults: DefaultContractIds,
+             updateSelection: ids => ContractIds = ids,
+             updateButtonTitle: title => ContractButtonTitle = title,
+             refreshList: DoFilterListAsync,
+             defaultIds: DefaultContractIds,
              ct: ct);
     }
      
     private Task DoShowConditionCodesPickerAsync(CancellationToken ct)
     {
         return this.ShowPickerWithDbQueryAsync<AssetConditionCode>(
-           eventName: "AssetListViewShowConditionCodesPicker",
-           key: ConditionCodeKey,
-           title: AppResources.ConditionCodes,
-           buttonIdentifier: AppConstants.AssetListConditionCodeFilterButtonIdentifier,
-           selectedIds: conditionCodeIds,
-           itemLoader: GetConditionCodesAsync,
-           onSelected: ids => conditionCodeIds = ids,
-           onTitleChanged: title => ConditionCodeButtonTitle = title,
-           onFiltered: DoFilterListAsync,
+           analyticsEvent: "AssetListViewShowConditionCodesPicker",
+           titleKey: ConditionCodeKey,
+           pluralLabel: AppResources.ConditionCodes,
+           accessibilityId: AppConstants.AssetListConditionCodeFilterButtonIdentifier,
+           currentSelection: conditionCodeIds,
+           getItems: GetConditionCodesAsync,
+           updateSelection: ids => conditionCodeIds = ids,
+           updateButtonTitle: title => ConditionCodeButtonTitle = title,
+           refreshList: DoFilterListAsync,
            ct: ct
        );
     }
@@ -754,18 +753,18 @@ public sealed partial class AssetListViewModel : ScreenViewModelWithContractFilt
     private Task DoShowLocationPickerAsync(CancellationToken ct)
     {
         return this.ShowHierarchicalPickerAsync<LocationPickerViewModel, Location>(
-            eventName: "AssetListViewShowLocationPicker",
-            key: LocationKey,
-            title: AppResources.Locations,
-            buttonIdentifier: AppConstants.AssetListLocationFilterButtonIdentifier,
-            selectedIds: locationIds,
-            context: new LocationPickerContext
+            analyticsEvent: "AssetListViewShowLocationPicker",
+            titleKey: LocationKey,
+            pluralLabel: AppResources.Locations,
+            accessibilityId: AppConstants.AssetListLocationFilterButtonIdentifier,
+            currentSelection: locationIds,
+            pickerContext: new LocationPickerContext
             {
                 Category = LocationCategory.Warehouse
             },
-            onSelected: ids => locationIds = ids,
-            onTitleChanged: title => LocationButtonTitle = title,
-            onFiltered: DoFilterListAsync,
+            updateSelection: ids => locationIds = ids,
+            updateButtonTitle: title => LocationButtonTitle = title,
+            refreshList: DoFilterListAsync,
             ct: ct
         );
     }

@@ -172,12 +172,12 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 	private Task DoShowContractPickerAsync(CancellationToken ct)
 	{
 		return this.ShowPickerWithDbQueryAsync<Contract>(
-			eventName: "BaseCaseListViewShowContractPicker",
-			storageTitle: "Contract",
-			contentTitle: AppResources.Contracts,
-			buttonAccessibilityIdentifier: AppConstants.CaseListContractFilterButtonIdentifier,
-			selectedIds: ContractIds,
-			loadItems: async (dc, ct) =>
+			analyticsEvent: "BaseCaseListViewShowContractPicker",
+			titleKey: "Contract",
+			pluralLabel: AppResources.Contracts,
+			accessibilityId: AppConstants.CaseListContractFilterButtonIdentifier,
+			currentSelection: ContractIds,
+			getItems: async (dc, ct) =>
 			{
 				var allContracts = await DoGetContractsAsync(ct);
 
@@ -194,10 +194,10 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 					.Select(it => new ItemPickerListViewModel.PickerItem(it.Id, it.Name))
 					.ToList();
 			},
-			onSelectionChanged: ids => ContractIds = ids,
-			setButtonTitle: title => ContractButtonTitle = title,
-			afterSelectionAction: DoFilterListAsync,
-			defaultSelectedIds: DefaultContractIds,
+			updateSelection: ids => ContractIds = ids,
+			updateButtonTitle: title => ContractButtonTitle = title,
+			refreshList: DoFilterListAsync,
+			defaultIds: DefaultContractIds,
 			ct: ct);
 	}
 

@@ -56,7 +56,7 @@ namespace LordaLin.Imms.ViewModels
 
                     return await GetCaseUpdateModelAsync(dc, fileManager, @case, transition, user, HasUserSession, UserLocationService, TimeZoneOffsetProvider, ActivityActionDataProvider, ct2);
                 }, ct)
-                .WithProgressMessage(Navigator, AppResources.LoadingForm, delay: 1000, cancellationToken: ct);
+                .WithProgressMessage(Navigator, AppResources.LoadingForm, delay: 1000, ct: ct);
 
             Title = caseUpdateModel?.Title;
         }

@@ -77,9 +77,9 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
             EntityDetails = new EntityDetailsModel
             (
                 id: @case.Id,
-                number: @case.Number ?? string.Empty,
-                entityType: CustomFieldEntityType.Sr,
-                syncId: @case.SyncId
+                name: @case.Number ?? string.Empty,
+                customFieldEntityType: CustomFieldEntityType.Sr,
+                customFieldEntitySyncId: @case.SyncId
             ),
             FieldBehaviorModel = fieldBehaviorFormModel,
             InitialValues = initialValues,
