@@ -123,7 +123,7 @@ public sealed partial class AssetListViewModel : ScreenViewModelWithContractFilt
             .Where(it => it.New != it.Old)
             .Throttle(TimeSpan.FromSeconds(0.3))
             .ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(_ => _ = HandleSearchRequestAsync(DisposeToken).RunAndForget())
+            .Subscribe(_ => HandleSearchRequestAsync(DisposeToken).RunAndForget())
             .DisposeWith(disposables);
         
         // A completed asset edit job on the server queue reloads the list, so edits made elsewhere
@@ -135,7 +135,7 @@ public sealed partial class AssetListViewModel : ScreenViewModelWithContractFilt
             .Where(e => e.EventArgs.Job?.Type == typeof(EditAssetServerAction).GetFullName(true) &&
                         e.EventArgs.State == JobState.Completed)
             .ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(_ => _ = DataActionExecutor.Run(DoFilterListAsync, DisposeToken).RunAndForget())
+            .Subscribe(_ => DataActionExecutor.Run(DoFilterListAsync, DisposeToken).RunAndForget())
             .DisposeWith(disposables);
     }
 
@@ -525,7 +525,7 @@ public sealed partial class AssetListViewModel : ScreenViewModelWithContractFilt
     {
         // Local ids are kept alongside the sync id form. The sets are stored by reference, except
         // usability, which is copied into a set of longs.
-        ScreenParameter.LocalFilters = new()
+        ScreenParameter.LocalFilters = new Dictionary<string, ISet<long>>()
         {
             [AssignedToKey] = userIds,
             [StatusKey] = statusIds,

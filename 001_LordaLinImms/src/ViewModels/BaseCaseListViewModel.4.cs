@@ -165,7 +165,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 			// The My grouping already restricts cases to the current user, so an explicit assignee
 			// filter is cleared here.
 			AssigneeIds = [];
-			AssigneeButtonTitle = await dc.GetButtonTitle<User>(AssigneeIds, "Assignee", AppResources.Users, couldBeNull: false, ct);
+			AssigneeButtonTitle = await PickerTitleResolver.GetButtonTitle<User>(dc, AssigneeIds, "Assignee", AppResources.Users, false, ct);
 		}
 	}
 
@@ -226,7 +226,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 			// are built from the same ids.
 			SystemIds = selectedIds;
 
-			var buttonTitle = await dc.GetButtonTitle<Device>(SystemIds, "System", AppResources.Systems, couldBeNull: false, ct);
+			var buttonTitle = await PickerTitleResolver.GetButtonTitle<Device>(dc, SystemIds, "System", AppResources.Systems, false, ct);
 			SystemButtonTitle = buttonTitle;
 
 			await DoFilterListAsync(dc, ct);
@@ -254,7 +254,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 		{
 			LocationIds = selectedIds;
 
-			var buttonTitle = await dc.GetButtonTitle<Location>(LocationIds, "Location", AppResources.Locations, couldBeNull: false, ct);
+			var buttonTitle = await PickerTitleResolver.GetButtonTitle<Location>(dc, LocationIds, "Location", AppResources.Locations, false, ct);
 			LocationButtonTitle = buttonTitle;
 
 			await DoFilterListAsync(dc, ct);
@@ -292,7 +292,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 
 		_ = DataActionExecutor.Run(async (dc, ct) =>
 		{
-			string buttonTitle = await dc.GetButtonTitle<SRCategory>(SrCategoryIds, "Category", AppResources.Categories, couldBeNull: false, ct);
+			string buttonTitle = await PickerTitleResolver.GetButtonTitle<SRCategory>(dc, SrCategoryIds, "Category", AppResources.Categories, false, ct);
 			CategoryButtonTitle = buttonTitle;
 
 			await DoFilterListAsync(dc, ct);
@@ -321,7 +321,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 		{
 			SymptomIds = selectedIds;
 
-			var buttonTitle = await dc.GetButtonTitle<Symptom>(SymptomIds, "Issue", AppResources.Issues, couldBeNull: false, ct);
+			var buttonTitle = await PickerTitleResolver.GetButtonTitle<Symptom>(dc, SymptomIds, "Issue", AppResources.Issues, false, ct);
 			SymptomButtonTitle = buttonTitle;
 
 			await DoFilterListAsync(dc, ct);
