@@ -270,6 +270,7 @@ public abstract partial class BasePerCategoryCaseListViewModel<TParameter> : Bas
 		}
 
 		var dataLoadConfiguration = new DataLoadConfiguration {
+			HasUserSession = HasUserSession,
 			DataLoaderType = Utilities.DataLoader.DataLoaderType.ByCategory,
 			ContractSyncIdsToLoad = contractSyncIdsToSynchronize,
 			CategoryIds = new HashSet<long> { behaviorCategoryId }
