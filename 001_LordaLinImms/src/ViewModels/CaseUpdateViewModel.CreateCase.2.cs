@@ -11,7 +11,6 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Views;
 using LordaLin.Imms.Utilities;
-using EditContext = LordaLin.Imms.Data.EditContext;
 using FluentValidation;
 
 namespace LordaLin.Imms.ViewModels;
