@@ -239,7 +239,7 @@ public partial class ActivityUpdateFormViewModel : ViewModelWithBackStack<Activi
         var assignees = Model.Assignees.Items.ToList();
         assignees.Add(Model.User);
         // Analytics is fire-and-forget here so it does not delay the assignee update.
-        analyticsManager.Add(GetType(), "ActivityUpdateFormViewAddCurrentUser", AnalyticsEventProperties.WithId(Model.User?.SyncId, "User")).RunAndForget();
+        analyticsManager.Add(GetType(), "ActivityUpdateFormViewAddCurrentUser", eventProperties: AnalyticsEventProperties.WithId(Model.User?.SyncId, "User")).RunAndForget();
         await Model.SetAssigneesAndUpdateRateTermIfNeededAsync(
             assignees.OrderBy(it => it.FullName),
             activityActionDataProvider,
@@ -251,7 +251,7 @@ public partial class ActivityUpdateFormViewModel : ViewModelWithBackStack<Activi
         // A confirmation is asked only when a non-blank description differs from the entity update
         // description; a dismissed or declined prompt leaves the description unchanged.
         if (!string.IsNullOrWhiteSpace(Model.Description) && Model.Description != Model.EntityUpdateDescription && 
-            (await App.Services.GetRequiredService<IMessagePresenter>().PresentContinueCancel(AppResources.CopyDescription, url: null, ct: ct) is not {} answer ||
+            (await App.Services.GetRequiredService<IMessagePresenter>().PresentContinueCancel(AppResources.CopyDescription, ct: ct) is not {} answer ||
             !await answer.Result))
         {
             return;
@@ -262,7 +262,7 @@ public partial class ActivityUpdateFormViewModel : ViewModelWithBackStack<Activi
     
     private async Task DoSaveAsync(CancellationToken ct = default)
     {
-        await analyticsManager.Add(GetType(), "ActivityUpdateFormViewSave", AnalyticsEventProperties.WithProperty("Uuid", Model.Uuid));
+        await analyticsManager.Add(GetType(), "ActivityUpdateFormViewSave", eventProperties: AnalyticsEventProperties.WithProperty("Uuid", Model.Uuid));
 
         // Order matters: the description is filled in and errors are cleared and sanitized before
         // validation, so validation sees the final values.
@@ -308,15 +308,15 @@ public partial class ActivityUpdateFormViewModel : ViewModelWithBackStack<Activi
 
     private async Task DoDeleteActivityAsync(CancellationToken ct = default)
     {
-        await analyticsManager.Add(GetType(), "ActivityUpdateFormViewDelete", AnalyticsEventProperties.WithProperty("Uuid", Model.Uuid));
+        await analyticsManager.Add(GetType(), "ActivityUpdateFormViewDelete", eventProperties: AnalyticsEventProperties.WithProperty("Uuid", Model.Uuid));
 
         if ((await messagePresenter.Present(
-                message: IsBillableList
+                messageText: IsBillableList
                     ? AppResources.ThisWillDeleteTheBillableActivityRecordAreYouSure
                     : AppResources.ThisWillDeleteTheActivityRecordAreYouSure,
-                cancellable: true,
-                positiveCaption: AppResources.Delete,
-                negativeCaption: AppResources.Cancel,
+                hasConfirmButton: true,
+                confirmationText: AppResources.Delete,
+                dismissText: AppResources.Cancel,
                 ct: ct)) is not {} answer ||
             !await answer.Result)
         {
@@ -327,9 +327,9 @@ public partial class ActivityUpdateFormViewModel : ViewModelWithBackStack<Activi
         // Model, so unsaved edits are never written by a delete. Only the first labor entry is
         // disabled; with an empty collection or a null first Model no labor entry is touched.
         if (deleteModel.UserBillableLaborModels is { Count: > 0 } &&
-            deleteModel.UserBillableLaborModels.Items[0].Model is not null)
+            deleteModel.UserBillableLaborModels.Items.First().Model is not null)
         {
-            deleteModel.UserBillableLaborModels.Items[0].Model!.Disabled = true;
+            deleteModel.UserBillableLaborModels.Items.First().Model!.Disabled = true;
         }
 
         // On a billable list only the labor entry is disabled and the activity itself stays

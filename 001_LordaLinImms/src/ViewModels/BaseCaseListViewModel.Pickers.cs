@@ -138,7 +138,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
         DataActionExecutor.Run(DoFilterListAsync, DisposeToken).RunAndForget(false);
     }
 
-    internal async Task<HashSet<long>> GetLotoCategoryIdsAsync(DataContext dc, CancellationToken ct)
+    internal async Task<HashSet<long>> GetLotoSrCategoryIdsAsync(DataContext dc, CancellationToken ct)
     {
         var instanceSetting = await InstanceSettingQueries.GetInstanceSettingAsync(dc, ct);
         // Names are lowercased once here and the category name is lowercased in the query, so
@@ -148,7 +148,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
         // Only categories of the Configuration type with a non-null name can match; an empty set
         // of names yields no IDs.
         return await dc.Set<SRCategory>()
-            .Where(category => category.Type == (int)MaintenanceCategoryType.Configuration
+            .Where(category => category.Type == MaintenanceCategoryType.Configuration
                             && category.Name != null
                             && lotoCategoryNames.Contains(category.Name.ToLower()))
             .Select(category => category.Id)

@@ -59,6 +59,8 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 		ExportConfiguration? config,
 		CancellationToken ct);
 
+	protected abstract Task<ICollection<CaseListModel>> LoadCaseListModelsByIdsAsync(DataContext dc, ISet<long> caseIds, CancellationToken ct);
+
 	protected virtual HashSet<long> IncludedSrCategoryIds => [];
 
 	protected virtual HashSet<long> ExcludedSrCategoryIds => [];
@@ -251,7 +253,7 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 		ShowSortPickerCommand = LockableReactiveCommand.CreateFromLockableTask(DoShowSortPickerAsync, CanExecuteCommands);
 		ShowCaseCreationFormCommand = LockableReactiveCommand.CreateFromLockableTask(DoDisplayCaseCreationForm, CanExecuteCommands);
 		ShowEntityDetailsCommand = LockableReactiveCommand.Create<long>(
-			entityId => ShowEntityDetailsAsync(entityId, DisposeToken).RunAndForget(),
+			entityId => ShowEntityDetails(entityId, DisposeToken).RunAndForget(),
 			CanExecuteCommands);
 		ResetFiltersToDefaultCommand = LockableReactiveCommand.CreateFromLockableTask(DoResetFiltersToDefaultAsync, CanExecuteCommands);
 		SynchronizeUserCasesCommand = LockableReactiveCommand.CreateFromLockableTask(DoSynchronizeUserCasesAsync, CanExecuteCommands);
@@ -303,6 +305,7 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 		base.OnViewDestroyed(flags);
 	}
 
+#if DETAIL_SELECTION_COPY // other version of the details selection (uses DetailSelectionRequestLifecycle members and sidebar helpers that are not declared); BaseCaseListViewModel.8.cs ShowEntityDetails fits the declared API and is the one called
 	/// <summary>
 	/// Shows the details sidebar for this entity.
 	/// </summary>
@@ -447,6 +450,8 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 		}
 	}
 
+#endif
+
 	protected virtual void OnCurrentEntityDetailsShown(long entityId)
 	{
 	}
@@ -547,6 +552,7 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 		return user.GetDefaultEntityGrouping();
 	}
 
+#if LOTO_CATEGORY_COPY // other version (maintenance-action guides and special contexts the data model does not hold); BaseCaseListViewModel.Pickers.cs holds the one the subclasses call, matching categories by the instance's LOTO names as GetNavigationPermissionModelAction does
 	protected static async Task<HashSet<long>> GetLotoSrCategoryIdsAsync(
 		DataContext dc,
 		CancellationToken ct)
@@ -573,6 +579,7 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 			.Distinct()
 			.ToHashSetAsync(ct);
 	}
+#endif
 
 	protected virtual async Task<ICollection<CaseExportableItemModel>> GetExportableCasesAsync(
 		DataContext dc,
@@ -627,7 +634,7 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 
 		if (ScreenParameter.ShouldOpenSidebar && SelectedEntityId > 0)
 		{
-			await ShowEntityDetailsAsync(SelectedEntityId, ct);
+			await ShowEntityDetails(SelectedEntityId, ct);
 		}
 		else
 		{

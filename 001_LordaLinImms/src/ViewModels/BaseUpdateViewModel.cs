@@ -36,6 +36,16 @@ public abstract partial class BaseUpdateViewModel : FormViewModelWithLockableSav
 
     [Reactive] private string title = null!;
 
+    protected BaseUpdateViewModel(IHasUserSession hasUserSession, IDataActionExecutor dataActionExecutor, IViewModelNavigator navigator, IAnalyticsManager analyticsManager, IActivityActionDataProvider activityActionDataProvider, ITimeZoneOffsetProvider timeZoneOffsetProvider, IUserLocationService userLocationService, IMessagePresenter messagePresenter, IEventBus eventBus)
+        : base(navigator, analyticsManager, messagePresenter, eventBus)
+    {
+        HasUserSession = hasUserSession ?? throw new ArgumentNullException(nameof(hasUserSession));
+        DataActionExecutor = dataActionExecutor ?? throw new ArgumentNullException(nameof(dataActionExecutor));
+        ActivityActionDataProvider = activityActionDataProvider ?? throw new ArgumentNullException(nameof(activityActionDataProvider));
+        TimeZoneOffsetProvider = timeZoneOffsetProvider ?? throw new ArgumentNullException(nameof(timeZoneOffsetProvider));
+        UserLocationService = userLocationService ?? throw new ArgumentNullException(nameof(userLocationService));
+    }
+
     public sealed class Parameter : ViewModelBackStackParameter
     {
         public long? EntityId { get; init; }
@@ -348,7 +358,7 @@ public abstract partial class BaseUpdateViewModel : FormViewModelWithLockableSav
             SelectedIds = devices,
             ForceSelection = true,
             IsSingleValue = false,
-            PickerButtonLocation = buttonLocation,
+            PickerButtonLocation = new((int)buttonLocation.X, (int)buttonLocation.Y),
             SelectOnClose = AppDeviceIdiom.IsWindows,
             CanSelectChildren = false,
             Context = model.Contract == null ? null : new HashSet<Contract> { model.Contract }
@@ -462,7 +472,7 @@ public abstract partial class BaseUpdateViewModel : FormViewModelWithLockableSav
             Title = AppResources.Locations,
             SelectedIds = model.Location != null ? [model.Location.Id] : new(),
             IsSingleValue = true,
-            PickerButtonLocation = buttonLocation,
+            PickerButtonLocation = new((int)buttonLocation.X, (int)buttonLocation.Y),
             SelectOnClose = true,
             Context = model.Contract == null
                 ? null
@@ -512,7 +522,7 @@ public abstract partial class BaseUpdateViewModel : FormViewModelWithLockableSav
             Title = AppResources.Issues,
             SelectedIds = symptoms.GetIds().ToHashSet(),
             ForceSelection = model.FieldBehaviorModel.IsCurrentlyRequiredForFormValidation(SRField.Symptom, true),
-            PickerButtonLocation = buttonLocation,
+            PickerButtonLocation = new((int)buttonLocation.X, (int)buttonLocation.Y),
             SelectOnClose = AppDeviceIdiom.IsWindows,
             IsOnlyLeafItemSelectable = true,
             CategoryId = model.Category is { Type: MaintenanceCategoryType.Problem } ? model.Category.Id : 0L
@@ -849,7 +859,7 @@ public abstract partial class BaseUpdateViewModel : FormViewModelWithLockableSav
 
     private static async Task SetLocationIfNeededAsync(DbContext dc, BaseUpdateModel model, CancellationToken ct = default)
     {
-        if (model.Location != null || model.DeviceModels.Items.Count == 0)
+        if (model.Location != null || model.DeviceModels.Count == 0)
         {
             return;
         }
@@ -906,8 +916,8 @@ public abstract partial class BaseUpdateViewModel : FormViewModelWithLockableSav
 
         // Both the current user and the device must exist; a missing one is treated as an
         // invariant failure, not as an empty result.
-        var user = await UserQueries.GetUserAsync(dc, hasUserSession, ct) ?? throw new InvalidOperationException(nameof(user));
-        var device = await DeviceQueries.GetDeviceAsync(dc, id, ct) ?? throw new InvalidOperationException(nameof(device));
+        var user = await UserQueries.GetUserAsync(dc, hasUserSession, ct) ?? throw new InvalidOperationException("user");
+        var device = await DeviceQueries.GetDeviceAsync(dc, id, ct) ?? throw new InvalidOperationException("device");
 
         var transitions = await DeviceAction.GetTransitionsAsync(dc, device, ct: ct);
         var activeContractIds = device.GetActiveContractIds();

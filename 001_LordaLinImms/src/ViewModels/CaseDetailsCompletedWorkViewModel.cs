@@ -3,6 +3,7 @@ using System.Drawing;
 using Microsoft.EntityFrameworkCore;
 
 namespace LordaLin.Imms.ViewModels;
+using Point = System.Drawing.Point;
 
 /// <summary>
 /// Completed-work section of a case: loads completed tasks for the case and opens a task's details.
@@ -12,12 +13,12 @@ public sealed class CaseDetailsCompletedWorkViewModel(IViewModelNavigator naviga
     protected override async Task InitializeModelAsync(DataContext dc, CancellationToken ct)
     {
         // Matches tasks whose SrId equals the case id and whose status is Completed; both columns
-        // are nullable, hence the casts.
+        // are nullable.
         var results = await dc.Set<Data.Entities.SRFormTask>()
             .GetDetails()
             .Where(it =>
                 it.SrId == (long?)EntityId &&
-                it.Status == (int?)Client.TaskStatus.Completed)
+                it.Status == Client.TaskStatus.Completed)
             .AsNoTracking()
             .ToArrayAsync(ct);
 
@@ -28,12 +29,12 @@ public sealed class CaseDetailsCompletedWorkViewModel(IViewModelNavigator naviga
         Model = model;
     }
 
-    protected override async Task HandleTaskClickedAsync((TaskModel Task, Point ButtonLocation) @params, CancellationToken ct)
+    protected override async Task HandleTaskClickedAsync((TaskModel task, Point buttonCoordinates) @params, CancellationToken ct)
     {
         IDictionary<string, string> analyticsProperties = new Dictionary<string, string>
         {
             { "CaseId", EntityId.ToString() },
-            { "CaseFormTaskId", @params.Task.Id.ToString() },
+            { "CaseFormTaskId", @params.task.Id.ToString() },
         };
         AnalyticsManager.Add(
             GetType(),
@@ -49,13 +50,13 @@ public sealed class CaseDetailsCompletedWorkViewModel(IViewModelNavigator naviga
             new()
             {
                 EntityId = EntityId,
-                FormTaskId = @params.Task.Id,
-                FormButtonLocation = @params.ButtonLocation,
+                FormTaskId = @params.task.Id,
+                FormButtonLocation = new(@params.buttonCoordinates.X, @params.buttonCoordinates.Y),
                 BackStack = AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty,
             },
             options: ViewPresenterOptionsProvider.GetOptions(
-                accessibilityIdentifier: @params.Task.Id.GetTaskAccessibilityIdentifier(),
+                accessibilityIdentifier: @params.task.Id.GetTaskAccessibilityIdentifier(),
                 duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
-            cancellationToken: ct);
+            ct: ct);
     }
 }

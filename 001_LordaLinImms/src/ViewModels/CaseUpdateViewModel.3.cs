@@ -56,7 +56,7 @@ namespace LordaLin.Imms.ViewModels
 
                     return await GetCaseUpdateModelAsync(dc, fileManager, @case, transition, user, HasUserSession, UserLocationService, TimeZoneOffsetProvider, ActivityActionDataProvider, ct2);
                 }, ct)
-                .WithProgressMessage(Navigator, AppResources.LoadingForm, delay: 1000, cancellationToken: ct);
+                .WithProgressMessage(Navigator, AppResources.LoadingForm, delay: 1000, ct: ct);
 
             Title = caseUpdateModel?.Title;
         }
@@ -81,7 +81,7 @@ namespace LordaLin.Imms.ViewModels
 
             // Allow lets a second form open even when one is already on the navigation stack.
             await Navigator.Navigate<CaseUpdateFormViewModel, CaseUpdateFormViewModel.Parameter>(parameter,
-                options: Utilities.ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct: ct);
+                options: ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct: ct);
         }
 
         private async Task DoShowCategorySelectionAsync(

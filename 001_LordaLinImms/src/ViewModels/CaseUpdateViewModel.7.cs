@@ -19,7 +19,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
     /// Builds the edit model for an existing case, combining instance settings, user permissions
     /// and per-state field behaviors to decide which fields show.
     /// </summary>
-    private static async Task<CaseUpdateModel> AwaitAndCreateCaseUpdateModelAsync(
+    public static async Task<CaseUpdateModel> GetCaseUpdateModelForEditAsync(
         DataContext dc,
         SR @case,
         IHasUserSession hasUserSession,
@@ -32,7 +32,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
         // The user must resolve for the case's contract, since permissions and the suggestion
         // query depend on it; otherwise this throws.
         var user = await UserQueries.GetUserForContractAsync(dc, hasUserSession, @case.Contract.Id, ct) ??
-                   throw new InvalidOperationException(nameof(user));
+                   throw new InvalidOperationException("user");
 
         var instanceSetting = await GetInstanceSettingAsync(dc, ct);
         // Job numbers need all three conditions; the query runs last, so it is skipped when the
@@ -77,9 +77,9 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
             EntityDetails = new EntityDetailsModel
             (
                 id: @case.Id,
-                number: @case.Number ?? string.Empty,
-                entityType: CustomFieldEntityType.Sr,
-                syncId: @case.SyncId
+                name: @case.Number ?? string.Empty,
+                customFieldEntityType: CustomFieldEntityType.Sr,
+                customFieldEntitySyncId: @case.SyncId
             ),
             FieldBehaviorModel = fieldBehaviorFormModel,
             InitialValues = initialValues,
@@ -127,7 +127,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
         
         // Throws when the session user cannot be resolved for the contract.
         var user = await UserQueries.GetUserForContractAsync(dc, HasUserSession, contract.Id, ct) ??
-                   throw new InvalidOperationException(nameof(user));
+                   throw new InvalidOperationException("user");
                    
         var notifyQuery = dc.Set<SR>()
             .Include(it => it.PersonNotificationSubscribers)

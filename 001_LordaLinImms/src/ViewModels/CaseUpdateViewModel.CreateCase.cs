@@ -40,19 +40,19 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
         if (deviceCount > CaseDeviceLimit)
         {
             _ = await messagePresenter.Present(
-                message: string.Format(
+                messageText: string.Format(
                     AppResources.YouCanOnlyBulkCreateUpToXIssuesAtOneTime,
                     CaseDeviceLimit),
-                isError: false, ct: ct);
+                ct: ct);
             return false;
         }
 
         if (deviceCount <= 1) return true;
 
         var model = await messagePresenter.PresentContinueCancel(
-            message: string.Format(
+            messageText: string.Format(
                 AppResources.YoureCreatingCasesForXSystemElements, deviceCount) +
-                " " + AppResources.AreYouSure, isWarning: true, ct: ct);
+                " " + AppResources.AreYouSure, ct: ct);
 
         return model is not null && await model.Result;
     }
@@ -147,7 +147,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
             var validContracts = enabledContracts.ToList();
             var user = await dc.GetUserForContractsAsync(
                 HasUserSession, validContracts.Select(c => c.Id).ToHashSet(), ct) ??
-                    throw new InvalidOperationException(nameof(user));
+                    throw new InvalidOperationException("user");
 
             // Filter by user permissions if any.
             var list = validContracts
@@ -344,7 +344,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
             result = await new ContractConfigurationDataLoader(
                 networkActionExecutor, networkStatusMonitor,
                 DataActionExecutor, HasUserSession, pc.ViewModel.Progress,
-                    [contractSyncId])
+                    new HashSet<long> { contractSyncId })
                 .LoadDataAsync(pc.ViewModel.GetCancellationToken());
         }
 
@@ -356,7 +356,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
         if (!result.Success && !string.IsNullOrWhiteSpace(result.Message))
         {
             var model = await MessagePresenter.Present(
-                message: result.Message, options: GetRootViewPresenterOptions(), ct: ct);
+                messageText: result.Message, options: GetRootViewPresenterOptions(), ct: ct);
             if (model != null) await model.Result;
             return false;
         }
@@ -373,7 +373,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
         var categories = (await DataActionExecutor.Run(async (dc, ct) =>
         {
             var user = await dc.GetUserForContractAsync(HasUserSession, contract.Id, ct) ??
-                throw new InvalidOperationException(nameof(user));
+                throw new InvalidOperationException("user");
 
             var categories = await dc.GetAvailableManualCaseCategoriesAsync(
                 user, contract.Id, caseDevices.Select(it => it.TypeId), ct);

@@ -212,13 +212,13 @@ namespace LordaLin.Imms.ViewModels
 			// Logged before navigating, so the event is recorded even if navigation fails or is
 			// cancelled.
 			await analyticsManager.Add(
-				GetType(), nameof(ViewCreateWorkTicketForm), nameof(DoCreateWorkTicket),
-				caseSyncId.WithId("CaseId"));
+				GetType(), nameof(AppConstants.Analytics.ViewCreateWorkTicketForm), nameof(DoCreateWorkTicket),
+				AnalyticsEventProperties.WithId(caseSyncId, "CaseId"));
 
 			// Only on an Android phone does the new form keep this list's back stack; elsewhere it
 			// starts with an empty one.
 			await navigator.Navigate<WorkTicketUpdateViewModel, BaseUpdateViewModel.Parameter>(
-				param: new BaseUpdateViewModel.Parameter
+				parameter: new BaseUpdateViewModel.Parameter
 				{
 					WorkTicketCaseId = CaseId,
 					BackStack = AppDeviceIdiom.IsAndroidPhone
@@ -226,19 +226,19 @@ namespace LordaLin.Imms.ViewModels
 						: ImmutableStack<ViewModelBackStackEntry>.Empty
 				},
 				options: ViewPresenterOptionsProvider.GetOptions(
-					DuplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
+					duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
 				ct: ct);
 		}
 
 		private Task DoShowWorkTicketDetailsAsync(long workTicketId, CancellationToken ct)
 			=> navigator.Navigate<WorkTicketDetailsTabContainerViewModel, WorkTicketDetailsTabContainerViewModel.Parameter>(
-				param: new WorkTicketDetailsTabContainerViewModel.Parameter
+				parameter: new WorkTicketDetailsTabContainerViewModel.Parameter
 				{
 					EntityId = workTicketId,
 					BackStack = BackStack
 				},
 				options: ViewPresenterOptionsProvider.GetOptions(
-					DuplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
+					duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow),
 				ct: ct);
 	}
 }

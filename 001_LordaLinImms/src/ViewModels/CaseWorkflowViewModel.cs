@@ -88,7 +88,6 @@ public sealed class CaseWorkflowViewModel : BaseWorkflowViewModel
             parameter,
             ViewPresenterOptionsProvider.GetOptions(
                 accessibilityIdentifier: null,
-                pageAccessibilityIdentifier: null,
                 duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow
             ),
             ct
@@ -112,8 +111,7 @@ public sealed class CaseWorkflowViewModel : BaseWorkflowViewModel
         return Navigator.Navigate<CaseStateUpdateDetailsViewModel, BaseStateUpdateDetailsViewModel.Parameter>(
             parameter,
             ViewPresenterOptionsProvider.GetOptions(
-                accessibilityIdentifier: null,
-                pageAccessibilityIdentifier: @params.element.Id.GetStateUpdateAccessibilityIdentifier(),
+                accessibilityIdentifier: @params.element.Id.GetStateUpdateAccessibilityIdentifier(),
                 duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow
             ),
             ct
@@ -136,7 +134,7 @@ public sealed class CaseWorkflowViewModel : BaseWorkflowViewModel
         // proceed.
         if (!string.IsNullOrWhiteSpace(errorMessage))
         {
-            await Navigator.NavigateMessage(errorMessage, cancellationToken: ct);
+            await Navigator.NavigateMessage(errorMessage, ct: ct);
 
             return;
         }
@@ -155,7 +153,6 @@ public sealed class CaseWorkflowViewModel : BaseWorkflowViewModel
                 parameter,
                 ViewPresenterOptionsProvider.GetOptions(
                     accessibilityIdentifier: null,
-                    pageAccessibilityIdentifier: null,
                     duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnExisting
                 ),
                 ct
