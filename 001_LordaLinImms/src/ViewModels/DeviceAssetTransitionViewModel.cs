@@ -556,6 +556,7 @@ public sealed partial class DeviceAssetTransitionViewModel : FormViewModel<Devic
 	{
 		deviceAssetTransitionModel = await dataActionExecutor.Run(new GetDeviceAssetTransitionModelAction(hasUserSession, fileManager)
 		{
+			HasUserSession = hasUserSession,
 			DeviceId = deviceId,
 			TransitionId = transitionId,
 		}, ct);

@@ -77,7 +77,7 @@ public sealed partial class DeviceCaseListViewModel : ViewModel, IRefreshableVie
 		// Flips RefreshUiToggle on exit, including when loading throws, so bound views always
 		// redraw.
 		using var _ = Disposable.Create(SetNeedsUiRefresh);
-		Model = await new GetDeviceAllCaseTypesModelAction(hasUserSession) { DeviceId = DeviceId }.Execute(dc, ct);
+		Model = await new GetDeviceAllCaseTypesModelAction(hasUserSession) { HasUserSession = hasUserSession, DeviceId = DeviceId }.Execute(dc, ct);
 	}
 	
 	public void SetCanExecuteCommands(BehaviorSubject<bool> canExecute)

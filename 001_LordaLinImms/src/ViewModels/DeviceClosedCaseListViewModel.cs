@@ -10,7 +10,7 @@ using ReactiveUI.SourceGenerators;
 
 namespace LordaLin.Imms.ViewModels;
 
-public sealed partial class DeviceClosedCaseListViewModel(IDataActionExecutor dataActionExecutor, IViewModelNavigator navigator) : ViewModel, IRefreshableViewModel
+public sealed partial class DeviceClosedCaseListViewModel(IDataActionExecutor dataActionExecutor, IHasUserSession hasUserSession, IViewModelNavigator navigator) : ViewModel, IRefreshableViewModel
 {
     /// <summary>
     /// Primary constructor parameters are checked for null once, when these fields are initialised.
@@ -57,7 +57,7 @@ public sealed partial class DeviceClosedCaseListViewModel(IDataActionExecutor da
         var caseList = new DeviceClosedCaseListModel();
         var casesSource = caseList.CasesSource;
 
-        var cases = await new GetDeviceClosedCasesByTypeAction {DeviceId = DeviceId, ClosedCasesType = ClosedCasesType}.Execute(dc, ct);
+        var cases = await new GetDeviceClosedCasesByTypeAction { HasUserSession = hasUserSession,DeviceId = DeviceId, ClosedCasesType = ClosedCasesType}.Execute(dc, ct);
         casesSource.Set(cases);
 
         // The count is read from Cases after Set, so the header matches the list being shown.

@@ -10,9 +10,11 @@ public sealed class DeviceClosedCasesContainerViewModel
     : DeviceContainerViewModel<DeviceClosedCasesContainerViewModel.Parameter>
 {
     public DeviceClosedCaseListViewModel DeviceClosedCaseListViewModel { get; }
+    private readonly IHasUserSession hasUserSession;
 
     public DeviceClosedCasesContainerViewModel(
         IDataActionExecutor dataActionExecutor,
+        IHasUserSession hasUserSession,
         INetworkActionExecutor networkActionExecutor,
         IServerUpdateQueueService serverUpdateQueueService,
         IViewModelNavigator navigator,
@@ -20,6 +22,7 @@ public sealed class DeviceClosedCasesContainerViewModel
         IEventBus eventBus)
         : base(dataActionExecutor, networkActionExecutor, serverUpdateQueueService, navigator, networkActionMonitor, eventBus)
     {
+        this.hasUserSession = hasUserSession;
         // The list is registered as refreshable, so container refreshes reload it as well.
         DeviceClosedCaseListViewModel = this.NewAttached<DeviceClosedCaseListViewModel>();
         RefreshableViewModels = [DeviceClosedCaseListViewModel];
@@ -78,7 +81,7 @@ public sealed class DeviceClosedCasesContainerViewModel
         return DataActionExecutor.Run(
             async (dc2, ct2) =>
             {
-                var cases = await new GetDeviceClosedCasesByTypeAction {DeviceId = deviceId, ClosedCasesType = closedCasesType}.Execute(dc2, ct2);
+                var cases = await new GetDeviceClosedCasesByTypeAction { HasUserSession = hasUserSession,DeviceId = deviceId, ClosedCasesType = closedCasesType}.Execute(dc2, ct2);
                 return cases.Count > 0;
             },
             ct);

@@ -84,7 +84,7 @@ public abstract partial class DeviceContainerViewModel<TParameter> : DeviceRefre
       // hides the sidebar instead of refreshing children.
       if (Device == null || Device.Disabled)
       {
-        await Navigator.Close(this, cancellationToken: ct);
+        await Navigator.Close(this, ct: ct);
         EventBus.Post(new DisplaySideBarEvent(false)).RunAndForget();
         return;
       }

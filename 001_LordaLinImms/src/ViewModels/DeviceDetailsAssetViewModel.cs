@@ -70,6 +70,7 @@ public sealed partial class DeviceDetailsAssetViewModel
 		SectionHeader = AppResources.AssetInformation;
 		var modelData = await new GetDeviceAssetModelAction
 		{
+			HasUserSession = hasUserSession,
 			DeviceId = DeviceId,
 			UserId = hasUserSession.UserSession!.UserId
 		}.Execute(dc, ct);

@@ -90,6 +90,7 @@ public sealed partial class DeviceDetailsCommentsViewModel
 		if (!hasUserSession.HasActiveUserSession(this.GetLogger())) return;
 		var modelData = await new GetDeviceCommentsListDataAction
 		{
+			HasUserSession = hasUserSession,
 			DeviceId = DeviceId,
 			UserId = hasUserSession.UserSession!.UserId,
 			FileManager = FileManager

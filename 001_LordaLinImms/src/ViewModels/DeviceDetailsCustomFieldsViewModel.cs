@@ -151,6 +151,7 @@ public class DeviceDetailsCustomFieldsViewModel : BaseDetailsCustomFieldsViewMod
         // 2. Retrieve all DeviceListModels
         var deviceModels = await new GetDeviceListModelsByNamesAction
         {
+            HasUserSession = HasUserSession,
             DeviceId = model.EntityDetails.Id.GetValueOrDefault(),
             DeviceNames = deviceNamesByCustomField
         }.Execute(dc, ct);

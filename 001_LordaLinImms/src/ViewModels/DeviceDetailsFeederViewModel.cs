@@ -131,6 +131,7 @@ public partial class DeviceDetailsFeederViewModel : ViewModel, IRefreshableViewM
 
         var action = new GetDeviceFeederModelAction
         {
+            HasUserSession = hasUserSession,
             DeviceId = DeviceId,
             UserId = hasUserSession.UserSession!.UserId
         };

@@ -54,6 +54,7 @@ public sealed class DeviceDetailsPendingWorkViewModel : BaseDetailsPendingWorkVi
         // The action starts here, and its result is awaited only when it is assigned to Model.
         var model = (new GetDevicePendingWorkDataAction
         {
+            HasUserSession = HasUserSession,
             DeviceId = EntityId,
             UserId = session.UserId
         }).Execute(dc, ct);

@@ -181,6 +181,7 @@ public sealed partial class DeviceTaskActionsViewModel : FormViewModelWithLockab
 
         var preconditions = await new GetDeviceTaskPreconditionWarnings(hasUserSession, fileManager)
         {
+            HasUserSession = hasUserSession,
             DeviceTaskId = taskId,
             DeviceId = task.Device.Id,
             UserId = hasUserSession.UserSession.UserId

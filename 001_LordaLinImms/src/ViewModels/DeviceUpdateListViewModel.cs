@@ -34,14 +34,14 @@ public sealed class DeviceUpdateListViewModel : BaseUpdateListViewModel
         ct.ThrowIfCancellationRequested();
         // Thumbnails download in the background so the list shows without waiting; this happens
         // only on first load, not on refresh.
-        Model = await new GetDeviceUpdateListDataAction { DeviceId = EntityId, UserId = HasUserSession.UserSession.UserId, FileManager = FileManager }.Execute(dc, ct);
+        Model = await new GetDeviceUpdateListDataAction { HasUserSession = HasUserSession, DeviceId = EntityId, UserId = HasUserSession.UserSession.UserId, FileManager = FileManager }.Execute(dc, ct);
         DownloadUpdateFileThumbnailsAsync().RunAndForget();
         SetNeedsUiRefresh();
     }
 
     protected override async Task RefreshModelAsync(DataContext dc, CancellationToken ct)
     {
-        Model = await new GetDeviceUpdateListDataAction { DeviceId = EntityId, UserId = HasUserSession.UserSession.UserId, FileManager = FileManager }.Execute(dc, ct);
+        Model = await new GetDeviceUpdateListDataAction { HasUserSession = HasUserSession, DeviceId = EntityId, UserId = HasUserSession.UserSession.UserId, FileManager = FileManager }.Execute(dc, ct);
         SetNeedsUiRefresh();
     }
 

@@ -122,7 +122,7 @@ public partial class DeviceWorkflowTabContainerViewModel
         // closes itself instead of refreshing its children.
         if (Device == null || Device.Disabled)
         {
-            await Navigator.Close(this, cancellationToken: ct);
+            await Navigator.Close(this, ct: ct);
             return;
         }
 

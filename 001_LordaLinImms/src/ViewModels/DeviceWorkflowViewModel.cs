@@ -39,6 +39,7 @@ public sealed class DeviceWorkflowViewModel(
         // option needs a reload.
         var getDeviceWorkflowModelAction = new GetDeviceWorkflowModelAction
         {
+            HasUserSession = hasUserSession,
             DeviceId     = EntityId, 
             UserId       = HasUserSession.UserSession.UserId,
             IncludeCompletedMilestones = IsShowingCompletedMilestones

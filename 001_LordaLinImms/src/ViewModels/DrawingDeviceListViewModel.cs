@@ -1011,6 +1011,7 @@ public sealed partial class DrawingDeviceListViewModel : PageableListViewModel<D
                 // isolated devices or on all devices of the drawing.
                 var getSegmentsAction = new GetDeviceListFilterSegmentsAction
                 {
+                    HasUserSession = hasUserSession,
                     UserId = hasUserSession.UserSession.UserId,
                     DeviceIds = !string.IsNullOrWhiteSpace(SearchQuery)
                         ? model.Models?.Select(it => it.Id).ToList() ?? []

@@ -65,6 +65,7 @@ public partial class DrawingQuickFilterValueListViewModel : ViewModelWithBackSta
     // Values are loaded for the given devices, work activity, current user, filter and status.
     List<DrawingQuickFilterValueModel> drawingQuickFilterValueModelList = await new GetDrawingQuickFilterValuesAction()
     {
+      HasUserSession = hasUserSession,
       DeviceIds = deviceIds,
       WorkActivity = workActivity,
       UserId = hasUserSession.UserSession.UserId,

@@ -19,6 +19,7 @@ public class DrawingQuickFilterViewModel : ViewModelWithBackStack<DrawingQuickFi
     #region Fields
 
     private readonly IDataActionExecutor dataActionExecutor;
+    private readonly IHasUserSession hasUserSession;
     private bool initialized;
     private WorkActivity? workActivity;
     private List<long> deviceIds = [];
@@ -28,12 +29,13 @@ public class DrawingQuickFilterViewModel : ViewModelWithBackStack<DrawingQuickFi
 
     #endregion
 
-    public DrawingQuickFilterViewModel(IDataActionExecutor dataActionExecutor, IViewModelNavigator navigator)
+    public DrawingQuickFilterViewModel(IDataActionExecutor dataActionExecutor, IHasUserSession hasUserSession, IViewModelNavigator navigator)
         : base(navigator)
     {
         ArgumentNullException.ThrowIfNull(dataActionExecutor);
 
         this.dataActionExecutor = dataActionExecutor;
+        this.hasUserSession = hasUserSession;
     }
 
     public override void SetParameter(Parameter parameter)
@@ -95,6 +97,7 @@ public class DrawingQuickFilterViewModel : ViewModelWithBackStack<DrawingQuickFi
     {
         var stateModels = await new GetDeviceWithCustomFieldsStatusModelAction
             {
+                HasUserSession = hasUserSession,
                 DeviceIds = deviceIds,
                 QuickFilter = quickFilter!,
             }
@@ -119,6 +122,7 @@ public class DrawingQuickFilterViewModel : ViewModelWithBackStack<DrawingQuickFi
                 ? true
                 : await new GetDrawingQuickFilterValuesBypassStateFilterAction
                     {
+                        HasUserSession = hasUserSession,
                         FilterStatusModels = filterStatusModels,
                         DeviceIds = deviceIds,
                         QuickFilter = quickFilter!,

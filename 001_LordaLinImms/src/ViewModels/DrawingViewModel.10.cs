@@ -31,7 +31,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 		var parentDeviceId = deviceContainer.SystemId ?? drawingModel0.RootDeviceId ?? default;
 		if (parentDeviceId == 0L)
 		{
-			_ = await Navigator.Close(this, cancellationToken: ct2).ConfigureAwait(false);
+			_ = await Navigator.Close(this, ct: ct2).ConfigureAwait(false);
 			return false;
 		}
 		var parentDevice = await dc.Set<LordaLin.Imms.Data.Entities.Device>()
@@ -46,14 +46,14 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 			.FirstOrDefaultAsync(it => it.SyncId == ScreenParameter.DeviceContainer.DrawingSyncId, ct2).ConfigureAwait(false);
 		if (drawing == null)
 		{
-			_ = await Navigator.Close(this, cancellationToken: ct2).ConfigureAwait(false);
+			_ = await Navigator.Close(this, ct: ct2).ConfigureAwait(false);
 			return false;
 		}
 		// parentDevice is non-null here because drawing is only queried when parentDevice exists.
 		if (parentDevice!.Path == null)
 		{
 			Logger.LogWarning("ParentDevice.Path is null for device ID: {ParentDeviceId}", parentDeviceId);
-			_ = await Navigator.Close(this, cancellationToken: ct2).ConfigureAwait(false);
+			_ = await Navigator.Close(this, ct: ct2).ConfigureAwait(false);
 			return false;
 		}
 		// Access holds only if the drawing's root device sits at or under the parent device in the
@@ -64,7 +64,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 			.AnyAsync(it => (long?)it.Id == drawing!.RootDeviceId && it.MaterializedPath.Path.StartsWith(parentDevice!.Path), ct2).ConfigureAwait(false);
 		if (!hasAccessToParentDevice)
 		{
-			_ = await Navigator.Close(this, cancellationToken: ct2).ConfigureAwait(false);
+			_ = await Navigator.Close(this, ct: ct2).ConfigureAwait(false);
 			return false;
 		}
 		// The model may have changed during the awaits above; a stale model stops resolution

@@ -467,8 +467,8 @@ public partial class DrawingViewModel
                 .Distinct()
                 .ToList();
 
-            var openIssuesCount = await new GetOpenProblemCasesCountAction(deviceIds).Execute(dc, ct2);
-            var lockOutCases = await new GetLockOutCasesAction(lockoutDeviceIds).Execute(dc, ct2);
+            var openIssuesCount = await new GetOpenProblemCasesCountAction(deviceIds) { HasUserSession = HasUserSession }.Execute(dc, ct2);
+            var lockOutCases = await new GetLockOutCasesAction(lockoutDeviceIds) { HasUserSession = HasUserSession }.Execute(dc, ct2);
             return devices.Select(device => new DeviceBadgeLockoutUpdate(
                     device.Id,
                     openIssuesCount.GetValueOrDefault(device.Id),

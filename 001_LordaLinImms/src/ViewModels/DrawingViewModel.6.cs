@@ -421,7 +421,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
         var reports = await DataActionExecutor.Run(
             new GetDrawingReportsAction
-                { DeviceIds = drawingModel.Devices.Select(it => it.Id).ToList() }, ct);
+                { HasUserSession = HasUserSession, DeviceIds = drawingModel.Devices.Select(it => it.Id).ToList() }, ct);
 
         activeDrawingModel.TaskColoringReports = reports;
 

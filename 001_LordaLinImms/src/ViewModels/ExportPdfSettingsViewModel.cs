@@ -173,6 +173,7 @@ public sealed class ExportPdfSettingsViewModel : BaseExportSettingsViewModel
         var fields = await dataActionExecutor
             .Run(new GetDeviceListCustomFieldsAction
             {
+                HasUserSession = HasUserSession,
                 DeviceIds = SelectedIds
             }, DisposeToken);
         var pickerItems = fields

@@ -122,7 +122,7 @@ public sealed partial class FormSaveViewModel : ViewModelWithBackStack<FormSaveV
         // the back stack is popped.
         if (AppDeviceIdiom.IsPhone || AppDeviceIdiom.IsAndroidPhone || !CanGoBack)
         {
-            await Navigator.Close(this, cancellationToken: ct);
+            await Navigator.Close(this, ct: ct);
             return;
         }
 

@@ -63,7 +63,7 @@ public abstract class FormViewModel<TParameter> : ViewModelWithBackStack<TParame
 
     protected virtual async Task DoCloseWindow(CancellationToken ct = default)
     {
-        await Navigator.Close(this, cancellationToken: ct);
+        await Navigator.Close(this, ct: ct);
     }
 
     private async Task CloseIfNotDirtyCheck(CancellationToken ct = default)

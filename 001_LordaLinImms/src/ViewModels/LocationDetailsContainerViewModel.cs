@@ -176,7 +176,7 @@ public partial class LocationDetailsContainerViewModel : RefreshableContainerVie
                 await EventBus.PostAnalyticsEvent(GetType(), "DisplayLocationHasPendingUpdates", nameof(DoRefreshLocationAsync));
 
                 await Navigator.NavigateMessage(AppResources.LocationHasPendingUpdates, AppResources.Cancel,
-                    cancellationToken: ct);
+                    ct: ct);
                 return;
             }
 

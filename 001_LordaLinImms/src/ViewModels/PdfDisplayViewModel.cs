@@ -306,8 +306,8 @@ public sealed partial class PdfDisplayViewModel : ViewModelWithBackStack<PdfDisp
         // The page closes before the message is shown, so the message does not appear on top of
         // the PDF page.
         await analyticsManager.Add(GetType(), "PdfDisplayViewNotSupported");
-        await Navigator.Close(this, cancellationToken: ct);
-        await Navigator.NavigateMessage(AppResources.ThisDeviceDoesNotSupportPdfForms, cancellationToken: ct);
+        await Navigator.Close(this, ct: ct);
+        await Navigator.NavigateMessage(AppResources.ThisDeviceDoesNotSupportPdfForms, ct: ct);
     }
     /// <summary>
     /// Regresa a la página anterior y presenta página de que el archivo no existe.
@@ -318,8 +318,8 @@ public sealed partial class PdfDisplayViewModel : ViewModelWithBackStack<PdfDisp
     {
         // Same order as the unsupported-device path: record, close, then inform the user.
         await analyticsManager.Add(GetType(), "PdfDisplayViewFileNotFound");
-        await Navigator.Close(this, cancellationToken: ct);
-        await Navigator.NavigateMessage($"{AppResources.FileNotFound}: {Name}", cancellationToken: ct);
+        await Navigator.Close(this, ct: ct);
+        await Navigator.NavigateMessage($"{AppResources.FileNotFound}: {Name}", ct: ct);
     }
     /// <summary>
     /// Comparte el archivo.
@@ -352,7 +352,7 @@ public sealed partial class PdfDisplayViewModel : ViewModelWithBackStack<PdfDisp
             catch (Exception pre)
             {
                 ExceptionHandler.OnIgnoredException(pre);
-                await Navigator.NavigateMessage(AppResources.FailedToSave, cancellationToken: ct);
+                await Navigator.NavigateMessage(AppResources.FailedToSave, ct: ct);
                 return;
             }
         }
@@ -371,7 +371,7 @@ public sealed partial class PdfDisplayViewModel : ViewModelWithBackStack<PdfDisp
             var fileHash = fileManager.GetFileHash(stream);
             if (fileHash == null)
             {
-                await Navigator.NavigateMessage(AppResources.FailedToSave, cancellationToken: ct);
+                await Navigator.NavigateMessage(AppResources.FailedToSave, ct: ct);
                 return;
             }
             if (stream.CanSeek)
@@ -396,7 +396,7 @@ public sealed partial class PdfDisplayViewModel : ViewModelWithBackStack<PdfDisp
             // Only IOException is turned into a failed-save message. Other exceptions pass on to
             // the command.
             ExceptionHandler.OnIgnoredException(ex);
-            await Navigator.NavigateMessage(AppResources.FailedToSave, cancellationToken: ct);
+            await Navigator.NavigateMessage(AppResources.FailedToSave, ct: ct);
             return;
         }
         finally
@@ -408,7 +408,7 @@ public sealed partial class PdfDisplayViewModel : ViewModelWithBackStack<PdfDisp
 
         // The page closes only after a successful save. Every failure path returns before this
         // line and leaves the page open.
-        await Navigator.Close(this, cancellationToken: ct);
+        await Navigator.Close(this, ct: ct);
     }
 
     /// <summary>

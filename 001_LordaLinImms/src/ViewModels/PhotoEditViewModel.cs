@@ -134,9 +134,9 @@ public sealed partial class PhotoEditViewModel : ViewModelWithBackStack<PhotoEdi
       nameof(NotSupportedDeviceAsync)
     );
 
-    await Navigator.Close(this, cancellationToken: ct);
+    await Navigator.Close(this, ct: ct);
 
-    await Navigator.NavigateMessage(AppResources.ThisDeviceDoesNotSupportPdfForms, cancellationToken: ct);
+    await Navigator.NavigateMessage(AppResources.ThisDeviceDoesNotSupportPdfForms, ct: ct);
   }
 
   private async Task DoSaveAsync(CancellationToken ct = default)
@@ -161,7 +161,7 @@ public sealed partial class PhotoEditViewModel : ViewModelWithBackStack<PhotoEdi
         catch (Exception e)
         {
           ExceptionHandler.OnIgnoredException(e);
-          await Navigator.NavigateMessage(AppResources.FailedToSave, cancellationToken: ct);
+          await Navigator.NavigateMessage(AppResources.FailedToSave, ct: ct);
           return;
         }
       }
@@ -187,7 +187,7 @@ public sealed partial class PhotoEditViewModel : ViewModelWithBackStack<PhotoEdi
         var fileHash = fileManager.GetFileHash(stream);
         if (fileHash is null)
         {
-          await Navigator.NavigateMessage(AppResources.FailedToSave, cancellationToken: ct);
+          await Navigator.NavigateMessage(AppResources.FailedToSave, ct: ct);
           return;
         }
 
@@ -210,7 +210,7 @@ public sealed partial class PhotoEditViewModel : ViewModelWithBackStack<PhotoEdi
       catch (IOException e)
       {
         ExceptionHandler.OnIgnoredException(e);
-        await Navigator.NavigateMessage(AppResources.FailedToSave, cancellationToken: ct);
+        await Navigator.NavigateMessage(AppResources.FailedToSave, ct: ct);
         return;
       }
       finally
@@ -224,7 +224,7 @@ public sealed partial class PhotoEditViewModel : ViewModelWithBackStack<PhotoEdi
     
       // Set before closing so that the finally leaves CanSave false even if closing throws.
       saved = true;
-      await Navigator.Close(this, cancellationToken: ct);
+      await Navigator.Close(this, ct: ct);
     }
     finally
     {
@@ -243,7 +243,7 @@ public sealed partial class PhotoEditViewModel : ViewModelWithBackStack<PhotoEdi
       nameof(DoCloseAsync)
     );
         
-    await Navigator.Close(this, cancellationToken: ct);
+    await Navigator.Close(this, ct: ct);
   }
 
   /// <summary>

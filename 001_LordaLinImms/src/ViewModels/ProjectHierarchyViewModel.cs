@@ -78,7 +78,7 @@ public sealed class ProjectHierarchyViewModel : ViewModelWithBackStack<ProjectHi
 		// With no back stack entry there is nothing to go back to, so the whole window closes.
 		if (!CanGoBack)
 		{
-			return Navigator.Close(this, cancellationToken: default);
+			return Navigator.Close(this, ct: default);
 		}
 
 		((ReactiveCommandBase<Unit, Unit>)GoBackCommand).InvokeCommand(Unit.Default);

@@ -68,7 +68,7 @@ public class RecentActivityUserPickerViewModel : ItemPickerViewModel
 	            result.SetResult(await viewModel.Result);
             }
 
-			await Navigator.Close(this, cancellationToken: ct);
+			await Navigator.Close(this, ct: ct);
 		}
 	}
 }

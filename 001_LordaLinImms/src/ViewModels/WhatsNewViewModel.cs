@@ -124,7 +124,7 @@ public sealed class WhatsNewViewModel : ViewModelWithBackStack<ViewModelBackStac
         }
         else
         {
-            await Navigator.Close(this, cancellationToken: ct);
+            await Navigator.Close(this, ct: ct);
         }
     }
 

@@ -149,6 +149,7 @@ public sealed partial class WorkActivityListViewModel : BaseFilterListViewModel,
             .Run(
                 new GetWorkActivityListModelActivitiesAction
                 {
+                    HasUserSession = HasUserSession,
                     DeviceIds = Model.DeviceIds,
                     WorkPackageIds = Model.WorkPackageIds,
                     WorkActivities = Model.WorkActivities,
@@ -210,7 +211,7 @@ public sealed partial class WorkActivityListViewModel : BaseFilterListViewModel,
     private Task DoCloseWindowAsync(
         CancellationToken ct = default)
     {
-        return Navigator.Close(this, cancellationToken: ct);
+        return Navigator.Close(this, ct: ct);
     }
 
     #region Custom coloring scheme
@@ -237,6 +238,7 @@ public sealed partial class WorkActivityListViewModel : BaseFilterListViewModel,
         customFields.Set(await DataActionExecutor
             .Run(new GetDeviceListCustomFieldsAction
                 {
+                    HasUserSession = HasUserSession,
                     DeviceIds = GetDrawingDeviceIds(),
                 },
                 DisposeToken)
@@ -324,6 +326,7 @@ public sealed partial class WorkActivityListViewModel : BaseFilterListViewModel,
         var values = await DataActionExecutor
             .Run(new GetDrawingCustomColoringValuesAction
                 {
+                    HasUserSession = HasUserSession,
                     DeviceIds = GetDrawingDeviceIds(),
                     Option = CustomColoringOption,
                 },

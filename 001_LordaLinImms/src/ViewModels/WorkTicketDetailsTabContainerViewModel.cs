@@ -256,7 +256,7 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
         // A ticket missing locally closes the screen instead of showing empty details.
         if (WorkTicket is null)
         {
-            await Navigator.Close(this, cancellationToken: ct);
+            await Navigator.Close(this, ct: ct);
             return;
         }
 
@@ -427,7 +427,7 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
         }
 
         await clipboard.SetTextAsync(UrlHelper.EntityDetailsUrl(hasUserSession, "WT", WorkTicket.SyncId.Value) ?? "");
-        await Navigator.NavigateMessage(AppResources.CopiedLinkToClipboard, cancellationToken: ct);
+        await Navigator.NavigateMessage(AppResources.CopiedLinkToClipboard, ct: ct);
     }
 
     private async Task<bool> GetShouldShowTimeAndMaterialsAsync(DataContext dc, long userId, CancellationToken ct)
@@ -526,7 +526,7 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
                             pendingEntity is PendingRefreshEntity.WorkTicket
                                 ? AppResources.WorkTicketHasPendingUpdates
                                 : AppResources.CaseHasPendingUpdates,
-                            cancellationToken: dataCt);
+                            ct: dataCt);
                     }
 
                     return;
