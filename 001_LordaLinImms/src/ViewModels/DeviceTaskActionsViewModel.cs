@@ -298,7 +298,7 @@ public sealed partial class DeviceTaskActionsViewModel : FormViewModelWithLockab
     private async Task DoResetAsync(CancellationToken ct = default)
     {
         await AnalyticsManager.Add(GetType(), "DeviceTaskActionsViewReset", nameof(DoResetAsync), AnalyticsEventProperties.WithId(task.SyncId));
-        var result = await MessagePresenter.Present(task.Status == TaskStatus.Completed ? AppResources.ResetDeviceTaskToInProgress : AppResources.ResetDeviceTaskToNew, yesNo: true, AppResources.Reset, AppResources.Cancel, ct: ct);
+        var result = await MessagePresenter.Present(task.Status == TaskStatus.Completed ? AppResources.ResetDeviceTaskToInProgress : AppResources.ResetDeviceTaskToNew, hasConfirmButton: true, AppResources.Reset, AppResources.Cancel, ct: ct);
         // A null result means no dialog was presented; it is treated the same as Cancel.
         if (result is null || !await result.Result)
             return;
@@ -414,7 +414,7 @@ public sealed partial class DeviceTaskActionsViewModel : FormViewModelWithLockab
         await dataActionExecutor.Run(async (dc, ct) =>
         {
             // Note - This opens the web form within the current Tab (CurrentTab context)
-            await formManager.ShowDeviceTaskForm(dc, taskId, ct: ct, displayType: FormDisplayType.Editable, forcePreload: forcePreload);
+            await formManager.ShowDeviceTaskForm(dc, taskId, ct: ct, formDisplayType: FormDisplayType.Editable, forcePreload: forcePreload);
         }, ct);
         RecordOpenFormActivity("DeviceTaskActionsViewModel.OpenForm.Completed");
     }
@@ -492,7 +492,7 @@ public sealed partial class DeviceTaskActionsViewModel : FormViewModelWithLockab
         await dataActionExecutor.Run(async (dc, ct) =>
         {
             // Note - This opens the web form within the current Tab (CurrentTab context)
-            await formManager.ShowDeviceTaskForm(dc, taskId, ct: ct, displayType: FormDisplayType.ReadOnlyNoActions);
+            await formManager.ShowDeviceTaskForm(dc, taskId, ct: ct, formDisplayType: FormDisplayType.ReadOnlyNoActions);
         }, ct);
     }
 

@@ -672,7 +672,7 @@ public sealed partial class DeviceTaskListViewModel
 
         await DataActionExecutor.Run(async (dc, ct2) =>
         {
-            await formManager.ShowDeviceTaskForm(dc, id, backStack: null, FormDisplayType.ReadOnly, false, false, ct2);
+            await formManager.ShowDeviceTaskForm(dc, id, transitionDetails: null, FormDisplayType.ReadOnly, false, false, ct2);
         }, ct);
     }
 

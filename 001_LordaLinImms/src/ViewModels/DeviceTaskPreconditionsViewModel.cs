@@ -110,7 +110,7 @@ public sealed partial class DeviceTaskPreconditionsViewModel :
 
         if (Model.TaskWarnings.TryGetValue(taskId, out var warning))
         {
-            MessagePresenter.Present(warning, isCancelable: false).RunAndForget();
+            MessagePresenter.Present(warning, hasConfirmButton: false).RunAndForget();
         }
         else
         {

@@ -49,7 +49,7 @@ public abstract class FormViewModel<TParameter> : ViewModelWithBackStack<TParame
             return;
         }
 
-        var messageViewModel = await MessagePresenter.Present(AppResources.ConfirmationText, true, AppResources.Confirm, AppResources.Cancel, cancellationToken: ct);
+        var messageViewModel = await MessagePresenter.Present(AppResources.ConfirmationText, true, AppResources.Confirm, AppResources.Cancel, ct: ct);
         // A null presenter result, such as a dismissed prompt, counts as cancel, and the form
         // stays open.
         var confirm = messageViewModel != null && await messageViewModel.Result;

@@ -45,6 +45,9 @@ public static class LockableReactiveCommand
 	public static ReactiveCommand<TParam, Unit> CreateFromLockableTask<TParam>(Func<TParam, CancellationToken, Task> action, BehaviorSubject<bool> canExecute, IObservable<bool>? additionalCanExecute = null)
 		=> ReactiveCommand.CreateFromTask<TParam>((param, ct) => RunLocked(canExecute, () => action(param, ct)), CanExecute(canExecute, additionalCanExecute));
 
+	public static ReactiveCommand<Unit, TResult> CreateFromLockableTask<TResult>(Func<CancellationToken, Task<TResult>> action, BehaviorSubject<bool> canExecute, IObservable<bool>? additionalCanExecute = null)
+		=> ReactiveCommand.CreateFromTask(ct => RunLocked(canExecute, () => action(ct)), CanExecute(canExecute, additionalCanExecute));
+
 	/// <summary>
 	/// Takes the gate (true -> false) and runs the action, giving the gate back when it ends; when
 	/// the gate is already taken the action does not run. The take is atomic, so two executions
@@ -58,6 +61,22 @@ public static class LockableReactiveCommand
 		try
 		{
 			await action();
+		}
+		finally
+		{
+			gate.OnNext(true);
+		}
+	}
+
+	/// <summary>As RunLocked above; yields default when the gate is already taken.</summary>
+	private static async Task<TResult> RunLocked<TResult>(BehaviorSubject<bool> gate, Func<Task<TResult>> action)
+	{
+		if (!TryTake(gate))
+			return default!;
+
+		try
+		{
+			return await action();
 		}
 		finally
 		{

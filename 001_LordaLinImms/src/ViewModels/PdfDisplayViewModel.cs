@@ -431,20 +431,12 @@ public sealed partial class PdfDisplayViewModel : ViewModelWithBackStack<PdfDisp
     {
         try
         {
-            /**
-              NOTE:
-               - The several optional arguments of this method are filled out so that a 'trace log' can be filled out (it always has the used policy and backstack info).
-               - This is not strictly needed but it can help troubleshooting in the future (by sending the logs as part of user feedback).
-            */
             var result = await messagePresenter.Present(
-                text: AppResources.PdfFileFailedToLoad,
-                title: AppResources.OpenPdf,
-                isError: false,
-                confirmText: AppResources.Close,
-                useCancel: true,
-                forcePresent: false,
-                viewPresenterOptions: ViewPresenterOptionsProvider.GetOptions(),
-                cancellationToken: ct);
+                messageTitle: AppResources.OpenPdf,
+                messageText: AppResources.PdfFileFailedToLoad,
+                dismissText: AppResources.Close,
+                options: ViewPresenterOptionsProvider.GetOptions(),
+                ct: ct);
             // This waits for the user to dismiss the message before the page closes, when the
             // presenter returns something to wait on.
             if (result != null)

@@ -75,9 +75,9 @@ public partial class PmTaskDetailsListViewModel : BaseTaskDetailsListViewModel, 
         {
             await MessagePresenter.Present(
                 AppResources.DeviceDetailsRefreshStatusInfo,
-                isConfirmation: false,
-                confirmButtonTitle: null,
-                cancelButtonTitle: null,
+                hasConfirmButton: false,
+                confirmationText: null,
+                dismissText: null,
                 options: null,
                 ct: ct);
 
@@ -434,7 +434,7 @@ public partial class PmTaskDetailsListViewModel : BaseTaskDetailsListViewModel, 
             : FormDisplayType.ReadOnly;
 
         var result = await this.pmTaskWorkflowManager.ShowForm(this.TaskId,
-            await GetPmTaskContextAsync(ct), displayType: displayType, ct: ct);
+            await GetPmTaskContextAsync(ct), formDisplayType: displayType, ct: ct);
         
         // Navigation back happens only after the form reports completion and there is a previous
         // screen to return to.
@@ -513,7 +513,7 @@ public partial class PmTaskDetailsListViewModel : BaseTaskDetailsListViewModel, 
         // Earlier forms always open read-only with no actions, whatever the state of the current
         // task.
         await pmTaskWorkflowManager.ShowForm(taskId,
-            await GetPmTaskContextAsync(ct), displayType: FormDisplayType.ReadOnlyNoActions, ct: ct);
+            await GetPmTaskContextAsync(ct), formDisplayType: FormDisplayType.ReadOnlyNoActions, ct: ct);
     }
 
     private async Task ShowFollowUpCaseAsync(CancellationToken ct = default)

@@ -91,7 +91,7 @@ namespace LordaLin.Imms.ViewModels
                     var message = await messagePresenter.Present(await model.BaseEntity.GetResetConfirmationMessageAsync(dc, ct),
                                                        true,
                                                        AppResources.Reset,
-                                                       closeLabel: AppResources.Cancel,
+                                                       dismissText: AppResources.Cancel,
                                                        ct: ct);
                     // A dismissed prompt (null) and a Cancel answer both abort the reset.
                     if (message is null || !await message.Result)
