@@ -35,9 +35,9 @@ public sealed partial class DeviceAssetTransitionViewModel : FormViewModel<Devic
 			async (dc, ct2) =>
 			{
 				var user = await dc.GetUserAsync(hasUserSession, ct2)
-						?? throw new InvalidOperationException(nameof(user));
+						?? throw new InvalidOperationException("user");
 
-				var asset = await GetAssetAsync(dc, assetId, ct2) ?? throw new InvalidOperationException(nameof(asset));
+				var asset = await GetAssetAsync(dc, assetId, ct2) ?? throw new InvalidOperationException("asset");
 
 				// An asset with no state or no state machine has no transitions to offer.
 				if (asset.State is null)

@@ -100,8 +100,8 @@ public sealed partial class DeviceCustomFieldsViewModel : FormViewModelWithLocka
 		{
 			// The user and device must both exist; a missing one throws rather than building a
 			// form with no edit rights to check.
-			var user = await UserQueries.GetUserForSyncIdAsync(dc, hasUserSession.UserSession.UserId, ct2) ?? throw new InvalidOperationException(nameof(user));
-			var device = await DeviceQueries.GetDeviceAsync(dc, deviceId, ct2) ?? throw new InvalidOperationException(nameof(device));
+			var user = await UserQueries.GetUserForSyncIdAsync(dc, hasUserSession.UserSession.UserId, ct2) ?? throw new InvalidOperationException("user");
+			var device = await DeviceQueries.GetDeviceAsync(dc, deviceId, ct2) ?? throw new InvalidOperationException("device");
 			var canUpdateDevice = user.CanUpdateDevice(device.GetActiveContractIds());
 			// Kept for analytics and diagnostics, which run after Initialize; before it they
 			// record an empty sync id.

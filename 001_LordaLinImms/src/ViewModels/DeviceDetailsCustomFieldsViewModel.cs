@@ -297,7 +297,7 @@ public class DeviceDetailsCustomFieldsViewModel : BaseDetailsCustomFieldsViewMod
             CustomFieldsModel = model
         };
 
-        await deviceActionManager.CreateDeviceUpdate(deviceUpdateModel, cancellationToken: ct);
+        await deviceActionManager.CreateDeviceUpdate(deviceUpdateModel, ct: ct);
     }
 
     private Task HandleDeviceClicked(long deviceId, CancellationToken ct)

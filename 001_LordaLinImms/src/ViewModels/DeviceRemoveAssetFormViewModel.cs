@@ -14,7 +14,7 @@ public sealed partial class DeviceRemoveAssetFormViewModel : LockableSaveButtonV
     /// Always true here, so the pickers and clear action are limited only by the lockable command
     /// wrapper.
     /// </summary>
-    readonly BehaviorSubject<bool> canExecuteCommands = new(initialValue: true);
+    readonly BehaviorSubject<bool> canExecuteCommands = new(true);
     private readonly IAnalyticsManager analyticsManager;
     private readonly IDataActionExecutor dataActionExecutor;
     private readonly IDeviceActionManager deviceActionManager;
@@ -78,10 +78,10 @@ public sealed partial class DeviceRemoveAssetFormViewModel : LockableSaveButtonV
     async Task DoSaveAsync(CancellationToken ct = default)
     {
         await analyticsManager.Add(
-            invokingSource: GetType(),
+            type: GetType(),
             eventName: "AssetUpdateFormViewSave",
-            callingMethodName: nameof(DoSaveAsync),
-            properties: AnalyticsEventProperties.WithId(Model.Asset?.SyncId, "SyncId"));
+            methodName: nameof(DoSaveAsync),
+            eventProperties: AnalyticsEventProperties.WithId(Model.Asset?.SyncId, "SyncId"));
 
         Model.ResetErrors();
         // Save is a no-op on any validation error or an unmodified model; the screen then stays
@@ -107,9 +107,9 @@ public sealed partial class DeviceRemoveAssetFormViewModel : LockableSaveButtonV
     async Task DoDisplayWarehousesAsync(CancellationToken ct = default)
     {
         await analyticsManager.Add(
-            invokingSource: GetType(),
+            type: GetType(),
             eventName: "DeviceRemoveAssetFormViewShowWarehouses",
-            properties: AnalyticsEventProperties.WithId(Model.Asset?.SyncId, "SyncId"));
+            eventProperties: AnalyticsEventProperties.WithId(Model.Asset?.SyncId, "SyncId"));
 
         // The picker runs through dataActionExecutor, which supplies the data context; ct2 is the
         // token it passes in, not the command's own token.
@@ -119,7 +119,7 @@ public sealed partial class DeviceRemoveAssetFormViewModel : LockableSaveButtonV
     async Task DoDisplayTransitionsAsync(CancellationToken ct = default)
     {
         await analyticsManager.Add(
-            invokingSource: GetType(),
+            type: GetType(),
             eventName: "DeviceRemoveAssetFormViewShowTransitions");
 
         await dataActionExecutor.Run((dc, ct2) => deviceRemoveAssetViewModel.ShowTransitionsListAsync(dc, Model, ct2), ct);
@@ -128,7 +128,7 @@ public sealed partial class DeviceRemoveAssetFormViewModel : LockableSaveButtonV
     async Task DoDisplayConditionCodesAsync(CancellationToken ct = default)
     {
         await analyticsManager.Add(
-            invokingSource: GetType(),
+            type: GetType(),
             eventName: "DeviceRemoveAssetFormViewShowConditionCodes");
 
         await dataActionExecutor.Run((dc, ct2) => deviceRemoveAssetViewModel.ShowAssetConditionCodesListAsync(dc, Model, ct2), ct);
@@ -137,7 +137,7 @@ public sealed partial class DeviceRemoveAssetFormViewModel : LockableSaveButtonV
     async Task DoDeleteUnInstallTimeAsync(CancellationToken ct = default)
     {
         await analyticsManager.Add(
-            invokingSource: GetType(),
+            type: GetType(),
             eventName: "DeviceRemoveAssetFormViewDeleteUnInstallTime");
 
         // Null clears the removal time; this change alone does not save it.
@@ -147,7 +147,7 @@ public sealed partial class DeviceRemoveAssetFormViewModel : LockableSaveButtonV
     async Task CloseIfNotDirty(bool overrideCheck, CancellationToken ct)
     {
         await analyticsManager.Add(
-            invokingSource: GetType(),
+            type: GetType(),
             eventName: "DeviceRemoveAssetFormViewTryClose");
 
         await deviceRemoveAssetViewModel.CloseIfNotDirty(overrideCheck: overrideCheck, ct: ct);

@@ -99,7 +99,7 @@ public sealed class DeviceUpdateDetailsViewModel : ViewModelWithBackStack<Device
             .ThenInclude(it => it.MetaData)
             .AsNoTracking()
             .FirstOrDefaultAsync(it => it.Id == deviceUpdateId, ct)
-            ?? throw new InvalidOperationException(nameof(deviceUpdate) + " == null");
+            ?? throw new InvalidOperationException("deviceUpdate" + " == null");
 
         Model = new DeviceUpdateDetailsModel
         {

@@ -55,7 +55,7 @@ public sealed class DeviceUpdateListViewModel : BaseUpdateListViewModel
         ct.ThrowIfCancellationRequested();
         // A device without a sync id throws, because thumbnail downloads need the server id.
         var deviceSyncId = await DataActionExecutor.Run((dc, ct2) => DeviceQueries.GetDeviceSyncIdAsync(dc, EntityId, ct2), ct) ??
-            throw new InvalidOperationException(nameof(deviceSyncId));
+            throw new InvalidOperationException("deviceSyncId");
         return deviceSyncId;
     }
 

@@ -89,7 +89,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 		}
 		else if (!System.MemoryExtensions.SequenceEqual((ReadOnlySpan<byte>)drawingModel0.Digest, (ReadOnlySpan<byte>)drawing.Digest))
 		{
-			var pc = await ProgressContextExtensions.DisplayProgressAsync(base.Navigator, cancellationToken: ct2).ConfigureAwait(false);
+			var pc = await ProgressContextExtensions.DisplayProgressAsync(base.Navigator, ct: ct2).ConfigureAwait(false);
 			pc.Report(AppResources.DownloadingDrawing);
 			// Checked again after showing progress, since that await can outlast the current
 			// model.

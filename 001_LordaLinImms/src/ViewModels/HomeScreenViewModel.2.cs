@@ -794,8 +794,8 @@ public sealed partial class HomeScreenViewModel : BaseScreenViewModel<HomeScreen
     };
 
     var options = ViewPresenterOptionsProvider.GetOptions(
-        displayTag: null,
-        accessibilityId: AppConstants.HomeScreenUserPickerChangeWbsButtonIdentifier,
+        tag: null,
+        accessibilityIdentifier: AppConstants.HomeScreenUserPickerChangeWbsButtonIdentifier,
         duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow);
 
     var viewModel = await Navigator.Navigate<SystemPickerViewModel, ItemHierarchicalPickerListViewModel.Parameter>(parameter, options, ct);

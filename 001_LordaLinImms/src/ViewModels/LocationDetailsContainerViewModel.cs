@@ -202,7 +202,7 @@ public partial class LocationDetailsContainerViewModel : RefreshableContainerVie
 
                 // Disposing the progress handle at the end of the scope closes the progress
                 // display, even when the request throws.
-                await using var pc = await Navigator.DisplayProgressAsync(cancellationToken: ct);
+                await using var pc = await Navigator.DisplayProgressAsync(ct: ct);
                 action.Progress = pc.ViewModel.Progress;
                 // Cancellation comes from the progress view, so the user can abort the request
                 // there independently of ct.

@@ -45,7 +45,7 @@ public sealed class RecentScreensViewModel : ViewModelWithBackStack<BaseScreenPa
 
 	private async Task NavigateAsync(CancellationToken ct = default)
 	{
-		var vm = await Navigator.Navigate<RecentScreenListViewModel>(ViewPresenterOptionsProvider.GetOptions(parameter: DuplicateViewModelPolicy.Allow), ct);
+		var vm = await Navigator.Navigate<RecentScreenListViewModel>(ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
 
 		// If navigation yields no view model, Result stays pending until Dispose cancels it.
 		if (vm == null)

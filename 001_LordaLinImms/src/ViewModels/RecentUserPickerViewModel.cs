@@ -39,7 +39,7 @@ public class RecentUserPickerViewModel : ItemPickerViewModel
 
 	protected override async Task NavigateAsync(CancellationToken ct = default)
 	{
-		var options = ViewPresenterOptionsProvider.GetOptions(parameter: DuplicateViewModelPolicy.Allow);
+		var options = ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow);
 		// Gives the list a back reference to this host through the shared parameter.
 		parameter.ItemPickerViewModel = this;
 

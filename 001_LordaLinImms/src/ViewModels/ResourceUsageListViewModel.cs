@@ -133,7 +133,7 @@ public abstract partial class ResourceUsageListViewModel : ViewModel
 			{
 				Model = resourceUsageUpdateModel,
 				BackStack = AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty
-			}, ViewPresenterOptionsProvider.GetOptions(parameter: DuplicateViewModelPolicy.Allow), ct);
+			}, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
 	}
 
 	private async Task DoUpdateResourceUsageItemAsync(ResourceUsageModel model, CancellationToken ct = default)
@@ -151,6 +151,6 @@ public abstract partial class ResourceUsageListViewModel : ViewModel
 				Model = new ResourceUsageUpdateModel(model),
 				BackStack = AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty
 			},
-			ViewPresenterOptionsProvider.GetOptions(parameter: DuplicateViewModelPolicy.Allow), ct);
+			ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
 	}
 }

@@ -114,7 +114,7 @@ public sealed class ScreensViewModel : ViewModelWithBackStack<ScreensViewModel.P
             var recentScreenListVm = await Navigator.Navigate<RecentScreenListViewModel, BaseScreenParameter>(
                 new()
                 {
-                    BackStack = Navigator.GetBackStack(shouldCopy: false, static () => ImmutableStack<ViewModelBackStackEntry>.Empty),
+                    BackStack = Navigator.GetBackStack(centerFrame: false, static () => ImmutableStack<ViewModelBackStackEntry>.Empty),
                 },
                 ViewPresenterOptionsProvider.GetOptions(),
                 ct);
@@ -139,7 +139,7 @@ public sealed class ScreensViewModel : ViewModelWithBackStack<ScreensViewModel.P
             var favoriteScreenListVm = await Navigator.Navigate<FavoriteScreenListViewModel, BaseScreenParameter>(
                 new()
                 {
-                    BackStack = Navigator.GetBackStack(shouldCopy: false, static () => ImmutableStack<ViewModelBackStackEntry>.Empty),
+                    BackStack = Navigator.GetBackStack(centerFrame: false, static () => ImmutableStack<ViewModelBackStackEntry>.Empty),
                 },
                 ViewPresenterOptionsProvider.GetOptions(),
                 ct);

@@ -242,7 +242,7 @@ public sealed partial class SynchronizationMenuViewModel : ViewModelWithBackStac
 
         // The new case starts its own empty back stack. ReturnExisting brings back an editor that
         // is already open instead of opening a second one.
-        var createModalViewModel = Navigator.Navigate<CaseUpdateViewModel, BaseUpdateViewModel.Parameter>(new() { BackStack = Navigator.GetBackStack(startNewBackStack: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnExisting), ct);
+        var createModalViewModel = Navigator.Navigate<CaseUpdateViewModel, BaseUpdateViewModel.Parameter>(new() { BackStack = Navigator.GetBackStack(factory: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnExisting), ct);
 
         // Waiting here means the command does not complete until the case editor has initialized.
         await createModalViewModel.AwaitInitialization();
@@ -284,7 +284,7 @@ public sealed partial class SynchronizationMenuViewModel : ViewModelWithBackStac
         {
             return;
         }
-        await Navigator.Navigate<WhatsNewViewModel, ViewModelBackStackParameter>(new() { BackStack = Navigator.GetBackStack(startNewBackStack: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
+        await Navigator.Navigate<WhatsNewViewModel, ViewModelBackStackParameter>(new() { BackStack = Navigator.GetBackStack(factory: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
     }
 
     private async Task DoShowFeedbackAsync(CancellationToken ct = default)
@@ -292,7 +292,7 @@ public sealed partial class SynchronizationMenuViewModel : ViewModelWithBackStac
         await eventBus.PostAnalyticsEvent(GetType(), "ViewFeedback", nameof(DoShowFeedbackAsync));
         await DoCloseAsync(ct);
 
-        await Navigator.Navigate<FeedbackViewModel, ViewModelBackStackParameter>(new() { BackStack = Navigator.GetBackStack(startNewBackStack: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
+        await Navigator.Navigate<FeedbackViewModel, ViewModelBackStackParameter>(new() { BackStack = Navigator.GetBackStack(factory: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
     }
 
     private async Task DoShowUserGuideAsync(CancellationToken ct)
@@ -334,7 +334,7 @@ public sealed partial class SynchronizationMenuViewModel : ViewModelWithBackStac
         await eventBus.PostAnalyticsEvent(GetType(), "ViewSettings", nameof(DoShowSettingsAsync));
         await DoCloseAsync(ct);
 
-        await Navigator.Navigate<SettingsViewModel, ViewModelBackStackParameter>(new() { BackStack = Navigator.GetBackStack(startNewBackStack: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
+        await Navigator.Navigate<SettingsViewModel, ViewModelBackStackParameter>(new() { BackStack = Navigator.GetBackStack(factory: () => ImmutableStack<ViewModelBackStackEntry>.Empty) }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
     }
 
     private async Task DoArchiveCurrentUserProfileAsync(CancellationToken ct = default)

@@ -748,7 +748,7 @@ public sealed partial class WorkPackageListViewModel : ScreenViewModelWithContra
         };
 
         var options = ViewPresenterOptionsProvider.GetOptions(
-            presenter: null,
+            tag: null,
             accessibilityIdentifier: AppConstants.WorkPackageListWbsFilterButtonIdentifier);
 
         var modal = await Navigator.Navigate<SystemPickerViewModel, ItemHierarchicalPickerListViewModel.Parameter>(

@@ -414,7 +414,7 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
         }
 
         var email = new Microsoft.Maui.ApplicationModel.Communication.EmailMessage(AppResources.WorkTicket + " " + WorkTicket.Number, "\n\n" + UrlHelper.EntityDetailsUrl(hasUserSession, "WT", WorkTicket.SyncId.Value));
-        await EmailUtils.OpenClientAsync(Navigator, email, cancellationToken: ct);
+        await EmailUtils.OpenClientAsync(Navigator, email, ct: ct);
     }
 
     private async Task DoCopyLinkAsync(CancellationToken ct)
@@ -511,7 +511,7 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
             DisposeToken,
             WorkTicketDetailsRefreshTimeout,
             refreshMode is DetailsRefreshMode.Manual ? DetailsRefreshGateBehavior.Wait : DetailsRefreshGateBehavior.SkipIfBusy,
-            progressCt => Navigator.DisplayProgressAsync(cancellationToken: progressCt),
+            progressCt => Navigator.DisplayProgressAsync(ct: progressCt),
             async (progressController, progressCancellationToken, refreshCt, refreshStartedAt) => await DataActionExecutor.Run(async (dc, dataCt) =>
             {
                 // Pending local changes to the ticket or its parent case block the server refresh,

@@ -46,10 +46,10 @@ public sealed class WorkTicketStateUpdateDetailsListViewModel : BaseStateUpdateD
                 return;
 
             var workTicket = await GetWorkTicketAsync(dc, token) 
-                ?? throw new InvalidOperationException(nameof(workTicket));
+                ?? throw new InvalidOperationException("workTicket");
 
             var user = await dc.GetUserForContractAsync(HasUserSession, workTicket.Contract.Id, token) 
-                ?? throw new InvalidOperationException(nameof(user));
+                ?? throw new InvalidOperationException("user");
 
 
             var wtUpdateModel = await WorkTicketUpdateViewModel.GetWorkTicketUpdateModel(dc, workTicket, undoTransition, 
@@ -165,7 +165,7 @@ public sealed class WorkTicketStateUpdateDetailsListViewModel : BaseStateUpdateD
         // hiding the undo option.
         var contract = update.Wt.Contract ?? throw new InvalidOperationException($"{nameof(update)}.{nameof(update.Wt)}.{nameof(update.Wt.Contract)}");
         var user = await dc.GetUserForContractAsync(HasUserSession, contract.Id, ct)
-            ?? throw new InvalidOperationException(nameof(user));
+            ?? throw new InvalidOperationException("user");
 
         // The user must be allowed to perform the reverse transition itself, not only to update
         // the ticket.

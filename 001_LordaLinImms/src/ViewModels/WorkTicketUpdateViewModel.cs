@@ -67,7 +67,7 @@ public sealed class WorkTicketUpdateViewModel : BaseUpdateViewModel
         ct.ThrowIfCancellationRequested();
         // A case missing locally is reported as a failure; the user message suggests
         // synchronizing.
-        var @case = await GetCaseAsync(dc, WorkTicketCaseId.Value, ct) ?? throw new InvalidOperationException(nameof(@case));
+        var @case = await GetCaseAsync(dc, WorkTicketCaseId.Value, ct) ?? throw new InvalidOperationException("case");
         await DoShowWorkTicketUpdateFormAsync(dc, @case, ct);
     }
 
@@ -87,7 +87,7 @@ public sealed class WorkTicketUpdateViewModel : BaseUpdateViewModel
         ct.ThrowIfCancellationRequested();
         // The user is resolved per contract because assign and schedule permissions are
         // contract-scoped.
-        var user = await UserQueries.GetUserForContractAsync(dc, HasUserSession, @case.Contract.Id, ct) ?? throw new InvalidOperationException(nameof(user));
+        var user = await UserQueries.GetUserForContractAsync(dc, HasUserSession, @case.Contract.Id, ct) ?? throw new InvalidOperationException("user");
 
         var deviceIssues = await GetDeviceIssuesAsync(dc, @case.Id, ct);
         // Problem-category cases are flagged separately when fetching device metadata; hierarchy
@@ -353,7 +353,7 @@ public sealed class WorkTicketUpdateViewModel : BaseUpdateViewModel
             .Include(it => it.Machine).ThenInclude(it => it.DefaultInitialState)
             .Where(it => it.ContractId == contractId && it.CategoryId == categoryId)
             .Select(it => it.Machine)
-            .FirstOrDefaultAsync(ct) ?? throw new InvalidOperationException(nameof(machine));
+            .FirstOrDefaultAsync(ct) ?? throw new InvalidOperationException("machine");
         // The machine's default initial state becomes the new ticket's state; later transitions
         // are not considered when creating.
         return machine.DefaultInitialState;
@@ -471,9 +471,9 @@ public sealed class WorkTicketUpdateViewModel : BaseUpdateViewModel
         ct.ThrowIfCancellationRequested();
 
         var workTicket = await GetWorkTicketAsync(dc, EntityId.Value, ct)
-            ?? throw new InvalidOperationException(nameof(workTicket));
+            ?? throw new InvalidOperationException("workTicket");
         var user = await UserQueries.GetUserForContractAsync(dc, HasUserSession, workTicket.Contract.Id, ct)
-            ?? throw new InvalidOperationException(nameof(user));
+            ?? throw new InvalidOperationException("user");
 
         // A transition is optional; without one the form edits fields without a state change. An
         // unknown id also gives null here, with no exception.
