@@ -620,7 +620,7 @@ public sealed partial class DeviceDetailsViewModel
         if (currentModel is null || !currentModel.TerminationParentId.HasValue)
             return;
 
-        await this.analyticsManager.Add(this.GetType(), "DeviceDetailsViewShowParentDevice", nameof(ShowParentDeviceAsync), AnalyticsEventProperties.WithProperty(AnalyticsEventProperties.WithId(currentModel.SyncId, nameof(DeviceSyncEntity.SyncId)), nameof(DeviceDetailsModel.TerminationParent), currentModel.TerminationParent));
+        await this.analyticsManager.Add(this.GetType(), "DeviceDetailsViewShowParentDevice", nameof(ShowParentDeviceAsync), AnalyticsEventProperties.WithProperty(AnalyticsEventProperties.WithId(currentModel.SyncId, nameof(currentModel.SyncId)), nameof(DeviceDetailsModel.TerminationParent), currentModel.TerminationParent));
         var viewModel = new DeviceDetailsContainerViewModel.Parameter 
         { 
             EntityId = currentModel.TerminationParentId.Value, 
@@ -642,7 +642,7 @@ public sealed partial class DeviceDetailsViewModel
         if (currentModel is null || !currentModel.TerminationConnectedToId.HasValue)
             return;
 
-        await this.analyticsManager.Add(this.GetType(), "DeviceDetailsViewShowConnectedToDevice", nameof(ShowConnectedToDeviceAsync), AnalyticsEventProperties.WithProperty(AnalyticsEventProperties.WithId(currentModel.SyncId, nameof(DeviceSyncEntity.SyncId)), nameof(DeviceDetailsModel.TerminationConnectedTo), currentModel.TerminationConnectedTo));
+        await this.analyticsManager.Add(this.GetType(), "DeviceDetailsViewShowConnectedToDevice", nameof(ShowConnectedToDeviceAsync), AnalyticsEventProperties.WithProperty(AnalyticsEventProperties.WithId(currentModel.SyncId, nameof(currentModel.SyncId)), nameof(DeviceDetailsModel.TerminationConnectedTo), currentModel.TerminationConnectedTo));
         var viewModel = new DeviceDetailsContainerViewModel.Parameter 
         { 
             EntityId = currentModel.TerminationConnectedToId.Value, 
@@ -738,7 +738,7 @@ public sealed partial class DeviceDetailsViewModel
         var deviceId = this.DeviceId;
         // A ParentDeviceContainer must already be set before a refresh. It is dereferenced here
         // without a null check.
-        var container = this.ParentDeviceContainer!;
+        var container = this.ParentDeviceContainer!.Value;
         var drawingId = container.DrawingId;
 
         // The cached list is reused only when the same device and the same selected drawing were
@@ -790,14 +790,14 @@ public sealed partial class DeviceDetailsViewModel
         // DeviceContainer is rebuilt with the new drawing's id, SyncId and name, and every system
         // field is kept. A later refresh therefore sees the chosen drawing.
         this.ParentDeviceContainer = new DeviceContainer(
-            this.ParentDeviceContainer!.SystemId,
-            this.ParentDeviceContainer.SystemSyncId,
-            this.ParentDeviceContainer.SystemName,
-            this.ParentDeviceContainer.HasDrawings,
+            this.ParentDeviceContainer!.Value.SystemId,
+            this.ParentDeviceContainer.Value.SystemSyncId,
+            this.ParentDeviceContainer.Value.SystemName,
+            this.ParentDeviceContainer.Value.HasDrawings,
             drawing.Id,
             drawing.SyncId,
             drawing.Name,
-            this.ParentDeviceContainer.AllowDefaultSystem);
+            this.ParentDeviceContainer.Value.AllowDefaultSystem);
 
         if (this.DrawingListModel is null)
             return;
@@ -834,11 +834,12 @@ public sealed partial class DeviceDetailsViewModel
         if (deviceQuery is null)
             return null;
 
-        var deviceDetailsModel = await new GetDeviceDetailsModelAction(
-            this.DeviceId,
-            this.hasUserSession,
-            fileManager
-        )
+        var deviceDetailsModel = await new GetDeviceDetailsModelAction
+        {
+            DeviceId = this.DeviceId,
+            HasUserSession = this.hasUserSession,
+            FileManager = fileManager
+        }
         .Execute(dc, ct);
 
         return (deviceDetailsModel, deviceQuery.HasParent, deviceQuery.HasLocation);

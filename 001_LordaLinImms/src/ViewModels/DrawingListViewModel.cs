@@ -231,7 +231,7 @@ public sealed partial class DrawingListViewModel : SearchableBaseScreenViewModel
         await EventBus.Post(new DeviceContainerDisplayEvent(new DeviceContainer(ScreenParameter.DeviceContainer.SystemId,
             ScreenParameter.DeviceContainer.SystemSyncId,
             ScreenParameter.DeviceContainer.SystemName, ScreenParameter.DeviceContainer.HasDrawings,
-            AllowDefaultSystem: ScreenParameter.DeviceContainer.AllowDefaultSystem), GetType()));
+            allowDefaultSystem: ScreenParameter.DeviceContainer.AllowDefaultSystem), GetType()));
     }
 
     private async Task UpdateLocationHierarchy(DbContext dc, CancellationToken ct)
