@@ -368,7 +368,7 @@ public partial class DeviceAssetTransitionFormViewModel : LockableSaveButtonView
                 await deviceActionManager.CreateDeviceAssetUpdate(Model, ct);
             }
 
-            // clearModel is true only on a successful save. The close callback runs the navigator
+            // The dirty check is overridden only on a successful save. The close callback runs the navigator
             // close only on Android phones.
             await deviceAssetTransitionViewModel.CloseIfNotDirty(() =>
             {
@@ -376,7 +376,7 @@ public partial class DeviceAssetTransitionFormViewModel : LockableSaveButtonView
                 {
                     Navigator.Close(this).RunAndForget();
                 }
-            }, clearModel: true, ct: ct);
+            }, overrideCheck: true, ct: ct);
         }, ct);
 
     }

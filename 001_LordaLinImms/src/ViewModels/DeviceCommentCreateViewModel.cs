@@ -93,7 +93,7 @@ public sealed partial class DeviceCommentCreateViewModel
             await deviceActionManager.CreateDeviceUpdate(Model, null, ViewPresenterOptionsProvider.GetOptions(), ct);
             // ignoreChanges lets the form close after a successful save even though the model is
             // modified.
-            await CloseIfNotDirty(ignoreChanges: true, ct: ct);
+            await CloseIfNotDirty(overrideCheck: true, ct: ct);
         }
     }
 

@@ -92,7 +92,7 @@ public sealed class DeviceDetailsPendingWorkViewModel : BaseDetailsPendingWorkVi
 
     /// <inheritdoc/>
     protected override Task DoShowTaskClickedAsync(
-        (long TaskId, System.Drawing.Point ButtonLocation) @params, CancellationToken ct)
+        (long TaskId, Point ButtonLocation) @params, CancellationToken ct)
     {
         return deviceTaskActionManager.ShowTask(@params.TaskId, BackStack, @params.ButtonLocation, ct);
     }
@@ -106,7 +106,7 @@ public sealed class DeviceDetailsPendingWorkViewModel : BaseDetailsPendingWorkVi
     }
 
     /// <inheritdoc/>
-    protected override Task DoShowOptionalTasksAsync(System.Drawing.Point buttonLocation, CancellationToken ct)
+    protected override Task DoShowOptionalTasksAsync(Point buttonLocation, CancellationToken ct)
     {
         // Model must already be loaded for OptionalTasks to be read. Only on Android phones is the
         // back stack carried over; everywhere else the optional tasks view starts with an empty
@@ -127,6 +127,6 @@ public sealed class DeviceDetailsPendingWorkViewModel : BaseDetailsPendingWorkVi
     {
         // Point.Empty is passed because no button location is available when the view is opened
         // from code instead of from a tap.
-        return ShowTaskCommand.Execute((taskId, System.Drawing.Point.Empty)).ToTask(ct);
+        return ShowTaskCommand.Execute((taskId, Point.Empty)).ToTask(ct);
     }
 }

@@ -39,8 +39,8 @@ public sealed partial class FeedbackViewModel : FormViewModelWithLockableSaveBut
 		this.formAutoSaveManager = formAutoSaveManager ?? throw new ArgumentNullException(nameof(formAutoSaveManager));
 		// SynchronizedTaskNoWait wraps both commands; a tap while one is already running is
 		// expected to be dropped rather than queued.
-		SaveCommand = ReactiveCommand.CreateFromTask(SynchronizedTaskNoWait(SaveAsync));
-		CloseCommand = ReactiveCommand.CreateFromTask(SynchronizedTaskNoWait(CloseAsync));
+		SaveCommand = ReactiveCommand.CreateFromTask(FuncDecorator.SynchronizedTaskNoWait(SaveAsync));
+		CloseCommand = ReactiveCommand.CreateFromTask(FuncDecorator.SynchronizedTaskNoWait(CloseAsync));
 	}
 
 	protected override void OnActivated(CompositeDisposable disposables) {
@@ -113,7 +113,7 @@ public sealed partial class FeedbackViewModel : FormViewModelWithLockableSaveBut
 					return;
 				}
 			}
-			await CloseIfNotDirty(closeBehavior: true, ct: ct);
+			await CloseIfNotDirty(overrideCheck: true, ct: ct);
 		} catch (OperationCanceledException) {
 		} catch (Exception ex) {
 			Logger.LogError(ex, "Failed to save feedback");

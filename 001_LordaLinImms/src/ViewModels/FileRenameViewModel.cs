@@ -33,8 +33,8 @@ public sealed partial class FileRenameViewModel : FormViewModel<FileRenameViewMo
 	public ReactiveCommand<Unit, Unit> CloseCommand { get; }
 
 	public FileRenameViewModel(IViewModelNavigator navigator, IAnalyticsManager analyticsManager, IMessagePresenter messagePresenter) : base(navigator, analyticsManager, messagePresenter) {
-		SaveCommand = ReactiveCommand.CreateFromTask(SynchronizedTaskNoWait(DoSaveAsync));
-		CloseCommand = ReactiveCommand.CreateFromTask(SynchronizedTaskNoWait(DoCloseAsync));
+		SaveCommand = ReactiveCommand.CreateFromTask(FuncDecorator.SynchronizedTaskNoWait(DoSaveAsync));
+		CloseCommand = ReactiveCommand.CreateFromTask(FuncDecorator.SynchronizedTaskNoWait(DoCloseAsync));
 	}
 
 	public override Task Initialize(CancellationToken ct = default) {
@@ -76,7 +76,7 @@ public sealed partial class FileRenameViewModel : FormViewModel<FileRenameViewMo
 		// the view open.
 		result.SetResult(Model.FileName);
 		Logger.LogInformation("Old file name: {OldFileName}, new file name: {FileName}", fileName, Model.FileName);
-		await CloseIfNotDirty(closeBehavior: true, ct: ct);
+		await CloseIfNotDirty(overrideCheck: true, ct: ct);
 	}
 
 	private async Task DoCloseAsync(CancellationToken ct = default) {

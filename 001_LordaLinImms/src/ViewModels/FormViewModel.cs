@@ -37,7 +37,7 @@ public abstract class FormViewModel<TParameter> : ViewModelWithBackStack<TParame
     /// ifNotCanceledAction runs only when the close goes ahead, and always before the window
     /// closes, so a result is set while the view model is still alive.
     /// </summary>
-    public async Task CloseIfNotDirty(Action ifNotCanceledAction, bool overrideCheck = false, CancellationToken ct = default)
+    public async Task CloseIfNotDirty(Action? ifNotCanceledAction = null, bool overrideCheck = false, CancellationToken ct = default)
     {
         if (overrideCheck || !IsFormDirty())
         {

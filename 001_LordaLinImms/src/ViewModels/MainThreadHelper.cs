@@ -12,4 +12,7 @@ public static class MainThreadHelper
 {
 	public static Task<T> RunOnMainThreadAsync<T>(Func<T> func)
 		=> Observable.Start(func, RxApp.MainThreadScheduler).ToTask();
+
+	public static Task RunOnMainThreadAsync(Action action)
+		=> Observable.Start(action, RxApp.MainThreadScheduler).ToTask();
 }

@@ -80,21 +80,21 @@ namespace LordaLin.Imms.ViewModels
             // These three commands can run only while CanSave is true. The value is observed on
             // the main thread because it drives UI state.
             ShowFormSaveCommand = ReactiveCommand.CreateFromTask(
-                this.SynchronizedTaskNoWait(ShowFormSaveAsync),
+                FuncDecorator.SynchronizedTaskNoWait(ShowFormSaveAsync),
                 this.WhenAnyValue(vm => vm.CanSave).ObserveOn(RxApp.MainThreadScheduler));
-            CompleteFormCommand = ReactiveCommand.CreateFromTask(this.SynchronizedTaskNoWait(CompleteFormAsync));
-            UnableToPerformFormCommand = ReactiveCommand.CreateFromTask(this.SynchronizedTaskNoWait(UnableToPerformFormAsync));
-            SaveFormCommand = ReactiveCommand.CreateFromTask(this.SynchronizedTaskNoWait(SaveFormAsync));
-            ClearFormCommand = ReactiveCommand.CreateFromTask(this.SynchronizedTaskNoWait(ClearFormAsync));
-            CopyFromPreviousCommand = ReactiveCommand.CreateFromTask(this.SynchronizedTaskNoWait(CopyFromPreviousAsync));
-            ResetFormCommand = ReactiveCommand.CreateFromTask(this.SynchronizedTaskNoWait(ResetFormAsync));
-            PauseFormCommand = ReactiveCommand.CreateFromTask(this.SynchronizedTaskNoWait(PauseFormAsync));
-            ResumeFormCommand = ReactiveCommand.CreateFromTask(this.SynchronizedTaskNoWait(ResumeFormAsync));
+            CompleteFormCommand = ReactiveCommand.CreateFromTask(FuncDecorator.SynchronizedTaskNoWait(CompleteFormAsync));
+            UnableToPerformFormCommand = ReactiveCommand.CreateFromTask(FuncDecorator.SynchronizedTaskNoWait(UnableToPerformFormAsync));
+            SaveFormCommand = ReactiveCommand.CreateFromTask(FuncDecorator.SynchronizedTaskNoWait(SaveFormAsync));
+            ClearFormCommand = ReactiveCommand.CreateFromTask(FuncDecorator.SynchronizedTaskNoWait(ClearFormAsync));
+            CopyFromPreviousCommand = ReactiveCommand.CreateFromTask(FuncDecorator.SynchronizedTaskNoWait(CopyFromPreviousAsync));
+            ResetFormCommand = ReactiveCommand.CreateFromTask(FuncDecorator.SynchronizedTaskNoWait(ResetFormAsync));
+            PauseFormCommand = ReactiveCommand.CreateFromTask(FuncDecorator.SynchronizedTaskNoWait(PauseFormAsync));
+            ResumeFormCommand = ReactiveCommand.CreateFromTask(FuncDecorator.SynchronizedTaskNoWait(ResumeFormAsync));
             ShowCasesCommand = ReactiveCommand.CreateFromTask(
-                this.SynchronizedTaskNoWait(ShowCasesAsync),
+                FuncDecorator.SynchronizedTaskNoWait(ShowCasesAsync),
                 this.WhenAnyValue(vm => vm.CanSave).ObserveOn(RxApp.MainThreadScheduler));
             ShowFormDataActionsCommand =ReactiveCommand.CreateFromTask(
-                this.SynchronizedTaskNoWait(ShowFormDataActionsAsync),
+                FuncDecorator.SynchronizedTaskNoWait(ShowFormDataActionsAsync),
                 this.WhenAnyValue(vm => vm.CanSave).ObserveOn(RxApp.MainThreadScheduler));
             // Close is not synchronized, so it can run while another command is running.
             CloseCommand = ReactiveCommand.CreateFromTask(CloseAsync);

@@ -59,7 +59,7 @@ public sealed class WorkTicketDetailsPendingWorkViewModel : BaseDetailsPendingWo
         }, options: ViewPresenterOptionsProvider.GetOptions(), ct: ct);
     }
 
-    protected override async Task DoShowTaskClickedAsync((long taskId, System.Drawing.Point withFormButtonLocation) @params, CancellationToken ct)
+    protected override async Task DoShowTaskClickedAsync((long taskId, Point withFormButtonLocation) @params, CancellationToken ct)
     {
         // A task id that is not in the loaded model is ignored without error, which covers a tap
         // that arrives after the model has been reloaded.
@@ -97,7 +97,7 @@ public sealed class WorkTicketDetailsPendingWorkViewModel : BaseDetailsPendingWo
                 duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct: ct);
     }
 
-    protected override Task DoShowOptionalTasksAsync(System.Drawing.Point buttonLocation, CancellationToken ct)
+    protected override Task DoShowOptionalTasksAsync(Point buttonLocation, CancellationToken ct)
     {
         return Navigator.Navigate<WorkTicketOptionalTasksViewModel, BaseOptionalTasksViewModel.Parameter>(new BaseOptionalTasksViewModel.Parameter
         {
