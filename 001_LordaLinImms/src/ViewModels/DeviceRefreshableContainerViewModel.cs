@@ -13,6 +13,7 @@ using Microsoft.Extensions.Logging;
 using Models;
 using Sentry;
 using Utilities;
+using Task = System.Threading.Tasks.Task;
 
 /// <summary>
 /// Refreshes one device from the server, covering pending local updates, re-authentication and

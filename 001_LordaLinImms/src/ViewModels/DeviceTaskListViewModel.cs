@@ -466,7 +466,7 @@ public sealed partial class DeviceTaskListViewModel
     /// </summary>
     protected override void UpdateFilterLocalIds()
     {
-        ScreenParameter.LocalFilters = new()
+        ScreenParameter.LocalFilters = new Dictionary<string, ISet<long>>()
         {
             {"Contract", ContractIds},
             {"Status", taskStateIds.Select(it => (long)it).ToHashSet()},

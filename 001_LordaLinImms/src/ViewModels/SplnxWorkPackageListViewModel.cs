@@ -270,7 +270,7 @@ public sealed partial class SplnxWorkPackageListViewModel :
         await this.dataActionExecutor.Run(async (dc, ct) =>
         {
             var states = await CaseQueries.GetSrStatesAsync(dc, [], this.categoryTypes, ct);
-            items = states.Select(it => new PickerItem(it.Id, it.Name, color: it.Color.ToArgbColor())).ToList();
+            items = states.Select(it => new PickerItem(it.Id, it.Name, null, it.Color.ToArgbColor())).ToList();
             defaultIds = GetDefaultSelectedStateIds(states);
         }, ct);
 

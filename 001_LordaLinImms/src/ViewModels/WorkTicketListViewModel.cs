@@ -700,7 +700,7 @@ public sealed partial class WorkTicketListViewModel : ScreenViewModelWithContrac
 
             if (selectedScheduledDate != null)
             {
-                scheduledDate = selectedScheduledDate.Value.Parse();
+                scheduledDate = (ScheduledDate)selectedScheduledDate.Value;
             }
 
             var dueDateSelection = ScreenParameter.Filters.GetOrDefault(DueDateKey, _ => null);
@@ -754,7 +754,7 @@ public sealed partial class WorkTicketListViewModel : ScreenViewModelWithContrac
             ScreenParameter.SidebarId = await GetSelectedWorkTicketSyncId(dc, SelectedEntityId, ct);
             // Local ids are stored as sync ids so the saved filters match rows again after a
             // resync. Date filters are stored as their enum values.
-            ScreenParameter.Filters = new()
+            ScreenParameter.Filters = new Dictionary<string, ISet<long>>()
             {
                 { ContractKey, (await IdToSyncIdConverter.GetSyncIds<Contract>(dc, ContractIds, ct)).ToHashSet() },
                 { CategoryKey, (await IdToSyncIdConverter.GetSyncIds<SRCategory>(dc, srCategoryIds, ct)).ToHashSet() },
@@ -774,7 +774,7 @@ public sealed partial class WorkTicketListViewModel : ScreenViewModelWithContrac
 
     protected override void UpdateFilterLocalIds()
     {
-        ScreenParameter.LocalFilters = new()
+        ScreenParameter.LocalFilters = new Dictionary<string, ISet<long>>()
         {
             { ContractKey, ContractIds },
             { CategoryKey, srCategoryIds },
@@ -1206,7 +1206,7 @@ public sealed partial class WorkTicketListViewModel : ScreenViewModelWithContrac
             var wtStates = await WorkTicketQueries.GetWtStatesAsync(dc, ContractIds, ct);
 
             items = wtStates
-                .Select(it => new ItemPickerListViewModel.PickerItem(it.Id, it.Name, Color: it.Color.ToArgbColor()))
+                .Select(it => new ItemPickerListViewModel.PickerItem(it.Id, it.Name, null, it.Color.ToArgbColor()))
                 .ToList();
 
             defaultIds = GetDefaultSelectedStateIds(wtStates);
