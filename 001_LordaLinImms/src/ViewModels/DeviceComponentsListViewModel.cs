@@ -18,8 +18,8 @@ public partial class DeviceComponentsListViewModel : ViewModelWithBackStack<Devi
     private readonly IAnalyticsManager analyticsManager;
     private readonly IMessagePresenter messagePresenter;
 
-    private readonly SourceList<DeviceListModel> components = [];
-    private readonly SourceList<Segment> filterSegments = [];
+    private readonly SourceList<DeviceListModel> components = new();
+    private readonly SourceList<Segment> filterSegments = new();
     private readonly BehaviorSubject<bool> canExecuteCommands = new(true);
     private readonly Lock refreshRequestLock = new();
     private string? filterText;
@@ -341,7 +341,7 @@ public partial class DeviceComponentsListViewModel : ViewModelWithBackStack<Devi
         IReadOnlyList<DeviceListModel> deviceListModels = segment.Value switch
         {
             DeviceState deviceState => model.Components.Items.Where(it => it.State.Id == deviceState.Id).ToList(),
-            _ => model.Components.Items
+            _ => model.Components.Items.ToList()
         };
 
         (this as IIsSelectable).UpdateAllSelectableIds([.. deviceListModels.Select(componentModel => componentModel.Id)]);

@@ -92,9 +92,9 @@ public sealed class DeviceDetailsPendingWorkViewModel : BaseDetailsPendingWorkVi
 
     /// <inheritdoc/>
     protected override Task DoShowTaskClickedAsync(
-        (long TaskId, Point ButtonLocation) @params, CancellationToken ct)
+        (long EntityId, Point ButtonLocation) @params, CancellationToken ct)
     {
-        return deviceTaskActionManager.ShowTask(@params.TaskId, BackStack, @params.ButtonLocation, ct);
+        return deviceTaskActionManager.ShowTask(@params.EntityId, BackStack, @params.ButtonLocation, ct);
     }
 
     /// <inheritdoc/>
@@ -125,8 +125,8 @@ public sealed class DeviceDetailsPendingWorkViewModel : BaseDetailsPendingWorkVi
     /// <returns>A task that represents the operation.</returns>
     public Task ShowTaskAsync(long taskId, CancellationToken ct = default)
     {
-        // Point.Empty is passed because no button location is available when the view is opened
+        // A default Point is passed because no button location is available when the view is opened
         // from code instead of from a tap.
-        return ShowTaskCommand.Execute((taskId, Point.Empty)).ToTask(ct);
+        return ShowTaskCommand.Execute((taskId, default(Point))).ToTask(ct);
     }
 }

@@ -59,18 +59,18 @@ public class DeviceGoToContainerViewModel : DeviceContainerViewModel<DeviceGoToC
         // The children load from their own DeviceId, so each must get the ID here before it
         // refreshes; an ID of zero or less leaves the drawing list empty.
         DeviceDrawingListViewModel.DeviceId = parameter.DeviceId;
-        // The container is optional and is passed unchanged to each child, null included.
-        DeviceDrawingListViewModel.ParentDeviceContainer = parameter.ParentDeviceContainer;
+        // The container is optional and is passed to each child; a missing one becomes DeviceContainer.Default.
+        DeviceDrawingListViewModel.ParentDeviceContainer = parameter.ParentDeviceContainer ?? DeviceContainer.Default;
         // Only the drawing list gets the selection callback, because it is invoked when a drawing
         // is opened.
         DeviceDrawingListViewModel.OnDrawingSelected = parameter.OnDrawingSelected;
 
         DeviceParentHierarchyViewModel.DeviceId = parameter.DeviceId;
-        DeviceParentHierarchyViewModel.ParentDeviceContainer = parameter.ParentDeviceContainer;
+        DeviceParentHierarchyViewModel.ParentDeviceContainer = parameter.ParentDeviceContainer ?? DeviceContainer.Default;
         DeviceParentHierarchyViewModel.BackStack = backStack;
 
         DeviceLocationHierarchyViewModel.DeviceId = parameter.DeviceId;
-        DeviceLocationHierarchyViewModel.ParentDeviceContainer = parameter.ParentDeviceContainer;
+        DeviceLocationHierarchyViewModel.ParentDeviceContainer = parameter.ParentDeviceContainer ?? DeviceContainer.Default;
     }
 
     /// <summary>

@@ -77,7 +77,7 @@ public sealed partial class DrawingItemsTabContainerViewModel :
         CurrentTabPosition = position;
         // Writes the tab back into the request parameter so the chosen tab is restored when this
         // view model is rebuilt from the back stack.
-        ViewModelRequest.Parameter.TabPosition = position;
+        ((Parameter)ViewModelRequest.Parameter).TabPosition = position;
     }
 
     private async Task InitializeAttachedViewModelsAsync(CancellationToken ct)

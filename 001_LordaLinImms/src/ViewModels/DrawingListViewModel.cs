@@ -565,14 +565,14 @@ public sealed partial class DrawingListViewModel : SearchableBaseScreenViewModel
 
     private async Task OnDrawingClick((int, int) item, CancellationToken ct)
     {
-        if (item.Item1 < 0 || item.Item1 >= filteredDrawings.Items.Count) return;
+        if (item.Item1 < 0 || item.Item1 >= filteredDrawings.Items.Count()) return;
         var drawingSet = filteredDrawings.Items.ElementAt(item.Item1);
         await OnDrawingSetDrawingClick((drawingSet, item.Item2), ct);
     }
 
     private async Task OnDrawingSetDrawingClick((SetListModelBase, int) item, CancellationToken ct)
     {
-        if (item.Item2 < 0 || item.Item2 >= item.Item1.SetListItemModels.Items.Count) return;
+        if (item.Item2 < 0 || item.Item2 >= item.Item1.SetListItemModels.Items.Count()) return;
 
         // The flag is never cleared here, so later search-query events are ignored by this screen
         // once a drawing has been opened.

@@ -68,7 +68,7 @@ public sealed partial class FileRenameViewModel : FormViewModel<FileRenameViewMo
 		Dictionary<string, string> analyticsDictionary = new() {
 			{ "FileRenameModelHadErrors", modelHasErrors ? AppResources.YesInternal : AppResources.NoInternal }
 		};
-		await AnalyticsManager.Add(GetType(), "SaveFileRenameView", analyticsDictionary: analyticsDictionary);
+		await AnalyticsManager.Add(GetType(), "SaveFileRenameView", eventProperties: analyticsDictionary);
 		if (modelHasErrors) {
 			return;
 		}

@@ -52,7 +52,7 @@ public sealed partial class FollowupCaseViewModel : ViewModelWithBackStack<Follo
 	}
 
 	private async Task SelectCaseAsync(TaskCaseListModel model, CancellationToken ct = default) {
-		await analyticsManager.Add(GetType(), "FollowUpCaseViewSelectCase", AnalyticsEventProperties.WithId(model.SyncId));
+		await analyticsManager.Add(GetType(), "FollowUpCaseViewSelectCase", eventProperties: AnalyticsEventProperties.WithId(model.SyncId));
 		// SetResult throws if Result is already completed, so a second choice after the first one
 		// fails.
 		result.SetResult(model.Id);

@@ -12,7 +12,7 @@ public sealed class WorkTicketDetailsCompletedWorkViewModel(IViewModelNavigator 
         {
             CompletedTasks = (await dc.Set<WTFormTask>().GetDetails()
                 .Where(it => it.WtId == (long?)EntityId
-                    && it.Status == (int?)Client.TaskStatus.Completed)
+                    && it.Status == Client.TaskStatus.Completed)
                 .AsNoTracking()
                 .ToArrayAsync(ct))
             .Select(it => it.ToTaskModel(true))
@@ -20,12 +20,12 @@ public sealed class WorkTicketDetailsCompletedWorkViewModel(IViewModelNavigator 
         };
     }
 
-    protected override async Task HandleTaskClickedAsync((TaskModel TaskModel, Point Location) @params, CancellationToken ct)
+    protected override async Task HandleTaskClickedAsync((TaskModel task, System.Drawing.Point buttonCoordinates) @params, CancellationToken ct)
     {
         var metadata = new Dictionary<string, string>()
         {
             { "WorkTicketId", EntityId.ToString() },
-            { "WorkTicketFormTaskId", @params.TaskModel.Id.ToString() }
+            { "WorkTicketFormTaskId", @params.task.Id.ToString() }
         };
         // Analytics is fire-and-forget so a slow or failing record never delays opening the task.
         AnalyticsManager.Add(GetType(), "WorkTicketDetailsCompletedWorkTaskClicked", "HandleTaskClickedAsync", metadata)
@@ -38,11 +38,11 @@ public sealed class WorkTicketDetailsCompletedWorkViewModel(IViewModelNavigator 
                 new BaseFormTaskDetailsViewModel.Parameter()
                 {
                     EntityId = EntityId,
-                    FormTaskId = @params.TaskModel.Id,
-                    FormButtonLocation = @params.Location,
+                    FormTaskId = @params.task.Id,
+                    FormButtonLocation = @params.buttonCoordinates,
                     BackStack = AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty
                 },
-                ViewPresenterOptionsProvider.GetOptions(null, @params.TaskModel.Id.GetTaskAccessibilityIdentifier(), DuplicateViewModelPolicy.Allow),
+                ViewPresenterOptionsProvider.GetOptions(null, @params.task.Id.GetTaskAccessibilityIdentifier(), DuplicateViewModelPolicy.Allow),
                 ct);
     }
 }

@@ -44,7 +44,7 @@ public sealed class WorkTicketDetailsPendingWorkViewModel : BaseDetailsPendingWo
             .Add(GetType(),
                 "WorkTicketDetailsPendingWorkViewHandleCreateUpdateClicked",
                 nameof(HandleCreateUpdateClickedAsync),
-                properties: AnalyticsEventProperties.
+                eventProperties: AnalyticsEventProperties.
                     WithId(Model.EntitySyncId, "SyncId")
                     .WithId(transitionId, "WorKTicketUpdateTransitionId")
             )
@@ -59,11 +59,11 @@ public sealed class WorkTicketDetailsPendingWorkViewModel : BaseDetailsPendingWo
         }, options: ViewPresenterOptionsProvider.GetOptions(), ct: ct);
     }
 
-    protected override async Task DoShowTaskClickedAsync((long taskId, Point withFormButtonLocation) @params, CancellationToken ct)
+    protected override async Task DoShowTaskClickedAsync((long EntityId, Point ButtonLocation) @params, CancellationToken ct)
     {
         // A task id that is not in the loaded model is ignored without error, which covers a tap
         // that arrives after the model has been reloaded.
-        var task = Model.Tasks.FirstOrDefault(it => it.Id == @params.taskId);
+        var task = Model.Tasks.FirstOrDefault(it => it.Id == @params.EntityId);
         if (task is null)
         {
             return;
@@ -78,9 +78,9 @@ public sealed class WorkTicketDetailsPendingWorkViewModel : BaseDetailsPendingWo
         }
 
         await workTicketFormTaskActionManager.
-            ShowTask(@params.taskId,
+            ShowTask(@params.EntityId,
                         AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty,
-                        formButtonLocation: @params.withFormButtonLocation,
+                        formButtonLocation: @params.ButtonLocation,
                         ct);
     }
 
