@@ -10,6 +10,7 @@ using ReactiveUI;
 
 namespace LordaLin.Imms.ViewModels
 {
+using Point = System.Drawing.Point;
 public abstract class ItemHierarchicalPickerViewModel : ViewModel, IViewModel<ItemHierarchicalPickerListViewModel.Parameter, HashSet<long>>
 {
     protected ItemHierarchicalPickerViewModel(IViewModelNavigator navigator)

@@ -260,7 +260,7 @@ public partial class ItemPickerListViewModel : ViewModelWithBackStack<ItemPicker
 			.ObserveOn(RxApp.MainThreadScheduler)
 			.Subscribe(_ =>
 			{
-				_ = UpdateItemList(DisposeToken).RunAndForget();
+				UpdateItemList(DisposeToken).RunAndForget();
 			}).DisposeWith(disposables);
 	}
 

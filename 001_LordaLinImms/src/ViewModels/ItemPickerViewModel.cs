@@ -16,7 +16,7 @@ public class ItemPickerViewModel : ViewModelWithBackStack<ItemPickerListViewMode
     readonly TaskCompletionSource<HashSet<long>> result = new(TaskCreationOptions.RunContinuationsAsynchronously);
     public override Task<HashSet<long>> Result => result.Task;
 
-    public System.Drawing.Point PickerButtonLocation => parameter.PickerButtonLocation;
+    public Point PickerButtonLocation => parameter.PickerButtonLocation;
 
     public ItemPickerViewModel([NotNull] IViewModelNavigator navigator)
         : base(navigator)

@@ -993,7 +993,7 @@ public sealed partial class LoginViewModel : ViewModel, IViewModelWithRequest
                 {
                     ThrowIfLoginObsolete(uri, ct);
                     logger.LogError(ex, "Failed OAuth Login");
-                    _ = CrashHelper.TrackError(ex);
+                    CrashHelper.TrackError(ex);
                     loginResult = new LoginResult("Failed OAuth Login", ex.Message);
                 }
 
@@ -1260,7 +1260,7 @@ public sealed partial class LoginViewModel : ViewModel, IViewModelWithRequest
             authProviderReadinessUri == uri &&
             authProviderRefreshTokenSource is { IsCancellationRequested: false } &&
             (!authProviderReadiness.IsCompleted ||
-             authProviderReadiness is { Status: TaskStatus.RanToCompletion, Result: true }))
+             authProviderReadiness is { Status: System.Threading.Tasks.TaskStatus.RanToCompletion, Result: true }))
         {
             logger.LogInformation(LoginDiagnosticLog.DetailEvent,
                 "Provider preparation reused: completed={Completed} server={Server}",

@@ -485,7 +485,7 @@ namespace LordaLin.Imms.ViewModels
             {
                 // The error message is fire-and-forget so the method can log and return without
                 // waiting for the user.
-                TaskExtensions.RunAndForget(Navigator.NavigateMessage(AppResources.UnknownErrorOccurredPleaseTryAgain, ct: ct));
+                Utilities.TaskExtensions.RunAndForget(Navigator.NavigateMessage(AppResources.UnknownErrorOccurredPleaseTryAgain, ct: ct));
                 Logger.LogError("{ViewModel} == null", nameof(viewModel));
                 return;
             }

@@ -39,7 +39,7 @@ public sealed class WorkTicketDetailsCompletedWorkViewModel(IViewModelNavigator 
                 {
                     EntityId = EntityId,
                     FormTaskId = @params.task.Id,
-                    FormButtonLocation = @params.buttonCoordinates,
+                    FormButtonLocation = new Point(@params.buttonCoordinates.X, @params.buttonCoordinates.Y),
                     BackStack = AppDeviceIdiom.IsAndroidPhone ? BackStack : ImmutableStack<ViewModelBackStackEntry>.Empty
                 },
                 ViewPresenterOptionsProvider.GetOptions(null, @params.task.Id.GetTaskAccessibilityIdentifier(), DuplicateViewModelPolicy.Allow),
