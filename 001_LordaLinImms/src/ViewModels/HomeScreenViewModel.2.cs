@@ -892,7 +892,6 @@ public sealed partial class HomeScreenViewModel : BaseScreenViewModel<HomeScreen
         new HashSet<long> { WorkPackageFilterUserId },
         string.Empty,
         string.Empty,
-        prependTypeName: false,
         ct: ct);
 
     CurrentFilterUserName = title;

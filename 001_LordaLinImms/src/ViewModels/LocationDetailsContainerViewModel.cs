@@ -59,7 +59,7 @@ public partial class LocationDetailsContainerViewModel : RefreshableContainerVie
         LocationDetailsCustomFieldsViewModel = this.NewAttached<LocationDetailsCustomFieldsViewModel>();
 
         EditLocationCommand = LockableReactiveCommand.CreateFromTask(DoEditLocationAsync,
-            this.WhenAnyValue(vm => vm.CanEditLocation, canEditLocation => canEditLocation).ObserveOn(RxApp.MainThreadScheduler));
+            this.WhenAnyValue(vm => vm.CanEditLocation).ObserveOn(RxApp.MainThreadScheduler));
         RefreshCommand = ReactiveCommand.CreateFromTask(DoRefreshLocationAsync);
 
         IsTitleCopyable = true;

@@ -41,7 +41,7 @@ public sealed class LocationPickerListViewModel(IDataActionExecutor dataActionEx
         SelectionSummary summary = base.GetSelectionSummary(range, entityWithId);
         // Single-value mode compares only this id. Otherwise an empty descendant range, meaning
         // the location is not in the filtered tree, also counts as selected.
-        summary.IsSelected = IsSingleValue ? SelectedIds.Contains(entityWithId.Id) : range.Count == 0 || summary.IsSelected;
+        summary = summary with { IsSelected = IsSingleValue ? SelectedIds.Contains(entityWithId.Id) : range.Count == 0 || summary.IsSelected };
         return summary;
     }
 

@@ -45,8 +45,8 @@ public class ProblemCausePickerListViewModel : ItemHierarchicalPickerListViewMod
         return new PickerItem(
             id: problemCause.Id,
             name: ResolvePickerItemName(problemCause, selectionSummary),
-            count: problemCause.Children.Count(IsValidItem),
-            isLeaf: !IsOnlyLeafItemSelectable || !problemCause.Children.Any(IsValidItem),
+            childrenCount: problemCause.Children.Count(IsValidItem),
+            canBeSelected: !IsOnlyLeafItemSelectable || !problemCause.Children.Any(IsValidItem),
             isSelected: selectionSummary.IsSelected,
             isParentOnlySelected: selectionSummary.IsParentOnlySelected,
             isPartialSelected: selectionSummary.IsPartialSelected, IsSingleValue);

@@ -262,7 +262,7 @@ public partial class SearchResultsViewModel :
 
         // A single full match among devices, or failing that among cases, is opened automatically
         // once the view is created. Devices take priority over cases.
-        autoSelectedEntity = allSearchModels.Items.OfType<DeviceSearchListModel>()
+        autoSelectedEntity = (BaseSearchListModel?)allSearchModels.Items.OfType<DeviceSearchListModel>()
                                  .SingleFullyMatching(ScreenParameter.SearchQuery)
                              ?? allSearchModels.Items.OfType<CaseSearchListModel>()
                                  .SingleFullyMatching(ScreenParameter.SearchQuery);

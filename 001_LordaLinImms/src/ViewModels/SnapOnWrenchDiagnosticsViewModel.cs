@@ -370,8 +370,8 @@ public sealed partial class SnapOnWrenchDiagnosticsViewModel : ViewModel
             !await confirmationPresenter.Confirm(
                 AppResources.ClearDiagnosticDataTitle,
                 AppResources.ClearDiagnosticDataMessage,
-                accept: AppResources.Clear,
-                cancel: AppResources.Cancel,
+                confirmText: AppResources.Clear,
+                cancelText: AppResources.Cancel,
                 ct: ct))
         {
             return;

@@ -119,7 +119,6 @@ public sealed partial class WorkPackageListViewModel : ScreenViewModelWithContra
                 assigneeIds,
                 AssigneeKey,
                 AppResources.Assignees,
-                isSingleValue: false,
                 ct: ct);
         }
     }
@@ -812,7 +811,6 @@ public sealed partial class WorkPackageListViewModel : ScreenViewModelWithContra
                 statusIds,
                 StatusKey,
                 AppResources.Statuses,
-                isSingleValue: false,
                 ct: ct);
             await DoFilterListAsync(dc, ct);
         }, DisposeToken).RunAndForget();
@@ -844,7 +842,6 @@ public sealed partial class WorkPackageListViewModel : ScreenViewModelWithContra
                 contractIds,
                 ContractKey,
                 AppResources.Contracts,
-                isSingleValue: false,
                 ct: ct);
             await DoFilterListAsync(dc, ct);
         }, DisposeToken).RunAndForget();
