@@ -1,5 +1,7 @@
 namespace LordaLin.Imms.ViewModels;
 
+using System.Reactive.Threading.Tasks;
+
 /// <summary>
 /// View model for displaying an engineering drawing within the application.
 /// </summary>

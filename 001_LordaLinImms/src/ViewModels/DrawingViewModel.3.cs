@@ -147,7 +147,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
                 // The ZIndex rises with hierarchy depth. Deeper (child) outlines therefore win
                 // ties in tap hit-testing over their parents, e.g. depth 2 gives 52 against 50 at
                 // depth 0.
-                var assemblyObject = new AssemblyObject(device, assemblyGeometry, SKColors.Transparent, ZIndex: 50 + depthIndex);
+                var assemblyObject = new AssemblyObject(device, assemblyGeometry, SKColors.Transparent, zIndex: 50 + depthIndex);
                 (hierarchyDepthBuckets[depthIndex] ??= new List<AssemblyObject>()).Add(assemblyObject);
             }
         }

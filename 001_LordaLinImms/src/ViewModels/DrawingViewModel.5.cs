@@ -35,7 +35,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
     /// </summary>
     private void DoToggleIsolationMode()
     {
-        EventBus.PostAnalyticsEvent(this.GetType(), $"{nameof(DrawingView)}ToggleIsolation", nameof(DoToggleIsolationMode)).RunAndForget();
+        EventBus.PostAnalyticsEvent(this.GetType(), "DrawingViewToggleIsolation", nameof(DoToggleIsolationMode)).RunAndForget();
         TurnSafetyLockOff();
         drawingModel?.SelectedWorkPackageIds?.Clear();
         WorkPackageModeEnabled = false;
@@ -46,7 +46,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
     private void DoToggleLassoSelectionMode()
     {
-        EventBus.PostAnalyticsEvent(this.GetType(), $"{nameof(DrawingView)}ToggleLassoSelection", nameof(DoToggleLassoSelectionMode)).RunAndForget();
+        EventBus.PostAnalyticsEvent(this.GetType(), "DrawingViewToggleLassoSelection", nameof(DoToggleLassoSelectionMode)).RunAndForget();
         IsLassoModeEnabled = !IsLassoModeEnabled;
         // A redraw is requested only when leaving lasso mode actually removed a lasso object from
         // the render queue.
@@ -205,7 +205,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
         ClearDrawingScene();
         LockDrawing();
-        EventBus.PostAnalyticsEvent(this.GetType(), $"{nameof(DrawingView)}ShowPrevious", nameof(DoShowPrevious)).RunAndForget();
+        EventBus.PostAnalyticsEvent(this.GetType(), "DrawingViewShowPrevious", nameof(DoShowPrevious)).RunAndForget();
         // A null SyncId is looked up as 0. A drawing missing from the set gives -1 and ends here,
         // after the scene has already been cleared and locked.
         var indexOfCurrent = drawingInSetIds.IndexOf(drawingModel.SyncId ?? 0);
@@ -214,7 +214,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
             return;
         }
 
-        ShowAtIndexAsync(indexOfCurrent).RunAndForget();
+        ShowAtIndexAsync(indexOfCurrent, false).RunAndForget();
     }
 
     private void DoShowNext()
@@ -226,7 +226,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
         ClearDrawingScene();
         LockDrawing();
-        EventBus.PostAnalyticsEvent(this.GetType(), $"{nameof(DrawingView)}ShowNext", nameof(DoShowNext)).RunAndForget();
+        EventBus.PostAnalyticsEvent(this.GetType(), "DrawingViewShowNext", nameof(DoShowNext)).RunAndForget();
 
         var indexOfCurrent = drawingInSetIds.IndexOf(drawingModel.SyncId ?? 0);
         if (indexOfCurrent < 0 || indexOfCurrent > drawingInSetIds.Count - 1)
@@ -239,7 +239,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
     private void DoClearSelection()
     {
-        EventBus.PostAnalyticsEvent(this.GetType(), $"{nameof(DrawingView)}ClearSelection", nameof(DoClearSelection)).RunAndForget();
+        EventBus.PostAnalyticsEvent(this.GetType(), "DrawingViewClearSelection", nameof(DoClearSelection)).RunAndForget();
         TurnSafetyLockOff();
         WorkPackageModeEnabled = false;
         drawingModel?.SelectedWorkPackageIds?.Clear();
@@ -321,7 +321,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
     private void DoToggleColorsInversion()
     {
-        EventBus.PostAnalyticsEvent(this.GetType(), $"{nameof(DrawingView)}ToggleColorsInversion", nameof(DoToggleColorsInversion)).RunAndForget();
+        EventBus.PostAnalyticsEvent(this.GetType(), "DrawingViewToggleColorsInversion", nameof(DoToggleColorsInversion)).RunAndForget();
         ShouldInvertColors = !ShouldInvertColors;
     }
 

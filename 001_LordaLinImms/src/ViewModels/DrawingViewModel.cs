@@ -83,7 +83,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
     /// </summary>
     private int indexToDisplay = -1;
     private readonly SourceList<RenderObjectBase> sceneObjects = new();
-    private WorkActivity? workActivity;
+    private WorkActivity workActivity;
     private bool initialized = false;
     private DrawingNavigationOptions? drawingNavigationOptions;
     private Action<long>? onDrawingSaved;
@@ -423,7 +423,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
         }
 
         base.OnViewCreated(flags);
-        EventBus.Post(new DeviceContainerDisplayEvent(ScreenParameter.DeviceContainer, GetType(), hasGoToSelection: false)).RunAndForget();
+        EventBus.Post(new DeviceContainerDisplayEvent(ScreenParameter.DeviceContainer, GetType())).RunAndForget();
         DataActionExecutor.Run(ResolveRightSideScreen).RunAndForget();
         // Selection mode depends on the bulk update branch behavior; OnViewAppeared subscribes to
         // selection changes only when it is available.
