@@ -151,7 +151,7 @@ public partial class DeviceConnectionsListViewModel : ViewModelWithBackStack<Dev
 
         var parameter = new DeviceDetailsContainerViewModel.Parameter
         { EntityId = deviceId, OnDeviceSynchronized = OnDeviceSynchronized, IsDrawingOwnedDeviceDetails = IsDrawingOwnedDeviceDetails, BackStack = ToBackStack() };
-        Navigator.Navigate(parameter, ViewPresenterOptionsProvider.GetOptions()).RunAndForget();
+        Navigator.Navigate<DeviceDetailsContainerViewModel, DeviceDetailsContainerViewModel.Parameter>(parameter, ViewPresenterOptionsProvider.GetOptions()).RunAndForget();
     }
 
     protected override void OnActivated(CompositeDisposable disposables)
@@ -390,7 +390,7 @@ public partial class DeviceConnectionsListViewModel : ViewModelWithBackStack<Dev
             Ids = ObjectSelectionManager.GetSelected(SelectedObjectType),
             BackStack = AppDeviceIdiom.IsAndroidPhone ? ToBackStack() : ImmutableStack<ViewModelBackStackEntry>.Empty
         };
-        await Navigator.Navigate(parameter, ViewPresenterOptionsProvider.GetOptions(), ct);
+        await Navigator.Navigate<BulkActionViewModel, BulkActionViewModel.Parameter>(parameter, ViewPresenterOptionsProvider.GetOptions(), ct);
     }
 
     private async Task DoShowCaseCreate(CancellationToken ct = default)
@@ -412,7 +412,7 @@ public partial class DeviceConnectionsListViewModel : ViewModelWithBackStack<Dev
 
         // ReturnExisting reuses an open case view instead of opening a second one; the call waits
         // until that view has initialized.
-        await Navigator.Navigate(parameter, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnExisting), ct)
+        await Navigator.Navigate<CaseUpdateViewModel, BaseUpdateViewModel.Parameter>(parameter, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.ReturnExisting), ct)
             .AwaitInitialization();
     }
 }

@@ -66,7 +66,7 @@ public sealed partial class DeviceDetailsAssetViewModel
 	private async Task InitializeModelAsync(DataContext dc, CancellationToken ct = default)
 	{
 		// Without an active session the method leaves Model and SectionHeader as they were.
-		if (!hasUserSession.HasActiveUserSession(this.GetLogger())) return;
+		if (!hasUserSession.HasActiveUserSession(Logger)) return;
 		SectionHeader = AppResources.AssetInformation;
 		var modelData = await new GetDeviceAssetModelAction
 		{

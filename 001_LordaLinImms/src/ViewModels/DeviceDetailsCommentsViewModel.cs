@@ -87,7 +87,7 @@ public sealed partial class DeviceDetailsCommentsViewModel
 
 	private async Task InitializeModelAsync(DataContext dc, CancellationToken ct = default)
 	{
-		if (!hasUserSession.HasActiveUserSession(this.GetLogger())) return;
+		if (!hasUserSession.HasActiveUserSession(Logger)) return;
 		var modelData = await new GetDeviceCommentsListDataAction
 		{
 			HasUserSession = hasUserSession,

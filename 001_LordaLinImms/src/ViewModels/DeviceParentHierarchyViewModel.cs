@@ -24,7 +24,7 @@ public class DeviceParentHierarchyViewModel
     protected override Task HandleItemClickedAsync(LordaLin.Imms.Models.DeviceGoToItemModel model, CancellationToken ct)
     {
         DeviceDetailsContainerViewModel.Parameter parameter = new(){EntityId = model.Id, ParentDeviceContainer = ParentDeviceContainer, BackStack = BackStack};
-        return Navigator.Navigate<DeviceDetailsContainerViewModel, DeviceDetailsContainerViewModel.Parameter>(parameter, LordaLin.Imms.Utilities.ViewPresenterOptionsProvider.GetOptions(null, null, LordaLin.Imms.Views.DuplicateViewModelPolicy.Allow), ct);
+        return Navigator.Navigate<DeviceDetailsContainerViewModel, DeviceDetailsContainerViewModel.Parameter>(parameter, LordaLin.Imms.Views.ViewPresenterOptionsProvider.GetOptions(null, null, LordaLin.Imms.Views.DuplicateViewModelPolicy.Allow), ct);
     }
 
     protected override async Task<LordaLin.Imms.Models.BaseGoToModel> GetModelAsync(LordaLin.Imms.Data.DataContext dc, CancellationToken ct)

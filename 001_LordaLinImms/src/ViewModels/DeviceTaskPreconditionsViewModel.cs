@@ -127,7 +127,7 @@ public sealed partial class DeviceTaskPreconditionsViewModel :
         Model.Sanitize();
         if (string.IsNullOrWhiteSpace(Model.Description) is false)
         {
-            autoCompleteProvider.AddItemsAndSave(hasUserSession.GetOutOfSequenceWorkPreviousCommentsUuid(), Model.Description);
+            autoCompleteProvider.AddItemsAndSave(hasUserSession.GetOutOfSequenceWorkPreviousCommentsUuid(), [Model.Description]);
         }
         // Set before closing because closing may dispose this view model, and Dispose reads the
         // flag to decide the result.

@@ -76,7 +76,7 @@ public partial class DrawingQuickFilterStateListViewModel : ViewModelWithBackSta
         };
     // Duplicates are allowed, so a value list can be opened again for another status while one is
     // already shown.
-    ViewPresenterOptions options = ViewPresenterOptionsProvider.GetOptions(null, null, DuplicateViewModelPolicy.Allow);
+    var options = ViewPresenterOptionsProvider.GetOptions(null, null, DuplicateViewModelPolicy.Allow);
     CancellationToken disposeToken = this.DisposeToken;
     // Navigation is started without awaiting; the dispose token cancels it if this view model goes
     // away first.

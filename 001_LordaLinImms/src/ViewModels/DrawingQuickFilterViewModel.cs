@@ -134,7 +134,7 @@ public class DrawingQuickFilterViewModel : ViewModelWithBackStack<DrawingQuickFi
         // branch below needs a value, so a null activity with a bypass navigates nowhere.
         if (!bypassStateFilter && workActivity?.IsAllWork != false)
         {
-            await Navigator.Navigate(
+            await Navigator.Navigate<DrawingQuickFilterStateListViewModel, DrawingQuickFilterStateListViewModel.Parameter>(
                 new DrawingQuickFilterStateListViewModel.Parameter
                 {
                     FilterStatusModels = filterStatusModels,
@@ -153,7 +153,7 @@ public class DrawingQuickFilterViewModel : ViewModelWithBackStack<DrawingQuickFi
         }
         else if (workActivity.HasValue)
         {
-            await Navigator.Navigate(
+            await Navigator.Navigate<DrawingQuickFilterValueListViewModel, DrawingQuickFilterValueListViewModel.Parameter>(
                 new DrawingQuickFilterValueListViewModel.Parameter
                 {
                     WorkActivity = workActivity.Value,

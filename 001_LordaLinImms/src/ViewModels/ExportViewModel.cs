@@ -216,7 +216,7 @@ public class ExportViewModel : ViewModelWithBackStack<ViewModelBackStackParamete
         // frame.
         var framePreference = AppDeviceIdiom.IsApplePhone ? FramePreference.RightFrame : FramePreference.CenterFrame;
 
-        viewModel = Navigator.ViewPresenter.FindPreferredViewModelByTag<IExportableListViewModel>(framePreference);
+        viewModel = Navigator.ViewPresenter.FindPreferredViewModelByTag<IExportableListViewModel>(framePreference.ToString());
 
         if (viewModel != null)
         {
@@ -225,7 +225,7 @@ public class ExportViewModel : ViewModelWithBackStack<ViewModelBackStackParamete
         
         // Fallback for the drawing screen: the exportable list is one of the tabs attached to the
         // container.
-        var drawingItemsTabContainerViewModel = Navigator.ViewPresenter.FindPreferredViewModelByTag<DrawingItemsTabContainerViewModel>(FramePreference.RightFrame);
+        var drawingItemsTabContainerViewModel = Navigator.ViewPresenter.FindPreferredViewModelByTag<DrawingItemsTabContainerViewModel>(nameof(FramePreference.RightFrame));
 
         if (drawingItemsTabContainerViewModel is not null)
         {
@@ -234,7 +234,7 @@ public class ExportViewModel : ViewModelWithBackStack<ViewModelBackStackParamete
                 ExportListType.DeviceListWithDrawing :
                 ExportListType.CaseListWithDrawing);
 
-            this.viewModel = drawingItemsTabContainerViewModel.Metadata.AttachedViewModels?
+            this.viewModel = ((IViewModel)drawingItemsTabContainerViewModel).Metadata.AttachedViewModels?
                 .OfType<IExportableListViewModel>()
                 .FirstOrDefault(it => it.ExportListType == exportListType);
         }

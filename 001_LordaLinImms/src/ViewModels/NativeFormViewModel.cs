@@ -61,7 +61,7 @@ public sealed class NativeFormViewModel : TaskFormViewModel
         // Pages already disappearing are skipped here and left for their own teardown; every page
         // is still removed from the list below.
         PageViewModels.ForAll(it => {
-            if (it?.Metadata.ViewState is ViewState.Disappearing)
+            if ((it as IViewModel)?.Metadata.ViewState is ViewState.Disappearing)
             {
                 return;
             }
@@ -125,7 +125,7 @@ public sealed class NativeFormViewModel : TaskFormViewModel
             viewModel.SetParameter(new ViewModelBackStackParameter { BackStack = ToBackStack() });
             // A no-op reclaimer keeps page view models owned by this form; they are disposed in
             // Dispose instead.
-            viewModel.Metadata.Reclaimer = _ => { };
+            ((IViewModel)viewModel).Metadata.Reclaimer = _ => { };
             PageViewModels.Add(viewModel);
         }
     }

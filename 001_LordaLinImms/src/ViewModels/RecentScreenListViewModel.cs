@@ -38,7 +38,7 @@ public class RecentScreenListViewModel : BaseScreenListViewModel
 		this.recentScreenManager = recentScreenManager ?? throw new ArgumentNullException(nameof(recentScreenManager));
 		this.messagePresenter = messagePresenter ?? throw new ArgumentNullException(nameof(messagePresenter));
 
-		ClearAllCommand = ReactiveCommand.CreateFromTask<CancellationToken>(DoClearAllAsync);
+		ClearAllCommand = ReactiveCommand.CreateFromTask(DoClearAllAsync);
 		CloseCommand = ReactiveCommand.Create(CloseWindow);
 	}
 

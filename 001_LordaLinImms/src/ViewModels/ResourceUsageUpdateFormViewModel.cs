@@ -258,10 +258,10 @@ public partial class ResourceUsageUpdateFormViewModel : ViewModelWithBackStack<R
             return;
         }
 
-        var result = await messagePresenter.Present(ResourceUsageModelType.MaterialUsage == Model.Type ? Resources.AppResources.ThisWillDeleteTheMaterialUsageRecordAreYouSure : Resources.AppResources.ThisWillDeleteTheMiscellaneousUsageRecordAreYouSure,
+        var result = await messagePresenter.Present(ResourceUsageModelType.MaterialUsage == Model.Type ? AppResources.ThisWillDeleteTheMaterialUsageRecordAreYouSure : AppResources.ThisWillDeleteTheMiscellaneousUsageRecordAreYouSure,
                                                     true,
-                                                    Resources.AppResources.Delete,
-                                                    Resources.AppResources.Cancel,
+                                                    AppResources.Delete,
+                                                    AppResources.Cancel,
                                                     ct: ct);
         // A null presenter result and a cancel choice are handled the same way, and nothing is
         // changed.
