@@ -409,7 +409,7 @@ public partial class DeviceListViewModel : ScreenViewModelWithContractFilter<Dev
     {
         ct.ThrowIfCancellationRequested();
 
-        var loadedItemCount = devices.Items.Count;
+        var loadedItemCount = devices.Items.Count();
         // With nothing loaded there is no order to keep, so a normal first-page load is used
         // instead.
         if (loadedItemCount == 0)

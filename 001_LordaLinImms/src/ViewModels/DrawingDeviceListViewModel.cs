@@ -1130,7 +1130,7 @@ public sealed partial class DrawingDeviceListViewModel : PageableListViewModel<D
     {
         ct.ThrowIfCancellationRequested();
 
-        var loadedItemCount = devices.Items.Count;
+        var loadedItemCount = devices.Items.Count();
         var resultSegment = SelectedSegment;
         if (loadedItemCount == 0)
         {

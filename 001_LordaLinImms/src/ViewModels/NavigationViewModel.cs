@@ -177,12 +177,12 @@ public sealed partial class NavigationViewModel : ViewModelWithBackStack<ViewMod
 
         ShowSynchronizationMenuCommand = LockableReactiveCommand.CreateFromTask(action: DoShowSynchronizationMenuAsync);
 
-        ToggleWidthCommand = ReactiveCommand.CreateFromTask(action: DoToggleWidth);
+        ToggleWidthCommand = ReactiveCommand.CreateFromTask(DoToggleWidth);
 
         DisplayNavigationDrawerCommand = ReactiveCommand.CreateFromTask(DoDisplayNavigationDrawer);
 
         UpdateNavigationDrawerWidthCommand =
-            ReactiveCommand.CreateFromTask<DeviceOrientation>(action: DoUpdateNavigationDrawerWidthAsync);
+            ReactiveCommand.CreateFromTask<DeviceOrientation>(DoUpdateNavigationDrawerWidthAsync);
 
         ShowRecentScreensCommand = LockableReactiveCommand.CreateFromTask(
             action: ShowRecentScreensDialogAsync,

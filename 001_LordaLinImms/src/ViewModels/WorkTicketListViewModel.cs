@@ -396,7 +396,7 @@ public sealed partial class WorkTicketListViewModel : ScreenViewModelWithContrac
     {
         ct.ThrowIfCancellationRequested();
 
-        var loadedItemCount = workTickets.Items.Count;
+        var loadedItemCount = workTickets.Items.Count();
 
         // With nothing loaded there is no order to keep, so a plain first-page load is used.
         if (loadedItemCount == 0)
@@ -805,7 +805,7 @@ public sealed partial class WorkTicketListViewModel : ScreenViewModelWithContrac
         var createData = @event.UpdateActionData.GetFirstActionData(
             UpdateActionObject.WorkTicket,
             UpdateActionType.Create,
-            kind: UpdateActionKind.Local);
+            actionKind: UpdateActionKind.Local);
 
         if (createData == null)
         {
