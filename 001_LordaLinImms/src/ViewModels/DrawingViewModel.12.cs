@@ -181,6 +181,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
         await DoResolveRightSideScreen(DisposeToken);
     }
 
+#if REPORT_PICKER_COPY // other version of the report picker: tied to the platform DrawingView's BtnReports through TieCommand (neither is in the core); nothing in the core calls it, DrawingViewModel.5.cs holds DoSelectDrawingReport that SelectDrawingReportCommand runs
     [TieCommand((int)PlatformUi.NotPhone, nameof(DrawingView.BtnReports))]
     public async Task DoDrawingReportSelectedAsync(CancellationToken ct)
     {
@@ -216,4 +217,5 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
         // Clearing the picker, or closing it with nothing selected, passes an empty name.
         await DoDrawingReportSelectedAsync(selected?.Name ?? string.Empty, ct);
     }
+#endif
 }
