@@ -157,7 +157,7 @@ public partial class DeviceAssetTransitionFormViewModel : LockableSaveButtonView
     {
         analyticsManager.Add(GetType(), "DeviceAssetTransitionFormViewDisplayUnInstallAssetTransitionsList", nameof(DisplayUnInstallAssetTransitionList), AnalyticsEventProperties.WithId(Model?.Device?.SyncId, "Device").WithId(Model?.Asset?.SyncId, "Asset")).RunAndForget();
 
-        deviceAssetTransitionViewModel.ShowAssetTransitionsAsync(Model, forInstallation: false).RunAndForget();
+        deviceAssetTransitionViewModel.ShowAssetTransitionsAsync(Model, isInstall: false).RunAndForget();
     }
 
     void DisplayUnInstallConditionCodeList()
@@ -180,7 +180,7 @@ public partial class DeviceAssetTransitionFormViewModel : LockableSaveButtonView
     {
         analyticsManager.Add(GetType(), "DeviceAssetTransitionFormViewDisplayInstallAssetTransitionList", nameof(DisplayInstallAssetTransitionList), AnalyticsEventProperties.WithId(Model?.Device?.SyncId, "Device").WithId(Model?.Asset?.SyncId, "Asset")).RunAndForget();
 
-        deviceAssetTransitionViewModel.ShowAssetTransitionsAsync(Model, forInstallation: true).RunAndForget();
+        deviceAssetTransitionViewModel.ShowAssetTransitionsAsync(Model, isInstall: true).RunAndForget();
     }
 
     void DisplayTargetStateReasonsList()

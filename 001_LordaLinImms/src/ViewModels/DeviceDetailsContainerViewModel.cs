@@ -753,7 +753,7 @@ public sealed partial class DeviceDetailsContainerViewModel : DeviceContainerVie
         return DeviceDetailsRefreshStageOutcome.CompletedOrSkipped;
 
         Task<ProgressContext> CreateProgressController(CancellationToken progressCt) =>
-            Navigator.DisplayProgressAsync(cancelCallback: null, ct: progressCt);
+            Navigator.DisplayProgressAsync(ct: progressCt);
 
         async Task RunRefreshAsync(
             ProgressContext progressController,
@@ -869,12 +869,13 @@ public sealed partial class DeviceDetailsContainerViewModel : DeviceContainerVie
                 DeviceSyncId = deviceSyncId,
                 RefreshMode = refreshMode,
                 UpdatedAfter = effectiveRefreshAt,
-                RefreshStartedAt = refreshStartedAt
+                RefreshStartedAt = refreshStartedAt,
+                // Only a manual refresh shows a progress display, so progress is reported only for
+                // that mode and only when a controller exists.
+                Progress = refreshMode == DetailsRefreshMode.Manual && progressController != null
+                    ? progressController.ViewModel.Progress
+                    : null
             };
-            // Only a manual refresh shows a progress display, so progress is reported only for
-            // that mode and only when a controller exists.
-            if (refreshMode == DetailsRefreshMode.Manual && progressController != null)
-                refreshAction.Progress = progressController.ViewModel.Progress;
             
             await NetworkActionExecutor.Run(refreshAction, ct);
             // When the server returned nothing new, no timestamps are stored, so the next

@@ -56,9 +56,7 @@ public sealed partial class WorkPackageDetailsViewModel : BaseWorkPackageDetails
 
     public override async Task RefreshAsync(DataContext dc, CancellationToken ct = default)
     {
-        Model = await new GetWorkPackageDetailsModelAction(
-            WorkPackageId,
-            WorkPackageNumber: null).Execute(dc, ct);
+        Model = await new GetWorkPackageDetailsModelAction(WorkPackageId).Execute(dc, ct);
     }
 
     private async Task DoOpenTopDrawingAsync(CancellationToken ct = default)
