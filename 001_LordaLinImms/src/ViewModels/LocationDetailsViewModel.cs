@@ -40,7 +40,7 @@ public sealed partial class LocationDetailsViewModel : ViewModel, IDataLoadTimeo
         // are nullable and IsValid alone does not unwrap them.
         if (Model.Geolocation.Latitude.HasValue && Model.Geolocation.Longitude.HasValue)
         {
-            await App.Essentials.Get<Microsoft.Maui.ApplicationModel.IMap>().OpenAsync(new Microsoft.Maui.Devices.Sensors.Location(Model.Geolocation.Latitude.Value, (double)Model.Geolocation.Longitude.Value));
+            await App.Essentials.Get<Microsoft.Maui.ApplicationModel.IMap>().OpenAsync(new Microsoft.Maui.Devices.Sensors.Location(Model.Geolocation.Latitude.Value, (double)Model.Geolocation.Longitude.Value), new Microsoft.Maui.ApplicationModel.MapLaunchOptions());
         }
     }
 }

@@ -555,7 +555,7 @@ public partial class PmTaskDetailsListViewModel : BaseTaskDetailsListViewModel, 
         // refreshes the related cases, since either may appear there.
         if (@event.UpdateActionData.ContainsActionData(
             UpdateActionObject.PmTask,
-            objectId: TaskId,
+            id: TaskId,
             actionKind: UpdateActionKind.Local))
         {
             RefreshViewModelAsync(DisposeToken).RunAndForget(false);
