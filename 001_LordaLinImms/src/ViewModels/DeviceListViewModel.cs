@@ -937,7 +937,7 @@ public partial class DeviceListViewModel : ScreenViewModelWithContractFilter<Dev
             ids => ContractIds = ids,
             title => ContractButtonTitle = title,
             (dc, ct) => DoFilterListAsync(dc, 0, ct),
-            onRestoreLastConfirmed: OnFilterInputChanged,
+            postSelectionAction: OnFilterInputChanged,
             defaultIds: DefaultContractIds,
             ct: ct
         );
@@ -974,7 +974,7 @@ public partial class DeviceListViewModel : ScreenViewModelWithContractFilter<Dev
             ids => stateIds = ids,
             title => StateButtonTitle = title,
             (dc, ct) => DoFilterListAsync(dc, 0, ct),
-            onRestoreLastConfirmed: OnFilterInputChanged,
+            postSelectionAction: OnFilterInputChanged,
             ct: ct
         );
 
@@ -989,7 +989,7 @@ public partial class DeviceListViewModel : ScreenViewModelWithContractFilter<Dev
             ids => typeIds = ids,
             title => TypeButtonTitle = title,
             (dc, ct) => DoFilterListAsync(dc, 0, ct),
-            onRestoreLastConfirmed: OnFilterInputChanged,
+            postSelectionAction: OnFilterInputChanged,
             ct: ct
         );
 
