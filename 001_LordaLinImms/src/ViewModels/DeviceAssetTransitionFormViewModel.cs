@@ -157,7 +157,7 @@ public partial class DeviceAssetTransitionFormViewModel : LockableSaveButtonView
     {
         analyticsManager.Add(GetType(), "DeviceAssetTransitionFormViewDisplayUnInstallAssetTransitionsList", nameof(DisplayUnInstallAssetTransitionList), AnalyticsEventProperties.WithId(Model?.Device?.SyncId, "Device").WithId(Model?.Asset?.SyncId, "Asset")).RunAndForget();
 
-        deviceAssetTransitionViewModel.ShowAssetTransitionsAsync(Model, forInstallation: false).RunAndForget();
+        deviceAssetTransitionViewModel.ShowAssetTransitionsAsync(Model, isInstall: false).RunAndForget();
     }
 
     void DisplayUnInstallConditionCodeList()
@@ -180,7 +180,7 @@ public partial class DeviceAssetTransitionFormViewModel : LockableSaveButtonView
     {
         analyticsManager.Add(GetType(), "DeviceAssetTransitionFormViewDisplayInstallAssetTransitionList", nameof(DisplayInstallAssetTransitionList), AnalyticsEventProperties.WithId(Model?.Device?.SyncId, "Device").WithId(Model?.Asset?.SyncId, "Asset")).RunAndForget();
 
-        deviceAssetTransitionViewModel.ShowAssetTransitionsAsync(Model, forInstallation: true).RunAndForget();
+        deviceAssetTransitionViewModel.ShowAssetTransitionsAsync(Model, isInstall: true).RunAndForget();
     }
 
     void DisplayTargetStateReasonsList()
@@ -368,7 +368,7 @@ public partial class DeviceAssetTransitionFormViewModel : LockableSaveButtonView
                 await deviceActionManager.CreateDeviceAssetUpdate(Model, ct);
             }
 
-            // clearModel is true only on a successful save. The close callback runs the navigator
+            // The dirty check is overridden only on a successful save. The close callback runs the navigator
             // close only on Android phones.
             await deviceAssetTransitionViewModel.CloseIfNotDirty(() =>
             {
@@ -376,7 +376,7 @@ public partial class DeviceAssetTransitionFormViewModel : LockableSaveButtonView
                 {
                     Navigator.Close(this).RunAndForget();
                 }
-            }, clearModel: true, ct: ct);
+            }, overrideCheck: true, ct: ct);
         }, ct);
 
     }

@@ -87,9 +87,10 @@ public sealed partial class DeviceDetailsCommentsViewModel
 
 	private async Task InitializeModelAsync(DataContext dc, CancellationToken ct = default)
 	{
-		if (!hasUserSession.HasActiveUserSession(this.GetLogger())) return;
+		if (!hasUserSession.HasActiveUserSession(Logger)) return;
 		var modelData = await new GetDeviceCommentsListDataAction
 		{
+			HasUserSession = hasUserSession,
 			DeviceId = DeviceId,
 			UserId = hasUserSession.UserSession!.UserId,
 			FileManager = FileManager

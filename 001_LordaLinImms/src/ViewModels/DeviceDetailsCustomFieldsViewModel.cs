@@ -151,6 +151,7 @@ public class DeviceDetailsCustomFieldsViewModel : BaseDetailsCustomFieldsViewMod
         // 2. Retrieve all DeviceListModels
         var deviceModels = await new GetDeviceListModelsByNamesAction
         {
+            HasUserSession = HasUserSession,
             DeviceId = model.EntityDetails.Id.GetValueOrDefault(),
             DeviceNames = deviceNamesByCustomField
         }.Execute(dc, ct);
@@ -296,7 +297,7 @@ public class DeviceDetailsCustomFieldsViewModel : BaseDetailsCustomFieldsViewMod
             CustomFieldsModel = model
         };
 
-        await deviceActionManager.CreateDeviceUpdate(deviceUpdateModel, cancellationToken: ct);
+        await deviceActionManager.CreateDeviceUpdate(deviceUpdateModel, ct: ct);
     }
 
     private Task HandleDeviceClicked(long deviceId, CancellationToken ct)

@@ -54,6 +54,7 @@ public sealed class DeviceDetailsPendingWorkViewModel : BaseDetailsPendingWorkVi
         // The action starts here, and its result is awaited only when it is assigned to Model.
         var model = (new GetDevicePendingWorkDataAction
         {
+            HasUserSession = HasUserSession,
             DeviceId = EntityId,
             UserId = session.UserId
         }).Execute(dc, ct);
@@ -91,9 +92,9 @@ public sealed class DeviceDetailsPendingWorkViewModel : BaseDetailsPendingWorkVi
 
     /// <inheritdoc/>
     protected override Task DoShowTaskClickedAsync(
-        (long TaskId, System.Drawing.Point ButtonLocation) @params, CancellationToken ct)
+        (long EntityId, Point ButtonLocation) @params, CancellationToken ct)
     {
-        return deviceTaskActionManager.ShowTask(@params.TaskId, BackStack, @params.ButtonLocation, ct);
+        return deviceTaskActionManager.ShowTask(@params.EntityId, BackStack, @params.ButtonLocation, ct);
     }
 
     /// <inheritdoc/>
@@ -105,7 +106,7 @@ public sealed class DeviceDetailsPendingWorkViewModel : BaseDetailsPendingWorkVi
     }
 
     /// <inheritdoc/>
-    protected override Task DoShowOptionalTasksAsync(System.Drawing.Point buttonLocation, CancellationToken ct)
+    protected override Task DoShowOptionalTasksAsync(Point buttonLocation, CancellationToken ct)
     {
         // Model must already be loaded for OptionalTasks to be read. Only on Android phones is the
         // back stack carried over; everywhere else the optional tasks view starts with an empty
@@ -124,8 +125,8 @@ public sealed class DeviceDetailsPendingWorkViewModel : BaseDetailsPendingWorkVi
     /// <returns>A task that represents the operation.</returns>
     public Task ShowTaskAsync(long taskId, CancellationToken ct = default)
     {
-        // Point.Empty is passed because no button location is available when the view is opened
+        // A default Point is passed because no button location is available when the view is opened
         // from code instead of from a tap.
-        return ShowTaskCommand.Execute((taskId, System.Drawing.Point.Empty)).ToTask(ct);
+        return ShowTaskCommand.Execute((taskId, default(Point))).ToTask(ct);
     }
 }

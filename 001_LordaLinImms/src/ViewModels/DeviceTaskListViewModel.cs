@@ -466,7 +466,7 @@ public sealed partial class DeviceTaskListViewModel
     /// </summary>
     protected override void UpdateFilterLocalIds()
     {
-        ScreenParameter.LocalFilters = new()
+        ScreenParameter.LocalFilters = new Dictionary<string, ISet<long>>()
         {
             {"Contract", ContractIds},
             {"Status", taskStateIds.Select(it => (long)it).ToHashSet()},
@@ -672,7 +672,7 @@ public sealed partial class DeviceTaskListViewModel
 
         await DataActionExecutor.Run(async (dc, ct2) =>
         {
-            await formManager.ShowDeviceTaskForm(dc, id, backStack: null, FormDisplayType.ReadOnly, false, false, ct2);
+            await formManager.ShowDeviceTaskForm(dc, id, transitionDetails: null, FormDisplayType.ReadOnly, false, false, ct2);
         }, ct);
     }
 

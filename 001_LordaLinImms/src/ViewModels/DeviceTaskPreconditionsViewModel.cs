@@ -110,7 +110,7 @@ public sealed partial class DeviceTaskPreconditionsViewModel :
 
         if (Model.TaskWarnings.TryGetValue(taskId, out var warning))
         {
-            MessagePresenter.Present(warning, isCancelable: false).RunAndForget();
+            MessagePresenter.Present(warning, hasConfirmButton: false).RunAndForget();
         }
         else
         {
@@ -127,7 +127,7 @@ public sealed partial class DeviceTaskPreconditionsViewModel :
         Model.Sanitize();
         if (string.IsNullOrWhiteSpace(Model.Description) is false)
         {
-            autoCompleteProvider.AddItemsAndSave(hasUserSession.GetOutOfSequenceWorkPreviousCommentsUuid(), Model.Description);
+            autoCompleteProvider.AddItemsAndSave(hasUserSession.GetOutOfSequenceWorkPreviousCommentsUuid(), [Model.Description]);
         }
         // Set before closing because closing may dispose this view model, and Dispose reads the
         // flag to decide the result.

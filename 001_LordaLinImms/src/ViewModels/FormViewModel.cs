@@ -37,7 +37,7 @@ public abstract class FormViewModel<TParameter> : ViewModelWithBackStack<TParame
     /// ifNotCanceledAction runs only when the close goes ahead, and always before the window
     /// closes, so a result is set while the view model is still alive.
     /// </summary>
-    public async Task CloseIfNotDirty(Action ifNotCanceledAction, bool overrideCheck = false, CancellationToken ct = default)
+    public async Task CloseIfNotDirty(Action? ifNotCanceledAction = null, bool overrideCheck = false, CancellationToken ct = default)
     {
         if (overrideCheck || !IsFormDirty())
         {
@@ -49,7 +49,7 @@ public abstract class FormViewModel<TParameter> : ViewModelWithBackStack<TParame
             return;
         }
 
-        var messageViewModel = await MessagePresenter.Present(AppResources.ConfirmationText, true, AppResources.Confirm, AppResources.Cancel, cancellationToken: ct);
+        var messageViewModel = await MessagePresenter.Present(AppResources.ConfirmationText, true, AppResources.Confirm, AppResources.Cancel, ct: ct);
         // A null presenter result, such as a dismissed prompt, counts as cancel, and the form
         // stays open.
         var confirm = messageViewModel != null && await messageViewModel.Result;
@@ -63,7 +63,7 @@ public abstract class FormViewModel<TParameter> : ViewModelWithBackStack<TParame
 
     protected virtual async Task DoCloseWindow(CancellationToken ct = default)
     {
-        await Navigator.Close(this, cancellationToken: ct);
+        await Navigator.Close(this, ct: ct);
     }
 
     private async Task CloseIfNotDirtyCheck(CancellationToken ct = default)

@@ -59,7 +59,7 @@ public partial class LocationDetailsContainerViewModel : RefreshableContainerVie
         LocationDetailsCustomFieldsViewModel = this.NewAttached<LocationDetailsCustomFieldsViewModel>();
 
         EditLocationCommand = LockableReactiveCommand.CreateFromTask(DoEditLocationAsync,
-            this.WhenAnyValue(vm => vm.CanEditLocation, canEditLocation => canEditLocation).ObserveOn(RxApp.MainThreadScheduler));
+            this.WhenAnyValue(vm => vm.CanEditLocation).ObserveOn(RxApp.MainThreadScheduler));
         RefreshCommand = ReactiveCommand.CreateFromTask(DoRefreshLocationAsync);
 
         IsTitleCopyable = true;
@@ -176,7 +176,7 @@ public partial class LocationDetailsContainerViewModel : RefreshableContainerVie
                 await EventBus.PostAnalyticsEvent(GetType(), "DisplayLocationHasPendingUpdates", nameof(DoRefreshLocationAsync));
 
                 await Navigator.NavigateMessage(AppResources.LocationHasPendingUpdates, AppResources.Cancel,
-                    cancellationToken: ct);
+                    ct: ct);
                 return;
             }
 
@@ -202,7 +202,7 @@ public partial class LocationDetailsContainerViewModel : RefreshableContainerVie
 
                 // Disposing the progress handle at the end of the scope closes the progress
                 // display, even when the request throws.
-                await using var pc = await Navigator.DisplayProgressAsync(cancellationToken: ct);
+                await using var pc = await Navigator.DisplayProgressAsync(ct: ct);
                 action.Progress = pc.ViewModel.Progress;
                 // Cancellation comes from the progress view, so the user can abort the request
                 // there independently of ct.

@@ -119,7 +119,6 @@ public sealed partial class WorkPackageListViewModel : ScreenViewModelWithContra
                 assigneeIds,
                 AssigneeKey,
                 AppResources.Assignees,
-                isSingleValue: false,
                 ct: ct);
         }
     }
@@ -748,7 +747,7 @@ public sealed partial class WorkPackageListViewModel : ScreenViewModelWithContra
         };
 
         var options = ViewPresenterOptionsProvider.GetOptions(
-            presenter: null,
+            tag: null,
             accessibilityIdentifier: AppConstants.WorkPackageListWbsFilterButtonIdentifier);
 
         var modal = await Navigator.Navigate<SystemPickerViewModel, ItemHierarchicalPickerListViewModel.Parameter>(
@@ -812,7 +811,6 @@ public sealed partial class WorkPackageListViewModel : ScreenViewModelWithContra
                 statusIds,
                 StatusKey,
                 AppResources.Statuses,
-                isSingleValue: false,
                 ct: ct);
             await DoFilterListAsync(dc, ct);
         }, DisposeToken).RunAndForget();
@@ -844,7 +842,6 @@ public sealed partial class WorkPackageListViewModel : ScreenViewModelWithContra
                 contractIds,
                 ContractKey,
                 AppResources.Contracts,
-                isSingleValue: false,
                 ct: ct);
             await DoFilterListAsync(dc, ct);
         }, DisposeToken).RunAndForget();

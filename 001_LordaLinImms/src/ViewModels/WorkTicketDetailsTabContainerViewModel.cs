@@ -256,7 +256,7 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
         // A ticket missing locally closes the screen instead of showing empty details.
         if (WorkTicket is null)
         {
-            await Navigator.Close(this, cancellationToken: ct);
+            await Navigator.Close(this, ct: ct);
             return;
         }
 
@@ -414,7 +414,7 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
         }
 
         var email = new Microsoft.Maui.ApplicationModel.Communication.EmailMessage(AppResources.WorkTicket + " " + WorkTicket.Number, "\n\n" + UrlHelper.EntityDetailsUrl(hasUserSession, "WT", WorkTicket.SyncId.Value));
-        await EmailUtils.OpenClientAsync(Navigator, email, cancellationToken: ct);
+        await EmailUtils.OpenClientAsync(Navigator, email, ct: ct);
     }
 
     private async Task DoCopyLinkAsync(CancellationToken ct)
@@ -427,7 +427,7 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
         }
 
         await clipboard.SetTextAsync(UrlHelper.EntityDetailsUrl(hasUserSession, "WT", WorkTicket.SyncId.Value) ?? "");
-        await Navigator.NavigateMessage(AppResources.CopiedLinkToClipboard, cancellationToken: ct);
+        await Navigator.NavigateMessage(AppResources.CopiedLinkToClipboard, ct: ct);
     }
 
     private async Task<bool> GetShouldShowTimeAndMaterialsAsync(DataContext dc, long userId, CancellationToken ct)
@@ -511,7 +511,7 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
             DisposeToken,
             WorkTicketDetailsRefreshTimeout,
             refreshMode is DetailsRefreshMode.Manual ? DetailsRefreshGateBehavior.Wait : DetailsRefreshGateBehavior.SkipIfBusy,
-            progressCt => Navigator.DisplayProgressAsync(cancellationToken: progressCt),
+            progressCt => Navigator.DisplayProgressAsync(ct: progressCt),
             async (progressController, progressCancellationToken, refreshCt, refreshStartedAt) => await DataActionExecutor.Run(async (dc, dataCt) =>
             {
                 // Pending local changes to the ticket or its parent case block the server refresh,
@@ -526,7 +526,7 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
                             pendingEntity is PendingRefreshEntity.WorkTicket
                                 ? AppResources.WorkTicketHasPendingUpdates
                                 : AppResources.CaseHasPendingUpdates,
-                            cancellationToken: dataCt);
+                            ct: dataCt);
                     }
 
                     return;
