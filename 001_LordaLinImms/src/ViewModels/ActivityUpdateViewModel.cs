@@ -720,7 +720,7 @@ public sealed class ActivityUpdateViewModel : BaseDataActionViewModel<ActivityUp
                     activityUpdateModel.CaseListModel = new CaseListModel(sr, sr.State?.IsOpen ?? false,
                         null, instanceSetting)
                     {
-                        FieldBehaviorModel = new(sr.Category,
+                        FieldBehaviorModel = new SRFieldBehaviorListModel(sr.Category,
                             dc.GetSRCategoryStateFieldBehaviors(sr), false),
                     };
                     activityUpdateModel.AreBillableActionsAllowed = sr!.State?.AllowsBillableLaborActions ?? false;

@@ -27,7 +27,7 @@ public abstract class BaseCaseActivityListViewModel(IViewModelNavigator navigato
             RelatedObjectType = ActivityRelatedObjectType.ServiceRequest, 
             CaseListModel = @case != null ? new CaseListModel(@case, @case.State?.IsOpen ?? false, instanceSetting: srInstanceSetting) 
             { 
-                FieldBehaviorModel = new(@case.Category, SRCategoryStateFieldBehaviorQueries.GetSRCategoryStateFieldBehaviors(dc, @case), false) 
+                FieldBehaviorModel = new SRFieldBehaviorListModel(@case.Category, SRCategoryStateFieldBehaviorQueries.GetSRCategoryStateFieldBehaviors(dc, @case), false) 
             } : null
         };
     }

@@ -15,7 +15,7 @@ public abstract partial class BaseExportSettingsViewModel : ViewModel
 	[Reactive]
 	private bool refreshUiToggle;
 
-	public ExportConfiguration ExportConfig { get; protected set; } = new();
+	public ExportConfiguration ExportConfig { get; protected set; } = null!; // abstract: each settings view model sets its own
 
 	protected BaseExportSettingsViewModel(IHasUserSession hasUserSession)
 	{

@@ -316,7 +316,7 @@ public sealed class CaseDetailsContainerViewModel : DeferredInitializationViewMo
                 ? AnalyticsEventProperties.WithId(refreshCaseId, nameof(CaseId))
                 : AnalyticsEventProperties.WithProperty(
                     AnalyticsEventProperties.WithId(refreshCaseId, nameof(CaseId)),
-                    nameof(DataRefreshedViewModel.Model),
+                    "Model", // the property name the log line above uses
                     modelName),
             Diagnostics.AppRunActivityPersistence.Immediate);
     }
