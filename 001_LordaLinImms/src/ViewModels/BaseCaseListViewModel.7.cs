@@ -134,6 +134,26 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
         }
     }
 
+    /// <summary>
+    /// Shows the priority filter picker the way the state picker does, then reloads through
+    /// DoSelectPriority without keeping the picker open.
+    /// </summary>
+    private async Task DoShowPriorityPickerAsync(CancellationToken ct)
+    {
+        await EventBus.PostAnalyticsEvent(GetType(), "BaseCaseListViewShowPriorityPicker", nameof(DoShowPriorityPickerAsync));
+        var items = new List<ItemPickerListViewModel.PickerItem>();
+        await DataActionExecutor.Run(async (dc, ct) =>
+        {
+            items = [.. (await GetPrioritiesAsync(dc, ContractIds, ct)).Select(it => new ItemPickerListViewModel.PickerItem(it.Id, it.Name))];
+        }, ct);
+        PriorityIds = await PickerFilterSelectionResolver.GetFilterSelectionsAsync(Navigator, new PickerConfig
+        {
+            Title = "Priority", SelectedIds = PriorityIds,
+            Items = items, AccessibilityIdentifier = AppConstants.CaseListPriorityFilterButtonIdentifier
+        }, ct);
+        DoSelectPriority().RunAndForget(false);
+    }
+
     private async Task DoSelectPriority()
     {
         await DataActionExecutor.Run(async (dc, ct2) =>

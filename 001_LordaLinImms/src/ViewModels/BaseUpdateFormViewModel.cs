@@ -730,7 +730,7 @@ public abstract partial class BaseUpdateFormViewModel<TUpdateModel, TUpdateViewM
     private async Task<bool> DoSaveFormCoreAsync(CancellationToken ct)
     {
         // Add the analytics event
-        AnalyticsManager.PostAnalyticsEvent(GetType(), nameof(BaseUpdateFormViewModel<TUpdateModel, TUpdateViewModel, TParameter>), nameof(DoSaveFormAsync)).RunAndForget();
+        EventBus.PostAnalyticsEvent(GetType(), nameof(BaseUpdateFormViewModel<TUpdateModel, TUpdateViewModel, TParameter>), nameof(DoSaveFormAsync)).RunAndForget();
 
         // Validate the form.
         var validationErrors = await DataActionExecutor.Run(Model!.ValidateModelAsync, ct);
@@ -830,7 +830,7 @@ public abstract partial class BaseUpdateFormViewModel<TUpdateModel, TUpdateViewM
         }
         catch (Exception e)
         {
-            AnalyticsManager.PostAnalyticsEvent(GetType(), nameof(BaseUpdateFormViewModel<TUpdateModel, TUpdateViewModel, TParameter>), nameof(DoSaveFormAsync), 
+            EventBus.PostAnalyticsEvent(GetType(), nameof(BaseUpdateFormViewModel<TUpdateModel, TUpdateViewModel, TParameter>), nameof(DoSaveFormAsync), 
                 new Dictionary<string, string>()
                 {
                     ["Exception"]=e.ToStringDemystified()
