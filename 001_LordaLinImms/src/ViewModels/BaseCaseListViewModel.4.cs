@@ -88,7 +88,7 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 		{
 			entry.WithProlongedExpiration();
 
-			return await dc.Set<User>().ToPickerItemsAsync(sortByKeyProperty: false, ct: ct);
+			return await dc.GetUsersForItemPickerListAsync(ct);
 		});
 			return ret;
 	}

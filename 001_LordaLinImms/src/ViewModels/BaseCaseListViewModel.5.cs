@@ -217,4 +217,12 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 		SetUpdatedOnTitle();
 		DueDateButtonTitle = DueDate.DueDateToReadableString();
 	}
+
+	/// <summary>
+	/// Recomputes the contract caption alone, as UpdateAllButtonsAsync does for every filter.
+	/// </summary>
+	private async Task UpdateContractButton(DataContext dc, CancellationToken ct = default)
+	{
+		ContractButtonTitle = await PickerTitleResolver.GetButtonTitle<Contract>(dc, ContractIds, "Contract", AppResources.Contracts, ct: ct);
+	}
 }

@@ -105,7 +105,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
         var fieldBehaviorModel = await caseCreateModelBuilder.GetFieldBehaviorModelAsync(contract, category, ct);
         var parameter = new CaseUpdateRecentCasesViewModel.Parameter {
             CategoryName = category.Name,
-            Cases = [.. cases.Select(it => new RecentCaseListModel(fieldBehaviorModel, it))],
+            Cases = [.. cases.Select(it => new RecentCaseListModel(it, it.State?.IsOpen ?? false) { FieldBehaviorModel = fieldBehaviorModel })],
             BackStack = backStack,
         };
         var options = ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy:DuplicateViewModelPolicy.Allow);

@@ -375,7 +375,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
             var user = await dc.GetUserForContractAsync(HasUserSession, contract.Id, ct) ??
                 throw new InvalidOperationException("user");
 
-            var categories = await dc.GetAvailableManualCaseCategoriesAsync(
+            var categories = await CaseCategoryAvailabilityQuery.GetAvailableManualCaseCategoriesAsync(dc,
                 user, contract.Id, caseDevices.Select(it => it.TypeId), ct);
 
             return ApplyCaseCategoryScopes(categories);
@@ -439,7 +439,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
 
         var deviceTypeIds = caseDevices.Select(static device => device.TypeId).ToArray();
         var eligibleContractIds =
-            await dc.GetContractIdsWithAvailableManualCaseCategoryInScopeAsync(
+            await CaseCategoryAvailabilityQuery.GetContractIdsWithAvailableManualCaseCategoryInScopeAsync(dc,
                 user,
                 contractList.Select(static contract => contract.Id),
                 deviceTypeIds,
@@ -458,7 +458,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
     {
         // Any scope other than All, a non-null allowed list (even an empty one, which allows
         // nothing) or a non-empty excluded list counts as a restriction.
-        return CaseCategoryScope != ManualCaseCategoryScope.All ||
+        return CaseCategoryScope != CaseCategoryScope.All ||
             AllowedManualCaseCategoryIds != null ||
             ExcludedManualCaseCategoryIds is { Count: > 0 };
     }
