@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using LordaLin.Imms.Client;
+using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Utilities;
 
@@ -18,6 +19,29 @@ public sealed class SRFieldBehaviorFormModel : SRFieldBehaviorModel {
   private readonly Lock locker = new();
 
   private SRFieldBehaviorFormModel() { }
+
+  /// <summary>
+  /// fieldBehaviors are the current state's, externalFieldBehaviors the target state's (null when
+  /// there is none); nonEmptyFields are the fields that already hold a value. Each field is merged
+  /// as SRFieldBehaviorListModel does, with the target and existence taken into account.
+  /// </summary>
+  public SRFieldBehaviorFormModel(SRCategory category, IDictionary<SRField, FieldBehavior> fieldBehaviors,
+                                  IDictionary<SRField, FieldBehavior> externalFieldBehaviors, ISet<SRField> nonEmptyFields,
+                                  bool isReadOnlyContext)
+    : base(category, fieldBehaviors, isReadOnlyContext) {
+    if(!this.Enabled) {
+      return;
+    }
+
+    this.defaultBehaviors = category.DefaultFieldBehaviorsMap();
+    this.currentBehaviors = fieldBehaviors is null ? null : new Dictionary<SRField, FieldBehavior>(fieldBehaviors);
+    this.targetBehaviors = externalFieldBehaviors is null ? null : new Dictionary<SRField, FieldBehavior>(externalFieldBehaviors);
+    this.existingFields.UnionWith(nonEmptyFields ?? new HashSet<SRField>());
+
+    foreach(SRField srField in Enum.GetValues<SRField>()) {
+      this.MergedBehaviors[srField] = this.GetMergedBehavior(srField);
+    }
+  }
 
   /// <summary>
   /// When behaviors are disabled the caller's default decides; a read-only field is shown only if
