@@ -23,7 +23,7 @@ public sealed class CaseDetailsCompletedWorkViewModel(IViewModelNavigator naviga
             .ToArrayAsync(ct);
 
         var model = new BaseCompletedWorkModel();
-        model.CompletedTasks = [.. results.Select(it => it.ToTaskModel(includeService: true, includeForm: false))];
+        model.CompletedTasks = [.. results.Select(it => it.ToTaskModel(true))];
         // Model is assigned once after the query, so an empty result still yields a model with an
         // empty task list.
         Model = model;

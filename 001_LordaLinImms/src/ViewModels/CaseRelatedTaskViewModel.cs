@@ -79,7 +79,7 @@ public sealed partial class CaseRelatedTaskViewModel : ViewModel, IRefreshableVi
         Model = new CaseRelatedTaskModel
         {
             SyncId = @case.SyncId,
-            TaskModel = relatedTask is not null && relatedTask.HasFullRecordData() ? relatedTask.ToTaskModel(includeDetails: true) : null,
+            TaskModel = relatedTask is not null && relatedTask.HasFullRecordData() ? relatedTask.ToTaskModel() : null,
             FormFieldName = @case.CreatedFromField?.Name
         };
 
