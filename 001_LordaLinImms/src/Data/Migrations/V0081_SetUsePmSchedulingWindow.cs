@@ -36,7 +36,7 @@ public class V0081_SetUsePmSchedulingWindow : IScript
         {
             // Set overwrites any earlier value, so sessions that had it turned off are switched on
             // too.
-            session.Store.Set<bool>(nameof(UserSession.IsUsePmSchedulingWindowEnabled), true);
+            session.Store.Set<bool>("IsUsePmSchedulingWindowEnabled", true);
         }
 
         logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", GetType().Name, stopwatch.Elapsed);

@@ -74,11 +74,5 @@ namespace LordaLin.Imms.Data.Queries
                 yield return chunk.ToHashSet();
             }
         }
-
-        /// <summary>
-        /// Splits an identifier collection into chunks with no parameters reserved, as the
-        /// queries call it on their id sets.
-        /// </summary>
-        public static IEnumerable<HashSet<T>> Chunk<T>(this IEnumerable<T> values) => Chunk(values, 0);
     }
 }
