@@ -60,7 +60,7 @@ public sealed class GetCasePendingFormTasksAction : CaseAction, IDataAction<List
         // become groups, so a state with no pending form task never appears.
         var states = transitions.Select(it => it.Target).Where(it => formTaskScopeStateIds.Contains(it.Id)).ToList();
         var workflowModels = states.GetWorkflowModels([], formTasks, taskTemplateStates, transitions, [],
-            formsFor: AppResources.FormsFor).ToList();
+            prefix: AppResources.FormsFor).ToList();
         var formTasksTemplate = await GetFormTaskSetTemplateAsync(dc, @case, machine, DataEntityExtensions.ChangeTrackingType.NoTrackingWithIdentityResolution, ct);
         var optionalTasks = (await GetOptionalTasksAsync(dc, formTasks, transitions.Select(it => it.Target), formTasksTemplate, ct)).ToList();
 

@@ -135,7 +135,7 @@ public sealed class GetCaseWorkflowModelAction(IFileManager fileManager) : CaseA
 			.Distinct()
 			.OrderBy(it => it.Order)
 			.ToList();
-		workflowModels.AddRange(orphanedStates.GetWorkflowModels(updates, formTasks, links, createTransitions, disabledTransitions, includeCompleted: true));
+		workflowModels.AddRange(orphanedStates.GetWorkflowModels(updates, formTasks, links, createTransitions, disabledTransitions, areFutureStates: true));
 
 		// Handle states with missing information
 		if (links.Count == 0 && formTasks.Count != 0)

@@ -124,7 +124,7 @@ public sealed class GetDeviceWorkflowModelAction : DeviceAction, IDataAction<Bas
             workflowModels.AddRange([
                 .. EntityStateExtensions.GetWorkflowModels(new List<DeviceState> { machine.DefaultInitialState }, updates, tasks,
                     formTaskSetTaskTemplateLinks, userAllowedTransitions, userAllowedTransitions,
-                    showExpandButton: false, isCompletedMilestone: false)
+                    areCompletedStates: false, areFutureStates: false)
                 ]);
 
         }
@@ -140,14 +140,14 @@ public sealed class GetDeviceWorkflowModelAction : DeviceAction, IDataAction<Bas
             workflowModels.AddRange([
                 .. models.GetWorkflowModels(updates, tasks,
                 formTaskSetTaskTemplateLinks, userAllowedTransitions, userAllowedTransitions,
-                showExpandButton: false, isCompletedMilestone: true)
+                areCompletedStates: true, areFutureStates: false)
             ]);
         }
 
         workflowModels.AddRange([
             .. targetStates.GetWorkflowModels(updates, tasks,
             formTaskSetTaskTemplateLinks, userAllowedTransitions, userAllowedTransitions,
-            showExpandButton: false, isCompletedMilestone: false)
+            areCompletedStates: false, areFutureStates: false)
             ]);
 
         var optionalTasks = await GetOptionalTasksAsync(dc, device, tasks, taskSetTemplateIds,
@@ -163,8 +163,7 @@ public sealed class GetDeviceWorkflowModelAction : DeviceAction, IDataAction<Bas
         }
 
         // Special states are every target anywhere in the machine that is not the initial state,
-        // not completed and not reachable from the current state. They are shown with an expand
-        // button.
+        // not completed and not reachable from the current state. They are shown as future states.
         var specialStates = transitions.Where(transition => transition.Target != machine.DefaultInitialState
                                                        && !completedStates.Contains(transition.Target)
                                                        && !targetStates.Contains(transition.Target)
@@ -172,7 +171,7 @@ public sealed class GetDeviceWorkflowModelAction : DeviceAction, IDataAction<Bas
         workflowModels.AddRange([
             .. specialStates.GetWorkflowModels(updates, tasks,
                 formTaskSetTaskTemplateLinks, userAllowedTransitions, userAllowedTransitions,
-                showExpandButton: true, isCompletedMilestone: false)
+                areCompletedStates: false, areFutureStates: true)
             ]);
 
         // Collects the ids of every task already placed in a milestone, optional or special list,

@@ -84,7 +84,7 @@ public sealed class GetWorkTicketWorkflowModelAction : WorkTicketAction, IDataAc
         // has tasks under the current links.
         if ((!completedStates.Contains(machine.DefaultInitialState)) && machine.DefaultInitialState.GetTasksModels(tasks, links).Any())
         {
-            workflowListModels.AddRange(new List<WTState> { machine.DefaultInitialState }.GetWorkflowModels(updates, tasks, links, includedTransitions, activeTransitions, null, includeCompleted: false, isMissingState: false));
+            workflowListModels.AddRange(new List<WTState> { machine.DefaultInitialState }.GetWorkflowModels(updates, tasks, links, includedTransitions, activeTransitions, null, areCompletedStates: false, areFutureStates: false));
         }
 
         if (IncludeCompletedMilestones)
@@ -92,10 +92,10 @@ public sealed class GetWorkTicketWorkflowModelAction : WorkTicketAction, IDataAc
             // Completed states that are also reachable next are left out here because the
             // target-state lists below already include them.
             List<WTState> completedStates2 = completedStates.Where((WTState it) => !targetStates.Contains(it)).ToList();
-            workflowListModels.AddRange(completedStates2.GetWorkflowModels(updates, tasks, links, includedTransitions, activeTransitions, null, includeCompleted: true, isMissingState: false));
+            workflowListModels.AddRange(completedStates2.GetWorkflowModels(updates, tasks, links, includedTransitions, activeTransitions, null, areCompletedStates: true, areFutureStates: false));
         }
 
-        workflowListModels.AddRange(targetStates.GetWorkflowModels(updates, tasks, links, includedTransitions, activeTransitions, null, includeCompleted: false, isMissingState: false));
+        workflowListModels.AddRange(targetStates.GetWorkflowModels(updates, tasks, links, includedTransitions, activeTransitions, null, areCompletedStates: false, areFutureStates: false));
         WTFormTaskSetTemplate formTaskSetTemplate = await GetFormTaskSetTemplateAsync(dc, workTicket, machine, DataEntityExtensions.ChangeTrackingType.NoTrackingWithIdentityResolution, ct);
         List<WorkflowListModel.OptionalTaskTemplateModel> optionalTasks = (await GetOptionalTasksAsync(dc, tasks, targetStates, formTaskSetTemplate, ct)).ToList();
         if (optionalTasks.Any())
@@ -111,7 +111,7 @@ public sealed class GetWorkTicketWorkflowModelAction : WorkTicketAction, IDataAc
         // nor the initial state are shown as missing-state entries, ordered by their Order.
         List<WTState> list2 = transitions.Where((WTMachineTransition it) => it.Target != machine.DefaultInitialState && !completedStates.Contains(it.Target) && !targetStates.Contains(it.Target)).Select((WTMachineTransition it) => it.Target).Distinct()
             .OrderBy((WTState it) => it.Order).ToList();
-        workflowListModels.AddRange(list2.GetWorkflowModels(updates, tasks, links, includedTransitions, activeTransitions, null, includeCompleted: false, isMissingState: true));
+        workflowListModels.AddRange(list2.GetWorkflowModels(updates, tasks, links, includedTransitions, activeTransitions, null, areCompletedStates: false, areFutureStates: true));
         // With no task-template links, no task can be matched to a state, so every task is listed
         // together under the missing-state heading.
         if (links.Count == 0 && tasks.Count != 0)

@@ -85,7 +85,7 @@ public static class EavValueExtensions
         return results;
     }
 
-    public static CustomFieldValue ToCustomFieldValue(this IEavValue value, EavAttribute attribute, IFileManager fileManager, bool isCopy)
+    public static CustomFieldValue ToCustomFieldValue(this IEavValue value, EavAttribute attribute, IFileManager fileManager, bool isCopy = false)
     {
         // A copy gets a fresh Uuid, Id 0 and no SyncId, and leaves the old value empty so the
         // copied value counts as changed.

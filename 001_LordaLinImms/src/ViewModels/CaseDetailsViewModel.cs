@@ -235,7 +235,7 @@ namespace LordaLin.Imms.ViewModels
             {
                 // Without file metadata there is no digest or size for the download job, so
                 // nothing happens.
-                if (drawing.FileMetaData is not DrawingFileMetaData fileMetaData)
+                if (drawing.FileMetaData is not FileMetaData fileMetaData)
                     return;
 
                 var pc = await navigator.DisplayProgressAsync(ct: ct);

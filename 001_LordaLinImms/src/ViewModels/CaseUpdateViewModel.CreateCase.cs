@@ -458,7 +458,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
     {
         // Any scope other than All, a non-null allowed list (even an empty one, which allows
         // nothing) or a non-empty excluded list counts as a restriction.
-        return CaseCategoryScope != ManualCaseCategoryScope.All ||
+        return CaseCategoryScope != CaseCategoryScope.All ||
             AllowedManualCaseCategoryIds != null ||
             ExcludedManualCaseCategoryIds is { Count: > 0 };
     }

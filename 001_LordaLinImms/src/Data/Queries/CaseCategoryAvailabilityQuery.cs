@@ -10,7 +10,7 @@ namespace LordaLin.Imms.Data.Queries;
 
 internal static class CaseCategoryAvailabilityQuery {
     public static async Task<HashSet<long>> GetContractIdsWithAvailableManualCaseCategoryInScopeAsync(
-        DbContext dc,
+        this DbContext dc,
         User user,
         IEnumerable<long> contractIds,
         IEnumerable<long?>? deviceTypeIds,
@@ -353,7 +353,7 @@ internal static class CaseCategoryAvailabilityQuery {
     }
 
     public static async Task<List<SRCategory>> GetAvailableManualCaseCategoriesAsync(
-            DbContext dc,
+            this DbContext dc,
             User user,
             long contractId,
             IEnumerable<long?>? deviceTypeIds,
