@@ -116,7 +116,7 @@ public sealed class SubmitDeviceTaskPdfFormLocalAction(
         {
             // Task references are logged to help trace the failure; the exception is still
             // rethrown, so nothing is returned.
-            logger.LogError(e, "Failed to save to database [Error: {Error}, Info: {Info}]", e.Message, await dc.GetDeviceTaskReferencesAsync(task, ct));
+            logger.LogError(e, "Failed to save to database [Error: {Error}, Info: {Info}]", e.Message, await DeviceTaskHelper.GetDeviceTaskReferencesAsync(dc, task, ct));
             throw;
         }
 

@@ -427,7 +427,7 @@ where TParameter : BaseCaseListParameter, new()
                 ? AppResources.AllSystemsInternal
                 : SystemButtonTitle;
 
-            this.systemName = await dc.GetHierarchicalEntityName<Device>(SystemIds, systemName, ct);
+            this.systemName = await PickerTitleResolver.GetHierarchicalEntityName<Device>(dc, SystemIds, systemName, ct);
         }
         else
         {
