@@ -17,5 +17,10 @@ namespace LordaLin.Imms.Diagnostics {
         public static ILogger GetLogger(Type type) => Factory.CreateLogger(type.FullName!);
         
         public static ILogger<T> GetLogger<T>() => Factory.CreateLogger<T>();
+
+        /// <summary>
+        /// A logger named after the runtime type of the caller (used as this.GetLogger()).
+        /// </summary>
+        public static ILogger GetLogger(this object source) => GetLogger(source.GetType());
     }
 }

@@ -18,6 +18,7 @@ using System.Threading.Tasks;
 namespace LordaLin.Imms.Services;
 
 using Location = Microsoft.Maui.Devices.Sensors.Location;
+using DeviceType = Microsoft.Maui.Devices.DeviceType;
 
 /// <summary>
 /// Pulls the device position while the app is in the foreground and location pull is enabled, and

@@ -190,8 +190,8 @@ public class ActivityActionManager : EntityActionManager, IActivityActionManager
         ct.ThrowIfCancellationRequested();
 
         var user = await UserQueries.GetUserAsync(dc, HasUserSession, ct) ??
-                   throw new InvalidOperationException(nameof(user));
-        var @case = await GetCaseAsync(dc, id, ct) ?? throw new InvalidOperationException(nameof(@case));
+                   throw new InvalidOperationException("user");
+        var @case = await GetCaseAsync(dc, id, ct) ?? throw new InvalidOperationException("case");
         // The progress display is opened only after user and case are found; if either is missing
         // the throw happens before anything is shown.
         var pc = await navigator!.DisplayProgressAsync(ct: ct);
@@ -258,9 +258,9 @@ public class ActivityActionManager : EntityActionManager, IActivityActionManager
         ct.ThrowIfCancellationRequested();
 
         var user = await UserQueries.GetUserAsync(dc, HasUserSession, ct) ??
-                   throw new InvalidOperationException(nameof(user));
+                   throw new InvalidOperationException("user");
         var workTicket = await GetWorkTicketAsync(dc, id, ct) ??
-                         throw new InvalidOperationException(nameof(workTicket));
+                         throw new InvalidOperationException("workTicket");
         var pc = await navigator!.DisplayProgressAsync(ct: ct);
 
         try

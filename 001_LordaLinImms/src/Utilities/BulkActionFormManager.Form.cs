@@ -39,7 +39,7 @@ public sealed partial class BulkActionFormManager
 
         var templateData = await dc.Set<WorkFormNativeData>().GetFormFieldValues()
             .AsNoTrackingWithIdentityResolution()
-            .FirstOrDefaultAsync(it => it.Id == templateTask.FormData.Id, ct) ?? throw new InvalidOperationException(nameof(templateData));
+            .FirstOrDefaultAsync(it => it.Id == templateTask.FormData.Id, ct) ?? throw new InvalidOperationException("templateData");
 
         var fieldValues = templateData.GetFormFieldValues();
         var updatesActionData = new List<UpdateActionData>();

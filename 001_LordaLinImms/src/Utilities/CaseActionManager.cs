@@ -365,9 +365,9 @@ public sealed class CaseActionManager(
             if (activityUpdateModelsForTargetState.Count > 0)
             {
                 var user = await UserQueries.GetUserAsync(dc, HasUserSession, ct) ??
-                    throw new InvalidOperationException(nameof(user));
+                    throw new InvalidOperationException("user");
                 var @case = await dc.GetCaseWithCustomFieldsAsync(model.EntityDetails.Id.Value, ct)
-                    ?? throw new InvalidOperationException(nameof(@case));
+                    ?? throw new InvalidOperationException("case");
 
                 // The second update is built from the case as it exists after the transition, not
                 // from the caller's model. The activities then attach to the post-transition
@@ -510,13 +510,13 @@ public sealed class CaseActionManager(
         // Permissions are loaded without the cache and scoped to this case's contract, so the
         // check uses current local data.
         var user = await GetUserForSyncIdContractNoCacheAsync(dc, HasUserSession.UserSession.UserId, @case.ContractId.Value, ct)
-                   ?? throw new InvalidOperationException(nameof(user));
+                   ?? throw new InvalidOperationException("user");
 
         var transition = await dc.Set<SRMachineTransition>()
                              .Include(it => it.Permission)
                              .AsNoTrackingWithIdentityResolution()
                              .FirstOrDefaultAsync(it => it.Id == model.Transition!.Id, ct)
-                         ?? throw new InvalidOperationException(nameof(transition));
+                         ?? throw new InvalidOperationException("transition");
 
         if (!user.CanCreateUserInitiatedCaseTransition(@case, transition))
         {
@@ -703,7 +703,7 @@ public sealed class CaseActionManager(
     {
         ct.ThrowIfCancellationRequested();
 
-        var @case = await GetCaseAsync(dc, entityId, ct) ?? throw new InvalidOperationException(nameof(@case));
+        var @case = await GetCaseAsync(dc, entityId, ct) ?? throw new InvalidOperationException("case");
 
         var machine = await GetCaseMachineAsync(dc, @case, ct);
 

@@ -163,7 +163,7 @@ public sealed class CaseCreateModelBuilder(
         // A user who cannot be resolved for the contract ends the build with
         // InvalidOperationException.
         var user = await UserQueries.GetUserForContractAsync(dc, this.hasUserSession, configuration.Contract!.Id, ct)
-            ?? throw new InvalidOperationException(nameof(user));
+            ?? throw new InvalidOperationException("user");
 
         var contract = await ContractQueries.GetContractForCaseEditAsync(dc, configuration.Contract.Id, ct);
 

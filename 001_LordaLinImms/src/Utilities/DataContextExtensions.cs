@@ -21,6 +21,7 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.ViewModels;
+using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace LordaLin.Imms.Utilities;
 

@@ -669,7 +669,7 @@ public sealed class DeviceTaskActionManager(
             // A missing local user for the session is treated as an invalid state, not as
             // read-only access.
             var user = await dc.GetUserForSyncIdAsync(HasUserSession.UserSession.UserId, ct)
-                       ?? throw new InvalidOperationException(nameof(user));
+                       ?? throw new InvalidOperationException("user");
 
             var displayType = task.CanBeUpdated(user)
                 ? FormDisplayType.Editable

@@ -5,6 +5,7 @@ using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Formats;
 using SixLabors.ImageSharp.Metadata.Profiles.Exif;
 using SixLabors.ImageSharp.Processing;
+using Image = SixLabors.ImageSharp.Image;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Diagnostics;

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using LordaLin.Imms.Diagnostics;
 
 namespace LordaLin.Imms.Utilities
 {

@@ -103,8 +103,8 @@ public sealed class PmTaskActionManager : EntityActionManager, IPmTaskActionMana
             {
                 // Tells listeners that a local PM task edit now exists, so they can refresh before
                 // the server replies.
-                await EventBus.Post(new UpdatesCreatedEvent(new(
-                    new UpdateActionData(taskId, UpdateActionType.Edit, UpdateActionObject.PmTask, UpdateActionKind.Local))));
+                await EventBus.Post(new UpdatesCreatedEvent(
+                    new UpdateActionData(taskId, UpdateActionType.Edit, UpdateActionObject.PmTask, UpdateActionKind.Local)));
             }
         }
         finally

@@ -235,7 +235,7 @@ public sealed class WorkFormContractDataLoaderResolver : BaseWorkFormResolver
 	        // A missing user stops resolution with InvalidOperationException, because the
 	        // last-completed lookup needs the user.
 	        var user = await UserQueries.GetUserAsync(dc, hasUserSession, ct) ?? 
-	                   throw new InvalidOperationException(nameof(user));
+	                   throw new InvalidOperationException("user");
 	        
 	        var workFormIdsForInProgress = await GetTaskFormDataIdsForStatusAsync(dc, 
 		        TaskStatus.InProgress, formTypeRevisionIds, ct);

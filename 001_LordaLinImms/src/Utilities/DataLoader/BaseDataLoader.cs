@@ -653,7 +653,7 @@ public abstract class BaseDataLoader : IDataLoader
         {
             // Any failure, including cancellation, is logged and turned into an empty set. Callers
             // then continue as if the user had worked on no contracts.
-            IReadOnlyList<long>? contractSyncIds = (await NetworkActionExecutor
+            IList<long>? contractSyncIds = (await NetworkActionExecutor
                 .Run(async (_, client, ct) => await client.SR.ContractWorkPerformedIds(
                     disciplineId: 14, ct: ct), NetworkActionType.Interactive, ct))?.Content?.Data;
 

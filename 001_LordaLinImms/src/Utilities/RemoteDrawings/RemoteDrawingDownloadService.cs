@@ -65,8 +65,7 @@ public sealed class RemoteDrawingDownloadService : IRemoteDrawingDownloadService
         // A drawing with no remote URL is reported as NotRemote, not as a failure of the download
         // itself.
         if (string.IsNullOrWhiteSpace(drawing.RemoteFileURL))
-            return RemoteDrawingDownloadResult.Failure(
-                RemoteDrawingErrorCode.NotRemote);
+            return new RemoteDrawingDownloadResult(RemoteDrawingErrorCode.NotRemote);
 
         // A drawing without a SyncId can't be saved locally, so it fails before any network or
         // token work.
@@ -424,8 +423,7 @@ public sealed class RemoteDrawingDownloadService : IRemoteDrawingDownloadService
     }
 
     private static RemoteDrawingDownloadResult NotRemote() =>
-        RemoteDrawingDownloadResult.Failure(
-            RemoteDrawingErrorCode.NotRemote);
+        new RemoteDrawingDownloadResult(RemoteDrawingErrorCode.NotRemote);
 
     /// <summary>
     /// Tokens are shared only among configurations with the same provider, authority, client and
