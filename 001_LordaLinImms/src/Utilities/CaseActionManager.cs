@@ -266,7 +266,7 @@ public sealed class CaseActionManager(
         ct.ThrowIfCancellationRequested();
 
         var createResult = await ServerUpdateSnapshotProcessor
-            .ExecuteAndEnqueue(dc, new CreateCaseLocalAction(HasUserSession, FileManager)
+            .ExecuteAndEnqueue<CreateCaseServerAction, CreateCaseSnapshot>(dc, new CreateCaseLocalAction(HasUserSession, FileManager)
             {
                 UserId = HasUserSession.UserSession.UserId,
                 Model = model,
@@ -380,7 +380,7 @@ public sealed class CaseActionManager(
                 activitiesHostModel.ActivityUpdateModels = activityUpdateModelsForTargetState;
 
                 var activityResult = await ServerUpdateSnapshotProcessor
-                    .ExecuteAndEnqueue(dc, new CreateCaseUpdateLocalAction(HasUserSession, FileManager)
+                    .ExecuteAndEnqueue<CreateCaseUpdateServerAction, CreateCaseUpdateSnapshot>(dc, new CreateCaseUpdateLocalAction(HasUserSession, FileManager)
                     {
                         UserId = HasUserSession.UserSession.UserId,
                         EntityId = @case.Id,
@@ -419,7 +419,7 @@ public sealed class CaseActionManager(
             if (model.IsEdit)
             {
                 var editResult = await ServerUpdateSnapshotProcessor
-                    .ExecuteAndEnqueue(dc, new CreateCaseEditLocalAction(HasUserSession, FileManager)
+                    .ExecuteAndEnqueue<CreateCaseEditServerAction, EditCaseSnapshot>(dc, new CreateCaseEditLocalAction(HasUserSession, FileManager)
                     {
                         UserId = HasUserSession.UserSession.UserId,
                         EntityId = model.EntityDetails.Id.Value,
@@ -432,7 +432,7 @@ public sealed class CaseActionManager(
             }
 
             var updateResult = await ServerUpdateSnapshotProcessor
-                .ExecuteAndEnqueue(dc, new CreateCaseUpdateLocalAction(HasUserSession, FileManager)
+                .ExecuteAndEnqueue<CreateCaseUpdateServerAction, CreateCaseUpdateSnapshot>(dc, new CreateCaseUpdateLocalAction(HasUserSession, FileManager)
                 {
                     UserId = HasUserSession.UserSession.UserId,
                     EntityId = model.EntityDetails.Id.Value,
@@ -452,7 +452,7 @@ public sealed class CaseActionManager(
         // execution, against the context it passes in. The template then reflects the case state
         // at enqueue time.
         var transitResult = await ServerUpdateSnapshotProcessor
-            .ExecuteAndEnqueue(dc, async (dc, ct) =>
+            .ExecuteAndEnqueue<CreateCaseTransitServerAction, CreateCaseTransitSnapshot>(dc, async (dc, ct) =>
             {
                 var template =
                     await BuildCaseUpdateTemplateAsync(dc, model.EntityDetails.Id.Value, ct);
@@ -662,7 +662,7 @@ public sealed class CaseActionManager(
 
             var result =
                 await ServerUpdateSnapshotProcessor
-                    .ExecuteAndEnqueue(dc, new CreateCaseFormTaskLocalAction(HasUserSession, FileManager)
+                    .ExecuteAndEnqueue<CreateCaseFormTaskServerAction, CreateCaseFormTaskSnapshot>(dc, new CreateCaseFormTaskLocalAction(HasUserSession, FileManager)
                     {
                         UserId = HasUserSession.UserSession.UserId,
                         TaskTemplateId = taskTemplateId,

@@ -21,7 +21,6 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.ViewModels;
-using EntityState = Microsoft.EntityFrameworkCore.EntityState;
 
 namespace LordaLin.Imms.Utilities;
 
@@ -288,7 +287,7 @@ public static class DataContextExtensions
         // Only entities that are not yet tracked are added. Tracked ones, including entities
         // already marked Modified or Deleted, are left alone, and the method returns false for
         // them.
-        if (dc.Entry(entity).State != EntityState.Detached)
+        if (dc.Entry(entity).State != Microsoft.EntityFrameworkCore.EntityState.Detached)
         {
             return false;
         }
@@ -303,7 +302,7 @@ public static class DataContextExtensions
         ArgumentNullException.ThrowIfNull(dc);
         ArgumentNullException.ThrowIfNull(entity);
 
-        if (dc.Entry(entity).State != EntityState.Detached)
+        if (dc.Entry(entity).State != Microsoft.EntityFrameworkCore.EntityState.Detached)
         {
             return false;
         }

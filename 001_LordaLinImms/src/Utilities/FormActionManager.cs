@@ -273,7 +273,7 @@ public sealed class FormActionManager(
 		switch (model)
 		{
 			case EntityNativeFormModel nativeFormModel:
-				var nativeExecution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(dc, new SubmitPmTaskNativeFormLocalAction(HasUserSession, FileManager, userLocationService)
+				var nativeExecution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<SubmitPmTaskNativeFormServerAction, SubmitPmTaskNativeFormSnapshot>(dc, new SubmitPmTaskNativeFormLocalAction(HasUserSession, FileManager, userLocationService)
 				{
 					UserId = HasUserSession.UserSession.UserId,
 					EntityId = nativeFormModel.BaseEntity.EntityId,
@@ -286,7 +286,7 @@ public sealed class FormActionManager(
 				await CreateThumbnails(dc, pmActions, ct);
 				break;
 			case EntityPdfFormModel pdfFormModel:
-				var pdfExecution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(dc, new SubmitPmTaskPdfFormLocalAction(HasUserSession, FileManager, userLocationService)
+				var pdfExecution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<SubmitPmTaskPdfFormServerAction, SubmitPmTaskPdfFormSnapshot>(dc, new SubmitPmTaskPdfFormLocalAction(HasUserSession, FileManager, userLocationService)
 				{
 					UserId = HasUserSession.UserSession.UserId,
 					EntityId = pdfFormModel.BaseEntity.EntityId,
@@ -305,7 +305,7 @@ public sealed class FormActionManager(
 			model.ActivityUpdateModels = activityUpdateModels;
 			model.ResourceUsageUpdateModels = resourceUsageUpdateModels;
 
-			await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(dc, new CreatePmTaskUpdateLocalAction(HasUserSession, FileManager, userLocationService)
+			await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<CreatePmTaskUpdateServerAction, CreatePmTaskUpdateSnapshot>(dc, new CreatePmTaskUpdateLocalAction(HasUserSession, FileManager, userLocationService)
 			{
 				UserId = HasUserSession.UserSession.UserId,
 				EntityId = model.BaseEntity.EntityId,
@@ -411,7 +411,7 @@ public sealed class FormActionManager(
 		switch (model)
 		{
 			case EntityNativeFormModel nativeFormModel:
-				var deviceNativeExecution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(dc, new SubmitDeviceTaskNativeFormLocalAction(HasUserSession, FileManager, userLocationService)
+				var deviceNativeExecution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<SubmitDeviceTaskNativeFormServerAction, SubmitDeviceTaskNativeFormSnapshot>(dc, new SubmitDeviceTaskNativeFormLocalAction(HasUserSession, FileManager, userLocationService)
 				{
 					UserId = HasUserSession.UserSession.UserId,
 					EntityId = nativeFormModel.BaseEntity.EntityId,
@@ -424,7 +424,7 @@ public sealed class FormActionManager(
 				await CreateThumbnails(dc, deviceActions, ct);
 				break;
 			case EntityPdfFormModel pdfFormModel:
-				await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(dc, new SubmitDeviceTaskPdfFormLocalAction(HasUserSession, FileManager, userLocationService)
+				await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<SubmitDeviceTaskPdfFormServerAction, SubmitDeviceTaskPdfFormSnapshot>(dc, new SubmitDeviceTaskPdfFormLocalAction(HasUserSession, FileManager, userLocationService)
 				{
 					UserId = HasUserSession.UserSession.UserId,
 					EntityId = pdfFormModel.BaseEntity.EntityId,
@@ -465,7 +465,7 @@ public sealed class FormActionManager(
 		switch (model)
 		{
 			case EntityNativeFormModel nativeFormModel:
-				var srNativeExecution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(dc, new SubmitCaseFormTaskNativeFormLocalAction(HasUserSession, FileManager)
+				var srNativeExecution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<SubmitCaseFormTaskNativeFormServerAction, SubmitCaseFormTaskNativeFormSnapshot>(dc, new SubmitCaseFormTaskNativeFormLocalAction(HasUserSession, FileManager)
 				{
 					UserId = HasUserSession.UserSession.UserId,
 					EntityId = nativeFormModel.BaseEntity.EntityId,
@@ -478,7 +478,7 @@ public sealed class FormActionManager(
 				await CreateThumbnails(dc, srActions, ct);
 				break;
 			case EntityPdfFormModel pdfFormModel:
-				await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(dc, new SubmitCaseFormTaskPdfFormLocalAction(HasUserSession, FileManager)
+				await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<SubmitCaseFormTaskPdfFormServerAction, SubmitCaseFormTaskPdfFormSnapshot>(dc, new SubmitCaseFormTaskPdfFormLocalAction(HasUserSession, FileManager)
 				{
 					UserId = HasUserSession.UserSession.UserId,
 					EntityId = pdfFormModel.BaseEntity.EntityId,
@@ -519,7 +519,7 @@ public sealed class FormActionManager(
 		switch (model)
 		{
 			case EntityNativeFormModel nativeFormModel:
-				var wtNativeExecution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(dc, new SubmitWorkTicketFormTaskNativeFormLocalAction(HasUserSession, FileManager)
+				var wtNativeExecution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<SubmitWorkTicketFormTaskNativeFormServerAction, SubmitWorkTicketFormTaskNativeFormSnapshot>(dc, new SubmitWorkTicketFormTaskNativeFormLocalAction(HasUserSession, FileManager)
 				{
 					UserId = HasUserSession.UserSession.UserId,
 					EntityId = nativeFormModel.BaseEntity.EntityId,
@@ -532,7 +532,7 @@ public sealed class FormActionManager(
 				await CreateThumbnails(dc, wtActions, ct);
 				break;
 			case EntityPdfFormModel pdfFormModel:
-				await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(dc, new SubmitWorkTicketFormTaskPdfFormLocalAction(HasUserSession, FileManager)
+				await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<SubmitWorkTicketFormTaskPdfFormServerAction, SubmitWorkTicketFormTaskPdfFormSnapshot>(dc, new SubmitWorkTicketFormTaskPdfFormLocalAction(HasUserSession, FileManager)
 				{
 					UserId = HasUserSession.UserSession.UserId,
 					EntityId = pdfFormModel.BaseEntity.EntityId,
@@ -572,7 +572,7 @@ public sealed class FormActionManager(
 
 		pc.Report(AppResources.ResettingForm + " " + formName);
 
-		var execution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(dc, new ResetPmTaskLocalAction(HasUserSession, FileManager, userLocationService)
+		var execution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<ResetPmTaskServerAction, ResetPmTaskSnapshot>(dc, new ResetPmTaskLocalAction(HasUserSession, FileManager, userLocationService)
 		{
 			UserId = HasUserSession.UserSession.UserId,
 			EntityId = model.BaseEntity.EntityId,
@@ -602,7 +602,7 @@ public sealed class FormActionManager(
 
 		pc.Report(AppResources.ResettingForm + " " + formName);
 
-		var execution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(dc, new ResetDeviceTaskLocalAction(HasUserSession, FileManager, userLocationService)
+		var execution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<ResetDeviceTaskServerAction, ResetDeviceTaskSnapshot>(dc, new ResetDeviceTaskLocalAction(HasUserSession, FileManager, userLocationService)
 		{
 			UserId = HasUserSession.UserSession.UserId,
 			EntityId = model.BaseEntity.EntityId,
@@ -650,7 +650,7 @@ public sealed class FormActionManager(
 
 		pc.Report(AppResources.ResettingForm + " " + formName);
 
-		var execution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(dc, new ResetCaseFormTaskLocalAction(HasUserSession, FileManager)
+		var execution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<ResetCaseFormTaskServerAction, ResetCaseFormTaskSnapshot>(dc, new ResetCaseFormTaskLocalAction(HasUserSession, FileManager)
 		{
 			UserId = HasUserSession.UserSession.UserId,
 			EntityId = model.BaseEntity.EntityId,
@@ -680,7 +680,7 @@ public sealed class FormActionManager(
 
 		pc.Report(AppResources.ResettingForm + " " + formName);
 
-		var execution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(dc, new ResetWorkTicketFormTaskLocalAction(HasUserSession, FileManager)
+		var execution = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<ResetWorkTicketFormTaskServerAction, ResetWorkTicketFormTaskSnapshot>(dc, new ResetWorkTicketFormTaskLocalAction(HasUserSession, FileManager)
 		{
 			UserId = HasUserSession.UserSession.UserId,
 			EntityId = model.BaseEntity.EntityId,

@@ -29,7 +29,7 @@ namespace LordaLin.Imms.Utilities
                 // session at run time, not at call time.
                 await DataActionExecutor.Run(async (dc, ct) =>
                 {
-                    return await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(
+                    return await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<CreateUserGeoLocationUpdateServerAction, CreateUserGeoLocationUpdateSnapshot>(
                         dc,
                         new CreateUserGeoLocationUpdateLocalAction(HasUserSession, FileManager)
                         {

@@ -120,7 +120,7 @@ public class WorkTicketActionManager(
     {
         ct.ThrowIfCancellationRequested();
 
-        var updateResult = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(
+        var updateResult = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<CreateWorkTicketServerAction, CreateWorkTicketSnapshot>(
             dc,
             new CreateWorkTicketLocalAction(HasUserSession, FileManager)
             {
@@ -207,7 +207,7 @@ public class WorkTicketActionManager(
         if (model.Transition is null)
         {
             var updateResult = await ServerUpdateSnapshotProcessor
-                .ExecuteAndEnqueue(
+                .ExecuteAndEnqueue<CreateWorkTicketUpdateServerAction, CreateWorkTicketUpdateSnapshot>(
                     dc,
                     new CreateWorkTicketUpdateLocalAction(HasUserSession, FileManager)
                     {
@@ -232,7 +232,7 @@ public class WorkTicketActionManager(
 
         // A transition first builds an update template from the ticket's current stored details
         // inside the same execute call, and the transit action carries it with the transition id.
-        var transitionUpdateResult = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(
+        var transitionUpdateResult = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<CreateWorkTicketTransitServerAction, CreateWorkTicketTransitSnapshot>(
             dc,
             async (dc, ct) =>
             {
@@ -285,7 +285,7 @@ public class WorkTicketActionManager(
         await using var pc = await Navigator.DisplayProgressAsync(null, ct);
         pc?.Report($"{AppResources.CreatingWorkTicketFormTask} {taskTemplateName}");
 
-        var result = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue(
+        var result = await ServerUpdateSnapshotProcessor.ExecuteAndEnqueue<CreateWorkTicketFormTaskServerAction, CreateWorkTicketFormTaskSnapshot>(
             dc,
             new CreateWorkTicketFormTaskLocalAction(HasUserSession, FileManager)
             {
