@@ -226,7 +226,7 @@ public sealed class CaseActionManager(
                 // The shared model is changed in place for each device item. Each case created in
                 // the loop therefore reads the device state set on this line, not the original
                 // model state.
-                model.UpdateDeviceModels(it);
+                model.UpdateDeviceModels([it]);
 
                 if (resetCustomFieldValueUuids)
                 {

@@ -616,7 +616,7 @@ public sealed class DeviceBulkActionManager(
 			return true;
 
 		return deviceValuesByAttributeId.Value[attributeId].Any(it =>
-			it.ToCustomFieldValue(it.Attribute, FileManager).HasNotDeletedValue());
+			it.ToCustomFieldValue(it.Attribute, FileManager, isCopy: false).HasNotDeletedValue());
 	}
 
 	private enum ChoiceConditionApplicability
@@ -636,7 +636,7 @@ public sealed class DeviceBulkActionManager(
 		ICollection<IEavValue> values, Lazy<IReadOnlyDictionary<long, CustomField>> bulkFieldByAttributeId)
 	{
 		var type = (model.DeviceTypeAttributes
-			           .GetOrDefault(deviceId, null) ?? [])
+			           .GetOrDefault(deviceId) ?? [])
 			.FirstOrDefault(it => it.Attribute.Id == bulkCustomField.TypeAttributeModel.Attribute.Id);
 		if (type == null)
 			return null;

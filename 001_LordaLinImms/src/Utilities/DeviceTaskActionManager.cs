@@ -216,7 +216,7 @@ public sealed class DeviceTaskActionManager(
             {
                 Model = preconditions,
                 BackStack = navigator.GetBackStack(false, () => ImmutableStack<ViewModelBackStackEntry>.Empty)
-            }, ViewPresenterOptionsProvider.GetOptions(DuplicateViewModelPolicy.Allow), ct);
+            }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
             
             if (viewModel is null)
             {
@@ -465,7 +465,7 @@ public sealed class DeviceTaskActionManager(
         {
             TaskUpdateModel = updateModel,
             BackStack = navigator.GetBackStack(false, () => ImmutableStack<ViewModelBackStackEntry>.Empty)
-        }, ViewPresenterOptionsProvider.GetOptions(DuplicateViewModelPolicy.Allow), ct);
+        }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
         // If navigation gives no view model, an empty model is returned, so the update goes ahead
         // without the dialog's input and is not cancelled.
         if (viewModel is null)
@@ -560,7 +560,7 @@ public sealed class DeviceTaskActionManager(
             return;
         }
 
-        await deviceActionManager.CreateDeviceAssetTransition(task.Device.Id, assetTransition.Id, ViewPresenterOptionsProvider.GetOptions(DuplicateViewModelPolicy.Allow), ct);
+        await deviceActionManager.CreateDeviceAssetTransition(task.Device.Id, assetTransition.Id, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
     }
     
     private async Task DoResetTaskAsync(DataContext dc, long taskId, bool resetToOpen, CancellationToken ct)
@@ -683,7 +683,7 @@ public sealed class DeviceTaskActionManager(
         {
             TaskId = taskId,
             BackStack = backStack
-        }, ViewPresenterOptionsProvider.GetOptions(DuplicateViewModelPolicy.Allow), ct);
+        }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
     }
 
     private static bool IsProgressRequired(DeviceTask task, TaskStatus status) =>

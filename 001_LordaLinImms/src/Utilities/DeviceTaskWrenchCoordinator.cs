@@ -491,7 +491,7 @@ internal sealed class DeviceTaskWrenchCoordinator
             true,
             AppResources.Delete,
             AppResources.Cancel,
-            cancellationToken: ct);
+            ct: ct);
         var confirmed = interaction != null && await interaction.Result;
         if (!confirmed || DisposeToken.IsCancellationRequested || !isBtePresentationActive ||
             !ReferenceEquals(Model, model) || Model?.Id != taskId ||
@@ -601,7 +601,7 @@ internal sealed class DeviceTaskWrenchCoordinator
                 {
                     await MessagePresenter.Present(
                         flowResult.Message!,
-                        cancellationToken: DisposeToken.IsCancellationRequested ? CancellationToken.None : ct);
+                        ct: DisposeToken.IsCancellationRequested ? CancellationToken.None : ct);
                 }
                 return;
             }
@@ -611,7 +611,7 @@ internal sealed class DeviceTaskWrenchCoordinator
             ApplyPresenceToModel();
             await MessagePresenter.Present(
                 flowResult.Message!,
-                cancellationToken: DisposeToken.IsCancellationRequested ? CancellationToken.None : ct);
+                ct: DisposeToken.IsCancellationRequested ? CancellationToken.None : ct);
         }
         finally
         {
@@ -776,7 +776,7 @@ internal sealed class DeviceTaskWrenchCoordinator
             true,
             AppResources.BtePushEvictionConfirmButton,
             AppResources.Cancel,
-            cancellationToken: DisposeToken.IsCancellationRequested ? CancellationToken.None : ct);
+            ct: DisposeToken.IsCancellationRequested ? CancellationToken.None : ct);
         return interaction != null && await interaction.Result;
     }
 

@@ -61,7 +61,7 @@ public sealed class EntityUpdateFileManager : IEntityUpdateFileManager
         var fileMetaData = model.FileMetaData ?? throw new InvalidOperationException(nameof(FileMetaData));
         // The size policy is checked before any branch, so unsupported files are rejected even
         // when they are images or already cached.
-        if (await FileSizePolicy.ShowUnsupportedFileSizeMessageIfNeeded(navigator, fileMetaData, cancellationToken: ct))
+        if (await FileSizePolicy.ShowUnsupportedFileSizeMessageIfNeeded(navigator, fileMetaData, ct: ct))
             return;
 
         // Images go through the photo viewer as a single-item page list instead of the generic
@@ -84,7 +84,7 @@ public sealed class EntityUpdateFileManager : IEntityUpdateFileManager
 
         // 26214400 bytes is 25 MiB (25 × 1024 × 1024); larger files need the user's confirmation
         // before downloading.
-        if (fileMetaData.Size > 26214400L && !await FileDownloadManager.ConfirmDownload(navigator, fileMetaData.Size, cancellationToken: ct))
+        if (fileMetaData.Size > 26214400L && !await FileDownloadManager.ConfirmDownload(navigator, fileMetaData.Size, ct: ct))
             return;
 
         // A failed or cancelled download returns quietly; any error message was already shown
@@ -114,7 +114,7 @@ public sealed class EntityUpdateFileManager : IEntityUpdateFileManager
         var model = models[pageIndex];
         // Only the page being opened can block with a message; other unsupported pages are dropped
         // silently below.
-        if (await FileSizePolicy.ShowUnsupportedFileSizeMessageIfNeeded(navigator, model.FileMetaData, cancellationToken: ct))
+        if (await FileSizePolicy.ShowUnsupportedFileSizeMessageIfNeeded(navigator, model.FileMetaData, ct: ct))
             return;
 
         var supportedModels = models.Where(it => FileSizePolicy.IsSupportedFile(it.FileMetaData)).ToArray();
@@ -129,7 +129,7 @@ public sealed class EntityUpdateFileManager : IEntityUpdateFileManager
         // without prompting.
         if (!fileManager.Exists(FileManagerType.File, model.FileMetaData.Digest)
             && model.FileMetaData.Size > 26214400L
-            && !await FileDownloadManager.ConfirmDownload(navigator, model.FileMetaData.Size, cancellationToken: ct))
+            && !await FileDownloadManager.ConfirmDownload(navigator, model.FileMetaData.Size, ct: ct))
         {
             return;
         }
@@ -213,6 +213,6 @@ public sealed class EntityUpdateFileManager : IEntityUpdateFileManager
 
     private Task ShowFileDownloadErrorAsync(CancellationToken ct = default)
     {
-        return navigator.NavigateMessage(AppResources.FailedToDownloadFile, cancellationToken: ct);
+        return navigator.NavigateMessage(AppResources.FailedToDownloadFile, ct: ct);
     }
 }

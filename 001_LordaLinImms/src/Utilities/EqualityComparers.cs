@@ -43,6 +43,8 @@ public static class EqualityComparers
 
     public static readonly IEqualityComparer<int> IntEqualityComparer = EqualityComparer<int>.Default;
 
+    public static readonly IEqualityComparer<int?> OptionalIntEqualityComparer = EqualityComparer<int?>.Default;
+
     /// <summary>Device rows are equal when they stand for the same device and the same issue.</summary>
     public static readonly IEqualityComparer<BaseUpdateModel.DeviceModel?> VisibleDeviceModelComparer = new DelegateComparer<BaseUpdateModel.DeviceModel?>(
         (x, y) => x is null ? y is null : y is not null && x.Id == y.Id && x.DeviceIssueId == y.DeviceIssueId,

@@ -157,7 +157,7 @@ public sealed class FormActionManager(
 
 			var result = await _navigator.NavigateMessage(
 				AppConstants.Strings.ErrorOccurredWhileTryingToCreateAnUpdate,
-				cancellationToken: ct);
+				ct: ct);
 
 			// A null result means the message could not be shown, so there is nothing to wait for.
 			if (result == null) return null;

@@ -17,7 +17,7 @@ public sealed partial class FormManager
 {
     private Task ShowMessageAsync(string message, CancellationToken ct)
     {
-        return navigator.NavigateMessage(message, cancellationToken: ct);
+        return navigator.NavigateMessage(message, ct: ct);
     }
 
     /// <summary>

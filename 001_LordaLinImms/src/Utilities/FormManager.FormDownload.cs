@@ -370,10 +370,10 @@ public sealed partial class FormManager
         if (task.Form?.SyncId is not { } formSyncId)
         {
             logger.LogWarning("Task {TaskId} ({TaskType}) has no form sync id. Falling back to all work forms recovery endpoint.", task.Id, task.GetType().Name);
-            return new GetWorkFormNetworkAction([]);
+            return new GetWorkFormNetworkAction(new HashSet<long>());
         }
 
-        return new GetWorkFormNetworkAction([ formSyncId ]);
+        return new GetWorkFormNetworkAction(new HashSet<long> { formSyncId });
     }
 
     private sealed record RefreshedFormReferences(WorkForm? Form, WorkFormRevision? Revision);
@@ -776,7 +776,7 @@ public sealed partial class FormManager
                     IsEditable = true,
                     IsCleared = true,
                     IncludePreviousTask = nativeFormModel.IncludePreviousTask,
-                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, cancellationToken: ct),
+                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, ct: ct),
 
             DeviceTaskNativeFormEntity deviceTaskNativeFormEntity =>
                 await Task.Run(() => new GetEntityNativeFormModelAction<DeviceTaskNativeFormEntity>(hasUserSession)
@@ -787,7 +787,7 @@ public sealed partial class FormManager
                     CanExecuteAction = true,
                     IsEditable = true,
                     IsCleared = true,
-                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, cancellationToken: ct),
+                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, ct: ct),
 
             CaseFormTaskNativeFormEntity caseFormTaskNativeFormEntity =>
                 await Task.Run(() => new GetEntityNativeFormModelAction<CaseFormTaskNativeFormEntity>(hasUserSession)
@@ -797,7 +797,7 @@ public sealed partial class FormManager
                     CanExecuteAction = true,
                     IsEditable = true,
                     IsCleared = true,
-                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, cancellationToken: ct),
+                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, ct: ct),
 
             WorkTicketFormTaskNativeFormEntity workTicketFormTaskNativeFormEntity =>
                 await Task.Run(() => new GetEntityNativeFormModelAction<WorkTicketFormTaskNativeFormEntity>(hasUserSession)
@@ -807,7 +807,7 @@ public sealed partial class FormManager
                     CanExecuteAction = true,
                     IsEditable = true,
                     IsCleared = true,
-                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, cancellationToken: ct),
+                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, ct: ct),
 
             _ => throw new NotImplementedException()
         };
@@ -887,7 +887,7 @@ public sealed partial class FormManager
                     IsEditable = true,
                     IsCopied = true,
                     IncludePreviousTask = nativeFormModel.IncludePreviousTask,
-                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, cancellationToken: ct),
+                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, ct: ct),
 
             DeviceTaskNativeFormEntity deviceTaskNativeFormEntity =>
                 await Task.Run(() => new GetEntityNativeFormModelAction<DeviceTaskNativeFormEntity>(hasUserSession)
@@ -898,7 +898,7 @@ public sealed partial class FormManager
                     CanExecuteAction = true,
                     IsEditable = true,
                     IsCopied = true,
-                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, cancellationToken: ct),
+                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, ct: ct),
 
             CaseFormTaskNativeFormEntity caseFormTaskNativeFormEntity =>
                 await Task.Run(() => new GetEntityNativeFormModelAction<CaseFormTaskNativeFormEntity>(hasUserSession)
@@ -908,7 +908,7 @@ public sealed partial class FormManager
                     CanExecuteAction = true,
                     IsEditable = true,
                     IsCopied = true,
-                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, cancellationToken: ct),
+                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, ct: ct),
 
             WorkTicketFormTaskNativeFormEntity workTicketFormTaskNativeFormEntity =>
                 await Task.Run(() => new GetEntityNativeFormModelAction<WorkTicketFormTaskNativeFormEntity>(hasUserSession)
@@ -918,7 +918,7 @@ public sealed partial class FormManager
                     CanExecuteAction = true,
                     IsEditable = true,
                     IsCopied = true,
-                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, cancellationToken: ct),
+                }.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, ct: ct),
 
             _ => throw new NotImplementedException()
         };
@@ -990,7 +990,7 @@ public sealed partial class FormManager
     private async Task<EntityNativeFormModel?> ExecuteNativeFormModelActionAsync<TEntity>(GetEntityNativeFormModelAction<TEntity> action,
         DataContext dc, CancellationToken ct) where TEntity : INativeFormEntity
     {
-        var model = await Task.Run(() => action.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, cancellationToken: ct);
+        var model = await Task.Run(() => action.Execute(dc, ct), ct).WithProgressMessage(navigator, AppResources.LoadingForm, ct: ct);
 
         if (model is null)
         {

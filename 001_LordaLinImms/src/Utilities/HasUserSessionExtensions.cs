@@ -1840,7 +1840,7 @@ public static class HasUserSessionExtensions
 				null)
 			?? [];
 
-		var contractCellConfig = productionCellConfigs.GetOrDefault(contractSyncId, null);
+		var contractCellConfig = productionCellConfigs.GetOrDefault(contractSyncId);
 		// A missing, empty or whitespace entry means nothing is stored for that contract, and null
 		// is returned.
 		if (string.IsNullOrWhiteSpace(contractCellConfig))
@@ -1896,7 +1896,7 @@ public static class HasUserSessionExtensions
 				null)
 			?? [];
 
-		var contractCellConfig = contractConfigurations.GetOrDefault(contractSyncId, null);
+		var contractCellConfig = contractConfigurations.GetOrDefault(contractSyncId);
 		// An empty or missing entry is reported as null.
 		if (string.IsNullOrWhiteSpace(contractCellConfig))
 		{

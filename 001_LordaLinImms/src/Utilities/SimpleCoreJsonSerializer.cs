@@ -161,7 +161,7 @@ internal static class SimpleCoreJsonSerializer
         {
             if (reader.TokenType == JsonTokenType.Null)
             {
-                return null;
+                return default;
             }
 
             if (reader.TokenType != JsonTokenType.StartObject)

@@ -342,7 +342,7 @@ public sealed class StaticDataLastSyncChecker : IStaticDataLastSyncChecker, IDis
 		var resultViewModel = await navigator.NavigateMessage(
 			messageParam, 
 			ViewPresenterOptionsProvider.GetOptions(), 
-			cancellationToken: ct);
+			ct: ct);
 
 		if (resultViewModel is null || !await resultViewModel.Result)
 			return;

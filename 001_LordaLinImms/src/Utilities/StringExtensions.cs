@@ -15,6 +15,9 @@ public static class StringExtensions
 
 	public static string? NotEmptyOrNull(this string? @string) => string.IsNullOrEmpty(@string) ? null : @string;
 
+	/// <summary>The strings joined with the separator between them (string.Join).</summary>
+	public static string Join(this IEnumerable<string> values, string separator) => string.Join(separator, values);
+
 	public static bool IsValidUriString(this string @string)
 	{
 		// Scheme handling is left to TryPrependUrlScheme; only absolute http and https URIs pass.
