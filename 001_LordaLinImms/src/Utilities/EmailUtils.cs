@@ -60,7 +60,7 @@ public static class EmailUtils
         {
             ExceptionHandler.OnIgnoredException(ex);
             var messageVm =
-                await navigator.NavigateMessage(AppResources.EmailIsNotSupported, presenterOptions: presenterOptions, ct: ct);
+                await navigator.NavigateMessage(AppResources.EmailIsNotSupported, options: presenterOptions, ct: ct);
             if (messageVm == null)
                 return;
 

@@ -167,7 +167,7 @@ public sealed class EntityUpdateFileManager : IEntityUpdateFileManager
         var displayProgress = fileType == FileManagerType.File;
         await using var progressContext = displayProgress ? await navigator.DisplayProgressAsync(ct: ct) : null;
         if (displayProgress)
-            progressContext!.Report(title: AppResources.DownloadingFile);
+            progressContext!.Report(AppResources.DownloadingFile);
 
         try
         {

@@ -33,7 +33,7 @@ public sealed class ExceptionFeedbackGenerator : IExceptionFeedbackGenerator
                     sb.AppendLine($"Username: {username}");
                 sb.AppendLine($"Error: {e.Message}");
 
-                var config = CreateFeedbackAction.GetClientConfig();
+                var config = CreateFeedbackAction.GetClientConfig(null!);
 
                 try
                 {

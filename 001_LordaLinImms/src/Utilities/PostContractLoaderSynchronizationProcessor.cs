@@ -361,7 +361,7 @@ public sealed partial class PostContractLoaderSynchronizationProcessor(ViewModel
             return;
         }
 
-        _ = await eventBus.Post(new Models.DisplayHomeScreenEvent(false));
+        await eventBus.Post(new Models.DisplayHomeScreenEvent(false));
     }
 
     /// <summary>
@@ -490,7 +490,7 @@ public sealed partial class PostContractLoaderSynchronizationProcessor(ViewModel
             return;
         }
 
-        _ = await eventBus.Post(new Models.DisplayHomeScreenEvent(false));
+        await eventBus.Post(new Models.DisplayHomeScreenEvent(false));
     }
 
     /// <summary>
@@ -512,7 +512,7 @@ public sealed partial class PostContractLoaderSynchronizationProcessor(ViewModel
             return;
         }
 
-        _ = await eventBus.Post(new Models.DisplayHomeScreenEvent(false));
+        await eventBus.Post(new Models.DisplayHomeScreenEvent(false));
     }
 
     async Task DoCloseCaseListViewModelIfNeededAsync(Data.DataContext dc, Data.Entities.User currentUser, ISet<long>? visibleContractIds, CancellationToken ct)
@@ -529,7 +529,7 @@ public sealed partial class PostContractLoaderSynchronizationProcessor(ViewModel
             return;
         }
 
-        _ = await eventBus.Post(new Models.DisplayHomeScreenEvent(false));
+        await eventBus.Post(new Models.DisplayHomeScreenEvent(false));
     }
 
     /// <summary>
@@ -617,7 +617,7 @@ public sealed partial class PostContractLoaderSynchronizationProcessor(ViewModel
             return;
         }
 
-        _ = await eventBus.Post(new Models.DisplayHomeScreenEvent(false));
+        await eventBus.Post(new Models.DisplayHomeScreenEvent(false));
     }
 
     bool IsDisplayingListViewModel<T>()

@@ -1,3 +1,6 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
 namespace LordaLin.Imms.Utilities;
 
 /// <summary>

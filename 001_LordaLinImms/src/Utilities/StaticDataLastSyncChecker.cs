@@ -352,7 +352,7 @@ public sealed class StaticDataLastSyncChecker : IStaticDataLastSyncChecker, IDis
 
 	async Task DoSynchronizeDataAsync(CancellationToken ct)
 	{
-		await eventBus.PostAnalyticsEvent(GetType(), LordaLinAnalytics.SynchronizationActions.PerformDataSynchronization);
+		await eventBus.PostAnalyticsEvent(GetType(), AnalyticsEvents.PerformDataSynchronization);
 
 		var synchronizationResult = await dataSynchronizationProvider.SynchronizeDataAsync(ct);
 		// A failed sync, or one that recovered a crash-loop job, keeps the reminder history, so
