@@ -541,7 +541,7 @@ public sealed class CaseActionManager(
         // conflicted, or being rolled back or discarded). Finished jobs are excluded.
         var hasPendingQueueDependency = model.EntityDetails.Id is { } id
             && await dc.Set<ServerUpdateDependency>().AnyAsync(it =>
-                (it.Type == (int)EntityUpdateRecord.Type.Local || it.Type == (int)EntityUpdateRecord.Type.Recorded)
+                (it.Type == ServerUpdateDependencyType.Entity || it.Type == ServerUpdateDependencyType.Transitive)
                 && it.Name == typeof(SR).GetFullName()
                 && it.Reference == id.ToString(CultureInfo.InvariantCulture)
                 && (it.Job!.Status == ServerUpdateStatus.Queued

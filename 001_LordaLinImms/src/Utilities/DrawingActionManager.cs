@@ -95,6 +95,6 @@ public sealed class DrawingActionManager : EntityActionManager, IDrawingActionMa
 
         // Posted only after the action has run and been queued, so listeners see an update that
         // already exists.
-        await EventBus.Post(new UpdatesCreatedEvent(new TransferPayload<UpdateActionData>(updateActionData)));
+        await EventBus.Post(new UpdatesCreatedEvent(updateActionData));
     }
 }

@@ -75,7 +75,7 @@ public abstract class EntityActionManager
     /// </summary>
     private FileMetaData[] GetImageFilesWithoutThumbnails(IEnumerable<FileMetaData> files)
     {
-        return files.Where(f => f.FileType() == ClientContentType.Image
+        return files.Where(f => f.FileType() == LordaLin.Imms.Data.Extensions.FileType.Image
                                 && !FileManager.Exists(FileManagerType.Thumbnail, f.Digest))
             .ToArray();
     }

@@ -186,7 +186,7 @@ public sealed class FileDownloadManager : IDisposable
         catch (UnauthorizedOperationCanceledException)
         {
             // Only user-initiated actions wait for sign-in; other action types fail immediately.
-            if (action!.ActionType != FileNetworkActionType.User)
+            if (action!.ActionType != NetworkActionType.Interactive)
             {
                 return false;
             }

@@ -152,7 +152,7 @@ public class ResourceUsageActionManager : EntityActionManager, IResourceUsageAct
             ? AppResources.CreatingCaseMaterialUsageRecord
             : AppResources.CreatingCaseMiscellaneousExpenseRecord);
 
-        var resourceUsageUpdateModel = await CaseUpdateViewModel.GetCaseUpdateModelAsync(dc, FileManager, @case, ct: ct, user: user,  hasUserSession: HasUserSession,
+        var resourceUsageUpdateModel = await CaseUpdateViewModel.GetCaseUpdateModelAsync(dc, FileManager, @case, transition: null, ct: ct, user: user,  hasUserSession: HasUserSession,
             userLocationService: userLocationService);
 
         // The update carries only this one resource usage entry.
@@ -195,7 +195,7 @@ public class ResourceUsageActionManager : EntityActionManager, IResourceUsageAct
             ? AppResources.CreatingWorkTicketMaterialUsageRecord
             : AppResources.CreatingWorkTicketMiscellaneousExpenseRecord);
 
-        var resourceUsageUpdateModel = await WorkTicketUpdateViewModel.GetWorkTicketUpdateModel(dc, workTicket, ct: ct, user: user, hasUserSession: HasUserSession,
+        var resourceUsageUpdateModel = await WorkTicketUpdateViewModel.GetWorkTicketUpdateModel(dc, workTicket, transition: null, ct: ct, user: user, hasUserSession: HasUserSession,
             userLocationService: userLocationService);
 
         resourceUsageUpdateModel.ResourceUsageUpdateModels = [model];
@@ -355,7 +355,7 @@ public class ResourceUsageActionManager : EntityActionManager, IResourceUsageAct
             }
 
             if (snapshot is IEntityUpdateSnapshot entitySnapshot
-                && entitySnapshot.Updates.Any(it => it.UpdateType == EntityUpdateRecordType.Create
+                && entitySnapshot.Updates.Any(it => it.UpdateType == EntityUpdateType.Add
                     && it.EntityType == typeof(TResourceUsage)
                     && it.EntityId == resourceUsageId))
             {
