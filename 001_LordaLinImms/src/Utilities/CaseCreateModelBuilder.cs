@@ -298,7 +298,7 @@ public sealed class CaseCreateModelBuilder(
         var model = new CaseUpdateModel()
         {
             IsCreate = true,
-            EntityDetails = new EntityDetailsModel(null, string.Empty, CustomFieldEntityType.Case),
+            EntityDetails = new EntityDetailsModel(null, string.Empty, CustomFieldEntityType.Sr),
             FieldBehaviorModel = fieldBehaviorModel,
             ReportedDate = reportedDate,
             IsReportedDateVisible = configuration.Category.Type == MaintenanceCategoryType.Problem,

@@ -1372,7 +1372,7 @@ internal sealed class DeviceTaskWrenchCoordinator
                 var unmatchedReportContext = CaptureToolSnapshotReportContext();
                 if (!IsCurrentPresence(automaticActivationContext))
                     return;
-                var (unmatchedSnapshot, unmatchedSnapshotResult) =
+                var (unmatchedSnapshot, unmatchedSnapshotResult, _) =
                     await ReadConnectionProfileAsync(automaticActivationContext.ConnectionSnapshot,
                         linkedCts.Token);
                 if (!IsCurrentPresence(automaticActivationContext))
@@ -1395,7 +1395,7 @@ internal sealed class DeviceTaskWrenchCoordinator
             var reportContext = CaptureToolSnapshotReportContext();
             if (!IsCurrentPresence(automaticActivationContext))
                 return;
-            var (snapshot, snapshotResult) =
+            var (snapshot, snapshotResult, _) =
                 await ReadConnectionProfileAsync(automaticActivationContext.ConnectionSnapshot, linkedCts.Token);
             if (!IsCurrentPresence(automaticActivationContext))
                 return;

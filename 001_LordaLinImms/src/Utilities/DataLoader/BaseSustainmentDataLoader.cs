@@ -101,9 +101,9 @@ public abstract class BaseSustainmentDataLoader : BaseDataLoader
                 // chosen subset.
                 var action = new GetDevicesByContractNetworkAction(
                     hasUserSession: HasUserSession,
-                    contractSyncIds: null,
-                    serverStateId: null,
-                    loaderType: Configuration.DataLoaderType)
+                    contractIds: null,
+                    updatedAfter: null,
+                    dataLoaderType: Configuration.DataLoaderType)
                 {
                     DoNotProcessReceivedDevices = !userHasSustainmentAllSystemElementsPermission && !BranchBehaviors.IsGetDeviceContractMapFunctionalityEnabled
                 };

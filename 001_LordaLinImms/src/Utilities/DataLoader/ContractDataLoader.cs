@@ -207,7 +207,7 @@ public sealed class ContractDataLoader : BaseContractDataLoader
             {
                 contractIndex++;
                 await DoLoadDataByLoaderAsync(
-                    contractSyncId: contractSyncId,
+                    contractId: contractSyncId,
                     updatedAfter: null,
                     userBeforeSynchronization: userBeforeSynchronization,
                     contractIndex: contractIndex,
@@ -256,7 +256,7 @@ public sealed class ContractDataLoader : BaseContractDataLoader
                     // The running index continues across groups so progress reports count each
                     // contract once against the overall total.
                     await DoLoadDataByLoaderAsync(
-                        contractSyncId: contractId,
+                        contractId: contractId,
                         updatedAfter: new DateTimeOffset(updateAfter).ToUnixTimeMilliseconds(),
                         userBeforeSynchronization: userBeforeSynchronization,
                         contractIndex: contractIndex,

@@ -96,7 +96,7 @@ public sealed class SustainmentAllWorkDataLoader : BaseSustainmentDataLoader
         await DataActionExecutor.Run(RemoveDisposedAssetsWithoutDevicesAsync, ct);
 
         await GetReferenceOnlyDevicesAsync(ct);
-        await LoadDrawingDeviceDataAsync(contractSyncIds, contractsTablets: null, ct);
+        await LoadDrawingDeviceDataAsync(contractSyncIds, null, ct);
 
         // this has to come after assets and device data are loaded
         await LoadDeviceAccModelsForSustainmentAsync(contractSyncIds, ct);

@@ -72,8 +72,8 @@ public sealed class SustainmentMyWorkDataLoader : BaseSustainmentDataLoader
         await DataActionExecutor.Run(RemoveDisposedAssetsWithoutDevicesAsync, ct);
 
         await GetReferenceOnlyDevicesAsync(ct);
-        // Passing null for contractsTablets leaves tablet scoping to the callee.
-        await LoadDrawingDeviceDataAsync(contractSyncIds, contractsTablets: null, ct);
+        // Passing null drawing ids scopes the mappings by the contracts alone.
+        await LoadDrawingDeviceDataAsync(contractSyncIds, null, ct);
 
         // this has to come after assets and device data are loaded
         await LoadDeviceAccModelsForSustainmentAsync(contractSyncIds, ct);
