@@ -355,7 +355,7 @@ public class ResourceUsageActionManager : EntityActionManager, IResourceUsageAct
             }
 
             if (snapshot is IEntityUpdateSnapshot entitySnapshot
-                && entitySnapshot.Updates.Any(it => it.UpdateType == EntityUpdateType.Add
+                && entitySnapshot.Updates.Any(it => it.UpdateType == LordaLin.Imms.Actions.Queue.EntityUpdateType.Add
                     && it.EntityType == typeof(TResourceUsage)
                     && it.EntityId == resourceUsageId))
             {
