@@ -224,7 +224,7 @@ public sealed class CustomFieldFileManager : ICustomFieldFileManager
             {
                 isDownloaded = await fileDownloadManager.DownloadFile(
                     downloadAction,
-                    messageLoopCancellationTokenSource: null,
+                    downloadMessage: null,
                     ct,
                     pc.ViewModel.GetCancellationToken());
                 isCancelled = fileDownloadManager.FileDownloadCancelled;

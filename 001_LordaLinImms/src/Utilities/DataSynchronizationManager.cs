@@ -281,7 +281,7 @@ public class DataSynchronizationManager : IDataSynchronizationManager
         if (compatibilityResult.Status != ServerCompatibilityStatus.Compatible)
         {
             TaskExtensions.RunAndForget(
-                eventBus.Post(new ServerCompatibilityEvent(compatibilityResult, ShowDialog: true)));
+                eventBus.Post(new ServerCompatibilityEvent(compatibilityResult, interactive: true)));
 
             // An incompatible server blocks the sync only if the dialog cannot be dismissed.
             // Otherwise the sync goes on after the event is posted.

@@ -675,7 +675,7 @@ public sealed class DeviceTaskActionManager(
                 ? FormDisplayType.Editable
                 : FormDisplayType.ReadOnly;
 
-            await formManager.ShowDeviceTaskForm(dc, taskId, displayType: displayType, ct: ct);
+            await formManager.ShowDeviceTaskForm(dc, taskId, formDisplayType: displayType, ct: ct);
             return;
         }
 

@@ -148,8 +148,8 @@ public sealed class EntityUpdateFileManager : IEntityUpdateFileManager
                 .. supportedModels.Select(it => new PhotoModel { Name = it.FileName, Digest = it.FileMetaData.Digest, ContentType = it.FileMetaData.ContentType }),
             ],
             networkActions!,
-            startIndex: supportedPageIndex,
-            cancellationToken: ct);
+            pageIndex: supportedPageIndex,
+            ct: ct);
     }
 
     private async Task<bool> DownloadFile(BaseUpdateListModel.AttachmentModel model, FileManagerType fileType = FileManagerType.File, CancellationToken ct = default)

@@ -92,7 +92,7 @@ public sealed class PhotoDisplayManager
                 pc.Report(AppResources.DownloadingImage);
 
                 using var fileDownloadManager = new FileDownloadManager(navigator, networkActionExecutor, networkActionMonitor, eventBus);
-                if (!await fileDownloadManager.DownloadFile(downloadAction, ct: ct, externalCancellationFromToken: pc.ViewModel.GetCancellationToken()))
+                if (!await fileDownloadManager.DownloadFile(downloadAction, ct: ct, attemptCt: pc.ViewModel.GetCancellationToken()))
                 {
                     // A cancelled download returns quietly; only a failed one is checked for a
                     // missing file, and any other failure also returns null without a message.
