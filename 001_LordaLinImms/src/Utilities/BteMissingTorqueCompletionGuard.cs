@@ -152,14 +152,14 @@ public sealed class BteMissingTorqueCompletionGuard : IBteMissingTorqueCompletio
 			new SnapOnManualActualTorque(
 				Value: manualEntry.Value,
 				Unit: manualEntry.Unit,
-				RawUnitText: manualEntry.UnitText,
+				UnitText: manualEntry.UnitText,
 				TargetValue: context.TargetValue,
 				TargetUnit: context.TargetUnit,
-				UserId: hasUserSession.UserSession.UserId,
-				CapturedAt: DateTimeOffset.UtcNow,
-				DeviceTaskId: taskId,
-				ConnectionState: connectionStateProvider.Current.State.ToString(),
-				TargetPrefix: context.ExpectedPrefix,
+				TechnicianUserId: hasUserSession.UserSession.UserId,
+				EnteredAtUtc: DateTimeOffset.UtcNow,
+				TaskId: taskId,
+				ToolConnectionStatus: connectionStateProvider.Current.State.ToString(),
+				ExpectedPrefix: context.ExpectedPrefix,
 				TargetBlocked: context.TargetBlocked));
 	}
 

@@ -70,7 +70,7 @@ public sealed class BteTorqueReportGenerator(
             BteTorqueCustomFieldWriter.RecordCompletionCheckpoint(
                 "BteTorqueReportGenerator.InputsLoaded",
                 taskId,
-                new KeyValuePair<string, string>("HasInputs", (inputs is not null).ToString()));
+                [new KeyValuePair<string, string>("HasInputs", (inputs is not null).ToString())]);
 
             if (inputs is null)
             {
@@ -206,7 +206,7 @@ public sealed class BteTorqueReportGenerator(
             target = manualActual.ToGradingTarget();
             completionActual = manualActual.Value;
             actualUnit = SnapOnTorqueUnitParser.ToDisplayString(manualActual.Unit);
-            evaluation = BteLastTorqueEvaluator.Evaluate(manualActual.Value, actualUnit, target, range: null);
+            evaluation = BteLastTorqueEvaluator.Evaluate(manualActual.Value, actualUnit, target, wrenchRange: null);
         }
         else
         {
