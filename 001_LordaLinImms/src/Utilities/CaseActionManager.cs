@@ -226,7 +226,7 @@ public sealed class CaseActionManager(
                 // The shared model is changed in place for each device item. Each case created in
                 // the loop therefore reads the device state set on this line, not the original
                 // model state.
-                model.UpdateDeviceModels(it);
+                model.UpdateDeviceModels([it]);
 
                 if (resetCustomFieldValueUuids)
                 {
@@ -266,7 +266,7 @@ public sealed class CaseActionManager(
         ct.ThrowIfCancellationRequested();
 
         var createResult = await ServerUpdateSnapshotProcessor
-            .ExecuteAndEnqueue(dc, new CreateCaseLocalAction(HasUserSession, FileManager)
+            .ExecuteAndEnqueue<CreateCaseServerAction, CreateCaseSnapshot>(dc, new CreateCaseLocalAction(HasUserSession, FileManager)
             {
                 UserId = HasUserSession.UserSession.UserId,
                 Model = model,
@@ -365,9 +365,9 @@ public sealed class CaseActionManager(
             if (activityUpdateModelsForTargetState.Count > 0)
             {
                 var user = await UserQueries.GetUserAsync(dc, HasUserSession, ct) ??
-                    throw new InvalidOperationException(nameof(user));
+                    throw new InvalidOperationException("user");
                 var @case = await dc.GetCaseWithCustomFieldsAsync(model.EntityDetails.Id.Value, ct)
-                    ?? throw new InvalidOperationException(nameof(@case));
+                    ?? throw new InvalidOperationException("case");
 
                 // The second update is built from the case as it exists after the transition, not
                 // from the caller's model. The activities then attach to the post-transition
@@ -380,7 +380,7 @@ public sealed class CaseActionManager(
                 activitiesHostModel.ActivityUpdateModels = activityUpdateModelsForTargetState;
 
                 var activityResult = await ServerUpdateSnapshotProcessor
-                    .ExecuteAndEnqueue(dc, new CreateCaseUpdateLocalAction(HasUserSession, FileManager)
+                    .ExecuteAndEnqueue<CreateCaseUpdateServerAction, CreateCaseUpdateSnapshot>(dc, new CreateCaseUpdateLocalAction(HasUserSession, FileManager)
                     {
                         UserId = HasUserSession.UserSession.UserId,
                         EntityId = @case.Id,
@@ -419,7 +419,7 @@ public sealed class CaseActionManager(
             if (model.IsEdit)
             {
                 var editResult = await ServerUpdateSnapshotProcessor
-                    .ExecuteAndEnqueue(dc, new CreateCaseEditLocalAction(HasUserSession, FileManager)
+                    .ExecuteAndEnqueue<CreateCaseEditServerAction, EditCaseSnapshot>(dc, new CreateCaseEditLocalAction(HasUserSession, FileManager)
                     {
                         UserId = HasUserSession.UserSession.UserId,
                         EntityId = model.EntityDetails.Id.Value,
@@ -432,7 +432,7 @@ public sealed class CaseActionManager(
             }
 
             var updateResult = await ServerUpdateSnapshotProcessor
-                .ExecuteAndEnqueue(dc, new CreateCaseUpdateLocalAction(HasUserSession, FileManager)
+                .ExecuteAndEnqueue<CreateCaseUpdateServerAction, CreateCaseUpdateSnapshot>(dc, new CreateCaseUpdateLocalAction(HasUserSession, FileManager)
                 {
                     UserId = HasUserSession.UserSession.UserId,
                     EntityId = model.EntityDetails.Id.Value,
@@ -452,7 +452,7 @@ public sealed class CaseActionManager(
         // execution, against the context it passes in. The template then reflects the case state
         // at enqueue time.
         var transitResult = await ServerUpdateSnapshotProcessor
-            .ExecuteAndEnqueue(dc, async (dc, ct) =>
+            .ExecuteAndEnqueue<CreateCaseTransitServerAction, CreateCaseTransitSnapshot>(dc, async (dc, ct) =>
             {
                 var template =
                     await BuildCaseUpdateTemplateAsync(dc, model.EntityDetails.Id.Value, ct);
@@ -510,13 +510,13 @@ public sealed class CaseActionManager(
         // Permissions are loaded without the cache and scoped to this case's contract, so the
         // check uses current local data.
         var user = await GetUserForSyncIdContractNoCacheAsync(dc, HasUserSession.UserSession.UserId, @case.ContractId.Value, ct)
-                   ?? throw new InvalidOperationException(nameof(user));
+                   ?? throw new InvalidOperationException("user");
 
         var transition = await dc.Set<SRMachineTransition>()
                              .Include(it => it.Permission)
                              .AsNoTrackingWithIdentityResolution()
                              .FirstOrDefaultAsync(it => it.Id == model.Transition!.Id, ct)
-                         ?? throw new InvalidOperationException(nameof(transition));
+                         ?? throw new InvalidOperationException("transition");
 
         if (!user.CanCreateUserInitiatedCaseTransition(@case, transition))
         {
@@ -541,7 +541,7 @@ public sealed class CaseActionManager(
         // conflicted, or being rolled back or discarded). Finished jobs are excluded.
         var hasPendingQueueDependency = model.EntityDetails.Id is { } id
             && await dc.Set<ServerUpdateDependency>().AnyAsync(it =>
-                (it.Type == (int)EntityUpdateRecord.Type.Local || it.Type == (int)EntityUpdateRecord.Type.Recorded)
+                (it.Type == ServerUpdateDependencyType.Entity || it.Type == ServerUpdateDependencyType.Transitive)
                 && it.Name == typeof(SR).GetFullName()
                 && it.Reference == id.ToString(CultureInfo.InvariantCulture)
                 && (it.Job!.Status == ServerUpdateStatus.Queued
@@ -662,7 +662,7 @@ public sealed class CaseActionManager(
 
             var result =
                 await ServerUpdateSnapshotProcessor
-                    .ExecuteAndEnqueue(dc, new CreateCaseFormTaskLocalAction(HasUserSession, FileManager)
+                    .ExecuteAndEnqueue<CreateCaseFormTaskServerAction, CreateCaseFormTaskSnapshot>(dc, new CreateCaseFormTaskLocalAction(HasUserSession, FileManager)
                     {
                         UserId = HasUserSession.UserSession.UserId,
                         TaskTemplateId = taskTemplateId,
@@ -703,7 +703,7 @@ public sealed class CaseActionManager(
     {
         ct.ThrowIfCancellationRequested();
 
-        var @case = await GetCaseAsync(dc, entityId, ct) ?? throw new InvalidOperationException(nameof(@case));
+        var @case = await GetCaseAsync(dc, entityId, ct) ?? throw new InvalidOperationException("case");
 
         var machine = await GetCaseMachineAsync(dc, @case, ct);
 

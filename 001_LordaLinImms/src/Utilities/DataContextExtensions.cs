@@ -287,7 +287,7 @@ public static class DataContextExtensions
         // Only entities that are not yet tracked are added. Tracked ones, including entities
         // already marked Modified or Deleted, are left alone, and the method returns false for
         // them.
-        if (dc.Entry(entity).State != EntityState.Detached)
+        if (dc.Entry(entity).State != Microsoft.EntityFrameworkCore.EntityState.Detached)
         {
             return false;
         }
@@ -302,7 +302,7 @@ public static class DataContextExtensions
         ArgumentNullException.ThrowIfNull(dc);
         ArgumentNullException.ThrowIfNull(entity);
 
-        if (dc.Entry(entity).State != EntityState.Detached)
+        if (dc.Entry(entity).State != Microsoft.EntityFrameworkCore.EntityState.Detached)
         {
             return false;
         }

@@ -216,7 +216,7 @@ public sealed class DeviceTaskActionManager(
             {
                 Model = preconditions,
                 BackStack = navigator.GetBackStack(false, () => ImmutableStack<ViewModelBackStackEntry>.Empty)
-            }, ViewPresenterOptionsProvider.GetOptions(DuplicateViewModelPolicy.Allow), ct);
+            }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
             
             if (viewModel is null)
             {
@@ -465,7 +465,7 @@ public sealed class DeviceTaskActionManager(
         {
             TaskUpdateModel = updateModel,
             BackStack = navigator.GetBackStack(false, () => ImmutableStack<ViewModelBackStackEntry>.Empty)
-        }, ViewPresenterOptionsProvider.GetOptions(DuplicateViewModelPolicy.Allow), ct);
+        }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
         // If navigation gives no view model, an empty model is returned, so the update goes ahead
         // without the dialog's input and is not cancelled.
         if (viewModel is null)
@@ -560,7 +560,7 @@ public sealed class DeviceTaskActionManager(
             return;
         }
 
-        await deviceActionManager.CreateDeviceAssetTransition(task.Device.Id, assetTransition.Id, ViewPresenterOptionsProvider.GetOptions(DuplicateViewModelPolicy.Allow), ct);
+        await deviceActionManager.CreateDeviceAssetTransition(task.Device.Id, assetTransition.Id, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
     }
     
     private async Task DoResetTaskAsync(DataContext dc, long taskId, bool resetToOpen, CancellationToken ct)
@@ -669,13 +669,13 @@ public sealed class DeviceTaskActionManager(
             // A missing local user for the session is treated as an invalid state, not as
             // read-only access.
             var user = await dc.GetUserForSyncIdAsync(HasUserSession.UserSession.UserId, ct)
-                       ?? throw new InvalidOperationException(nameof(user));
+                       ?? throw new InvalidOperationException("user");
 
             var displayType = task.CanBeUpdated(user)
                 ? FormDisplayType.Editable
                 : FormDisplayType.ReadOnly;
 
-            await formManager.ShowDeviceTaskForm(dc, taskId, displayType: displayType, ct: ct);
+            await formManager.ShowDeviceTaskForm(dc, taskId, formDisplayType: displayType, ct: ct);
             return;
         }
 
@@ -683,7 +683,7 @@ public sealed class DeviceTaskActionManager(
         {
             TaskId = taskId,
             BackStack = backStack
-        }, ViewPresenterOptionsProvider.GetOptions(DuplicateViewModelPolicy.Allow), ct);
+        }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
     }
 
     private static bool IsProgressRequired(DeviceTask task, TaskStatus status) =>
