@@ -84,10 +84,10 @@ namespace LordaLin.Imms.Actions
             // its DefaultBehaviors by the time a behaviour model is built from it.
             await PopulateCategoryDefaultBehaviorsAsync(dc, caseBasicModels, ct);
 
-            var deviceNamesDictionary = await ResolveDeviceNamesDictionaryAsync(dc, caseBasicModels, ct);
+            var deviceNamesDictionary = await GetSrDeviceIssueListModelAsync(dc, caseBasicModels, ct);
             var issueTypesDictionary = await ResolveIssueTypesDictionaryAsync(dc, caseBasicModels, ct);
-            var assigneeNamesDictionary = await ResolveAssigneeNamesDictionaryAsync(dc, caseBasicModels, ct);
-            var caseToTaskProgressDictionary = await ResolveTasksProgressDictionary(dc, caseBasicModels, ct);
+            var assigneeNamesDictionary = await GetSrAssigneeListModelAsync(dc, caseBasicModels, ct);
+            var caseToTaskProgressDictionary = await FetchRecentActivityAsync(caseBasicModels, dc, ct);
 
             var instanceSetting = await dc.GetInstanceSettingAsync(ct);
             var fieldBehaviorModelsDictionary = await ResolveFieldBehaviorModelsDictionaryAsync(dc, caseBasicModels, instanceSetting, ct);

@@ -281,6 +281,15 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction, IDataAc
             .Select(MapToTransitionModel)
             .ToList();
 
+        // Every name here comes from an active device transition; its count is the number of
+        // devices that offer it.
+        BaseBulkActionModel.TransitionModel MapToTransitionModel(string name) => new()
+        {
+            Name = name,
+            ItemCount = deviceCountByTransitionName[name].Count(),
+            IsActive = true,
+        };
+
         var allTaskTemplates = deviceAvailableTaskTemplates.SelectMany(it => it.Value).Distinct().ToList();
 
         var taskTemplateFormsById = tasks.Where(it => it.Form?.Current != null)

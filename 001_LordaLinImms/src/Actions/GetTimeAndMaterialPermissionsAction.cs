@@ -8,6 +8,9 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 
 using Microsoft.EntityFrameworkCore;
+using System.Linq.Expressions;
+using SRUpdate = LordaLin.Imms.Data.Entities.SRUpdate;
+using WTUpdate = LordaLin.Imms.Data.Entities.WTUpdate;
 using Microsoft.Extensions.Logging;
 
 namespace LordaLin.Imms.Actions;
@@ -289,6 +292,47 @@ public partial class GetTimeAndMaterialPermissionsAction( IActivityActionDataPro
 			&& it.Logicals != null
 			&& it.Logicals.Any(logicalState => logicalState.Kind == SRLogicalStateType.SrAllowActivityCreate.GetEnumMemberAttributeValue()),
 			ct);
+	}
+
+	private Task<TimeAndMaterialRecordExistence> GetCaseRecordExistenceAsync(DataContext dc, CancellationToken ct)
+	{
+		return GetRecordExistenceAsync(dc, update => update.SrId == this.CaseId, activity => activity.SrId == this.CaseId, ct);
+	}
+
+	private Task<TimeAndMaterialRecordExistence> GetWorkTicketRecordExistenceAsync(DataContext dc, CancellationToken ct)
+	{
+		return GetRecordExistenceAsync(dc, update => update.WtId == this.WorkTicketId, activity => activity.WtId == this.WorkTicketId, ct);
+	}
+
+	/// <summary>
+	/// The same records the case and work ticket containers count: enabled usages on the entity's
+	/// case or ticket updates, enabled activities, and activities whose billable labor is enabled.
+	/// </summary>
+	private static async Task<TimeAndMaterialRecordExistence> GetRecordExistenceAsync(
+		DataContext dc,
+		Expression<Func<ImmsEntityUpdate, bool>> updateFilter,
+		Expression<Func<Activity, bool>> activityFilter,
+		CancellationToken ct)
+	{
+		var updates = dc.Set<ImmsEntityUpdate>()
+			.Where(it => it.GetType() == typeof(SRUpdate) || it.GetType() == typeof(WTUpdate))
+			.Where(updateFilter);
+		var activities = dc.Set<Activity>().Where(activityFilter);
+
+		return new TimeAndMaterialRecordExistence
+		{
+			HasMaterialUsageRecords = await updates
+				.Join(dc.Set<MaterialUsage>().Where(it => !it.Disabled), update => update.Id, usage => usage.UpdateId, (_, usage) => usage.Id)
+				.AnyAsync(ct),
+			HasMiscellaneousUsageRecords = await updates
+				.Join(dc.Set<MiscellaneousUsage>().Where(it => !it.Disabled), update => update.Id, usage => usage.UpdateId, (_, usage) => usage.Id)
+				.AnyAsync(ct),
+			HasActivityRecords = await activities.Where(it => !it.Disabled).AnyAsync(ct),
+			HasBillableActivityRecords = await activities
+				.Where(it => it.BillableLaborId.HasValue)
+				.Join(dc.Set<BillableLabor>().Where(it => !it.Disabled), activity => activity.BillableLaborId, billableLabor => billableLabor.Id, (activity, _) => activity.Id)
+				.AnyAsync(ct),
+		};
 	}
 
 	#endregion
