@@ -237,8 +237,8 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction,
                 {
                     ct.ThrowIfCancellationRequested();
                     transitions.AddRange(await dc.Set<DeviceMachineTransition>()
-                        .Include(it => it.CurrentState)
-                        .Include(it => it.NextState)
+                        .Include(it => it.Source)
+                        .Include(it => it.Target)
                         .Where(it => machineIdChunk.Contains(it.Machine.Id))
                         .AsNoTrackingWithIdentityResolution()
                         .ToListAsync(ct));

@@ -146,7 +146,7 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction, IDataAc
                     {
                         ct.ThrowIfCancellationRequested();
                         typeAttributes.AddRange(await dc.Set<DeviceTypeAttribute>()
-                                                            .Where(it => it.AssociationId.HasValue && typeIdChunk.Contains(it.AssociationId.Value))
+                                                            .Where(it => it.DeviceTypeId.HasValue && typeIdChunk.Contains(it.DeviceTypeId.Value))
                                                             .Include(it => it.State.SingleAttributeGroup.SingleAttribute!.ReadPermission)
                                                             .Include(it => it.State.SingleAttributeGroup.SingleAttribute!.UpdatePermission)
                                                             .Include(it => it.State.SingleAttributeGroup.RangeAttribute!.ReadPermission)
