@@ -154,7 +154,7 @@ namespace LordaLin.Imms.Actions
             var summary = await ResolveSummaryAsync(dc, user, ct);
             var workTicketHeader = new WorkTicketListDataModel
             {
-                Summary = summary,
+                SummaryBarModel = summary,
                 Models = workTicketModels
             };
 
@@ -279,13 +279,13 @@ namespace LordaLin.Imms.Actions
 
                         switch (Grouping)
                         {
-                            case EntityGrouping.AssignedTo:
+                            case EntityGrouping.My:
                                 // This matches the session's UserId against the assignee's SyncId,
                                 // not against currentUser.Id as the CreatedBy case does.
                                 q = q.Where(it => it.Assigned.Any(wtAssignee => 
                                     wtAssignee.User.SyncId == HasUserSession.UserSession.UserId));
                                 break;
-                            case EntityGrouping.CreatedBy:
+                            case EntityGrouping.Initiated:
                                 q = q.Where(it => it.CreatedById == currentUser.Id);
                                 break;
                             case EntityGrouping.All:

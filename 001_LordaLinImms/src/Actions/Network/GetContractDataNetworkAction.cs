@@ -166,11 +166,11 @@ public class GetContractDataNetworkAction : AbstractNetworkAction, INetworkActio
 
         // Device transitions and attachments use the same cut-off as the devices, so a full device
         // download also refetches both of them.
-        await new GetDeviceUpdatesNetworkAction(contractSyncId, null, systemElementsUpdatedAfter, includeProperties: true, includeContracts: false).Execute(dc, client, ct);
+        await new GetDeviceUpdatesNetworkAction(contractSyncId, null, systemElementsUpdatedAfter, transitionsOnly: true, attachmentsOnly: false).Execute(dc, client, ct);
 
         progress?.Report($"{AppResources.LoadingContract} {contractName} {AppResources.DeviceAttachments}{AppResources.Ellipsis}");
 
-        await new GetDeviceUpdatesNetworkAction(contractSyncId, null, systemElementsUpdatedAfter, includeProperties: false, includeContracts: true).Execute(dc, client, ct);
+        await new GetDeviceUpdatesNetworkAction(contractSyncId, null, systemElementsUpdatedAfter, transitionsOnly: false, attachmentsOnly: true).Execute(dc, client, ct);
     }
 
     private async Task DoDownloadCasesAsync(DataContext dc, ImmsClient client, GetContractDataConfiguration? previousConfiguration, CancellationToken ct)

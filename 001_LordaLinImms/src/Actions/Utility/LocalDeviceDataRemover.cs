@@ -57,8 +57,7 @@ public static class LocalDeviceDataRemover
                 LoggingThreshold,
                 SlowDeleteLogTemplate,
                 GetEntityOperations(dc, deviceIds, ct),
-                stepWatch,
-                logDeletedEntityCountWhenSlow: true);
+                stepWatch);
         }
         else
         {
@@ -73,8 +72,7 @@ public static class LocalDeviceDataRemover
                 LoggingThreshold,
                 SlowDeleteLogTemplate,
                 GetEntityOperations(dc, deviceScope, ct),
-                stepWatch,
-                logDeletedEntityCountWhenSlow: true);
+                stepWatch);
         }
 
         // Reached only when every step completes; a failed or cancelled step skips this summary.
