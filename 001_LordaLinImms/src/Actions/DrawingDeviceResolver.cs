@@ -150,7 +150,7 @@ internal static partial class DrawingDeviceResolver
         // subtree is kept.
         if (drawingModel.Location is not null)
         {
-            query = query.FilterByLocation(drawingModel.Location, inclusive: true);
+            query = query.FilterByLocation(drawingModel.Location, includeChildren: true);
         }
 
         return query;

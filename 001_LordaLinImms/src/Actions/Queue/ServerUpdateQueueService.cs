@@ -1548,7 +1548,7 @@ public sealed class ServerUpdateQueueService(
                 ["Attempts"] = job.Attempts.ToString(),
                 ["Conflicts"] = job.Conflicts.ToString()
             },
-            IsImmediateQueueActivity(name) ? AppRunActivityPersistence.Immediate : AppRunActivityPersistence.Buffered
+            IsImmediateQueueActivity(name) ? AppRunActivityPersistence.Immediate : AppRunActivityPersistence.Throttled
         );
     }
 
