@@ -720,6 +720,35 @@ public abstract partial class DeviceAction : BaseAction
         return accumulated;
     }
 
+    /// <summary>
+    /// The devices of deviceIds with an enabled device issue on an open case whose category is one
+    /// of categoryNames, matched as LotoCategoryResolver matches them: ignoring case and
+    /// surrounding spaces.
+    /// </summary>
+    private static async Task<HashSet<long>> ResolveOpenLockOutCasesCoreAsync(
+        DbContext dc,
+        IReadOnlyCollection<long> deviceIds,
+        IReadOnlyCollection<string> categoryNames,
+        CancellationToken ct
+    )
+    {
+        var closedSrLogicalStateTypes = SRState.NotOpenStateLogicalSet;
+        var upperCategoryNames = categoryNames.Select(it => it.Trim().ToUpperInvariant()).ToList();
+
+        var lockedDeviceIds =
+            from deviceIssue in dc.Set<DeviceIssue>()
+            where !deviceIssue.Disabled && deviceIds.Contains(deviceIssue.DeviceId)
+            join category in dc.Set<SRCategory>()
+                on deviceIssue.Sr.CategoryId equals category.Id
+            where category.Name != null && upperCategoryNames.Contains(category.Name.Trim().ToUpper())
+            join state in dc.Set<SRState>()
+                on deviceIssue.Sr.StateId equals state.Id
+            where state.Logicals.All(l => !closedSrLogicalStateTypes.Contains(l.Kind))
+            select deviceIssue.DeviceId;
+
+        return await lockedDeviceIds.ToHashSetAsync(ct);
+    }
+
     protected async Task<Dictionary<long, string>> GetPreconditionTaskWarningsAsync(
         IHasUserSession hasUserSession,
         IFileManager fileManager,
