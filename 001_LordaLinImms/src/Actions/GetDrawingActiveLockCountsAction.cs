@@ -359,6 +359,40 @@ namespace LordaLin.Imms.Actions
             }
         }
 
+        /// <summary>
+        /// One row per enabled device issue of an open case in a LOTO category (named as
+        /// LotoCategoryResolver names them, ignoring case and surrounding spaces) on the given
+        /// devices.
+        /// </summary>
+        private static async Task<List<ActiveLotoCaseDeviceRow>> ResolveActiveLotoCaseDeviceRowsAsync(DbContext dc, HashSet<long> deviceIds, CancellationToken ct)
+        {
+            var lotoCategoryNames = LotoCategoryResolver.GetLotoCategoryNames(await InstanceSettingQueries.GetInstanceSettingAsync(dc, ct))
+                .Select(static name => name.Trim().ToUpperInvariant())
+                .ToList();
+            var closedSrLogicalStateTypes = SRState.NotOpenStateLogicalSet;
+            var rows = new List<ActiveLotoCaseDeviceRow>();
+
+            foreach (var deviceIdChunk in SqliteParameterChunker.Chunk(deviceIds, lotoCategoryNames.Count))
+            {
+                ct.ThrowIfCancellationRequested();
+
+                rows.AddRange(await (
+                    from deviceIssue in dc.Set<DeviceIssue>()
+                    where !deviceIssue.Disabled && deviceIdChunk.Contains(deviceIssue.DeviceId)
+                    join category in dc.Set<SRCategory>()
+                        on deviceIssue.Sr.CategoryId equals category.Id
+                    where category.Name != null && lotoCategoryNames.Contains(category.Name.Trim().ToUpper())
+                    join state in dc.Set<SRState>()
+                        on deviceIssue.Sr.StateId equals state.Id
+                    where state.Logicals.All(l => !closedSrLogicalStateTypes.Contains(l.Kind))
+                    select new ActiveLotoCaseDeviceRow(deviceIssue.DeviceId, deviceIssue.SrId))
+                    .AsNoTracking()
+                    .ToListAsync(ct));
+            }
+
+            return rows;
+        }
+
         private sealed record ActiveLotoCaseDeviceRow(long DeviceId, long CaseId);
 
         private sealed record StagedDrawingFallback(DrawingFallbackRecord Row, SplnxDocumentModel SplnxDocument);
