@@ -3,6 +3,7 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 using System.Linq;
@@ -90,4 +91,17 @@ public class GetDeviceListModelsByNamesAction : DeviceListAction, IDataAction<Li
         // ordering by ResolveName.
         return [.. result.OrderBy(model => model.ResolveName)];
     }
+
+    /// <summary>
+    /// The devices named in deviceNames whose path starts with the top-level system path, with the
+    /// state and type that the list rows read.
+    /// </summary>
+    private static Task<List<Device>> GetDevicesQuery(DataContext dc, HashSet<string> deviceNames, string topLevelSystemPath, CancellationToken ct)
+        => dc.Set<Device>()
+            .AsNoTrackingWithIdentityResolution()
+            .Include(it => it.State)
+            .Include(it => it.Type)
+            .Where(it => it.Name != null && deviceNames.Contains(it.Name)
+                         && it.MaterializedPath.Path != null && it.MaterializedPath.Path.StartsWith(topLevelSystemPath))
+            .ToListAsync(ct);
 }
