@@ -327,6 +327,14 @@ public sealed partial class GetDrawingDeviceListModelsAction : DeviceListAction,
         return query;
     }
 
+    /// <summary>
+    /// One query for an id list that fits a single IN clause: the filtered devices, ordered in the
+    /// database by the key the chunked path sorts on in memory.
+    /// </summary>
+    private IQueryable<Device> GetDevicesQuery(DbContext dc, List<long> deviceIds, string? locationMaterializedPath, bool includeType)
+        => ApplyFilterPredicates(BuildDeviceEntityQuery(dc, includeType).Where(it => deviceIds.Contains(it.Id)), locationMaterializedPath)
+            .OrderBy(it => it.DisplayName ?? it.Name);
+
     private async Task<List<DeviceSortKey>> LoadDeviceSortKeysInChunksAsync(
         DbContext dc,
         List<long> deviceIds,
