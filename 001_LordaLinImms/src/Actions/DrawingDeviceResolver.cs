@@ -4,6 +4,7 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Models;
+using LordaLin.Imms.Utilities.SplnxLoader;
 
 namespace LordaLin.Imms.Actions;
 
@@ -154,6 +155,19 @@ internal static partial class DrawingDeviceResolver
         }
 
         return query;
+    }
+
+    /// <summary>
+    /// The devices under the root whose names are among the document's assembly names, matched by
+    /// name as GetDrawingModelAction matches devices to assemblies.
+    /// </summary>
+    private static IQueryable<Device> GetOneLineDevicesQuery(DbContext dc, Device root, Assemblies assemblies)
+    {
+        var assemblyNames = assemblies.Select(it => it.ResolveName).ToHashSet();
+
+        return dc.Set<Device>()
+            .GetChildren(root)
+            .Where(it => assemblyNames.Contains(it.Name));
     }
 
     /// <summary>
