@@ -85,7 +85,7 @@ public sealed partial class BulkActionFormManager
             EntityModels = entityModels
                 .OrderBy(it => it.Name)
                 .ToList(),
-            BackStack = navigator.GetBackStack(onEmpty: () => ImmutableStack<ViewModelBackStackEntry>.Empty)
+            BackStack = navigator.GetBackStack(factory: () => ImmutableStack<ViewModelBackStackEntry>.Empty)
         };
         if (await navigator.Navigate<BulkActionFormSelectionViewModel, BulkActionFormSelectionViewModel.Parameter>(parameter,
             ViewPresenterOptionsProvider.GetOptions(null, null, DuplicateViewModelPolicy.Allow), ct)

@@ -329,7 +329,7 @@ public sealed class CustomFieldFileManager : ICustomFieldFileManager
             BackStack = Navigator.GetBackStack(false, () => ImmutableStack<ViewModelBackStackEntry>.Empty)
         };
 
-        var options = ViewPresenterOptionsProvider.GetOptions(isTaskForm ? nameof(TaskFormViewModel) : nameof(UpdateFormViewModel));
+        var options = ViewPresenterOptionsProvider.GetOptions(isTaskForm ? nameof(TaskFormViewModel) : "UpdateFormViewModel");
 
         var renameFileVm = await Navigator.Navigate<FileRenameViewModel, FileRenameViewModel.Parameter>(
             parameter,

@@ -573,7 +573,7 @@ public sealed class ProductionCellDataLoader(
             return;
         }
 
-        await new GetDeviceUpdatesNetworkAction(null, devicesInProductionCellsSyncIds, null, true)
+        await new GetDeviceUpdatesNetworkAction(null, devicesInProductionCellsSyncIds, null, true, false)
             .WithPreAction(() => ReportStep(DataLoadProgressStep.LoadingDeviceTransitions))
             .Run(NetworkActionExecutor, DataActionExecutor, MemoryMonitor, ct);
         // The second request uses different flag arguments over the same device set. It runs after
