@@ -157,7 +157,7 @@ public partial class DrawingCaseListViewModel : BasePerCategoryCaseListViewModel
 
     private GetDrawingCaseListModelsAction CreateDrawingCaseListModelsAction(int page, ExportConfiguration? config, ISet<long>? caseIds = null)
     {
-        var action = new GetDrawingCaseListModelsAction(TimeZoneOffsetProvider)
+        var action = new GetDrawingCaseListModelsAction(TimeZoneOffsetProvider, Logging.GetLogger<GetDrawingCaseListModelsAction>())
                      {
                          DrawingModel = DrawingModel,
                          Page = page,

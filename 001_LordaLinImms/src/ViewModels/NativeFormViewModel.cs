@@ -148,7 +148,7 @@ public sealed class NativeFormViewModel : TaskFormViewModel
             case TaskStatus.InProgress:
                 // Progress saves skip missing required fields; any other validation error blocks
                 // the save and re-enables saving so the user can correct and retry.
-                if ((await NativeFormModel.ValidateModelAsync(dc, includeMissingRequired: false, ct)).Any())
+                if ((await NativeFormModel.ValidateModelAsync(dc, checkRequired: false, ct)).Any())
                 {
                     SetCanSave(true);
                 }
@@ -163,7 +163,7 @@ public sealed class NativeFormViewModel : TaskFormViewModel
                 {
                     // Completion validates including missing required fields; errors keep the form
                     // open and savable.
-                    if ((await NativeFormModel.ValidateModelAsync(dc, includeMissingRequired: true, ct)).Any())
+                    if ((await NativeFormModel.ValidateModelAsync(dc, checkRequired: true, ct)).Any())
                     {
                         SetCanSave(true);
                     }
