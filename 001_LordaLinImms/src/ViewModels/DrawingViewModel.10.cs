@@ -10,6 +10,7 @@ namespace LordaLin.Imms.ViewModels;
 
 public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Parameter>, IHasGoToOptions
 {
+#if RESOLVE_SCREEN_COPY // other version of the screen resolution: overrides an OnResolveScreen that no base declares, nothing calls it, and it uses DoResolveRightSideScreen and onDrawingSaved that are not declared
 	/// <summary>
 	/// Resolves the drawing screen. Returns false when the screen cannot be shown; the screen is
 	/// closed first when a required record is missing or not reachable.
@@ -124,4 +125,5 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 		EventBus.Post(new DeviceContainerDisplayEvent(ScreenParameter.DeviceContainer, this.GetType())).RunAndForget();
 		return true;
 	}
+#endif
 }

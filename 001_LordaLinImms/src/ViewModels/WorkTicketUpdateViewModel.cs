@@ -169,14 +169,14 @@ public sealed class WorkTicketUpdateViewModel : BaseUpdateViewModel
         // Device models are pushed after available users; the model receives users, then devices,
         // before the form is opened with it.
         workTicketUpdateModel.UpdateDeviceModels(deviceModels);
-        var args = new Parameter
+        var args = new WorkTicketUpdateFormViewModel.Parameter
         {
             Model = workTicketUpdateModel, WorkTicketUpdateViewModel = this,
             BackStack = BackStack
         };
         // The update form owns the editing from here; this view model stays as the parent passed
         // in the parameter so closing and dirty checks come back through it.
-        await Navigator.Navigate<WorkTicketUpdateFormViewModel, Parameter>(args, ViewPresenterOptionsProvider.GetOptions(), ct);
+        await Navigator.Navigate<WorkTicketUpdateFormViewModel, WorkTicketUpdateFormViewModel.Parameter>(args, ViewPresenterOptionsProvider.GetOptions(), ct);
     }
 
     /// <summary>
@@ -494,12 +494,12 @@ public sealed class WorkTicketUpdateViewModel : BaseUpdateViewModel
             ct);
 
         Title = workTicketUpdateModel.Title;
-        var args = new Parameter
+        var args = new WorkTicketUpdateFormViewModel.Parameter
         {
             Model = workTicketUpdateModel, WorkTicketUpdateViewModel = this,
             BackStack = AppDeviceIdiom.IsAndroidPhone ? ToBackStack() : ImmutableStack<ViewModelBackStackEntry>.Empty
         };
-        await Navigator.Navigate<WorkTicketUpdateFormViewModel, Parameter>(args, ViewPresenterOptionsProvider.GetOptions(), ct);
+        await Navigator.Navigate<WorkTicketUpdateFormViewModel, WorkTicketUpdateFormViewModel.Parameter>(args, ViewPresenterOptionsProvider.GetOptions(), ct);
     }
 
 }
