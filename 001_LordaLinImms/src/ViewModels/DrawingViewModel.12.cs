@@ -171,6 +171,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
         }
     }
 
+#if FORCE_LOAD_IMAGE_COPY // uncalled (nothing runs it, no command or view binds it) and it uses DoResolveRightSideScreen that is not declared
     private async Task ForceLoadImageAsync()
     {
         // Set before refreshing so the refresh attempts the image again, and the cannot-load
@@ -180,6 +181,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
         await DataActionExecutor.Run(RefreshAsync, DisposeToken);
         await DoResolveRightSideScreen(DisposeToken);
     }
+#endif
 
 #if REPORT_PICKER_COPY // other version of the report picker: tied to the platform DrawingView's BtnReports through TieCommand (neither is in the core); nothing in the core calls it, DrawingViewModel.5.cs holds DoSelectDrawingReport that SelectDrawingReportCommand runs
     [TieCommand((int)PlatformUi.NotPhone, nameof(DrawingView.BtnReports))]

@@ -868,7 +868,7 @@ public sealed partial class LoginViewModel : ViewModel, IViewModelWithRequest
         }
 
         PublishBlockingCompatibilityDiagnostic(uri);
-        await eventBus.Post(new ServerCompatibilityEvent(lastServerCompatibilityResult, blocking: true));
+        await eventBus.Post(new ServerCompatibilityEvent(lastServerCompatibilityResult, interactive: true));
         ThrowIfLoginObsolete(uri, ct);
         return BranchBehaviors.IsServerCompatibilityDismissAble;
     }
