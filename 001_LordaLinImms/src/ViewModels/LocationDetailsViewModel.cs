@@ -2,6 +2,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices.Sensors;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
