@@ -102,7 +102,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
                 // Lasso objects carry a device entity type but are left out of the per-device
                 // lists, so those lists hold only the shapes drawn for the device itself.
-                if (renderObject is not LassoObject && renderObject.EntityType == DataLookups.RenderObjectTypes.DrawingDevice)
+                if (renderObject is not LassoObject && renderObject.EntityType == DrawingObjectType.Device)
                 {
                     if (!DeviceObjectsById.TryGetValue(renderObject.EntityId, out var deviceObjects))
                     {

@@ -268,7 +268,7 @@ public sealed partial class ResourceUsageUpdateViewModel: BaseDataActionViewMode
 	private static IViewPresenterOptions GetViewPresenterOptions() {
 		// The options key is the literal text "NavigationProxy" taken from the type name, not an
 		// instance of that type.
-		var title = nameof(NavigationProxy);
+		var title = "NavigationProxy";
 		return ViewPresenterOptionsProvider.GetOptions(title);
 	}
 
