@@ -2,7 +2,7 @@ using System.Diagnostics;
 
 namespace LordaLin.Imms.Actions.Network;
 
-public sealed class CaseRefreshNetworkAction : AbstractNetworkAction
+public sealed class CaseRefreshNetworkAction : AbstractNetworkAction, INetworkAction
 {
     private const string TypeName = nameof(CaseRefreshNetworkAction);
 

@@ -8,7 +8,7 @@ using System.Diagnostics;
 
 namespace LordaLin.Imms.Actions.Network;
 
-public sealed class DeviceRefreshNetworkAction : DeviceNetworkAction
+public sealed class DeviceRefreshNetworkAction : DeviceNetworkAction, INetworkAction
 {
     private const string TypeName = nameof(DeviceRefreshNetworkAction);
     private DateTime? refreshStartedAt;

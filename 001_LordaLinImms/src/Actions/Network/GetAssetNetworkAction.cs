@@ -14,7 +14,7 @@ namespace LordaLin.Imms.Actions.Network;
 /// to a single request; imports are skipped when related local work changed after the refresh
 /// started.
 /// </summary>
-public class GetAssetNetworkAction : AbstractNetworkAction
+public class GetAssetNetworkAction : AbstractNetworkAction, INetworkAction
 {
     private const string TypeName = nameof(GetAssetNetworkAction);
     private readonly ILogger logger = Logging.GetLogger<GetAssetNetworkAction>();

@@ -15,7 +15,7 @@ namespace LordaLin.Imms.Actions.Network;
 public sealed class GetDeviceUpdatesNetworkAction(
     long? contractId, ISet<long> deviceSyncIds, long? updatedAfter,
     bool transitionsOnly, bool attachmentsOnly, StreamingImportMemoryRelief? memoryRelief = null)
-    : AbstractNetworkAction
+    : AbstractNetworkAction, INetworkAction
 {
     private const string TypeName = "GetDeviceUpdatesNetworkAction";
     /// <summary>

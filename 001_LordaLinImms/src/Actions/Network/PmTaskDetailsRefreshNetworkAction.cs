@@ -10,7 +10,7 @@ using System.Diagnostics;
 
 namespace LordaLin.Imms.Actions.Network;
 
-public sealed class PmTaskDetailsRefreshNetworkAction : AbstractNetworkAction
+public sealed class PmTaskDetailsRefreshNetworkAction : AbstractNetworkAction, INetworkAction
 {
 	private const string TypeName = nameof(PmTaskDetailsRefreshNetworkAction);
 	private readonly ILogger logger = Logging.GetLogger<PmTaskDetailsRefreshNetworkAction>();

@@ -18,7 +18,7 @@ using Microsoft.Extensions.Logging;
 
 namespace LordaLin.Imms.Actions.Network;
 
-public sealed class SrDetailsRefreshNetworkAction(IHasUserSession hasUserSession) : AbstractNetworkAction {
+public sealed class SrDetailsRefreshNetworkAction(IHasUserSession hasUserSession) : AbstractNetworkAction, INetworkAction {
     private const string TypeName = nameof(SrDetailsRefreshNetworkAction);
 
     private readonly IHasUserSession userSession = hasUserSession;
