@@ -27,7 +27,7 @@ public sealed class GetEntityPdfFormModelAction<TEntity> : IDataAction<EntityPdf
 
 	public required TEntity Entity { get; init; }
 
-	public required TransitionDetailsModel TransitionDetails { get; init; }
+	public TransitionDetailsModel? TransitionDetails { get; init; }
 
 	public required IFileManager FileManager { get; init; }
 
