@@ -42,7 +42,7 @@ public abstract class CaseUpdateLocalAction<
 	protected virtual Task<SR?> LoadCaseAsync(DataContext dc, CancellationToken ct) =>
 		dc.Set<SR>()
 			.GetDetailsForUpdate()
-			.GetCustomFieldValues(loadUuids: true)
+			.GetCustomFieldValues(includeFileValues: true)
 			.FirstOrDefaultAsync(it => it.Id == EntityId, cancellationToken: ct);
 
 	protected static async Task ClearOrphanedLastUpdateReferencesAsync(DataContext dc, CancellationToken ct)
@@ -622,7 +622,7 @@ public abstract class CaseUpdateLocalAction<
 
 		if (customFields.Any())
 		{
-			await PreProcessCustomFieldFileDigestsAsync(dc, customFields, isUpdate: false, ct: ct);
+			await PreProcessCustomFieldFileDigestsAsync(dc, customFields, isWorkForm: false, ct: ct);
 
 			// Existing custom field values are keyed by Uuid. Blank Uuids are skipped, and for
 			// duplicate Uuids the first value wins.

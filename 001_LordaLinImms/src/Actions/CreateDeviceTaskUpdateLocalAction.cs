@@ -130,7 +130,7 @@ public sealed class CreateDeviceTaskUpdateLocalAction(IHasUserSession hasUserSes
 
         // Automatic device and case transitions are created only after the update itself is saved.
         var deviceUpdateRecords = await CreateDeviceAutomaticTransitionRecordsIfNeeded(dc,
-            task, isRetransmit: false, ct, Device);
+            task, undo: false, ct, Device);
 
         var caseUpdateRecords = await CreateCaseAutomaticTransitionRecordsIfNeeded(dc, task, ct);
         // Union removes duplicates, and the result is merged with UpdateRecords into one immutable
@@ -158,7 +158,7 @@ public sealed class CreateDeviceTaskUpdateLocalAction(IHasUserSession hasUserSes
         }
 
         await PreProcessCustomFieldFileDigestsAsync(dc, newCustomFiledValues,
-            isFileUpdateRequired: false, ct);
+            isWorkForm: false, ct);
 
         // Existing values are keyed by Uuid; blank Uuids are dropped and only the first value per
         // Uuid is kept.

@@ -48,7 +48,7 @@ SELECT *
 
             // Set deleted status
             var rows = await dc.ImmsTasks.Where(a=>tasks.Contains(a.Id))
-                .ExecuteUpdateAsync(a=>a.SetProperty(b=>b.SyncStatus, b=>b.SyncStatus | (int)SyncStatus.BatchDelete), ct);
+                .ExecuteUpdateAsync(a=>a.SetProperty(b=>b.SyncStatus, b=>b.SyncStatus | DataSyncStatus.Deleted), ct);
 
             totalDeletedRows += rows;
 

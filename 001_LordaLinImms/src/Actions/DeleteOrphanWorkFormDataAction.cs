@@ -56,8 +56,7 @@ public class DeleteOrphanWorkFormDataAction : IDataAction
         // their dependents.
         await dc.BatchDeleteObjectsByIdsAsync<WorkFormData>(
             ids: usedFormDataIds,
-            deleteDependents: false,
-            ct);
+            ct: ct);
 
         this.logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName, StopwatchUtils.GetElapsedTime(totalStartTimestamp));
         // This is the number of ids passed to the delete, not a count of rows removed. If two open

@@ -331,7 +331,7 @@ public abstract class DeviceTaskUpdateLocalAction<TServerAction, TSnapshot>(
         if (formFields.Any())
         {
             // Preprocess any file/digest pairs before updating form data.
-            await PreProcessCustomFieldFileDigestsAsync(dc, formFields, nativeData: true, ct);
+            await PreProcessCustomFieldFileDigestsAsync(dc, formFields, isWorkForm: true, ct);
 
             // File and digest pairs must be preprocessed before this step, since the field values
             // are converted into native form data here.

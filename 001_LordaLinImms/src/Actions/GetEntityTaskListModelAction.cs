@@ -400,7 +400,7 @@ public class GetEntityTaskListModelAction(
     {
         // No ordering is applied before Take or Skip, so which rows fall on a page is decided by
         // the database.
-        return await AddPaging(query).Select(model => new EntityTaskListModel.Model(model)).ToArrayAsync(ct);
+        return await AddPaging(query).Select(model => new EntityTaskListModel.Model(model.Task, model.Device, false)).ToArrayAsync(ct);
     }
 
     #region Paging

@@ -159,7 +159,7 @@ public sealed partial class GetNavigationPermissionModelAction : IDataAction<Nav
             .AnyAsync(
                asset => !asset.Disabled && !asset.SyncStatus.HasFlag(DataSyncStatus.IsReference),
                ct),
-         CanShowCalendar = user.CanReadWorkTicket(LocationId: null) || user.CanReadActivity(),
+         CanShowCalendar = user.CanReadWorkTicket(contractId: null) || user.CanReadActivity(),
          CanShowDrawings = user.CanReadDrawing() && await dc.Set<Drawing>()
             .AnyAsync(drawing => !drawing.SyncStatus.HasFlag(DataSyncStatus.IsReference), ct),
          CanShowDevices = user.CanCreateDevice() || await dc.Set<Device>()

@@ -204,6 +204,55 @@ public sealed partial class GetSplnxWorkPackageListModelsAction : IDataAction<Sp
         };
     }
 
+    /// <summary>
+    /// Work packages of the drawing, narrowed by the state, assignee and due date filters. Today
+    /// and past due are measured from the start of <paramref name="now"/>'s day.
+    /// </summary>
+    private IQueryable<SplnxWorkPackageRecord> BuildBaseQuery(DataContext dc, HashSet<long> drawingDeviceIds, DateTime now)
+    {
+        var query = GetDrawingWorkPackages(dc, drawingDeviceIds);
+
+        if (StateIds.Count > 0)
+        {
+            query = query.Where(record => StateIds.Contains(record.State.Id));
+        }
+
+        if (AssigneeIds.Count > 0)
+        {
+            query = query.Where(record => record.Sr.Assigned
+                .Any(assignee => assignee.UserId.HasValue && AssigneeIds.Contains(assignee.UserId.Value)));
+        }
+
+        var today = now.Date;
+        var tomorrow = today.AddDays(1);
+
+        return DueDate switch
+        {
+            DueDate.Today => query.Where(record => record.Sr.DueDate >= today && record.Sr.DueDate < tomorrow),
+            DueDate.PastDue => query.Where(record => record.Sr.DueDate < today),
+            _ => query
+        };
+    }
+
+    /// <summary>
+    /// Cases of the task categories that have a device task on one of the drawing's devices,
+    /// with no filter applied.
+    /// </summary>
+    private IQueryable<SplnxWorkPackageRecord> GetDrawingWorkPackages(DataContext dc, HashSet<long> drawingDeviceIds) =>
+        from sr in dc.Set<SR>()
+        join category in dc.Set<SRCategory>() on sr.CategoryId equals (long?)category.Id
+        join state in dc.Set<SRState>() on sr.StateId equals (long?)state.Id
+        where category.Type.HasValue && categoryTypes.Contains(category.Type.Value) &&
+              dc.Set<DeviceTask>().Any(task => task.SrId == sr.Id && task.DeviceId.HasValue &&
+                                               drawingDeviceIds.Contains(task.DeviceId.Value))
+        select new SplnxWorkPackageRecord { Sr = sr, Category = category, State = state };
+
+    /// <summary>
+    /// Counts the drawing's work packages before any filter, for the summary's hidden count.
+    /// </summary>
+    private Task<int> GetTotalItemsCountAsync(DataContext dc, HashSet<long> drawingDeviceIds, CancellationToken ct) =>
+        GetDrawingWorkPackages(dc, drawingDeviceIds).Select(record => record.Sr.Id).Distinct().CountAsync(ct);
+
     private static async Task<Dictionary<long, List<string>>> GetAssigneeNamesForSrIdMapAsync(DataContext dc, HashSet<long> srIds, CancellationToken ct)
     {
         // An empty id set returns an empty map without querying.

@@ -216,10 +216,10 @@ public partial class GetTimeAndMaterialPermissionsAction( IActivityActionDataPro
 	/// </summary>
 	private async Task<bool> GetCanCreateActivityAsync(DataContext dc, SR? @case, User user, CancellationToken ct)
 	{
-		// Passing null asks for the create-activity permission without restricting categories. The
-		// count check then requires at least one non-archived category with non-zero quantity;
-		// with none, activity can never be created.
-		var canCreateActivity = user.CanCreateActivity(activtyCategoryIdsWithCreatePermission: null)
+		// Passing null asks for the create-activity permission without restricting contracts. The
+		// count check then requires at least one enabled category; with none, activity can never
+		// be created.
+		var canCreateActivity = user.CanCreateActivity(contractId: null)
 			&& await this.GetActivityCategoryCountAsync(ct) > 0;
 
 		// Without a case, only the user-level check and the category count apply.
@@ -255,16 +255,14 @@ public partial class GetTimeAndMaterialPermissionsAction( IActivityActionDataPro
 	}
 
 	/// <summary>
-	/// Execution-time count of activity category records, mirroring
-	/// <c>SkCaseDetailPgVm.GetActivityCategoryCount()</c>
-	/// (<c>ActivityCategoryCountOptionsBuilder.All()</c> with archived and
-	/// zero-quantity excluded).
+	/// Execution-time count of the enabled activity categories that go with a case, billable or
+	/// not, mirroring <c>SkCaseDetailPgVm.GetActivityCategoryCount()</c>.
 	/// </summary>
 	private Task<int> GetActivityCategoryCountAsync(CancellationToken ct)
 	{
 		return this.activityActionDataProvider.GetActivityCategoriesCountAsync(
-			includeArchivedRecords: false,
-			includeZeroQuantityRecords: false,
+			showActivityContract: false,
+			billableOnly: false,
 			ct);
 	}
 

@@ -666,7 +666,7 @@ public sealed class GetWorkPackageListModelsAction
                 => FilterInProgress(workPackageEvaluationData),
             WorkPackagePriorityAndTiming.ShouldBeInProgress
                 => FilterShouldBeInProgress(workPackageEvaluationData, today),
-            WorkPackagePriorityAndTiming.Closeouts
+            WorkPackagePriorityAndTiming.Closeout
                 => FilterCloseouts(workPackageEvaluationData),
             WorkPackagePriorityAndTiming.Unscheduled
                 => FilterUnscheduled(workPackageEvaluationData),

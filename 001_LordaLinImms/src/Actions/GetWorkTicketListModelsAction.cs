@@ -127,13 +127,9 @@ namespace LordaLin.Imms.Actions
         /// </summary>
         public async Task<WorkTicketListDataModel> Execute(DataContext dc, CancellationToken ct = default)
         {
-            // GetCurrentUser and GenerateWorkTicketListModelsFromIDsAsync are reached through the
-            // interface, so this typed reference is needed to call them.
-            IDataAction<WorkTicketListDataModel> dataAction = this;
-            
             ct.ThrowIfCancellationRequested();
 
-            var user = await dataAction.GetCurrentUser(dc);
+            var user = await GetCurrentUser(dc, ct);
 
             var q = await GenerateWorkTicketQueryAsync(dc, false, user, ct);
 
@@ -145,7 +141,7 @@ namespace LordaLin.Imms.Actions
                 TypeName, sw.ElapsedMilliseconds, workTicketIds.Length);
 
             sw.Restart();
-            var workTicketModels = await dataAction.GenerateWorkTicketListModelsFromIDsAsync(dc, workTicketIds, user, ct);
+            var workTicketModels = await GenerateWorkTicketListModelsFromIDsAsync(dc, workTicketIds, ct);
             logger.LogInformation("{type}: It took {secondElapsedMilliseconds} ms to generate {modelCount} WorkTicketListModels",
                 TypeName, sw.ElapsedMilliseconds, workTicketModels.Length);
 
@@ -159,6 +155,26 @@ namespace LordaLin.Imms.Actions
             };
 
             return workTicketHeader;
+        }
+
+        private Task<User> GetCurrentUser(DbContext dc, CancellationToken ct) => dc.GetUserAsync(HasUserSession, ct);
+
+        /// <summary>
+        /// Builds the list models for the given ids, in the order of the ids; ids with no work
+        /// ticket are skipped.
+        /// </summary>
+        private async Task<WorkTicketListModel[]> GenerateWorkTicketListModelsFromIDsAsync(DbContext dc, long[] workTicketIds, CancellationToken ct)
+        {
+            var workTickets = await dc.Set<WT>()
+                .GetWorkTicketListForListView()
+                .Where(it => workTicketIds.Contains(it.Id))
+                .AsNoTrackingWithIdentityResolution()
+                .ToDictionaryAsync(it => it.Id, ct);
+
+            return workTicketIds
+                .Where(workTickets.ContainsKey)
+                .Select(id => new WorkTicketListModel(workTickets[id], timeZoneOffsetProvider))
+                .ToArray();
         }
 
         private async Task<IQueryable<WT>> GenerateWorkTicketQueryAsync(DbContext dc, bool forCount, User currentUser, CancellationToken ct,
@@ -315,9 +331,10 @@ namespace LordaLin.Imms.Actions
             var cache = await GetSystemFilterCacheAsync(dc, ct);
             var materializedPath = cache.MaterializedPath;
 
-            // This is a prefix match, so tickets under the system's descendants are included too.
-            // For example, "a/b" also matches "a/b/c".
-            return q.Where(it => it.MaterializedPath.Path.StartsWith(materializedPath));
+            // A ticket belongs to the system when one of its devices lies under it. This is a prefix
+            // match, so devices under the system's descendants count too: "a/b" also matches "a/b/c".
+            return q.Where(it => it.Devices.Any(wtDevice => wtDevice.DeviceIssue.Device != null &&
+                wtDevice.DeviceIssue.Device.MaterializedPath.Path.StartsWith(materializedPath)));
         }
 
         private async Task<SystemFilterCache> GetSystemFilterCacheAsync(DbContext dc, CancellationToken ct)

@@ -30,7 +30,7 @@ public sealed class SubmitPmTaskNativeFormServerAction(
         // well.
         if (Snapshot.Action.FormData.FileValues?.Count > 0)
         {
-            await UploadEavFilesAsync(dc, client, Snapshot.Action.FormData.FileValues, attachmentOnly: true, ct);
+            await UploadEavFilesAsync(dc, client, Snapshot.Action.FormData.FileValues, isNativeForm: true, ct);
             await dc.SaveChangesAsync(ct);
         }
     }

@@ -70,7 +70,7 @@ public sealed class SubmitWorkTicketFormTaskNativeFormServerAction(
                 dc,
                 client,
                 Snapshot.Action.FormData.FileValues,
-                skipFileWithId: true,
+                isNativeForm: true,
                 ct);
 
             // The upload results are saved at once, so a later failure in CommitUpdates does not

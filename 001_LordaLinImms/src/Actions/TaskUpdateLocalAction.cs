@@ -27,10 +27,10 @@ namespace LordaLin.Imms.Actions
 			var @case =
 				await Data.Queries.CaseQueries.GetCaseWithCustomFieldsAsync(dc, caseId, ct)
 				?? throw new InvalidOperationException("case");
-			// No dependency or depender data is passed, so the model is built from the case and
-			// transition alone.
+			// No time zone or activity data provider is passed, so the model is built from the case
+			// and transition alone.
 			var updateModel = await CaseUpdateViewModel.GetCaseUpdateModelAsync
-				(dc, FileManager, @case, autoTransition, user, HasUserSession, userLocationService, dependencies: null, dependers: null, ct: ct);
+				(dc, FileManager, @case, autoTransition, user, HasUserSession, userLocationService, timeZoneOffsetProvider: null, activityActionDataProvider: null, ct: ct);
 			// Overrides whatever description the model came with so the update reads as automatic,
 			// not user-entered.
 			updateModel.Description = AppResources.AutomaticWorkflowUpdate;

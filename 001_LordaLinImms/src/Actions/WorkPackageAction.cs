@@ -29,7 +29,7 @@ public abstract class WorkPackageAction : BaseAction
          && it.Status != TaskStatus.UnableToPerform;
 
    /// <summary>
-   /// This list is not referenced in the shown members.
+   /// The task states that count as open for the hierarchy filter.
    /// </summary>
    private static readonly TaskStatus[] HierarchyOpenTaskStatuses = [TaskStatus.Open, TaskStatus.InProgress, TaskStatus.Paused, TaskStatus.PendingApproval];
 
@@ -158,6 +158,27 @@ public abstract class WorkPackageAction : BaseAction
                                                                                EF.Functions.Like(
                                                                                   path,
                                                                                   otherPath + "%")));
+   }
+
+   /// <summary>
+   /// Ids of the work packages that have a device task in one of the open states on a device at or
+   /// under one of <paramref name="rootPaths"/>. The query stays composable, so callers can use it
+   /// inside a Contains.
+   /// </summary>
+   protected static IQueryable<long> BuildHierarchyOpenTaskWorkPackageIdQuery(DataContext dc, IReadOnlyCollection<string> rootPaths)
+   {
+      ArgumentNullException.ThrowIfNull(dc);
+      ArgumentNullException.ThrowIfNull(rootPaths);
+
+      return dc.Set<DeviceTask>()
+               .Where(task => task.SrId != null &&
+                              task.Status.HasValue && HierarchyOpenTaskStatuses.Contains(task.Status.Value) &&
+                              task.Device.MaterializedPath != null &&
+                              task.Device.MaterializedPath.Path != null &&
+                              rootPaths.Any(rootPath => EF.Functions.Like(task.Device.MaterializedPath.Path,
+                                                                          rootPath + "%")))
+               .Select(task => task.SrId!.Value)
+               .Distinct();
    }
 
    /// <summary>
@@ -569,8 +590,8 @@ public abstract class WorkPackageAction : BaseAction
    private static async Task<List<WorkPackageRelevantDrawingsRecord>> GetWorkPackageRelevantDrawingsRecordsAsync(
       DataContext dc, long workPackageId, CancellationToken ct)
    {
-      // Task and drawing are joined through device, and only drawings attached to the same SR are
-      // kept. Distinct removes duplicates when a device appears on a drawing more than once.
+      // Task and drawing are joined through device (a drawing holds no SR of its own). Distinct
+      // removes duplicates when a device appears on a drawing more than once.
       var relevantDrawingRows = await dc.Set<ImmsTask>()
                                         .Where(task => task.SrId == workPackageId &&
                                                        task.DeviceId != null &&
@@ -578,8 +599,7 @@ public abstract class WorkPackageAction : BaseAction
                                                        !task.Device.Disabled)
                                         .SelectMany(task => dc.Set<DrawingAssembly>()
                                                               .Where(drawingDevice => drawingDevice.DeviceId == task.DeviceId &&
-                                                                                      drawingDevice.Drawing != null &&
-                                                                                      drawingDevice.Drawing.SrId == task.SrId)
+                                                                                      drawingDevice.Drawing != null)
                                                               .Select(drawingDevice => new DrawingTaskProjection
                                                                                        {
                                                                                           SrId = task.SrId!.Value,

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
 
 namespace LordaLin.Imms.Utilities
 {
@@ -9,13 +10,15 @@ namespace LordaLin.Imms.Utilities
     {
         /// <summary>
         /// Hands batches of up to batchSize items to the processor in order, e.g. 25 items with
-        /// size 10 gives batches of 10, 10 and 5.
+        /// size 10 gives batches of 10, 10 and 5. With throwOnError false, a batch whose processor
+        /// fails is logged and skipped, and the next batch still runs; cancellation always throws.
         /// </summary>
         public static async Task ProcessInBatchesAsync<T>(
             this IEnumerable<T> source,
             int batchSize,
             Func<IReadOnlyList<T>, Task> batchProcessor,
-            bool continueOnCapturedContext = false)
+            bool continueOnCapturedContext = false,
+            bool throwOnError = true)
         {
             ArgumentNullException.ThrowIfNull(source);
             ArgumentNullException.ThrowIfNull(batchProcessor);
@@ -31,14 +34,27 @@ namespace LordaLin.Imms.Utilities
                 {
                     // The same list instance is cleared after each call, so the processor must not
                     // keep a reference to it beyond its await.
-                    await batchProcessor(batch).ConfigureAwait(continueOnCapturedContext);
+                    await ProcessBatchAsync(batch).ConfigureAwait(continueOnCapturedContext);
                     batch.Clear();
                 }
             }
 
             if (batch.Count > 0)
             {
-                await batchProcessor(batch).ConfigureAwait(continueOnCapturedContext);
+                await ProcessBatchAsync(batch).ConfigureAwait(continueOnCapturedContext);
+            }
+
+            async Task ProcessBatchAsync(IReadOnlyList<T> items)
+            {
+                try
+                {
+                    await batchProcessor(items).ConfigureAwait(continueOnCapturedContext);
+                }
+                catch (Exception ex) when (!throwOnError && ex is not OperationCanceledException)
+                {
+                    Diagnostics.Logging.GetLogger(typeof(CollectionMemoryHelper))
+                        .LogWarning(ex, "Skipped a batch of {Count} items that failed", items.Count);
+                }
             }
         }
 

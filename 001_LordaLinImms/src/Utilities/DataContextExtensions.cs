@@ -418,6 +418,24 @@ public static class DataContextExtensions
     public static Task<List<FileMetaData>> FindFileMetaDataByDigestsAsync(this DbContext dc, IEnumerable<byte[]> digests, CancellationToken ct = default)
         => dc.FindFileMetaDataByDigestsAsync(digests, q => q, ct);
 
+    /// <summary>
+    /// While the returned scope is open, cancelling <paramref name="stopToken"/> interrupts the
+    /// statement running on the context's SQLite connection, so a long read stops at once instead
+    /// of at its next await. Disposing the scope ends the registration.
+    /// </summary>
+    public static CancellationTokenRegistration EnterStopTokenScope(this DbContext dc, CancellationToken stopToken)
+    {
+        ArgumentNullException.ThrowIfNull(dc);
+
+        return stopToken.Register(() =>
+        {
+            if (dc.Database.GetDbConnection() is SqliteConnection { Handle: { } handle })
+            {
+                SQLitePCL.raw.sqlite3_interrupt(handle);
+            }
+        });
+    }
+
     public static Task BatchDeleteObjectsBySyncIdsAsync<[DynamicallyAccessedMembers(DynamicallyAccessedMemberTypes.All)] T>(this DbContext dc, ICollection<long> ids,
         bool skipConstraintViolations = false, CancellationToken ct = default) where T : DataEntity =>
         dc.BatchDeleteObjectsByIdsAsync(typeof(T), ids, SyncIdColumn, skipConstraintViolations, ct);

@@ -391,7 +391,7 @@ namespace LordaLin.Imms.Actions.Network
         }
 
         private static TargetedSqliteDataModelImportBuilder NewDeviceImportBuilder() =>
-            new("device streaming import", requireUniqueKeys: true);
+            new("device streaming import", useDeviceGraphIdMaps: true);
 
         private static TargetedDataModelImport BuildTargetedImport(Device_MDTO device, CancellationToken ct)
         {

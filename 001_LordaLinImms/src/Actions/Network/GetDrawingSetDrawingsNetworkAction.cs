@@ -70,7 +70,7 @@ public class GetDrawingSetDrawingsNetworkAction : AbstractNetworkAction, INetwor
                 return;
             }
 
-            if (BranchBehaviors.UseStreamingForPushAndPull)
+            if (BranchBehaviors.IsUsingStreamingJsonImport)
             {
                 await ExecuteStreamingAsync(dc, client, ct);
             }

@@ -78,7 +78,7 @@ public class GetWtUpdatesNetworkAction : AbstractNetworkAction, INetworkAction
                 var ids = batch.ToHashSet();
                 Logger.LogInformation("{TypeName} streaming {WorkTicketIdsCount} workticket sync ids for updates", TypeName, ids.Count);
 
-                await StreamingImportHelper.FetchAndImportStreamingAsync(
+                await StreamingImportHelper.FetchAndImportStreamingAsync<ImmsEntityUpdate_DTO>(
                     client,
                     () => client.WTUpdate.NewEntitiesRequest(
                         contractIds: null,
@@ -87,8 +87,8 @@ public class GetWtUpdatesNetworkAction : AbstractNetworkAction, INetworkAction
                         updatedAfter: null,
                         minimumSyncInfoId: null,
                         returnAll: true),
-                    currentImportBuilder: () => importBuilder,
-                    entityHandler: async dto =>
+                    builderAccessor: () => importBuilder,
+                    itemCallback: async dto =>
                     {
                         totalItems++;
                         currentChunkCount++;

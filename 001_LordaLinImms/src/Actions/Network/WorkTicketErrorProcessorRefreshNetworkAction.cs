@@ -54,8 +54,10 @@ public class WorkTicketErrorProcessorRefreshNetworkAction : AbstractNetworkActio
             .RunBeforeImport(async (dc, ct) =>
             {
                 // The guard runs inside the import, before any relations are removed, so a
-                // rejection leaves the local ticket untouched and is caught below as a skip.
-                await importGuard.ThrowIfCaseImportShouldBeSkippedAsync(dc, wtId: WtId, ct: ct);
+                // rejection leaves the local ticket untouched and is caught below as a skip. No case
+                // sync id is given: the guard takes the ticket's case from the local ticket.
+                await importGuard.ThrowIfCaseImportShouldBeSkippedAsync(dc, caseSyncId: default, localCaseId: null,
+                    workTicketSyncId: WtId, localWorkTicketId: null, ct: ct);
                 // Existing relations of the ticket are cleared before the fresh server data is
                 // added, so links the server no longer returns do not linger locally.
                 await workTicketResult.RemoveWtRelationsAsync(dc, ct);

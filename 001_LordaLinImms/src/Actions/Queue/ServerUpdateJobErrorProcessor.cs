@@ -95,7 +95,7 @@ public sealed class ServerUpdateJobErrorProcessor : IDisposable
         CancellationToken ct = default)
     {
         return ProcessRolledBackAsync(action,
-            ResetDeviceTaskRollbackRefreshPlanner.Create(job, action, syncRepairAttempted: false),
+            ResetDeviceTaskRollbackRefreshPlanner.Create(job, action, discarding: false),
             ct,
             job.Id);
     }

@@ -343,7 +343,7 @@ public sealed class ServerUpdateQueueService(
 
     [RequiresUnreferencedCode("Uses reflection to access FormData property on action types")]
     public Task<IReadOnlyCollection<byte[]>> GetUploadQueueFileDigestsAsync(CancellationToken ct = default) {
-        return dataActionExecutor.Run(async (dc, ct) => {
+        return dataActionExecutor.Run<IReadOnlyCollection<byte[]>>(async (dc, ct) => {
             await using var _ = dc.EnterStopTokenScope(ct);
 
             var payloads = await dc.Set<ServerUpdatePayload>()
