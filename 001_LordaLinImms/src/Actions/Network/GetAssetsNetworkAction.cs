@@ -30,31 +30,27 @@ public sealed class GetAssetsNetworkAction : AbstractNetworkAction, INetworkActi
         logger.LogInformation("Executing {TypeName} ...", TypeName);
         
         var stepWatch = Stopwatch.StartNew();
-        // Barcodes are upper-cased before sending, so the request does not depend on the letter
-        // case stored locally.
-        var hexs = await dc.Assets
-            .Select(it => it.AssetBarcode.String.ToUpper())
-            .ToListAsync(ct);
-        logger.LogInformation("Gathered {Count} asset barcodes in {Elapsed}", hexs.Count, stepWatch.Elapsed);
+        // Only assets known to the server are asked for again.
+        var assetIds = await dc.Assets
+            .Where(it => it.SyncId != null)
+            .Select(it => it.SyncId!.Value)
+            .ToHashSetAsync(ct);
+        logger.LogInformation("Gathered {Count} asset ids in {Elapsed}", assetIds.Count, stepWatch.Elapsed);
         
-        if (hexs.Count == 0)
+        if (assetIds.Count == 0)
         {
             logger.LogInformation("No assets to sync ...");
             return;
         }
         
-        var assetIdsData = new AssetIdsData_Dto { AssetIdentifier = [.. hexs] };
-        var requestFactory = () => client.Asset.NewAssetsRequest(assetIdsData);
+        var assetIdsData = new AssetIdsData_Dto { AssetIds = assetIds };
         
         stepWatch.Restart();
-        // Client errors for individual ids are skipped and reported in result.Skipped instead of
-        // failing the whole request.
-        var result = await client.StreamListAndSkipOnClientErrorsAsync(requestFactory, ct);
+        var result = await client.Asset.Assets(assetIdsData, ct);
         logger.LogInformation("Data fetched in {Elapsed}", stepWatch.Elapsed);
         
-        // Zero returned assets ends the action before the duplicate handling below, so skipped
-        // duplicates are left unchanged when nothing else came back.
-        if (result?.Data is not { Count: > 0 } assets)
+        // Zero returned assets ends the action before anything is imported.
+        if (result?.Content?.Data is not { Count: > 0 } assets)
         {
             logger.LogInformation("No assets synced ...");
             return;
@@ -66,6 +62,7 @@ public sealed class GetAssetsNetworkAction : AbstractNetworkAction, INetworkActi
             .Build(ct);
         logger.LogInformation("Import created in {Elapsed}. Total Elapsed: {Elapsed2}", stepWatch.Elapsed, totalWatch.Elapsed);
         
+#if ASSET_CHECKIN_COPY // another version's check-in of skipped duplicate barcodes: Asset has no barcode or transfer status here, and the client reports no skipped ids
         var skippedEarlyDuplicateBarcodeIds = result.Skipped?.GetSkippedIdsForErrorCode((int)ClientErrorStatusCode.ExactDuplicateFound) 
                                            ?? [];
         if (skippedEarlyDuplicateBarcodeIds is { Count: > 0 })
@@ -90,6 +87,7 @@ public sealed class GetAssetsNetworkAction : AbstractNetworkAction, INetworkActi
             
             logger.LogInformation("Applied transfer status updates to skipped assets");
         }
+#endif
         
         stepWatch.Restart();
         await import.RunImport(dc, ct);

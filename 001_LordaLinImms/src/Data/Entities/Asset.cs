@@ -300,6 +300,17 @@ public class Asset : AssetBase, IEntityTypeConfiguration<Asset>, ICustomFieldVal
             .Select(it => it.Contract!.Id)
             .ToImmutableHashSet();
 
+    /// <summary>
+    ///     SyncId of the user the asset is checked out to, which is its assigned user; null when
+    ///     no one holds it or the assignee is not loaded.
+    /// </summary>
+    public long? CheckoutUserSyncId => AssignedTo?.SyncId;
+
+    /// <summary>
+    ///     Whether the asset is checked out to the user with the given SyncId.
+    /// </summary>
+    public bool IsOwnedByUser(long userSyncId) => CheckoutUserSyncId == userSyncId;
+
     /// <inheritdoc cref="ICustomFieldValues.GetCustomFieldValues()" />
     public ICollection<IEavValue> GetCustomFieldValues() {
         // Every value collection that is not loaded counts as empty, so the result may be partial
