@@ -83,6 +83,30 @@ public abstract class BaseOptionalTasksWorkFormPdfRevisionResolver(HashSet<long>
         return optionalTaskTemplateIds;
     }
 
+    /// <summary>
+    /// The template and status of every SR form task on an SR of the contracts.
+    /// </summary>
+    protected Task<List<FormTaskRecord>> DoGetSrFormTasksAsync(DbContext dc, CancellationToken ct)
+        => dc.Set<SRFormTask>().AsNoTracking()
+            .Join(
+                dc.Set<SR>().Where(sr => sr.ContractId.HasValue && ContractIds.Contains(sr.ContractId.Value)),
+                srFormTask => srFormTask.SrId,
+                sr => (long?)sr.Id,
+                (srFormTask, sr) => new FormTaskRecord(srFormTask.TaskTemplateId, srFormTask.Status))
+            .ToListAsync(ct);
+
+    /// <summary>
+    /// The template and status of every WT form task on a work ticket of the contracts.
+    /// </summary>
+    protected Task<List<FormTaskRecord>> DoGetWtFormTasksAsync(DbContext dc, CancellationToken ct)
+        => dc.Set<WTFormTask>().AsNoTracking()
+            .Join(
+                dc.Set<WT>().Where(wt => wt.ContractId.HasValue && ContractIds.Contains(wt.ContractId.Value)),
+                wtFormTask => wtFormTask.WtId,
+                wt => (long?)wt.Id,
+                (wtFormTask, wt) => new FormTaskRecord(wtFormTask.TaskTemplateId, wtFormTask.Status))
+            .ToListAsync(ct);
+
     /// <summary>Pairs a task record's TaskTemplateId with its Status for optional-tasks filtering.</summary>
     protected sealed record FormTaskRecord(long? TaskTemplateId, TaskStatus? Status);
 }

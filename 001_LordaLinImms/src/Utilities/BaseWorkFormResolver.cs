@@ -314,6 +314,34 @@ public abstract partial class BaseWorkFormResolver(
     return result;
   }
 
+  private static async Task<HashSet<long>> DoGetTaskWorkFormPdfRevisionIdsForStatusAsync<TEntity>(
+    DbContext dc,
+    ICollection<TaskStatus> taskStatuses,
+    ICollection<long> pdfRevisionIds,
+    CancellationToken ct
+  ) where TEntity : Data.Entities.Task {
+    var tasks = dc.Set<TEntity>().AsNoTracking()
+      .Where(it => it.Status != null && taskStatuses.Contains(it.Status.Value));
+
+    // The blank revision the task's form currently points at: an open task has no form data yet.
+    var result = await tasks.Where(it => it.FormId != null).Join(
+      dc.Set<WorkForm>().AsNoTracking().Where(it => it.CurrentId != null),
+      task => task.FormId!.Value,
+      form => form.Id,
+      (task, form) => form.CurrentId!.Value
+    ).Where(id => pdfRevisionIds.Contains(id)).ToHashSetAsync(ct);
+
+    // The revision the task's form data was filled in on.
+    result.UnionWith(await tasks.Where(it => it.FormDataId != null).Join(
+      dc.Set<WorkFormData>().AsNoTracking().Where(it => it.RevisionId != null),
+      task => task.FormDataId!.Value,
+      formData => formData.Id,
+      (task, formData) => formData.RevisionId!.Value
+    ).Where(id => pdfRevisionIds.Contains(id)).ToHashSetAsync(ct));
+
+    return result;
+  }
+
   protected static HashSet<long> Flatten2DLists(params ISet<long>?[] inputData) {
     var result = new HashSet<long>();
 

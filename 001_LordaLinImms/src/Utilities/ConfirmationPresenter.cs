@@ -32,11 +32,10 @@ namespace LordaLin.Imms.Utilities
             IViewPresenterOptions? options = null,
             CancellationToken ct = default)
         {
-            // The message text is always rendered as markdown.
             return await messagePresenter.Present(
                     title,
                     messageText,
-                    isMarkdown: true,
+                    hasConfirmButton: true,
                     confirmText,
                     cancelText,
                     isConfirmButtonDestructiveStyle,

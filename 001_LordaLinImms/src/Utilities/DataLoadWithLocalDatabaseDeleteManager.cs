@@ -71,6 +71,48 @@ public sealed partial class DataLoadWithLocalDatabaseDeleteManager(
     private HashSet<long> drawingSyncIdsToPurge = [];
     
 
+    /// <summary>
+    /// Moves the local database aside as a backup, loads into a new one and, once the load is done,
+    /// drops the backup and the drawings and files that the new data no longer holds. A failed load
+    /// puts the backup back and rethrows.
+    /// </summary>
+    public async Task PerformDataLoadAsync(Configuration configuration, CancellationToken ct = default)
+    {
+        ArgumentNullException.ThrowIfNull(configuration);
+        var userSession = hasUserSession.UserSession;
+        var localDatabasePath = Path.Combine(userSession.Path, AppConstants.DatabaseFile);
+        var localDatabaseCopyPath = Path.Combine(userSession.Path, AppConstants.DatabaseBackupFile);
+
+        await StopServicesAsync(ct);
+        await DoGetDrawingSyncIdsToPurgeAsync(ct);
+        // On failure the session has already been ended.
+        if (!await DoCloseBackupAndDeleteLocalDatabaseAsync(localDatabasePath, localDatabaseCopyPath, ct))
+        {
+            return;
+        }
+
+        try
+        {
+            logger.LogInformation("Initializing new local database: {Path}", localDatabasePath);
+            await DoInitializeLocalDatabaseAsync(localDatabasePath, ct);
+            await configuration.DataLoader.LoadDataAsync(ct);
+        }
+        catch (Exception ex)
+        {
+            logger.LogError(ex, "Data load into a new local database failed, the previous one is restored");
+            if (await DoResetBackupAndInitializeAsync(localDatabasePath, localDatabaseCopyPath, CancellationToken.None))
+            {
+                await StartServicesAsync(CancellationToken.None);
+            }
+            throw;
+        }
+
+        SqliteDatabaseFiles.Delete(localDatabaseCopyPath);
+        await DoPurgeOrphanedFilesAsync(ct);
+        await configuration.BeforeSessionServicesRestartAsync(ct);
+        await StartServicesAsync(ct);
+    }
+
     private async Task DoInitializeLocalDatabaseAsync(string localDatabasePath, CancellationToken ct)
     {
         await dataContextManager.Initialize(localDatabasePath, DbInitStrategy.PerformUpgrade, ct);

@@ -517,8 +517,9 @@ public sealed class DownloadManager(
             return false;
         }
 
-        // keepExistingOnFailure is false for single drawings; the batch path passes true.
-        var result = await remoteDrawingDownloadService.DownloadAsync(drawing, digest, keepExistingOnFailure: false, ct);
+        // A download job runs in the background, so it never opens an interactive sign-in; a failed
+        // download leaves any existing local file in place.
+        var result = await remoteDrawingDownloadService.DownloadAsync(drawing, digest, allowInteractiveAuthorization: false, ct);
         // NotRemote falls through to the normal server download instead of failing the job.
         if (result.ErrorCode == RemoteDrawingErrorCode.NotRemote)
         {
@@ -557,7 +558,7 @@ public sealed class DownloadManager(
             try
             {
                 var result = await remoteDrawingDownloadService.DownloadAsync(drawing, idDigests[drawingSyncId],
-                    keepExistingOnFailure: true, ct);
+                    allowInteractiveAuthorization: false, ct);
                 // NotRemote leaves the id in the set so the server ZIP download covers it.
                 if (result.ErrorCode == RemoteDrawingErrorCode.NotRemote)
                 {

@@ -255,8 +255,7 @@ public abstract class BaseContractDataLoader : BaseDataLoader
             return;
         }
 
-        var device = devices[0];
-        device.Selected = true;
+        HasUserSession.SetSystemStoreData(devices[0].Id);
     }
 
     protected async Task DoLoadDataByLoaderAsync(

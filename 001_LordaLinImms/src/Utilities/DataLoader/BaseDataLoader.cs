@@ -533,9 +533,8 @@ public abstract class BaseDataLoader : IDataLoader
             contractId: null,
             deviceSyncIds,
             updatedAfter: null,
-            downloadTransitionsAndAttachments: true,
-            attachmentsOnly: false,
-            limit: null).WithPreAction(
+            transitionsOnly: false,
+            attachmentsOnly: false).WithPreAction(
             () => ReportStep(DataLoadProgressStep.LoadingDrawingDeviceTransitions))
             .Run(NetworkActionExecutor,
             DataActionExecutor,

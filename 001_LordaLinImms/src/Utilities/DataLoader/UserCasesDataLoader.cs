@@ -186,7 +186,7 @@ public sealed class UserCasesDataLoader : BaseDataLoader
 
         // The message cannot be cancelled; waiting on its Result holds the load until the user
         // dismisses it.
-        var messageResult = await _messagePresenter.Present(result.Message, isCancellable: false, cancellationToken: ct);
+        var messageResult = await _messagePresenter.Present(result.Message, hasConfirmButton: false, ct: ct);
         if (messageResult == null)
         {
             return;
