@@ -29,6 +29,18 @@ namespace LordaLin.Imms
 		public static readonly TimeSpan ContractSyncSendFeedbackThreshold = TimeSpan.FromMinutes(10);
 
 		public const string ApplicationId = "com.lordalin.mobile.zenvivan";
+		/// <summary>
+		/// The audience of the access token that a preload job carries to the preload server.
+		/// </summary>
+		public const string PreloadServerClientId = "preload-server";
+		/// <summary>
+		/// The development preload server that <see cref="Utilities.BranchBehaviors.IsUsingDevPreloadServer"/> points at, read
+		/// from the IMMS_DEV_PRELOAD_SERVER_URI setting (environment); null when it is not set or not an absolute URI.
+		/// </summary>
+		public static readonly Uri? DevPreloadServerUri =
+			Uri.TryCreate(Environment.GetEnvironmentVariable("IMMS_DEV_PRELOAD_SERVER_URI"), UriKind.Absolute, out var devPreloadServerUri)
+				? devPreloadServerUri
+				: null;
 		public const string DatabaseFile = "imms.sqlite";
 		public const string DatabaseBackupFile = "imms_copy.sqlite";
 		public const string SettingsFile = ".settings";

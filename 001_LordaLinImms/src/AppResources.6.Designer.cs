@@ -689,6 +689,15 @@ namespace LordaLin.Imms {
         }
 
         /// <summary>
+        ///    Looks up a localized string similar to Connecting to the session preload server.
+        /// </summary>
+        public static string ConnectionToSessionPreloadServer {
+            get {
+                return ResourceManager.GetString("ConnectionToSessionPreloadServer", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///    Looks up a localized string similar to Waiting for session preloading to start.
         /// </summary>
         public static string WaitingForSessionPreloadToStart {

@@ -258,6 +258,12 @@ public static partial class BranchBehaviors
 
 	/// <summary>
 	/// See <see cref="IsPsPdfKitEnabledForAndroid"/> for usage / removal process.
+	/// When true, a valid preload server address from the instance settings is replaced by <c>AppConstants.DevPreloadServerUri</c>.
+	/// </summary>
+	public static readonly bool IsUsingDevPreloadServer = false;
+
+	/// <summary>
+	/// See <see cref="IsPsPdfKitEnabledForAndroid"/> for usage / removal process.
 	/// </summary>
 	public static readonly bool IsAutomatedTestingBuild = false;
 

@@ -427,6 +427,60 @@ public sealed partial class PostContractLoaderSynchronizationProcessor(ViewModel
     }
 
     /// <summary>
+    /// Follows the same rules as ProcessLocationsAsync for drawing sets and their drawings: the
+    /// stored files of the drawings go first, then the drawings, then the sets.
+    /// </summary>
+    async Task ProcessDrawingsAndDrawingSetsAsync(Data.DataContext dc, Data.Entities.User currentUser, ISet<long>? visibleContractIds, HashSet<long> loadedContractIds, HashSet<long> unauthorizedContractIds, CancellationToken ct)
+    {
+        if (visibleContractIds is null || !Data.Extensions.Permissions.UserPermissionDrawingExtensions.CanReadDrawing(currentUser, visibleContractIds))
+        {
+            await DeleteDrawingFilesAsync(dc, null, ct);
+            var deletedDrawingCount = await dc.Set<Data.Entities.Drawing>().ExecuteDeleteWithBackoffAsync(ct);
+            var deletedDrawingSetCount = await dc.Set<Data.Entities.DrawingSet>().ExecuteDeleteWithBackoffAsync(ct);
+            logger.LogInformation("Drawings deleted: {Count}, Drawing Sets deleted: {SetCount}", deletedDrawingCount, deletedDrawingSetCount);
+            await DoCloseDrawingViewModelIfNeededAsync(dc, currentUser, visibleContractIds, ct);
+            return;
+        }
+
+        if (!visibleContractIds.Any())
+        {
+            return;
+        }
+
+        var authorizedLoadedContractIds = loadedContractIds
+            .Where(id => !unauthorizedContractIds.Contains(id))
+            .ToHashSet();
+
+        if (authorizedLoadedContractIds.Count == 0)
+        {
+            return;
+        }
+
+        var authorizedDrawingSetIds = dc.Set<Data.Entities.DrawingSetContract>()
+            .Where(link => authorizedLoadedContractIds.Contains(link.ContractId))
+            .Select(link => link.DrawingSetId);
+
+        var drawingSetIdsToDelete = await dc.Set<Data.Entities.DrawingSet>()
+            .Where(drawingSet => !authorizedDrawingSetIds.Contains(drawingSet.Id))
+            .Select(drawingSet => drawingSet.Id)
+            .ToHashSetAsync(ct);
+
+        if (drawingSetIdsToDelete.Count > 0)
+        {
+            await DeleteDrawingFilesAsync(dc, drawingSetIdsToDelete, ct);
+            var removedDrawingCount = await dc.Set<Data.Entities.Drawing>()
+                .Where(drawing => drawing.DrawingSetId.HasValue && drawingSetIdsToDelete.Contains(drawing.DrawingSetId.Value))
+                .ExecuteDeleteWithBackoffAsync(ct);
+            var removedDrawingSetCount = await dc.Set<Data.Entities.DrawingSet>()
+                .Where(drawingSet => drawingSetIdsToDelete.Contains(drawingSet.Id))
+                .ExecuteDeleteWithBackoffAsync(ct);
+            logger.LogInformation("Drawings deleted: {Count}, Drawing Sets deleted: {SetCount}", removedDrawingCount, removedDrawingSetCount);
+        }
+
+        await DoCloseDrawingViewModelIfNeededAsync(dc, currentUser, visibleContractIds, ct);
+    }
+
+    /// <summary>
     /// Without location permission, or with an unknown visible set, all locations are deleted. With
     /// an empty visible set, or when no loaded contract is authorized, nothing is deleted.
     /// Otherwise only locations that are unlinked to any authorized loaded contract are removed.
@@ -474,6 +528,154 @@ public sealed partial class PostContractLoaderSynchronizationProcessor(ViewModel
             locationsToDelete,
             ct);
         logger.LogInformation("Locations deleted: {Count}", removedCount);
+    }
+
+    /// <summary>
+    /// Follows the same rules as ProcessLocationsAsync; activities without a contract are kept.
+    /// </summary>
+    async Task ProcessActivitiesAsync(Data.DataContext dc, Data.Entities.User currentUser, ISet<long>? visibleContractIds, HashSet<long> loadedContractIds, HashSet<long> unauthorizedContractIds, CancellationToken ct)
+    {
+        if (visibleContractIds is null || !Data.Extensions.Permissions.UserPermissionActivityExtensions.CanReadActivity(currentUser, visibleContractIds))
+        {
+            var deletedCount = await dc.Set<Data.Entities.Activity>().ExecuteDeleteWithBackoffAsync(ct);
+            logger.LogInformation("Activities deleted: {Count}", deletedCount);
+            return;
+        }
+
+        if (!visibleContractIds.Any())
+        {
+            return;
+        }
+
+        var authorizedLoadedContractIds = loadedContractIds
+            .Where(id => !unauthorizedContractIds.Contains(id))
+            .ToHashSet();
+
+        if (authorizedLoadedContractIds.Count == 0)
+        {
+            return;
+        }
+
+        var removedCount = await dc.Set<Data.Entities.Activity>()
+            .Where(activity => activity.ContractId.HasValue && !authorizedLoadedContractIds.Contains(activity.ContractId.Value))
+            .ExecuteDeleteWithBackoffAsync(ct);
+        logger.LogInformation("Activities deleted: {Count}", removedCount);
+    }
+
+    /// <summary>
+    /// Follows the same rules as ProcessDevicesAsync; an asset is removed only when it has contract
+    /// links and none of them is an authorized loaded contract, so assets without a contract stay.
+    /// </summary>
+    async Task ProcessAssetsAsync(Data.DataContext dc, Data.Entities.User currentUser, ISet<long>? visibleContractIds, HashSet<long> loadedContractIds, HashSet<long> unauthorizedContractIds, CancellationToken ct)
+    {
+        if (visibleContractIds is null || !Data.Extensions.Permissions.UserPermissionAssetExtensions.CanReadAsset(currentUser, visibleContractIds))
+        {
+            var deletedCount = await DeleteAssetsAndClearReferencesAsync(
+                dc,
+                dc.Set<Data.Entities.Asset>(),
+                ct);
+            logger.LogInformation("Assets deleted: {Count}", deletedCount);
+            await DoCloseAssetListViewModelIfNeededAsync(dc, currentUser, visibleContractIds, ct);
+            return;
+        }
+
+        if (!visibleContractIds.Any())
+        {
+            return;
+        }
+
+        var authorizedLoadedContractIds = loadedContractIds
+            .Where(id => !unauthorizedContractIds.Contains(id))
+            .ToHashSet();
+
+        if (authorizedLoadedContractIds.Count == 0)
+        {
+            return;
+        }
+
+        var assetsToDelete = dc.Set<Data.Entities.Asset>()
+            .Where(asset => asset.Contracts!.Any() &&
+                            !asset.Contracts!.Any(link => authorizedLoadedContractIds.Contains(link.ContractId)));
+
+        var removedCount = await DeleteAssetsAndClearReferencesAsync(
+            dc,
+            assetsToDelete,
+            ct);
+        logger.LogInformation("Assets deleted: {Count}", removedCount);
+
+        await DoCloseAssetListViewModelIfNeededAsync(dc, currentUser, visibleContractIds, ct);
+    }
+
+    /// <summary>
+    /// Follows the same rules as ProcessDevicesAsync, with work ticket permission checked per
+    /// visible contract.
+    /// </summary>
+    async Task ProcessWorkTicketsAsync(Data.DataContext dc, Data.Entities.User currentUser, ISet<long>? visibleContractIds, HashSet<long> loadedContractIds, HashSet<long> unauthorizedContractIds, CancellationToken ct)
+    {
+        if (visibleContractIds is not null && !visibleContractIds.Any())
+        {
+            return;
+        }
+
+        if (visibleContractIds is null ||
+            !visibleContractIds.Any(visibleContractId => Data.Extensions.Permissions.UserPermissionWorkTicketExtensions.CanReadWorkTicket(currentUser, visibleContractId)))
+        {
+            var deletedCount = await dc.Set<Data.Entities.WT>().ExecuteDeleteWithBackoffAsync(ct);
+            logger.LogInformation("Work Tickets deleted: {Count}", deletedCount);
+            await DoCloseWorkTicketListViewModelIfNeededAsync(dc, currentUser, visibleContractIds, ct);
+            return;
+        }
+
+        var authorizedLoadedContractIds = loadedContractIds
+            .Where(id => !unauthorizedContractIds.Contains(id))
+            .ToHashSet();
+
+        if (authorizedLoadedContractIds.Count == 0)
+        {
+            return;
+        }
+
+        var removedCount = await dc.Set<Data.Entities.WT>()
+            .Where(wt => wt.ContractId.HasValue && !authorizedLoadedContractIds.Contains(wt.ContractId.Value))
+            .ExecuteDeleteWithBackoffAsync(ct);
+        logger.LogInformation("Work Tickets deleted: {Count}", removedCount);
+
+        await DoCloseWorkTicketListViewModelIfNeededAsync(dc, currentUser, visibleContractIds, ct);
+    }
+
+    /// <summary>
+    /// Follows the same rules as ProcessDevicesAsync for cases.
+    /// </summary>
+    async Task ProcessCasesAsync(Data.DataContext dc, Data.Entities.User currentUser, ISet<long>? visibleContractIds, HashSet<long> loadedContractIds, HashSet<long> unauthorizedContractIds, CancellationToken ct)
+    {
+        if (visibleContractIds is null || !Data.Extensions.Permissions.UserPermissionCaseExtensions.CanReadCase(currentUser, visibleContractIds))
+        {
+            var deletedCount = await dc.Set<Data.Entities.SR>().ExecuteDeleteWithBackoffAsync(ct);
+            logger.LogInformation("Cases deleted: {Count}", deletedCount);
+            await DoCloseCaseListViewModelIfNeededAsync(dc, currentUser, visibleContractIds, ct);
+            return;
+        }
+
+        if (!visibleContractIds.Any())
+        {
+            return;
+        }
+
+        var authorizedLoadedContractIds = loadedContractIds
+            .Where(id => !unauthorizedContractIds.Contains(id))
+            .ToHashSet();
+
+        if (authorizedLoadedContractIds.Count == 0)
+        {
+            return;
+        }
+
+        var removedCount = await dc.Set<Data.Entities.SR>()
+            .Where(sr => sr.ContractId.HasValue && !authorizedLoadedContractIds.Contains(sr.ContractId.Value))
+            .ExecuteDeleteWithBackoffAsync(ct);
+        logger.LogInformation("Cases deleted: {Count}", removedCount);
+
+        await DoCloseCaseListViewModelIfNeededAsync(dc, currentUser, visibleContractIds, ct);
     }
 
     async Task DoCloseAssetListViewModelIfNeededAsync(Data.DataContext dc, Data.Entities.User currentUser, ISet<long>? visibleContractIds, CancellationToken ct)

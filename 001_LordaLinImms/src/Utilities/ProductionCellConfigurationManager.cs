@@ -153,8 +153,8 @@ public sealed class ProductionCellConfigurationManager : IProductionCellConfigur
     }
 
     /// <summary>
-    /// Makes one configuration per visible production cell from the non-reference task types and
-    /// device types of its task template.
+    /// Makes one configuration per visible production cell from the task template types and
+    /// device types linked to it.
     /// </summary>
     private async Task<List<ProductionCellLoadConfiguration>> DoGenerateProductionCellConfigurationsAsync(DataContext dc, long userId, CancellationToken ct)
     {
@@ -164,60 +164,39 @@ public sealed class ProductionCellConfigurationManager : IProductionCellConfigur
             return [];
         }
 
-        var relevantProductionCellSyncIds = productionCells.Select(productionCell => productionCell.TaskTemplateId).ToHashSet();
+        var relevantProductionCellIds = productionCells.Select(productionCell => productionCell.Id).ToHashSet();
 
         // Resolve relevant data for production cells.
-        var taskTemplateTypesInCells = dc.Set<TaskTemplateVersionElementTask>()
-            .NonRefOnly()
-            .Where(tvet => relevantProductionCellSyncIds.Contains(tvet.TaskTemplateId))
-            .AsEnumerable()
-            .GroupBy(carrier => carrier.TaskTemplateId)
-            .Select(group => (ProductionCellTaskTemplateId: group.Key,
-                TaskTemplateTypeSyncIds: group.Select(carrier => carrier.TaskTypeSyncId).ToHashSet()))
-            .ToDictionary(grouped => grouped.ProductionCellTaskTemplateId, grouped => grouped.TaskTemplateTypeSyncIds);
+        var taskTemplateTypesInCells = (await dc.Set<ProductionCellTaskTemplateType>()
+            .AsNoTracking()
+            .Where(link => link.ProductionCellId.HasValue && relevantProductionCellIds.Contains(link.ProductionCellId.Value) &&
+                           link.TaskTemplateType.SyncId.HasValue)
+            .Select(link => new { ProductionCellId = link.ProductionCellId!.Value, TypeSyncId = link.TaskTemplateType.SyncId!.Value })
+            .ToListAsync(ct))
+            .GroupBy(carrier => carrier.ProductionCellId)
+            .ToDictionary(group => group.Key, group => group.Select(carrier => carrier.TypeSyncId).ToHashSet());
 
-        // Reference rows are filtered both when including and after loading, so that only
-        // non-reference devices supply device types.
-        var deviceTypesInCells = dc.Set<ExecutorVersion>()
-            .NonRefOnly()
-            .Where(tvet => relevantProductionCellSyncIds.Contains(tvet.TaskTemplateId))
-            .Include(element => element.DevicesInExecutorVersion
-                .Where(it => !it.SyncStatus.HasFlag(DataSyncStatus.IsReference)))
-                    .ThenInclude(device => device.Device.DeviceType)
-            .AsEnumerable() // Client-side evaluation
-            .SelectMany(tvet => tvet.DevicesInExecutorVersion
-                .Where(device => !device.SyncStatus.HasFlag(DataSyncStatus.IsReference))
-                .Select(device => (ProductionCellTaskTemplateId: tvet.TaskTemplateId,
-                    DeviceTypeSyncId: device.Device.DeviceTypeId)))
-            .GroupBy(carrier => carrier.ProductionCellTaskTemplateId)
-            .Select(group => (ProductionCellTaskTemplateId: group.Key,
-                DeviceTypeSyncIds: group.Select(carrier => carrier.DeviceTypeSyncId).ToHashSet()))
-            .ToDictionary(grouped => grouped.ProductionCellTaskTemplateId, grouped => grouped.DeviceTypeSyncIds);
+        var deviceTypesInCells = (await dc.Set<ProductionCellDeviceType>()
+            .AsNoTracking()
+            .Where(link => link.ProductionCellId.HasValue && relevantProductionCellIds.Contains(link.ProductionCellId.Value) &&
+                           link.DeviceType.SyncId.HasValue)
+            .Select(link => new { ProductionCellId = link.ProductionCellId!.Value, TypeSyncId = link.DeviceType.SyncId!.Value })
+            .ToListAsync(ct))
+            .GroupBy(carrier => carrier.ProductionCellId)
+            .ToDictionary(group => group.Key, group => group.Select(carrier => carrier.TypeSyncId).ToHashSet());
 
-        // Prepare task template types for each production cell
+        logger.LogInformation("{TypeName} configured {Count} production cell(s) for user {UserId}",
+            nameof(ProductionCellConfigurationManager), productionCells.Count, userId);
+
         var productionCellLoadConfigurations = new List<ProductionCellLoadConfiguration>(productionCells.Count);
         foreach (var productionCell in productionCells)
         {
-            // A cell whose template has no task or device rows gets empty sets instead of being
-            // skipped.
-            var taskTemplateTypes = taskTemplateTypesInCells.TryGetValue(productionCell.TaskTemplateId, out var taskTemplateTypesInCell) ? taskTemplateTypesInCell : [];
-            var deviceTypes = deviceTypesInCells.TryGetValue(productionCell.TaskTemplateId, out var deviceTypesInCell) ? deviceTypesInCell : [];
+            // A cell with no task or device type links gets empty sets instead of being skipped.
             productionCellLoadConfigurations.Add(new ProductionCellLoadConfiguration
             {
-                ProductionCellSyncId = productionCell.Id,
-                LoadConfiguration = new DataLoadConfiguration(DataLoaderType.ProductionCell)
-                {
-                    RequiredTaskTemplateTypesSyncIds = taskTemplateTypes,
-                    RequiredUserTaskTemplateSyncIds = [],
-                    RequiredUserFormVersionSyncIds = [],
-                    RequiredDeviceTypeSyncIds = deviceTypes,
-                },
-                Metadata = new ProductionCellLoadConfigurationMetadata
-                {
-                    UserId = userId,
-                    TaskTemplateTypeSyncIds = taskTemplateTypes,
-                    DeviceTypeSyncIds = deviceTypes,
-                }
+                SyncId = productionCell.SyncId!.Value,
+                TaskTemplateTypeIds = taskTemplateTypesInCells.TryGetValue(productionCell.Id, out var taskTemplateTypes) ? taskTemplateTypes : new HashSet<long>(),
+                SystemElementTypeIds = deviceTypesInCells.TryGetValue(productionCell.Id, out var deviceTypes) ? deviceTypes : new HashSet<long>(),
             });
         }
 

@@ -195,7 +195,7 @@ public class RecentScreenManager(
                     { nameof(storedScreen.DeviceContainer.DrawingSyncId), storedScreen.DeviceContainer.DrawingSyncId.ToString() },
                     { nameof(storedScreen.DeviceContainer.DrawingName), storedScreen.DeviceContainer.DrawingName },
 
-                }, isHandled: true);
+                });
                 return;
             }
 

@@ -107,5 +107,24 @@ namespace LordaLin.Imms.Data.Queries
                             .ToListAsync(ct);
                     });
         }
+
+        /// <summary>
+        /// Retrieves the production cells the current user is assigned to: the user's production
+        /// cell assignments are the only ones stored locally. Disabled cells and cells without a
+        /// sync id are left out.
+        /// </summary>
+        public static Task<List<ProductionCell>> GetVisibleProductionCellsAsync(
+            this DbContext dc,
+            CancellationToken ct = default)
+        {
+            var assignedProductionCellIds = dc.Set<ProductionCellPerson>()
+                .Where(it => it.ProductionCellId.HasValue)
+                .Select(it => it.ProductionCellId!.Value);
+
+            return dc.Set<ProductionCell>()
+                .AsNoTracking()
+                .Where(it => !it.Disabled && it.SyncId.HasValue && assignedProductionCellIds.Contains(it.Id))
+                .ToListAsync(ct);
+        }
     }
 }
