@@ -426,6 +426,22 @@ namespace LordaLin.Imms
             }
         }
 
+        public static string CurrentDeviceIsNotCompatibleWithSelectedSubsystem
+        {
+            get
+            {
+                return ResourceManager.GetString("CurrentDeviceIsNotCompatibleWithSelectedSubsystem", resourceCulture);
+            }
+        }
+
+        public static string CurrentSubsystemIsNotCompatibleWithSelectedDevice
+        {
+            get
+            {
+                return ResourceManager.GetString("CurrentSubsystemIsNotCompatibleWithSelectedDevice", resourceCulture);
+            }
+        }
+
         public static string Custom
         {
             get
@@ -615,6 +631,14 @@ namespace LordaLin.Imms
             get
             {
                 return ResourceManager.GetString("DeviceHasPendingUpdates", resourceCulture);
+            }
+        }
+
+        public static string DeviceIssueIsNotClearable
+        {
+            get
+            {
+                return ResourceManager.GetString("DeviceIssueIsNotClearable", resourceCulture);
             }
         }
 

@@ -407,10 +407,10 @@ public sealed class CaseCreateModelBuilder(
         var metadata = await CaseUpdateDeviceMetadataQueries.GetCaseUpdateDeviceMetadataAsync(
             dc,
             devices,
-            state: null,
-            user: this.hasUserSession,
-            includeProblemMetadata: configuration.Category!.Type == MaintenanceCategoryType.Problem,
-            includeOpenCasesAndTasks: false,
+            caseState: null,
+            hasUserSession: this.hasUserSession,
+            includeResolveBeforeStates: configuration.Category!.Type == MaintenanceCategoryType.Problem,
+            includeTransitions: false,
             ct);
 
         var deviceModels = new List<BaseUpdateModel.DeviceModel>(devices.Count);
@@ -474,7 +474,7 @@ public sealed class CaseCreateModelBuilder(
                     continue;
 
                 var values = valuesByAttributeId[field.TypeAttributeModel.Attribute.Id]
-                    .CustomFieldValues(field.TypeAttributeModel.Attribute, this.fileManager, onlyData: true);
+                    .CustomFieldValues(field.TypeAttributeModel.Attribute, this.fileManager, isCopy: true);
 
                 // Existing values are cleared only when the configuration supplies replacements,
                 // so a field with no configured value keeps its defaults.

@@ -75,9 +75,7 @@ public sealed class CaseFormTaskActionManager : ICaseFormTaskActionManager
 				var status = await formManager.ShowCaseFormTaskForm(dc,
 																	taskId,
 																	FormDisplayType.Editable,
-																	pushPage: false,
-																	showErrors: false,
-																	ct);
+																	ct: ct);
 
 				if (status == TaskStatus.Completed)
 				{

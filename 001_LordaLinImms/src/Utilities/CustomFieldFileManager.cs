@@ -434,7 +434,7 @@ public sealed class CustomFieldFileManager : ICustomFieldFileManager
             // replaces the value.
             return result is null
                 ? null
-                : new PhotoEditResult(result, IsEdited: true);
+                : new PhotoEditResult(result, ExistedBeforeSave: true);
         }
 
         if (await DownloadFileIfNotAvailableAsync(customFieldValue, entityDetails, isTaskForm, fileMetaData, ct))

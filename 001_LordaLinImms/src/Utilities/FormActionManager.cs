@@ -785,7 +785,7 @@ public sealed class FormActionManager(
 		var task = await model.BaseEntity.GetTaskAsync(dc, ct);
 		var device = task is DeviceTask { Device: not null } deviceTask ? deviceTask.Device : await model.BaseEntity.GetDeviceAsync(dc, ct);
 
-		taskUpdateModel.TaskModel = new EntityTaskListModel.Model(task, device, true);
+		taskUpdateModel.TaskModel = new EntityTaskListModel.Model((ImmsTask)task!, device, true);
 		taskUpdateModel.Title = await model.BaseEntity.GetFormNameAsync(dc, ct);
 		taskUpdateModel.EffectiveTime = HasUserSession.GetLastUsedEffectiveTime();
 		taskUpdateModel.CanCreateActivity = caseTimeAndMaterialPermissions?.CanCreateActivity ?? false;

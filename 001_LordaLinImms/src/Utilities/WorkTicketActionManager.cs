@@ -357,9 +357,9 @@ public class WorkTicketActionManager(
             return;
 
         var shouldTransit = await messagePresenter.Present(
-            title: null,
+            messageTitle: null,
             $"{AppResources.AllFormsForTargetStatus} {state.Name} {AppResources.HaveBeenCompleteLowercase}",
-            showYes: true,
+            hasConfirmButton: true,
             state.Name,
             options: null,
             ct: ct);
@@ -453,13 +453,11 @@ public class WorkTicketActionManager(
         var workTicketUpdateModel = await WorkTicketUpdateViewModel.GetWorkTicketUpdateModel(
             dc,
             workTicket,
-            requiredFields: null,
+            transition: null,
             user,
             HasUserSession,
             userLocationService,
-            state: null,
-            assignment: null,
-            ct);
+            ct: ct);
 
         if (workTicketUpdateModel is null)
             return null;

@@ -428,8 +428,8 @@ public abstract partial class BaseUpdateViewModel : FormViewModelWithLockableSav
                 devicesList,
                 model.State as SRState,
                 HasUserSession,
-                isProblemCase: model.Category?.Type == MaintenanceCategoryType.Problem,
-                excludeWTOpenCasesAndTasks: false,
+                includeResolveBeforeStates: model.Category?.Type == MaintenanceCategoryType.Problem,
+                includeTransitions: false,
                 ct);
 
             foreach (var it in devicesList)

@@ -77,7 +77,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
             deviceIssues: deviceIssues,
             caseState: @case.State,
             hasUserSession: hasUserSession,
-            hasPermissionToTransitionCausedMaintenanceCategory:
+            includeResolveBeforeStates:
                 @case.Category?.Type is MaintenanceCategoryType.Problem,
             ct: ct);
 

@@ -94,7 +94,7 @@ public sealed class WorkTicketUpdateViewModel : BaseUpdateViewModel
         // is not needed for this form.
         var deviceMetadata = await CaseUpdateDeviceMetadataQueries.GetCaseUpdateDeviceMetadataAsync(dc, [.. deviceIssues.Select(it => it.Device)],
             @case.State, HasUserSession, @case.Category?.Type is Client.MaintenanceCategoryType.Problem,
-            includeHierarchy: false, ct);
+            includeTransitions: false, ct);
         var deviceModels = new List<BaseUpdateModel.DeviceModel>();
         foreach (var issue in deviceIssues)
         {
