@@ -102,18 +102,32 @@ namespace LordaLin.Imms.ViewModels
                 ? categories.Where(_ => _.Id != topItems.First().Id)
                 : categories;
 
-            // The lambda below captures request and pushes it onto the back stack, so the variable
-            // must exist before Create returns; null! only bridges that gap.
+            // The lambda below captures request and pushes it onto the back stack.
             ViewModelRequest request = null!;
 
-            request = ViewModelRequest.Create<CaseUpdateItemPickerListViewModel, HashSet<long>>(
-                categories: otherCategories
-                    .OrderByOrder(new(
-                        ByOrderNumber: _ => _.Order,
-                        ByName: _ => _.Name))
-                    .Select(_ => new ItemPickerListViewModel.PickerItem(_.Id, _.Name)),
-                topItems: topItems,
-                followed: async (selectedIds, caseActivityNavigator, viewModel, ct2) =>
+            var parameter = new ItemPickerListViewModel.Parameter
+            {
+                Title = AppResources.Categories,
+                SelectedIds = topItems.Select(_ => _.Id).Take(1).ToHashSet(),
+                TopItems = topItems,
+                TopItemsTitle = topItems.Count > 0 ? AppResources.DefaultCategory : null,
+                Items = otherCategories
+                    .OrderBy(_ => _.Order)
+                    .ThenBy(_ => _.Name)
+                    .Select(_ => new ItemPickerListViewModel.PickerItem(_.Id, _.Name))
+                    .ToList(),
+                ItemsTitle = topItems.Count > 0 ? AppResources.Categories : null,
+                IsSingleValue = true,
+                ShowSelectButtonIfItemPreselected = true,
+                BackStack = backStack,
+            };
+            request = new ViewModelRequest(typeof(CaseUpdateItemPickerListViewModel), parameter,
+                ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow));
+
+            await new BaseEntityUpdateNavigator<CaseUpdateItemPickerListViewModel, HashSet<long>>
+            {
+                Request = request,
+                ResultAction = async (selectedIds, caseActivityNavigator, viewModel, ct2) =>
                 {
                     // A null selection means the picker was dismissed, so only the picker is
                     // closed and this view model stays open.
@@ -187,7 +201,8 @@ namespace LordaLin.Imms.ViewModels
                     backStack = backStack.Push(new(request, caseActivityNavigator.Navigate));
 
                     await ShowRecentCasesIfNeededAsync(backStack, contract, category, ct2);
-                });
+                }
+            }.Navigate(Navigator, ct);
         }
     }
 }

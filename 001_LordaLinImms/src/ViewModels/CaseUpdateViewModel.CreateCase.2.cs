@@ -259,6 +259,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
         List<Symptom> symptoms, CancellationToken ct)
     {
         List<Person> notifiedPersons = [];
+#if NOTIFIED_FROM_PREVIOUS_CASE_COPY // other version's reporting policy: the model has no SRCategory policy, SR.NotifiedPerson or SR.OrganizationId, so the list stays empty
         switch (category?.MayReportedByPreviousSameCategoryCase) {
         case SRCategory.CaseReportingPolicy.FromLastCase:
             foreach (var symptom in symptoms) {
@@ -295,6 +296,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
             }
             break;
         }
+#endif
         return notifiedPersons;
     }
 }

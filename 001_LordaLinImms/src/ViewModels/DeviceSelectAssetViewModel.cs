@@ -200,26 +200,26 @@ public sealed partial class DeviceSelectAssetViewModel : BaseAssetViewModel<Devi
         // it even when assets or contract clauses have changed in the database.
         return SessionMemoryCache.Default.GetOrCreateAsync(CacheKey.For(typeof(DeviceSelectAssetViewModel), nameof(GetSelectableAssetsAsync), deviceId), async entry =>
         {
-            // The asset ids come from clauses whose contract id equals the device id; any asset
-            // listed there is left out of the pick list.
-            var deviceContractIds = await dc.Set<DeviceContractClause>()
-                .Where(it => it.ContractId == deviceId)
-                .Select(it => it.AssetId)
+            // Assets are offered under the device's contracts, as the asset transition does.
+            var deviceContractIds = await dc.Set<DeviceContract>()
+                .Where(it => it.DeviceId == deviceId)
+                .Select(it => it.ContractId)
                 .ToHashSetAsync(ct);
+            var canBeDeployed = InventoryLogicalStateType.CanBeDeployed.GetEnumMemberAttributeValue();
 
-            // An asset is offered only when it has a state with a physical state other than Unset
-            // and no machine state of type InventoryClosing.
+            // An asset is offered only when it is enabled, on no device, under one of the
+            // device's contracts, and in a state that can be deployed.
             var query = from it in dc.Set<Asset>()
-                        where !deviceContractIds.Contains(it.Id)
+                        where !it.Disabled
+                              && it.Devices.Count == 0
+                              && it.Contracts.Any(assetContract => deviceContractIds.Contains(assetContract.ContractId))
                               && it.State != null
-                              && it.State.PhysicalState.HasValue
-                              && it.State.PhysicalState.Value != PhysicalState.Unset
-                              && !it.State.MachineStates!.Any(ms => ms.Type == MachineStateType.InventoryClosing)
+                              && it.State.Logicals.Any(logical => logical.Kind == canBeDeployed)
                         select it;
 
-            // The state and its machine states are loaded eagerly, so the cached entities can
-            // still be read after this context is gone.
-            return await query.Include(it => it.State).ThenInclude(it => it.MachineStates!).ThenInclude(ms => ms.State).ToListAsync(ct);
+            // The state is loaded eagerly, so the cached entities can still be read after this
+            // context is gone.
+            return await query.Include(it => it.State).ToListAsync(ct);
         })!;
     }
 

@@ -28,12 +28,12 @@ public sealed partial class DeviceTaskListViewModel
     /// </summary>
     private Task DoShowContractPickerAsync(CancellationToken ct)
         => ShowPickerWithDbQueryAsync<Contract>(
-            eventName: "DeviceTaskListViewShowContractPicker"
-            , title: "Contract"
-            , group: AppResources.Contracts
-            , accessibilityIdentifier: AppConstants.DeviceTaskListContractFilterButtonIdentifier
-            , selectedIds: ContractIds
-            , itemsQuery: async (_, ct2) =>
+            analyticsEvent: "DeviceTaskListViewShowContractPicker"
+            , titleKey: "Contract"
+            , pluralLabel: AppResources.Contracts
+            , accessibilityId: AppConstants.DeviceTaskListContractFilterButtonIdentifier
+            , currentSelection: ContractIds
+            , getItems: async (_, ct2) =>
             {
                 var contracts = await DoGetContractsAsync(ct2);
                 if (contracts.Count == 0)
@@ -45,30 +45,29 @@ public sealed partial class DeviceTaskListViewModel
 
                 return contracts.OrderBy(it => it.Name).Distinct().Select(it => new ItemPickerListViewModel.PickerItem(it.Id, it.Name)).ToList();
             }
-            , onSelectionChanged: ids => ContractIds = ids
-            , onButtonTitleUpdate: title => ContractButtonTitle = title
-            , onFilterUpdate: (dc, ct2) => DoFilterListAsync(dc, 0, ct2)
-            , onFilterInputChanged: OnFilterInputChanged
-            , isCheckBoxList: false
-            , enableSearchBar: true
-            , defaultSelectedIds: DefaultContractIds
+            , updateSelection: ids => ContractIds = ids
+            , updateButtonTitle: title => ContractButtonTitle = title
+            , refreshList: (dc, ct2) => DoFilterListAsync(dc, 0, ct2)
+            , postSelectionAction: OnFilterInputChanged
+            , isSingleValue: true
+            , defaultIds: DefaultContractIds
             , ct: ct);
 
     private Task DoShowLocationPickerAsync(CancellationToken ct)
         => ShowHierarchicalPickerAsync<LocationPickerViewModel, Location>(
-            eventName: "BaseTaskListViewShowLocationPicker"
-            , title: "Location"
-            , group: AppResources.Locations
-            , accessibilityIdentifier: AppConstants.DeviceTaskListLocationFilterButtonIdentifier
-            , selectedIds: locationIds
-            , facilityIds: null
-            , onSelectionChanged: ids =>
+            analyticsEvent: "BaseTaskListViewShowLocationPicker"
+            , titleKey: "Location"
+            , pluralLabel: AppResources.Locations
+            , accessibilityId: AppConstants.DeviceTaskListLocationFilterButtonIdentifier
+            , currentSelection: locationIds
+            , pickerContext: null
+            , updateSelection: ids =>
             {
                 locationIds = ids;
                 OnFilterInputChanged();
             }
-            , onButtonTitleUpdate: title => LocationButtonTitle = title
-            , onFilterUpdate: (dc, ct2) => DoFilterListAsync(dc, 0, ct2)
+            , updateButtonTitle: title => LocationButtonTitle = title
+            , refreshList: (dc, ct2) => DoFilterListAsync(dc, 0, ct2)
             , ct: ct);
 
     /// <summary>
@@ -155,35 +154,33 @@ public sealed partial class DeviceTaskListViewModel
 
     private Task DoShowTemplatePickerAsync(CancellationToken ct)
         => ShowPickerWithDbQueryAsync<TaskTemplateType>(
-            eventName: "DeviceTaskListViewShowTemplatePicker"
-            , title: "Task Template"
-            , group: AppResources.TaskTemplates
-            , accessibilityIdentifier: AppConstants.DeviceTaskListTemplateFilterButtonIdentifier
-            , selectedIds: taskTemplateTypeIds
-            , itemsQuery: (dc, ct2) => dc.GetDeviceTaskTemplateTypesForItemPickerListAsync(ct2)
-            , onSelectionChanged: ids => taskTemplateTypeIds = ids
-            , onButtonTitleUpdate: title => TemplateButtonTitle = title
-            , onFilterUpdate: (dc, ct2) => DoFilterListAsync(dc, 0, ct2)
-            , onFilterInputChanged: OnFilterInputChanged
-            , isCheckBoxList: false
-            , enableSearchBar: true
-            , defaultSelectedIds: null
+            analyticsEvent: "DeviceTaskListViewShowTemplatePicker"
+            , titleKey: "Task Template"
+            , pluralLabel: AppResources.TaskTemplates
+            , accessibilityId: AppConstants.DeviceTaskListTemplateFilterButtonIdentifier
+            , currentSelection: taskTemplateTypeIds
+            , getItems: (dc, ct2) => dc.GetDeviceTaskTemplateTypesForItemPickerListAsync(ct2)
+            , updateSelection: ids => taskTemplateTypeIds = ids
+            , updateButtonTitle: title => TemplateButtonTitle = title
+            , refreshList: (dc, ct2) => DoFilterListAsync(dc, 0, ct2)
+            , postSelectionAction: OnFilterInputChanged
+            , defaultIds: null
             , ct: ct);
 
     private Task DoShowCompletedOnPickerAsync(CancellationToken ct)
         => ShowPickerWithLocalDataAsync(
-            eventName: "DeviceTaskListViewShowCompletedOnPicker"
-            , title: "Completed On"
-            , accessibilityIdentifier: AppConstants.DeviceTaskListCompletedOnFilterButtonIdentifier
-            , selectedIds: completedOnDays <= 0L ? new HashSet<long>() : new HashSet<long> {completedOnDays}
-            , itemsQuery: () => new List<ItemPickerListViewModel.PickerItem>(4)
+            analyticsEvent: "DeviceTaskListViewShowCompletedOnPicker"
+            , titleKey: "Completed On"
+            , accessibilityId: AppConstants.DeviceTaskListCompletedOnFilterButtonIdentifier
+            , currentSelection: completedOnDays <= 0L ? new HashSet<long>() : new HashSet<long> {completedOnDays}
+            , getItems: () => new List<ItemPickerListViewModel.PickerItem>(4)
             {
                 new(1L, AppResources.Last24Hours)
                 , new(7L, AppResources.Last7Days)
                 , new(30L, AppResources.Last30Days)
                 , new ItemPickerListViewModel.DatePickerItem(long.MaxValue, completedDaysCustomDate?.ToShortDateString() ?? AppResources.CustomDate, completedDaysCustomDate, updatedDate => completedDaysCustomDate = updatedDate)
             }
-            , onSelectionChanged: ids =>
+            , updateSelection: ids =>
             {
                 // No selection gives 0, which clears the filter.
                 completedOnDays = ids.FirstOrDefault();
@@ -195,57 +192,53 @@ public sealed partial class DeviceTaskListViewModel
 
                 SaveCustomCompletedOnDate(completedDaysCustomDate);
             }
-            , onButtonTitleUpdate: SetCompletedOnTitle
-            , onFilterUpdate: (dc, ct2) =>
+            , updateButtonTitle: SetCompletedOnTitle
+            , refreshList: (dc, ct2) =>
             {
                 // The paging reset happens here rather than in onSelectionChanged.
                 OnFilterInputChanged();
                 return DoFilterListAsync(dc, 0, ct2);
             }
-            , isCheckBoxList: true
-            , enableSearchBar: true
-            , dismissOnCompleted: true
+            , isSingleValue: true
             , ct: ct);
 
     private Task DoShowFormFilterPickerAsync(CancellationToken ct)
         => ShowPickerWithLocalDataAsync(
-            eventName: "DeviceTaskListViewShowFormPicker"
-            , title: "All Tasks"
-            , accessibilityIdentifier: AppConstants.DeviceTaskListFormFilterButtonIdentifier
-            , selectedIds: GetSelectedFormFilter()
-            , itemsQuery: () => new List<ItemPickerListViewModel.PickerItem>(3)
+            analyticsEvent: "DeviceTaskListViewShowFormPicker"
+            , titleKey: "All Tasks"
+            , accessibilityId: AppConstants.DeviceTaskListFormFilterButtonIdentifier
+            , currentSelection: GetSelectedFormFilter()
+            , getItems: () => new List<ItemPickerListViewModel.PickerItem>(3)
             {
                 new(0L, AppResources.All)
                 , new(1L, AppResources.Forms)
                 , new(2L, AppResources.NoForms)
             }
-            , onSelectionChanged: ids => formFilter = SetSelectedFormFilter(ids)
-            , onButtonTitleUpdate: SetFormTypeButtonTitle
-            , onFilterUpdate: (dc, ct2) =>
+            , updateSelection: ids => formFilter = SetSelectedFormFilter(ids)
+            , updateButtonTitle: SetFormTypeButtonTitle
+            , refreshList: (dc, ct2) =>
             {
                 OnFilterInputChanged();
                 return DoFilterListAsync(dc, 0, ct2);
             }
-            , isCheckBoxList: true
-            , enableSearchBar: false
-            , dismissOnCompleted: true
+            , isSingleValue: true
             , ct: ct);
 
     private Task DoShowSystemPickerAsync(CancellationToken ct)
         => ShowHierarchicalPickerAsync<SystemPickerViewModel, Device>(
-            eventName: "DeviceTaskListViewShowSystemPicker"
-            , title: "System"
-            , group: AppResources.Systems
-            , accessibilityIdentifier: AppConstants.DeviceTaskListSystemFilterButtonIdentifier
-            , selectedIds: systemIds
-            , facilityIds: null
-            , onSelectionChanged: ids =>
+            analyticsEvent: "DeviceTaskListViewShowSystemPicker"
+            , titleKey: "System"
+            , pluralLabel: AppResources.Systems
+            , accessibilityId: AppConstants.DeviceTaskListSystemFilterButtonIdentifier
+            , currentSelection: systemIds
+            , pickerContext: null
+            , updateSelection: ids =>
             {
                 systemIds = ids;
                 OnFilterInputChanged();
             }
-            , onButtonTitleUpdate: title => SystemButtonTitle = title
-            , onFilterUpdate: (dc, ct2) => DoFilterListAsync(dc, 0, ct2)
+            , updateButtonTitle: title => SystemButtonTitle = title
+            , refreshList: (dc, ct2) => DoFilterListAsync(dc, 0, ct2)
             , ct: ct);
 
     private HashSet<long> GetSelectedFormFilter()

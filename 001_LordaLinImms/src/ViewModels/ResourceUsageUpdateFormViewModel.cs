@@ -185,7 +185,7 @@ public partial class ResourceUsageUpdateFormViewModel : ViewModelWithBackStack<R
         catch (Exception ex)
         {
             ExceptionHandler.OnIgnoredException(ex);
-            CrashHelper.TrackError(ex, ignoreSilently: true);
+            CrashHelper.TrackError(ex);
         }
     }
 

@@ -75,9 +75,9 @@ public class WorkTicketPendingFormTasksViewModel : BasePendingFormTasksViewModel
         // changes and other action types are ignored.
         if (@event.UpdateActionData
                   .ContainsActionData(UpdateActionObject.WorkTicketFormTask,
-                                      workTicketId: EntityId,
+                                      id: EntityId,
                                       actionKind: UpdateActionKind.Server,
-                                      updateActionTypes: new List<UpdateActionType>
+                                      actionTypes: new List<UpdateActionType>
                                                          {
                                                              UpdateActionType.Create
                                                          }))
