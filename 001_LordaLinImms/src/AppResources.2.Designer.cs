@@ -426,22 +426,6 @@ namespace LordaLin.Imms
             }
         }
 
-        public static string CurrentDeviceIsNotCompatibleWithSelectedSubsystem
-        {
-            get
-            {
-                return ResourceManager.GetString("CurrentDeviceIsNotCompatibleWithSelectedSubsystem", resourceCulture);
-            }
-        }
-
-        public static string CurrentSubsystemIsNotCompatibleWithSelectedDevice
-        {
-            get
-            {
-                return ResourceManager.GetString("CurrentSubsystemIsNotCompatibleWithSelectedDevice", resourceCulture);
-            }
-        }
-
         public static string Custom
         {
             get

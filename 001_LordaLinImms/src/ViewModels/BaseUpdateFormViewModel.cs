@@ -736,6 +736,7 @@ public abstract partial class BaseUpdateFormViewModel<TUpdateModel, TUpdateViewM
         var validationErrors = await DataActionExecutor.Run(Model!.ValidateModelAsync, ct);
         if (validationErrors.Count != 0)
         {
+#if SUBSYSTEM_COPY // other version's subsystem/device compatibility markers: no validator here gives them
             // Errors other than the two incompatibility markers are shown joined as they are; only
             // when all errors are incompatibility markers are they translated to localized text.
             var uiMessageError = validationErrors.Where(it => it is not (SubsystemModel.IncompatibleMessage or DeviceModel.IncompatibleMessage)).ToList();
@@ -754,6 +755,9 @@ public abstract partial class BaseUpdateFormViewModel<TUpdateModel, TUpdateViewM
                 });
 
             await Navigator.NavigateMessage(string.Join(Environment.NewLine, validationMessage), ct: ct);
+#else
+            await Navigator.NavigateMessage(string.Join(", ", validationErrors), ct: ct);
+#endif
             return false;
         }
 
@@ -764,24 +768,6 @@ public abstract partial class BaseUpdateFormViewModel<TUpdateModel, TUpdateViewM
             return false;
         }
         
-        // Create the update/save action data
-        var preCreateActionData = await DataActionExecutor.Run(async (dc, ct) => {
-            return await ActionDataFactory.Create(HasUserSession, dc, Model!, ct);
-        }, ct);
-
-        // Process device custom fields
-        await ProcessDevicesCustomFields(preCreateActionData, ct);
-
-        // Attachments are saved before the pre-creation step, so they are already stored if the
-        // user cancels there.
-        preCreateActionData.UploadedFileNames = await DataActionExecutor.Run(async (dc, ct) => {
-            return await FormFileManager.SaveFormAttachments(
-                0,
-                Model!.FormAttachments.Items,
-                dc,
-                ct);
-        }, ct);
-
         // This is used as part of the server workflow. Without it, the cases that are created appear unassigned. This will be automatically reverted if the user does not continue with the create.
         var originalAssignedUsers = Model!.AssignedUsers.Items.ToList();
         originalAssignedUsers.Add(Model.User);
@@ -796,26 +782,41 @@ public abstract partial class BaseUpdateFormViewModel<TUpdateModel, TUpdateViewM
             return false;
         }
        
-        // Action data is rebuilt because PerformPreCreationActionsAsync may have changed the
-        // model, for example its assigned users.
-        var createActionData = await DataActionExecutor.Run(async (dc, ct) => {
-            return await ActionDataFactory.Create(HasUserSession, dc, Model!, ct);
-        }, ct);
-        
-       
         try
         {
             await BeforeCreateSaveAttemptAsync(ct);
-            var result = await actionManager.Create(createActionData, ct, originalAssignedUsers);
-
-            if (result.isSaved && result.createdEntities is not null)
+            // The action manager builds the entity's action data from the model as it is now, after
+            // PerformPreCreationActionsAsync may have changed it, for example its assigned users.
+            var isSaved = false;
+            long? createdEntityId = null;
+            if (Model.IsCreate)
             {
-                // Only the first created entity is used; device actions need its id and are
-                // skipped when it is absent.
-                long? createdEntityId = result.createdEntities.FirstOrDefault()?.Id;
+                await actionManager.CreateEntity(Model, id =>
+                {
+                    isSaved = true;
+                    createdEntityId = id;
+                    return Task.CompletedTask;
+                }, ct: ct);
+            }
+            else
+            {
+                isSaved = await actionManager.CreateEntityUpdate(Model, ct: ct) is not null;
+                createdEntityId = Model.EntityDetails?.Id;
+            }
+
+            if (isSaved)
+            {
+                // Device updates need the entity's id and are skipped when it is absent (several
+                // cases created at once).
                 if (createdEntityId.HasValue)
                 {
-                    await deviceActionManager.Create(createActionData, createdEntityId.Value, ct);
+                    foreach (var deviceUpdateModel in deviceUpdateModelsSource.Items)
+                    {
+                        // As when the transition is chosen, only Sr entities scope it.
+                        if (Model.EntityDetails?.CustomFieldEntityType is CustomFieldEntityType.Sr)
+                            deviceUpdateModel.ScopeSrId = createdEntityId;
+                        await deviceActionManager.CreateDeviceUpdate(deviceUpdateModel, ct: ct);
+                    }
                 }
 
                 // FinalizeData resets the change monitor only on success, so a failed save keeps
