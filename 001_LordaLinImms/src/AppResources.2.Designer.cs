@@ -618,6 +618,14 @@ namespace LordaLin.Imms
             }
         }
 
+        public static string DeviceIssueIsNotClearable
+        {
+            get
+            {
+                return ResourceManager.GetString("DeviceIssueIsNotClearable", resourceCulture);
+            }
+        }
+
         public static string DeviceIssuesAccessibilityHint
         {
             get
