@@ -23,7 +23,7 @@ public class DeleteOrphanWorkFormDataAction : IDataAction
     }
 
     /// <summary>
-    /// Executes the action and returns the number of form data ids passed to the delete.
+    /// Executes the action and returns the number of orphan form data rows deleted.
     /// </summary>
     public async Task<int> ExecuteWithDeletedRowCountAsync(DataContext dc, CancellationToken ct = default)
     {
@@ -44,24 +44,26 @@ public class DeleteOrphanWorkFormDataAction : IDataAction
             .Select(it => it.FormDataId!.Value)
             .ToListAsync(ct);
 
-        // Returns early when no open task has a FormDataId, so the batch delete is never called
-        // with an empty id list. The completion line is still logged, and the result is 0.
-        if (usedFormDataIds.Count == 0)
+        // The orphans are the WorkFormData rows that no open task refers to.
+        List<long> orphanIds = await dc.Set<WorkFormData>()
+            .Where(it => !usedFormDataIds.Contains(it.Id))
+            .Select(it => it.Id)
+            .ToListAsync(ct);
+
+        // Returns early when there is no orphan, so the batch delete is never called with an
+        // empty id list. The completion line is still logged, and the result is 0.
+        if (orphanIds.Count == 0)
         {
             this.logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName, StopwatchUtils.GetElapsedTime(totalStartTimestamp));
             return 0;
         }
 
-        // Removes the WorkFormData rows whose ids are referenced by open tasks, without removing
-        // their dependents.
+        // Removes the orphan WorkFormData rows, without removing their dependents.
         await dc.BatchDeleteObjectsByIdsAsync<WorkFormData>(
-            ids: usedFormDataIds,
+            ids: orphanIds,
             ct: ct);
 
         this.logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName, StopwatchUtils.GetElapsedTime(totalStartTimestamp));
-        // This is the number of ids passed to the delete, not a count of rows removed. If two open
-        // tasks share a FormDataId, that id is counted twice. Ids with no matching row are counted
-        // as well.
-        return usedFormDataIds.Count;
+        return orphanIds.Count;
     }
 }
