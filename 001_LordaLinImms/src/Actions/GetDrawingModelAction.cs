@@ -23,6 +23,13 @@ public sealed class GetDrawingModelAction: IDataAction<DrawingModel>
     private readonly IDrawingManager drawingManager;
     private readonly IDataActionExecutor dataActionExecutor;
 
+    public GetDrawingModelAction(IDrawingManager drawingManager, IDataActionExecutor dataActionExecutor)
+    {
+        this.logger = Logging.GetLogger<GetDrawingModelAction>();
+        this.drawingManager = drawingManager;
+        this.dataActionExecutor = dataActionExecutor;
+    }
+
     public long? DrawingSyncId { get; init; }
     public bool ForceLoadImage { get; init; }
     public bool LoadImage { get; init; }

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Utilities.DataLoader;
@@ -23,6 +24,16 @@ public sealed class GetHomeScreenModelAction : IDataAction<HomeScreenModel>
     private readonly ILogger logger;
 
     private readonly IHasUserSession hasUserSession;
+
+    #endregion
+
+    #region Constructors
+
+    public GetHomeScreenModelAction(IHasUserSession hasUserSession)
+    {
+        this.hasUserSession = hasUserSession;
+        this.logger = Logging.GetLogger<GetHomeScreenModelAction>();
+    }
 
     #endregion
 
@@ -116,6 +127,7 @@ public sealed class GetHomeScreenModelAction : IDataAction<HomeScreenModel>
         // user.
         var workPackageModel = await new GetHomeScreenWorkPackageModelAction
         {
+            HasUserSession = this.hasUserSession,
             WorkPackageFilterUserId = this.WorkPackageFilterUserId,
             SystemIds = this.SystemIds
         }.Execute(dc, ct);

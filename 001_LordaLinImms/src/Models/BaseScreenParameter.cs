@@ -93,7 +93,7 @@ namespace LordaLin.Imms.Models
             return Task.CompletedTask;
         }
 
-        public void UpdateAccessibility(bool systemAccessible)
+        public void UpdateAccessibility(bool systemAccessible = true)
         {
             IsAccessible = systemAccessible;
         }

@@ -19,6 +19,31 @@ namespace LordaLin.Imms.Models
         [Reactive] private bool refreshUiToggle;
         [Reactive] private string warning;
 
+        /// <summary>
+        /// Takes the title, form, status and texts from the loaded task; the rights and the warning
+        /// come from the caller's initializer.
+        /// </summary>
+        public DeviceTaskActionsModel(DeviceTask task, IHasUserSession hasUserSession)
+        {
+            ArgumentNullException.ThrowIfNull(task);
+            _task = task;
+            _hasUserSession = hasUserSession;
+            status = task.Status;
+            title = task.GetName();
+            hasForm = task.HasForm;
+            isDescriptionCollapsed = GetIsDescriptionCollapsed(task, hasUserSession);
+            Description = task.Description;
+            UpdatedBy = task.UpdatedBy?.FullName;
+            CaseNumber = task.Sr?.Number;
+            FormName = task.Form?.Name;
+            FormType = task.GetFormType();
+            FormImage = task.FormImage;
+            StatusName = task.StatusName;
+            DeviceName = task.Device?.ResolveName;
+            StatusArgbColor = task.GetStatusArgbColor();
+            Progress = task.Progress is { } progress ? $"{progress}%" : null;
+        }
+
         public bool CanBeReset { get; init; }
         public bool CanBeUpdated { get; init; }
         public bool CanBeUnableToPerform { get; init; }

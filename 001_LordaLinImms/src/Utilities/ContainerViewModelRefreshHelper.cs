@@ -21,6 +21,17 @@ namespace LordaLin.Imms.Utilities
         private int pendingRefresh;
 
         /// <summary>
+        /// The loading overlay of each deferred view model is shown for at most two seconds of
+        /// its refresh, so the layout shows while a slow load continues.
+        /// </summary>
+        public ContainerViewModelRefreshHelper(IDataActionExecutor dataActionExecutor)
+        {
+            this.dataActionExecutor = dataActionExecutor;
+            layoutDisplayTimeout = TimeSpan.FromSeconds(2);
+            refreshSemaphore = new SemaphoreSlim(1, 1);
+        }
+
+        /// <summary>
         /// Only one refresh runs at a time; calls arriving meanwhile set a flag instead of waiting,
         /// and the running call repeats once per flagged batch.
         /// </summary>

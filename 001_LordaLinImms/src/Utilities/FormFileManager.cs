@@ -135,7 +135,7 @@ public sealed class FormFileManager : IFormFileManager
         var parameter = new FileRenameViewModel.Parameter
         {
             FileName = file.OriginalName,
-            BackStack = navigator.GetBackStack(useCurrentViewModelData: false, onEmpty: () => [])
+            BackStack = navigator.GetBackStack(centerFrame: false, factory: () => [])
         };
 
         var viewModel = await navigator.Navigate<FileRenameViewModel, FileRenameViewModel.Parameter>(
@@ -198,7 +198,7 @@ public sealed class FormFileManager : IFormFileManager
         {
             Name = file.OriginalName,
             Digest = file.Digest,
-            BackStack = navigator.GetBackStack(useCurrentViewModelData: false, onEmpty: () => [])
+            BackStack = navigator.GetBackStack(centerFrame: false, factory: () => [])
         };
 
         await navigator.Navigate<PdfDisplayViewModel, PdfDisplayViewModel.Parameter>(
@@ -235,12 +235,11 @@ public sealed class FormFileManager : IFormFileManager
             networkActionMonitor: networkActionMonitor,
             eventBus: EventBus);
         return manager.DisplayPhotosForEditAsync(
-            photos: photos,
-            failedDownloads: [],
-            canEdit: true,
-            canSeeInformation: false,
-            currentPageIndex: currentPageIndex,
-            onCurrentPageIndexChanged: onCurrentPageIndexChanged,
+            photoModels: photos,
+            downloadActions: [],
+            isEditable: true,
+            pageIndex: currentPageIndex,
+            onPageIndexChanged: onCurrentPageIndexChanged,
             ct: ct);
     }
 

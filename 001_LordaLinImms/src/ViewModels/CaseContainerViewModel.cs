@@ -35,9 +35,9 @@ namespace LordaLin.Imms.ViewModels
 
         protected override void RefreshEntity()
         {
-            // Fire-and-forget; askRefresh asks the refresh to run rather than reusing cached data.
+            // Fire-and-forget; the refresh downloads the case's devices too.
             _ = DataActionExecutor.Run(
-                async (dc, ct) => await this.RefreshCaseAsync(dc, CaseId, askRefresh: true, ct)
+                async (dc, ct) => await this.RefreshCaseAsync(dc, CaseId, downloadDevices: true, ct)
             ).RunAndForget();
         }
 

@@ -103,7 +103,7 @@ public partial class DeviceMaintenanceTaskListViewModel : ViewModelWithBackStack
                     .ToListAsync(ct);
 
             // Set replaces the whole list, so a refresh never duplicates entries.
-            tasks.Set(taskList.Select(it => new Model(it, device, showScheduleAdherence: true)));
+            tasks.Set(taskList.Select(it => new Model(it, device, resolveTaskDate: true)));
         }
     }
 

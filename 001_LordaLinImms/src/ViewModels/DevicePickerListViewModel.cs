@@ -231,6 +231,28 @@ SELECT *
             );
     }
 
+    /// <summary>
+    /// The parent's materialized path, or null for an unknown or pathless device.
+    /// </summary>
+    private static Task<string?> GetParentPathAsync(DbContext dc, long parentId, CancellationToken ct)
+    {
+        return dc.Set<Device>()
+            .Where(it => it.Id == parentId && it.MaterializedPath != null)
+            .Select(it => it.MaterializedPath!.Path)
+            .FirstOrDefaultAsync(ct);
+    }
+
+    /// <summary>
+    /// Brackets make each LIKE wildcard in the path literal, as the '[_]' separator after it.
+    /// </summary>
+    private static string EscapeLikePattern(string value)
+    {
+        return value
+            .Replace("[", "[[]")
+            .Replace("%", "[%]")
+            .Replace("_", "[_]");
+    }
+
     private async Task<IdTree> GetIdTreeAsync(DbContext dc, long? parentId, CancellationToken ct)
     {
         var hierarchyQueryResult = await GetHierarchyQueryAsync(dc, parentId, ct);

@@ -875,7 +875,7 @@ public sealed partial class DrawingListViewModel : SearchableBaseScreenViewModel
     [Subscribe]
     private void OnUpdatesCreatedEvent(UpdatesCreatedEvent @event)
     {
-        if (!@event.UpdateActionData.ContainsActionType(UpdateActionType.UpdateUiScreen)
+        if (!@event.UpdateActionData.ContainsActionType(UpdateActionType.Edit)
             || !@event.UpdateActionData.ContainsActionData(UpdateActionObject.Drawing,
                 actionKind: UpdateActionKind.Local)) return;
 

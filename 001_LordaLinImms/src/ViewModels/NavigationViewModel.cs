@@ -874,7 +874,7 @@ public sealed partial class NavigationViewModel : ViewModelWithBackStack<ViewMod
             viewModel = await Navigator.Navigate<SwitchSessionPickerViewModel, ViewModelBackStackParameter>(new ViewModelBackStackParameter
             {
                 BackStack = AppDeviceIdiom.IsAndroidPhone
-                    ? Navigator.GetBackStack(clearHistory: !AppDeviceIdiom.IsApplePhone)
+                    ? Navigator.GetBackStack(centerFrame: !AppDeviceIdiom.IsApplePhone)
                     : [],
             }, ViewPresenterOptionsProvider.GetOptions(null, null, DuplicateViewModelPolicy.Allow), runCt);
         }, ct);
@@ -1154,7 +1154,7 @@ public sealed partial class NavigationViewModel : ViewModelWithBackStack<ViewMod
 
         // A DrawingListViewModel already on top of the back stack is popped, so selectors do not
         // stack on each other.
-        var backStack = Navigator.GetBackStack(clearHistory: !AppDeviceIdiom.IsApplePhone);
+        var backStack = Navigator.GetBackStack(centerFrame: !AppDeviceIdiom.IsApplePhone);
         if (!backStack.IsEmpty && backStack.Peek().Request.ViewModelType == typeof(DrawingListViewModel))
         {
             backStack = backStack.Pop();
@@ -1179,7 +1179,7 @@ public sealed partial class NavigationViewModel : ViewModelWithBackStack<ViewMod
     /// </summary>
     private void OnDrawingSelectorClosed()
     {
-        var backStack = Navigator.GetBackStack(clearHistory: !AppDeviceIdiom.IsApplePhone);
+        var backStack = Navigator.GetBackStack(centerFrame: !AppDeviceIdiom.IsApplePhone);
 
         ViewModelRequest topRequest;
         while (true)
