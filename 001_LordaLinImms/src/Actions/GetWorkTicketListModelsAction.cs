@@ -29,6 +29,12 @@ namespace LordaLin.Imms.Actions
             string MaterializedPath);
         private Task<SystemFilterCache> systemFilterCacheTask;
 
+        public GetWorkTicketListModelsAction(ITimeZoneOffsetProvider timeZoneOffsetProvider)
+        {
+            this.timeZoneOffsetProvider = timeZoneOffsetProvider;
+            this.logger = Logging.GetLogger<GetWorkTicketListModelsAction>();
+        }
+
         /// <summary>
         /// Filter by ProductionCellTaskTemplateIds
         /// </summary>

@@ -30,6 +30,8 @@ public sealed partial class DataContext
 
     public IQueryable<ProductionCell> ProductionCells => Set<ProductionCell>();
 
+    public IQueryable<ProductionCellPerson> UserProductionCells => Set<ProductionCellPerson>();
+
     public IQueryable<SRCategory> SrCategories => Set<SRCategory>();
 
     /// <summary>

@@ -15,6 +15,12 @@ public static class SourceListExtensions
     }
 
     /// <summary>
+    /// Edits given to the updater are applied together in one Edit when it is disposed.
+    /// </summary>
+    public static DisposableTransactionalUpdater<T> CreateDisposableTransactionalUpdater<T>(this SourceList<T> sourceList) =>
+        new(sourceList);
+
+    /// <summary>
     /// Syncs from a refreshed query while keeping items already in the source list in place so DataGrid rows do not
     /// reorder on updates. Existing rows are replaced in place; deleted rows are removed.
     /// </summary>

@@ -1057,7 +1057,7 @@ public sealed partial class HomeScreenViewModel : BaseScreenViewModel<HomeScreen
     return SessionMemoryCache.Default.GetOrCreateAsync(CacheKey.For<HomeScreenViewModel>(nameof(GetAssignedWorkPackageUsersAsync), string.Empty), async _ =>
        await dc.Set<User>()
           .AsNoTracking()
-          .Where(u => u.IsActive && u.Name != string.Empty)
+          .Where(u => u.Status == UserStatus.Enabled && u.Name != string.Empty)
           .Select(u => new ItemPickerListViewModel.PickerItem(u.Id, u.Name))
           .ToListAsync(ct));
   }
@@ -1077,6 +1077,16 @@ public sealed partial class HomeScreenViewModel : BaseScreenViewModel<HomeScreen
        .ToArrayAsync(ct));
 
     return openStates.Where(it => availableOpenStateIds.Contains(it.Id) && it.SyncId.HasValue).Select(it => it.SyncId!.Value).ToHashSet();
+  }
+
+  private static async Task<ISet<long>> DoGetProblemSrCategoryIdsAsync(DataContext dc, CancellationToken ct)
+  {
+    // The filters work with sync ids, so categories without one are skipped.
+    return await dc.Set<SRCategory>()
+       .AsNoTracking()
+       .Where(it => it.Type == MaintenanceCategoryType.Problem && it.SyncId.HasValue)
+       .Select(it => it.SyncId!.Value)
+       .ToHashSetAsync(ct);
   }
 
   private static async Task<ISet<long>> DoGetClosedSrStateIdsAsync(DataContext dc, HashSet<MaintenanceCategoryType> categoryTypes, CancellationToken ct)

@@ -1659,12 +1659,12 @@ public sealed partial class NavigationViewModel : ViewModelWithBackStack<ViewMod
             .NonRefOnly()
             .Where(it => !it.Disabled
                          && (it.SyncId != null && contractSyncIds.Contains(it.SyncId.Value))
-                         && !it.DeviceListItems.Any()
-                         && it.ConnectedDevices.Any())
+                         && it.ParentId == null
+                         && it.Children.Any())
             .Select(it => new
             {
                 Device = it,
-                HasDrawings = it.Drawings.Any(i => !i.Disabled)
+                HasDrawings = dc.Set<DrawingAssembly>().Any(i => i.DeviceId == it.Id && !i.Drawing.Disabled)
             })
             .ToListAsync(ct), ct);
         if (loadedSystems.Count == 1)

@@ -5,6 +5,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using DynamicData;
 using LordaLin.Imms.Data;
+using LordaLin.Imms.Data.Extensions;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Microsoft.EntityFrameworkCore;
@@ -153,7 +154,7 @@ public partial class ProductionCellsViewModel :
             if (user is not null)
             {
                 productionCells = await dc.UserProductionCells
-                    .Where(it => it.UserId == user!.Id)
+                    .Where(it => it.AssigneeId == user!.Id)
                     .Include(it => it.ProductionCell)
                     .ThenInclude(it => it.ProductionLine)
                     .Select(it => new ProductionCellSelection

@@ -636,7 +636,7 @@ public sealed partial class WorkPackageListViewModel : ScreenViewModelWithContra
             wbsIds,
             ScreenParameter.DeviceContainer.SystemId,
             ct,
-            useCaseStatusMode: true);
+            fallbackToContainerWhenSelectionInvalid: true);
 
         this.cachedEffectiveSystemIds = resolvedSystemIds;
         this.hasCachedEffectiveSystemIds = true;
@@ -772,7 +772,7 @@ public sealed partial class WorkPackageListViewModel : ScreenViewModelWithContra
                 result,
                 ScreenParameter.DeviceContainer.SystemId,
                 ct,
-                useCaseStatusMode: true),
+                fallbackToContainerWhenSelectionInvalid: true),
             ct);
 
         // The cache must be cleared after wbsIds changes, or the next query would use the old

@@ -867,9 +867,11 @@ public sealed partial class WorkTicketListViewModel : ScreenViewModelWithContrac
 
             var priorities = await dc
                     .Set<Priority>()
+#if PRIORITY_PRODCELL_COPY // another version's production cell of a priority: neither the entity nor the model has one, and nothing reads it
                     .Include(it => it.ProdCell)
                     .Include(it => it.ProdCell.Files)
-                    .Where(it => selectedContractIds == null || selectedContractIds.Contains(it.ContractId))
+#endif
+                    .Where(it => selectedContractIds == null || it.ContractId.HasValue && selectedContractIds.Contains(it.ContractId.Value))
                     .OrderBy(it => it.Name)
                     .ToListAsync(ct);
 

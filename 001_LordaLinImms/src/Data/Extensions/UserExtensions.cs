@@ -19,6 +19,14 @@ public static class UserExtensions
     }
 
     /// <summary>
+    /// The user with the given login name, or null when there is none.
+    /// </summary>
+    public static Task<User?> GetUser(this IQueryable<User> query, string userName, CancellationToken ct = default)
+    {
+        return query.FirstOrDefaultAsync(it => it.Name == userName, ct);
+    }
+
+    /// <summary>
     /// Checks if the user has a permission for the entity mode and contract.
     /// </summary>
     /// <param name="user">User to check permissions for</param>
