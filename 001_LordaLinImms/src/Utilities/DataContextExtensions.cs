@@ -249,6 +249,35 @@ public static class DataContextExtensions
         return builder;
     }
 
+    /// <summary>
+    /// The ids of the devices placed on a drawing (its assemblies). Disabled devices count only
+    /// with includeDisabled; includeDescendants adds the enabled devices under them by path.
+    /// </summary>
+    public static async Task<HashSet<long>> GetDrawingDeviceIdsAsync(this DbContext dc, long? drawingId,
+        bool includeDisabled, bool includeDescendants, CancellationToken ct = default)
+    {
+        if (drawingId is null)
+            return [];
+
+        var devices = await dc.Set<DrawingAssembly>()
+            .Where(it => it.DrawingId == drawingId && it.Device != null && (includeDisabled || !it.Device.Disabled))
+            .Select(it => new { it.Device.Id, Path = it.Device.MaterializedPath != null ? it.Device.MaterializedPath.Path : null })
+            .ToListAsync(ct);
+        var ids = devices.Select(it => it.Id).ToHashSet();
+        if (!includeDescendants)
+            return ids;
+
+        foreach (var path in devices.Select(it => it.Path).Where(it => !string.IsNullOrEmpty(it)).Distinct())
+        {
+            ids.UnionWith(await dc.Set<Device>()
+                .Where(it => !it.Disabled && it.MaterializedPath != null && it.MaterializedPath.Path.StartsWith(path!))
+                .Select(it => it.Id)
+                .ToListAsync(ct));
+        }
+
+        return ids;
+    }
+
     public static async Task<long> IdToSyncIdAsync<T>(this DbContext dc, long id, CancellationToken ct = default) where T : DataEntity
     {
         // Returns 0 when the row is missing or its SyncId is null, so 0 doubles as "not found".

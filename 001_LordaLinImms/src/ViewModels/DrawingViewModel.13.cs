@@ -329,7 +329,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
             Logger.LogInformation("Attempting to download drawing (attempt {Attempt}/{MaxRetries})", 
                 downloadRetryCount, 5);
 
-            var downloadSucceeded = await DownloadDrawingAsync(expectedDrawingModel, ct);
+            var downloadSucceeded = await RetrieveModelAsync(expectedDrawingModel, ct);
             // The download can outlast a navigation; if another drawing is current now, return
             // false so nothing is written for the old model.
             if (!IsDrawingModelCurrent(expectedDrawingModel))
@@ -377,7 +377,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
         {
             // Devices that belong to the drawing come first; when none matches, any loaded device
             // with this sync ID is used.
-            var drawingDeviceIds = await dc.GetDrawingDeviceIdsAsync(ScreenParameter.DrawingId, false, false, ct);
+            var drawingDeviceIds = await dc.GetDrawingDeviceIdsAsync(ScreenParameter.DeviceContainer.DrawingId, false, false, ct);
             return drawingModel?.Devices.FirstOrDefault(d => d.SyncId == deviceSyncId && drawingDeviceIds.Contains(d.Id))?.Id ?? 0L;
         }, ct);
 

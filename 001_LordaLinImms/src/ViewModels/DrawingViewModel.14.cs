@@ -170,7 +170,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
 		var exceptSourcePin = sceneObjects.Items
 			.OfType<PinObject>()
-			.Where(it => it.EntityType == DrawingPinType.Case)
+			.Where(it => it.EntityType == DrawingObjectType.Case)
 			.ToArray();
 
 		if (exceptSourcePin.Length == 0)
@@ -181,14 +181,14 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 		// Throws if two loaded cases share an id.
 		var casesById = cases.ToDictionary(it => it.Id);
 
-		var sourcePinIndex = Array.FindIndex(exceptSourcePin, it => it.DisplayMode == PinDisplayModeType.Selected);
+		var sourcePinIndex = Array.FindIndex(exceptSourcePin, it => it.IsSelected);
 		if (sourcePinIndex >= 0)
 		{
 			var sourcePin = exceptSourcePin[sourcePinIndex];
 			// Throws KeyNotFoundException if the selected pin's case is not among the loaded
 			// cases, because the indexer is used here rather than TryGetValue.
 			var @case = casesById[sourcePin.EntityId];
-			sourcePin.UpdateBackgroundColor(@case.State?.Color.ToArgbColor() ?? Color.Red.ToArgb());
+			sourcePin.UpdateBackgroundColor(@case.State?.Color.ToArgbColor() ?? System.Drawing.Color.Red.ToArgb());
 
 			var drawingPins = drawingModel.DrawingPins!;
 			var caseModelsById = new Dictionary<long, CaseDrawingPinModel>(drawingPins.Count);
@@ -213,7 +213,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 				// updated on this pass.
 				if (i != sourcePinIndex)
 				{
-					pin.UpdateBackgroundColor(caseEntity.State?.Color.ToArgbColor() ?? Color.Red.ToArgb());
+					pin.UpdateBackgroundColor(caseEntity.State?.Color.ToArgbColor() ?? System.Drawing.Color.Red.ToArgb());
 				}
 
 				if (caseModelsById.TryGetValue(pin.EntityId, out var caseModel))

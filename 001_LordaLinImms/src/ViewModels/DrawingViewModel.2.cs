@@ -556,10 +556,11 @@ public partial class DrawingViewModel
         bool shouldGenerateLoto = HasUserSession.UserSession.Store.Get("ExportPdfShowLotoOption", false)
             && HasUserSession.UserSession.Store.Get("ExportPdfGenerateLoto", false);
 
-        // resetting the filter restores those devices removed for LOTO...
+        // resetting the filter restores those devices removed for LOTO; the lock-out overlays
+        // (one layer here) stay in the snapshot only when LOTO is generated.
         FilterRenderLayer(reset ? filter
-            : shouldGenerateLoto ? filter & ~RenderLayer.LockedCurrent
-            : filter & ~(RenderLayer.LockedCurrent | RenderLayer.LockedChain));
+            : shouldGenerateLoto ? filter
+            : filter & ~RenderLayer.LockOut);
     }
 
     private async Task ShowMessageAsync(DrawingModel expectedDrawingModel, CancellationToken ct = default)
@@ -698,6 +699,19 @@ public partial class DrawingViewModel
         };
 
         await DoResolveRightSideScreen(ct);
+    }
+
+    /// <summary>
+    /// Reopens the side panel for the selected device or case when the parameter asks for it.
+    /// </summary>
+    private async Task DoResolveRightSideScreen(CancellationToken ct = default)
+    {
+        if (ScreenParameter is not { ShouldOpenSidebar: true } || SelectedEntityId <= 0)
+        {
+            return;
+        }
+
+        await DisplayItemDetailsAsync(ScreenParameter.DrawingObjectType, SelectedEntityId, ct);
     }
 
     private void ConsumeShowDeviceDetailsIntent()

@@ -611,7 +611,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
         {
             // A work package selection takes priority over remembered device selection, and only
             // the first package id is applied.
-            await ApplyWorkPackageSelectionAsync(workPackageIds.First(), fitView: true, selectionLifecycleVersion: selectionLifecycleVersion, ct: ct);
+            await ApplyWorkPackageSelectionAsync(workPackageIds.First(), isInitialization: true, selectionLifecycleVersion: selectionLifecycleVersion, ct: ct);
             UpdateSelectionString();
             return;
         }

@@ -377,7 +377,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
             cts.Token.ThrowIfCancellationRequested();
 
             await DataActionExecutor.Run(
-                    (dc, ct) => ShowDrawingAsync(dc, drawingInSetIds.ElementAt(indexToDisplay), ct), cts.Token);
+                    (dc, ct) => SelectRootDevice(drawingInSetIds.ElementAt(indexToDisplay), dc, ct), cts.Token);
 
             cts.Token.ThrowIfCancellationRequested();
 
@@ -669,12 +669,12 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
         // and selection are laid over the current state.
         await RestoreAssembliesAfterSafetyLockAsync(
             objectSelectionManager.GetSelected(SelectedObjectType.Device),
-            getFreshData: true,
+            notifySubscribers: true,
             ct,
             expectedDrawingModel: null,
-            expectedSelectionLifecycleVersion: null);
+            expectedWorkPackageSelectionLifecycleVersion: null);
 
-        await UpdateAssembliesVisibilityIfNeededAsync(ct);
+        await SelectMeasurementGroupSegments(ct);
 
 
         if (customColoringModel is not null)

@@ -298,7 +298,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
         {
             UpdateDeviceBadgesAndLockoutAsync(caseIds, DisposeToken).RunAndForget();
         }
-        UpdateDrawingPinsAsync(caseIds, DisposeToken).RunAndForget();
+        UpdateSourcePinState(caseIds, DisposeToken).RunAndForget();
     }
 
     [Subscribe(EventHandlerType.MainThread)]
@@ -315,7 +315,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
             return;
         }
 
-        RefreshSynchronizedDeviceAsync(
+        HandleDeviceSynchronizedForSingleAssemblyAsync(
             @event.EntitySyncId, @event.WasDirectRefreshHandled,
             @event.DirectlyHandledEntityId, DisposeToken)
             .RunAndForget();
@@ -416,7 +416,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
             }
             OnSurfaceChanged();
 
-            DoCreateCaseAsync(new CaseDrawingPinModel(0) {X = scenePoint.X, Y = scenePoint.Y, DrawingId = drawingModel.Id },
+            OnTouchAsync(new CaseDrawingPinModel(0) {X = scenePoint.X, Y = scenePoint.Y, DrawingId = drawingModel.Id },
                 DisposeToken).RunAndForget();
         }
     }

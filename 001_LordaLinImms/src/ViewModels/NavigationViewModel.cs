@@ -1664,7 +1664,7 @@ public sealed partial class NavigationViewModel : ViewModelWithBackStack<ViewMod
             .Select(it => new
             {
                 Device = it,
-                HasDrawings = dc.Set<DrawingAssembly>().Any(i => i.DeviceId == it.Id && !i.Drawing.Disabled)
+                HasDrawings = dc.Set<DrawingAssembly>().Any(i => i.DeviceId == it.Id)
             })
             .ToListAsync(ct), ct);
         if (loadedSystems.Count == 1)
