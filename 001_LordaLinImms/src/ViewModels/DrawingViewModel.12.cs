@@ -183,9 +183,10 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
     }
 #endif
 
-#if REPORT_PICKER_COPY // other version of the report picker: tied to the platform DrawingView's BtnReports through TieCommand (neither is in the core); nothing in the core calls it, DrawingViewModel.5.cs holds DoSelectDrawingReport that SelectDrawingReportCommand runs
-    [TieCommand((int)PlatformUi.NotPhone, nameof(DrawingView.BtnReports))]
-    public async Task DoDrawingReportSelectedAsync(CancellationToken ct)
+    /// <summary>
+    /// Runs for SelectDrawingReportCommand: picks one of the drawing's reports by name.
+    /// </summary>
+    private async Task DoSelectDrawingReport(CancellationToken ct)
     {
         // Picker ids are positions in the sorted report names, not stable ids. They only map back
         // through items in this call.
@@ -193,12 +194,8 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
         long? selectedId = null;
         var items = DrawingReports.Keys.OrderBy(it => it).Select(it =>
         {
-            var item = new ItemPickerListViewModel.PickerItem
-            {
-                Id = i++,
-                Name = it
-            };
-            if (it == drawingReport) selectedId = item.Id;
+            var item = new ItemPickerListViewModel.PickerItem(i++, it);
+            if (it == SelectedDrawingReportTitle) selectedId = item.Id;
             return item;
         }).ToList();
         var vm = await Navigator.Navigate<ItemPickerViewModel, ItemPickerListViewModel.Parameter>(
@@ -219,5 +216,4 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
         // Clearing the picker, or closing it with nothing selected, passes an empty name.
         await DoDrawingReportSelectedAsync(selected?.Name ?? string.Empty, ct);
     }
-#endif
 }

@@ -343,6 +343,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
             DisposeToken);
     }
 
+#if REPORT_LIST_COPY // other version of the report picker: DrawingReportListViewModel and its report items exist nowhere; DrawingViewModel.12.cs's DoSelectDrawingReport picks the drawing's reports for SelectDrawingReportCommand
     private async Task DoSelectDrawingReport(CancellationToken ct)
     {
         var options = ViewPresenterOptionsProvider.GetOptions();
@@ -366,6 +367,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
         await DoDrawingReportSelectedAsync(drawingReportTitle);
     }
+#endif
 
     private async Task DoDrawingReportSelectedAsync(string drawingReportTitle, CancellationToken ct = default)
     {
