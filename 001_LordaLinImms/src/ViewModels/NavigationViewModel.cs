@@ -874,7 +874,7 @@ public sealed partial class NavigationViewModel : ViewModelWithBackStack<ViewMod
             viewModel = await Navigator.Navigate<SwitchSessionPickerViewModel, ViewModelBackStackParameter>(new ViewModelBackStackParameter
             {
                 BackStack = AppDeviceIdiom.IsAndroidPhone
-                    ? Navigator.GetBackStack(clearHistory: !AppDeviceIdiom.IsApplePhone)
+                    ? Navigator.GetBackStack(centerFrame: !AppDeviceIdiom.IsApplePhone)
                     : [],
             }, ViewPresenterOptionsProvider.GetOptions(null, null, DuplicateViewModelPolicy.Allow), runCt);
         }, ct);
@@ -1154,7 +1154,7 @@ public sealed partial class NavigationViewModel : ViewModelWithBackStack<ViewMod
 
         // A DrawingListViewModel already on top of the back stack is popped, so selectors do not
         // stack on each other.
-        var backStack = Navigator.GetBackStack(clearHistory: !AppDeviceIdiom.IsApplePhone);
+        var backStack = Navigator.GetBackStack(centerFrame: !AppDeviceIdiom.IsApplePhone);
         if (!backStack.IsEmpty && backStack.Peek().Request.ViewModelType == typeof(DrawingListViewModel))
         {
             backStack = backStack.Pop();
@@ -1179,7 +1179,7 @@ public sealed partial class NavigationViewModel : ViewModelWithBackStack<ViewMod
     /// </summary>
     private void OnDrawingSelectorClosed()
     {
-        var backStack = Navigator.GetBackStack(clearHistory: !AppDeviceIdiom.IsApplePhone);
+        var backStack = Navigator.GetBackStack(centerFrame: !AppDeviceIdiom.IsApplePhone);
 
         ViewModelRequest topRequest;
         while (true)
@@ -1659,12 +1659,12 @@ public sealed partial class NavigationViewModel : ViewModelWithBackStack<ViewMod
             .NonRefOnly()
             .Where(it => !it.Disabled
                          && (it.SyncId != null && contractSyncIds.Contains(it.SyncId.Value))
-                         && !it.DeviceListItems.Any()
-                         && it.ConnectedDevices.Any())
+                         && it.ParentId == null
+                         && it.Children.Any())
             .Select(it => new
             {
                 Device = it,
-                HasDrawings = it.Drawings.Any(i => !i.Disabled)
+                HasDrawings = dc.Set<DrawingAssembly>().Any(i => i.DeviceId == it.Id)
             })
             .ToListAsync(ct), ct);
         if (loadedSystems.Count == 1)
