@@ -298,6 +298,14 @@ namespace LordaLin.Imms
             }
         }
 
+        public static string CreateNewCaseDetailsReport
+        {
+            get
+            {
+                return ResourceManager.GetString("CreateNewCaseDetailsReport", resourceCulture);
+            }
+        }
+
         public static string CreateTask
         {
             get

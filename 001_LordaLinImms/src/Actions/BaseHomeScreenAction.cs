@@ -39,4 +39,23 @@ public class BaseHomeScreenAction : BaseAction
             .Select(it => new { SyncId = it.SyncId!.Value, it.Name })
             .ToDictionaryAsync(it => it.SyncId, it => it.Name, ct);
     }
+
+    /// <summary>
+    /// Sync ids of the categories whose name is one of the instance's LOTO category names; the
+    /// names are matched in memory, ignoring case, as LotoCategoryResolver does.
+    /// </summary>
+    protected static async Task<HashSet<long>> GetLotoCategorySyncIdsAsync(DataContext dc, CancellationToken ct)
+    {
+        var lotoCategoryNames = LotoCategoryResolver.GetLotoCategoryNames(await dc.GetInstanceSettingAsync(ct))
+            .ToHashSet(StringComparer.OrdinalIgnoreCase);
+        var categories = await dc.Set<SRCategory>()
+            .Where(it => it.SyncId.HasValue)
+            .Select(it => new { SyncId = it.SyncId!.Value, it.Name })
+            .ToListAsync(ct);
+
+        return categories
+            .Where(it => !string.IsNullOrWhiteSpace(it.Name) && lotoCategoryNames.Contains(it.Name.Trim()))
+            .Select(it => it.SyncId)
+            .ToHashSet();
+    }
 }

@@ -56,20 +56,22 @@ public sealed class GetDeviceAllCaseTypesModelAction : DeviceAction, IDataAction
 
         var user = await dc.GetUserAsync(hasUserSession, ct);
         var instanceSetting = await dc.GetInstanceSettingAsync(ct);
-        var canCreateIssue = user.CanCreateIssue(GetDevice());
+        var device = await GetDeviceWithDetailsAsync(dc, ct);
+        var deviceTypeId = device?.TypeId;
+        var canCreateIssue = user.CanCreateIssue(device);
         var linkDeviceTypeIds = await dc.GetLinkDeviceTypeIdsAsync(ct);
         // Linking a device needs both the right to create an issue on this device and this
         // device's type being in the list of linkable types.
-        var canLinkDevice = canCreateIssue && linkDeviceTypeIds.Contains(DeviceTypeId);
+        var canLinkDevice = canCreateIssue && deviceTypeId is { } linkTypeId && linkDeviceTypeIds.Contains(linkTypeId);
         var activeContractIds = (await hasUserSession.GetActiveContractIdsAsync(dc, ct)).ToHashSet();
-        var linkPointDeviceTypeIds = instanceSetting.GetLinkPointDeviceTypeIdSet();
-        // Point linking uses the same create-issue gate, but its type set comes from the instance
-        // setting.
-        var canLinkPoint = canCreateIssue && linkPointDeviceTypeIds.Contains(DeviceTypeId);
+        var linkPointDeviceTypeIds = await dc.GetLinkPointDeviceTypeIdsAsync(ct);
+        // Point linking uses the same create-issue gate, but its type set is the link-point device
+        // types.
+        var canLinkPoint = canCreateIssue && deviceTypeId is { } pointTypeId && linkPointDeviceTypeIds.Contains(pointTypeId);
 
         // The LOTO and non-LOTO lists below use the same predicate with opposite results. Each
         // category lands in exactly one list, so each list gets at most one create button.
-        var categoriesIssue = await GetCreateCategoriesAsync(dc, user, activeContractIds, DeviceTypeId, ct);
+        var categoriesIssue = await GetCreateCategoriesAsync(dc, user, activeContractIds, deviceTypeId, ct);
         var categoriesLoto = categoriesIssue
             .Where(category => LotoCategoryResolver.IsLotoCategory(category, instanceSetting))
             .ToList();
@@ -84,39 +86,25 @@ public sealed class GetDeviceAllCaseTypesModelAction : DeviceAction, IDataAction
         var deviceCases = await GetDeviceNonLotoCasesAsync(dc, instanceSetting, ct);
         var relatedCases = await GetRelatedNonLotoCasesAsync(dc, instanceSetting, ct);
 
-        var createCaseTypes = new List<DeviceAllCaseTypesModel.CreateCaseTypeData>();
-
-        // The non-LOTO button is added first, so it comes before the LOTO button in the list.
-        if (categoriesNonLoto.Count > 0)
-        {
-            createCaseTypes.Add(new DeviceAllCaseTypesModel.CreateCaseTypeData
-            {
-                Title = GetCreateCaseButtonTitle(categoriesNonLoto, AppResources.CreateNewCaseDetailsReport),
-                IsLoto = false,
-            });
-        }
-
-        if (categoriesLoto.Count > 0)
-        {
-            createCaseTypes.Add(new DeviceAllCaseTypesModel.CreateCaseTypeData
-            {
-                Title = GetCreateCaseButtonTitle(categoriesLoto, AppResources.AddCategoryShortFormat),
-                IsLoto = true,
-            });
-        }
-
+        // The non-LOTO button and the LOTO button each show only when their list has a category;
+        // the general create button shows when either does.
         return new DeviceAllCaseTypesModel
         {
-            CanCreate = createCaseTypes.Count > 0,
-            CanLinkDevice = canLinkDevice,
-            CanLinkPoint = canLinkPoint,
-            DeviceIssueCases = deviceIssueCases,
+            ShowCaseDeviceSelection = canLinkDevice || canLinkPoint,
+            ShowCreateCaseButton = categoriesIssue.Count > 0,
+            CreateCaseButtonTitle = GetCreateCaseButtonTitle(categoriesIssue, AppResources.CreateNewCaseDetailsReport),
+            ShowNonLotoCreateCaseButton = categoriesNonLoto.Count > 0,
+            NonLotoCreateCaseButtonTitle = GetCreateCaseButtonTitle(categoriesNonLoto, AppResources.CreateNewCaseDetailsReport),
+            ShowLotoCreateCaseButton = categoriesLoto.Count > 0,
+            LotoCreateCaseButtonTitle = GetCreateCaseButtonTitle(categoriesLoto, AppResources.AddCategoryShortFormat),
+            ProblemCases = deviceIssueCases,
             RelatedIssueCases = relatedIssueCases,
-            LOTOPermits = lotoPermits,
-            RelatedLOTOPermits = relatedLotoPermits,
-            DeviceCases = deviceCases,
-            RelatedCases = relatedCases,
-            CreateCaseTypes = createCaseTypes,
+            NonIssueCases = deviceCases,
+            RelatedNonIssueCases = relatedCases,
+            LotoCases = lotoPermits,
+            RelatedLotoCases = relatedLotoPermits,
+            NonLotoCases = deviceCases,
+            RelatedNonLotoCases = relatedCases,
         };
     }
 

@@ -145,7 +145,8 @@ public sealed partial class GetMyCasesModelAction : BaseHomeScreenAction, IDataA
             return caseModelResults;
         }
 
-        IQueryable<long> createdOrWatchedCaseIds = dc.GetCreatedOrWatchedSrIdsForUserId(currentUserId);
+        // Assigned cases are left out below, so only the created (or watched) ones of this set count.
+        IQueryable<long> createdOrWatchedCaseIds = dc.GetLotoMySrIdsForUserId(currentUserId, AppConstants.HomeScreenLotoCategoryMyCaseOwnershipMode);
 
         // Category ids go in chunks, so each query's IN list stays bounded by the number of SQL
         // parameters the provider allows.

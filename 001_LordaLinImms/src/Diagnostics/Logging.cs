@@ -22,5 +22,11 @@ namespace LordaLin.Imms.Diagnostics {
         /// A logger named after the runtime type of the caller (used as this.GetLogger()).
         /// </summary>
         public static ILogger GetLogger(this object source) => GetLogger(source.GetType());
+
+        /// <summary>
+        /// A log scope named after the calling method, ended when the returned handle is disposed.
+        /// </summary>
+        public static IDisposable? BeginMethodScope(this ILogger logger, [System.Runtime.CompilerServices.CallerMemberName] string method = "") =>
+            logger.BeginScope("{Method}", method);
     }
 }

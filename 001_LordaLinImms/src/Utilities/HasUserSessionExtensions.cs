@@ -1988,6 +1988,20 @@ public static class HasUserSessionExtensions
 		hasUserSession.UserSession.GetDataLoaderTypeContractSyncIds();
 
 	/// <summary>
+	/// Local ids of the session's contracts (<see cref="GetDataLoaderTypeContractSyncIds"/>) that are
+	/// enabled and Active.
+	/// </summary>
+	public static Task<HashSet<long>> GetActiveContractIdsAsync(this IHasUserSession hasUserSession, DbContext dc, CancellationToken ct = default)
+	{
+		var contractSyncIds = hasUserSession.GetDataLoaderTypeContractSyncIds().ToHashSet();
+		return dc.Set<Contract>()
+			.Where(contract => contract.SyncId.HasValue && contractSyncIds.Contains(contract.SyncId.Value)
+				&& !contract.Disabled && contract.Status == ContractStatus.Active)
+			.Select(contract => contract.Id)
+			.ToHashSetAsync(ct);
+	}
+
+	/// <summary>
 	/// Gets a <see cref="ISet{T}"/> of <see cref="Contract.SyncId"/>s from <see cref="GetDataLoaderTypeLoadModels"/> that apply to the
 	/// <see cref="DataLoaderType"/> provided.
 	/// </summary>

@@ -502,6 +502,50 @@ internal static class CaseCategoryAvailabilityQuery {
     }
 
     /// <summary>
+    /// Manually creatable categories of the given contracts that the user may use on one of them
+    /// and that fit the device type: a category linked to device types must list this type, and an
+    /// unlinked one fits any device, a device without a type included.
+    /// </summary>
+    public static IEnumerable<SRCategory> SRCategoryForUserAndDeviceType(
+            this DbContext dc,
+            User user,
+            IReadOnlySet<long> contractIds,
+            long? deviceTypeId) => dc.Set<SRCategory>()
+            .Include(it => it.Permission)
+            .Include(it => it.SrMachines)
+            .AsNoTrackingWithIdentityResolution()
+            .Where(it => it.CreatedManually
+                    && it.Type != null
+                    && it.Type != MaintenanceCategoryType.Pm
+                    && it.Type != MaintenanceCategoryType.Task
+                    && it.SrMachines.Any(link => link.ContractId.HasValue && contractIds.Contains(link.ContractId.Value))
+                    && (!dc.Set<SRCategoryDeviceType>().Any(link => link.CategoryId == it.Id && link.DeviceTypeId.HasValue)
+                            || dc.Set<SRCategoryDeviceType>().Any(link => link.CategoryId == it.Id && link.DeviceTypeId == deviceTypeId)))
+            .AsEnumerable()
+            .Where(category => contractIds.Any(contractId => IsManualCaseCategoryAvailableForContract(user, category, contractId)));
+
+    /// <summary>
+    /// The categories among categoryIds that have a type, keyed by id; an id without a typed
+    /// category has no entry.
+    /// </summary>
+    public static async Task<Dictionary<long, List<SRCategory>>> SRCategoriesWithType(
+            this DbContext dc,
+            IReadOnlyCollection<long> categoryIds,
+            CancellationToken ct) {
+        var categories = new List<SRCategory>();
+        foreach (var categoryIdChunk in categoryIds.ToHashSet().Chunk()) {
+            ct.ThrowIfCancellationRequested();
+
+            categories.AddRange(await dc.Set<SRCategory>()
+                .AsNoTrackingWithIdentityResolution()
+                .Where(it => categoryIdChunk.Contains(it.Id) && it.Type != null)
+                .ToListAsync(ct));
+        }
+
+        return categories.GroupBy(it => it.Id).ToDictionary(group => group.Key, group => group.ToList());
+    }
+
+    /// <summary>
     /// A category with no links survives only when the contract has no strict link to a selected
     /// type; one with links must cover every configured type, and an empty configuration rejects
     /// it.

@@ -30,6 +30,13 @@ public static class UserPermissionCaseExtensions
     public static bool CanCreateCase(this User user, long contractId) =>
         user.HasPermission(PermissionTypes.Case, PermissionMode.Create, contractId);
 
+    /// <summary>
+    /// An issue is a case reported on a device, so it needs case creation on one of the device's
+    /// active contracts; with no device there is nothing to report on.
+    /// </summary>
+    public static bool CanCreateIssue(this User user, Device? device) =>
+        device is not null && user.CanCreateCase(device.GetActiveContractIds());
+
     public static bool CanCreateCaseUpdate(this User user, SR @case)
     {
         ArgumentNullException.ThrowIfNull(@case);
