@@ -13,8 +13,7 @@ public sealed partial class GetCaseContainerContextAction(long caseId)
 		CancellationToken ct = default)
 	{
 		// Loads the case with its contract and category, state and contract looked up by id in the
-		// projection; yields null when no row matches caseId, and the later steps then dereference
-		// it without a check.
+		// projection; yields null when no row matches caseId, and null is then returned.
 		var @case = await dc.Set<SR>()
 			.AsNoTrackingWithIdentityResolution()
 			.Select(it => new
@@ -50,6 +49,10 @@ public sealed partial class GetCaseContainerContextAction(long caseId)
 			})
 			.FirstOrDefaultAsync(w => w.Case.Id == caseId, ct);
 
+		// A null result means the case no longer exists; the caller then closes its screen.
+		if (@case is null) return null;
+
+#if CASE_CONTAINER_COPY // other version: its SRLogicalState has CategoryId/Ordinal/PreviousLogicalStateId, and its SR has a 12-argument container constructor with WT lifecycles and a backlog entry; this data model has none of these (the #else part attaches the loaded parts to the case, as WorkTicketContainerViewModel does for a work ticket)
 		// Return entry logical states
 		var entryLogicalState = await dc
 			.Set<SRLogicalState>()
@@ -97,6 +100,18 @@ public sealed partial class GetCaseContainerContextAction(long caseId)
 			@case.Case,
 			MapSrBacklogEntry(@case.Case),
 			[.. wt_lifecycles.Select(it => it.Machine)]);
+#else
+		// The contract, category, state and devices are attached to the no-tracking copy of the
+		// case, and the category's machine links to the no-tracking category.
+		var result = @case.Case;
+		result.Contract = @case.Contract;
+		result.Category = @case.Category;
+		result.State = @case.State;
+		if (result.Category is not null)
+			result.Category.SrMachines = await GetSrStateMachineLinks(dc, result, ct);
+		result.Devices = await GetSrDevices(dc, result, ct);
+		return result;
+#endif
 	}
 
 	private static async Task<ICollection<SRStateMachineLink>> GetSrStateMachineLinks(

@@ -133,6 +133,7 @@ public sealed class GetCasePendingWorkDataAction(IFileManager fileManager) : Cas
     private static async Task<List<TaskModel>> GetPmTasksAsync(DbContext dc, User user, long caseId
         , CancellationToken ct)
     {
+#if RAILWAY_OPERATION_COPY // other version: this data model has no Operation, OperationStatus or ExecuteTransaction_CaseWorkPendingFilesAction (the #else part keeps the same status and permission filter without the operation step)
         // Only operations whose status is below cancelled count as active; their type ids filter
         // the preventive-maintenance tasks.
         var activeOperationIds = (await dc.Set<Operation>()
@@ -141,12 +142,20 @@ public sealed class GetCasePendingWorkDataAction(IFileManager fileManager) : Cas
             .ToArrayAsync(ct))
             .Select(it => it.TypeId)
             .ToHashSet();
+#endif
         var allPmTasks = await CaseQueries.GetActivePmTasksWithSelectedContractIdsAsync(dc, caseId, ct);
+#if RAILWAY_OPERATION_COPY
         // A task is kept only if its status can change and the user may update it under its active
         // contracts.
         var railwayTasks = ExecuteTransaction_CaseWorkPendingFilesAction.GetAvailablePmTasksFromList(activeOperationIds
                 , allPmTasks.Where(it => it.Task.CanChangeStatus && user.CanUpdatePmTask(it.Task, it.ActiveContractIds)).ToArray())
             .Select(it => it.Task.ToTaskModel(true)).ToList();
         return railwayTasks;
+#else
+        return allPmTasks
+            .Where(it => it.Task.CanChangeStatus && user.CanUpdatePmTask(it.Task, it.ActiveContractIds))
+            .Select(it => it.Task.ToTaskModel(true))
+            .ToList();
+#endif
     }
 }

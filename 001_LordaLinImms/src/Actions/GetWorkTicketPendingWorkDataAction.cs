@@ -62,8 +62,7 @@ public sealed class GetWorkTicketPendingWorkDataAction : WorkTicketAction, IData
         var tasks = availableFormTasks.Select(it => it.ToTaskModel())
             .ToList();
 
-        // Only when no form task is available does the list fall back to PM tasks taken from the
-        // signoff shifts.
+        // Only when no form task is available does the list fall back to the ticket's PM tasks.
         if (tasks.Count == 0) tasks = await GetPmTasksAsync(dc, user, workTicket.Id, ct);
 
         // Tasks reachable through disabled, non-undo transitions out of the current state are
@@ -112,11 +111,11 @@ public sealed class GetWorkTicketPendingWorkDataAction : WorkTicketAction, IData
     }
 
     /// <summary>
-    /// Returns the PM tasks referenced by the ticket's signoff shifts whose status can change and
-    /// which the user may update.
+    /// Returns the ticket's PM tasks whose status can change and which the user may update.
     /// </summary>
     private static async Task<List<TaskModel>> GetPmTasksAsync(DbContext dc, User user, long workTicketId, CancellationToken ct)
     {
+#if SIGNOFF_SHIFT_COPY // other version: this data model has no WTDocumentSignoffShift (signoff shifts, parameter signoffs); the #else part takes the PM tasks linked to the ticket through TaskWT and checks them as the case's pending work does
         var shifts = await dc.Set<WTDocumentSignoffShift>()
            .AsNoTracking()
            .Where(it => it.WtId == workTicketId)
@@ -151,5 +150,19 @@ public sealed class GetWorkTicketPendingWorkDataAction : WorkTicketAction, IData
             .ToList();
 
         return pmTasks;
+#else
+        var pmTasks = await dc.Set<PMTask>()
+            .Include(it => it.Sr!.State!.Logicals)
+            .Include(it => it.Device!.Contracts!).ThenInclude(it => it.Contract)
+            .Where(it => dc.Set<TaskWT>().Any(link => link.WtId == workTicketId && link.TaskId == it.Id))
+            .AsNoTrackingWithIdentityResolution()
+            .ToListAsync(ct);
+
+        // The permission check calls user methods, so it runs in memory.
+        return pmTasks
+            .Where(it => it.CanChangeStatus && user.CanUpdatePmTask(it, it.Device?.GetActiveContractIds() ?? []))
+            .Select(it => it.ToTaskModel())
+            .ToList();
+#endif
     }
 }

@@ -388,6 +388,30 @@ public static class CaseQueries
         });
     }
 
+    /// <summary>
+    /// The case's open PM tasks, each with its device's active contract ids (empty without a
+    /// device), which the PM task permission checks fall back to when the case has no contract.
+    /// </summary>
+    public static async Task<List<(PMTask Task, ISet<long> ActiveContractIds)>> GetActivePmTasksWithSelectedContractIdsAsync(
+        DbContext dc,
+        long caseId,
+        CancellationToken ct)
+    {
+        var pmTasks = await dc.Set<PMTask>()
+            .Include(it => it.Sr!.State!.Logicals)
+            .Include(it => it.Device!.Contracts!).ThenInclude(it => it.Contract)
+            .Include(it => it.CompletedBy)
+            .Where(it => it.SrId == caseId)
+            .AsNoTrackingWithIdentityResolution()
+            .ToListAsync(ct);
+
+        // Status is stored as text, so open tasks are picked in memory.
+        return pmTasks
+            .Where(it => it.Status.IsOpen())
+            .Select(it => (it, (ISet<long>)(it.Device?.GetActiveContractIds() ?? [])))
+            .ToList();
+    }
+
     // --- Cache key helpers ---
 
     private static string GetCaseCacheKey(long id) =>
