@@ -98,13 +98,14 @@ public sealed class GetAssetPendingWorkDataAction : BaseAction, IDataAction<ILis
         // Log start of execution
         this.logger.LogInformation("Executing {TypeName} ...", TypeName);
 
-        // This set is sent to the database as a parameter, so transitions whose machine belongs to
-        // any other contract drop out of the query; machine-less transitions still pass.
+        // The asset's enabled, Active contracts; the user's transition permissions are judged on
+        // these.
         var assetActiveContractIds = await GetAssetActiveContractIdsAsync(
             dc,
             AssetId,
             ct);
 
+#if ASSET_TRANSITION_TYPE_COPY // other version: this data model has no AssetTransitionType, no contract on the asset machine, and none of the transition/asset columns the query reads (CanEdit, TransitionType, SourceState/TargetState, CustomFieldMappings, CheckoutUserSyncId, Retired, States); the #else part takes the asset's machine transitions as DeviceAssetTransitionViewModel does
         // Get asset pending work filtered by transitions
         var transitions =
             from a in dc.Set<Asset>()
@@ -146,6 +147,22 @@ public sealed class GetAssetPendingWorkDataAction : BaseAction, IDataAction<ILis
 
         // Return the work
         return await transitions.Select(it => it.asmt).ToListAsync();
+#else
+        var asset = await dc.Set<Asset>()
+            .Include(it => it.Model!.Type!.Category)
+            .AsNoTracking()
+            .FirstOrDefaultAsync(it => it.Id == AssetId, ct);
+        var user = await UserQueries.GetUserForSyncIdContractsAsync(dc, UserId, assetActiveContractIds, ct);
+        if (asset?.StateId is null || user is null)
+        {
+            return [];
+        }
+
+        // Enabled, non-undo transitions out of the asset's current state, kept where the user may
+        // make them on the asset's active contracts.
+        var transitions = await GetTransitionsAsync(dc, asset.Model?.Type?.Category?.MachineId, asset.StateId, ct);
+        return transitions.Where(it => user.CanTransitAsset(it, assetActiveContractIds)).ToList();
+#endif
     }
 
     #endregion IDataAction
