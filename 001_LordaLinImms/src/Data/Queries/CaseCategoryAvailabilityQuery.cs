@@ -509,7 +509,7 @@ internal static class CaseCategoryAvailabilityQuery {
     public static IEnumerable<SRCategory> SRCategoryForUserAndDeviceType(
             this DbContext dc,
             User user,
-            IReadOnlySet<long> contractIds,
+            HashSet<long> contractIds,
             long? deviceTypeId) => dc.Set<SRCategory>()
             .Include(it => it.Permission)
             .Include(it => it.SrMachines)
