@@ -85,9 +85,9 @@ namespace LordaLin.Imms.Actions
             await PopulateCategoryDefaultBehaviorsAsync(dc, caseBasicModels, ct);
 
             var deviceNamesDictionary = await GetSrDeviceIssueListModelAsync(dc, caseBasicModels, ct);
-            var issueTypesDictionary = await ResolveIssueTypesDictionaryAsync(dc, caseBasicModels, ct);
+            var issueTypesDictionary = await GetDrawingCaseListModelsAction.ResolveIssueTypesDictionaryAsync(dc, caseBasicModels, ct);
             var assigneeNamesDictionary = await GetSrAssigneeListModelAsync(dc, caseBasicModels, ct);
-            var caseToTaskProgressDictionary = await FetchRecentActivityAsync(caseBasicModels, dc, ct);
+            var caseToTaskProgressDictionary = await ResolveTasksProgressDictionary(dc, caseBasicModels, ct);
 
             var instanceSetting = await dc.GetInstanceSettingAsync(ct);
             var fieldBehaviorModelsDictionary = await ResolveFieldBehaviorModelsDictionaryAsync(dc, caseBasicModels, instanceSetting, ct);

@@ -18,7 +18,7 @@ public sealed partial class GetCaseListModelsAction : IDataAction<CaseListDataMo
     /// category is neither PM nor Task, get no entry at all, so callers must treat a missing key as
     /// "no progress to show".
     /// </summary>
-    private async Task<Dictionary<long, (int completed, int total)?>> FetchRecentActivityAsync(CaseListQueryModel[] models, DataContext dc, CancellationToken ct)
+    internal static async Task<Dictionary<long, (int completed, int total)?>> ResolveTasksProgressDictionary(DataContext dc, CaseListQueryModel[] models, CancellationToken ct)
     {
         // Split the incoming SR IDs by category so PM and task activity are counted separately.
         var pmSrIds = new HashSet<long>(models.Length);

@@ -17,11 +17,11 @@ public sealed partial class GetCaseListModelsAction : IDataAction<CaseListDataMo
     /// </summary>
     public async Task<List<CaseCategoryListModel>> ProcessCaseCategoriesDataAsync(DataContext dc, User? currentUser = null, CancellationToken ct = default)
     {
-        if (Categories.Count == 0)
+        if (Categories is not { Count: > 0 })
         {
             // Only categories that appear in the case-count query are listed, so a category with
             // no matching cases at all never gets an entry.
-            HashSet<long> allCategoryIds = await (await GenerateCaseCountQueryAsync(dc, ct))
+            HashSet<long> allCategoryIds = await (await GetCaseListModelsAsync(dc, ct))
                 .GroupBy(m => m.Category.Id)
                 .Select(it => it.Key)
                 .ToHashSetAsync(ct);

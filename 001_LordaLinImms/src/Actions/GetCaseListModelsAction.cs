@@ -106,7 +106,7 @@ public sealed partial class GetCaseListModelsAction(
 
         // Same rule as the selected system ids: a temp table is only created when the ids span
         // more than one parameter chunk.
-        var productionCellSrIds = await GetProductionCellMatchingSrIdsAsync(dc, ct);
+        var productionCellSrIds = await EnsureProductionCellSrIdsAsync(dc, ct);
         await using var productionCellTempTableScope = productionCellSrIds is not null && SqliteParameterChunker.Chunk(productionCellSrIds, 0).Skip(1).Any()
             ? await dc.CreateTempTableScopeAsync("TempSelect_ProductionCellSrIds", productionCellSrIds, ct)
             : null;
@@ -137,7 +137,7 @@ public sealed partial class GetCaseListModelsAction(
             // zero.
             if (!pageable.IsPaged || Page == 0)
             {
-                dataModel.Categories = await SetupCategoriesAsync(dc, currentUser, ct);
+                dataModel.Categories = await ProcessCaseCategoriesDataAsync(dc, currentUser, ct);
                 logger.LogInformation("{TypeName} categories resolved. Elapsed: {Elapsed}", TypeName, StopwatchUtils.GetElapsedTime(stepStartTimestamp));
                 stepStartTimestamp = Stopwatch.GetTimestamp();
             }

@@ -39,9 +39,9 @@ public sealed class GetDeviceConnectionsModelAction : DeviceAction, IDataAction<
             .AsNoTrackingWithIdentityResolution();
         var records = await recordsQueryable.ToListAsync(ct);
 
-        // completeOnly is false so colours are requested for every linked device, not just
-        // complete ones; the map is keyed by device Id.
-        var deviceColorDescriptionMap = await GetColorsAndDescriptionsAsync(dc, records.Select(record => record.Connection).ToList(), completeOnly: false, ct: ct);
+        // Status updates are included so every linked device gets a colour, not just those with a
+        // completed task; the map is keyed by device Id.
+        var deviceColorDescriptionMap = await GetColorsAndDescriptionsAsync(dc, records.Select(record => record.Connection).ToList(), includeStatusUpdates: true, ct: ct);
 
         var result = records.Select(it =>
         {

@@ -136,7 +136,7 @@ public class GetDeviceListModelsAction : DeviceListAction, IDataAction<DeviceLis
             };
         }
 
-        IDictionary<long, (int Color, string Description)> deviceColorsAndDescriptions = await GetColorsAndDescriptionsAsync(dc, devices, includeInspectionDates: false, addNsInfoIcon: true, ct);
+        IDictionary<long, (int Color, string Description)> deviceColorsAndDescriptions = await GetColorsAndDescriptionsAsync(dc, devices, false, true, ct);
         logger.LogInformation("{TypeName} device color description map resolved. Elapsed: {Elapsed}", TypeName, StopwatchUtils.GetElapsedTime(stepWatchStartTimestamp));
         stepWatchStartTimestamp = Stopwatch.GetTimestamp();
 

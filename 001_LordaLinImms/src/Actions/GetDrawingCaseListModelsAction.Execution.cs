@@ -248,23 +248,28 @@ public sealed partial class GetDrawingCaseListModelsAction : IDataAction<CaseLis
         return dict;
     }
 
-    private static async Task<Dictionary<long, List<string>>> ResolveIssueTypesDictionaryAsync(
+    internal static async Task<Dictionary<long, List<string>>> ResolveIssueTypesDictionaryAsync(
         DataContext dc,
         CaseListQueryModel[] caseModels,
         CancellationToken ct)
     {
         var srIds = caseModels.Select(model => model.SrId).ToHashSet();
 
-        // A Disabled value of null counts as enabled here, unlike the plain bool test on
-        // DeviceIssue.
+        // The issue types of a case are the symptoms recorded on its enabled device issues.
         var query = dc.Set<DeviceIssue>()
             .Where(d => srIds.Contains(d.SrId) && !d.Disabled)
-            .Join( // JOIN DeviceTypeIssueType
-                dc.Set<DeviceTypeIssueType>()
-                    .Where(it => it.Disabled != true),
-                di => di.IssueTypeId,
-                it => it.Id,
-                (di, it) => new { di.SrId, it.Name }
+            .Join( // JOIN SRSymptom
+                dc.Set<SRSymptom>(),
+                di => (long?)di.Id,
+                s => s.DeviceIssueId,
+                (di, s) => new { di.SrId, s.SymptomId }
+            )
+            .Join( // JOIN Symptom
+                dc.Set<Symptom>()
+                    .Where(it => !it.Disabled),
+                x => x.SymptomId,
+                it => (long?)it.Id,
+                (x, it) => new { x.SrId, it.Name }
             );
 
         var models = await query.ToListAsync(ct);

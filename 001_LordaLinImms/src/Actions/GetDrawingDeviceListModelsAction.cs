@@ -240,7 +240,7 @@ public sealed partial class GetDrawingDeviceListModelsAction : DeviceListAction,
 
         var stepWatchStartTimestamp = System.Diagnostics.Stopwatch.GetTimestamp();
 
-        var deviceColorDescriptionMap = await GetColorsAndDescriptionsAsync(dc, devices, statusColor: true, typeOrSecurity: true, ct);
+        var deviceColorDescriptionMap = await GetColorsAndDescriptionsAsync(dc, devices, true, true, ct);
 
         logger.LogInformation("{TypeName} deviceColorDescriptionMap created. Elapsed: {Elapsed}", TypeName,
             Utilities.StopwatchUtils.GetElapsedTime(stepWatchStartTimestamp));
