@@ -529,6 +529,7 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 		if (allowedIds is not null && allowedIds.Count == 0)
 			return false;
 
+#if CASE_QUERY_COPY // other version: SR.SystemCategoryId/SystemStateId, Contract.AllowCaseCreation, GetBaseCaseQuery, FilterForUser and SrStateQueries are in no entity or query here; CaseCategoryAvailabilityQuery below answers the same question
 		var query = dc.GetBaseCaseQuery(contractIds)
 			.Where(it =>
 				it.SystemCategoryId != null &&
@@ -545,6 +546,10 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 			!ExcludedManualCaseCategoryIds.Contains(it.SystemCategoryId!.Value));
 
 		return await query.AnyAsync(ct);
+#else
+		return (await CaseCategoryAvailabilityQuery.GetAvailableManualCaseCategoryIdsAsync(
+			dc, user, contractIds, CategoryTypes, allowedIds?.ToHashSet(), ExcludedManualCaseCategoryIds.ToHashSet(), ct)).Count > 0;
+#endif
 	}
 
 	protected virtual EntityGrouping GetDefaultGrouping(User user)
@@ -591,7 +596,7 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 
 	protected override async Task<bool> RefreshIfParentSystemIsValidAsync(CancellationToken ct = default)
 	{
-		var result = await ReSelectSystemIfNeededAsync(ct);
+		var result = await base.RefreshIfParentSystemIsValidAsync(ct);
 
 		if (!ScreenParameter.DeviceContainer.IsValidSystem)
 			SystemIds.Clear();

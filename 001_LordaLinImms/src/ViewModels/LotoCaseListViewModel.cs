@@ -200,14 +200,13 @@ public partial class LotoCaseListViewModel
         foreach (var categoryChunk in categoryChunks)
         {
             var categories = await dc.SrCategories.AsNoTrackingWithIdentityResolution()
-                .Where(category => category.Deleted == null)
                 .Where(category => categoryChunk.Any(
                     categoryId => categoryId == category.Id))
                 .Select(category => new
                 {
                     category.Id,
                     category.Name,
-                    category.DisplayOrder
+                    category.Order
                 })
                 .ToListAsync(ct);
 
@@ -215,7 +214,7 @@ public partial class LotoCaseListViewModel
             {
                 // Keyed by id, so a category returned by more than one chunk appears once in the
                 // picker.
-                allCategories[category.Id] = (category.Name, category.DisplayOrder);
+                allCategories[category.Id] = (category.Name, category.Order);
             }
         }
 
@@ -245,6 +244,7 @@ public partial class LotoCaseListViewModel
             ct);
     }
 
+#if LOTO_ASSIGNEE_COPY // other version: CaseAccess, safety restrictions, case leaders and Deleted users are in no entity here; the base class's assignee picker serves this list
     protected override async Task<List<ItemPickerListViewModel.PickerItem>>
         GetAssigneePickerItemsAsync(
             DbContext dc,
@@ -306,6 +306,7 @@ public partial class LotoCaseListViewModel
             .Select(user => new ItemPickerListViewModel.PickerItem(user.Id, user.FullName))
             .ToList();
     }
+#endif
 
     public partial class Parameter : BaseCaseListParameter
     {

@@ -224,6 +224,60 @@ public static class CaseQueries
                 return [.. contracts.OrderBy(contract => contract.Name)];
             });
         }
+
+        /// <summary>
+        /// Picker items for the categories of the cases in the given contracts (all contracts when
+        /// none are given), narrowed by category type and the included and excluded category ids,
+        /// in category order.
+        /// </summary>
+        public async Task<List<ViewModels.ItemPickerListViewModel.PickerItem>> GetSrCategoriesForCaseListAsync(
+            ICollection<long> contractIds,
+            ICollection<MaintenanceCategoryType> categoryTypes,
+            ICollection<long> includedSrCategoryIds,
+            ICollection<long> excludedSrCategoryIds,
+            CancellationToken ct = default)
+        {
+            var categories = await dc.GetCaseListCategories(categoryTypes, includedSrCategoryIds, excludedSrCategoryIds)
+                .Where(category => dc.Set<SR>().Any(sr => sr.CategoryId == category.Id &&
+                    (contractIds == null || contractIds.Count == 0 || sr.ContractId.HasValue && contractIds.Contains(sr.ContractId.Value))))
+                .OrderBy(category => category.Order)
+                .Select(category => new { category.Id, category.Name })
+                .AsNoTracking()
+                .ToListAsync(ct);
+            return [.. categories.Select(category => new ViewModels.ItemPickerListViewModel.PickerItem(category.Id, category.Name, null))];
+        }
+
+        /// <summary>
+        /// The priorities of the cases in the given contracts (all contracts when none are given)
+        /// whose category passes the type and included and excluded id filters, by priority number.
+        /// </summary>
+        public Task<List<Priority>> GetPrioritiesForCaseListAsync(
+            ICollection<long> contractIds,
+            ICollection<MaintenanceCategoryType> categoryTypes,
+            ICollection<long> includedSrCategoryIds,
+            ICollection<long> excludedSrCategoryIds,
+            CancellationToken ct = default)
+        {
+            var categoryIds = dc.GetCaseListCategories(categoryTypes, includedSrCategoryIds, excludedSrCategoryIds).Select(category => category.Id);
+            return dc.Set<Priority>()
+                .Where(priority => dc.Set<SR>().Any(sr => sr.PriorityId == priority.Id &&
+                    sr.CategoryId.HasValue && categoryIds.Contains(sr.CategoryId.Value) &&
+                    (contractIds == null || contractIds.Count == 0 || sr.ContractId.HasValue && contractIds.Contains(sr.ContractId.Value))))
+                .OrderBy(priority => priority.PriorityNum)
+                .AsNoTracking()
+                .ToListAsync(ct);
+        }
+
+        private IQueryable<SRCategory> GetCaseListCategories(
+            ICollection<MaintenanceCategoryType> categoryTypes,
+            ICollection<long> includedSrCategoryIds,
+            ICollection<long> excludedSrCategoryIds)
+        {
+            return dc.Set<SRCategory>()
+                .Where(category => categoryTypes == null || categoryTypes.Count == 0 || category.Type.HasValue && categoryTypes.Contains(category.Type.Value))
+                .Where(category => includedSrCategoryIds == null || includedSrCategoryIds.Count == 0 || includedSrCategoryIds.Contains(category.Id))
+                .Where(category => excludedSrCategoryIds == null || excludedSrCategoryIds.Count == 0 || !excludedSrCategoryIds.Contains(category.Id));
+        }
     }
 
     extension(DataContext dc)
