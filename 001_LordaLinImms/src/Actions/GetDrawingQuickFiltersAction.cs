@@ -22,10 +22,10 @@ namespace LordaLin.Imms.Actions
         {
             var filters = new List<QuickFilterModel>();
 
-            // Only live attributes with a data type are loaded; deleted ones and those with no
-            // data type never become filters.
+            // Only attributes with a data type are loaded; those with no data type never become
+            // filters.
             var attributes = await dc.EavAttributes
-                .Where(it => it.Datatype != null && it.Deleted == null)
+                .Where(it => it.Datatype != null)
                 .ToListAsync(ct);
 
             // Grouping by data type lets each cluster fetch its devices in one query instead of
@@ -57,12 +57,10 @@ namespace LordaLin.Imms.Actions
                 var devicesById = await GetDevicesByAttribute(dc, attributeIds, ct);
                 foreach (var attribute in cluster)
                 {
-                    var model = new QuickFilterModel
+                    var model = new QuickFilterModel(attribute)
                     {
-                        Text = attribute.Name,
-                        Group = group,
+                        DeviceIds = devicesById.GetValueOrDefault(attribute.Id, []),
                     };
-                    PopulateModel(model, attribute, devicesById);
 
                     filters.Add(model);
                 }
@@ -70,6 +68,33 @@ namespace LordaLin.Imms.Actions
 
             // An empty list is returned when no attribute qualifies.
             return filters;
+        }
+
+        /// <summary>
+        /// Maps each of the given attributes, which share one data type, to the ids of the
+        /// action's devices that hold a value for it.
+        /// </summary>
+        private async Task<Dictionary<long, List<long>>> GetDevicesByAttribute(DataContext dc, long[] attributeIds, CancellationToken ct)
+        {
+            var attribute = await dc.Set<EavAttribute>().FirstAsync(it => it.Id == attributeIds[0], ct);
+            var values = GetDeviceAttributeQueryableFromDatatype(dc, attribute);
+            if (values is null)
+            {
+                return [];
+            }
+
+            var rows = await values
+                .Where(it => it.AttributeId.HasValue &&
+                             attributeIds.Contains(it.AttributeId.Value) &&
+                             it.DeviceId.HasValue &&
+                             DeviceIds.Contains(it.DeviceId.Value) &&
+                             it.Value != null)
+                .Select(it => new { AttributeId = it.AttributeId!.Value, DeviceId = it.DeviceId!.Value })
+                .Distinct()
+                .ToListAsync(ct);
+
+            return rows.GroupBy(it => it.AttributeId)
+                .ToDictionary(group => group.Key, group => group.Select(it => it.DeviceId).ToList());
         }
     }
 }
