@@ -276,7 +276,7 @@ public sealed class GetDrawingExportModelAction : IDataAction<DrawingExportModel
                     { 
                         FieldBehaviorModel = new SRFieldBehaviorListModel(@case.Category,
                             fieldBehaviorsByKey.GetValueOrDefault((@case.ContractId, @case.CategoryId, @case.StateId)),
-                            fieldBehaviorOverride: false)
+                            enableCategoryStateBehaviorsForNonProblemCategories: false)
                     })]
                 });
             }
@@ -447,7 +447,7 @@ public sealed class GetDrawingExportModelAction : IDataAction<DrawingExportModel
                         {
                             FieldBehaviorModel = new SRFieldBehaviorListModel(di.Sr?.Category,
                                 di.Sr is null ? null : fieldBehaviorsByKey.GetValueOrDefault((di.Sr!.ContractId, di.Sr!.CategoryId, di.Sr!.StateId)),
-                                fieldBehaviorOverride: false)
+                                enableCategoryStateBehaviorsForNonProblemCategories: false)
                         })]
                 });
             }
