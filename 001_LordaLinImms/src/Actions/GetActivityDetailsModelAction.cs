@@ -64,7 +64,7 @@ public class GetActivityDetailsModelAction : IDataAction<ActivityDetailsModel>
             var task = await GetTaskAsync(dc, activity.TaskId.Value, ct);
             var device = await task.GetDeviceAsync(dc, ct);
 
-            model.TaskModel = new EntityTaskListModel.Model(task, device, detailsVisible: false);
+            model.TaskModel = new EntityTaskListModel.Model(task, device, resolveTaskDate: false);
             // PMTask and DeviceTask are matched by runtime type. Any other ImmsTask subtype maps
             // to Unknown.
             model.RelatedObjectType = task switch
@@ -78,7 +78,7 @@ public class GetActivityDetailsModelAction : IDataAction<ActivityDetailsModel>
         {
             var workTicket = await WorkTicketQueries.GetWorkTicketAsync(dc, activity.WtId.Value, ct);
 
-            model.WorkTicketListModel = new WorkTicketListModel(workTicket, instanceSetting: null);
+            model.WorkTicketListModel = new WorkTicketListModel(workTicket, null);
             model.RelatedObjectType = ActivityRelatedObjectType.WorkTicket;
         }
         else if (activity.SrId != null)
@@ -87,12 +87,12 @@ public class GetActivityDetailsModelAction : IDataAction<ActivityDetailsModel>
             var instanceSetting = await InstanceSettingQueries.GetInstanceSettingAsync(dc, ct);
 
             // A case with no State is treated as closed.
-            model.CaseListModel = new CaseListModel(@case, isCaseOpen: @case.State?.IsOpen ?? false, timeZoneOffsetProvider: null, instanceSetting)
+            model.CaseListModel = new CaseListModel(@case, isOpen: @case.State?.IsOpen ?? false, timeZoneOffsetProvider: null, instanceSetting)
             {
                 FieldBehaviorModel = new SRFieldBehaviorListModel(
                     @case.Category,
                     SRCategoryStateFieldBehaviorQueries.GetSRCategoryStateFieldBehaviors(dc, @case),
-                    isRestrictedMode: false)
+                    enableCategoryStateBehaviorsForNonProblemCategories: false)
             };
             model.RelatedObjectType = ActivityRelatedObjectType.ServiceRequest;
         }

@@ -45,7 +45,7 @@ public class GetCaseAdditionalDetailsModelAction(long caseId) : IDataAction<Case
 
         var model = new CaseAdditionalDetailsModel
         {
-            FieldBehaviorModel = new SRFieldBehaviorListModel(sr.Category, SRCategoryStateFieldBehaviorQueries.GetSRCategoryStateFieldBehaviors(dc, sr), isReadOnly: false),
+            FieldBehaviorModel = new SRFieldBehaviorListModel(sr.Category, SRCategoryStateFieldBehaviorQueries.GetSRCategoryStateFieldBehaviors(dc, sr), enableCategoryStateBehaviorsForNonProblemCategories: false),
             Number = sr.Number,
         };
 

@@ -76,15 +76,15 @@ public abstract class WorkTicketUpdateServerAction<TServerAction, TSnapshot>
             new EntityUpdateSplitContext<WTUpdate>(
                 dc,
                 Logger,
-                ContainerDisplayLabel: "WT",
+                LogPrefix: "WT",
                 GetTemplateAction: GetTemplateAction,
                 CloneAction: Clone,
                 GetEntityUpdate: action => action?.EntityUpdate,
                 GetSnapshotEntityUpdate: GetSnapshotEntityUpdate,
                 StripSnapshotAction: StripSnapshotAction,
                 ResetActionIdentifiers: ResetActionIdentifiers,
-                SendAsync: (action, token) => SendPartialUpdateAsync(dc, client, action, token),
-                SplitActivities: true),
+                SendPartialUpdateAsync: (action, token) => SendPartialUpdateAsync(dc, client, action, token),
+                EnableSingleActivityRequests: true),
             exception,
             ct);
     }

@@ -163,6 +163,34 @@ internal static partial class EntityUpdateSplitHelper
         }
     }
 
+    // Sends the activities-only request; when the server rejects it and single requests are
+    // enabled, each activity is resent on its own so one bad activity does not block the others.
+    private static async Task SendActivitiesAsync<TAction>(
+        EntityUpdateSplitContext<TAction> context,
+        TAction action,
+        CancellationToken ct)
+        where TAction : class
+    {
+        try
+        {
+            await context.SendPartialUpdateAsync(action, ct);
+        }
+        catch (HttpStatusCodeException) when (context.EnableSingleActivityRequests)
+        {
+            foreach (Activity_DTO activity in context.GetEntityUpdate(action)?.Activities?.ToList() ?? [])
+            {
+                TAction? singleAction = PrepareClone(context, action);
+                ImmsEntityUpdate_DTO? singleUpdate = singleAction == null ? null : context.GetEntityUpdate(singleAction);
+                if (singleUpdate == null) continue;
+
+                singleUpdate.Activities = [activity];
+                BumpEffectiveTime(context, singleUpdate);
+
+                await ExecuteIgnoringFailure(context, () => SendSingleActivityAsync(context, singleAction, activity, null, ct), "single activity");
+            }
+        }
+    }
+
     // Attempts to send a single activity request, and moves it to the description if it fails.
     private static async Task SendSingleActivityAsync<TAction>(
         EntityUpdateSplitContext<TAction> context,
@@ -260,6 +288,41 @@ internal static partial class EntityUpdateSplitHelper
         CancellationToken ct)
     {
         return await FilterPendingResourceUsagesAsync<MiscellaneousUsage, MiscellaneousUsage_DTO>(dc, usages, ct);
+    }
+
+    private static async Task<ICollection<Activity_DTO>?> FilterPendingActivitiesAsync(
+        DataContext dc,
+        ICollection<Activity_DTO>? activities,
+        CancellationToken ct)
+    {
+        if (activities == null) return null;
+
+        // An activity counts as stored once its local row is synced; one without a local row is
+        // still pending.
+        List<string?> uuids = activities.Select(it => it.Uuid).Where(it => it != null).ToList();
+        HashSet<string?> synced = (await dc.Set<Activity>()
+            .Where(it => uuids.Contains(it.Uuid) && (it.SyncId != null || it.SyncStatus != DataSyncStatus.Default))
+            .Select(it => it.Uuid)
+            .ToListAsync(ct)).ToHashSet();
+        return activities.Where(it => it.Uuid == null || !synced.Contains(it.Uuid)).ToList();
+    }
+
+    private static async Task<ICollection<TDto>?> FilterPendingResourceUsagesAsync<TEntity, TDto>(
+        DataContext dc,
+        ICollection<TDto>? usages,
+        CancellationToken ct)
+        where TEntity : ResourceUsage
+        where TDto : ResourceUsage_DTO
+    {
+        if (usages == null) return null;
+
+        // Same rule as for activities: a usage whose local row is synced is left out.
+        List<string?> uuids = usages.Select(it => it.Uuid).Where(it => it != null).ToList();
+        HashSet<string?> synced = (await dc.Set<TEntity>()
+            .Where(it => uuids.Contains(it.Uuid) && (it.SyncId != null || it.SyncStatus != DataSyncStatus.Default))
+            .Select(it => it.Uuid)
+            .ToListAsync(ct)).ToHashSet();
+        return usages.Where(it => it.Uuid == null || !synced.Contains(it.Uuid)).ToList();
     }
 
     private static bool IsValidationError(HttpStatusCodeException exception)
