@@ -17,6 +17,127 @@ public class GetWorkActivityListModelAction : DeviceListAction, IDataAction<Work
 
     public bool AllowUnscopedAllDevices { get; init; }
 
+    /// <summary>
+    /// Lists the states that the scoped devices' machines reach, each followed by the task
+    /// templates its state links name for the devices' task sets, then the task templates that no
+    /// state covers. The counts are filled in later by GetWorkActivityListModelActivitiesAction.
+    /// </summary>
+    public async Task<WorkActivityListModel> Execute(DataContext dc, CancellationToken ct = default)
+    {
+        logger.LogInformation("Executing {TypeName} ...", TypeName);
+        var deviceIds = await GetScopeDeviceIdsAsync(dc, ct);
+        // An empty work package selection means no work package filter.
+        var workPackageIds = (DrawingModel?.SelectedWorkPackageIds ?? []).ToHashSet();
+        var activities = new List<WorkActivityListModel.WorkActivityModel>();
+
+        // States used as source or target by the machines' enabled, non-undo transitions.
+        var machines = await GetMachinesAsync(dc, await GetMachineIdsAsync(dc, deviceIds, ct), ct);
+        var states = machines
+            .SelectMany(it => it.Transitions.Where(t => t is { Disabled: false, Undo: false }))
+            .SelectMany(t => new[] { t.Source, t.Target })
+            .OfType<DeviceState>()
+            .DistinctBy(it => it.Id)
+            .OrderBy(it => it.Order ?? int.MaxValue)
+            .ThenBy(it => it.Name)
+            .ToList();
+
+        // The devices' tasks with the task set template of their set (null for ad hoc sets).
+        var taskRows = new List<(long? TaskSetTemplateId, long TaskTemplateId)>();
+        foreach (var filterChunk in GetSqliteSafeDeviceTaskFilterChunks(deviceIds, workPackageIds))
+        {
+            taskRows.AddRange((await dc.Set<DeviceTask>()
+                .Where(it => it.DeviceId.HasValue && filterChunk.deviceIds.Contains(it.DeviceId.Value) &&
+                             it.TaskTemplateId.HasValue &&
+                             (workPackageIds.Count == 0 || (it.SrId.HasValue && filterChunk.workPackageIds.Contains(it.SrId.Value))))
+                .Join(dc.Set<TaskSet>(), task => task.TaskSetId, taskSet => taskSet.Id,
+                      (task, taskSet) => new { taskSet.TaskSetTemplateId, TaskTemplateId = task.TaskTemplateId!.Value })
+                .Distinct()
+                .ToListAsync(ct)).Select(it => (it.TaskSetTemplateId, it.TaskTemplateId)));
+        }
+
+        var taskSetTemplateIds = taskRows.Where(it => it.TaskSetTemplateId.HasValue).Select(it => it.TaskSetTemplateId!.Value).ToHashSet();
+        var stateLinks = await dc.Set<TaskSetEntityStateLink>()
+            .Include(it => it.TaskTemplates)
+            .ThenInclude(it => it.TaskTemplate)
+            .Where(it => it.ScopeStateId.HasValue && it.TaskSetTemplateId.HasValue &&
+                         taskSetTemplateIds.Contains(it.TaskSetTemplateId.Value))
+            .AsNoTracking()
+            .ToListAsync(ct);
+
+        foreach (var state in states)
+        {
+            activities.Add(new WorkActivityListModel.WorkActivityModel
+            {
+                Id = state.Id,
+                WorkActivity = new WorkActivity(state.Id, 0, state.Name),
+                Name = state.Name ?? string.Empty,
+                StatusColor = state.Color
+            });
+
+            var stateTemplates = stateLinks
+                .Where(it => it.ScopeStateId == state.Id)
+                .SelectMany(it => it.TaskTemplates)
+                .Select(it => it.TaskTemplate)
+                .OfType<TaskTemplate>()
+                .DistinctBy(it => it.Id)
+                .OrderBy(it => it.OrderNum);
+            activities.AddRange(stateTemplates.Select(template => new WorkActivityListModel.WorkActivityModel
+            {
+                Id = template.Id,
+                WorkActivity = new WorkActivity(state.Id, template.Id, template.Name),
+                Name = template.Name ?? string.Empty,
+                StatusColor = template.Color ?? state.Color
+            }));
+        }
+
+        // Templates of templated sets that no state link names join those of ad hoc sets.
+        var linkedTemplateIds = stateLinks.SelectMany(it => it.TaskTemplates)
+            .Where(it => it.TaskTemplateId.HasValue).Select(it => it.TaskTemplateId!.Value).ToHashSet();
+        var unlinkedTemplateIds = taskRows
+            .Where(it => it.TaskSetTemplateId.HasValue && !linkedTemplateIds.Contains(it.TaskTemplateId))
+            .Select(it => it.TaskTemplateId).ToHashSet();
+        var unlinkedTemplates = await dc.Set<TaskTemplate>()
+            .Where(it => unlinkedTemplateIds.Contains(it.Id))
+            .Select(it => new TaskTemplateRecord { Id = it.Id, Name = it.Name, OrderNum = it.OrderNum, Color = it.Color })
+            .ToListAsync(ct);
+        var templates = await GetTaskTemplatesWithoutAnyState(dc, deviceIds, workPackageIds, unlinkedTemplates, ct);
+        activities.AddRange(templates.Select(template => new WorkActivityListModel.WorkActivityModel
+        {
+            Id = template.Id,
+            WorkActivity = new WorkActivity(0, template.Id, template.Name),
+            Name = template.Name,
+            StatusColor = template.Color ?? 0
+        }));
+
+        var model = new WorkActivityListModel
+        {
+            DeviceIds = deviceIds.ToList(),
+            WorkPackageIds = workPackageIds.ToList(),
+            WorkActivities = activities
+        };
+        model.SetWorkActivity(WorkActivity);
+        logger.LogInformation("{TypeName} completed with {Count} activities", TypeName, activities.Count);
+        return model;
+    }
+
+    /// <summary>
+    /// The devices the list is for: the given ids, else the selected devices, else the drawing's
+    /// devices, else the system device and its children, else every device when allowed.
+    /// </summary>
+    private async Task<HashSet<long>> GetScopeDeviceIdsAsync(DataContext dc, CancellationToken ct)
+    {
+        if (DeviceIds.Count > 0)
+            return DeviceIds.ToHashSet();
+        if (ObjectSelectionManager?.GetSelected(SelectedObjectType.Device) is { Count: > 0 } selected)
+            return selected;
+        if (DrawingModel?.Devices.Count > 0)
+            return DrawingModel.Devices.Select(it => it.Id).ToHashSet();
+        if (DeviceId > 0 && await GetDeviceAsync(dc, DeviceId, ct) is { } system)
+            return [system.Id, .. await GetChildDeviceIdsForParentAsync(dc, system, ct)];
+        return AllowUnscopedAllDevices ? (await dc.Set<Device>().Select(it => it.Id).ToListAsync(ct)).ToHashSet() : [];
+    }
+
+#if WORK_ACTIVITY_LIST_COPY // another version's list (drawing devices, work package views, fixed actions with icons); this version's entities and WorkActivity have none of them
     public async Task<WorkActivityListModel> Execute(DataContext dc, CancellationToken ct = default)
     {
         // Null or empty SelectedWorkPackageIds both mean no work package filter.
@@ -242,6 +363,8 @@ public class GetWorkActivityListModelAction : DeviceListAction, IDataAction<Work
             ]
         };
     }
+
+#endif
 
     public GetWorkActivityListModelAction() { }
 

@@ -300,16 +300,16 @@ public class GetWorkActivityListModelActivitiesAction : DeviceAction, IDataActio
             {
                 ct.ThrowIfCancellationRequested();
 
-                var chunkRows = await dc.Set<StateUpdate>()
-                    .Where(stateUpdate => deviceChunk.Contains(stateUpdate.DeviceId)
+                var chunkRows = await dc.Set<DeviceStateUpdateRecord>()
+                    .Where(stateUpdate => stateUpdate.DeviceId.HasValue && deviceChunk.Contains(stateUpdate.DeviceId.Value)
                                           && ((stateUpdate.StateId.HasValue
                                                && stateIdChunk.Contains(stateUpdate.StateId.Value))
-                                              || (stateUpdate.TransitionSourceId.HasValue
-                                                  && stateIdChunk.Contains(stateUpdate.TransitionSourceId.Value))))
+                                              || (stateUpdate.Transition!.SourceId.HasValue
+                                                  && stateIdChunk.Contains(stateUpdate.Transition.SourceId.Value))))
                     .Select(stateUpdate => new StateUpdateRow(
-                        stateUpdate.DeviceId,
+                        stateUpdate.DeviceId!.Value,
                         stateUpdate.StateId,
-                        stateUpdate.TransitionSourceId))
+                        stateUpdate.Transition!.SourceId))
                     .ToListAsync(ct);
 
                 rows.UnionWith(chunkRows);
