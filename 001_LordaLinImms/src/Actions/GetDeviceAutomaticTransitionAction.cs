@@ -101,7 +101,7 @@ public class GetDeviceAutomaticTransitionAction : DeviceTaskAction, IDataAction<
 
         // Requirements for device tasks are left out here; open tasks are checked later, only for
         // the one chosen target.
-        var userPermittedTransitions = (await GetTransitionsAsync(dc, device, includeDeviceTaskRequirements: false, ct))
+        var userPermittedTransitions = (await GetTransitionsAsync(dc, device, ct: ct))
             .Where(it => user.CanTransitDevice(it, activeContractIds) && taskStates.Any(taskState => taskState.Id == it.TargetId))
             .ToArray();
 

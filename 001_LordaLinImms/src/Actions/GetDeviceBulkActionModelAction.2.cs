@@ -87,14 +87,15 @@ namespace LordaLin.Imms.Actions
 
 			//CV#02330 Include set of Task Set Templates
 			var _deviceTaskRuleValidatedTaskSetTemplateIds = taskSetTemplates
-				.Where(it => it.CountScopedLambda(device, contractIds: deviceContractIds) > 0)
+				.Where(it => IsInDeviceContracts(it, deviceContractIds) && HasActiveTaskRules(it, device, deviceTaskSetTemplateIds,
+					taskRuleDeviceTypeTaskSetTemplatesByTaskSetTemplateId, taskRuleDeviceTaskSetTemplatesByTaskSetTemplateId))
 					.GetIds().ToHashSet();
 
 			var _availableTaskTemplateLinks =
 				new HashSet<TaskSetEntityStateTaskTemplateLink>(
 					deviceTaskTemplateIds
 						.SelectMany(_taskTemplateId => linksByTaskTemplateId[_taskTemplateId])
-						.Where(tstt => tstt.TaskSetEntityState.CountScopedLambda(device, contractIds: deviceContractIds) > 0));
+						.Where(tstt => IsOptionalValidatedLink(tstt, _deviceTaskRuleValidatedTaskSetTemplateIds)));
 
 			var _deviceExistingTaskTemplateIds = _deviceTasks
 											 .Select(it => it.TaskTemplate.Id).ToHashSet();
@@ -118,11 +119,11 @@ namespace LordaLin.Imms.Actions
 										?? Array.Empty<DeviceTypeAttribute>())
 										.Select(it => it.Attribute.Id).ToHashSet();
 
-			// Available templates are the non-optional templates of the device type (Optional null
-			// counts as not optional) plus the templates of the remaining optional links.
+			// Available templates are the non-optional templates of the device type (a template with
+			// no optional link counts as not optional) plus the templates of the remaining optional links.
 			var _deviceAvailableTaskTemplates
 				= new HashSet<DeviceTaskTemplate>(_taskTemplates
-							.Where(it => it.Optional == null || it.Optional == false)
+							.Where(it => !linksByTaskTemplateId[it.Id].Any(link => link.Optional))
 							.Union(_availableTaskTemplateLinks.Select(it => it.TaskTemplate).OfType<DeviceTaskTemplate>()));
 
 			deviceAvailableTaskTemplateDictionary[device.Id] = _deviceAvailableTaskTemplates;
@@ -148,14 +149,14 @@ namespace LordaLin.Imms.Actions
 				transitionNamesWithIncompleteTask.UnionWith(_deviceMachineTransitions.Where(it => taskStateIds.Contains(it.Target.Id))
 															.Select(it => it.Name));
 
-				// Form macro attributes and includes without an attribute are skipped. A missing
+				// Includes without an attribute are skipped. A missing
 				// Behavior becomes the enum default. ToDictionary throws if the same attribute is
 				// included twice.
 				var templateAttributeIdDictionary =
 					(taskTemplate.EavIncludes
 															?? Enumerable.Empty<TaskTemplateEavInclude>()).Where(it => it.Attribute != null)
 																	.Select(it => new { attribute = it.Attribute, behavior = it.Behavior.GetValueOrDefault() })
-														.Where(it => it.attribute.IsFormMacro == false).ToDictionary(it => it.attribute, it => it.behavior);
+														.ToDictionary(it => it.attribute, it => it.behavior);
 
 				_taskTemplateAttributeIdDictionary[taskTemplate.Id] = templateAttributeIdDictionary.Keys.GetIds()
 						.ToHashSet();

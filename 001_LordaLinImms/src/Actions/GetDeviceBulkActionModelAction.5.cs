@@ -100,8 +100,8 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction, IDataAc
     }
 
     /// <summary>
-    /// Loads the uncompleted tasks on the chosen devices whose instruction completes into one of
-    /// the given state names. The cache key is built from the device ids only, so a call with other
+    /// Loads the open tasks on the chosen devices whose form has a category named after one of
+    /// the given transition names. The cache key is built from the device ids only, so a call with other
     /// transition names for the same devices gets the first cached result.
     /// </summary>
     private Task<List<Data.Entities.PMTask>> GetIncompletePmTasksAsync(DbContext dc, ICollection<string?> transitionNames, CancellationToken ct) =>
@@ -114,18 +114,11 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction, IDataAc
                     {
                         ct.ThrowIfCancellationRequested();
                         pmTasks.AddRange(await dc.Set<Data.Entities.PMTask>()
-                                                    .Where(it => it.CompletionDate == null && it.Instruction != null &&
-                                                                    it.Instruction.CompleteState != null &&
-                                                                    it.Instruction.CompleteState.Name != null &&
-                                                                    transitionNames.Contains(it.Instruction.CompleteState.Name) &&
-                                                                    it.AssetId.HasValue &&
-                                                                    deviceIdChunk.Contains(it.AssetId.Value))
-                                                    .Include(it => it.Instruction)
-                                                    .Include(it => it.Instruction!.CompleteState)
-                                                    .Include(it => it.Instruction!.CheckDefinitionVersion)
-                                                        .ThenInclude(it => it!.TaskTemplate)
-                                                        .ThenInclude(it => it!.TaskSetLinks.Where(it => it.DeletionDate == null).OrderBy(it => it.TaskOrder))
-                                                        .ThenInclude(it => it.Preconditions)
+                                                    .Include(it => it.Form.Categories).ThenInclude(it => it.Category)
+                                                    .Where(it => it.DeviceId.HasValue &&
+                                                                    deviceIdChunk.Contains(it.DeviceId.Value) &&
+                                                                    it.Form.Categories.Any(categoryLink => transitionNames.Contains(categoryLink.Category.Name)))
+                                                    .GetOpenTasks()
                                                     .AsNoTracking()
                                                     .ToListAsync(ct));
                     }
@@ -133,8 +126,8 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction, IDataAc
                 });
 
     /// <summary>
-    /// Loads the type attributes of the given device types, with the read and update permissions of
-    /// every attribute in each state's three attribute groups.
+    /// Loads the type attributes of the given device types, with each attribute's contracts and its
+    /// read and update permissions.
     /// </summary>
     private Task<List<DeviceTypeAttribute>> GetTypeAttributesAsync(DbContext dc, ICollection<long> typeIds, CancellationToken ct) =>
         LordaLin.Imms.Utilities.SessionMemoryCache.Default
@@ -147,18 +140,9 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction, IDataAc
                         ct.ThrowIfCancellationRequested();
                         typeAttributes.AddRange(await dc.Set<DeviceTypeAttribute>()
                                                             .Where(it => it.DeviceTypeId.HasValue && typeIdChunk.Contains(it.DeviceTypeId.Value))
-                                                            .Include(it => it.State.SingleAttributeGroup.SingleAttribute!.ReadPermission)
-                                                            .Include(it => it.State.SingleAttributeGroup.SingleAttribute!.UpdatePermission)
-                                                            .Include(it => it.State.SingleAttributeGroup.RangeAttribute!.ReadPermission)
-                                                            .Include(it => it.State.SingleAttributeGroup.RangeAttribute!.UpdatePermission)
-                                                            .Include(it => it.State.DependencyAttributeGroup.SingleAttribute!.ReadPermission)
-                                                            .Include(it => it.State.DependencyAttributeGroup.SingleAttribute!.UpdatePermission)
-                                                            .Include(it => it.State.DependencyAttributeGroup.RangeAttribute!.ReadPermission)
-                                                            .Include(it => it.State.DependencyAttributeGroup.RangeAttribute!.UpdatePermission)
-                                                            .Include(it => it.State.ToStateAttributeGroup.SingleAttribute!.ReadPermission)
-                                                            .Include(it => it.State.ToStateAttributeGroup.SingleAttribute!.UpdatePermission)
-                                                            .Include(it => it.State.ToStateAttributeGroup.RangeAttribute!.ReadPermission)
-                                                            .Include(it => it.State.ToStateAttributeGroup.RangeAttribute!.UpdatePermission)
+                                                            .Include(it => it.Attribute.Contracts).ThenInclude(it => it.Contract)
+                                                            .Include(it => it.Attribute.ReadPermission)
+                                                            .Include(it => it.Attribute.UpdatePermission)
                                                             .AsNoTrackingWithIdentityResolution()
                                                             .ToListAsync(ct));
                     }

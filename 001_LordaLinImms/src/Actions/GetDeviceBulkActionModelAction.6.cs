@@ -31,6 +31,16 @@ public sealed partial class GetDeviceBulkActionModelAction: BaseAction, IDataAct
             FormType = taskTemplateFormTypeDictionary.GetValueOrDefault(it.Id),
         };
 
+    /// <summary>
+    /// Templates known only as references (without their full record) are not offered.
+    /// </summary>
+    private static bool IsValidTaskTemplate(DeviceTaskTemplate it) => it.HasFullRecordData();
+
+    /// <summary>
+    /// A task without its template cannot be matched to one, so it is left out.
+    /// </summary>
+    private static bool IsValidTask(DeviceTask it) => it.TaskTemplate != null;
+
     private static bool IsInDeviceContracts(DeviceTaskTemplate it, HashSet<long> deviceContractIds) => deviceContractIds.Contains(it.Contract.Id);
 
     private static bool IsInDeviceContracts(DeviceTaskSetTemplate it, HashSet<long> deviceContractIds) => deviceContractIds.Contains(it.Contract.Id);

@@ -165,7 +165,7 @@ public sealed partial class GetDeviceBulkActionModelAction(
             it.Attribute,
             behavior = GetEntityCustomFieldsAction<DeviceCustomFieldsEntity>.Behavior(
                 it, device.State, null, typeStateBehaviorIndex)
-        }).Where(it => it.behavior is FieldBehavior.Editable or FieldBehavior.Required)
+        }).Where(it => it.behavior is FieldBehavior.Optional or FieldBehavior.Required)
             .ToDictionary(it => it.Attribute, it => it.behavior);
 
         deviceAttributeIdDictionary[device.Id] =
@@ -220,7 +220,7 @@ public sealed partial class GetDeviceBulkActionModelAction(
                         it.Attribute,
                         behavior = GetEntityCustomFieldsAction<DeviceCustomFieldsEntity>.Behavior(
                             it, device.State, transition.Target, typeStateBehaviorIndex)
-                    }).Where(it => it.behavior is FieldBehavior.Editable or FieldBehavior.Required)
+                    }).Where(it => it.behavior is FieldBehavior.Optional or FieldBehavior.Required)
                         .ToDictionary(it => it.Attribute, it => it.behavior);
 
                 transitionAttributeDictionary[transition.Id] =

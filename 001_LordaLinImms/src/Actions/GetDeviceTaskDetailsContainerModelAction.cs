@@ -154,16 +154,19 @@ public class GetDeviceTaskDetailsContainerModelAction(
         long? deviceTypeId,
         CancellationToken ct)
     {
-        // Categories are loaded once for the user's selected contract and then looked up per
-        // contract; contracts absent from the result are dropped before indexing, which avoids a
-        // missing-key exception.
-        var allowedForServiceRecordTask = await dc.SRCategories()
-            .GetSRCategoriesForDeviceTasksAsync(user.SelectedContractId, ct);
+        // As the PM task container does: a contract counts when the user holds case rights on it
+        // and at least one manual case category is available there for the device type.
+        var createCaseContractIds = new HashSet<long>();
+        foreach (var contractId in contractIds)
+        {
+            if (user.CanCreateCase(contractId) &&
+                (await CaseCategoryAvailabilityQuery.GetAvailableManualCaseCategoriesAsync(dc, user, contractId, [deviceTypeId], ct)).Count != 0)
+            {
+                createCaseContractIds.Add(contractId);
+            }
+        }
 
-        return contractIds
-            .Where(contractId => allowedForServiceRecordTask.ContainsKey(contractId))
-            .Where(contractId => allowedForServiceRecordTask[contractId].HasAccessibleCategory(user, deviceTypeId))
-            .ToHashSet();
+        return createCaseContractIds;
     }
 
     private static Task<string> GetCreateCaseButtonTitleAsync(

@@ -311,7 +311,7 @@ public sealed class GetEntityCustomFieldsAction<TEntity> : IDataAction<EntityCus
 		EntityState? state,
 		EntityState? targetState,
 		IReadOnlyDictionary<(long AssociationId, long StateId), FieldBehavior?> typeStateBehaviorIndex,
-		bool customFieldHasValues) =>
+		bool customFieldHasValues = false) =>
 		BehaviorCore(typeAttribute, state, targetState, typeStateBehaviorIndex, null, customFieldHasValues);
 
 	public static IReadOnlyDictionary<(long AssociationId, long StateId), FieldBehavior?> BuildTypeStateBehaviorIndex(
@@ -356,17 +356,17 @@ public sealed class GetEntityCustomFieldsAction<TEntity> : IDataAction<EntityCus
 		{
 			// Every returned behavior passes through ModifyBehavior with the same flag, so all
 			// branches stay consistent with one another.
-			return defaultBehavior.ModifyBehavior(hasConditionalUpstreamField: true);
+			return defaultBehavior.ModifyBehavior(isEditable: true);
 		}
 
 		// Determine behavior in transitions
-		var behavior = defaultBehavior.ModifyBehavior(hasConditionalUpstreamField: true);
+		var behavior = defaultBehavior.ModifyBehavior(isEditable: true);
 		if (targetState == null)
 		{
 			// Determine behavior in states if source state is given
 			if (state != null)
 			{
-				behavior = GetTypeStateBehavior(typeAttribute, state.Id, typeStateBehaviorIndex, typeStateBehaviors).ModifyBehavior(hasConditionalUpstreamField: true);
+				behavior = GetTypeStateBehavior(typeAttribute, state.Id, typeStateBehaviorIndex, typeStateBehaviors).ModifyBehavior(isEditable: true);
 			}
 		}
 		else
@@ -377,12 +377,12 @@ public sealed class GetEntityCustomFieldsAction<TEntity> : IDataAction<EntityCus
 			// weighs the source behavior, the target behavior and whether the field already holds
 			// a value.
 			behavior = state == null ?
-				desiredTargetBehavior.ModifyBehavior(hasConditionalUpstreamField: true) :
+				desiredTargetBehavior.ModifyBehavior(isEditable: true) :
 				EavStateBasedBehaviorResolver.Resolve(
 					GetTypeStateBehavior(typeAttribute, state.Id, typeStateBehaviorIndex, typeStateBehaviors),
 					desiredTargetBehavior,
 					customFieldHasValues)
-					.ModifyBehavior(hasConditionalUpstreamField: true);
+					.ModifyBehavior(isEditable: true);
 		}
 
 		return behavior;

@@ -314,10 +314,10 @@ public sealed class GetTorqueManagementTaskDetailsAction(
             it => (it.AssociationId!.Value, it.StateId!.Value),
             it => it.Behavior);
 
-        // The value is editable only if every association in the pair resolves to Visible or
-        // ReadOnly for the device's current state.
+        // The value is editable only if every association in the pair resolves to a shown behavior
+        // (Optional, Required or ReadOnly) for the device's current state.
         return pairTypeAttributes.All(it => GetEntityCustomFieldsAction<DeviceCustomFieldsEntity>
-            .Behavior(it, device.State, null, stateBehaviorIndex) is FieldBehavior.Visible or FieldBehavior.ReadOnly);
+            .Behavior(it, device.State, null, stateBehaviorIndex) is FieldBehavior.Optional or FieldBehavior.Required or FieldBehavior.ReadOnly);
     }
 
     private static async Task<IReadOnlyList<string>> LoadUnitChoicesAsync(

@@ -42,7 +42,8 @@ namespace LordaLin.Imms.Client;
         [EnumMember(Value = "REQUIRED")] Required,
         [EnumMember(Value = "READ_ONLY")] ReadOnly,
         [EnumMember(Value = "HIDDEN")] Hidden,
-        [EnumMember(Value = "INHERITED")] Inherited
+        [EnumMember(Value = "INHERITED")] Inherited,
+        [EnumMember(Value = "STATE_BASED")] StateBased
     }
 
     public enum FloatFormat
