@@ -58,6 +58,38 @@ public sealed partial class GetDeviceDetailsBackgroundRefreshCandidatesAction : 
             }), MaxCount);
     }
 
+    /// <summary>
+    /// Components are the enabled devices below this device's path; connections are the enabled
+    /// providers of the enabled links that touch this device, as the connections list shows them.
+    /// Only devices with a SyncId can be refreshed from the server.
+    /// </summary>
+    private IQueryable<DeviceDetailsBackgroundRefreshCandidate> BuildQuery(DataContext dc)
+    {
+        IQueryable<Device> devices;
+        if (Target == DeviceDetailsBackgroundRefreshTarget.Components)
+        {
+            var componentPathPrefixes = dc.Set<Device>()
+                .Where(it => it.Id == DeviceId)
+                .Select(it => it.MaterializedPath.Path + "/");
+            devices = dc.Set<Device>()
+                .Where(it => componentPathPrefixes.Any(prefix => it.MaterializedPath.Path.StartsWith(prefix)));
+        }
+        else
+        {
+            var providerIds = dc.Set<DeviceLink>()
+                .Where(it => !it.Disabled && it.ProviderId.HasValue && (it.FromId == (long?)DeviceId || it.ToId == (long?)DeviceId))
+                .Select(it => it.ProviderId);
+            devices = dc.Set<Device>().Where(it => providerIds.Contains((long?)it.Id));
+        }
+
+        return devices
+            .Where(it => !it.Disabled && it.SyncId.HasValue)
+            .Select(it => new DeviceDetailsBackgroundRefreshCandidate(
+                it.Id,
+                it.SyncId!.Value,
+                dc.Set<ImmsTask>().GetOpenTasks().Any(task => task.DeviceId == it.Id)));
+    }
+
     private Task<bool> IsSystemDeviceAsync(DataContext dc, CancellationToken ct)
     {
         return dc.Set<Device>()

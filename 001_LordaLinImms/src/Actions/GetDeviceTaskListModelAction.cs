@@ -87,6 +87,11 @@ public class GetDeviceTaskListModelAction : DeviceAction, IDataAction<TaskListDa
     public HashSet<long> SystemIds { get; init; }
 
     /// <summary>
+    /// Gives each row the action that toggles its selection for a bulk update.
+    /// </summary>
+    public Func<long, Action> GetSelectionToggleAction { get; init; }
+
+    /// <summary>
     /// Search query to filter displayed device tasks by.
     /// </summary>
     public string SearchQuery { get; init; }
@@ -261,7 +266,8 @@ public class GetDeviceTaskListModelAction : DeviceAction, IDataAction<TaskListDa
                 DeviceDisplayName = r.Device.DisplayName,
                 DeviceName = r.Device.Name,
                 DeviceTypeName = r.DeviceType.Name,
-                TemplateName = r.DeviceTaskTemplate.Name
+                TemplateName = r.DeviceTaskTemplate.Name,
+                OnSelected = GetSelectionToggleAction(r.DeviceTask.Id)
             };
         }
 

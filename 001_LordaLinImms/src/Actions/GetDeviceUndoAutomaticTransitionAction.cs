@@ -137,7 +137,7 @@ public class GetDeviceUndoAutomaticTransitionAction: DeviceTaskAction, IDataActi
 		// ─────────────────────────────────────────────────────
 		// H. Determine if the transition caused this task to be created
 		// ─────────────────────────────────────────────────────
-		var allDeviceTasks = await GetDeviceTasksAsync(dc, device.Id, taskTemplateIds, taskSetTemplateIds, acknowledgedTasks:false, ct);
+		var allDeviceTasks = await GetDeviceTasksAsync(dc, device.Id, taskTemplateIds, taskSetTemplateIds, false, ct);
 
 		// Filter tasks that are incomplete and require a specific state
 		var tasksRequiringState = allDeviceTasks

@@ -187,7 +187,7 @@ public sealed class GetDeviceWorkflowModelAction : DeviceAction, IDataAction<Bas
             workflowModels.Insert(0, new()
             {
                 Activity = OtherTasks,
-                Tasks = [.. otherDeviceTasks.Select(deviceTask => deviceTask.ToTaskModel(includeNewValues: true))]
+                Tasks = [.. otherDeviceTasks.Select(deviceTask => deviceTask.ToTaskModel())]
             });
         }
 

@@ -235,7 +235,7 @@ public sealed class GetEntityCustomFieldsAction<TEntity> : IDataAction<EntityCus
 	{
 
 		var typeAttributeModel = typeAttribute.ToCustomFieldTypeAttributeModel(
-			inherited: typeAttribute.Behavior != FieldBehavior.Inherited
+			isEditable: typeAttribute.Behavior != FieldBehavior.Inherited
 		);
 
 		var values = customFieldValues.CustomFieldValues(typeAttribute.Attribute, FileManager);

@@ -264,14 +264,14 @@ public sealed class GetTorqueManagementTaskDetailsAction(
             rows.Add(new TorqueManagementTaskDetailsRow(
                 AppResources.ExpectedValue,
                 AppResources.NotIdentified,
-                isAccent: true));
+                IsExpectedValue: true));
             return (string.Empty, Array.Empty<ExpectedTorqueEntry>(), entryPrefix, entryValueAttribute, entryUnitsAttribute);
         }
 
         rows.Add(new TorqueManagementTaskDetailsRow(
             AppResources.ExpectedValue,
             string.Join(", ", valueParts),
-            isAccent: true));
+            IsExpectedValue: true));
         return (expectedTorqueUnit, entries, entryPrefix, entryValueAttribute, entryUnitsAttribute);
     }
 
@@ -383,7 +383,7 @@ public sealed class GetTorqueManagementTaskDetailsAction(
         rows.Add(new TorqueManagementTaskDetailsRow(
             AppResources.RecordedValue,
             displayValue,
-            isStrong: true));
+            IsRecordedValue: true));
     }
 
     /// <summary>

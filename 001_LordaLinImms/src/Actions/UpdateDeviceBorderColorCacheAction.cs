@@ -21,7 +21,7 @@ namespace LordaLin.Imms.Actions
 		{
 			// Ids of devices still stored; a cached id outside this set belongs to a removed
 			// device.
-			var allCacheDeviceIds = await dc.LogDevices.Select(it => it.Id).ToHashSetAsync(ct);
+			var allCacheDeviceIds = await dc.Devices.Select(it => it.Id).ToHashSetAsync(ct);
 			var cacheDeviceIds = await deviceBorderColorCacheManager.GetPopulatedDeviceIdsAsync(ct);
 			// Sorted so resets run in a stable id order. Devices still stored keep their cached
 			// colours.

@@ -106,6 +106,14 @@ public interface IDeviceBorderColorCacheManager
     /// </summary>
     Task ParseAndCacheDeviceBorderColorsAsync(HashSet<long> deviceSyncIds, CancellationToken ct);
     Task UpdateCacheAsync(long? deviceId, CancellationToken ct);
+    /// <summary>
+    /// Ids of the devices that hold a cached border colour.
+    /// </summary>
+    Task<HashSet<long>> GetPopulatedDeviceIdsAsync(CancellationToken ct);
+    /// <summary>
+    /// Drops the cached border colour of one device.
+    /// </summary>
+    void ResetDeviceCache(long deviceId);
 }
 
 public interface IDeviceBulkActionManager

@@ -72,6 +72,29 @@ public sealed class DeviceBorderColorCacheManager(IDataActionExecutor dataAction
     }
 
     /// <summary>
+    /// Gets the ids of the devices that have a cached border color row.
+    /// </summary>
+    /// <param name="ct">The cancellation token.</param>
+    /// <returns>The distinct device ids found in the cache.</returns>
+    public Task<HashSet<long>> GetPopulatedDeviceIdsAsync(CancellationToken ct) =>
+        dataActionExecutor.Run(
+            (dc, ct) => dc.Set<DeviceBorderColor>()
+                .Where(it => it.DeviceId != null)
+                .Select(it => it.DeviceId!.Value)
+                .ToHashSetAsync(ct),
+            ct);
+
+    /// <summary>
+    /// Deletes the cached border color rows of one device. Waits for the delete, as callers use
+    /// it between other cache steps.
+    /// </summary>
+    /// <param name="deviceId">The device ID whose cached color is removed.</param>
+    public void ResetDeviceCache(long deviceId) =>
+        dataActionExecutor.Run(
+            (dc, ct) => dc.Set<DeviceBorderColor>().Where(it => it.DeviceId == deviceId).ExecuteDeleteWithBackoffAsync(ct))
+            .GetAwaiter().GetResult();
+
+    /// <summary>
     /// Internal device task border color data structure used for efficient caching operations.
     /// </summary>
     private sealed record DeviceTaskBorderColorData(

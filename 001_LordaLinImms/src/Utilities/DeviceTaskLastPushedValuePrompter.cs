@@ -140,17 +140,13 @@ internal sealed class DeviceTaskLastPushedValuePrompter
 
         try
         {
-            Task<MessageViewModel?> showTask = messagePresenter.ShowMessageAsync(new MessageRequest(
-                Id: Guid.NewGuid(),
-                Title: "Set Torque Value",
-                Text: $"Expected torque: {request.Key.TaskValue} {request.Key.TaskUnit}\nActual torque: {request.Key.RecordedValue} {request.Key.RecordedUnit}\nTighten the fastener to the recorded/pushed actual torque, then complete the push.",
-                ButtonConfiguration: MessageButtonConfiguration.OkCancel,
-                DefaultResult: true,
-                PreventClosingUntilResult: true,
-                IsCritical: true,
-                IsCancelable: true,
-                ShowInTray: true,
-                Context: "device_task.last_pushed_value"));
+            // OK/Cancel, with OK as the preferred answer.
+            Task<MessageViewModel?> showTask = messagePresenter.Present(
+                "Set Torque Value",
+                $"Expected torque: {request.Key.TaskValue} {request.Key.TaskUnit}\nActual torque: {request.Key.RecordedValue} {request.Key.RecordedUnit}\nTighten the fastener to the recorded/pushed actual torque, then complete the push.",
+                hasConfirmButton: true,
+                isConfirmButtonDestructiveStyle: false,
+                isConfirmButtonPreferredAction: true);
 
             bool confirmed;
             try

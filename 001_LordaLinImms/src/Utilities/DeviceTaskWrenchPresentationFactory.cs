@@ -32,27 +32,27 @@ internal static class DeviceTaskWrenchPresentationFactory
         if (detailsModel.Status is Client.TaskStatus.Completed)
             return new BteTaskDetailsPresentation(
                 BteTaskDetailsPresentationState.Completed,
-                ShowConnectionStatus: false,
-                CanConfigureWrench: false,
-                ConnectionLabelText: null,
-                ShowPushToWrench: false,
-                ShowActionButtons: false,
-                CanChangeSelection: false,
-                CanPushToWrench: false,
-                CanTapExpectedTorque: false,
-                CanTapWrenchConnection: false,
+                SuppressGenericActions: false,
+                ShowConnection: false,
+                ConnectionName: null,
+                ShowConnect: false,
+                IsConnectEnabled: false,
+                ShowPush: false,
+                IsPushEnabled: false,
+                ShowComplete: false,
+                IsCompleteEnabled: false,
                 PushButtonTitle: null,
                 PushButtonMode: BtePushButtonMode.Push,
                 PresenceText: null,
                 PresenceState: BtePresetPresenceState.None,
                 CapturedTorqueText: null,
                 AreCommandsSuspended: false,
-                ShowCapturedTorqueButton: false,
+                IsClearCapturedTorqueEnabled: false,
                 LastTorqueText: null,
                 LastTorqueStatus: BteLastTorqueStatus.None,
                 LastTorqueValueText: null,
-                ExpectedTorqueText: null,
-                CanEditExpectedTorque: false);
+                ManualExpectedTorqueText: null,
+                CanEditManualExpectedTorque: false);
 
         // Any status other than Completed that is not incomplete falls back to None.
         if (!detailsModel.Status.IsIncomplete())
@@ -62,27 +62,27 @@ internal static class DeviceTaskWrenchPresentationFactory
         if (!isProviderAvailable)
             return new BteTaskDetailsPresentation(
                 BteTaskDetailsPresentationState.Unavailable,
-                ShowConnectionStatus: false,
-                CanConfigureWrench: false,
-                ConnectionLabelText: null,
-                ShowPushToWrench: false,
-                ShowActionButtons: false,
-                CanChangeSelection: false,
-                CanPushToWrench: false,
-                CanTapExpectedTorque: false,
-                CanTapWrenchConnection: false,
+                SuppressGenericActions: false,
+                ShowConnection: false,
+                ConnectionName: null,
+                ShowConnect: false,
+                IsConnectEnabled: false,
+                ShowPush: false,
+                IsPushEnabled: false,
+                ShowComplete: false,
+                IsCompleteEnabled: false,
                 PushButtonTitle: null,
                 PushButtonMode: BtePushButtonMode.Push,
                 PresenceText: null,
                 PresenceState: BtePresetPresenceState.None,
                 CapturedTorqueText: null,
                 AreCommandsSuspended: false,
-                ShowCapturedTorqueButton: false,
+                IsClearCapturedTorqueEnabled: false,
                 LastTorqueText: null,
                 LastTorqueStatus: BteLastTorqueStatus.None,
                 LastTorqueValueText: null,
-                ExpectedTorqueText: null,
-                CanEditExpectedTorque: false);
+                ManualExpectedTorqueText: null,
+                CanEditManualExpectedTorque: false);
 
         // The selection is used only to tell whether an expected torque is absent. The shown text
         // comes from the manual value alone.
@@ -96,27 +96,27 @@ internal static class DeviceTaskWrenchPresentationFactory
         {
             return new BteTaskDetailsPresentation(
                 BteTaskDetailsPresentationState.Disconnected,
-                ShowConnectionStatus: true,
-                CanConfigureWrench: true,
-                ConnectionLabelText: AppResources.NotConnected,
-                ShowPushToWrench: true,
-                ShowActionButtons: true,
-                CanChangeSelection: true,
-                CanPushToWrench: false,
-                CanTapExpectedTorque: true,
-                CanTapWrenchConnection: true,
+                SuppressGenericActions: true,
+                ShowConnection: true,
+                ConnectionName: AppResources.NotConnected,
+                ShowConnect: true,
+                IsConnectEnabled: true,
+                ShowPush: true,
+                IsPushEnabled: false,
+                ShowComplete: true,
+                IsCompleteEnabled: true,
                 PushButtonTitle: null,
                 PushButtonMode: BtePushButtonMode.Push,
                 PresenceText: null,
                 PresenceState: BtePresetPresenceState.None,
                 CapturedTorqueText: capturedTorqueText,
                 AreCommandsSuspended: false,
-                ShowCapturedTorqueButton: !string.IsNullOrWhiteSpace(capturedTorqueText),
+                IsClearCapturedTorqueEnabled: !string.IsNullOrWhiteSpace(capturedTorqueText),
                 LastTorqueText: FormatLastTorque(lastTorque),
                 LastTorqueStatus: lastTorque?.Status ?? BteLastTorqueStatus.None,
                 LastTorqueValueText: FormatLastTorqueValue(lastTorque),
-                ExpectedTorqueText: expectedTorqueText,
-                CanEditExpectedTorque: false);
+                ManualExpectedTorqueText: expectedTorqueText,
+                CanEditManualExpectedTorque: false);
         }
 
         // Once connected, a None presence is shown as Checking, so the user sees a check in
@@ -141,27 +141,27 @@ internal static class DeviceTaskWrenchPresentationFactory
 
         return new BteTaskDetailsPresentation(
             BteTaskDetailsPresentationState.Connected,
-            ShowConnectionStatus: true,
-            CanConfigureWrench: true,
-            ConnectionLabelText: wrenchText,
-            ShowPushToWrench: true,
-            ShowActionButtons: true,
-            CanChangeSelection: true,
-            CanPushToWrench: !areCommandsSuspended,
-            CanTapExpectedTorque: true,
-            CanTapWrenchConnection: true,
+            SuppressGenericActions: true,
+            ShowConnection: true,
+            ConnectionName: wrenchText,
+            ShowConnect: true,
+            IsConnectEnabled: true,
+            ShowPush: true,
+            IsPushEnabled: !areCommandsSuspended,
+            ShowComplete: true,
+            IsCompleteEnabled: true,
             PushButtonTitle: pushButtonTitle ?? AppResources.PushToWrench,
             PushButtonMode: pushButtonMode,
             PresenceText: statusText,
             PresenceState: resolvedPresenceState,
             CapturedTorqueText: capturedTorqueText,
             AreCommandsSuspended: areCommandsSuspended,
-            ShowCapturedTorqueButton: !string.IsNullOrWhiteSpace(capturedTorqueText),
+            IsClearCapturedTorqueEnabled: !string.IsNullOrWhiteSpace(capturedTorqueText),
             LastTorqueText: FormatLastTorque(lastTorque),
             LastTorqueStatus: lastTorque?.Status ?? BteLastTorqueStatus.None,
             LastTorqueValueText: FormatLastTorqueValue(lastTorque),
-            ExpectedTorqueText: expectedTorqueText,
-            CanEditExpectedTorque: canEditExpectedTorque);
+            ManualExpectedTorqueText: expectedTorqueText,
+            CanEditManualExpectedTorque: canEditExpectedTorque);
     }
 
     /// <summary>

@@ -557,7 +557,8 @@ public sealed partial class DeviceTaskListViewModel
                 SearchQuery = SearchQuery,
                 SystemSearchQuery = FilterTextToSearchQuery(systemFilterText),
                 SystemTypeSearchQuery = FilterTextToSearchQuery(systemTypeFilterText),
-                TaskTemplateSearchQuery = FilterTextToSearchQuery(taskTemplateTypeFilterText)
+                TaskTemplateSearchQuery = FilterTextToSearchQuery(taskTemplateTypeFilterText),
+                GetSelectionToggleAction = ((IIsSelectable)this).GetSelectionToggleAction
             }.Execute(dc, ct);
 
             // A stale result is returned without touching currentPage, CanLoadMore or selectable
