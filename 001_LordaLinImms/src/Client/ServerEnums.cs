@@ -33,8 +33,8 @@ namespace LordaLin.Imms.Client;
     }
 
     /// <summary>
-    /// Inherited is the only behavior that defers to another level instead of fixing the field's
-    /// state itself.
+    /// Inherited and StateBased are the only behaviors that defer to another level instead of
+    /// fixing the field's state itself; StateBased takes the behavior set for the entity's state.
     /// </summary>
     public enum FieldBehavior
     {
