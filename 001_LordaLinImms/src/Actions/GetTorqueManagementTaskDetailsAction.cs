@@ -264,14 +264,14 @@ public sealed class GetTorqueManagementTaskDetailsAction(
             rows.Add(new TorqueManagementTaskDetailsRow(
                 AppResources.ExpectedValue,
                 AppResources.NotIdentified,
-                isAccent: true));
+                IsExpectedValue: true));
             return (string.Empty, Array.Empty<ExpectedTorqueEntry>(), entryPrefix, entryValueAttribute, entryUnitsAttribute);
         }
 
         rows.Add(new TorqueManagementTaskDetailsRow(
             AppResources.ExpectedValue,
             string.Join(", ", valueParts),
-            isAccent: true));
+            IsExpectedValue: true));
         return (expectedTorqueUnit, entries, entryPrefix, entryValueAttribute, entryUnitsAttribute);
     }
 
@@ -314,10 +314,10 @@ public sealed class GetTorqueManagementTaskDetailsAction(
             it => (it.AssociationId!.Value, it.StateId!.Value),
             it => it.Behavior);
 
-        // The value is editable only if every association in the pair resolves to Visible or
-        // ReadOnly for the device's current state.
+        // The value is editable only if every association in the pair resolves to a shown behavior
+        // (Optional, Required or ReadOnly) for the device's current state.
         return pairTypeAttributes.All(it => GetEntityCustomFieldsAction<DeviceCustomFieldsEntity>
-            .Behavior(it, device.State, null, stateBehaviorIndex) is FieldBehavior.Visible or FieldBehavior.ReadOnly);
+            .Behavior(it, device.State, null, stateBehaviorIndex) is FieldBehavior.Optional or FieldBehavior.Required or FieldBehavior.ReadOnly);
     }
 
     private static async Task<IReadOnlyList<string>> LoadUnitChoicesAsync(
@@ -383,7 +383,7 @@ public sealed class GetTorqueManagementTaskDetailsAction(
         rows.Add(new TorqueManagementTaskDetailsRow(
             AppResources.RecordedValue,
             displayValue,
-            isStrong: true));
+            IsRecordedValue: true));
     }
 
     /// <summary>
