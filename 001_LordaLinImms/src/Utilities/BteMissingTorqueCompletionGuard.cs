@@ -92,14 +92,11 @@ public sealed class BteMissingTorqueCompletionGuard : IBteMissingTorqueCompletio
 	private async Task<BteMissingTorqueResult> ConfirmCompleteAnywayAsync(long taskId, CancellationToken ct)
 	{
 		var answer = await messagePresenter.Present(
-			title: AppResources.BteTorqueValueNotReceivedTitle,
-			msg: AppResources.BteTorqueValueNotReceivedMessage,
-			cancelButton: true,
-			okButtonText: AppResources.BteCompleteAnyway,
-			cancelButtonText: AppResources.BteGoBack,
-			taskCenterNote: false,
-			feedbackNote: false,
-			presenterOptions: null,
+			messageTitle: AppResources.BteTorqueValueNotReceivedTitle,
+			messageText: AppResources.BteTorqueValueNotReceivedMessage,
+			hasConfirmButton: true,
+			confirmationText: AppResources.BteCompleteAnyway,
+			dismissText: AppResources.BteGoBack,
 			ct: ct);
 
 		// A dismissed dialog (null answer) is treated like choosing to go back.
