@@ -2,6 +2,7 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Utilities;
 using Microsoft.Data.Sqlite;
 using Xunit;
+using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Tests;
 
