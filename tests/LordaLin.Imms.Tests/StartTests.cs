@@ -48,7 +48,16 @@ public class StartTests
         cfg.AddSingleton<IViewModelNavigator>(p => p.GetRequiredService<RecordingViewPresenter>());
         cfg.AddSingleton<IBrowser, NoBrowser>();
         cfg.AddSingleton<IOAuthProvider, PlatformOAuthProvider>();
-        cfg.AddSingleton<INetworkManager, NoNetworkManager>();
+        // The platform's own services (Windows memory, PKI, files, scanner, snapshots, ...) hold nothing here.
+        foreach (var type in new[]
+        {
+            typeof(INetworkManager), typeof(IMemoryUsageProvider), typeof(IConfirmationPresenter), typeof(LordaLin.Imms.Services.IPkiAuthenticationSetup),
+            typeof(IFilePresenter), typeof(IFileShareHelper), typeof(IBarcodeScanner), typeof(IDrawingSnapshotProvider), typeof(IThumbnailManager),
+            typeof(ISupportedLanguageTranslations), typeof(IPdfFormBulkManager), typeof(LordaLin.Imms.Services.IBackupExclusionService),
+        })
+        {
+            cfg.AddSingleton(type, _ => EmptyEssential.Create(type));
+        }
     });
 
     /// <summary>Shows nothing: records each view model it is asked to show and runs its view's lifecycle as a view would.</summary>
@@ -94,11 +103,6 @@ public class StartTests
     {
         public Task<BrowserResult> InvokeAsync(BrowserOptions options, CancellationToken cancellationToken = default) =>
             Task.FromResult(new BrowserResult { ResultType = BrowserResultType.UnknownError });
-    }
-
-    private sealed class NoNetworkManager : INetworkManager
-    {
-        public Task<string> GetNetworkName(CancellationToken ct = default) => Task.FromResult<string>(null);
     }
 
     private sealed class TempFileSystem(string root) : IFileSystem
