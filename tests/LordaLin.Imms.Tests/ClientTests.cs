@@ -2,7 +2,11 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json;
+using ImmsServer;
 using LordaLin.Imms.Client;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace LordaLin.Imms.Tests;
 
@@ -109,6 +113,54 @@ public class ClientTests
         Assert.Equal(HttpStatusCode.Unauthorized, error.StatusCode);
     }
 
+    /// <summary>
+    /// The client as the program builds it (ZenviVanClientFactory: its timeout, logging, diagnostics,
+    /// OAuth and retry policy) against the stand-in server, whose first answers to a login are the
+    /// given status.
+    /// </summary>
+    [Theory]
+    [InlineData(HttpStatusCode.ServiceUnavailable, 2, true)]
+    [InlineData(HttpStatusCode.InternalServerError, 1, false)]
+    public async Task AFailedLoginIsSentAgainOnlyWhenThePolicyCallsTheStatusRetryable(HttpStatusCode failure, int expectedSends, bool loggedIn)
+    {
+        await using var app = StandIn.Build(["--Port=0"]);
+        var bodies = new List<string>();
+        app.Use(async (context, next) =>
+        {
+            if (context.Request.Path.Value!.EndsWith("/auth/login"))
+            {
+                using var reader = new StreamReader(context.Request.Body);
+                bodies.Add(await reader.ReadToEndAsync());
+                context.Request.Body = new MemoryStream(Encoding.UTF8.GetBytes(bodies[^1]));
+                if (bodies.Count == 1)
+                {
+                    context.Response.StatusCode = (int)failure;
+                    return;
+                }
+            }
+            await next(context);
+        });
+        await app.StartAsync();
+        var storage = new InMemoryOAuthStorage();
+        using var factory = new ZenviVanClientFactory(NullLogger<ZenviVanClientFactory>.Instance, null,
+            new NoSignOnProvider(storage), storage, OAuthTokenHandlerFilter.Unrestricted);
+        var client = factory.NewImmsClient(StandIn.Address(app));
+        var parameters = new LoginParameters { Username = "tech", Password = "tech-pass", Provider = "Internal" };
+
+        if (loggedIn)
+        {
+            using var login = await client.Authentication.Login(parameters);
+            Assert.True(login.Content.Success);
+        }
+        else
+        {
+            var error = await Assert.ThrowsAsync<HttpStatusCodeException>(() => client.Authentication.Login(parameters));
+            Assert.Equal(failure, error.StatusCode);
+        }
+        Assert.Equal(expectedSends, bodies.Count);
+        Assert.All(bodies, body => Assert.Equal(bodies[0], body));
+    }
+
     [Fact]
     public void CallersParameterNamesReachTheQueryKeysTheServerReads()
     {
@@ -126,6 +178,10 @@ public class ClientTests
         new ImmsClientFactory(handlerProvider: () => handler,
                               configurator: settings => settings.HttpRequestExecutionPolicy = policy)
             .NewImmsClient(new Uri("http://imms.test/app/"));
+
+    /// <summary>The platform's sign-on provider; a password login never reaches it.</summary>
+    private sealed class NoSignOnProvider(IOAuthSecureStorage storage)
+        : OAuthProvider("imms-test://oauth2redirect/", LoginParametersClientType.Windows, storage, () => null);
 
     private static HttpResponseMessage Json(HttpStatusCode status, string body) =>
         new(status) { Content = new StringContent(body, Encoding.UTF8, "application/json") };
