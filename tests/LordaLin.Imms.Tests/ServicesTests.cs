@@ -14,10 +14,11 @@ public class ServicesTests
         public T Get<T>() => (T)Bindings[typeof(T)];
     }
 
-    private sealed class TempFileSystem : IFileSystem
+    /// <summary>The platform's file system with its folders under a root of the test's choosing.</summary>
+    internal sealed class TempFileSystem(string root) : IFileSystem
     {
-        public string CacheDirectory { get; } = Path.Combine(Path.GetTempPath(), "imms-cache");
-        public string AppDataDirectory { get; } = Path.Combine(Path.GetTempPath(), "imms-data");
+        public string CacheDirectory { get; } = Path.Combine(root, "imms-cache");
+        public string AppDataDirectory { get; } = Path.Combine(root, "imms-data");
         public Task<Stream> OpenAppPackageFileAsync(string filename) => throw new NotSupportedException();
         public Task<bool> AppPackageFileExistsAsync(string filename) => Task.FromResult(false);
     }
@@ -27,7 +28,7 @@ public class ServicesTests
     {
         // App.Essentials starts as a LazyEssentialsProvider: nothing is built until the core asks,
         // so a platform that replaces it first never builds the MAUI default.
-        var fileSystem = new TempFileSystem();
+        var fileSystem = new TempFileSystem(Path.GetTempPath());
         var built = 0;
         var essentials = new LazyEssentialsProvider(() =>
         {
