@@ -28,7 +28,7 @@ public sealed class AssetCategoryToIconConverter : IValueConverter
     // key is missing.
     return category switch
     {
-      AssetClass.Asset => Application.Current.FindResource("AssetTrackable"),
+      AssetClass.Trackable => Application.Current.FindResource("AssetTrackable"),
       AssetClass.Consumable => Application.Current.FindResource("AssetConsumable"),
       _ => Application.Current.FindResource("Asset")
     };

@@ -25,11 +25,11 @@ namespace LordaLin.Imms.Wpf.Utilities
                 // others a plain check.
                 return task.Status switch
                 {
-                    Client.TaskStatus.NotStarted or Client.TaskStatus.InProgress => System.Windows.Application.Current.TryFindResource("IconPlay"),
-                    Client.TaskStatus.OnHold => System.Windows.Application.Current.TryFindResource("IconPause"),
+                    Client.TaskStatus.Open or Client.TaskStatus.InProgress => System.Windows.Application.Current.TryFindResource("IconPlay"),
+                    Client.TaskStatus.Paused => System.Windows.Application.Current.TryFindResource("IconPause"),
                     Client.TaskStatus.Completed when task.HasForm => System.Windows.Application.Current.TryFindResource("IconTaskCheckmark"),
                     Client.TaskStatus.Completed when !task.HasForm => System.Windows.Application.Current.TryFindResource("IconCheck"),
-                    Client.TaskStatus.Cancelled => System.Windows.Application.Current.TryFindResource("IconBlock"),
+                    Client.TaskStatus.UnableToPerform => System.Windows.Application.Current.TryFindResource("IconBlock"),
                     _ => DependencyProperty.UnsetValue,
                 };
             }

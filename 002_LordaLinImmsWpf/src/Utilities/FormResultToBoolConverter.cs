@@ -25,11 +25,11 @@ public abstract class FormResultToBoolConverter : IValueConverter
 
   public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
   {
-    // Unchecking, or a null bool?, writes Unknown, never the opposite result.
+    // Unchecking, or a null bool?, writes NotSet, never the opposite result.
     return
       value is bool b && b
       ? result
-      : FormResult.Unknown;
+      : FormResult.NotSet;
   }
 }
 

@@ -17,7 +17,7 @@ public sealed class MaintenanceCategoryTypeToIconConverter : IValueConverter
       return DependencyProperty.UnsetValue;
     }
 
-    // Keys must match the resource dictionary exactly, including the "IconIc" spelling. Routine
+    // Keys must match the resource dictionary exactly, including the "IconIc" spelling. Task
     // uses IconIcCategoryTask. Unlisted values give UnsetValue.
     return category switch
     {
@@ -26,7 +26,7 @@ public sealed class MaintenanceCategoryTypeToIconConverter : IValueConverter
       MaintenanceCategoryType.Install => FindResource("IconIcCategoryInstall"),
       MaintenanceCategoryType.Uninstall => FindResource("IconIcCategoryUninstall"),
       MaintenanceCategoryType.Pm => FindResource("IconCategoryPm"),
-      MaintenanceCategoryType.Routine => FindResource("IconIcCategoryTask"),
+      MaintenanceCategoryType.Task => FindResource("IconIcCategoryTask"),
       _ => DependencyProperty.UnsetValue
     };
   }

@@ -12,7 +12,7 @@ namespace LordaLin.Imms.Wpf.Utilities
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Order matters: the Issue case for TaskSearchListModel must stay ahead of the general
+            // Order matters: the DeviceTask case for TaskSearchListModel must stay ahead of the general
             // TaskSearchListModel case, or issues would get the task glyph.
             return value switch
             {
@@ -20,7 +20,7 @@ namespace LordaLin.Imms.Wpf.Utilities
                 CaseSearchListModel => "\uEA8F",
                 WorkTicketSearchListModel => "\uF0E3",
                 DeviceSearchListModel => "\uE8FD",
-                TaskSearchListModel t when t.Type is TaskSearchObjectType.Issue => "\uE823",
+                TaskSearchListModel t when t.Type is TaskSearchObjectType.DeviceTask => "\uE823",
                 TaskSearchListModel => "\uEADF",
                 DrawingSearchListModel => "\uE826",
                 DrawingSetSearchListModel => "\uE8A1",

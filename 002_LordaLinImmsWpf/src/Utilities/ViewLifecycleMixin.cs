@@ -88,7 +88,7 @@ public sealed class ViewLifecycleMixin : IDisposable
 
         element.Loaded += OnLoaded;
 
-        Disposables.Add(view.WhenActivated((CompositeDisposable disposables) =>
+        Disposables.Add(((IActivatableView)view).WhenActivated((CompositeDisposable disposables) =>
         {
             OnActivated?.Invoke(disposables);
             Disposable.Create(() => OnDeactivated?.Invoke()).DisposeWith(disposables);

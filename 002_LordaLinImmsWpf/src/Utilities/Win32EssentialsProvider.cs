@@ -266,7 +266,7 @@ public sealed partial class Win32EssentialsProvider
         public DeviceIdiom Idiom => DeviceIdiom.Desktop;
 
         /// <inheritdoc />
-        public DeviceType DeviceType => DeviceType.Unknown;
+        public Microsoft.Maui.Devices.DeviceType DeviceType => Microsoft.Maui.Devices.DeviceType.Unknown;
 
         static Task<string> GetComputerSystemInfo(string property)
         {
@@ -555,7 +555,7 @@ public sealed partial class Win32EssentialsProvider
         private IDictionary<string, object>? GetSection(string? sharedName, bool addIfNotFound = false) =>
             addIfNotFound
                 ? data.GetOrAdd(GetSectionKey(sharedName), _ => new Dictionary<string, object>())
-                : data.GetOrDefault(GetSectionKey(sharedName), null);
+                : data.GetOrDefault(GetSectionKey(sharedName));
 
         public bool ContainsKey(string key) =>
             ContainsKey(key, default);
@@ -1237,13 +1237,13 @@ public sealed partial class Win32EssentialsProvider
     : IMap
     {
         /// <inheritdoc />
-        public Task OpenAsync(Location location)
+        public Task OpenAsync(Microsoft.Maui.Devices.Sensors.Location location)
         {
             return OpenAsync(location, new MapLaunchOptions());
         }
 
         /// <inheritdoc />
-        public Task OpenAsync(Location location, MapLaunchOptions options)
+        public Task OpenAsync(Microsoft.Maui.Devices.Sensors.Location location, MapLaunchOptions options)
         {
             if (location == null)
             {

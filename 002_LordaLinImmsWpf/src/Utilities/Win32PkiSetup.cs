@@ -37,7 +37,7 @@ public sealed class Win32PkiSetup : IPkiAuthenticationSetup
 		// on the handler of the second.
 		clientFactory.NewImmsClient(serverUri).Dispose();
 
-		var handler = (HttpClientHandler)clientFactory
+		var handler = (System.Net.Http.HttpClientHandler)clientFactory
 			.NewImmsClient(serverUri)
 			.HttpHandler;
 

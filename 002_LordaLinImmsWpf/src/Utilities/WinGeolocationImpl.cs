@@ -3,6 +3,8 @@ using Microsoft.Maui.Devices.Sensors;
 
 namespace LordaLin.Imms.Wpf.Utilities
 {
+    using Location = Microsoft.Maui.Devices.Sensors.Location;
+
     /// <summary>
     /// Location is never available on this desktop build; every call reports nothing and no events
     /// are raised.

@@ -1,4 +1,5 @@
 using System.Collections;
+using CefSharp;
 using CefSharp.Wpf;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Utilities;
@@ -151,12 +152,12 @@ public sealed class WinPdfFormManager : IPdfFormManager
     public async Task<FormResult> GetOverallResult(CancellationToken ct = default)
     {
         string? result = await ExecuteJavaScriptAsync(JavaScriptActions.GetOverallResult, "_OverallResult_", ct);
-        // Anything but exact "Pass" or "Fail", including null, maps to None.
+        // Anything but exact "Pass" or "Fail", including null, maps to NotSet.
         return result switch
         {
             "Pass" => FormResult.Pass,
             "Fail" => FormResult.Fail,
-            _ => FormResult.None
+            _ => FormResult.NotSet
         };
     }
 

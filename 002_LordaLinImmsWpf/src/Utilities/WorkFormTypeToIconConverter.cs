@@ -25,7 +25,7 @@ public sealed class WorkFormTypeToIconConverter : IValueConverter
     {
       WorkFormType.Pdf => Application.Current.FindResource("IconFormPdf"),
       WorkFormType.Native => Application.Current.FindResource("IconFormNative"),
-      WorkFormType.Powerdb => Application.Current.FindResource("IconFormPowerDb"),
+      WorkFormType.PowerDb => Application.Current.FindResource("IconFormPowerDb"),
       _ => null
     };
   }

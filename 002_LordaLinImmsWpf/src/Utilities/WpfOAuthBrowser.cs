@@ -5,7 +5,7 @@ using Microsoft.Maui.ApplicationModel;
 
 namespace LordaLin.Imms.Wpf.Utilities;
 
-sealed class WpfOAuthBrowser(IEventBus eventBus) : OAuthBrowser(eventBus)
+sealed class WpfOAuthBrowser(IEventBus eventBus) : LordaLin.Imms.Utilities.OAuthBrowser(eventBus)
 {
     protected override Task<bool> OpenBrowserAsync(BrowserOptions options,
         TaskCompletionSource<BrowserResult> tcs, CancellationToken ct)

@@ -115,11 +115,11 @@ public sealed class WpfViewPresenter : ViewPresenter
             if (existingWin is { ViewState: not ViewState.Closed })
             {
                 Logger.LogDebug("Replacing existing window VM for: {TypeName}", viewType.FullName);
-                var existingViewModel = existingWin.ViewModel;
+                var existingViewModel = ((IView)existingWin).ViewModel;
 
                 viewModel.Metadata.Presentation = presentation;
                 viewModel.Metadata.ViewHandle = existingWin;
-                existingWin.ViewModel = viewModel;
+                ((IView)existingWin).ViewModel = viewModel;
                 existingViewModel?.Release();
 
                 return Task.FromResult(true);
@@ -129,7 +129,7 @@ public sealed class WpfViewPresenter : ViewPresenter
         var win = (IWindowView) serviceFactory.GetRequiredService(viewType);
 
         win.Id = presentation?.WindowId;
-        win.ViewModel = viewModel;
+        ((IView)win).ViewModel = viewModel;
 
         // Windows are owned unless the presentation opts out. A missing presentation also means
         // owned, by the active window.
@@ -180,7 +180,7 @@ public sealed class WpfViewPresenter : ViewPresenter
     {
         var win = viewModel.Metadata.ViewHandle as IWindowView
                   ?? Application.Current.Windows.OfType<Window>().Select(AsWindowView).FirstOrDefault(it =>
-                      it?.ViewModel == viewModel);
+                      (it as IView)?.ViewModel == viewModel);
 
         if (win is null)
         {

@@ -45,7 +45,7 @@ public class SplnxSceneGestureResponder : ISceneGestureResponder
 
     public void FinishMouseMoveWithInertia(double swipeDuration)
     {
-        skScene.FinishMoveWithInertia(swipeDuration, invalidateView: invalidateView);
+        skScene.FinishMoveWithInertia(swipeDuration, enableSwipeAcceleration: false, onSurfaceChangedCallback: invalidateView);
     }
 
     public void OnTap(SKPoint viewPoint, int tapCount, bool stopMouseMoveInertia)
