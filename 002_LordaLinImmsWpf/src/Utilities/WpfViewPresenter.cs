@@ -350,7 +350,7 @@ public sealed class WpfViewPresenter : ViewPresenter
             return true;
         }
 
-        newView.ViewModel = viewModel;
+        ((IView)newView).ViewModel = viewModel;
         viewModel.Metadata.ViewHandle = newView;
         var oldContent = contentControl.Content;
         contentControl.Content = newView;
@@ -360,7 +360,7 @@ public sealed class WpfViewPresenter : ViewPresenter
         if (ct.IsCancellationRequested || !IsCurrentTaggedPresentationRequest(presentation, presentationRequestId))
         {
             contentControl.Content = oldContent;
-            newView.ViewModel = null;
+            ((IView)newView).ViewModel = null;
             viewModel.Metadata.ViewHandle = null;
             (newView as IDisposable)?.Dispose();
             viewModel.Release();
@@ -443,7 +443,7 @@ public sealed class WpfViewPresenter : ViewPresenter
         var view = viewModel.Metadata.ViewHandle as IUserControlView
                    ?? Application.Current.Windows.OfType<Window>().Select(it =>
                        ViewDef.FindViewContainer<ContentControl>(it, presentation?.ContentId)?.Content)
-                       .OfType<IUserControlView>().FirstOrDefault(it => it.ViewModel == viewModel);
+                       .OfType<IUserControlView>().FirstOrDefault(it => ((IView)it).ViewModel == viewModel);
 
         if (view is null)
         {
