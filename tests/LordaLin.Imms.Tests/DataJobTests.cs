@@ -74,6 +74,31 @@ public class DataJobTests : IDisposable
     }
 
     [Fact]
+    public async Task UsersAndSrsQueryWithTheirSubscriptions()
+    {
+        var manager = await NewDatabaseAsync();
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var user = new User { SyncId = 3, FirstName = "Ada", LastName = "King", FullName = "Ada King" };
+            var sr = new SR { SyncId = 9 };
+            dc.AddRange(user, sr, new SRSubscriptionMobile { Sr = sr, Person = user });
+            await dc.SaveChangesAsync();
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var user = await dc.Users.Include(it => it.SrSubscriptionMobiles).ThenInclude(it => it.Sr).SingleAsync();
+            Assert.Equal(9, Assert.Single(user.SrSubscriptionMobiles).Sr!.SyncId);
+
+            var sr = await dc.Set<SR>().Include(it => it.PersonNotificationSubscribers).ThenInclude(it => it.Person).SingleAsync();
+            Assert.Equal("Ada King", Assert.Single(sr.GetNotified()).FullName);
+        }
+
+        await manager.Close();
+    }
+
+    [Fact]
     public async Task ImportStoresDownloadedDtosAndUpdatesThemBySyncId()
     {
         var manager = await NewDatabaseAsync();

@@ -270,10 +270,10 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // No delete behavior is given, so EF's default for an optional relationship applies.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AssigneeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.SetNull);
 
             // Assignee has no inverse navigation on User, so only this side is navigable.
             var assignee = declaringEntityType.AddNavigation("Assignee",
@@ -288,13 +288,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // ClientCascade deletes the activity when its billable labor is deleted, but only for
-            // entities tracked by the context. It does not rely on a database cascade, so rows
-            // that were never loaded are left in place.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("BillableLaborId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientCascade,
+                deleteBehavior: DeleteBehavior.Cascade,
                 unique: true);
 
             var billableLabor = declaringEntityType.AddNavigation("BillableLabor",
@@ -319,7 +316,8 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CategoryId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.SetNull);
 
             // Category and Contract, like Assignee, are navigable only from the activity.
             var category = declaringEntityType.AddNavigation("Category",
@@ -336,7 +334,8 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ContractId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.SetNull);
 
             var contract = declaringEntityType.AddNavigation("Contract",
                 runtimeForeignKey,
@@ -352,7 +351,8 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SrId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.SetNull);
             // SR, ImmsTask, ImmsEntityUpdate and WT each expose an Activities collection typed as
             // ICollection<Activity>, filled by fixup from the matching foreign key.
             var activitiesCollection = principalEntityType.AddNavigation("Activities",
@@ -376,7 +376,8 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("TaskId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.SetNull);
             var activitiesCollection = principalEntityType.AddNavigation("Activities",
                 runtimeForeignKey,
                 onDependent: false,
@@ -398,7 +399,8 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UpdateId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.SetNull);
             var activitiesCollection = principalEntityType.AddNavigation("Activities",
                 runtimeForeignKey,
                 onDependent: false,
@@ -420,7 +422,8 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("WtId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.SetNull);
             var activitiesCollection = principalEntityType.AddNavigation("Activities",
                 runtimeForeignKey,
                 onDependent: false,

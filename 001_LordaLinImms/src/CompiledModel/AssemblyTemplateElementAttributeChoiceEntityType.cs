@@ -137,22 +137,19 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<LordaLin.Imms.Data.Entities.AttributeChoice>).GetProperty("Attribute", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<LordaLin.Imms.Data.Entities.AttributeChoice>).GetField("_attribute", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
 
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey2(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // ElementId is nullable in the property list, yet this key is marked required and
-            // unique, so each element may have at most one row here even though the element side
-            // exposes a collection named ChoiceFields.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ElementId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true,
-                unique: true);
+                unique: false);
 
             var element = declaringEntityType.AddNavigation("Element",
                 runtimeForeignKey,
@@ -161,9 +158,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElementAttributeChoice).GetProperty("Element", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElementAttributeChoice).GetField("element", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
-                eagerLoaded: true);
-            // The principal-side collection navigation shares this unique foreign key; with the
-            // uniqueness rule, the collection can hold no more than one item per element.
+                eagerLoaded: false);
             var choiceFields = principalEntityType.AddNavigation("ChoiceFields",
                 runtimeForeignKey,
                 onDependent: false,
@@ -171,19 +166,17 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElement).GetProperty("ChoiceFields", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElement).GetField("choiceAttributes", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
 
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey3(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // Deleting the chosen option record cascades to every row that selected it through
-            // ValueId.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ValueId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
                 required: true);
 
             var value = declaringEntityType.AddNavigation("Value",
@@ -193,7 +186,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.EavChoiceValue).GetProperty("Value", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavChoiceValue).GetField("_value", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

@@ -138,12 +138,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // Deleting a Contract likewise cascades to its attribute links, so a row is removed
-            // when either end is deleted.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ContractId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade);
+                deleteBehavior: DeleteBehavior.Restrict);
 
             var Contract = declaringEntityType.AddNavigation("Contract",
                 runtimeForeignKey,

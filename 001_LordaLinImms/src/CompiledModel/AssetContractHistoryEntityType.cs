@@ -199,23 +199,18 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // All four links use SetNull on delete. Removing an asset, contract or asset update
-            // clears the matching id here and keeps the history row, which only works because
-            // every foreign key column is a nullable long.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AssetId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.SetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
-            // eagerLoaded true means every query for history rows also loads the Asset, without an
-            // Include.
             var asset = declaringEntityType.AddNavigation("Asset",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.Asset),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetProperty("Asset", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetField("asset", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             var contractHistories = principalEntityType.AddNavigation("ContractHistories",
                 runtimeForeignKey,
@@ -223,7 +218,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.AssetContractHistory>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Asset).GetProperty("ContractHistories", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Asset).GetField("_contractHistories", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -237,7 +232,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ContractId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.SetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             var contract = declaringEntityType.AddNavigation("Contract",
                 runtimeForeignKey,
@@ -245,7 +240,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.Contract),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetProperty("Contract", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetField("contract", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -260,17 +255,15 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("EndUpdateId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.SetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
-            // Every navigation here is eager, so loading a history row also pulls in its asset,
-            // contract and both updates.
             var endUpdate = declaringEntityType.AddNavigation("EndUpdate",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.AssetUpdate),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetProperty("EndUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetField("endUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -280,7 +273,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("StartUpdateId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.SetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             var startUpdate = declaringEntityType.AddNavigation("StartUpdate",
                 runtimeForeignKey,
@@ -288,7 +281,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.AssetUpdate),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetProperty("StartUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetField("startUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

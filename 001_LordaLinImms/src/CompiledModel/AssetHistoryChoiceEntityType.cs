@@ -129,16 +129,11 @@ namespace LordaLin.Imms.CompiledModel {
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// Links AttributeId to the principal's Id through the Attribute navigation. There is no
-        /// inverse collection on the principal. When the attribute is deleted, AttributeId is set
-        /// to null and the row is kept.
-        /// </summary>
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType) {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AttributeId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull,
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: false);
 
             var attribute = declaringEntityType.AddNavigation("Attribute",
@@ -151,16 +146,11 @@ namespace LordaLin.Imms.CompiledModel {
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// Links HistoryId to the principal's Id. AssetHistory.ChoiceFields is the inverse
-        /// collection. When the history entry is deleted, its choices remain with a null HistoryId
-        /// rather than being cascaded away.
-        /// </summary>
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey2(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType) {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("HistoryId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull,
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: false);
 
             var history = declaringEntityType.AddNavigation("History",
@@ -180,15 +170,11 @@ namespace LordaLin.Imms.CompiledModel {
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// Links ValueId to the chosen AttributeChoice. When that option is deleted, ValueId
-        /// becomes null, so the row records no selection instead of being removed.
-        /// </summary>
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey3(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType) {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ValueId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull,
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
                 required: false);
 
             var value = declaringEntityType.AddNavigation("Value",

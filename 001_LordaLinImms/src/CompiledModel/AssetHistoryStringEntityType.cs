@@ -132,10 +132,6 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// Links AttributeId to the principal's Id. The link is optional, and deleting the
-        /// attribute sets AttributeId to null instead of deleting this value.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             // The principal must already have a key on its Id property, so this runs after the
@@ -143,7 +139,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AttributeId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.SetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: false);
 
             var attribute = declaringEntityType.AddNavigation("Attribute",
@@ -157,16 +153,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// Links HistoryId to the history entry's Id. Deleting the history entry sets HistoryId to
-        /// null and leaves the string row in place.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("HistoryId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.SetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: false);
 
             var history = declaringEntityType.AddNavigation("History",

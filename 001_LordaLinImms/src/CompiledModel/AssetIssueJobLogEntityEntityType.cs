@@ -106,17 +106,12 @@ namespace LordaLin.Imms.CompiledModel
 
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // Marked required although AssetIssueJobLogId is long?, so a link row is expected to
-            // always have a parent job log; ClientSetNull means deleting the parent only nulls the
-            // key on tracked rows and leaves the database to enforce the constraint.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AssetIssueJobLogId") }, 
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull,
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true);
 
-            // The navigation is eager loaded, so queries for link rows include their parent job
-            // log without an explicit Include.
             var assetIssueJobLog = declaringEntityType.AddNavigation("AssetIssueJobLog",
                 runtimeForeignKey,
                 onDependent: true,
@@ -125,10 +120,8 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLogEntity).GetField("_assetIssueJobLog", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 Microsoft.EntityFrameworkCore.PropertyAccessMode.FieldDuringConstruction,
                 lazyLoadingEnabled: false,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
-            // Inverse collection on the parent job log, also eager loaded, so loading a job log
-            // pulls in all of its link rows.
             var entities = principalEntityType.AddNavigation("Entities",
                 runtimeForeignKey,
                 onDependent: false,
@@ -137,7 +130,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_entities", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 Microsoft.EntityFrameworkCore.PropertyAccessMode.FieldDuringConstruction,
                 lazyLoadingEnabled: false,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

@@ -120,7 +120,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.AssetTypeAttribute),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavStateBehavior<global::LordaLin.Imms.Data.Entities.AssetTypeAttribute, global::LordaLin.Imms.Data.Entities.AssetState>).GetProperty("Association", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavStateBehavior).GetField("<Association>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavStateBehavior).GetField("_association", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
             return runtimeForeignKey;
         }
 
@@ -132,7 +132,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("StateId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
                 required: true);
 
             var state = declaringEntityType.AddNavigation("State",

@@ -51,7 +51,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("HistoryId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade,
+                deleteBehavior: DeleteBehavior.SetNull,
                 required: true);
 
             var history = declaringEntityType.AddNavigation("History",

@@ -246,15 +246,10 @@ namespace LordaLin.Imms.CompiledModel
             /// </summary>
             public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
             {
-                // SrId is the dependent side of a one-to-many link to SR.Id. Because SrId is
-                // nullable the relationship is optional. Cascade means deleting an SR that is
-                // tracked together with its BenchmarkTimes also deletes those rows. unique: false
-                // allows many BenchmarkTime rows per SR, limited by the composite index to one per
-                // Type.
                 var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SrId") },
                     principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                     principalEntityType,
-                    deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
+                    deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull,
                     unique: false);
 
                 // The Sr navigation on the dependent and the BenchmarkTimes collection on SR share

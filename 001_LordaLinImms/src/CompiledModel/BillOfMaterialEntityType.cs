@@ -161,12 +161,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // When the creating user is deleted, CreatedById is set to null and the record is
-            // kept. For this to work, the property must stay nullable, as declared in Create.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CreatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.SetNull,
+                deleteBehavior: DeleteBehavior.NoAction,
                 required: false);
 
             var createdBy = declaringEntityType.AddNavigation("CreatedBy",
@@ -181,12 +179,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // Deleting the service request also deletes its bill of materials (Cascade). Unique
-            // makes this one-to-one, matching the unique index on SrId built in Create.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SrId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade,
+                deleteBehavior: DeleteBehavior.SetNull,
                 unique: true);
 
             var sr = declaringEntityType.AddNavigation("Sr",
@@ -212,12 +208,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey3(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // This follows the same rule as CreatedById. Removing the updating user clears
-            // UpdatedById instead of deleting the record.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UpdatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.SetNull,
+                deleteBehavior: DeleteBehavior.NoAction,
                 required: false);
 
             var updatedBy = declaringEntityType.AddNavigation("UpdatedBy",

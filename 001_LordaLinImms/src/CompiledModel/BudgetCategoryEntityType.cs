@@ -157,22 +157,19 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // With ClientSetNull, deleting a tracked principal only clears CreatedById on
-            // dependents the context has loaded. Rows it has not loaded are left as they are.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CreatedById") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull,
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
                 required: false);
 
-            // Marked eager-loaded, so queries include CreatedBy without an explicit Include.
             declaringEntityType.AddNavigation("CreatedBy",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.BudgetCategory).GetProperty("CreatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.BudgetCategory).GetField("_createdBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -185,18 +182,16 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UpdatedById") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull,
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
                 required: false);
 
-            // Eager-loaded like CreatedBy, so each query for this type joins the principal table
-            // twice.
             declaringEntityType.AddNavigation("UpdatedBy",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.BudgetCategory).GetProperty("UpdatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.BudgetCategory).GetField("_updatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

@@ -223,17 +223,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// This links Budget.ContractId to Contract.Id and must run after both entity types exist.
-        /// With ClientSetNull, deleting a Contract clears ContractId only on budgets loaded into
-        /// the context. Rows that are not loaded are left to whatever the database does.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ContractId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
 
             declaringEntityType.AddNavigation("Contract",
                 runtimeForeignKey,
@@ -245,17 +240,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// This links CreatedById to User.Id. It cascades, so deleting a user also deletes every
-        /// budget that user created. CreateForeignKey4 does the same for UpdatedById, so one user
-        /// may reach a budget through both paths.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CreatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict);
 
             declaringEntityType.AddNavigation("CreatedBy",
                 runtimeForeignKey,
@@ -267,16 +257,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// The DeviceId link uses SetNull, so deleting a device keeps its budgets and clears
-        /// DeviceId, which is why the column is nullable.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey3(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DeviceId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict);
 
             declaringEntityType.AddNavigation("Device",
                 runtimeForeignKey,
@@ -288,16 +274,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// As with CreatedBy, deleting the user removes budgets last updated by them, not just the
-        /// reference.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey4(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UpdatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict);
 
             declaringEntityType.AddNavigation("UpdatedBy",
                 runtimeForeignKey,

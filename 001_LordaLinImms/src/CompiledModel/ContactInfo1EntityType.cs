@@ -32,7 +32,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Defined",
                 typeof(bool),
                 propertyInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredProperty("Defined"),
-                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("<Defined>k__BackingField"),
+                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("_defined"),
                 nullable: false,
                 sentinel: false);
 
@@ -40,56 +40,56 @@ namespace LordaLin.Imms.CompiledModel
                 "Email",
                 typeof(string),
                 propertyInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredProperty("Email"),
-                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("<Email>k__BackingField"),
+                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("_email"),
                 nullable: true);
 
             var email2 = runtimeEntityType.AddProperty(
                 "Email2",
                 typeof(string),
                 propertyInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredProperty("Email2"),
-                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("<Email2>k__BackingField"),
+                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("_email2"),
                 nullable: true);
 
             var fax = runtimeEntityType.AddProperty(
                 "Fax",
                 typeof(string),
                 propertyInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredProperty("Fax"),
-                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("<Fax>k__BackingField"),
+                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("_fax"),
                 nullable: true);
 
             var mobile = runtimeEntityType.AddProperty(
                 "Mobile",
                 typeof(string),
                 propertyInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredProperty("Mobile"),
-                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("<Mobile>k__BackingField"),
+                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("_mobile"),
                 nullable: true);
 
             var pager = runtimeEntityType.AddProperty(
                 "Pager",
                 typeof(string),
                 propertyInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredProperty("Pager"),
-                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("<Pager>k__BackingField"),
+                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("_pager"),
                 nullable: true);
 
             var phone = runtimeEntityType.AddProperty(
                 "Phone",
                 typeof(string),
                 propertyInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredProperty("Phone"),
-                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("<Phone>k__BackingField"),
+                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("_phone"),
                 nullable: true);
 
             var textMessage = runtimeEntityType.AddProperty(
                 "TextMessage",
                 typeof(string),
                 propertyInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredProperty("TextMessage"),
-                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("<TextMessage>k__BackingField"),
+                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("_textMessage"),
                 nullable: true);
 
             var webSite = runtimeEntityType.AddProperty(
                 "WebSite",
                 typeof(string),
                 propertyInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredProperty("WebSite"),
-                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("<WebSite>k__BackingField"),
+                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.ContactInfo)).GetDeclaredField("_webSite"),
                 nullable: true);
 
             var key = runtimeEntityType.AddKey(
@@ -114,7 +114,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: false,
                 typeof(global::LordaLin.Imms.Data.Entities.ContactInfo),
                 propertyInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.PointOfContact)).GetDeclaredProperty("ContactInfo"),
-                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.PointOfContact)).GetDeclaredField("<ContactInfo>k__BackingField"),
+                fieldInfo: global::System.Reflection.IntrospectionExtensions.GetTypeInfo(typeof(global::LordaLin.Imms.Data.Entities.PointOfContact)).GetDeclaredField("contactInfo"),
                 eagerLoaded: true);
 
             return runtimeForeignKey;

@@ -389,7 +389,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CalendarId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("Calendar", runtimeForeignKey, onDependent: true, typeof(WorkCalendar), propertyInfo: typeof(Contract).GetProperty("Calendar", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Contract).GetField("calendar", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
@@ -403,7 +403,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ContractingAgentId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("ContractingAgent", runtimeForeignKey, onDependent: true, typeof(Organization), propertyInfo: typeof(Contract).GetProperty("ContractingAgent", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Contract).GetField("contractingAgent", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
@@ -417,7 +417,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ContractorId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("Contractor", runtimeForeignKey, onDependent: true, typeof(Organization), propertyInfo: typeof(Contract).GetProperty("Contractor", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Contract).GetField("contractor", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
@@ -431,7 +431,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CreatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("CreatedBy", runtimeForeignKey, onDependent: true, typeof(User), propertyInfo: typeof(Contract).GetProperty("CreatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Contract).GetField("createdBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
@@ -443,7 +443,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CustomerId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("Customer", runtimeForeignKey, onDependent: true, typeof(Organization), propertyInfo: typeof(Contract).GetProperty("Customer", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Contract).GetField("customer", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
@@ -457,7 +457,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DefaultCategoryId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("DefaultCategory", runtimeForeignKey, onDependent: true, typeof(SRCategory), propertyInfo: typeof(Contract).GetProperty("DefaultCategory", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Contract).GetField("defaultCategory", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
@@ -469,7 +469,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DefaultJobNumberId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("DefaultJobNumber", runtimeForeignKey, onDependent: true, typeof(JobNumber), propertyInfo: typeof(Contract).GetProperty("DefaultJobNumber", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Contract).GetField("defaultJobNumber", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
@@ -481,7 +481,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("InvoiceStateMachineId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("InvoiceStateMachine", runtimeForeignKey, onDependent: true, typeof(InvoiceStateMachine), propertyInfo: typeof(Contract).GetProperty("InvoiceStateMachine", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Contract).GetField("invoiceStateMachine", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 
@@ -506,7 +506,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UpdatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("UpdatedBy", runtimeForeignKey, onDependent: true, typeof(User), propertyInfo: typeof(Contract).GetProperty("UpdatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Contract).GetField("updatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly));
 

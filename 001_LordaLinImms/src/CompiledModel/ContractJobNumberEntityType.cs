@@ -107,13 +107,9 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // The key column is long? while the relationship is marked required, so a null
-            // ContractId is allowed on the object but fails at save. ClientSetNull only nulls
-            // loaded dependents in memory when a Contract is deleted, and no cascade is requested
-            // from the database.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ContractId")! }, 
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!, principalEntityType, 
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 unique: false,
                 required: true,
                 requiredDependent: false);
@@ -144,7 +140,7 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("JobNumberId")! }, 
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!, principalEntityType, 
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 unique: false,
                 required: true,
                 requiredDependent: false);

@@ -167,13 +167,10 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // The default job number is optional, so ClientSetNull leaves the database row alone
-            // when the job number is deleted; only tracked links have DefaultJobNumberId cleared
-            // in memory, and untracked rows keep the old id.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DefaultJobNumberId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.SetNull,
                 required: false);
 
             var defaultJobNumber = declaringEntityType.AddNavigation("DefaultJobNumber",

@@ -125,26 +125,20 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // ClientCascade means the context removes tracked templates when their contract is
-            // deleted; the database does not cascade. Templates not loaded into the context are
-            // left to the database's own constraint.
             var contractServicesFileTemplateContractServicesFileTemplate1 = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ContractId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientCascade,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
-            // The eagerLoaded flag makes every template query bring its Contract along.
             var contract = declaringEntityType.AddNavigation("Contract",
                 foreignKey: contractServicesFileTemplateContractServicesFileTemplate1,
                 onDependent: true,
                 typeof(Contract),
                 propertyInfo: typeof(ContractPrintoutTemplate).GetProperty("Contract", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(ContractPrintoutTemplate).GetField("contract", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
-            // The contract's PrintoutTemplates collection is not eager loaded. Loading a contract
-            // does not pull in its templates unless they are included.
             principalEntityType.AddNavigation("PrintoutTemplates",
                 foreignKey: contractServicesFileTemplateContractServicesFileTemplate1,
                 onDependent: false,
@@ -157,22 +151,19 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // Deleting a tracked FileMetaData removes the templates tracked with it on the client
-            // side.
             var contractServicesFileTemplateFileMetaData1 = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("FileMetaDataId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientCascade,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
-            // FileMetaData is eager loaded, so every template query also loads its file record.
             var fileMetaData = declaringEntityType.AddNavigation("FileMetaData",
                 foreignKey: contractServicesFileTemplateFileMetaData1,
                 onDependent: true,
                 typeof(FileMetaData),
                 propertyInfo: typeof(ContractPrintoutTemplate).GetProperty("FileMetaData", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(ContractPrintoutTemplate).GetField("fileMetaData", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return contractServicesFileTemplateFileMetaData1;
         }

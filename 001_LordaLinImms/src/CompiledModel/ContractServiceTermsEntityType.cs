@@ -48,13 +48,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // Marking the key unique makes this a one-to-one link matching the index above.
-            // Deleting a tracked contract removes its tracked terms in the context, not in the
-            // database.
             var contractServiceTermsContractServiceTerms1 = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ContractId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientCascade,
+                deleteBehavior: DeleteBehavior.Cascade,
                 unique: true,
                 required: true);
 
@@ -64,17 +61,15 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(Contract),
                 propertyInfo: typeof(ContractServiceTerms).GetProperty("Contract", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(ContractServiceTerms).GetField("contract", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
-            // Both sides are eager loaded, so loading a contract brings its terms and loading
-            // terms brings its contract.
             principalEntityType.AddNavigation("ContractServiceTerms",
                 foreignKey: contractServiceTermsContractServiceTerms1,
                 onDependent: false,
                 typeof(ContractServiceTerms),
                 propertyInfo: typeof(Contract).GetProperty("ContractServiceTerms", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(Contract).GetField("contractServiceTerms", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return contractServiceTermsContractServiceTerms1;
         }

@@ -39,7 +39,7 @@ namespace LordaLin.Imms.CompiledModel
                 "Defined",
                 typeof(bool),
                 propertyInfo: typeof(Dimensions).GetProperty("Defined", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                fieldInfo: typeof(Dimensions).GetField("<Defined>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
+                fieldInfo: typeof(Dimensions).GetField("_isDefined", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
             var height = runtimeEntityType.AddProperty(

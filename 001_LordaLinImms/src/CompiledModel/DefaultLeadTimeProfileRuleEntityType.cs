@@ -142,16 +142,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// This links FromStateId to DeviceState. The link is optional, and deleting the state sets
-        /// FromStateId to null, so a rule outlives the state it started from.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("FromStateId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.SetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: false);
 
             var fromState = declaringEntityType.AddNavigation("FromState",
@@ -164,18 +160,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// This links the rule to its profile. It sets both the dependent LeadTimeProfile
-        /// navigation and the principal Rules collection, so loading either side fixes up the
-        /// other. Deleting the profile nulls LeadTimeProfileId instead of deleting its rules, which
-        /// can leave rules with no profile.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("LeadTimeProfileId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.SetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: false);
 
             var leadTimeProfile = declaringEntityType.AddNavigation("LeadTimeProfile",
@@ -195,15 +185,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// This mirrors CreateForeignKey1 for the target state. Deleting the state nulls ToStateId.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey3(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ToStateId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.SetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: false);
 
             var toState = declaringEntityType.AddNavigation("ToState",

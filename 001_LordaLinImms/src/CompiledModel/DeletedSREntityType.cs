@@ -120,17 +120,12 @@ namespace LordaLin.Imms.CompiledModel
 			return runtimeEntityType;
 		}
 
-		/// <summary>
-		/// Links ContractId to Contract.Id. The link is optional, and deleting the contract sets
-		/// ContractId to null while the deletion record stays. Note that this differs from the
-		/// cascade on the DeletedBy link.
-		/// </summary>
 		public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
 		{
 			var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ContractId")! },
 				principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
 				principalEntityType,
-				deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull,
+				deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
 				required: false);
 
 			var contract = declaringEntityType.AddNavigation("Contract",
@@ -142,16 +137,12 @@ namespace LordaLin.Imms.CompiledModel
 			return runtimeForeignKey;
 		}
 
-		/// <summary>
-		/// Links DeletedById to User.Id. The link is optional, so the record can exist with no
-		/// deleting user. Deleting that user cascades and removes this record as well.
-		/// </summary>
 		public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey2(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
 		{
 			var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DeletedById")! },
 				principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
 				principalEntityType,
-				deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
+				deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull,
 				required: false);
 
 			var deletedBy = declaringEntityType.AddNavigation("DeletedBy",

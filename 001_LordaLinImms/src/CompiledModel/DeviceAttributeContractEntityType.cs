@@ -156,12 +156,10 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // ContractId is also nullable and optional. Deleting a contract cascades to its link
-            // rows, the same as for the attribute relation.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ContractId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade,
+                deleteBehavior: DeleteBehavior.Restrict,
                 unique: false,
                 required: false,
                 requiredDependent: false,

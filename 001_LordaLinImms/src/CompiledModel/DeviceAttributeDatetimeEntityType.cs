@@ -156,13 +156,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // The device link is optional and its deletion cascades only on the client, so rows
-            // are removed with a device only when they are loaded into the same context; unloaded
-            // rows rely on the database's own handling.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DeviceId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientCascade);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             var device = declaringEntityType.AddNavigation("Device",
                 runtimeForeignKey,

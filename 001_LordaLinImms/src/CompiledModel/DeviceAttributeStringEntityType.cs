@@ -126,16 +126,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// Links AttributeId to the attribute definition's Id. Restrict means deleting a definition
-        /// that still has values fails instead of cascading.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AttributeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict,
+                deleteBehavior: DeleteBehavior.Cascade,
                 unique: false);
 
             // Dependent-side navigation only; no back-collection on the attribute is mapped here.
@@ -148,16 +144,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// Links DeviceId to the device's Id with Restrict, so a device must lose its string values
-        /// before it can be deleted.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DeviceId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict,
+                deleteBehavior: DeleteBehavior.Cascade,
                 unique: false);
 
             var Device = declaringEntityType.AddNavigation("Device",

@@ -91,13 +91,10 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // DeleteBehavior.ClientSetNull clears DeviceId only on tracked border colours when a
-            // device is deleted; the database gets no cascade, so untracked rows still pointing at
-            // the device make the delete fail.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DeviceId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
             var device = declaringEntityType.AddNavigation("Device",
                 runtimeForeignKey,
                 onDependent: true,

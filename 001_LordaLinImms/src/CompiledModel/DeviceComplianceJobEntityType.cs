@@ -255,11 +255,6 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// CancelRequestedById points at a User and deletes cascade, so deleting the user who
-        /// requested a cancel also deletes every job that user cancelled, not just clears the
-        /// reference.
-        /// </summary>
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
             // The null-forgiving lookups assume the principal type has an Id property and a key on
@@ -267,7 +262,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CancelRequestedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("CancelRequestedBy",
                 runtimeForeignKey,
@@ -279,16 +274,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// CreatedById also cascades, so deleting a user removes the jobs that user created; a job
-        /// whose creator and canceller are different users is removed when either is deleted.
-        /// </summary>
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey2(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CreatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("CreatedBy",
                 runtimeForeignKey,

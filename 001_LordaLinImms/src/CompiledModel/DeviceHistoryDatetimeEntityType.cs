@@ -131,36 +131,28 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // ClientSetNull only nulls AttributeId on tracked dependents when the attribute is
-            // deleted through the context. Rows that are not loaded keep their AttributeId, so the
-            // delete can fail on the database constraint.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AttributeId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull);
+                Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
 
-            // Eager loading means every query for these values also joins the attribute unless the
-            // query opts out.
             declaringEntityType.AddNavigation("Attribute",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.EavAttribute),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<System.DateTime>).GetProperty("Attribute", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<System.DateTime>).GetField("_attribute", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
         
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // ClientSetNull applies here as well: deleting a DeviceHistory through the context
-            // clears HistoryId on tracked values only, and untracked ones can still block the
-            // delete.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("HistoryId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull);
+                Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
 
             declaringEntityType.AddNavigation("History",
                 runtimeForeignKey,
@@ -168,18 +160,15 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(LordaLin.Imms.Data.Entities.DeviceHistory),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistoryDatetime).GetProperty("History", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistoryDatetime).GetField("history", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
-            // The inverse collection on DeviceHistory shares this foreign key, so History and
-            // TimeFields are fixed up together. It is eager-loaded, so loading a history also
-            // brings in its dated values.
             principalEntityType.AddNavigation("TimeFields",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.DeviceHistoryDatetime>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistory).GetProperty("TimeFields", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistory).GetField("timeFields", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

@@ -138,37 +138,28 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// Links AttributeId to the attribute's Id; ClientSetNull clears AttributeId only on
-        /// tracked values when the attribute is deleted, and sets no database rule. Only the
-        /// dependent side gets a navigation, so the attribute has no collection of values.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AttributeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
-            var eavAttribute = declaringEntityType.AddNavigation("Attribute", runtimeForeignKey, onDependent: true, typeof(EavAttribute), propertyInfo: typeof(EavValue<string>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(EavValue<string>).GetField("_attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+            var eavAttribute = declaringEntityType.AddNavigation("Attribute", runtimeForeignKey, onDependent: true, typeof(EavAttribute), propertyInfo: typeof(EavValue<string>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(EavValue<string>).GetField("_attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: false);
 
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// Links HistoryId to the history entry's Id with ClientSetNull, and adds navigations both
-        /// ways, History on the value and StringFields on the entry, all eager loaded.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("HistoryId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
-            var history = declaringEntityType.AddNavigation("History", runtimeForeignKey, onDependent: true, typeof(DeviceHistory), propertyInfo: typeof(DeviceHistoryString).GetProperty("History", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceHistoryString).GetField("history", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+            var history = declaringEntityType.AddNavigation("History", runtimeForeignKey, onDependent: true, typeof(DeviceHistory), propertyInfo: typeof(DeviceHistoryString).GetProperty("History", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceHistoryString).GetField("history", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: false);
 
-            var stringFields = principalEntityType.AddNavigation("StringFields", runtimeForeignKey, onDependent: false, typeof(ICollection<DeviceHistoryString>), propertyInfo: typeof(DeviceHistory).GetProperty("StringFields", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceHistory).GetField("stringFields", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+            var stringFields = principalEntityType.AddNavigation("StringFields", runtimeForeignKey, onDependent: false, typeof(ICollection<DeviceHistoryString>), propertyInfo: typeof(DeviceHistory).GetProperty("StringFields", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceHistory).GetField("stringFields", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: false);
 
             return runtimeForeignKey;
         }

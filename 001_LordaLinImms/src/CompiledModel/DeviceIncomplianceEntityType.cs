@@ -19,21 +19,16 @@ namespace LordaLin.Imms.CompiledModel
     [EntityFrameworkInternal]
     public partial class DeviceIncomplianceEntityType
     {
-        /// <summary>
-        /// Cascade means deleting a device deletes its compliance findings. DeviceId must exist on
-        /// the dependent and Id on the device before this runs, since the null-forgiving lookups
-        /// would fail otherwise.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DeviceId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade);
+                deleteBehavior: DeleteBehavior.SetNull);
 
-            var device = declaringEntityType.AddNavigation("Device", runtimeForeignKey, onDependent: true, typeof(Device), propertyInfo: typeof(DeviceIncompliance).GetProperty("Device", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceIncompliance).GetField("device", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+            var device = declaringEntityType.AddNavigation("Device", runtimeForeignKey, onDependent: true, typeof(Device), propertyInfo: typeof(DeviceIncompliance).GetProperty("Device", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceIncompliance).GetField("device", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: false);
 
-            var incompliances = principalEntityType.AddNavigation("Incompliances", runtimeForeignKey, onDependent: false, typeof(ICollection<DeviceIncompliance>), propertyInfo: typeof(Device).GetProperty("Incompliances", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Device).GetField("incompliances", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+            var incompliances = principalEntityType.AddNavigation("Incompliances", runtimeForeignKey, onDependent: false, typeof(ICollection<DeviceIncompliance>), propertyInfo: typeof(Device).GetProperty("Incompliances", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Device).GetField("incompliances", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: false);
 
             return runtimeForeignKey;
         }

@@ -250,13 +250,10 @@ namespace LordaLin.Imms.CompiledModel {
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // The link to the user who asked for cancellation is optional. Deleting a principal is
-            // set to NoAction, so EF neither cascades the delete nor nulls CancelRequestedById.
-            // Whether the delete then succeeds is left to the database constraint.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CancelRequestedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.NoAction,
+                deleteBehavior: DeleteBehavior.SetNull,
                 required: false);
 
             // The navigation lives on JobState, so the property and its backing field are looked
@@ -274,12 +271,10 @@ namespace LordaLin.Imms.CompiledModel {
 
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // The creator link follows the same rules as the cancellation link. It is optional,
-            // and a delete is neither cascaded nor nulled by EF.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CreatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.NoAction,
+                deleteBehavior: DeleteBehavior.SetNull,
                 required: false);
 
             var createdBy = declaringEntityType.AddNavigation("CreatedBy",
@@ -295,12 +290,10 @@ namespace LordaLin.Imms.CompiledModel {
 
         public static RuntimeForeignKey CreateForeignKey3(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // The device link is optional, and deleting a device does not cascade to its jobs. A
-            // row with a null DeviceId is allowed.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DeviceId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.NoAction,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: false);
 
             // Unlike the user links, the Device navigation is declared on DeviceInheritedEavJob

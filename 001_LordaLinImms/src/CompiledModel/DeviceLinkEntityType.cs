@@ -229,15 +229,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // Every foreign key method runs after Create, because FindProperty is null-forgiven
-            // and a misspelled or missing name would fail at startup. With ClientSetNull, EF Core
-            // clears FromId only on links it is tracking when their device is deleted. The
-            // database itself does not act, so deleting a device that untracked links still
-            // reference can be refused by the constraint.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("FromId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             // The navigation sits on the dependent side, so link.From is loaded through FromId.
             // When FromId is null, From is null.
@@ -256,7 +251,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("FromPointId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             // The point navigation targets Device as well, so FromPoint and FromPort both refer to
             // rows in the device table, distinguished only by which column holds the key.
@@ -275,7 +270,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("FromPortId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             declaringEntityType.AddNavigation("FromPort",
                 runtimeForeignKey,
@@ -311,10 +306,8 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ProviderId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
-            // The provider is another Device row. Only tracked links lose ProviderId when that
-            // device is deleted.
             declaringEntityType.AddNavigation("Provider",
                 runtimeForeignKey,
                 onDependent: true,
@@ -349,10 +342,8 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ToId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
-            // This mirrors From. ToId uses ClientSetNull, so the database does not clear it when
-            // the target device is deleted.
             declaringEntityType.AddNavigation("To",
                 runtimeForeignKey,
                 onDependent: true,
@@ -368,7 +359,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ToPointId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             declaringEntityType.AddNavigation("ToPoint",
                 runtimeForeignKey,
@@ -385,7 +376,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ToPortId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             declaringEntityType.AddNavigation("ToPort",
                 runtimeForeignKey,
@@ -402,10 +393,8 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("TypeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
-            // The link type reference also uses ClientSetNull. A DeviceLinkType that untracked
-            // links still use cannot be removed by the database without clearing TypeId first.
             declaringEntityType.AddNavigation("Type",
                 runtimeForeignKey,
                 onDependent: true,

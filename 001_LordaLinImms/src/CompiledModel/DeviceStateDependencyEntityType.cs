@@ -130,7 +130,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ChildLifeCycleId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
             declaringEntityType.AddNavigation("ChildLifeCycle",
@@ -154,7 +154,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ChildStateId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
             declaringEntityType.AddNavigation("ChildState",
@@ -172,7 +172,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ParentLifeCycleId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
             declaringEntityType.AddNavigation("ParentLifeCycle",
@@ -196,7 +196,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("StateId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
             declaringEntityType.AddNavigation("State",

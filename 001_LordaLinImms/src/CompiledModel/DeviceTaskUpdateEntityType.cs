@@ -56,17 +56,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// Links HistoryId to the Id key of the principal, which the navigation types as
-        /// DeviceHistory. ClientSetNull clears HistoryId only on entities that are tracked when the
-        /// history entry is deleted; untracked rows are left to the database.
-        /// </summary>
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("HistoryId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull);
 
             // Navigation only on the dependent side; no collection is added to the history entity
             // here.

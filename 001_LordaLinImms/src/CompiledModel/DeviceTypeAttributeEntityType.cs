@@ -224,12 +224,10 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // With Restrict, deleting a DeviceAttribute that still has rows here fails. Those rows
-            // are not deleted along with it, and they are not nulled either.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AttributeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true);
 
             // The navigation property is taken from EavAssociation<DeviceAttribute>, but its
@@ -240,20 +238,16 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.DeviceAttribute),
                 typeof(global::LordaLin.Imms.Data.Entities.EavAssociation<global::LordaLin.Imms.Data.Entities.DeviceAttribute>).GetProperty("Attribute", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                typeof(global::LordaLin.Imms.Data.Entities.EavAssociation).GetField("<Attribute>k__BackingField", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
+                typeof(global::LordaLin.Imms.Data.Entities.EavAssociation).GetField("attribute", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
             return runtimeForeignKey;
         }
 
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey2(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // With ClientSetNull and no required flag, this relationship is optional. When a
-            // tracked AttributeChoice is deleted, Entity Framework Core sets ChoiceDefaultValueId
-            // to null on the tracked rows that point at it. Rows that are not loaded are left to
-            // the store to handle.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ChoiceDefaultValueId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("ChoiceDefaultValue",
                 runtimeForeignKey,
@@ -266,12 +260,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey3(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // This is optional, like ChoiceDefaultValue. Deleting a tracked FileMetaData sets
-            // DefaultFileId to null on the tracked rows only.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DefaultFileId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("DefaultFile",
                 runtimeForeignKey,
@@ -284,12 +276,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey4(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // DeviceTypeId is required and uses Restrict, so a DeviceType cannot be deleted while
-            // any rows here still reference it.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DeviceTypeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true);
 
             declaringEntityType.AddNavigation("DeviceType",

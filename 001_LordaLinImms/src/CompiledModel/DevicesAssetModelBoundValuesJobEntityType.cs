@@ -238,13 +238,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // ClientSetNull only nulls AssetModelId on jobs already tracked when their asset model
-            // is deleted. The database is not told to change rows, so untracked jobs keep the old
-            // id.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AssetModelId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
             // The navigation is held on the job side only, since onDependent is true. AssetModel

@@ -112,7 +112,8 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DrawingId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.Cascade);
 
             // The navigation sits on the dependent, so a pin reaches its drawing through the
             // Drawing property.

@@ -143,7 +143,7 @@ namespace LordaLin.Imms.CompiledModel
       var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UserId")! },
           principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
           principalEntityType,
-          deleteBehavior: DeleteBehavior.Restrict,
+          deleteBehavior: DeleteBehavior.SetNull,
           required: true);
 
       // The navigation lives on the file side only, which gives FileMetaData.User with no

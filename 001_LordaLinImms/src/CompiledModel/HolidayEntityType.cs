@@ -137,7 +137,8 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CalendarId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.Cascade);
 
             // The Holiday side holds the single Calendar reference, matching the ForeignKey and
             // InverseProperty attributes on the entity.

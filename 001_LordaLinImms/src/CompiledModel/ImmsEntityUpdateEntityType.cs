@@ -76,7 +76,7 @@ namespace LordaLin.Imms.CompiledModel
                     "DeviceBuildId",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField(
-                    "<DeviceBuildId>k__BackingField",
+                    "deviceBuildId",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
@@ -196,7 +196,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Type",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField(
-                    "<Type>k__BackingField",
+                    "type",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true,
@@ -255,18 +255,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// Links AssetId to the asset's Id. The link is marked required, yet the column is nullable
-        /// and the delete behavior is ClientSetNull. Deleting an asset therefore clears AssetId
-        /// only on updates the context is tracking. Untracked rows are left to whatever constraint
-        /// the database itself holds.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AssetId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
             // A navigation on the update side only; Asset has no collection of updates in this
@@ -280,7 +274,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Asset",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField(
-                    "<Asset>k__BackingField",
+                    "asset",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
@@ -306,23 +300,19 @@ namespace LordaLin.Imms.CompiledModel
                     "AutoProcessor",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField(
-                    "<AutoProcessor>k__BackingField",
+                    "autoProcessor",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// Required, and no delete behavior is passed, so the default of AddForeignKey applies. A
-        /// maintainer changing device deletion should check that default rather than assume
-        /// cascade.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey3(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DeviceId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
             var device = declaringEntityType.AddNavigation("Device",
@@ -333,7 +323,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Device",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField(
-                    "<Device>k__BackingField",
+                    "device",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
@@ -359,23 +349,19 @@ namespace LordaLin.Imms.CompiledModel
                     "FormData",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField(
-                    "<FormData>k__BackingField",
+                    "formData",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// Same shape as the asset link: required, with ClientSetNull. Only tracked updates get
-        /// InvoiceId cleared when an invoice is deleted.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey5(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("InvoiceId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
             var invoice = declaringEntityType.AddNavigation("Invoice",
@@ -386,22 +372,19 @@ namespace LordaLin.Imms.CompiledModel
                     "Invoice",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField(
-                    "<Invoice>k__BackingField",
+                    "invoice",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// An optional link with the default delete behavior. Location, priority, task, trigger
-        /// update and WT links all share this shape.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey6(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("LocationId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.Cascade);
 
             var location = declaringEntityType.AddNavigation("Location",
                 runtimeForeignKey,
@@ -411,7 +394,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Location",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField(
-                    "<Location>k__BackingField",
+                    "location",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
@@ -422,7 +405,8 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("PriorityId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.SetNull);
 
             var priority = declaringEntityType.AddNavigation("Priority",
                 runtimeForeignKey,
@@ -432,7 +416,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Priority",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField(
-                    "<Priority>k__BackingField",
+                    "priority",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
@@ -448,7 +432,8 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SrId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.SetNull);
 
             var sr = declaringEntityType.AddNavigation("Sr",
                 runtimeForeignKey,
@@ -458,7 +443,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Sr",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField(
-                    "<Sr>k__BackingField",
+                    "sr",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
@@ -473,7 +458,7 @@ namespace LordaLin.Imms.CompiledModel
                     "AllUpdates",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetField(
-                    "<AllUpdates>k__BackingField",
+                    "allUpdates",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
@@ -484,7 +469,8 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("TaskId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.SetNull);
 
             var task = declaringEntityType.AddNavigation("Task",
                 runtimeForeignKey,
@@ -494,7 +480,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Task",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField(
-                    "<Task>k__BackingField",
+                    "task",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
@@ -509,7 +495,8 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("TriggerUpdateId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.SetNull);
 
             var triggerUpdate = declaringEntityType.AddNavigation("TriggerUpdate",
                 runtimeForeignKey,
@@ -519,7 +506,7 @@ namespace LordaLin.Imms.CompiledModel
                     "TriggerUpdate",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField(
-                    "<TriggerUpdate>k__BackingField",
+                    "triggerUpdate",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 
@@ -530,7 +517,8 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("WtId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.SetNull);
 
             var wt = declaringEntityType.AddNavigation("Wt",
                 runtimeForeignKey,
@@ -540,7 +528,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Wt",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField(
-                    "<Wt>k__BackingField",
+                    "wt",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField);
 

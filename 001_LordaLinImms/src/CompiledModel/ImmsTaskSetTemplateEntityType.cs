@@ -44,16 +44,12 @@ public class ImmsTaskSetTemplateEntityType
         return runtimeEntityType;
     }
 
-    /// <summary>
-    /// Links ContractId to the contract's Id key. Restrict means a contract cannot be deleted while
-    /// task set templates still refer to it. The principal must already define a key on Id.
-    /// </summary>
     public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
     {
         var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ContractId") },
             principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
             principalEntityType,
-            deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
+            deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
             required: true);
 
         // The Contract navigation sits on the dependent side and uses the same backing-field

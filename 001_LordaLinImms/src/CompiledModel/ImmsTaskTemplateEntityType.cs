@@ -54,12 +54,10 @@ public class ImmsTaskTemplateEntityType
 
     public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
     {
-        // Restrict blocks deleting a contract that still has task templates. The FK targets the
-        // contract's Id key.
         var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ContractId") },
             principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
             principalEntityType,
-            deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
+            deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
             required: true);
 
         // The Contract navigation on the dependent resolves through the compiler-generated backing

@@ -100,13 +100,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // ClientCascade deletes dependents only when they are tracked by the context. The
-            // database is not asked to cascade, so untracked rate rows that point at a deleted
-            // category must be handled some other way.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("LaborCategoryId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.ClientCascade);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
 
             // Navigation from a rate to its category. The category entity gets no inverse
             // collection.
@@ -122,12 +119,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey2(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // Same client-only cascade as the category link. Deleting service terms removes only
-            // the loaded rates that point to them.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ServiceTermsId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.ClientCascade);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
 
             declaringEntityType.AddNavigation("ServiceTerms",
                 runtimeForeignKey,

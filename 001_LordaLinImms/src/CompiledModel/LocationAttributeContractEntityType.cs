@@ -143,12 +143,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey2(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // ContractId follows the same cascade rule as AttributeId: deleting a contract removes
-            // its link rows. A row with both ids set is removed when either parent goes.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ContractId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict);
 
             var contract = declaringEntityType.AddNavigation("Contract",
                 runtimeForeignKey,

@@ -138,14 +138,11 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // Because unique is true, each AttributeId can belong to at most one row of this
-            // table. Rows with a null AttributeId are not held to this, since SQLite lets many
-            // NULLs share a unique index.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AttributeId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict,
-                unique: true);
+                deleteBehavior: DeleteBehavior.Cascade,
+                unique: false);
 
             declaringEntityType.AddNavigation("Attribute",
                 runtimeForeignKey,
@@ -162,7 +159,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("LocationId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             declaringEntityType.AddNavigation("Location",
                 runtimeForeignKey,

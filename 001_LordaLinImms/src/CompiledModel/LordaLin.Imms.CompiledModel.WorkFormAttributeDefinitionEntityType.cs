@@ -48,7 +48,7 @@ namespace LordaLin.Imms.CompiledModel
                 "FieldPath",
                 typeof(string),
                 typeof(global::LordaLin.Imms.Data.Entities.WorkFormAttributeDefinition).GetProperty("FieldPath", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                typeof(global::LordaLin.Imms.Data.Entities.WorkFormAttributeDefinition).GetField("<FieldPath>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
+                typeof(global::LordaLin.Imms.Data.Entities.WorkFormAttributeDefinition).GetField("path", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 PropertyAccessMode.Field,
                 nullable: true,
                 concurrencyToken: false,

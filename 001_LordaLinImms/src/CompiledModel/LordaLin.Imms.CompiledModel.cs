@@ -295,12 +295,10 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // Restrict makes deleting an AssetModel that still has budget items fail, rather than
-            // removing or orphaning those items.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AssetModelId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             declaringEntityType.AddNavigation("AssetModel",
                 runtimeForeignKey,
@@ -327,12 +325,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // The asset type link has no inverse collection on AssetType. It is reachable only
-            // from BudgetItem.AssetType, and its deletes are restricted like the asset model link.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AssetTypeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             declaringEntityType.AddNavigation("AssetType",
                 runtimeForeignKey,
@@ -348,11 +344,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey3(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // No delete behavior is passed here, so this key keeps the method's default rather
-            // than Restrict, unlike the asset model, asset type, budget and device links.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("BudgetCategoryId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.Restrict);
 
             declaringEntityType.AddNavigation("BudgetCategory",
                 runtimeForeignKey,
@@ -368,11 +363,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey4(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // Restrict means a Budget cannot be deleted while items still point at it.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("BudgetId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             declaringEntityType.AddNavigation("Budget",
                 runtimeForeignKey,
@@ -398,12 +392,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey5(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // CreatedBy and UpdatedBy both point at User. Neither has an inverse navigation, so
-            // the two keys never compete for the same collection on User. Like the category link,
-            // they use the default delete behavior.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CreatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.Restrict);
 
             declaringEntityType.AddNavigation("CreatedBy",
                 runtimeForeignKey,
@@ -419,11 +411,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey6(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // Restrict means a Device cannot be deleted while budget items still reference it.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DeviceId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             declaringEntityType.AddNavigation("Device",
                 runtimeForeignKey,
@@ -443,7 +434,8 @@ namespace LordaLin.Imms.CompiledModel
             // same user or different users.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UpdatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.Restrict);
 
             declaringEntityType.AddNavigation("UpdatedBy",
                 runtimeForeignKey,

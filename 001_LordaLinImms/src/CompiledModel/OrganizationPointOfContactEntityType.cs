@@ -99,13 +99,10 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // Optional link: deleting the organisation sets OrganizationId to null rather than
-            // deleting this row, so the row can outlive its organisation while still holding its
-            // contact.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("OrganizationId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull,
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: false);
 
             var organization = declaringEntityType.AddNavigation("Organization",

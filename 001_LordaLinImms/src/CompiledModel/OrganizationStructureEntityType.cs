@@ -45,7 +45,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Company",
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.OrganizationStructure).GetField(
-                    "<Company>k__BackingField",
+                    "company",
                     BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
@@ -60,7 +60,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Defined",
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.OrganizationStructure).GetField(
-                    "<Defined>k__BackingField",
+                    "hasStructure",
                     BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 sentinel: false);
@@ -72,7 +72,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Division",
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.OrganizationStructure).GetField(
-                    "<Division>k__BackingField",
+                    "division",
                     BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);
@@ -84,7 +84,7 @@ namespace LordaLin.Imms.CompiledModel
                     "Number",
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.OrganizationStructure).GetField(
-                    "<Number>k__BackingField",
+                    "number",
                     BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.Field,
                 nullable: true);

@@ -132,12 +132,10 @@ public class PMPlanLocationEntityType
     /// </summary>
     public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
     {
-        // Restrict means a location that still has plan links cannot be deleted until those links
-        // are removed or their LocationId is cleared.
         var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("LocationId")! },
             principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
             principalEntityType,
-            deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
+            deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
             required: false);
 
         // Navigations prefer the public property over the backing field, unlike the scalar

@@ -96,13 +96,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // Deleting a rule removes its linked rows only when both are tracked by the context
-            // (ClientCascade). The database does not cascade on its own. requiredDependent means
-            // each link row is expected to have a rule, even though RuleId is a nullable long.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("RuleId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.ClientCascade,
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 requiredDependent: true);
 
             // The link's Rule reference is set through its backing field only while the entity is

@@ -93,16 +93,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// Links ParentId to a Device. Restrict blocks deleting a device that is still referenced
-        /// here, and a null ParentId leaves the row without a parent.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ParentId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: false);
 
             var parent = declaringEntityType.AddNavigation("Parent",
@@ -111,20 +107,16 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(LordaLin.Imms.Data.Entities.Device),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleParentDevice).GetProperty("Parent", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleParentDevice).GetField("parent", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// Links RuleId to a PMRule. Cascade deletes these rows together with their rule, unlike
-        /// the restricted Parent link.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("RuleId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade,
+                deleteBehavior: DeleteBehavior.ClientSetNull,
                 required: false);
 
             var rule = declaringEntityType.AddNavigation("Rule",
@@ -133,7 +125,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(LordaLin.Imms.Data.Entities.PMRule),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleAssociation).GetProperty("Rule", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleAssociation).GetField("_rule", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // Inverse side: PMRule.ParentDevices is the collection built from the same foreign
             // key.

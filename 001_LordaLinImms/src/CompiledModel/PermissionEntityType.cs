@@ -256,49 +256,40 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // CreatedById is optional, so a permission may have no creator. ClientCascade means
-            // deleting a tracked user also deletes the tracked permissions they created, but only
-            // those loaded into the context; the database itself is not told to cascade.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CreatedById") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientCascade,
+                deleteBehavior: DeleteBehavior.SetNull,
                 required: false,
                 unique: false);
 
-            // Eager loading means every query for permissions also pulls in the creating user
-            // unless the query opts out, which adds a join per query.
             declaringEntityType.AddNavigation("CreatedBy",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(Permission).GetProperty("CreatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(Permission).GetField("createdBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
 
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // Same rule as the creator link: UpdatedById is optional and deletion of a tracked
-            // user cascades only to tracked permissions, not through the database.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UpdatedById") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientCascade,
+                deleteBehavior: DeleteBehavior.SetNull,
                 required: false,
                 unique: false);
 
-            // The last-changing user is eager loaded as well, so a plain permission query joins
-            // the user table twice.
             declaringEntityType.AddNavigation("UpdatedBy",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(Permission).GetProperty("UpdatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(Permission).GetField("updatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

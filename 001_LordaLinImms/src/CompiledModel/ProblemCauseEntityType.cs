@@ -279,11 +279,6 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// All four user and parent links are optional with ClientSetNull. Deleting a user clears
-        /// ApprovedById, CreatedById or UpdatedById only on tracked causes that reference that
-        /// user.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             // The principal key is found by the Id property, so the principal type must already
@@ -291,7 +286,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ApprovedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.SetNull,
                 required: false);
 
             declaringEntityType.AddNavigation("ApprovedBy",
@@ -310,7 +305,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CreatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.SetNull,
                 required: false);
 
             declaringEntityType.AddNavigation("CreatedBy",
@@ -326,14 +321,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey3(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // A null ParentId marks a root cause. ClientSetNull means deleting a tracked parent
-            // only nulls ParentId on children already loaded into the context; children that are
-            // not loaded keep pointing at the deleted row, and the database decides what happens
-            // to them.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ParentId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.SetNull,
                 required: false);
 
             declaringEntityType.AddNavigation("Parent",
@@ -363,7 +354,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UpdatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.SetNull,
                 required: false);
 
             declaringEntityType.AddNavigation("UpdatedBy",

@@ -137,13 +137,10 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // The delete behavior is ClientSetNull: removing a tracked User nulls AssigneeId on
-            // loaded rows only, and the database itself takes no action on rows that are not
-            // loaded.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AssigneeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 unique: false);
 
             // FieldDuringConstruction writes the backing field while materializing from a query
@@ -160,13 +157,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // As with the assignee link, deleting a tracked ProductionCell nulls ProductionCellId
-            // only on loaded rows, and the foreign key is not unique, so one cell can have many
-            // person rows.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ProductionCellId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 unique: false);
 
             var productionCell = declaringEntityType.AddNavigation("ProductionCell",

@@ -110,7 +110,7 @@ namespace LordaLin.Imms.CompiledModel
       var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ProductionCellId") },
           principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
           principalEntityType,
-          deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.ClientCascade,
+          deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
           unique: false, required: false, requiredDependent: false, ownership: false);
 
       // Only the dependent side has a navigation. The principal gets no collection, which matches
@@ -135,7 +135,7 @@ namespace LordaLin.Imms.CompiledModel
       var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("TaskTemplateTypeId") },
           principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
           principalEntityType,
-          deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.ClientCascade,
+          deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
           unique: false, required: false, requiredDependent: false, ownership: false);
 
       var taskTemplateType = declaringEntityType.AddNavigation("TaskTemplateType",

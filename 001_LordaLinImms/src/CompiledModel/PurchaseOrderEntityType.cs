@@ -104,13 +104,10 @@ namespace LordaLin.Imms.CompiledModel {
 
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // Deleting a bill of materials sets BomId to null on its purchase orders rather than
-            // deleting them, which is only possible because BomId is a nullable long; making it
-            // non-nullable would conflict with SetNull.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("BomId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull,
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: false,
                 unique: false);
             // The Bom navigation sits only on the purchase order side; loading it follows BomId to

@@ -182,7 +182,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ApprovedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("ApprovedBy",
                 runtimeForeignKey,
@@ -191,7 +191,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("ApprovedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_approvedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.FieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -201,7 +201,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CreatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("CreatedBy",
                 runtimeForeignKey,
@@ -210,7 +210,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("CreatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_createdBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.FieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -220,7 +220,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UpdatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("UpdatedBy",
                 runtimeForeignKey,
@@ -229,7 +229,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("UpdatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_updatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.FieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

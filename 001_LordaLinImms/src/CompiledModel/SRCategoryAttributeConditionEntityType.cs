@@ -126,13 +126,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // The link to the choice is also required and cascades, so deleting an AttributeChoice
-            // removes every condition that points to it. No inverse collection is declared on the
-            // choice.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ChoiceId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade,
+                deleteBehavior: DeleteBehavior.Restrict,
                 required: true);
 
             declaringEntityType.AddNavigation("Choice", runtimeForeignKey, onDependent: true, clrType: typeof(AttributeChoice), propertyInfo: typeof(EavConditionChoice).GetProperty("Choice", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(EavConditionChoice).GetField("_choice", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), propertyAccessMode: PropertyAccessMode.Field);

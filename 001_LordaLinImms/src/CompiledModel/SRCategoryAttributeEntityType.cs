@@ -273,17 +273,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// ClientSetNull is an optional link. Deleting a tracked choice nulls ChoiceDefaultValueId
-        /// in memory, but the database itself takes no cascading action, so untracked rows may
-        /// still point at a deleted choice.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey3(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ChoiceDefaultValueId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             var ChoiceDefaultValue = declaringEntityType.AddNavigation("ChoiceDefaultValue",
                 runtimeForeignKey,
@@ -317,16 +312,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// The default file is optional with ClientSetNull, so a file row is removed without
-        /// touching rows the context has not loaded.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey5(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DefaultFileId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             var DefaultFile = declaringEntityType.AddNavigation("DefaultFile",
                 runtimeForeignKey,
@@ -338,15 +329,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// The symptom condition is optional with ClientSetNull, like the choice and file links.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey6(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SymptomConditionId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             var SymptomCondition = declaringEntityType.AddNavigation("SymptomCondition",
                 runtimeForeignKey,

@@ -113,7 +113,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.SRCategoryAttribute),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.EavStateBehavior<LordaLin.Imms.Data.Entities.SRCategoryAttribute, LordaLin.Imms.Data.Entities.SRState>).GetProperty("Association", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
-                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavStateBehavior).GetField("<Association>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
+                fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavStateBehavior).GetField("_association", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
             // This is the inverse collection on the attribute, so a behavior added here and one
             // whose AssociationId is set describe the same link.
@@ -137,7 +137,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("StateId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict);
 
             var state = declaringEntityType.AddNavigation("State",
                 runtimeForeignKey,

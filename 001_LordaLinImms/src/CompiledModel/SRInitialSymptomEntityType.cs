@@ -111,17 +111,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// Links InitialDeviceIssueId to the principal's Id. With ClientSetNull, deleting a tracked
-        /// issue nulls the foreign key only on loaded dependents. Rows that are not loaded keep the
-        /// old value, and the database may reject the delete.
-        /// </summary>
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("InitialDeviceIssueId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull);
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
             declaringEntityType.AddNavigation("InitialDeviceIssue",
                 runtimeForeignKey,
                 onDependent: true,
@@ -129,29 +124,23 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetProperty("InitialDeviceIssue", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetField("initialDeviceIssue", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
-            // The principal's Symptoms collection is eager-loaded, so every query for an issue
-            // also loads these link rows.
             principalEntityType.AddNavigation("Symptoms",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.SRInitialSymptom>),
                 typeof(global::LordaLin.Imms.Data.Entities.InitialDeviceIssue).GetProperty("Symptoms", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 typeof(global::LordaLin.Imms.Data.Entities.InitialDeviceIssue).GetField("symptoms", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// Links SrId to the service request's Id with the same ClientSetNull rule. The SR side's
-        /// InitialSymptoms collection is eager-loaded too.
-        /// </summary>
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey2(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SrId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull);
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
             declaringEntityType.AddNavigation("Sr",
                 runtimeForeignKey,
                 onDependent: true,
@@ -165,7 +154,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.SRInitialSymptom>),
                 typeof(global::LordaLin.Imms.Data.Entities.SR).GetProperty("InitialSymptoms", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("initialSymptoms", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -179,7 +168,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SymptomId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull);
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
             declaringEntityType.AddNavigation("Symptom",
                 runtimeForeignKey,
                 onDependent: true,

@@ -61,7 +61,8 @@ namespace LordaLin.Imms.CompiledModel
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SrId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.Cascade);
 
             var sr = declaringEntityType.AddNavigation("Sr",
                 runtimeForeignKey,

@@ -131,15 +131,11 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// Deleting a subscription is refused while link rows still point at it (Restrict), so
-        /// these rows must be removed or detached first.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SubscriptionId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!, principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             var subscription = declaringEntityType.AddNavigation("Subscription",
                 runtimeForeignKey,

@@ -102,12 +102,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // Restrict means a device type cannot be deleted while link rows still reference it;
-            // the links must be removed first.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DeviceTypeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true);
 
             var deviceType = declaringEntityType.AddNavigation("DeviceType",
@@ -121,12 +119,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey2(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // Restrict means a subscription cannot be deleted while link rows still reference it;
-            // its DeviceTypes entries must be removed first.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SubscriptionId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true);
 
             // Like SubscriptionId, this navigation's property and field are resolved on

@@ -109,7 +109,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CreatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             declaringEntityType.AddNavigation("CreatedBy",
                 runtimeForeignKey,
@@ -126,7 +126,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SrId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             declaringEntityType.AddNavigation("Sr",
                 runtimeForeignKey,

@@ -105,7 +105,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("StateId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull,
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: false);
 
             var state = declaringEntityType.AddNavigation("State",

@@ -110,12 +110,10 @@ namespace LordaLin.Imms.CompiledModel {
 
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // Optional link: a row may have no person. When the person is deleted, the database
-            // cascade also deletes their subscription rows.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("PersonId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade,
+                deleteBehavior: DeleteBehavior.ClientNoAction,
                 required: false);
 
             var person = declaringEntityType.AddNavigation("Person",
@@ -131,12 +129,10 @@ namespace LordaLin.Imms.CompiledModel {
 
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // Unlike the person link, required is not passed here, so the default applies.
-            // Deleting a subscription cascades to all of its subscriber rows.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SubscriptionId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade);
+                deleteBehavior: DeleteBehavior.ClientNoAction);
 
             var subscription = declaringEntityType.AddNavigation("Subscription",
                 runtimeForeignKey,

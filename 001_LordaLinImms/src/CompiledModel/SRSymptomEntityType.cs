@@ -143,17 +143,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// Links SRSymptom.DeviceIssueId to DeviceIssue.Id. Deleting a device issue deletes its
-        /// links. DeviceIssue.Symptoms is the inverse collection, so the two navigations must stay
-        /// paired on the same foreign key.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DeviceIssueId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade);
+                deleteBehavior: DeleteBehavior.ClientNoAction);
 
             var deviceIssue = declaringEntityType.AddNavigation("DeviceIssue",
                 runtimeForeignKey,
@@ -174,16 +169,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// Links SRSymptom.SrId to SR.Id with cascade delete. SR.Symptoms holds the links of a
-        /// service request and is kept in step with SRSymptom.Sr.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SrId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade);
+                deleteBehavior: DeleteBehavior.ClientNoAction);
 
             var sr = declaringEntityType.AddNavigation("Sr",
                 runtimeForeignKey,
@@ -204,17 +195,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// Links SRSymptom.SymptomId to Symptom.Id with cascade delete. On this side the inverse
-        /// collection is named SrSymptoms, not Symptoms, so a rename of either property must be
-        /// made here too.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey3(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SymptomId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade);
+                deleteBehavior: DeleteBehavior.ClientNoAction);
 
             var symptom = declaringEntityType.AddNavigation("Symptom",
                 runtimeForeignKey,

@@ -88,7 +88,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SrTaskRuleDeviceTypeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             var srTaskRuleDeviceType = declaringEntityType.AddNavigation("SrTaskRuleDeviceType",
                 runtimeForeignKey,
@@ -103,7 +103,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.SRTaskRuleDeviceTypeTaskSetTemplate>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDeviceType).GetProperty("DeviceTaskSetTemplates", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDeviceType).GetField("_deviceTaskSetTemplates", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -113,7 +113,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("TaskSetTemplateId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             var taskSetTemplate = declaringEntityType.AddNavigation("TaskSetTemplate",
                 runtimeForeignKey,

@@ -127,14 +127,10 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // ClientCascade deletes tracked assignments when their update is deleted through the
-            // context. Only rows that are loaded are removed this way. The schema this model
-            // describes has no cascade rule of its own, so untracked rows are not deleted by the
-            // database.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UpdateId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientCascade);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             var update = declaringEntityType.AddNavigation("Update",
                 runtimeForeignKey,
@@ -160,12 +156,10 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // ClientCascade here means deleting a tracked user also deletes the loaded assignments
-            // that reference it.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UserId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientCascade);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             var user = declaringEntityType.AddNavigation("User",
                 runtimeForeignKey,

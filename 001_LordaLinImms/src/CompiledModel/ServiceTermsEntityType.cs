@@ -10,17 +10,12 @@ namespace LordaLin.Imms.CompiledModel;
 [global::Microsoft.EntityFrameworkCore.Infrastructure.EntityFrameworkInternal]
 public partial class ServiceTermsEntityType
 {
-    /// <summary>
-    /// PaymentTerms is optional for service terms. SetNull clears PaymentTermsId on tracked and
-    /// stored ServiceTerms when their PaymentTerms is deleted, instead of deleting the service
-    /// terms.
-    /// </summary>
     public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
     {
         var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("PaymentTermsId")! },
             principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
             principalEntityType,
-            deleteBehavior: DeleteBehavior.SetNull);
+            deleteBehavior: DeleteBehavior.Restrict);
 
         // Only the dependent side gets a navigation here, so PaymentTerms has no collection back
         // to the service terms that use it.

@@ -266,17 +266,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// Links CreatedById to User.Id. The relationship is optional: a null CreatedById means no
-        /// creator is recorded. Restrict stops a User from being deleted while any code still
-        /// refers to it as creator, and nothing is cascaded.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { (RuntimeProperty)declaringEntityType.FindProperty("CreatedById") },
                 principalEntityType.FindKey(new[] { (RuntimeProperty)principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict,
+                deleteBehavior: DeleteBehavior.SetNull,
                 required: false,
                 requiredDependent: false,
                 unique: false,
@@ -297,16 +292,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// Links UpdatedById to User.Id with the same rules as the creator link: optional, many
-        /// codes per user, and Restrict on delete.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { (RuntimeProperty)declaringEntityType.FindProperty("UpdatedById") },
                 principalEntityType.FindKey(new[] { (RuntimeProperty)principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict,
+                deleteBehavior: DeleteBehavior.SetNull,
                 required: false,
                 requiredDependent: false,
                 unique: false,

@@ -81,12 +81,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // Deleting a status reason sets TaskStatusReasonId to NULL on its updates instead of
-            // deleting them. This needs the column to stay nullable.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("TaskStatusReasonId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.SetNull,
+                deleteBehavior: DeleteBehavior.Restrict,
                 unique: false,
                 required: false,
                 requiredDependent: false,

@@ -104,12 +104,10 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // ClientSetNull: deleting a tracked category nulls CategoryId on loaded links only;
-            // rows not loaded rely on the database constraint.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CategoryId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
             var category = declaringEntityType.AddNavigation("Category",
                 runtimeForeignKey,
                 onDependent: true,
@@ -136,7 +134,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ContractId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
             var contract = declaringEntityType.AddNavigation("Contract",
                 runtimeForeignKey,
                 onDependent: true,
@@ -155,7 +153,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("MachineId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
             var machine = declaringEntityType.AddNavigation("Machine",
                 runtimeForeignKey,
                 onDependent: true,

@@ -230,14 +230,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // The AttributeId foreign key uses Restrict, so a WorkFormAttributeDefinition cannot
-            // be deleted while any WorkFormAttribute still points at it. Eager loading the
-            // Attribute navigation means every query for this entity joins the definition unless
-            // that is turned off for the query.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AttributeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             // The property is looked up on the generic
             // EavAssociation<WorkFormAttributeDefinition>, while the backing field is looked up on
@@ -249,11 +245,8 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(EavAssociation<WorkFormAttributeDefinition>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(EavAssociation).GetField("attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferFieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
-            // This is the inverse collection on WorkFormAttributeDefinition for the AttributeId
-            // relationship. It is not eager loaded, unlike the Attribute navigation on the
-            // dependent side.
             principalEntityType.AddNavigation("Associations",
                 runtimeForeignKey,
                 onDependent: false,
@@ -282,7 +275,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(EavAssociation).GetProperty("ChoiceDefaultValue", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(EavAssociation).GetField("choiceDefaultValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferFieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -303,20 +296,17 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(EavAssociation).GetProperty("DefaultFile", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(EavAssociation).GetField("defaultFile", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferFieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
 
         public static RuntimeForeignKey CreateForeignKey4(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // The PassCondition foreign key uses Restrict. A ValueRange that is still used as a
-            // pass condition cannot be deleted until the referencing rows drop it. There is no
-            // navigation back from ValueRange to this entity.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("PassConditionId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             declaringEntityType.AddNavigation("PassCondition",
                 runtimeForeignKey,
@@ -325,19 +315,17 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(WorkFormAttribute).GetProperty("PassCondition", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(WorkFormAttribute).GetField("pass", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferFieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
 
         public static RuntimeForeignKey CreateForeignKey5(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // The SectionId foreign key uses Restrict. A WorkFormSection cannot be deleted while
-            // any of its Attributes rows still reference it.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SectionId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             declaringEntityType.AddNavigation("Section",
                 runtimeForeignKey,
@@ -346,7 +334,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(WorkFormAttribute).GetProperty("Section", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(WorkFormAttribute).GetField("sec", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferFieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // This is the inverse collection on WorkFormSection. It is tied to the same foreign
             // key as Section, so setting Section on the attribute and adding the attribute to

@@ -150,7 +150,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CreatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("CreatedBy",
                 runtimeForeignKey,
@@ -167,7 +167,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UpdatedById")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             declaringEntityType.AddNavigation("UpdatedBy",
                 runtimeForeignKey,

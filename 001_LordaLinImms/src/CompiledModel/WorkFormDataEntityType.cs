@@ -59,7 +59,7 @@ namespace LordaLin.Imms.CompiledModel
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.WorkFormRevision),
                 typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetProperty("Revision", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetField("<Revision>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
+                typeof(global::LordaLin.Imms.Data.Entities.WorkFormData).GetField("revision", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 eagerLoaded: false,
                 lazyLoadingEnabled: true);

@@ -119,16 +119,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// Links SnapshotId to the principal's Id. The link is optional, and Restrict blocks
-        /// deleting a principal that still has text answers attached instead of removing them.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SnapshotId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: false);
 
             var snapshot = declaringEntityType.AddNavigation("Snapshot",

@@ -197,13 +197,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey2(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // ClientSetNull only nulls FileId on tracked images when the file is deleted in the
-            // same context; the database itself does not null the column, so deleting a file row
-            // while untracked images still point to it can fail the foreign key.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("FileId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
 
             var file = declaringEntityType.AddNavigation("File",
                 runtimeForeignKey,

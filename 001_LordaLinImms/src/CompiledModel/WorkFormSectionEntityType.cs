@@ -149,7 +149,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ParentSectionId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             // A section can nest under another section of the same type. ParentSection and
             // SubSections are the two ends of one self-referencing key, so both navigations share
@@ -171,15 +171,12 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeForeignKey;
         }
 
-        /// <summary>
-        /// The revision foreign key has no explicit delete behaviour. RevisionId is nullable, so
-        /// the relationship is optional and uses the default for optional keys.
-        /// </summary>
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey0 = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("RevisionId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
-                principalEntityType);
+                principalEntityType,
+                deleteBehavior: DeleteBehavior.Cascade);
 
             var Revision = declaringEntityType.AddNavigation("Revision",
                 runtimeForeignKey0,
