@@ -1,3 +1,5 @@
+using ImmsServer;
+using LordaLin.Imms.Actions.Network;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.CompiledModel;
@@ -15,6 +17,7 @@ namespace LordaLin.Imms.Tests;
 
 public class DataJobTests : IDisposable
 {
+    private const long ContractId = 100;
     private readonly string folder = Directory.CreateTempSubdirectory("imms-data-").FullName;
 
     public void Dispose()
@@ -125,6 +128,34 @@ public class DataJobTests : IDisposable
             Assert.Equal(2, names.Count);
             Assert.Equal((7L, "Building", true), (names[0].SyncId!.Value, names[0].Name, names[0].CanBeRoot));
             Assert.Equal((8L, "Office"), (names[1].SyncId!.Value, names[1].Name));
+        }
+
+        await manager.Close();
+    }
+
+    [Fact]
+    public async Task ALaterDownloadWhoseIdsOmitACaseRemovesIt()
+    {
+        await using var server = StandIn.Build(["--Port=0"]);
+        await server.StartAsync();
+        var client = new ImmsClientFactory().NewImmsClient(StandIn.Address(server));
+        using (var login = await client.Authentication.Login(new LoginParameters { Username = "tech", Password = "tech-pass", Provider = "Internal" }))
+            Assert.True(login.Content.Success);
+        var manager = await NewDatabaseAsync();
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            // An earlier download left cases 300 and 301 (the server has since deleted 301); one case is only local.
+            dc.AddRange(new SR { SyncId = 300, Name = "Leaking seal on P-1" }, new SR { SyncId = 301, Name = "Duplicate of SR-300" }, new SR { Name = "Not yet uploaded" });
+            await dc.SaveChangesAsync();
+
+            await new GetAllCasesNetworkAction(new HashSet<long> { ContractId }).Execute(dc, client);
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var left = await dc.Set<SR>().OrderBy(it => it.Name).Select(it => new { it.SyncId, it.Name }).ToListAsync();
+            Assert.Equal([(300L, "Leaking seal on P-1"), (null, "Not yet uploaded")], left.Select(it => (it.SyncId, it.Name)));
         }
 
         await manager.Close();
