@@ -122,13 +122,11 @@ namespace LordaLin.Imms.CompiledModel
         /// </summary>
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // AttributeId is nullable as a property but the key is required with cascade delete,
-            // so deleting an attribute removes its choice rows.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AttributeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             var attribute = declaringEntityType.AddNavigation("Attribute",
                 runtimeForeignKey,
@@ -148,7 +146,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true,
+                required: false,
                 unique: false);
 
             var element = declaringEntityType.AddNavigation("Element",
@@ -177,7 +175,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
-                required: true);
+                required: false);
 
             var value = declaringEntityType.AddNavigation("Value",
                 runtimeForeignKey,

@@ -31,19 +31,22 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(long?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<global::System.DateTime>).GetProperty("AttributeId", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<global::System.DateTime>).GetField("<AttributeId>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
+                propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
+                nullable: true);
             var historyId = runtimeEntityType.AddProperty(
                 "HistoryId",
                 typeof(long?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetHistoryDatetime).GetProperty("HistoryId", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetHistoryDatetime).GetField("<HistoryId>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
+                propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
+                nullable: true);
             var syncId = runtimeEntityType.AddProperty(
                 "SyncId",
                 typeof(long?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.DataEntity).GetProperty("SyncId", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.DataEntity).GetField("syncId", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
+                propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
+                nullable: true);
             var syncStatus = runtimeEntityType.AddProperty(
                 "SyncStatus",
                 typeof(global::LordaLin.Imms.Data.DataSyncStatus),
@@ -60,7 +63,8 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<global::System.DateTime>).GetProperty("Uuid", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<global::System.DateTime>).GetField("_uuid", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
-                maxLength: 36);
+                maxLength: 36,
+                nullable: true);
             var value = runtimeEntityType.AddProperty(
                 "Value",
                 typeof(global::System.DateTime),
@@ -112,7 +116,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             declaringEntityType.AddNavigation("Attribute",
                 runtimeForeignKey,
@@ -135,7 +139,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             declaringEntityType.AddNavigation("History",
                 runtimeForeignKey,

@@ -110,7 +110,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             var assetIssueJobLog = declaringEntityType.AddNavigation("AssetIssueJobLog",
                 runtimeForeignKey,

@@ -132,7 +132,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             // This navigation is on the dependent side and is backed by the auto-property field.
             var assetModel = declaringEntityType.AddNavigation("AssetModel",
@@ -164,7 +164,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             // This navigation is declared on EavValue<long>, so reflection must look there and not
             // on the derived type. No inverse navigation is added on EavAttribute.

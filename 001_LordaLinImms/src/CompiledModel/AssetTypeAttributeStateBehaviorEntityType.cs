@@ -113,7 +113,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             var association = declaringEntityType.AddNavigation("Association",
                 runtimeForeignKey,
@@ -133,7 +133,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
-                required: true);
+                required: false);
 
             var state = declaringEntityType.AddNavigation("State",
                 runtimeForeignKey,

@@ -52,7 +52,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.SetNull,
-                required: true);
+                required: false);
 
             var history = declaringEntityType.AddNavigation("History",
                 runtimeForeignKey,

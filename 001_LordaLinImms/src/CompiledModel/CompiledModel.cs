@@ -191,7 +191,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             declaringEntityType.AddNavigation("Attribute",
                 runtimeForeignKey,
@@ -214,7 +214,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             declaringEntityType.AddNavigation("History",
                 runtimeForeignKey,
@@ -245,7 +245,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
-                required: true);
+                required: false);
 
             declaringEntityType.AddNavigation("Value",
                 runtimeForeignKey,

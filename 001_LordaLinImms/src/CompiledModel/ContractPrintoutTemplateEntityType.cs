@@ -129,7 +129,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             var contract = declaringEntityType.AddNavigation("Contract",
                 foreignKey: contractServicesFileTemplateContractServicesFileTemplate1,
@@ -155,7 +155,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             var fileMetaData = declaringEntityType.AddNavigation("FileMetaData",
                 foreignKey: contractServicesFileTemplateFileMetaData1,

@@ -53,7 +53,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
                 unique: true,
-                required: true);
+                required: false);
 
             var contract = declaringEntityType.AddNavigation("Contract",
                 foreignKey: contractServiceTermsContractServiceTerms1,

@@ -135,14 +135,11 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // The attribute link is required and cascades, so deleting an attribute definition
-            // removes every datetime value that points to it, even though the AttributeId column
-            // itself is nullable.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AttributeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             var attribute = declaringEntityType.AddNavigation("Attribute",
                 runtimeForeignKey,

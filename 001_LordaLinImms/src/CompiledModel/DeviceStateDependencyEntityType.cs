@@ -131,7 +131,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             declaringEntityType.AddNavigation("ChildLifeCycle",
                 runtimeForeignKey,
@@ -155,7 +155,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             declaringEntityType.AddNavigation("ChildState",
                 runtimeForeignKey,
@@ -173,7 +173,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             declaringEntityType.AddNavigation("ParentLifeCycle",
                 runtimeForeignKey,
@@ -197,7 +197,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             declaringEntityType.AddNavigation("State",
                 runtimeForeignKey,

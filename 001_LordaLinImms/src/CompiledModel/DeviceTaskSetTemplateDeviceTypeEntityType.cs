@@ -90,7 +90,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             var deviceTaskSetTemplate = declaringEntityType.AddNavigation("DeviceTaskSetTemplate",
                 runtimeForeignKey,
@@ -117,7 +117,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             var deviceType = declaringEntityType.AddNavigation("DeviceType",
                 runtimeForeignKey,

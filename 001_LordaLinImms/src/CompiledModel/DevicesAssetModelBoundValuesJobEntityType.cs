@@ -242,7 +242,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             // The navigation is held on the job side only, since onDependent is true. AssetModel
             // has no collection of jobs mapped here.

@@ -144,7 +144,7 @@ namespace LordaLin.Imms.CompiledModel
           principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
           principalEntityType,
           deleteBehavior: DeleteBehavior.SetNull,
-          required: true);
+          required: false);
 
       // The navigation lives on the file side only, which gives FileMetaData.User with no
       // collection on User.

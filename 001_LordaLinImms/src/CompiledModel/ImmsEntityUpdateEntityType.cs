@@ -261,7 +261,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             // A navigation on the update side only; Asset has no collection of updates in this
             // model. PreferField uses the backing field whenever EF Core sets or reads the
@@ -313,7 +313,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             var device = declaringEntityType.AddNavigation("Device",
                 runtimeForeignKey,
@@ -362,7 +362,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             var invoice = declaringEntityType.AddNavigation("Invoice",
                 runtimeForeignKey,

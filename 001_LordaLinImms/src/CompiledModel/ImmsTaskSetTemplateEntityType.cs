@@ -50,7 +50,7 @@ public class ImmsTaskSetTemplateEntityType
             principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
             principalEntityType,
             deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-            required: true);
+            required: false);
 
         // The Contract navigation sits on the dependent side and uses the same backing-field
         // lookup as ContractId.

@@ -58,7 +58,7 @@ public class ImmsTaskTemplateEntityType
             principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
             principalEntityType,
             deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-            required: true);
+            required: false);
 
         // The Contract navigation on the dependent resolves through the compiler-generated backing
         // field.

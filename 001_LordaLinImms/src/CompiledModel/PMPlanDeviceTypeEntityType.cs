@@ -116,7 +116,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             // Both ends of this navigation pair share one foreign key object, so the DeviceType
             // reference and DeviceType.PmPlanDeviceTypes stay in sync during fix-up.
@@ -142,7 +142,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             // Plan is declared on PMPlanScope, the same type that holds PlanId.
             declaringEntityType.AddNavigation("Plan",

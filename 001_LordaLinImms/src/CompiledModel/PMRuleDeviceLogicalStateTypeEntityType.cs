@@ -100,7 +100,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                requiredDependent: true);
+                requiredDependent: false);
 
             // The link's Rule reference is set through its backing field only while the entity is
             // materialized. At other times it goes through the property.

@@ -97,7 +97,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
                 required: true,
-                requiredDependent: true,
+                requiredDependent: false,
                 unique: true,
                 ownership: true);
 

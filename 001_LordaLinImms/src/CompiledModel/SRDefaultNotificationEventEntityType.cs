@@ -89,7 +89,7 @@ namespace LordaLin.Imms.CompiledModel {
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             var notification = declaringEntityType.AddNavigation("Notification",
                 runtimeForeignKey,

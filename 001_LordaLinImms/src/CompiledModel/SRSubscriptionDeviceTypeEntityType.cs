@@ -106,7 +106,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             var deviceType = declaringEntityType.AddNavigation("DeviceType",
                 runtimeForeignKey,
@@ -123,7 +123,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             // Like SubscriptionId, this navigation's property and field are resolved on
             // SRSubscriptionOption with DeclaredOnly.

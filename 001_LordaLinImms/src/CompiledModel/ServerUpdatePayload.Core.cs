@@ -101,7 +101,9 @@ namespace LordaLin.Imms.CompiledModel {
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                unique: true);
+                unique: true,
+                required: true,
+                requiredDependent: true);
 
             declaringEntityType.AddNavigation("Job",
                 runtimeForeignKey,

@@ -67,7 +67,7 @@ namespace LordaLin.Imms.CompiledModel
             // Cascade delete from the job: deleting a ServerUpdateJob also deletes its refresh
             // record. The required flag means JobId must name an existing job, so a record cannot
             // be saved without one.
-            var runtimeForeignKey = declaringEntityType.AddForeignKey((IReadOnlyList<RuntimeProperty>)new[] { ((RuntimeTypeBase)declaringEntityType).FindProperty((string)"JobId") }, principalEntityType.FindKey((IReadOnlyList<RuntimeProperty>)new[] { ((RuntimeTypeBase)principalEntityType).FindProperty((string)"Id") }), principalEntityType, DeleteBehavior.Cascade, true, false, false);
+            var runtimeForeignKey = declaringEntityType.AddForeignKey((IReadOnlyList<RuntimeProperty>)new[] { ((RuntimeTypeBase)declaringEntityType).FindProperty((string)"JobId") }, principalEntityType.FindKey((IReadOnlyList<RuntimeProperty>)new[] { ((RuntimeTypeBase)principalEntityType).FindProperty((string)"Id") }), principalEntityType, DeleteBehavior.Cascade, true, true, false);
             // The navigation is on the dependent side only, so a record can reach its Job but the
             // job type has no navigation back to it here.
             declaringEntityType.AddNavigation((string)"Job", runtimeForeignKey, true, (Type?)typeof(LordaLin.Imms.Data.Entities.ServerUpdateJob), (PropertyInfo?)typeof(LordaLin.Imms.Data.Entities.ServerUpdateRollbackRefresh).GetProperty((string)"Job", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public), (FieldInfo?)typeof(LordaLin.Imms.Data.Entities.ServerUpdateRollbackRefresh).GetField((string)"_job", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic), PropertyAccessMode.Field, false, true);

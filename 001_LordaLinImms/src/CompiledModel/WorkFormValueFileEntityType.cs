@@ -66,19 +66,13 @@ namespace LordaLin.Imms.CompiledModel
             return runtimeEntityType;
         }
 
-        /// <summary>
-        /// Links AttributeId to the principal's Id key. The link is required and deletes cascade,
-        /// so removing an attribute removes its file values. The Attribute navigation lives on the
-        /// generic EavValue&lt;FileMetaData&gt; base, so its reflection lookup targets that type,
-        /// not WorkFormValueFile.
-        /// </summary>
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AttributeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             var attribute = declaringEntityType.AddNavigation("Attribute",
                 runtimeForeignKey,
