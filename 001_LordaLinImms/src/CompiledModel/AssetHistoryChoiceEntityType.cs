@@ -51,8 +51,7 @@ namespace LordaLin.Imms.CompiledModel {
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 nullable: true);
 
-            // HistoryId is nullable, so a choice row can exist with no history entry. This is what
-            // allows the SetNull delete behaviour on its foreign key.
+            // HistoryId is nullable, so a choice row can exist with no history entry.
             var historyId = runtimeEntityType.AddProperty(
                 "HistoryId",
                 typeof(long?),

@@ -38,8 +38,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
                 sentinel: 0);
 
-            // DeviceId is nullable, so a border colour can exist without an owning device, for
-            // instance after ClientSetNull detaches it.
+            // DeviceId is nullable, so a border colour can exist without an owning device.
             var deviceId = runtimeEntityType.AddProperty(
                 "DeviceId",
                 typeof(long?),

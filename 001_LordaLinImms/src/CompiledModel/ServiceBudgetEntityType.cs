@@ -40,8 +40,7 @@ namespace LordaLin.Imms.CompiledModel
                 afterSaveBehavior: PropertySaveBehavior.Throw,
                 sentinel: 0L);
 
-            // ContractId is nullable, so a budget may exist without a contract. This matches the
-            // ClientSetNull delete behavior in CreateForeignKey1.
+            // ContractId is nullable, so a budget may exist without a contract.
             var contractId = runtimeEntityType.AddProperty(
                 name: "ContractId",
                 clrType: typeof(long?),
