@@ -143,8 +143,8 @@ namespace LordaLin.Imms.CompiledModel
       var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UserId")! },
           principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
           principalEntityType,
-          deleteBehavior: DeleteBehavior.Restrict,
-          required: true);
+          deleteBehavior: DeleteBehavior.SetNull,
+          required: false);
 
       // The navigation lives on the file side only, which gives FileMetaData.User with no
       // collection on User.

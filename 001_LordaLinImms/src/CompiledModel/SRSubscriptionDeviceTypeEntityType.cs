@@ -102,13 +102,11 @@ namespace LordaLin.Imms.CompiledModel
 
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // Restrict means a device type cannot be deleted while link rows still reference it;
-            // the links must be removed first.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DeviceTypeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
-                required: true);
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
+                required: false);
 
             var deviceType = declaringEntityType.AddNavigation("DeviceType",
                 runtimeForeignKey,
@@ -121,13 +119,11 @@ namespace LordaLin.Imms.CompiledModel
 
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey2(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // Restrict means a subscription cannot be deleted while link rows still reference it;
-            // its DeviceTypes entries must be removed first.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SubscriptionId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
-                required: true);
+                deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
+                required: false);
 
             // Like SubscriptionId, this navigation's property and field are resolved on
             // SRSubscriptionOption with DeclaredOnly.
