@@ -79,7 +79,7 @@ public class DataJobTests : IDisposable
     [Fact]
     public async Task UsersAndSrsQueryWithTheirSubscriptions()
     {
-        var manager = await NewDatabaseAsync();
+        var manager = await NewDatabaseAsync(folder);
 
         await using (var dc = await manager.NewDataContext())
         {
@@ -141,7 +141,7 @@ public class DataJobTests : IDisposable
         var client = new ImmsClientFactory().NewImmsClient(StandIn.Address(server));
         using (var login = await client.Authentication.Login(new LoginParameters { Username = "tech", Password = "tech-pass", Provider = "Internal" }))
             Assert.True(login.Content.Success);
-        var manager = await NewDatabaseAsync();
+        var manager = await NewDatabaseAsync(folder);
 
         await using (var dc = await manager.NewDataContext())
         {

@@ -167,7 +167,8 @@ public class NavigationTests
         await first;
         await second;
 
-        Assert.True(await save.CanExecute.FirstAsync());
+        // The lock is let go on the command's scheduler, which the started program may have made another thread's.
+        Assert.True(await save.CanExecute.Where(it => it).FirstAsync().Timeout(TimeSpan.FromSeconds(5)));
         await save.Execute().ToTask();
         Assert.Equal(2, runs);
     }

@@ -54,8 +54,6 @@ public class StandInJobTests
         }
     }
 
-    private static readonly string UserCacheKey = CacheKey.For(typeof(UserQueries), nameof(UserQueries.GetUserForSyncIdAsync), 5L);
-
     [Fact]
     public async Task DrawingExport_QrCode_reads_back_as_the_drawing_search_of_the_selected_devices()
     {
@@ -73,9 +71,6 @@ public class StandInJobTests
                 Devices = [new DrawingDeviceModel { Id = 1, SyncId = 101 }, new DrawingDeviceModel { Id = 2, SyncId = 102 }]
             };
 
-            // The signed-in user is one the local database doesn't hold, as the user cache keeps it.
-            // (The compiled model can't query User yet: its auto-included navigations loop through SR.)
-            SessionMemoryCache.User.Set(UserCacheKey, (Data.Entities.User)null);
             await using (var dc = await manager.NewDataContext())
             {
                 await new GetDrawingExportModelAction
@@ -104,7 +99,6 @@ public class StandInJobTests
         }
         finally
         {
-            SessionMemoryCache.User.Remove(UserCacheKey);
             Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
             Directory.Delete(folder, recursive: true);
         }
