@@ -1,10 +1,25 @@
+using LordaLin.Imms.Actions;
 using LordaLin.Imms.Actions.Network;
+using LordaLin.Imms.Actions.Search;
+using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Models;
+using LordaLin.Imms.Models.Search;
+using LordaLin.Imms.Utilities;
+using LordaLin.Imms.ViewModels;
 using Xunit;
 
 namespace LordaLin.Imms.Tests;
 
-public class ActionsRulesTests
+public class ActionsRulesTests : IDisposable
 {
+    private readonly string folder = Directory.CreateTempSubdirectory("imms-rules-").FullName;
+
+    public void Dispose()
+    {
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        Directory.Delete(folder, recursive: true);
+    }
+
     private static readonly DateTime LastRefresh = new(2026, 3, 1, 8, 0, 0, DateTimeKind.Utc);
 
     [Fact]
@@ -57,5 +72,79 @@ public class ActionsRulesTests
         Assert.False(otherAutomatic.IncludeSRs);
         Assert.False(otherAutomatic.IncludeDeviceTasks);
         Assert.Equal(new long[] { 7 }, otherAutomatic.DeviceIds);
+    }
+
+    [Fact]
+    public async System.Threading.Tasks.Task DeviceSearch_MatchesEachFullTextColumnTheTypeAndSubstrings_ButNoDisabledDevice()
+    {
+        var manager = await DataJobTests.NewDatabaseAsync(folder);
+        await using (var dc = await manager.NewDataContext())
+        {
+            var valve = new DeviceType { Name = "Valve body" };
+            dc.AddRange(
+                new Device { Name = "PUMP-12", DisplayName = "Feed", Description = "cooling water", Uuid = "a1b2", Type = valve },
+                new Device { Name = "Gate 7", Uuid = "c3d4" },
+                new Device { Name = "Pump spare", Uuid = "e5f6", Disabled = true });
+            await dc.SaveChangesAsync();
+        }
+
+        async Task<List<DeviceSearchListModel>> Search(string query)
+        {
+            await using var dc = await manager.NewDataContext();
+            return (await new GetMatchingDevicesAction(query, null).Execute(dc)).ToList();
+        }
+
+        // Each column's snippet lands in its own field: name, display name, description, uuid.
+        var byName = Assert.Single(await Search("pump"));
+        Assert.Equal("Feed (<b>PUMP</b>-12)", byName.MatchingName);
+        Assert.Equal(["PUMP-12"], byName.IdSnippets);
+        Assert.False(byName.IsIdentitySubstringMatch);
+        Assert.Equal("Feed", Assert.Single(await Search("feed")).IdSnippets.Single());
+        Assert.StartsWith("cooling", Assert.Single(await Search("cooling")).Description);
+        Assert.Equal("<b>a1b2</b>", Assert.Single(await Search("a1b2")).Uuid);
+
+        Assert.Equal("<b>Valve</b> body", Assert.Single(await Search("valve")).DeviceType);
+
+        // Inside a word only the substring search finds it, and marks it so.
+        var inside = Assert.Single(await Search("ate"));
+        Assert.Equal("Gate 7", inside.Name);
+        Assert.True(inside.IsIdentitySubstringMatch);
+
+        Assert.Empty(await Search(" "));
+        await manager.Close();
+    }
+
+    private sealed record NoSession(UserProfile UserProfile = null, UserSession UserSession = null) : IHasUserSession;
+
+    [Fact]
+    public async System.Threading.Tasks.Task CaseUpdateList_EachFilterOptionListsItsSliceOfTheCaseHistory()
+    {
+        var manager = await DataJobTests.NewDatabaseAsync(folder);
+        await using (var dc = await manager.NewDataContext())
+        {
+            var @case = new SR { Id = 9101, Number = "C-1" };
+            var ticket = new WT { Number = "W-1", Sr = @case };
+            dc.AddRange(
+                new User { SyncId = 9101 },
+                new SRUpdate { Sr = @case, Description = "case note" },
+                new WTUpdate { Sr = @case, Wt = ticket, Description = "" },
+                new WTUpdate { Sr = @case, Wt = ticket, Description = "ticket comment" });
+            await dc.SaveChangesAsync();
+        }
+
+        async Task<string[]> List(UpdateFilterOptions option)
+        {
+            await using var dc = await manager.NewDataContext();
+            var action = new GetCaseUpdateListDataAction(new FileManager(new NoSession())) { CaseId = 9101, UserId = 9101, UpdateFilterOptions = option };
+            return (await action.Execute(dc))!.UpdateModels.Select(it => it.Description).ToArray();
+        }
+
+        Assert.Equal(["case note"], await List(UpdateFilterOptions.CaseUpdates));
+        // A work ticket update without text is an update; with text only, a comment.
+        Assert.Equal([""], await List(UpdateFilterOptions.AllWorkTicketUpdates));
+        Assert.Equal(["ticket comment"], await List(UpdateFilterOptions.AllWorkTicketComments));
+        Assert.Equal(3, (await List(UpdateFilterOptions.AllUpdates)).Length);
+        await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => List((UpdateFilterOptions)1));
+        await manager.Close();
     }
 }

@@ -1,3 +1,5 @@
+using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using Xunit;
 
@@ -37,5 +39,30 @@ public class UtilitiesRulesTests
         Assert.True(desired.MatchesOnTool(request with { Name = "bolt a " }));
         Assert.False(desired.MatchesOnTool(request with { MaxTorque = request.MaxTorque + 1m }));
         Assert.False(desired.MatchesOnTool(request with { Name = "Bolt B" }));
+    }
+
+    [Fact]
+    public void EqualityComparers_TellAnEditedValueFromTheOpenedOne()
+    {
+        Assert.True(EqualityComparers.StringNullEqualsEmpty.Equals(null, ""));
+        Assert.False(EqualityComparers.StringNullEqualsEmpty.Equals("a", "A"));
+        Assert.True(EqualityComparers.StringNotSetEqualsNotSelected.Equals("", AppResources.NotSelected));
+        Assert.False(EqualityComparers.StringNotSetEqualsNotSelected.Equals(null, "Room"));
+
+        var opened = new DateTime(2026, 3, 1, 8, 30, 5);
+        Assert.True(EqualityComparers.DateTimeExceptSecondsNullable.Equals(opened, opened.AddSeconds(50)));
+        Assert.False(EqualityComparers.DateTimeExceptSecondsNullable.Equals(opened, opened.AddSeconds(55)));
+        Assert.False(EqualityComparers.DateTimeExceptSecondsNullable.Equals(null, opened));
+        Assert.True(EqualityComparers.DateTimeExceptSecondsNullable.Equals(null, null));
+
+        Assert.True(EqualityComparers.IdComparer.Equals(new LocationType { Id = 4, Name = "A" }, new LocationType { Id = 4, Name = "B" }));
+        Assert.False(EqualityComparers.IdComparer.Equals(new LocationType { Id = 4 }, null));
+        Assert.False(EqualityComparers.VisibleDeviceModelComparer.Equals(new BaseUpdateModel.DeviceModel { Id = 1, DeviceIssueId = 2 }, new BaseUpdateModel.DeviceModel { Id = 1 }));
+
+        // Any order, but each item counted as often as it stands.
+        var lists = new EqualityComparers.UnorderedCollectionComparer<string>(EqualityComparers.StringNullEqualsEmpty);
+        Assert.True(lists.Equals(["a", null], ["", "a"]));
+        Assert.Equal(lists.GetHashCode(["a", "b"]), lists.GetHashCode(["b", "a"]));
+        Assert.False(lists.Equals(["a", "a", "b"], ["a", "b", "b"]));
     }
 }

@@ -137,7 +137,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<LordaLin.Imms.Data.Entities.AttributeChoice>).GetProperty("Attribute", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<LordaLin.Imms.Data.Entities.AttributeChoice>).GetField("_attribute", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -161,7 +161,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElementAttributeChoice).GetProperty("Element", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElementAttributeChoice).GetField("element", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
-                eagerLoaded: true);
+                eagerLoaded: false);
             // The principal-side collection navigation shares this unique foreign key; with the
             // uniqueness rule, the collection can hold no more than one item per element.
             var choiceFields = principalEntityType.AddNavigation("ChoiceFields",
@@ -171,7 +171,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElement).GetProperty("ChoiceFields", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElement).GetField("choiceAttributes", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -193,7 +193,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.EavChoiceValue).GetProperty("Value", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavChoiceValue).GetField("_value", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

@@ -207,15 +207,13 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.SetNull);
 
-            // eagerLoaded true means every query for history rows also loads the Asset, without an
-            // Include.
             var asset = declaringEntityType.AddNavigation("Asset",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.Asset),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetProperty("Asset", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetField("asset", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             var contractHistories = principalEntityType.AddNavigation("ContractHistories",
                 runtimeForeignKey,
@@ -223,7 +221,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.AssetContractHistory>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Asset).GetProperty("ContractHistories", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Asset).GetField("_contractHistories", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -245,7 +243,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.Contract),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetProperty("Contract", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetField("contract", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -262,15 +260,13 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.SetNull);
 
-            // Every navigation here is eager, so loading a history row also pulls in its asset,
-            // contract and both updates.
             var endUpdate = declaringEntityType.AddNavigation("EndUpdate",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.AssetUpdate),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetProperty("EndUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetField("endUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -288,7 +284,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.AssetUpdate),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetProperty("StartUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetField("startUpdate", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

@@ -115,8 +115,6 @@ namespace LordaLin.Imms.CompiledModel
                 deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull,
                 required: true);
 
-            // The navigation is eager loaded, so queries for link rows include their parent job
-            // log without an explicit Include.
             var assetIssueJobLog = declaringEntityType.AddNavigation("AssetIssueJobLog",
                 runtimeForeignKey,
                 onDependent: true,
@@ -125,10 +123,8 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLogEntity).GetField("_assetIssueJobLog", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 Microsoft.EntityFrameworkCore.PropertyAccessMode.FieldDuringConstruction,
                 lazyLoadingEnabled: false,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
-            // Inverse collection on the parent job log, also eager loaded, so loading a job log
-            // pulls in all of its link rows.
             var entities = principalEntityType.AddNavigation("Entities",
                 runtimeForeignKey,
                 onDependent: false,
@@ -137,7 +133,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLog).GetField("_entities", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 Microsoft.EntityFrameworkCore.PropertyAccessMode.FieldDuringConstruction,
                 lazyLoadingEnabled: false,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

@@ -207,9 +207,6 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull,
                 unique: false);
-            // The Category navigation is eager-loaded, so every query for BillableLabor also joins
-            // the category. It lives on the dependent side only, since LaborCategory declares no
-            // collection back.
             declaringEntityType.AddNavigation("Category",
                 runtimeForeignKey,
                 onDependent: true,
@@ -217,7 +214,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BillableLabor).GetProperty("Category", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BillableLabor).GetField("category", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferProperty,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -233,8 +230,6 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull,
                 unique: false);
-            // The Update navigation is eager-loaded too. A plain query therefore brings both the
-            // category and the batch.
             declaringEntityType.AddNavigation("Update",
                 runtimeForeignKey,
                 onDependent: true,
@@ -242,10 +237,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BillableLabor).GetProperty("Update", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BillableLabor).GetField("update", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferProperty,
-                eagerLoaded: true);
-            // Inverse collection on the batch side. It is eager-loaded, so loading a batch also
-            // loads all its labor entries. It must be an ICollection so EF can add entries during
-            // fixup.
+                eagerLoaded: false);
             principalEntityType.AddNavigation("BillableLaborEntries",
                 runtimeForeignKey,
                 onDependent: false,
@@ -253,7 +245,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetProperty("BillableLaborEntries", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.ImmsEntityUpdate).GetField("billableLaborEntries", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferProperty,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

@@ -165,14 +165,13 @@ namespace LordaLin.Imms.CompiledModel
                 deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull,
                 required: false);
 
-            // Marked eager-loaded, so queries include CreatedBy without an explicit Include.
             declaringEntityType.AddNavigation("CreatedBy",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.BudgetCategory).GetProperty("CreatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.BudgetCategory).GetField("_createdBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -188,15 +187,13 @@ namespace LordaLin.Imms.CompiledModel
                 deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull,
                 required: false);
 
-            // Eager-loaded like CreatedBy, so each query for this type joins the principal table
-            // twice.
             declaringEntityType.AddNavigation("UpdatedBy",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.BudgetCategory).GetProperty("UpdatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.BudgetCategory).GetField("_updatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

@@ -186,8 +186,7 @@ namespace LordaLin.Imms.CompiledModel
         }
 
         /// <summary>
-        /// Links AttributeId to the attribute's Id. The Attribute navigation is eager-loaded, so
-        /// every query for this type also pulls in the attribute.
+        /// Links AttributeId to the attribute's Id.
         /// </summary>
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
@@ -203,7 +202,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.EavAttribute),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<global::LordaLin.Imms.Data.Entities.AttributeChoice>).GetProperty("Attribute", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavValue<global::LordaLin.Imms.Data.Entities.AttributeChoice>).GetField("_attribute", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -226,17 +225,15 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.DeviceHistory),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.DeviceHistoryChoice).GetProperty("History", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DeviceHistoryChoice).GetField("history", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
-            // ChoiceFields is the inverse collection. Both ends are eager-loaded, so loading a
-            // DeviceHistory also loads its choices.
             principalEntityType.AddNavigation("ChoiceFields",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.DeviceHistoryChoice>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.DeviceHistory).GetProperty("ChoiceFields", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DeviceHistory).GetField("choiceFields", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -259,7 +256,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.AttributeChoice),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EavChoiceValue).GetProperty("Value", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EavChoiceValue).GetField("_value", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

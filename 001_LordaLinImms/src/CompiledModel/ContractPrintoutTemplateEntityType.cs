@@ -134,14 +134,13 @@ namespace LordaLin.Imms.CompiledModel
                 deleteBehavior: DeleteBehavior.ClientCascade,
                 required: true);
 
-            // The eagerLoaded flag makes every template query bring its Contract along.
             var contract = declaringEntityType.AddNavigation("Contract",
                 foreignKey: contractServicesFileTemplateContractServicesFileTemplate1,
                 onDependent: true,
                 typeof(Contract),
                 propertyInfo: typeof(ContractPrintoutTemplate).GetProperty("Contract", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(ContractPrintoutTemplate).GetField("contract", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // The contract's PrintoutTemplates collection is not eager loaded. Loading a contract
             // does not pull in its templates unless they are included.
@@ -165,14 +164,13 @@ namespace LordaLin.Imms.CompiledModel
                 deleteBehavior: DeleteBehavior.ClientCascade,
                 required: true);
 
-            // FileMetaData is eager loaded, so every template query also loads its file record.
             var fileMetaData = declaringEntityType.AddNavigation("FileMetaData",
                 foreignKey: contractServicesFileTemplateFileMetaData1,
                 onDependent: true,
                 typeof(FileMetaData),
                 propertyInfo: typeof(ContractPrintoutTemplate).GetProperty("FileMetaData", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(ContractPrintoutTemplate).GetField("fileMetaData", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return contractServicesFileTemplateFileMetaData1;
         }

@@ -64,17 +64,15 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(Contract),
                 propertyInfo: typeof(ContractServiceTerms).GetProperty("Contract", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(ContractServiceTerms).GetField("contract", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
-            // Both sides are eager loaded, so loading a contract brings its terms and loading
-            // terms brings its contract.
             principalEntityType.AddNavigation("ContractServiceTerms",
                 foreignKey: contractServiceTermsContractServiceTerms1,
                 onDependent: false,
                 typeof(ContractServiceTerms),
                 propertyInfo: typeof(Contract).GetProperty("ContractServiceTerms", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(Contract).GetField("contractServiceTerms", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return contractServiceTermsContractServiceTerms1;
         }

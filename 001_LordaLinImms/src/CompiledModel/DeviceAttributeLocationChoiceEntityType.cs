@@ -131,15 +131,13 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.ClientSetNull);
 
-            // Because the navigation is eager-loaded, every query for this type also loads the
-            // linked attribute, with no Include needed.
             var attribute = declaringEntityType.AddNavigation("Attribute",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(EavAttribute),
                 propertyInfo: typeof(EavAttributeCondition).GetProperty("Attribute", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(EavAttributeCondition).GetField("_attribute", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // This adds the inverse collection on the principal for the same foreign key, so both
             // sides of the link are fixed up together.
@@ -149,7 +147,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(ICollection<DeviceAttributeLocationChoice>),
                 propertyInfo: typeof(DeviceAttribute).GetProperty("LocationChoiceConditions", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(DeviceAttribute).GetField("locationChoiceConditions", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -163,14 +161,13 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.ClientSetNull);
 
-            // The choice is eager-loaded as well, so each query for this type joins the choice in.
             var choice = declaringEntityType.AddNavigation("Choice",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(AttributeChoice),
                 propertyInfo: typeof(EavAttributeConditionChoice).GetProperty("Choice", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(EavAttributeConditionChoice).GetField("_choice", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

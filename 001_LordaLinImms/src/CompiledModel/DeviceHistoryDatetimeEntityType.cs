@@ -139,15 +139,13 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 Microsoft.EntityFrameworkCore.DeleteBehavior.ClientSetNull);
 
-            // Eager loading means every query for these values also joins the attribute unless the
-            // query opts out.
             declaringEntityType.AddNavigation("Attribute",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(LordaLin.Imms.Data.Entities.EavAttribute),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<System.DateTime>).GetProperty("Attribute", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.EavValue<System.DateTime>).GetField("_attribute", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -168,18 +166,15 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(LordaLin.Imms.Data.Entities.DeviceHistory),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistoryDatetime).GetProperty("History", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistoryDatetime).GetField("history", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
-            // The inverse collection on DeviceHistory shares this foreign key, so History and
-            // TimeFields are fixed up together. It is eager-loaded, so loading a history also
-            // brings in its dated values.
             principalEntityType.AddNavigation("TimeFields",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.DeviceHistoryDatetime>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistory).GetProperty("TimeFields", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistory).GetField("timeFields", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

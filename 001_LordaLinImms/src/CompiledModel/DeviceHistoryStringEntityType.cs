@@ -150,14 +150,14 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.ClientSetNull);
 
-            var eavAttribute = declaringEntityType.AddNavigation("Attribute", runtimeForeignKey, onDependent: true, typeof(EavAttribute), propertyInfo: typeof(EavValue<string>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(EavValue<string>).GetField("_attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+            var eavAttribute = declaringEntityType.AddNavigation("Attribute", runtimeForeignKey, onDependent: true, typeof(EavAttribute), propertyInfo: typeof(EavValue<string>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(EavValue<string>).GetField("_attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: false);
 
             return runtimeForeignKey;
         }
 
         /// <summary>
         /// Links HistoryId to the history entry's Id with ClientSetNull, and adds navigations both
-        /// ways, History on the value and StringFields on the entry, all eager loaded.
+        /// ways, History on the value and StringFields on the entry.
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
@@ -166,9 +166,9 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.ClientSetNull);
 
-            var history = declaringEntityType.AddNavigation("History", runtimeForeignKey, onDependent: true, typeof(DeviceHistory), propertyInfo: typeof(DeviceHistoryString).GetProperty("History", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceHistoryString).GetField("history", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+            var history = declaringEntityType.AddNavigation("History", runtimeForeignKey, onDependent: true, typeof(DeviceHistory), propertyInfo: typeof(DeviceHistoryString).GetProperty("History", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceHistoryString).GetField("history", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: false);
 
-            var stringFields = principalEntityType.AddNavigation("StringFields", runtimeForeignKey, onDependent: false, typeof(ICollection<DeviceHistoryString>), propertyInfo: typeof(DeviceHistory).GetProperty("StringFields", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceHistory).GetField("stringFields", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+            var stringFields = principalEntityType.AddNavigation("StringFields", runtimeForeignKey, onDependent: false, typeof(ICollection<DeviceHistoryString>), propertyInfo: typeof(DeviceHistory).GetProperty("StringFields", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceHistory).GetField("stringFields", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: false);
 
             return runtimeForeignKey;
         }

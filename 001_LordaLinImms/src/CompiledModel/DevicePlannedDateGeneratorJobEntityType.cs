@@ -202,15 +202,13 @@ namespace LordaLin.Imms.CompiledModel
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull,
                 required: false,
                 unique: false);
-            // Eager loaded, so every query for jobs also brings in the cancelling User without an
-            // explicit Include.
             declaringEntityType.AddNavigation("CancelRequestedBy",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.JobState).GetProperty("CancelRequestedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.JobState).GetField("<CancelRequestedBy>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -225,15 +223,13 @@ namespace LordaLin.Imms.CompiledModel
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull,
                 required: false,
                 unique: false);
-            // Also eager loaded, so a plain job query joins User twice, once for each of the two
-            // navigations.
             declaringEntityType.AddNavigation("CreatedBy",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.User),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.JobState).GetProperty("CreatedBy", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.JobState).GetField("<CreatedBy>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

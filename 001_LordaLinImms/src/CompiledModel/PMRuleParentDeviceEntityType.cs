@@ -111,7 +111,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(LordaLin.Imms.Data.Entities.Device),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleParentDevice).GetProperty("Parent", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleParentDevice).GetField("parent", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
             return runtimeForeignKey;
         }
 
@@ -133,7 +133,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(LordaLin.Imms.Data.Entities.PMRule),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleAssociation).GetProperty("Rule", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.PMRuleAssociation).GetField("_rule", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // Inverse side: PMRule.ParentDevices is the collection built from the same foreign
             // key.

@@ -266,15 +266,13 @@ namespace LordaLin.Imms.CompiledModel
                 required: false,
                 unique: false);
 
-            // Eager loading means every query for permissions also pulls in the creating user
-            // unless the query opts out, which adds a join per query.
             declaringEntityType.AddNavigation("CreatedBy",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(Permission).GetProperty("CreatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(Permission).GetField("createdBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -290,15 +288,13 @@ namespace LordaLin.Imms.CompiledModel
                 required: false,
                 unique: false);
 
-            // The last-changing user is eager loaded as well, so a plain permission query joins
-            // the user table twice.
             declaringEntityType.AddNavigation("UpdatedBy",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(User),
                 propertyInfo: typeof(Permission).GetProperty("UpdatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(Permission).GetField("updatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

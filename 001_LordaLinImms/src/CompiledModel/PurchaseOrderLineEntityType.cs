@@ -117,16 +117,13 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.SetNull);
 
-            // Both ends of the link to the purchase order are eager loaded, so querying lines
-            // brings in their order and querying an order brings in all its lines without an
-            // explicit Include.
             var purchaseOrder = declaringEntityType.AddNavigation("PurchaseOrder",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetProperty("PurchaseOrder", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetField("_purchaseOrder", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
             // Lines on PurchaseOrder is the inverse of the PurchaseOrder navigation; both share
             // the one foreign key, so setting either side keeps the other and PurchaseOrderId in
             // step.
@@ -136,7 +133,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.PurchaseOrderLine>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetProperty("Lines", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder).GetField("_lines", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
             return runtimeForeignKey;
         }
 

@@ -229,10 +229,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("UserId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType);
-            // Because eagerLoaded is true, User is loaded with every RequestLog query without an
-            // explicit Include. The lookups here allow public and non-public members, so the User
-            // property and its backing field can be either.
-            declaringEntityType.AddNavigation("User", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.User), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetProperty("User", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("_user", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), eagerLoaded: true);
+            declaringEntityType.AddNavigation("User", runtimeForeignKey, onDependent: true, typeof(global::LordaLin.Imms.Data.Entities.User), propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetProperty("User", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.RequestLog).GetField("_user", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly), eagerLoaded: false);
 
             return runtimeForeignKey;
         }

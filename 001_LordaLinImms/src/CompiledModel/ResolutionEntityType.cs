@@ -191,7 +191,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("ApprovedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_approvedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.FieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -210,7 +210,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("CreatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_createdBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.FieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -229,7 +229,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetProperty("UpdatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Resolution).GetField("_updatedBy", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.FieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

@@ -95,16 +95,13 @@ namespace LordaLin.Imms.CompiledModel {
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
                 required: true);
 
-            // Both ends of the relationship are eager-loaded. Querying an event brings its
-            // notification, and querying a notification brings its Events collection, so every
-            // load pulls the related rows.
             var notification = declaringEntityType.AddNavigation("Notification",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SRDefaultNotification),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRDefaultNotificationEvent).GetProperty("Notification", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRDefaultNotificationEvent).GetField("_notification", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // The inverse navigation lives on the principal, so this must run after that entity
             // type exists. Its backing field has to be an ICollection of events.
@@ -114,7 +111,7 @@ namespace LordaLin.Imms.CompiledModel {
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.SRDefaultNotificationEvent>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRDefaultNotification).GetProperty("Events", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRDefaultNotification).GetField("_events", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
             return runtimeForeignKey;
         }
 

@@ -120,7 +120,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(EavAttribute),
                 propertyInfo: typeof(EavValue<DateTime>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, typeof(EavAttribute), new Type[0], null),
                 fieldInfo: typeof(EavValue<DateTime>).GetField("_attribute", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -140,7 +140,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(SRHistory),
                 propertyInfo: typeof(SRHistoryDatetime).GetProperty("History", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, typeof(SRHistory), new Type[0], null),
                 fieldInfo: typeof(SRHistoryDatetime).GetField("history", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             _ = principalEntityType.AddNavigation("TimeFields",
                 runtimeForeignKey,
@@ -148,7 +148,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(ICollection<SRHistoryDatetime>),
                 propertyInfo: typeof(SRHistory).GetProperty("TimeFields", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, typeof(ICollection<SRHistoryDatetime>), new Type[0], null),
                 fieldInfo: typeof(SRHistory).GetField("timeFields", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

@@ -129,22 +129,19 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetProperty("InitialDeviceIssue", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 typeof(global::LordaLin.Imms.Data.Entities.SRInitialSymptom).GetField("initialDeviceIssue", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly));
 
-            // The principal's Symptoms collection is eager-loaded, so every query for an issue
-            // also loads these link rows.
             principalEntityType.AddNavigation("Symptoms",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.SRInitialSymptom>),
                 typeof(global::LordaLin.Imms.Data.Entities.InitialDeviceIssue).GetProperty("Symptoms", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 typeof(global::LordaLin.Imms.Data.Entities.InitialDeviceIssue).GetField("symptoms", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
 
         /// <summary>
-        /// Links SrId to the service request's Id with the same ClientSetNull rule. The SR side's
-        /// InitialSymptoms collection is eager-loaded too.
+        /// Links SrId to the service request's Id with the same ClientSetNull rule.
         /// </summary>
         public static Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey2(Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
@@ -165,7 +162,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.SRInitialSymptom>),
                 typeof(global::LordaLin.Imms.Data.Entities.SR).GetProperty("InitialSymptoms", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("initialSymptoms", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

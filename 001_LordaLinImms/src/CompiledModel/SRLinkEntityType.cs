@@ -142,24 +142,23 @@ namespace LordaLin.Imms.CompiledModel
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true);
 
-            // From is loaded automatically with every SRLink query, because eagerLoaded is true.
             var from = declaringEntityType.AddNavigation("From",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SR),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetProperty("From", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetField("_from", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // FromLinks is the inverse collection on SR. It holds the links for which that record
-            // is the source, and it is also loaded automatically.
+            // is the source.
             var fromLinks = principalEntityType.AddNavigation("FromLinks",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.SRLink>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetProperty("FromLinks", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("fromLinks", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
             return runtimeForeignKey;
         }
 
@@ -175,24 +174,23 @@ namespace LordaLin.Imms.CompiledModel
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true);
 
-            // To is loaded automatically with every SRLink query.
             var to = declaringEntityType.AddNavigation("To",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SR),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetProperty("To", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetField("_to", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // ToLinks is the inverse collection on SR. It holds the links for which that record is
-            // the target, and it is also loaded automatically.
+            // the target.
             var toLinks = principalEntityType.AddNavigation("ToLinks",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.SRLink>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetProperty("ToLinks", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("toLinks", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
             return runtimeForeignKey;
         }
 
@@ -207,15 +205,13 @@ namespace LordaLin.Imms.CompiledModel
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true);
 
-            // Type is loaded automatically, so each query for links also brings in their link
-            // types.
             var type = declaringEntityType.AddNavigation("Type",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SRLinkType),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetProperty("Type", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetField("_type", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
             return runtimeForeignKey;
         }
 

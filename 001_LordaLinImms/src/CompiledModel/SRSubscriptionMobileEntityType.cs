@@ -124,26 +124,23 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true,
-                unique: true);
+                unique: false);
 
-            // Eager loading brings the person in automatically whenever a subscription is queried.
             var person = declaringEntityType.AddNavigation("Person",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.Person),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscriptionMobile).GetProperty("Person", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscriptionMobile).GetField("person", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
-            // Eager loading also fills the person's subscription collection, so loading a person
-            // pulls in all of its subscriptions.
             var srSubscriptionMobiles = principalEntityType.AddNavigation("SrSubscriptionMobiles",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.SRSubscriptionMobile>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Person).GetProperty("SrSubscriptionMobiles", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Person).GetField("srSubscriptionMobiles", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -161,7 +158,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true,
-                unique: true);
+                unique: false);
 
             var sr = declaringEntityType.AddNavigation("Sr",
                 runtimeForeignKey,
@@ -169,18 +166,15 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.SR),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscriptionMobile).GetProperty("Sr", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscriptionMobile).GetField("sr", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
-            // On the request side, the collection of subscriptions is exposed as
-            // PersonNotificationSubscribers, and eager loading fills it whenever a request is
-            // loaded.
             var personNotificationSubscribers = principalEntityType.AddNavigation("PersonNotificationSubscribers",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.SRSubscriptionMobile>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetProperty("PersonNotificationSubscribers", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SR).GetField("personNotificationSubscribers", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

@@ -103,7 +103,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(System.Collections.Generic.ICollection<LordaLin.Imms.Data.Entities.SRTaskRuleDeviceTypeTaskSetTemplate>),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDeviceType).GetProperty("DeviceTaskSetTemplates", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.SRTaskRuleDeviceType).GetField("_deviceTaskSetTemplates", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

@@ -231,9 +231,7 @@ namespace LordaLin.Imms.CompiledModel
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             // The AttributeId foreign key uses Restrict, so a WorkFormAttributeDefinition cannot
-            // be deleted while any WorkFormAttribute still points at it. Eager loading the
-            // Attribute navigation means every query for this entity joins the definition unless
-            // that is turned off for the query.
+            // be deleted while any WorkFormAttribute still points at it.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AttributeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
@@ -249,11 +247,10 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(EavAssociation<WorkFormAttributeDefinition>).GetProperty("Attribute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(EavAssociation).GetField("attribute", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferFieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // This is the inverse collection on WorkFormAttributeDefinition for the AttributeId
-            // relationship. It is not eager loaded, unlike the Attribute navigation on the
-            // dependent side.
+            // relationship. It is not eager loaded.
             principalEntityType.AddNavigation("Associations",
                 runtimeForeignKey,
                 onDependent: false,
@@ -282,7 +279,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(EavAssociation).GetProperty("ChoiceDefaultValue", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(EavAssociation).GetField("choiceDefaultValue", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferFieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -303,7 +300,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(EavAssociation).GetProperty("DefaultFile", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(EavAssociation).GetField("defaultFile", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferFieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -325,7 +322,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(WorkFormAttribute).GetProperty("PassCondition", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(WorkFormAttribute).GetField("pass", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferFieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -346,7 +343,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(WorkFormAttribute).GetProperty("Section", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(WorkFormAttribute).GetField("sec", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferFieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // This is the inverse collection on WorkFormSection. It is tied to the same foreign
             // key as Section, so setting Section on the attribute and adding the attribute to

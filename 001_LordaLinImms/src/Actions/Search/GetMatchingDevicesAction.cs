@@ -551,7 +551,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 	}
 
 	/// <summary>
-	/// Full-text matches on uuid, name, display name and description (FTS_Device columns 0-3), best
+	/// Full-text matches on name, display name, description and uuid (FTS_Device columns 0-3), best
 	/// rank first; no fragments match nothing.
 	/// </summary>
 	private IQueryable<DirectDeviceMatch> GetMatchingDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {

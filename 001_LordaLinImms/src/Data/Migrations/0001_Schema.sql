@@ -8469,19 +8469,19 @@ CREATE TRIGGER "FTS_AssetType_au" AFTER UPDATE ON "AssetType" BEGIN
     INSERT INTO "FTS_AssetType"(rowid, "Name") VALUES (new."Id", new."Name");
 END;
 
-CREATE VIRTUAL TABLE "FTS_Device" USING fts5("Uuid", "Name", "DisplayName", "Description", content='Device', content_rowid='Id');
+CREATE VIRTUAL TABLE "FTS_Device" USING fts5("Name", "DisplayName", "Description", "Uuid", content='Device', content_rowid='Id');
 
 CREATE TRIGGER "FTS_Device_ai" AFTER INSERT ON "Device" BEGIN
-    INSERT INTO "FTS_Device"(rowid, "Uuid", "Name", "DisplayName", "Description") VALUES (new."Id", new."Uuid", new."Name", new."DisplayName", new."Description");
+    INSERT INTO "FTS_Device"(rowid, "Name", "DisplayName", "Description", "Uuid") VALUES (new."Id", new."Name", new."DisplayName", new."Description", new."Uuid");
 END;
 
 CREATE TRIGGER "FTS_Device_ad" AFTER DELETE ON "Device" BEGIN
-    INSERT INTO "FTS_Device"("FTS_Device", rowid, "Uuid", "Name", "DisplayName", "Description") VALUES ('delete', old."Id", old."Uuid", old."Name", old."DisplayName", old."Description");
+    INSERT INTO "FTS_Device"("FTS_Device", rowid, "Name", "DisplayName", "Description", "Uuid") VALUES ('delete', old."Id", old."Name", old."DisplayName", old."Description", old."Uuid");
 END;
 
 CREATE TRIGGER "FTS_Device_au" AFTER UPDATE ON "Device" BEGIN
-    INSERT INTO "FTS_Device"("FTS_Device", rowid, "Uuid", "Name", "DisplayName", "Description") VALUES ('delete', old."Id", old."Uuid", old."Name", old."DisplayName", old."Description");
-    INSERT INTO "FTS_Device"(rowid, "Uuid", "Name", "DisplayName", "Description") VALUES (new."Id", new."Uuid", new."Name", new."DisplayName", new."Description");
+    INSERT INTO "FTS_Device"("FTS_Device", rowid, "Name", "DisplayName", "Description", "Uuid") VALUES ('delete', old."Id", old."Name", old."DisplayName", old."Description", old."Uuid");
+    INSERT INTO "FTS_Device"(rowid, "Name", "DisplayName", "Description", "Uuid") VALUES (new."Id", new."Name", new."DisplayName", new."Description", new."Uuid");
 END;
 
 CREATE VIRTUAL TABLE "FTS_DeviceAttributeDouble" USING fts5("Value", content='DeviceAttributeDouble', content_rowid='Id');
