@@ -24,7 +24,7 @@ public class DataJobTests : IDisposable
     }
 
     /// <summary>A database made as the program makes it: the embedded scripts, then the code migrations, with the compiled model.</summary>
-    private async Task<DataContextManager> NewDatabaseAsync()
+    internal static async Task<DataContextManager> NewDatabaseAsync(string folder)
     {
         var options = new DbContextOptionsBuilder<DataContext>().UseModel(DataContextModel.Instance).Options;
         var scripts = new CustomEmbeddedScriptAndCodeProvider(new ServiceFactory(new ServiceCollection().BuildServiceProvider()));
@@ -50,7 +50,7 @@ public class DataJobTests : IDisposable
     [Fact]
     public async Task NewDatabaseRoundTripsAnEntityWithItsRelations()
     {
-        var manager = await NewDatabaseAsync();
+        var manager = await NewDatabaseAsync(folder);
 
         await using (var dc = await manager.NewDataContext())
         {
@@ -76,7 +76,7 @@ public class DataJobTests : IDisposable
     [Fact]
     public async Task ImportStoresDownloadedDtosAndUpdatesThemBySyncId()
     {
-        var manager = await NewDatabaseAsync();
+        var manager = await NewDatabaseAsync(folder);
 
         await using (var dc = await manager.NewDataContext())
         {

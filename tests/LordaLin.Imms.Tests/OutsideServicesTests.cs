@@ -6,25 +6,45 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using Duende.IdentityModel.OidcClient.Browser;
 using ImmsServer;
+using LordaLin.Imms.Actions;
+using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
+using LordaLin.Imms.Data;
+using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Data.Import;
+using LordaLin.Imms.Models;
+using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Utilities.RemoteDrawings;
 using LordaLin.Imms.Utilities.RemoteDrawings.AutodeskAcc;
 using LordaLin.Imms.Utilities.RemoteDrawings.SharePoint;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Devices;
+using Microsoft.Maui.Networking;
+using OAuthBrowser = LordaLin.Imms.Client.OAuthBrowser;
+using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Tests;
 
 /// <summary>
 /// The jobs that reach outside services, through the client's own code, against the stand-ins that
 /// the ImmsServer stand-in serves on this machine: single sign-on (OAuthProvider with OidcClient),
-/// and a remote drawing listed and downloaded by the ACC and SharePoint connectors.
+/// feedback sent to the issue tracker through the feedback queue, and a remote drawing listed and
+/// downloaded by the ACC and SharePoint connectors.
 /// </summary>
-public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInServer>
+public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInServer>, IDisposable
 {
     private readonly StandInServer server;
+    private readonly string folder = Directory.CreateTempSubdirectory("imms-outside-").FullName;
 
     public OutsideServicesTests(StandInServer server) => this.server = server;
+
+    public void Dispose()
+    {
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        Directory.Delete(folder, recursive: true);
+    }
 
     /// <summary>The stand-in on free ports; the APS SDK's base address setting points at it.</summary>
     public sealed class StandInServer : IAsyncLifetime
@@ -38,6 +58,7 @@ public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInSe
             await App.StartAsync();
             Address = StandIn.Address(App);
             Environment.SetEnvironmentVariable(Autodesk.SDKManager.SDKManager.BaseAddressSetting, Address.OriginalString);
+            Imms.App.Essentials = new WindowsDesktop(Imms.App.Essentials);
         }
 
         public async Task DisposeAsync() => await App.DisposeAsync();
@@ -179,5 +200,92 @@ public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInSe
 
         Assert.True(result.IsSuccess, $"{result.ErrorCode} {result.StatusCode}");
         Assert.Equal(drawing.Bytes, ((MemoryStream)result.Stream).ToArray());
+    }
+
+    /// <summary>The platform's device info, a Windows desktop as the WPF program sets it; other essentials as they were.</summary>
+    private sealed class WindowsDesktop(IMauiEssentialsProvider platform) : IMauiEssentialsProvider, IDeviceInfo
+    {
+        public IReadOnlyDictionary<Type, object> Bindings => platform.Bindings;
+        public T Get<T>() => this is T device ? device : platform.Get<T>();
+        public string Model => "PC";
+        public string Manufacturer => "PC";
+        public string Name => Environment.MachineName;
+        public string VersionString => Environment.OSVersion.VersionString;
+        public Version Version => Environment.OSVersion.Version;
+        public DevicePlatform Platform => DevicePlatform.WinUI;
+        public DeviceIdiom Idiom => DeviceIdiom.Desktop;
+        public Microsoft.Maui.Devices.DeviceType DeviceType => Microsoft.Maui.Devices.DeviceType.Physical;
+    }
+
+    /// <summary>The platform's connectivity: this machine is online.</summary>
+    private sealed class Online : IConnectivity
+    {
+        public IEnumerable<ConnectionProfile> ConnectionProfiles => [ConnectionProfile.Ethernet];
+        public NetworkAccess NetworkAccess => NetworkAccess.Internet;
+        public event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged { add { } remove { } }
+    }
+
+    /// <summary>The signed-in user's session (as AppModel holds it), its folder under the test's.</summary>
+    private sealed class SignedIn(UserSession session) : IHasUserSession
+    {
+        public UserProfile UserProfile => session.UserProfile;
+        public UserSession UserSession => session;
+    }
+
+    /// <summary>
+    /// The local store as a data load leaves it: a new database holding the instance setting the
+    /// server sends, and the user's session on this server.
+    /// </summary>
+    private async Task<(DataContextManager Database, SignedIn Session)> LocalStore()
+    {
+        DataContextManager database = await DataJobTests.NewDatabaseAsync(folder);
+        InstanceSetting_MDTO instance = await ServedInstanceSetting();
+        await using (DataContext dc = await database.NewDataContext())
+            await DataImport.NewDataModelImport(dc).Add(instance).Build().RunImport(dc);
+        var profiles = new UserProfileManager(MemorySettingStoreFactory.Default, new NullSessionStorage(), folder);
+        return (database, new SignedIn(profiles.NewProfile("tech").NewSession(server.Address, 1, 1)));
+    }
+
+    [Fact]
+    public async Task FeedbackWithAnAttachmentReachesTheTrackerThroughTheFeedbackQueue()
+    {
+        var (database, session) = await LocalStore();
+        var files = new FileManager(session);
+        byte[] screenshot = "screenshot of the fault"u8.ToArray();
+        using (var content = new MemoryStream(screenshot))
+            await files.Save(FileManagerType.File, content, files.GetFileHash(new MemoryStream(screenshot)));
+        byte[] digest = files.GetFileHash(new MemoryStream(screenshot));
+        var model = new FeedbackModel { Name = "Pump won't start", Description = "After the update.", UserInitiatedFeedback = true, Labels = ["ui"] };
+        model.Files.Add(new FileMetaData { OriginalName = "screen.png", Digest = digest, Size = screenshot.Length });
+
+        // The queue as App.Core registers it, on the platform's connectivity.
+        var bus = new EventBus("Default");
+        var network = new NetworkStatusMonitor(bus, session, new NetworkStatusProvider(new Online()));
+        await network.Start();
+        var services = new ServiceCollection().AddSingleton<IFileManager>(files).BuildServiceProvider();
+        var queue = new FeedbackQueueService(new ServiceFactory(services), new AsyncDataActionExecutor(database), network,
+            new AsyncFeedbackActionExecutor(database, network, bus), bus, new BackgroundMonitor(bus));
+        var created = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        queue.CreatedIssueKey += (_, key) => created.TrySetResult(key);
+        await queue.Start();
+
+        FeedbackJob job = await queue.Enqueue<CreateFeedbackAction>(model);
+        string key = await created.Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+        TrackedIssue issue = server.App.Services.GetRequiredService<IssueTracker>().Find(key);
+        Assert.Equal(("ILS", "Pump won't start", "Support"), (issue.Fields.Project.Key, issue.Fields.Summary, issue.Fields.IssueType.Name));
+        Assert.Equal(["ui"], issue.Fields.Labels);
+        StoredFile attachment = Assert.Single(issue.Attachments);
+        Assert.Equal("screen.png", attachment.Name);
+        Assert.Equal(screenshot, attachment.Content);
+        await using (DataContext dc = await database.NewDataContext())
+        {
+            FeedbackJob stored = await dc.Set<FeedbackJob>().SingleAsync(it => it.Id == job.Id);
+            Assert.Equal((FeedbackStatus.Committed, key), (stored.Status, stored.Ticket));
+        }
+        Assert.False(files.Exists(FileManagerType.File, digest));
+        await queue.Stop();
+        await network.Stop();
+        await database.Close();
     }
 }

@@ -133,13 +133,15 @@ public sealed class FeedbackQueueService : NetworkQueueService<FeedbackJob>, IFe
 		return dataActionExecutor.Run(async (dc, ct) =>
 		{
 			// A job without a key is new and is added. A job with a key, such as one loaded with
-			// AsNoTracking, is attached by Update and saved as modified.
+			// AsNoTracking, is attached by Update and saved as modified, keeping the ticket that the
+			// action stored in its own context, so a retry finds that issue.
 			if (!dc.Entry(job).IsKeySet)
 			{
 				await dc.AddIfDetachedAsync(job, ct);
 			}
 			else
 			{
+				job.Ticket ??= await dc.Set<FeedbackJob>().Where(it => it.Id == job.Id).Select(it => it.Ticket).FirstOrDefaultAsync(ct);
 				dc.Update(job);
 			}
 
