@@ -252,9 +252,8 @@ public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInSe
         var (database, session) = await LocalStore();
         var files = new FileManager(session);
         byte[] screenshot = "screenshot of the fault"u8.ToArray();
-        using (var content = new MemoryStream(screenshot))
-            await files.Save(FileManagerType.File, content, files.GetFileHash(new MemoryStream(screenshot)));
         byte[] digest = files.GetFileHash(new MemoryStream(screenshot));
+        await files.Save(FileManagerType.File, new MemoryStream(screenshot), digest);
         var model = new FeedbackModel { Name = "Pump won't start", Description = "After the update.", UserInitiatedFeedback = true, Labels = ["ui"] };
         model.Files.Add(new FileMetaData { OriginalName = "screen.png", Digest = digest, Size = screenshot.Length });
 
