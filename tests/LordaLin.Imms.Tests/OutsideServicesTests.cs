@@ -22,6 +22,8 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Networking;
+using Microsoft.Maui.Storage;
+using LordaLin.Imms.Actions.Network;
 using OAuthBrowser = LordaLin.Imms.Client.OAuthBrowser;
 using Task = System.Threading.Tasks.Task;
 
@@ -202,9 +204,16 @@ public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInSe
         Assert.Equal(drawing.Bytes, ((MemoryStream)result.Stream).ToArray());
     }
 
-    /// <summary>The platform's device info, a Windows desktop as the WPF program sets it; other essentials as they were.</summary>
-    private sealed class WindowsDesktop(IMauiEssentialsProvider platform) : IMauiEssentialsProvider, IDeviceInfo
+    /// <summary>
+    /// The platform's device info and file system, a Windows desktop as the WPF program sets them;
+    /// other essentials as they were.
+    /// </summary>
+    private sealed class WindowsDesktop(IMauiEssentialsProvider platform) : IMauiEssentialsProvider, IDeviceInfo, IFileSystem
     {
+        public string CacheDirectory => Path.GetTempPath();
+        public string AppDataDirectory => Path.GetTempPath();
+        public Task<Stream> OpenAppPackageFileAsync(string filename) => throw new FileNotFoundException(filename);
+        public Task<bool> AppPackageFileExistsAsync(string filename) => Task.FromResult(false);
         public IReadOnlyDictionary<Type, object> Bindings => platform.Bindings;
         public T Get<T>() => this is T device ? device : platform.Get<T>();
         public string Model => "PC";
@@ -284,6 +293,51 @@ public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInSe
         }
         Assert.False(files.Exists(FileManagerType.File, digest));
         await queue.Stop();
+        await network.Stop();
+        await database.Close();
+    }
+
+    /// <summary>
+    /// The program's registry, with the connector it picks sent through this machine (as a hosts
+    /// entry and a trusted certificate would send the one it builds on its own client).
+    /// </summary>
+    private sealed class ThroughThisMachine(IRemoteDrawingConnectorRegistry registry, HttpClient http) : IRemoteDrawingConnectorRegistry
+    {
+        public async Task<IRemoteDrawingConnector> GetConnectorAsync(Uri uri, CancellationToken ct = default) =>
+            await registry.GetConnectorAsync(uri, ct) is SharePointRemoteDrawingConnector picked ? new SharePointRemoteDrawingConnector(picked.Configuration, http) : null;
+    }
+
+    [Fact]
+    public async Task RemoteDrawingOfADrawingRowIsDownloadedIntoTheLocalStoreByItsShareLink()
+    {
+        RemoteDrawing remote = server.App.Services.GetRequiredService<RemoteDrawingStore>().Drawings[0];
+        var (database, session) = await LocalStore();
+        await using (DataContext dc = await database.NewDataContext())
+        {
+            dc.Add(new Drawing { SyncId = 41, Name = remote.Name, RemoteFileURL = remote.ShareLink });
+            await dc.SaveChangesAsync();
+        }
+        var bus = new EventBus("Default");
+        var network = new NetworkStatusMonitor(bus, session, new NetworkStatusProvider(new Online()));
+        await network.Start();
+        var executor = new AsyncDataActionExecutor(database);
+        var registry = new ThroughThisMachine(new UserSessionRemoteDrawingConnectorRegistry(session, dataActionExecutor: executor), server.OutsideHttpClient());
+        // The user signed in to Microsoft before: the cache holds the access token for the connector's provider.
+        var tokens = new InMemoryRemoteDrawingTokenCache();
+        var configuration = (await registry.GetConnectorAsync(new Uri(remote.ShareLink))).Configuration;
+        await tokens.GetOrCreateAsync(new RemoteDrawingTokenCacheKey(configuration.ProviderName, configuration.Authority, configuration.ClientId, configuration.Scope),
+            _ => Task.FromResult(new RemoteDrawingToken("graph-access-token")));
+        var drawings = new DrawingManager(session, bus, new DeviceConnectionsProcessor(executor));
+        var service = new RemoteDrawingDownloadService(registry, tokens, new AutodeskAccRemoteDrawingAuthorizationService(), new RemoteSplnxValidator(),
+            drawings, new RemoteDrawingSessionGuard(session, network));
+        byte[] digest = System.Security.Cryptography.SHA256.HashData(remote.Bytes);
+
+        await using (DataContext dc = await database.NewDataContext())
+            await new DownloadDrawingNetworkAction(drawings, 41, digest, service).Execute(dc, new ImmsClientFactory().NewImmsClient(server.Address));
+
+        Assert.True(drawings.DigestMatch(41, digest));
+        SplnxDocumentModel document = await drawings.LoadDocument(41, loadImage: false);
+        Assert.Equal((remote.Name, remote.Content), (document.Metadata.Document, document.Metadata.View));
         await network.Stop();
         await database.Close();
     }
