@@ -25,6 +25,7 @@ using Microsoft.Maui.Networking;
 using Microsoft.Maui.Storage;
 using LordaLin.Imms.Actions.Network;
 using OAuthBrowser = LordaLin.Imms.Client.OAuthBrowser;
+using JobState = LordaLin.Imms.Services.JobState;
 using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Tests;
@@ -255,27 +256,40 @@ public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInSe
         return (database, new SignedIn(profiles.NewProfile("tech").NewSession(server.Address, 1, 1)));
     }
 
+    /// <summary>The feedback queue as App.Core registers it, on the platform's connectivity, started.</summary>
+    private static async Task<(FeedbackQueueService Queue, TaskCompletionSource<string> Created, TaskCompletionSource<JobState> Finished)> StartFeedbackQueue(DataContextManager database, SignedIn session, IFileManager files)
+    {
+        var bus = new EventBus("Default");
+        var network = new NetworkStatusMonitor(bus, session, new NetworkStatusProvider(new Online()));
+        await network.Start();
+        var services = new ServiceCollection().AddSingleton(files).BuildServiceProvider();
+        var queue = new FeedbackQueueService(new ServiceFactory(services), new AsyncDataActionExecutor(database), network,
+            new AsyncFeedbackActionExecutor(database, network, bus), bus, new BackgroundMonitor(bus));
+        var created = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var finished = new TaskCompletionSource<JobState>(TaskCreationOptions.RunContinuationsAsynchronously);
+        queue.CreatedIssueKey += (_, key) => created.TrySetResult(key);
+        queue.JobStateChanged += (_, e) => { if (e.State is JobState.Completed or JobState.Failed) finished.TrySetResult(e.State); };
+        await queue.Start();
+        return (queue, created, finished);
+    }
+
+    private static async Task<byte[]> SavedFile(IFileManager files, byte[] content)
+    {
+        byte[] digest = files.GetFileHash(new MemoryStream(content));
+        await files.Save(FileManagerType.File, new MemoryStream(content), digest);
+        return digest;
+    }
+
     [Fact]
     public async Task FeedbackWithAnAttachmentReachesTheTrackerThroughTheFeedbackQueue()
     {
         var (database, session) = await LocalStore();
         var files = new FileManager(session);
         byte[] screenshot = "screenshot of the fault"u8.ToArray();
-        byte[] digest = files.GetFileHash(new MemoryStream(screenshot));
-        await files.Save(FileManagerType.File, new MemoryStream(screenshot), digest);
+        byte[] digest = await SavedFile(files, screenshot);
         var model = new FeedbackModel { Name = "Pump won't start", Description = "After the update.", UserInitiatedFeedback = true, Labels = ["ui"] };
         model.Files.Add(new FileMetaData { OriginalName = "screen.png", Digest = digest, Size = screenshot.Length });
-
-        // The queue as App.Core registers it, on the platform's connectivity.
-        var bus = new EventBus("Default");
-        var network = new NetworkStatusMonitor(bus, session, new NetworkStatusProvider(new Online()));
-        await network.Start();
-        var services = new ServiceCollection().AddSingleton<IFileManager>(files).BuildServiceProvider();
-        var queue = new FeedbackQueueService(new ServiceFactory(services), new AsyncDataActionExecutor(database), network,
-            new AsyncFeedbackActionExecutor(database, network, bus), bus, new BackgroundMonitor(bus));
-        var created = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-        queue.CreatedIssueKey += (_, key) => created.TrySetResult(key);
-        await queue.Start();
+        var (queue, created, _) = await StartFeedbackQueue(database, session, files);
 
         FeedbackJob job = await queue.Enqueue<CreateFeedbackAction>(model);
         string key = await created.Task.WaitAsync(TimeSpan.FromSeconds(30));
@@ -293,7 +307,37 @@ public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInSe
         }
         Assert.False(files.Exists(FileManagerType.File, digest));
         await queue.Stop();
-        await network.Stop();
+        await database.Close();
+    }
+
+    [Fact]
+    public async Task AFailedFeedbackJobIsRetriedAtStartOnTheIssueItAlreadyOpened()
+    {
+        var (database, session) = await LocalStore();
+        var files = new FileManager(session);
+        byte[] log = "log of the failed attempt"u8.ToArray();
+        var tracker = server.App.Services.GetRequiredService<IssueTracker>();
+        TrackedIssue opened = tracker.Create(new JiraIssueCreateFields { Project = new() { Key = "RETRY" }, Summary = "Sync stalls", IssueType = new() { Name = "Support" } });
+        // The earlier attempt opened the issue, then failed to attach: the job stays with its ticket, in error.
+        await using (DataContext dc = await database.NewDataContext())
+        {
+            dc.Add(new FeedbackJob
+            {
+                Type = typeof(CreateFeedbackAction).GetFullName(), Name = "Sync stalls", Description = "", Labels = "sync", Ticket = opened.Key,
+                Files = new Dictionary<string, byte[]> { ["app.log"] = await SavedFile(files, log) }, Status = FeedbackStatus.Error, Created = DateTime.Now, Updated = DateTime.Now,
+            });
+            await dc.SaveChangesAsync();
+        }
+
+        var (queue, _, finished) = await StartFeedbackQueue(database, session, files);
+
+        Assert.Equal(JobState.Completed, await finished.Task.WaitAsync(TimeSpan.FromSeconds(30)));
+
+        Assert.Empty(tracker.Issues.Where(it => it.Fields.Project.Key == "RETRY" && it != opened));
+        Assert.Equal(log, Assert.Single(opened.Attachments).Content);
+        await using (DataContext dc = await database.NewDataContext())
+            Assert.Equal(FeedbackStatus.Committed, (await dc.Set<FeedbackJob>().SingleAsync()).Status);
+        await queue.Stop();
         await database.Close();
     }
 
