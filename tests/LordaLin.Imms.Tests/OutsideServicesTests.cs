@@ -34,7 +34,7 @@ namespace LordaLin.Imms.Tests;
 /// The jobs that reach outside services, through the client's own code, against the stand-ins that
 /// the ImmsServer stand-in serves on this machine: single sign-on (OAuthProvider with OidcClient),
 /// feedback sent to the issue tracker through the feedback queue, and a remote drawing listed and
-/// downloaded by the ACC and SharePoint connectors.
+/// downloaded by the ACC and SharePoint connectors, into the local store.
 /// </summary>
 public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInServer>, IDisposable
 {
