@@ -1,4 +1,4 @@
-// Stand-in for Telerik's RadTimePicker: a RadDateTimePicker for the time of day only, read and written as SelectedTime.
+// Stand-in for Telerik's RadTimePicker: a RadDateTimePicker for the time of day only, read and written as SelectedTime; ValueChanged tells the old and new time.
 using System.Windows;
 
 namespace Telerik.Windows.Controls;
@@ -13,8 +13,15 @@ public class RadTimePicker : RadDateTimePicker
     public RadTimePicker()
     {
         InputMode = InputMode.TimePicker;
-        SelectionChanged += (_, _) => SetCurrentValue(SelectedTimeProperty, SelectedValue?.TimeOfDay);
+        SelectionChanged += (_, _) =>
+        {
+            var oldTime = SelectedTime;
+            SetCurrentValue(SelectedTimeProperty, SelectedValue?.TimeOfDay);
+            ValueChanged?.Invoke(this, new TimeSpanPicker.ValueChangedEventArgs(null, oldTime, SelectedTime));
+        };
     }
+
+    public event EventHandler<TimeSpanPicker.ValueChangedEventArgs>? ValueChanged;
 
     public TimeSpan? SelectedTime
     {
