@@ -11,7 +11,6 @@ using LordaLin.Imms.Wpf.View.Dialogs;
 using LordaLin.Imms.Wpf.View.Layouts;
 using LordaLin.Imms.ViewModels;
 using Microsoft.Win32;
-using ScanningListener = LordaLin.Imms.Wpf.Utilities.ScanningListener;
 using ReactiveUI;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
@@ -41,11 +40,11 @@ public partial class ActivityDetailsView : UserControlView<ActivityDetailsViewMo
         
         // Exactly one header is visible for case, work ticket and the two task types; any other
         // related type collapses all three.
-        CaseHeaderLayout.Visibility = ViewModel.Model.RelatedObjectType == ActivityRelatedObjectType.Case ? Visibility.Visible : Visibility.Collapsed;
+        CaseHeaderLayout.Visibility = ViewModel.Model.RelatedObjectType == ActivityRelatedObjectType.ServiceRequest ? Visibility.Visible : Visibility.Collapsed;
         WorkTicketHeaderLayout.Visibility = ViewModel.Model.RelatedObjectType == ActivityRelatedObjectType.WorkTicket ? Visibility.Visible : Visibility.Collapsed;
         // Asset tasks and PM tasks share one task header and differ only in its title text.
         TaskHeaderLayout.Visibility = ViewModel.Model.RelatedObjectType ==
-                                      ActivityRelatedObjectType.AssetTask ||
+                                      ActivityRelatedObjectType.DeviceTask ||
                                       ViewModel.Model.RelatedObjectType == ActivityRelatedObjectType.PmTask
             ? Visibility.Visible
             : Visibility.Collapsed;
@@ -54,7 +53,7 @@ public partial class ActivityDetailsView : UserControlView<ActivityDetailsViewMo
         // instead of being reset.
         TaskHeaderLayout.TaskHeaderSectionLayout.HeaderText = ViewModel.Model.RelatedObjectType switch
         {
-            ActivityRelatedObjectType.AssetTask => AppResources.DeviceTask,
+            ActivityRelatedObjectType.DeviceTask => AppResources.DeviceTask,
             ActivityRelatedObjectType.PmTask => AppResources.PmTask,
             _ => TaskHeaderLayout.TaskHeaderSectionLayout.HeaderText
         };

@@ -11,7 +11,7 @@ using Telerik.Windows.Controls;
 
 namespace LordaLin.Imms.Wpf.View
 {
-    [ContentPresentation(WindowId = nameof(ActivityUpdateWindow), ContentId = $"{nameof(ActivityUpdateWindow)}.{nameof(ActivityUpdateView)}")]
+    [ContentPresentation(WindowId = nameof(ActivityUpdateWindow), ContentId = $"{nameof(ActivityUpdateWindow)}.{nameof(ActivityUpdateWindow.ActivityUpdateView)}")]
     public partial class ActivityUpdateEntityListView : UserControlView<ActivityUpdateEntityListViewModel>
     {
         /// <summary>

@@ -45,13 +45,13 @@ public partial class ActivityUpdateFormView : UserControlView<ActivityUpdateForm
             return;
         }
 
-        CaseHeaderLayout.Visibility = ViewModel.Model.RelatedObjectType == ActivityRelatedObjectType.Case ? Visibility.Visible : Visibility.Collapsed;
+        CaseHeaderLayout.Visibility = ViewModel.Model.RelatedObjectType == ActivityRelatedObjectType.ServiceRequest ? Visibility.Visible : Visibility.Collapsed;
         WorkTicketHeaderLayout.Visibility = ViewModel.Model.RelatedObjectType == ActivityRelatedObjectType.WorkTicket ? Visibility.Visible : Visibility.Collapsed;
-        TaskHeaderLayout.Visibility = ViewModel.Model.RelatedObjectType == ActivityRelatedObjectType.PMTask || ViewModel.Model.RelatedObjectType == ActivityRelatedObjectType.DeviceTask ? Visibility.Visible : Visibility.Collapsed;
+        TaskHeaderLayout.Visibility = ViewModel.Model.RelatedObjectType == ActivityRelatedObjectType.PmTask || ViewModel.Model.RelatedObjectType == ActivityRelatedObjectType.DeviceTask ? Visibility.Visible : Visibility.Collapsed;
         TaskHeaderLayout.TaskHeaderSectionLayout.HeaderText = ViewModel.Model.RelatedObjectType switch
         {
             ActivityRelatedObjectType.DeviceTask => AppResources.DeviceTask,
-            ActivityRelatedObjectType.PMTask => AppResources.PmTask,
+            ActivityRelatedObjectType.PmTask => AppResources.PmTask,
             _ => TaskHeaderLayout.TaskHeaderSectionLayout.HeaderText,
         };
 

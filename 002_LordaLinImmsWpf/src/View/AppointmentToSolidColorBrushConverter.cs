@@ -11,7 +11,7 @@ namespace LordaLin.Imms.Wpf.View;
 public sealed class AppointmentToSolidColorBrushConverter : IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value is CalendarAppointment appointment
-        ? Utilities.ArgbToSolidColorBrushConverter.Convert(appointment.EventColor)
+        ? Wpf.Utilities.ArgbToSolidColorBrushConverter.Convert(appointment.EventColor)
         : DependencyProperty.UnsetValue;
 
     /// <summary>

@@ -13,6 +13,7 @@ using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Map;
 using IListExtensions = Telerik.Windows.Controls.Map.IListExtensions;
 using System.Windows.Input;
+using DataObject = LordaLin.Imms.Data.DataObject;
 
 namespace LordaLin.Imms.Wpf.View;
 

@@ -147,7 +147,7 @@ public partial class BulkActionUpdateDetailsView : UserControlView<BulkActionUpd
 
         // Errors are listed at the bottom of the form, so scrolling to the bottom brings them into
         // view. An empty list leaves the scroll position as it is.
-        if (ViewModel.Model.ErrorMessages.Count > 0)
+        if (ViewModel.Model.ErrorMessages.Any())
         {
             ScrollViewer.ScrollToBottom();
         }

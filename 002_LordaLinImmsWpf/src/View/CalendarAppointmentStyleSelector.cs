@@ -18,13 +18,13 @@ public sealed class CalendarAppointmentStyleSelector : OrientedAppointmentItemSt
     /// Fixed per-type colours, converted once when the class is first used; they are mutable static
     /// fields, so a change affects every instance.
     /// </summary>
-    public static Color ActivityColor = ArgbToSolidColorBrushConverter.Convert(65535.ToArgbColor()).Color;
+    public static Color ActivityColor = ArgbToSolidColorBrushConverter.Convert(ArgbExtensions.ToArgbColor(65535)).Color;
 
-    public static Color CaseColor = ArgbToSolidColorBrushConverter.Convert(858993663.ToArgbColor()).Color;
+    public static Color CaseColor = ArgbToSolidColorBrushConverter.Convert(ArgbExtensions.ToArgbColor(858993663)).Color;
 
-    public static Color WorkTicketColor = ArgbToSolidColorBrushConverter.Convert(1717987071.ToArgbColor()).Color;
+    public static Color WorkTicketColor = ArgbToSolidColorBrushConverter.Convert(ArgbExtensions.ToArgbColor(1717987071)).Color;
 
-    public static Color UnavailableBlockColor = ArgbToSolidColorBrushConverter.Convert((-741092353).ToArgbColor()).Color;
+    public static Color UnavailableBlockColor = ArgbToSolidColorBrushConverter.Convert(ArgbExtensions.ToArgbColor(-741092353)).Color;
 
     /// <summary>
     /// Set from XAML; null! assumes each style is assigned before SelectStyle runs, otherwise a

@@ -76,9 +76,9 @@ public partial class CalendarView : UserControlView<CalendarViewModel>
         ScheduleView.VisibleRangeChanged += CalendarVisibleRangeChanged;
 
         ScheduleView.AppointmentsSource = model.Activities.Select(it => GenerateAppointment(it, EventType.Activity))
-            .Append(model.Cases.Select(it => GenerateAppointment(it, EventType.Case)))
-            .Append(model.WorkTickets.Select(it => GenerateAppointment(it, EventType.WorkTicket)))
-            .Append(model.UnavailableBlocks.Select(it => GenerateAppointment(it, EventType.UnavailableBlock)));
+            .Concat(model.Cases.Select(it => GenerateAppointment(it, EventType.Case)))
+            .Concat(model.WorkTickets.Select(it => GenerateAppointment(it, EventType.WorkTicket)))
+            .Concat(model.UnavailableBlocks.Select(it => GenerateAppointment(it, EventType.UnavailableBlock)));
 
         ScrollToFirstEvent(selectedCalendar);
     }

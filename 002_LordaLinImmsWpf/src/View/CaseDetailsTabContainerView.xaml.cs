@@ -152,7 +152,7 @@ public partial class CaseDetailsTabContainerView : UserControlView<CaseDetailsTa
 	/// </summary>
 	private void UpdateTabs()
 	{
-		if (ViewModel == null || ViewModel.Metadata.Disposed)
+		if (ViewModel == null || ((IViewModel)ViewModel).Metadata.Disposed)
 		{
 			return;
 		}
@@ -203,7 +203,7 @@ public partial class CaseDetailsTabContainerView : UserControlView<CaseDetailsTa
 
 	private void UpdateTabsIfStructureChanged()
 	{
-		if (ViewModel == null || ViewModel.Metadata.Disposed)
+		if (ViewModel == null || ((IViewModel)ViewModel).Metadata.Disposed)
 		{
 			return;
 		}
@@ -223,7 +223,7 @@ public partial class CaseDetailsTabContainerView : UserControlView<CaseDetailsTa
 	/// </summary>
 	private void EnsureTabViews()
 	{
-		if (ViewModel == null || ViewModel.Metadata.Disposed)
+		if (ViewModel == null || ((IViewModel)ViewModel).Metadata.Disposed)
 		{
 			return;
 		}

@@ -50,7 +50,7 @@ public sealed partial class CaseDrawingPinUpdateView : UserControlView<CaseDrawi
         if (ViewModel.IsRepositioningPin) {
             var confirmButton = new RadButton {
                 Content = AppResources.ConfirmReposition,
-                IsEnabled = ViewModel.Model.RepositionState == DrawingPinRepositionState.Active,
+                IsEnabled = ViewModel.Model.RepositionState == DrawingPinRepositionState.Repositioned,
                 Style = (Style)ActionsContainer.FindResource("ActionButtonStyle")
             };
             confirmButton.Click += (_, _) => ViewModel.ConfirmRepositionPinCommand.InvokeCommand(Unit.Default);

@@ -27,7 +27,7 @@ namespace LordaLin.Imms.Wpf.View
             // the same selection.
             this.selectionHandler = new (
                 this.MiscellaneousUsageList,
-                equalityComparer: static (x, y) => x?.ResourceUsageId == y?.ResourceUsageId);
+                equals: static (x, y) => x?.ResourceUsageId == y?.ResourceUsageId);
         }
 
         protected override void OnViewModelChanged(CompositeDisposable disposables)

@@ -22,7 +22,7 @@ namespace LordaLin.Imms.Wpf.View
             this.selectionHandler = new (
                 this.OptionalTasks,
                 equals: static (x, y) => x?.Id == y?.Id,
-                shouldClearSelection: false);
+                allowSameSelection: false);
         }
 
         protected override void OnViewModelChanged(CompositeDisposable disposables)

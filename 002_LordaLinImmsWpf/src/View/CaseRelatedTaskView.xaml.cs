@@ -54,7 +54,7 @@ public partial class CaseRelatedTaskView
         TaskContainer.Children
             .RemoveAll();
 
-        var layout = new WorkflowListItemLayout(model, returnTask: true);
+        var layout = new WorkflowListItemLayout(model);
         layout.Click += OnTaskClick;
         TaskContainer.Children.Add(layout);
     }

@@ -682,10 +682,9 @@ public sealed partial class CaseUpdateFormView : UserControlView<CaseUpdateFormV
                         return;
                     }
 
+                    // The command clears the device's transition and asks the form for a UI refresh,
+                    // which rebuilds the device rows.
                     model.RemoveDeviceTransitionCommand.InvokeCommand(deviceModel.Id);
-                    // The transition is removed before the details layout is rebuilt, so the
-                    // rebuilt layout reflects the device without the pending transition.
-                    model.BuildDetailsLayoutAndExpand(deviceModel.CreateUpdateModel());
                 });
 
                 if (deviceModel.AreTransitionsVisible)
@@ -828,7 +827,7 @@ public sealed partial class CaseUpdateFormView : UserControlView<CaseUpdateFormV
             FormLayout.MaterialUsagesSection.Visibility = Visibility.Visible;
 
             var usages = ViewModel.Model.ResourceUsages.Items
-                .Where(it => it.Type == ResourceUsageModelType.Material)
+                .Where(it => it.Type == ResourceUsageModelType.MaterialUsage)
                 .ToList();
 
             foreach (var resourceUsageModel in usages)
@@ -854,7 +853,7 @@ public sealed partial class CaseUpdateFormView : UserControlView<CaseUpdateFormV
             FormLayout.MiscellaneousUsagesSection.Visibility = Visibility.Visible;
 
             var usages = ViewModel.Model.ResourceUsages.Items
-                .Where(it => it.Type == ResourceUsageModelType.Miscellaneous)
+                .Where(it => it.Type == ResourceUsageModelType.MiscellaneousUsage)
                 .ToList();
 
             foreach (var resourceUsageModel in usages)

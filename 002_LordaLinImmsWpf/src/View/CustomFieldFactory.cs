@@ -43,7 +43,7 @@ public sealed class CustomFieldFactory
     /// The change callback is set before Configure runs, so a layout already has it during
     /// configuration.
     /// </summary>
-    public CustomFieldLayout GetView(CustomField customField, Action<CustomField> createCaseAction)
+    public CustomFieldLayout GetView(CustomField customField, Action<CustomField> createCaseAction = null)
     {
         var view = this.GetLayout(customField);
 

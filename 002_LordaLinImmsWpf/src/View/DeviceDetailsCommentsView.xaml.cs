@@ -79,8 +79,8 @@ public partial class DeviceDetailsCommentsView : UserControlView<DeviceDetailsCo
         FilesSection.Children.Add(new AttachmentFileLayout(
             fileManager: ViewModel.FileManager,
             eventBus: ViewModel.EventBus,
-            attachments: ViewModel.Model.Attachments,
-            handleAttachmentTap: HandleAttachmentTap));
+            attachmentModels: ViewModel.Model.Attachments,
+            attachmentTapAction: HandleAttachmentTap));
     }
     
     private void HandleAttachmentTap(BaseUpdateListModel.AttachmentModel attachmentModel)

@@ -1,3 +1,5 @@
+using LordaLin.Imms.Wpf.View.Layouts;
+
 namespace LordaLin.Imms.Wpf.View;
 
 /// <summary>

@@ -1,3 +1,6 @@
+using LordaLin.Imms.Wpf.View.Layouts;
+using StringExtensions = LordaLin.Imms.Wpf.Extensions.StringExtensions;
+
 namespace LordaLin.Imms.Wpf.View;
 
 public partial class DeviceDetailsPendingWorkView : UserControlView<DeviceDetailsPendingWorkViewModel>

@@ -4,7 +4,7 @@ using LordaLin.Imms.Wpf.Utilities;
 
 namespace LordaLin.Imms.Wpf.View;
 
-[ContentPresentation(ContentId = "NavigationView.NavRightView", Tag = nameof(Regions.RightFrame))]
+[ContentPresentation(ContentId = "NavigationView.NavRightView", Tag = "RightFrame")]
 public partial class DeviceGoToContainerView : UserControlView<DeviceGoToContainerViewModel>
 {
 	public DeviceGoToContainerView()

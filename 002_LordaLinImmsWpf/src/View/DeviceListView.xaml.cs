@@ -43,7 +43,7 @@ public partial class DeviceListView : UserControlView<DeviceListViewModel>
         nameFilter = CreateColumnFilter(DeviceListViewModel.SearchColumn.Name);
         typeFilter = CreateColumnFilter(DeviceListViewModel.SearchColumn.Type);
         systemFilter = CreateColumnFilter(DeviceListViewModel.SearchColumn.System);
-        stateFilter = CreateColumnFilter(DeviceListViewModel.SearchColumn.State);
+        stateFilter = CreateColumnFilter(DeviceListViewModel.SearchColumn.Status);
     }
 
     /// <summary>

@@ -1,3 +1,5 @@
+using OptionalTaskTemplateModel = LordaLin.Imms.Models.WorkflowListModel.OptionalTaskTemplateModel;
+
 namespace LordaLin.Imms.Wpf.View
 {
     using System.Linq;

@@ -42,9 +42,9 @@ public partial class DeviceTaskListView
             false
         );
 
-        systemNameFilter = CreateColumnFilter(DeviceTaskListViewModel.SearchColumn.SystemName);
+        systemNameFilter = CreateColumnFilter(DeviceTaskListViewModel.SearchColumn.System);
         systemTypeFilter = CreateColumnFilter(DeviceTaskListViewModel.SearchColumn.SystemType);
-        templateTypeFilter = CreateColumnFilter(DeviceTaskListViewModel.SearchColumn.TaskTemplateName);
+        templateTypeFilter = CreateColumnFilter(DeviceTaskListViewModel.SearchColumn.TaskTemplate);
 
         // Returning here only skips the column resize; the rest of the setup happens on
         // activation.

@@ -50,7 +50,7 @@ public partial class DrawingDeviceListView : UserControlView<DrawingDeviceListVi
         selectionHandler = new(
             DeviceList,
             (x, y) => x?.Id == y?.Id,
-            isMultiSelectEnabled: true
+            allowSameSelection: true
         );
 
         // Swiping is turned off on the device list so a touch swipe does not scroll it.

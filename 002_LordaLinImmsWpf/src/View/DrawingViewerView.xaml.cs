@@ -946,7 +946,7 @@ public partial class DrawingViewerView : ISnapshotHandler
             WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner,
             CanClose = true,
             ResizeMode = System.Windows.ResizeMode.NoResize,
-            SizeToContent = true
+            SizeToContent = SizeToContent.WidthAndHeight
         };
 
         // The dialog is closed before navigating so that Closed clears the request flag first.

@@ -6,7 +6,6 @@ using System;
 using LordaLin.Imms.Wpf.View.Layouts;
 using LordaLin.Imms.Wpf.Utilities;
 
-using SystemFormCase = LordaLin.Imms.Models.SystemFormCaseModel;
 
 using System.Linq;
 using System.Reactive.Linq;
@@ -83,13 +82,9 @@ namespace LordaLin.Imms.Wpf.View
 					ViewModel.FormFileManager,
 					ViewModel.Model.Files,
 					disposables,
-					cameraButtonPlaceholder: null,
-					isMandatory: false,
-					allowUseCamera: false,
-					showSuggestCamera: true,
-					showCameraAsAPhotoOption: true,
-					attachAsLinkOption: false,
-					hideColumnHeaders: false));
+					showTakePhoto: false,
+					showMultiPhoto: false,
+					showTakeVideo: false));
 		}
 
 		private void UpdateErrorMessages()

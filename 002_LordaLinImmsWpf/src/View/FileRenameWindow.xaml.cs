@@ -12,7 +12,6 @@ using ReactiveUI;
 
 using Telerik.Windows.Controls;
 
-using SystemFormCase = LordaLin.Imms.Models.SystemFormCaseModel;
 
 namespace LordaLin.Imms.Wpf.View
 {

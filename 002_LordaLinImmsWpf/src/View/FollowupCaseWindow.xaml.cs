@@ -38,7 +38,7 @@ namespace LordaLin.Imms.Wpf.View
 			// Items match by Id, so a refreshed case object with the same Id keeps its selection;
 			// reselecting the same case does not clear it.
 			selectionHandler = new RadListBoxSelectionHandler<TaskCase>(
-				CaseList, (x, y) => x?.Id == y?.Id, unselectOnReselect: false);
+				CaseList, (x, y) => x?.Id == y?.Id, allowSameSelection: false);
 		}
 
 		/// <inheritdoc/>

@@ -33,7 +33,7 @@ namespace LordaLin.Imms.Wpf.View
 		{
 			InitializeComponent();
 			selectionHandler = new RadListBoxSelectionHandler<TaskCase>(
-				CaseList, (x, y) => x?.Id == y?.Id, unselectOnReselect: false);
+				CaseList, (x, y) => x?.Id == y?.Id, allowSameSelection: false);
 		}
 
 		/// <inheritdoc/>

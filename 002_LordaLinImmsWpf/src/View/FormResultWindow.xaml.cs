@@ -9,7 +9,6 @@ using LordaLin.Imms.Wpf.Utilities;
 
 using ReactiveUI;
 
-using SystemFormCase = LordaLin.Imms.Models.SystemFormCaseModel;
 
 namespace LordaLin.Imms.Wpf.View
 {

@@ -114,8 +114,8 @@ public sealed partial class NativeFormWindow : BaseFormWindow<NativeFormViewMode
             return;
 
         // Reset and cases stay off in the task notes display even when the model allows them.
-        FormActions.MenuResetCommand = ViewModel.Model.ShowMenuResetButton && ViewModel.DisplayType != FormDisplayType.TaskNotes ? ViewModel.ResetFormCommand : null;
-        FormActions.ShowCasesCommand = ViewModel.Model.ShowMenuCasesButton && ViewModel.DisplayType != FormDisplayType.TaskNotes ? ViewModel.ShowCasesCommand : null;
+        FormActions.MenuResetCommand = ViewModel.Model.ShowMenuResetButton && ViewModel.DisplayType != FormDisplayType.ReadOnlyNoActions ? ViewModel.ResetFormCommand : null;
+        FormActions.ShowCasesCommand = ViewModel.Model.ShowMenuCasesButton && ViewModel.DisplayType != FormDisplayType.ReadOnlyNoActions ? ViewModel.ShowCasesCommand : null;
         FormActions.CopyFromPreviousCommand = ViewModel.Model.CanCopyFromPrevious ? ViewModel.CopyFromPreviousCommand : null;
         FormActions.UnableToPerformCommand = ViewModel.Model.CanFormBeUnableToPerform ? ViewModel.UnableToPerformFormCommand : null;
         FormActions.ResetCommand = ViewModel.Model.CanFormBeReset ? ViewModel.ResetFormCommand : null;

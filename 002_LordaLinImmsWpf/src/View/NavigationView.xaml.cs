@@ -21,7 +21,6 @@ using ReactiveMarbles.ObservableEvents;
 using ReactiveUI;
 using Telerik.Windows.Controls;
 using LordaLin.Imms.Wpf.Controls;
-using static LordaLin.Imms.Wpf.Utilities.ObservableExtensions;
 
 namespace LordaLin.Imms.Wpf.View;
 

@@ -9,7 +9,7 @@ using ReactiveUI;
 
 namespace LordaLin.Imms.Wpf.View
 {
-	[ContentPresentation(ContentId = "NavigationView.NavCenterView", Tag = nameof(ShellViewModel.CenterFrame))]
+	[ContentPresentation(ContentId = "NavigationView.NavCenterView", Tag = "CenterFrame")]
 	public partial class PreventiveMaintenanceListView : UserControlView<PreventiveMaintenanceListViewModel>
 	{
 		/// <summary>

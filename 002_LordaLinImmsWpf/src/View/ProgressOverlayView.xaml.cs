@@ -118,7 +118,7 @@ namespace LordaLin.Imms.Wpf.View
 					AppResources.CancelProductionCellSyncConfirmMessage,
 					AppResources.Yes,
 					AppResources.No,
-					defaultConfirm: true);
+					isConfirmButtonPreferredAction: true);
 
 				if (shouldCancel)
 				{

@@ -20,7 +20,7 @@ public sealed partial class SplnxWorkPackageListWindow : WindowView<SplnxWorkPac
     {
         InitializeComponent();
         selectionHandler = new RadListBoxSelectionHandler<SplnxWorkPackageListModel>(
-            WorkPackageList, (x, y) => x?.Id == y?.Id, unselectOnReselect: false);
+            WorkPackageList, (x, y) => x?.Id == y?.Id, allowSameSelection: false);
     }
 
     protected override void OnViewModelChanged(CompositeDisposable disposables)

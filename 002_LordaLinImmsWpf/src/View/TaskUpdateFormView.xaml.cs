@@ -308,7 +308,7 @@ public partial class TaskUpdateFormView : UserControlView<TaskUpdateFormViewMode
                          .Model
                          .ResourceUsages
                          .Items
-                         .Where(it => it.Type == ResourceUsageModelType.Consumed)
+                         .Where(it => it.Type == ResourceUsageModelType.MaterialUsage)
                          .ToList())
             {
                 var resourceUsageLayout = new UpdateResourceUsageLayout(resourceUsageModel);
@@ -343,7 +343,7 @@ public partial class TaskUpdateFormView : UserControlView<TaskUpdateFormViewMode
                          .Model
                          .ResourceUsages
                          .Items
-                         .Where(it => it.Type == ResourceUsageModelType.Miscellaneous)
+                         .Where(it => it.Type == ResourceUsageModelType.MiscellaneousUsage)
                          .ToList())
             {
                 var resourceUsageLayout = new UpdateResourceUsageLayout(resourceUsageModel);

@@ -3,6 +3,7 @@ using System.Reactive.Disposables;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Models;
 using ReactiveUI;
+using DataObject = LordaLin.Imms.Data.DataObject;
 
 namespace LordaLin.Imms.Wpf.View;
 

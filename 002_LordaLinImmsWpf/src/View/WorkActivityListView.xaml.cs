@@ -149,7 +149,7 @@ public partial class WorkActivityListView : UserControlView<WorkActivityListView
                 Command = ViewModel.SetCustomColoringOptionCommand,
                 CommandParameter = new DrawingCustomColoringOption
                 {
-                    ColoringType = DrawingCustomColoringType.TraitType,
+                    ColoringType = DrawingCustomColoringType.CustomField,
                     CustomField = trait
                 },
                 IsChecked = ViewModel.CustomColoringOption?.CustomFieldAttributeId == trait.Id
@@ -177,8 +177,8 @@ public partial class WorkActivityListView : UserControlView<WorkActivityListView
             new WorkActivitySectionItem(model, filterModel => ViewModel?.ActivitySelected(filterModel)) :
             model.WorkActivity.Value.GetWorkActivityType() switch
             {
-                WorkActivity.Type.WorkOrder => new WorkActivityStateItem(model, ViewModel!, filterModel => ViewModel?.ActivitySelected(filterModel)),
-                WorkActivity.Type.User => new WorkActivityTaskTemplateItem(model, ViewModel!, filterModel => ViewModel?.ActivitySelected(filterModel)),
+                WorkActivity.Type.State => new WorkActivityStateItem(model, ViewModel!, filterModel => ViewModel?.ActivitySelected(filterModel)),
+                WorkActivity.Type.StateTaskTemplate => new WorkActivityTaskTemplateItem(model, ViewModel!, filterModel => ViewModel?.ActivitySelected(filterModel)),
                 WorkActivity.Type.TaskTemplate => new WorkActivityTaskTemplateItem(model, ViewModel!, filterModel => ViewModel?.ActivitySelected(filterModel)),
                 _ => throw new ArgumentOutOfRangeException()
             };

@@ -92,8 +92,8 @@ namespace LordaLin.Imms.Wpf.View {
 			// Shown as completed over total, e.g. 3 completed of 8 gives "3/8".
 			CompletedUnits = $"{workActivityModel.CompletedUnitsCount}/{workActivityModel.TotalUnitsCount}";
 			CompletedUnitsProgress = CalculateProgressValue(
-				workActivityModel.TotalUnitsCount,
-				workActivityModel.CompletedUnitsCount
+				(int)workActivityModel.TotalUnitsCount,
+				(int)workActivityModel.CompletedUnitsCount
 			);
 			CompletedUnitsPercentage = workActivityModel.CompletedUnitsPercentage;
 

@@ -114,7 +114,7 @@ public partial class WorkTicketDetailsTabContainerView: UserControlView<WorkTick
     {
         // Details is always the first tab; the others follow in the fixed order tasks, time and
         // materials, updates, each only when its flag is set.
-        if (ViewModel is null || ViewModel.Metadata.Disposed) return;
+        if (ViewModel is null || ((IViewModel)ViewModel).Metadata.Disposed) return;
 
         EnsureTabViews();
 
@@ -156,7 +156,7 @@ public partial class WorkTicketDetailsTabContainerView: UserControlView<WorkTick
     /// </summary>
     private void UpdateTabsIfStructureChanged()
     {
-        if (ViewModel is null || ViewModel.Metadata.Disposed) return;
+        if (ViewModel is null || ((IViewModel)ViewModel).Metadata.Disposed) return;
 
         var nextKey = BuildTabStructureKey();
         if (currentTabStructureKey == nextKey)
@@ -171,7 +171,7 @@ public partial class WorkTicketDetailsTabContainerView: UserControlView<WorkTick
     /// </summary>
     private void EnsureTabViews()
     {
-        if (ViewModel is null || ViewModel.Metadata.Disposed) return;
+        if (ViewModel is null || ((IViewModel)ViewModel).Metadata.Disposed) return;
 
         workTicketDetailsContainerView ??= new WorkTicketDetailsContainerView();
         workTicketDetailsContainerView.ViewModel = ViewModel.WorkTicketDetailsContainerViewModel;

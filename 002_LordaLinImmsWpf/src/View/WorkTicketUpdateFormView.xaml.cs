@@ -352,7 +352,7 @@ public sealed partial class WorkTicketUpdateFormView : UserControlView<WorkTicke
             // Material and miscellaneous usages share one source list and are split here by Type;
             // each kind is cleared and rebuilt on its own, under its own permission flag.
             foreach (var resourceUsageModel in ViewModel.Model.ResourceUsages.Items
-                         .Where(it => it.Type == ResourceUsageModelType.Material)
+                         .Where(it => it.Type == ResourceUsageModelType.MaterialUsage)
                          .ToList())
             {
                 var updateResourceUsageLayout = new UpdateResourceUsageLayout(resourceUsageModel);
@@ -381,7 +381,7 @@ public sealed partial class WorkTicketUpdateFormView : UserControlView<WorkTicke
             FormLayout.MiscellaneousUsagesSection.Visibility = Visibility.Visible;
 
             foreach (var resourceUsageModel in ViewModel.Model.ResourceUsages.Items
-                         .Where(it => it.Type == ResourceUsageModelType.Miscellaneous)
+                         .Where(it => it.Type == ResourceUsageModelType.MiscellaneousUsage)
                          .ToList())
             {
                 var updateResourceUsageLayout = new UpdateResourceUsageLayout(resourceUsageModel);

@@ -16,6 +16,7 @@ using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.AutoSuggestBox;
 using TextChangeReason=Telerik.Windows.Controls.AutoSuggestBox.TextChangeReason;
 using TextChangedEventArgs=Telerik.Windows.Controls.AutoSuggestBox.TextChangedEventArgs;
+using DataObject = LordaLin.Imms.Data.DataObject;
 
 namespace LordaLin.Imms.Wpf.View;
 

@@ -12,6 +12,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive;
 using System.Windows.Controls;
+using DataObject = LordaLin.Imms.Data.DataObject;
 
 namespace LordaLin.Imms.Wpf.View;
 

@@ -132,28 +132,19 @@ namespace LordaLin.Imms.Wpf.View {
                 try {
                     string defaultMimeType = SixLabors.ImageSharp.Image.DetectFormat(fullName).DefaultMimeType;
                     SixLabors.ImageSharp.IImageInfo val = SixLabors.ImageSharp.Image.Identify(fullName);
+                    // Bounding box and model are init-only, so both are built in their initializers.
+                    LordaLin.Imms.Models.WinPSPDFKitBaseAnnotationModel.BoundingBox boundingBox = new LordaLin.Imms.Models.WinPSPDFKitBaseAnnotationModel.BoundingBox {
+                        Top = string.Empty,
+                        Left = num.ToString(),
+                        Width = ((val != null) ? val.Width.ToString() : null) ?? "0",
+                        Height = ((val != null) ? val.Height.ToString() : null) ?? "0"
+                    };
                     LordaLin.Imms.Models.WinPSPDFKitImageAnnotationModel winPSPDFKitImageAnnotationModel = new LordaLin.Imms.Models.WinPSPDFKitImageAnnotationModel {
                         Base64Image = System.Convert.ToBase64String(System.IO.File.ReadAllBytes(fullName)),
                         Description = AppResources.CustomZenviVanAnnotation,
-                        ContentType = (defaultMimeType ?? "image/*")
+                        ContentType = (defaultMimeType ?? "image/*"),
+                        Rect = boundingBox
                     };
-                    LordaLin.Imms.Models.WinPSPDFKitBaseAnnotationModel.BoundingBox boundingBox = new LordaLin.Imms.Models.WinPSPDFKitBaseAnnotationModel.BoundingBox {
-                        Top = string.Empty,
-                        Left = num.ToString()
-                    };
-                    LordaLin.Imms.Models.WinPSPDFKitBaseAnnotationModel.BoundingBox boundingBox2 = boundingBox;
-                    string? obj = ((val != null) ? val.Width.ToString() : null);
-                    if (obj == null) {
-                        obj = "0";
-                    }
-                    boundingBox2.Width = obj;
-                    LordaLin.Imms.Models.WinPSPDFKitBaseAnnotationModel.BoundingBox boundingBox3 = boundingBox;
-                    string? obj2 = ((val != null) ? val.Height.ToString() : null);
-                    if (obj2 == null) {
-                        obj2 = "0";
-                    }
-                    boundingBox3.Height = obj2;
-                    winPSPDFKitImageAnnotationModel.Rect = boundingBox;
                     arg = Newtonsoft.Json.JsonConvert.SerializeObject((object)winPSPDFKitImageAnnotationModel);
                     num += ((val != null) ? val.Width : 0);
                 } catch (System.Exception exception) {
@@ -169,7 +160,7 @@ namespace LordaLin.Imms.Wpf.View {
             if (enumerable == null || pageDimensions.pageWidth == 0f || pageDimensions.pageHeight == 0f) {
                 return;
             }
-            LordaLin.Imms.Utilities.AnnotationsLayoutHelper annotationsLayoutHelper = new LordaLin.Imms.Utilities.AnnotationsLayoutHelper(pageDimensions.pageHeight, pageDimensions.pageWidth, rightSidePlacement: true);
+            LordaLin.Imms.Utilities.AnnotationsLayoutHelper annotationsLayoutHelper = new LordaLin.Imms.Utilities.AnnotationsLayoutHelper(pageDimensions.pageHeight, pageDimensions.pageWidth);
             foreach (System.IO.FileInfo item in enumerable) {
                 string label = LordaLin.Imms.Utilities.FileInfoExtensions.TryReadAllText(item);
                 if (!string.IsNullOrWhiteSpace(label)) {

@@ -318,7 +318,7 @@ namespace LordaLin.Imms.Wpf.View
                 {
                     // Any other failure closes the window and shows a message, so the user is not
                     // left with an empty container.
-                    ExceptionHandler.OnUnhandledException(ex, includesUnexpected: true);
+                    ExceptionHandler.OnUnhandledException(ex);
 
                     await HandlePreparationFailureAsync();
                 }
@@ -513,10 +513,10 @@ namespace LordaLin.Imms.Wpf.View
 
             // Preview mode hides the menu and leaves the commands as they were.
             FormActions.IsActionsVisible =
-                ViewModel.DisplayType != FormDisplayType.Preview &&
+                ViewModel.DisplayType != FormDisplayType.ReadOnlyNoActions &&
                 ViewModel.Model.ShowMenuActionsButton;
 
-            if (ViewModel.DisplayType == FormDisplayType.Preview)
+            if (ViewModel.DisplayType == FormDisplayType.ReadOnlyNoActions)
             {
                 return;
             }

@@ -49,8 +49,8 @@ public partial class WorkTicketDetailsCompletedWorkView
         foreach (TaskModel task in model.CompletedTasks)
         {
             WorkflowListItemLayout taskControl = new(task, true);
-            // Completed rows always open task details; Point.Empty passes no screen position.
-            taskControl.Click += delegate { ViewModel.TaskDetailsCommand.InvokeCommand((task, Point.Empty)); };
+            // Completed rows always open task details; Point.Zero passes no screen position.
+            taskControl.Click += delegate { ViewModel.TaskDetailsCommand.InvokeCommand((task, Microsoft.Maui.Graphics.Point.Zero)); };
             CompletedWorkContainer.Children.Add(taskControl);
         }
     }

@@ -54,7 +54,7 @@ public sealed partial class WorkTicketDetailsPendingWorkView
 
             if (model.CanCreateUpdate)
             {
-                taskControl.Click += delegate { ViewModel.ShowTaskCommand.InvokeCommand((task.Id, Point.Empty)); };
+                taskControl.Click += delegate { ViewModel.ShowTaskCommand.InvokeCommand((task.Id, Microsoft.Maui.Graphics.Point.Zero)); };
             }
 
             PendingWorkContainer.Children.Add(taskControl);

@@ -1,9 +1,12 @@
+using LordaLin.Imms.Wpf.Utilities;
+using LordaLin.Imms.Wpf.View.Dialogs.Wrappers;
+
 namespace LordaLin.Imms.Wpf.View.Dialogs;
 
 /// <summary>
 /// Represents a View for the ActivityUpdateView.
 /// </summary>
-[ContentPresentation(WindowId = nameof(ActivityUpdateWindow), ContentId = $"{nameof(ActivityUpdateWindow)}.{nameof(ActivityUpdateView)}")]
+[ContentPresentation(WindowId = nameof(ActivityUpdateWindow), ContentId = $"{nameof(ActivityUpdateWindow)}.{nameof(ActivityUpdateWindow.ActivityUpdateView)}")]
 public partial class ActivityUpdateItemPickerList
 {
     private readonly IObservableCollection<ItemPickerListItem> listItems = new ObservableCollectionExtended<ItemPickerListItem>();

@@ -1,3 +1,5 @@
+using LordaLin.Imms.Wpf.Utilities;
+
 namespace LordaLin.Imms.Wpf.View.Dialogs;
 
 /// <summary>

@@ -1,3 +1,5 @@
+using System.Windows.Documents;
+
 namespace LordaLin.Imms.Wpf.View.Extensions;
 
 public static class GridExtensions

@@ -1,3 +1,6 @@
+using LordaLin.Imms.Wpf.Utilities;
+using LordaLin.Imms.Wpf.View.Layouts;
+
 namespace LordaLin.Imms.Wpf.View.Extensions;
 
 public static class StackPanelExtensions

@@ -261,8 +261,8 @@ public partial class BasePerCategoryCaseListLayout
         // Scroll position is restored from and saved back to the view model, so it survives when
         // the view is recreated.
         ListBoxCaseList.ConfigureScrollViewer(
-            scrollPosition: viewModel.ScrollPosition,
-            updateScrollPosition: viewModel.UpdateScrollPosition);
+            initialVerticalOffset: viewModel.ScrollPosition,
+            onScrollChangedCallback: viewModel.UpdateScrollPosition);
         ListBoxCaseList.ConfigureInfiniteScroll(viewModel);
         
         FilterTabControl.EnableSwipe();
@@ -295,5 +295,13 @@ public partial class BasePerCategoryCaseListLayout
         TextBoxNoCases.Visibility = hasNoCases ? Visibility.Visible : Visibility.Hidden;
         ListBoxCaseList.Visibility = hasNoCases ? Visibility.Hidden : Visibility.Visible;
         TextBoxNoCases.Content = viewModel.NoCasesText;
+    }
+
+    /// <summary>
+    /// The sort button shows an up arrow while the list sorts ascending and a down arrow otherwise.
+    /// </summary>
+    private void UpdateSortIcon(bool sortAscending)
+    {
+        SortIconGeometry.IconGeometry = Geometry.Parse(sortAscending ? "M5,0 L10,10 L0,10 Z" : "M0,0 L10,0 L5,10 Z");
     }
 }

@@ -314,7 +314,7 @@ public sealed class CustomFieldFileFieldLayout : CustomFieldLayout, IFilesLayout
             this.customFieldFileManager = customFieldFileManager ?? throw new ArgumentNullException(nameof(customFieldFileManager));
 
             // Blank when the display data or its timestamp is missing.
-            LastModified = customFieldValue.DisplayFileData?.LastModified?.ToString(AppSettings.DateTimeFormat) ??
+            LastModified = customFieldValue.DisplayFileData?.LastModified?.ToString(AppConstants.DateTimeFormat) ??
                            string.Empty;
 
             ErrorMessage = customFieldValue.ErrorMessage;

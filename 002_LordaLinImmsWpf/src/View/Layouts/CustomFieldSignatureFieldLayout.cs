@@ -199,6 +199,35 @@ namespace LordaLin.Imms.Wpf.View.Layouts
             AddCustomFieldValue(metaData);
         }
 
+        /// <summary>
+        /// Stores the captured signature as a PNG file named after the signer; null when there is
+        /// no image or nothing could be saved.
+        /// </summary>
+        private async Task<Data.Entities.FileMetaData?> DoAttachSignatureAsync(SignatureModel signatureModel, CancellationToken ct = default)
+        {
+            if (signatureModel.Bitmap is not { } bitmap)
+            {
+                return null;
+            }
+
+            var fileName = $"{signatureModel.Name}.png";
+            var path = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid():N}.png");
+            await using (var file = File.Create(path))
+            {
+                bitmap.Position = 0;
+                await bitmap.CopyToAsync(file, ct);
+            }
+
+            try
+            {
+                return await FileUtils.SaveAsync(fileManager, () => Task.FromResult<Stream>(File.OpenRead(path)), path, fileName, "image/png", ct);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         private void AddCustomFieldValue(Data.Entities.FileMetaData metaData)
         {
             var newCustomFieldValue = metaData.ToCustomFieldValue(CustomField);
@@ -287,7 +316,7 @@ namespace LordaLin.Imms.Wpf.View.Layouts
                 EntityDetailsModel entityDetails,
                 Action<CustomFieldItem> signatureClickCallback,
                 Action<CustomFieldItem> deleteButtonClickCallback)
-                : base(customField, customFieldValue, deleteButtonClickCallback)
+                : base(customField, customFieldValue, deleteButtonClickCallback, null)
             {
                 this.customFieldFileManager = customFieldFileManager ?? throw new ArgumentNullException(nameof(customFieldFileManager));
                 this.entityDetails = entityDetails;

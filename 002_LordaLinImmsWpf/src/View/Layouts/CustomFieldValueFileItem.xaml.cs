@@ -115,7 +115,7 @@ namespace LordaLin.Imms.Wpf.View.Layouts
                     entityDetails,
                     saveAction == null || customField.IsReadOnly,
                     saveAction,
-                    default(Rect))
+                    default)
                 .RunAndForget();
         }
     }

@@ -8,6 +8,7 @@ using System.Drawing.Printing;
 using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls;
+using Telerik.Windows.Controls.Map;
 
 namespace LordaLin.Imms.Wpf.View.Layouts;
 

@@ -489,7 +489,7 @@ public interface IFilesLayout
                                 return null;
                             }
 
-                            var contentType = MimeTypes.GetMimeType(fileName);
+                            var contentType = MimeTypes.TryGetMimeType(fileName, out var mimeType) ? mimeType : "application/octet-stream";
                             var fileSize = new FileInfo(filePath).Length;
 
                             // The first size check uses the on-disk length before anything is

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using LordaLin.Imms.Utilities;
 using Telerik.Windows.Controls;
+using Badge = Telerik.Windows.Controls.Badge;
 
 namespace LordaLin.Imms.Wpf.View.Layouts;
 

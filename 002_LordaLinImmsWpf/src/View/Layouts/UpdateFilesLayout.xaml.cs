@@ -76,41 +76,41 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
         // this control alive after it leaves the tree.
         this.Events().Unloaded
             .Subscribe(_ => files.CollectionChanged -= HandleValueChanged)
-            .DisposeWith(container: disposables);
+            .DisposeWith(disposables);
 
         this.Events().Unloaded
             .Subscribe(_ => formFileManager.EventBus.Unsubscribe(subscriber: this))
-            .DisposeWith(container: disposables);
+            .DisposeWith(disposables);
 
         this.AddFileButtonsLayout.TakePhotoButton.Events().Click
             .Select(args => Unit.Default)
             .Subscribe(_ => { DoTakePhoto().RunAndForget(); })
-            .DisposeWith(container: disposables);
+            .DisposeWith(disposables);
 
         this.AddFileButtonsLayout.MultiPhotoButton.Events().Click
             .Select(args => Unit.Default)
             .Subscribe(_ => { DoMultiPhoto().RunAndForget(); })
-            .DisposeWith(container: disposables);
+            .DisposeWith(disposables);
 
         this.AddFileButtonsLayout.AttachPhotoButton.Events().Click
             .Select(args => Unit.Default)
             .Subscribe(_ => { DoAttachPhoto().RunAndForget(); })
-            .DisposeWith(container: disposables);
+            .DisposeWith(disposables);
 
         this.AddFileButtonsLayout.AttachVideoButton.Events().Click
             .Select(args => Unit.Default)
             .Subscribe(_ => { DoAttachVideo().RunAndForget(); })
-            .DisposeWith(container: disposables);
+            .DisposeWith(disposables);
 
         this.AddFileButtonsLayout.AttachFileButton.Events().Click
             .Select(args => Unit.Default)
             .Subscribe(_ => { DoAttachFile().RunAndForget(); })
-            .DisposeWith(container: disposables);
+            .DisposeWith(disposables);
 
         this.AddFileButtonsLayout.TakeVideoButton.Events().Click
             .Select(args => Unit.Default)
             .Subscribe(_ => { DoTakeVideo().RunAndForget(); })
-            .DisposeWith(container: disposables);
+            .DisposeWith(disposables);
 
         this.AddFileButtonsLayout.TakePhotoButton.Visibility = showTakePhoto ? Visibility.Visible : Visibility.Collapsed;
 
@@ -137,13 +137,13 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
         // Only files whose thumbnail already exists on disk go to the thumbnail grid; everything
         // else falls to the plain list, so a file moves across once its thumbnail is written and
         // the items are rebuilt.
-        var fileWithThumbsMetaData = files.Where(it => it.HasThumbnail && FileManager.Exists(fileType: FileManagerType.Thumbnail, digest: it.Digest)).ToArray();
+        var fileWithThumbsMetaData = files.Where(it => it.HasThumbnail && FileManager.Exists(FileManagerType.Thumbnail, it.Digest)).ToArray();
 
         // Both collections are cleared and refilled on every change rather than patched, so any
         // per-item state in the views is rebuilt each time.
         fileWithThumbsItems.Clear();
 
-        fileWithThumbsItems.AddRange(collection: fileWithThumbsMetaData.Select(it => new UpdateFileWithThumbsLayout
+        fileWithThumbsItems.AddRange(fileWithThumbsMetaData.Select(it => new UpdateFileWithThumbsLayout
         {
             File = it,
 
@@ -156,7 +156,7 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
 
         // Except relies on the same instances taken from files above, so each entry lands in
         // exactly one of the two lists.
-        fileItems.AddRange(collection: files.Except(second: fileWithThumbsMetaData).Select(it => new UpdateFileLayout
+        fileItems.AddRange(files.Except(second: fileWithThumbsMetaData).Select(it => new UpdateFileLayout
         {
             File = it,
 
@@ -166,13 +166,13 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
 
     private BitmapImage? GetThumbnail(FileMetaData file)
     {
-        var path = FileManager.GetPath(fileType: FileManagerType.Thumbnail, fileName: file.Digest);
+        var path = FileManager.GetPath(FileManagerType.Thumbnail, file.Digest);
 
         // Returns null when the thumbnail was removed after the filter ran, leaving the image
         // empty.
         if (File.Exists(path: path))
         {
-            return ImageHelper.NewBitmapImage(uriSource: path);
+            return ImageHelper.NewBitmapImage(path);
         }
 
         return null;
@@ -218,7 +218,7 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
     {
         // Caps new captures so the total stays at 10; with 10 or more files already present the
         // limit passed is zero or negative.
-        var result = await (this as IFilesLayout).DoTakePhoto(window: Window.GetWindow(dependencyObject: this), maxValues: 10 - files.Count, ct: ct);
+        var result = await (this as IFilesLayout).DoTakePhoto(Window.GetWindow(dependencyObject: this), 10 - files.Count, ct: ct);
 
         if (result == null)
         {
@@ -234,7 +234,7 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
 
     private async Task DoMultiPhoto(CancellationToken ct = default)
     {
-        var result = await (this as IFilesLayout).DoMultiPhoto(window: Window.GetWindow(dependencyObject: this), maxValues: 10 - files.Count, ct: ct);
+        var result = await (this as IFilesLayout).DoMultiPhoto(Window.GetWindow(dependencyObject: this), 10 - files.Count, ct: ct);
 
         if (result == null || !result.Any())
         {
@@ -243,12 +243,12 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
 
         // No thumbnails are requested here, so these photos stay in the plain list unless
         // thumbnails are created elsewhere.
-        files.AddRange(collection: result);
+        files.AddRange(result);
     }
 
     private async Task DoAttachPhoto(CancellationToken ct = default)
     {
-        var result = await (this as IFilesLayout).DoAttachPhoto(window: this, maxValues: 10 - files.Count, ct: ct);
+        var result = await (this as IFilesLayout).DoAttachPhoto(this, 10 - files.Count, ct: ct);
 
         if (result == null || !result.Any())
         {
@@ -257,12 +257,12 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
 
         formFileManager.CreateThumbnails(fileMetaData: result, ct: ct).RunAndForget();
 
-        files.AddRange(collection: result);
+        files.AddRange(result);
     }
 
     private async Task DoAttachVideo(CancellationToken ct = default)
     {
-        var result = await (this as IFilesLayout).DoAttachVideo(window: this, maxValues: 10 - files.Count, ct: ct);
+        var result = await (this as IFilesLayout).DoAttachVideo(this, 10 - files.Count, ct: ct);
 
         if (result == null || !result.Any())
         {
@@ -270,12 +270,12 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
         }
 
         // Videos attached this way get no thumbnail request, unlike a taken video.
-        files.AddRange(collection: result);
+        files.AddRange(result);
     }
 
     private async Task DoAttachFile(CancellationToken ct = default)
     {
-        var result = await (this as IFilesLayout).DoAttachFile(window: this, maxValues: 10 - files.Count, ct: ct);
+        var result = await (this as IFilesLayout).DoAttachFile(this, 10 - files.Count, ct: ct);
 
         if (result == null)
         {
@@ -289,7 +289,7 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
 
     private async Task DoTakeVideo(CancellationToken ct = default)
     {
-        var result = await (this as IFilesLayout).DoTakeVideo(Window.GetWindow(dependencyObject: this), maxValues: 10 - files.Count, ct: ct);
+        var result = await (this as IFilesLayout).DoTakeVideo(Window.GetWindow(dependencyObject: this), 10 - files.Count, ct: ct);
 
         if (result == null)
         {

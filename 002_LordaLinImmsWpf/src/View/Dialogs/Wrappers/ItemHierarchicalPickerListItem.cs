@@ -3,6 +3,7 @@ using System.Reactive.Disposables;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.ViewModels;
 using ReactiveUI;
+using DataObject = LordaLin.Imms.Data.DataObject;
 
 namespace LordaLin.Imms.Wpf.View.Dialogs.Wrappers;
 

@@ -8,6 +8,7 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using ReactiveUI;
+using DataObject = LordaLin.Imms.Data.DataObject;
 
 namespace LordaLin.Imms.Wpf.View.Dialogs.Wrappers;
 
