@@ -45,6 +45,14 @@ namespace System.Windows.Controls.Primitives
                     return Disposable.Create (() => this._data.Unloaded -= d);
                 });
 
+        public IObservable<System.Windows.Input.KeyEventArgs> KeyUp =>
+            Observable.Create<System.Windows.Input.KeyEventArgs> (obs =>
+                {
+                    System.Windows.Input.KeyEventHandler d = (sender, e) => obs.OnNext (e);
+                    this._data.KeyUp += d;
+                    return Disposable.Create (() => this._data.KeyUp -= d);
+                });
+
         public IObservable<EventArgs> Opened =>
             Observable.Create<EventArgs> (obs =>
                 {
