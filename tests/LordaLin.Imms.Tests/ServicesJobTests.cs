@@ -1,14 +1,89 @@
+using System.Collections.Concurrent;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using LordaLin.Imms.Actions.Queue;
+using LordaLin.Imms.Client;
 using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Models;
+using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
+using LordaLin.Imms.ViewModels;
 using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.DependencyInjection;
+using ReactiveUI;
 using Xunit;
 using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Tests;
 
-/// <summary>Rules of the services that wait on the core's data layer (see the csproj).</summary>
-public class ServicesJobTests
+/// <summary>
+/// The services' rules, reached through the registrations as App.Core makes them in the one started
+/// program, with a session opened against the stand-in server.
+/// </summary>
+[Collection("Program")]
+public class ServicesJobTests : IClassFixture<ServerJobTests.StandInServer>
 {
+    private readonly ServerJobTests.StandInServer server;
+
+    public ServicesJobTests(ServerJobTests.StandInServer server) => this.server = server;
+
+    /// <summary>
+    /// Opens a session as the login screen does once the server accepts the user: the authentication
+    /// service's login, then the session manager's start with the session data and the returned user.
+    /// </summary>
+    private async Task<UserSession> SessionAsync()
+    {
+        await StartedProgram.Started;
+        var appModel = App.Services.GetRequiredService<AppModel>();
+        if (appModel.UserSession is { } open)
+        {
+            return open;
+        }
+
+        var result = await App.Services.GetRequiredService<IAuthenticationService>().Login(
+            server.Address, new LoginParameters { Username = "tech", Password = "tech-pass", Provider = "Internal" });
+        Assert.True(result.Success);
+        var user = result.Entity;
+        await App.Services.GetRequiredService<IUserSessionManager>().InitializeSessionAsync(
+            new UserSessionData
+            {
+                UserId = user.Id,
+                Name = user.Name + "@" + server.Address.Host,
+                UserName = user.Name,
+                AuthenticationProviderId = user.AuthenticationProvider.Id,
+                AuthScheme = AuthScheme.Default,
+                Uri = server.Address,
+            },
+            user);
+        return Assert.IsType<UserSession>(appModel.UserSession);
+    }
+
+    [Fact]
+    public async Task SessionScopedServices_StartWithTheSession_AndStopWhenItEnds()
+    {
+        await StartedProgram.Started;
+        var scoped = App.Services.GetServices<ISessionScopedService>().ToList();
+        var started = new ConcurrentDictionary<ISessionScopedService, bool>();
+        foreach (var service in scoped)
+        {
+            service.StateChanged += (_, e) => started[service] = started.GetValueOrDefault(service) || e.State == ServiceState.Running;
+        }
+
+        // The session's first download runs with the commands off, so a logout comes after it.
+        var main = StartedProgram.Presenter.Shown.OfType<MainViewModel>().First();
+        var preloaded = main.WhenAnyValue(vm => vm.IsApplicationPreloading).SkipWhile(p => !p).FirstAsync(p => !p).ToTask();
+
+        var session = await SessionAsync();
+        Assert.Contains(scoped, s => s is IServerUpdateQueueService);
+        Assert.All(scoped, s => Assert.True(started.GetValueOrDefault(s), s.GetType().Name));
+
+        await preloaded.WaitAsync(TimeSpan.FromSeconds(60));
+        await App.Services.GetRequiredService<AppModel>().EndUserSessionAsync(session);
+
+        Assert.Null(App.Services.GetRequiredService<AppModel>().UserSession);
+        Assert.All(scoped, s => Assert.Equal(ServiceState.Stopped, s.State));
+    }
+
     [Fact]
     public void LotoCategories_AreTheConfiguredNames_OrLotoWhenTheSettingIsBlank()
     {

@@ -152,7 +152,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true,
-                unique: true);
+                unique: false);
 
             var element = declaringEntityType.AddNavigation("Element",
                 runtimeForeignKey,
@@ -161,7 +161,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElementAttributeChoice).GetProperty("Element", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.AssemblyTemplateElementAttributeChoice).GetField("element", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)!, 
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
-                eagerLoaded: true);
+                eagerLoaded: false);
             // The principal-side collection navigation shares this unique foreign key; with the
             // uniqueness rule, the collection can hold no more than one item per element.
             var choiceFields = principalEntityType.AddNavigation("ChoiceFields",

@@ -215,7 +215,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.Asset),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetProperty("Asset", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetContractHistory).GetField("asset", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             var contractHistories = principalEntityType.AddNavigation("ContractHistories",
                 runtimeForeignKey,

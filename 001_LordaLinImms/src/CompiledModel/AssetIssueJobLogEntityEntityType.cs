@@ -125,7 +125,7 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.AssetIssueJobLogEntity).GetField("_assetIssueJobLog", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 Microsoft.EntityFrameworkCore.PropertyAccessMode.FieldDuringConstruction,
                 lazyLoadingEnabled: false,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // Inverse collection on the parent job log, also eager loaded, so loading a job log
             // pulls in all of its link rows.

@@ -242,7 +242,7 @@ namespace LordaLin.Imms.CompiledModel
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.BillableLabor).GetProperty("Update", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly)!,
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.BillableLabor).GetField("update", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferProperty,
-                eagerLoaded: true);
+                eagerLoaded: false);
             // Inverse collection on the batch side. It is eager-loaded, so loading a batch also
             // loads all its labor entries. It must be an ICollection so EF can add entries during
             // fixup.

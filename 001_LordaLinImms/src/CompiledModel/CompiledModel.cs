@@ -226,7 +226,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.DeviceHistory),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.DeviceHistoryChoice).GetProperty("History", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.DeviceHistoryChoice).GetField("history", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // ChoiceFields is the inverse collection. Both ends are eager-loaded, so loading a
             // DeviceHistory also loads its choices.

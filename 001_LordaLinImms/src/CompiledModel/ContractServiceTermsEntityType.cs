@@ -64,7 +64,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(Contract),
                 propertyInfo: typeof(ContractServiceTerms).GetProperty("Contract", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(ContractServiceTerms).GetField("contract", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // Both sides are eager loaded, so loading a contract brings its terms and loading
             // terms brings its contract.

@@ -139,7 +139,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(EavAttribute),
                 propertyInfo: typeof(EavAttributeCondition).GetProperty("Attribute", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(EavAttributeCondition).GetField("_attribute", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // This adds the inverse collection on the principal for the same foreign key, so both
             // sides of the link are fixed up together.

@@ -168,7 +168,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(LordaLin.Imms.Data.Entities.DeviceHistory),
                 propertyInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistoryDatetime).GetProperty("History", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance),
                 fieldInfo: typeof(LordaLin.Imms.Data.Entities.DeviceHistoryDatetime).GetField("history", System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // The inverse collection on DeviceHistory shares this foreign key, so History and
             // TimeFields are fixed up together. It is eager-loaded, so loading a history also

@@ -166,7 +166,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.ClientSetNull);
 
-            var history = declaringEntityType.AddNavigation("History", runtimeForeignKey, onDependent: true, typeof(DeviceHistory), propertyInfo: typeof(DeviceHistoryString).GetProperty("History", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceHistoryString).GetField("history", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+            var history = declaringEntityType.AddNavigation("History", runtimeForeignKey, onDependent: true, typeof(DeviceHistory), propertyInfo: typeof(DeviceHistoryString).GetProperty("History", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceHistoryString).GetField("history", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: false);
 
             var stringFields = principalEntityType.AddNavigation("StringFields", runtimeForeignKey, onDependent: false, typeof(ICollection<DeviceHistoryString>), propertyInfo: typeof(DeviceHistory).GetProperty("StringFields", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceHistory).GetField("stringFields", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
 

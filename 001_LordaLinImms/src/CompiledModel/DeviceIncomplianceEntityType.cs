@@ -31,7 +31,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade);
 
-            var device = declaringEntityType.AddNavigation("Device", runtimeForeignKey, onDependent: true, typeof(Device), propertyInfo: typeof(DeviceIncompliance).GetProperty("Device", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceIncompliance).GetField("device", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
+            var device = declaringEntityType.AddNavigation("Device", runtimeForeignKey, onDependent: true, typeof(Device), propertyInfo: typeof(DeviceIncompliance).GetProperty("Device", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(DeviceIncompliance).GetField("device", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: false);
 
             var incompliances = principalEntityType.AddNavigation("Incompliances", runtimeForeignKey, onDependent: false, typeof(ICollection<DeviceIncompliance>), propertyInfo: typeof(Device).GetProperty("Incompliances", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly), fieldInfo: typeof(Device).GetField("incompliances", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly), eagerLoaded: true);
 

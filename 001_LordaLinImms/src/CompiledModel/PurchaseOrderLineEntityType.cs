@@ -126,7 +126,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrder),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetProperty("PurchaseOrder", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.PurchaseOrderLine).GetField("_purchaseOrder", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
             // Lines on PurchaseOrder is the inverse of the PurchaseOrder navigation; both share
             // the one foreign key, so setting either side keeps the other and PurchaseOrderId in
             // step.

@@ -104,7 +104,7 @@ namespace LordaLin.Imms.CompiledModel {
                 typeof(global::LordaLin.Imms.Data.Entities.SRDefaultNotification),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRDefaultNotificationEvent).GetProperty("Notification", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRDefaultNotificationEvent).GetField("_notification", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // The inverse navigation lives on the principal, so this must run after that entity
             // type exists. Its backing field has to be an ICollection of events.

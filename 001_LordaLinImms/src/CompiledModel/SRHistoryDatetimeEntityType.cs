@@ -140,7 +140,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(SRHistory),
                 propertyInfo: typeof(SRHistoryDatetime).GetProperty("History", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, typeof(SRHistory), new Type[0], null),
                 fieldInfo: typeof(SRHistoryDatetime).GetField("history", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             _ = principalEntityType.AddNavigation("TimeFields",
                 runtimeForeignKey,

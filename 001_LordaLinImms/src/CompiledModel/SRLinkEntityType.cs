@@ -149,7 +149,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.SR),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetProperty("From", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetField("_from", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // FromLinks is the inverse collection on SR. It holds the links for which that record
             // is the source, and it is also loaded automatically.
@@ -182,7 +182,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.SR),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetProperty("To", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetField("_to", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // ToLinks is the inverse collection on SR. It holds the links for which that record is
             // the target, and it is also loaded automatically.

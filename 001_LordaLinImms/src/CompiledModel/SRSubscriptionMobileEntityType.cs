@@ -124,7 +124,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true,
-                unique: true);
+                unique: false);
 
             // Eager loading brings the person in automatically whenever a subscription is queried.
             var person = declaringEntityType.AddNavigation("Person",
@@ -133,7 +133,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.Person),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscriptionMobile).GetProperty("Person", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscriptionMobile).GetField("person", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // Eager loading also fills the person's subscription collection, so loading a person
             // pulls in all of its subscriptions.
@@ -161,7 +161,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true,
-                unique: true);
+                unique: false);
 
             var sr = declaringEntityType.AddNavigation("Sr",
                 runtimeForeignKey,
@@ -169,7 +169,7 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(global::LordaLin.Imms.Data.Entities.SR),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscriptionMobile).GetProperty("Sr", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscriptionMobile).GetField("sr", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // On the request side, the collection of subscriptions is exposed as
             // PersonNotificationSubscribers, and eager loading fills it whenever a request is
