@@ -8,6 +8,8 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace LordaLin.Imms.Tests;
 
+// In the program's collection: LockableReactiveCommand takes the started program's lock provider through Splat's Locator.
+[Collection("Program")]
 public class NavigationTests
 {
     /// <summary>

@@ -196,7 +196,3 @@ internal static class StartedProgram
         }
     }
 }
-
-/// <summary>The tests that run on the one started program, one at a time.</summary>
-[CollectionDefinition("Program")]
-public class ProgramCollection;
