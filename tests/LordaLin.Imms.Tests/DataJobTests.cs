@@ -23,12 +23,15 @@ public class DataJobTests : IDisposable
         Directory.Delete(folder, recursive: true);
     }
 
+    /// <summary>The program's database manager: the compiled model and the embedded scripts with the code migrations.</summary>
+    internal static DataContextManager NewManager() => new(
+        new DbContextOptionsBuilder<DataContext>().UseModel(DataContextModel.Instance).Options,
+        new CustomEmbeddedScriptAndCodeProvider(new ServiceFactory(new ServiceCollection().BuildServiceProvider())));
+
     /// <summary>A database made as the program makes it: the embedded scripts, then the code migrations, with the compiled model.</summary>
     private async Task<DataContextManager> NewDatabaseAsync()
     {
-        var options = new DbContextOptionsBuilder<DataContext>().UseModel(DataContextModel.Instance).Options;
-        var scripts = new CustomEmbeddedScriptAndCodeProvider(new ServiceFactory(new ServiceCollection().BuildServiceProvider()));
-        var manager = new DataContextManager(options, scripts);
+        var manager = NewManager();
         await manager.Initialize(Path.Combine(folder, "imms.db"), DbInitStrategy.PerformUpgrade);
         return manager;
     }

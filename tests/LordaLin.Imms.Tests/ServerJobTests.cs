@@ -2,9 +2,22 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
+using System.Collections.Concurrent;
 using ImmsServer;
+using LordaLin.Imms.Actions.Network;
 using LordaLin.Imms.Client;
+using LordaLin.Imms.Data;
+using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Data.Import;
+using LordaLin.Imms.Models;
+using LordaLin.Imms.Utilities;
+using LordaLin.Imms.Utilities.DataLoader;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Storage;
+using Task = System.Threading.Tasks.Task;
+using SRUpdate = LordaLin.Imms.Client.SRUpdate;
 
 namespace LordaLin.Imms.Tests;
 
@@ -12,12 +25,22 @@ namespace LordaLin.Imms.Tests;
 /// The server jobs (login, contract download, case upload, attachment upload) through the client's
 /// own ImmsClientFactory and resources, against the stand-in started on a free port of this machine.
 /// </summary>
-public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>
+public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisposable
 {
     private const long ContractId = 100;
     private readonly StandInServer server;
 
+    private readonly string folder = Directory.CreateTempSubdirectory("imms-server-").FullName;
+    private readonly DataContextManager database = DataJobTests.NewManager();
+
     public ServerJobTests(StandInServer server) => this.server = server;
+
+    public void Dispose()
+    {
+        database.Close().GetAwaiter().GetResult();
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        Directory.Delete(folder, recursive: true);
+    }
 
     /// <summary>The stand-in, started once for the class with the seed file and Port=0.</summary>
     public sealed class StandInServer : IAsyncLifetime
@@ -212,5 +235,78 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>
         using var bytes = new MemoryStream();
         await download.Content.CopyToAsync(bytes);
         Assert.Equal(photo, bytes.ToArray());
+    }
+    /// <summary>
+    /// Logs in and opens the user's session as UserSessionManager does: a profile, a session for the
+    /// server and user, and AppModel opening its database (under the profile folder) with the user imported.
+    /// </summary>
+    private async Task<AppModel> SignedIn(ImmsClient client)
+    {
+        using var login = await client.Authentication.Login(new LoginParameters { Username = "tech", Password = "tech-pass", Provider = "Internal" });
+        User_DTO user = login.Content.Entity;
+        var stores = new SettingStoreFactory(new MemoryPreferences());
+        var profiles = new UserProfileManager(stores, new SecureSessionStorage(new MemorySecureStorage()), folder);
+        var appModel = new AppModel(new AppSettings(stores.GetStore(Guid.Empty)), new EventBus("Default"), database, new ServiceCollection().BuildServiceProvider());
+        await appModel.ChangeUserProfileAsync(profiles.NewProfile("tech"));
+        UserSession session = appModel.UserProfile.NewSession(server.Address, user.AuthenticationProvider.Id, user.Id);
+        Assert.True(await appModel.ChangeUserSessionAsync(session, (dc, ct) => DataImport.NewDataModelImport(dc).Add(user).Build(ct).RunImport(dc, ct)));
+        return appModel;
+    }
+
+    /// <summary>The first download of a contract as the contract loader runs it: the initial static data, then the contract's data.</summary>
+    private async Task DownloadContract(ImmsClient client, AppModel appModel)
+    {
+        var initial = new GetInitialStaticDataNetworkAction();
+        await initial.FetchData(client);
+        await using (var dc = await database.NewDataContext())
+            await initial.ProcessData(dc);
+        await using (var dc = await database.NewDataContext())
+            await new GetContractDataNetworkAction(new GetContractDataConfiguration
+            {
+                ContractSyncId = ContractId,
+                ContractName = "Plant North",
+                CanReadCases = true,
+                CanReadAllCases = true,
+                CanReadSystemElements = true,
+                HasUserSession = appModel,
+                DataLoaderType = DataLoaderType.Contract,
+            }).Execute(dc, client);
+    }
+
+    [Fact]
+    public async Task ContractDownloadFillsANewLocalDatabaseThroughTheImportHandlers()
+    {
+        ImmsClient client = NewClient();
+        AppModel appModel = await SignedIn(client);
+
+        await DownloadContract(client, appModel);
+
+        await using var dc = await database.NewDataContext();
+        Contract contract = await dc.Set<Contract>().SingleAsync();
+        Assert.Equal((ContractId, "Plant North"), (contract.SyncId, contract.Name));
+        User tech = await dc.Set<User>().Include(u => u.Permissions).SingleAsync(u => u.SyncId == 11);
+        Assert.Contains(tech.Permissions, p => p.Entity == "Case" && p.Mode == PermissionMode.Create);
+        SR seeded = await dc.Set<SR>().Include(c => c.Contract).SingleAsync();
+        Assert.Equal((300L, "SR-300", ContractId), (seeded.SyncId, seeded.Number, seeded.Contract.SyncId));
+        Assert.Equal(200, (await dc.Set<Device>().SingleAsync()).SyncId);
+    }
+
+    private sealed class MemoryPreferences : IPreferences
+    {
+        private readonly ConcurrentDictionary<(string, string), object> values = new();
+        public bool ContainsKey(string key, string sharedName = null) => values.ContainsKey((sharedName, key));
+        public void Remove(string key, string sharedName = null) => values.TryRemove((sharedName, key), out _);
+        public void Clear(string sharedName = null) { foreach (var key in values.Keys.Where(k => k.Item1 == sharedName)) values.TryRemove(key, out _); }
+        public void Set<T>(string key, T value, string sharedName = null) => values[(sharedName, key)] = value;
+        public T Get<T>(string key, T defaultValue, string sharedName = null) => values.TryGetValue((sharedName, key), out var value) ? (T)value : defaultValue;
+    }
+
+    private sealed class MemorySecureStorage : ISecureStorage
+    {
+        private readonly ConcurrentDictionary<string, string> values = new();
+        public Task<string> GetAsync(string key) => Task.FromResult(values.TryGetValue(key, out var value) ? value : null);
+        public Task SetAsync(string key, string value) { values[key] = value; return Task.CompletedTask; }
+        public bool Remove(string key) => values.TryRemove(key, out _);
+        public void RemoveAll() => values.Clear();
     }
 }

@@ -142,14 +142,15 @@ namespace LordaLin.Imms.CompiledModel
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true);
 
-            // From is loaded automatically with every SRLink query, because eagerLoaded is true.
+            // From is not auto-included: with SR.ToLinks auto-included it would close a cycle
+            // (SR -> ToLinks -> From -> SR) that EF refuses for every SR query.
             var from = declaringEntityType.AddNavigation("From",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SR),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetProperty("From", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetField("_from", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // FromLinks is the inverse collection on SR. It holds the links for which that record
             // is the source, and it is also loaded automatically.
@@ -175,14 +176,14 @@ namespace LordaLin.Imms.CompiledModel
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true);
 
-            // To is loaded automatically with every SRLink query.
+            // To is not auto-included, for the same cycle through SR.FromLinks.
             var to = declaringEntityType.AddNavigation("To",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(global::LordaLin.Imms.Data.Entities.SR),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetProperty("To", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.EntityLink<global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SR, global::LordaLin.Imms.Data.Entities.SRLinkType>).GetField("_to", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // ToLinks is the inverse collection on SR. It holds the links for which that record is
             // the target, and it is also loaded automatically.

@@ -124,7 +124,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true,
-                unique: true);
+                unique: false);
 
             // Eager loading brings the person in automatically whenever a subscription is queried.
             var person = declaringEntityType.AddNavigation("Person",
@@ -135,15 +135,15 @@ namespace LordaLin.Imms.CompiledModel
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.SRSubscriptionMobile).GetField("person", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 eagerLoaded: true);
 
-            // Eager loading also fills the person's subscription collection, so loading a person
-            // pulls in all of its subscriptions.
+            // Not auto-included: every user query would pull each subscribed case with its whole
+            // auto-included graph, which EF cannot compile in useful time.
             var srSubscriptionMobiles = principalEntityType.AddNavigation("SrSubscriptionMobiles",
                 runtimeForeignKey,
                 onDependent: false,
                 typeof(global::System.Collections.Generic.ICollection<global::LordaLin.Imms.Data.Entities.SRSubscriptionMobile>),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Person).GetProperty("SrSubscriptionMobiles", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Person).GetField("srSubscriptionMobiles", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -161,7 +161,7 @@ namespace LordaLin.Imms.CompiledModel
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true,
-                unique: true);
+                unique: false);
 
             var sr = declaringEntityType.AddNavigation("Sr",
                 runtimeForeignKey,
