@@ -286,8 +286,9 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
         Assert.Equal((ContractId, "Plant North"), (contract.SyncId, contract.Name));
         User tech = await dc.Set<User>().Include(u => u.Permissions).SingleAsync(u => u.SyncId == 11);
         Assert.Contains(tech.Permissions, p => p.Entity == "Case" && p.Mode == PermissionMode.Create);
-        SR seeded = await dc.Set<SR>().Include(c => c.Contract).SingleAsync();
-        Assert.Equal((300L, "SR-300", ContractId), (seeded.SyncId, seeded.Number, seeded.Contract.SyncId));
+        SR seeded = await dc.Set<SR>().Include(c => c.Contract).Include(c => c.State).SingleAsync(c => c.SyncId == 300);
+        Assert.Equal(("SR-300", ContractId, 40L), (seeded.Number, seeded.Contract.SyncId, seeded.State.SyncId));
+        Assert.False(await dc.Set<SR>().AnyAsync(c => c.SyncId == 301));
         Assert.Equal(200, (await dc.Set<Device>().SingleAsync()).SyncId);
     }
 
