@@ -236,6 +236,7 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
         await download.Content.CopyToAsync(bytes);
         Assert.Equal(photo, bytes.ToArray());
     }
+
     /// <summary>
     /// Logs in and opens the user's session as UserSessionManager does: a profile, a session for the
     /// server and user, and AppModel opening its database (under the profile folder) with the user imported.
@@ -292,6 +293,7 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
         Assert.Equal(200, (await dc.Set<Device>().SingleAsync()).SyncId);
     }
 
+    /// <summary>The platform's preferences, held in memory.</summary>
     private sealed class MemoryPreferences : IPreferences
     {
         private readonly ConcurrentDictionary<(string, string), object> values = new();
@@ -302,6 +304,7 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
         public T Get<T>(string key, T defaultValue, string sharedName = null) => values.TryGetValue((sharedName, key), out var value) ? (T)value : defaultValue;
     }
 
+    /// <summary>The platform's secure storage, held in memory.</summary>
     private sealed class MemorySecureStorage : ISecureStorage
     {
         private readonly ConcurrentDictionary<string, string> values = new();
