@@ -51,8 +51,8 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("HistoryId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade,
-                required: true);
+                deleteBehavior: DeleteBehavior.SetNull,
+                required: false);
 
             var history = declaringEntityType.AddNavigation("History",
                 runtimeForeignKey,

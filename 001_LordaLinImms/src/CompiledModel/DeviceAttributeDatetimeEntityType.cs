@@ -135,14 +135,11 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // The attribute link is required and cascades, so deleting an attribute definition
-            // removes every datetime value that points to it, even though the AttributeId column
-            // itself is nullable.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AttributeId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
-                required: true);
+                required: false);
 
             var attribute = declaringEntityType.AddNavigation("Attribute",
                 runtimeForeignKey,
@@ -156,13 +153,10 @@ namespace LordaLin.Imms.CompiledModel
 
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // The device link is optional and its deletion cascades only on the client, so rows
-            // are removed with a device only when they are loaded into the same context; unloaded
-            // rows rely on the database's own handling.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("DeviceId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientCascade);
+                deleteBehavior: DeleteBehavior.Cascade);
 
             var device = declaringEntityType.AddNavigation("Device",
                 runtimeForeignKey,

@@ -130,8 +130,8 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ChildLifeCycleId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
-                required: true);
+                deleteBehavior: DeleteBehavior.Cascade,
+                required: false);
 
             declaringEntityType.AddNavigation("ChildLifeCycle",
                 runtimeForeignKey,
@@ -154,8 +154,8 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ChildStateId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
-                required: true);
+                deleteBehavior: DeleteBehavior.Cascade,
+                required: false);
 
             declaringEntityType.AddNavigation("ChildState",
                 runtimeForeignKey,
@@ -172,8 +172,8 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("ParentLifeCycleId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
-                required: true);
+                deleteBehavior: DeleteBehavior.Cascade,
+                required: false);
 
             declaringEntityType.AddNavigation("ParentLifeCycle",
                 runtimeForeignKey,
@@ -196,8 +196,8 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("StateId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
-                required: true);
+                deleteBehavior: DeleteBehavior.Cascade,
+                required: false);
 
             declaringEntityType.AddNavigation("State",
                 runtimeForeignKey,
