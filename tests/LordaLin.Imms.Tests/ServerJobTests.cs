@@ -4,6 +4,7 @@ using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Collections.Concurrent;
 using ImmsServer;
+using LordaLin.Imms.Actions;
 using LordaLin.Imms.Actions.Network;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
@@ -291,6 +292,70 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
         Assert.Equal(("SR-300", ContractId, 40L), (seeded.Number, seeded.Contract.SyncId, seeded.State.SyncId));
         Assert.False(await dc.Set<SR>().AnyAsync(c => c.SyncId == 301));
         Assert.Equal(200, (await dc.Set<Device>().SingleAsync()).SyncId);
+    }
+
+    [Fact]
+    public async Task CaseCreatedOfflineIsUploadedByItsQueuedActionAndComesBackWithItsServerId()
+    {
+        ImmsClient client = NewClient();
+        AppModel appModel = await SignedIn(client);
+        await DownloadContract(client, appModel);
+        var statics = new UpdateStaticDataNetworkAction(new DataLoadConfiguration
+        {
+            DataLoaderType = DataLoaderType.Contract,
+            HasUserSession = appModel,
+            AllSelectedContractSyncIds = new HashSet<long> { ContractId },
+            ContractSyncIdsToLoad = new HashSet<long> { ContractId },
+            ContractSyncIdsToDelete = new HashSet<long>(),
+        });
+        await statics.FetchData(client);
+        await using (var dc = await database.NewDataContext())
+            await statics.ProcessData(dc);
+
+        var fileManager = new FileManager(appModel);
+        CreateCaseSnapshot snapshot;
+        await using (var dc = await database.NewDataContext())
+        {
+            snapshot = await new CreateCaseLocalAction(appModel, fileManager)
+            {
+                UserId = appModel.UserSession.UserId,
+                CaseUuid = Guid.NewGuid().ToString(),
+                Model = new CaseUpdateModel
+                {
+                    IsCreate = true,
+                    User = await dc.Set<User>().SingleAsync(u => u.SyncId == 11),
+                    Name = "Noisy bearing",
+                    Contract = await dc.Set<Contract>().SingleAsync(),
+                    Category = await dc.Set<SRCategory>().SingleAsync(c => c.SyncId == 30),
+                    Priority = await dc.Set<Priority>().SingleAsync(p => p.SyncId == 21),
+                    State = await dc.Set<SRState>().SingleAsync(p => p.SyncId == 40),
+                    ReportedDate = DateTime.Now,
+                    CustomFieldsModel = new EntityCustomFieldsModel(),
+                },
+            }.Execute(dc);
+        }
+
+        string uuid = snapshot.Action.Entity.Uuid;
+        await using (var dc = await database.NewDataContext())
+            Assert.Null((await dc.Set<SR>().SingleAsync(c => c.Uuid == uuid)).SyncId);
+
+        var monitor = new NetworkStatusMonitor(new EventBus("Default"), appModel, new NetworkStatusProvider(new Online()));
+        await using (var dc = await database.NewDataContext())
+            await new CreateCaseServerAction(fileManager, new EventBus("Default"), appModel, monitor) { Snapshot = snapshot }.Commit(dc, client);
+        await DownloadContract(client, appModel);
+
+        using var onServer = await client.SR.AllEntities(new HashSet<long> { ContractId }, null, null, null, null, true);
+        SR_MDTO created = Assert.Single(onServer.Content.Data, c => c.Uuid == uuid);
+        await using var check = await database.NewDataContext();
+        SR uploaded = await check.Set<SR>().Include(c => c.State).SingleAsync(c => c.Uuid == uuid);
+        Assert.Equal((created.Id, "Noisy bearing", 40L), (uploaded.SyncId!.Value, uploaded.Name, uploaded.State.SyncId!.Value));
+    }
+
+    private sealed class Online : Microsoft.Maui.Networking.IConnectivity
+    {
+        public IEnumerable<Microsoft.Maui.Networking.ConnectionProfile> ConnectionProfiles => [Microsoft.Maui.Networking.ConnectionProfile.Ethernet];
+        public Microsoft.Maui.Networking.NetworkAccess NetworkAccess => Microsoft.Maui.Networking.NetworkAccess.Internet;
+        public event EventHandler<Microsoft.Maui.Networking.ConnectivityChangedEventArgs> ConnectivityChanged { add { } remove { } }
     }
 
     /// <summary>The platform's preferences, held in memory.</summary>

@@ -412,7 +412,7 @@ public sealed class CreateCaseLocalAction : CaseUpdateLocalAction<SRCreate, Crea
         // collection, not null.
         if (template == null)
         {
-            @case.FormTasks = [];
+            @case.FormTasks = Array.Empty<SRFormTask>().ToObservableHashSet();
             return;
         }
         
@@ -425,7 +425,7 @@ public sealed class CreateCaseLocalAction : CaseUpdateLocalAction<SRCreate, Crea
         // When nothing is mandatory, no SRFormTaskSet is tracked and FormTasks stays empty.
         if (!templateLinks.Any())
         {
-            @case.FormTasks = [];
+            @case.FormTasks = Array.Empty<SRFormTask>().ToObservableHashSet();
             return;
         }
         
