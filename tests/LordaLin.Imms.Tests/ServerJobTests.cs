@@ -6,6 +6,7 @@ using System.Collections.Concurrent;
 using ImmsServer;
 using LordaLin.Imms.Actions;
 using LordaLin.Imms.Actions.Network;
+using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
@@ -59,7 +60,10 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
         public async Task DisposeAsync() => await app.DisposeAsync();
     }
 
-    private ImmsClient NewClient() => new ImmsClientFactory().NewImmsClient(server.Address);
+    private readonly ImmsClientFactory clients = new();
+
+    /// <summary>The program's client for the stand-in: one pool a test, as the app holds one factory.</summary>
+    private ImmsClient NewClient() => clients.NewImmsClient(server.Address);
 
     private static async Task<ImmsClient> LoggedIn(ImmsClient client)
     {
@@ -295,7 +299,7 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
     }
 
     [Fact]
-    public async Task CaseCreatedOfflineIsUploadedByItsQueuedActionAndComesBackWithItsServerId()
+    public async Task CaseCreatedOfflineIsUploadedByTheQueueAndComesBackWithItsServerId()
     {
         ImmsClient client = NewClient();
         AppModel appModel = await SignedIn(client);
@@ -312,7 +316,17 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
         await using (var dc = await database.NewDataContext())
             await statics.ProcessData(dc);
 
+        // The session's upload queue, joined as App.Core registers it.
+        var bus = new EventBus("Default");
         var fileManager = new FileManager(appModel);
+        var monitor = new NetworkStatusMonitor(bus, appModel, new NetworkStatusProvider(new Online()));
+        var actions = new ServiceCollection().AddSingleton<IFileManager>(fileManager).AddSingleton<IEventBus>(bus)
+            .AddSingleton<IHasUserSession>(appModel).AddSingleton<INetworkStatusMonitor>(monitor).BuildServiceProvider();
+        var network = new AsyncNetworkActionExecutor(database, clients, monitor, new ServerCompatibilityChecker(clients), appModel, bus);
+        var queue = new ServerUpdateQueueService(new ServiceFactory(actions), new AsyncDataActionExecutor(database), new ServerUpdateSnapshotSerializer(), monitor, network, bus, new BackgroundMonitor(bus));
+        await monitor.Start();
+        await queue.Start();
+
         CreateCaseSnapshot snapshot;
         await using (var dc = await database.NewDataContext())
         {
@@ -339,9 +353,13 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
         await using (var dc = await database.NewDataContext())
             Assert.Null((await dc.Set<SR>().SingleAsync(c => c.Uuid == uuid)).SyncId);
 
-        var monitor = new NetworkStatusMonitor(new EventBus("Default"), appModel, new NetworkStatusProvider(new Online()));
-        await using (var dc = await database.NewDataContext())
-            await new CreateCaseServerAction(fileManager, new EventBus("Default"), appModel, monitor) { Snapshot = snapshot }.Commit(dc, client);
+        await queue.Enqueue<CreateCaseServerAction, CreateCaseSnapshot>(snapshot);
+        for (var waited = 0; queue.PendingJobsCount > 0 && waited < 300; waited++)
+            await Task.Delay(100);
+        Assert.Equal(0, queue.PendingJobsCount);
+        Assert.Null(queue.LastError);
+        await queue.Stop();
+        await monitor.Stop();
         await DownloadContract(client, appModel);
 
         using var onServer = await client.SR.AllEntities(new HashSet<long> { ContractId }, null, null, null, null, true);
@@ -351,6 +369,7 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
         Assert.Equal((created.Id, "Noisy bearing", 40L), (uploaded.SyncId!.Value, uploaded.Name, uploaded.State.SyncId!.Value));
     }
 
+    /// <summary>The platform's connectivity: on the internet.</summary>
     private sealed class Online : Microsoft.Maui.Networking.IConnectivity
     {
         public IEnumerable<Microsoft.Maui.Networking.ConnectionProfile> ConnectionProfiles => [Microsoft.Maui.Networking.ConnectionProfile.Ethernet];
