@@ -25,7 +25,9 @@ namespace LordaLin.Imms.Tests;
 
 /// <summary>
 /// The server jobs (login, contract download, case upload, attachment upload) through the client's
-/// own ImmsClientFactory and resources, against the stand-in started on a free port of this machine.
+/// own ImmsClientFactory and resources, against the stand-in started on a free port of this machine;
+/// the contract download and the offline case also through the session's network actions, import
+/// handlers, DataContextManager database and upload queue.
 /// </summary>
 public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisposable
 {
@@ -142,40 +144,6 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
         using var none = await client.StaticData.AllEntities(["Priority"], new HashSet<long> { ContractId }, later);
         Assert.Empty(none.Content.Entities["Priority"]);
         Assert.Equal(2, none.Content.AllEntityIds["Priority"].Count);
-    }
-
-    [Fact]
-    public async Task CaseCreatedOfflineReachesTheServerOnceAndComesBackWithItsServerIds()
-    {
-        ImmsClient client = await LoggedIn(NewClient());
-        long before = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - 1;
-        string caseUuid = Guid.NewGuid().ToString(), updateUuid = Guid.NewGuid().ToString();
-        SRCreate NewAction() => new()
-        {
-            ActionId = "create-" + caseUuid,
-            Entity = new SR_MDTO { Uuid = caseUuid, Name = "Noisy bearing", Contract = new Contract_DTO { Id = ContractId, ReferenceOnly = true } },
-            EntityUpdate = new SRUpdate_MDTO { Uuid = updateUuid, Description = "Heard at start-up" },
-        };
-
-        using var created = await client.SR.Create(NewAction());
-        using var repeated = await client.SR.Create(NewAction());
-        using var next = await client.SR.AllEntities(new HashSet<long> { ContractId }, null, null, before, null, true);
-        using var updates = await client.SRUpdate.Entities(new HashSet<long> { ContractId }, null, null, before, null, true);
-
-        SR_MDTO reply = Assert.Single(created.Content.Data);
-        Assert.True(reply.Id > 0);
-        Assert.Equal(caseUuid, reply.Uuid);
-        ImmsEntityUpdate_DTO update = Assert.Single(reply.AllUpdates);
-        Assert.Equal(updateUuid, update.Uuid);
-        Assert.True(update.Id > 0 && update.Id != reply.Id);
-        Assert.Equal(reply.Id, Assert.Single(repeated.Content.Data).Id);
-
-        SR_MDTO downloaded = Assert.Single(next.Content.Data, c => c.Uuid == caseUuid);
-        Assert.Equal(reply.Id, downloaded.Id);
-        Assert.DoesNotContain(next.Content.Data, c => c.Number == "SR-300");
-        Assert.Contains(300L, next.Content.Ids);
-        Assert.Contains(reply.Id, next.Content.Ids);
-        Assert.Contains(updates.Content.Data, u => u.Id == update.Id && u.Uuid == updateUuid);
     }
 
     [Fact]
