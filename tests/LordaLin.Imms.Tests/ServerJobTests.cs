@@ -2,22 +2,49 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
+using System.Collections.Concurrent;
 using ImmsServer;
+using LordaLin.Imms.Actions;
+using LordaLin.Imms.Actions.Network;
+using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
+using LordaLin.Imms.Data;
+using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Data.Import;
+using LordaLin.Imms.Models;
+using LordaLin.Imms.Utilities;
+using LordaLin.Imms.Utilities.DataLoader;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Storage;
+using Task = System.Threading.Tasks.Task;
+using SRUpdate = LordaLin.Imms.Client.SRUpdate;
 
 namespace LordaLin.Imms.Tests;
 
 /// <summary>
 /// The server jobs (login, contract download, case upload, attachment upload) through the client's
-/// own ImmsClientFactory and resources, against the stand-in started on a free port of this machine.
+/// own ImmsClientFactory and resources, against the stand-in started on a free port of this machine;
+/// the contract download and the offline case also through the session's network actions, import
+/// handlers, DataContextManager database and upload queue.
 /// </summary>
-public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>
+public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisposable
 {
     private const long ContractId = 100;
     private readonly StandInServer server;
 
+    private readonly string folder = Directory.CreateTempSubdirectory("imms-server-").FullName;
+    private readonly DataContextManager database = DataJobTests.NewManager();
+
     public ServerJobTests(StandInServer server) => this.server = server;
+
+    public void Dispose()
+    {
+        database.Close().GetAwaiter().GetResult();
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        Directory.Delete(folder, recursive: true);
+    }
 
     /// <summary>The stand-in, started once for the class with the seed file and Port=0.</summary>
     public sealed class StandInServer : IAsyncLifetime
@@ -35,7 +62,10 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>
         public async Task DisposeAsync() => await app.DisposeAsync();
     }
 
-    private ImmsClient NewClient() => new ImmsClientFactory().NewImmsClient(server.Address);
+    private readonly ImmsClientFactory clients = new();
+
+    /// <summary>The program's client for the stand-in: one pool a test, as the app holds one factory.</summary>
+    private ImmsClient NewClient() => clients.NewImmsClient(server.Address);
 
     private static async Task<ImmsClient> LoggedIn(ImmsClient client)
     {
@@ -117,40 +147,6 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>
     }
 
     [Fact]
-    public async Task CaseCreatedOfflineReachesTheServerOnceAndComesBackWithItsServerIds()
-    {
-        ImmsClient client = await LoggedIn(NewClient());
-        long before = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - 1;
-        string caseUuid = Guid.NewGuid().ToString(), updateUuid = Guid.NewGuid().ToString();
-        SRCreate NewAction() => new()
-        {
-            ActionId = "create-" + caseUuid,
-            Entity = new SR_MDTO { Uuid = caseUuid, Name = "Noisy bearing", Contract = new Contract_DTO { Id = ContractId, ReferenceOnly = true } },
-            EntityUpdate = new SRUpdate_MDTO { Uuid = updateUuid, Description = "Heard at start-up" },
-        };
-
-        using var created = await client.SR.Create(NewAction());
-        using var repeated = await client.SR.Create(NewAction());
-        using var next = await client.SR.AllEntities(new HashSet<long> { ContractId }, null, null, before, null, true);
-        using var updates = await client.SRUpdate.Entities(new HashSet<long> { ContractId }, null, null, before, null, true);
-
-        SR_MDTO reply = Assert.Single(created.Content.Data);
-        Assert.True(reply.Id > 0);
-        Assert.Equal(caseUuid, reply.Uuid);
-        ImmsEntityUpdate_DTO update = Assert.Single(reply.AllUpdates);
-        Assert.Equal(updateUuid, update.Uuid);
-        Assert.True(update.Id > 0 && update.Id != reply.Id);
-        Assert.Equal(reply.Id, Assert.Single(repeated.Content.Data).Id);
-
-        SR_MDTO downloaded = Assert.Single(next.Content.Data, c => c.Uuid == caseUuid);
-        Assert.Equal(reply.Id, downloaded.Id);
-        Assert.DoesNotContain(next.Content.Data, c => c.Number == "SR-300");
-        Assert.Contains(300L, next.Content.Ids);
-        Assert.Contains(reply.Id, next.Content.Ids);
-        Assert.Contains(updates.Content.Data, u => u.Id == update.Id && u.Uuid == updateUuid);
-    }
-
-    [Fact]
     public async Task CaseTransitionMovesTheCaseToTheTargetStateForTheNextDownload()
     {
         ImmsClient client = await LoggedIn(NewClient());
@@ -212,5 +208,161 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>
         using var bytes = new MemoryStream();
         await download.Content.CopyToAsync(bytes);
         Assert.Equal(photo, bytes.ToArray());
+    }
+
+    /// <summary>
+    /// Logs in and opens the user's session as UserSessionManager does: a profile, a session for the
+    /// server and user, and AppModel opening its database (under the profile folder) with the user imported.
+    /// </summary>
+    private async Task<AppModel> SignedIn(ImmsClient client)
+    {
+        using var login = await client.Authentication.Login(new LoginParameters { Username = "tech", Password = "tech-pass", Provider = "Internal" });
+        User_DTO user = login.Content.Entity;
+        var stores = new SettingStoreFactory(new MemoryPreferences());
+        var profiles = new UserProfileManager(stores, new SecureSessionStorage(new MemorySecureStorage()), folder);
+        var appModel = new AppModel(new AppSettings(stores.GetStore(Guid.Empty)), new EventBus("Default"), database, new ServiceCollection().BuildServiceProvider());
+        await appModel.ChangeUserProfileAsync(profiles.NewProfile("tech"));
+        UserSession session = appModel.UserProfile.NewSession(server.Address, user.AuthenticationProvider.Id, user.Id);
+        Assert.True(await appModel.ChangeUserSessionAsync(session, (dc, ct) => DataImport.NewDataModelImport(dc).Add(user).Build(ct).RunImport(dc, ct)));
+        return appModel;
+    }
+
+    /// <summary>The first download of a contract as the contract loader runs it: the initial static data, then the contract's data.</summary>
+    private async Task DownloadContract(ImmsClient client, AppModel appModel)
+    {
+        var initial = new GetInitialStaticDataNetworkAction();
+        await initial.FetchData(client);
+        await using (var dc = await database.NewDataContext())
+            await initial.ProcessData(dc);
+        await using (var dc = await database.NewDataContext())
+            await new GetContractDataNetworkAction(new GetContractDataConfiguration
+            {
+                ContractSyncId = ContractId,
+                ContractName = "Plant North",
+                CanReadCases = true,
+                CanReadAllCases = true,
+                CanReadSystemElements = true,
+                HasUserSession = appModel,
+                DataLoaderType = DataLoaderType.Contract,
+            }).Execute(dc, client);
+    }
+
+    [Fact]
+    public async Task ContractDownloadFillsANewLocalDatabaseThroughTheImportHandlers()
+    {
+        ImmsClient client = NewClient();
+        AppModel appModel = await SignedIn(client);
+
+        await DownloadContract(client, appModel);
+
+        await using var dc = await database.NewDataContext();
+        Contract contract = await dc.Set<Contract>().SingleAsync();
+        Assert.Equal((ContractId, "Plant North"), (contract.SyncId, contract.Name));
+        User tech = await dc.Set<User>().Include(u => u.Permissions).SingleAsync(u => u.SyncId == 11);
+        Assert.Contains(tech.Permissions, p => p.Entity == "Case" && p.Mode == PermissionMode.Create);
+        SR seeded = await dc.Set<SR>().Include(c => c.Contract).Include(c => c.State).SingleAsync(c => c.SyncId == 300);
+        Assert.Equal(("SR-300", ContractId, 40L), (seeded.Number, seeded.Contract.SyncId, seeded.State.SyncId));
+        Assert.False(await dc.Set<SR>().AnyAsync(c => c.SyncId == 301));
+        Assert.Equal(200, (await dc.Set<Device>().SingleAsync()).SyncId);
+    }
+
+    [Fact]
+    public async Task CaseCreatedOfflineIsUploadedByTheQueueAndComesBackWithItsServerId()
+    {
+        ImmsClient client = NewClient();
+        AppModel appModel = await SignedIn(client);
+        await DownloadContract(client, appModel);
+        var statics = new UpdateStaticDataNetworkAction(new DataLoadConfiguration
+        {
+            DataLoaderType = DataLoaderType.Contract,
+            HasUserSession = appModel,
+            AllSelectedContractSyncIds = new HashSet<long> { ContractId },
+            ContractSyncIdsToLoad = new HashSet<long> { ContractId },
+            ContractSyncIdsToDelete = new HashSet<long>(),
+        });
+        await statics.FetchData(client);
+        await using (var dc = await database.NewDataContext())
+            await statics.ProcessData(dc);
+
+        // The session's upload queue, joined as App.Core registers it.
+        var bus = new EventBus("Default");
+        var fileManager = new FileManager(appModel);
+        var monitor = new NetworkStatusMonitor(bus, appModel, new NetworkStatusProvider(new Online()));
+        var actions = new ServiceCollection().AddSingleton<IFileManager>(fileManager).AddSingleton<IEventBus>(bus)
+            .AddSingleton<IHasUserSession>(appModel).AddSingleton<INetworkStatusMonitor>(monitor).BuildServiceProvider();
+        var network = new AsyncNetworkActionExecutor(database, clients, monitor, new ServerCompatibilityChecker(clients), appModel, bus);
+        var queue = new ServerUpdateQueueService(new ServiceFactory(actions), new AsyncDataActionExecutor(database), new ServerUpdateSnapshotSerializer(), monitor, network, bus, new BackgroundMonitor(bus));
+        await monitor.Start();
+        await queue.Start();
+
+        CreateCaseSnapshot snapshot;
+        await using (var dc = await database.NewDataContext())
+        {
+            snapshot = await new CreateCaseLocalAction(appModel, fileManager)
+            {
+                UserId = appModel.UserSession.UserId,
+                CaseUuid = Guid.NewGuid().ToString(),
+                Model = new CaseUpdateModel
+                {
+                    IsCreate = true,
+                    User = await dc.Set<User>().SingleAsync(u => u.SyncId == 11),
+                    Name = "Noisy bearing",
+                    Contract = await dc.Set<Contract>().SingleAsync(),
+                    Category = await dc.Set<SRCategory>().SingleAsync(c => c.SyncId == 30),
+                    Priority = await dc.Set<Priority>().SingleAsync(p => p.SyncId == 21),
+                    State = await dc.Set<SRState>().SingleAsync(p => p.SyncId == 40),
+                    ReportedDate = DateTime.Now,
+                    CustomFieldsModel = new EntityCustomFieldsModel(),
+                },
+            }.Execute(dc);
+        }
+
+        string uuid = snapshot.Action.Entity.Uuid;
+        await using (var dc = await database.NewDataContext())
+            Assert.Null((await dc.Set<SR>().SingleAsync(c => c.Uuid == uuid)).SyncId);
+
+        await queue.Enqueue<CreateCaseServerAction, CreateCaseSnapshot>(snapshot);
+        for (var waited = 0; queue.PendingJobsCount > 0 && waited < 300; waited++)
+            await Task.Delay(100);
+        Assert.Equal(0, queue.PendingJobsCount);
+        Assert.Null(queue.LastError);
+        await queue.Stop();
+        await monitor.Stop();
+        await DownloadContract(client, appModel);
+
+        using var onServer = await client.SR.AllEntities(new HashSet<long> { ContractId }, null, null, null, null, true);
+        SR_MDTO created = Assert.Single(onServer.Content.Data, c => c.Uuid == uuid);
+        await using var check = await database.NewDataContext();
+        SR uploaded = await check.Set<SR>().Include(c => c.State).SingleAsync(c => c.Uuid == uuid);
+        Assert.Equal((created.Id, "Noisy bearing", 40L), (uploaded.SyncId!.Value, uploaded.Name, uploaded.State.SyncId!.Value));
+    }
+
+    /// <summary>The platform's connectivity: on the internet.</summary>
+    private sealed class Online : Microsoft.Maui.Networking.IConnectivity
+    {
+        public IEnumerable<Microsoft.Maui.Networking.ConnectionProfile> ConnectionProfiles => [Microsoft.Maui.Networking.ConnectionProfile.Ethernet];
+        public Microsoft.Maui.Networking.NetworkAccess NetworkAccess => Microsoft.Maui.Networking.NetworkAccess.Internet;
+        public event EventHandler<Microsoft.Maui.Networking.ConnectivityChangedEventArgs> ConnectivityChanged { add { } remove { } }
+    }
+
+    /// <summary>The platform's preferences, held in memory.</summary>
+    private sealed class MemoryPreferences : IPreferences
+    {
+        private readonly ConcurrentDictionary<(string, string), object> values = new();
+        public bool ContainsKey(string key, string sharedName = null) => values.ContainsKey((sharedName, key));
+        public void Remove(string key, string sharedName = null) => values.TryRemove((sharedName, key), out _);
+        public void Clear(string sharedName = null) { foreach (var key in values.Keys.Where(k => k.Item1 == sharedName)) values.TryRemove(key, out _); }
+        public void Set<T>(string key, T value, string sharedName = null) => values[(sharedName, key)] = value;
+        public T Get<T>(string key, T defaultValue, string sharedName = null) => values.TryGetValue((sharedName, key), out var value) ? (T)value : defaultValue;
+    }
+
+    /// <summary>The platform's secure storage, held in memory.</summary>
+    private sealed class MemorySecureStorage : ISecureStorage
+    {
+        private readonly ConcurrentDictionary<string, string> values = new();
+        public Task<string> GetAsync(string key) => Task.FromResult(values.TryGetValue(key, out var value) ? value : null);
+        public Task SetAsync(string key, string value) { values[key] = value; return Task.CompletedTask; }
+        public bool Remove(string key) => values.TryRemove(key, out _);
+        public void RemoveAll() => values.Clear();
     }
 }
