@@ -80,6 +80,31 @@ public class DataJobTests : IDisposable
     }
 
     [Fact]
+    public async Task EveryTableOfTheCompiledModelReadsOnANewDatabase()
+    {
+        var manager = await NewDatabaseAsync(folder);
+        var set = typeof(DbContext).GetMethods().Single(it => it.Name == nameof(DbContext.Set) && it.GetParameters().Length == 0);
+        var failures = new List<string>();
+        await using (var dc = await manager.NewDataContext())
+        {
+            foreach (var type in DataContextModel.Instance.GetEntityTypes().Where(it => !it.IsOwned() && it.BaseType == null && !it.HasSharedClrType))
+            {
+                try
+                {
+                    _ = ((IQueryable<object>)set.MakeGenericMethod(type.ClrType).Invoke(dc, null)!).Take(1).ToList();
+                }
+                catch (Exception e)
+                {
+                    failures.Add($"{type.ClrType.Name}: {(e.InnerException ?? e).Message.Split('\n')[0]}");
+                }
+            }
+        }
+
+        await manager.Close();
+        Assert.Empty(failures);
+    }
+
+    [Fact]
     public async Task UsersAndSrsQueryWithTheirSubscriptions()
     {
         var manager = await NewDatabaseAsync(folder);
