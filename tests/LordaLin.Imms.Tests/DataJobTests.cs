@@ -137,6 +137,34 @@ public class DataJobTests : IDisposable
     }
 
     [Fact]
+    public async Task ImportStoresDownloadedLocationsAssetsAndInvoicesWithTheirLinks()
+    {
+        var manager = await NewDatabaseAsync(folder);
+        var location = new Location_MDTO { Id = 20, Name = "Plant 1", Type = new LocationType_DTO { Id = 7, Name = "Building" }, Address = new Address_DTO { City = "Leeds" } };
+        var invoice = new Invoice_DTO { Id = 40, Number = "INV-40", Total = new Price_DTO { Amount = 12.5m } };
+        invoice.Items = [new InvoiceItem_DTO { Id = 41, Description = "Seal kit", Invoice = invoice }];
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var import = DataImport.NewDataModelImport(dc)
+                .AddRange([location, new Asset_DTO { Id = 30, Name = "Pump P-1", Location = location }, invoice])
+                .Build();
+            await import.RunImport(dc);
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var asset = await dc.Set<Asset>().Include(it => it.Location).SingleAsync();
+            Assert.Equal((30L, "Pump P-1", 20L, "Plant 1", "Leeds"), (asset.SyncId!.Value, asset.Name, asset.Location!.SyncId!.Value, asset.Location.Name, asset.Location.Address!.City));
+            var stored = await dc.Set<Invoice>().Include(it => it.Items).SingleAsync();
+            Assert.Equal((40L, "INV-40", 12.5m), (stored.SyncId!.Value, stored.Number, stored.Total!.Amount));
+            Assert.Equal("Seal kit", Assert.Single(stored.Items!).Description);
+        }
+
+        await manager.Close();
+    }
+
+    [Fact]
     public async Task ALaterDownloadWhoseIdsOmitACaseRemovesIt()
     {
         await using var server = StandIn.Build(["--Port=0"]);
