@@ -140,7 +140,7 @@ public class DataJobTests : IDisposable
     public async Task ImportStoresDownloadedLocationsAssetsAndInvoicesWithTheirLinks()
     {
         var manager = await NewDatabaseAsync(folder);
-        var location = new Location_MDTO { Id = 20, Name = "Plant 1", Type = new LocationType_DTO { Id = 7, Name = "Building" }, Address = new Address_DTO { City = "Leeds" } };
+        var location = new Location_MDTO { Id = 20, Name = "Plant 1", Type = new LocationType_DTO { Id = 7, Name = "Building" }, Address = new Address_DTO { City = "Leeds" }, MaterializedPath = new MaterializedPath_DTO { Path = "20" } };
         var invoice = new Invoice_DTO { Id = 40, Number = "INV-40", Total = new Price_DTO { Amount = 12.5m } };
         invoice.Items = [new InvoiceItem_DTO { Id = 41, Description = "Seal kit", Invoice = invoice }];
 
@@ -155,7 +155,7 @@ public class DataJobTests : IDisposable
         await using (var dc = await manager.NewDataContext())
         {
             var asset = await dc.Set<Asset>().Include(it => it.Location).SingleAsync();
-            Assert.Equal((30L, "Pump P-1", 20L, "Plant 1", "Leeds"), (asset.SyncId!.Value, asset.Name, asset.Location!.SyncId!.Value, asset.Location.Name, asset.Location.Address!.City));
+            Assert.Equal((30L, "Pump P-1", 20L, "Plant 1", "Leeds", "20"), (asset.SyncId!.Value, asset.Name, asset.Location!.SyncId!.Value, asset.Location.Name, asset.Location.Address!.City, asset.Location.MaterializedPath!.Path));
             var stored = await dc.Set<Invoice>().Include(it => it.Items).SingleAsync();
             Assert.Equal((40L, "INV-40", 12.5m), (stored.SyncId!.Value, stored.Number, stored.Total!.Amount));
             Assert.Equal("Seal kit", Assert.Single(stored.Items!).Description);

@@ -6,10 +6,10 @@ namespace LordaLin.Imms.Client
     /// <summary>
     /// Transfer object of ContactInfo.
     /// </summary>
-    public class ContactInfo_DTO : EntityWithId_DTO
+    public class ContactInfo_DTO : IClassCode
     {
         [JsonPropertyName("classCode")]
-        public override string ClassCode { get; set; } = "85d0ed8ff6bcbe3ada8c346388e82256";
+        public virtual string ClassCode { get; set; } = "85d0ed8ff6bcbe3ada8c346388e82256";
         [JsonPropertyName("email")]
         public string Email { get; set; }
         [JsonPropertyName("email2")]

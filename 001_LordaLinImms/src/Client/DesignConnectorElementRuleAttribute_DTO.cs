@@ -6,10 +6,10 @@ namespace LordaLin.Imms.Client
     /// <summary>
     /// Transfer object of DesignConnectorElementRuleAttribute.
     /// </summary>
-    public class DesignConnectorElementRuleAttribute_DTO : EntityWithId_DTO
+    public class DesignConnectorElementRuleAttribute_DTO : IClassCode
     {
         [JsonPropertyName("classCode")]
-        public override string ClassCode { get; set; } = "284c49430bf3ce4e0ba6cdba645ca21c";
+        public virtual string ClassCode { get; set; } = "284c49430bf3ce4e0ba6cdba645ca21c";
         [JsonPropertyName("name")]
         public string Name { get; set; }
         [JsonPropertyName("operand")]

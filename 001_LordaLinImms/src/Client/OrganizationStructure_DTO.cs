@@ -6,10 +6,10 @@ namespace LordaLin.Imms.Client
     /// <summary>
     /// Transfer object of OrganizationStructure.
     /// </summary>
-    public class OrganizationStructure_DTO : EntityWithId_DTO
+    public class OrganizationStructure_DTO : IClassCode
     {
         [JsonPropertyName("classCode")]
-        public override string ClassCode { get; set; } = "55fa922b003473c240f74c3743ecccd7";
+        public virtual string ClassCode { get; set; } = "55fa922b003473c240f74c3743ecccd7";
         [JsonPropertyName("company")]
         public string Company { get; set; }
         [JsonPropertyName("division")]
