@@ -108,6 +108,8 @@ public static class DownloadEndpoints
             return Wire.List(state, state.Query("DrawingAssembly", body.ContractIds, null, null,
                 dto => drawings.Count == 0 || EntityGraph.Get(dto, "Drawing") is EntityWithId_DTO d && drawings.Contains(d.Id)).Data);
         });
+        // The ACC model viewer links live in Autodesk's cloud, which this stand-in keeps no models of: no device has one.
+        secured.MapPost("Device/AccViewer", (ServerState state) => Wire.List(state, Array.Empty<DeviceAccDrawing_MDTO>()));
         secured.MapGet("SR/contractworkperformedIds", (HttpContext http, ServerState state) =>
         {
             long userId = Wire.User(http).Id;

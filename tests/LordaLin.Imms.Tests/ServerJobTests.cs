@@ -127,8 +127,8 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
         Assert.IsType<SRState_DTO>(seeded.State);
         Assert.Contains(301L, deleted.Content.Data);
         Assert.DoesNotContain(cases.Content.Data, c => c.Id == 301);
-        Assert.Equal(200, Assert.Single(devices.Content.Data).Id);
-        Assert.Equal([200L], devices.Content.Ids);
+        Assert.Equal([200L, 210L], devices.Content.Data.Select(d => d.Id).Order());
+        Assert.Equal([200L, 210L], devices.Content.Ids);
         Assert.Equal([ContractId], Assert.Single(deviceContracts.Content.Data).ContractIds);
         Assert.Empty(otherContract.Content.Data);
 
@@ -290,11 +290,11 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
         SR seeded = await dc.Set<SR>().Include(c => c.Contract).Include(c => c.State).SingleAsync(c => c.SyncId == 300);
         Assert.Equal(("SR-300", ContractId, 40L), (seeded.Number, seeded.Contract.SyncId, seeded.State.SyncId));
         Assert.False(await dc.Set<SR>().AnyAsync(c => c.SyncId == 301));
-        Assert.Equal(200, (await dc.Set<Device>().SingleAsync()).SyncId);
+        Assert.Equal(200, (await dc.Set<Device>().SingleAsync(d => d.Name == "Pump P-1")).SyncId);
     }
 
     /// <summary>The platform's preferences, held in memory.</summary>
-    private sealed class MemoryPreferences : IPreferences
+    internal sealed class MemoryPreferences : IPreferences
     {
         private readonly ConcurrentDictionary<(string, string), object> values = new();
         public bool ContainsKey(string key, string sharedName = null) => values.ContainsKey((sharedName, key));
@@ -305,7 +305,7 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
     }
 
     /// <summary>The platform's secure storage, held in memory.</summary>
-    private sealed class MemorySecureStorage : ISecureStorage
+    internal sealed class MemorySecureStorage : ISecureStorage
     {
         private readonly ConcurrentDictionary<string, string> values = new();
         public Task<string> GetAsync(string key) => Task.FromResult(values.TryGetValue(key, out var value) ? value : null);

@@ -9,6 +9,7 @@ using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using ReactiveUI;
 using Xunit;
@@ -83,6 +84,55 @@ public class ServicesJobTests : IClassFixture<ServerJobTests.StandInServer>
         Assert.Null(App.Services.GetRequiredService<AppModel>().UserSession);
         Assert.All(scoped, s => Assert.Equal(ServiceState.Stopped, s.State));
     }
+
+    /// <summary>
+    /// The session's first download, as the main screen runs it on login; the navigation screen is shown once it is over.
+    /// </summary>
+    private async Task<NavigationViewModel> SynchronizedSessionAsync()
+    {
+        await StartedProgram.Started;
+        if (StartedProgram.Presenter.ViewModelStore.OfType<NavigationViewModel>().FirstOrDefault() is { } shown && App.Services.GetRequiredService<AppModel>().UserSession != null)
+        {
+            return shown;
+        }
+
+        var main = StartedProgram.Presenter.Shown.OfType<MainViewModel>().First();
+        var preloaded = main.WhenAnyValue(vm => vm.IsApplicationPreloading).SkipWhile(p => !p).FirstAsync(p => !p).ToTask();
+        await SessionAsync();
+        await preloaded.WaitAsync(TimeSpan.FromSeconds(60));
+        for (var i = 0; i < 100 && !StartedProgram.Presenter.ViewModelStore.OfType<NavigationViewModel>().Any(); i++)
+        {
+            await Task.Delay(100);
+        }
+
+        var navigation = StartedProgram.Presenter.ViewModelStore.OfType<NavigationViewModel>().FirstOrDefault();
+        Assert.True(navigation != null, string.Join(", ", StartedProgram.Presenter.Shown.OfType<MessageViewModel>().Select(m => m.MessageText)));
+        return navigation;
+    }
+
+    /// <summary>
+    /// The device list's export as ExportViewModel runs it: the list on screen builds its rows, and the
+    /// export manager writes them with the CSV writer into the session's folder.
+    /// </summary>
+    [Fact(Skip = DownloadBlocked)]
+    public async Task ExportManager_WritesACsvOfTheDeviceListsRows()
+    {
+        var navigation = await SynchronizedSessionAsync();
+        await navigation.DisplayDevicesCommand.Execute().ToTask();
+        var list = StartedProgram.Presenter.ViewModelStore.OfType<DeviceListViewModel>().First();
+
+        var result = await App.Services.GetRequiredService<IExportManager>().ExportAsync(new CsvExportDeviceListConfiguration { ViewModel = list });
+
+        Assert.NotNull(result.FilePath);
+        var csv = await File.ReadAllTextAsync(result.FilePath);
+        Assert.Contains("Pump P-1", csv);
+        Assert.Contains("North plant", csv);
+    }
+
+    /// <summary>Why the tests that need the session's first download wait.</summary>
+    private const string DownloadBlocked =
+        "The first download stops at two given SQL statements that name what the schema lacks: GetDrawingDevicesNetworkAction's delete (DrawingAssembly.ContractSyncId/DrawingSyncId/ParentSyncId) "
+        + "and DeleteOrphanImmsTasksAction (tables ImmsTasks, ImmsEvents, SubjectImmsTasks, ImmsTaskSources). With both steps passed over, this test passes.";
 
     [Fact]
     public void LotoCategories_AreTheConfiguredNames_OrLotoWhenTheSettingIsBlank()

@@ -133,9 +133,10 @@ internal static class StartedProgram
     }
 
     /// <summary>
-    /// A fresh install's platform: files under a temporary folder, the main thread is the caller's, and
-    /// every other essential (device info, version tracking, preferences, secure storage, connectivity, ...)
-    /// holds nothing yet, so it answers each call with the caller's default or an empty value.
+    /// A fresh install's platform: files under a temporary folder, the main thread is the caller's, preferences
+    /// and secure storage in memory (a session keeps what it stores, such as its first download being done),
+    /// and every other essential (device info, version tracking, ...) holds nothing yet, so it answers each
+    /// call with the caller's default or an empty value.
     /// </summary>
     private sealed class PlatformEssentials : IMauiEssentialsProvider
     {
@@ -146,10 +147,11 @@ internal static class StartedProgram
             bindings[typeof(IFileSystem)] = new TempFileSystem(root);
             bindings[typeof(IMainThread)] = new CallerMainThread();
             bindings[typeof(Microsoft.Maui.Networking.IConnectivity)] = new OnlineConnectivity();
+            bindings[typeof(IPreferences)] = new ServerJobTests.MemoryPreferences();
+            bindings[typeof(ISecureStorage)] = new ServerJobTests.MemorySecureStorage();
             foreach (var type in new[]
             {
                 typeof(Microsoft.Maui.ApplicationModel.IVersionTracking), typeof(Microsoft.Maui.Devices.IDeviceInfo),
-                typeof(IPreferences), typeof(ISecureStorage),
                 typeof(Microsoft.Maui.ApplicationModel.Communication.IEmail), typeof(IFilePicker),
                 typeof(IPermissions), typeof(Microsoft.Maui.Devices.Sensors.IGeolocation),
             })

@@ -79,7 +79,8 @@ public class CsvExportWriter : BaseExportWriter
 
     protected virtual Task WriteRecordsAsync(IWriter writer, ICollection<BaseExportableItemModel> items, CancellationToken ct)
     {
-        return writer.WriteRecordsAsync(items, ct);
+        // Written as untyped records, so each row takes its own type's registered class map.
+        return writer.WriteRecordsAsync((System.Collections.IEnumerable)items, ct);
     }
 
     protected override string GenerateFileName(BaseExportModel exportModel)

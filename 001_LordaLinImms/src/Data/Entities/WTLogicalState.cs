@@ -13,7 +13,7 @@ public class WTLogicalState : LogicalState<WTState>,
     /// These are the enum member attribute strings of canceled and closed. The set is immutable, so
     /// callers cannot change it through the ISet interface.
     /// </summary>
-    public static readonly ISet<string> ClosedWtLogicalStateTypes =
+    public static readonly ImmutableHashSet<string> ClosedWtLogicalStateTypes =
         ImmutableHashSet.Create<string>(
           [ WTLogicalStateType.WtCanceled.GetEnumMemberAttributeValue(),
             WTLogicalStateType.WtClosed.GetEnumMemberAttributeValue() ]
