@@ -114,7 +114,7 @@ public class ServicesJobTests : IClassFixture<ServerJobTests.StandInServer>
     /// The device list's export as ExportViewModel runs it: the list on screen builds its rows, and the
     /// export manager writes them with the CSV writer into the session's folder.
     /// </summary>
-    [Fact(Skip = DownloadBlocked)]
+    [Fact]
     public async Task ExportManager_WritesACsvOfTheDeviceListsRows()
     {
         var navigation = await SynchronizedSessionAsync();
@@ -128,11 +128,6 @@ public class ServicesJobTests : IClassFixture<ServerJobTests.StandInServer>
         Assert.Contains("Pump P-1", csv);
         Assert.Contains("North plant", csv);
     }
-
-    /// <summary>Why the tests that need the session's first download wait.</summary>
-    private const string DownloadBlocked =
-        "The first download stops at two given SQL statements that name what the schema lacks: GetDrawingDevicesNetworkAction's delete (DrawingAssembly.ContractSyncId/DrawingSyncId/ParentSyncId) "
-        + "and DeleteOrphanImmsTasksAction (tables ImmsTasks, ImmsEvents, SubjectImmsTasks, ImmsTaskSources). With both steps passed over, this test passes.";
 
     [Fact]
     public void LotoCategories_AreTheConfiguredNames_OrLotoWhenTheSettingIsBlank()

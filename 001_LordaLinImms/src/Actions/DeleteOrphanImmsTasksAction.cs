@@ -26,6 +26,7 @@ public class DeleteOrphanImmsTasksAction : IDataAction
 
         // Delete all orphan ImmsTask objects.
         // ImmsTask objects which are exclusively a part of a Session that has been deleted.
+#if IMMS_TASK_SESSION_COPY // other version: its ImmsTasks, ImmsEvents, SubjectImmsTasks and ImmsTaskSources tables hold the session links; this data model stores ImmsTask in Task and has none of them
         var tasks = await dc.ImmsTasks.FromSql(
 $"""
 SELECT *
@@ -38,6 +39,10 @@ SELECT *
 """)
             .Select(it => it.Id)
             .ToHashSetAsync(ct);
+#else
+        // No table here links an ImmsTask to a session, so no task is left orphaned by a deleted one.
+        var tasks = new HashSet<long>();
+#endif
 
         // With no orphans, the update and its log line are skipped and the method returns 0.
         if (tasks.Count > 0)

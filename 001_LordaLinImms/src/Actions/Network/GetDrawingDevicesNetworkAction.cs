@@ -162,6 +162,7 @@ public class GetDrawingDevicesNetworkAction : AbstractTwoStepNetworkAction
     static async Task<int> RemoveDrawingAssembliesForChunkAsync(Data.DataContext dc,
         ISet<long>? contractSyncIdChunk, ISet<long>? drawingSyncIdChunk, CancellationToken ct)
     {
+#if DRAWING_ASSEMBLY_TREE_COPY // other version: its DrawingAssembly rows carry ContractSyncId, DrawingSyncId and ParentSyncId; here a row is a device placed on a drawing
         // Each chunk's base rows are selected by contract and/or drawing, then the recursion pulls
         // in every row whose ParentSyncId points at an already selected Id, so children are
         // deleted with their parents. A filter flag of 0 makes its IN clause always true, so it is
@@ -200,6 +201,17 @@ public class GetDrawingDevicesNetworkAction : AbstractTwoStepNetworkAction
                     "@drawingSyncIds",
                     drawingSyncIdChunk is { Count: > 0 } ? drawingSyncIdChunk : ImmutableArray<long>.Empty));
             });
+#else
+        // A row belongs to a contract through its device's contracts and to a drawing through its
+        // drawing; an empty or missing chunk is no filter.
+        var contractIds = contractSyncIdChunk is { Count: > 0 } ? contractSyncIdChunk.ToList() : null;
+        var drawingIds = drawingSyncIdChunk is { Count: > 0 } ? drawingSyncIdChunk.ToList() : null;
+        var ids = await dc.Set<Data.Entities.DrawingAssembly>()
+            .Where(it => contractIds == null || it.Device.Contracts.Any(c => contractIds.Contains(c.Contract.SyncId ?? 0)))
+            .Where(it => drawingIds == null || drawingIds.Contains(it.Drawing.SyncId ?? 0))
+            .Select(it => it.Id)
+            .ToListAsync(ct);
+#endif
 
         // No matching rows means there is nothing to delete.
         if (ids.Count == 0)
