@@ -3,6 +3,7 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
+using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
@@ -127,6 +128,35 @@ public class ServicesJobTests : IClassFixture<ServerJobTests.StandInServer>
         var csv = await File.ReadAllTextAsync(result.FilePath);
         Assert.Contains("Pump P-1", csv);
         Assert.Contains("North plant", csv);
+    }
+
+    /// <summary>
+    /// "Synchronize now": the download brings what another client changed on the server since the session's
+    /// first download, then the pending uploads run.
+    /// </summary>
+    [Fact]
+    public async Task SynchronizeNow_DownloadsWhatChangedOnTheServer_ThenRunsTheUploads()
+    {
+        await SynchronizedSessionAsync();
+        var other = new ImmsClientFactory().NewImmsClient(server.Address);
+        using (var login = await other.Authentication.Login(new LoginParameters { Username = "tech", Password = "tech-pass", Provider = "Internal" }))
+        {
+            Assert.True(login.Content.Success);
+        }
+
+        var name = "Opened elsewhere " + Guid.NewGuid();
+        using (await other.SR.Create(new SRCreate
+        {
+            ActionId = Guid.NewGuid().ToString(),
+            Entity = new SR_MDTO { Uuid = Guid.NewGuid().ToString(), Name = name, Contract = new Contract_DTO { Id = 100, ReferenceOnly = true } },
+        }))
+        {
+        }
+
+        var result = await App.Services.GetRequiredService<IDataSynchronizationProvider>().SynchronizeDataAsync();
+
+        Assert.True(result.Succeeded, string.Join(", ", StartedProgram.Presenter.Shown.OfType<MessageViewModel>().Select(m => m.MessageText)));
+        Assert.True(await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<SR>().AnyAsync(it => it.Name == name, ct)));
     }
 
     [Fact]
