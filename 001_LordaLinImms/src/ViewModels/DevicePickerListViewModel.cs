@@ -207,6 +207,7 @@ public class DevicePickerListViewModel : PageableItemHierarchicalPickerListViewM
             return null;
         }
 
+#if DEVICE_PATH_SQL_COPY // other version: its table Devices has a Path column and its LIKE takes brackets; here the table is Device, the path MaterializedPath_Path, and SQLite's LIKE has no brackets
         // The raw SQL narrows rows to the parent's path subtree before the LINQ filters apply;
         // brackets around the underscore make it a literal separator in the LIKE pattern rather
         // than a single-character wildcard.
@@ -215,6 +216,12 @@ public class DevicePickerListViewModel : PageableItemHierarchicalPickerListViewM
 SELECT *
   FROM Devices
  WHERE Path LIKE {EscapeLikePattern(deviceParentPath)} || '[_]%'")
+#else
+        // The rows are narrowed to the parent's path subtree before the other filters apply, as the
+        // other pickers do.
+        return dc.Set<Device>()
+            .Where(device => device.MaterializedPath != null && device.MaterializedPath.Path.StartsWith(deviceParentPath))
+#endif
             .Where(device =>
                 // Is the child of the device parent.
                 device.ParentId == parentId
@@ -242,6 +249,7 @@ SELECT *
             .FirstOrDefaultAsync(ct);
     }
 
+#if DEVICE_PATH_SQL_COPY
     /// <summary>
     /// Brackets make each LIKE wildcard in the path literal, as the '[_]' separator after it.
     /// </summary>
@@ -252,6 +260,7 @@ SELECT *
             .Replace("%", "[%]")
             .Replace("_", "[_]");
     }
+#endif
 
     private async Task<IdTree> GetIdTreeAsync(DbContext dc, long? parentId, CancellationToken ct)
     {
