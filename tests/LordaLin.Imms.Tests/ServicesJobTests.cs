@@ -71,15 +71,22 @@ public class ServicesJobTests : IClassFixture<ServerJobTests.StandInServer>
             service.StateChanged += (_, e) => started[service] = started.GetValueOrDefault(service) || e.State == ServiceState.Running;
         }
 
-        // The session's first download runs with the commands off, so a logout comes after it.
+        // The session's first download runs with the commands off, so a logout comes after it
+        // and once the screens it opens are shown.
         var main = StartedProgram.Presenter.Shown.OfType<MainViewModel>().First();
         var preloaded = main.WhenAnyValue(vm => vm.IsApplicationPreloading).SkipWhile(p => !p).FirstAsync(p => !p).ToTask();
+        var navigationsShown = StartedProgram.Presenter.Shown.OfType<NavigationViewModel>().Count();
 
         var session = await SessionAsync();
         Assert.Contains(scoped, s => s is IServerUpdateQueueService);
         Assert.All(scoped, s => Assert.True(started.GetValueOrDefault(s), s.GetType().Name));
 
         await preloaded.WaitAsync(TimeSpan.FromSeconds(60));
+        for (var i = 0; i < 100 && StartedProgram.Presenter.Shown.OfType<NavigationViewModel>().Count() == navigationsShown; i++)
+        {
+            await Task.Delay(100);
+        }
+
         await App.Services.GetRequiredService<AppModel>().EndUserSessionAsync(session);
 
         Assert.Null(App.Services.GetRequiredService<AppModel>().UserSession);
