@@ -68,12 +68,37 @@ public static class StandIn
         new(app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses
                .First(a => a.StartsWith(scheme, StringComparison.OrdinalIgnoreCase)).TrimEnd('/') + "/");
 
-    /// <summary>A self-signed certificate for the host, made at start.</summary>
+    /// <summary>The file the HTTPS certificate was written to at start (PEM), for the machine that should trust it.</summary>
+    public static string CertificateFile(WebApplication app) =>
+        Path.Combine(Path.GetTempPath(), "imms-standin", app.Services.GetRequiredService<X509Certificate2>().Thumbprint + ".crt");
+
+    /// <summary>
+    /// A self-signed certificate made at start, naming the host, this machine and localhost as its
+    /// alternative names (and the host's address when it is one), written to <see cref="CertificateFile"/>.
+    /// </summary>
     private static X509Certificate2 NewCertificate(string host)
     {
         using var key = RSA.Create(2048);
         var request = new CertificateRequest($"CN={host}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var names = new SubjectAlternativeNameBuilder();
+        foreach (string name in new[] { host, "localhost", System.Net.Dns.GetHostName() }.Distinct())
+        {
+            if (System.Net.IPAddress.TryParse(name, out var address))
+                names.AddIpAddress(address);
+            else
+                names.AddDnsName(name);
+        }
+        names.AddIpAddress(System.Net.IPAddress.Loopback);
+        request.CertificateExtensions.Add(names.Build());
+        request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension([new Oid("1.3.6.1.5.5.7.3.1")], false));
+        // Key identifiers, so that a chain check finds this certificate, not another stand-in's of the same name.
+        var keyId = new X509SubjectKeyIdentifierExtension(request.PublicKey, false);
+        request.CertificateExtensions.Add(keyId);
+        request.CertificateExtensions.Add(X509AuthorityKeyIdentifierExtension.CreateFromSubjectKeyIdentifier(keyId));
         using var made = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddDays(7));
+        string file = Path.Combine(Path.GetTempPath(), "imms-standin", made.Thumbprint + ".crt");
+        Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+        File.WriteAllText(file, made.ExportCertificatePem());
         return X509CertificateLoader.LoadPkcs12(made.Export(X509ContentType.Pfx), null);
     }
 }

@@ -23,100 +23,25 @@ namespace LordaLin.Imms.Tests;
 /// program, with a session opened against the stand-in server.
 /// </summary>
 [Collection("Program")]
-public class ServicesJobTests : IClassFixture<ServerJobTests.StandInServer>
+public class ServicesJobTests
 {
-    private readonly ServerJobTests.StandInServer server;
-
-    public ServicesJobTests(ServerJobTests.StandInServer server) => this.server = server;
-
-    /// <summary>
-    /// Opens a session as the login screen does once the server accepts the user: the authentication
-    /// service's login, then the session manager's start with the session data and the returned user.
-    /// </summary>
-    private async Task<UserSession> SessionAsync()
-    {
-        await StartedProgram.Started;
-        var appModel = App.Services.GetRequiredService<AppModel>();
-        if (appModel.UserSession is { } open)
-        {
-            return open;
-        }
-
-        var result = await App.Services.GetRequiredService<IAuthenticationService>().Login(
-            server.Address, new LoginParameters { Username = "tech", Password = "tech-pass", Provider = "Internal" });
-        Assert.True(result.Success);
-        var user = result.Entity;
-        await App.Services.GetRequiredService<IUserSessionManager>().InitializeSessionAsync(
-            new UserSessionData
-            {
-                UserId = user.Id,
-                Name = user.Name + "@" + server.Address.Host,
-                UserName = user.Name,
-                AuthenticationProviderId = user.AuthenticationProvider.Id,
-                AuthScheme = AuthScheme.Default,
-                Uri = server.Address,
-            },
-            user);
-        return Assert.IsType<UserSession>(appModel.UserSession);
-    }
-
     [Fact]
     public async Task SessionScopedServices_StartWithTheSession_AndStopWhenItEnds()
     {
-        await StartedProgram.Started;
+        var navigation = await StartedProgram.LoggedInAsync();
         var scoped = App.Services.GetServices<ISessionScopedService>().ToList();
-        var started = new ConcurrentDictionary<ISessionScopedService, bool>();
-        foreach (var service in scoped)
-        {
-            service.StateChanged += (_, e) => started[service] = started.GetValueOrDefault(service) || e.State == ServiceState.Running;
-        }
-
-        // The session's first download runs with the commands off, so a logout comes after it
-        // and once the screens it opens are shown.
-        var main = StartedProgram.Presenter.Shown.OfType<MainViewModel>().First();
-        var preloaded = main.WhenAnyValue(vm => vm.IsApplicationPreloading).SkipWhile(p => !p).FirstAsync(p => !p).ToTask();
-        var navigationsShown = StartedProgram.Presenter.Shown.OfType<NavigationViewModel>().Count();
-
-        var session = await SessionAsync();
         Assert.Contains(scoped, s => s is IServerUpdateQueueService);
-        Assert.All(scoped, s => Assert.True(started.GetValueOrDefault(s), s.GetType().Name));
+        Assert.All(scoped, s => Assert.True(s.State == ServiceState.Running, s.GetType().Name));
 
-        await preloaded.WaitAsync(TimeSpan.FromSeconds(60));
-        for (var i = 0; i < 100 && StartedProgram.Presenter.Shown.OfType<NavigationViewModel>().Count() == navigationsShown; i++)
-        {
-            await Task.Delay(100);
-        }
+        var appModel = App.Services.GetRequiredService<AppModel>();
+        await appModel.EndUserSessionAsync(appModel.UserSession);
 
-        await App.Services.GetRequiredService<AppModel>().EndUserSessionAsync(session);
-
-        Assert.Null(App.Services.GetRequiredService<AppModel>().UserSession);
+        Assert.Null(appModel.UserSession);
         Assert.All(scoped, s => Assert.Equal(ServiceState.Stopped, s.State));
     }
 
-    /// <summary>
-    /// The session's first download, as the main screen runs it on login; the navigation screen is shown once it is over.
-    /// </summary>
-    private async Task<NavigationViewModel> SynchronizedSessionAsync()
-    {
-        await StartedProgram.Started;
-        if (StartedProgram.Presenter.ViewModelStore.OfType<NavigationViewModel>().FirstOrDefault() is { } shown && App.Services.GetRequiredService<AppModel>().UserSession != null)
-        {
-            return shown;
-        }
-
-        var main = StartedProgram.Presenter.Shown.OfType<MainViewModel>().First();
-        var preloaded = main.WhenAnyValue(vm => vm.IsApplicationPreloading).SkipWhile(p => !p).FirstAsync(p => !p).ToTask();
-        await SessionAsync();
-        await preloaded.WaitAsync(TimeSpan.FromSeconds(60));
-        for (var i = 0; i < 100 && !StartedProgram.Presenter.ViewModelStore.OfType<NavigationViewModel>().Any(); i++)
-        {
-            await Task.Delay(100);
-        }
-
-        var navigation = StartedProgram.Presenter.ViewModelStore.OfType<NavigationViewModel>().FirstOrDefault();
-        Assert.True(navigation != null, string.Join(", ", StartedProgram.Presenter.Shown.OfType<MessageViewModel>().Select(m => m.MessageText)));
-        return navigation;
-    }
+    /// <summary>The session's first download, as the main screen runs it on login; the navigation screen is shown once it is over.</summary>
+    private static Task<NavigationViewModel> SynchronizedSessionAsync() => StartedProgram.LoggedInAsync();
 
     /// <summary>
     /// The device list's export as ExportViewModel runs it: the list on screen builds its rows, and the
@@ -145,7 +70,7 @@ public class ServicesJobTests : IClassFixture<ServerJobTests.StandInServer>
     public async Task SynchronizeNow_DownloadsWhatChangedOnTheServer_ThenRunsTheUploads()
     {
         await SynchronizedSessionAsync();
-        var other = new ImmsClientFactory().NewImmsClient(server.Address);
+        var other = new ImmsClientFactory().NewImmsClient(ImmsServer.StandIn.HttpsAddress(await StartedProgram.Server));
         using (var login = await other.Authentication.Login(new LoginParameters { Username = "tech", Password = "tech-pass", Provider = "Internal" }))
         {
             Assert.True(login.Content.Success);

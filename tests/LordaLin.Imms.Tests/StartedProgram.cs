@@ -1,13 +1,20 @@
 using System.Collections.Concurrent;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using ImmsServer;
 using Duende.IdentityModel.OidcClient.Browser;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Views;
+using LordaLin.Imms.Models;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Maui.Storage;
+using ReactiveUI;
 using Xunit;
 using IMainThread = LordaLin.Imms.Utilities.IMainThread;
 
@@ -28,6 +35,91 @@ internal static class StartedProgram
     public static Task Started => Start.Value;
 
     public static RecordingViewPresenter Presenter => App.Services.GetRequiredService<RecordingViewPresenter>();
+
+    private static readonly Lazy<Task<WebApplication>> ServerStart = new(StartServerAsync);
+
+    /// <summary>The stand-in server the started program logs in to, started once for the run.</summary>
+    public static Task<WebApplication> Server => ServerStart.Value;
+
+    /// <summary>The stand-in's state: what reached the server.</summary>
+    public static async Task<ServerState> ServerStateAsync() => (await Server).Services.GetRequiredService<ServerState>();
+
+    /// <summary>
+    /// Starts the stand-in as the README does and trusts the certificate it wrote, as the README's steps do for
+    /// this user (the user's root store, which .NET's chain checks read on this machine too); the trust is
+    /// taken back when the run ends.
+    /// </summary>
+    private static async Task<WebApplication> StartServerAsync()
+    {
+        var app = StandIn.Build(["--Port=0"]);
+        await app.StartAsync();
+        var certificate = X509CertificateLoader.LoadCertificateFromFile(StandIn.CertificateFile(app));
+        using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+        {
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(certificate);
+        }
+
+        AppDomain.CurrentDomain.ProcessExit += (_, _) =>
+        {
+            using var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Remove(certificate);
+        };
+        return app;
+    }
+
+    /// <summary>
+    /// The session opened where the user opens it: on the login screen, the stand-in's printed HTTPS address, its
+    /// Internal provider, the user's name and password, then LoginUser. Returns the navigation screen once the
+    /// session's first download is over. An open session of another user is logged out first.
+    /// </summary>
+    public static async Task<NavigationViewModel> LoggedInAsync(string userName = "tech", string password = "tech-pass")
+    {
+        await Started;
+        var appModel = App.Services.GetRequiredService<AppModel>();
+        var main = Presenter.Shown.OfType<MainViewModel>().Last();
+        if (appModel.UserSession is { } open)
+        {
+            if (open.UserName == userName && !main.IsApplicationPreloading &&
+                Presenter.ViewModelStore.OfType<NavigationViewModel>().FirstOrDefault() is { } shown)
+            {
+                return shown;
+            }
+
+            await appModel.EndUserSessionAsync(open);
+        }
+
+        var address = StandIn.HttpsAddress(await Server);
+        var login = await UntilAsync(() => Presenter.ViewModelStore.OfType<LoginViewModel>().FirstOrDefault());
+        login.ServerUri = address.ToString();
+        var provider = await UntilAsync(() => login.AuthenticationProviders.Items.FirstOrDefault(p => p.Name == "Internal"));
+        login.SetSelectedAuthenticationProvider(provider);
+        login.Username = userName;
+        login.Password = password;
+        var preloaded = main.WhenAnyValue(vm => vm.IsApplicationPreloading).SkipWhile(p => !p).FirstAsync(p => !p).ToTask();
+        await login.LoginUser.Execute().ToTask();
+
+        // The session's download runs on login (the first one, or the one a new login of a known session runs),
+        // then the navigation screen is shown.
+        await preloaded.WaitAsync(TimeSpan.FromSeconds(120));
+        var navigation = await UntilAsync(() => Presenter.ViewModelStore.OfType<NavigationViewModel>().FirstOrDefault());
+        Assert.True(navigation != null, login.ErrorMessage + " | " + string.Join(", ", Presenter.Shown.OfType<MessageViewModel>().Select(m => m.MessageText)));
+        return navigation;
+    }
+
+    /// <summary>What <paramref name="find"/> finds once it finds it, polled until the time is up (then null).</summary>
+    public static async Task<T> UntilAsync<T>(Func<T> find, int seconds = 30) where T : class
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(seconds);
+        T found;
+        while ((found = find()) == null && DateTime.UtcNow < deadline)
+        {
+            await Task.Delay(50);
+        }
+
+        return found;
+    }
 
     private static async Task StartAsync()
     {
@@ -84,15 +176,46 @@ internal static class StartedProgram
 
         protected override Task<bool> OnViewRequest(ViewRequest request, Type viewType, CancellationToken ct)
         {
+            // MainViewModel's view is the main window (WindowId "MainWindow"): shown again, WPF's presenter gives the open
+            // window the new view model and releases the one it had, and the window disposes the view in its MainView
+            // (the navigation screen), whose view model goes through its closing lifecycle and is released.
+            if (request.ViewModel is MainViewModel && shown.OfType<MainViewModel>().LastOrDefault(ViewModelStore.Contains) is IViewModel replaced)
+            {
+                replaced.Release();
+                foreach (var navigation in ViewModelStore.OfType<NavigationViewModel>().ToList())
+                {
+                    Destroy(navigation);
+                }
+            }
+
             shown.Add(request.ViewModel);
             var viewModel = (ViewModel)request.ViewModel;
+            // A WPF view's lifecycle on load, and ReactiveUI's activation of its view model.
             viewModel.OnViewState(ViewState.Created);
             viewModel.OnViewState(ViewState.Appearing);
             viewModel.OnViewState(ViewState.Appeared);
+            ((ReactiveUI.IActivatableViewModel)viewModel).Activator.Activate();
             return Task.FromResult(true);
         }
 
-        protected override Task<bool> OnCloseViewRequest(IViewModel viewModel, Type viewType, CancellationToken ct) => Task.FromResult(true);
+        /// <summary>As WpfViewPresenter closes a view: the view's closing lifecycle, then the view model's release.</summary>
+        protected override Task<bool> OnCloseViewRequest(IViewModel viewModel, Type viewType, CancellationToken ct)
+        {
+            Destroy(viewModel);
+            return Task.FromResult(true);
+        }
+
+        private static void Destroy(IViewModel viewModel)
+        {
+            if (viewModel.Metadata.ViewState is not (ViewState.Disappeared or ViewState.Destroyed))
+            {
+                viewModel.OnViewState(ViewState.Disappearing);
+                viewModel.OnViewState(ViewState.Disappeared);
+            }
+
+            viewModel.OnViewState(ViewState.Destroyed);
+            viewModel.Release();
+        }
     }
 
     private sealed class PlatformOAuthProvider(IOAuthSecureStorage storage, Func<IBrowser> browserProvider)
@@ -149,6 +272,13 @@ internal static class StartedProgram
             bindings[typeof(Microsoft.Maui.Networking.IConnectivity)] = new OnlineConnectivity();
             bindings[typeof(IPreferences)] = new ServerJobTests.MemoryPreferences();
             bindings[typeof(ISecureStorage)] = new ServerJobTests.MemorySecureStorage();
+            // What Win32EssentialsProvider binds besides, as this machine can answer: a clipboard in memory, the test
+            // program's own info, and a map, share sheet and browser that take each request (Asked) and open nothing.
+            bindings[typeof(Microsoft.Maui.ApplicationModel.DataTransfer.IClipboard)] = new MemoryClipboard();
+            bindings[typeof(Microsoft.Maui.ApplicationModel.IAppInfo)] = new TestAppInfo();
+            bindings[typeof(Microsoft.Maui.ApplicationModel.IMap)] = Asked.Create<Microsoft.Maui.ApplicationModel.IMap>();
+            bindings[typeof(Microsoft.Maui.ApplicationModel.DataTransfer.IShare)] = Asked.Create<Microsoft.Maui.ApplicationModel.DataTransfer.IShare>();
+            bindings[typeof(Microsoft.Maui.ApplicationModel.IBrowser)] = Asked.Create<Microsoft.Maui.ApplicationModel.IBrowser>();
             foreach (var type in new[]
             {
                 typeof(Microsoft.Maui.ApplicationModel.IVersionTracking), typeof(Microsoft.Maui.Devices.IDeviceInfo),
@@ -165,6 +295,48 @@ internal static class StartedProgram
         public T Get<T>() => (T)bindings.GetOrAdd(typeof(T), EmptyEssential.Create);
     }
 
+    private sealed class MemoryClipboard : Microsoft.Maui.ApplicationModel.DataTransfer.IClipboard
+    {
+        private string text;
+        public bool HasText => !string.IsNullOrEmpty(text);
+        public event EventHandler<EventArgs> ClipboardContentChanged;
+        public Task SetTextAsync(string value)
+        {
+            text = value;
+            ClipboardContentChanged?.Invoke(this, EventArgs.Empty);
+            return Task.CompletedTask;
+        }
+
+        public Task<string> GetTextAsync() => Task.FromResult(text);
+    }
+
+    private sealed class TestAppInfo : Microsoft.Maui.ApplicationModel.IAppInfo
+    {
+        public string PackageName => "LordaLin.ZenviVan";
+        public string Name => "ZenviVan";
+        public string VersionString => Version.ToString();
+        public Version Version => typeof(App).Assembly.GetName().Version;
+        public string BuildString => VersionString;
+        public void ShowSettingsUI() { }
+        public Microsoft.Maui.ApplicationModel.AppTheme RequestedTheme => Microsoft.Maui.ApplicationModel.AppTheme.Light;
+        public Microsoft.Maui.ApplicationModel.AppPackagingModel PackagingModel => Microsoft.Maui.ApplicationModel.AppPackagingModel.Unpackaged;
+        public Microsoft.Maui.ApplicationModel.LayoutDirection RequestedLayoutDirection => Microsoft.Maui.ApplicationModel.LayoutDirection.LeftToRight;
+    }
+
+    /// <summary>A platform service that keeps what it was asked (the method and its arguments) and answers as done (true, or empty).</summary>
+    public class Asked : DispatchProxy
+    {
+        public static readonly ConcurrentQueue<(string Method, object[] Args)> Requests = new();
+
+        public static T Create<T>() => DispatchProxy.Create<T, Asked>();
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            Requests.Enqueue((targetMethod.Name, args));
+            return targetMethod.ReturnType == typeof(Task<bool>) ? Task.FromResult(true) : EmptyEssential.Answer(targetMethod, args);
+        }
+    }
+
     /// <summary>An essential with nothing stored: a Get with a default gives that default, tasks complete with empty results.</summary>
     public class EmptyEssential : DispatchProxy
     {
@@ -172,7 +344,9 @@ internal static class StartedProgram
             typeof(DispatchProxy).GetMethod(nameof(DispatchProxy.Create), 2, Type.EmptyTypes)!
                 .MakeGenericMethod(type, typeof(EmptyEssential)).Invoke(null, null);
 
-        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        protected override object Invoke(MethodInfo targetMethod, object[] args) => Answer(targetMethod, args);
+
+        internal static object Answer(MethodInfo targetMethod, object[] args)
         {
             var returnType = targetMethod.ReturnType;
             var defaultValue = Array.FindIndex(targetMethod.GetParameters(), p => p.Name == "defaultValue");

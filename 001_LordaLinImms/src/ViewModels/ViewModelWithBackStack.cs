@@ -71,7 +71,7 @@ public class ViewModelBackStackEntry
 }
 
 public abstract partial class ViewModelWithBackStack<TParameter>
-    : ViewModel, IViewModelWithBackStack, IViewModelWithParameter<TParameter>
+    : ViewModel, IViewModelWithBackStack, IViewModelWithParameter<TParameter>, IViewModelWithRequest
     where TParameter : IHasViewModelBackStack
 {
     protected IViewModelNavigator Navigator { get; }
