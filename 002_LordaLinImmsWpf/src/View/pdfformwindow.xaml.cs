@@ -529,6 +529,19 @@ namespace LordaLin.Imms.Wpf.View
             FormActions.CopyFromPreviousCommand = ViewModel.Model.CanCopyFromPrevious ? ViewModel.CopyFromPreviousCommand : null;
             FormActions.UnableToPerformCommand = ViewModel.Model.CanFormBeUnableToPerform ? ViewModel.UnableToPerformFormCommand : null;
             FormActions.ResetCommand = ViewModel.Model.CanFormBeReset ? ViewModel.ResetFormCommand : null;
+
+            // Save and the statuses in its menu are offered on an editable form only.
+            var isEditable = ViewModel.IsEditable;
+            FormActions.IsSaveVisible = isEditable && ViewModel.Model.ShowMenuSaveButton;
+            FormActions.CompleteCommand = isEditable && ViewModel.Model.CanFormBeUpdated ? ViewModel.CompleteFormCommand : null;
+            FormActions.IsInProgressVisible = isEditable && ViewModel.Model.CanFormBeUpdated && ViewModel.Model.CanFormBeInProgress;
+            FormActions.InProgressCommand = FormActions.IsInProgressVisible ? ViewModel.SaveFormCommand : null;
+            FormActions.IsPauseVisible = isEditable && ViewModel.Model.CanFormBePaused;
+            FormActions.PauseCommand = FormActions.IsPauseVisible ? ViewModel.PauseFormCommand : null;
+            FormActions.IsResumeVisible = isEditable && ViewModel.Model.CanFormBeResumed;
+            FormActions.ResumeCommand = FormActions.IsResumeVisible ? ViewModel.ResumeFormCommand : null;
+            FormActions.IsUnableToPerformVisible = isEditable && ViewModel.Model.CanFormBeUnableToPerform;
+            FormActions.UnableToPerformText = AppResources.UnableToPerform;
         }
 
         private void OnBrowserJavascriptMessageReceived(object? sender, JavascriptMessageReceivedEventArgs e)
