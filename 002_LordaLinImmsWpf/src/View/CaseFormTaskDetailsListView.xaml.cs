@@ -21,6 +21,14 @@ public sealed partial class CaseFormTaskDetailsListView : UserControlView<CaseFo
     {
         base.OnViewModelChanged(disposables);
 
+        if (ViewModel != null)
+        {
+            this.BindCommand(ViewModel, vm => vm.OpenFormCommand, v => v.OpenFormButton)
+                .DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.ResetCommand, v => v.ResetButton)
+                .DisposeWith(disposables);
+        }
+
         ViewModel?.WhenAnyValue(vm => vm.Model)
             .Where(model => model != null)
             .ObserveOn(RxApp.MainThreadScheduler)

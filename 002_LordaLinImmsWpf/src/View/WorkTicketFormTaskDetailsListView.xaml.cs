@@ -33,6 +33,11 @@ public sealed partial class WorkTicketFormTaskDetailsListView: UserControlView<W
         
         if (ViewModel is null) return;
         
+        this.BindCommand(ViewModel, vm => vm.OpenFormCommand, v => v.OpenFormButton)
+            .DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.ResetCommand, v => v.ResetButton)
+            .DisposeWith(disposables);
+        
         ViewModel.WhenAnyValue(vm => vm.Model)
             .Where(model => model is not null)
             .ObserveOn(RxApp.MainThreadScheduler)
