@@ -192,6 +192,10 @@ public partial class DrawingViewerView : ISnapshotHandler
         
         QuickFilterContainer.ClickCommand = ViewModel?.QuickFilterSelectedCommand;
         QuickFilterContainer.FilterButtonClicked += OnQuickFilterButtonClicked;
+
+        // Steps a work package sweep on to its next target; disabled while no sweep target is left.
+        this.BindCommand(ViewModel, vm => vm.NextSweepCommand, v => v.SweepButton)
+            .DisposeWith(disposables);
         
         QuickFilterPopup
             .Events()
