@@ -32,5 +32,27 @@ namespace LordaLin.Imms.Wpf.View
             InitializeComponent();
         }
 
+        protected override void OnViewModelChanged(CompositeDisposable disposables)
+        {
+            base.OnViewModelChanged(disposables);
+
+            this.OneWayBind(ViewModel, vm => vm.ModelUri, v => v.AccModelWebView.Source, uri => uri ?? BlankPageUri)
+                .DisposeWith(disposables);
+        }
+
+        /// <summary>
+        /// A close the user starts is handed to the view model's CloseCommand, which closes the window
+        /// through the navigator; that close, marked for release, goes through.
+        /// </summary>
+        protected override void OnPreviewClosed(WindowPreviewClosedEventArgs args)
+        {
+            if (ViewModel is null || ((IViewModel)ViewModel).Metadata.MarkedForRelease)
+            {
+                return;
+            }
+
+            args.Cancel = true;
+            ViewModel.CloseCommand.InvokeCommand();
+        }
     }
 }
