@@ -72,6 +72,14 @@ public static class DownloadEndpoints
             var body = await Wire.Read<SRsGet>(state, request);
             return Wire.List(state, state.Query("SR", null, body.UpdatedAfter, body.SrIds?.ToHashSet() ?? []).Data);
         });
+        secured.MapPost("Device/refresh", async (HttpRequest request, ServerState state) =>
+            Wire.Json(state, DeviceBundle(state, await Wire.Read<DevicesGet>(state, request))));
+        // Spares: the assets of the contracts that no device holds.
+        secured.MapGet("Asset/spare", (HttpRequest request, ServerState state) =>
+        {
+            var installed = state.Query("Device", null, null).Data.Select(d => ((DeviceBase_DTO)d).Asset?.Id).ToHashSet();
+            return List(request, state, "Asset", dto => !installed.Contains(dto.Id));
+        });
         secured.MapPost("Asset/assets", async (HttpRequest request, ServerState state) =>
             Wire.List(state, state.Query("Asset", null, null, (await Wire.Read<AssetIdsData_Dto>(state, request)).AssetIds?.ToHashSet() ?? []).Data));
         secured.MapPost("PMTask/tasks", async (HttpRequest request, ServerState state) =>
@@ -125,7 +133,7 @@ public static class DownloadEndpoints
     }
 
     /// <summary>GET StaticData?entity=…&amp;contractId=…&amp;updatedAfter=: the named lists, and every live id of each.</summary>
-    private static IResult StaticData(HttpRequest request, ServerState state)
+    private static IResult StaticData(HttpRequest request, ServerState state, IConfiguration configuration)
     {
         HashSet<long> contracts = Wire.Longs(request, "contractId");
         DateTime? updatedAfter = Wire.Time(request, "updatedAfter");
@@ -134,10 +142,39 @@ public static class DownloadEndpoints
         {
             // The contract list itself is not cut down to the contracts asked for.
             var (data, ids) = state.Query(name, name == "Contract" ? null : contracts, updatedAfter);
-            result.Entities[name] = data.Cast<IModelId>().ToList();
-            result.AllEntityIds[name] = new SortedSet<long>(ids);
+            var (others, otherIds) = state.Plain(name, updatedAfter);
+            // The one instance setting, as GET InstanceSetting gives it.
+            if (name == "InstanceSetting" && InstanceSettingEndpoints.Current(request, state, configuration) is var setting)
+                (others, otherIds) = (others.Count > 0 || updatedAfter is null ? [setting] : [], [setting.Id]);
+            result.Entities[name] = data.Cast<IModelId>().Concat(others).ToList();
+            result.AllEntityIds[name] = new SortedSet<long>(ids.Concat(otherIds));
         }
         return Wire.Json(state, result);
+    }
+
+    /// <summary>
+    /// Device/refresh: the devices asked for (by id, else of the contracts) changed after updatedAfter, their
+    /// contracts and updates, and what the include flags ask for of the tasks and cases that refer to them.
+    /// </summary>
+    private static DeviceGetBundle_MDTO DeviceBundle(ServerState state, DevicesGet body)
+    {
+        var devices = state.Query("Device", body.DeviceIds is { Count: > 0 } ? null : body.ContractIds, body.UpdatedAfter, body.DeviceIds).Data;
+        var ids = devices.Select(d => d.Id).ToHashSet();
+        List<T> Of<T>(bool include, string kind) =>
+            include && ids.Count > 0 ? state.Query(kind, null, null, null, dto => Refers(dto, ids)).Data.OfType<T>().ToList() : [];
+        var cases = Of<SR_MDTO>(body.IncludeSRs || body.IncludeSRUpdates, "SR");
+        var caseIds = cases.Select(c => c.Id).ToHashSet();
+        return new DeviceGetBundle_MDTO
+        {
+            Devices = devices.OfType<Device_MDTO>().ToList(),
+            DeviceContracts = devices.OfType<Device_DTO>().SelectMany(d => d.Contracts ?? []).ToList(),
+            DeviceUpdates = ids.Count == 0 ? [] : state.Updates("Device", null, null, ids).OfType<DeviceUpdate_DTO>().ToList(),
+            DeviceTasks = Of<DeviceTask_DTO>(body.IncludeDeviceTasks, "DeviceTask"),
+            PmTasks = Of<PMTask_DTO>(body.IncludePMTasks, "PMTask").Where(t => body.IncludeCompletedPMTasks || t.Completed is null).ToList(),
+            Srs = body.IncludeSRs ? cases : [],
+            SrUpdates = body.IncludeSRUpdates && caseIds.Count > 0 ? state.Updates("SR", null, null, caseIds).OfType<SRUpdate_MDTO>().ToList() : [],
+            SrFormTasks = Of<SRFormTask_DTO>(body.IncludeSRFormTasks, "SRFormTask"),
+        };
     }
 
     private static IResult List(HttpRequest request, ServerState state, string kind, Func<EntityWithId_DTO, bool> filter = null)
@@ -161,7 +198,7 @@ public static class DownloadEndpoints
     }
 
     /// <summary>Whether the entity refers to (holds a part with) one of the ids.</summary>
-    private static bool Refers(EntityWithId_DTO dto, ISet<long> ids)
+    internal static bool Refers(EntityWithId_DTO dto, ISet<long> ids)
     {
         bool found = false;
         EntityGraph.Walk(dto, part => found |= !ReferenceEquals(part, dto) && ids.Contains(part.Id));
@@ -180,7 +217,7 @@ public static class DownloadEndpoints
     }
 
     /// <summary>Whether a user-scoped list holds the entity: the user is named in it (assigned, created by, …).</summary>
-    private static bool Mentions(EntityWithId_DTO dto, long userId)
+    internal static bool Mentions(EntityWithId_DTO dto, long userId)
     {
         bool found = false;
         EntityGraph.Walk(dto, part => found |= part is User_DTO user && user.Id == userId);

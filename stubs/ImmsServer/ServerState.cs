@@ -20,6 +20,9 @@ public sealed class ServerState
     private readonly Dictionary<string, EntityWithId_DTO> doneActions = [];
     private readonly Dictionary<long, StoredFile> files = [];
     private readonly Dictionary<long, long> fileOfOwner = [];
+    /// <summary>Seed entities of kinds that are not EntityWithId_DTO (an InstanceSetting_MDTO, …), as the seed gives them.</summary>
+    private readonly Dictionary<string, List<IModelId>> plain = new(StringComparer.OrdinalIgnoreCase);
+    private readonly DateTime started = DateTime.UtcNow;
     private long lastId;
 
     public JsonDtoSerializer Serializer { get; } = new(null);
@@ -36,7 +39,11 @@ public sealed class ServerState
         users = seed.Users;
         DateTime now = DateTime.UtcNow;
         foreach (var (kind, list) in seed.Entities)
-            entities[kind] = list.OfType<EntityWithId_DTO>().Select(dto => new StoredEntity { Kind = kind, Dto = dto, LastModified = now }).ToList();
+        {
+            Stored(kind).AddRange(list.OfType<EntityWithId_DTO>().Select(dto => new StoredEntity { Kind = kind, Dto = dto, LastModified = now }));
+            if (list.Where(dto => dto is not EntityWithId_DTO).ToList() is { Count: > 0 } others)
+                plain[kind] = others;
+        }
         entities["User"] = users.Select(u => new StoredEntity { Kind = "User", Dto = u.User, LastModified = now }).ToList();
         foreach (StoredEntity stored in entities.Values.SelectMany(l => l))
             EntityGraph.Walk(stored.Dto, dto => lastId = Math.Max(lastId, dto.Id));
@@ -121,7 +128,7 @@ public sealed class ServerState
     {
         lock (gate)
         {
-            var live = Stored(kind).Where(s => s.Deleted is null
+            var live = Stored(kind).Where(s => s.Deleted is null && Fits(kind, s.Dto)
                     && (onlyIds is not { Count: > 0 } || onlyIds.Contains(s.Dto.Id))
                     && (filter is null || filter(s.Dto))
                     && (contractIds is not { Count: > 0 } || EntityGraph.ContractIds(s.Dto).ToList() is var ids && (ids.Count == 0 || ids.Any(contractIds.Contains))))
@@ -129,6 +136,13 @@ public sealed class ServerState
             return (live.Where(s => updatedAfter is null || s.LastModified > updatedAfter).Select(s => s.Dto).ToList(),
                     live.Select(s => s.Dto.Id).ToList());
         }
+    }
+
+    /// <summary>The seed entities of a kind that is not EntityWithId_DTO, when the seed is newer than updatedAfter, and all their ids.</summary>
+    public (List<IModelId> Data, List<long> Ids) Plain(string kind, DateTime? updatedAfter)
+    {
+        List<IModelId> list = plain.GetValueOrDefault(kind) ?? [];
+        return (updatedAfter is null || started > updatedAfter ? list : [], list.OfType<IHasId>().Select(e => e.Id).ToList());
     }
 
     /// <summary>The updates of the live entities of a kind (in the contracts, of those ids) changed after updatedAfter.</summary>
@@ -143,7 +157,7 @@ public sealed class ServerState
     public List<long> DeletedIds(string kind, DateTime? deletedAfter)
     {
         lock (gate)
-            return Stored(kind).Where(s => s.Deleted is DateTime d && (deletedAfter is null || d > deletedAfter)).Select(s => s.Dto.Id).ToList();
+            return Stored(kind).Where(s => s.Deleted is DateTime d && Fits(kind, s.Dto) && (deletedAfter is null || d > deletedAfter)).Select(s => s.Dto.Id).ToList();
     }
 
     /// <summary>Marks an entity deleted (it leaves the lists and the ids, and enters the deleted ids).</summary>
@@ -210,21 +224,74 @@ public sealed class ServerState
             if (EntityGraph.Get(action, "FormData") is EntityWithId_DTO formData
                 && stored.Dto.GetType().GetProperty("FormData") is PropertyInfo formProperty && formProperty.PropertyType.IsInstanceOfType(formData))
                 formProperty.SetValue(stored.Dto, formData);
-            if (EntityGraph.Get(action, "EntityTransition") is MachineTransition_DTO { Target: not null } transition)
+            // The client sends a transition by id: its target is the one in the stored state machine.
+            if (EntityGraph.Get(action, "EntityTransition") is MachineTransition_DTO sentTransition
+                && (sentTransition.Target ?? StoredTransition(sentTransition.Id)?.Target) is EntityState_DTO target)
             {
                 PropertyInfo state = stored.Dto.GetType().GetProperty("State");
-                if (state is not null && state.PropertyType.IsInstanceOfType(transition.Target))
-                    state.SetValue(stored.Dto, transition.Target);
+                if (state is not null && state.PropertyType.IsInstanceOfType(target))
+                    state.SetValue(stored.Dto, target);
             }
             DateTime now = DateTime.UtcNow;
             stored.LastModified = now;
             if (stored.Dto is IHasLastModified changed)
                 changed.LastModified = now;
             AssignIds(stored.Dto, now);
+            if (stored.Dto is WT_DTO { Sr: not null } ticket)
+                LinkTicket(ticket, now);
             if (actionId is not null)
                 doneActions[actionId] = stored.Dto;
             return stored.Dto;
         }
+    }
+
+    /// <summary>A case holds its work tickets as the work-ticket kind keeps them: the stored ticket replaces the case's copy.</summary>
+    private void LinkTicket(WT_DTO ticket, DateTime now)
+    {
+        if (Stored("SR").FirstOrDefault(s => s.Dto.Id == ticket.Sr.Id && s.Deleted is null) is not { Dto: SR_DTO sr } stored)
+            return;
+        var tickets = sr.WorkTickets?.Where(t => t.Id != ticket.Id).ToList() ?? [];
+        tickets.Add(ticket);
+        sr.WorkTickets = tickets;
+        stored.LastModified = now;
+        if (sr is IHasLastModified changed)
+            changed.LastModified = now;
+    }
+
+    /// <summary>
+    /// Sets (assetId given) or removes the asset of a device (Device/SetAsset, Device/RemoveAsset): the asset
+    /// moves to the transition's target state and, when removed, to the location given; returns the device.
+    /// </summary>
+    public EntityWithId_DTO SetDeviceAsset(long? deviceId, long? assetId, long? transitionId, long? locationId, User_DTO by, bool remove)
+    {
+        lock (gate)
+        {
+            StoredEntity device = Stored("Device").FirstOrDefault(s => s.Dto.Id == deviceId && s.Deleted is null)
+                ?? throw new BadHttpRequestException($"Device {deviceId} not found", StatusCodes.Status404NotFound);
+            var dto = (DeviceBase_DTO)device.Dto;
+            long? id = remove ? dto.Asset?.Id ?? assetId : assetId;
+            StoredEntity asset = Stored("Asset").FirstOrDefault(s => s.Dto.Id == id && s.Deleted is null)
+                ?? throw new BadHttpRequestException($"Asset {id} not found", StatusCodes.Status404NotFound);
+            var assetDto = (AssetBase_DTO)asset.Dto;
+            DateTime now = DateTime.UtcNow;
+            dto.Asset = remove ? null : new Asset_DTO { Id = asset.Dto.Id, ReferenceOnly = true };
+            if (transitionId is long transition && StoredTransition(transition)?.Target is AssetState_DTO target)
+                assetDto.State = target;
+            if (remove && locationId is long location)
+                assetDto.Location = new Location_DTO { Id = location, ReferenceOnly = true };
+            dto.Updated = dto.LastModified = assetDto.LastModified = device.LastModified = asset.LastModified = now;
+            dto.UpdatedBy = new User_DTO { Id = by.Id, ReferenceOnly = true };
+            return device.Dto;
+        }
+    }
+
+    /// <summary>The transition of that id in a stored state machine (or kept as its own kind), else null.</summary>
+    private MachineTransition_DTO StoredTransition(long id)
+    {
+        MachineTransition_DTO found = null;
+        foreach (StoredEntity stored in entities.Values.SelectMany(l => l))
+            EntityGraph.Walk(stored.Dto, dto => found ??= dto is MachineTransition_DTO { Target: not null } t && t.Id == id ? t : null);
+        return found;
     }
 
     /// <summary>Adds a part kept as its own kind (a form task) to the list of its parent entity.</summary>
@@ -291,8 +358,17 @@ public sealed class ServerState
         LastModified = DateTime.UtcNow,
     };
 
+    /// <summary>Device and PM tasks are kept as one kind, "Task", as the task downloads serve them; their own kinds name their types.</summary>
+    private static readonly Dictionary<string, Type> TaskKinds = new(StringComparer.OrdinalIgnoreCase)
+    {
+        ["DeviceTask"] = typeof(DeviceTask_DTO), ["PMTask"] = typeof(PMTask_DTO),
+    };
+
+    private static bool Fits(string kind, EntityWithId_DTO dto) => !TaskKinds.TryGetValue(kind, out Type type) || type.IsInstanceOfType(dto);
+
     private List<StoredEntity> Stored(string kind)
     {
+        kind = TaskKinds.ContainsKey(kind) ? "Task" : kind;
         if (!entities.TryGetValue(kind, out List<StoredEntity> list))
             entities[kind] = list = [];
         return list;

@@ -51,6 +51,7 @@ public static class StandIn
         UploadEndpoints.Map(secured);
         FileEndpoints.Map(secured);
         InstanceSettingEndpoints.Map(secured);
+        ProductionCellEndpoints.Map(secured);
         // The outside services jobs reach, each on its own routes.
         OidcEndpoints.Map(app);
         TrackerEndpoints.Map(app);

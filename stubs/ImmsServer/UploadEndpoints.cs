@@ -85,6 +85,18 @@ public static class UploadEndpoints
             MapPart(secured, kind + "/{id:long}/Update/{updateId:long}/MaterialUsage/{partId:long}", kind, material);
             MapPart(secured, kind + "/{id:long}/Update/{updateId:long}/MiscellaneousUsage/{partId:long}", kind, miscellaneous);
         }
+        secured.MapPost("Device/SetAsset", async (HttpContext http, ServerState state) =>
+        {
+            var body = await Wire.Read<DeviceAssetSet>(state, http.Request);
+            return Wire.List(state, [state.SetDeviceAsset(body.DeviceId, body.AssetId, body.AssetTransitionId, null, Wire.User(http), remove: false)]);
+        });
+        secured.MapPost("Device/RemoveAsset", async (HttpContext http, ServerState state) =>
+        {
+            var body = await Wire.Read<DeviceAssetRemove>(state, http.Request);
+            return Wire.List(state, [state.SetDeviceAsset(body.DeviceId, body.AssetId, body.AssetTransitionId, body.LocationId, Wire.User(http), remove: true)]);
+        });
+        secured.MapPost("User/CurrentGeolocation", async (HttpContext http, ServerState state) =>
+            Wire.List(state, [state.Apply("User", await Wire.Read<UserCurrentGeolocationUpdate>(state, http.Request), Wire.User(http).Id, ValueLists)]));
         secured.MapPost("Log", async (HttpRequest request, ServerState state) =>
         {
             var log = await Wire.Read<RequestLogCreate>(state, request);
