@@ -31,7 +31,7 @@ public sealed class ServerState
     public IReadOnlyList<AuthenticationProvider_DTO> Providers { get; }
     public List<RequestLogCreate> Logs { get; } = [];
 
-    private ServerState(SeedData seed)
+    private ServerState(SeedData seed, string folder)
     {
         ApiVersion = seed.ApiVersion;
         LogonBanner = seed.LogonBanner;
@@ -47,6 +47,12 @@ public sealed class ServerState
         entities["User"] = users.Select(u => new StoredEntity { Kind = "User", Dto = u.User, LastModified = now }).ToList();
         foreach (StoredEntity stored in entities.Values.SelectMany(l => l))
             EntityGraph.Walk(stored.Dto, dto => lastId = Math.Max(lastId, dto.Id));
+        foreach (SeedFile named in seed.Files)
+        {
+            byte[] content = System.IO.File.ReadAllBytes(Path.Combine(folder, named.Path));
+            files[named.Id] = new StoredFile { Id = named.Id, Name = Path.GetFileName(named.Path), ContentType = named.ContentType, Content = content, Digest = SHA512.HashData(content) };
+            lastId = Math.Max(lastId, named.Id);
+        }
         foreach (StoredEntity stored in entities.Values.SelectMany(l => l))
         {
             AssignIds(stored.Dto, now);
@@ -61,7 +67,7 @@ public sealed class ServerState
     {
         var serializer = new JsonDtoSerializer(null);
         using FileStream stream = System.IO.File.OpenRead(seedPath);
-        return new ServerState((SeedData)serializer.Deserialize(typeof(SeedData), stream).GetAwaiter().GetResult());
+        return new ServerState((SeedData)serializer.Deserialize(typeof(SeedData), stream).GetAwaiter().GetResult(), Path.GetDirectoryName(seedPath));
     }
 
     // ---- users and sessions
@@ -80,6 +86,10 @@ public sealed class ServerState
     /// <summary>The user of that name signed in by the provider of that name (single sign-on), else null.</summary>
     public User_MDTO ProviderUser(string name, string provider) =>
         users.FirstOrDefault(u => string.Equals(u.User.Name, name, StringComparison.OrdinalIgnoreCase) && u.User.AuthenticationProvider?.Name == provider)?.User;
+
+    /// <summary>The seed user of that name, else null.</summary>
+    public User_MDTO User(string name) =>
+        users.FirstOrDefault(u => string.Equals(u.User.Name, name, StringComparison.OrdinalIgnoreCase))?.User;
 
     public string NewSession(long userId)
     {
@@ -242,6 +252,37 @@ public sealed class ServerState
             if (actionId is not null)
                 doneActions[actionId] = stored.Dto;
             return stored.Dto;
+        }
+    }
+
+    /// <summary>Edits a drawing (public/drawings/{id}) with the values the edit sets (its location, …); returns it as the public API gives it.</summary>
+    public Drawing_PDTO EditDrawing(long id, DrawingCreateEditBase_IDTO edit)
+    {
+        lock (gate)
+        {
+            StoredEntity stored = Stored("Drawing").FirstOrDefault(s => s.Dto.Id == id && s.Deleted is null)
+                ?? throw new BadHttpRequestException($"Drawing {id} not found", StatusCodes.Status404NotFound);
+            var drawing = (Drawing_DTO)stored.Dto;
+            drawing.Name = edit.Name ?? drawing.Name;
+            drawing.Description = edit.Description ?? drawing.Description;
+            drawing.FileName = edit.FileName ?? drawing.FileName;
+            if (edit.LocationId is long location)
+                drawing.Location = new Location_DTO { Id = location, ReferenceOnly = true };
+            if (edit.CategoryId is long category)
+                drawing.Category = new DrawingCategory_DTO { Id = category, ReferenceOnly = true };
+            if (edit.DrawingSetId is long set)
+                drawing.DrawingSet = new DrawingSet_DTO { Id = set, ReferenceOnly = true };
+            if (edit.FileId is long file)
+                drawing.FileMetaData = new FileMetaData_DTO { Id = file };
+            stored.LastModified = DateTime.UtcNow;
+            drawing.LastModified = drawing.Updated = stored.LastModified;
+            AssignIds(drawing, stored.LastModified);
+            var place = Stored("Location").FirstOrDefault(s => s.Dto.Id == drawing.Location?.Id)?.Dto as Location_DTO;
+            return new Drawing_PDTO
+            {
+                Id = drawing.Id, Uuid = drawing.Uuid, Name = drawing.Name, Description = drawing.Description,
+                Location = drawing.Location is null ? null : new Hierarchical_PDTO { Id = drawing.Location.Id, Name = place?.Name },
+            };
         }
     }
 

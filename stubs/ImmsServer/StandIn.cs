@@ -23,9 +23,16 @@ public static class StandIn
         // certificate made at start, which the caller trusts (Certificate).
         var certificate = NewCertificate(host);
         builder.WebHost.UseUrls($"http://{host}:{port}", $"https://{host}:{builder.Configuration.GetValue("HttpsPort", 0)}");
-        builder.WebHost.ConfigureKestrel(kestrel => kestrel.ConfigureHttpsDefaults(https => https.ServerCertificate = certificate));
+        builder.WebHost.ConfigureKestrel(kestrel => kestrel.ConfigureHttpsDefaults(https =>
+        {
+            https.ServerCertificate = certificate;
+            // A client certificate is asked for, not required: auth/pkilogin reads it (any issuer; the stand-in trusts its subject).
+            https.ClientCertificateMode = Microsoft.AspNetCore.Server.Kestrel.Https.ClientCertificateMode.AllowCertificate;
+            https.AllowAnyClientCertificate();
+        }));
         builder.Services.AddSingleton(certificate);
         builder.Services.AddSingleton(new IdentityProvider(builder.Configuration["Oidc:User"]));
+        builder.Services.AddSingleton(new ExternalSignIn());
         builder.Services.AddSingleton(new IssueTracker(builder.Configuration["Tracker:User"], builder.Configuration["Tracker:Token"]));
         builder.Services.AddSingleton(new RemoteDrawingStore(builder.Configuration.GetSection("RemoteDrawings").Get<List<RemoteDrawing>>() ?? [],
                                                              builder.Configuration["Aps:StorageHost"]));
@@ -54,6 +61,7 @@ public static class StandIn
         ProductionCellEndpoints.Map(secured);
         // The outside services jobs reach, each on its own routes.
         OidcEndpoints.Map(app);
+        ExternalSignIn.Map(app);
         TrackerEndpoints.Map(app);
         RemoteDrawingEndpoints.Map(app);
         return app;

@@ -97,6 +97,8 @@ public static class UploadEndpoints
         });
         secured.MapPost("User/CurrentGeolocation", async (HttpContext http, ServerState state) =>
             Wire.List(state, [state.Apply("User", await Wire.Read<UserCurrentGeolocationUpdate>(state, http.Request), Wire.User(http).Id, ValueLists)]));
+        secured.MapPost("public/drawings/{id:long}", async (long id, HttpRequest request, ServerState state) =>
+            Wire.Json(state, state.EditDrawing(id, await Wire.Read<DrawingCreateEdit_IDTO>(state, request))));
         secured.MapPost("Log", async (HttpRequest request, ServerState state) =>
         {
             var log = await Wire.Read<RequestLogCreate>(state, request);

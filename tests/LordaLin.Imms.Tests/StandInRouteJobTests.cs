@@ -1,4 +1,12 @@
+using System.Net;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using ImmsServer;
 using LordaLin.Imms.Client;
+using LordaLin.Imms.Utilities;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Tests;
@@ -7,11 +15,22 @@ namespace LordaLin.Imms.Tests;
 /// The stand-in's routes as the program's own client resources call them, for the jobs whose screens other
 /// tests drive: transitions sent by id, a device's asset set and removed, a work ticket's change seen through
 /// the case refresh, the device tasks, the instance setting in the static data, the production-cell download
-/// and the user's location. Each runs on its own stand-in (ServerJobTests.StandInServer), so the seed stays as
-/// the started program sees it.
+/// the user's location, a drawing moved, the seed's files, the banner page and the PKI and external logins. They run
+/// on their own stand-in, so the seed stays as the started program sees it.
 /// </summary>
-public class StandInRouteJobTests(ServerJobTests.StandInServer server) : IClassFixture<ServerJobTests.StandInServer>
+public class StandInRouteJobTests(StandInRouteJobTests.OwnStandIn server) : IClassFixture<StandInRouteJobTests.OwnStandIn>
 {
+    /// <summary>A stand-in started as the README does, for this class.</summary>
+    public sealed class OwnStandIn : IAsyncLifetime
+    {
+        public WebApplication App { get; } = StandIn.Build(["--Port=0"]);
+        public Uri Address => StandIn.Address(App);
+
+        public Task InitializeAsync() => App.StartAsync();
+
+        public async Task DisposeAsync() => await App.DisposeAsync();
+    }
+
     private static SRState_DTO SRState(long id) => new() { Id = id, ReferenceOnly = true };
 
     private async Task<ImmsClient> LoggedInAsync(string name = "tech", string password = "tech-pass")
@@ -166,5 +185,85 @@ public class StandInRouteJobTests(ServerJobTests.StandInServer server) : IClassF
         Assert.Equal(59.3f, updated.Content.Data.Single().CurrentGeolocation.Geolocation.Latitude);
         using var login = await client.Authentication.Login(new LoginParameters { Username = "tech", Password = "tech-pass", Provider = "Internal" });
         Assert.Equal(18.1f, login.Content.Entity.CurrentGeolocation.Geolocation.Longitude);
+    }
+
+    [Fact]
+    public async Task ADrawingMovedToAnotherLocation_IsKeptThereAndAnsweredWithThatLocation()
+    {
+        var state = server.App.Services.GetRequiredService<ServerState>();
+        var drawing = state.Apply("Drawing", new { Entity = new Drawing_DTO { Uuid = Guid.NewGuid().ToString(), Name = "Pump room" } }, null, []);
+        var client = await LoggedInAsync();
+
+        using var moved = await client.DrawingPublic.Edit(drawing.Id, new DrawingCreateEdit_IDTO { LocationId = 26040 });
+
+        Assert.Equal((drawing.Id, 26040L), (moved.Content.Id, moved.Content.Location.Id));
+        Assert.Equal(26040L, ((Drawing_DTO)drawing).Location.Id);
+    }
+
+    [Fact]
+    public async Task AFileTheSeedNames_IsServedAsAnAttachment()
+    {
+        var client = await LoggedInAsync();
+
+        using var file = await client.SR.FileContent(300, 26070);
+
+        using var reader = new StreamReader(file.Content);
+        Assert.StartsWith("Pump P-1 data sheet", await reader.ReadToEndAsync());
+    }
+
+    [Fact]
+    public async Task TheLogonBannerPage_IsServedAtTheAddressTheBannerScreenOpens()
+    {
+        Assert.True(TrustedServerUriPolicy.TryCreateLogonBannerUri(server.Address, true, out var banner, out _));
+        Assert.True(TrustedServerUriPolicy.TryCreateRulesOfBehaviorUri(server.Address, true, out var rules, out _));
+        using var http = new HttpClient();
+
+        Assert.Contains("Authorized use only", await http.GetStringAsync(banner));
+        Assert.Contains("Rules of behavior", await http.GetStringAsync(rules));
+    }
+
+    [Fact]
+    public async Task APkiLogin_OpensASessionForTheUserTheClientCertificateNames()
+    {
+        using var key = RSA.Create(2048);
+        var request = new CertificateRequest("CN=tech", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension([new Oid("1.3.6.1.5.5.7.3.2")], false));
+        using var made = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddDays(1));
+        using var certificate = X509CertificateLoader.LoadPkcs12(made.Export(X509ContentType.Pfx), null);
+        // The machine trusts the certificate the stand-in wrote; this client trusts that one alone.
+        var trusted = X509CertificateLoader.LoadCertificateFromFile(StandIn.CertificateFile(server.App));
+        var handler = new HttpClientHandler
+        {
+            CookieContainer = new CookieContainer(), UseCookies = true, ClientCertificateOptions = ClientCertificateOption.Manual,
+            ServerCertificateCustomValidationCallback = (_, presented, _, _) => presented?.Thumbprint == trusted.Thumbprint,
+        };
+        handler.ClientCertificates.Add(certificate);
+        var client = new ImmsClientFactory(handlerProvider: () => handler).NewImmsClient(StandIn.HttpsAddress(server.App));
+
+        using var login = await client.Authentication.LoginPki(new LoginParameters { ProviderType = AuthenticationType.Pki });
+
+        Assert.Equal("tech", login.Content.Entity.Name);
+        using var alive = await client.Authentication.Test();
+        Assert.Equal(HttpStatusCode.OK, alive.StatusCode);
+    }
+
+    [Fact]
+    public async Task AnExternalProvidersLogin_RedirectsToItsPageAndAcceptsTheLoginComingBackFromIt()
+    {
+        var client = new ImmsClientFactory().NewImmsClient(server.Address);
+        var parameters = new LoginParameters { Username = "exttech", Provider = "External" };
+        using var first = await client.Authentication.Login(parameters);
+        Assert.False(first.Content.Success);
+
+        // The sign-in window's browser: the provider's page on another host sends it back to the server.
+        using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+        using var page = await browser.GetAsync(first.Content.RedirectUrl);
+        var back = page.Headers.Location;
+        Assert.Equal(server.Address.Host, back.Host);
+
+        using var login = await client.Authentication.Login(parameters, request => request.Headers.Referrer = back);
+        Assert.Equal("exttech", login.Content.Entity.Name);
+        using var again = await client.Authentication.Login(parameters, request => request.Headers.Referrer = back);
+        Assert.False(again.Content.Success);
     }
 }
