@@ -20,6 +20,9 @@ public sealed class ServerState
     private readonly Dictionary<string, EntityWithId_DTO> doneActions = [];
     private readonly Dictionary<long, StoredFile> files = [];
     private readonly Dictionary<long, long> fileOfOwner = [];
+    /// <summary>Seed entities of kinds that are not EntityWithId_DTO (an InstanceSetting_MDTO, …), as the seed gives them.</summary>
+    private readonly Dictionary<string, List<IModelId>> plain = new(StringComparer.OrdinalIgnoreCase);
+    private readonly DateTime started = DateTime.UtcNow;
     private long lastId;
 
     public JsonDtoSerializer Serializer { get; } = new(null);
@@ -28,7 +31,7 @@ public sealed class ServerState
     public IReadOnlyList<AuthenticationProvider_DTO> Providers { get; }
     public List<RequestLogCreate> Logs { get; } = [];
 
-    private ServerState(SeedData seed)
+    private ServerState(SeedData seed, string folder)
     {
         ApiVersion = seed.ApiVersion;
         LogonBanner = seed.LogonBanner;
@@ -36,10 +39,20 @@ public sealed class ServerState
         users = seed.Users;
         DateTime now = DateTime.UtcNow;
         foreach (var (kind, list) in seed.Entities)
-            entities[kind] = list.OfType<EntityWithId_DTO>().Select(dto => new StoredEntity { Kind = kind, Dto = dto, LastModified = now }).ToList();
+        {
+            Stored(kind).AddRange(list.OfType<EntityWithId_DTO>().Select(dto => new StoredEntity { Kind = kind, Dto = dto, LastModified = now }));
+            if (list.Where(dto => dto is not EntityWithId_DTO).ToList() is { Count: > 0 } others)
+                plain[kind] = others;
+        }
         entities["User"] = users.Select(u => new StoredEntity { Kind = "User", Dto = u.User, LastModified = now }).ToList();
         foreach (StoredEntity stored in entities.Values.SelectMany(l => l))
             EntityGraph.Walk(stored.Dto, dto => lastId = Math.Max(lastId, dto.Id));
+        foreach (SeedFile named in seed.Files)
+        {
+            byte[] content = System.IO.File.ReadAllBytes(Path.Combine(folder, named.Path));
+            files[named.Id] = new StoredFile { Id = named.Id, Name = Path.GetFileName(named.Path), ContentType = named.ContentType, Content = content, Digest = SHA512.HashData(content) };
+            lastId = Math.Max(lastId, named.Id);
+        }
         foreach (StoredEntity stored in entities.Values.SelectMany(l => l))
         {
             AssignIds(stored.Dto, now);
@@ -54,7 +67,7 @@ public sealed class ServerState
     {
         var serializer = new JsonDtoSerializer(null);
         using FileStream stream = System.IO.File.OpenRead(seedPath);
-        return new ServerState((SeedData)serializer.Deserialize(typeof(SeedData), stream).GetAwaiter().GetResult());
+        return new ServerState((SeedData)serializer.Deserialize(typeof(SeedData), stream).GetAwaiter().GetResult(), Path.GetDirectoryName(seedPath));
     }
 
     // ---- users and sessions
@@ -73,6 +86,10 @@ public sealed class ServerState
     /// <summary>The user of that name signed in by the provider of that name (single sign-on), else null.</summary>
     public User_MDTO ProviderUser(string name, string provider) =>
         users.FirstOrDefault(u => string.Equals(u.User.Name, name, StringComparison.OrdinalIgnoreCase) && u.User.AuthenticationProvider?.Name == provider)?.User;
+
+    /// <summary>The seed user of that name, else null.</summary>
+    public User_MDTO User(string name) =>
+        users.FirstOrDefault(u => string.Equals(u.User.Name, name, StringComparison.OrdinalIgnoreCase))?.User;
 
     public string NewSession(long userId)
     {
@@ -121,7 +138,7 @@ public sealed class ServerState
     {
         lock (gate)
         {
-            var live = Stored(kind).Where(s => s.Deleted is null
+            var live = Stored(kind).Where(s => s.Deleted is null && Fits(kind, s.Dto)
                     && (onlyIds is not { Count: > 0 } || onlyIds.Contains(s.Dto.Id))
                     && (filter is null || filter(s.Dto))
                     && (contractIds is not { Count: > 0 } || EntityGraph.ContractIds(s.Dto).ToList() is var ids && (ids.Count == 0 || ids.Any(contractIds.Contains))))
@@ -129,6 +146,13 @@ public sealed class ServerState
             return (live.Where(s => updatedAfter is null || s.LastModified > updatedAfter).Select(s => s.Dto).ToList(),
                     live.Select(s => s.Dto.Id).ToList());
         }
+    }
+
+    /// <summary>The seed entities of a kind that is not EntityWithId_DTO, when the seed is newer than updatedAfter, and all their ids.</summary>
+    public (List<IModelId> Data, List<long> Ids) Plain(string kind, DateTime? updatedAfter)
+    {
+        List<IModelId> list = plain.GetValueOrDefault(kind) ?? [];
+        return (updatedAfter is null || started > updatedAfter ? list : [], list.OfType<IHasId>().Select(e => e.Id).ToList());
     }
 
     /// <summary>The updates of the live entities of a kind (in the contracts, of those ids) changed after updatedAfter.</summary>
@@ -143,7 +167,7 @@ public sealed class ServerState
     public List<long> DeletedIds(string kind, DateTime? deletedAfter)
     {
         lock (gate)
-            return Stored(kind).Where(s => s.Deleted is DateTime d && (deletedAfter is null || d > deletedAfter)).Select(s => s.Dto.Id).ToList();
+            return Stored(kind).Where(s => s.Deleted is DateTime d && Fits(kind, s.Dto) && (deletedAfter is null || d > deletedAfter)).Select(s => s.Dto.Id).ToList();
     }
 
     /// <summary>Marks an entity deleted (it leaves the lists and the ids, and enters the deleted ids).</summary>
@@ -210,21 +234,105 @@ public sealed class ServerState
             if (EntityGraph.Get(action, "FormData") is EntityWithId_DTO formData
                 && stored.Dto.GetType().GetProperty("FormData") is PropertyInfo formProperty && formProperty.PropertyType.IsInstanceOfType(formData))
                 formProperty.SetValue(stored.Dto, formData);
-            if (EntityGraph.Get(action, "EntityTransition") is MachineTransition_DTO { Target: not null } transition)
+            // The client sends a transition by id: its target is the one in the stored state machine.
+            if (EntityGraph.Get(action, "EntityTransition") is MachineTransition_DTO sentTransition
+                && (sentTransition.Target ?? StoredTransition(sentTransition.Id)?.Target) is EntityState_DTO target)
             {
                 PropertyInfo state = stored.Dto.GetType().GetProperty("State");
-                if (state is not null && state.PropertyType.IsInstanceOfType(transition.Target))
-                    state.SetValue(stored.Dto, transition.Target);
+                if (state is not null && state.PropertyType.IsInstanceOfType(target))
+                    state.SetValue(stored.Dto, target);
             }
             DateTime now = DateTime.UtcNow;
             stored.LastModified = now;
             if (stored.Dto is IHasLastModified changed)
                 changed.LastModified = now;
             AssignIds(stored.Dto, now);
+            if (stored.Dto is WT_DTO { Sr: not null } ticket)
+                LinkTicket(ticket, now);
             if (actionId is not null)
                 doneActions[actionId] = stored.Dto;
             return stored.Dto;
         }
+    }
+
+    /// <summary>Edits a drawing (public/drawings/{id}) with the values the edit sets (its location, …); returns it as the public API gives it.</summary>
+    public Drawing_PDTO EditDrawing(long id, DrawingCreateEditBase_IDTO edit)
+    {
+        lock (gate)
+        {
+            StoredEntity stored = Stored("Drawing").FirstOrDefault(s => s.Dto.Id == id && s.Deleted is null)
+                ?? throw new BadHttpRequestException($"Drawing {id} not found", StatusCodes.Status404NotFound);
+            var drawing = (Drawing_DTO)stored.Dto;
+            drawing.Name = edit.Name ?? drawing.Name;
+            drawing.Description = edit.Description ?? drawing.Description;
+            drawing.FileName = edit.FileName ?? drawing.FileName;
+            if (edit.LocationId is long location)
+                drawing.Location = new Location_DTO { Id = location, ReferenceOnly = true };
+            if (edit.CategoryId is long category)
+                drawing.Category = new DrawingCategory_DTO { Id = category, ReferenceOnly = true };
+            if (edit.DrawingSetId is long set)
+                drawing.DrawingSet = new DrawingSet_DTO { Id = set, ReferenceOnly = true };
+            if (edit.FileId is long file)
+                drawing.FileMetaData = new FileMetaData_DTO { Id = file };
+            stored.LastModified = DateTime.UtcNow;
+            drawing.LastModified = drawing.Updated = stored.LastModified;
+            AssignIds(drawing, stored.LastModified);
+            var place = Stored("Location").FirstOrDefault(s => s.Dto.Id == drawing.Location?.Id)?.Dto as Location_DTO;
+            return new Drawing_PDTO
+            {
+                Id = drawing.Id, Uuid = drawing.Uuid, Name = drawing.Name, Description = drawing.Description,
+                Location = drawing.Location is null ? null : new Hierarchical_PDTO { Id = drawing.Location.Id, Name = place?.Name },
+            };
+        }
+    }
+
+    /// <summary>A case holds its work tickets as the work-ticket kind keeps them: the stored ticket replaces the case's copy.</summary>
+    private void LinkTicket(WT_DTO ticket, DateTime now)
+    {
+        if (Stored("SR").FirstOrDefault(s => s.Dto.Id == ticket.Sr.Id && s.Deleted is null) is not { Dto: SR_DTO sr } stored)
+            return;
+        var tickets = sr.WorkTickets?.Where(t => t.Id != ticket.Id).ToList() ?? [];
+        tickets.Add(ticket);
+        sr.WorkTickets = tickets;
+        stored.LastModified = now;
+        if (sr is IHasLastModified changed)
+            changed.LastModified = now;
+    }
+
+    /// <summary>
+    /// Sets (assetId given) or removes the asset of a device (Device/SetAsset, Device/RemoveAsset): the asset
+    /// moves to the transition's target state and, when removed, to the location given; returns the device.
+    /// </summary>
+    public EntityWithId_DTO SetDeviceAsset(long? deviceId, long? assetId, long? transitionId, long? locationId, User_DTO by, bool remove)
+    {
+        lock (gate)
+        {
+            StoredEntity device = Stored("Device").FirstOrDefault(s => s.Dto.Id == deviceId && s.Deleted is null)
+                ?? throw new BadHttpRequestException($"Device {deviceId} not found", StatusCodes.Status404NotFound);
+            var dto = (DeviceBase_DTO)device.Dto;
+            long? id = remove ? dto.Asset?.Id ?? assetId : assetId;
+            StoredEntity asset = Stored("Asset").FirstOrDefault(s => s.Dto.Id == id && s.Deleted is null)
+                ?? throw new BadHttpRequestException($"Asset {id} not found", StatusCodes.Status404NotFound);
+            var assetDto = (AssetBase_DTO)asset.Dto;
+            DateTime now = DateTime.UtcNow;
+            dto.Asset = remove ? null : new Asset_DTO { Id = asset.Dto.Id, ReferenceOnly = true };
+            if (transitionId is long transition && StoredTransition(transition)?.Target is AssetState_DTO target)
+                assetDto.State = target;
+            if (remove && locationId is long location)
+                assetDto.Location = new Location_DTO { Id = location, ReferenceOnly = true };
+            dto.Updated = dto.LastModified = assetDto.LastModified = device.LastModified = asset.LastModified = now;
+            dto.UpdatedBy = new User_DTO { Id = by.Id, ReferenceOnly = true };
+            return device.Dto;
+        }
+    }
+
+    /// <summary>The transition of that id in a stored state machine (or kept as its own kind), else null.</summary>
+    private MachineTransition_DTO StoredTransition(long id)
+    {
+        MachineTransition_DTO found = null;
+        foreach (StoredEntity stored in entities.Values.SelectMany(l => l))
+            EntityGraph.Walk(stored.Dto, dto => found ??= dto is MachineTransition_DTO { Target: not null } t && t.Id == id ? t : null);
+        return found;
     }
 
     /// <summary>Adds a part kept as its own kind (a form task) to the list of its parent entity.</summary>
@@ -291,8 +399,17 @@ public sealed class ServerState
         LastModified = DateTime.UtcNow,
     };
 
+    /// <summary>Device and PM tasks are kept as one kind, "Task", as the task downloads serve them; their own kinds name their types.</summary>
+    private static readonly Dictionary<string, Type> TaskKinds = new(StringComparer.OrdinalIgnoreCase)
+    {
+        ["DeviceTask"] = typeof(DeviceTask_DTO), ["PMTask"] = typeof(PMTask_DTO),
+    };
+
+    private static bool Fits(string kind, EntityWithId_DTO dto) => !TaskKinds.TryGetValue(kind, out Type type) || type.IsInstanceOfType(dto);
+
     private List<StoredEntity> Stored(string kind)
     {
+        kind = TaskKinds.ContainsKey(kind) ? "Task" : kind;
         if (!entities.TryGetValue(kind, out List<StoredEntity> list))
             entities[kind] = list = [];
         return list;
