@@ -334,6 +334,10 @@ namespace LordaLin.Imms.Actions
 
         private async Task<IQueryable<WT>> BuildSystemQueryAsync(DbContext dc, IQueryable<WT> q, CancellationToken ct)
         {
+            // No system chosen: every ticket counts, as the case and device lists treat an empty system filter.
+            if (SystemId == 0)
+                return q;
+
             var cache = await GetSystemFilterCacheAsync(dc, ct);
             var materializedPath = cache.MaterializedPath;
 

@@ -1658,7 +1658,7 @@ public sealed partial class NavigationViewModel : ViewModelWithBackStack<ViewMod
             .Set<Device>()
             .NonRefOnly()
             .Where(it => !it.Disabled
-                         && (it.SyncId != null && contractSyncIds.Contains(it.SyncId.Value))
+                         && it.Contracts.Any(c => c.Contract.SyncId != null && contractSyncIds.Contains(c.Contract.SyncId.Value))
                          && it.ParentId == null
                          && it.Children.Any())
             .Select(it => new

@@ -1,0 +1,52 @@
+using System.Reactive.Threading.Tasks;
+using LordaLin.Imms.Data;
+using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.ViewModels;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Task = System.Threading.Tasks.Task;
+
+namespace LordaLin.Imms.Tests;
+
+/// <summary>
+/// The work-ticket list and the system chosen for the user, as a user reaches them after the first download.
+/// </summary>
+[Collection("Program")]
+public class WorkTicketListJobTests
+{
+    [Fact]
+    public async Task TheWorkTicketList_WithNoSystemChosen_ListsTheSeededTickets()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        Assert.Equal(0, navigation.DeviceContainer.SystemId ?? 0);
+
+        await navigation.DisplayWorkTicketsCommand.Execute().ToTask();
+
+        var list = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<WorkTicketListViewModel>()
+            .FirstOrDefault(l => l.WorkTickets.Count == 2));
+        Assert.NotNull(list);
+        Assert.Equal(["WT-21001", "WT-21002"], list.WorkTickets.Items.Select(t => t.NumberString).Order());
+    }
+
+    [Fact]
+    public async Task TheOnlyTopLevelSystem_IsChosenWhenTheUserOpensDrawings()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        var northPlant = await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) =>
+            dc.Set<Device>().Where(d => d.SyncId == 210).Select(d => d.Id).FirstAsync(ct));
+
+        await navigation.DisplayDrawingsAndDevicesCommand.Execute().ToTask();
+
+        Assert.NotNull(await StartedProgram.UntilAsync(() => navigation.DeviceContainer.SystemId == northPlant ? navigation : null));
+        Assert.True(navigation.DeviceContainer.IsValidSystem);
+
+        // Leave the session as it was: back to the case list, then "All systems" from the system picker.
+        await navigation.DisplayCasesCommand.Execute().ToTask();
+        var main = StartedProgram.Presenter.ViewModelStore.OfType<MainViewModel>().Last();
+        await main.DisplayProjectHierarchyCommand.Execute().ToTask();
+        var projects = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<ProjectListViewModel>()
+            .FirstOrDefault(p => p.ListItems.Count > 1));
+        await projects.ProjectClickCommand.Execute(projects.ListItems.Items.First(p => p.Id == 0)).ToTask();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => navigation.DeviceContainer.SystemId is null or 0 ? navigation : null));
+    }
+}
