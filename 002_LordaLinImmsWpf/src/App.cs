@@ -18,6 +18,7 @@ using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
+using LordaLin.Imms.Utilities.AppRouter;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Views;
 using LordaLin.Imms.Wpf.Utilities;
@@ -179,6 +180,11 @@ public partial class App : Application
                     if (message.Type == AppProtocolPrefix && Uri.TryCreate(message.Data, UriKind.Absolute, out var uri))
                     {
                         Imms.App.Services.GetRequiredService<IEventBus>().Post(new OpenUriEvent(uri)).RunAndForget();
+                        // OAuth callbacks are the OAuth browser's alone; case, device and create-case links go to the app's URI routers.
+                        if (!OAuthRedirectUriValidator.IsReservedCallbackNamespace(uri))
+                        {
+                            Imms.App.Services.GetRequiredService<IAppUriHandler>().Add(uri);
+                        }
                     }
                 }
             }));
@@ -189,6 +195,12 @@ public partial class App : Application
         Imms.App.Essentials = Win32EssentialsProvider.Default;
 
         Imms.App.Configure(ConfigurePlatform);
+
+        // A link the first launch was given is kept by the URI handler and routed once the navigation screen is shown.
+        if (args.Length == 1 && args[0].StartsWith(AppProtocolPrefix) && Uri.TryCreate(args[0], UriKind.Absolute, out var launchUri))
+        {
+            Imms.App.Services.GetRequiredService<IAppUriHandler>().Add(launchUri);
+        }
 
         // NOTE: See https://cefsharp.github.io/cefsharp-faq/#i-get-a-compilation-error-a-corehtmlelement-is-referenced-by-cefsharptouch-please-check-references
         CefHelper.InitializeChromium(Imms.App.Services.GetRequiredService<IPdfFileHandler>().GetCustomScheme);
