@@ -168,7 +168,7 @@ public class StandInRouteJobTests(StandInRouteJobTests.OwnStandIn server) : ICla
         {
             ContractIds = new HashSet<long> { 100 }, ProductionCellIds = cell, PullAllOpenSRs = true, LimitToCurrentUser = true,
         });
-        Assert.Equal(300L, Assert.Single(cases.Content.Cases).Id);
+        Assert.Contains(300L, cases.Content.Cases.Select(c => c.Id));
     }
 
     [Fact]

@@ -82,7 +82,7 @@ internal static class StartedProgram
         if (appModel.UserSession is { } open)
         {
             if (open.UserName == userName && !main.IsApplicationPreloading &&
-                Presenter.ViewModelStore.OfType<NavigationViewModel>().FirstOrDefault() is { } shown)
+                Presenter.Shown.OfType<NavigationViewModel>().LastOrDefault(Presenter.ViewModelStore.Contains) is { } shown)
             {
                 return shown;
             }
@@ -103,7 +103,8 @@ internal static class StartedProgram
         // The session's download runs on login (the first one, or the one a new login of a known session runs),
         // then the navigation screen is shown.
         await preloaded.WaitAsync(TimeSpan.FromSeconds(120));
-        var navigation = await UntilAsync(() => Presenter.ViewModelStore.OfType<NavigationViewModel>().FirstOrDefault());
+        var navigation = await UntilAsync(() => Presenter.Shown.OfType<NavigationViewModel>()
+            .LastOrDefault(n => Presenter.ViewModelStore.Contains(n) && ((IViewModel)n).Metadata.Activated));
         Assert.True(navigation != null, login.ErrorMessage + " | " + string.Join(", ", Presenter.Shown.OfType<MessageViewModel>().Select(m => m.MessageText)));
         return navigation;
     }
