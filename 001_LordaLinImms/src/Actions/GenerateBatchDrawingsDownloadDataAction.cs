@@ -25,6 +25,7 @@ namespace LordaLin.Imms.Actions
 		/// </summary>
 		protected override Task<List<Drawing>> GetDrawingsAsync(DataContext dc, CancellationToken ct) =>
 			dc.Set<Drawing>()
+				.Include(it => it.FileMetaData)
 				.Where(it => DrawingSyncIds == null || DrawingSyncIds.Contains(it.SyncId!.Value))
 				.Where(it => drawingContractSyncIds.Count == 0
 					|| it.DrawingSet.Contracts!.Any(c => drawingContractSyncIds.Contains(c.Contract!.SyncId!.Value)))

@@ -32,7 +32,7 @@ public sealed class GetDrawingModelAction: IDataAction<DrawingModel>
 
     public long? DrawingSyncId { get; init; }
     public bool ForceLoadImage { get; init; }
-    public bool LoadImage { get; init; }
+    public bool LoadImage { get; init; } = true;
     public IHasUserSession? HasUserSession { get; init; }
 
     /// <summary>

@@ -595,8 +595,7 @@ public abstract class WorkPackageAction : BaseAction
       var relevantDrawingRows = await dc.Set<ImmsTask>()
                                         .Where(task => task.SrId == workPackageId &&
                                                        task.DeviceId != null &&
-                                                       task.Device != null &&
-                                                       !task.Device.Disabled)
+                                                       dc.Set<Device>().Any(device => device.Id == task.DeviceId && !device.Disabled))
                                         .SelectMany(task => dc.Set<DrawingAssembly>()
                                                               .Where(drawingDevice => drawingDevice.DeviceId == task.DeviceId &&
                                                                                       drawingDevice.Drawing != null)

@@ -371,7 +371,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
     public override Task Initialize(CancellationToken ct = default)
     {
-        return DataActionExecutor.Run(InitializeViewModelAsync, ct);
+        return DataActionExecutor.Run(Initialize, ct);
     }
 
     public override void SetParameter(Parameter parameter)

@@ -1,0 +1,131 @@
+using System.Reactive.Threading.Tasks;
+using ImmsServer;
+using LordaLin.Imms.Client;
+using LordaLin.Imms.Models;
+using LordaLin.Imms.Renderers;
+using LordaLin.Imms.Utilities;
+using LordaLin.Imms.Utilities.SplnxLoader;
+using LordaLin.Imms.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
+using SkiaSharp;
+using Task = System.Threading.Tasks.Task;
+
+namespace LordaLin.Imms.Tests;
+
+/// <summary>
+/// Drawings, work packages and exports, as the user reaches them after logging in: the seed's drawing set
+/// (root North plant) holds "Pump room" (Pump P-1 placed on it) and "Pipe rack" (North plant placed on it).
+/// </summary>
+[Collection("Program")]
+public class DrawingJobTests
+{
+    /// <summary>Where each seed drawing draws its one device: a box of 200 × 100 at (100, 100) on a 400 × 300 sheet.</summary>
+    private static readonly SKRect DeviceBox = new(100, 100, 300, 200);
+
+    private static readonly Lazy<Task> Files = new(PutDrawingFilesAsync);
+
+    /// <summary>
+    /// The drawings' files as the drawing's publisher leaves them on the server (the stand-in's seed can't
+    /// carry file content yet): a .splnx package made with the program's SplnxWriter, kept in the stand-in's
+    /// state (AddFile) and named by the drawing (Apply, as an edit of the drawing does).
+    /// </summary>
+    private static async Task PutDrawingFilesAsync()
+    {
+        var state = await StartedProgram.ServerStateAsync();
+        foreach (var (drawingId, device) in new[] { (24020L, "Pump P-1"), (24022L, "North plant") })
+        {
+            var file = state.AddFile(drawingId + ".splnx", "application/octet-stream", Splnx(device));
+            state.Apply("Drawing", new { Entity = new Drawing_DTO { Id = drawingId, FileMetaData = file } }, drawingId, []);
+        }
+    }
+
+    private static byte[] Splnx(string deviceName)
+    {
+        using var bitmap = new SKBitmap(400, 300);
+        bitmap.Erase(SKColors.White);
+        using var image = SKImage.FromBitmap(bitmap);
+        var document = new SplnxDocumentModel
+        {
+            Metadata = new PackageMetadata { Version = "1.3", Document = deviceName, Width = 400, Height = 300, TimeStamp = DateTime.UtcNow },
+            Image = image,
+            Assemblies = [new Assembly { Id = 1, UniqueId = "a1", Name = deviceName, Type = "Device" }],
+            Geometry = [new AssemblyPolygon { AssemblyId = 1, Points = [new(100, 100), new(300, 100), new(300, 200), new(100, 200)] }],
+        };
+        using var stream = new MemoryStream();
+        new SplnxWriter().Save(stream, document);
+        return stream.ToArray();
+    }
+
+    /// <summary>The session with the drawings' files on the server and the download that brings them run.</summary>
+    private static async Task<NavigationViewModel> SessionWithDrawingFilesAsync()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        if (!Files.IsValueCreated)
+        {
+            await Files.Value;
+            var result = await App.Services.GetRequiredService<IDataSynchronizationProvider>().SynchronizeDataAsync();
+            Assert.True(result.Succeeded);
+        }
+
+        await Files.Value;
+        return navigation;
+    }
+
+    /// <summary>The drawings of the system North plant, picked in the system selector, as the user opens them from the navigation menu.</summary>
+    private static async Task<DrawingListViewModel> DrawingSelectorAsync(NavigationViewModel navigation)
+    {
+        var main = StartedProgram.Presenter.Shown.OfType<MainViewModel>().Last();
+        await main.DisplayProjectHierarchyCommand.Execute().ToTask();
+        var systems = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<ProjectListViewModel>().FirstOrDefault());
+        var northPlant = await StartedProgram.UntilAsync(() => systems.ListItems.Items.FirstOrDefault(s => s.Name == "North plant"));
+        await systems.ProjectClickCommand.Execute(northPlant).ToTask();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => navigation.DeviceContainer.SystemSyncId == 210 ? navigation : null));
+        await navigation.DisplayDrawingsAndDevicesCommand.Execute().ToTask();
+        return await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<DrawingListViewModel>().FirstOrDefault());
+    }
+
+    [Fact]
+    public async Task TheDownload_FetchesTheDrawingFiles_AndTheSelectorListsTheDrawings()
+    {
+        var navigation = await SessionWithDrawingFilesAsync();
+
+        var selector = await DrawingSelectorAsync(navigation);
+
+        var set = await StartedProgram.UntilAsync(() => selector.DrawingSets.Items.FirstOrDefault(s => s.Name == "North plant drawings" && s.SetListItemModels.Count > 0));
+        Assert.NotNull(set);
+        var drawings = set.SetListItemModels.Items.Select(d => d.Name).ToList();
+        Assert.Contains("Pump room", drawings);
+        Assert.Contains("Pipe rack", drawings);
+        Assert.True(App.Services.GetRequiredService<IDrawingManager>().Exists(24020));
+    }
+
+    [Fact]
+    public async Task ADrawingPickedInTheSelector_ShowsItsSceneWithItsDevice_AndATapOpensTheDevice()
+    {
+        var navigation = await SessionWithDrawingFilesAsync();
+        var selector = await DrawingSelectorAsync(navigation);
+        var set = await StartedProgram.UntilAsync(() => selector.DrawingSets.Items.FirstOrDefault(s => s.Name == "North plant drawings" && s.SetListItemModels.Count > 0));
+        var index = set.SetListItemModels.Items.Select(d => d.Name).ToList().IndexOf("Pump room");
+
+        await selector.DrawingSetDrawingClickCommand.Execute((set, index)).ToTask();
+
+        var viewer = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<DrawingViewModel>()
+            .FirstOrDefault(d => d.Drawing != null && d.SceneObjects.Count > 0));
+        Assert.NotNull(viewer);
+        using var bitmap = new SKBitmap(400, 300);
+        using (var canvas = new SKCanvas(bitmap))
+        {
+            new SplnxRenderer(viewer.Drawing, viewer.SceneObjects.Items.ToArray()).Render(canvas, 0, new SKPoint(200, 150), 1);
+        }
+
+        // The sheet is white; the device's box is drawn over it, inside the box and not outside.
+        Assert.NotEqual(SKColors.White, bitmap.GetPixel((int)DeviceBox.Left + 1, (int)DeviceBox.MidY));
+        Assert.Equal(SKColors.White, bitmap.GetPixel(20, 20));
+
+        viewer.HandleTap(new SKPoint(DeviceBox.MidX, DeviceBox.MidY), 1, true);
+
+        var device = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<DeviceDetailsContainerViewModel>()
+            .FirstOrDefault(d => d.DeviceDetailsViewModel.Model?.SyncId == 200));
+        Assert.NotNull(device);
+    }
+}
