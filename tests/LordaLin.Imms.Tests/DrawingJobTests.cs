@@ -1,6 +1,8 @@
 using System.Reactive.Threading.Tasks;
 using ImmsServer;
 using LordaLin.Imms.Client;
+using LordaLin.Imms.Data;
+using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Renderers;
 using LordaLin.Imms.Utilities;
@@ -43,7 +45,8 @@ public class DrawingJobTests
     {
         using var bitmap = new SKBitmap(400, 300);
         bitmap.Erase(SKColors.White);
-        using var image = SKImage.FromBitmap(bitmap);
+        using var png = bitmap.Encode(SKEncodedImageFormat.Png, 100);
+        using var image = SKImage.FromEncodedData(png);
         var document = new SplnxDocumentModel
         {
             Metadata = new PackageMetadata { Version = "1.3", Document = deviceName, Width = 400, Height = 300, TimeStamp = DateTime.UtcNow },
@@ -118,14 +121,17 @@ public class DrawingJobTests
             new SplnxRenderer(viewer.Drawing, viewer.SceneObjects.Items.ToArray()).Render(canvas, 0, new SKPoint(200, 150), 1);
         }
 
-        // The sheet is white; the device's box is drawn over it, inside the box and not outside.
-        Assert.NotEqual(SKColors.White, bitmap.GetPixel((int)DeviceBox.Left + 1, (int)DeviceBox.MidY));
-        Assert.Equal(SKColors.White, bitmap.GetPixel(20, 20));
+        // The sheet is white; the device's box is drawn on it, around the device's place and nowhere else.
+        var marked = Enumerable.Range(0, 400 * 300).Select(i => new SKPointI(i % 400, i / 400)).Where(p => bitmap.GetPixel(p.X, p.Y) != SKColors.White).ToList();
+        Assert.NotEmpty(marked);
+        Assert.Equal(SKRectI.Round(DeviceBox), new SKRectI(marked.Min(p => p.X) + 1, marked.Min(p => p.Y) + 1, marked.Max(p => p.X), marked.Max(p => p.Y)));
+        Assert.Contains(viewer.SceneObjects.Items, o => o is LordaLin.Imms.Renderers.RenderObjects.LabelObject);
 
         viewer.HandleTap(new SKPoint(DeviceBox.MidX, DeviceBox.MidY), 1, true);
 
+        var pump = await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<LordaLin.Imms.Data.Entities.Device>().Where(d => d.SyncId == 200).Select(d => d.Id).SingleAsync(ct));
         var device = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<DeviceDetailsContainerViewModel>()
-            .FirstOrDefault(d => d.DeviceDetailsViewModel.Model?.SyncId == 200));
+            .FirstOrDefault(d => d.DeviceDetailsViewModel.DeviceId == pump && d.DeviceDetailsViewModel.Model?.Status != null));
         Assert.NotNull(device);
     }
 }
