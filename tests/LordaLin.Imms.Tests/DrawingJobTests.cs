@@ -134,4 +134,29 @@ public class DrawingJobTests
             .FirstOrDefault(d => d.DeviceDetailsViewModel.DeviceId == pump && d.DeviceDetailsViewModel.Model?.Status != null));
         Assert.NotNull(device);
     }
+
+    /// <summary>
+    /// DR7 and DR8: the work package (Pump room overhaul, a task on Pump P-1) opened from the work-package list shows
+    /// its relevant drawing, and its sweep opens that drawing with the sweep running.
+    /// </summary>
+    [Fact(Skip = "The seed's device task (Task 24070) doesn't reach the local database on the download yet (the stand-in's task kinds, issue 26)")]
+    public async Task AWorkPackagesDetails_ListItsDrawing_AndItsSweepOpensTheDrawing()
+    {
+        var navigation = await SessionWithDrawingFilesAsync();
+        await navigation.DisplayWorkPackagesCommand.Execute().ToTask();
+        var list = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<WorkPackageListViewModel>().FirstOrDefault());
+        var package = await StartedProgram.UntilAsync(() => list.WorkPackages.Items.FirstOrDefault(p => p.Description == "Pump room overhaul" || p.WorkPackageId == "WP-24060"));
+
+        await list.ShowWorkPackageDetailsCommand.Execute(package.Id).ToTask();
+
+        var details = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<WorkPackageDetailsContainerViewModel>()
+            .Select(c => c.WorkPackageDetailsRelevantDrawingsViewModel).FirstOrDefault(d => d.Model?.RelevantDrawings.Count > 0));
+        Assert.NotNull(details);
+        Assert.Equal("Pump room", Assert.Single(details.Model.RelevantDrawings).DrawingName);
+
+        await details.StartSweepCommand.Execute().ToTask();
+
+        var viewer = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<DrawingViewModel>().FirstOrDefault(d => d.IsSweepActive));
+        Assert.NotNull(viewer);
+    }
 }

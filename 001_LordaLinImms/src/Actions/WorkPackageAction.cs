@@ -596,17 +596,17 @@ public abstract class WorkPackageAction : BaseAction
                                         .Where(task => task.SrId == workPackageId &&
                                                        task.DeviceId != null &&
                                                        dc.Set<Device>().Any(device => device.Id == task.DeviceId && !device.Disabled))
-                                        .SelectMany(task => dc.Set<DrawingAssembly>()
-                                                              .Where(drawingDevice => drawingDevice.DeviceId == task.DeviceId &&
-                                                                                      drawingDevice.Drawing != null)
-                                                              .Select(drawingDevice => new DrawingTaskProjection
-                                                                                       {
-                                                                                          SrId = task.SrId!.Value,
-                                                                                          DrawingId = drawingDevice.DrawingId!.Value,
-                                                                                          DrawingName = drawingDevice.Drawing!.Name,
-                                                                                          TaskId = task.Id,
-                                                                                          Status = task.Status,
-                                                                                       }))
+                                        .Join(dc.Set<DrawingAssembly>().Where(drawingDevice => drawingDevice.Drawing != null),
+                                              task => task.DeviceId,
+                                              drawingDevice => drawingDevice.DeviceId,
+                                              (task, drawingDevice) => new DrawingTaskProjection
+                                                                       {
+                                                                          SrId = task.SrId!.Value,
+                                                                          DrawingId = drawingDevice.DrawingId!.Value,
+                                                                          DrawingName = drawingDevice.Drawing!.Name,
+                                                                          TaskId = task.Id,
+                                                                          Status = task.Status,
+                                                                       })
                                         .Distinct()
                                         .ToListAsync(ct);
 
