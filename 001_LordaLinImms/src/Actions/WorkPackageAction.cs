@@ -595,19 +595,18 @@ public abstract class WorkPackageAction : BaseAction
       var relevantDrawingRows = await dc.Set<ImmsTask>()
                                         .Where(task => task.SrId == workPackageId &&
                                                        task.DeviceId != null &&
-                                                       task.Device != null &&
-                                                       !task.Device.Disabled)
-                                        .SelectMany(task => dc.Set<DrawingAssembly>()
-                                                              .Where(drawingDevice => drawingDevice.DeviceId == task.DeviceId &&
-                                                                                      drawingDevice.Drawing != null)
-                                                              .Select(drawingDevice => new DrawingTaskProjection
-                                                                                       {
-                                                                                          SrId = task.SrId!.Value,
-                                                                                          DrawingId = drawingDevice.DrawingId!.Value,
-                                                                                          DrawingName = drawingDevice.Drawing!.Name,
-                                                                                          TaskId = task.Id,
-                                                                                          Status = task.Status,
-                                                                                       }))
+                                                       dc.Set<Device>().Any(device => device.Id == task.DeviceId && !device.Disabled))
+                                        .Join(dc.Set<DrawingAssembly>().Where(drawingDevice => drawingDevice.Drawing != null),
+                                              task => task.DeviceId,
+                                              drawingDevice => drawingDevice.DeviceId,
+                                              (task, drawingDevice) => new DrawingTaskProjection
+                                                                       {
+                                                                          SrId = task.SrId!.Value,
+                                                                          DrawingId = drawingDevice.DrawingId!.Value,
+                                                                          DrawingName = drawingDevice.Drawing!.Name,
+                                                                          TaskId = task.Id,
+                                                                          Status = task.Status,
+                                                                       })
                                         .Distinct()
                                         .ToListAsync(ct);
 
