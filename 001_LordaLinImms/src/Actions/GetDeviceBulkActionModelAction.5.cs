@@ -79,7 +79,7 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction, IDataAc
                                                     // 100 give template chunks of 100, 100 and 50, and
                                                     // each is paired with every task-set chunk. Every
                                                     // pair runs as one query.
-                                                    foreach (var taskTemplateIdChunk in taskTemplateIds.Chunk(maxTaskSetChunkSize))
+                                                    foreach (var taskTemplateIdChunk in taskTemplateIds.Chunk(Math.Max(1, maxTaskSetChunkSize)))
                                                     foreach (var taskSetTemplateIdChunk in SqliteParameterChunker.Chunk(taskSetTemplateIds, taskTemplateIdChunk.Length))
                                                     {
                                                         ct.ThrowIfCancellationRequested();

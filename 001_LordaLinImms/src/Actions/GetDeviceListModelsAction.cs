@@ -312,6 +312,50 @@ public class GetDeviceListModelsAction : DeviceListAction, IDataAction<DeviceLis
 
     private async Task<IQueryable<Device>> AddFilterQueryPredicatesAsync(DbContext dc, IQueryable<Device> query, CancellationToken ct)
     {
+        if (DeviceIds.Count > 0)
+        {
+            query = query.Where(it => DeviceIds.Contains(it.Id));
+        }
+
+        if (ProductionCellTaskTemplateIds.Count > 0)
+        {
+            // As the production cell's task and asset lists: devices with an open, in-progress or paused task of the cell's templates.
+            query = query.Where(it => it.DeviceTasks.Any(t => t.TaskTemplateId.HasValue && ProductionCellTaskTemplateIds.Contains(t.TaskTemplateId.Value) &&
+                                                              (t.Status == TaskStatus.Open || t.Status == TaskStatus.InProgress || t.Status == TaskStatus.Paused)));
+        }
+
+        if (ContractIds.Count > 0)
+        {
+            query = query.Where(it => it.Contracts.Any(c => ContractIds.Contains(c.ContractId)));
+        }
+
+        if (StateIds.Count > 0)
+        {
+            query = query.Where(it => it.StateId.HasValue && StateIds.Contains(it.StateId.Value));
+        }
+
+        if (TypeIds.Count > 0)
+        {
+            query = query.Where(it => it.TypeId.HasValue && TypeIds.Contains(it.TypeId.Value));
+        }
+
+        if (LocationIds.Count > 0)
+        {
+            // The selected locations with every location beneath them (resolved in Execute).
+            query = query.Where(it => it.LocationId.HasValue && locationHierarchyIds.Contains(it.LocationId.Value));
+        }
+
+        if (SystemIds.Count > 0)
+        {
+            // A selected system keeps itself and every device beneath it.
+            HashSet<string> systemPaths = await dc.Set<Device>()
+                .AsNoTracking()
+                .Where(it => SystemIds.Contains(it.Id) && it.MaterializedPath.Path != null)
+                .Select(it => it.MaterializedPath.Path)
+                .ToHashSetAsync(ct);
+            query = query.Where(it => systemPaths.Any(k => it.MaterializedPath.Path.StartsWith(k)));
+        }
+
         if (!string.IsNullOrWhiteSpace(NameSearchQuery))
         {
             // The search text is placed between % signs, so any % or _ typed by the user also acts

@@ -108,7 +108,7 @@ public abstract partial class DeviceBaseCustomFieldsEntity : ICustomFieldsEntity
     /// A non-global attribute is visible when it is linked to one of the active contracts.
     /// </summary>
     private static bool IsAttributeVisibleForContracts(long attributeId, IEnumerable<DeviceAttributeContract> attributeContracts, ICollection<long> contractIds) =>
-        attributeContracts.Any(it => it.Attribute.Id == attributeId && contractIds.Contains(it.Contract.Id));
+        attributeContracts.Any(it => it.AttributeId == attributeId && contractIds.Contains(it.Contract.Id));
 
     /// <summary>
     /// By default the active contracts come from the loaded device; an empty set when the device is
