@@ -1,5 +1,11 @@
 using System.Reactive.Threading.Tasks;
+using LordaLin.Imms.Client;
+using LordaLin.Imms.Data;
+using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Utilities.AppRouter;
 using LordaLin.Imms.ViewModels;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Tests;
@@ -55,5 +61,48 @@ public class DeviceJobTests
 
         await list.ResetFiltersToDefaultCommand.Execute().ToTask();
         Assert.NotNull(await StartedProgram.UntilAsync(() => list.Devices.Items.Any(d => d.Name == "Pump P-1") ? list : null));
+    }
+
+    /// <summary>The stand-in's entity of the kind and id with every part it holds (what reached the server).</summary>
+    private static List<EntityWithId_DTO> Sent(ImmsServer.ServerState state, string kind, long id)
+    {
+        var parts = new List<EntityWithId_DTO>();
+        foreach (var entity in state.Query(kind, null, null, new HashSet<long> { id }).Data)
+        {
+            ImmsServer.EntityGraph.Walk(entity, parts.Add);
+        }
+
+        return parts;
+    }
+
+    /// <summary>The device's details, opened from its link as the user opens them.</summary>
+    private static async Task<DeviceDetailsViewModel> DeviceDetailsAsync(long syncId)
+    {
+        await StartedProgram.LoggedInAsync();
+        App.Services.GetRequiredService<IAppUriHandler>().Add(new Uri($"zenvivan://device?id={syncId}"));
+        var container = await ShownAsync<DeviceDetailsContainerViewModel>(d => d.DeviceDetailsViewModel.Model?.Status != null);
+        Assert.NotNull(container);
+        return container.DeviceDetailsViewModel;
+    }
+
+    [Fact]
+    public async Task DV5_ACustomFieldLinkedToTheUsersContract_IsShownAndItsTypedValueIsStoredAndSent()
+    {
+        var details = await DeviceDetailsAsync(23010);
+        Assert.NotNull(await StartedProgram.UntilAsync(() => details.Model.HasCustomFields ? details : null));
+
+        var editing = details.ShowCustomFieldsCommand.Execute().ToTask();
+        var fields = await ShownAsync<DeviceCustomFieldsViewModel>(f => f.Model?.CustomFieldsModel != null);
+        Assert.NotNull(fields);
+        var torque = fields.Model.CustomFieldsModel.GetAllCustomFields().Single(f => f.AttributeName == "Torque class");
+        torque.VisibleValues.First().Value = "T-23";
+        await fields.SaveCommand.Execute().ToTask();
+        await editing;
+
+        var stored = await StartedProgram.UntilAsync(() => App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) =>
+            dc.Set<DeviceAttributeString>().AsNoTracking().FirstOrDefaultAsync(v => v.Device.SyncId == 23010 && v.Attribute.Name == "Torque class", ct)).Result);
+        Assert.Equal("T-23", stored.Value);
+        var state = await StartedProgram.ServerStateAsync();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => Sent(state, "Device", 23010).OfType<DeviceAttributeString_DTO>().FirstOrDefault(v => v.Value == "T-23")));
     }
 }
