@@ -54,7 +54,7 @@ public class DeviceJobTests
         Assert.Contains(list.Devices.Items, d => d.Name == "Pump P-1");
 
         await PickAsync(list.ShowStatePickerCommand, "Out of service");
-        Assert.NotNull(await StartedProgram.UntilAsync(() => list.StateButtonTitle == "Out of service" && list.Devices.Items.All(d => d.Name == "Seal S-23") ? list : null));
+        Assert.NotNull(await StartedProgram.UntilAsync(() => list.StateButtonTitle == "Out of service" && list.Devices.Count == 2 && list.Devices.Items.All(d => d.Name.StartsWith("Seal S-")) ? list : null));
 
         await PickAsync(list.ShowTypePickerCommand, "Pump system");
         Assert.NotNull(await StartedProgram.UntilAsync(() => list.TypeButtonTitle == "Pump system" && list.Devices.Count == 0 ? list : null));
@@ -104,5 +104,35 @@ public class DeviceJobTests
         Assert.Equal("T-23", stored.Value);
         var state = await StartedProgram.ServerStateAsync();
         Assert.NotNull(await StartedProgram.UntilAsync(() => Sent(state, "Device", 23010).OfType<DeviceAttributeString_DTO>().FirstOrDefault(v => v.Value == "T-23")));
+    }
+
+    [Fact]
+    public async Task DV8_ABulkUpdateOfTwoSelectedDevices_StoresAndSendsTheFieldOfEach()
+    {
+        var list = await DeviceListAsync();
+        await PickAsync(list.ShowTypePickerCommand, "Seal");
+        await StartedProgram.UntilAsync(() => list.Devices.Count == 2 && list.Devices.Items.All(d => d.Name.StartsWith("Seal S-")) ? list : null);
+        await list.ToggleSelectAllCommand.Execute().ToTask();
+        await list.ShowBulkUpdateCommand.Execute().ToTask();
+
+        var actions = await ShownAsync<DeviceBulkActionListViewModel>();
+        var updating = actions.PerformUpdateCommand.Execute().ToTask();
+        var selection = await ShownAsync<BulkActionCustomFieldSelectionViewModel>();
+        var material = selection.Model.CustomFieldsModel.GetAllCustomFields().Single(f => f.AttributeName == "Seal material");
+        selection.ToggleSelection(material.TypeAttributeModel.Attribute.Id);
+        await selection.ContinueCommand.Execute().ToTask();
+        var fields = await ShownAsync<BulkActionCustomFieldsViewModel>();
+        fields.Model.CustomFieldsModel.GetAllCustomFields().Single(f => f.AttributeName == "Seal material").VisibleValues.First().Value = "PTFE";
+        await fields.SaveCommand.Execute().ToTask();
+        await updating;
+
+        var stored = await StartedProgram.UntilAsync(() => App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) =>
+            dc.Set<DeviceAttributeString>().AsNoTracking().Where(v => v.Attribute.Name == "Seal material" && v.Value == "PTFE").Select(v => v.Device.Name).ToListAsync(ct)).Result is { Count: 2 } names ? names : null);
+        Assert.Equal(["Seal S-23", "Seal S-24"], stored.Order());
+        var state = await StartedProgram.ServerStateAsync();
+        foreach (var id in new long[] { 23010, 23011 })
+        {
+            Assert.NotNull(await StartedProgram.UntilAsync(() => Sent(state, "Device", id).OfType<DeviceAttributeString_DTO>().FirstOrDefault(v => v.Value == "PTFE")));
+        }
     }
 }
