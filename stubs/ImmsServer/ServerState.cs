@@ -27,7 +27,8 @@ public sealed class ServerState
 
     public JsonDtoSerializer Serializer { get; } = new(null);
     public string ApiVersion { get; }
-    public bool LogonBanner { get; }
+    /// <summary>Whether the login shows the banner page (the seed's logonBanner; a test may turn it on for its run).</summary>
+    public bool LogonBanner { get; set; }
     public IReadOnlyList<AuthenticationProvider_DTO> Providers { get; }
     public List<RequestLogCreate> Logs { get; } = [];
 
