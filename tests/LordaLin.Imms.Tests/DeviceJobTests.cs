@@ -86,6 +86,31 @@ public class DeviceJobTests
     }
 
     [Fact]
+    public async Task DV9_InstallingASpareAssetInADevice_QueuesAndSendsSetAsset()
+    {
+        await DeviceDetailsAsync(23011);
+        var container = await ShownAsync<DeviceDetailsContainerViewModel>(d => d.DeviceDetailsViewModel.Model?.Status != null);
+
+        await container.DeviceDetailsAssetViewModel.SelectAssetCommand.Execute().ToTask();
+        var form = await ShownAsync<DeviceSelectAssetFormViewModel>();
+        Assert.NotNull(form);
+        var before = StartedProgram.Presenter.Shown.Count();
+        var picking = form.DisplayAssetsCommand.Execute().ToTask();
+        var picker = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(before).OfType<ItemPickerListViewModel>().FirstOrDefault());
+        await StartedProgram.UntilAsync(() => picker.Items.Count > 0 ? picker : null);
+        await picker.ToggleSelectionCommand.Execute(picker.Items.Items.Single(i => i.Name == "Cartridge C-23").Id).ToTask();
+        await picking;
+        form.Model.InstallTime = DateTime.Now;
+        await form.SaveCommand.Execute().ToTask();
+
+        Assert.NotNull(await StartedProgram.UntilAsync(() => App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) =>
+            dc.Set<Device>().AsNoTracking().FirstOrDefaultAsync(d => d.SyncId == 23011 && d.Asset.Name == "Cartridge C-23", ct)).Result));
+        var state = await StartedProgram.ServerStateAsync();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("Device", null, null, new HashSet<long> { 23011 }).Data.OfType<DeviceBase_DTO>()
+            .FirstOrDefault(d => d.Asset?.Id == 23040)));
+    }
+
+    [Fact]
     public async Task DV5_ACustomFieldLinkedToTheUsersContract_IsShownAndItsTypedValueIsStoredAndSent()
     {
         var details = await DeviceDetailsAsync(23010);

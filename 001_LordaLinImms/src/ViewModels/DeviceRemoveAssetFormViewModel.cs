@@ -64,6 +64,7 @@ public sealed partial class DeviceRemoveAssetFormViewModel : LockableSaveButtonV
 
         deviceId = parameter.DeviceId;
         Model = parameter.Model;
+        Model.StartChangeMonitoring();
         deviceRemoveAssetViewModel = parameter.DeviceRemoveAssetViewModel;
         // The back-link lets the owning view model reach this form; SetParameter must run before
         // any command, since every command uses deviceRemoveAssetViewModel and Model.

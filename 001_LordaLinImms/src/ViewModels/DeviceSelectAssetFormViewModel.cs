@@ -83,6 +83,7 @@ public partial class DeviceSelectAssetFormViewModel : LockableSaveButtonViewMode
         Title = AppResources.SelectAsset;
         this.deviceId = parameter.DeviceId;
         Model = parameter.Model;
+        Model.StartChangeMonitoring();
         this.deviceSelectAssetViewModel = parameter.DeviceSelectAssetViewModel;
         // This back-reference lets the parent view model reach this form. SetParameter must run
         // before any command, because the commands dereference deviceSelectAssetViewModel with the
