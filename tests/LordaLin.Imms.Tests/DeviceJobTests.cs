@@ -76,20 +76,23 @@ public class DeviceJobTests
     }
 
     /// <summary>The device's details, opened from its link as the user opens them.</summary>
-    private static async Task<DeviceDetailsViewModel> DeviceDetailsAsync(long syncId)
+    private static async Task<DeviceDetailsContainerViewModel> DeviceDetailsAsync(long syncId)
     {
         await StartedProgram.LoggedInAsync();
         App.Services.GetRequiredService<IAppUriHandler>().Add(new Uri($"zenvivan://device?id={syncId}"));
-        var container = await ShownAsync<DeviceDetailsContainerViewModel>(d => d.DeviceDetailsViewModel.Model?.Status != null);
+        var id = await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<Device>().Where(d => d.SyncId == syncId).Select(d => d.Id).SingleAsync(ct));
+        var container = await ShownAsync<DeviceDetailsContainerViewModel>(d => d.DeviceDetailsViewModel.DeviceId == id && d.DeviceDetailsViewModel.Model?.Status != null);
         Assert.NotNull(container);
-        return container.DeviceDetailsViewModel;
+        return container;
     }
+
+    /// <summary>Closes the details as the user closes their window, so later tests find only the details they open.</summary>
+    private static Task CloseAsync(IViewModel viewModel) => App.Services.GetRequiredService<IViewModelNavigator>().Close(viewModel);
 
     [Fact]
     public async Task DV9_InstallingASpareAssetInADevice_QueuesAndSendsSetAsset()
     {
-        await DeviceDetailsAsync(23011);
-        var container = await ShownAsync<DeviceDetailsContainerViewModel>(d => d.DeviceDetailsViewModel.Model?.Status != null);
+        var container = await DeviceDetailsAsync(23011);
 
         await container.DeviceDetailsAssetViewModel.SelectAssetCommand.Execute().ToTask();
         var form = await ShownAsync<DeviceSelectAssetFormViewModel>();
@@ -108,12 +111,14 @@ public class DeviceJobTests
         var state = await StartedProgram.ServerStateAsync();
         Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("Device", null, null, new HashSet<long> { 23011 }).Data.OfType<DeviceBase_DTO>()
             .FirstOrDefault(d => d.Asset?.Id == 23040)));
+        await CloseAsync(container);
     }
 
     [Fact]
     public async Task DV5_ACustomFieldLinkedToTheUsersContract_IsShownAndItsTypedValueIsStoredAndSent()
     {
-        var details = await DeviceDetailsAsync(23010);
+        var container = await DeviceDetailsAsync(23010);
+        var details = container.DeviceDetailsViewModel;
         Assert.NotNull(await StartedProgram.UntilAsync(() => details.Model.HasCustomFields ? details : null));
 
         var editing = details.ShowCustomFieldsCommand.Execute().ToTask();
@@ -129,6 +134,7 @@ public class DeviceJobTests
         Assert.Equal("T-23", stored.Value);
         var state = await StartedProgram.ServerStateAsync();
         Assert.NotNull(await StartedProgram.UntilAsync(() => Sent(state, "Device", 23010).OfType<DeviceAttributeString_DTO>().FirstOrDefault(v => v.Value == "T-23")));
+        await CloseAsync(container);
     }
 
     [Fact]

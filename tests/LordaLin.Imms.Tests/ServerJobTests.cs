@@ -134,8 +134,9 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
         Assert.IsType<SRState_DTO>(seeded.State);
         Assert.Contains(301L, deleted.Content.Data);
         Assert.DoesNotContain(cases.Content.Data, c => c.Id == 301);
-        Assert.Equal([200L, 210L], devices.Content.Data.Select(d => d.Id).Order());
-        Assert.Equal([200L, 210L], devices.Content.Ids);
+        // The contract's devices (other jobs' seed adds more to the contract), and the ids of every one of them.
+        Assert.Superset(new HashSet<long> { 200, 210 }, devices.Content.Data.Select(d => d.Id).ToHashSet());
+        Assert.Equal(devices.Content.Data.Select(d => d.Id).Order(), devices.Content.Ids.Order());
         Assert.Equal([ContractId], Assert.Single(deviceContracts.Content.Data).ContractIds);
         Assert.Empty(otherContract.Content.Data);
 
