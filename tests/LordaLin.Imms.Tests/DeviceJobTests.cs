@@ -1,0 +1,169 @@
+using System.Reactive.Threading.Tasks;
+using LordaLin.Imms.Client;
+using LordaLin.Imms.Data;
+using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Utilities.AppRouter;
+using LordaLin.Imms.ViewModels;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Task = System.Threading.Tasks.Task;
+
+namespace LordaLin.Imms.Tests;
+
+/// <summary>
+/// Device and device-task jobs as the user runs them after logging in: from the device list the navigation
+/// screen opens, and from a device's details.
+/// </summary>
+[Collection("Program")]
+public class DeviceJobTests
+{
+    /// <summary>The screen's newest view model of the type (a picker or wizard opened by the last command).</summary>
+    private static Task<T> ShownAsync<T>(Func<T, bool> where = null) where T : class =>
+        StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.OfType<T>().LastOrDefault(v =>
+            StartedProgram.Presenter.ViewModelStore.Contains((IViewModel)v) && (where == null || where(v))));
+
+    private static async Task<DeviceListViewModel> DeviceListAsync()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        await navigation.DisplayDevicesCommand.Execute().ToTask();
+        var list = await ShownAsync<DeviceListViewModel>();
+        await StartedProgram.UntilAsync(() => list.Devices.Items.FirstOrDefault(d => d.Name == "Seal S-23"));
+        return list;
+    }
+
+    /// <summary>Picks the named items in the picker the command opens, as the user ticks them and confirms.</summary>
+    private static async Task PickAsync(ReactiveUI.ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> show, params string[] names)
+    {
+        var before = StartedProgram.Presenter.Shown.Count();
+        var picking = show.Execute().ToTask();
+        var picker = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(before).OfType<ItemPickerListViewModel>().FirstOrDefault());
+        await StartedProgram.UntilAsync(() => picker.Items.Count > 0 ? picker : null);
+        foreach (var name in names)
+        {
+            await picker.ToggleSelectionCommand.Execute(picker.Items.Items.Single(i => i.Name == name).Id).ToTask();
+        }
+
+        await picker.ConfirmSelectionCommand.Execute().ToTask();
+        await picking;
+    }
+
+    [Fact]
+    public async Task DV1_TheDeviceListsStatusAndTypePickers_NarrowTheListToTheChosenDevices()
+    {
+        var list = await DeviceListAsync();
+        Assert.Contains(list.Devices.Items, d => d.Name == "Pump P-1");
+
+        await PickAsync(list.ShowStatePickerCommand, "Out of service");
+        Assert.NotNull(await StartedProgram.UntilAsync(() => list.StateButtonTitle == "Out of service" && list.Devices.Count == 2 && list.Devices.Items.All(d => d.Name.StartsWith("Seal S-")) ? list : null));
+
+        await PickAsync(list.ShowTypePickerCommand, "Pump system");
+        Assert.NotNull(await StartedProgram.UntilAsync(() => list.TypeButtonTitle == "Pump system" && list.Devices.Count == 0 ? list : null));
+
+        await list.ResetFiltersToDefaultCommand.Execute().ToTask();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => list.Devices.Items.Any(d => d.Name == "Pump P-1") ? list : null));
+    }
+
+    /// <summary>The stand-in's entity of the kind and id with every part it holds (what reached the server).</summary>
+    private static List<EntityWithId_DTO> Sent(ImmsServer.ServerState state, string kind, long id)
+    {
+        var parts = new List<EntityWithId_DTO>();
+        foreach (var entity in state.Query(kind, null, null, new HashSet<long> { id }).Data)
+        {
+            ImmsServer.EntityGraph.Walk(entity, parts.Add);
+        }
+
+        return parts;
+    }
+
+    /// <summary>The device's details, opened from its link as the user opens them.</summary>
+    private static async Task<DeviceDetailsContainerViewModel> DeviceDetailsAsync(long syncId)
+    {
+        await StartedProgram.LoggedInAsync();
+        App.Services.GetRequiredService<IAppUriHandler>().Add(new Uri($"zenvivan://device?id={syncId}"));
+        var id = await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<Device>().Where(d => d.SyncId == syncId).Select(d => d.Id).SingleAsync(ct));
+        var container = await ShownAsync<DeviceDetailsContainerViewModel>(d => d.DeviceDetailsViewModel.DeviceId == id && d.DeviceDetailsViewModel.Model?.Status != null);
+        Assert.NotNull(container);
+        return container;
+    }
+
+    /// <summary>Closes the details as the user closes their window, so later tests find only the details they open.</summary>
+    private static Task CloseAsync(IViewModel viewModel) => App.Services.GetRequiredService<IViewModelNavigator>().Close(viewModel);
+
+    [Fact]
+    public async Task DV9_InstallingASpareAssetInADevice_QueuesAndSendsSetAsset()
+    {
+        var container = await DeviceDetailsAsync(23011);
+
+        await container.DeviceDetailsAssetViewModel.SelectAssetCommand.Execute().ToTask();
+        var form = await ShownAsync<DeviceSelectAssetFormViewModel>();
+        Assert.NotNull(form);
+        var before = StartedProgram.Presenter.Shown.Count();
+        var picking = form.DisplayAssetsCommand.Execute().ToTask();
+        var picker = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(before).OfType<ItemPickerListViewModel>().FirstOrDefault());
+        await StartedProgram.UntilAsync(() => picker.Items.Count > 0 ? picker : null);
+        await picker.ToggleSelectionCommand.Execute(picker.Items.Items.Single(i => i.Name == "Cartridge C-23").Id).ToTask();
+        await picking;
+        form.Model.InstallTime = DateTime.Now;
+        await form.SaveCommand.Execute().ToTask();
+
+        Assert.NotNull(await StartedProgram.UntilAsync(() => App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) =>
+            dc.Set<Device>().AsNoTracking().FirstOrDefaultAsync(d => d.SyncId == 23011 && d.Asset.Name == "Cartridge C-23", ct)).Result));
+        var state = await StartedProgram.ServerStateAsync();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("Device", null, null, new HashSet<long> { 23011 }).Data.OfType<DeviceBase_DTO>()
+            .FirstOrDefault(d => d.Asset?.Id == 23040)));
+        await CloseAsync(container);
+    }
+
+    [Fact]
+    public async Task DV5_ACustomFieldLinkedToTheUsersContract_IsShownAndItsTypedValueIsStoredAndSent()
+    {
+        var container = await DeviceDetailsAsync(23010);
+        var details = container.DeviceDetailsViewModel;
+        Assert.NotNull(await StartedProgram.UntilAsync(() => details.Model.HasCustomFields ? details : null));
+
+        var editing = details.ShowCustomFieldsCommand.Execute().ToTask();
+        var fields = await ShownAsync<DeviceCustomFieldsViewModel>(f => f.Model?.CustomFieldsModel != null);
+        Assert.NotNull(fields);
+        var torque = fields.Model.CustomFieldsModel.GetAllCustomFields().Single(f => f.AttributeName == "Torque class");
+        torque.VisibleValues.First().Value = "T-23";
+        await fields.SaveCommand.Execute().ToTask();
+        await editing;
+
+        var stored = await StartedProgram.UntilAsync(() => App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) =>
+            dc.Set<DeviceAttributeString>().AsNoTracking().FirstOrDefaultAsync(v => v.Device.SyncId == 23010 && v.Attribute.Name == "Torque class", ct)).Result);
+        Assert.Equal("T-23", stored.Value);
+        var state = await StartedProgram.ServerStateAsync();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => Sent(state, "Device", 23010).OfType<DeviceAttributeString_DTO>().FirstOrDefault(v => v.Value == "T-23")));
+        await CloseAsync(container);
+    }
+
+    [Fact]
+    public async Task DV8_ABulkUpdateOfTwoSelectedDevices_StoresAndSendsTheFieldOfEach()
+    {
+        var list = await DeviceListAsync();
+        await PickAsync(list.ShowTypePickerCommand, "Seal");
+        await StartedProgram.UntilAsync(() => list.Devices.Count == 2 && list.Devices.Items.All(d => d.Name.StartsWith("Seal S-")) ? list : null);
+        await list.ToggleSelectAllCommand.Execute().ToTask();
+        await list.ShowBulkUpdateCommand.Execute().ToTask();
+
+        var actions = await ShownAsync<DeviceBulkActionListViewModel>();
+        var updating = actions.PerformUpdateCommand.Execute().ToTask();
+        var selection = await ShownAsync<BulkActionCustomFieldSelectionViewModel>();
+        var material = selection.Model.CustomFieldsModel.GetAllCustomFields().Single(f => f.AttributeName == "Seal material");
+        selection.ToggleSelection(material.TypeAttributeModel.Attribute.Id);
+        await selection.ContinueCommand.Execute().ToTask();
+        var fields = await ShownAsync<BulkActionCustomFieldsViewModel>();
+        fields.Model.CustomFieldsModel.GetAllCustomFields().Single(f => f.AttributeName == "Seal material").VisibleValues.First().Value = "PTFE";
+        await fields.SaveCommand.Execute().ToTask();
+        await updating;
+
+        var stored = await StartedProgram.UntilAsync(() => App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) =>
+            dc.Set<DeviceAttributeString>().AsNoTracking().Where(v => v.Attribute.Name == "Seal material" && v.Value == "PTFE").Select(v => v.Device.Name).ToListAsync(ct)).Result is { Count: 2 } names ? names : null);
+        Assert.Equal(["Seal S-23", "Seal S-24"], stored.Order());
+        var state = await StartedProgram.ServerStateAsync();
+        foreach (var id in new long[] { 23010, 23011 })
+        {
+            Assert.NotNull(await StartedProgram.UntilAsync(() => Sent(state, "Device", id).OfType<DeviceAttributeString_DTO>().FirstOrDefault(v => v.Value == "PTFE")));
+        }
+    }
+}
