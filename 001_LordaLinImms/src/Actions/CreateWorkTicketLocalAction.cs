@@ -130,7 +130,7 @@ public sealed class CreateWorkTicketLocalAction(
             });
         }
 
-        workTicket.Assigned = [.. assignedUsers.Select(record => TrackChanges(EntityUpdateType.Add, record))];
+        workTicket.Assigned = assignedUsers.Select(record => TrackChanges(EntityUpdateType.Add, record)).ToObservableHashSet();
     }
 
     private async Task AddWorkTicketFormTasksAsync(

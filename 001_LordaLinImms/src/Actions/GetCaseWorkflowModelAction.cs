@@ -66,7 +66,7 @@ public sealed class GetCaseWorkflowModelAction(IFileManager fileManager) : CaseA
 		List<SRMachineTransition> allTransitions = await GetTransitionsAsync(dc, @case, machine, ct);
 		// Only transitions leaving the case's current state are offered as next steps; their
 		// targets define the upcoming milestones.
-		List<SRMachineTransition> availableTransitions = allTransitions.Where(it => it.Source == @case.State).ToList();
+		List<SRMachineTransition> availableTransitions = allTransitions.Where(it => it.SourceId == @case.StateId).ToList();
 		List<SRState> targetStates = availableTransitions.Select(it => it.Target).ToList();
 		// Create rights are checked per transition, so a target state may be listed while the user
 		// cannot start its transition.

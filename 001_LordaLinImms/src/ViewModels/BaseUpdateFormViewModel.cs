@@ -163,10 +163,12 @@ public abstract partial class BaseUpdateFormViewModel<TUpdateModel, TUpdateViewM
         // SynchronizedTaskNoWait wraps the close so that repeated close requests do not run
         // CloseWindowAsync concurrently.
         CloseWindowCommand = ReactiveCommand.CreateFromTask<bool>(FuncDecorator.SynchronizedTaskNoWait<bool>(CloseWindowAsync));
-        // Save is memoized and only enabled by CanSave, which is false while another form
-        // operation holds the semaphore; ObserveOn keeps can-execute updates on the UI thread.
+        // Save is only enabled by CanSave, which is false while another form operation holds the
+        // semaphore; a save under way or done is shared, one that gave false (e.g. a validation
+        // error) runs again once the form is corrected. ObserveOn keeps can-execute updates on the UI thread.
+        Task<bool>? save = null;
         SaveFormCommand = ReactiveCommand.CreateFromTask(
-            FuncDecorator.MemoizeTask<bool>(DoSaveFormAsync),
+            (CancellationToken ct) => save is { IsCompleted: false } or { IsCompletedSuccessfully: true, Result: true } ? save : save = DoSaveFormAsync(ct),
             this.WhenAnyValue(it => it.CanSave).ObserveOn(RxApp.MainThreadScheduler));
         ScanBarcodeCommand = ReactiveCommand.CreateFromTask<UpdateFormBarcodeScanFields, string?>(OnScanBarcode);
         AssignCurrentUserCommand = ReactiveCommand.Create(AssignCurrentUser);

@@ -93,6 +93,8 @@ namespace LordaLin.Imms.ViewModels
                     ct.ThrowIfCancellationRequested();
 
                     var descendants = idTree.GetDescendantRange(symptom.Id);
+                    // As in the search: a symptom loaded without its children gets an empty collection.
+                    symptom.Children ??= new List<Symptom>();
 
                     // This filter applies only when SearchText is non-empty but whitespace.
                     // Blank-looking text still makes an entry drop out when it has no descendants
@@ -396,8 +398,9 @@ namespace LordaLin.Imms.ViewModels
             // the loop ends when a pass finds nothing new.
             while (true)
             {
+                var parentIds = symptoms.Where(s => s.ParentId.HasValue).Select(s => s.ParentId!.Value).ToHashSet();
                 var parents = await dc.Set<Symptom>()
-                        .Where(it => !roots.Contains(it.Id) && !it.Disabled && symptoms.Any(s => s.ParentId == it.Id))
+                        .Where(it => !roots.Contains(it.Id) && !it.Disabled && parentIds.Contains(it.Id))
                         .ToListAsync(ct);
 
                 if (parents.Count == 0)
@@ -445,8 +448,9 @@ namespace LordaLin.Imms.ViewModels
 
             while (true)
             {
+                var parentIds = symptoms.Where(s => s.ParentId.HasValue).Select(s => s.ParentId!.Value).ToHashSet();
                 var parents = await dc.Set<Symptom>()
-                        .Where(it => !roots.Contains(it.Id) && !it.Disabled && symptoms.Any(s => s.ParentId == it.Id))
+                        .Where(it => !roots.Contains(it.Id) && !it.Disabled && parentIds.Contains(it.Id))
                         .ToListAsync(ct);
 
                 if (parents.Count == 0)

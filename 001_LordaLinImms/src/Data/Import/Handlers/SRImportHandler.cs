@@ -27,6 +27,7 @@ internal sealed class SRImportHandler : SyncIdImportHandler
         ("OverBudget", DbType.Boolean), ("PlannedStart", DbType.DateTime), ("RemainingMinutes", DbType.Int32),
         ("ReportedOn", DbType.DateTime), ("SourceRuleGroupingEntityId", DbType.Int64), ("TotalActivityMinutes", DbType.Int32),
         ("TotalBillableLaborMinutes", DbType.Int32), ("Updated", DbType.DateTime), ("Uuid", DbType.String),
+        ("DrawingPinId", DbType.Int64),
     ];
 
     internal SRImportHandler() : base("SR", [typeof(SR_DTO), typeof(SR_MDTO)])
@@ -117,5 +118,6 @@ internal sealed class SRImportHandler : SyncIdImportHandler
         BindValue(p[41], "TotalBillableLaborMinutes", typeof(int), m.TotalBillableLaborMinutes);
         BindValue(p[42], "Updated", typeof(DateTime?), m.Updated);
         BindValue(p[43], "Uuid", typeof(string), m.Uuid);
+        BindForeignKey(p[44], "DrawingPinId", "DrawingPin", m.DrawingPin, modelSet, idSet);
     }
 }

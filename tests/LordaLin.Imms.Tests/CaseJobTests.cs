@@ -1,0 +1,79 @@
+using System.Reactive.Threading.Tasks;
+using LordaLin.Imms.Data;
+using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.ViewModels;
+using LordaLin.Imms.Views;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Task = System.Threading.Tasks.Task;
+
+namespace LordaLin.Imms.Tests;
+
+/// <summary>
+/// Cases and work tickets as the user works on them after logging in: created from the case list, updated, edited
+/// and transitioned from a case's details, each change checked in the local database and on the stand-in.
+/// </summary>
+[Collection("Program")]
+public class CaseJobTests
+{
+    private static IEnumerable<IViewModel> Store => StartedProgram.Presenter.ViewModelStore;
+
+    private static Task<T> Local<T>(Func<DataContext, CancellationToken, Task<T>> query) =>
+        App.Services.GetRequiredService<IDataActionExecutor>().Run(query, CancellationToken.None);
+
+    /// <summary>A view model of type T the program shows that it did not show before (given), once it shows one.</summary>
+    private static Task<T> NewShownAsync<T>(ICollection<IViewModel> before, Func<T, bool> where = null) where T : class =>
+        StartedProgram.UntilAsync(() => Store.OfType<T>().FirstOrDefault(v => !before.Contains((IViewModel)v) && (where?.Invoke(v) ?? true)));
+
+    /// <summary>The first item of a picker's list that matches, once the list holds one.</summary>
+    private static async Task<TItem> ItemAsync<TItem>(Func<IEnumerable<TItem>> items, Func<TItem, bool> where)
+    {
+        await StartedProgram.UntilAsync(() => items().Any(where) ? items : null);
+        return items().First(where);
+    }
+
+    /// <summary>A single-value item picker's item, tapped once it shows (its top items and the others).</summary>
+    private static async Task PickAsync(ItemPickerListViewModel picker, string name)
+    {
+        var item = await ItemAsync(() => (picker.TopItems?.Items ?? []).Concat(picker.Items?.Items ?? []), i => i.Name == name);
+        await picker.ToggleSelectionCommand.Execute(item.Id).ToTask();
+    }
+
+    /// <summary>The case of that name on the stand-in, once the upload queue has sent it.</summary>
+    private static async Task<Client.SR_DTO> ServerCaseAsync(string name, Func<Client.SR_DTO, bool> where = null)
+    {
+        var state = await StartedProgram.ServerStateAsync();
+        return await StartedProgram.UntilAsync(() => state.Query("SR", null, null).Data.OfType<Client.SR_DTO>()
+            .FirstOrDefault(c => c.Name == name && (where?.Invoke(c) ?? true)));
+    }
+
+    [Fact]
+    public async Task CS5_ACaseCreatedInAProblemCategory_SavesOnceItsMissingSummaryIsTyped()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        await navigation.DisplayCasesCommand.Execute().ToTask();
+        var list = await StartedProgram.UntilAsync(() => Store.OfType<CaseListViewModel>().FirstOrDefault());
+        var before = Store.ToList();
+
+        await list.ShowCaseCreationFormCommand.Execute().ToTask();
+
+        // The one contract and its one manual category are taken as they are; the problem category's symptom is
+        // offered (the picker's query collects the symptoms' parents).
+        var symptoms = await NewShownAsync<CaseUpdateSymptomPickerListViewModel>(before);
+        await symptoms.SelectItemCommand.Execute(await ItemAsync(() => symptoms.Items.Items, i => i.Name == "Noise")).ToTask();
+        await symptoms.ConfirmSelectionCommand.Execute().ToTask();
+
+        var form = await NewShownAsync<CaseUpdateFormViewModel>(before);
+        Assert.False(await form.SaveFormCommand.Execute().ToTask());
+
+        // The summary the first save asked for, typed: the same form now saves.
+        form.Model.Name = "Grinding noise on P-1";
+        Assert.True(await form.SaveFormCommand.Execute().ToTask());
+
+        var saved = await Local(async (dc, ct) => await dc.Set<SR>().Include(it => it.Priority).Include(it => it.Symptoms).ThenInclude(it => it.Symptom)
+            .FirstOrDefaultAsync(it => it.Name == "Grinding noise on P-1", ct));
+        Assert.Equal(("Urgent", "Noise"), (saved.Priority.Name, saved.Symptoms.Single().Symptom.Name));
+        var server = await ServerCaseAsync("Grinding noise on P-1");
+        Assert.Equal((22020L, 22030L), (server.Priority.Id, server.Category.Id));
+    }
+}
