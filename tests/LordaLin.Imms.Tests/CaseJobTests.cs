@@ -47,6 +47,18 @@ public class CaseJobTests
             .FirstOrDefault(c => c.Name == name && (where?.Invoke(c) ?? true)));
     }
 
+    /// <summary>The case's details, opened from the case list as the user opens them.</summary>
+    private static async Task<CaseDetailsTabContainerViewModel> OpenCaseAsync(string name)
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        await navigation.DisplayCasesCommand.Execute().ToTask();
+        var list = await StartedProgram.UntilAsync(() => Store.OfType<CaseListViewModel>().FirstOrDefault());
+        var item = await StartedProgram.UntilAsync(() => list.Cases.Items.FirstOrDefault(c => c.Name == name));
+        await list.ShowEntityDetailsCommand.Execute(item.Id).ToTask();
+        return await StartedProgram.UntilAsync(() => Store.OfType<CaseDetailsTabContainerViewModel>()
+            .FirstOrDefault(c => c.CaseId == item.Id && c.CaseDetailsContainerViewModel.CaseDetailsViewModel.Model?.Status != null));
+    }
+
     [Fact]
     public async Task CS5_ACaseCreatedInAProblemCategory_SavesOnceItsMissingSummaryIsTyped()
     {
@@ -75,5 +87,40 @@ public class CaseJobTests
         Assert.Equal(("Urgent", "Noise"), (saved.Priority.Name, saved.Symptoms.Single().Symptom.Name));
         var server = await ServerCaseAsync("Grinding noise on P-1");
         Assert.Equal((22020L, 22030L), (server.Priority.Id, server.Category.Id));
+    }
+
+    [Fact]
+    public async Task CS7_ACaseEditedTwiceFromItsDetails_OpensAFreshFormEachTimeAndSavesBoth()
+    {
+        var details = await OpenCaseAsync("Worn bearing on P-1");
+        foreach (var name in new[] { "Worn bearing on pump P-1", "Worn bearing on P-1" })
+        {
+            var before = Store.ToList();
+            await details.EditCommand.Execute().ToTask();
+            var form = await NewShownAsync<CaseUpdateFormViewModel>(before);
+            Assert.NotNull(form);
+            form.Model.Name = name;
+            Assert.True(await form.SaveFormCommand.Execute().ToTask());
+            Assert.Equal(name, await Local(async (dc, ct) => (await dc.Set<SR>().FirstAsync(it => it.SyncId == 22300, ct)).Name));
+            Assert.NotNull(await ServerCaseAsync(name, c => c.Id == 22300));
+        }
+    }
+
+    [Fact]
+    public async Task CS8_ACaseClosedThroughItsWorkflow_IsClosedLocallyAndOnTheServer()
+    {
+        var details = await OpenCaseAsync("Worn bearing on P-1");
+        var before = Store.ToList();
+        await details.CaseDetailsContainerViewModel.CaseDetailsPendingWorkViewModel.ShowWorkflowCommand.Execute().ToTask();
+        var workflow = await NewShownAsync<CaseWorkflowViewModel>(before);
+        var close = await ItemAsync(() => workflow.WorkflowModels.Items, m => m.Transition?.Name == "Close");
+
+        before = Store.ToList();
+        await workflow.CreateTransitionCommand.Execute(close.Transition).ToTask();
+        var form = await NewShownAsync<CaseUpdateFormViewModel>(before);
+        Assert.True(await form.SaveFormCommand.Execute().ToTask());
+
+        Assert.Equal("Closed", await Local(async (dc, ct) => (await dc.Set<SR>().Include(it => it.State).FirstAsync(it => it.SyncId == 22300, ct)).State.Name));
+        Assert.NotNull(await ServerCaseAsync("Worn bearing on P-1", c => c.State?.Id == 41));
     }
 }
