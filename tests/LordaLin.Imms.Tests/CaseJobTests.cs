@@ -90,6 +90,24 @@ public class CaseJobTests
     }
 
     [Fact]
+    public async Task CS6_AnUpdateSavedWithAnEmptyComment_SavesOnceTheCommentIsTyped()
+    {
+        var details = await OpenCaseAsync("Worn bearing on P-1");
+        var before = Store.ToList();
+        await details.CaseDetailsContainerViewModel.CaseDetailsPendingWorkViewModel.ShowCreateUpdateFormCommand.Execute(null).ToTask();
+        var form = await NewShownAsync<CaseUpdateFormViewModel>(before);
+        Assert.False(await form.SaveFormCommand.Execute().ToTask());
+
+        form.Model.Description = "Bearing greased, noise gone";
+        Assert.True(await form.SaveFormCommand.Execute().ToTask());
+
+        Assert.True(await Local((dc, ct) => dc.Set<SRUpdate>().AnyAsync(it => it.Sr.SyncId == 22300 && it.Description == "Bearing greased, noise gone", ct)));
+        var state = await StartedProgram.ServerStateAsync();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Updates("SR", null, null, [22300L]).OfType<Client.SRUpdate_DTO>()
+            .FirstOrDefault(u => u.Description == "Bearing greased, noise gone")));
+    }
+
+    [Fact]
     public async Task CS7_ACaseEditedTwiceFromItsDetails_OpensAFreshFormEachTimeAndSavesBoth()
     {
         var details = await OpenCaseAsync("Worn bearing on P-1");
