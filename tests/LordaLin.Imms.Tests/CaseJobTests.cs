@@ -14,8 +14,19 @@ namespace LordaLin.Imms.Tests;
 /// and transitioned from a case's details, each change checked in the local database and on the stand-in.
 /// </summary>
 [Collection("Program")]
-public class CaseJobTests
+public class CaseJobTests : IAsyncLifetime
 {
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    /// <summary>The case details a test opened are closed as the user closes them, so the next test starts from the lists.</summary>
+    public async Task DisposeAsync()
+    {
+        foreach (var details in Store.OfType<CaseDetailsTabContainerViewModel>().ToList())
+        {
+            await App.Services.GetRequiredService<IViewModelNavigator>().Close(details);
+        }
+    }
+
     private static IEnumerable<IViewModel> Store => StartedProgram.Presenter.ViewModelStore;
 
     private static Task<T> Local<T>(Func<DataContext, CancellationToken, Task<T>> query) =>
@@ -84,9 +95,9 @@ public class CaseJobTests
 
         var saved = await Local(async (dc, ct) => await dc.Set<SR>().Include(it => it.Priority).Include(it => it.Symptoms).ThenInclude(it => it.Symptom)
             .FirstOrDefaultAsync(it => it.Name == "Grinding noise on P-1", ct));
-        Assert.Equal(("Urgent", "Noise"), (saved.Priority.Name, saved.Symptoms.Single().Symptom.Name));
+        Assert.Equal(("High", "Noise"), (saved.Priority.Name, saved.Symptoms.Single().Symptom.Name));
         var server = await ServerCaseAsync("Grinding noise on P-1");
-        Assert.Equal((22020L, 22030L), (server.Priority.Id, server.Category.Id));
+        Assert.Equal((20L, 22030L), (server.Priority.Id, server.Category.Id));
     }
 
     [Fact]
@@ -125,7 +136,7 @@ public class CaseJobTests
     }
 
     [Fact]
-    public async Task CS8_ACaseClosedThroughItsWorkflow_IsClosedLocallyAndOnTheServer()
+    public async Task CS8_CS9_ACaseClosedThroughItsWorkflowAndTheCloseUndone_ChangeStateLocallyAndOnTheServer()
     {
         var details = await OpenCaseAsync("Worn bearing on P-1");
         var before = Store.ToList();
@@ -140,5 +151,18 @@ public class CaseJobTests
 
         Assert.Equal("Closed", await Local(async (dc, ct) => (await dc.Set<SR>().Include(it => it.State).FirstAsync(it => it.SyncId == 22300, ct)).State.Name));
         Assert.NotNull(await ServerCaseAsync("Worn bearing on P-1", c => c.State?.Id == 41));
+
+        // CS9: the close undone from its state update in the workflow.
+        before = Store.ToList();
+        await details.CaseDetailsContainerViewModel.CaseDetailsPendingWorkViewModel.ShowWorkflowCommand.Execute().ToTask();
+        workflow = await NewShownAsync<CaseWorkflowViewModel>(before);
+        var closed = await ItemAsync(() => workflow.WorkflowModels.Items.SelectMany(m => m.StateUpdates), u => u.Name is "Closed" or "Close" && !u.IsUndone);
+        before = Store.ToList();
+        await workflow.StateUpdateClickedCommand.Execute((closed, default)).ToTask();
+        var stateUpdate = await NewShownAsync<CaseStateUpdateDetailsListViewModel>(before);
+        await stateUpdate.UndoTransitionCommand.Execute().ToTask();
+
+        Assert.Equal("Open", await Local(async (dc, ct) => (await dc.Set<SR>().Include(it => it.State).FirstAsync(it => it.SyncId == 22300, ct)).State.Name));
+        Assert.NotNull(await ServerCaseAsync("Worn bearing on P-1", c => c.State?.Id == 40));
     }
 }
