@@ -1,0 +1,168 @@
+using System.Reactive.Threading.Tasks;
+using LordaLin.Imms.Data;
+using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.ViewModels;
+using LordaLin.Imms.Views;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Task = System.Threading.Tasks.Task;
+
+namespace LordaLin.Imms.Tests;
+
+/// <summary>
+/// Cases and work tickets as the user works on them after logging in: created from the case list, updated, edited
+/// and transitioned from a case's details, each change checked in the local database and on the stand-in.
+/// </summary>
+[Collection("Program")]
+public class CaseJobTests : IAsyncLifetime
+{
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    /// <summary>The case details a test opened are closed as the user closes them, so the next test starts from the lists.</summary>
+    public async Task DisposeAsync()
+    {
+        foreach (var details in Store.OfType<CaseDetailsTabContainerViewModel>().ToList())
+        {
+            await App.Services.GetRequiredService<IViewModelNavigator>().Close(details);
+        }
+    }
+
+    private static IEnumerable<IViewModel> Store => StartedProgram.Presenter.ViewModelStore;
+
+    private static Task<T> Local<T>(Func<DataContext, CancellationToken, Task<T>> query) =>
+        App.Services.GetRequiredService<IDataActionExecutor>().Run(query, CancellationToken.None);
+
+    /// <summary>A view model of type T the program shows that it did not show before (given), once it shows one.</summary>
+    private static Task<T> NewShownAsync<T>(ICollection<IViewModel> before, Func<T, bool> where = null) where T : class =>
+        StartedProgram.UntilAsync(() => Store.OfType<T>().FirstOrDefault(v => !before.Contains((IViewModel)v) && (where?.Invoke(v) ?? true)));
+
+    /// <summary>The first item of a picker's list that matches, once the list holds one.</summary>
+    private static async Task<TItem> ItemAsync<TItem>(Func<IEnumerable<TItem>> items, Func<TItem, bool> where)
+    {
+        await StartedProgram.UntilAsync(() => items().Any(where) ? items : null);
+        return items().First(where);
+    }
+
+    /// <summary>A single-value item picker's item, tapped once it shows (its top items and the others).</summary>
+    private static async Task PickAsync(ItemPickerListViewModel picker, string name)
+    {
+        var item = await ItemAsync(() => (picker.TopItems?.Items ?? []).Concat(picker.Items?.Items ?? []), i => i.Name == name);
+        await picker.ToggleSelectionCommand.Execute(item.Id).ToTask();
+    }
+
+    /// <summary>The case of that name on the stand-in, once the upload queue has sent it.</summary>
+    private static async Task<Client.SR_DTO> ServerCaseAsync(string name, Func<Client.SR_DTO, bool> where = null)
+    {
+        var state = await StartedProgram.ServerStateAsync();
+        return await StartedProgram.UntilAsync(() => state.Query("SR", null, null).Data.OfType<Client.SR_DTO>()
+            .FirstOrDefault(c => c.Name == name && (where?.Invoke(c) ?? true)));
+    }
+
+    /// <summary>The case's details, opened from the case list as the user opens them.</summary>
+    private static async Task<CaseDetailsTabContainerViewModel> OpenCaseAsync(string name)
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        await navigation.DisplayCasesCommand.Execute().ToTask();
+        var list = await StartedProgram.UntilAsync(() => Store.OfType<CaseListViewModel>().FirstOrDefault());
+        var item = await StartedProgram.UntilAsync(() => list.Cases.Items.FirstOrDefault(c => c.Name == name));
+        await list.ShowEntityDetailsCommand.Execute(item.Id).ToTask();
+        return await StartedProgram.UntilAsync(() => Store.OfType<CaseDetailsTabContainerViewModel>()
+            .FirstOrDefault(c => c.CaseId == item.Id && c.CaseDetailsContainerViewModel.CaseDetailsViewModel.Model?.Status != null));
+    }
+
+    [Fact]
+    public async Task CS5_ACaseCreatedInAProblemCategory_SavesOnceItsMissingSummaryIsTyped()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        await navigation.DisplayCasesCommand.Execute().ToTask();
+        var list = await StartedProgram.UntilAsync(() => Store.OfType<CaseListViewModel>().FirstOrDefault());
+        var before = Store.ToList();
+
+        await list.ShowCaseCreationFormCommand.Execute().ToTask();
+
+        // The one contract and its one manual category are taken as they are; the problem category's symptom is
+        // offered (the picker's query collects the symptoms' parents).
+        var symptoms = await NewShownAsync<CaseUpdateSymptomPickerListViewModel>(before);
+        await symptoms.SelectItemCommand.Execute(await ItemAsync(() => symptoms.Items.Items, i => i.Name == "Noise")).ToTask();
+        await symptoms.ConfirmSelectionCommand.Execute().ToTask();
+
+        var form = await NewShownAsync<CaseUpdateFormViewModel>(before);
+        Assert.False(await form.SaveFormCommand.Execute().ToTask());
+
+        // The summary the first save asked for, typed: the same form now saves.
+        form.Model.Name = "Grinding noise on P-1";
+        Assert.True(await form.SaveFormCommand.Execute().ToTask());
+
+        var saved = await Local(async (dc, ct) => await dc.Set<SR>().Include(it => it.Priority).Include(it => it.Symptoms).ThenInclude(it => it.Symptom)
+            .FirstOrDefaultAsync(it => it.Name == "Grinding noise on P-1", ct));
+        Assert.Equal(("High", "Noise"), (saved.Priority.Name, saved.Symptoms.Single().Symptom.Name));
+        var server = await ServerCaseAsync("Grinding noise on P-1");
+        Assert.Equal((20L, 22030L), (server.Priority.Id, server.Category.Id));
+    }
+
+    [Fact]
+    public async Task CS6_AnUpdateSavedWithAnEmptyComment_SavesOnceTheCommentIsTyped()
+    {
+        var details = await OpenCaseAsync("Worn bearing on P-1");
+        var before = Store.ToList();
+        await details.CaseDetailsContainerViewModel.CaseDetailsPendingWorkViewModel.ShowCreateUpdateFormCommand.Execute(null).ToTask();
+        var form = await NewShownAsync<CaseUpdateFormViewModel>(before);
+        Assert.False(await form.SaveFormCommand.Execute().ToTask());
+
+        form.Model.Description = "Bearing greased, noise gone";
+        Assert.True(await form.SaveFormCommand.Execute().ToTask());
+
+        Assert.True(await Local((dc, ct) => dc.Set<SRUpdate>().AnyAsync(it => it.Sr.SyncId == 22300 && it.Description == "Bearing greased, noise gone", ct)));
+        var state = await StartedProgram.ServerStateAsync();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Updates("SR", null, null, [22300L]).OfType<Client.SRUpdate_DTO>()
+            .FirstOrDefault(u => u.Description == "Bearing greased, noise gone")));
+    }
+
+    [Fact]
+    public async Task CS7_ACaseEditedTwiceFromItsDetails_OpensAFreshFormEachTimeAndSavesBoth()
+    {
+        var details = await OpenCaseAsync("Worn bearing on P-1");
+        foreach (var name in new[] { "Worn bearing on pump P-1", "Worn bearing on P-1" })
+        {
+            var before = Store.ToList();
+            await details.EditCommand.Execute().ToTask();
+            var form = await NewShownAsync<CaseUpdateFormViewModel>(before);
+            Assert.NotNull(form);
+            form.Model.Name = name;
+            Assert.True(await form.SaveFormCommand.Execute().ToTask());
+            Assert.Equal(name, await Local(async (dc, ct) => (await dc.Set<SR>().FirstAsync(it => it.SyncId == 22300, ct)).Name));
+            Assert.NotNull(await ServerCaseAsync(name, c => c.Id == 22300));
+        }
+    }
+
+    [Fact]
+    public async Task CS8_CS9_ACaseClosedThroughItsWorkflowAndTheCloseUndone_ChangeStateLocallyAndOnTheServer()
+    {
+        var details = await OpenCaseAsync("Worn bearing on P-1");
+        var before = Store.ToList();
+        await details.CaseDetailsContainerViewModel.CaseDetailsPendingWorkViewModel.ShowWorkflowCommand.Execute().ToTask();
+        var workflow = await NewShownAsync<CaseWorkflowViewModel>(before);
+        var close = await ItemAsync(() => workflow.WorkflowModels.Items, m => m.Transition?.Name == "Close");
+
+        before = Store.ToList();
+        await workflow.CreateTransitionCommand.Execute(close.Transition).ToTask();
+        var form = await NewShownAsync<CaseUpdateFormViewModel>(before);
+        Assert.True(await form.SaveFormCommand.Execute().ToTask());
+
+        Assert.Equal("Closed", await Local(async (dc, ct) => (await dc.Set<SR>().Include(it => it.State).FirstAsync(it => it.SyncId == 22300, ct)).State.Name));
+        Assert.NotNull(await ServerCaseAsync("Worn bearing on P-1", c => c.State?.Id == 41));
+
+        // CS9: the close undone from its state update in the workflow.
+        before = Store.ToList();
+        await details.CaseDetailsContainerViewModel.CaseDetailsPendingWorkViewModel.ShowWorkflowCommand.Execute().ToTask();
+        workflow = await NewShownAsync<CaseWorkflowViewModel>(before);
+        var closed = await ItemAsync(() => workflow.WorkflowModels.Items.SelectMany(m => m.StateUpdates), u => u.Name is "Closed" or "Close" && !u.IsUndone);
+        before = Store.ToList();
+        await workflow.StateUpdateClickedCommand.Execute((closed, default)).ToTask();
+        var stateUpdate = await NewShownAsync<CaseStateUpdateDetailsListViewModel>(before);
+        await stateUpdate.UndoTransitionCommand.Execute().ToTask();
+
+        Assert.Equal("Open", await Local(async (dc, ct) => (await dc.Set<SR>().Include(it => it.State).FirstAsync(it => it.SyncId == 22300, ct)).State.Name));
+        Assert.NotNull(await ServerCaseAsync("Worn bearing on P-1", c => c.State?.Id == 40));
+    }
+}
