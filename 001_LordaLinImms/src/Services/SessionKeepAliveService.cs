@@ -91,9 +91,10 @@ public class SessionKeepAliveService : BackgroundService, ISessionKeepAliveServi
         {
             string? errorMessage = e.FlattenException().Message;
 
-            // The match is made on the flattened message text. An authentication failure stops the
-            // whole service, and other errors are ignored so the loop continues.
-            if (!string.IsNullOrWhiteSpace(errorMessage)
+            // The executor turns a 401 into UnauthorizedOperationCanceledException; the match is also
+            // made on the flattened message text. An authentication failure stops the whole service,
+            // and other errors are ignored so the loop continues.
+            if (e is UnauthorizedOperationCanceledException || !string.IsNullOrWhiteSpace(errorMessage)
                     && errorMessage.Contains(UserAuthenticationRequiredError, StringComparison.InvariantCultureIgnoreCase))
                 _ = Stop().RunAndForget(false);
         }

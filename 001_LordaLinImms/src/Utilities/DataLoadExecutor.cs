@@ -203,11 +203,13 @@ public sealed class DataLoadExecutor : IDataLoadExecutor
         // Progress reporting is taken from the view model, overwriting any Progress value the
         // caller supplied.
         ConfigureProgress(configuration, progressContext);
+        // The progress view's cancel button stops the load.
+        using var cancel = CancellationTokenSource.CreateLinkedTokenSource(ct, progressContext.ViewModel.GetCancellationToken());
 
         try
         {
-            await PrepareForDataLoadAsync(progressContext, ct);
-            await PerformDataLoadAsync(configuration, ct);
+            await PrepareForDataLoadAsync(progressContext, cancel.Token);
+            await PerformDataLoadAsync(configuration, cancel.Token);
         }
         catch (Exception e)
             when (HandleDataLoadException(e, ct))

@@ -54,13 +54,19 @@ public sealed class DataSynchronizationProvider : IDataSynchronizationProvider
 
         configuration.Progress = progressContext.ViewModel.Progress;
         progressContext.Report(AppResources.SynchronizingData);
+        // The progress view's cancel button stops the synchronization.
+        using var cancel = CancellationTokenSource.CreateLinkedTokenSource(ct, progressContext.ViewModel.GetCancellationToken());
 
         try
         {
-            await dataSynchronizationManager.SynchronizeDataAsync(configuration, ct);
-            var result = await dataSynchronizationManager.SynchronizePendingServerUpdatesAsync(progressContext, ct);
+            await dataSynchronizationManager.SynchronizeDataAsync(configuration, cancel.Token);
+            var result = await dataSynchronizationManager.SynchronizePendingServerUpdatesAsync(progressContext, cancel.Token);
             await eventBus.Post(new DataSynchronizedEvent());
             return result;
+        }
+        catch (OperationCanceledException) when (cancel.IsCancellationRequested && !ct.IsCancellationRequested)
+        {
+            return NotSynchronized;
         }
         catch (Exception e) when (e is not OperationCanceledException)
         {

@@ -43,7 +43,7 @@ public sealed class ExternalLoginViewModel : ViewModel , IViewModel<LoginViewMod
     {
         if (!result.Task.IsCompleted)
         {
-            result.TrySetCanceled();
+            result.TrySetResult(null);
         }
 
         base.Dispose();

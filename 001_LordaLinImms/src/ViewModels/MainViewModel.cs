@@ -807,6 +807,11 @@ public sealed partial class MainViewModel : ViewModelWithBackStack<ViewModelBack
 			await DoLocalDataPreloadAsync(configuration, ct);
 			return true;
 		}
+		catch (OperationCanceledException) when (!ct.IsCancellationRequested)
+		{
+			// The user cancelled the download: the preload is over, not synchronized.
+			return true;
+		}
 		catch (Exception ex) when (ex is not OperationCanceledException)
 		{
 			ExceptionHandler.OnIgnoredException(ex);

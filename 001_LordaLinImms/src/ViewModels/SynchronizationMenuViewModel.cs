@@ -7,6 +7,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
+using LordaLin.Imms.Actions;
 using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
@@ -34,6 +35,7 @@ public sealed partial class SynchronizationMenuViewModel : ViewModelWithBackStac
     private readonly IImmsClientFactory clientFactory;
     private readonly IFeedbackQueueService feedbackQueueService;
     private readonly IUserProfileArchiver userProfileArchiver;
+    private readonly INetworkActionMonitor networkActionMonitor;
     private ISet<long>? selectedContractSyncIds;
     private ISet<long> currentlySelectedContractSyncIds = default!;
     private readonly BehaviorSubject<bool> canExecuteCommands = new(true);
@@ -83,7 +85,8 @@ public sealed partial class SynchronizationMenuViewModel : ViewModelWithBackStac
         IServerUpdateQueueService serverUpdateQueueService,
         IImmsClientFactory clientFactory,
         IFeedbackQueueService feedbackQueueService,
-        IUserProfileArchiver userProfileArchiver)
+        IUserProfileArchiver userProfileArchiver,
+        INetworkActionMonitor networkActionMonitor)
         : base(navigator)
     {
         this.dataActionExecutor = dataActionExecutor ?? throw new ArgumentNullException(nameof(dataActionExecutor));
@@ -95,6 +98,7 @@ public sealed partial class SynchronizationMenuViewModel : ViewModelWithBackStac
         this.clientFactory = clientFactory ?? throw new ArgumentNullException(nameof(clientFactory));
         this.feedbackQueueService = feedbackQueueService ?? throw new ArgumentNullException(nameof(feedbackQueueService));
         this.userProfileArchiver = userProfileArchiver ?? throw new ArgumentNullException(nameof(userProfileArchiver));
+        this.networkActionMonitor = networkActionMonitor ?? throw new ArgumentNullException(nameof(networkActionMonitor));
 
         // Every lockable command shares one canExecuteCommands gate.
         CloseCommand = LockableReactiveCommand.CreateFromLockableTask(DoCloseAsync, canExecuteCommands);
@@ -223,7 +227,24 @@ public sealed partial class SynchronizationMenuViewModel : ViewModelWithBackStac
         // dismissed.
         await DoCloseAsync(ct);
 
-        PendingServerUpdatesSynchronizationResult result = await dataSynchronizationProvider.SynchronizeDataAsync(ct);
+        PendingServerUpdatesSynchronizationResult result;
+        try
+        {
+            result = await dataSynchronizationProvider.SynchronizeDataAsync(ct);
+        }
+        catch (UnauthorizedOperationCanceledException)
+        {
+            // As DataLoadExecutor.RunWithAuthenticationHandler: the login screen is shown, and the
+            // synchronization runs again once the user has signed in.
+            EventHandler<EventArgs>? userAuthenticated = null;
+            userAuthenticated = (_, _) =>
+            {
+                networkActionMonitor.RemoveEventHandler(userAuthenticated!);
+                DoSynchronizeDataAsync().RunAndForget(false);
+            };
+            networkActionMonitor.AddEventHandler(userAuthenticated);
+            return;
+        }
 
         // The export prompt is posted only after a clean sync. A failed sync, or one that
         // recovered a crash-loop job, stops here.
@@ -413,12 +434,12 @@ public sealed partial class SynchronizationMenuViewModel : ViewModelWithBackStac
         ISet<long> allSelectedContractSyncIds = selectedContractSyncIds ?? ImmutableHashSet<long>.Empty;
         await DoCloseAsync(ct);
 
-        // A ProductionCell session reloads as ProductionWorker, and every other loader type
-        // reloads as Shell.
+        // A ProductionCell session reloads as ProductionCell, and every other loader type
+        // reloads as Contract.
         DataLoader.DataLoaderType dataLoaderType = hasUserSession.UserSession.DataLoaderType switch
         {
-            DataLoader.DataLoaderType.ProductionCell => DataLoader.DataLoaderType.ProductionWorker,
-            _ => DataLoader.DataLoaderType.Shell
+            DataLoader.DataLoaderType.ProductionCell => DataLoader.DataLoaderType.ProductionCell,
+            _ => DataLoader.DataLoaderType.Contract
         };
 
         DataLoadConfiguration config = new DataLoadConfiguration

@@ -13,7 +13,7 @@ namespace LordaLin.Imms.Actions.Network;
 /// <summary>
 /// A network action that retrieves a list of assets by contract.
 /// </summary>
-public sealed class GetAssetsByContractNetworkAction : AbstractNetworkAction
+public sealed class GetAssetsByContractNetworkAction : AbstractNetworkAction, INetworkAction
 {
     private const string TypeName = nameof(GetAssetsByContractNetworkAction);
     private long? updatedAfter;

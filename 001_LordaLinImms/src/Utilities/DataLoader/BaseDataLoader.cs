@@ -157,6 +157,9 @@ public abstract class BaseDataLoader : IDataLoader
     /// <returns>The type of data loader</returns>
     protected abstract DataLoaderType GetDataLoaderType();
 
+    /// <summary>Whether the user may load every system element (the sustainment loaders know it).</summary>
+    protected virtual bool UserHasSustainmentAllSystemElementsPermission => false;
+
     /// <summary>
     /// Loads data for the sync data loader
     /// </summary>
@@ -399,7 +402,13 @@ public abstract class BaseDataLoader : IDataLoader
         // check runs first.
         ArgumentNullException.ThrowIfNull(drawingLoader);
 
-        await new GetAssetsNetworkAction().WithPreAction(() => ReportStep(DataLoadProgressStep.LoadingAssets)).Run(NetworkActionExecutor, DataActionExecutor, MemoryMonitor, ct);
+        // GetAssetsNetworkAction is for the non-streaming import only; under streaming import the
+        // contracts' assets are streamed, kept to the loaded devices unless the user holds the
+        // all-system-elements permission.
+        INetworkAction assets = BranchBehaviors.IsUsingStreamingJsonImport
+            ? new GetAssetsByContractNetworkAction(contractSyncIds, Configuration.UpdatedAfter, Configuration.DataLoaderType) { UserHasSustainmentAllSystemElementsPermission = UserHasSustainmentAllSystemElementsPermission }
+            : new GetAssetsNetworkAction();
+        await assets.WithPreAction(() => ReportStep(DataLoadProgressStep.LoadingAssets)).Run(NetworkActionExecutor, DataActionExecutor, MemoryMonitor, ct);
         await new GetAssetSparesNetworkAction(Configuration)
         {
             ContractIds = contractSyncIds

@@ -51,6 +51,8 @@ public abstract class BaseSustainmentDataLoader : BaseDataLoader
 
     public override bool DeleteLocalDatabaseBeforeSync => true;
 
+    protected override bool UserHasSustainmentAllSystemElementsPermission => sustainmentAllSystemElementsManager.UserHasSustainmentAllSystemElementsPermission;
+
     protected override DataLoaderType GetDataLoaderType()
     {
         return DataLoaderType.ByAssignment;

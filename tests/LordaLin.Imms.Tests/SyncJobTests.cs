@@ -1,0 +1,238 @@
+using System.Net;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using LordaLin.Imms.Client;
+using LordaLin.Imms.Data;
+using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Models;
+using LordaLin.Imms.Services;
+using LordaLin.Imms.Utilities;
+using LordaLin.Imms.ViewModels;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+using Task = System.Threading.Tasks.Task;
+
+namespace LordaLin.Imms.Tests;
+
+/// <summary>
+/// Synchronisation and the session, as the user runs them: the first download of users of the other loader
+/// types, the sync menu's commands, the progress view's cancel, and what follows when the server session ends.
+/// Each test leaves the program logged in as tech on its navigation screen.
+/// </summary>
+[Collection("Program")]
+public class SyncJobTests
+{
+    private static Task<bool> StoredAsync(long caseSyncId) =>
+        App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<SR>().AnyAsync(it => it.SyncId == caseSyncId, ct));
+
+    private static string Messages() => string.Join(" | ", StartedProgram.Presenter.Shown.OfType<MessageViewModel>().Select(m => m.MessageText));
+
+    /// <summary>SY3: a sustainment user's first download stores the cases assigned to the user.</summary>
+    [Fact]
+    public async Task AssignedWorkDownload_OfASustainmentUser_StoresTheAssignedCase()
+    {
+        try
+        {
+            await StartedProgram.LoggedInAsync("sustain", "sustain-pass");
+
+            Assert.True(await StoredAsync(25300), Messages());
+        }
+        finally
+        {
+            await StartedProgram.LoggedInAsync();
+        }
+    }
+
+    /// <summary>SY5: the sync menu's add/remove contracts, with a second contract ticked, downloads that contract's data.</summary>
+    [Fact]
+    public async Task AddingASecondContract_FromTheSyncMenu_StoresItsData()
+    {
+        try
+        {
+            // Two readable contracts: the first download asks which to load; the user takes Plant North.
+            var loggedIn = StartedProgram.LoggedInAsync("twocontracts", "two-pass");
+            var first = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<ContractPickerViewModel>()
+                .FirstOrDefault(p => p.Contracts.Count == 2), 60);
+            Assert.NotNull(first);
+            await first.ToggleSelectionCommand.Execute(first.Contracts.Items.Single(c => c.SyncId == 100)).ToTask();
+            await first.SelectContractsCommand.Execute().ToTask();
+            var navigation = await loggedIn;
+            Assert.False(await StoredAsync(25300));
+
+            await navigation.ShowSynchronizationMenuCommand.Execute().ToTask();
+            var menu = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<SynchronizationMenuViewModel>().FirstOrDefault());
+            var adding = menu.AddRemoveContractsCommand.Execute().ToTask();
+            var picker = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<ContractPickerViewModel>()
+                .FirstOrDefault(p => p != first && p.Contracts.Count == 2));
+            await picker.ToggleSelectionCommand.Execute(picker.Contracts.Items.Single(c => c.SyncId == 25100)).ToTask();
+            await picker.SelectContractsCommand.Execute().ToTask();
+            await adding;
+
+            Assert.NotNull(await StartedProgram.UntilAsync(() => StoredAsync(25300).Result ? "stored" : null, 60));
+            Assert.DoesNotContain(AppResources.ErrorSynchronizingDataIfPersistsContactSystemAdmin, Messages());
+        }
+        finally
+        {
+            await StartedProgram.LoggedInAsync();
+        }
+    }
+
+    /// <summary>SY10: the cancel of the first download's progress view ends on the login screen, the session closed.</summary>
+    [Fact]
+    public async Task CancellingTheFirstDownload_LeavesTheLoginScreen()
+    {
+        var appModel = App.Services.GetRequiredService<AppModel>();
+        try
+        {
+            await StartedProgram.LoggedInAsync();
+            await appModel.EndUserSessionAsync(appModel.UserSession);
+            var loggingIn = StartedProgram.LoggedInAsync();
+            var progress = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<ProgressViewModel>().FirstOrDefault(p => p.DisplayCancelButton));
+            await progress.CancelCommand.Execute().ToTask();
+
+            await Assert.ThrowsAnyAsync<Exception>(() => loggingIn);
+            Assert.NotNull(await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<LoginViewModel>().FirstOrDefault()));
+            Assert.Null(await StartedProgram.UntilAsync(() => appModel.UserSession == null ? null : appModel, 10));
+        }
+        finally
+        {
+            await StartedProgram.LoggedInAsync();
+        }
+    }
+
+    /// <summary>SY10: "synchronize now" offers the cancel; the cancel leaves the navigation screen and no error.</summary>
+    [Fact]
+    public async Task CancellingSynchronizeNow_LeavesTheNavigationScreen()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        await navigation.ShowSynchronizationMenuCommand.Execute().ToTask();
+        var menu = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<SynchronizationMenuViewModel>().FirstOrDefault());
+        var shown = StartedProgram.Presenter.Shown.Count();
+
+        var synchronizing = menu.SynchronizeDataCommand.Execute().ToTask();
+        var progress = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown).OfType<ProgressViewModel>().FirstOrDefault(p => p.DisplayCancelButton));
+        Assert.NotNull(progress);
+        await progress.CancelCommand.Execute().ToTask();
+        await synchronizing;
+
+        Assert.Contains(navigation, StartedProgram.Presenter.ViewModelStore);
+        Assert.Empty(StartedProgram.Presenter.Shown.Skip(shown).OfType<MessageViewModel>());
+    }
+
+    /// <summary>
+    /// LG9: after the server session has ended, the sync menu's synchronize asks for the login; once the user
+    /// has logged in again, the synchronisation runs and brings a case another client opened meanwhile.
+    /// </summary>
+    [Fact]
+    public async Task SynchronizeAfterTheServerSessionEnded_RunsAgainAfterTheNewLogin()
+    {
+        try
+        {
+            var navigation = await StartedProgram.LoggedInAsync();
+            await EndServerSessionAsync();
+            var created = await CreateCaseElsewhereAsync();
+
+            await navigation.ShowSynchronizationMenuCommand.Execute().ToTask();
+            var menu = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<SynchronizationMenuViewModel>().FirstOrDefault());
+            await menu.SynchronizeDataCommand.Execute().ToTask();
+            var login = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<LoginViewModel>().FirstOrDefault());
+            Assert.NotNull(login);
+            await LogInAsync(login);
+
+            Assert.NotNull(await StartedProgram.UntilAsync(() => StoredAsync(created).Result ? "stored" : null, 60));
+        }
+        finally
+        {
+            await LogInAgainIfEndedAsync();
+        }
+    }
+
+    /// <summary>BG1: the session keep-alive stops once the server answers that the session has ended.</summary>
+    [Fact]
+    public async Task KeepAlive_StopsWhenTheServerSessionHasEnded()
+    {
+        try
+        {
+            await StartedProgram.LoggedInAsync();
+            // The program's keep-alive, its ten-minute wait shortened to a tenth of a second.
+            using var keepAlive = new SessionKeepAliveService(App.Services.GetRequiredService<INetworkActionExecutor>(),
+                App.Services.GetRequiredService<IEventBus>(), App.Services.GetRequiredService<IBackgroundMonitor>(), new ShortWaits());
+            await EndServerSessionAsync();
+
+            await keepAlive.Start();
+
+            Assert.NotNull(await StartedProgram.UntilAsync(() => keepAlive.State == ServiceState.Stopped ? "stopped" : null, 10));
+        }
+        finally
+        {
+            await LogInAgainIfEndedAsync();
+        }
+    }
+
+    /// <summary>Ends the program's session on the server, as an expiry does (the client keeps its cookie).</summary>
+    private static async Task EndServerSessionAsync()
+    {
+        var uri = App.Services.GetRequiredService<IHasUserSession>().UserSession.Uri;
+        var client = App.Services.GetRequiredService<IImmsClientFactory>().NewImmsClient(uri);
+        var token = client.Cookies.GetCookies(client.BaseUri).OfType<Cookie>().Single(c => c.Name == ImmsServer.AuthEndpoints.SessionCookie).Value;
+        Assert.True((await StartedProgram.ServerStateAsync()).EndSession(token));
+    }
+
+    /// <summary>A case tech opens from another client; returns its server id.</summary>
+    private static async Task<long> CreateCaseElsewhereAsync()
+    {
+        var other = new ImmsClientFactory().NewImmsClient(ImmsServer.StandIn.HttpsAddress(await StartedProgram.Server));
+        using (var login = await other.Authentication.Login(new LoginParameters { Username = "tech", Password = "tech-pass", Provider = "Internal" }))
+        {
+            Assert.True(login.Content.Success);
+        }
+
+        using var created = await other.SR.Create(new SRCreate
+        {
+            ActionId = Guid.NewGuid().ToString(),
+            Entity = new SR_MDTO { Uuid = Guid.NewGuid().ToString(), Name = "Opened meanwhile " + Guid.NewGuid(), Contract = new Contract_DTO { Id = 100, ReferenceOnly = true } },
+        });
+        return created.Content.Data.Single().Id;
+    }
+
+    /// <summary>The login screen's fields as the user fills them, then LoginUser.</summary>
+    private static async Task LogInAsync(LoginViewModel login)
+    {
+        login.ServerUri = ImmsServer.StandIn.HttpsAddress(await StartedProgram.Server).ToString();
+        var provider = await StartedProgram.UntilAsync(() => login.AuthenticationProviders.Items.FirstOrDefault(p => p.Name == "Internal"));
+        login.SetSelectedAuthenticationProvider(provider);
+        login.Username = "tech";
+        login.Password = "tech-pass";
+        await login.LoginUser.Execute().ToTask();
+    }
+
+    /// <summary>When the server no longer knows the program's session, the user logs in again on the login screen.</summary>
+    private static async Task LogInAgainIfEndedAsync()
+    {
+        var uri = App.Services.GetRequiredService<IHasUserSession>().UserSession?.Uri;
+        var client = uri == null ? null : App.Services.GetRequiredService<IImmsClientFactory>().NewImmsClient(uri);
+        var token = client?.Cookies.GetCookies(client.BaseUri).OfType<Cookie>().FirstOrDefault(c => c.Name == ImmsServer.AuthEndpoints.SessionCookie)?.Value;
+        if (token != null && (await StartedProgram.ServerStateAsync()).SessionUser(token) == null)
+        {
+            var login = StartedProgram.Presenter.ViewModelStore.OfType<LoginViewModel>().FirstOrDefault();
+            if (login == null)
+            {
+                await App.Services.GetRequiredService<IViewModelNavigator>().NavigateLogin(null);
+                login = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<LoginViewModel>().FirstOrDefault());
+            }
+
+            await LogInAsync(login);
+        }
+
+        await StartedProgram.LoggedInAsync();
+    }
+
+    /// <summary>The system clock, with every wait a six-thousandth as long (ten minutes become a tenth of a second).</summary>
+    private sealed class ShortWaits : TimeProvider
+    {
+        public override ITimer CreateTimer(TimerCallback callback, object state, TimeSpan dueTime, TimeSpan period) =>
+            base.CreateTimer(callback, state, dueTime == Timeout.InfiniteTimeSpan ? dueTime : dueTime / 6000,
+                period == Timeout.InfiniteTimeSpan ? period : period / 6000);
+    }
+}
