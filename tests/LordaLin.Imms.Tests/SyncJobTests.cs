@@ -82,13 +82,17 @@ public class SyncJobTests
     [Fact]
     public async Task CancellingTheFirstDownload_LeavesTheLoginScreen()
     {
+        await StartedProgram.LoggedInAsync();
         var appModel = App.Services.GetRequiredService<AppModel>();
         try
         {
-            await StartedProgram.LoggedInAsync();
-            await appModel.EndUserSessionAsync(appModel.UserSession);
-            var loggingIn = StartedProgram.LoggedInAsync();
-            var progress = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<ProgressViewModel>().FirstOrDefault(p => p.DisplayCancelButton));
+            var loggingIn = StartedProgram.LoggedInAsync("twocontracts", "two-pass");
+            var picker = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<ContractPickerViewModel>()
+                .FirstOrDefault(p => p.Contracts.Count == 2), 60);
+            await picker.ToggleSelectionCommand.Execute(picker.Contracts.Items.Single(c => c.SyncId == 100)).ToTask();
+            var shown = StartedProgram.Presenter.Shown.Count();
+            await picker.SelectContractsCommand.Execute().ToTask();
+            var progress = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown).OfType<ProgressViewModel>().FirstOrDefault(p => p.DisplayCancelButton));
             await progress.CancelCommand.Execute().ToTask();
 
             await Assert.ThrowsAnyAsync<Exception>(() => loggingIn);

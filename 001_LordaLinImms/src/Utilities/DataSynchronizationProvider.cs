@@ -64,7 +64,7 @@ public sealed class DataSynchronizationProvider : IDataSynchronizationProvider
             await eventBus.Post(new DataSynchronizedEvent());
             return result;
         }
-        catch (OperationCanceledException) when (cancel.IsCancellationRequested && !ct.IsCancellationRequested)
+        catch (OperationCanceledException e) when (e is not UnauthorizedOperationCanceledException && cancel.IsCancellationRequested && !ct.IsCancellationRequested)
         {
             return NotSynchronized;
         }
