@@ -40,7 +40,7 @@ public class SyncJobTests
         }
         finally
         {
-            await StartedProgram.LoggedInAsync();
+            await BackToTechAsync();
         }
     }
 
@@ -57,7 +57,9 @@ public class SyncJobTests
             Assert.NotNull(first);
             await first.ToggleSelectionCommand.Execute(first.Contracts.Items.Single(c => c.SyncId == 100)).ToTask();
             await first.SelectContractsCommand.Execute().ToTask();
-            var navigation = await loggedIn;
+            // The navigation screen follows the download (a resumed session of this user shows it without one).
+            _ = loggedIn.ContinueWith(t => t.Exception, TaskScheduler.Default);
+            var navigation = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<NavigationViewModel>().FirstOrDefault(), 120);
             Assert.False(await StoredAsync(25300));
 
             await navigation.ShowSynchronizationMenuCommand.Execute().ToTask();
@@ -74,7 +76,7 @@ public class SyncJobTests
         }
         finally
         {
-            await StartedProgram.LoggedInAsync();
+            await BackToTechAsync();
         }
     }
 
@@ -101,7 +103,7 @@ public class SyncJobTests
         }
         finally
         {
-            await StartedProgram.LoggedInAsync();
+            await BackToTechAsync();
         }
     }
 
@@ -174,6 +176,35 @@ public class SyncJobTests
         }
     }
 
+    /// <summary>LG3: closing the external sign-in page without signing in leaves the login screen, with no error.</summary>
+    [Fact]
+    public async Task ClosingTheExternalSignInPage_LeavesTheLoginScreenWithoutAnError()
+    {
+        await StartedProgram.LoggedInAsync();
+        var appModel = App.Services.GetRequiredService<AppModel>();
+        try
+        {
+            await appModel.EndUserSessionAsync(appModel.UserSession);
+            var login = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<LoginViewModel>().FirstOrDefault());
+            login.ServerUri = ImmsServer.StandIn.HttpsAddress(await StartedProgram.Server).ToString();
+            login.SetSelectedAuthenticationProvider(await StartedProgram.UntilAsync(() => login.AuthenticationProviders.Items.FirstOrDefault(p => p.Name == "External")));
+            login.Username = "exttech";
+            var loggingIn = login.LoginUser.Execute().ToTask();
+            var page = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<ExternalLoginViewModel>().FirstOrDefault());
+            Assert.NotNull(page);
+
+            await page.CloseWindowAsync();
+            await loggingIn;
+
+            Assert.True(string.IsNullOrEmpty(login.ErrorMessage), login.ErrorMessage);
+            Assert.Null(appModel.UserSession);
+        }
+        finally
+        {
+            await BackToTechAsync();
+        }
+    }
+
     /// <summary>Ends the program's session on the server, as an expiry does (the client keeps its cookie).</summary>
     private static async Task EndServerSessionAsync()
     {
@@ -227,6 +258,27 @@ public class SyncJobTests
             }
 
             await LogInAsync(login);
+        }
+
+        await BackToTechAsync();
+    }
+
+    /// <summary>
+    /// Back to tech on the navigation screen: another user's session is logged out and tech logs in on the login
+    /// screen (a login that resumes tech's stored session opens the navigation screen without a download).
+    /// </summary>
+    private static async Task BackToTechAsync()
+    {
+        var appModel = App.Services.GetRequiredService<AppModel>();
+        if (appModel.UserSession is { } open && open.UserName != "tech")
+        {
+            await appModel.EndUserSessionAsync(open);
+        }
+
+        if (appModel.UserSession == null)
+        {
+            await LogInAsync(await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<LoginViewModel>().FirstOrDefault()));
+            await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<NavigationViewModel>().FirstOrDefault(), 120);
         }
 
         await StartedProgram.LoggedInAsync();
