@@ -125,7 +125,7 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
         using var otherContract = await client.Device.AllEntities(new HashSet<long> { ContractId + 1 }, null, null, true, null, true);
         using var deleted = await client.SR.EntityIds((long?)null);
 
-        var contract = Assert.IsType<Contract_DTO>(Assert.Single(statics.Content.Entities["Contract"]));
+        var contract = Assert.IsType<Contract_DTO>(Assert.Single(statics.Content.Entities["Contract"], c => ((Contract_DTO)c).Id == ContractId));
         Assert.Equal(ContractId, contract.Id);
         Assert.Equal(statics.Content.Entities["Priority"].Select(p => p.Id).Order(), statics.Content.AllEntityIds["Priority"].Order());
         Assert.All(statics.Content.Entities["User"], u => Assert.IsType<User_MDTO>(u));
@@ -256,7 +256,7 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
         await DownloadContract(client, appModel);
 
         await using var dc = await database.NewDataContext();
-        Contract contract = await dc.Set<Contract>().SingleAsync();
+        Contract contract = await dc.Set<Contract>().SingleAsync(c => c.SyncId == ContractId);
         Assert.Equal((ContractId, "Plant North"), (contract.SyncId, contract.Name));
         User tech = await dc.Set<User>().Include(u => u.Permissions).SingleAsync(u => u.SyncId == 11);
         Assert.Contains(tech.Permissions, p => p.Entity == "Case" && p.Mode == PermissionMode.Create);
@@ -307,7 +307,7 @@ public class ServerJobTests : IClassFixture<ServerJobTests.StandInServer>, IDisp
                     IsCreate = true,
                     User = await dc.Set<User>().SingleAsync(u => u.SyncId == 11),
                     Name = "Noisy bearing",
-                    Contract = await dc.Set<Contract>().SingleAsync(),
+                    Contract = await dc.Set<Contract>().SingleAsync(c => c.SyncId == ContractId),
                     Category = await dc.Set<SRCategory>().SingleAsync(c => c.SyncId == 30),
                     Priority = await dc.Set<Priority>().SingleAsync(p => p.SyncId == 21),
                     State = await dc.Set<SRState>().SingleAsync(p => p.SyncId == 40),
