@@ -97,14 +97,17 @@ internal static class StartedProgram
         login.SetSelectedAuthenticationProvider(provider);
         login.Username = userName;
         login.Password = password;
-        var preloaded = main.WhenAnyValue(vm => vm.IsApplicationPreloading).SkipWhile(p => !p).FirstAsync(p => !p).ToTask();
+        var shownBefore = Presenter.Shown.Count();
         await login.LoginUser.Execute().ToTask();
 
-        // The session's download runs on login (the first one, or the one a new login of a known session runs),
-        // then the navigation screen is shown.
-        await preloaded.WaitAsync(TimeSpan.FromSeconds(120));
-        var navigation = await UntilAsync(() => Presenter.Shown.OfType<NavigationViewModel>()
-            .LastOrDefault(n => Presenter.ViewModelStore.Contains(n) && ((IViewModel)n).Metadata.Activated));
+        // The session's navigation screen, shown after the download its login runs (a first download, or none for
+        // a session that resumes its stored data).
+        var navigation = await UntilAsync(
+            () => Presenter.Shown.OfType<MainViewModel>().Last() is { IsApplicationPreloading: false }
+                ? Presenter.Shown.Skip(shownBefore).OfType<NavigationViewModel>()
+                    .LastOrDefault(n => Presenter.ViewModelStore.Contains(n) && ((IViewModel)n).Metadata.Activated)
+                : null,
+            seconds: 120);
         Assert.True(navigation != null, login.ErrorMessage + " | " + string.Join(", ", Presenter.Shown.OfType<MessageViewModel>().Select(m => m.MessageText)));
         return navigation;
     }
