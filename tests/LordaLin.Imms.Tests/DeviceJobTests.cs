@@ -166,4 +166,22 @@ public class DeviceJobTests
             Assert.NotNull(await StartedProgram.UntilAsync(() => Sent(state, "Device", id).OfType<DeviceAttributeString_DTO>().FirstOrDefault(v => v.Value == "PTFE")));
         }
     }
+
+    [Fact]
+    public async Task DV7_AFeedersEndsNamedDashAAndDashZ_AreShownAndTheFromEndsTransitionIsStoredAndSent()
+    {
+        var container = await DeviceDetailsAsync(23130);
+        var feeder = container.DeviceDetailsFeederViewModel;
+        Assert.NotNull(await StartedProgram.UntilAsync(() => feeder.Model?.FromTermination?.Name == "F-1-A" && feeder.Model.ToTermination?.Name == "F-1-Z" ? feeder : null));
+        Assert.Equal("Land", feeder.Model.FromTerminationNextTransitionName);
+
+        await feeder.PerformFromTerminationTransitionCommand.Execute().ToTask();
+
+        Assert.NotNull(await StartedProgram.UntilAsync(() => App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) =>
+            dc.Set<Device>().AsNoTracking().FirstOrDefaultAsync(d => d.SyncId == 23131 && d.State.Name == "Landed", ct)).Result));
+        var state = await StartedProgram.ServerStateAsync();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("Device", null, null, new HashSet<long> { 23131 }).Data.OfType<DeviceBase_DTO>()
+            .FirstOrDefault(d => d.State?.Id == 23101)));
+        await CloseAsync(container);
+    }
 }
