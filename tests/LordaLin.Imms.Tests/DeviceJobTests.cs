@@ -184,4 +184,26 @@ public class DeviceJobTests
             .FirstOrDefault(d => d.State?.Id == 23101)));
         await CloseAsync(container);
     }
+
+    [Fact]
+    public async Task TK3_PendingWorksOptionalTasks_ListTheRulesOptionalTaskWhichIsCreatedStoredAndSent()
+    {
+        var container = await DeviceDetailsAsync(23132);
+        var pending = container.DeviceDetailsPendingWorkViewModel;
+        Assert.NotNull(await StartedProgram.UntilAsync(() => pending.Model?.OptionalTasks.Any(t => t.Name == "Check end seal") == true ? pending : null));
+
+        var showing = pending.ShowOptionalTasksCommand.Execute(default).ToTask();
+        var optional = await ShownAsync<DeviceOptionalTasksViewModel>();
+        Assert.Contains(optional.OptionalTasks.Items, t => t.Name == "Check end seal");
+        await StartedProgram.UntilAsync(() => optional.IsTaskCreationEnabled ? optional : null);
+        await optional.CreateTaskCommand.Execute().ToTask();
+        await showing;
+
+        Assert.NotNull(await StartedProgram.UntilAsync(() => App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) =>
+            dc.Set<DeviceTask>().AsNoTracking().FirstOrDefaultAsync(t => t.Device.SyncId == 23132 && t.TaskTemplate.SyncId == 23200, ct)).Result));
+        var state = await StartedProgram.ServerStateAsync();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("DeviceTask", null, null, null).Data.OfType<DeviceTask_DTO>()
+            .FirstOrDefault(t => t.Device?.Id == 23132 && t.TaskTemplate?.Id == 23200)));
+        await CloseAsync(container);
+    }
 }
