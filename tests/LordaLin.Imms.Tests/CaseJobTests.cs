@@ -165,4 +165,31 @@ public class CaseJobTests : IAsyncLifetime
         Assert.Equal("Open", await Local(async (dc, ct) => (await dc.Set<SR>().Include(it => it.State).FirstAsync(it => it.SyncId == 22300, ct)).State.Name));
         Assert.NotNull(await ServerCaseAsync("Worn bearing on P-1", c => c.State?.Id == 40));
     }
+
+    [Fact]
+    public async Task WT3_AWorkTicketCreatedFromACasesDetails_IsSavedLocallyAndReachesTheServer()
+    {
+        var details = await OpenCaseAsync("Cracked impeller on P-1");
+        var tickets = details.CaseWorkTicketListViewModel;
+        Assert.NotNull(await StartedProgram.UntilAsync(() => tickets.ShowCreateWorkTicketButton ? tickets : null));
+        var before = Store.ToList();
+        await tickets.CreateWorkTicketCommand.Execute().ToTask();
+        var form = await NewShownAsync<WorkTicketUpdateFormViewModel>(before);
+        form.Model.Name = "Replace the impeller of P-1";
+        form.Model.Description = "Impeller cracked at the hub";
+        before = Store.ToList();
+        var priorities = form.ShowPrioritiesCommand.Execute(default).ToTask();
+        await PickAsync(await NewShownAsync<ItemPickerListViewModel>(before), "High");
+        await priorities;
+        Assert.True(await form.SaveFormCommand.Execute().ToTask(), string.Join(" | ", form.Model.ErrorMessages ?? []));
+
+        var saved = await Local(async (dc, ct) => await dc.Set<WT>().Include(it => it.State).Include(it => it.Sr).Include(it => it.Assigned).ThenInclude(it => it.User)
+            .FirstOrDefaultAsync(it => it.Name == "Replace the impeller of P-1", ct));
+        Assert.Equal(("New", 22510L), (saved.State.Name, saved.Sr.SyncId));
+        var state = await StartedProgram.ServerStateAsync();
+        var server = await StartedProgram.UntilAsync(() => state.Query("WT", null, null).Data.OfType<Client.WT_DTO>()
+            .FirstOrDefault(t => t.Name == "Replace the impeller of P-1"));
+        Assert.Equal((22510L, 22520L), (server.Sr.Id, server.State.Id));
+        Assert.Equal(saved.Assigned.Select(a => a.User.SyncId).ToList(), server.Assigned.Select(a => (long?)a.User.Id).ToList());
+    }
 }

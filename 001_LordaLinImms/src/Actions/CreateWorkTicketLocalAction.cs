@@ -146,7 +146,7 @@ public sealed class CreateWorkTicketLocalAction(
         // instead of null, so the later mapping can enumerate it.
         if (taskSetTemplate == null)
         {
-            workTicket.FormTasks = [];
+            workTicket.FormTasks = new ObservableHashSet<WTFormTask>();
             return;
         }
 
@@ -161,7 +161,7 @@ public sealed class CreateWorkTicketLocalAction(
         // record.
         if (!taskTemplateLinks.Any())
         {
-            workTicket.FormTasks = [];
+            workTicket.FormTasks = new ObservableHashSet<WTFormTask>();
             return;
         }
 
@@ -175,7 +175,7 @@ public sealed class CreateWorkTicketLocalAction(
             taskTemplateLinks.Select(it => it.TaskTemplate).GetIds().ToHashSet(),
             ct);
 
-        workTicket.FormTasks = [.. taskTemplateLinks
+        workTicket.FormTasks = taskTemplateLinks
             .Select(templateLink =>
             {
                 // Every required link must resolve to a loaded template. Because the dictionary is
@@ -201,7 +201,8 @@ public sealed class CreateWorkTicketLocalAction(
                     Wt = workTicket
                 };
             })
-            .Select(record => TrackChanges(EntityUpdateType.Add, record))];
+            .Select(record => TrackChanges(EntityUpdateType.Add, record))
+            .ToObservableHashSet();
     }
 
     private static Task<Dictionary<long, WTFormTaskTemplate>> LoadFormTaskTemplatesByIdAsync(

@@ -108,7 +108,20 @@ public sealed partial class GetCaseContainerContextAction(long caseId)
 		result.Category = @case.Category;
 		result.State = @case.State;
 		if (result.Category is not null)
+		{
 			result.Category.SrMachines = await GetSrStateMachineLinks(dc, result, ct);
+			// The work-ticket machine links and the state's logicals, which decide whether a ticket can be created.
+			result.Category.WtMachines = await dc.Set<WTStateMachineLink>()
+				.Include(it => it.Machine.DefaultInitialState)
+				.Where(it => it.CategoryId == result.CategoryId && it.ContractId == result.ContractId)
+				.AsNoTrackingWithIdentityResolution()
+				.ToObservableHashSetAsync(ct);
+		}
+		if (result.State is not null)
+			result.State.Logicals = await dc.Set<LogicalState>()
+				.Where(it => it.StateId == result.State.Id)
+				.AsNoTrackingWithIdentityResolution()
+				.ToObservableHashSetAsync(ct);
 		result.Devices = await GetSrDevices(dc, result, ct);
 		return result;
 #endif

@@ -195,9 +195,8 @@ namespace LordaLin.Imms.Data.Extensions
             if (state is not null && state.AllowsWorkTicketCreation && @case.Contract != null)
             {
                 // Category is dereferenced without a null check, so Category.WtMachines must be
-                // loaded. Contracts are matched by reference, so the link's Contract and the
-                // request's Contract must be the same tracked instance.
-                var contractToMachineLink = @case.Category.WtMachines.FirstOrDefault(it => it.Contract == @case.Contract);
+                // loaded. Contracts are matched by id, as the links may be loaded apart from the case.
+                var contractToMachineLink = @case.Category.WtMachines.FirstOrDefault(it => it.ContractId == @case.ContractId);
                 // A ticket can be created only when the machine linked to this contract has an
                 // initial state. A missing link or machine gives false.
                 return contractToMachineLink?.Machine?.DefaultInitialState != null;
