@@ -139,7 +139,7 @@ public class DrawingJobTests
     /// DR7 and DR8: the work package (Pump room overhaul, a task on Pump P-1) opened from the work-package list shows
     /// its relevant drawing, and its sweep opens that drawing with the sweep running.
     /// </summary>
-    [Fact(Skip = "The seed's device task (Task 24070) doesn't reach the local database on the download yet (the stand-in's task kinds, issue 26)")]
+    [Fact]
     public async Task AWorkPackagesDetails_ListItsDrawing_AndItsSweepOpensTheDrawing()
     {
         var navigation = await SessionWithDrawingFilesAsync();
