@@ -125,6 +125,13 @@ public sealed class CreateCaseLocalAction : CaseUpdateLocalAction<SRCreate, Crea
             Entity = entity
         };
 
+        // The files picked on the form go with the case's first update, as an update's files do.
+        if (Model.Files.Count > 0)
+        {
+            caseCreate.EntityUpdate = new SRUpdate_MDTO { Uuid = caseUpdate.Uuid };
+            await AddUpdateFilesAsync(dc, mapper, caseUpdate, caseCreate.EntityUpdate, Model.Files, ct);
+        }
+
         // Custom fields are applied after the DTO is complete, and before the update records are
         // saved.
         await ProcessCustomFieldsAsync(dc, @case, caseCreate, ct);

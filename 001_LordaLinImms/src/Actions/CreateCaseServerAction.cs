@@ -20,6 +20,7 @@ namespace LordaLin.Imms.Actions
 	{
 		protected override async Task CommitAttachments(DataContext dc, ImmsClient client, CancellationToken ct)
 		{
+			await ProcessUploadFilesAsync(dc, client, ct);
 			await ProcessCustomFieldsAsync(dc, client, ct);
 
 			_ = await dc.SaveChangesAsync(ct);
