@@ -302,9 +302,9 @@ public sealed class ServerState
 
     /// <summary>
     /// Sets (assetId given) or removes the asset of a device (Device/SetAsset, Device/RemoveAsset): the asset
-    /// moves to the transition's target state and, when removed, to the location given; returns the device.
+    /// moves to the transition's target state and, when removed, to the location and condition given; returns the device.
     /// </summary>
-    public EntityWithId_DTO SetDeviceAsset(long? deviceId, long? assetId, long? transitionId, long? locationId, User_DTO by, bool remove)
+    public EntityWithId_DTO SetDeviceAsset(long? deviceId, long? assetId, long? transitionId, long? locationId, User_DTO by, bool remove, long? conditionId = null)
     {
         lock (gate)
         {
@@ -321,6 +321,8 @@ public sealed class ServerState
                 assetDto.State = target;
             if (remove && locationId is long location)
                 assetDto.Location = new Location_DTO { Id = location, ReferenceOnly = true };
+            if (conditionId is long condition)
+                assetDto.ConditionCode = new AssetConditionCode_DTO { Id = condition, ReferenceOnly = true };
             dto.Updated = dto.LastModified = assetDto.LastModified = device.LastModified = asset.LastModified = now;
             dto.UpdatedBy = new User_DTO { Id = by.Id, ReferenceOnly = true };
             return device.Dto;

@@ -93,7 +93,7 @@ public static class UploadEndpoints
         secured.MapPost("Device/RemoveAsset", async (HttpContext http, ServerState state) =>
         {
             var body = await Wire.Read<DeviceAssetRemove>(state, http.Request);
-            return Wire.List(state, [state.SetDeviceAsset(body.DeviceId, body.AssetId, body.AssetTransitionId, body.LocationId, Wire.User(http), remove: true)]);
+            return Wire.List(state, [state.SetDeviceAsset(body.DeviceId, body.AssetId, body.AssetTransitionId, body.LocationId, Wire.User(http), remove: true, body.ConditionId)]);
         });
         secured.MapPost("User/CurrentGeolocation", async (HttpContext http, ServerState state) =>
             Wire.List(state, [state.Apply("User", await Wire.Read<UserCurrentGeolocationUpdate>(state, http.Request), Wire.User(http).Id, ValueLists)]));

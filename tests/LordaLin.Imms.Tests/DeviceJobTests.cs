@@ -114,6 +114,47 @@ public class DeviceJobTests
         await CloseAsync(container);
     }
 
+    /// <summary>Opens the single-value picker the command opens and taps an item in it as the user does.</summary>
+    private static async Task PickOneAsync<TPicker>(ReactiveUI.ReactiveCommand<System.Reactive.Unit, System.Reactive.Unit> show, Func<TPicker, Task> tap) where TPicker : class
+    {
+        var before = StartedProgram.Presenter.Shown.Count();
+        var picking = show.Execute().ToTask();
+        var picker = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(before).OfType<TPicker>().FirstOrDefault());
+        await tap(picker);
+        await picking;
+    }
+
+    [Fact]
+    public async Task DV9_RemovingTheInstalledAssetToAWarehouse_StoresAndSendsRemoveAsset()
+    {
+        var container = await DeviceDetailsAsync(23300);
+        var asset = container.DeviceDetailsAssetViewModel;
+        Assert.NotNull(await StartedProgram.UntilAsync(() => asset.Model?.ShouldDisplayRemoveAssetTransition == true && asset.Model.AssetDetailsModel?.Name == "Cartridge C-25" ? asset : null));
+
+        await asset.RemoveAssetCommand.Execute().ToTask();
+        var form = await ShownAsync<DeviceRemoveAssetFormViewModel>();
+        Assert.NotNull(form);
+        await PickOneAsync<LocationPickerListViewModel>(form.DisplayWarehousesCommand, async picker =>
+        {
+            await StartedProgram.UntilAsync(() => picker.Items.Items.Any(i => i.Name == "Store W-23") ? picker : null);
+            await picker.SelectItemCommand.Execute(picker.Items.Items.First(i => i.Name == "Store W-23")).ToTask();
+        });
+        Func<ItemPickerListViewModel, Task> Tap(string name) => async picker =>
+            await picker.ToggleSelectionCommand.Execute((await StartedProgram.UntilAsync(() => picker.Items.Items.FirstOrDefault(i => i.Name == name))).Id).ToTask();
+        await PickOneAsync(form.DisplayTransitionsCommand, Tap("Spare (Remove)"));
+        await PickOneAsync(form.DisplayConditionCodesCommand, Tap("Worn (Worn, reusable)"));
+        await form.SaveCommand.Execute().ToTask();
+
+        Assert.NotNull(await StartedProgram.UntilAsync(() => App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) =>
+            dc.Set<Asset>().AsNoTracking().FirstOrDefaultAsync(a => a.SyncId == 23310 && a.Location.Name == "Store W-23" && a.State.Name == "Spare" && a.ConditionCode.Name == "Worn"
+                && !dc.Set<Device>().Any(d => d.AssetId == a.Id), ct)).Result));
+        var state = await StartedProgram.ServerStateAsync();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("Device", null, null, new HashSet<long> { 23300 }).Data.OfType<DeviceBase_DTO>().FirstOrDefault(d => d.Asset == null)));
+        var removed = Assert.IsAssignableFrom<AssetBase_DTO>(state.Query("Asset", null, null, new HashSet<long> { 23310 }).Data.Single());
+        Assert.Equal((26001L, 23330L, 23320L), (removed.State.Id, removed.Location.Id, removed.ConditionCode?.Id));
+        await CloseAsync(container);
+    }
+
     [Fact]
     public async Task DV5_ACustomFieldLinkedToTheUsersContract_IsShownAndItsTypedValueIsStoredAndSent()
     {
