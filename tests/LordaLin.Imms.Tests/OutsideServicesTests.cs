@@ -36,6 +36,7 @@ namespace LordaLin.Imms.Tests;
 /// feedback sent to the issue tracker through the feedback queue, and a remote drawing listed and
 /// downloaded by the ACC and SharePoint connectors, into the local store.
 /// </summary>
+[Collection(nameof(OutsideServicesTests))]
 public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInServer>, IDisposable
 {
     private readonly StandInServer server;
@@ -249,6 +250,9 @@ public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInSe
     private async Task<(DataContextManager Database, SignedIn Session)> LocalStore()
     {
         DataContextManager database = await DataJobTests.NewDatabaseAsync(folder);
+        // The session's caches start empty, as AppModel leaves them when a session ends: they are the process's (the
+        // started program's session filled them), and the instance setting read through them names the tracker.
+        SessionMemoryCache.InvalidateCaches();
         InstanceSetting_MDTO instance = await ServedInstanceSetting();
         await using (DataContext dc = await database.NewDataContext())
             await DataImport.NewDataModelImport(dc).Add(instance).Build().RunImport(dc);
@@ -386,3 +390,11 @@ public class OutsideServicesTests : IClassFixture<OutsideServicesTests.StandInSe
         await database.Close();
     }
 }
+
+/// <summary>
+/// OutsideServicesTests run alone, after the other tests: their local stores read the instance setting through the
+/// process-wide session cache (SessionMemoryCache.Default, the program's one session's), which the started program
+/// fills with its own while it runs (a feedback job then went to the program's stand-in's tracker).
+/// </summary>
+[CollectionDefinition(nameof(OutsideServicesTests), DisableParallelization = true)]
+public class OutsideServicesCollection;
