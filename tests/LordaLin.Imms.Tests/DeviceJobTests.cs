@@ -79,6 +79,13 @@ public class DeviceJobTests
     private static async Task<DeviceDetailsContainerViewModel> DeviceDetailsAsync(long syncId)
     {
         await StartedProgram.LoggedInAsync();
+        // Drawings earlier tests opened stay alive here (WPF's presenter releases a centre screen another replaces), and
+        // a drawing reopens its own device's details as other details show, racing the link's: closed first.
+        foreach (var drawing in StartedProgram.Presenter.ViewModelStore.OfType<DrawingViewModel>().ToList())
+        {
+            await CloseAsync(drawing);
+        }
+
         App.Services.GetRequiredService<IAppUriHandler>().Add(new Uri($"zenvivan://device?id={syncId}"));
         var id = await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<Device>().Where(d => d.SyncId == syncId).Select(d => d.Id).SingleAsync(ct));
         var container = await ShownAsync<DeviceDetailsContainerViewModel>(d => d.DeviceDetailsViewModel.DeviceId == id && d.DeviceDetailsViewModel.Model?.Status != null);
