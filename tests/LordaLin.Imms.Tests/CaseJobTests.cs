@@ -79,6 +79,11 @@ public class CaseJobTests : IAsyncLifetime
         var before = Store.ToList();
 
         await list.ShowCaseCreationFormCommand.Execute().ToTask();
+        // A case the user created in the category lately (another test's) is offered first: "create a new case".
+        if (await StartedProgram.UntilAsync(() => Store.FirstOrDefault(v => !before.Contains(v) && v is CaseUpdateRecentCasesViewModel or CaseUpdateSymptomPickerListViewModel)) is CaseUpdateRecentCasesViewModel recent)
+        {
+            await recent.CreateCaseCommand.Execute().ToTask();
+        }
 
         // The one contract and its one manual category are taken as they are; the problem category's symptom is
         // offered (the picker's query collects the symptoms' parents).

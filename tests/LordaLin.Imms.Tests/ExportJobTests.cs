@@ -1,0 +1,70 @@
+using System.Reactive.Threading.Tasks;
+using LordaLin.Imms.Data;
+using LordaLin.Imms.Utilities;
+using LordaLin.Imms.ViewModels;
+using LordaLin.Imms.Views;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Task = System.Threading.Tasks.Task;
+
+namespace LordaLin.Imms.Tests;
+
+/// <summary>
+/// Exports and attachments as the user reaches them after logging in: the case list's CSV, a drawing's side list as
+/// a PDF, and the files of a new case's form.
+/// </summary>
+[Collection("Program")]
+public class ExportJobTests
+{
+    /// <summary>EX3: the files picked on a new case's form are saved with the case's first update and uploaded with it.</summary>
+    [Fact]
+    public async Task FilesPickedOnANewCasesForm_AreSavedWithTheCase_AndReachTheServer()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        await navigation.DisplayCasesCommand.Execute().ToTask();
+        var list = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<CaseListViewModel>().FirstOrDefault());
+        var before = StartedProgram.Presenter.ViewModelStore.ToList();
+
+        await list.ShowCaseCreationFormCommand.Execute().ToTask();
+
+        // A case the user created in the category lately is offered first (another test's, or this one's on a rerun):
+        // "create a new case" goes on to the symptoms.
+        var step = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.FirstOrDefault(v => !before.Contains(v) && v is CaseUpdateRecentCasesViewModel or CaseUpdateSymptomPickerListViewModel));
+        if (step is CaseUpdateRecentCasesViewModel recent)
+        {
+            await recent.CreateCaseCommand.Execute().ToTask();
+        }
+
+        // The one manual category's symptom, picked as the user picks it; then the form.
+        var symptoms = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<CaseUpdateSymptomPickerListViewModel>().FirstOrDefault(f => !before.Contains(f) && f.Items.Items.Any()));
+        await symptoms.SelectItemCommand.Execute(symptoms.Items.Items.First(i => i.Name == "Noise")).ToTask();
+        await symptoms.ConfirmSelectionCommand.Execute().ToTask();
+        var form = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<CaseUpdateFormViewModel>().FirstOrDefault(f => !before.Contains(f)));
+        form.Model.Name = "Cracked casing on P-1";
+        // Two files picked, as the form's file picker stores what the user chose (FileUtils.SaveAsync) and adds it to the form's files.
+        var contents = new[] { "casing photo"u8.ToArray(), "casing notes"u8.ToArray() };
+        foreach (var (content, name) in contents.Zip(new[] { "casing.bin", "notes.txt" }))
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + name);
+            await File.WriteAllBytesAsync(path, content);
+            var picked = await FileUtils.SaveAsync(form.FileManager, () => Task.FromResult<Stream>(File.OpenRead(path)), path, name, "application/octet-stream", CancellationToken.None);
+            form.Model.Files.Add(picked);
+        }
+
+        Assert.True(await form.SaveFormCommand.Execute().ToTask());
+
+        var names = await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<LordaLin.Imms.Data.Entities.SRUpdate>()
+            .Where(u => u.Sr.Name == "Cracked casing on P-1").SelectMany(u => u.Files).Select(f => f.FileName).ToListAsync(ct));
+        Assert.Equal(["casing.bin", "notes.txt"], names.Order());
+        var state = await StartedProgram.ServerStateAsync();
+        var files = await StartedProgram.UntilAsync(() => state.Query("SR", null, null).Data.OfType<Client.SR_DTO>().Where(c => c.Name == "Cracked casing on P-1")
+            .SelectMany(c => state.Updates("SR", null, null, [c.Id])).OfType<Client.SRUpdate_DTO>().SelectMany(u => u.Files ?? []).ToList() is { Count: 2 } f ? f : null);
+        Assert.Equal(contents.Select(Convert.ToBase64String).Order(), files.Select(f => Convert.ToBase64String(state.File(f.MetaData.Id).Content)).Order());
+
+        // The case's details the save opened and the form are closed as the user closes them, so a later creation form opens afresh.
+        foreach (var shown in StartedProgram.Presenter.ViewModelStore.Where(v => !before.Contains(v)).Reverse().ToList())
+        {
+            await App.Services.GetRequiredService<IViewModelNavigator>().Close(shown);
+        }
+    }
+}
