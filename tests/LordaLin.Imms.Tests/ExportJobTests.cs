@@ -5,6 +5,8 @@ using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Views;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
+using ReactiveUI;
 using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Tests;
@@ -16,6 +18,32 @@ namespace LordaLin.Imms.Tests;
 [Collection("Program")]
 public class ExportJobTests
 {
+    private static IEnumerable<IViewModel> Store => StartedProgram.Presenter.ViewModelStore;
+
+    /// <summary>EX1: the case list's export (the navigation bar's export button), as CSV, shares a file that holds the list's cases.</summary>
+    [Fact]
+    public async Task TheCaseListsCsvExport_SharesAFileHoldingTheCases()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        await navigation.DisplayCasesCommand.Execute().ToTask();
+        var list = await StartedProgram.UntilAsync(() => Store.OfType<CaseListViewModel>().FirstOrDefault(l => l.Cases.Items.Any(c => c.Name == "Worn bearing on P-1")));
+        var main = StartedProgram.Presenter.Shown.OfType<MainViewModel>().Last();
+        var asked = StartedProgram.Asked.Requests.Count;
+
+        // The export button runs MainViewModel.ExportAsync (left running, as the view does): the settings screen, CSV as offered.
+        _ = main.ExportAsync();
+        var settings = await StartedProgram.UntilAsync(() => Store.OfType<ExportSettingsContainerViewModel>().FirstOrDefault());
+        // Its view shows the CSV settings in its one tab, and that tab's view activates them.
+        ((IActivatableViewModel)settings.CsvSettingsViewModel).Activator.Activate();
+        await settings.ExportCommand.Execute().ToTask();
+
+        var shared = await StartedProgram.UntilAsync(() => StartedProgram.Asked.Requests.Skip(asked).Select(r => r.Args.FirstOrDefault()).OfType<ShareFileRequest>().FirstOrDefault());
+        Assert.True(shared != null, string.Join(", ", Store.OfType<MessageViewModel>().Select(m => m.MessageText)));
+        // A row for each case the list shows: its number, then its category, state and summary among the columns.
+        var rows = await File.ReadAllLinesAsync(shared.File.FullPath);
+        Assert.All(list.Cases.Items, c => Assert.Contains(rows, r => r.StartsWith(c.NumberString + ",") && r.Contains($",{c.StateName},") && r.Contains(c.Name)));
+    }
+
     /// <summary>EX3: the files picked on a new case's form are saved with the case's first update and uploaded with it.</summary>
     [Fact]
     public async Task FilesPickedOnANewCasesForm_AreSavedWithTheCase_AndReachTheServer()

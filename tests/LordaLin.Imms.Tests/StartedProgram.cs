@@ -161,6 +161,14 @@ internal static class StartedProgram
     {
         private readonly BlockingCollection<IViewModel> shown = [];
 
+        /// <summary>The frames (Tag) the WPF views declare for the screens whose code finds them by frame (the export's list).</summary>
+        private static readonly Dictionary<Type, string> Frames = new()
+        {
+            [typeof(CaseListViewModel)] = "CenterFrame", [typeof(DrawingViewModel)] = "CenterFrame", [typeof(DrawingItemsTabContainerViewModel)] = "RightFrame",
+        };
+
+        private sealed class Frame : ViewPresentationAttribute;
+
         public IEnumerable<IViewModel> Shown => shown;
 
         public Task<IViewModel> NextShownAsync(int index) => Task.Run(() =>
@@ -190,6 +198,12 @@ internal static class StartedProgram
                 {
                     Destroy(navigation);
                 }
+            }
+
+            // WpfViewPresenter gives the view model its view's presentation: the frame its view's ContentPresentation names.
+            if (Frames.TryGetValue(request.ViewModel.GetType(), out var frame))
+            {
+                request.ViewModel.Metadata.Presentation = new Frame { Tag = frame };
             }
 
             shown.Add(request.ViewModel);

@@ -71,9 +71,8 @@ namespace LordaLin.Imms.Actions
 
         private async Task<IQueryable<CaseListExportableQueryModel>> GenerateCaseExportableQueryAsync(DataContext dc, CancellationToken ct)
         {
-            // With no systems selected, an empty set is passed on purpose. That makes the export
-            // return no rows, whereas a null set would disable the filter.
-            var systemSrIds = SystemIds.Count == 0 ? new HashSet<long>() : await GetSrIdsForSelectedSystemsAsync(dc, ct);
+            // With no systems selected the set is null, so the export holds the cases the list shows.
+            var systemSrIds = await GetSrIdsForSelectedSystemsAsync(dc, ct);
 
             var v = AddQueryModelIdsFilterIfNeeded(dc, systemSrIds, dc.Set<CaseListExportableQueryModel>());
 

@@ -15,7 +15,7 @@ namespace LordaLin.Imms.CompiledModel
     public partial class DataContextModel : RuntimeModel
     {
         private DataContextModel()
-            : base(skipDetectChanges: true, modelId: new Guid("b93172a8-afdc-4dde-8f76-5c5713a53ffc"), entityTypeCount: 541)
+            : base(skipDetectChanges: true, modelId: new Guid("b93172a8-afdc-4dde-8f76-5c5713a53ffc"), entityTypeCount: 542)
         {
         }
     }

@@ -605,6 +605,7 @@ namespace LordaLin.Imms.CompiledModel
             var deviceUpdate = DeviceUpdateEntityType.Create(this, deploymentUpdate);
             var deviceTaskUpdate = DeviceTaskUpdateEntityType.Create(this, taskUpdate);
             var pMTaskUpdate = PMTaskUpdateEntityType.Create(this, taskUpdate);
+            var caseListExportableQueryModel = CaseListExportableQueryModelEntityType.Create(this);
 
             // Second pass: foreign keys. Each call takes the declaring type first and the type it
             // points at second. This pass can only start once every type exists, because the links
@@ -2118,6 +2119,8 @@ namespace LordaLin.Imms.CompiledModel
 
             DeviceTaskUpdateEntityType.CreateForeignKey1(deviceTaskUpdate, deviceHistory);
 
+            CaseListExportableQueryModelEntityType.CreateForeignKey1(caseListExportableQueryModel, sRCategory);
+
             // Third pass: annotations. Each type's annotations are added only after every type and
             // key exists. Roots come first, in the same order as their creation, then derived
             // types.
@@ -3204,6 +3207,8 @@ namespace LordaLin.Imms.CompiledModel
             DeviceTaskUpdateEntityType.CreateAnnotations(deviceTaskUpdate);
 
             PMTaskUpdateEntityType.CreateAnnotations(pMTaskUpdate);
+
+            CaseListExportableQueryModelEntityType.CreateAnnotations(caseListExportableQueryModel);
 
             // Maps the two static methods on DataContext to store functions. The dictionary is
             // keyed by the method's full signature text and is attached to the model below under
