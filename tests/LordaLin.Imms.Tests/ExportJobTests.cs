@@ -29,10 +29,11 @@ public class ExportJobTests
         var list = await StartedProgram.UntilAsync(() => Store.OfType<CaseListViewModel>().FirstOrDefault(l => l.Cases.Items.Any(c => c.Name == "Worn bearing on P-1")));
         var main = StartedProgram.Presenter.Shown.OfType<MainViewModel>().Last();
         var asked = StartedProgram.Asked.Requests.Count;
+        var before = Store.ToList();
 
         // The export button runs MainViewModel.ExportAsync (left running, as the view does): the settings screen, CSV as offered.
         _ = main.ExportAsync();
-        var settings = await StartedProgram.UntilAsync(() => Store.OfType<ExportSettingsContainerViewModel>().FirstOrDefault());
+        var settings = await StartedProgram.UntilAsync(() => Store.OfType<ExportSettingsContainerViewModel>().FirstOrDefault(v => !before.Contains(v)));
         // Its view shows the CSV settings in its one tab, and that tab's view activates them.
         ((IActivatableViewModel)settings.CsvSettingsViewModel).Activator.Activate();
         await settings.ExportCommand.Execute().ToTask();
@@ -42,6 +43,67 @@ public class ExportJobTests
         // A row for each case the list shows: its number, then its category, state and summary among the columns.
         var rows = await File.ReadAllLinesAsync(shared.File.FullPath);
         Assert.All(list.Cases.Items, c => Assert.Contains(rows, r => r.StartsWith(c.NumberString + ",") && r.Contains($",{c.StateName},") && r.Contains(c.Name)));
+
+        // The export window closed with the export, and its settings with it.
+        await App.Services.GetRequiredService<IViewModelNavigator>().Close(settings);
+    }
+
+    /// <summary>
+    /// EX2: with Pump room open, its side list exported as a PDF (the export button, PDF settings) shows the PDF, and the
+    /// viewer's share (which offers the save) hands over a one-page PDF with the drawing and the list's rows.
+    /// </summary>
+    [Fact]
+    public async Task ADrawingsSideList_ExportsAOnePagePdfWithTheDrawing_SharedAndSaved()
+    {
+        var navigation = await DrawingJobTests.SessionWithDrawingFilesAsync();
+        var before = Store.ToList();
+        var selector = await DrawingJobTests.DrawingSelectorAsync(navigation);
+        var set = await StartedProgram.UntilAsync(() => selector.DrawingSets.Items.FirstOrDefault(s => s.Name == "North plant drawings" && s.SetListItemModels.Count > 0));
+        await selector.DrawingSetDrawingClickCommand.Execute((set, set.SetListItemModels.Items.Select(d => d.Name).ToList().IndexOf("Pump room"))).ToTask();
+        var viewer = await StartedProgram.UntilAsync(() => Store.OfType<DrawingViewModel>().FirstOrDefault(d => !before.Contains(d) && d.Drawing != null && d.SceneObjects.Count > 0));
+        var side = await StartedProgram.UntilAsync(() => Store.OfType<DrawingItemsTabContainerViewModel>().FirstOrDefault(s => !before.Contains(s)));
+        Assert.True(side != null, string.Join(", ", Store.Except(before).Select(v => v.GetType().Name)));
+        // The side list opens on its cases tab (pins may be placed); its devices tab picked, as its tab strip does, once loaded.
+        Assert.NotNull(await StartedProgram.UntilAsync(() => side.SystemElementsTabEnabled && side.DrawingDeviceListViewModel.SelectedSegment != null ? side : null));
+        side.UpdateCurrentTabPosition(0);
+        var main = StartedProgram.Presenter.Shown.OfType<MainViewModel>().Last();
+        var asked = StartedProgram.Asked.Requests.Count;
+
+        _ = main.ExportAsync();
+        var settings = await StartedProgram.UntilAsync(() => Store.OfType<ExportSettingsContainerViewModel>().FirstOrDefault(v => !before.Contains(v)));
+        Assert.True(settings.ShowPdfExport);
+        // The PDF tab, picked (its view activates the PDF settings): the items list, in the sidebar beside the drawing.
+        settings.CurrentExportType = ExportSettingsContainerViewModel.ExportType.Pdf;
+        ((IActivatableViewModel)settings.PdfSettingsViewModel).Activator.Activate();
+        var pdfSettings = (LordaLin.Imms.Models.PdfExportDeviceListConfiguration)settings.PdfSettingsViewModel.ExportConfig;
+        if (!pdfSettings.GenerateItemsList)
+        {
+            await settings.PdfSettingsViewModel.ToggleItemsListCommand.Execute().ToTask();
+        }
+
+        if (!pdfSettings.UseSidebar)
+        {
+            await settings.PdfSettingsViewModel.ToggleUseSidebarCommand.Execute().ToTask();
+        }
+
+        await settings.ExportCommand.Execute().ToTask();
+
+        var pdf = await StartedProgram.UntilAsync(() => Store.OfType<PdfDisplayViewModel>().FirstOrDefault(p => p.FilePath != null));
+        Assert.True(pdf != null, string.Join(", ", Store.OfType<MessageViewModel>().Select(m => m.MessageText)));
+        await pdf.ShareCommand.Execute().ToTask();
+        var shared = await StartedProgram.UntilAsync(() => StartedProgram.Asked.Requests.Skip(asked).Select(r => r.Args.FirstOrDefault()).OfType<ShareFileRequest>().FirstOrDefault());
+        using (var document = UglyToad.PdfPig.PdfDocument.Open(shared.File.FullPath))
+        {
+            var page = Assert.Single(document.GetPages());
+            // The drawing (its 400 × 300 sheet, the snapshot keeps its proportions) and the items list's row beside it.
+            Assert.Contains(page.GetImages(), i => i.WidthInSamples * 3 == i.HeightInSamples * 4);
+            Assert.Contains("Pump P-1", page.Text);
+        }
+
+        // The PDF viewer and the export window (its settings) closed as the user closes them.
+        await App.Services.GetRequiredService<IViewModelNavigator>().Close(pdf);
+        await App.Services.GetRequiredService<IViewModelNavigator>().Close(settings);
+        await DrawingJobTests.AllSystemsAsync(navigation);
     }
 
     /// <summary>EX3: the files picked on a new case's form are saved with the case's first update and uploaded with it.</summary>
@@ -88,6 +150,8 @@ public class ExportJobTests
         var files = await StartedProgram.UntilAsync(() => state.Query("SR", null, null).Data.OfType<Client.SR_DTO>().Where(c => c.Name == "Cracked casing on P-1")
             .SelectMany(c => state.Updates("SR", null, null, [c.Id])).OfType<Client.SRUpdate_DTO>().SelectMany(u => u.Files ?? []).ToList() is { Count: 2 } f ? f : null);
         Assert.Equal(contents.Select(Convert.ToBase64String).Order(), files.Select(f => Convert.ToBase64String(state.File(f.MetaData.Id).Content)).Order());
+        // The next synchronize brings the case back with its files (their import matches them by their Uuid).
+        Assert.True((await App.Services.GetRequiredService<IDataSynchronizationProvider>().SynchronizeDataAsync()).Succeeded);
 
         // The case's details the save opened and the form are closed as the user closes them, so a later creation form opens afresh.
         foreach (var shown in StartedProgram.Presenter.ViewModelStore.Where(v => !before.Contains(v)).Reverse().ToList())

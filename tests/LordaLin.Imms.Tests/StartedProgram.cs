@@ -6,6 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using ImmsServer;
 using Duende.IdentityModel.OidcClient.Browser;
 using LordaLin.Imms.Client;
+using LordaLin.Imms.Renderers.Extensions;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Views;
@@ -143,11 +144,12 @@ internal static class StartedProgram
         cfg.AddSingleton<IViewModelNavigator>(p => p.GetRequiredService<RecordingViewPresenter>());
         cfg.AddSingleton<IBrowser, NoBrowser>();
         cfg.AddSingleton<IOAuthProvider, PlatformOAuthProvider>();
+        cfg.AddSingleton<IDrawingSnapshotProvider, DrawingViewSnapshotProvider>();
         // The platform's own services (Windows memory, PKI, files, scanner, snapshots, ...) hold nothing here.
         foreach (var type in new[]
         {
             typeof(INetworkManager), typeof(IMemoryUsageProvider), typeof(IConfirmationPresenter), typeof(LordaLin.Imms.Services.IPkiAuthenticationSetup),
-            typeof(IFilePresenter), typeof(IFileShareHelper), typeof(IBarcodeScanner), typeof(IDrawingSnapshotProvider), typeof(IThumbnailManager),
+            typeof(IFilePresenter), typeof(IFileShareHelper), typeof(IBarcodeScanner), typeof(IThumbnailManager),
             typeof(ISupportedLanguageTranslations), typeof(IPdfFormBulkManager), typeof(LordaLin.Imms.Services.IBackupExclusionService),
         })
         {
@@ -201,8 +203,14 @@ internal static class StartedProgram
             }
 
             // WpfViewPresenter gives the view model its view's presentation: the frame its view's ContentPresentation names.
+            // The frame's content control holds one view: the view it held is disposed and its view model released.
             if (Frames.TryGetValue(request.ViewModel.GetType(), out var frame))
             {
+                foreach (var held in ViewModelStore.Where(v => v != request.ViewModel && v.Metadata.Presentation?.Tag == frame).ToList())
+                {
+                    Destroy(held);
+                }
+
                 request.ViewModel.Metadata.Presentation = new Frame { Tag = frame };
             }
 
@@ -233,6 +241,36 @@ internal static class StartedProgram
 
             viewModel.OnViewState(ViewState.Destroyed);
             viewModel.Release();
+        }
+    }
+
+    /// <summary>
+    /// WPF's WinDrawingSnapshotProvider: the open drawing view's snapshot, as DrawingViewerView.GetSnapshot takes it (the
+    /// drawing's scene, put in snapshot state, rendered whole at the export's size to a PNG file the artifact owns).
+    /// </summary>
+    private sealed class DrawingViewSnapshotProvider : IDrawingSnapshotProvider
+    {
+        public Task<DrawingSnapshotArtifact> Snapshot(PdfExportConfiguration configuration, CancellationToken ct = default)
+        {
+            if (Presenter.ViewModelStore.OfType<DrawingViewModel>().FirstOrDefault(it => it.Drawing != null) is not { } viewModel)
+            {
+                return Task.FromResult<DrawingSnapshotArtifact>(null);
+            }
+
+            viewModel.UpdateDrawingForSnapshot(false);
+            try
+            {
+                var size = viewModel.Drawing.Info.Size;
+                var dimensions = DrawingSnapshotSizing.Calculate(size.Width, size.Height, configuration);
+                var path = Path.Combine(Path.GetTempPath(), "DrawingSnapshots", $"{Guid.NewGuid():N}.png");
+                new LordaLin.Imms.Renderers.SplnxScene(new LordaLin.Imms.Renderers.SplnxRenderer(viewModel.Drawing, viewModel.SceneObjects.Items.ToArray()))
+                    .SnapshotToFile(size.Width, size.Height, dimensions.Width, dimensions.Height, path);
+                return Task.FromResult(new DrawingSnapshotArtifact(path, dimensions.Width, dimensions.Height, true));
+            }
+            finally
+            {
+                viewModel.UpdateDrawingForSnapshot(true);
+            }
         }
     }
 

@@ -6,7 +6,7 @@ namespace LordaLin.Imms.Client
     /// <summary>
     /// Transfer object of UpdateFile.
     /// </summary>
-    public class UpdateFile_DTO : EntityWithId_DTO
+    public class UpdateFile_DTO : EntityWithId_DTO, IHasUUID
     {
         [JsonPropertyName("classCode")]
         public override string ClassCode { get; set; } = "98807334349998f374ad72b7a10c47fc";

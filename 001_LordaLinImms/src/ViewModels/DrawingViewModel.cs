@@ -424,7 +424,15 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
         base.OnViewCreated(flags);
         EventBus.Post(new DeviceContainerDisplayEvent(ScreenParameter.DeviceContainer, GetType())).RunAndForget();
-        DataActionExecutor.Run(ResolveRightSideScreen).RunAndForget();
+        // The selected item is resolved first; the startup then decides what shows first (the
+        // sidebar list when nothing else is asked for).
+        async Task StartAsync()
+        {
+            await DataActionExecutor.Run(ResolveRightSideScreen);
+            await startup(DisposeToken);
+        }
+
+        StartAsync().RunAndForget();
         // Selection mode depends on the bulk update branch behavior; OnViewAppeared subscribes to
         // selection changes only when it is available.
         SelectionModeAvailable = BranchBehaviors.AreBulkUpdatesEnabled;
