@@ -141,6 +141,14 @@ public class ExportJobTests
             form.Model.Files.Add(picked);
         }
 
+        // A signature given on the form's signature field, kept as the field keeps what the signature screen drew.
+        var signatureField = await StartedProgram.UntilAsync(() => form.Model.CustomFieldsModel?.GroupTypeMap.SelectMany(g => g.Value)
+            .FirstOrDefault(f => f.TypeAttributeModel.Attribute.Datatype == Client.EavDatatype.Signature));
+        var drawn = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+        await File.WriteAllBytesAsync(drawn, "reporter signature"u8.ToArray());
+        var signature = await FileUtils.SaveAsync(form.FileManager, () => Task.FromResult<Stream>(File.OpenRead(drawn)), drawn, "Ann Reporter.png", "image/png", CancellationToken.None);
+        signatureField.Values.Add(signature.ToCustomFieldValue(signatureField));
+
         Assert.True(await form.SaveFormCommand.Execute().ToTask());
 
         var names = await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<LordaLin.Imms.Data.Entities.SRUpdate>()
@@ -150,6 +158,8 @@ public class ExportJobTests
         var files = await StartedProgram.UntilAsync(() => state.Query("SR", null, null).Data.OfType<Client.SR_DTO>().Where(c => c.Name == "Cracked casing on P-1")
             .SelectMany(c => state.Updates("SR", null, null, [c.Id])).OfType<Client.SRUpdate_DTO>().SelectMany(u => u.Files ?? []).ToList() is { Count: 2 } f ? f : null);
         Assert.Equal(contents.Select(Convert.ToBase64String).Order(), files.Select(f => Convert.ToBase64String(state.File(f.MetaData.Id).Content)).Order());
+        var signed = state.Query("SR", null, null).Data.OfType<Client.SR_DTO>().Single(c => c.Name == "Cracked casing on P-1").CustomFieldValues?.OfType<Client.EavFile_DTO>().SingleOrDefault();
+        Assert.Equal("reporter signature", System.Text.Encoding.UTF8.GetString(state.File(Assert.IsType<Client.SRAttributeFile_DTO>(signed).Value.Id).Content));
         // The next synchronize brings the case back with its files (their import matches them by their Uuid).
         Assert.True((await App.Services.GetRequiredService<IDataSynchronizationProvider>().SynchronizeDataAsync()).Succeeded);
 
