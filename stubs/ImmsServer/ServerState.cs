@@ -31,6 +31,8 @@ public sealed class ServerState
     public bool LogonBanner { get; set; }
     public IReadOnlyList<AuthenticationProvider_DTO> Providers { get; }
     public List<RequestLogCreate> Logs { get; } = [];
+    /// <summary>Fields a create of a kind must carry, as the server's validation asks (a test may require one for its run); a create without one is refused (400).</summary>
+    public HashSet<(string Kind, string Field)> RequiredOnCreate { get; } = [];
 
     private ServerState(SeedData seed, string folder)
     {
@@ -209,6 +211,8 @@ public sealed class ServerState
                 if (sent is IHasUUID { Uuid: string uuid } && idsByUuid.TryGetValue(uuid, out long known)
                     && Stored(kind).FirstOrDefault(s => s.Dto.Id == known) is StoredEntity existing)
                     return existing.Dto;
+                if (RequiredOnCreate.FirstOrDefault(r => r.Kind == kind && EntityGraph.Get(sent, r.Field) is null or "") is { Field: string missing })
+                    throw new BadHttpRequestException($"{kind} {missing} is required");
                 sent.Id = 0;
                 stored = new StoredEntity { Kind = kind, Dto = sent };
                 Stored(kind).Add(stored);

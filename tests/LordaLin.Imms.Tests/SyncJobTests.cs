@@ -1,6 +1,7 @@
 using System.Net;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
+using LordaLin.Imms.Actions;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
@@ -204,6 +205,76 @@ public class SyncJobTests
             await BackToTechAsync();
         }
     }
+
+    /// <summary>
+    /// SY8: a case whose upload the server refuses (a field its validation requires is missing) stays in the queue as a
+    /// conflict; the sync menu's synchronize keeps the local case while its upload is queued, and the third refusal rolls
+    /// the create back.
+    /// </summary>
+    [Fact]
+    public async Task SynchronizeWithARefusedCaseUpload_KeepsTheLocalCaseWhileItsUploadIsQueued()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        var state = await StartedProgram.ServerStateAsync();
+        var name = "Refused " + Guid.NewGuid();
+        var before = StartedProgram.Presenter.ViewModelStore.ToList();
+        state.RequiredOnCreate.Add(("SR", "Description"));
+        try
+        {
+            await navigation.DisplayCasesCommand.Execute().ToTask();
+            var list = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<CaseListViewModel>().FirstOrDefault());
+            await list.ShowCaseCreationFormCommand.Execute().ToTask();
+            var symptoms = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<CaseUpdateSymptomPickerListViewModel>().FirstOrDefault(v => !before.Contains(v)));
+            await StartedProgram.UntilAsync(() => symptoms.Items.Items.Any(i => i.Name == "Noise") ? symptoms : null);
+            await symptoms.SelectItemCommand.Execute(symptoms.Items.Items.First(i => i.Name == "Noise")).ToTask();
+            await symptoms.ConfirmSelectionCommand.Execute().ToTask();
+            var form = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<CaseUpdateFormViewModel>().FirstOrDefault(v => !before.Contains(v)));
+            form.Model.Name = name;
+            Assert.True(await form.SaveFormCommand.Execute().ToTask());
+            Assert.NotNull(await StartedProgram.UntilAsync(() => CreateJobAsync(name).Result is { Status: ServerUpdateStatus.Conflict } job ? job : null, 60));
+
+            // The user's synchronize retries the upload (refused again) and keeps the case, without an error.
+            var shown = StartedProgram.Presenter.Shown.Count();
+            await SynchronizeFromTheMenuAsync(navigation);
+            Assert.Equal((ServerUpdateStatus.Conflict, 2), await CreateJobAsync(name) is { } queued ? (queued.Status, queued.Conflicts) : default);
+            Assert.True(await LocalCaseAsync(name), Messages());
+            Assert.Empty(StartedProgram.Presenter.Shown.Skip(shown).OfType<MessageViewModel>());
+
+            // The third refusal rolls the create back: the local case goes.
+            await SynchronizeFromTheMenuAsync(navigation);
+            Assert.Equal(ServerUpdateStatus.Rollback, (await CreateJobAsync(name)).Status);
+            Assert.False(await LocalCaseAsync(name));
+        }
+        finally
+        {
+            state.RequiredOnCreate.Clear();
+            foreach (var details in StartedProgram.Presenter.ViewModelStore.OfType<CaseDetailsTabContainerViewModel>().Except(before).ToList())
+            {
+                await App.Services.GetRequiredService<IViewModelNavigator>().Close(details);
+            }
+
+            await BackToTechAsync();
+        }
+    }
+
+    /// <summary>The sync menu's synchronize, as the user taps it, until its progress view has closed.</summary>
+    private static async Task SynchronizeFromTheMenuAsync(NavigationViewModel navigation)
+    {
+        await navigation.ShowSynchronizationMenuCommand.Execute().ToTask();
+        var menu = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<SynchronizationMenuViewModel>().FirstOrDefault());
+        var shown = StartedProgram.Presenter.Shown.Count();
+        await menu.SynchronizeDataCommand.Execute().ToTask();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown).OfType<ProgressViewModel>().Any()
+            && !StartedProgram.Presenter.ViewModelStore.OfType<ProgressViewModel>().Any() ? menu : null, 120));
+    }
+
+    private static Task<bool> LocalCaseAsync(string name) =>
+        App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<SR>().AnyAsync(it => it.Name == name, ct));
+
+    /// <summary>The upload job of the case of that name (its create's payload holds the name), or null.</summary>
+    private static Task<ServerUpdateJob> CreateJobAsync(string name) =>
+        App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<ServerUpdateJob>().AsNoTracking()
+            .OrderByDescending(it => it.Id).FirstOrDefaultAsync(it => it.Type.Contains(nameof(CreateCaseServerAction)) && it.Description.Contains(name), ct));
 
     /// <summary>Ends the program's session on the server, as an expiry does (the client keeps its cookie).</summary>
     private static async Task EndServerSessionAsync()

@@ -6,9 +6,10 @@ using LordaLin.Imms.ViewModels;
 namespace LordaLin.Imms.Utilities;
 
 /// <summary>
-/// "Synchronize now": downloads what changed on the server for the session's load configuration
-/// with the existing loaders, then uploads the pending server updates, all under one progress view.
-/// The result is the upload's, so a blocked queue means the synchronization did not succeed.
+/// "Synchronize now": uploads the pending server updates, then downloads what changed on the server
+/// for the session's load configuration with the existing loaders, all under one progress view.
+/// As DataLoadExecutor, a queue left blocked stops the synchronization before the download (whose
+/// loaders remove the rows never synchronized); the result is the upload's.
 /// </summary>
 public sealed class DataSynchronizationProvider : IDataSynchronizationProvider
 {
@@ -59,8 +60,13 @@ public sealed class DataSynchronizationProvider : IDataSynchronizationProvider
 
         try
         {
-            await dataSynchronizationManager.SynchronizeDataAsync(configuration, cancel.Token);
             var result = await dataSynchronizationManager.SynchronizePendingServerUpdatesAsync(progressContext, cancel.Token);
+            if (!result.Succeeded)
+            {
+                return result;
+            }
+
+            await dataSynchronizationManager.SynchronizeDataAsync(configuration, cancel.Token);
             await eventBus.Post(new DataSynchronizedEvent());
             return result;
         }
