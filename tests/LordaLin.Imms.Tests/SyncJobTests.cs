@@ -2,6 +2,7 @@ using System.Net;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using LordaLin.Imms.Actions;
+using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
@@ -231,7 +232,9 @@ public class SyncJobTests
             var form = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<CaseUpdateFormViewModel>().FirstOrDefault(v => !before.Contains(v)));
             form.Model.Name = name;
             Assert.True(await form.SaveFormCommand.Execute().ToTask());
-            Assert.NotNull(await StartedProgram.UntilAsync(() => CreateJobAsync(name).Result is { Status: ServerUpdateStatus.Conflict } job ? job : null, 60));
+            // The refused upload waits in the queue as a conflict, the queue blocked on it.
+            var queue = App.Services.GetRequiredService<IServerUpdateQueueService>();
+            Assert.NotNull(await StartedProgram.UntilAsync(() => CreateJobAsync(name).Result is { Status: ServerUpdateStatus.Conflict } job && queue.IsQueueBlocked ? job : null, 60));
 
             // The user's synchronize retries the upload (refused again) and keeps the case, without an error.
             var shown = StartedProgram.Presenter.Shown.Count();
