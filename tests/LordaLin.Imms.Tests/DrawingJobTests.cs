@@ -201,6 +201,39 @@ public class DrawingJobTests
     }
 
     /// <summary>
+    /// DR4: in a single sign-on session (ssotech, whose session may use the server's public API), Pipe rack (in Valve house)
+    /// dropped on Pump house in the drawing selector's edit mode is moved there, locally and on the server.
+    /// </summary>
+    [Fact]
+    public async Task ADrawingDroppedOnAnotherLocation_InASingleSignOnSession_MovesThere()
+    {
+        await StartedProgram.Started;
+        await Files.Value;
+        var navigation = await StartedProgram.LoggedInAsync("ssotech", null, "SSO");
+        try
+        {
+            var selector = await DrawingSelectorAsync(navigation);
+            var set = await StartedProgram.UntilAsync(() => selector.DrawingSets.Items.FirstOrDefault(s => s.Name == "North plant drawings" && s.SetListItemModels.Count > 0));
+            await selector.DrawingSetClickCommand.Execute(selector.DrawingSets.Items.ToList().IndexOf(set)).ToTask();
+            Assert.True(await StartedProgram.UntilAsync(() => selector.CanEditLocation ? selector : null) != null);
+
+            await selector.ToggleEditModeCommand.Execute().ToTask();
+            var pumpHouse = await StartedProgram.UntilAsync(() => selector.Locations.Items.FirstOrDefault(l => l.FullName.StartsWith("Pump house")));
+            var pipeRack = set.SetListItemModels.Items.First(d => d.Name == "Pipe rack");
+            await selector.UpdateLocationDrawingCommand.Execute((selector.Locations.Items.ToList().IndexOf(pumpHouse), pipeRack.Id)).ToTask();
+
+            var state = await StartedProgram.ServerStateAsync();
+            Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("Drawing", null, null).Data.OfType<Drawing_DTO>().FirstOrDefault(d => d.Id == 24022 && d.Location?.Id == 24005)));
+            Assert.Equal((long?)24005, await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<LordaLin.Imms.Data.Entities.Drawing>()
+                .Where(d => d.SyncId == 24022).Select(d => d.Location.SyncId).SingleAsync(ct)));
+        }
+        finally
+        {
+            await StartedProgram.LoggedInAsync();
+        }
+    }
+
+    /// <summary>
     /// DR7 and DR8: the work package (Pump room overhaul, a task on Pump P-1) opened from the work-package list shows
     /// its relevant drawing, and its sweep opens that drawing with the sweep running.
     /// </summary>

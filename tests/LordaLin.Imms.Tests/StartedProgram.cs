@@ -74,7 +74,7 @@ internal static class StartedProgram
     /// Internal provider, the user's name and password, then LoginUser. Returns the navigation screen once the
     /// session's first download is over. An open session of another user is logged out first.
     /// </summary>
-    public static async Task<NavigationViewModel> LoggedInAsync(string userName = "tech", string password = "tech-pass")
+    public static async Task<NavigationViewModel> LoggedInAsync(string userName = "tech", string password = "tech-pass", string providerName = "Internal")
     {
         await Started;
         var appModel = App.Services.GetRequiredService<AppModel>();
@@ -93,7 +93,7 @@ internal static class StartedProgram
         var address = StandIn.HttpsAddress(await Server);
         var login = await UntilAsync(() => Presenter.ViewModelStore.OfType<LoginViewModel>().FirstOrDefault());
         login.ServerUri = address.ToString();
-        var provider = await UntilAsync(() => login.AuthenticationProviders.Items.FirstOrDefault(p => p.Name == "Internal"));
+        var provider = await UntilAsync(() => login.AuthenticationProviders.Items.FirstOrDefault(p => p.Name == providerName));
         login.SetSelectedAuthenticationProvider(provider);
         login.Username = userName;
         login.Password = password;
@@ -141,7 +141,7 @@ internal static class StartedProgram
         cfg.AddSingleton<RecordingViewPresenter>();
         cfg.AddSingleton<IViewPresenter>(p => p.GetRequiredService<RecordingViewPresenter>());
         cfg.AddSingleton<IViewModelNavigator>(p => p.GetRequiredService<RecordingViewPresenter>());
-        cfg.AddSingleton<IBrowser, NoBrowser>();
+        cfg.AddSingleton<IBrowser, SignInBrowser>();
         cfg.AddSingleton<IOAuthProvider, PlatformOAuthProvider>();
         // The platform's own services (Windows memory, PKI, files, scanner, snapshots, ...) hold nothing here.
         foreach (var type in new[]
@@ -225,10 +225,17 @@ internal static class StartedProgram
     private sealed class PlatformOAuthProvider(IOAuthSecureStorage storage, Func<IBrowser> browserProvider)
         : OAuthProvider("imms-test://oauth2redirect/", LoginParametersClientType.Windows, storage, browserProvider);
 
-    private sealed class NoBrowser : IBrowser
+    /// <summary>The system browser where the user signs in to the identity provider: it opens the start page and hands back where the provider redirects.</summary>
+    private sealed class SignInBrowser : IBrowser
     {
-        public Task<BrowserResult> InvokeAsync(BrowserOptions options, CancellationToken cancellationToken = default) =>
-            Task.FromResult(new BrowserResult { ResultType = BrowserResultType.UnknownError });
+        public async Task<BrowserResult> InvokeAsync(BrowserOptions options, CancellationToken cancellationToken = default)
+        {
+            using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+            using var response = await http.GetAsync(options.StartUrl, cancellationToken);
+            return response.Headers.Location is { } redirect
+                ? new BrowserResult { ResultType = BrowserResultType.Success, Response = redirect.OriginalString }
+                : new BrowserResult { ResultType = BrowserResultType.UnknownError };
+        }
     }
 
     private sealed class TempFileSystem(string root) : IFileSystem
