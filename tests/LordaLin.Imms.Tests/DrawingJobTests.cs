@@ -234,6 +234,27 @@ public class DrawingJobTests
     }
 
     /// <summary>
+    /// DR5: Pump room's off-sheet references list the link that feeder F-1 provides from Pump P-1 (on Pump room) to
+    /// North plant, placed on Pipe rack.
+    /// </summary>
+    [Fact]
+    public async Task ADrawingsOffSheetReferences_ListItsDevicesLinkToAnotherDrawing()
+    {
+        var navigation = await SessionWithDrawingFilesAsync();
+        var viewer = await PumpRoomAsync(navigation);
+        Assert.True(await StartedProgram.UntilAsync(() => viewer.IsOffSheetReferencesVisible ? viewer : null) != null);
+
+        await viewer.ShowOffSheetReferencesCommand.Execute().ToTask();
+
+        var references = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<OffSheetDrawingReferencesViewModel>().FirstOrDefault(r => r.Model?.HasReferences == true));
+        var row = Assert.Single(Assert.Single(references.Model.OutputDrawingGroups).Rows);
+        Assert.Equal(("Pipe rack", "Pump P-1", "North plant"), (row.DrawingName, row.CurrentDeviceName, row.ReferencedDeviceName));
+        Assert.Contains("F-1", row.FeederDisplayText);
+        await App.Services.GetRequiredService<IViewModelNavigator>().Close(references);
+        await AllSystemsAsync(navigation);
+    }
+
+    /// <summary>
     /// DR7 and DR8: the work package (Pump room overhaul, a task on Pump P-1) opened from the work-package list shows
     /// its relevant drawing, and its sweep opens that drawing with the sweep running.
     /// </summary>

@@ -29,6 +29,7 @@ public sealed class DeviceLinkResource : RestResource
             query.Add("updatedAfter", updatedAfter);
             query.Add("metadataLastModified", metadataLastModified);
             query.Add("skipDependencies", skipDependencies);
+            query.Add("isParentId", isParentId);
             // The query string replaces any query carried by BaseUri, so parameters on the base
             // address are not kept.
             urlBuilder.Query = query.ToString();
