@@ -6,6 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Renderers;
 using LordaLin.Imms.Utilities;
+using LordaLin.Imms.Utilities.RemoteDrawings;
 using LordaLin.Imms.Utilities.SplnxLoader;
 using LordaLin.Imms.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
@@ -251,6 +252,36 @@ public class DrawingJobTests
         Assert.Equal(("Pipe rack", "Pump P-1", "North plant"), (row.DrawingName, row.CurrentDeviceName, row.ReferencedDeviceName));
         Assert.Contains("F-1", row.FeederDisplayText);
         await App.Services.GetRequiredService<IViewModelNavigator>().Close(references);
+        await AllSystemsAsync(navigation);
+    }
+
+    /// <summary>
+    /// DR6: Level 1, a drawing kept on SharePoint (its remote file URL a share link), is downloaded through Microsoft Graph
+    /// (the stand-in's) into the local store by the next synchronization, once the user has signed in to Microsoft (the
+    /// session's token cache holds the access token for the connector's provider); the selector then lists it and opens it.
+    /// </summary>
+    [Fact]
+    public async Task ARemoteDrawing_IsDownloadedFromSharePoint_AndOpensFromTheSelector()
+    {
+        var navigation = await SessionWithDrawingFilesAsync();
+        var remote = (await StartedProgram.Server).Services.GetRequiredService<RemoteDrawingStore>().Drawings[0];
+        var configuration = (await App.Services.GetRequiredService<IRemoteDrawingConnectorRegistry>().GetConnectorAsync(new Uri(remote.ShareLink))).Configuration;
+        await App.Services.GetRequiredService<IRemoteDrawingTokenCache>().GetOrCreateAsync(
+            new RemoteDrawingTokenCacheKey(configuration.ProviderName, configuration.Authority, configuration.ClientId, configuration.Scope),
+            _ => Task.FromResult(new RemoteDrawingToken("graph-access-token")));
+
+        Assert.True((await App.Services.GetRequiredService<IDataSynchronizationProvider>().SynchronizeDataAsync()).Succeeded);
+
+        var drawings = App.Services.GetRequiredService<IDrawingManager>();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => drawings.Exists(24760) ? drawings : null));
+        var document = await drawings.LoadDocument(24760, false);
+        Assert.Equal((remote.Name, remote.Content), (document.Metadata.Document, document.Metadata.View));
+        var selector = await DrawingSelectorAsync(navigation);
+        var set = await StartedProgram.UntilAsync(() => selector.DrawingSets.Items.FirstOrDefault(s => s.Name == "North plant drawings" && s.SetListItemModels.Items.Any(d => d.Name == "Level 1")));
+        Assert.NotNull(set);
+        var level1 = set.SetListItemModels.Items.First(d => d.Name == "Level 1");
+        await selector.DrawingSetDrawingClickCommand.Execute((set, set.SetListItemModels.Items.ToList().IndexOf(level1))).ToTask();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<DrawingViewModel>().FirstOrDefault(d => d.DrawingId == level1.Id)));
         await AllSystemsAsync(navigation);
     }
 

@@ -143,6 +143,14 @@ internal static class StartedProgram
         cfg.AddSingleton<IViewModelNavigator>(p => p.GetRequiredService<RecordingViewPresenter>());
         cfg.AddSingleton<IBrowser, SignInBrowser>();
         cfg.AddSingleton<IOAuthProvider, PlatformOAuthProvider>();
+        // The outside hosts of the remote-drawing stores (graph.microsoft.com, *.sharepoint.com) are the stand-in on this
+        // machine, as a hosts entry and a trusted certificate make them: the program's registry (as the core registers it)
+        // picks the connector, which reaches them on a client connecting here.
+        cfg.AddSingleton<LordaLin.Imms.Utilities.RemoteDrawings.IRemoteDrawingConnectorRegistry>(p => new ThroughThisMachine(
+            new LordaLin.Imms.Utilities.RemoteDrawings.UserSessionRemoteDrawingConnectorRegistry(p.GetRequiredService<IHasUserSession>(),
+                p.GetRequiredService<LordaLin.Imms.Utilities.RemoteDrawings.AutodeskAcc.IAutodeskAccDataManagementClientFactory>(),
+                p.GetRequiredService<LordaLin.Imms.Utilities.RemoteDrawings.AutodeskAcc.AutodeskAccRemoteDrawingAuthorizationService>(),
+                p.GetRequiredService<LordaLin.Imms.Data.IDataActionExecutor>())));
         // The platform's own services (Windows memory, PKI, files, scanner, snapshots, ...) hold nothing here.
         foreach (var type in new[]
         {
@@ -219,6 +227,34 @@ internal static class StartedProgram
 
             viewModel.OnViewState(ViewState.Destroyed);
             viewModel.Release();
+        }
+    }
+
+    private sealed class ThroughThisMachine(LordaLin.Imms.Utilities.RemoteDrawings.IRemoteDrawingConnectorRegistry registry)
+        : LordaLin.Imms.Utilities.RemoteDrawings.IRemoteDrawingConnectorRegistry
+    {
+        public async Task<LordaLin.Imms.Utilities.RemoteDrawings.IRemoteDrawingConnector> GetConnectorAsync(Uri uri, CancellationToken ct = default)
+        {
+            var picked = await registry.GetConnectorAsync(uri, ct);
+            if (picked is not LordaLin.Imms.Utilities.RemoteDrawings.SharePoint.SharePointRemoteDrawingConnector)
+                return picked;
+            var server = await Server;
+            var https = StandIn.HttpsAddress(server);
+            var thumbprint = server.Services.GetRequiredService<X509Certificate2>().Thumbprint;
+            return new LordaLin.Imms.Utilities.RemoteDrawings.SharePoint.SharePointRemoteDrawingConnector(picked.Configuration, new HttpClient(new SocketsHttpHandler
+            {
+                AllowAutoRedirect = false,
+                ConnectCallback = async (_, token) =>
+                {
+                    var socket = new System.Net.Sockets.Socket(System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp) { NoDelay = true };
+                    await socket.ConnectAsync(https.Host, https.Port, token);
+                    return new System.Net.Sockets.NetworkStream(socket, ownsSocket: true);
+                },
+                SslOptions = new System.Net.Security.SslClientAuthenticationOptions
+                {
+                    RemoteCertificateValidationCallback = (_, certificate, _, _) => certificate?.GetCertHashString() == thumbprint,
+                },
+            }));
         }
     }
 
