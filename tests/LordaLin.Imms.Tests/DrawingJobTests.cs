@@ -161,44 +161,61 @@ public class DrawingJobTests
             .FirstOrDefault(d => !before.Contains(d) && d.Drawing != null && d.SceneObjects.Count > 0));
     }
 
-    /// <summary>DR3: a pin placed on Pump room opens a new case's form; the saved case keeps its pin, locally and on the server.</summary>
+    /// <summary>
+    /// DR3: a pin placed on Pump room opens a new case's form; the saved case keeps its pin, locally and on the server.
+    /// Run by ssotech (single sign-on), so tech's recent cases, which the case tests' creation forms depend on, stay as they are.
+    /// </summary>
     [Fact]
     public async Task APinPlacedOnADrawing_CreatesACaseWithThePin_AndItReachesTheServer()
     {
-        var navigation = await SessionWithDrawingFilesAsync();
-        var viewer = await PumpRoomAsync(navigation);
-        Assert.True(await StartedProgram.UntilAsync(() => viewer.PinPlacementAvailable ? viewer : null) != null);
-        var before = StartedProgram.Presenter.ViewModelStore.ToList();
-
-        await viewer.TogglePinPlacementModeCommand.Execute().ToTask();
-        viewer.HandleTap(new SKPoint(350, 250), 1, true);
-
-        var form = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<CaseUpdateFormViewModel>().FirstOrDefault(f => !before.Contains(f)));
-        Assert.True(form != null, string.Join(", ", StartedProgram.Presenter.ViewModelStore.Except(before).Select(v => v.GetType().Name)));
-        form.Model.Name = "Drip under the pump room pin";
-        // The pin skips the symptom step before the form: the case's device (the drawing set's root) gets its symptom on the form.
-        var picking = form.ShowSymptomsForDeviceCommand.Execute(Assert.Single(form.Model.VisibleDevices).Id).ToTask();
-        var symptoms = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<SymptomPickerListViewModel>().FirstOrDefault(f => !before.Contains(f) && f.Items.Items.Any()));
-        await symptoms.SelectItemCommand.Execute(symptoms.Items.Items.First(i => i.Name == "Noise")).ToTask();
-        await symptoms.ConfirmSelectionCommand.Execute().ToTask();
-        await picking;
-        Assert.True(await form.SaveFormCommand.Execute().ToTask(), string.Join(" | ", StartedProgram.Presenter.ViewModelStore.Except(before).OfType<MessageViewModel>().Select(m => m.MessageText)));
-
-        var pin = await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<LordaLin.Imms.Data.Entities.SR>()
-            .Where(c => c.Name == "Drip under the pump room pin").Select(c => new { c.DrawingPin.X, c.DrawingPin.Y, c.DrawingPin.Drawing.SyncId }).SingleAsync(ct));
-        Assert.Equal((350f, 250f, (long?)24020), (pin.X, pin.Y, pin.SyncId));
-        var state = await StartedProgram.ServerStateAsync();
-        var sent = await StartedProgram.UntilAsync(() => state.Query("SR", null, null).Data.OfType<Client.SR_DTO>().FirstOrDefault(c => c.Name == "Drip under the pump room pin"));
-        Assert.NotNull(sent?.DrawingPin);
-        Assert.Equal((350f, 250f, (long?)24020), (sent.DrawingPin.X, sent.DrawingPin.Y, sent.DrawingPin.Drawing?.Id ?? sent.DrawingPin.DrawingId));
-        // The viewer shows the case's pin where it was placed.
-        Assert.NotNull(await StartedProgram.UntilAsync(() => viewer.SceneObjects.Items.OfType<LordaLin.Imms.Renderers.RenderObjects.PinObject>().FirstOrDefault(p => p.EntityId != 0)));
-        foreach (var shown in StartedProgram.Presenter.ViewModelStore.Where(v => !before.Contains(v)).Reverse().ToList())
+        await StartedProgram.Started;
+        await Files.Value;
+        var navigation = await StartedProgram.LoggedInAsync("ssotech", null, "SSO");
+        try
         {
-            await App.Services.GetRequiredService<IViewModelNavigator>().Close(shown);
-        }
+            var viewer = await PumpRoomAsync(navigation);
+            Assert.True(await StartedProgram.UntilAsync(() => viewer.PinPlacementAvailable ? viewer : null) != null);
+            var before = StartedProgram.Presenter.ViewModelStore.ToList();
 
-        await AllSystemsAsync(navigation);
+            await viewer.TogglePinPlacementModeCommand.Execute().ToTask();
+            viewer.HandleTap(new SKPoint(350, 250), 1, true);
+
+            // With recent cases of the category on record, they are offered first, and the user goes on to a new case.
+            var offered = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.Except(before).FirstOrDefault(v => v is CaseUpdateFormViewModel or CaseUpdateRecentCasesViewModel));
+            if (offered is CaseUpdateRecentCasesViewModel recent)
+            {
+                await recent.CreateCaseCommand.Execute().ToTask();
+            }
+
+            var form = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<CaseUpdateFormViewModel>().FirstOrDefault(f => !before.Contains(f)));
+            Assert.True(form != null, string.Join(", ", StartedProgram.Presenter.ViewModelStore.Except(before).Select(v => v.GetType().Name)));
+            form.Model.Name = "Drip under the pump room pin";
+            // The pin skips the symptom step before the form: the case's device (the drawing set's root) gets its symptom on the form.
+            var picking = form.ShowSymptomsForDeviceCommand.Execute(Assert.Single(form.Model.VisibleDevices).Id).ToTask();
+            var symptoms = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<SymptomPickerListViewModel>().FirstOrDefault(f => !before.Contains(f) && f.Items.Items.Any()));
+            await symptoms.SelectItemCommand.Execute(symptoms.Items.Items.First(i => i.Name == "Noise")).ToTask();
+            await symptoms.ConfirmSelectionCommand.Execute().ToTask();
+            await picking;
+            Assert.True(await form.SaveFormCommand.Execute().ToTask(), string.Join(" | ", StartedProgram.Presenter.ViewModelStore.Except(before).OfType<MessageViewModel>().Select(m => m.MessageText)));
+
+            var pin = await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<LordaLin.Imms.Data.Entities.SR>()
+                .Where(c => c.Name == "Drip under the pump room pin").Select(c => new { c.DrawingPin.X, c.DrawingPin.Y, c.DrawingPin.Drawing.SyncId }).SingleAsync(ct));
+            Assert.Equal((350f, 250f, (long?)24020), (pin.X, pin.Y, pin.SyncId));
+            var state = await StartedProgram.ServerStateAsync();
+            var sent = await StartedProgram.UntilAsync(() => state.Query("SR", null, null).Data.OfType<Client.SR_DTO>().FirstOrDefault(c => c.Name == "Drip under the pump room pin"));
+            Assert.NotNull(sent?.DrawingPin);
+            Assert.Equal((350f, 250f, (long?)24020), (sent.DrawingPin.X, sent.DrawingPin.Y, sent.DrawingPin.Drawing?.Id ?? sent.DrawingPin.DrawingId));
+            // The viewer shows the case's pin where it was placed.
+            Assert.NotNull(await StartedProgram.UntilAsync(() => viewer.SceneObjects.Items.OfType<LordaLin.Imms.Renderers.RenderObjects.PinObject>().FirstOrDefault(p => p.EntityId != 0)));
+            foreach (var shown in StartedProgram.Presenter.ViewModelStore.Where(v => !before.Contains(v)).Reverse().ToList())
+            {
+                await App.Services.GetRequiredService<IViewModelNavigator>().Close(shown);
+            }
+        }
+        finally
+        {
+            await StartedProgram.LoggedInAsync();
+        }
     }
 
     /// <summary>
