@@ -6,6 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Renderers;
 using LordaLin.Imms.Utilities;
+using LordaLin.Imms.Utilities.RemoteDrawings;
 using LordaLin.Imms.Utilities.SplnxLoader;
 using LordaLin.Imms.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
@@ -146,6 +147,158 @@ public class DrawingJobTests
         var device = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<DeviceDetailsContainerViewModel>()
             .FirstOrDefault(d => d.DeviceDetailsViewModel.DeviceId == pump && d.DeviceDetailsViewModel.Model?.Status != null));
         Assert.NotNull(device);
+        await AllSystemsAsync(navigation);
+    }
+
+    /// <summary>Pump room opened from the drawing selector (North plant's drawings), once its scene holds its device.</summary>
+    private static async Task<DrawingViewModel> PumpRoomAsync(NavigationViewModel navigation)
+    {
+        var before = StartedProgram.Presenter.ViewModelStore.ToList();
+        var selector = await DrawingSelectorAsync(navigation);
+        var set = await StartedProgram.UntilAsync(() => selector.DrawingSets.Items.FirstOrDefault(s => s.Name == "North plant drawings" && s.SetListItemModels.Count > 0));
+        await selector.DrawingSetDrawingClickCommand.Execute((set, set.SetListItemModels.Items.Select(d => d.Name).ToList().IndexOf("Pump room"))).ToTask();
+        return await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<DrawingViewModel>()
+            .FirstOrDefault(d => !before.Contains(d) && d.Drawing != null && d.SceneObjects.Count > 0));
+    }
+
+    /// <summary>
+    /// DR3: a pin placed on Pump room opens a new case's form; the saved case keeps its pin, locally and on the server.
+    /// Run by ssotech (single sign-on), so tech's recent cases, which the case tests' creation forms depend on, stay as they are.
+    /// </summary>
+    [Fact]
+    public async Task APinPlacedOnADrawing_CreatesACaseWithThePin_AndItReachesTheServer()
+    {
+        await StartedProgram.Started;
+        await Files.Value;
+        var navigation = await StartedProgram.LoggedInAsync("ssotech", null, "SSO");
+        try
+        {
+            var viewer = await PumpRoomAsync(navigation);
+            Assert.True(await StartedProgram.UntilAsync(() => viewer.PinPlacementAvailable ? viewer : null) != null);
+            var before = StartedProgram.Presenter.ViewModelStore.ToList();
+
+            await viewer.TogglePinPlacementModeCommand.Execute().ToTask();
+            viewer.HandleTap(new SKPoint(350, 250), 1, true);
+
+            // With recent cases of the category on record, they are offered first, and the user goes on to a new case.
+            var offered = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.Except(before).FirstOrDefault(v => v is CaseUpdateFormViewModel or CaseUpdateRecentCasesViewModel));
+            if (offered is CaseUpdateRecentCasesViewModel recent)
+            {
+                await recent.CreateCaseCommand.Execute().ToTask();
+            }
+
+            var form = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<CaseUpdateFormViewModel>().FirstOrDefault(f => !before.Contains(f)));
+            Assert.True(form != null, string.Join(", ", StartedProgram.Presenter.ViewModelStore.Except(before).Select(v => v.GetType().Name)));
+            form.Model.Name = "Drip under the pump room pin";
+            // The pin skips the symptom step before the form: the case's device (the drawing set's root) gets its symptom on the form.
+            var picking = form.ShowSymptomsForDeviceCommand.Execute(Assert.Single(form.Model.VisibleDevices).Id).ToTask();
+            var symptoms = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<SymptomPickerListViewModel>().FirstOrDefault(f => !before.Contains(f) && f.Items.Items.Any()));
+            await symptoms.SelectItemCommand.Execute(symptoms.Items.Items.First(i => i.Name == "Noise")).ToTask();
+            await symptoms.ConfirmSelectionCommand.Execute().ToTask();
+            await picking;
+            Assert.True(await form.SaveFormCommand.Execute().ToTask(), string.Join(" | ", StartedProgram.Presenter.ViewModelStore.Except(before).OfType<MessageViewModel>().Select(m => m.MessageText)));
+
+            var pin = await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<LordaLin.Imms.Data.Entities.SR>()
+                .Where(c => c.Name == "Drip under the pump room pin").Select(c => new { c.DrawingPin.X, c.DrawingPin.Y, c.DrawingPin.Drawing.SyncId }).SingleAsync(ct));
+            Assert.Equal((350f, 250f, (long?)24020), (pin.X, pin.Y, pin.SyncId));
+            var state = await StartedProgram.ServerStateAsync();
+            var sent = await StartedProgram.UntilAsync(() => state.Query("SR", null, null).Data.OfType<Client.SR_DTO>().FirstOrDefault(c => c.Name == "Drip under the pump room pin"));
+            Assert.NotNull(sent?.DrawingPin);
+            Assert.Equal((350f, 250f, (long?)24020), (sent.DrawingPin.X, sent.DrawingPin.Y, sent.DrawingPin.Drawing?.Id ?? sent.DrawingPin.DrawingId));
+            // The viewer shows the case's pin where it was placed.
+            Assert.NotNull(await StartedProgram.UntilAsync(() => viewer.SceneObjects.Items.OfType<LordaLin.Imms.Renderers.RenderObjects.PinObject>().FirstOrDefault(p => p.EntityId != 0)));
+            foreach (var shown in StartedProgram.Presenter.ViewModelStore.Where(v => !before.Contains(v)).Reverse().ToList())
+            {
+                await App.Services.GetRequiredService<IViewModelNavigator>().Close(shown);
+            }
+        }
+        finally
+        {
+            await StartedProgram.LoggedInAsync();
+        }
+    }
+
+    /// <summary>
+    /// DR4: in a single sign-on session (ssotech, whose session may use the server's public API), Pipe rack (in Valve house)
+    /// dropped on Pump house in the drawing selector's edit mode is moved there, locally and on the server.
+    /// </summary>
+    [Fact]
+    public async Task ADrawingDroppedOnAnotherLocation_InASingleSignOnSession_MovesThere()
+    {
+        await StartedProgram.Started;
+        await Files.Value;
+        var navigation = await StartedProgram.LoggedInAsync("ssotech", null, "SSO");
+        try
+        {
+            var selector = await DrawingSelectorAsync(navigation);
+            var set = await StartedProgram.UntilAsync(() => selector.DrawingSets.Items.FirstOrDefault(s => s.Name == "North plant drawings" && s.SetListItemModels.Count > 0));
+            await selector.DrawingSetClickCommand.Execute(selector.DrawingSets.Items.ToList().IndexOf(set)).ToTask();
+            Assert.True(await StartedProgram.UntilAsync(() => selector.CanEditLocation ? selector : null) != null);
+
+            await selector.ToggleEditModeCommand.Execute().ToTask();
+            var pumpHouse = await StartedProgram.UntilAsync(() => selector.Locations.Items.FirstOrDefault(l => l.FullName.StartsWith("Pump house")));
+            var pipeRack = set.SetListItemModels.Items.First(d => d.Name == "Pipe rack");
+            await selector.UpdateLocationDrawingCommand.Execute((selector.Locations.Items.ToList().IndexOf(pumpHouse), pipeRack.Id)).ToTask();
+
+            var state = await StartedProgram.ServerStateAsync();
+            Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("Drawing", null, null).Data.OfType<Drawing_DTO>().FirstOrDefault(d => d.Id == 24022 && d.Location?.Id == 24005)));
+            Assert.Equal((long?)24005, await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<LordaLin.Imms.Data.Entities.Drawing>()
+                .Where(d => d.SyncId == 24022).Select(d => d.Location.SyncId).SingleAsync(ct)));
+        }
+        finally
+        {
+            await StartedProgram.LoggedInAsync();
+        }
+    }
+
+    /// <summary>
+    /// DR5: Pump room's off-sheet references list the link that feeder F-1 provides from Pump P-1 (on Pump room) to
+    /// North plant, placed on Pipe rack.
+    /// </summary>
+    [Fact]
+    public async Task ADrawingsOffSheetReferences_ListItsDevicesLinkToAnotherDrawing()
+    {
+        var navigation = await SessionWithDrawingFilesAsync();
+        var viewer = await PumpRoomAsync(navigation);
+        Assert.True(await StartedProgram.UntilAsync(() => viewer.IsOffSheetReferencesVisible ? viewer : null) != null);
+
+        await viewer.ShowOffSheetReferencesCommand.Execute().ToTask();
+
+        var references = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<OffSheetDrawingReferencesViewModel>().FirstOrDefault(r => r.Model?.HasReferences == true));
+        var row = Assert.Single(Assert.Single(references.Model.OutputDrawingGroups).Rows);
+        Assert.Equal(("Pipe rack", "Pump P-1", "North plant"), (row.DrawingName, row.CurrentDeviceName, row.ReferencedDeviceName));
+        Assert.Contains("F-1", row.FeederDisplayText);
+        await App.Services.GetRequiredService<IViewModelNavigator>().Close(references);
+        await AllSystemsAsync(navigation);
+    }
+
+    /// <summary>
+    /// DR6: Level 1, a drawing kept on SharePoint (its remote file URL a share link), is downloaded through Microsoft Graph
+    /// (the stand-in's) into the local store by the next synchronization, once the user has signed in to Microsoft (the
+    /// session's token cache holds the access token for the connector's provider); the selector then lists it and opens it.
+    /// </summary>
+    [Fact]
+    public async Task ARemoteDrawing_IsDownloadedFromSharePoint_AndOpensFromTheSelector()
+    {
+        var navigation = await SessionWithDrawingFilesAsync();
+        var remote = (await StartedProgram.Server).Services.GetRequiredService<RemoteDrawingStore>().Drawings[0];
+        var configuration = (await App.Services.GetRequiredService<IRemoteDrawingConnectorRegistry>().GetConnectorAsync(new Uri(remote.ShareLink))).Configuration;
+        await App.Services.GetRequiredService<IRemoteDrawingTokenCache>().GetOrCreateAsync(
+            new RemoteDrawingTokenCacheKey(configuration.ProviderName, configuration.Authority, configuration.ClientId, configuration.Scope),
+            _ => Task.FromResult(new RemoteDrawingToken("graph-access-token")));
+
+        Assert.True((await App.Services.GetRequiredService<IDataSynchronizationProvider>().SynchronizeDataAsync()).Succeeded);
+
+        var drawings = App.Services.GetRequiredService<IDrawingManager>();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => drawings.Exists(24760) ? drawings : null));
+        var document = await drawings.LoadDocument(24760, false);
+        Assert.Equal((remote.Name, remote.Content), (document.Metadata.Document, document.Metadata.View));
+        var selector = await DrawingSelectorAsync(navigation);
+        var set = await StartedProgram.UntilAsync(() => selector.DrawingSets.Items.FirstOrDefault(s => s.Name == "North plant drawings" && s.SetListItemModels.Items.Any(d => d.Name == "Level 1")));
+        Assert.NotNull(set);
+        var level1 = set.SetListItemModels.Items.First(d => d.Name == "Level 1");
+        await selector.DrawingSetDrawingClickCommand.Execute((set, set.SetListItemModels.Items.ToList().IndexOf(level1))).ToTask();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<DrawingViewModel>().FirstOrDefault(d => d.DrawingId == level1.Id)));
         await AllSystemsAsync(navigation);
     }
 

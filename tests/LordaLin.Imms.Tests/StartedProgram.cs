@@ -75,7 +75,7 @@ internal static class StartedProgram
     /// Internal provider, the user's name and password, then LoginUser. Returns the navigation screen once the
     /// session's first download is over. An open session of another user is logged out first.
     /// </summary>
-    public static async Task<NavigationViewModel> LoggedInAsync(string userName = "tech", string password = "tech-pass")
+    public static async Task<NavigationViewModel> LoggedInAsync(string userName = "tech", string password = "tech-pass", string providerName = "Internal")
     {
         await Started;
         var appModel = App.Services.GetRequiredService<AppModel>();
@@ -94,7 +94,7 @@ internal static class StartedProgram
         var address = StandIn.HttpsAddress(await Server);
         var login = await UntilAsync(() => Presenter.ViewModelStore.OfType<LoginViewModel>().FirstOrDefault());
         login.ServerUri = address.ToString();
-        var provider = await UntilAsync(() => login.AuthenticationProviders.Items.FirstOrDefault(p => p.Name == "Internal"));
+        var provider = await UntilAsync(() => login.AuthenticationProviders.Items.FirstOrDefault(p => p.Name == providerName));
         login.SetSelectedAuthenticationProvider(provider);
         login.Username = userName;
         login.Password = password;
@@ -142,9 +142,17 @@ internal static class StartedProgram
         cfg.AddSingleton<RecordingViewPresenter>();
         cfg.AddSingleton<IViewPresenter>(p => p.GetRequiredService<RecordingViewPresenter>());
         cfg.AddSingleton<IViewModelNavigator>(p => p.GetRequiredService<RecordingViewPresenter>());
-        cfg.AddSingleton<IBrowser, NoBrowser>();
+        cfg.AddSingleton<IBrowser, SignInBrowser>();
         cfg.AddSingleton<IOAuthProvider, PlatformOAuthProvider>();
         cfg.AddSingleton<IDrawingSnapshotProvider, DrawingViewSnapshotProvider>();
+        // The outside hosts of the remote-drawing stores (graph.microsoft.com, *.sharepoint.com) are the stand-in on this
+        // machine, as a hosts entry and a trusted certificate make them: the program's registry (as the core registers it)
+        // picks the connector, which reaches them on a client connecting here.
+        cfg.AddSingleton<LordaLin.Imms.Utilities.RemoteDrawings.IRemoteDrawingConnectorRegistry>(p => new ThroughThisMachine(
+            new LordaLin.Imms.Utilities.RemoteDrawings.UserSessionRemoteDrawingConnectorRegistry(p.GetRequiredService<IHasUserSession>(),
+                p.GetRequiredService<LordaLin.Imms.Utilities.RemoteDrawings.AutodeskAcc.IAutodeskAccDataManagementClientFactory>(),
+                p.GetRequiredService<LordaLin.Imms.Utilities.RemoteDrawings.AutodeskAcc.AutodeskAccRemoteDrawingAuthorizationService>(),
+                p.GetRequiredService<LordaLin.Imms.Data.IDataActionExecutor>())));
         // The platform's own services (Windows memory, PKI, files, scanner, snapshots, ...) hold nothing here.
         foreach (var type in new[]
         {
@@ -274,13 +282,48 @@ internal static class StartedProgram
         }
     }
 
+    private sealed class ThroughThisMachine(LordaLin.Imms.Utilities.RemoteDrawings.IRemoteDrawingConnectorRegistry registry)
+        : LordaLin.Imms.Utilities.RemoteDrawings.IRemoteDrawingConnectorRegistry
+    {
+        public async Task<LordaLin.Imms.Utilities.RemoteDrawings.IRemoteDrawingConnector> GetConnectorAsync(Uri uri, CancellationToken ct = default)
+        {
+            var picked = await registry.GetConnectorAsync(uri, ct);
+            if (picked is not LordaLin.Imms.Utilities.RemoteDrawings.SharePoint.SharePointRemoteDrawingConnector)
+                return picked;
+            var server = await Server;
+            var https = StandIn.HttpsAddress(server);
+            var thumbprint = server.Services.GetRequiredService<X509Certificate2>().Thumbprint;
+            return new LordaLin.Imms.Utilities.RemoteDrawings.SharePoint.SharePointRemoteDrawingConnector(picked.Configuration, new HttpClient(new SocketsHttpHandler
+            {
+                AllowAutoRedirect = false,
+                ConnectCallback = async (_, token) =>
+                {
+                    var socket = new System.Net.Sockets.Socket(System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp) { NoDelay = true };
+                    await socket.ConnectAsync(https.Host, https.Port, token);
+                    return new System.Net.Sockets.NetworkStream(socket, ownsSocket: true);
+                },
+                SslOptions = new System.Net.Security.SslClientAuthenticationOptions
+                {
+                    RemoteCertificateValidationCallback = (_, certificate, _, _) => certificate?.GetCertHashString() == thumbprint,
+                },
+            }));
+        }
+    }
+
     private sealed class PlatformOAuthProvider(IOAuthSecureStorage storage, Func<IBrowser> browserProvider)
         : OAuthProvider("imms-test://oauth2redirect/", LoginParametersClientType.Windows, storage, browserProvider);
 
-    private sealed class NoBrowser : IBrowser
+    /// <summary>The system browser where the user signs in to the identity provider: it opens the start page and hands back where the provider redirects.</summary>
+    private sealed class SignInBrowser : IBrowser
     {
-        public Task<BrowserResult> InvokeAsync(BrowserOptions options, CancellationToken cancellationToken = default) =>
-            Task.FromResult(new BrowserResult { ResultType = BrowserResultType.UnknownError });
+        public async Task<BrowserResult> InvokeAsync(BrowserOptions options, CancellationToken cancellationToken = default)
+        {
+            using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+            using var response = await http.GetAsync(options.StartUrl, cancellationToken);
+            return response.Headers.Location is { } redirect
+                ? new BrowserResult { ResultType = BrowserResultType.Success, Response = redirect.OriginalString }
+                : new BrowserResult { ResultType = BrowserResultType.UnknownError };
+        }
     }
 
     private sealed class TempFileSystem(string root) : IFileSystem
