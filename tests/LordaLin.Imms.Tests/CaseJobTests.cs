@@ -181,6 +181,7 @@ public class CaseJobTests : IAsyncLifetime
         var priorities = form.ShowPrioritiesCommand.Execute(default).ToTask();
         await PickAsync(await NewShownAsync<ItemPickerListViewModel>(before), "High");
         await priorities;
+        await form.AssignCurrentUserCommand.Execute().ToTask();
         Assert.True(await form.SaveFormCommand.Execute().ToTask(), string.Join(" | ", form.Model.ErrorMessages ?? []));
 
         var saved = await Local(async (dc, ct) => await dc.Set<WT>().Include(it => it.State).Include(it => it.Sr).Include(it => it.Assigned).ThenInclude(it => it.User)
@@ -190,6 +191,33 @@ public class CaseJobTests : IAsyncLifetime
         var server = await StartedProgram.UntilAsync(() => state.Query("WT", null, null).Data.OfType<Client.WT_DTO>()
             .FirstOrDefault(t => t.Name == "Replace the impeller of P-1"));
         Assert.Equal((22510L, 22520L), (server.Sr.Id, server.State.Id));
-        Assert.Equal(saved.Assigned.Select(a => a.User.SyncId).ToList(), server.Assigned.Select(a => (long?)a.User.Id).ToList());
+        Assert.Equal([11L], saved.Assigned.Select(a => a.User.SyncId ?? 0));
+        Assert.Equal([11L], server.Assigned.Select(a => a.User.Id));
+    }
+
+    /// <summary>
+    /// The case list's contract choice offers the contracts of the user's cases, also one that holds no work package
+    /// (sustain's Plant South; the choice listed only contracts with work packages).
+    /// </summary>
+    [Fact]
+    public async Task TheCaseListsContractChoice_OffersTheContractOfTheUsersCases()
+    {
+        try
+        {
+            var navigation = await StartedProgram.LoggedInAsync("sustain", "sustain-pass");
+            await navigation.DisplayCasesCommand.Execute().ToTask();
+            var list = await StartedProgram.UntilAsync(() => Store.OfType<CaseListViewModel>().FirstOrDefault());
+            var before = Store.ToList();
+            var choosing = list.ShowContractPickerCommand.Execute().ToTask();
+            var picker = await NewShownAsync<ItemPickerListViewModel>(before);
+            var items = await StartedProgram.UntilAsync(() => (picker.TopItems?.Items ?? []).Concat(picker.Items?.Items ?? []).ToList() is { Count: > 0 } i ? i : null, 10) ?? [];
+            await picker.ConfirmSelectionCommand.Execute().ToTask();
+            await choosing;
+            Assert.Contains("Plant South", items.Select(i => i.Name));
+        }
+        finally
+        {
+            await StartedProgram.LoggedInAsync();
+        }
     }
 }

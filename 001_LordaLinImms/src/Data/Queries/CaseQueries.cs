@@ -143,20 +143,13 @@ public static class CaseQueries
             return SessionMemoryCache.Default.GetOrCreateAsync<List<Contract>>(GetContractsForCaseListCacheKey(), async entry =>
             {
                 entry.WithProlongedExpiration();
-                var visibleWorkPackagesContractIds = await dc.Set<SR>()
-                    .Join(
-                        dc.Set<SRCategory>(),
-                        workPackage => workPackage.CategoryId,
-                        category => category.Id,
-                        (workPackage, category) => new { workPackage, category })
-                    .Where(joined => joined.category.Type 
-                        == MaintenanceCategoryType.Task 
-                        && joined.workPackage.ContractId.HasValue)
-                    .Select(joined => joined.workPackage.ContractId!.Value)
+                var caseContractIds = await dc.Set<SR>()
+                    .Where(sr => sr.ContractId.HasValue)
+                    .Select(sr => sr.ContractId!.Value)
                     .ToHashSetAsync(ct);
-                // No task-type work package has a contract, so the chunked contract lookup is
-                // skipped and an empty list is cached.
-                if (visibleWorkPackagesContractIds.Count == 0)
+                // No case has a contract, so the chunked contract lookup is skipped and an empty
+                // list is cached.
+                if (caseContractIds.Count == 0)
                 {
                     return [];
                 }
@@ -164,7 +157,7 @@ public static class CaseQueries
                 var contracts = new List<Contract>();
                 // Contract IDs are split so each IN list stays under the SQLite parameter limit;
                 // results from all chunks are appended and sorted afterwards.
-                foreach (var contractIdChunk in SqliteParameterChunker.Chunk(visibleWorkPackagesContractIds))
+                foreach (var contractIdChunk in SqliteParameterChunker.Chunk(caseContractIds))
                 {
                     // Cancellation is checked between chunks so a long chunk loop stops before
                     // issuing the next query.
