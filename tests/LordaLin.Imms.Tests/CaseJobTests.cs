@@ -195,6 +195,42 @@ public class CaseJobTests : IAsyncLifetime
         Assert.Equal([11L], server.Assigned.Select(a => a.User.Id));
     }
 
+    [Fact]
+    public async Task WT4_AWorkTicketUpdatedAndTransitionedFromItsDetails_ChangesLocallyAndOnTheServer()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        await navigation.DisplayWorkTicketsCommand.Execute().ToTask();
+        var list = await StartedProgram.UntilAsync(() => Store.OfType<WorkTicketListViewModel>().FirstOrDefault());
+        var item = await StartedProgram.UntilAsync(() => list.WorkTickets.Items.FirstOrDefault(t => t.NumberString == "WT-22610"));
+        await list.ShowEntityDetailsCommand.Execute(item.Id).ToTask();
+        var details = await StartedProgram.UntilAsync(() => Store.OfType<WorkTicketDetailsTabContainerViewModel>().FirstOrDefault());
+        var pending = details.WorkTicketDetailsContainerViewModel.WorkTicketDetailsPendingWorkViewModel;
+        Assert.NotNull(await StartedProgram.UntilAsync(() => pending.Model));
+
+        var before = Store.ToList();
+        await pending.ShowCreateUpdateFormCommand.Execute(null).ToTask();
+        var form = await NewShownAsync<WorkTicketUpdateFormViewModel>(before);
+        form.Model.Description = "Flange bolts torqued";
+        Assert.True(await form.SaveFormCommand.Execute().ToTask(), string.Join(" | ", form.Model.ErrorMessages ?? []));
+
+        before = Store.ToList();
+        await pending.ShowWorkflowCommand.Execute().ToTask();
+        var workflow = await NewShownAsync<WorkTicketWorkflowViewModel>(before);
+        var seal = await ItemAsync(() => workflow.WorkflowModels.Items, m => m.Transition?.Name == "Seal");
+        before = Store.ToList();
+        await workflow.CreateTransitionCommand.Execute(seal.Transition).ToTask();
+        form = await NewShownAsync<WorkTicketUpdateFormViewModel>(before);
+        Assert.True(await form.SaveFormCommand.Execute().ToTask(), string.Join(" | ", form.Model.ErrorMessages ?? []));
+
+        Assert.Equal("Sealed", await Local(async (dc, ct) => (await dc.Set<WT>().Include(it => it.State).FirstAsync(it => it.SyncId == 22610, ct)).State.Name));
+        Assert.True(await Local((dc, ct) => dc.Set<WTUpdate>().AnyAsync(it => it.Wt.SyncId == 22610 && it.Description == "Flange bolts torqued", ct)));
+        var state = await StartedProgram.ServerStateAsync();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("WT", null, null).Data.OfType<Client.WT_DTO>().FirstOrDefault(t => t.Id == 22610 && t.State?.Id == 22600)));
+        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Updates("WT", null, null, [22610L]).OfType<Client.WTUpdate_DTO>()
+            .FirstOrDefault(u => u.Description == "Flange bolts torqued")));
+        await App.Services.GetRequiredService<IViewModelNavigator>().Close(details);
+    }
+
     /// <summary>
     /// The case list's contract choice offers the contracts of the user's cases, also one that holds no work package
     /// (sustain's Plant South; the choice listed only contracts with work packages).

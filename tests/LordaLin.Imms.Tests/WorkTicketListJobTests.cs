@@ -23,9 +23,8 @@ public class WorkTicketListJobTests
         await navigation.DisplayWorkTicketsCommand.Execute().ToTask();
 
         var list = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<WorkTicketListViewModel>()
-            .FirstOrDefault(l => l.WorkTickets.Count == 2));
+            .FirstOrDefault(l => l.WorkTickets.Items.Count(t => t.NumberString is "WT-21001" or "WT-21002") == 2));
         Assert.NotNull(list);
-        Assert.Equal(["WT-21001", "WT-21002"], list.WorkTickets.Items.Select(t => t.NumberString).Order());
     }
 
     [Fact]

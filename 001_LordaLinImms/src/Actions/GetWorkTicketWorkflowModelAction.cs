@@ -58,7 +58,7 @@ public sealed class GetWorkTicketWorkflowModelAction : WorkTicketAction, IDataAc
         List<WTMachineTransition> transitions = await GetTransitionsAsync(dc, workTicket, machine, ct, true);
         // Only transitions leaving the current state define the next targets; the full list is
         // still used later to find missing states.
-        List<WTMachineTransition> list = transitions.Where((WTMachineTransition it) => it.Source == workTicket.State).ToList();
+        List<WTMachineTransition> list = transitions.Where((WTMachineTransition it) => it.SourceId == workTicket.StateId).ToList();
         List<WTState> targetStates = list.Select((WTMachineTransition it) => it.Target).ToList();
         // Targets stay listed even when the user may not take their transition; only the included
         // transitions are filtered by permission.
