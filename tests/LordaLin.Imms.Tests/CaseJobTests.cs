@@ -1,6 +1,9 @@
 using System.Reactive.Threading.Tasks;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Models;
+using LordaLin.Imms.Renderers.RenderObjects;
+using SkiaSharp;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Views;
 using Microsoft.EntityFrameworkCore;
@@ -198,11 +201,9 @@ public class CaseJobTests : IAsyncLifetime
     [Fact]
     public async Task WT4_AWorkTicketUpdatedAndTransitionedFromItsDetails_ChangesLocallyAndOnTheServer()
     {
-        var navigation = await StartedProgram.LoggedInAsync();
-        await navigation.DisplayWorkTicketsCommand.Execute().ToTask();
-        var list = await StartedProgram.UntilAsync(() => Store.OfType<WorkTicketListViewModel>().FirstOrDefault());
-        var item = await StartedProgram.UntilAsync(() => list.WorkTickets.Items.FirstOrDefault(t => t.NumberString == "WT-22610"));
-        await list.ShowEntityDetailsCommand.Execute(item.Id).ToTask();
+        var tickets = (await OpenCaseAsync("Cracked impeller on P-1")).CaseWorkTicketListViewModel;
+        var item = await StartedProgram.UntilAsync(() => tickets.WorkTickets.Items.FirstOrDefault(t => t.NumberString == "WT-22610"));
+        await tickets.ShowWorkTicketDetailsCommand.Execute(item.Id).ToTask();
         var details = await StartedProgram.UntilAsync(() => Store.OfType<WorkTicketDetailsTabContainerViewModel>().FirstOrDefault());
         var pending = details.WorkTicketDetailsContainerViewModel.WorkTicketDetailsPendingWorkViewModel;
         Assert.NotNull(await StartedProgram.UntilAsync(() => pending.Model));
@@ -229,6 +230,48 @@ public class CaseJobTests : IAsyncLifetime
         Assert.NotNull(await StartedProgram.UntilAsync(() => state.Updates("WT", null, null, [22610L]).OfType<Client.WTUpdate_DTO>()
             .FirstOrDefault(u => u.Description == "Flange bolts torqued")));
         await App.Services.GetRequiredService<IViewModelNavigator>().Close(details);
+    }
+
+    /// <summary>The drawing Pump room, opened from the drawing selector, and the details of the case whose pin is tapped on it (Puddle under P-1, pinned at 150, 150).</summary>
+    private static async Task<(DrawingViewModel, CaseDetailsTabContainerViewModel)> PinnedCaseOnItsDrawingAsync()
+    {
+        var navigation = await DrawingJobTests.SessionWithDrawingFilesAsync();
+        var selector = await DrawingJobTests.DrawingSelectorAsync(navigation);
+        var set = await StartedProgram.UntilAsync(() => selector.DrawingSets.Items.FirstOrDefault(s => s.SetListItemModels.Count > 0));
+        await selector.DrawingSetDrawingClickCommand.Execute((set, set.SetListItemModels.Items.Select(d => d.Name).ToList().IndexOf("Pump room"))).ToTask();
+        var viewer = await StartedProgram.UntilAsync(() => Store.OfType<DrawingViewModel>().FirstOrDefault(d => d.SceneObjects.Items.OfType<PinObject>().Any()));
+        var caseId = await Local((dc, ct) => dc.Set<SR>().Where(it => it.SyncId == 22620).Select(it => it.Id).FirstAsync(ct));
+        viewer.HandleTap(new SKPoint(150, 125), 1, true);
+        return (viewer, await StartedProgram.UntilAsync(() => Store.OfType<CaseDetailsTabContainerViewModel>().FirstOrDefault(c => c.CaseId == caseId && c.HasZoomMenu)));
+    }
+
+    [Fact]
+    public async Task CS12_ZoomHereOnACaseOpenedFromItsDrawing_ZoomsToTheCasesPin()
+    {
+        var (viewer, details) = await PinnedCaseOnItsDrawingAsync();
+
+        await details.ZoomHereCommand.Execute().ToTask();
+
+        var pin = Assert.IsType<PinObject>(viewer.ObjectToZoom);
+        Assert.Equal((DrawingObjectType.Case, details.CaseId), (pin.EntityType, pin.EntityId));
+        await DrawingJobTests.AllSystemsAsync(await StartedProgram.LoggedInAsync());
+    }
+
+    [Fact]
+    public async Task CS13_ACasesPinRepositionedOnItsDrawing_MovesLocallyAndOnTheServer()
+    {
+        var (viewer, details) = await PinnedCaseOnItsDrawingAsync();
+        var pinUpdate = details.CaseDetailsContainerViewModel.CaseDrawingPinUpdateViewModel;
+        Assert.NotNull(await StartedProgram.UntilAsync(() => pinUpdate.Model is { AllowPinReposition: true, HasUpdatePermissions: true } ? pinUpdate : null));
+
+        await pinUpdate.BeginRepositionPinCommand.Execute().ToTask();
+        viewer.HandleTap(new SKPoint(320, 240), 1);
+        await pinUpdate.ConfirmRepositionPinCommand.Execute().ToTask();
+
+        var pin = await Local(async (dc, ct) => (await dc.Set<SR>().Include(it => it.DrawingPin).FirstAsync(it => it.SyncId == 22620, ct)).DrawingPin);
+        Assert.Equal((320f, 240f), (pin.X, pin.Y));
+        Assert.NotNull(await ServerCaseAsync("Puddle under P-1", c => c.DrawingPin is { X: 320, Y: 240 }));
+        await DrawingJobTests.AllSystemsAsync(await StartedProgram.LoggedInAsync());
     }
 
     /// <summary>

@@ -60,7 +60,7 @@ public class DrawingJobTests
     }
 
     /// <summary>The session with the drawings' files on the server and the download that brings them run.</summary>
-    private static async Task<NavigationViewModel> SessionWithDrawingFilesAsync()
+    internal static async Task<NavigationViewModel> SessionWithDrawingFilesAsync()
     {
         var navigation = await StartedProgram.LoggedInAsync();
         if (!Files.IsValueCreated)
@@ -75,7 +75,7 @@ public class DrawingJobTests
     }
 
     /// <summary>The drawings of the system North plant, picked in the system selector, as the user opens them from the navigation menu.</summary>
-    private static async Task<DrawingListViewModel> DrawingSelectorAsync(NavigationViewModel navigation)
+    internal static async Task<DrawingListViewModel> DrawingSelectorAsync(NavigationViewModel navigation)
     {
         var main = StartedProgram.Presenter.Shown.OfType<MainViewModel>().Last();
         await main.DisplayProjectHierarchyCommand.Execute().ToTask();
@@ -88,7 +88,7 @@ public class DrawingJobTests
     }
 
     /// <summary>"All systems" picked back in the system picker from the case list, as the session was before the test chose one.</summary>
-    private static async Task AllSystemsAsync(NavigationViewModel navigation)
+    internal static async Task AllSystemsAsync(NavigationViewModel navigation)
     {
         await navigation.DisplayCasesCommand.Execute().ToTask();
         var main = StartedProgram.Presenter.ViewModelStore.OfType<MainViewModel>().Last();
