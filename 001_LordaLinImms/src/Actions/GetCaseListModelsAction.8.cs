@@ -44,11 +44,11 @@ public sealed partial class GetCaseListModelsAction : IDataAction<CaseListDataMo
     }
 
     /// <summary>
-    /// Projects the non-reference cases with every column a case list row shows.
+    /// Projects the non-reference cases with every column a case list row shows, untracked: the lists set their categories' default behaviors.
     /// </summary>
     internal static IQueryable<CaseListQueryModel> BuildDetailedCaseQuery(DataContext dc)
     {
-        return dc.Set<SR>().NonRefOnly().Select(sr => new CaseListQueryModel
+        return dc.Set<SR>().AsNoTracking().NonRefOnly().Select(sr => new CaseListQueryModel
         {
             SrId = sr.Id,
             SrClosed = sr.Closed,

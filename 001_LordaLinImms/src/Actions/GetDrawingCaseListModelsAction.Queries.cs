@@ -29,7 +29,7 @@ public sealed partial class GetDrawingCaseListModelsAction : IDataAction<CaseLis
 
     private IQueryable<CaseListExportableQueryModel> GenerateExportableCaseQuery(DataContext dc)
     {
-        return ApplySegment(ApplyDrawingFilters(dc, dc.Set<CaseListExportableQueryModel>()));
+        return ApplySegment(ApplyDrawingFilters(dc, dc.Set<CaseListExportableQueryModel>().AsNoTracking()));
     }
 
     private IQueryable<T> ApplyDrawingFilters<T>(DataContext dc, IQueryable<T> q)
