@@ -283,7 +283,7 @@ public class CaseJobTests : IAsyncLifetime
     /// The case list's contract choice offers the contracts of the user's cases, also one that holds no work package
     /// (sustain's Plant South; the choice listed only contracts with work packages).
     /// </summary>
-    [Fact(Skip = "Passes alone; run after SyncJobTests' sustain login, the resumed sustain session's case list refresh ends the program (BaseScreenViewModel.RefreshIfParentSystemIsValidAsync reads SystemSyncId!.Value of a container valid by AllowDefaultSystem alone)")]
+    [Fact]
     public async Task TheCaseListsContractChoice_OffersTheContractOfTheUsersCases()
     {
         try

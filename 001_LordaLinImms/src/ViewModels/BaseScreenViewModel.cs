@@ -210,9 +210,8 @@ public abstract partial class BaseScreenViewModel<TParameter> : ViewModelWithBac
         }
 
         // A system whose SyncId is not valid is treated as missing, with no database lookup.
-        var device = ScreenParameter.DeviceContainer.IsValidSystem
-            ? await DataActionExecutor.Run((dc, _) => GetDeviceAsync(dc, ScreenParameter.DeviceContainer.SystemSyncId!.Value,
-                ct), ct)
+        var device = ScreenParameter.DeviceContainer is { IsValidSystem: true, SystemSyncId: { } systemSyncId }
+            ? await DataActionExecutor.Run((dc, _) => GetDeviceAsync(dc, systemSyncId, ct), ct)
             : null;
 
         // If the parent device was deleted or disabled, the screen falls back to the default
