@@ -48,4 +48,29 @@ public class WorkTicketListJobTests
         await projects.ProjectClickCommand.Execute(projects.ListItems.Items.First(p => p.Id == 0)).ToTask();
         Assert.NotNull(await StartedProgram.UntilAsync(() => navigation.DeviceContainer.SystemId is null or 0 ? navigation : null));
     }
+
+    /// <summary>
+    /// The work-ticket list opened with North plant chosen, then another user's session (which holds no North plant) syncs:
+    /// the list's refresh filters by a system missing from the local data (it ended the program with "materializedPath").
+    /// </summary>
+    [Fact]
+    public async Task TheWorkTicketList_WithASystemChosen_LoadsAndSurvivesASessionWithoutTheSystem()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        await DrawingJobTests.DrawingSelectorAsync(navigation);
+        try
+        {
+            await navigation.DisplayWorkTicketsCommand.Execute().ToTask();
+            var list = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<WorkTicketListViewModel>()
+                .FirstOrDefault(l => l.SummaryBarModel != null && l.GetParameter()!.DeviceContainer.SystemSyncId == 210));
+            Assert.NotNull(list);
+
+            await StartedProgram.LoggedInAsync("sustain", "sustain-pass");
+            await Task.Delay(2000);
+        }
+        finally
+        {
+            await DrawingJobTests.AllSystemsAsync(await StartedProgram.LoggedInAsync());
+        }
+    }
 }

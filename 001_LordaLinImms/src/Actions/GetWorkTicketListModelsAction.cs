@@ -341,6 +341,11 @@ namespace LordaLin.Imms.Actions
             var cache = await GetSystemFilterCacheAsync(dc, ct);
             var materializedPath = cache.MaterializedPath;
 
+            // A system missing from the local data (or with a blank path) matches no ticket, as the case
+            // list matches no case for it, rather than a prefix that would match every ticket's path.
+            if (string.IsNullOrWhiteSpace(materializedPath))
+                return q.Where(_ => false);
+
             // A ticket belongs to the system when one of its devices lies under it. This is a prefix
             // match, so devices under the system's descendants count too: "a/b" also matches "a/b/c".
             return q.Where(it => it.Devices.Any(wtDevice => wtDevice.DeviceIssue.Device != null &&
@@ -351,8 +356,7 @@ namespace LordaLin.Imms.Actions
         {
             // The first call stores its task, and every later call on this instance reuses it,
             // including the call's DbContext and token. Execute builds three queries but looks up
-            // the system path only once. If that lookup throws, the failed task stays stored and
-            // every later call rethrows the same error.
+            // the system path only once.
             systemFilterCacheTask ??= ResolveSystemFilterCacheAsync(dc, ct);
 
             return await systemFilterCacheTask;
@@ -364,11 +368,6 @@ namespace LordaLin.Imms.Actions
                 .Where(it => it.Id == SystemId)
                 .Select(it => it.MaterializedPath.Path)
                 .FirstOrDefaultAsync(ct);
-
-            // A missing system or a blank path fails here rather than yielding a prefix that would
-            // match every ticket's path.
-            if (string.IsNullOrWhiteSpace(materializedPath))
-                throw new InvalidOperationException(nameof(materializedPath));
 
             return new SystemFilterCache(
                 MaterializedPath: materializedPath);
