@@ -237,6 +237,64 @@ public class CaseJobTests : IAsyncLifetime
         await App.Services.GetRequiredService<IViewModelNavigator>().Close(details);
     }
 
+    /// <summary>The native form a task click opens, its Vibration field typed and the form completed; the click's run, which ends when the form closes.</summary>
+    private static async Task CompleteNativeFormAsync(Func<Task> click)
+    {
+        var before = Store.ToList();
+        var clicked = click();
+        var form = await NewShownAsync<NativeFormViewModel>(before);
+        var field = await StartedProgram.UntilAsync(() => (form.Model as EntityNativeFormModel)?.GroupTypeMap?.Values.SelectMany(f => f).FirstOrDefault(f => f.AttributeName == "Vibration (mm/s)"));
+        (field.Values.FirstOrDefault() ?? throw new InvalidOperationException("no value to type in")).Value = "4.2";
+        await form.CompleteFormCommand.Execute().ToTask();
+        await clicked.WaitAsync(TimeSpan.FromSeconds(30));
+    }
+
+    [Fact]
+    public async Task CS10_ACasesFormTaskCompletedThroughTheNativeForm_IsCompletedLocallyAndOnTheServer()
+    {
+        var details = await OpenCaseAsync("Vibration on P-1");
+        var before = Store.ToList();
+        await details.CaseDetailsContainerViewModel.CaseDetailsPendingWorkViewModel.ShowWorkflowCommand.Execute().ToTask();
+        var workflow = await NewShownAsync<CaseWorkflowViewModel>(before);
+        var task = await ItemAsync(() => workflow.WorkflowModels.Items.SelectMany(m => m.Tasks), t => t.Name == "Vibration check");
+        await CompleteNativeFormAsync(() => workflow.TaskClickedCommand.Execute((task, default)).ToTask());
+
+        var saved = await Local((dc, ct) => dc.Set<SRFormTask>().FirstAsync(it => it.SyncId == 22920, ct));
+        Assert.Equal(Client.TaskStatus.Completed, saved.Status);
+        Assert.True(await Local((dc, ct) => dc.Set<WorkFormValueString>().AnyAsync(v => v.FormDataId == saved.FormDataId && v.Value == "4.2", ct)));
+        await ServerFormTaskCompletedAsync("SRFormTask", 22920);
+    }
+
+    /// <summary>The form task on the stand-in, once it is completed with the typed value in its form data.</summary>
+    private static async Task ServerFormTaskCompletedAsync(string kind, long id)
+    {
+        var state = await StartedProgram.ServerStateAsync();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query(kind, null, null).Data.OfType<Client.Task_DTO>().FirstOrDefault(t => t.Id == id
+            && t.Status == Client.TaskStatus.Completed && t.FormData is Client.WorkFormNativeData_MDTO { StringValues: { } values } && values.Any(v => v.Value == "4.2"))));
+    }
+
+    [Fact]
+    public async Task WT5_AWorkTicketsFormTaskCompletedThroughTheNativeForm_IsCompletedLocallyAndOnTheServer()
+    {
+        var tickets = (await OpenCaseAsync("Vibration on P-1")).CaseWorkTicketListViewModel;
+        var item = await StartedProgram.UntilAsync(() => tickets.WorkTickets.Items.FirstOrDefault(t => t.NumberString == "WT-22930"));
+        await tickets.ShowWorkTicketDetailsCommand.Execute(item.Id).ToTask();
+        var details = await StartedProgram.UntilAsync(() => Store.OfType<WorkTicketDetailsTabContainerViewModel>().FirstOrDefault());
+        var pending = details.WorkTicketDetailsContainerViewModel.WorkTicketDetailsPendingWorkViewModel;
+        Assert.NotNull(await StartedProgram.UntilAsync(() => pending.Model));
+        var before = Store.ToList();
+        await pending.ShowWorkflowCommand.Execute().ToTask();
+        var workflow = await NewShownAsync<WorkTicketWorkflowViewModel>(before);
+        var task = await ItemAsync(() => workflow.WorkflowModels.Items.SelectMany(m => m.Tasks), t => t.Name == "Coupling vibration check");
+        await CompleteNativeFormAsync(() => workflow.TaskClickedCommand.Execute((task, default)).ToTask());
+
+        var saved = await Local((dc, ct) => dc.Set<WTFormTask>().FirstAsync(it => it.SyncId == 22940, ct));
+        Assert.Equal(Client.TaskStatus.Completed, saved.Status);
+        Assert.True(await Local((dc, ct) => dc.Set<WorkFormValueString>().AnyAsync(v => v.FormDataId == saved.FormDataId && v.Value == "4.2", ct)));
+        await ServerFormTaskCompletedAsync("WTFormTask", 22940);
+        await App.Services.GetRequiredService<IViewModelNavigator>().Close(details);
+    }
+
     /// <summary>The drawing Pump room, opened from the drawing selector, and the details of the case whose pin is tapped on it (Puddle under P-1, pinned at 150, 150).</summary>
     private static async Task<(DrawingViewModel, CaseDetailsTabContainerViewModel)> PinnedCaseOnItsDrawingAsync()
     {
