@@ -228,10 +228,17 @@ public class CaseJobTests : IAsyncLifetime
         form = await NewShownAsync<WorkTicketUpdateFormViewModel>(before);
         Assert.True(await form.SaveFormCommand.Execute().ToTask(), string.Join(" | ", form.Model.ErrorMessages ?? []));
 
-        Assert.Equal("Sealed", await Local(async (dc, ct) => (await dc.Set<WT>().Include(it => it.State).FirstAsync(it => it.SyncId == 22610, ct)).State.Name));
         Assert.True(await Local((dc, ct) => dc.Set<WTUpdate>().AnyAsync(it => it.Wt.SyncId == 22610 && it.Description == "Flange bolts torqued", ct)));
         var state = await StartedProgram.ServerStateAsync();
         Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("WT", null, null).Data.OfType<Client.WT_DTO>().FirstOrDefault(t => t.Id == 22610 && t.State?.Id == 22600)));
+        // Checked once the transition's answer is in: the first update's answer, imported in between, carries the state it was sent in.
+        string local = null;
+        for (var i = 0; i < 100 && (local = await Local(async (dc, ct) => (await dc.Set<WT>().Include(it => it.State).FirstAsync(it => it.SyncId == 22610, ct)).State.Name)) != "Sealed"; i++)
+        {
+            await Task.Delay(100);
+        }
+
+        Assert.Equal("Sealed", local);
         Assert.NotNull(await StartedProgram.UntilAsync(() => state.Updates("WT", null, null, [22610L]).OfType<Client.WTUpdate_DTO>()
             .FirstOrDefault(u => u.Description == "Flange bolts torqued")));
         await App.Services.GetRequiredService<IViewModelNavigator>().Close(details);

@@ -239,13 +239,13 @@ public class SyncJobTests
             // The user's synchronize retries the upload (refused again) and keeps the case, without an error.
             var shown = StartedProgram.Presenter.Shown.Count();
             await SynchronizeFromTheMenuAsync(navigation);
-            Assert.Equal((ServerUpdateStatus.Conflict, 2), await CreateJobAsync(name) is { } queued ? (queued.Status, queued.Conflicts) : default);
+            Assert.NotNull(await StartedProgram.UntilAsync(() => CreateJobAsync(name).Result is { Status: ServerUpdateStatus.Conflict, Conflicts: 2 } job && queue.IsQueueBlocked ? job : null, 60));
             Assert.True(await LocalCaseAsync(name), Messages());
             Assert.Empty(StartedProgram.Presenter.Shown.Skip(shown).OfType<MessageViewModel>());
 
             // The third refusal rolls the create back: the local case goes.
             await SynchronizeFromTheMenuAsync(navigation);
-            Assert.Equal(ServerUpdateStatus.Rollback, (await CreateJobAsync(name)).Status);
+            Assert.NotNull(await StartedProgram.UntilAsync(() => CreateJobAsync(name).Result is { Status: ServerUpdateStatus.Rollback } job ? job : null, 60));
             Assert.False(await LocalCaseAsync(name));
         }
         finally
