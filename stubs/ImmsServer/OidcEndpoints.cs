@@ -1,4 +1,4 @@
-// Stand-in for an OpenID Connect identity provider (single sign-on): discovery, keys, authorize, token and userinfo under /oidc.
+// Stand-in for an OpenID Connect identity provider (single sign-on): discovery, keys, authorize, token and userinfo under /oidc; Autodesk's authorize and token under /authentication/v2.
 namespace ImmsServer;
 
 /// <summary>
@@ -34,7 +34,7 @@ public static class OidcEndpoints
             return Results.Json(new { keys = new[] { new { kty = "RSA", use = "sig", alg = "RS256", kid = idp.KeyId,
                 n = IdentityProvider.Base64Url(key.Modulus), e = IdentityProvider.Base64Url(key.Exponent) } } });
         });
-        oidc.MapGet("authorize", (HttpRequest request, IdentityProvider idp) =>
+        var authorize = (HttpRequest request, IdentityProvider idp) =>
         {
             var q = request.Query;
             if (q["response_type"] != "code" || !Uri.TryCreate(q["redirect_uri"], UriKind.Absolute, out Uri redirect) || string.IsNullOrEmpty(q["client_id"]))
@@ -42,8 +42,8 @@ public static class OidcEndpoints
             string code = idp.NewCode(q["client_id"], q["redirect_uri"], q["nonce"], q["code_challenge"], q["scope"]);
             string separator = string.IsNullOrEmpty(redirect.Query) ? "?" : "&";
             return Results.Redirect($"{q["redirect_uri"]}{separator}code={Uri.EscapeDataString(code)}&state={Uri.EscapeDataString(q["state"].ToString())}&iss={Uri.EscapeDataString(Issuer(request).OriginalString)}");
-        });
-        oidc.MapPost("token", async (HttpRequest request, IdentityProvider idp) =>
+        };
+        var token = async (HttpRequest request, IdentityProvider idp) =>
         {
             var form = await request.ReadFormAsync();
             var tokens = form["grant_type"].ToString() switch
@@ -53,7 +53,12 @@ public static class OidcEndpoints
                 _ => null,
             };
             return tokens is null ? Results.Json(new { error = "invalid_grant" }, statusCode: StatusCodes.Status400BadRequest) : Results.Json(tokens);
-        }).DisableAntiforgery();
+        };
+        oidc.MapGet("authorize", authorize);
+        oidc.MapPost("token", token).DisableAntiforgery();
+        // Autodesk's sign-in (APS authentication, the ACC connector's OAuth with PKCE) signs the same user in the same way.
+        app.MapGet("authentication/v2/authorize", authorize);
+        app.MapPost("authentication/v2/token", token).DisableAntiforgery();
         oidc.MapGet("userinfo", (HttpRequest request, IdentityProvider idp) =>
             idp.UserOf(Bearer(request)) is string user
                 ? Results.Json(new { sub = user, name = user, preferred_username = user })

@@ -7,7 +7,7 @@ namespace ImmsServer;
 /// <summary>
 /// A drawing file held by the stand-in: its ACC project, item and version ids, the SharePoint share
 /// link that names it, its name and its content (text in the setting, kept as the view of a .splnx
-/// package that the client's SplnxWriter writes, so that the client takes it for a drawing).
+/// package that the client's SplnxWriter writes with a blank sheet as its image, so that the client takes it for a drawing).
 /// </summary>
 public sealed class RemoteDrawing
 {
@@ -26,9 +26,13 @@ public sealed class RemoteDrawing
 
     private byte[] Package()
     {
-        var metadata = new PackageMetadata { Version = "1.3", Document = Name, View = Content, TimeStamp = DateTime.UtcNow };
+        // The sheet: a blank page of 400 × 300, as a drawing's image (PNG).
+        using var sheet = new SkiaSharp.SKBitmap(400, 300);
+        sheet.Erase(SkiaSharp.SKColors.White);
+        using var image = SkiaSharp.SKImage.FromEncodedData(sheet.Encode(SkiaSharp.SKEncodedImageFormat.Png, 100));
+        var metadata = new PackageMetadata { Version = "1.3", Document = Name, View = Content, Width = 400, Height = 300, TimeStamp = DateTime.UtcNow };
         using var file = new MemoryStream();
-        new SplnxWriter().Save(file, new SplnxDocumentModel { Metadata = metadata });
+        new SplnxWriter().Save(file, new SplnxDocumentModel { Metadata = metadata, Image = image });
         return file.ToArray();
     }
 }

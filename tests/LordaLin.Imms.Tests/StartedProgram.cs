@@ -130,6 +130,8 @@ internal static class StartedProgram
     {
         var root = Directory.CreateTempSubdirectory("imms-start-").FullName;
         App.Essentials = new PlatformEssentials(root);
+        // The APS SDK's base address setting points the SDK (Autodesk sign-in, Data Management) at the stand-in, as the README says.
+        Environment.SetEnvironmentVariable(Autodesk.SDKManager.SDKManager.BaseAddressSetting, StandIn.HttpsAddress(await Server).OriginalString);
 
         App.Configure(ConfigurePlatform);
         await App.Init();
@@ -145,7 +147,7 @@ internal static class StartedProgram
         cfg.AddSingleton<IBrowser, SignInBrowser>();
         cfg.AddSingleton<IOAuthProvider, PlatformOAuthProvider>();
         cfg.AddSingleton<IDrawingSnapshotProvider, DrawingViewSnapshotProvider>();
-        // The outside hosts of the remote-drawing stores (graph.microsoft.com, *.sharepoint.com) are the stand-in on this
+        // The outside hosts of the remote-drawing stores (graph.microsoft.com, *.sharepoint.com, developer.api.autodesk.com) are the stand-in on this
         // machine, as a hosts entry and a trusted certificate make them: the program's registry (as the core registers it)
         // picks the connector, which reaches them on a client connecting here.
         cfg.AddSingleton<LordaLin.Imms.Utilities.RemoteDrawings.IRemoteDrawingConnectorRegistry>(p => new ThroughThisMachine(
@@ -288,12 +290,12 @@ internal static class StartedProgram
         public async Task<LordaLin.Imms.Utilities.RemoteDrawings.IRemoteDrawingConnector> GetConnectorAsync(Uri uri, CancellationToken ct = default)
         {
             var picked = await registry.GetConnectorAsync(uri, ct);
-            if (picked is not LordaLin.Imms.Utilities.RemoteDrawings.SharePoint.SharePointRemoteDrawingConnector)
+            if (picked is not (LordaLin.Imms.Utilities.RemoteDrawings.SharePoint.SharePointRemoteDrawingConnector or LordaLin.Imms.Utilities.RemoteDrawings.AutodeskAcc.AutodeskAccRemoteDrawingConnector))
                 return picked;
             var server = await Server;
             var https = StandIn.HttpsAddress(server);
             var thumbprint = server.Services.GetRequiredService<X509Certificate2>().Thumbprint;
-            return new LordaLin.Imms.Utilities.RemoteDrawings.SharePoint.SharePointRemoteDrawingConnector(picked.Configuration, new HttpClient(new SocketsHttpHandler
+            var http = new HttpClient(new SocketsHttpHandler
             {
                 AllowAutoRedirect = false,
                 ConnectCallback = async (_, token) =>
@@ -306,7 +308,11 @@ internal static class StartedProgram
                 {
                     RemoteCertificateValidationCallback = (_, certificate, _, _) => certificate?.GetCertHashString() == thumbprint,
                 },
-            }));
+            });
+            return picked is LordaLin.Imms.Utilities.RemoteDrawings.SharePoint.SharePointRemoteDrawingConnector
+                ? new LordaLin.Imms.Utilities.RemoteDrawings.SharePoint.SharePointRemoteDrawingConnector(picked.Configuration, http)
+                : new LordaLin.Imms.Utilities.RemoteDrawings.AutodeskAcc.AutodeskAccRemoteDrawingConnector(picked.Configuration,
+                    App.Services.GetRequiredService<LordaLin.Imms.Utilities.RemoteDrawings.AutodeskAcc.IAutodeskAccDataManagementClientFactory>(), picked.AuthorizationService, http);
         }
     }
 
