@@ -14,7 +14,7 @@ public class AccDrawingJobTests
 {
     /// <summary>
     /// Level 2, a drawing kept in Autodesk ACC (its remote file URL an ACC Docs link to its item), is not brought by the
-    /// session's download (no Autodesk sign-in yet). Pump P-2's details (opened by its link) go to it, its one drawing: the
+    /// session's download (no Autodesk sign-in yet). Valve V-24's details (opened by its link) go to it, its one drawing: the
     /// viewer downloads it through the APS SDK (the stand-in's Data Management item tip and its storage's signed link)
     /// once the user has signed in to Autodesk in the browser, stores it and shows it.
     /// </summary>
