@@ -35,6 +35,19 @@ public class CaseJobTests : IAsyncLifetime
     private static Task<T> Local<T>(Func<DataContext, CancellationToken, Task<T>> query) =>
         App.Services.GetRequiredService<IDataActionExecutor>().Run(query, CancellationToken.None);
 
+    /// <summary>The local query's answer once it meets the condition (polled for ten seconds), else its last answer.</summary>
+    private static async Task<T> LocalOnceAsync<T>(Func<DataContext, CancellationToken, Task<T>> query, Func<T, bool> until)
+    {
+        var found = await Local(query);
+        for (var i = 0; i < 100 && !until(found); i++)
+        {
+            await Task.Delay(100);
+            found = await Local(query);
+        }
+
+        return found;
+    }
+
     /// <summary>A view model of type T the program shows that it did not show before (given), once it shows one.</summary>
     private static Task<T> NewShownAsync<T>(ICollection<IViewModel> before, Func<T, bool> where = null) where T : class =>
         StartedProgram.UntilAsync(() => Store.OfType<T>().FirstOrDefault(v => !before.Contains((IViewModel)v) && (where?.Invoke(v) ?? true)));
@@ -228,19 +241,13 @@ public class CaseJobTests : IAsyncLifetime
         form = await NewShownAsync<WorkTicketUpdateFormViewModel>(before);
         Assert.True(await form.SaveFormCommand.Execute().ToTask(), string.Join(" | ", form.Model.ErrorMessages ?? []));
 
-        Assert.True(await Local((dc, ct) => dc.Set<WTUpdate>().AnyAsync(it => it.Wt.SyncId == 22610 && it.Description == "Flange bolts torqued", ct)));
         var state = await StartedProgram.ServerStateAsync();
         Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("WT", null, null).Data.OfType<Client.WT_DTO>().FirstOrDefault(t => t.Id == 22610 && t.State?.Id == 22600)));
-        // Checked once the transition's answer is in: the first update's answer, imported in between, carries the state it was sent in.
-        string local = null;
-        for (var i = 0; i < 100 && (local = await Local(async (dc, ct) => (await dc.Set<WT>().Include(it => it.State).FirstAsync(it => it.SyncId == 22610, ct)).State.Name)) != "Sealed"; i++)
-        {
-            await Task.Delay(100);
-        }
-
-        Assert.Equal("Sealed", local);
         Assert.NotNull(await StartedProgram.UntilAsync(() => state.Updates("WT", null, null, [22610L]).OfType<Client.WTUpdate_DTO>()
             .FirstOrDefault(u => u.Description == "Flange bolts torqued")));
+        // Checked once the uploads' answers are in: the first update's answer, imported while the transition waits, carries the ticket as it was sent.
+        Assert.Equal("Sealed", await LocalOnceAsync(async (dc, ct) => (await dc.Set<WT>().Include(it => it.State).FirstAsync(it => it.SyncId == 22610, ct)).State.Name, s => s == "Sealed"));
+        Assert.True(await LocalOnceAsync((dc, ct) => dc.Set<WTUpdate>().AnyAsync(it => it.Wt.SyncId == 22610 && it.Description == "Flange bolts torqued", ct), b => b));
         await App.Services.GetRequiredService<IViewModelNavigator>().Close(details);
     }
 
