@@ -20,7 +20,10 @@ public class ExportJobTests
 {
     private static IEnumerable<IViewModel> Store => StartedProgram.Presenter.ViewModelStore;
 
-    /// <summary>EX1: the case list's export (the navigation bar's export button), as CSV, shares a file that holds the list's cases.</summary>
+    /// <summary>
+    /// EX1: the case list's export (the navigation bar's export button), as CSV with the custom fields, shares a file that
+    /// holds the list's cases, SR-24700 with its device, place address, assignee and custom field value.
+    /// </summary>
     [Fact]
     public async Task TheCaseListsCsvExport_SharesAFileHoldingTheCases()
     {
@@ -36,6 +39,8 @@ public class ExportJobTests
         var settings = await StartedProgram.UntilAsync(() => Store.OfType<ExportSettingsContainerViewModel>().FirstOrDefault(v => !before.Contains(v)));
         // Its view shows the CSV settings in its one tab, and that tab's view activates them.
         ((IActivatableViewModel)settings.CsvSettingsViewModel).Activator.Activate();
+        // The custom fields included, as the configuration's IncludeCustomFields offers (the WPF view shows no switch).
+        settings.CsvSettingsViewModel.CsvExportConfig.IncludeCustomFields = true;
         await settings.ExportCommand.Execute().ToTask();
 
         var shared = await StartedProgram.UntilAsync(() => StartedProgram.Asked.Requests.Skip(asked).Select(r => r.Args.FirstOrDefault()).OfType<ShareFileRequest>().FirstOrDefault());
@@ -43,6 +48,11 @@ public class ExportJobTests
         // A row for each case the list shows: its number, then its category, state and summary among the columns.
         var rows = await File.ReadAllLinesAsync(shared.File.FullPath);
         Assert.All(list.Cases.Items, c => Assert.Contains(rows, r => r.StartsWith(c.NumberString + ",") && r.Contains($",{c.StateName},") && r.Contains(c.Name)));
+        // SR-24700's device, location, its address and its assignee (tech has no full name) in their columns, its custom field
+        // in a column of its own.
+        Assert.Contains(rows, r => r.StartsWith("Item Number,") && r.EndsWith(",Inspection note"));
+        var row = Assert.Single(rows, r => r.StartsWith("SR-24700,"));
+        Assert.Matches(",Gauge G-24,Plant office,12 Mill Road,.*,Frieda Field,.*,Check flange bolts$", row);
 
         // The export window closed with the export, and its settings with it.
         await App.Services.GetRequiredService<IViewModelNavigator>().Close(settings);

@@ -1,6 +1,8 @@
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
+using LordaLin.Imms.Data.Extensions;
+using LordaLin.Imms.Data.Queries;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Models.QueryModels;
 using LordaLin.Imms.Utilities;
@@ -82,6 +84,34 @@ namespace LordaLin.Imms.Actions
             v = AddQueryModelContractIdsFilterIfNeeded(dc, v);
 
             return v;
+        }
+
+        /// <summary>
+        /// Fills the export rows' devices, assignees, place address and custom fields, which the
+        /// query model's SQL doesn't give, from their cases as the entity export reads them.
+        /// </summary>
+        internal static async Task PopulateExportableDetailsAsync(DataContext dc, CaseListExportableQueryModel[] models, CancellationToken ct)
+        {
+            foreach (var srIdChunk in SqliteParameterChunker.Chunk(models.Select(model => model.SrId)))
+            {
+                var cases = await dc.Set<SR>().AsNoTracking()
+                    .Include(sr => sr.Location)
+                    .Include(sr => sr.Assigned).ThenInclude(assignee => assignee.User)
+                    .Include(sr => sr.Devices).ThenInclude(issue => issue.Device)
+                    .GetCustomFieldValues()
+                    .Where(sr => srIdChunk.Contains(sr.Id))
+                    .AsSplitQuery()
+                    .ToDictionaryAsync(sr => sr.Id, ct);
+
+                foreach (var model in models.Where(model => srIdChunk.Contains(model.SrId)))
+                {
+                    var @case = cases[model.SrId];
+                    model.SrDevices = @case.GetDevices().Select(device => device.ResolveName).ToList();
+                    model.Assignees = @case.GetAssignees().Select(user => user.FullName).ToList();
+                    model.LocationPlaceAddress = @case.Location?.Address?.PlaceAddress;
+                    model.CustomFields = @case.GetCustomFieldValues();
+                }
+            }
         }
 
         private IQueryable<T> AddCategoryTypesFilterIfNeeded<T>(IQueryable<T> q) where T : CaseListQueryModel

@@ -185,6 +185,7 @@ public sealed partial class GetCaseListModelsAction(
         // The results are materialized first so the field behavior lookup runs on a fixed set of
         // contract, category and state keys rather than on a second run of the query.
         var exportableModels = await caseExportableQuery.ToArrayAsync(ct);
+        await PopulateExportableDetailsAsync(dc, exportableModels, ct);
         
         // The lookup is keyed by (ContractId, CategoryId, StateId); a case whose key has no entry
         // gets the default value for its field rules.

@@ -143,6 +143,7 @@ public sealed partial class GetDrawingCaseListModelsAction : IDataAction<CaseLis
 
         var exportableModels = await exportableQuery.ToArrayAsync(ct);
         await PopulateCategoryDefaultBehaviorsAsync(dc, exportableModels, ct);
+        await GetCaseListModelsAction.PopulateExportableDetailsAsync(dc, exportableModels, ct);
 
         // Behaviors are looked up per (contract, category, state) triple, so each exported row
         // gets the rules for its current state.

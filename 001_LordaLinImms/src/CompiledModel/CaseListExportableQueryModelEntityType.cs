@@ -14,7 +14,8 @@ namespace LordaLin.Imms.CompiledModel
     /// Runtime model entry for the case list's export rows, read through dc.Set: a keyless query
     /// model over the non-reference cases with the names the export shows. Each scalar member maps
     /// a column of the same name in the SQL below; the lists (assignees, devices, custom fields)
-    /// and the place address, which the SQL can't give, are not mapped.
+    /// and the place address, which the SQL can't give, are not mapped: the export fills them
+    /// from the rows' cases (GetCaseListModelsAction.PopulateExportableDetailsAsync).
     /// </summary>
     [EntityFrameworkInternal]
     public class CaseListExportableQueryModelEntityType
