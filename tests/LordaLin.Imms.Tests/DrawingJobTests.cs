@@ -80,8 +80,8 @@ public class DrawingJobTests
     {
         var main = StartedProgram.Presenter.Shown.OfType<MainViewModel>().Last();
         await main.DisplayProjectHierarchyCommand.Execute().ToTask();
-        var systems = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<ProjectListViewModel>().FirstOrDefault());
-        var northPlant = await StartedProgram.UntilAsync(() => systems.ListItems.Items.FirstOrDefault(s => s.Name == "North plant"));
+        var systems = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<ProjectListViewModel>().LastOrDefault(p => p.ListItems.Items.Any(s => s.Name == "North plant")));
+        var northPlant = systems.ListItems.Items.First(s => s.Name == "North plant");
         await systems.ProjectClickCommand.Execute(northPlant).ToTask();
         Assert.NotNull(await StartedProgram.UntilAsync(() => navigation.DeviceContainer.SystemSyncId == 210 ? navigation : null));
         await navigation.DisplayDrawingsAndDevicesCommand.Execute().ToTask();
@@ -310,6 +310,7 @@ public class DrawingJobTests
     public async Task AWorkPackagesDetails_ListItsDrawing_AndItsSweepOpensTheDrawing()
     {
         var navigation = await SessionWithDrawingFilesAsync();
+        var before = StartedProgram.Presenter.ViewModelStore.ToList();
         await navigation.DisplayWorkPackagesCommand.Execute().ToTask();
         var list = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<WorkPackageListViewModel>().FirstOrDefault());
         var package = await StartedProgram.UntilAsync(() => list.WorkPackages.Items.FirstOrDefault(p => p.Description == "Pump room overhaul" || p.WorkPackageId == "WP-24060"));
@@ -325,5 +326,10 @@ public class DrawingJobTests
 
         var viewer = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<DrawingViewModel>().FirstOrDefault(d => d.IsSweepActive));
         Assert.NotNull(viewer);
+        // The sweep's screens are closed as the user closes them: a logout while they still load waits for their data contexts for good.
+        foreach (var opened in StartedProgram.Presenter.ViewModelStore.Where(v => !before.Contains(v)).Reverse().ToList())
+        {
+            await App.Services.GetRequiredService<IViewModelNavigator>().Close(opened);
+        }
     }
 }
