@@ -1,3 +1,4 @@
+using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Diagnostics;
 using LordaLin.Imms.Models;
@@ -9,7 +10,8 @@ namespace LordaLin.Imms.Utilities;
 /// "Synchronize now": uploads the pending server updates, then downloads what changed on the server
 /// for the session's load configuration with the existing loaders, all under one progress view.
 /// As DataLoadExecutor, a queue left blocked stops the synchronization before the download (whose
-/// loaders remove the rows never synchronized); the result is the upload's.
+/// loaders remove the rows never synchronized), and so does a queue that still holds jobs once the
+/// upload round is over; the result is the upload's.
 /// </summary>
 public sealed class DataSynchronizationProvider : IDataSynchronizationProvider
 {
@@ -21,6 +23,7 @@ public sealed class DataSynchronizationProvider : IDataSynchronizationProvider
     private readonly IDataSynchronizationManager dataSynchronizationManager;
     private readonly IMessagePresenter messagePresenter;
     private readonly IEventBus eventBus;
+    private readonly IServerUpdateQueueService serverUpdateQueueService;
 
     public DataSynchronizationProvider(
         IViewModelNavigator navigator,
@@ -28,7 +31,8 @@ public sealed class DataSynchronizationProvider : IDataSynchronizationProvider
         IHasUserSession hasUserSession,
         IDataSynchronizationManager dataSynchronizationManager,
         IMessagePresenter messagePresenter,
-        IEventBus eventBus)
+        IEventBus eventBus,
+        IServerUpdateQueueService serverUpdateQueueService)
     {
         this.navigator = navigator ?? throw new ArgumentNullException(nameof(navigator));
         this.dataActionExecutor = dataActionExecutor ?? throw new ArgumentNullException(nameof(dataActionExecutor));
@@ -36,6 +40,7 @@ public sealed class DataSynchronizationProvider : IDataSynchronizationProvider
         this.dataSynchronizationManager = dataSynchronizationManager ?? throw new ArgumentNullException(nameof(dataSynchronizationManager));
         this.messagePresenter = messagePresenter ?? throw new ArgumentNullException(nameof(messagePresenter));
         this.eventBus = eventBus ?? throw new ArgumentNullException(nameof(eventBus));
+        this.serverUpdateQueueService = serverUpdateQueueService ?? throw new ArgumentNullException(nameof(serverUpdateQueueService));
     }
 
     public async Task<PendingServerUpdatesSynchronizationResult> SynchronizeDataAsync(CancellationToken ct = default)
@@ -61,7 +66,9 @@ public sealed class DataSynchronizationProvider : IDataSynchronizationProvider
         try
         {
             var result = await dataSynchronizationManager.SynchronizePendingServerUpdatesAsync(progressContext, cancel.Token);
-            if (!result.Succeeded)
+            // The blocked flag is read at one moment; a job still queued (a refused create waiting
+            // for its retry) keeps its rows from the download as well.
+            if (!result.Succeeded || serverUpdateQueueService.PendingJobsCount > 0)
             {
                 return result;
             }
