@@ -35,19 +35,6 @@ public class CaseJobTests : IAsyncLifetime
     private static Task<T> Local<T>(Func<DataContext, CancellationToken, Task<T>> query) =>
         App.Services.GetRequiredService<IDataActionExecutor>().Run(query, CancellationToken.None);
 
-    /// <summary>The local query's answer once it meets the condition (polled for ten seconds), else its last answer.</summary>
-    private static async Task<T> LocalOnceAsync<T>(Func<DataContext, CancellationToken, Task<T>> query, Func<T, bool> until)
-    {
-        var found = await Local(query);
-        for (var i = 0; i < 100 && !until(found); i++)
-        {
-            await Task.Delay(100);
-            found = await Local(query);
-        }
-
-        return found;
-    }
-
     /// <summary>A view model of type T the program shows that it did not show before (given), once it shows one.</summary>
     private static Task<T> NewShownAsync<T>(ICollection<IViewModel> before, Func<T, bool> where = null) where T : class =>
         StartedProgram.UntilAsync(() => Store.OfType<T>().FirstOrDefault(v => !before.Contains((IViewModel)v) && (where?.Invoke(v) ?? true)));
@@ -221,8 +208,9 @@ public class CaseJobTests : IAsyncLifetime
     {
         var tickets = (await OpenCaseAsync("Cracked impeller on P-1")).CaseWorkTicketListViewModel;
         var item = await StartedProgram.UntilAsync(() => tickets.WorkTickets.Items.FirstOrDefault(t => t.NumberString == "WT-22610"));
+        var shown = Store.ToList();
         await tickets.ShowWorkTicketDetailsCommand.Execute(item.Id).ToTask();
-        var details = await StartedProgram.UntilAsync(() => Store.OfType<WorkTicketDetailsTabContainerViewModel>().FirstOrDefault());
+        var details = await NewShownAsync<WorkTicketDetailsTabContainerViewModel>(shown);
         var pending = details.WorkTicketDetailsContainerViewModel.WorkTicketDetailsPendingWorkViewModel;
         Assert.NotNull(await StartedProgram.UntilAsync(() => pending.Model));
 
@@ -241,13 +229,12 @@ public class CaseJobTests : IAsyncLifetime
         form = await NewShownAsync<WorkTicketUpdateFormViewModel>(before);
         Assert.True(await form.SaveFormCommand.Execute().ToTask(), string.Join(" | ", form.Model.ErrorMessages ?? []));
 
+        Assert.Equal("Sealed", await Local(async (dc, ct) => (await dc.Set<WT>().Include(it => it.State).FirstAsync(it => it.SyncId == 22610, ct)).State.Name));
+        Assert.True(await Local((dc, ct) => dc.Set<WTUpdate>().AnyAsync(it => it.Wt.SyncId == 22610 && it.Description == "Flange bolts torqued", ct)));
         var state = await StartedProgram.ServerStateAsync();
         Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("WT", null, null).Data.OfType<Client.WT_DTO>().FirstOrDefault(t => t.Id == 22610 && t.State?.Id == 22600)));
         Assert.NotNull(await StartedProgram.UntilAsync(() => state.Updates("WT", null, null, [22610L]).OfType<Client.WTUpdate_DTO>()
             .FirstOrDefault(u => u.Description == "Flange bolts torqued")));
-        // Checked once the uploads' answers are in: the first update's answer, imported while the transition waits, carries the ticket as it was sent.
-        Assert.Equal("Sealed", await LocalOnceAsync(async (dc, ct) => (await dc.Set<WT>().Include(it => it.State).FirstAsync(it => it.SyncId == 22610, ct)).State.Name, s => s == "Sealed"));
-        Assert.True(await LocalOnceAsync((dc, ct) => dc.Set<WTUpdate>().AnyAsync(it => it.Wt.SyncId == 22610 && it.Description == "Flange bolts torqued", ct), b => b));
         await App.Services.GetRequiredService<IViewModelNavigator>().Close(details);
     }
 
@@ -292,8 +279,9 @@ public class CaseJobTests : IAsyncLifetime
     {
         var tickets = (await OpenCaseAsync("Vibration on P-1")).CaseWorkTicketListViewModel;
         var item = await StartedProgram.UntilAsync(() => tickets.WorkTickets.Items.FirstOrDefault(t => t.NumberString == "WT-22930"));
+        var shown = Store.ToList();
         await tickets.ShowWorkTicketDetailsCommand.Execute(item.Id).ToTask();
-        var details = await StartedProgram.UntilAsync(() => Store.OfType<WorkTicketDetailsTabContainerViewModel>().FirstOrDefault());
+        var details = await NewShownAsync<WorkTicketDetailsTabContainerViewModel>(shown);
         var pending = details.WorkTicketDetailsContainerViewModel.WorkTicketDetailsPendingWorkViewModel;
         Assert.NotNull(await StartedProgram.UntilAsync(() => pending.Model));
         var before = Store.ToList();

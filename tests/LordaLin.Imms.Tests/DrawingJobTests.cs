@@ -310,7 +310,6 @@ public class DrawingJobTests
     public async Task AWorkPackagesDetails_ListItsDrawing_AndItsSweepOpensTheDrawing()
     {
         var navigation = await SessionWithDrawingFilesAsync();
-        var before = StartedProgram.Presenter.ViewModelStore.ToList();
         await navigation.DisplayWorkPackagesCommand.Execute().ToTask();
         var list = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<WorkPackageListViewModel>().FirstOrDefault());
         var package = await StartedProgram.UntilAsync(() => list.WorkPackages.Items.FirstOrDefault(p => p.Description == "Pump room overhaul" || p.WorkPackageId == "WP-24060"));
@@ -326,10 +325,5 @@ public class DrawingJobTests
 
         var viewer = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<DrawingViewModel>().FirstOrDefault(d => d.IsSweepActive));
         Assert.NotNull(viewer);
-        // The sweep's screens are closed as the user closes them: a logout while they still load waits for their data contexts for good.
-        foreach (var opened in StartedProgram.Presenter.ViewModelStore.Where(v => !before.Contains(v)).Reverse().ToList())
-        {
-            await App.Services.GetRequiredService<IViewModelNavigator>().Close(opened);
-        }
     }
 }

@@ -40,6 +40,32 @@ public class ServicesJobTests
         Assert.All(scoped, s => Assert.Equal(ServiceState.Stopped, s.State));
     }
 
+    /// <summary>
+    /// A session ended while a screen's load runs a data action nested in its own (as a device's details load their
+    /// sections): the database's close waits for the outer context, so the nested action is cancelled and the session ends.
+    /// </summary>
+    [Fact]
+    public async Task SessionEnd_WhileADataActionRunsANestedOne_CancelsTheNestedOneAndEnds()
+    {
+        await StartedProgram.LoggedInAsync();
+        var appModel = App.Services.GetRequiredService<AppModel>();
+        var executor = App.Services.GetRequiredService<IDataActionExecutor>();
+        var holding = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        var outer = executor.Run(async (dc, ct) =>
+        {
+            holding.SetResult();
+            await Task.Delay(2000);
+            await executor.Run((inner, innerCt) => Task.CompletedTask);
+        });
+        await holding.Task;
+
+        var ending = appModel.EndUserSessionAsync(appModel.UserSession);
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => outer.WaitAsync(TimeSpan.FromSeconds(30)));
+        await ending.WaitAsync(TimeSpan.FromSeconds(30));
+        Assert.Null(appModel.UserSession);
+    }
+
     /// <summary>The session's first download, as the main screen runs it on login; the navigation screen is shown once it is over.</summary>
     private static Task<NavigationViewModel> SynchronizedSessionAsync() => StartedProgram.LoggedInAsync();
 

@@ -32,6 +32,12 @@ public sealed class DataContextManager(
     private volatile bool isActive;
     private volatile bool isResetBlocked;
     private long dataContexts;
+
+    /// <summary>
+    /// Per async flow, whether the flow already holds a context: a data action nested in another
+    /// is not kept waiting while the manager is inactive, since Close waits for the outer context.
+    /// </summary>
+    private static readonly AsyncLocal<bool> FlowHoldsContext = new();
     private static readonly TimeSpan DefaultIntegrityCheckDrainTimeout = TimeSpan.FromSeconds(30);
 
     public bool HasPendingIntegrityCheck => Volatile.Read(ref pendingIntegrityCheck) != null;
@@ -366,14 +372,22 @@ public sealed class DataContextManager(
         }
     }
 
-    public async Task<DataContext> NewDataContext(CancellationToken ct = default)
+    public Task<DataContext> NewDataContext(CancellationToken ct = default)
+    {
+        // Set in the caller's flow, so the data actions its action runs see it.
+        var nested = FlowHoldsContext.Value;
+        FlowHoldsContext.Value = true;
+        return NewDataContext(nested, ct);
+    }
+
+    private async Task<DataContext> NewDataContext(bool nested, CancellationToken ct)
     {
         if (currentOptions == null)
         {
             throw new InvalidOperationException("Not configured/initialized");
         }
 
-        await WaitForActiveContextCreationSlot(ct);
+        await WaitForActiveContextCreationSlot(nested, ct);
 
         DataContext? dc = null;
         try
@@ -475,7 +489,7 @@ public sealed class DataContextManager(
     /// again after the gate is acquired, because maintenance or Close may have changed them during
     /// the wait. When a slot is returned, the caller owns contextCreationGate and must release it.
     /// </summary>
-    private async Task WaitForActiveContextCreationSlot(CancellationToken ct)
+    private async Task WaitForActiveContextCreationSlot(bool nested, CancellationToken ct)
     {
         while (true)
         {
@@ -484,6 +498,13 @@ public sealed class DataContextManager(
                 // A blocked session throws instead of polling forever for an isActive that only
                 // Resume would set.
                 ThrowIfContextCreationResetBlocked();
+                // A nested action is cancelled: its outer context stays open while it waits, and
+                // Close waits for that context (a logout during a screen's load never ended).
+                if (nested)
+                {
+                    throw new OperationCanceledException("The database is closing.", ct);
+                }
+
                 await Task.Delay(TimeSpan.FromSeconds(1), ct);
             }
 
