@@ -206,7 +206,10 @@ public class DrawingJobTests
             Assert.NotNull(sent?.DrawingPin);
             Assert.Equal((350f, 250f, (long?)24020), (sent.DrawingPin.X, sent.DrawingPin.Y, sent.DrawingPin.Drawing?.Id ?? sent.DrawingPin.DrawingId));
             // The viewer shows the case's pin where it was placed.
-            Assert.NotNull(await StartedProgram.UntilAsync(() => viewer.SceneObjects.Items.OfType<LordaLin.Imms.Renderers.RenderObjects.PinObject>().FirstOrDefault(p => p.EntityId != 0)));
+            // (the new case's own pin, which the viewer adds once the case form has closed; the drawing holds another case's pin)
+            var caseId = await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<LordaLin.Imms.Data.Entities.SR>()
+                .Where(c => c.Name == "Drip under the pump room pin").Select(c => c.Id).SingleAsync(ct));
+            Assert.NotNull(await StartedProgram.UntilAsync(() => viewer.SceneObjects.Items.OfType<LordaLin.Imms.Renderers.RenderObjects.PinObject>().FirstOrDefault(p => p.EntityId == caseId)));
             foreach (var shown in StartedProgram.Presenter.ViewModelStore.Where(v => !before.Contains(v)).Reverse().ToList())
             {
                 await App.Services.GetRequiredService<IViewModelNavigator>().Close(shown);
