@@ -30,6 +30,11 @@ namespace LordaLin.Imms.Wpf.View
             base.OnViewModelChanged(disposables);
 
             this.ViewModel?.OptionalTasks.BindOnMainThread(this.optionalTasks, disposables);
+            if (this.ViewModel is { } viewModel)
+            {
+                this.BindCommand(viewModel, vm => vm.CreateTaskCommand, v => v.CreateTaskButton)
+                    .DisposeWith(disposables);
+            }
 
             this.OptionalTasks.ItemsSource = this.optionalTasks;
             // The view model decides whether a pick is accepted; a rejected pick has its highlight

@@ -25,6 +25,12 @@ public partial class DeviceDetailsPendingWorkView : UserControlView<DeviceDetail
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(UpdateUi)
             .DisposeWith(disposables);
+
+        // The optional tasks open with no button location, as when they are opened from code.
+        this.BindCommand(viewModel, vm => vm.ShowWorkflowCommand, v => v.WorkflowButton)
+            .DisposeWith(disposables);
+        this.BindCommand(viewModel, vm => vm.ShowOptionalTasksCommand, v => v.OptionalTasksButton, Observable.Return(Microsoft.Maui.Graphics.Point.Zero))
+            .DisposeWith(disposables);
     }
 
     private void UpdateUi(EntityPendingWorkModel model)
@@ -33,6 +39,10 @@ public partial class DeviceDetailsPendingWorkView : UserControlView<DeviceDetail
         {
             return;
         }
+
+        WorkflowButton.Content = model.WorkflowText;
+        WorkflowButton.Visibility = model.IsWorkflowVisible ? Visibility.Visible : Visibility.Collapsed;
+        OptionalTasksButton.Visibility = model.AreOptionalTasksVisible ? Visibility.Visible : Visibility.Collapsed;
 
         // Both containers are cleared and rebuilt on every model, so earlier items and their
         // handlers are dropped.
@@ -43,9 +53,10 @@ public partial class DeviceDetailsPendingWorkView : UserControlView<DeviceDetail
             var layout = new WorkflowListItemLayout(task, true);
             layout.Click += (sender, args) =>
             {
-                // The point argument is always the default point.
+                // The point argument is always the default point, of the core's (Maui) Point type
+                // that the command takes.
                 viewModel.ShowTaskCommand
-                    .InvokeCommand((task.Id, new Point()));
+                    .InvokeCommand((task.Id, Microsoft.Maui.Graphics.Point.Zero));
             };
             PendingWorkContainer.Children.Add(layout);
         }

@@ -40,6 +40,8 @@ namespace LordaLin.Imms.Wpf.View
             if (vm != null)
             {
                 vm.OptionalTasks.BindOnMainThread(optionalTasks, disposables);
+                this.BindCommand(vm, it => it.CreateTaskCommand, v => v.CreateTaskButton)
+                    .DisposeWith(disposables);
             }
 
             OptionalTasks.ItemsSource = optionalTasks;

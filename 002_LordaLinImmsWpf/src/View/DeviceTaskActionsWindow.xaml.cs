@@ -57,6 +57,22 @@ public sealed partial class DeviceTaskActionsWindow : BaseFormWindow<DeviceTaskA
                 .Subscribe(_ => UpdateErrorMessages())
                 .DisposeWith(disposables);
         }
+
+        if (ViewModel is { } viewModel4)
+        {
+            // Each button is enabled while its command can run: the model's visibility flag for
+            // that action, and no other action running.
+            this.BindCommand(viewModel4, vm => vm.OpenFormCommand, v => v.OpenFormButton).DisposeWith(disposables);
+            this.BindCommand(viewModel4, vm => vm.CompleteCommand, v => v.CompleteButton).DisposeWith(disposables);
+            this.BindCommand(viewModel4, vm => vm.SaveCommand, v => v.SaveButton).DisposeWith(disposables);
+            this.BindCommand(viewModel4, vm => vm.PauseCommand, v => v.PauseButton).DisposeWith(disposables);
+            this.BindCommand(viewModel4, vm => vm.ResumeCommand, v => v.ResumeButton).DisposeWith(disposables);
+            this.BindCommand(viewModel4, vm => vm.UnableToPerformCommand, v => v.UnableToPerformButton).DisposeWith(disposables);
+            this.BindCommand(viewModel4, vm => vm.ResetCommand, v => v.ResetButton).DisposeWith(disposables);
+            this.BindCommand(viewModel4, vm => vm.ShowCaseCommand, v => v.ShowCaseButton).DisposeWith(disposables);
+            this.BindCommand(viewModel4, vm => vm.ShowFormCommand, v => v.ShowFormButton).DisposeWith(disposables);
+            this.BindCommand(viewModel4, vm => vm.ShowAccModelCommand, v => v.AccModelButton).DisposeWith(disposables);
+        }
     }
 
     private void UpdateUi(CompositeDisposable disposables)

@@ -42,6 +42,11 @@ public sealed partial class DeviceTaskDetailsListView : UserControlView<DeviceTa
         if (ViewModel is { } viewModel)
         {
             viewModel.RelatedCases.BindOnMainThread(relatedCases, disposables);
+
+            this.BindCommand(viewModel, vm => vm.ShowActionsCommand, v => v.ShowActionsButton).DisposeWith(disposables);
+            this.BindCommand(viewModel, vm => vm.ViewFormCommand, v => v.ViewFormButton).DisposeWith(disposables);
+            this.BindCommand(viewModel, vm => vm.ResetCommand, v => v.ResetButton).DisposeWith(disposables);
+            this.BindCommand(viewModel, vm => vm.CreateRelatedCaseCommand, v => v.CreateRelatedCaseButton).DisposeWith(disposables);
         }
 
         // The list is bound to the local collection, which is filled on the main thread, not to

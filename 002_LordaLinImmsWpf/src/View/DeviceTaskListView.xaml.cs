@@ -293,6 +293,18 @@ public partial class DeviceTaskListView
     private void ClearSystemTypeSearchButton_OnClick(object sender, RoutedEventArgs e) => SystemTypeSearchTextBox.Clear();
     private void ClearTemplateTypeSearchButton_OnClick(object sender, RoutedEventArgs e) => TemplateTypeSearchTextBox.Clear();
 
+    /// <summary>
+    /// The item template sets each status button's Tag to its row; the tap opens the task's actions,
+    /// its read-only form or its details, as the row's status calls for.
+    /// </summary>
+    private void StatusButton_OnClick(object sender, RoutedEventArgs e)
+    {
+        if (sender is RadButton { Tag: TaskListModel model })
+        {
+            ViewModel?.HandleStatusTapCommand.InvokeCommand(model);
+        }
+    }
+
     private void SystemNameSearchTextBox_OnTextChanged(object sender, TextChangedEventArgs e)
     {
         systemNameFilter.Queue(SystemNameSearchTextBox.Text);

@@ -46,9 +46,21 @@ public partial class PmTaskDetailsListView : UserControlView<PmTaskDetailsListVi
         {
             this.BindCommand(ViewModel, vm => vm.ShowRefreshInfoCommand, v => v.RefreshStatusButton)
                 .DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.OpenFormCommand, v => v.OpenFormButton)
+                .DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.ViewFormCommand, v => v.ViewFormButton)
+                .DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.ResetCommand, v => v.ResetButton)
+                .DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.CreateFollowUpCaseCommand, v => v.CreateFollowUpCaseButton)
+                .DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.ShowFollowUpCaseCommand, v => v.ShowFollowUpCaseButton)
+                .DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.CreateRelatedCaseCommand, v => v.CreateRelatedCaseButton)
+                .DisposeWith(disposables);
         }
         
-        // Without a model nothing below is wired; only the refresh button stays active.
+        // Without a model nothing below is wired; only the buttons bound above stay active.
         if (ViewModel?.Model == null)
         {
             return;

@@ -35,6 +35,12 @@ public sealed partial class WorkTicketDetailsPendingWorkView
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(UpdateUi)
             .DisposeWith(disposables);
+
+        // The optional tasks open with no button location, as when they are opened from code.
+        this.BindCommand(ViewModel, vm => vm.ShowWorkflowCommand, v => v.WorkflowButton)
+            .DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.ShowOptionalTasksCommand, v => v.OptionalTasksButton, Observable.Return(Microsoft.Maui.Graphics.Point.Zero))
+            .DisposeWith(disposables);
     }
 
     private void UpdateUi(EntityPendingWorkModel model)
@@ -43,6 +49,10 @@ public sealed partial class WorkTicketDetailsPendingWorkView
         {
             return;
         }
+
+        WorkflowButton.Content = model.WorkflowText;
+        WorkflowButton.Visibility = model.IsWorkflowVisible ? Visibility.Visible : Visibility.Collapsed;
+        OptionalTasksButton.Visibility = model.AreOptionalTasksVisible ? Visibility.Visible : Visibility.Collapsed;
 
         PendingWorkContainer.Children.Clear();
 

@@ -37,7 +37,11 @@ namespace LordaLin.Imms.Wpf.View
 			base.OnViewModelChanged(disposables);
 
 			if (ViewModel is not null)
+			{
 				ViewModel.OptionalTasks.BindOnMainThread(optionalTasks, disposables);
+				this.BindCommand(ViewModel, vm => vm.CreateTaskCommand, v => v.CreateTaskButton)
+					.DisposeWith(disposables);
+			}
 			OptionalTasks.ItemsSource = optionalTasks;
 
 			// when selection changes, notify the view model
