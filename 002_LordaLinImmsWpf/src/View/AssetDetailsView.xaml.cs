@@ -67,6 +67,12 @@ public partial class AssetDetailsView : UserControlView<AssetDetailsViewModel>
         
         this.BindCommand(ViewModel, vm => vm.ShowLocationDetailsCommand, v => v.LocationContainer)
             .DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.EditAssetCommand, v => v.EditAssetButton)
+            .DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.SetConfirmationCommand, v => v.SetConfirmationButton)
+            .DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.ShowConfirmationDetailsCommand, v => v.ShowConfirmationDetailsButton)
+            .DisposeWith(disposables);
     }
 
     protected override void OnActivated(CompositeDisposable disposables)

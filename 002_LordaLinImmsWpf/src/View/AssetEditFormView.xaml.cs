@@ -38,6 +38,26 @@ public partial class AssetEditFormView : UserControlView<AssetEditFormViewModel>
             .Subscribe(_ => UpdateErrorMessages())
             .DisposeWith(disposables);
 
+        // Each entry opens its picker and shows the name of what was picked; the location opens
+        // only while the status and location may change.
+        ManufacturerContainer.ClickCommand = ViewModel.DisplayManufacturersCommand;
+        AssetModelContainer.ClickCommand = ViewModel.DisplayAssetModelsCommand;
+        OwnerContainer.ClickCommand = ViewModel.DisplayOwnersCommand;
+        ContractsContainer.ClickCommand = ViewModel.DisplayContractsCommand;
+        LocationContainer.ClickCommand = ViewModel.DisplayLocationsCommand;
+        ConditionCodeContainer.ClickCommand = ViewModel.DisplayConditionCodesCommand;
+        AssignedToContainer.ClickCommand = ViewModel.DisplayAssignedToCommand;
+        this.OneWayBind(ViewModel, vm => vm.Model.ManufacturerName, v => v.ManufacturerContainer.EntryValue).DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.Model.AssetModelName, v => v.AssetModelContainer.EntryValue).DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.Model.OwnerName, v => v.OwnerContainer.EntryValue).DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.Model.ContractsNames, v => v.ContractsContainer.EntryValue).DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.Model.LocationName, v => v.LocationContainer.EntryValue).DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.Model.ConditionCodeName, v => v.ConditionCodeContainer.EntryValue).DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.Model.AssignedToName, v => v.AssignedToContainer.EntryValue).DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.CanChangeStatusAndLocation, v => v.LocationContainer.IsEnabled).DisposeWith(disposables);
+        FormActionsLayout.SaveCommand = ViewModel.SaveCommand;
+        FormActionsLayout.CloseCommand = ViewModel.TryCloseCommand;
+
         // Started after both subscriptions exist so the first changes are already observed.
         ViewModel.Model.StartChangeMonitoring();
     }

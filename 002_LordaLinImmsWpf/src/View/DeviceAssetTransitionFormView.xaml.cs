@@ -83,6 +83,22 @@ public sealed partial class DeviceAssetTransitionFormView : UserControlView<Devi
 				this.SaveButton.IsEnabled = canSave;
 			})
 			.DisposeWith(disposables);
+		if (ViewModel is { } viewModel)
+		{
+			// Each entry opens its picker and shows the name of what was picked.
+			UnInstallWarehouseContainer.ClickCommand = viewModel.DisplayUnInstallWarehouseListCommand;
+			UnInstallTransitionContainer.ClickCommand = viewModel.DisplayUnInstallAssetTransitionListCommand;
+			UnInstallConditionCodeContainer.ClickCommand = viewModel.DisplayUnInstallConditionCodeListCommand;
+			InstallAssetContainer.ClickCommand = viewModel.DisplayInstallAssetListCommand;
+			InstallTransitionContainer.ClickCommand = viewModel.DisplayInstallAssetTransitionListCommand;
+			TransitionFormInformationSectionLayout.StateReasonFormEntryLayout.ClickCommand = viewModel.DisplayTargetStateReasonsListCommand;
+			this.OneWayBind(viewModel, vm => vm.Model.UnInstallModel.LocationName, v => v.UnInstallWarehouseContainer.EntryValue).DisposeWith(disposables);
+			this.OneWayBind(viewModel, vm => vm.Model.UnInstallModel.TransitionName, v => v.UnInstallTransitionContainer.EntryValue).DisposeWith(disposables);
+			this.OneWayBind(viewModel, vm => vm.Model.UnInstallModel.ConditionCodeName, v => v.UnInstallConditionCodeContainer.EntryValue).DisposeWith(disposables);
+			this.OneWayBind(viewModel, vm => vm.Model.InstallModel.AssetName, v => v.InstallAssetContainer.EntryValue).DisposeWith(disposables);
+			this.OneWayBind(viewModel, vm => vm.Model.InstallModel.TransitionName, v => v.InstallTransitionContainer.EntryValue).DisposeWith(disposables);
+			this.BindCommand(viewModel, vm => vm.SaveCommand, v => v.SaveButton).DisposeWith(disposables);
+		}
 		// This is called after all subscriptions are in place. Their first values arrive through
 		// the main-thread scheduler.
 		ViewModel?.Model.StartChangeMonitoring();

@@ -32,6 +32,17 @@ namespace LordaLin.Imms.Wpf.View
                     .ObserveOn(RxApp.MainThreadScheduler)
                     .Subscribe(_ => UpdateErrorMessages())
                     .DisposeWith(disposables);
+
+                // Each entry opens its picker and shows the name of what was picked.
+                WarehouseContainer.ClickCommand = vm.DisplayWarehousesCommand;
+                TransitionContainer.ClickCommand = vm.DisplayTransitionsCommand;
+                ConditionCodeContainer.ClickCommand = vm.DisplayConditionCodesCommand;
+                this.OneWayBind(vm, it => it.Model.WarehouseName, v => v.WarehouseContainer.EntryValue).DisposeWith(disposables);
+                this.OneWayBind(vm, it => it.Model.TransitionName, v => v.TransitionContainer.EntryValue).DisposeWith(disposables);
+                this.OneWayBind(vm, it => it.Model.ConditionCodeName, v => v.ConditionCodeContainer.EntryValue).DisposeWith(disposables);
+                this.Bind(vm, it => it.Model.UnInstallTime, v => v.UnInstallTimeContainer.EntryValue).DisposeWith(disposables);
+                FormActionsLayout.SaveCommand = vm.SaveCommand;
+                FormActionsLayout.CloseCommand = vm.TryCloseCommand;
             }
 
             // Change monitoring starts after the subscription, so the first reported errors are

@@ -35,6 +35,15 @@ namespace LordaLin.Imms.Wpf.View
                     .ObserveOn(RxApp.MainThreadScheduler)
                     .Subscribe(_ => UpdateErrorMessages())
                     .DisposeWith(disposables);
+
+                // Each entry opens its picker and shows the name of what was picked.
+                AssetContainer.ClickCommand = vm.DisplayAssetsCommand;
+                TransitionContainer.ClickCommand = vm.DisplayTransitionsCommand;
+                this.OneWayBind(vm, it => it.Model.AssetName, v => v.AssetContainer.EntryValue).DisposeWith(disposables);
+                this.OneWayBind(vm, it => it.Model.TransitionName, v => v.TransitionContainer.EntryValue).DisposeWith(disposables);
+                this.Bind(vm, it => it.Model.InstallTime, v => v.InstallTimeContainer.EntryValue).DisposeWith(disposables);
+                FormActionsLayout.SaveCommand = vm.SaveCommand;
+                FormActionsLayout.CloseCommand = vm.TryCloseCommand;
             }
 
             // Change monitoring starts after the subscription, so the first reported errors are

@@ -37,5 +37,8 @@ public partial class LocationDetailsContainerView
         {
             ViewModel = this.ViewModel.LocationDetailsCustomFieldsViewModel
         };
+
+        this.BindCommand(this.ViewModel, vm => vm.EditLocationCommand, v => v.EditLocationButton)
+            .DisposeWith(disposables);
     }
 }

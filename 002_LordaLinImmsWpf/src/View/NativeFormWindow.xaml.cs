@@ -113,16 +113,24 @@ public sealed partial class NativeFormWindow : BaseFormWindow<NativeFormViewMode
         if (ViewModel is null)
             return;
 
+        // Cancel closes as the window's own close does; the actions menu (copy from previous,
+        // clear) is offered as on the PDF form.
+        FormActions.CancelCommand = ViewModel.CloseCommand;
+        FormActions.IsActionsVisible = ViewModel.DisplayType != FormDisplayType.ReadOnlyNoActions && ViewModel.Model.ShowMenuActionsButton;
+        FormActions.ClearCommand = FormActions.IsActionsVisible ? ViewModel.ClearFormCommand : null;
+
         // Reset and cases stay off in the task notes display even when the model allows them.
         FormActions.MenuResetCommand = ViewModel.Model.ShowMenuResetButton && ViewModel.DisplayType != FormDisplayType.ReadOnlyNoActions ? ViewModel.ResetFormCommand : null;
         FormActions.ShowCasesCommand = ViewModel.Model.ShowMenuCasesButton && ViewModel.DisplayType != FormDisplayType.ReadOnlyNoActions ? ViewModel.ShowCasesCommand : null;
         FormActions.CopyFromPreviousCommand = ViewModel.Model.CanCopyFromPrevious ? ViewModel.CopyFromPreviousCommand : null;
         FormActions.UnableToPerformCommand = ViewModel.Model.CanFormBeUnableToPerform ? ViewModel.UnableToPerformFormCommand : null;
         FormActions.ResetCommand = ViewModel.Model.CanFormBeReset ? ViewModel.ResetFormCommand : null;
+        FormActions.IsResetSectionVisible = FormActions.ResetCommand != null;
 
-        // Save and the statuses in its menu are offered on an editable form only.
+        // Save and the statuses in its menu are offered on an editable form only; the menu also
+        // opens for the reset alone (the menu reset of a form that can no longer be updated).
         var isEditable = ViewModel.IsEditable;
-        FormActions.IsSaveVisible = isEditable && ViewModel.Model.ShowMenuSaveButton;
+        FormActions.IsSaveVisible = isEditable && (ViewModel.Model.ShowMenuSaveButton || ViewModel.Model.ShowMenuResetButton);
         FormActions.CompleteCommand = isEditable && ViewModel.Model.CanFormBeUpdated ? ViewModel.CompleteFormCommand : null;
         FormActions.IsInProgressVisible = isEditable && ViewModel.Model.CanFormBeUpdated && ViewModel.Model.CanFormBeInProgress;
         FormActions.InProgressCommand = FormActions.IsInProgressVisible ? ViewModel.SaveFormCommand : null;

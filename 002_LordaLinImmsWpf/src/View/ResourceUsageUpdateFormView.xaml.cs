@@ -103,11 +103,23 @@ public partial class ResourceUsageUpdateFormView : UserControlView<ResourceUsage
         // Detached in OnDeactivated so repeated activations don't stack handlers.
         NameAutoCompleteBoxLayout.AutoCompleteBox.TextChanged += RadAutoSuggestBox_TextChanged;
 
-        // Removing the command drops the delete action for records that cannot be deleted.
-        if (!ViewModel.Model.CanBeDeleted)
-        {
-            FormActionsLayout.DeleteCommand = null;
-        }
+        // The name is typed (the text entry or the suggestion box) or picked from the materials;
+        // the unit and currency are picked.
+        this.Bind(ViewModel, vm => vm.Model.Name, v => v.NameEntryLayout.EntryValue).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.Name, v => v.NameAutoCompleteBoxLayout.Text).DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.Model.Name, v => v.NameEntryLabelLayout.EntryValue).DisposeWith(disposables);
+        NameEntryLabelLayout.ClickCommand = ViewModel.DisplayMaterialsCommand;
+        this.Bind(ViewModel, vm => vm.Model.ResourceAmount, v => v.AmountEntry.EntryValue).DisposeWith(disposables);
+        UnitOfMeasurementContainer.ClickCommand = ViewModel.DisplayUnitOfMeasurementCommand;
+        this.OneWayBind(ViewModel, vm => vm.Model.UomName, v => v.UnitOfMeasurementContainer.EntryValue).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.CostAmount, v => v.TotalCostEntry.EntryValue).DisposeWith(disposables);
+        CurrencyContainer.ClickCommand = ViewModel.DisplayCurrencyCommand;
+        this.OneWayBind(ViewModel, vm => vm.Model.CurrencyName, v => v.CurrencyContainer.EntryValue).DisposeWith(disposables);
+
+        FormActionsLayout.SaveCommand = ViewModel.SaveCommand;
+        FormActionsLayout.CloseCommand = ViewModel.TryCloseCommand;
+        // Records that cannot be deleted get no delete action.
+        FormActionsLayout.DeleteCommand = ViewModel.Model.CanBeDeleted ? ViewModel.DeleteCommand : null;
 
         // Monitoring starts last, after the view's own setup above.
         ViewModel.Model.StartChangeMonitoring();

@@ -144,6 +144,13 @@ public partial class TaskUpdateFormView : UserControlView<TaskUpdateFormViewMode
         this.BindCommand(ViewModel, vm => vm.CloseCommand, v => v.CancelButton)
             .DisposeWith(disposables);
 
+        // The status reason opens its picker and its delete button clears it, as the update
+        // forms' state reason does; the comments are typed into the model.
+        StatusReasonContainer.ClickCommand = ViewModel.ShowStatusReasonsCommand;
+        StatusReasonContainer.DeleteCommand = ViewModel.DeleteStatusReasonCommand;
+        this.Bind(ViewModel, vm => vm.Model.Comments, v => v.CommentsContainer.EntryValue)
+            .DisposeWith(disposables);
+
         ConfigureActivitiesSection();
         ConfigureMaterialUsagesSection();
         ConfigureMiscellaneousUsagesSection();

@@ -66,9 +66,17 @@ namespace LordaLin.Imms.Wpf.View
 
         public event EventHandler<ActionEventArgs>? ActionCompleted;
 
+        /// <summary>
+        /// The actions bar's Cancel: closes as the window's own close does, reading the page's
+        /// dirty state before CloseCommand runs.
+        /// </summary>
+        private ReactiveCommand<Unit, Unit> CancelCommand { get; }
+
         public PdfFormWindow()
         {
             InitializeComponent();
+
+            CancelCommand = ReactiveCommand.CreateFromTask(() => CloseWindow());
         }
 
         /// <summary>
@@ -511,6 +519,8 @@ namespace LordaLin.Imms.Wpf.View
                 return;
             }
 
+            FormActions.CancelCommand = CancelCommand;
+
             // Preview mode hides the menu and leaves the commands as they were.
             FormActions.IsActionsVisible =
                 ViewModel.DisplayType != FormDisplayType.ReadOnlyNoActions &&
@@ -527,12 +537,16 @@ namespace LordaLin.Imms.Wpf.View
             FormActions.MenuResetCommand = ViewModel.Model.ShowMenuResetButton ? ViewModel.ResetFormCommand : null;
             FormActions.ShowCasesCommand = ViewModel.Model.ShowMenuCasesButton ? ViewModel.ShowCasesCommand : null;
             FormActions.CopyFromPreviousCommand = ViewModel.Model.CanCopyFromPrevious ? ViewModel.CopyFromPreviousCommand : null;
+            FormActions.ClearCommand = FormActions.IsActionsVisible ? ViewModel.ClearFormCommand : null;
             FormActions.UnableToPerformCommand = ViewModel.Model.CanFormBeUnableToPerform ? ViewModel.UnableToPerformFormCommand : null;
             FormActions.ResetCommand = ViewModel.Model.CanFormBeReset ? ViewModel.ResetFormCommand : null;
+            FormActions.IsResetSectionVisible = FormActions.ResetCommand != null;
 
-            // Save and the statuses in its menu are offered on an editable form only.
+            // Save and the statuses in its menu are offered on an editable form only; the menu
+            // also opens for the reset alone (the menu reset of a form that can no longer be
+            // updated).
             var isEditable = ViewModel.IsEditable;
-            FormActions.IsSaveVisible = isEditable && ViewModel.Model.ShowMenuSaveButton;
+            FormActions.IsSaveVisible = isEditable && (ViewModel.Model.ShowMenuSaveButton || ViewModel.Model.ShowMenuResetButton);
             FormActions.CompleteCommand = isEditable && ViewModel.Model.CanFormBeUpdated ? ViewModel.CompleteFormCommand : null;
             FormActions.IsInProgressVisible = isEditable && ViewModel.Model.CanFormBeUpdated && ViewModel.Model.CanFormBeInProgress;
             FormActions.InProgressCommand = FormActions.IsInProgressVisible ? ViewModel.SaveFormCommand : null;
