@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows.Controls;
 using DynamicData;
@@ -7,6 +8,7 @@ using LordaLin.Imms.Models;
 using Telerik.Windows.Controls;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Utilities;
+using ReactiveUI;
 
 namespace LordaLin.Imms.Wpf.View;
 
@@ -29,6 +31,9 @@ public sealed partial class CaseWorkTicketListView : UserControlView<CaseWorkTic
             .BindOnMainThread(this.workTickets, disposables);
         
         this.WorkTicketListBox.ItemsSource = this.workTickets;
+
+        this.BindCommand(this.ViewModel, vm => vm.CreateWorkTicketCommand, v => v.CreatWorkTicketButton)
+            .DisposeWith(disposables);
     }
 
     /// <summary>

@@ -13,8 +13,8 @@ namespace LordaLin.Imms.Wpf.View;
 public sealed partial class DatabaseRecoveryWindow : HeadlessToolWindowView<DatabaseRecoveryViewModel>
 {
     /// <summary>
-    /// This window declares no UI of its own; its behaviour comes from the headless tool window
-    /// base and its view model.
+    /// The corruption, error and recovery messages with the recovery, reset and close buttons,
+    /// bound to the view model in XAML; placement comes from the headless tool window base.
     /// </summary>
     public DatabaseRecoveryWindow()
     {

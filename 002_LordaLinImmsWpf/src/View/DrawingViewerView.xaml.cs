@@ -196,6 +196,25 @@ public partial class DrawingViewerView : ISnapshotHandler
         // Steps a work package sweep on to its next target; disabled while no sweep target is left.
         this.BindCommand(ViewModel, vm => vm.NextSweepCommand, v => v.SweepButton)
             .DisposeWith(disposables);
+
+        // Lasso mode on and off; the canvas handlers above draw the lasso while it is on.
+        this.BindCommand(ViewModel, vm => vm.ToggleLassoSelectionModeCommand, v => v.LassoButton)
+            .DisposeWith(disposables);
+
+        // The drawing's work packages, offered while the drawing has any.
+        this.BindCommand(ViewModel, vm => vm.ShowWorkPackagesCommand, v => v.WorkPackagesButton)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.IsWorkPackagesVisible, v => v.WorkPackagesButton.Visibility,
+                visible => visible ? Visibility.Visible : Visibility.Collapsed)
+            .DisposeWith(disposables);
+
+        // A click on the arrow (its MouseUp) opens the off-sheet references, shown while the
+        // drawing has any.
+        this.BindCommand(ViewModel, vm => vm.ShowOffSheetReferencesCommand, v => v.OffSheetReferencesOutboundArrow)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.IsOffSheetReferencesVisible, v => v.OffSheetReferencesOutboundArrow.Visibility,
+                visible => visible ? Visibility.Visible : Visibility.Collapsed)
+            .DisposeWith(disposables);
         
         QuickFilterPopup
             .Events()

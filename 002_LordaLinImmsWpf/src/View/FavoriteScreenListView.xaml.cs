@@ -2,6 +2,7 @@ using System;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Wpf.Utilities;
+using ReactiveMarbles.ObservableEvents;
 using ReactiveUI;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
@@ -45,6 +46,35 @@ public partial class FavoriteScreenListView :
             .Subscribe(UpdateListBoxSettings)
             .DisposeWith(disposables);
 
+        ListBox.ItemsSource = ViewModel?.FavoriteScreens;
+
+        this.BindCommand(ViewModel, vm => vm.EditCommand, v => v.EditButton).DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.SaveChangesCommand, v => v.SaveButton).DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.CancelCommand, v => v.CancelButton).DisposeWith(disposables);
+
+        // The edit actions work on the selected screen; the selection handler is detached in edit
+        // mode, so selecting a row there opens nothing.
+        RenameButton.Events().Click
+            .Where(_ => ListBox.SelectedItem is BaseScreenParameter && !string.IsNullOrWhiteSpace(NameTextBox.Text))
+            .Select(_ => ((BaseScreenParameter)ListBox.SelectedItem, NameTextBox.Text.Trim()))
+            .InvokeCommand(ViewModel, vm => vm.RenameScreenCommand)
+            .DisposeWith(disposables);
+        MoveUpButton.Events().Click
+            .Where(_ => ListBox.SelectedIndex > 0)
+            .Select(_ => (ListBox.SelectedIndex, ListBox.SelectedIndex - 1))
+            .InvokeCommand(ViewModel, vm => vm.MoveItemCommand)
+            .DisposeWith(disposables);
+        MoveDownButton.Events().Click
+            .Where(_ => ListBox.SelectedIndex >= 0 && ListBox.SelectedIndex < ListBox.Items.Count - 1)
+            .Select(_ => (ListBox.SelectedIndex, ListBox.SelectedIndex + 1))
+            .InvokeCommand(ViewModel, vm => vm.MoveItemCommand)
+            .DisposeWith(disposables);
+        DeleteButton.Events().Click
+            .Select(_ => ListBox.SelectedItem as BaseScreenParameter)
+            .WhereNotNull()
+            .InvokeCommand(ViewModel, vm => vm.DeleteItemCommand)
+            .DisposeWith(disposables);
+
         // Leaving edit mode clears the selection, so the next tap on a row counts as a selection
         // again.
         ViewModel?.WhenAnyValue(vm => vm.IsInEditMode).Where(isInEditMode => !isInEditMode).ObserveOn(RxApp.MainThreadScheduler)
@@ -57,6 +87,7 @@ public partial class FavoriteScreenListView :
         // Edit mode swaps to the draggable item style and detaches the select handler so that
         // dragging to reorder does not open a screen.
         ListBox.ItemContainerStyle = (isInEditMode ? Resources["DraggableRadListBoxItem"] : Resources["SelectionOnlyEffectsRadListBoxItemWithSeparator"]) as Style;
+        EditPanel.Visibility = isInEditMode ? Visibility.Visible : Visibility.Collapsed;
         selectionHandler.SelectionChanged = isInEditMode ? null : OnItemSelect;
     }
 

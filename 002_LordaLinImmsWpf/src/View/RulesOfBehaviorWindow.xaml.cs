@@ -1,9 +1,12 @@
 using System;
+using System.Reactive.Disposables;
 using System.Windows;
 using Microsoft.Web.WebView2.Core;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Wpf.Utilities;
+using ReactiveUI;
+using Telerik.Windows.Controls;
 
 namespace LordaLin.Imms.Wpf.View;
 
@@ -17,6 +20,30 @@ public sealed partial class RulesOfBehaviorWindow : WindowView<RulesOfBehaviorVi
         InitializeComponent();
         // Subscribed in the constructor so every navigation, including the first, is checked.
         RulesWebView.NavigationStarting += OnRulesWebViewNavigationStarting;
+    }
+
+    protected override void OnViewModelChanged(CompositeDisposable disposables)
+    {
+        base.OnViewModelChanged(disposables);
+
+        this.OneWayBind(ViewModel, vm => vm.RulesFileUri, v => v.RulesWebView.Source, uri => uri ?? BlankPageUri)
+            .DisposeWith(disposables);
+    }
+
+    /// <summary>
+    /// A close the user starts goes through the view model's CloseCommand, which marks the rules
+    /// as shown and closes the window through the navigator; that close, marked for release, goes
+    /// through.
+    /// </summary>
+    protected override void OnPreviewClosed(WindowPreviewClosedEventArgs args)
+    {
+        if (ViewModel is null || ((IViewModel)ViewModel).Metadata.MarkedForRelease)
+        {
+            return;
+        }
+
+        args.Cancel = true;
+        ViewModel.CloseCommand.InvokeCommand();
     }
 
     private void OnRulesWebViewNavigationStarting(object? sender, CoreWebView2NavigationStartingEventArgs args)

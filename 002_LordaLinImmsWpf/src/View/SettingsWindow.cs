@@ -1,6 +1,7 @@
 namespace LordaLin.Imms.Wpf.View;
 
 using System;
+using System.Linq.Expressions;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
@@ -31,47 +32,40 @@ public partial class SettingsWindow : WindowView<SettingsViewModel>
             return;
         }
 
-        // Each switch follows one preference. Where skips the write when the switch already shows
-        // the value, so a toggle made by the user is not set again on the control. ObserveOn moves
-        // the write to the UI thread, since the property may change off it. Subscriptions end with
-        // the disposables.
-        vm
-            .WhenAnyValue(vm => vm.IsBackdatingEnabled)
-            .Where(isBackdatingEnabled => this.BackdatingToggleSwitchButton.IsChecked != isBackdatingEnabled)
-            .ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(isBackdatingEnabled => this.BackdatingToggleSwitchButton.IsChecked = isBackdatingEnabled)
+        // Each switch follows one preference both ways: the view model's value is shown, and a
+        // toggle made by the user is written back, where SaveSettingsCommand stores it.
+        // Subscriptions end with the disposables.
+        this.BindSwitch(vm => vm.IsBackdatingEnabled, v => v.BackdatingToggleSwitchButton.IsChecked, disposables);
+        this.BindSwitch(vm => vm.IsUsePmSchedulingWindowEnabled, v => v.UsePmSchedulingWindowToggleSwitchButton.IsChecked, disposables);
+        this.BindSwitch(vm => vm.IsSuggestCasesFromRecentEnabled, v => v.SuggestCasesFromRecentToggleSwitchButton.IsChecked, disposables);
+        this.BindSwitch(vm => vm.IsSuggestCaseNotifyEnabled, v => v.SuggestCaseNotifyToggleSwitchButton.IsChecked, disposables);
+        this.BindSwitch(vm => vm.IsShouldDownloadAllDevicesEnabled, v => v.ShouldDownloadAllDevicesSwitchButton.IsChecked, disposables);
+        this.BindSwitch(vm => vm.IsShouldDownloadPreviousPmResultsEnabled, v => v.ShouldDownloadPreviousPmResultsSwitchButton.IsChecked, disposables);
+        this.BindSwitch(vm => vm.ShouldPromptToDisconnectBteDevice, v => v.PromptToDisconnectBteDeviceSwitchButton.IsChecked, disposables);
+        this.BindSwitch(vm => vm.IsDeviceStatusLastCompletedTaskEnabled, v => v.DeviceStatusLastCompletedTaskSwitchButton.IsChecked, disposables);
+
+        // The download switches are offered only where the view model saves them (set when it is
+        // initialized, before it is shown).
+        ShouldDownloadAllDevicesSwitchButton.Visibility = vm.ShouldDisplayDownloadAllDevicesSetting ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+        ShouldDownloadPreviousPmResultsSwitchButton.Visibility = vm.ShouldDisplayDownloadPreviousPmResultsSetting ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+
+        // The production-cell day count, shown only for production-cell sessions; text that is no
+        // whole number leaves the count as it was.
+        this.Bind(vm, vm => vm.ProductionCellNumberOfDaysToPullCompletedTasks, v => v.DaysToPullCompletedTasksTextBox.Text,
+                days => days.ToString(), text => int.TryParse(text, out var days) ? days : vm.ProductionCellNumberOfDaysToPullCompletedTasks)
+            .DisposeWith(disposables);
+        this.OneWayBind(vm, vm => vm.IsProductionCellShouldDisplayNumberOfDaysToPullCompletedTasksEnabled, v => v.DaysToPullCompletedTasksPanel.Visibility,
+                isShown => isShown ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed)
             .DisposeWith(disposables);
 
-        // Same pattern for the scheduling-window preference.
-        vm
-            .WhenAnyValue(vm => vm.IsUsePmSchedulingWindowEnabled)
-            .Where(isUsePmSchedulingWindowEnabled => this.UsePmSchedulingWindowToggleSwitchButton.IsChecked != isUsePmSchedulingWindowEnabled)
-            .ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(isUsePmSchedulingWindowEnabled => this.UsePmSchedulingWindowToggleSwitchButton.IsChecked = isUsePmSchedulingWindowEnabled)
+        // The language entry shows the chosen language and opens the language picker.
+        this.OneWayBind(vm, vm => vm.CurrentApplicationLocalizationDisplayName, v => v.EntryValueTextBlock.Text)
             .DisposeWith(disposables);
-
-        // Same pattern for the case-notify preference.
-        vm
-            .WhenAnyValue(vm => vm.IsSuggestCaseNotifyEnabled)
-            .Where(isSuggestCaseNotifyEnabled => this.SuggestCaseNotifyToggleSwitchButton.IsChecked != isSuggestCaseNotifyEnabled)
-            .ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(isSuggestCaseNotifyEnabled => this.SuggestCaseNotifyToggleSwitchButton.IsChecked = isSuggestCaseNotifyEnabled)
-            .DisposeWith(disposables);
-
-        // Same pattern for downloading all devices.
-        vm
-            .WhenAnyValue(vm => vm.IsShouldDownloadAllDevicesEnabled)
-            .Where(isShouldDownloadAllDevicesEnabled => this.ShouldDownloadAllDevicesSwitchButton.IsChecked != isShouldDownloadAllDevicesEnabled)
-            .ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(isShouldDownloadAllDevicesEnabled => this.ShouldDownloadAllDevicesSwitchButton.IsChecked = isShouldDownloadAllDevicesEnabled)
-            .DisposeWith(disposables);
-
-        // Same pattern for downloading previous PM results.
-        vm
-            .WhenAnyValue(vm => vm.IsShouldDownloadPreviousPmResultsEnabled)
-            .Where(isShouldDownloadPreviousPmResultsEnabled => this.ShouldDownloadPreviousPmResultsSwitchButton.IsChecked != isShouldDownloadPreviousPmResultsEnabled)
-            .ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(isShouldDownloadPreviousPmResultsEnabled => this.ShouldDownloadPreviousPmResultsSwitchButton.IsChecked = isShouldDownloadPreviousPmResultsEnabled)
+        this.BindCommand(vm, vm => vm.DisplayAvailableLocalizationsCommand, v => v.LayoutRoot)
             .DisposeWith(disposables);
     }
+
+    private void BindSwitch(Expression<Func<SettingsViewModel, bool>> vmProperty, Expression<Func<SettingsWindow, bool?>> viewProperty, CompositeDisposable disposables) =>
+        this.Bind(this.ViewModel, vmProperty, viewProperty, isEnabled => isEnabled, isChecked => isChecked == true)
+            .DisposeWith(disposables);
 }

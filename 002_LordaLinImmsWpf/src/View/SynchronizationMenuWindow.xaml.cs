@@ -66,6 +66,11 @@ public partial class SynchronizationMenuWindow : WindowView<SynchronizationMenuV
         this.BindCommand(ViewModel, vm => vm.ClearHttpCookiesCommand, v => v.ClearHttpCookiesButton)
             .DisposeWith(disposables);
 
+        // Offered only where the build enables the profile archiver.
+        this.BindCommand(ViewModel, vm => vm.ArchiveCurrentUserProfileCommand, v => v.ArchiveProfileButton)
+            .DisposeWith(disposables);
+        ArchiveProfileButton.Visibility = ViewModel.DisplayArchiveButton ? Visibility.Visible : Visibility.Collapsed;
+
         this.BindCommand(ViewModel, vm => vm.LogoutUserCommand, v => v.LogoutButton)
             .DisposeWith(disposables);
 

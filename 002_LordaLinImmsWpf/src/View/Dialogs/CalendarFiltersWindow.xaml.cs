@@ -1,4 +1,7 @@
+using System.Reactive.Disposables;
+using LordaLin.Imms.Models;
 using LordaLin.Imms.Wpf.Utilities;
+using ReactiveUI;
 
 namespace LordaLin.Imms.Wpf.View.Dialogs;
 
@@ -9,10 +12,25 @@ namespace LordaLin.Imms.Wpf.View.Dialogs;
 public sealed partial class CalendarFiltersWindow
 {
     /// <summary>
-    /// All content comes from the XAML; this window is shown modal.
+    /// Shown modal.
     /// </summary>
     public CalendarFiltersWindow()
     {
         InitializeComponent();
+    }
+
+    /// <summary>
+    /// The assignee choice shows the model's type; the toggles and buttons are bound in XAML.
+    /// </summary>
+    protected override void OnViewModelChanged(CompositeDisposable disposables)
+    {
+        base.OnViewModelChanged(disposables);
+
+        this.OneWayBind(ViewModel, vm => vm.Model.Type, v => v.AllRadioButton.IsChecked, type => type == CalendarFiltersModel.AssigneeType.All)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.Model.Type, v => v.MyRadioButton.IsChecked, type => type == CalendarFiltersModel.AssigneeType.My)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.Model.Type, v => v.SelectedRadioButton.IsChecked, type => type == CalendarFiltersModel.AssigneeType.Selected)
+            .DisposeWith(disposables);
     }
 }
