@@ -163,6 +163,17 @@ public partial class ActivityUpdateFormView : UserControlView<ActivityUpdateForm
             return ViewModel.DeleteCommand;
         })
         .DisposeWith(disposables);
+        FormActionsLayout.SaveCommand = ViewModel.SaveCommand;
+        FormActionsLayout.CloseCommand = ViewModel.TryCloseCommand;
+
+        // The category entry opens the category picker; the pickers write the dates and the time
+        // spent to the model, and the handlers below then set the other two to match.
+        CategoryContainer.ClickCommand = ViewModel.ShowActivityCategoryListCommand;
+        this.OneWayBind(ViewModel, vm => vm.Model.ActivityCategoryString, v => v.CategoryContainer.EntryValue).DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.Model.ActivityContractString, v => v.ContractEntry.EntryValue).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.StartDate, v => v.StartDateEntryLayout.EntryValue).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.Duration, v => v.TimeSpentEntryLayout.EntryValue).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.EndDate, v => v.EndDateEntryLayout.EntryValue).DisposeWith(disposables);
 
         // Taken before the picker handlers are attached, so the first SelectionChanged with the
         // loaded date matches and is ignored.

@@ -55,6 +55,9 @@ public partial class AssetEditFormView : UserControlView<AssetEditFormViewModel>
         this.OneWayBind(ViewModel, vm => vm.Model.ConditionCodeName, v => v.ConditionCodeContainer.EntryValue).DisposeWith(disposables);
         this.OneWayBind(ViewModel, vm => vm.Model.AssignedToName, v => v.AssignedToContainer.EntryValue).DisposeWith(disposables);
         this.OneWayBind(ViewModel, vm => vm.CanChangeStatusAndLocation, v => v.LocationContainer.IsEnabled).DisposeWith(disposables);
+        // A trackable asset needs a tag or a serial number to be saved.
+        this.Bind(ViewModel, vm => vm.Model.Tag, v => v.TagContainer.EntryValue).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.SerialNumber, v => v.SerialNumberContainer.EntryValue).DisposeWith(disposables);
         FormActionsLayout.SaveCommand = ViewModel.SaveCommand;
         FormActionsLayout.CloseCommand = ViewModel.TryCloseCommand;
 

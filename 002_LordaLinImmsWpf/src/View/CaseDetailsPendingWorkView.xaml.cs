@@ -36,6 +36,12 @@ public sealed partial class CaseDetailsPendingWorkView : UserControlView<CaseDet
 			.ObserveOn(RxApp.MainThreadScheduler)
 			.Subscribe(UpdateUi)
 			.DisposeWith(disposables);
+
+		// The optional tasks open with no button location, as when they are opened from code.
+		this.BindCommand(viewModel, vm => vm.ShowWorkflowCommand, v => v.WorkflowButton)
+			.DisposeWith(disposables);
+		this.BindCommand(viewModel, vm => vm.ShowOptionalTasksCommand, v => v.OptionalTasksButton, Observable.Return(Microsoft.Maui.Graphics.Point.Zero))
+			.DisposeWith(disposables);
 	}
 
 	private void UpdateUi(Models.EntityPendingWorkModel model)
@@ -45,6 +51,10 @@ public sealed partial class CaseDetailsPendingWorkView : UserControlView<CaseDet
 			return;
 		}
 
+		WorkflowButton.Content = model.WorkflowText;
+		WorkflowButton.Visibility = model.IsWorkflowVisible ? Visibility.Visible : Visibility.Collapsed;
+		OptionalTasksButton.Visibility = model.AreOptionalTasksVisible ? Visibility.Visible : Visibility.Collapsed;
+
 		// Clearing first keeps repeated model updates from stacking duplicate items.
 		PendingWorkContainer.Children.Clear();
 
@@ -53,11 +63,12 @@ public sealed partial class CaseDetailsPendingWorkView : UserControlView<CaseDet
 			var item = new WorkflowListItemLayout(task, model.CanCreateUpdate);
 
 			// Items only get a click handler when updates may be created; otherwise they are shown
-			// but do nothing when clicked.
+			// but do nothing when clicked. The point is the default one, of the core's (Maui) Point
+			// type that the command takes.
 			if (model.CanCreateUpdate)
 			{
 				item.Click += (_, _) =>
-					ViewModel?.ShowTaskCommand.InvokeCommand((task.Id, new System.Drawing.Point()));
+					ViewModel?.ShowTaskCommand.InvokeCommand((task.Id, Microsoft.Maui.Graphics.Point.Zero));
 			}
 
 			PendingWorkContainer.Children.Add(item);

@@ -98,6 +98,16 @@ public sealed partial class DeviceAssetTransitionFormView : UserControlView<Devi
 			this.OneWayBind(viewModel, vm => vm.Model.InstallModel.AssetName, v => v.InstallAssetContainer.EntryValue).DisposeWith(disposables);
 			this.OneWayBind(viewModel, vm => vm.Model.InstallModel.TransitionName, v => v.InstallTransitionContainer.EntryValue).DisposeWith(disposables);
 			this.BindCommand(viewModel, vm => vm.SaveCommand, v => v.SaveButton).DisposeWith(disposables);
+
+			// The switch starts as the model's uninstall choice and is offered only while the
+			// uninstall is optional; the release date only where the target state allows one.
+			this.OneWayBind(viewModel, vm => vm.Model.IsUninstallSelected, v => v.UnInstallationSwitchButton.IsChecked, selected => (bool?)selected).DisposeWith(disposables);
+			this.OneWayBind(viewModel, vm => vm.Model.IsUninstallOptional, v => v.UnInstallationSwitchButton.Visibility, optional => optional ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
+			this.OneWayBind(viewModel, vm => vm.Model.IsExpectedReleaseDateVisible, v => v.ExpectedReleaseDateContainer.Visibility, shown => shown ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
+			this.Bind(viewModel, vm => vm.Model.UnInstallModel.UnInstallTime, v => v.UnInstallTimeContainer.EntryValue).DisposeWith(disposables);
+			this.Bind(viewModel, vm => vm.Model.InstallModel.InstallTime, v => v.InstallTimeContainer.EntryValue).DisposeWith(disposables);
+			this.Bind(viewModel, vm => vm.Model.ExpectedReleaseDate, v => v.ExpectedReleaseDateContainer.EntryValue).DisposeWith(disposables);
+			this.Bind(viewModel, vm => vm.Model.Comments, v => v.CommentsContainer.EntryValue).DisposeWith(disposables);
 		}
 		// This is called after all subscriptions are in place. Their first values arrive through
 		// the main-thread scheduler.

@@ -55,6 +55,9 @@ public partial class DeviceCommentCreateWindow : BaseFormWindow<DeviceCommentCre
         }
 
         DescriptionContainer.EntryValueLayout.SetMaxLength(BaseUpdateModel.DescriptionMaxLength);
+        this.Bind(ViewModel, vm => vm.Model.Comment, v => v.DescriptionContainer.EntryValue).DisposeWith(disposables);
+        FormActionsLayout.SaveCommand = ViewModel.CreateCommentCommand;
+        FormActionsLayout.CloseCommand = ViewModel.CloseIfNotDirtyCommand;
     }
 
     private void UpdateUi(CompositeDisposable disposables)

@@ -66,6 +66,13 @@ public sealed partial class DeviceCustomFieldsWindow : BaseFormWindow<DeviceCust
             .Subscribe(canSave => { FormActionsLayout.SaveButton.IsEnabled = canSave; })
             .DisposeWith(disposables);
 
+        if (ViewModel is { } viewModel)
+        {
+            this.Bind(viewModel, vm => vm.Model.EffectiveTime, v => v.EffectiveTimeContainer.EntryValue).DisposeWith(disposables);
+            FormActionsLayout.SaveCommand = viewModel.SaveCommand;
+            FormActionsLayout.CloseCommand = viewModel.CloseIfNotDirtyCommand;
+        }
+
         // Change monitoring starts only after all subscriptions exist, so early changes are not
         // missed by the form.
         ViewModel?.Model.StartChangeMonitoring();

@@ -72,6 +72,7 @@ public sealed partial class DeviceTaskActionsWindow : BaseFormWindow<DeviceTaskA
             this.BindCommand(viewModel4, vm => vm.ShowCaseCommand, v => v.ShowCaseButton).DisposeWith(disposables);
             this.BindCommand(viewModel4, vm => vm.ShowFormCommand, v => v.ShowFormButton).DisposeWith(disposables);
             this.BindCommand(viewModel4, vm => vm.ShowAccModelCommand, v => v.AccModelButton).DisposeWith(disposables);
+            this.OneWayBind(viewModel4, vm => vm.Model.Warning, v => v.Warning.Text).DisposeWith(disposables);
         }
     }
 

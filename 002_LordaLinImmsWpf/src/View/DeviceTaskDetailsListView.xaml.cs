@@ -47,6 +47,7 @@ public sealed partial class DeviceTaskDetailsListView : UserControlView<DeviceTa
             this.BindCommand(viewModel, vm => vm.ViewFormCommand, v => v.ViewFormButton).DisposeWith(disposables);
             this.BindCommand(viewModel, vm => vm.ResetCommand, v => v.ResetButton).DisposeWith(disposables);
             this.BindCommand(viewModel, vm => vm.CreateRelatedCaseCommand, v => v.CreateRelatedCaseButton).DisposeWith(disposables);
+            this.BindCommand(viewModel, vm => vm.ShowAccModelCommand, v => v.ShowAccModelButton).DisposeWith(disposables);
         }
 
         // The list is bound to the local collection, which is filled on the main thread, not to

@@ -58,6 +58,17 @@ public partial class PmTaskDetailsListView : UserControlView<PmTaskDetailsListVi
                 .DisposeWith(disposables);
             this.BindCommand(ViewModel, vm => vm.CreateRelatedCaseCommand, v => v.CreateRelatedCaseButton)
                 .DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.ShowAssetDetailsCommand, v => v.ShowAssetDetailsButton)
+                .DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.ShowLocationDetailsCommand, v => v.ShowLocationDetailsButton)
+                .DisposeWith(disposables);
+            // The other search results are offered only when the task was opened from a search
+            // that found more than one.
+            this.BindCommand(ViewModel, vm => vm.ShowMoreSearchResultsCommand, v => v.ShowMoreSearchResultsButton)
+                .DisposeWith(disposables);
+            this.OneWayBind(ViewModel, vm => vm.HasShowMoreSearchResults, v => v.ShowMoreSearchResultsButton.Visibility,
+                    hasMore => hasMore ? Visibility.Visible : Visibility.Collapsed)
+                .DisposeWith(disposables);
         }
         
         // Without a model nothing below is wired; only the buttons bound above stay active.

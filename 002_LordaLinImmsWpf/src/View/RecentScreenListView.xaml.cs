@@ -5,6 +5,7 @@ using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Wpf.Utilities;
+using ReactiveUI;
 
 namespace LordaLin.Imms.Wpf.View;
 
@@ -24,7 +25,14 @@ public partial class RecentScreenListView : UserControlView<RecentScreenListView
         // the disposables.
         ViewModel?.RecentScreens.BindOnMainThread(recentScreenModels, disposables);
         RecentScreenListBox.ItemsSource = recentScreenModels;
+
+        if (ViewModel is { } viewModel)
+        {
+            this.BindCommand(viewModel, vm => vm.ClearAllCommand, v => v.ClearAllButton).DisposeWith(disposables);
+        }
     }
+
+    private void RecentScreenListBox_SelectionChanged(object sender, SelectionChangedEventArgs e) => OnItemSelect(e);
 
     /// <summary>
     /// Only the first newly added BaseScreenParameter is forwarded; deselection alone or other item
