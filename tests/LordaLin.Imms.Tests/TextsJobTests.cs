@@ -1,15 +1,20 @@
+using System.Collections.Concurrent;
 using System.Reactive.Threading.Tasks;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
+using ReactiveUI;
 using Task = System.Threading.Tasks.Task;
 
 namespace LordaLin.Imms.Tests;
 
 /// <summary>
-/// Texts of AppResources that the user reads, as the program composes them: a form's validation message and
-/// the navigation pane's last-sync line.
+/// Texts of AppResources that the user reads, as the program composes them: a form's validation message,
+/// the navigation pane's last-sync line, the download's contract step; and, over the whole resource file, the
+/// placeholders of each text its callers use and the texts named as a message, title or format.
 /// </summary>
 [Collection("Program")]
 public class TextsJobTests
@@ -68,5 +73,137 @@ public class TextsJobTests
 
             await executor.Run((dc, ct) => settings.SaveLastSync(dc, lastSync ?? DateTime.Now, ct));
         }
+    }
+
+    [Fact]
+    public async Task SynchronizeNow_TheContractStepNamesTheContract()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        await navigation.ShowSynchronizationMenuCommand.Execute().ToTask();
+        var menu = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<SynchronizationMenuViewModel>().FirstOrDefault());
+        var shown = StartedProgram.Presenter.Shown.Count();
+        var steps = new ConcurrentQueue<string>();
+
+        var synchronizing = menu.SynchronizeDataCommand.Execute().ToTask();
+        var progress = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown).OfType<ProgressViewModel>().FirstOrDefault());
+        using (progress.WhenAnyValue(p => p.ProgressUpdate).Subscribe(update => steps.Enqueue(update?.StepLabel ?? string.Empty)))
+        {
+            await synchronizing;
+        }
+
+        Assert.Contains("Loading Contract Plant North...", steps);
+        Assert.DoesNotContain(steps, step => step.Contains('{'));
+    }
+
+    /// <summary>
+    /// A text that a caller formats holds the placeholders {0}…{n-1} of the n values the caller fills; a text with
+    /// placeholders is formatted by some caller, and no caller shows it as it stands (concatenated or interpolated).
+    /// </summary>
+    [Fact]
+    public void UsedTexts_HoldThePlaceholdersTheirCallersFill()
+    {
+        var faults = Uses.Value
+            .Where(use => use.FormatValues is { } values && values != PlaceholderCount(use.Key)
+                          || use.Concatenated && PlaceholderCount(use.Key) > 0)
+            .Select(use => $"{use.Key} ({use.Place}): {PlaceholderCount(use.Key)} placeholder(s), {use.FormatValues} value(s)")
+            .Concat(Uses.Value.GroupBy(use => use.Key).Where(uses => PlaceholderCount(uses.Key) > 0 && !uses.Any(use => use.Formatted))
+                .Select(uses => $"{uses.Key}: never formatted")).ToList();
+
+        Assert.True(faults.Count == 0, string.Join("\n", faults));
+    }
+
+    /// <summary>A used text whose key names it as a message, title, format, prompt, … reads otherwise than the key's own words.</summary>
+    [Fact]
+    public void UsedTexts_NamedAsAMessageOrTitle_DoNotReadAsTheirKeysName()
+    {
+        string[] roles = ["message", "title", "format", "text", "prompt", "info", "description", "button", "label", "error", "header", "hint"];
+        static string Words(IEnumerable<Match> words) => string.Join(' ', words.Select(word => word.Value.ToLowerInvariant()));
+        var keyNames = Uses.Value.Select(use => use.Key).Distinct()
+            .Select(key => (Key: key, Words: Regex.Matches(key, "[A-Z]+(?=[A-Z][a-z]|[0-9]|$)|[A-Z]?[a-z]+|[0-9]+|[A-Z]+").ToList()))
+            .Where(name => name.Words.Count > 1 && roles.Contains(name.Words[^1].Value.ToLowerInvariant())
+                           && Words(Regex.Matches(Regex.Replace(Texts.Value[name.Key], @"\{[^}]*\}", " "), @"\w+")) == Words(name.Words))
+            .Select(name => name.Key).ToList();
+
+        Assert.True(keyNames.Count == 0, string.Join(", ", keyNames));
+    }
+
+    /// <summary>A use of a text in the program's code: where it stands, and how its caller shows it.</summary>
+    private sealed record Use(string Key, string Place, bool Formatted, int? FormatValues, bool Concatenated);
+
+    private static readonly string Root = FindRoot(AppContext.BaseDirectory);
+
+    private static string FindRoot(string folder) =>
+        Directory.Exists(Path.Combine(folder, "001_LordaLinImms")) ? folder : FindRoot(Path.GetDirectoryName(folder.TrimEnd('/', '\\'))!);
+
+    private static readonly Lazy<Dictionary<string, string>> Texts = new(() => XDocument.Load(Path.Combine(Root, "001_LordaLinImms", "src", "AppResources.resx"))
+        .Root!.Elements("data").ToDictionary(data => (string)data.Attribute("name")!, data => (string)data.Element("value")!));
+
+    private static int PlaceholderCount(string key) =>
+        Regex.Matches(Texts.Value[key], @"\{([0-9]+)[^{}]*\}").Select(match => int.Parse(match.Groups[1].Value) + 1).DefaultIfEmpty().Max();
+
+    /// <summary>Each AppResources.Key in the C# and XAML of the core and the WPF program, the generated accessors aside.</summary>
+    private static readonly Lazy<List<Use>> Uses = new(() =>
+        (from folder in new[] { Path.Combine(Root, "001_LordaLinImms", "src"), Path.Combine(Root, "002_LordaLinImmsWpf", "src") }
+         from file in Directory.EnumerateFiles(folder, "*.*", SearchOption.AllDirectories)
+         where file.EndsWith(".cs") && !Path.GetFileName(file).StartsWith("AppResources.") || file.EndsWith(".xaml")
+         let source = File.ReadAllText(file)
+         from Match use in Regex.Matches(source, @"\b(?:AppResources|StringResources)\s*\.\s*(\w+)")
+         where Texts.Value.ContainsKey(use.Groups[1].Value)
+         select ReadUse(source, use, $"{Path.GetFileName(file)}:{source.Take(use.Index).Count(c => c == '\n') + 1}")).ToList());
+
+    /// <summary>
+    /// Finds the call or interpolation hole that holds the use: a string.Format whose format it is (with the number of
+    /// values filled), a method whose parameter there is named format, or a hole or + that shows it as it stands.
+    /// </summary>
+    private static Use ReadUse(string source, Match use, string place)
+    {
+        int depth = 0, argument = 0, open = use.Index - 1;
+        for (; open >= 0 && !(source[open] is '(' or '[' or '{' && depth-- == 0) && !(source[open] == ';' && depth == 0); open--)
+        {
+            if (source[open] == '"')
+            {
+                do open = source.LastIndexOf('"', open - 1); while (open > 0 && source[open - 1] == '\\');
+            }
+            else if (source[open] is ')' or ']' or '}') depth++;
+            else if (source[open] == ',' && depth == 0) argument++;
+        }
+
+        var after = Next(source, use.Index + use.Length, 1);
+        var concatenated = source[after] == '+' || source[Next(source, use.Index - 1, -1)] == '+' || open >= 0 && source[open] == '{' && source[after] == '}';
+        int end = open > 0 ? Next(source, open - 1, -1) + 1 : 0, start = end;
+        while (start > 0 && (char.IsLetterOrDigit(source[start - 1]) || source[start - 1] == '_')) start--;
+        var callee = source[start..end];
+        if (open < 0 || source[open] != '(' || callee.Length == 0)
+        {
+            return new Use(use.Groups[1].Value, place, false, null, concatenated);
+        }
+
+        if (callee == "Format" && (argument == 0 || argument == 1 && source[open..use.Index].Contains("Culture")))
+        {
+            int values = 0, level = 0;
+            for (var at = use.Index + use.Length; at < source.Length && !(source[at] is ')' or ']' or '}' && level-- == 0); at++)
+            {
+                if (source[at] == '"')
+                {
+                    do at = source.IndexOf('"', at + 1); while (source[at - 1] == '\\');
+                }
+                else if (source[at] is '(' or '[' or '{') level++;
+                else if (source[at] == ',' && level == 0) values++;
+            }
+
+            return new Use(use.Groups[1].Value, place, true, values, concatenated);
+        }
+
+        var formatParameter = Regex.Matches(source, $@"\b{callee}\s*\(([^()]*)\)").Any(declaration =>
+            declaration.Groups[1].Value.Split(',') is var parameters && argument < parameters.Length
+            && Regex.IsMatch(parameters[argument], @"^\s*string\??\s+format\s*$"));
+        return new Use(use.Groups[1].Value, place, formatParameter, null, concatenated);
+    }
+
+    /// <summary>The index of the first character from <paramref name="at"/> on, in <paramref name="step"/>'s direction, that is no white space.</summary>
+    private static int Next(string source, int at, int step)
+    {
+        while (at > 0 && at < source.Length - 1 && char.IsWhiteSpace(source[at])) at += step;
+        return Math.Clamp(at, 0, source.Length - 1);
     }
 }
