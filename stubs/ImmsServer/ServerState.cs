@@ -239,6 +239,12 @@ public sealed class ServerState
             if (EntityGraph.Get(action, "FormData") is EntityWithId_DTO formData
                 && stored.Dto.GetType().GetProperty("FormData") is PropertyInfo formProperty && formProperty.PropertyType.IsInstanceOfType(formData))
                 formProperty.SetValue(stored.Dto, formData);
+            // A task created from a task set template for a subject case goes in a new task set of that template, on that case.
+            if (id is null && action is DeviceTaskCreate { TaskSetTemplate: not null } create && stored.Dto is ImmsTask_DTO task)
+            {
+                task.TaskSet ??= new TaskSet_DTO { TaskSetTemplate = create.TaskSetTemplate };
+                task.Sr ??= create.Subject;
+            }
             // The client sends a transition by id: its target is the one in the stored state machine.
             if (EntityGraph.Get(action, "EntityTransition") is MachineTransition_DTO sentTransition
                 && (sentTransition.Target ?? StoredTransition(sentTransition.Id)?.Target) is EntityState_DTO target)

@@ -144,9 +144,30 @@ public class CaseJobTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task CS8_CS9_ACaseClosedThroughItsWorkflowAndTheCloseUndone_ChangeStateLocallyAndOnTheServer()
+    public async Task CS1_TheCaseListsIssueFilter_OffersTheStoredIssueAndFiltersByIt()
     {
-        var details = await OpenCaseAsync("Worn bearing on P-1");
+        var navigation = await StartedProgram.LoggedInAsync();
+        await navigation.DisplayCasesCommand.Execute().ToTask();
+        var list = await StartedProgram.UntilAsync(() => Store.OfType<CaseListViewModel>().FirstOrDefault(l => l.Cases.Items.Any(c => c.Name == "Worn bearing on P-1")));
+        var before = Store.ToList();
+
+        // The filter gives no category: every stored issue is offered, also one linked to a category only.
+        var picking = list.ShowSymptomPickerCommand.Execute().ToTask();
+        var symptoms = await NewShownAsync<SymptomPickerListViewModel>(before, p => p.Items.Items.Any());
+        Assert.NotNull(symptoms);
+        await symptoms.SelectItemCommand.Execute(symptoms.Items.Items.First(i => i.Name == "Noise")).ToTask();
+        await symptoms.ConfirmSelectionCommand.Execute().ToTask();
+        await picking;
+        Assert.NotNull(await StartedProgram.UntilAsync(() => list.SymptomButtonTitle.Contains("Noise") && list.Cases.Items.All(c => c.Name != "Worn bearing on P-1") ? list : null));
+
+        await list.ResetFiltersToDefaultCommand.Execute().ToTask();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => list.Cases.Items.Any(c => c.Name == "Worn bearing on P-1") ? list : null));
+    }
+
+    [Fact]
+    public async Task CS8_CS9_ACaseWithADeviceClosedThroughItsWorkflowWithTheDevicesIssuePickedAndTheCloseUndone_ChangeStateLocallyAndOnTheServer()
+    {
+        var details = await OpenCaseAsync("Needle sticks on G-33");
         var before = Store.ToList();
         await details.CaseDetailsContainerViewModel.CaseDetailsPendingWorkViewModel.ShowWorkflowCommand.Execute().ToTask();
         var workflow = await NewShownAsync<CaseWorkflowViewModel>(before);
@@ -155,10 +176,20 @@ public class CaseJobTests : IAsyncLifetime
         before = Store.ToList();
         await workflow.CreateTransitionCommand.Execute(close.Transition).ToTask();
         var form = await NewShownAsync<CaseUpdateFormViewModel>(before);
-        Assert.True(await form.SaveFormCommand.Execute().ToTask());
 
-        Assert.Equal("Closed", await Local(async (dc, ct) => (await dc.Set<SR>().Include(it => it.State).FirstAsync(it => it.SyncId == 22300, ct)).State.Name));
-        Assert.NotNull(await ServerCaseAsync("Worn bearing on P-1", c => c.State?.Id == 41));
+        // The case's category is no problem category: the device's issue picker offers every stored issue.
+        var picking = form.ShowSymptomsForDeviceCommand.Execute(Assert.Single(form.Model.VisibleDevices).Id).ToTask();
+        var symptoms = await NewShownAsync<SymptomPickerListViewModel>(before, p => p.Items.Items.Any());
+        Assert.NotNull(symptoms);
+        await symptoms.SelectItemCommand.Execute(symptoms.Items.Items.First(i => i.Name == "Noise")).ToTask();
+        await symptoms.ConfirmSelectionCommand.Execute().ToTask();
+        await picking;
+        Assert.True(await form.SaveFormCommand.Execute().ToTask(), string.Join(" | ", form.Model.ErrorMessages ?? []));
+
+        Assert.Equal("Closed", await Local(async (dc, ct) => (await dc.Set<SR>().Include(it => it.State).FirstAsync(it => it.SyncId == 33000, ct)).State.Name));
+        Assert.True(await Local((dc, ct) => dc.Set<SRSymptom>().AnyAsync(it => it.DeviceIssue.Sr.SyncId == 33000 && it.Symptom.Name == "Noise", ct)));
+        Assert.NotNull(await ServerCaseAsync("Needle sticks on G-33", c => c.State?.Id == 41
+            && c.Devices?.Any(d => d.Symptoms?.Any(s => s.Symptom?.Id == 22041) == true) == true));
 
         // CS9: the close undone from its state update in the workflow.
         before = Store.ToList();
@@ -170,8 +201,8 @@ public class CaseJobTests : IAsyncLifetime
         var stateUpdate = await NewShownAsync<CaseStateUpdateDetailsListViewModel>(before);
         await stateUpdate.UndoTransitionCommand.Execute().ToTask();
 
-        Assert.Equal("Open", await Local(async (dc, ct) => (await dc.Set<SR>().Include(it => it.State).FirstAsync(it => it.SyncId == 22300, ct)).State.Name));
-        Assert.NotNull(await ServerCaseAsync("Worn bearing on P-1", c => c.State?.Id == 40));
+        Assert.Equal("Open", await Local(async (dc, ct) => (await dc.Set<SR>().Include(it => it.State).FirstAsync(it => it.SyncId == 33000, ct)).State.Name));
+        Assert.NotNull(await ServerCaseAsync("Needle sticks on G-33", c => c.State?.Id == 40));
     }
 
     [Fact]
@@ -204,7 +235,7 @@ public class CaseJobTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task WT4_AWorkTicketUpdatedAndTransitionedFromItsDetails_ChangesLocallyAndOnTheServer()
+    public async Task WT4_AWorkTicketScheduledByAnUpdateAndTransitionedFromItsDetails_ChangesLocallyAndOnTheServer()
     {
         var tickets = (await OpenCaseAsync("Cracked impeller on P-1")).CaseWorkTicketListViewModel;
         var item = await StartedProgram.UntilAsync(() => tickets.WorkTickets.Items.FirstOrDefault(t => t.NumberString == "WT-22610"));
@@ -217,7 +248,10 @@ public class CaseJobTests : IAsyncLifetime
         var before = Store.ToList();
         await pending.ShowCreateUpdateFormCommand.Execute(null).ToTask();
         var form = await NewShownAsync<WorkTicketUpdateFormViewModel>(before);
-        form.Model.Description = "Flange bolts torqued";
+        // Its view starts the form's change monitoring once activated: a scheduled date picked is a change, so the
+        // update asks for no comment.
+        form.Model.StartChangeMonitoring();
+        form.Model.ScheduledDate = DateTime.Today.AddDays(1).AddHours(8);
         Assert.True(await form.SaveFormCommand.Execute().ToTask(), string.Join(" | ", form.Model.ErrorMessages ?? []));
 
         before = Store.ToList();
@@ -230,11 +264,10 @@ public class CaseJobTests : IAsyncLifetime
         Assert.True(await form.SaveFormCommand.Execute().ToTask(), string.Join(" | ", form.Model.ErrorMessages ?? []));
 
         Assert.Equal("Sealed", await Local(async (dc, ct) => (await dc.Set<WT>().Include(it => it.State).FirstAsync(it => it.SyncId == 22610, ct)).State.Name));
-        Assert.True(await Local((dc, ct) => dc.Set<WTUpdate>().AnyAsync(it => it.Wt.SyncId == 22610 && it.Description == "Flange bolts torqued", ct)));
+        Assert.True(await Local((dc, ct) => dc.Set<WT>().AnyAsync(it => it.SyncId == 22610 && it.Scheduled != null, ct)));
         var state = await StartedProgram.ServerStateAsync();
-        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("WT", null, null).Data.OfType<Client.WT_DTO>().FirstOrDefault(t => t.Id == 22610 && t.State?.Id == 22600)));
-        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Updates("WT", null, null, [22610L]).OfType<Client.WTUpdate_DTO>()
-            .FirstOrDefault(u => u.Description == "Flange bolts torqued")));
+        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("WT", null, null).Data.OfType<Client.WT_DTO>()
+            .FirstOrDefault(t => t.Id == 22610 && t.State?.Id == 22600 && t.Scheduled != null)));
         await App.Services.GetRequiredService<IViewModelNavigator>().Close(details);
     }
 

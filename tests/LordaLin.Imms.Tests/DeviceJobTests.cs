@@ -247,11 +247,45 @@ public class DeviceJobTests
         await optional.CreateTaskCommand.Execute().ToTask();
         await showing;
 
-        Assert.NotNull(await StartedProgram.UntilAsync(() => App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) =>
-            dc.Set<DeviceTask>().AsNoTracking().FirstOrDefaultAsync(t => t.Device.SyncId == 23132 && t.TaskTemplate.SyncId == 23200, ct)).Result));
         var state = await StartedProgram.ServerStateAsync();
-        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("DeviceTask", null, null, null).Data.OfType<DeviceTask_DTO>()
-            .FirstOrDefault(t => t.Device?.Id == 23132 && t.TaskTemplate?.Id == 23200)));
+        var sent = await StartedProgram.UntilAsync(() => state.Query("DeviceTask", null, null, null).Data.OfType<DeviceTask_DTO>()
+            .FirstOrDefault(t => t.Device?.Id == 23132 && t.TaskTemplate?.Id == 23200));
+        Assert.NotNull(sent);
+        // The local task takes the server's id once the upload is answered.
+        Assert.NotNull(await StartedProgram.UntilAsync(() => App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) =>
+            dc.Set<DeviceTask>().AsNoTracking().FirstOrDefaultAsync(t => t.Device.SyncId == 23132 && t.TaskTemplate.SyncId == 23200 && t.SyncId == sent.Id, ct)).Result));
         await CloseAsync(container);
+    }
+
+    [Fact]
+    public async Task TK2_ACompletedTaskWithoutAForm_IsResetFromItsDetailsLocallyAndOnTheServer()
+    {
+        var container = await DeviceDetailsAsync(23131);
+        await container.DeviceDetailsPendingWorkViewModel.ShowWorkflowCommand.Execute().ToTask();
+        var tabs = await ShownAsync<DeviceWorkflowTabContainerViewModel>();
+        var workflow = tabs.DeviceWorkflowViewModel;
+        // A task of no template on the device is listed among its other tasks.
+        var task = await StartedProgram.UntilAsync(() => workflow.WorkflowModels.Items.SelectMany(m => m.Tasks).FirstOrDefault(t => t.Name == "Flush the strainer"));
+        await workflow.TaskClickedCommand.Execute((task, default)).ToTask();
+        var details = await ShownAsync<DeviceTaskDetailsListViewModel>(d => d.Model?.IsResetButtonVisible == true);
+        Assert.NotNull(details);
+
+        var shown = StartedProgram.Presenter.Shown.Count();
+        var resetting = details.ResetCommand.Execute().ToTask();
+        var confirmation = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown).OfType<MessageViewModel>().FirstOrDefault());
+        Assert.Equal(AppResources.ResetDeviceTaskToInProgress, confirmation.MessageText);
+        await confirmation.ConfirmCommand.Execute().ToTask();
+        await resetting;
+
+        // A completed task is reset to paused (back in progress).
+        Assert.NotNull(await StartedProgram.UntilAsync(() => App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) =>
+            dc.Set<DeviceTask>().AsNoTracking().FirstOrDefaultAsync(t => t.SyncId == 33030 && t.Status == Client.TaskStatus.Paused, ct)).Result));
+        var state = await StartedProgram.ServerStateAsync();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("DeviceTask", null, null, new HashSet<long> { 33030 }).Data.OfType<DeviceTask_DTO>()
+            .FirstOrDefault(t => t.Status == Client.TaskStatus.Paused)));
+        foreach (var screen in new IViewModel[] { details, tabs, container })
+        {
+            await CloseAsync(screen);
+        }
     }
 }

@@ -20,11 +20,11 @@ public abstract class DeviceTaskUpdateServerAction<TServerAction, TSnapshot>(
     where TSnapshot : DeviceTaskUpdateSnapshot<TServerAction>
 {
     /// <summary>
-    /// Exactly one Edit or Delete update for a DeviceTask must be in the snapshot; Single throws if
-    /// there are none or several.
+    /// Exactly one Add (a create's), Edit or Delete update for a DeviceTask must be in the
+    /// snapshot; Single throws if there are none or several.
     /// </summary>
     protected long GetDeviceTaskId() => Snapshot.Updates.Where(it => it.UpdateType
-        is EntityUpdateType.Update or EntityUpdateType.Remove
+        is EntityUpdateType.Add or EntityUpdateType.Update or EntityUpdateType.Remove
         && it.EntityType == typeof(DeviceTask))
         .Select(it => it.EntityId)
         .Single();

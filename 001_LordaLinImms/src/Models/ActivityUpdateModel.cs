@@ -303,9 +303,9 @@ public sealed partial class ActivityUpdateModel : BaseActivityActionModel
 
         base.StartChangeMonitoring();
 
-        // Assignee tracking is opened inside a transaction, so registering it is recorded as one
-        // step.
-        ChangeMonitor.BeginTransaction();
+        // Assignee tracking is added in a transaction that keeps the trackers the base has just
+        // registered (no reset), so registering it is recorded as one more step.
+        ChangeMonitor.BeginTransaction(false);
         ChangeMonitor
             .TrackCollection(Assignees, EqualityComparers.IdComparer, true)
             .DisposeWith(Disposables);

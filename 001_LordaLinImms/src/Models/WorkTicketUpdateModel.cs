@@ -75,8 +75,9 @@ public sealed partial class WorkTicketUpdateModel : BaseUpdateModel {
             return;
         }
         base.StartChangeMonitoring();
-        // The two extra trackers are added inside one transaction so they register together.
-        ChangeMonitor.BeginTransaction();
+        // The two extra trackers are added inside one transaction so they register together,
+        // without a reset, which would drop the trackers the base has just registered.
+        ChangeMonitor.BeginTransaction(false);
         ChangeMonitor.TrackProperty<WorkTicketUpdateModel, DataEntity>(this, m => m.Location, EqualityComparers.IdComparer).DisposeWith(Disposables);
         // Minutes-level comparison: changing only seconds does not count as a modification.
         ChangeMonitor.TrackProperty<WorkTicketUpdateModel, DateTime?>(this, m => m.EstimatedTime, EqualityComparers.DateTimeExceptSecondsNullable).DisposeWith(Disposables);

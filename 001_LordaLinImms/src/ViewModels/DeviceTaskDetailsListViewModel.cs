@@ -223,8 +223,8 @@ namespace LordaLin.Imms.ViewModels
             await EventBus.PostAnalyticsEvent(GetType(), "DeviceTaskDetailsListViewReset", nameof(DoResetAsync), AnalyticsEventProperties.WithId(model.SyncId));
 
             // Non-PDF forms can't be reset without a local form revision, so the screen shows an
-            // error and closes.
-            if (model.FormType != WorkFormType.Pdf)
+            // error and closes. A task without a form is reset as its actions reset it.
+            if (model.HasForm && model.FormType != WorkFormType.Pdf)
             {
                 if (!model.HasFormRevision)
                 {

@@ -379,11 +379,13 @@ namespace LordaLin.Imms.ViewModels
                 return new List<Symptom>();
             }
 
-            // Copied into a HashSet before it is captured in the query.
+            // Copied into a HashSet before it is captured in the query. Only a given category
+            // (a problem case's) restricts the symptoms to its own; without one every symptom counts.
             var map = new HashSet<long>(srCategorySymptomIds);
+            var anyCategory = categoryId == 0;
 
             var symptoms = await queryable
-                .Where(it => map.Contains(it.Id))
+                .Where(it => anyCategory || map.Contains(it.Id))
                 .AsNoTracking()
                 .ToListAsync(ct);
 
