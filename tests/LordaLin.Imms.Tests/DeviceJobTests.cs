@@ -76,7 +76,7 @@ public class DeviceJobTests
     }
 
     /// <summary>The device's details, opened from its link as the user opens them.</summary>
-    private static async Task<DeviceDetailsContainerViewModel> DeviceDetailsAsync(long syncId)
+    internal static async Task<DeviceDetailsContainerViewModel> DeviceDetailsAsync(long syncId)
     {
         await StartedProgram.LoggedInAsync();
         // Drawings earlier tests opened stay alive here (WPF's presenter releases a centre screen another replaces), and
@@ -94,7 +94,7 @@ public class DeviceJobTests
     }
 
     /// <summary>Closes the details as the user closes their window, so later tests find only the details they open.</summary>
-    private static Task CloseAsync(IViewModel viewModel) => App.Services.GetRequiredService<IViewModelNavigator>().Close(viewModel);
+    internal static Task CloseAsync(IViewModel viewModel) => App.Services.GetRequiredService<IViewModelNavigator>().Close(viewModel);
 
     [Fact]
     public async Task DV9_InstallingASpareAssetInADevice_QueuesAndSendsSetAsset()

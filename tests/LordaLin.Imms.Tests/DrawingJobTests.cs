@@ -129,6 +129,8 @@ public class DrawingJobTests
         var viewer = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<DrawingViewModel>()
             .FirstOrDefault(d => d.Drawing != null && d.SceneObjects.Count > 0));
         Assert.NotNull(viewer);
+        // No work activity picked: the drawing's activity button names the default one.
+        Assert.Equal("All Work", (await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.OfType<MainViewModel>().Last() is { WorkActivityState.Title.Length: > 0 } m ? m : null))?.WorkActivityState.Title);
         using var bitmap = new SKBitmap(400, 300);
         using (var canvas = new SKCanvas(bitmap))
         {

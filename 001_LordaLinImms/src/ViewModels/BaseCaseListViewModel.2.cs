@@ -435,7 +435,7 @@ where TParameter : BaseCaseListParameter, new()
             // system name comes from the device container when it is a valid system.
             ContractIds = DefaultContractIds;
             systemName = $"{(ScreenParameter.DeviceContainer is { IsValidSystem: true, SystemId: not null }
-                ? $" in {ScreenParameter.DeviceContainer.ShortName}"
+                ? ScreenParameter.DeviceContainer.ShortName
                 : AppResources.MenuDefaultDeviceContainer)}";
             
             await UpdateCaseStateFilterAsync(dc, ct);
