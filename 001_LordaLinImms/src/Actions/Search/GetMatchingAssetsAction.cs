@@ -65,7 +65,7 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
     // The substring budget is counted against direct matches only, not the attribute matches
     // merged above. Example: 30 direct matches give a budget of 70 even if 50 more came from
     // models and types, so the final set can exceed 100.
-    matchingAssets.UnionWith(await this.ResolveAssetsBySubstringAsync(
+    matchingAssets.UnionWith(await this.GetIdentitySubstringMatchesAsync(
           dc,
           matchingAssets.Select(model => model.Id).ToHashSet(),
           100 - directMatchCount,
@@ -75,6 +75,7 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
     return matchingAssets;
   }
 
+#if ASSET_SUBSTRING_SQL_COPY // other version: its tables assets and identity aren't in this schema (Asset, FTS_Asset); GetMatchingAssetsAction.9.cs searches the identity columns by substring
   /// <summary>
   /// Runs raw SQL through FromSqlInterpolated and then composes the exclusion, Take and projection
   /// on top of it. The raw query must keep returning whole rows from assets for that composition to
@@ -123,6 +124,7 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
       })
       .ToHashSet();
   }
+#endif
 
 #if ASSET_ITEM_MODEL_COPY // other version: these resolvers query ItemModel, ItemTypeModel and SearchExtensions.IEquals/AREquals/Defined, which this project doesn't have; the #else part queries this project's full-text tables as GetMatchingAssetsAction.4/.10/.11.cs do
   /// <summary>
