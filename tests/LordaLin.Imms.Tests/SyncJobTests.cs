@@ -109,6 +109,35 @@ public class SyncJobTests
         }
     }
 
+    /// <summary>SY10: the cancel at the first download's first overlay (loading contracts, while the session still initializes) ends on the login screen, the session closed.</summary>
+    [Fact]
+    public async Task CancellingTheFirstDownloadAtItsFirstOverlay_LeavesTheLoginScreen()
+    {
+        await StartedProgram.LoggedInAsync();
+        var appModel = App.Services.GetRequiredService<AppModel>();
+        try
+        {
+            await appModel.EndUserSessionAsync(appModel.UserSession);
+            var login = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<LoginViewModel>().FirstOrDefault());
+            login.ServerUri = ImmsServer.StandIn.HttpsAddress(await StartedProgram.Server).ToString();
+            login.SetSelectedAuthenticationProvider(await StartedProgram.UntilAsync(() => login.AuthenticationProviders.Items.FirstOrDefault(p => p.Name == "Internal")));
+            (login.Username, login.Password) = ("twocontracts", "two-pass");
+            var shown = StartedProgram.Presenter.Shown.Count();
+            var loggingIn = login.LoginUser.Execute().ToTask();
+            var progress = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown).OfType<ProgressViewModel>().FirstOrDefault(p => p.DisplayCancelButton));
+            await progress.CancelCommand.Execute().ToTask();
+            await loggingIn;
+
+            Assert.NotNull(await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown).OfType<LoginViewModel>().FirstOrDefault(StartedProgram.Presenter.ViewModelStore.Contains)));
+            Assert.Null(await StartedProgram.UntilAsync(() => appModel.UserSession == null ? null : appModel, 10));
+            Assert.Empty(StartedProgram.Presenter.Shown.Skip(shown).OfType<ContractPickerViewModel>());
+        }
+        finally
+        {
+            await BackToTechAsync();
+        }
+    }
+
     /// <summary>SY10: "synchronize now" offers the cancel; the cancel leaves the navigation screen and no error.</summary>
     [Fact]
     public async Task CancellingSynchronizeNow_LeavesTheNavigationScreen()

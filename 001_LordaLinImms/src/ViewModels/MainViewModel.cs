@@ -1078,6 +1078,13 @@ public sealed partial class MainViewModel : ViewModelWithBackStack<ViewModelBack
 		{
 			return;
 		}
+		// A first download cancelled before its session was made current (at its first overlay, the session's
+		// database still initializing) has ended without the logout reaching the session: it ends now.
+		if (!@event.Session.HasSynchronized && !IsApplicationPreloading)
+		{
+			DoUserLogout();
+			return;
+		}
 
 		var profile = hasUserSession.UserSession.UserProfile;
 		var navigationPoint = hasUserSession.GetNavigationPoint();
