@@ -155,10 +155,11 @@ internal static class StartedProgram
                 p.GetRequiredService<LordaLin.Imms.Utilities.RemoteDrawings.AutodeskAcc.IAutodeskAccDataManagementClientFactory>(),
                 p.GetRequiredService<LordaLin.Imms.Utilities.RemoteDrawings.AutodeskAcc.AutodeskAccRemoteDrawingAuthorizationService>(),
                 p.GetRequiredService<LordaLin.Imms.Data.IDataActionExecutor>())));
-        // The platform's own services (Windows memory, PKI, files, scanner, snapshots, ...) hold nothing here.
+        cfg.AddSingleton<LordaLin.Imms.Services.IPkiAuthenticationSetup, ClosedCertificateDialog>();
+        // The platform's own services (Windows memory, files, scanner, snapshots, ...) hold nothing here.
         foreach (var type in new[]
         {
-            typeof(INetworkManager), typeof(IMemoryUsageProvider), typeof(IConfirmationPresenter), typeof(LordaLin.Imms.Services.IPkiAuthenticationSetup),
+            typeof(INetworkManager), typeof(IMemoryUsageProvider), typeof(IConfirmationPresenter),
             typeof(IFilePresenter), typeof(IFileShareHelper), typeof(IBarcodeScanner), typeof(IThumbnailManager),
             typeof(ISupportedLanguageTranslations), typeof(IPdfFormBulkManager), typeof(LordaLin.Imms.Services.IBackupExclusionService),
         })
@@ -314,6 +315,12 @@ internal static class StartedProgram
                 : new LordaLin.Imms.Utilities.RemoteDrawings.AutodeskAcc.AutodeskAccRemoteDrawingConnector(picked.Configuration,
                     App.Services.GetRequiredService<LordaLin.Imms.Utilities.RemoteDrawings.AutodeskAcc.IAutodeskAccDataManagementClientFactory>(), picked.AuthorizationService, http);
         }
+    }
+
+    /// <summary>WPF's Win32PkiSetup, its certificate dialog closed by the user without a choice: it reports that as a cancel.</summary>
+    private sealed class ClosedCertificateDialog : LordaLin.Imms.Services.IPkiAuthenticationSetup
+    {
+        public Task SetupCertificate(Uri serverUri, CancellationToken ct = default) => throw new OperationCanceledException();
     }
 
     private sealed class PlatformOAuthProvider(IOAuthSecureStorage storage, Func<IBrowser> browserProvider)

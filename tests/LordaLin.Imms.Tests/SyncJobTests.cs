@@ -236,6 +236,33 @@ public class SyncJobTests
         }
     }
 
+    /// <summary>LG4: closing the smart-card certificate dialog without a choice leaves the login screen, with no error.</summary>
+    [Fact]
+    public async Task ClosingTheCertificateDialog_LeavesTheLoginScreenWithoutAnError()
+    {
+        await StartedProgram.LoggedInAsync();
+        var appModel = App.Services.GetRequiredService<AppModel>();
+        try
+        {
+            await appModel.EndUserSessionAsync(appModel.UserSession);
+            var login = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<LoginViewModel>().FirstOrDefault());
+            login.ServerUri = ImmsServer.StandIn.HttpsAddress(await StartedProgram.Server).ToString();
+            login.SetSelectedAuthenticationProvider(await StartedProgram.UntilAsync(() => login.AuthenticationProviders.Items.FirstOrDefault(p => p.Name == "PKI")));
+            var shown = StartedProgram.Presenter.Shown.Count();
+
+            await login.LoginUser.Execute().ToTask();
+
+            Assert.True(string.IsNullOrEmpty(login.ErrorMessage), login.ErrorMessage);
+            Assert.Empty(StartedProgram.Presenter.Shown.Skip(shown).OfType<MessageViewModel>());
+            Assert.Contains(login, StartedProgram.Presenter.ViewModelStore);
+            Assert.Null(appModel.UserSession);
+        }
+        finally
+        {
+            await BackToTechAsync();
+        }
+    }
+
     /// <summary>
     /// SY8: a case whose upload the server refuses (a field its validation requires is missing) stays in the queue as a
     /// conflict; the sync menu's synchronize keeps the local case while its upload is queued, and the third refusal rolls

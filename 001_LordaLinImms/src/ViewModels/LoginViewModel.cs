@@ -708,7 +708,9 @@ public sealed partial class LoginViewModel : ViewModel, IViewModelWithRequest
             await DoLoginUserAsync(uri, provider, scheme,
                                    initialLogin: scheme != AuthScheme.OAuth || googleSignInServerUri != uri, token);
         }
-        catch (OperationCanceledException) when (!IsLoginCurrent(uri, token))
+        // A login made obsolete, or cancelled by the user (the smart-card certificate dialog closed), ends quietly;
+        // a request's timeout is an error.
+        catch (OperationCanceledException ex) when (!IsLoginCurrent(uri, token) || ex.InnerException is not TimeoutException)
         {
             return;
         }
