@@ -64,8 +64,8 @@ public static class EntityGraph
         }
     }
 
-    /// <summary>Copies the values the client set (non-null, non-default) from source onto target; ids stay.</summary>
-    public static void Merge(object target, object source)
+    /// <summary>Copies the values the client set (non-null, non-default) from source onto target; ids stay, and lists too unless lists.</summary>
+    public static void Merge(object target, object source, bool lists = true)
     {
         foreach (PropertyInfo property in ReadableProperties(source.GetType()))
         {
@@ -73,7 +73,7 @@ public static class EntityGraph
                 || !property.DeclaringType!.IsAssignableFrom(target.GetType()))
                 continue;
             object value = property.GetValue(source);
-            if (value is null || (property.PropertyType.IsValueType && value.Equals(Activator.CreateInstance(property.PropertyType))))
+            if (value is null || (!lists && value is IEnumerable and not string) || (property.PropertyType.IsValueType && value.Equals(Activator.CreateInstance(property.PropertyType))))
                 continue;
             property.SetValue(target, value);
         }

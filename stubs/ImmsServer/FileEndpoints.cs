@@ -1,5 +1,6 @@
-// Stand-in for the maintenance server: POST File (kept with its SHA-512 digest) and the file downloads (single files and ZIPs by id).
+// Stand-in for the maintenance server: POST File (kept with its SHA-512 digest) and the file downloads (single files and ZIPs by id, filled forms by their data ids).
 using System.IO.Compression;
+using LordaLin.Imms.Client;
 
 namespace ImmsServer;
 
@@ -33,7 +34,14 @@ public static class FileEndpoints
         secured.MapGet("{kind}/zip", (HttpRequest request, ServerState state) => Zip(state, Wire.Longs(request, "id")));
         secured.MapGet("{kind}/WorkFormData", (HttpRequest request, ServerState state) => Zip(state, Wire.Longs(request, "id")));
         secured.MapGet("{kind}/FormTask/WorkFormData", (HttpRequest request, ServerState state) => Zip(state, Wire.Longs(request, "id")));
+        // Filled forms by the ids of their data: the PDFs in a ZIP (WorkFormData/batchpdf), the native data with its values (batchnative).
+        secured.MapPost("WorkFormData/batchpdf", async (HttpRequest request, ServerState state) => Zip(state, await DataIds(state, request)));
+        secured.MapPost("WorkFormData/batchnative", async (HttpRequest request, ServerState state) =>
+            Wire.List(state, state.NativeFormData(await DataIds(state, request))));
     }
+
+    private static async Task<HashSet<long>> DataIds(ServerState state, HttpRequest request) =>
+        (await Wire.Read<WorkFormDataBatchGet>(state, request)).Elements?.Select(e => e.WorkFormDataId).ToHashSet() ?? [];
 
     private static IResult Send(ServerState state, long id) =>
         state.File(id) is StoredFile file ? Results.Bytes(file.Content, file.ContentType ?? "application/octet-stream", file.Name) : Results.NotFound();

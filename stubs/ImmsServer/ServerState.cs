@@ -188,7 +188,7 @@ public sealed class ServerState
 
     /// <summary>
     /// Does an upload action (SRCreate, SRUpdate, WTTransit, …): creates the entity it carries
-    /// (id null) or merges it into entity id, adds its entityUpdate (unless its uuid is held) to the
+    /// (id null) or merges it into entity id (a transit's without its lists), adds its entityUpdate (unless its uuid is held) to the
     /// entity's updates, moves it to the transition's target state, keeps submitted form data, adds
     /// the custom-field values of the valueLists, hands out ids for everything new (the same id for a
     /// uuid already known), and returns the entity. A repeated actionId or created uuid returns the
@@ -221,8 +221,13 @@ public sealed class ServerState
             {
                 stored = Stored(kind).FirstOrDefault(s => s.Dto.Id == id && s.Deleted is null)
                     ?? throw new BadHttpRequestException($"{kind} {id} not found", StatusCodes.Status404NotFound);
+                // A transit moves the entity and adds its update: the lists of the entity it carries (mapped as the client
+                // loaded it, a device without its contracts) stay as stored.
                 if (sent is not null)
-                    EntityGraph.Merge(stored.Dto, sent);
+                    EntityGraph.Merge(stored.Dto, sent, lists: EntityGraph.Get(action, "EntityTransition") is null);
+                // A confirmation reset clears the date and who confirmed, which the asset it carries leaves out.
+                if (action is AssetConfirm { Confirmed: false } && stored.Dto is AssetBase_DTO asset)
+                    (asset.Confirmed, asset.ConfirmBy) = (null, null);
             }
             if (EntityGraph.Get(action, "EntityUpdate") is EntityWithId_DTO update
                 && !(update is IHasUUID { Uuid: string updateUuid } && idsByUuid.ContainsKey(updateUuid)))
@@ -374,6 +379,18 @@ public sealed class ServerState
             AssignIds(stored.Dto, stored.LastModified);
             return part;
         }
+    }
+
+    /// <summary>The native form data of those ids that the stand-in holds (on its own or as a task's), with their values.</summary>
+    public List<EntityWithId_DTO> NativeFormData(ICollection<long> ids)
+    {
+        var found = new Dictionary<long, EntityWithId_DTO>();
+        lock (gate)
+        {
+            foreach (StoredEntity stored in entities.Values.SelectMany(l => l).Where(s => s.Deleted is null))
+                EntityGraph.Walk(stored.Dto, dto => { if (dto is WorkFormNativeData_DTO { ReferenceOnly: false } data && ids.Contains(data.Id)) found.TryAdd(data.Id, data); });
+        }
+        return [.. found.Values];
     }
 
     // ---- files

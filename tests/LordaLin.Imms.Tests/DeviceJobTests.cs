@@ -1,4 +1,5 @@
 using System.Reactive.Threading.Tasks;
+using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
@@ -11,8 +12,8 @@ using Task = System.Threading.Tasks.Task;
 namespace LordaLin.Imms.Tests;
 
 /// <summary>
-/// Device and device-task jobs as the user runs them after logging in: from the device list the navigation
-/// screen opens, and from a device's details.
+/// Device, device-task and asset jobs as the user runs them after logging in: from the device, task and asset lists
+/// the navigation screen opens, and from a device's details.
 /// </summary>
 [Collection("Program")]
 public class DeviceJobTests
@@ -253,5 +254,90 @@ public class DeviceJobTests
         Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("DeviceTask", null, null, null).Data.OfType<DeviceTask_DTO>()
             .FirstOrDefault(t => t.Device?.Id == 23132 && t.TaskTemplate?.Id == 23200)));
         await CloseAsync(container);
+    }
+
+    /// <summary>The workflow of the details' device, opened from its pending work as the user opens it.</summary>
+    private static async Task<DeviceWorkflowTabContainerViewModel> WorkflowAsync(DeviceDetailsContainerViewModel container)
+    {
+        await container.DeviceDetailsPendingWorkViewModel.ShowWorkflowCommand.Execute().ToTask();
+        return await ShownAsync<DeviceWorkflowTabContainerViewModel>();
+    }
+
+    [Fact]
+    public async Task DV6_ADeviceTransitionedAndThenRefreshed_StaysInTheDeviceListWithItsContract()
+    {
+        var container = await DeviceDetailsAsync(34005);
+        var tab = await WorkflowAsync(container);
+        var calibrate = await StartedProgram.UntilAsync(() => tab.DeviceWorkflowViewModel.WorkflowModels.Items.Select(m => m.Transition).FirstOrDefault(t => t?.Name == "Calibrate"));
+        await tab.DeviceWorkflowViewModel.CreateTransitionCommand.Execute(calibrate).ToTask();
+        var state = await StartedProgram.ServerStateAsync();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => state.Query("Device", null, null, new HashSet<long> { 34005 }).Data.OfType<DeviceBase_DTO>()
+            .FirstOrDefault(d => d.State?.Id == 34001)));
+        await CloseAsync(tab);
+
+        // DV3, once the upload is done (the refresh of a device with pending updates is refused): the details' refresh
+        // imports the device as the server now gives it.
+        var queue = App.Services.GetRequiredService<IServerUpdateQueueService>();
+        await StartedProgram.UntilAsync(() => queue.HasUpdatePendingFor(typeof(Device), container.DeviceDetailsViewModel.DeviceId) ? null : queue);
+        var shown = StartedProgram.Presenter.Shown.Count();
+        await container.RefreshCommand.Execute().ToTask();
+        Assert.Empty(StartedProgram.Presenter.Shown.Skip(shown).OfType<MessageViewModel>());
+        Assert.NotNull(await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) =>
+            dc.Set<Device>().AsNoTracking().FirstOrDefaultAsync(d => d.SyncId == 34005 && d.State.Name == "Calibrating" && d.Contracts.Any(c => c.Contract.SyncId == 100), ct)));
+        await CloseAsync(container);
+        var list = await DeviceListAsync();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => list.Devices.Items.FirstOrDefault(d => d.Name == "Meter M-34")));
+    }
+
+    [Fact]
+    public async Task TK5_ACompletedTasksNativeForm_OpensFromItsDetailsWithItsValues()
+    {
+        var container = await DeviceDetailsAsync(34005);
+        var tab = await WorkflowAsync(container);
+        var task = await StartedProgram.UntilAsync(() => tab.DeviceWorkflowViewModel.WorkflowModels.Items.SelectMany(m => m.Tasks).FirstOrDefault(t => t.Name == "Meter reading"));
+        await tab.DeviceWorkflowViewModel.TaskClickedCommand.Execute((task, default)).ToTask();
+        var details = await ShownAsync<DeviceTaskDetailsListViewModel>(d => d.Model?.ShowForm == true);
+
+        // The command's run ends when the form closes.
+        var shown = StartedProgram.Presenter.Shown.Count();
+        var viewing = details.ViewFormCommand.Execute().ToTask();
+        var form = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown).OfType<NativeFormViewModel>().FirstOrDefault(f => ((IViewModel)f).Metadata.Activated));
+        Assert.True(form != null, string.Join(" | ", StartedProgram.Presenter.Shown.Skip(shown).OfType<MessageViewModel>().Select(m => m.MessageText)));
+        var field = await StartedProgram.UntilAsync(() => (form.Model as Models.EntityNativeFormModel)?.GroupTypeMap?.Values.SelectMany(f => f).FirstOrDefault(f => f.AttributeName == "Vibration (mm/s)"));
+        Assert.Equal("3.1", field.Values.Single().Value);
+        await form.CloseCommand.Execute().ToTask();
+        await viewing.WaitAsync(TimeSpan.FromSeconds(30));
+        foreach (IViewModel screen in new IViewModel[] { details, tab, container })
+        {
+            await CloseAsync(screen);
+        }
+    }
+
+    [Fact]
+    public async Task AS5_AnAssetsConfirmationReset_IsClearedOnTheServer()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        await navigation.DisplayAssetsCommand.Execute().ToTask();
+        var list = await ShownAsync<AssetListViewModel>();
+        var item = await StartedProgram.UntilAsync(() => list.Assets.Items.FirstOrDefault(a => a.Name == "Meter head H-34"));
+        await list.ShowAssetDetailsCommand.Execute(item.Id).ToTask();
+        var details = await ShownAsync<AssetDetailsViewModel>(d => d.AssetId == item.Id && d.Model?.CanConfirmAsset == true);
+        await details.SetConfirmationCommand.Execute().ToTask();
+        var state = await StartedProgram.ServerStateAsync();
+        AssetBase_DTO ServerAsset(Func<AssetBase_DTO, bool> where) =>
+            state.Query("Asset", null, null, new HashSet<long> { 34020 }).Data.OfType<AssetBase_DTO>().FirstOrDefault(where);
+        Assert.NotNull(await StartedProgram.UntilAsync(() => ServerAsset(a => a.Confirmed != null && a.ConfirmBy != null)));
+
+        await StartedProgram.UntilAsync(() => details.Model.AssetDetailsModel.IsConfirmed ? details : null);
+        await details.ShowConfirmationDetailsCommand.Execute().ToTask();
+        var confirmation = await ShownAsync<AssetConfirmationDetailsListViewModel>(c => c.CanResetAssetConfirmation);
+        var shown = StartedProgram.Presenter.Shown.Count();
+        var resetting = confirmation.ResetConfirmationCommand.Execute().ToTask();
+        var question = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown).OfType<MessageViewModel>().FirstOrDefault());
+        await question.ConfirmCommand.Execute().ToTask();
+        await resetting;
+
+        Assert.NotNull(await StartedProgram.UntilAsync(() => ServerAsset(a => a.Confirmed == null && a.ConfirmBy == null)));
+        await CloseAsync(details);
     }
 }

@@ -178,9 +178,12 @@ public class SyncJobTests
         }
     }
 
-    /// <summary>LG3: closing the external sign-in page without signing in leaves the login screen, with no error.</summary>
+    /// <summary>
+    /// LG3: the seed's External provider shows the user field; with the user's name typed, closing its sign-in page leaves
+    /// the login screen with no error, and the page followed as the sign-in window's browser follows it signs the user in.
+    /// </summary>
     [Fact]
-    public async Task ClosingTheExternalSignInPage_LeavesTheLoginScreenWithoutAnError()
+    public async Task TheExternalSignInPage_ClosedLeavesTheLoginScreen_FollowedSignsTheTypedUserIn()
     {
         await StartedProgram.LoggedInAsync();
         var appModel = App.Services.GetRequiredService<AppModel>();
@@ -189,17 +192,33 @@ public class SyncJobTests
             await appModel.EndUserSessionAsync(appModel.UserSession);
             var login = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<LoginViewModel>().FirstOrDefault());
             login.ServerUri = ImmsServer.StandIn.HttpsAddress(await StartedProgram.Server).ToString();
-            login.SetSelectedAuthenticationProvider(await StartedProgram.UntilAsync(() => login.AuthenticationProviders.Items.FirstOrDefault(p => p.Name == "External")));
-            login.Username = "exttech";
-            var loggingIn = login.LoginUser.Execute().ToTask();
-            var page = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<ExternalLoginViewModel>().FirstOrDefault());
-            Assert.NotNull(page);
+            var provider = await StartedProgram.UntilAsync(() => login.AuthenticationProviders.Items.FirstOrDefault(p => p.Name == "External"));
+            // Shown, the user field waits for the name instead of the provider's chip signing in with none.
+            Assert.True(provider.ShouldDisplayUsernameField());
+            login.SetSelectedAuthenticationProvider(provider);
+            async Task<(ExternalLoginViewModel Page, Task LoggingIn)> SignInPageAsync()
+            {
+                login.Username = "exttech";
+                var shown = StartedProgram.Presenter.Shown.Count();
+                var loggingIn = login.LoginUser.Execute().ToTask();
+                return (await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown).OfType<ExternalLoginViewModel>().FirstOrDefault()), loggingIn);
+            }
 
+            var (page, loggingIn) = await SignInPageAsync();
+            Assert.NotNull(page);
             await page.CloseWindowAsync();
             await loggingIn;
-
             Assert.True(string.IsNullOrEmpty(login.ErrorMessage), login.ErrorMessage);
             Assert.Null(appModel.UserSession);
+
+            // The page sends the browser back to the server: the window hands that address to the login.
+            (page, loggingIn) = await SignInPageAsync();
+            using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+            using var answer = await browser.GetAsync(page.RedirectUrl);
+            Assert.True(answer.Headers.Location != null, answer.StatusCode.ToString());
+            await page.Login.Execute(answer.Headers.Location.AbsoluteUri).ToTask();
+            await loggingIn;
+            Assert.NotNull(await StartedProgram.UntilAsync(() => appModel.UserSession is { UserName: "exttech" } ? appModel : null, 60));
         }
         finally
         {
