@@ -318,10 +318,10 @@ public class SyncJobTests
             Assert.True(await LocalCaseAsync(name), Messages());
             Assert.Empty(StartedProgram.Presenter.Shown.Skip(shown).OfType<MessageViewModel>());
 
-            // The third refusal rolls the create back: the local case goes.
+            // The third refusal rolls the create back: the local case goes (the job is marked for rollback before it runs).
             await SynchronizeFromTheMenuAsync(navigation);
             Assert.NotNull(await StartedProgram.UntilAsync(() => CreateJobAsync(name).Result is { Status: ServerUpdateStatus.Rollback } job ? job : null, 60));
-            Assert.False(await LocalCaseAsync(name));
+            Assert.NotNull(await StartedProgram.UntilAsync(() => LocalCaseAsync(name).Result ? null : name, 60));
         }
         finally
         {
