@@ -24,6 +24,18 @@ public class UtilitiesRulesTests
     }
 
     [Fact]
+    public async System.Threading.Tasks.Task CachedRun_ThatWasCancelledOrFailed_RunsAgainForTheNextCaller()
+    {
+        var cache = new SessionMemoryCache { Enabled = true };
+
+        await Assert.ThrowsAsync<OperationCanceledException>(() => cache.GetOrCreateAsyncLazy<int>("count", _ => () => throw new OperationCanceledException()));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => cache.GetOrCreateAsyncLazy<int>("count", _ => () => throw new InvalidOperationException()));
+
+        Assert.Equal(1, await cache.GetOrCreateAsyncLazy<int>("count", _ => () => System.Threading.Tasks.Task.FromResult(1)));
+        Assert.Equal(1, await cache.GetOrCreateAsyncLazy<int>("count", _ => () => System.Threading.Tasks.Task.FromResult(2)));
+    }
+
+    [Fact]
     public void WrenchPreset_BandBecomesAWriteRequestThatMatchesTheToolByTrimmedNameAndExactTorques()
     {
         Assert.Equal(SnapOnWrenchPresetBandKind.Invalid, SnapOnWrenchPresetBand.BuildTorqueBand(0m, SnapOnTorqueUnit.FootPound, null).Kind);

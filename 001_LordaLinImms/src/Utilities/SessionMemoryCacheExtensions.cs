@@ -86,10 +86,20 @@ public static class SessionMemoryCacheExtensions {
     ) {
         // Stores an AsyncLazy rather than a Task so the factory result is shared by concurrent
         // callers hitting the same key.
-        return await cache.GetOrCreate(
+        var lazy = cache.GetOrCreate(
             key,
             entry => new AsyncLazy<TItem>(factory(entry))
         );
+        try {
+            return await lazy!;
+        }
+        catch {
+            // A failed or cancelled run (its first caller's token, or a data action cancelled while
+            // the session closes) is not kept: the next caller runs it again.
+            if (cache.TryGetValue(key, out var held) && ReferenceEquals(held, lazy))
+                cache.Remove(key);
+            throw;
+        }
     }
 
     /// <summary>
