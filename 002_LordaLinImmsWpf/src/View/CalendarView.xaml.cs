@@ -50,6 +50,14 @@ public partial class CalendarView : UserControlView<CalendarViewModel>
             .Subscribe(UpdateSelectedCalendar)
             .DisposeWith(disposables);
 
+        // Today (the navigation bar's button) pulses ShouldDisplayToday: the schedule goes to today.
+        ViewModel?
+            .WhenAnyValue(vm => vm.ShouldDisplayToday)
+            .Where(shouldDisplayToday => shouldDisplayToday)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(_ => ScheduleView.CurrentDate = DateTime.Today)
+            .DisposeWith(disposables);
+
         // The create button is added only when the view model allows creating activities.
         // Otherwise activation ends here.
         if (ViewModel is not { CanCreateActivity: true }) { return; }
