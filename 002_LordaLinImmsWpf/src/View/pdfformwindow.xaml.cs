@@ -544,9 +544,9 @@ namespace LordaLin.Imms.Wpf.View
 
             // Save and the statuses in its menu are offered on an editable form only; the menu
             // also opens for the reset alone (the menu reset of a form that can no longer be
-            // updated).
+            // updated, which is therefore shown read-only).
             var isEditable = ViewModel.IsEditable;
-            FormActions.IsSaveVisible = isEditable && (ViewModel.Model.ShowMenuSaveButton || ViewModel.Model.ShowMenuResetButton);
+            FormActions.IsSaveVisible = isEditable && ViewModel.Model.ShowMenuSaveButton || FormActions.MenuResetCommand != null;
             FormActions.CompleteCommand = isEditable && ViewModel.Model.CanFormBeUpdated ? ViewModel.CompleteFormCommand : null;
             FormActions.IsInProgressVisible = isEditable && ViewModel.Model.CanFormBeUpdated && ViewModel.Model.CanFormBeInProgress;
             FormActions.InProgressCommand = FormActions.IsInProgressVisible ? ViewModel.SaveFormCommand : null;
