@@ -113,7 +113,12 @@ public class TextsJobTests
         Assert.True(faults.Count == 0, string.Join("\n", faults));
     }
 
-    /// <summary>A used text whose key names it as a message, title, format, prompt, … reads otherwise than the key's own words.</summary>
+    /// <summary>
+    /// A used text whose key names it as a message, title, format, prompt, … or as one of the torque-wrench (Bte…) or
+    /// login-diagnostic (LoginDiagnostic…) texts reads otherwise than the key's own words; one named for a count of one
+    /// (NumberOne…, One…) reads "1 …"; none writes in lower case an abbreviation that texts write in capitals (PDF, LOTO,
+    /// URL), doubles a mark (': :') or stops at '..'.
+    /// </summary>
     [Fact]
     public void UsedTexts_NamedAsAMessageOrTitle_DoNotReadAsTheirKeysName()
     {
@@ -121,11 +126,32 @@ public class TextsJobTests
         static string Words(IEnumerable<Match> words) => string.Join(' ', words.Select(word => word.Value.ToLowerInvariant()));
         var keyNames = Uses.Value.Select(use => use.Key).Distinct()
             .Select(key => (Key: key, Words: Regex.Matches(key, "[A-Z]+(?=[A-Z][a-z]|[0-9]|$)|[A-Z]?[a-z]+|[0-9]+|[A-Z]+").ToList()))
-            .Where(name => name.Words.Count > 1 && roles.Contains(name.Words[^1].Value.ToLowerInvariant())
+            .Where(name => name.Words.Count > 1 && (roles.Contains(name.Words[^1].Value.ToLowerInvariant()) || name.Words[0].Value == "Bte" || name.Key.StartsWith("LoginDiagnostic"))
                            && Words(Regex.Matches(Regex.Replace(Texts.Value[name.Key], @"\{[^}]*\}", " "), @"\w+")) == Words(name.Words))
             .Select(name => name.Key).ToList();
+        var abbreviations = Texts.Value.Values.SelectMany(text => Regex.Matches(text, @"\b[A-Z]{2,4}\b")).Select(word => word.Value).ToHashSet();
+        keyNames.AddRange(Uses.Value.Select(use => use.Key).Distinct().Where(key =>
+            Regex.IsMatch(key, "^(NumberOne|One)(?!OrMore)[A-Z]") && !Texts.Value[key].StartsWith("1 ")
+            || Regex.Matches(Texts.Value[key], @"\w+").Any(word => word.Value != word.Value.ToUpperInvariant() && abbreviations.Contains(word.Value.ToUpperInvariant()))
+            || Regex.IsMatch(Texts.Value[key], @"([:,;])\s*\1|(?<!\.)\.\.(?!\.)")));
 
         Assert.True(keyNames.Count == 0, string.Join(", ", keyNames));
+    }
+
+    /// <summary>Where a caller joins two texts with a space or a line break and the second is a sentence, the first ends its own.</summary>
+    [Fact]
+    public void UsedTexts_JoinedByTheirCallers_EndTheirSentenceBeforeTheNext()
+    {
+        const string text = @"(?:AppResources|StringResources)\s*\.\s*(\w+)";
+        var faults = (from file in Sources.Value
+                      from Match pair in Regex.Matches(file.Source, $@"\{{{text}\}}(?: |\\n)(?=\{{{text}\}})|{text}\s*\+\s*""(?: |\\n)""\s*\+\s*(?={text})")
+                      let first = pair.Groups[1].Success ? pair.Groups[1].Value : pair.Groups[3].Value
+                      let second = pair.Groups[2].Success ? pair.Groups[2].Value : pair.Groups[4].Value
+                      where Texts.Value.ContainsKey(first) && Texts.Value.ContainsKey(second)
+                            && Regex.IsMatch(Texts.Value[second], @"^[A-Z]\S*( \S+){2,}") && !Regex.IsMatch(Texts.Value[first], @"[.?!:]\s*$")
+                      select $"{first} + {second} ({file.Name})").ToList();
+
+        Assert.True(faults.Count == 0, string.Join("\n", faults));
     }
 
     /// <summary>A use of a text in the program's code: where it stands, and how its caller shows it.</summary>
@@ -142,15 +168,19 @@ public class TextsJobTests
     private static int PlaceholderCount(string key) =>
         Regex.Matches(Texts.Value[key], @"\{([0-9]+)[^{}]*\}").Select(match => int.Parse(match.Groups[1].Value) + 1).DefaultIfEmpty().Max();
 
-    /// <summary>Each AppResources.Key in the C# and XAML of the core and the WPF program, the generated accessors aside.</summary>
-    private static readonly Lazy<List<Use>> Uses = new(() =>
+    /// <summary>The C# and XAML of the core and the WPF program, the generated accessors aside.</summary>
+    private static readonly Lazy<List<(string Name, string Source)>> Sources = new(() =>
         (from folder in new[] { Path.Combine(Root, "001_LordaLinImms", "src"), Path.Combine(Root, "002_LordaLinImmsWpf", "src") }
          from file in Directory.EnumerateFiles(folder, "*.*", SearchOption.AllDirectories)
          where file.EndsWith(".cs") && !Path.GetFileName(file).StartsWith("AppResources.") || file.EndsWith(".xaml")
-         let source = File.ReadAllText(file)
-         from Match use in Regex.Matches(source, @"\b(?:AppResources|StringResources)\s*\.\s*(\w+)")
+         select (Path.GetFileName(file), File.ReadAllText(file))).ToList());
+
+    /// <summary>Each AppResources.Key in <see cref="Sources"/>.</summary>
+    private static readonly Lazy<List<Use>> Uses = new(() =>
+        (from file in Sources.Value
+         from Match use in Regex.Matches(file.Source, @"\b(?:AppResources|StringResources)\s*\.\s*(\w+)")
          where Texts.Value.ContainsKey(use.Groups[1].Value)
-         select ReadUse(source, use, $"{Path.GetFileName(file)}:{source.Take(use.Index).Count(c => c == '\n') + 1}")).ToList());
+         select ReadUse(file.Source, use, $"{file.Name}:{file.Source.Take(use.Index).Count(c => c == '\n') + 1}")).ToList());
 
     /// <summary>
     /// Finds the call or interpolation hole that holds the use: a string.Format whose format it is (with the number of
