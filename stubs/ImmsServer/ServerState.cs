@@ -188,7 +188,7 @@ public sealed class ServerState
 
     /// <summary>
     /// Does an upload action (SRCreate, SRUpdate, WTTransit, …): creates the entity it carries
-    /// (id null) or merges it into entity id (a device's transit without its lists), adds its entityUpdate (unless its uuid is held) to the
+    /// (id null) or merges it into entity id (a device's transit or update without its lists), adds its entityUpdate (unless its uuid is held) to the
     /// entity's updates, moves it to the transition's target state, keeps submitted form data, adds
     /// the custom-field values of the valueLists, hands out ids for everything new (the same id for a
     /// uuid already known), and returns the entity. A repeated actionId or created uuid returns the
@@ -221,10 +221,11 @@ public sealed class ServerState
             {
                 stored = Stored(kind).FirstOrDefault(s => s.Dto.Id == id && s.Deleted is null)
                     ?? throw new BadHttpRequestException($"{kind} {id} not found", StatusCodes.Status404NotFound);
-                // A device's transit moves the device and adds its update: the lists of the device it carries (mapped as the
-                // client loaded it, without its contracts) stay as stored. A case's or ticket's transit carries its form's lists.
+                // A device's transit or update moves the device or adds its update (its fields come as the action's value lists):
+                // the lists of the device it carries (mapped as the client loaded it, without its contracts) stay as stored.
+                // A case's or ticket's transit carries its form's lists.
                 if (sent is not null)
-                    EntityGraph.Merge(stored.Dto, sent, lists: action is not DeviceTransit);
+                    EntityGraph.Merge(stored.Dto, sent, lists: action is not (DeviceTransit or DeviceUpdate));
                 // A confirmation reset clears the date and who confirmed, which the asset it carries leaves out.
                 if (action is AssetConfirm { Confirmed: false } && stored.Dto is AssetBase_DTO asset)
                     (asset.Confirmed, asset.ConfirmBy) = (null, null);

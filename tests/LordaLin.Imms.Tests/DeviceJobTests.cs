@@ -183,6 +183,8 @@ public class DeviceJobTests
         Assert.Equal("T-23", stored.Value);
         var state = await StartedProgram.ServerStateAsync();
         Assert.NotNull(await StartedProgram.UntilAsync(() => Sent(state, "Device", 23010).OfType<DeviceAttributeString_DTO>().FirstOrDefault(v => v.Value == "T-23")));
+        // The device the update carries was loaded without its contracts: the server's keeps its contract (DV3 imports it so).
+        Assert.Contains(state.Query("Device", null, null, new HashSet<long> { 23010 }).Data.OfType<Device_DTO>().Single().Contracts, c => c.Contract?.Id == 100);
         await CloseAsync(container);
     }
 
