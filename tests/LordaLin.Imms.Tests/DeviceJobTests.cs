@@ -350,6 +350,32 @@ public class DeviceJobTests
     }
 
     [Fact]
+    public async Task TK5_ACompletedTasksPdfForm_GetsItsFilledDataFromTheServer()
+    {
+        var container = await DeviceDetailsAsync(34005);
+        var tab = await WorkflowAsync(container);
+        var task = await StartedProgram.UntilAsync(() => tab.DeviceWorkflowViewModel.WorkflowModels.Items.SelectMany(m => m.Tasks).FirstOrDefault(t => t.Name == "Pressure reading"));
+        await tab.DeviceWorkflowViewModel.TaskClickedCommand.Execute((task, default)).ToTask();
+        var details = await ShownAsync<DeviceTaskDetailsListViewModel>(d => d.Model?.ShowForm == true);
+
+        // The form and its filled data (WorkFormData/batchpdf) are downloaded before the viewer opens: WPF's Chromium page,
+        // which this platform (not Windows) replaces with its message.
+        var shown = StartedProgram.Presenter.Shown.Count();
+        var viewing = details.ViewFormCommand.Execute().ToTask();
+        var message = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown).OfType<MessageViewModel>().FirstOrDefault());
+        Assert.Equal(AppResources.PdfFormsAreNotSupported, message.MessageText);
+        await message.DismissCommand.Execute().ToTask();
+        await viewing.WaitAsync(TimeSpan.FromSeconds(30));
+        var digest = await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) =>
+            dc.Set<WorkFormPDFData>().Where(d => d.SyncId == 40206).Select(d => d.File.Digest).SingleAsync(ct));
+        Assert.Contains("<value>4.2</value>", File.ReadAllText(App.Services.GetRequiredService<Utilities.IFileManager>().GetPath(Utilities.FileManagerType.File, digest)));
+        foreach (IViewModel screen in new IViewModel[] { details, tab, container })
+        {
+            await CloseAsync(screen);
+        }
+    }
+
+    [Fact]
     public async Task AS5_AnAssetsConfirmationReset_IsClearedOnTheServer()
     {
         var navigation = await StartedProgram.LoggedInAsync();
