@@ -326,8 +326,12 @@ public class DeviceJobTests
     }
 
     [Fact]
-    public async Task TK5_ACompletedTasksNativeForm_OpensFromItsDetailsWithItsValues()
+    public async Task TK5_ACompletedTasksNativeForm_OpensFromItsDetailsWithItsValues_AlsoAfterASynchronize()
     {
+        // A synchronize's clean-up removes only the form data that no task refers to.
+        await (await StartedProgram.LoggedInAsync()).ShowSynchronizationMenuCommand.Execute().ToTask();
+        var menu = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<SynchronizationMenuViewModel>().FirstOrDefault());
+        await menu.SynchronizeDataCommand.Execute().ToTask();
         var container = await DeviceDetailsAsync(34005);
         var tab = await WorkflowAsync(container);
         var task = await StartedProgram.UntilAsync(() => tab.DeviceWorkflowViewModel.WorkflowModels.Items.SelectMany(m => m.Tasks).FirstOrDefault(t => t.Name == "Meter reading"));

@@ -40,11 +40,11 @@ public class DeleteOrphanWorkFormDataAction : IDataAction
 
         // NOTE: Task.FormDataId is nullable (some Tasks may not have a FormDataId).
         List<long> usedFormDataIds = await taskDbSet
-            .Where(it => it.Status == TaskStatus.Open && it.FormDataId.HasValue)
+            .Where(it => it.FormDataId.HasValue)
             .Select(it => it.FormDataId!.Value)
             .ToListAsync(ct);
 
-        // The orphans are the WorkFormData rows that no open task refers to.
+        // The orphans are the WorkFormData rows that no task refers to.
         List<long> orphanIds = await dc.Set<WorkFormData>()
             .Where(it => !usedFormDataIds.Contains(it.Id))
             .Select(it => it.Id)
