@@ -15,6 +15,14 @@ public class RadMaskedTextInput : TextBox
                     input.Text = (string?)e.NewValue ?? "";
             }));
 
+    // Dependency properties, as the real control's are, so the text entry layout can bind them.
+    public static readonly DependencyProperty EmptyContentProperty =
+        DependencyProperty.Register(nameof(EmptyContent), typeof(object), typeof(RadMaskedTextInput));
+
+    public static readonly DependencyProperty IsClearButtonVisibleProperty =
+        DependencyProperty.Register(nameof(IsClearButtonVisible), typeof(bool), typeof(RadMaskedTextInput),
+            new PropertyMetadata(false));
+
     public RadMaskedTextInput()
     {
         TextChanged += (_, _) =>
@@ -32,7 +40,15 @@ public class RadMaskedTextInput : TextBox
 
     public string? Mask { get; set; }
 
-    public object? EmptyContent { get; set; }
+    public object? EmptyContent
+    {
+        get => GetValue(EmptyContentProperty);
+        set => SetValue(EmptyContentProperty, value);
+    }
 
-    public bool IsClearButtonVisible { get; set; }
+    public bool IsClearButtonVisible
+    {
+        get => (bool)GetValue(IsClearButtonVisibleProperty);
+        set => SetValue(IsClearButtonVisibleProperty, value);
+    }
 }

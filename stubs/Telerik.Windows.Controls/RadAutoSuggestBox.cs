@@ -21,6 +21,21 @@ public class RadAutoSuggestBox : Control
         DependencyProperty.Register(nameof(ItemsSource), typeof(IEnumerable), typeof(RadAutoSuggestBox),
             new PropertyMetadata(null, (d, e) => ((RadAutoSuggestBox)d).list.ItemsSource = (IEnumerable?)e.NewValue));
 
+    // Dependency properties, as the real control's are, so the auto-complete layout can bind them.
+    public static readonly DependencyProperty DisplayMemberPathProperty =
+        DependencyProperty.Register(nameof(DisplayMemberPath), typeof(string), typeof(RadAutoSuggestBox),
+            new PropertyMetadata(null, (d, e) => ((RadAutoSuggestBox)d).list.DisplayMemberPath = (string?)e.NewValue));
+
+    public static readonly DependencyProperty TextMemberPathProperty =
+        DependencyProperty.Register(nameof(TextMemberPath), typeof(string), typeof(RadAutoSuggestBox));
+
+    public static readonly DependencyProperty WatermarkContentProperty =
+        DependencyProperty.Register(nameof(WatermarkContent), typeof(object), typeof(RadAutoSuggestBox));
+
+    public static readonly DependencyProperty ClearButtonVisibilityProperty =
+        DependencyProperty.Register(nameof(ClearButtonVisibility), typeof(ClearButtonVisibility), typeof(RadAutoSuggestBox),
+            new PropertyMetadata(ClearButtonVisibility.Auto));
+
     private readonly TextBox box = new();
     private readonly ListBox list = new();
     private readonly Popup popup;
@@ -74,15 +89,27 @@ public class RadAutoSuggestBox : Control
 
     public string? DisplayMemberPath
     {
-        get => list.DisplayMemberPath;
-        set => list.DisplayMemberPath = value;
+        get => (string?)GetValue(DisplayMemberPathProperty);
+        set => SetValue(DisplayMemberPathProperty, value);
     }
 
-    public string? TextMemberPath { get; set; }
+    public string? TextMemberPath
+    {
+        get => (string?)GetValue(TextMemberPathProperty);
+        set => SetValue(TextMemberPathProperty, value);
+    }
 
-    public object? WatermarkContent { get; set; }
+    public object? WatermarkContent
+    {
+        get => GetValue(WatermarkContentProperty);
+        set => SetValue(WatermarkContentProperty, value);
+    }
 
-    public ClearButtonVisibility ClearButtonVisibility { get; set; } = ClearButtonVisibility.Auto;
+    public ClearButtonVisibility ClearButtonVisibility
+    {
+        get => (ClearButtonVisibility)GetValue(ClearButtonVisibilityProperty);
+        set => SetValue(ClearButtonVisibilityProperty, value);
+    }
 
     protected override int VisualChildrenCount => 1;
 

@@ -12,6 +12,18 @@ public class RadDateTimePicker : DatePicker
         DependencyProperty.Register(nameof(SelectedValue), typeof(DateTime?), typeof(RadDateTimePicker),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnSelectedValueChanged));
 
+    // Dependency properties, as the real control's are, so the form layouts can bind them.
+    public static readonly DependencyProperty InputModeProperty =
+        DependencyProperty.Register(nameof(InputMode), typeof(InputMode), typeof(RadDateTimePicker),
+            new PropertyMetadata(InputMode.DateTimePicker));
+
+    public static readonly DependencyProperty TimeIntervalProperty =
+        DependencyProperty.Register(nameof(TimeInterval), typeof(TimeSpan), typeof(RadDateTimePicker),
+            new PropertyMetadata(TimeSpan.FromHours(1)));
+
+    public static readonly DependencyProperty DateTimeWatermarkContentProperty =
+        DependencyProperty.Register(nameof(DateTimeWatermarkContent), typeof(object), typeof(RadDateTimePicker));
+
     private bool syncing;
 
     public RadDateTimePicker()
@@ -33,11 +45,19 @@ public class RadDateTimePicker : DatePicker
         set => SetValue(SelectedValueProperty, value);
     }
 
-    public InputMode InputMode { get; set; } = InputMode.DateTimePicker;
+    public InputMode InputMode
+    {
+        get => (InputMode)GetValue(InputModeProperty);
+        set => SetValue(InputModeProperty, value);
+    }
 
     public CultureInfo? Culture { get; set; }
 
-    public object? DateTimeWatermarkContent { get; set; }
+    public object? DateTimeWatermarkContent
+    {
+        get => GetValue(DateTimeWatermarkContentProperty);
+        set => SetValue(DateTimeWatermarkContentProperty, value);
+    }
 
     public DateTime? SelectableDateStart
     {
@@ -51,7 +71,11 @@ public class RadDateTimePicker : DatePicker
         set => DisplayDateEnd = value;
     }
 
-    public TimeSpan TimeInterval { get; set; } = TimeSpan.FromHours(1);
+    public TimeSpan TimeInterval
+    {
+        get => (TimeSpan)GetValue(TimeIntervalProperty);
+        set => SetValue(TimeIntervalProperty, value);
+    }
 
     public SelectionOnFocus SelectionOnFocus { get; set; }
 
