@@ -107,6 +107,9 @@ public sealed partial class DeviceAssetTransitionFormView : UserControlView<Devi
 			this.Bind(viewModel, vm => vm.Model.UnInstallModel.UnInstallTime, v => v.UnInstallTimeContainer.EntryValue).DisposeWith(disposables);
 			this.Bind(viewModel, vm => vm.Model.InstallModel.InstallTime, v => v.InstallTimeContainer.EntryValue).DisposeWith(disposables);
 			this.Bind(viewModel, vm => vm.Model.ExpectedReleaseDate, v => v.ExpectedReleaseDateContainer.EntryValue).DisposeWith(disposables);
+			// The release date's delete clears it; it shows while a date is set that isn't required.
+			ExpectedReleaseDateContainer.DeleteCommand = viewModel.DeleteExpectedReleaseDateCommand;
+			this.OneWayBind(viewModel, vm => vm.Model.ExpectedReleaseDate, v => v.ExpectedReleaseDateContainer.DeleteButtonVisibility, _ => viewModel.Model.CanDeleteExpectedReleaseDate ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
 			this.Bind(viewModel, vm => vm.Model.Comments, v => v.CommentsContainer.EntryValue).DisposeWith(disposables);
 		}
 		// This is called after all subscriptions are in place. Their first values arrive through

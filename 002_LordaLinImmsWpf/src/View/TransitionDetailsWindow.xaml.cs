@@ -51,6 +51,20 @@ public sealed partial class TransitionDetailsWindow : BaseFormWindow<TransitionD
 		// second Close handler.
 		CancelButton.Click += ( sender, args ) => Close();
 
+		if( ViewModel is { } viewModel )
+		{
+			// Save validates and confirms the transition (its result is the model; without it the
+			// transition is cancelled); the reason opens its picker and its delete clears it; the
+			// expected release date is picked into the model, shown and named as the model says.
+			this.BindCommand( viewModel, vm => vm.SaveCommand, v => v.SaveButton ).DisposeWith( disposables );
+			StateReasonContainer.ClickCommand = viewModel.ShowStateReasonsCommand;
+			StateReasonContainer.DeleteCommand = viewModel.DeleteStateReasonCommand;
+			ExpectedReleaseDateContainer.DeleteCommand = viewModel.DeleteExpectedReleaseDateCommand;
+			ExpectedReleaseDateContainer.Visibility = viewModel.Model.IsExpectedReleaseDateVisible ? Visibility.Visible : Visibility.Collapsed;
+			ExpectedReleaseDateContainer.EntryName = viewModel.Model.ExpectedReleaseDateName;
+			this.Bind( viewModel, vm => vm.Model.ExpectedReleaseDate, v => v.ExpectedReleaseDateContainer.EntryValue ).DisposeWith( disposables );
+		}
+
 		// Called after the subscriptions are in place, so changes raised while monitoring starts
 		// are observed.
 		ViewModel?.Model.StartChangeMonitoring();
