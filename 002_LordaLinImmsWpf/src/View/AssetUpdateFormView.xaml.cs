@@ -50,6 +50,25 @@ public sealed partial class AssetUpdateFormView : UserControlView<AssetUpdateFor
         BannerLayout.Text = ViewModel.RestrictedFieldsText;
         DescriptionContainer.EntryValueLayout.SetMaxLength(AssetUpdateModel.DescriptionMaxLength);
 
+        // Update saves the update or applies the transition; Cancel asks to close. The description
+        // (required when nothing else changes) and the backdated effective time are typed or
+        // picked into the model; the effective time's delete clears it; the location opens its
+        // picker, shown only for the states whose location may change.
+        this.BindCommand(ViewModel, vm => vm.SaveCommand, v => v.UpdateButton).DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.TryCloseCommand, v => v.CancelButton).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.Description, v => v.DescriptionContainer.EntryValue).DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.Model.DescriptionError, v => v.DescriptionError.ErrorText).DisposeWith(disposables);
+        EffectiveTimeContainer.EntryName = AppResources.EffectiveTime;
+        this.OneWayBind(ViewModel, vm => vm.Model.IsBackdatingEnabled, v => v.EffectiveTimeContainer.Visibility, enabled => enabled ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.EffectiveTime, v => v.EffectiveTimeContainer.EntryValue).DisposeWith(disposables);
+        EffectiveTimeContainer.DeleteCommand = ViewModel.DeleteEffectiveTimeCommand;
+        this.OneWayBind(ViewModel, vm => vm.Model.EffectiveTime, v => v.EffectiveTimeContainer.DeleteButtonVisibility, time => time.HasValue ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.Model.EffectiveTimeError, v => v.EffectiveTimeError.ErrorText).DisposeWith(disposables);
+        LocationContainer.EntryName = AppResources.Location;
+        LocationContainer.Visibility = ViewModel.Model.ShouldDisplayLocationField ? Visibility.Visible : Visibility.Collapsed;
+        LocationContainer.ClickCommand = ViewModel.DisplayLocationsCommand;
+        this.OneWayBind(ViewModel, vm => vm.Model.LocationName, v => v.LocationContainer.EntryValue).DisposeWith(disposables);
+
         // The first build runs directly, since the toggle subscription above may not fire until
         // the toggle actually changes.
         UpdateUi(disposables);
