@@ -58,6 +58,38 @@ public partial class AssetEditFormView : UserControlView<AssetEditFormViewModel>
         // A trackable asset needs a tag or a serial number to be saved.
         this.Bind(ViewModel, vm => vm.Model.Tag, v => v.TagContainer.EntryValue).DisposeWith(disposables);
         this.Bind(ViewModel, vm => vm.Model.SerialNumber, v => v.SerialNumberContainer.EntryValue).DisposeWith(disposables);
+
+        // Each picked value's delete button clears it and shows while a value is set (the
+        // location's while it may change); the dates, description, job, cost code and purchase
+        // entries are typed or picked into the model, the dates' delete buttons clear them; the
+        // scan buttons scan into the tag, serial number, job and cost code.
+        OwnerContainer.DeleteCommand = ViewModel.DeleteOwnerCommand;
+        this.OneWayBind(ViewModel, vm => vm.Model.Owner, v => v.OwnerContainer.DeleteButtonVisibility, owner => owner != null ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
+        LocationContainer.DeleteCommand = ViewModel.DeleteLocationCommand;
+        this.OneWayBind(ViewModel, vm => vm.IsLocationDeleteVisible, v => v.LocationContainer.DeleteButtonVisibility, visible => visible ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
+        ConditionCodeContainer.DeleteCommand = ViewModel.DeleteConditionCodeCommand;
+        this.OneWayBind(ViewModel, vm => vm.Model.ConditionCode, v => v.ConditionCodeContainer.DeleteButtonVisibility, code => code != null ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
+        AssignedToContainer.DeleteCommand = ViewModel.DeleteAssignedToCommand;
+        this.OneWayBind(ViewModel, vm => vm.Model.AssignedTo, v => v.AssignedToContainer.DeleteButtonVisibility, user => user != null ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.Manufactured, v => v.ManufacturedDateContainer.EntryValue).DisposeWith(disposables);
+        ManufacturedDateContainer.DeleteCommand = ViewModel.DeleteManufacturedDateCommand;
+        this.OneWayBind(ViewModel, vm => vm.Model.Manufactured, v => v.ManufacturedDateContainer.DeleteButtonVisibility, date => date.HasValue ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.Description, v => v.DescriptionContainer.EntryValue).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.Job, v => v.JobContainer.EntryValue).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.CostCode, v => v.CostCodeContainer.EntryValue).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.PurchaseOrder, v => v.PurchaseOrderContainer.EntryValue).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.PurchaseDate, v => v.PurchaseDateContainer.EntryValue).DisposeWith(disposables);
+        PurchaseDateContainer.DeleteCommand = ViewModel.DeletePurchaseDateCommand;
+        this.OneWayBind(ViewModel, vm => vm.Model.PurchaseDate, v => v.PurchaseDateContainer.DeleteButtonVisibility, date => date.HasValue ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.PurchaseNotes, v => v.PurchaseNotesContainer.EntryValue).DisposeWith(disposables);
+        TagContainer.ScanBarcodeCommand = ViewModel.ScanBarcodeCommand;
+        TagContainer.ScanBarcodeCommandParameter = AssetBarcodeScanFields.Tag;
+        SerialNumberContainer.ScanBarcodeCommand = ViewModel.ScanBarcodeCommand;
+        SerialNumberContainer.ScanBarcodeCommandParameter = AssetBarcodeScanFields.SerialNumber;
+        JobContainer.ScanBarcodeCommand = ViewModel.ScanBarcodeCommand;
+        JobContainer.ScanBarcodeCommandParameter = AssetBarcodeScanFields.JobNumber;
+        CostCodeContainer.ScanBarcodeCommand = ViewModel.ScanBarcodeCommand;
+        CostCodeContainer.ScanBarcodeCommandParameter = AssetBarcodeScanFields.CostCode;
         FormActionsLayout.SaveCommand = ViewModel.SaveCommand;
         FormActionsLayout.CloseCommand = ViewModel.TryCloseCommand;
 
