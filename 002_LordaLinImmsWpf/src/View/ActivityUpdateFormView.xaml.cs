@@ -151,6 +151,34 @@ public partial class ActivityUpdateFormView : UserControlView<ActivityUpdateForm
 
         CopyDescriptionButton.SetLabelText(ViewModel.CopyButtonTitle);
 
+        // The mileage (required above 0 for a travel category, shown then) and the description are
+        // typed into the model; the copy button copies the case/work ticket update's description,
+        // shown while there is one.
+        MileageContainer.EntryName = AppResources.MileageRequired;
+        this.OneWayBind(ViewModel, vm => vm.Model.IsActivityMileageRequired, v => v.MileageContainer.Visibility, required => required ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
+        this.Bind(ViewModel, vm => vm.Model.Mileage, v => v.MileageContainer.EntryValue,
+                mileage => (decimal?)mileage,
+                value => value.HasValue && DecimalExtensions.TryConvertToInt32(value.Value, out var mileage) ? mileage : (int?)null)
+            .DisposeWith(disposables);
+        DescriptionContainer.EntryName = ViewModel.Model.DescriptionHint;
+        this.Bind(ViewModel, vm => vm.Model.Description, v => v.DescriptionContainer.EntryValue).DisposeWith(disposables);
+        CopyDescriptionButton.AddCommand = ViewModel.CopyEntityUpdateDescriptionCommand;
+        this.OneWayBind(ViewModel, vm => vm.Model.ShouldShowCopyEntityUpdateDescription, v => v.CopyDescriptionButton.Visibility, shown => shown ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
+
+        // The labor rate opens the rate term picker and shows the primary labor's rate term; the
+        // billable time spent shows the primary labor's and is written to every labor row. Each
+        // labor row opens its assignee's labor category picker (the section's row template).
+        BillableLaborSectionLayout.RateTermLayout.ClickCommand = ViewModel.ShowRateTermListCommand;
+        this.OneWayBind(ViewModel, vm => vm.PrimaryLabor.RateTermString, v => v.BillableLaborSectionLayout.RateTermLayout.EntryValue).DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.PrimaryLabor.Duration, v => v.BillableLaborSectionLayout.DurationLayout.EntryValue).DisposeWith(disposables);
+        BillableLaborSectionLayout.DurationLayout
+            .WhenAnyValue(v => v.EntryValue)
+            .Skip(1)
+            .Where(duration => ViewModel?.PrimaryLabor is { } labor && duration != labor.Duration)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(duration => ViewModel?.SetBillableLaborTimeSpent(duration.HasValue ? DateTime.MinValue + duration.Value : null))
+            .DisposeWith(disposables);
+
         // Without delete permission the delete command is null rather than the view model's
         // command.
         this.OneWayBind(ViewModel, vm => vm.Model.CanBeDeleted, v => v.FormActionsLayout.DeleteCommand, canBeDeleted =>

@@ -20,9 +20,10 @@ public partial class ActivityUpdateFormBillableLaborSectionLayout : UserControl
     
 	private void FormClickableValueEntryLayout_OnClick(object sender, RoutedEventArgs e)
 	{
-	    // Acts only when the clicked button's context is a labor entry and this control's context
-	    // is the activity update form; any other click is ignored.
-	    if (sender is not Telerik.Windows.Controls.RadButton { DataContext: FormClickableValueEntryLayout { DataContext: UserBillableLaborModel laborModel } } || DataContext is not ActivityUpdateFormViewModel viewModel)
+	    // Hangs on a labor row's entry (the row template): acts only when the clicked button's
+	    // context is that row's labor entry and this control's context is the activity update
+	    // form; any other click is ignored.
+	    if (sender is not FrameworkElement { DataContext: UserBillableLaborModel laborModel } || DataContext is not ActivityUpdateFormViewModel viewModel)
 	        return;
 
 		// Opens the labor category list for the user who owns the clicked labor row.
