@@ -621,6 +621,15 @@ public sealed partial class CaseUpdateFormView : UserControlView<CaseUpdateFormV
                 deviceLayout.IssueOccurredLayout.Visibility = Visibility.Visible;
                 deviceLayout.IssueOccurredLayout.Configure(AppResources.IssueOccurredRequired, Telerik.Windows.Controls.InputMode.DatePicker, deviceModel.IssueOccurred.HasValue);
                 deviceLayout.IssueOccurredLayout.Value = deviceModel.IssueOccurred;
+                // A picked or cleared date is written back to this device (after the load above,
+                // so loading it writes nothing).
+                deviceLayout.IssueOccurredLayout.ValueText.SelectionChanged += (_, _) =>
+                {
+                    if (deviceLayout.IssueOccurredLayout.ValueText.SelectedValue != deviceModel.IssueOccurred)
+                    {
+                        ViewModel?.UpdateDeviceIssueOccuredDate(deviceLayout.IssueOccurredLayout.ValueText.SelectedValue, deviceModel.Id);
+                    }
+                };
             }
 
             if (ViewModel.Model.IsDeviceResolveBeforeVisible && deviceModel.IsResolveBeforeVisible)
@@ -668,6 +677,16 @@ public sealed partial class CaseUpdateFormView : UserControlView<CaseUpdateFormV
                 deviceLayout.IssueRestoredLayout.Visibility = Visibility.Visible;
                 deviceLayout.IssueRestoredLayout.Configure(ViewModel.Model.IssueResolvedTitle, Telerik.Windows.Controls.InputMode.DatePicker,
                     !ViewModel.Model.IsIssueRestoredRequired);
+                // The device's issue-resolved date is loaded, and a picked or cleared one written
+                // back to it (required on a problem case's complete-diagnosis transition).
+                deviceLayout.IssueRestoredLayout.Value = deviceModel.IssueRestored;
+                deviceLayout.IssueRestoredLayout.ValueText.SelectionChanged += (_, _) =>
+                {
+                    if (deviceLayout.IssueRestoredLayout.ValueText.SelectedValue != deviceModel.IssueRestored)
+                    {
+                        ViewModel?.UpdateDeviceIssueRestoredDate(deviceLayout.IssueRestoredLayout.ValueText.SelectedValue, deviceModel.Id);
+                    }
+                };
             }
 
             // Row reset and transition actions appear only when editing an existing case; a case
