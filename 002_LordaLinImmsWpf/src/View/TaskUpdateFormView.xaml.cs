@@ -151,6 +151,12 @@ public partial class TaskUpdateFormView : UserControlView<TaskUpdateFormViewMode
         this.Bind(ViewModel, vm => vm.Model.Comments, v => v.CommentsContainer.EntryValue)
             .DisposeWith(disposables);
 
+        // The backdated effective time shows the model's and writes the picked one back, so a
+        // cleared time can be set again.
+        EffectiveTimeContainer.EntryName = AppResources.EffectiveTime;
+        this.Bind(ViewModel, vm => vm.Model.EffectiveTime, v => v.EffectiveTimeContainer.EntryValue)
+            .DisposeWith(disposables);
+
         ConfigureActivitiesSection();
         ConfigureMaterialUsagesSection();
         ConfigureMiscellaneousUsagesSection();
