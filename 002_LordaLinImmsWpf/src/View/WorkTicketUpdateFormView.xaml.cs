@@ -4,6 +4,7 @@ using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Wpf.Utilities;
 using LordaLin.Imms.Wpf.View.Layouts;
+using ReactiveMarbles.ObservableEvents;
 using ReactiveUI;
 using System;
 using System.Globalization;
@@ -40,6 +41,20 @@ public sealed partial class WorkTicketUpdateFormView : UserControlView<WorkTicke
         FormLayout.EstimatedTimeSection.EntryValuePicker.Style = (System.Windows.Style)FormLayout.FindResource("RadCompactTimePickerStyle");
 
         FormLayout.CaseDescriptionContainer.Visibility = Visibility.Collapsed;
+
+        // The case-only entries have nothing behind them on a work ticket (its model has no flags
+        // for them and this view binds none): issues, cause, resolution, job number, budget,
+        // estimated cost, external number, notified persons and devices.
+        FormLayout.SymptomsContainer.Visibility = Visibility.Collapsed;
+        FormLayout.ProblemCauseContainer.Visibility = Visibility.Collapsed;
+        FormLayout.ResolutionContainer.Visibility = Visibility.Collapsed;
+        FormLayout.JobNumberContainer.Visibility = Visibility.Collapsed;
+        FormLayout.ServiceBudgetContainer.Visibility = Visibility.Collapsed;
+        FormLayout.EstimatedCostContainer.Visibility = Visibility.Collapsed;
+        FormLayout.EstimatedCostCurrencyContainer.Visibility = Visibility.Collapsed;
+        FormLayout.ExternalNumberSection.Visibility = Visibility.Collapsed;
+        FormLayout.NotifiedPersonsSection.Visibility = Visibility.Collapsed;
+        FormLayout.DevicesContainer.Visibility = Visibility.Collapsed;
 
         ClearEffectiveTimeCommand = ReactiveCommand.Create(DoClearEffectiveTime);
     }
@@ -147,6 +162,7 @@ public sealed partial class WorkTicketUpdateFormView : UserControlView<WorkTicke
         ConfigureAssignedUsersSection();
         ConfigureActivitiesSection();
         ConfigureResourceUsagesSections();
+        ActivateDateTimeZone(disposables);
 
         // Started only after every subscription above is in place, so the initial values pushed
         // into the layout happen before change monitoring begins.
@@ -235,6 +251,10 @@ public sealed partial class WorkTicketUpdateFormView : UserControlView<WorkTicke
 
         FormLayout.EstimatedTimeSection.Visibility = ViewModel.Model.IsCreate ? Visibility.Visible : Visibility.Collapsed;
 
+        // The time zone the dates are entered in, shown when the contract's differs from the
+        // device's.
+        FormLayout.TimeZoneContainer.Visibility = ViewModel.Model.IsTimeZoneVisible ? Visibility.Visible : Visibility.Collapsed;
+
         // Effective time is shown only for an existing ticket with backdating enabled; a new
         // ticket never shows it.
         FormLayout.EffectiveTimeContainer.Visibility = ViewModel.Model.IsBackdatingEnabled && ViewModel.Model.IsCreate is false
@@ -244,6 +264,50 @@ public sealed partial class WorkTicketUpdateFormView : UserControlView<WorkTicke
         // Assigned on every visibility refresh, so the delete button on the effective time entry
         // always runs the view's own clear command.
         FormLayout.EffectiveTimeContainer.DeleteCommand = ClearEffectiveTimeCommand;
+    }
+
+    /// <summary>
+    /// Fills the time-zone selector with the contract's and the device's zones and binds the choice
+    /// both ways to IsLocalTimeZone, as the case form does.
+    /// </summary>
+    private void ActivateDateTimeZone(CompositeDisposable disposables)
+    {
+        if (ViewModel is null)
+        {
+            return;
+        }
+
+        var models = ViewModel.Model.GetTimeZoneModels().ToList();
+        FormLayout.TimeZoneContainer.EntryName = AppResources.TimeZone;
+        FormLayout.TimeZoneContainer.EntryValueComboBox.ItemsSource = models.Select(it => it.DisplayName);
+        SelectTimeZone(models, disposables);
+        FormLayout.TimeZoneContainer.EntryValueComboBox
+            .Events()
+            .SelectionChanged
+            .Where(it => it.AddedItems.Count > 0)
+            .Select(it => it.AddedItems[0]?.ToString())
+            .Select(displayName => models.FirstOrDefault(model => model.DisplayName == displayName)?.IsLocalTimeZone ?? true)
+            .Where(isLocalTimeZone => ViewModel?.Model is { } model && model.IsLocalTimeZone != isLocalTimeZone)
+            .Subscribe(isLocalTimeZone => ViewModel!.Model.IsLocalTimeZone = isLocalTimeZone)
+            .DisposeWith(disposables);
+    }
+
+    private void SelectTimeZone(IList<TimeZoneModel> models, CompositeDisposable disposables)
+    {
+        ViewModel?
+            .WhenAnyValue(vm => vm.Model.IsLocalTimeZone)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(isLocalTimeZone =>
+            {
+                var selectedTimeZone = models.FirstOrDefault(timeZoneModel => timeZoneModel.IsLocalTimeZone == isLocalTimeZone);
+                if (selectedTimeZone is null)
+                {
+                    return;
+                }
+
+                FormLayout.TimeZoneContainer.EntryValueComboBox.SelectedIndex = models.IndexOf(selectedTimeZone);
+            })
+            .DisposeWith(disposables);
     }
 
     private void UpdateAssignedUsers()
