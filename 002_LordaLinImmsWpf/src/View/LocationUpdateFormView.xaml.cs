@@ -63,6 +63,11 @@ public partial class LocationUpdateFormView
 			.BindCommand(this.ViewModel, vm => vm.CloseCommand, v => v.CancelButton, null)
 			.DisposeWith(disposables);
 
+		// The description is typed into the model, which saves it.
+		this
+			.Bind(this.ViewModel, vm => vm.Model.Description, v => v.DescriptionContainer.EntryValue)
+			.DisposeWith(disposables);
+
 		// Monitoring starts only after the subscriptions and bindings above exist.
 		this.ViewModel.Model.StartChangeMonitoring();
 	}

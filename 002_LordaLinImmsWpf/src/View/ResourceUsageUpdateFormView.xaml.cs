@@ -115,6 +115,9 @@ public partial class ResourceUsageUpdateFormView : UserControlView<ResourceUsage
         this.Bind(ViewModel, vm => vm.Model.CostAmount, v => v.TotalCostEntry.EntryValue).DisposeWith(disposables);
         CurrencyContainer.ClickCommand = ViewModel.DisplayCurrencyCommand;
         this.OneWayBind(ViewModel, vm => vm.Model.CurrencyName, v => v.CurrencyContainer.EntryValue).DisposeWith(disposables);
+        // The description is typed into the model, which saves it.
+        DescriptionEntry.EntryValueLayout.SetMaxLength(ResourceUsageUpdateModel.DescriptionMaxLength);
+        this.Bind(ViewModel, vm => vm.Model.Description, v => v.DescriptionEntry.EntryValue).DisposeWith(disposables);
 
         FormActionsLayout.SaveCommand = ViewModel.SaveCommand;
         FormActionsLayout.CloseCommand = ViewModel.TryCloseCommand;
