@@ -42,5 +42,12 @@ public partial class CaseUpdateSymptomPickerList : UserControlView<CaseUpdateSym
         SelectButtonContainer.Visibility = ViewModel.ShowSelectButtonIfItemPreselected
             ? Visibility.Visible
             : Visibility.Collapsed;
+
+        // This picker has no select-on-close: the Select button is the only way to return the
+        // chosen issues; it stays disabled while a required selection is still empty.
+        this.BindCommand(ViewModel, vm => vm.ConfirmSelectionCommand, v => v.SelectButton)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.SelectEnabled, v => v.SelectButton.IsEnabled)
+            .DisposeWith(disposables);
     }
 }
