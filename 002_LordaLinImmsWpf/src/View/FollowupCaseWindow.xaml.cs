@@ -1,5 +1,6 @@
 using System.Reactive.Linq;
 using System.Reactive.Disposables;
+using ReactiveUI;
 
 using Telerik.Windows.Controls;
 
@@ -65,6 +66,14 @@ namespace LordaLin.Imms.Wpf.View
 				}
 				ViewModel.SelectCaseCommand.InvokeCommand(model);
 			};
+
+			// A new follow-up case instead of one of the listed cases, offered when the user may
+			// create cases.
+			this.BindCommand(ViewModel, vm => vm.CreateCaseCommand, v => v.CreateCaseButton)
+				.DisposeWith(disposables);
+			this.OneWayBind(ViewModel, vm => vm.Model.CanCreateCase, v => v.CreateCaseButton.Visibility,
+					canCreate => canCreate ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed)
+				.DisposeWith(disposables);
 		}
 	}
 }

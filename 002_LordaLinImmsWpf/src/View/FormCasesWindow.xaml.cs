@@ -1,5 +1,6 @@
 using System.Reactive.Linq;
 using System.Reactive.Disposables;
+using ReactiveUI;
 
 using Telerik.Windows.Controls;
 
@@ -63,6 +64,14 @@ namespace LordaLin.Imms.Wpf.View
 				// raises a new selection.
 				CaseList.SelectedItem = null;
 			};
+
+			// Creates a case from a field of the form: the window closes and the form's fields
+			// offer their create-case action.
+			this.BindCommand(ViewModel, vm => vm.CreateFieldCaseCommand, v => v.CreateFieldCaseButton)
+				.DisposeWith(disposables);
+			this.OneWayBind(ViewModel, vm => vm.Model!.CanCreateFieldCase, v => v.CreateFieldCaseButton.Visibility,
+					canCreate => canCreate ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed)
+				.DisposeWith(disposables);
 		}
 	}
 }

@@ -116,6 +116,12 @@ public partial class LoginWindow
             vm => vm.ImportUserProfileCommand,
             v => v.ImportButton).DisposeWith(disposables);
 
+        // The login diagnostic: the current diagnostic code and the recent login log.
+        this.BindCommand(
+            ViewModel,
+            vm => vm.ShowDiagnosticCommand,
+            v => v.ShowDiagnosticButton).DisposeWith(disposables);
+
         ViewModel.AuthenticationProviders.Connect()
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ => UpdateProvidersList())

@@ -58,6 +58,10 @@ public sealed partial class PhotoEditWindow
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(_ => UpdateUi())
                 .DisposeWith(disposables);
+
+            // Cancel closes the editor through the view model, as its title-bar close does.
+            this.BindCommand(viewModel, vm => vm.CloseCommand, v => v.CancelButton)
+                .DisposeWith(disposables);
         }
     }
 

@@ -55,6 +55,13 @@ public sealed partial class PhotoWindow
         ContentContainer.PreviewMouseDown += OnMouseDown;
         ContentContainer.PreviewMouseMove += OnMouseMove;
         DockPanel.Visibility = ViewModel.IsEditable || ViewModel.IsShareable ? Visibility.Visible : Visibility.Collapsed;
+        // Edit is the only way to the photo editor; Cancel closes the viewer without a photo to edit.
+        this.BindCommand(ViewModel, vm => vm.EditCommand, v => v.EditButton)
+            .DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.ShareCommand, v => v.ShareButton)
+            .DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.CloseCommand, v => v.CancelButton)
+            .DisposeWith(disposables);
     }
     
     protected override void OnDeactivated()
