@@ -109,6 +109,10 @@ public partial class BulkActionCustomFieldSelectionView : UserControlView<BulkAc
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ => { UpdateUi(disposables); })
             .DisposeWith(disposables);
+
+        // Enabled once at least one field is chosen (IsContinueEnabled drives the command).
+        this.BindCommand(ViewModel, vm => vm.ContinueCommand, v => v.ContinueButton)
+            .DisposeWith(disposables);
     }
 
     private void UpdateUi(CompositeDisposable disposables)

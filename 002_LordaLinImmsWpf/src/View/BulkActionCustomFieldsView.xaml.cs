@@ -40,6 +40,21 @@ public partial class BulkActionCustomFieldsView : UserControlView<BulkActionCust
             : Visibility.Visible;
 
         RefreshCustomFields(disposables);
+
+        // Save for an update, Continue for a task template or transition (SaveButtonText), and
+        // held while attached files are still being processed (CanSave).
+        this.BindCommand(ViewModel, vm => vm.SaveCommand, v => v.SaveButton)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.SaveButtonText, v => v.SaveButton.Content)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.CanSave, v => v.SaveButton.IsEnabled)
+            .DisposeWith(disposables);
+
+        // The devices the values are written to (BulkActionEntityWindow).
+        this.BindCommand(ViewModel, vm => vm.ShowEntitiesCommand, v => v.ShowEntitiesButton)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.Model.EntityModelsToUpdateString, v => v.ShowEntitiesButton.Content)
+            .DisposeWith(disposables);
     }
 
     private void RefreshCustomFields(CompositeDisposable disposables)

@@ -59,6 +59,31 @@ namespace LordaLin.Imms.Wpf.View
                 .ObserveOn(ReactiveUI.RxApp.MainThreadScheduler)
                 .Subscribe(c => ReloadExceptionList())
                 .DisposeWith(disposables);
+
+            if (ViewModel == null)
+            {
+                return;
+            }
+
+            // Continue proceeds with the devices without exceptions plus the overrides chosen; it
+            // is shown only while at least one device would proceed.
+            this.BindCommand(ViewModel, vm => vm.ContinueCommand, v => v.ContinueButton)
+                .DisposeWith(disposables);
+            this.OneWayBind(ViewModel, vm => vm.IsContinueVisible, v => v.ContinueButton.Visibility,
+                    isVisible => isVisible ? Visibility.Visible : Visibility.Collapsed)
+                .DisposeWith(disposables);
+
+            // Select all toggles every overridable exception; offered only when one is
+            // overridable.
+            this.BindCommand(ViewModel, vm => vm.ToggleSelectAllCommand, v => v.SelectAllCheckBox)
+                .DisposeWith(disposables);
+            this.OneWayBind(ViewModel, vm => vm.SelectAllTitle, v => v.SelectAllCheckBox.Content)
+                .DisposeWith(disposables);
+            this.OneWayBind(ViewModel, vm => vm.AreAllSelected, v => v.SelectAllCheckBox.IsChecked, areAll => (bool?)areAll)
+                .DisposeWith(disposables);
+            this.OneWayBind(ViewModel, vm => vm.IsSelectAllVisible, v => v.SelectAllCheckBox.Visibility,
+                    isVisible => isVisible ? Visibility.Visible : Visibility.Collapsed)
+                .DisposeWith(disposables);
         }
 
         /// <summary>

@@ -56,6 +56,19 @@ namespace LordaLin.Imms.Wpf.View
                 .ObserveOn(ReactiveUI.RxApp.MainThreadScheduler)
                 .Subscribe(c => UpdateUi())
                 .DisposeWith(disposables);
+
+            if (ViewModel == null)
+            {
+                return;
+            }
+
+            // Continue copies the form to the ticked devices; select all ticks or clears them all.
+            this.BindCommand(ViewModel, vm => vm.ContinueCommand, v => v.ContinueButton)
+                .DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.ToggleSelectAllCommand, v => v.SelectAllCheckBox)
+                .DisposeWith(disposables);
+            this.OneWayBind(ViewModel, vm => vm.AreAllSelected, v => v.SelectAllCheckBox.IsChecked, areAll => (bool?)areAll)
+                .DisposeWith(disposables);
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using System.Windows;
 using ReactiveUI;
 using DynamicData.Binding;
 
@@ -59,8 +60,34 @@ namespace LordaLin.Imms.Wpf.View
             // cannot be typed.
             DescriptionContainer.EntryValueLayout.SetMaxLength(BaseUpdateModel.DescriptionMaxLength);
 
+            if (ViewModel == null)
+            {
+                return;
+            }
+
+            // The optional comments, shown as the model says.
+            this.Bind(ViewModel, vm => vm.Model.Description, v => v.DescriptionContainer.EntryValue)
+                .DisposeWith(disposables);
+            this.OneWayBind(ViewModel, vm => vm.Model.IsDescriptionVisible, v => v.DescriptionContainer.Visibility,
+                    isVisible => isVisible ? Visibility.Visible : Visibility.Collapsed)
+                .DisposeWith(disposables);
+
+            // When forms can be opened after the save (ShowFormMenu), "Save and open form" / "Save and
+            // close" replace the plain Save and Cancel.
+            var showFormMenu = ViewModel.Model.ShowFormMenu;
+            SaveButton.Visibility = showFormMenu ? Visibility.Collapsed : Visibility.Visible;
+            CancelButton.Visibility = showFormMenu ? Visibility.Collapsed : Visibility.Visible;
+            SaveFormActions.Visibility = showFormMenu ? Visibility.Visible : Visibility.Collapsed;
+            SaveFormActions.SaveOpenFormCommand = ViewModel.SaveOpenFormCommand;
+            SaveFormActions.SaveCloseCommand = ViewModel.SaveCloseCommand;
+            SaveFormActions.CancelCommand = ViewModel.CloseIfNotDirtyCommand;
+            this.BindCommand(ViewModel, vm => vm.SaveCommand, v => v.SaveButton)
+                .DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.CloseIfNotDirtyCommand, v => v.CancelButton)
+                .DisposeWith(disposables);
+
             // Change monitoring starts last, after bindings and the description field are set up.
-            ViewModel?.Model.StartChangeMonitoring();
+            ViewModel.Model.StartChangeMonitoring();
         }
 
         /// <summary>

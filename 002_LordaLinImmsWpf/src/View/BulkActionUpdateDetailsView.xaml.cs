@@ -60,6 +60,24 @@ public partial class BulkActionUpdateDetailsView : UserControlView<BulkActionUpd
         DescriptionContainer.EntryValueLayout.SetMaxLength(BaseUpdateModel.DescriptionMaxLength);
         DescriptionContainer.EntryValueLayout.AutoCompleteItemSource = ViewModel.PreviousCommentValues;
 
+        // The required description.
+        this.Bind(ViewModel, vm => vm.Model.Description, v => v.DescriptionContainer.EntryValue)
+            .DisposeWith(disposables);
+
+        // When forms can be opened after the save (ShowFormMenu), "Save and open form" / "Save and
+        // close" replace the plain Save and Cancel.
+        var showFormMenu = ViewModel.Model.ShowFormMenu;
+        SaveButton.Visibility = showFormMenu ? Visibility.Collapsed : Visibility.Visible;
+        CancelButton.Visibility = showFormMenu ? Visibility.Collapsed : Visibility.Visible;
+        SaveFormActions.Visibility = showFormMenu ? Visibility.Visible : Visibility.Collapsed;
+        SaveFormActions.SaveOpenFormCommand = ViewModel.SaveOpenFormCommand;
+        SaveFormActions.SaveCloseCommand = ViewModel.SaveCloseCommand;
+        SaveFormActions.CancelCommand = ViewModel.CloseIfNotDirtyCommand;
+        this.BindCommand(ViewModel, vm => vm.SaveCommand, v => v.SaveButton)
+            .DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.CloseIfNotDirtyCommand, v => v.CancelButton)
+            .DisposeWith(disposables);
+
         // Monitoring starts after the subscriptions above exist, so the changes it reports reach
         // them.
         ViewModel.Model.StartChangeMonitoring();

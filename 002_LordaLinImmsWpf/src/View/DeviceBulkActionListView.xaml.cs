@@ -37,6 +37,19 @@ public sealed partial class DeviceBulkActionListView : UserControlView<DeviceBul
 				this.UpdateUi();
 			})
 			.DisposeWith(disposables);
+
+		// The devices the bulk action covers (BulkActionEntityWindow).
+		this.BindCommand(ViewModel, vm => vm.ShowEntitiesCommand, v => v.ShowEntitiesButton)
+			.DisposeWith(disposables);
+		this.OneWayBind(ViewModel, vm => vm.Model.EntityModelsString, v => v.ShowEntitiesButton.Content)
+			.DisposeWith(disposables);
+
+		// The custom-field bulk update of the selected devices, beside the task templates and
+		// milestones.
+		this.UpdateActionLayout.EntryName = AppResources.CustomFields;
+		this.UpdateActionLayout.ClickCommand = ViewModel.PerformUpdateCommand;
+		this.OneWayBind(ViewModel, vm => vm.Model.EntityModelsString, v => v.UpdateActionLayout.EntryValue)
+			.DisposeWith(disposables);
 	}
 
 	private void UpdateUi()

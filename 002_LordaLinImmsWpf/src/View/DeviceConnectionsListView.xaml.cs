@@ -3,6 +3,9 @@ using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
+using System.Windows.Documents;
+using LordaLin.Imms.Wpf.View.Adorners;
+using LordaLin.Imms.Wpf.View.Extensions;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
@@ -26,6 +29,12 @@ public partial class DeviceConnectionsListView : UserControlView<DeviceConnectio
 
     private readonly DynamicData.Binding.IObservableCollection<DeviceLinkModel> outgoingConnections =
         new DynamicData.Binding.ObservableCollectionExtended<DeviceLinkModel>();
+
+    /// <summary>
+    /// Added on activation when a view model exists, so both stay null otherwise.
+    /// </summary>
+    private Adorner? caseCreateButton;
+    private Adorner? bulkUpdateButton;
 
     public DeviceConnectionsListView()
     {
@@ -72,6 +81,50 @@ public partial class DeviceConnectionsListView : UserControlView<DeviceConnectio
             .Where(headerString => !string.IsNullOrWhiteSpace(headerString))
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(headerText => { OutgoingSectionHeader.SetHeader(headerText); })
+            .DisposeWith(disposables);
+    }
+
+    /// <summary>
+    /// Select all and the bulk-update and case-create buttons, as DeviceComponentsListView has
+    /// them: the buttons act on the selected connections' devices and are shown while
+    /// CanBulkUpdate holds.
+    /// </summary>
+    protected override void OnActivated(CompositeDisposable disposables)
+    {
+        base.OnActivated(disposables);
+
+        SelectAllCheckBox.Visibility = BranchBehaviors.AreWindowsBulkUpdatesEnabled ? Visibility.Visible : Visibility.Collapsed;
+
+        if (ViewModel == null)
+        {
+            return;
+        }
+
+        caseCreateButton = ConnectionsGrid.AddAdorner(
+            new CaseCreateButtonAdorner(ConnectionsGrid),
+            ViewModel.ShowCaseCreate);
+
+        ViewModel
+            .WhenAnyValue(vm => vm.CanBulkUpdate)
+            .Select(canBulkUpdate => canBulkUpdate ? Visibility.Visible : Visibility.Collapsed)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .BindTo(caseCreateButton, adorner => adorner.Visibility)
+            .DisposeWith(disposables);
+
+        bulkUpdateButton = ConnectionsGrid.AddAdorner(
+            new BulkUpdateButtonAdorner(ConnectionsGrid),
+            ViewModel.ShowBulkUpdate);
+
+        ViewModel
+            .WhenAnyValue(vm => vm.CanBulkUpdate)
+            .Select(canBulkUpdate => canBulkUpdate ? Visibility.Visible : Visibility.Collapsed)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .BindTo(bulkUpdateButton, adorner => adorner.Visibility)
+            .DisposeWith(disposables);
+
+        this.BindCommand(ViewModel, vm => vm.ToggleSelectAllCommand, v => v.SelectAllCheckBox)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.AreAllSelected, v => v.SelectAllCheckBox.IsChecked, areAll => (bool?)areAll)
             .DisposeWith(disposables);
     }
 
