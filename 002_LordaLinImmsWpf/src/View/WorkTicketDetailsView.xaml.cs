@@ -36,6 +36,32 @@ public sealed partial class WorkTicketDetailsView: UserControlView<WorkTicketDet
             this
                 .BindCommand(ViewModel, vm => vm.ShowRefreshInfoCommand, v => v.RefreshStatusButton)
                 .DisposeWith(disposables);
+
+        // The refresh status text is the button's caption.
+        this.OneWayBind(ViewModel, vm => vm.RefreshStatusText, v => v.RefreshStatusButton.Content)
+            .DisposeWith(disposables);
+    }
+
+    /// <summary>
+    /// Gives a details row its name and value and shows it only when it is visible and has a value.
+    /// </summary>
+    private static void SetEntry(Layouts.DetailsEntryLayout entry, string name, string? value, bool isVisible = true)
+    {
+        entry.EntryName = name;
+        entry.EntryValue = value ?? string.Empty;
+        entry.Visibility = isVisible && !string.IsNullOrWhiteSpace(value) ? Visibility.Visible : Visibility.Collapsed;
+    }
+
+    /// <summary>
+    /// The model gives category and priority only as display strings ("name - " and "Priority
+    /// name"); the row shows the bare name.
+    /// </summary>
+    private static string TrimAffixes(string? text, string prefix, string suffix)
+    {
+        var value = text ?? string.Empty;
+        if (prefix.Length > 0 && value.StartsWith(prefix, StringComparison.Ordinal)) value = value[prefix.Length..];
+        if (suffix.Length > 0 && value.EndsWith(suffix, StringComparison.Ordinal)) value = value[..^suffix.Length];
+        return value.Trim();
     }
 
     /// <summary>
@@ -44,6 +70,19 @@ public sealed partial class WorkTicketDetailsView: UserControlView<WorkTicketDet
     /// </summary>
     private void UpdateUi(WorkTicketDetailsModel model)
     {
+        SetEntry(StatusEntry, AppResources.Status, model.StatusName);
+        SetEntry(CategoryEntry, AppResources.Category, TrimAffixes(model.CategoryString, string.Empty, " - "));
+        SetEntry(PriorityEntry, AppResources.Priority, TrimAffixes(model.PriorityString, AppResources.Priority + " ", string.Empty));
+        SetEntry(SymptomEntry, AppResources.Symptom, model.Symptom);
+        SetEntry(DescriptionEntry, AppResources.Description, model.Description);
+        SetEntry(LeadTechEntry, AppResources.LeadTech, model.LeadTechString);
+        SetEntry(AssigneesEntry, model.AssigneeString?.Contains(", ") == true ? AppResources.Assignees : AppResources.Assignee, model.AssigneeString);
+        SetEntry(ScheduledDate, AppResources.ScheduledDate, model.ScheduledString);
+        SetEntry(EstimatedTime, AppResources.EstimatedTime, model.EstimatedString);
+        SetEntry(DueDate, AppResources.DueDate, model.DueString);
+        // The offset belongs to the ticket's dates, so it shows only beside a scheduled or due date.
+        SetEntry(TimeZoneOffsetEntry, AppResources.TimeZoneDifference, model.TimeZoneOffset, model.Scheduled is not null || model.Due is not null);
+        SetEntry(TasksProgressEntry, AppResources.Tasks, model.TasksProgressString);
         if (model.IsDueDatePastDue) DueDate.EntryValueColor = Brushes.Red;
         if (model.IsScheduledPastDue) ScheduledDate.EntryValueColor = Brushes.Red;
     }

@@ -34,9 +34,35 @@ namespace LordaLin.Imms.Wpf.View {
             this.BindCommand(this.ViewModel, vm => vm.ShowLocationCommand, v => v.LocationButtonContainer).DisposeWith(disposables);
             //Bind the property ShowRefreshInfoCommand on ViewModel to the Command RefreshStatusButton
             this.BindCommand(this.ViewModel, vm => vm.ShowRefreshInfoCommand, v => v.RefreshStatusButton).DisposeWith(disposables);
+            //Show the refresh status text on RefreshStatusButton
+            this.OneWayBind(this.ViewModel, vm => vm.RefreshStatusText, v => v.RefreshStatusButton.Content).DisposeWith(disposables);
+        }
+
+        /// <summary>
+        /// Gives a details row its name and value and shows it only when it is visible and has a value.
+        /// </summary>
+        private static void SetEntry(LordaLin.Imms.Wpf.View.Layouts.DetailsEntryLayout entry, string name, string? value, bool isVisible = true) {
+            entry.EntryName = name;
+            entry.EntryValue = value ?? string.Empty;
+            entry.Visibility = isVisible && !string.IsNullOrWhiteSpace(value) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
         }
 
         private void UpdateUi(LordaLin.Imms.Models.CaseDetailsModel model) {
+            SetEntry(this.StatusEntry, LordaLin.Imms.AppResources.Status, model.Status);
+            SetEntry(this.PriorityEntry, LordaLin.Imms.AppResources.Priority, model.Priority);
+            SetEntry(this.CategoryEntry, LordaLin.Imms.AppResources.Category, model.Category);
+            SetEntry(this.SymptomEntry, LordaLin.Imms.AppResources.Symptom, model.Symptom, model.IsSymptomVisible);
+            SetEntry(this.DescriptionEntry, LordaLin.Imms.AppResources.Description, model.Description, model.FieldBehaviorModel.IsVisibleBehavior(LordaLin.Imms.Client.SRField.Description));
+            SetEntry(this.AssigneeEntry, model.AssigneeCount > 1 ? LordaLin.Imms.AppResources.Assignees : LordaLin.Imms.AppResources.Assignee, model.Assignee, model.IsAssigneeVisible);
+            this.LocationButtonContainer.EntryName = LordaLin.Imms.AppResources.Location;
+            this.LocationButtonContainer.EntryValue = model.LocationName ?? string.Empty;
+            this.LocationButtonContainer.Visibility = model.IsLocationVisible ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            SetEntry(this.DueDate, LordaLin.Imms.AppResources.DueDate, model.DueDateString, model.IsDueDateVisible);
+            SetEntry(this.TimeZoneOffsetEntry, LordaLin.Imms.AppResources.TimeZoneDifference, model.TimeZoneOffset, model.IsTimeZoneOffsetVisible);
+            SetEntry(this.ResolveBeforeEntry, LordaLin.Imms.AppResources.ResolveBefore, model.ResolveBefore, model.FieldBehaviorModel.IsVisibleBehavior(LordaLin.Imms.Client.SRField.ResolveBefore));
+            SetEntry(this.RuleEntry, LordaLin.Imms.AppResources.Rule, model.Rule);
+            SetEntry(this.UnitsEntry, LordaLin.Imms.AppResources.Units, model.UnitsCompleteString);
+            SetEntry(this.TasksProgressEntry, LordaLin.Imms.AppResources.Tasks, model.TasksProgressString);
             if(model.DueDateType == LordaLin.Imms.Utilities.DueDateType.PastDue) {
                 this.DueDate.EntryValueColor = PastDueBrush;
             }
@@ -57,6 +83,7 @@ namespace LordaLin.Imms.Wpf.View {
             }
             
             this.DrawingNameLabel.Content = model.DetailsRowLabel;
+            this.DrawingNameTextBlock.FullText = model.DetailsRowValue ?? string.Empty;
             this.DrawingNameTextBlock.Visibility = model.HasSingleDrawing ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
             this.DrawingMoreIcon.Visibility = System.Windows.Visibility.Visible;
         }

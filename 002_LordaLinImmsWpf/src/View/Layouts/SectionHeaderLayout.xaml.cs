@@ -6,12 +6,13 @@ namespace LordaLin.Imms.Wpf.View.Layouts;
 public sealed partial class SectionHeaderLayout
 {
     /// <summary>
-    /// This constructor skips the data-context line in the parameterless one, so the header text
-    /// set here only shows if the markup binds it some other way.
+    /// Sets the same data context as the parameterless constructor, so the header text given here
+    /// shows through the markup's HeaderText binding.
     /// </summary>
     public SectionHeaderLayout(string headerText)
     {
         InitializeComponent();
+        HeaderTextBlock.DataContext = this;
         SetHeader(headerText);
     }
 
