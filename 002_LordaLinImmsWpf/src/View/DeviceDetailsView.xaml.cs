@@ -26,7 +26,7 @@ public partial class DeviceDetailsView : UserControlView<DeviceDetailsViewModel>
 		ViewModel?.WhenAnyValue(vm => vm.Model)
 			.Where(model => model is not null)
 			.ObserveOn(RxApp.MainThreadScheduler)
-			.Subscribe(model => { SectionHeader.SetHeader(model!.SectionHeader); })
+			.Subscribe(model => { SectionHeader.SetHeader(model!.SectionHeader); UpdateUi(model); })
 			.DisposeWith(disposables);
 
 		ViewModel?.WhenAnyValue(vm => vm.DrawingListModel)
@@ -95,7 +95,62 @@ public partial class DeviceDetailsView : UserControlView<DeviceDetailsViewModel>
 					vm => vm.ShowRefreshInfoCommand,
 					v => v.RefreshStatusButton)
 				.DisposeWith(disposables);
+
+			// The refresh status text is the button's caption.
+			this.OneWayBind(
+					ViewModel,
+					vm => vm.RefreshStatusText,
+					v => v.RefreshStatusButton.Content)
+				.DisposeWith(disposables);
 		}
+	}
+
+	/// <summary>
+	/// Gives a details row its name and value and shows it only when it is visible and has a value.
+	/// </summary>
+	private static void SetEntry(DetailsEntryLayout entry, string name, string? value, bool isVisible = true)
+	{
+		entry.EntryName = name;
+		entry.EntryValue = value ?? string.Empty;
+		entry.Visibility = isVisible && !string.IsNullOrWhiteSpace(value)
+			? System.Windows.Visibility.Visible
+			: System.Windows.Visibility.Collapsed;
+	}
+
+	private static System.Windows.Visibility ToVisibility(bool isVisible)
+		=> isVisible ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+
+	/// <summary>
+	/// Fills the device's rows from the model; a row whose fact is missing, or whose flag says no,
+	/// is collapsed.
+	/// </summary>
+	private void UpdateUi(DeviceDetailsModel model)
+	{
+		SetEntry(StatusEntry, AppResources.Status, model.Status);
+		StatusButton.Visibility = StatusEntry.Visibility;
+		SetEntry(TypeEntry, AppResources.Type, model.Type);
+		SetEntry(DescriptionEntry, AppResources.Description, model.Description);
+		SetEntry(BuildIdEntry, AppResources.BuildId, model.BuildId.ToString(), model.ShowBuildId);
+
+		LocationButtonContainer.EntryName = AppResources.Location;
+		LocationButtonContainer.EntryValue = model.LocationName;
+		LocationButtonContainer.Visibility = ToVisibility(!string.IsNullOrWhiteSpace(model.LocationName));
+
+		SetEntry(TerminationParentEntry, AppResources.Parent, model.TerminationParent, model.ShouldDisplayTerminationInfo);
+		TerminationParentContainer.Visibility = TerminationParentEntry.Visibility;
+		SetEntry(TerminationConnectedToEntry, AppResources.ConnectedTo, model.TerminationConnectedTo, model.ShouldDisplayTerminationInfo);
+		TerminationConnectedToContainer.Visibility = TerminationConnectedToEntry.Visibility;
+
+		DetailsLayout.EntryName = AppResources.Details;
+		DetailsLayout.Visibility = ToVisibility(model.HasCustomFields);
+		GoToLayout.EntryName = "Go to";
+		GoToLayout.Visibility = ToVisibility(model.CanGoTo);
+		ComponentsLayout.Content = model.ComponentsText;
+		ComponentsLayout.Visibility = ToVisibility(model.HasComponents);
+		ConnectionsLayout.EntryName = model.ConnectionsText;
+		ConnectionsLayout.Visibility = ToVisibility(model.HasConnections);
+		AccModelButton.EntryName = AppResources.ViewIn3D;
+		AccModelButton.Visibility = ToVisibility(model.HasAccModel);
 	}
 
 	/// <summary>
@@ -123,6 +178,7 @@ public partial class DeviceDetailsView : UserControlView<DeviceDetailsViewModel>
 		}
 
 		DrawingsLabel.Content = model.DetailsRowLabel;
+		DrawingsValueTextBlock.FullText = model.DetailsRowValue ?? string.Empty;
 
 		// With several drawings the label is shown at full strength in the primary colour; with
 		// one it falls back to the default foreground at 0.6 opacity.
