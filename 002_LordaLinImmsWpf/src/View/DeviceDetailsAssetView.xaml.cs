@@ -38,6 +38,50 @@ public partial class DeviceDetailsAssetView : UserControlView<DeviceDetailsAsset
             return;
         
         SectionHeader.SetHeader(ViewModel.SectionHeader);
+
+        // The header is set by the view model's first load, after the view is bound, so it is
+        // followed rather than read once.
+        viewModel.WhenAnyValue(vm => vm.SectionHeader)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(SectionHeader.SetHeader)
+            .DisposeWith(disposables);
+
+        // The installed asset's row opens its details.
+        this.BindCommand(ViewModel, vm => vm.ShowAssetDetailsCommand, v => v.AssetButtonContainer)
+            .DisposeWith(disposables);
+    }
+
+    /// <summary>
+    /// Gives a details row its name and value and shows it only when it is visible and has a value.
+    /// </summary>
+    private static void SetEntry(Layouts.DetailsEntryLayout entry, string name, string? value, bool isVisible = true)
+    {
+        entry.EntryName = name;
+        entry.EntryValue = value ?? string.Empty;
+        entry.Visibility = isVisible && !string.IsNullOrWhiteSpace(value) ? Visibility.Visible : Visibility.Collapsed;
+    }
+
+    /// <summary>
+    /// Shows the installed asset's facts, or that none is installed; the whole section shows only
+    /// as the model's ShouldDisplay says.
+    /// </summary>
+    private void UpdateAssetRows(DeviceAssetModel deviceAssetModel)
+    {
+        Visibility = deviceAssetModel.ShouldDisplay ? Visibility.Visible : Visibility.Collapsed;
+
+        var asset = deviceAssetModel.AssetDetailsModel;
+        var hasAsset = asset is not null;
+        AssetButtonContainer.EntryName = AppResources.Asset;
+        AssetButtonContainer.EntryValue = asset?.Name ?? string.Empty;
+        AssetButtonContainer.Visibility = hasAsset ? Visibility.Visible : Visibility.Collapsed;
+        NoAssetEntry.EntryName = AppResources.NoAssetInstalled;
+        NoAssetEntry.Visibility = hasAsset ? Visibility.Collapsed : Visibility.Visible;
+        SetEntry(AssetTagEntry, AppResources.Tag, asset?.Tag, hasAsset);
+        SetEntry(AssetSerialNumberEntry, AppResources.SerialNumber, asset?.SerialNumber, hasAsset);
+        SetEntry(AssetStateEntry, AppResources.State, asset?.StateName, hasAsset);
+        SetEntry(AssetTypeEntry, AppResources.Type, asset?.TypeName, hasAsset);
+        SetEntry(AssetConfirmedEntry, AppResources.Confirmed, asset?.ConfirmedText, hasAsset);
+        SetEntry(AssetConfirmedByEntry, AppResources.ConfirmedBy, asset?.ConfirmedBy?.FullName, hasAsset);
     }
 
     /// <summary>
@@ -48,6 +92,8 @@ public partial class DeviceDetailsAssetView : UserControlView<DeviceDetailsAsset
     {
         if(ViewModel == null)
             return;
+
+        UpdateAssetRows(deviceAssetModel);
 
         // Clearing first keeps buttons from an earlier model from piling up on each rebuild.
         ActionsContainer.Children.Clear();

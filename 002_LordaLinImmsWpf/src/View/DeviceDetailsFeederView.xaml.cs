@@ -43,8 +43,22 @@ public partial class DeviceDetailsFeederView : UserControlView<DeviceDetailsFeed
         this.BindCommand(ViewModel, vm => vm.PerformToTerminationTransitionCommand, v => v.ToTerminationNextTransitionButton).DisposeWith(disposables);
     }
 
+    /// <summary>
+    /// Gives a details row its name and value and shows it only when it is visible and has a value.
+    /// </summary>
+    private static void SetEntry(Layouts.DetailsEntryLayout entry, string name, string? value, bool isVisible = true)
+    {
+        entry.EntryName = name;
+        entry.EntryValue = value ?? string.Empty;
+        entry.Visibility = isVisible && !string.IsNullOrWhiteSpace(value) ? Visibility.Visible : Visibility.Collapsed;
+    }
+
     private void UpdateUi(DeviceFeederModel model)
     {
+        // The section shows only for a device with a feeder end or termination.
+        Visibility = model.ShouldDisplay ? Visibility.Visible : Visibility.Collapsed;
+        // Without a known length the row says so, with no name beside it.
+        SetEntry(FeederLengthEntry, model.FeederLength is null ? string.Empty : "Length", model.FeederLength ?? AppResources.LengthNotAvailable);
         UpdateFromInformation(model);
         UpdateToInformation(model);
         // The connecting line is 58 high when the model has no terminations and 50 otherwise.
@@ -53,6 +67,15 @@ public partial class DeviceDetailsFeederView : UserControlView<DeviceDetailsFeed
 
     private void UpdateFromInformation(DeviceFeederModel model)
     {
+        SetEntry(FromDeviceEntry, AppResources.FromColon, model.FromDeviceName);
+        SetEntry(FromDeviceStateEntry, AppResources.Status, model.FromDeviceStateName);
+        SetEntry(FromDeviceOpenCasesEntry, AppResources.OpenIssues, model.FromDeviceOpenCaseCount.ToString(), model.FromDeviceOpenCaseCount > 0);
+        FromTerminationContainer.Visibility = model.FromTermination == null ? Visibility.Collapsed : Visibility.Visible;
+        SetEntry(FromTerminationEntry, model.FromTermination?.ResolveName ?? string.Empty, model.FromTerminationStateName);
+        SetEntry(FromTerminationOpenCasesEntry, AppResources.OpenIssues, model.FromTerminationOpenCaseCount.ToString(), model.FromTerminationOpenCaseCount > 0);
+        FromTerminationNextTransitionButton.Content = model.FromTerminationNextTransitionName;
+        FromTerminationNextTransitionButton.Visibility = model.FromTerminationHasNextTransition ? Visibility.Visible : Visibility.Collapsed;
+
         // Collapsed removes the segment when there is no from-termination. Hidden keeps its space
         // but draws nothing when the termination is not terminated, so the line stays aligned.
         FromTerminationFromDeviceView.Visibility = model.FromTermination == null
@@ -64,6 +87,16 @@ public partial class DeviceDetailsFeederView : UserControlView<DeviceDetailsFeed
 
     private void UpdateToInformation(DeviceFeederModel model)
     {
+        SetEntry(ToDeviceEntry, AppResources.ToColon, model.ToDeviceName);
+        // The model has no ToDeviceStateName; this reads the state as FromDeviceStateName does.
+        SetEntry(ToDeviceStateEntry, AppResources.Status, model.ToDeviceState?.Name ?? AppResources.NotAvailable);
+        SetEntry(ToDeviceOpenCasesEntry, AppResources.OpenIssues, model.ToDeviceOpenCaseCount.ToString(), model.ToDeviceOpenCaseCount > 0);
+        ToTerminationContainer.Visibility = model.ToTermination == null ? Visibility.Collapsed : Visibility.Visible;
+        SetEntry(ToTerminationEntry, model.ToTermination?.ResolveName ?? string.Empty, model.ToTerminationStateName);
+        SetEntry(ToTerminationOpenCasesEntry, AppResources.OpenIssues, model.ToTerminationOpenCaseCount.ToString(), model.ToTerminationOpenCaseCount > 0);
+        ToTerminationNextTransitionButton.Content = model.ToTerminationNextTransitionName;
+        ToTerminationNextTransitionButton.Visibility = model.ToTerminationHasNextTransition ? Visibility.Visible : Visibility.Collapsed;
+
         // Same rule for the to-side: collapsed without a termination, hidden but space-holding
         // when not terminated.
         ToTerminationToDeviceView.Visibility = model.ToTermination == null
