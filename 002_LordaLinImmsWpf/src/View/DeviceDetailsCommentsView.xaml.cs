@@ -50,7 +50,14 @@ public partial class DeviceDetailsCommentsView : UserControlView<DeviceDetailsCo
                     .ObserveOn(RxApp.MainThreadScheduler)
                     .Bind(comments, resetThreshold: 25)
                     .Subscribe();
+                CommentsSectionHeader.SetHeader(model.CommentsTitle);
             }).DisposeWith(disposables);
+
+        // The comments title carries the count, so it is set again whenever the bound list
+        // changes.
+        comments.ObserveCollectionChanges()
+            .Subscribe(_ => CommentsSectionHeader.SetHeader(ViewModel?.Model?.CommentsTitle))
+            .DisposeWith(disposables);
         
         // The attachments section is rebuilt whenever the attachment collection reference changes,
         // on the UI thread.
@@ -63,6 +70,9 @@ public partial class DeviceDetailsCommentsView : UserControlView<DeviceDetailsCo
             return;
         
         this.BindCommand(ViewModel, vm => vm.CreateNewCommentCommand, v => v.AddNewCommentButton).DisposeWith(disposables);
+        // The attachments section shows only when the device has attachments.
+        this.OneWayBind(ViewModel, vm => vm.HasAttachments, v => v.AttachmentsContainer.Visibility,
+            hasAttachments => hasAttachments ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
     }
     
     /// <summary>
@@ -75,6 +85,7 @@ public partial class DeviceDetailsCommentsView : UserControlView<DeviceDetailsCo
             return;
 
         FilesSection.Children.Clear();
+        AttachmentsSectionHeader.SetHeader(ViewModel.Model.AttachmentsTitle);
         
         FilesSection.Children.Add(new AttachmentFileLayout(
             fileManager: ViewModel.FileManager,
