@@ -56,6 +56,23 @@ public partial class AssetDetailsView : UserControlView<AssetDetailsViewModel>
             })
             .DisposeWith(disposables);
 
+        // The details rows are refilled for every loaded model; a reload replaces the whole model.
+        ViewModel?.WhenAnyValue(vm => vm.Model.AssetDetailsModel)
+            .Where(assetDetailsModel => assetDetailsModel != null)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(UpdateAssetDetailsUi)
+            .DisposeWith(disposables);
+
+        // Exactly one of the two confirmation rows shows, as the model's IsConfirmed says.
+        ViewModel?.WhenAnyValue(vm => vm.Model.AssetDetailsModel.IsConfirmed)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(isConfirmed =>
+            {
+                ConfirmedEntryColorLayout.Visibility = isConfirmed ? Visibility.Visible : Visibility.Collapsed;
+                NotConfirmedEntryColorLayout.Visibility = isConfirmed ? Visibility.Collapsed : Visibility.Visible;
+            })
+            .DisposeWith(disposables);
+
         // The subscriptions above use null-conditional calls; the command wiring below needs a
         // view model.
         if (ViewModel == null)
@@ -128,6 +145,82 @@ public partial class AssetDetailsView : UserControlView<AssetDetailsViewModel>
         }
     }
     
+    /// <summary>
+    /// Gives each row its name and the model's value. Optional facts the model leaves empty are
+    /// collapsed; the device, location and the purchase and warranty sections show as the model's
+    /// Has* flags say.
+    /// </summary>
+    private void UpdateAssetDetailsUi(AssetDetailsModel model)
+    {
+        // The header is the model's section title (make, model and tag), or the name when the
+        // asset has none of them, with the state's colour.
+        HeaderLayout.HeaderSectionLayout.SetHeader(
+            string.IsNullOrWhiteSpace(model.SectionTitle) ? model.Name : model.SectionTitle,
+            ArgbToSolidColorBrushConverter.Convert(model.StateArgbColor));
+
+        DeviceContainer.EntryName = AppResources.Device;
+        DeviceContainer.EntryValue = model.DeviceResolveName ?? string.Empty;
+        DeviceContainer.Visibility = model.HasDevice ? Visibility.Visible : Visibility.Collapsed;
+
+        LocationContainer.EntryName = AppResources.Location;
+        LocationContainer.EntryValue = model.LocationName;
+        LocationContainer.Visibility = model.HasLocation ? Visibility.Visible : Visibility.Collapsed;
+
+        SetEntry(NameEntry, AppResources.Name, model.Name);
+        SetEntry(StateEntry, AppResources.State, model.StateName);
+        SetEntry(TagEntry, AppResources.Tag, model.Tag);
+        SetEntry(SerialNumberEntry, AppResources.SerialNumber, model.SerialNumber);
+        SetEntry(MakeEntry, AppResources.Make, model.Make?.Name);
+        SetEntry(ModelEntry, AppResources.Model, model.Model?.Name);
+        SetEntry(TypeEntry, AppResources.Type, model.TypeName);
+        SetEntry(CategoryEntry, AppResources.Category, model.CategoryName);
+        SetEntry(ConditionCodeEntry, AppResources.ConditionCode, model.ConditionCode?.Name);
+        SetEntry(DescriptionEntry, AppResources.Description, model.Description);
+        SetEntry(OwnerEntry, AppResources.Owner, model.Owner?.Name);
+        SetEntry(AssignedToEntry, AppResources.AssignedTo, model.AssignedToName);
+        SetEntry(ContractsEntry, AppResources.Contracts, model.ContractNames);
+        SetEntry(JobEntry, AppResources.Job, model.Job);
+        SetEntry(CostCodeEntry, AppResources.CostCode, model.CostCode);
+        SetEntry(CreatedEntry, AppResources.Created, model.CreatedString);
+        SetEntry(UpdatedEntry, AppResources.Updated, model.UpdatedString);
+        SetEntry(ManufacturedEntry, AppResources.Manufactured, model.ManufacturedString);
+        SetEntry(ExpiresEntry, AppResources.Expires, model.ExpiresString);
+        SetEntry(ServiceHoursEntry, AppResources.ServiceLifetime, model.ServiceHours);
+        SetEntry(UsefulHoursEntry, AppResources.UsefulLifetime, model.UsefulHours);
+
+        // Confirmed on (with the confirmation colour) or "Not confirmed"; IsConfirmed picks the
+        // row that shows.
+        var confirmBrush = ArgbToSolidColorBrushConverter.Convert(model.ConfirmArgbColor);
+        ConfirmedEntryColorLayout.EntryName = AppResources.Confirmed;
+        ConfirmedEntryColorLayout.EntryValue = model.ConfirmedText;
+        ConfirmedEntryColorLayout.EntryValueColor = confirmBrush;
+        NotConfirmedEntryColorLayout.EntryName = AppResources.Confirmed;
+        NotConfirmedEntryColorLayout.EntryValue = AppResources.NotConfirmed;
+        NotConfirmedEntryColorLayout.EntryValueColor = confirmBrush;
+        SetEntry(ConfirmedByEntry, AppResources.ConfirmedBy, model.Confirmed.HasValue ? model.ConfirmedBy?.FullName : null);
+
+        PurchaseHeader.HeaderText = AppResources.PurchaseInformation;
+        SetEntry(PurchaseOrderEntry, AppResources.PurchaseOrder, model.PurchaseOrder);
+        SetEntry(PurchaseDateEntry, AppResources.PurchaseDate, model.PurchaseDate);
+        SetEntry(PurchasePriceEntry, AppResources.Price, model.PurchasePrice);
+        SetEntry(PurchaseNotesEntry, AppResources.PurchaseNotes, model.PurchaseNotes);
+        PurchaseContainer.Visibility = model.HasPurchaseInformation ? Visibility.Visible : Visibility.Collapsed;
+
+        WarrantyHeader.HeaderText = AppResources.WarrantyInformation;
+        SetEntry(WarrantyCostEntry, "Cost", model.WarrantyCost);
+        SetEntry(WarrantyStartEntry, AppResources.Start, model.WarrantyStart);
+        SetEntry(WarrantyEndEntry, AppResources.End, model.WarrantyEnd);
+        SetEntry(WarrantyNotesEntry, AppResources.Notes, model.WarrantyNotes);
+        WarrantyContainer.Visibility = model.HasWarrantyInformation ? Visibility.Visible : Visibility.Collapsed;
+    }
+
+    private static void SetEntry(DetailsEntryLayout entry, string name, string? value)
+    {
+        entry.EntryName = name;
+        entry.EntryValue = value ?? string.Empty;
+        entry.Visibility = string.IsNullOrWhiteSpace(value) ? Visibility.Collapsed : Visibility.Visible;
+    }
+
     private void UpdateCustomFieldsUi(EntityCustomFieldsModel model, CompositeDisposable disposables)
     {
         if (ViewModel?.Model == null)
