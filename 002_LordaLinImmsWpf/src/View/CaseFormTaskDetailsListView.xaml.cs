@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Wpf.Utilities;
+using LordaLin.Imms.Wpf.View.Layouts;
 using ReactiveUI;
 
 namespace LordaLin.Imms.Wpf.View;
@@ -27,6 +28,10 @@ public sealed partial class CaseFormTaskDetailsListView : UserControlView<CaseFo
                 .DisposeWith(disposables);
             this.BindCommand(ViewModel, vm => vm.ResetCommand, v => v.ResetButton)
                 .DisposeWith(disposables);
+            // Reset shows only while the view model's CanResetFormTask says the task may be reset.
+            this.OneWayBind(ViewModel, vm => vm.CanResetFormTask, v => v.ResetButton.Visibility,
+                    canReset => canReset ? Visibility.Visible : Visibility.Collapsed)
+                .DisposeWith(disposables);
         }
 
         ViewModel?.WhenAnyValue(vm => vm.Model)
@@ -42,6 +47,22 @@ public sealed partial class CaseFormTaskDetailsListView : UserControlView<CaseFo
         {
             return;
         }
+
+        // The title, statuses and descriptions of the form task; a fact the model leaves empty
+        // (e.g. the updated info before the task starts) collapses its row.
+        TitleHeader.HeaderText = model.Title;
+        SetEntry(FormStatusEntry, AppResources.FormStatus, model.FormStatus);
+        SetEntry(EntityStatusEntry, AppResources.ForCaseStatus, model.EntityStatus);
+        SetEntry(DescriptionEntry, AppResources.Description, model.Description);
+        SetEntry(CompletionDescriptionEntry, AppResources.CompletionDescription, model.CompletionDescription);
+        SetEntry(UpdatedEntry, AppResources.UpdatedOn, model.Updated);
+        SetEntry(UpdatedByEntry, AppResources.UpdatedBy, model.UpdatedBy);
+
+        // The two buttons get their texts and the open-form button shows as
+        // ShowOpenFormButton says.
+        OpenFormButton.Content = AppResources.OpenForm;
+        OpenFormButton.Visibility = model.ShowOpenFormButton ? Visibility.Visible : Visibility.Collapsed;
+        ResetButton.Content = AppResources.ResetForm;
 
         // When both buttons show, each fills one column and the inner margins give a 16-unit gap
         // between them.
@@ -62,5 +83,12 @@ public sealed partial class CaseFormTaskDetailsListView : UserControlView<CaseFo
             ResetButton.SetValue(Grid.ColumnProperty, 0);
             ResetButton.SetValue(Grid.ColumnSpanProperty, 2);
         }
+    }
+
+    private static void SetEntry(DetailsEntryLayout entry, string name, string? value)
+    {
+        entry.EntryName = name;
+        entry.EntryValue = value ?? string.Empty;
+        entry.Visibility = string.IsNullOrWhiteSpace(value) ? Visibility.Collapsed : Visibility.Visible;
     }
 }

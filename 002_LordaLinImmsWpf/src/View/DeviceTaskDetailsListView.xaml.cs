@@ -48,6 +48,18 @@ public sealed partial class DeviceTaskDetailsListView : UserControlView<DeviceTa
             this.BindCommand(viewModel, vm => vm.ResetCommand, v => v.ResetButton).DisposeWith(disposables);
             this.BindCommand(viewModel, vm => vm.CreateRelatedCaseCommand, v => v.CreateRelatedCaseButton).DisposeWith(disposables);
             this.BindCommand(viewModel, vm => vm.ShowAccModelCommand, v => v.ShowAccModelButton).DisposeWith(disposables);
+
+            // The device, case and work ticket rows open their entity.
+            this.BindCommand(viewModel, vm => vm.ShowDeviceDetailsCommand, v => v.DeviceEntry).DisposeWith(disposables);
+            this.BindCommand(viewModel, vm => vm.ShowCaseDetailsCommand, v => v.CaseEntry).DisposeWith(disposables);
+            this.BindCommand(viewModel, vm => vm.ShowWorkTicketDetailsCommand, v => v.WorkTicketEntry).DisposeWith(disposables);
+
+            // The rows are refilled for every model the view model loads.
+            viewModel.WhenAnyValue(vm => vm.Model)
+                .Where(model => model != null)
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Subscribe(UpdateDetailsUi)
+                .DisposeWith(disposables);
         }
 
         // The list is bound to the local collection, which is filled on the main thread, not to
@@ -55,6 +67,59 @@ public sealed partial class DeviceTaskDetailsListView : UserControlView<DeviceTa
         CaseList.ItemsSource = relatedCases;
 
         selectionHandler.SelectionChanged = model => ViewModel?.ShowRelatedCaseCommand.InvokeCommand(model);
+    }
+
+    /// <summary>
+    /// Gives each row its name and the model's value; units, progress and build id show as
+    /// ShowUnits/ShowProgress/ShowBuildId say, and a fact the model leaves empty collapses its
+    /// row.
+    /// </summary>
+    private void UpdateDetailsUi(DeviceTaskDetailsModel model)
+    {
+        TitleHeader.HeaderText = model.Title;
+
+        InfoBanner.Text = model.InfoBannerText;
+        InfoBanner.Visibility = string.IsNullOrWhiteSpace(model.InfoBannerText) ? Visibility.Collapsed : Visibility.Visible;
+
+        SetEntry(StatusEntry, AppResources.Status, model.StatusName);
+        SetEntry(DueDate, AppResources.DueDate, model.DueDate);
+        if (model.IsPastDue)
+        {
+            DueDate.EntryValueColor = System.Windows.Media.Brushes.Red;
+        }
+        else
+        {
+            DueDate.SetResourceReference(DetailsEntryLayout.EntryValueColorProperty, "LabelPrimary");
+        }
+
+        SetEntry(DeviceEntry, AppResources.Device, model.DeviceName);
+        SetEntry(AssetTagEntry, AppResources.AssetTag, model.AssetTag);
+        SetEntry(DescriptionEntry, AppResources.Description, model.Description);
+        SetEntry(FormEntry, AppResources.Form, model.FormName);
+        SetEntry(UnitsEntry, AppResources.Units, model.ShowUnits ? $"{model.UnitsEstimate} {model.UnitOfMeasure}" : null);
+        SetEntry(ProgressEntry, AppResources.TaskProgress, model.ShowProgress ? $"{model.Progress}%" : null);
+        SetEntry(BuildIdEntry, AppResources.BuildId, model.ShowBuildId ? model.BuildId.ToString() : null);
+        SetEntry(CompletionDescriptionEntry, AppResources.CompletionDescription, model.CompletionDescription);
+        SetEntry(CompletedEntry, AppResources.CompletedOn, model.Completed);
+        SetEntry(CompletedByEntry, AppResources.CompletedBy, model.CompletedBy);
+        SetEntry(UpdatedEntry, AppResources.UpdatedOn, model.Updated);
+        SetEntry(UpdatedByEntry, AppResources.UpdatedBy, model.UpdatedBy);
+        SetEntry(CaseEntry, AppResources.Case, model.CaseName);
+        SetEntry(WorkTicketEntry, AppResources.WorkTicket, model.WorkTicketName);
+    }
+
+    private static void SetEntry(DetailsEntryLayout entry, string name, string? value)
+    {
+        entry.EntryName = name;
+        entry.EntryValue = value ?? string.Empty;
+        entry.Visibility = string.IsNullOrWhiteSpace(value) ? Visibility.Collapsed : Visibility.Visible;
+    }
+
+    private static void SetEntry(DetailsShowMoreValueEntryLayout entry, string name, string? value)
+    {
+        entry.EntryName = name;
+        entry.EntryValue = value ?? string.Empty;
+        entry.Visibility = string.IsNullOrWhiteSpace(value) ? Visibility.Collapsed : Visibility.Visible;
     }
 
     protected override void OnActivated(CompositeDisposable disposables)

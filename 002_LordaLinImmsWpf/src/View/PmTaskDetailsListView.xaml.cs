@@ -10,6 +10,7 @@ using DynamicData.Binding;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
+using LordaLin.Imms.Wpf.Extensions;
 using LordaLin.Imms.Wpf.Utilities;
 
 using ReactiveMarbles.ObservableEvents;
@@ -69,6 +70,32 @@ public partial class PmTaskDetailsListView : UserControlView<PmTaskDetailsListVi
             this.OneWayBind(ViewModel, vm => vm.HasShowMoreSearchResults, v => v.ShowMoreSearchResultsButton.Visibility,
                     hasMore => hasMore ? Visibility.Visible : Visibility.Collapsed)
                 .DisposeWith(disposables);
+
+            // The device, case and work ticket rows open their entity.
+            this.BindCommand(ViewModel, vm => vm.ShowDeviceDetailsCommand, v => v.DeviceEntry)
+                .DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.ShowCaseDetailsCommand, v => v.CaseEntry)
+                .DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.ShowWorkTicketDetailsCommand, v => v.WorkTicketEntry)
+                .DisposeWith(disposables);
+
+            // The refresh status button reads the view model's status text ("As of ..."), and
+            // hides while there is none.
+            ViewModel.WhenAnyValue(vm => vm.RefreshStatusText)
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Subscribe(text =>
+                {
+                    RefreshStatusButton.Content = text;
+                    RefreshStatusButton.Visibility = string.IsNullOrWhiteSpace(text) ? Visibility.Collapsed : Visibility.Visible;
+                })
+                .DisposeWith(disposables);
+
+            // The rows are refilled for every model the view model loads.
+            ViewModel.WhenAnyValue(vm => vm.Model)
+                .Where(model => model != null)
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Subscribe(UpdateDetailsUi)
+                .DisposeWith(disposables);
         }
         
         // Without a model nothing below is wired; only the buttons bound above stay active.
@@ -106,6 +133,67 @@ public partial class PmTaskDetailsListView : UserControlView<PmTaskDetailsListVi
                     ViewModel.ShowPreviousFormCommand.InvokeCommand(ViewModel.Model.LastPm.Id);
                 }).DisposeWith(disposables);
         }
+    }
+
+    /// <summary>
+    /// Gives each row its name and the model's value; a fact the model leaves empty (e.g. the
+    /// reason of a task that is not unable-to-perform, or the updated info of a completed task)
+    /// collapses its row.
+    /// </summary>
+    private void UpdateDetailsUi(PmTaskDetailsModel model)
+    {
+        TitleHeader.HeaderText = model.Title;
+
+        InfoBanner.Text = model.InfoBannerText;
+        InfoBanner.Visibility = string.IsNullOrWhiteSpace(model.InfoBannerText) ? Visibility.Collapsed : Visibility.Visible;
+
+        SetEntry(StatusEntry, AppResources.Status, model.StatusName);
+        SetEntry(StatusReason, AppResources.Reason, model.StatusReason);
+        SetEntry(DueDate, AppResources.DueDate, model.DueDate);
+        if (model.IsPastDue)
+        {
+            DueDate.EntryValueColor = Brushes.Red;
+        }
+        else
+        {
+            DueDate.SetResourceReference(Layouts.DetailsEntryLayout.EntryValueColorProperty, "LabelPrimary");
+        }
+
+        SetEntry(DeviceEntry, AppResources.Device, model.DeviceName);
+        SetEntry(AssetTagEntry, AppResources.AssetTag, model.AssetTag);
+        SetEntry(LocationEntry, AppResources.Location, model.Location);
+        SetEntry(FormEntry, AppResources.Form, model.Form);
+        SetEntry(FormResultEntry, AppResources.FormResult, model.FormResult);
+        SetEntry(RuleEntry, AppResources.Rule, model.Rule);
+        SetEntry(CommentEntry, AppResources.Comment, model.Comment);
+        SetEntry(CompletedEntry, AppResources.CompletedOn, model.Completed);
+        SetEntry(CompletedByEntry, AppResources.CompletedBy, model.CompletedBy);
+        SetEntry(UpdatedEntry, AppResources.UpdatedOn, model.Updated);
+        SetEntry(UpdatedByEntry, AppResources.UpdatedBy, model.UpdatedBy);
+        SetEntry(CaseEntry, AppResources.Case, model.CaseName);
+        SetEntry(WorkTicketEntry, AppResources.WorkTicket, model.WorkTicketName);
+        SetEntry(FollowUpCaseEntry, AppResources.FollowUpCase.Capitalize(), model.FollowUpCaseNumber);
+
+        // The previous and last PM buttons name their completed task and show only when the
+        // model has one (their clicks read its id).
+        PreviousPmButton.Content = model.PreviousPm is { } previousPm ? $"{AppResources.PreviousPm}: {previousPm.FormName} ({previousPm.CompletedString})" : null;
+        PreviousPmButton.Visibility = model.PreviousPm != null ? Visibility.Visible : Visibility.Collapsed;
+        LastPmButton.Content = model.LastPm is { } lastPm ? $"{AppResources.LastPm}: {lastPm.FormName} ({lastPm.CompletedString})" : null;
+        LastPmButton.Visibility = model.LastPm != null ? Visibility.Visible : Visibility.Collapsed;
+    }
+
+    private static void SetEntry(Layouts.DetailsEntryLayout entry, string name, string? value)
+    {
+        entry.EntryName = name;
+        entry.EntryValue = value ?? string.Empty;
+        entry.Visibility = string.IsNullOrWhiteSpace(value) ? Visibility.Collapsed : Visibility.Visible;
+    }
+
+    private static void SetEntry(Layouts.DetailsShowMoreValueEntryLayout entry, string name, string? value)
+    {
+        entry.EntryName = name;
+        entry.EntryValue = value ?? string.Empty;
+        entry.Visibility = string.IsNullOrWhiteSpace(value) ? Visibility.Collapsed : Visibility.Visible;
     }
 
     protected override void OnActivated(CompositeDisposable disposables)

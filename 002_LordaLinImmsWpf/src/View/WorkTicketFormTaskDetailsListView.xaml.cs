@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Wpf.Utilities;
+using LordaLin.Imms.Wpf.View.Layouts;
 using ReactiveUI;
 
 namespace LordaLin.Imms.Wpf.View;
@@ -37,6 +38,10 @@ public sealed partial class WorkTicketFormTaskDetailsListView: UserControlView<W
             .DisposeWith(disposables);
         this.BindCommand(ViewModel, vm => vm.ResetCommand, v => v.ResetButton)
             .DisposeWith(disposables);
+        // Reset shows only while the view model's CanResetFormTask says the task may be reset.
+        this.OneWayBind(ViewModel, vm => vm.CanResetFormTask, v => v.ResetButton.Visibility,
+                canReset => canReset ? Visibility.Visible : Visibility.Collapsed)
+            .DisposeWith(disposables);
         
         ViewModel.WhenAnyValue(vm => vm.Model)
             .Where(model => model is not null)
@@ -52,6 +57,22 @@ public sealed partial class WorkTicketFormTaskDetailsListView: UserControlView<W
     private void UpdateUi(FormTaskDetailsModel model)
     {
         if (ViewModel is null) return;
+
+        // The title, statuses and descriptions of the form task; a fact the model leaves empty
+        // (e.g. the updated info before the task starts) collapses its row.
+        TitleHeader.HeaderText = model.Title;
+        SetEntry(FormStatusEntry, AppResources.FormStatus, model.FormStatus);
+        SetEntry(EntityStatusEntry, AppResources.ForWorkTicketStatus, model.EntityStatus);
+        SetEntry(DescriptionEntry, AppResources.Description, model.Description);
+        SetEntry(CompletionDescriptionEntry, AppResources.CompletionDescription, model.CompletionDescription);
+        SetEntry(UpdatedEntry, AppResources.UpdatedOn, model.Updated);
+        SetEntry(UpdatedByEntry, AppResources.UpdatedBy, model.UpdatedBy);
+
+        // The two buttons get their texts and the open-form button shows as
+        // ShowOpenFormButton says.
+        OpenFormButton.Content = AppResources.OpenForm;
+        OpenFormButton.Visibility = model.ShowOpenFormButton ? Visibility.Visible : Visibility.Collapsed;
+        ResetButton.Content = AppResources.ResetForm;
         
         // Margins and spans are never restored, so a change in the flags after the first update
         // can keep the earlier layout.
@@ -71,5 +92,12 @@ public sealed partial class WorkTicketFormTaskDetailsListView: UserControlView<W
             ResetButton.SetValue(Grid.ColumnProperty, 0);
             ResetButton.SetValue(Grid.ColumnSpanProperty, 2);
         }
+    }
+
+    private static void SetEntry(DetailsEntryLayout entry, string name, string? value)
+    {
+        entry.EntryName = name;
+        entry.EntryValue = value ?? string.Empty;
+        entry.Visibility = string.IsNullOrWhiteSpace(value) ? Visibility.Collapsed : Visibility.Visible;
     }
 }
