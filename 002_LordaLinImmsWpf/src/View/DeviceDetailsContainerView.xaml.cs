@@ -1,3 +1,4 @@
+using System.Reactive.Disposables;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -54,6 +55,10 @@ public partial class DeviceDetailsContainerView : UserControlView<DeviceDetailsC
         // deactivation, so they stay attached only while the view is active.
         ScrollViewerHelper.EnableContentHitTestHandling(DeviceDetailsContainerScrollerView);
         RadButtonTouchHelper.RegisterButtonTouchEvents(this);
+
+        // The favourite entry shows once the device has a screen to save (a synced device).
+        this.OneWayBind(ViewModel, vm => vm.FavoriteScreenParameter, v => v.Toolbar.CanAddToFavorites, parameter => parameter != null)
+            .DisposeWith(disposables);
     }
     
     protected override void OnDeactivated()

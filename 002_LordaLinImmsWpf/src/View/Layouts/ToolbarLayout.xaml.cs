@@ -78,6 +78,14 @@ public sealed partial class ToolbarLayout : UserControl
         typeof(ToolbarLayout), new PropertyMetadata(false));
     public static readonly DependencyProperty ToggleFavoriteCommandProperty = DependencyProperty.Register("ToggleFavoriteCommand",
         typeof(ICommand), typeof(ToolbarLayout), new PropertyMetadata(null));
+    public static readonly DependencyProperty CanEmailProperty = DependencyProperty.Register("CanEmail", typeof(bool),
+        typeof(ToolbarLayout), new PropertyMetadata(false, OnActionVisibilityPropertyChanged));
+    public static readonly DependencyProperty EmailCommandProperty = DependencyProperty.Register("EmailCommand",
+        typeof(ICommand), typeof(ToolbarLayout), new PropertyMetadata(null));
+    public static readonly DependencyProperty CanCopyLinkProperty = DependencyProperty.Register("CanCopyLink", typeof(bool),
+        typeof(ToolbarLayout), new PropertyMetadata(false, OnActionVisibilityPropertyChanged));
+    public static readonly DependencyProperty CopyLinkCommandProperty = DependencyProperty.Register("CopyLinkCommand",
+        typeof(ICommand), typeof(ToolbarLayout), new PropertyMetadata(null));
 
     /// <summary>
     /// Command to execute when go back button is pressed.
@@ -286,6 +294,42 @@ public sealed partial class ToolbarLayout : UserControl
         set => SetValue(ToggleFavoriteCommandProperty, value);
     }
 
+    /// <summary>
+    /// Whether the email action is available.
+    /// </summary>
+    public bool CanEmail
+    {
+        get => (bool)GetValue(CanEmailProperty);
+        set => SetValue(CanEmailProperty, value);
+    }
+
+    /// <summary>
+    /// Command invoked when the email action is triggered.
+    /// </summary>
+    public ICommand? EmailCommand
+    {
+        get => (ICommand) GetValue(EmailCommandProperty);
+        set => SetValue(EmailCommandProperty, value);
+    }
+
+    /// <summary>
+    /// Whether the copy link action is available.
+    /// </summary>
+    public bool CanCopyLink
+    {
+        get => (bool)GetValue(CanCopyLinkProperty);
+        set => SetValue(CanCopyLinkProperty, value);
+    }
+
+    /// <summary>
+    /// Command invoked when the copy link action is triggered.
+    /// </summary>
+    public ICommand? CopyLinkCommand
+    {
+        get => (ICommand) GetValue(CopyLinkCommandProperty);
+        set => SetValue(CopyLinkCommandProperty, value);
+    }
+
     public ToolbarLayout()
     {
         InitializeComponent();
@@ -346,6 +390,12 @@ public sealed partial class ToolbarLayout : UserControl
             case ToolbarAction.ToggleFavorite:
                 ToggleFavoriteCommand?.InvokeCommand();
                 break;
+            case ToolbarAction.Email:
+                EmailCommand?.InvokeCommand();
+                break;
+            case ToolbarAction.CopyLink:
+                CopyLinkCommand?.InvokeCommand();
+                break;
             default:
                 // A Tag value with no case here throws, so a new ToolbarAction member needs a case
                 // added.
@@ -377,6 +427,6 @@ public sealed partial class ToolbarLayout : UserControl
         // then. Every flag read here must register OnActionVisibilityPropertyChanged, or changing
         // it leaves this value stale.
         HasActions = CanShowRefreshAction || CanEdit || CanConfirm || CanCreateAnother || CanShowIssueHistory ||
-                     CanShowPmHistory || CanAddToFavorites;
+                     CanShowPmHistory || CanAddToFavorites || CanEmail || CanCopyLink;
     }
 }
