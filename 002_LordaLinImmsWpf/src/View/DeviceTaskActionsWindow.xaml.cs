@@ -73,6 +73,17 @@ public sealed partial class DeviceTaskActionsWindow : BaseFormWindow<DeviceTaskA
             this.BindCommand(viewModel4, vm => vm.ShowFormCommand, v => v.ShowFormButton).DisposeWith(disposables);
             this.BindCommand(viewModel4, vm => vm.ShowAccModelCommand, v => v.AccModelButton).DisposeWith(disposables);
             this.OneWayBind(viewModel4, vm => vm.Model.Warning, v => v.Warning.Text).DisposeWith(disposables);
+            // The task description folds under its header; the fold is remembered per task template.
+            this.OneWayBind(viewModel4, vm => vm.CollapseExpandDescriptionCommand, v => v.DescriptionHeader.ExpandCollapseClickCommand).DisposeWith(disposables);
+            this.OneWayBind(viewModel4, vm => vm.Model.IsDescriptionCollapsed, v => v.DescriptionHeader.IsEntryCollapsed).DisposeWith(disposables);
+            this.OneWayBind(viewModel4, vm => vm.Model.Description, v => v.DescriptionHeader.Visibility,
+                description => string.IsNullOrWhiteSpace(description) ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible).DisposeWith(disposables);
+            this.OneWayBind(viewModel4, vm => vm.Model.Description, v => v.Description.Text).DisposeWith(disposables);
+            viewModel4.WhenAnyValue(vm => vm.Model.Description, vm => vm.Model.IsDescriptionCollapsed,
+                    (description, isCollapsed) => string.IsNullOrWhiteSpace(description) || isCollapsed ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible)
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .BindTo(this, v => v.Description.Visibility)
+                .DisposeWith(disposables);
         }
     }
 
