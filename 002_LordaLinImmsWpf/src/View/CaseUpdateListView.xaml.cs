@@ -1,10 +1,12 @@
 using System.Linq;
+using System.Reactive.Disposables;
 using System.Windows.Controls;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.Wpf.Utilities;
 using LordaLin.Imms.Wpf.View.Layouts;
 using LordaLin.Imms.Wpf.View.Utilities;
+using ReactiveUI;
 
 namespace LordaLin.Imms.Wpf.View;
 
@@ -12,6 +14,18 @@ public sealed partial class CaseUpdateListView :
     BaseUpdateListView<CaseUpdateListViewModel> {
     public CaseUpdateListView() {
         this.InitializeComponent();
+    }
+
+    protected override void OnViewModelChanged(CompositeDisposable disposables) {
+        base.OnViewModelChanged(disposables);
+
+        if (ViewModel == null)
+            return;
+
+        // The filter picks which updates the case lists: all, the case's own, work ticket updates
+        // or work ticket comments.
+        this.BindCommand(ViewModel, vm => vm.ShowFilterPickerCommand, v => v.FilterButton)
+            .DisposeWith(disposables);
     }
 
     /// <summary>
