@@ -134,6 +134,9 @@ public partial class AssetListView : UserControlView<AssetListViewModel>
       
       this.BindCommand(ViewModel, vm => vm.ShowSortPickerCommand, v => v.SortButton)
         .DisposeWith(disposables);
+
+      this.BindCommand(ViewModel, vm => vm.ResetFiltersToDefaultCommand, v => v.ResetFiltersToDefaultButton)
+        .DisposeWith(disposables);
       
       // Repeated null check so that ViewModel can be dereferenced directly in the create-button
       // adorner setup below.

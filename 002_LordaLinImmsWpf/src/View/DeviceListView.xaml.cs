@@ -180,6 +180,8 @@ public partial class DeviceListView : UserControlView<DeviceListViewModel>
             .DisposeWith(disposables);
         this.BindCommand(ViewModel, vm => vm.ToggleSelectAllCommand, v => v.SelectAllCheckBox)
             .DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.ResetFiltersToDefaultCommand, v => v.ResetFiltersToDefaultButton)
+            .DisposeWith(disposables);
 
         ListBoxDeviceList.ConfigureInfiniteScroll(ViewModel);
         FilterTabControl.EnableSwipe();

@@ -226,6 +226,8 @@ public partial class DeviceTaskListView
             .DisposeWith(disposables);
         this.BindCommand(ViewModel, vm => vm.ToggleSelectAllCommand, v => v.SelectAllCheckBox)
             .DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.ResetFiltersToDefaultCommand, v => v.ResetFiltersToDefaultButton)
+            .DisposeWith(disposables);
 
         // This repeats the check above because the binding calls in between can leave ViewModel
         // changed.

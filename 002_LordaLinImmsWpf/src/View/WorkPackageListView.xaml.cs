@@ -127,6 +127,7 @@ public partial class WorkPackageListView
             this.BindCommand(ViewModel, vm => vm.ShowStatusPickerCommand, v => v.StatusFilterButton).DisposeWith(disposables);
             this.BindCommand(ViewModel, vm => vm.ToggleUnscheduledCommand, v => v.UnscheduledFilterButton).DisposeWith(disposables);
             this.BindCommand(ViewModel, vm => vm.ShowContractsPickerCommand, v => v.ContractFilterButton).DisposeWith(disposables);
+            this.BindCommand(ViewModel, vm => vm.ResetFiltersCommand, v => v.ResetFiltersButton).DisposeWith(disposables);
             ListBoxWorkPackageList.ConfigureInfiniteScroll(ViewModel);
 
             FilterTabControl.EnableSwipe();

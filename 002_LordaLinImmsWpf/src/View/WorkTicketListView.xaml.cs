@@ -104,6 +104,16 @@ public partial class WorkTicketListView : UserControlView<WorkTicketListViewMode
             .Subscribe(isActive => this.ScheduledDateFilterButton.SetActive(isActive))
             .DisposeWith(disposables);
 
+        // The due-date tab reads "Due Date: <choice>" and counts as active unless all are shown.
+        this.ViewModel?.WhenAnyValue(vm => vm.DueDateButtonTitle)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(title =>
+            {
+                this.DueDateFilterButton.Header = $"{AppResources.DueDate}: {title}";
+                this.DueDateFilterButton.SetActive(title != AppResources.All);
+            })
+            .DisposeWith(disposables);
+
         this.ViewModel?.WhenAnyValue(vm => vm.SummaryBarModel)
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(this.UpdateSummaryBar)
@@ -149,6 +159,10 @@ public partial class WorkTicketListView : UserControlView<WorkTicketListViewMode
         this.BindCommand(this.ViewModel, vm => vm.ShowScheduledDatePicker, v => v.ScheduledDateFilterButton)
             .DisposeWith(disposables);
         this.BindCommand(this.ViewModel, vm => vm.ShowSortPicker, v => v.SortButton)
+            .DisposeWith(disposables);
+        this.BindCommand(this.ViewModel, vm => vm.ShowDueDatePickerCommand, v => v.DueDateFilterButton)
+            .DisposeWith(disposables);
+        this.BindCommand(this.ViewModel, vm => vm.ResetFiltersToDefaultCommand, v => v.ResetFiltersToDefaultButton)
             .DisposeWith(disposables);
 
         this.ListBoxWorkTicketList.ConfigureScrollViewer(this.ViewModel.ScrollPosition, this.ViewModel.UpdateScrollPosition);
