@@ -228,6 +228,8 @@ public partial class BasePerCategoryCaseListLayout
         
         ResetFiltersToDefaultButton.Command = viewModel.ResetFiltersToDefaultCommand;
         SynchronizeByCategoryButton.Command = viewModel.SynchronizeByCategoryCommand;
+        // Downloads the cases assigned to the user (the UserCases loader).
+        SynchronizeUserCasesButton.Command = viewModel.SynchronizeUserCasesCommand;
         
         // Create button overlay
         var adornerLayer = AdornerLayer.GetAdornerLayer(CaseListGrid);
