@@ -3,9 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using DynamicData;
 using DynamicData.Binding;
+using System.Reactive.Disposables;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using LordaLin.Imms.Wpf.Utilities;
+using ReactiveUI;
 using Telerik.Windows.Controls;
 
 namespace LordaLin.Imms.Wpf.View;
@@ -41,6 +43,10 @@ public partial class SearchHistoryView : UserControlView<SearchHistoryViewModel>
         {
             return;
         }
+
+        // Clear empties the stored search history and the list (SR4).
+        this.BindCommand(ViewModel, vm => vm.ClearCommand, v => v.ClearButton)
+            .DisposeWith(disposables);
 
         // The Clear button shows only while the view model's history has items, read from the
         // source rather than the local copy.
