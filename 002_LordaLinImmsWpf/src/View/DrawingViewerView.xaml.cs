@@ -64,6 +64,11 @@ public partial class DrawingViewerView : ISnapshotHandler
     /// 16.
     /// </summary>
     private const float MaxScaleBoundExpander = 4;
+    /// <summary>
+    /// The View drop-down's entries for the drawing's reports, rebuilt when the reports or the
+    /// chosen report change.
+    /// </summary>
+    private readonly System.Collections.Generic.List<System.Windows.Controls.ListBoxItem> drawingReportItems = [];
     
     public DrawingViewerView()
     {
@@ -232,6 +237,70 @@ public partial class DrawingViewerView : ISnapshotHandler
         this.WhenAnyValue(v => v.QuickFilterContent.Content)
             .Where(it => it is null)
             .Subscribe(it => QuickFilterPopup.IsOpen = false)
+            .DisposeWith(disposables);
+
+        // Steps to the previous / next drawing of the set, shown with the set position ("2 / 5").
+        this.BindCommand(ViewModel, vm => vm.ShowPreviousCommand, v => v.ShowPreviousButton)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.IsPreviousAvailable, v => v.ShowPreviousButton.Visibility,
+                visible => visible ? Visibility.Visible : Visibility.Collapsed)
+            .DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.ShowNextCommand, v => v.ShowNextButton)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.IsNextAvailable, v => v.ShowNextButton.Visibility,
+                visible => visible ? Visibility.Visible : Visibility.Collapsed)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.SequenceName, v => v.SequenceNameTextBlock.Text)
+            .DisposeWith(disposables);
+
+        // Pin placement: while on, a tap on the drawing places a pin and starts a case there.
+        this.BindCommand(ViewModel, vm => vm.TogglePinPlacementModeCommand, v => v.PinPlacementButton)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.PinPlacementModeEnabled, v => v.PinPlacementButton.IsChecked)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.PinPlacementAvailable, v => v.PinPlacementButton.Visibility,
+                visible => visible ? Visibility.Visible : Visibility.Collapsed)
+            .DisposeWith(disposables);
+
+        // Isolation shows only the selected devices; offered while something is selected.
+        this.BindCommand(ViewModel, vm => vm.ToggleIsolationModeCommand, v => v.IsolationModeButton)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.IsolationModeEnabled, v => v.IsolationModeButton.IsChecked)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.IsolationModeVisible, v => v.IsolationModeButton.Visibility,
+                visible => visible ? Visibility.Visible : Visibility.Collapsed)
+            .DisposeWith(disposables);
+
+        // Clears the selection, isolation and work package highlight (and ends a sweep).
+        this.BindCommand(ViewModel, vm => vm.ClearSelectionCommand, v => v.ClearSelectionButton)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.ClearSelectionVisible, v => v.ClearSelectionButton.Visibility,
+                visible => visible ? Visibility.Visible : Visibility.Collapsed)
+            .DisposeWith(disposables);
+
+        // Leaves a work package sweep before its targets are exhausted.
+        this.BindCommand(ViewModel, vm => vm.ToggleSweepCommand, v => v.EndSweepButton)
+            .DisposeWith(disposables);
+        this.OneWayBind(ViewModel, vm => vm.ShowSweepControls, v => v.EndSweepButton.Visibility,
+                visible => visible ? Visibility.Visible : Visibility.Collapsed)
+            .DisposeWith(disposables);
+
+        // Saves the drawing as a favourite screen, or removes it.
+        this.BindCommand(ViewModel, vm => vm.ToggleAddToFavoritesCommand, v => v.AddToFavoritesButton)
+            .DisposeWith(disposables);
+        ViewModel.WhenAnyValue(vm => vm.IsFavorite)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(isFavorite =>
+            {
+                AddToFavoritesGlyph.Glyph = isFavorite ? "\uE735" : "\uE734";
+                AddToFavoritesButton.ToolTip = isFavorite ? AppResources.RemoveFromFavorites : AppResources.AddToFavorites;
+            })
+            .DisposeWith(disposables);
+
+        // The drawing's reports in the View drop-down, offered while the drawing has any.
+        ViewModel.WhenAnyValue(vm => vm.IsDrawingReportColoringVisible, vm => vm.SelectedDrawingReportTitle, vm => vm.Drawing)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(_ => UpdateDrawingReportItems())
             .DisposeWith(disposables);
 
         // The lasso is offered only when bulk updates are enabled for this build.
@@ -899,6 +968,63 @@ public partial class DrawingViewerView : ISnapshotHandler
     private void OnShowNothingSelected(object sender, System.Windows.RoutedEventArgs e)
     {
         ViewModel?.ShowNothingCommand.InvokeCommand();
+    }
+
+    /// <summary>
+    /// "Reports: …" opens the report picker (choose one or clear); it is handled before the list
+    /// selects it, so the render filter entry stays selected.
+    /// </summary>
+    private void OnDrawingReportsItemMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+    {
+        e.Handled = true;
+        ShowViewOptionsDropDownButton.IsOpen = false;
+        ViewModel?.SelectDrawingReportCommand.InvokeCommand();
+    }
+
+    /// <summary>
+    /// Lists the drawing's reports under "Reports: …"; picking one colours the drawing by it, and
+    /// "None" (shown while a report is chosen) goes back to the plain colouring.
+    /// </summary>
+    private void UpdateDrawingReportItems()
+    {
+        foreach (var item in drawingReportItems)
+        {
+            OptionsListBox.Items.Remove(item);
+        }
+
+        drawingReportItems.Clear();
+        if (ViewModel is null) return;
+
+        var isVisible = ViewModel.IsDrawingReportColoringVisible;
+        var selectedTitle = ViewModel.SelectedDrawingReportTitle;
+        var hasSelectedReport = !string.IsNullOrWhiteSpace(selectedTitle);
+        DrawingReportsItem.Visibility = isVisible ? Visibility.Visible : Visibility.Collapsed;
+        DrawingReportsTextBlock.Text = $"{AppResources.Reports}: {(hasSelectedReport ? selectedTitle : AppResources.None)}\u2026";
+        if (!isVisible) return;
+
+        var names = ViewModel.DrawingReports.Keys.OrderBy(it => it).ToList();
+        if (hasSelectedReport)
+        {
+            // An empty name selects no report.
+            names.Insert(0, string.Empty);
+        }
+
+        foreach (var name in names)
+        {
+            var text = name.Length == 0 ? AppResources.None : name == selectedTitle ? $"\u2713 {name}" : name;
+            var item = new System.Windows.Controls.ListBoxItem
+            {
+                Content = new System.Windows.Controls.TextBlock { Text = text, Margin = new Thickness(12, 0, 0, 0) }
+            };
+            item.PreviewMouseLeftButtonDown += (_, args) =>
+            {
+                args.Handled = true;
+                ShowViewOptionsDropDownButton.IsOpen = false;
+                ViewModel?.DrawingReportSelectedCommand.InvokeCommand(name);
+            };
+            drawingReportItems.Add(item);
+            OptionsListBox.Items.Add(item);
+        }
     }
 
     private void OnViewOptionsListSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
