@@ -27,6 +27,12 @@ public partial class DrawingSelectorView : UserControlView<DrawingListViewModel>
 	/// </summary>
 	private readonly IObservableCollection<DrawingSetItem> drawingSets = new ObservableCollectionExtended<DrawingSetItem>();
 
+	/// <summary>
+	/// Main-thread copy of the chosen set's locations; one index addresses it and the view model's
+	/// Locations.
+	/// </summary>
+	private readonly IObservableCollection<LocationListModel> locations = new ObservableCollectionExtended<LocationListModel>();
+
 	public DrawingSelectorView()
 	{
 		this.InitializeComponent();
@@ -49,7 +55,7 @@ public partial class DrawingSelectorView : UserControlView<DrawingListViewModel>
 		{
 			// Item subscriptions are tied to the view-model lifetime disposables, so they end when
 			// the view model changes, not when a set is removed.
-			return new DrawingSetItem(model, OnDrawingItemClick, disposables);
+			return new DrawingSetItem(model, OnDrawingItemClick, ViewModel.WhenAnyValue(vm => vm.IsInEditMode), disposables);
 		})
 		.Bind(drawingSets)
 		.Subscribe()
@@ -90,6 +96,37 @@ public partial class DrawingSelectorView : UserControlView<DrawingListViewModel>
 
 		OutlineListBox.ItemsSource = drawingSets;
 		DrawingSetListBox.ItemsSource = drawingSets;
+
+		// A set's locations (listed once a set is picked in the outline); picking one narrows the
+		// set to the drawings at that location.
+		ViewModel.Locations.BindOnMainThread(locations, disposables);
+		LocationListBox.ItemsSource = locations;
+		ViewModel.Locations.CountChanged
+		.ObserveOn(RxApp.MainThreadScheduler)
+		.Subscribe(count => LocationsPanel.Visibility = count > 0 ? Visibility.Visible : Visibility.Collapsed)
+		.DisposeWith(disposables);
+
+		// Edit mode files drawings under locations (each drawing then offers "Move to location").
+		this.BindCommand(ViewModel, vm => vm.ToggleEditModeCommand, v => v.EditLocationsButton)
+		.DisposeWith(disposables);
+		this.OneWayBind(ViewModel, vm => vm.IsInEditMode, v => v.EditLocationsButton.IsChecked)
+		.DisposeWith(disposables);
+		this.OneWayBind(ViewModel, vm => vm.CanEditLocation, v => v.EditLocationsButton.Visibility,
+			canEdit => canEdit ? Visibility.Visible : Visibility.Collapsed)
+		.DisposeWith(disposables);
+
+		// Saves the drawing list as a favourite screen, or removes it.
+		this.BindCommand(ViewModel, vm => vm.ToggleAddToFavoritesCommand, v => v.AddToFavoritesButton)
+		.DisposeWith(disposables);
+		ViewModel
+		.WhenAnyValue(vm => vm.IsFavorite)
+		.ObserveOn(RxApp.MainThreadScheduler)
+		.Subscribe(isFavorite =>
+		{
+			AddToFavoritesGlyph.Glyph = isFavorite ? "\uE735" : "\uE734";
+			AddToFavoritesButton.ToolTip = isFavorite ? AppResources.RemoveFromFavorites : AppResources.AddToFavorites;
+		})
+		.DisposeWith(disposables);
 	}
 
 	private void OnOutlineItemClick(object sender, SelectionChangedEventArgs args)
@@ -99,11 +136,58 @@ public partial class DrawingSelectorView : UserControlView<DrawingListViewModel>
 			return;
 		}
 
+		// The picked set's locations are listed below the drawings; the index is the same in the
+		// view model's DrawingSets.
+		if (outlineListBox.SelectedIndex >= 0)
+		{
+			ViewModel?.DrawingSetClickCommand.InvokeCommand(outlineListBox.SelectedIndex);
+		}
+
 		// Selection is reset right away so the outline acts as a jump list and clicking the same
 		// set again still raises SelectionChanged.
-		DrawingSetListBox.ScrollIntoView(outlineListBox.SelectedIndex);
+		if (outlineListBox.SelectedItem is { } selectedSet)
+		{
+			// ScrollIntoView takes the item (the same DrawingSetItem sits in both lists), not its
+			// index.
+			DrawingSetListBox.ScrollIntoView(selectedSet);
+		}
 		// Setting null raises SelectionChanged again with SelectedIndex -1.
 		outlineListBox.SelectedItem = null;
+	}
+
+	private void OnLocationItemClick(object sender, SelectionChangedEventArgs args)
+	{
+		if (LocationListBox.SelectedIndex < 0)
+		{
+			return;
+		}
+
+		ViewModel?.LocationClickCommand.InvokeCommand(LocationListBox.SelectedIndex);
+	}
+
+	/// <summary>
+	/// Edit mode: lists the locations; picking one files the drawing under it. Locations the user
+	/// may not edit are shown disabled.
+	/// </summary>
+	private void OnFileUnderLocationClick(object sender, RoutedEventArgs args)
+	{
+		args.Handled = true;
+		if (sender is not FrameworkElement { Tag: DrawingItem drawingItem } button || ViewModel is null)
+		{
+			return;
+		}
+
+		var menu = new ContextMenu { PlacementTarget = button };
+		var locationIndex = 0;
+		foreach (var location in ViewModel.Locations.Items)
+		{
+			var index = locationIndex++;
+			var menuItem = new MenuItem { Header = location.FullName, IsEnabled = location.CanEdit };
+			menuItem.Click += (_, _) => ViewModel?.UpdateLocationDrawingCommand.InvokeCommand((index, drawingItem.DrawingId));
+			menu.Items.Add(menuItem);
+		}
+
+		menu.IsOpen = true;
 	}
 
 	private void OnDrawingItemClick(SetListModelBase? model, int selectedIndex)
@@ -125,7 +209,7 @@ internal sealed class DrawingSetItem
 	public string Name { get; }
 	public IObservableCollection<DrawingItem> DrawingItems { get; } = new ObservableCollectionExtended<DrawingItem>();
 
-	public DrawingSetItem(SetListModelBase model, Action<SetListModelBase, int> onDrawingItemClicked, CompositeDisposable disposables)
+	public DrawingSetItem(SetListModelBase model, Action<SetListModelBase, int> onDrawingItemClicked, IObservable<bool> isInEditMode, CompositeDisposable disposables)
 	{
 		if (model is null)
 		{
@@ -140,7 +224,7 @@ internal sealed class DrawingSetItem
 		.ObserveOn(RxApp.MainThreadScheduler)
 		.Transform(setItemModel =>
 		{
-			return new DrawingItem(model, setItemModel, onDrawingItemClicked, disposables);
+			return new DrawingItem(model, setItemModel, onDrawingItemClicked, isInEditMode, disposables);
 		})
 		.Bind(DrawingItems)
 		.Subscribe()
@@ -161,9 +245,15 @@ internal sealed partial class DrawingItem : ReactiveObject
 	[Reactive] private string name;
 	[Reactive] private string label;
 	[Reactive] private string activeLocksText;
+	[Reactive] private bool isFilingVisible;
 	public ReactiveCommand<Unit, Unit> DrawingItemClickCommand { get; }
 
-	public DrawingItem(SetListModelBase setModel, SetListItemModelBase setItemModel, Action<SetListModelBase, int> onDrawingItemClicked, CompositeDisposable disposables)
+	/// <summary>
+	/// The drawing's id, as UpdateLocationDrawingCommand takes it.
+	/// </summary>
+	public long DrawingId => setItemModel.Id;
+
+	public DrawingItem(SetListModelBase setModel, SetListItemModelBase setItemModel, Action<SetListModelBase, int> onDrawingItemClicked, IObservable<bool> isInEditMode, CompositeDisposable disposables)
 	{
 		this.setModel = setModel ?? throw new ArgumentNullException(nameof(setModel));
 		this.setItemModel = setItemModel ?? throw new ArgumentNullException(nameof(setItemModel));
@@ -171,6 +261,12 @@ internal sealed partial class DrawingItem : ReactiveObject
 
 		DrawingItemClickCommand = ReactiveCommand.Create(HandleDrawingItemClick);
 		Name = this.setItemModel.Name;
+
+		// Only a drawing can be filed under a location, and only in edit mode.
+		isInEditMode
+		.ObserveOn(RxApp.MainThreadScheduler)
+		.Subscribe(inEditMode => IsFilingVisible = inEditMode && setItemModel is DrawingListItemModel)
+		.DisposeWith(disposables);
 
 		// Only drawing items get a thumbnail, lock text and recent-update label; other item kinds
 		// show the list icon.
