@@ -98,11 +98,48 @@ public partial class WorkActivityListView : UserControlView<WorkActivityListView
             .DisposeWith(disposables);
 
         BindCustomColoringOptionMenuItems();
+        BindColoringSchemeMenuItems(disposables);
     }
 
     #endregion
 
     #region View Methods
+
+    /// <summary>
+    /// All Work and By Status leave a custom colouring (ST6); the ticked entry follows the
+    /// scheme. A left click on the button opens the same menu as a right click.
+    /// </summary>
+    private void BindColoringSchemeMenuItems(CompositeDisposable disposables)
+    {
+        if (ViewModel == null) return;
+
+        AllWorkMenuItem.Command = ViewModel.SetColoringSchemeCommand;
+        AllWorkMenuItem.CommandParameter = DrawingColoringScheme.AllWork;
+
+        ByStatusMenuItem.Command = ViewModel.SetColoringSchemeCommand;
+        ByStatusMenuItem.CommandParameter = DrawingColoringScheme.ByStatus;
+
+        ViewModel
+            .WhenAnyValue(vm => vm.ColoringScheme)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(scheme =>
+            {
+                AllWorkMenuItem.IsChecked = scheme == DrawingColoringScheme.AllWork;
+                ByStatusMenuItem.IsChecked = scheme == DrawingColoringScheme.ByStatus;
+            })
+            .DisposeWith(disposables);
+
+        ColorSchemeButton.Click += OnColorSchemeButtonClick;
+        Disposable.Create(() => ColorSchemeButton.Click -= OnColorSchemeButtonClick).DisposeWith(disposables);
+    }
+
+    private void OnColorSchemeButtonClick(object sender, RoutedEventArgs e)
+    {
+        if (ColorSchemeButton.ContextMenu is not { } menu) return;
+
+        menu.PlacementTarget = ColorSchemeButton;
+        menu.IsOpen = true;
+    }
 
     /// <summary>
     /// CustomFieldMenuItem is not bound here; its children are created per custom field in
