@@ -1,4 +1,5 @@
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -24,5 +25,25 @@ public partial class HomeScreenView
     public HomeScreenView()
     {
         InitializeComponent();
+    }
+
+    /// <summary>
+    /// The favourite button saves the home screen as a favourite screen, or removes it (ST10).
+    /// </summary>
+    protected override void OnActivated(CompositeDisposable disposables)
+    {
+        base.OnActivated(disposables);
+        if (ViewModel is null) return;
+
+        this.BindCommand(ViewModel, vm => vm.ToggleAddToFavoritesCommand, v => v.AddToFavoritesButton)
+            .DisposeWith(disposables);
+        ViewModel.WhenAnyValue(vm => vm.IsFavorite)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(isFavorite =>
+            {
+                AddToFavoritesGlyph.Glyph = isFavorite ? "\uE735" : "\uE734";
+                AddToFavoritesButton.ToolTip = isFavorite ? AppResources.RemoveFromFavorites : AppResources.AddToFavorites;
+            })
+            .DisposeWith(disposables);
     }
 }

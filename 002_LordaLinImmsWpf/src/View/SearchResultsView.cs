@@ -12,6 +12,8 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using ReactiveUI;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Input.Touch;
 
@@ -63,6 +65,18 @@ public partial class SearchResultsView : UserControlView<SearchResultsViewModel>
 
         // Detached in OnDeactivated, so selection is restored only while the view is active.
         this.searchItems.CollectionChanged += this.SearchItemsOnCollectionChanged;
+
+        // The favourite button saves this search as a favourite screen, or removes it (ST10).
+        this.BindCommand(this.ViewModel, vm => vm.ToggleAddToFavoritesCommand, v => v.AddToFavoritesButton)
+            .DisposeWith(disposables);
+        this.ViewModel.WhenAnyValue(vm => vm.IsFavorite)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(isFavorite =>
+            {
+                this.AddToFavoritesGlyph.Glyph = isFavorite ? "\uE735" : "\uE734";
+                this.AddToFavoritesButton.ToolTip = isFavorite ? AppResources.RemoveFromFavorites : AppResources.AddToFavorites;
+            })
+            .DisposeWith(disposables);
     }
 
     protected override void OnDeactivated()
