@@ -74,7 +74,7 @@ public sealed partial class DeviceTaskActionsWindow : BaseFormWindow<DeviceTaskA
             this.BindCommand(viewModel4, vm => vm.ShowAccModelCommand, v => v.AccModelButton).DisposeWith(disposables);
             this.OneWayBind(viewModel4, vm => vm.Model.Warning, v => v.Warning.Text).DisposeWith(disposables);
             // The task description folds under its header; the fold is remembered per task template.
-            this.OneWayBind(viewModel4, vm => vm.CollapseExpandDescriptionCommand, v => v.DescriptionHeader.ExpandCollapseClickCommand).DisposeWith(disposables);
+            this.OneWayBind(viewModel4, vm => vm.CollapseExpandDescriptionCommand, v => v.DescriptionHeader.ExpandCollapseClickCommand, command => (System.Windows.Input.ICommand)command!).DisposeWith(disposables);
             this.OneWayBind(viewModel4, vm => vm.Model.IsDescriptionCollapsed, v => v.DescriptionHeader.IsEntryCollapsed).DisposeWith(disposables);
             this.OneWayBind(viewModel4, vm => vm.Model.Description, v => v.DescriptionHeader.Visibility,
                 description => string.IsNullOrWhiteSpace(description) ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible).DisposeWith(disposables);

@@ -256,7 +256,7 @@ public partial class DrawingViewerView : ISnapshotHandler
         // Pin placement: while on, a tap on the drawing places a pin and starts a case there.
         this.BindCommand(ViewModel, vm => vm.TogglePinPlacementModeCommand, v => v.PinPlacementButton)
             .DisposeWith(disposables);
-        this.OneWayBind(ViewModel, vm => vm.PinPlacementModeEnabled, v => v.PinPlacementButton.IsChecked)
+        this.OneWayBind(ViewModel, vm => vm.PinPlacementModeEnabled, v => v.PinPlacementButton.IsChecked, enabled => (bool?)enabled)
             .DisposeWith(disposables);
         this.OneWayBind(ViewModel, vm => vm.PinPlacementAvailable, v => v.PinPlacementButton.Visibility,
                 visible => visible ? Visibility.Visible : Visibility.Collapsed)
@@ -265,7 +265,7 @@ public partial class DrawingViewerView : ISnapshotHandler
         // Isolation shows only the selected devices; offered while something is selected.
         this.BindCommand(ViewModel, vm => vm.ToggleIsolationModeCommand, v => v.IsolationModeButton)
             .DisposeWith(disposables);
-        this.OneWayBind(ViewModel, vm => vm.IsolationModeEnabled, v => v.IsolationModeButton.IsChecked)
+        this.OneWayBind(ViewModel, vm => vm.IsolationModeEnabled, v => v.IsolationModeButton.IsChecked, enabled => (bool?)enabled)
             .DisposeWith(disposables);
         this.OneWayBind(ViewModel, vm => vm.IsolationModeVisible, v => v.IsolationModeButton.Visibility,
                 visible => visible ? Visibility.Visible : Visibility.Collapsed)

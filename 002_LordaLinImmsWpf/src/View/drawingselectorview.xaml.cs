@@ -109,7 +109,7 @@ public partial class DrawingSelectorView : UserControlView<DrawingListViewModel>
 		// Edit mode files drawings under locations (each drawing then offers "Move to location").
 		this.BindCommand(ViewModel, vm => vm.ToggleEditModeCommand, v => v.EditLocationsButton)
 		.DisposeWith(disposables);
-		this.OneWayBind(ViewModel, vm => vm.IsInEditMode, v => v.EditLocationsButton.IsChecked)
+		this.OneWayBind(ViewModel, vm => vm.IsInEditMode, v => v.EditLocationsButton.IsChecked, inEditMode => (bool?)inEditMode)
 		.DisposeWith(disposables);
 		this.OneWayBind(ViewModel, vm => vm.CanEditLocation, v => v.EditLocationsButton.Visibility,
 			canEdit => canEdit ? Visibility.Visible : Visibility.Collapsed)
