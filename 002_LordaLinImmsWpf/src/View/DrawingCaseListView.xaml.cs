@@ -56,6 +56,13 @@ public partial class DrawingCaseListView : UserControlView<DrawingCaseListViewMo
             .DisposeWith(disposables);
         FilterTabControl.ItemsSource = filterSegments;
 
+        // Downloads the cases assigned to the user (the UserCases loader), as the case lists do.
+        if (ViewModel is not null)
+        {
+            this.BindCommand(ViewModel, vm => vm.SynchronizeUserCasesCommand, v => v.SynchronizeUserCasesButton)
+                .DisposeWith(disposables);
+        }
+
         // The 200 ms throttle lets the segment list settle first, so IndexOf finds the segment; a
         // missing one gives -1 and clears the tab selection.
         ViewModel?.WhenAnyValue(vm => vm.SelectedSegment)
