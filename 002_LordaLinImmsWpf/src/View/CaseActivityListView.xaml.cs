@@ -31,6 +31,7 @@ public partial class CaseActivityListView : UserControlView<CaseActivityListView
         SectionHeader.SetHeader(AppResources.Activities);
         SectionHeader.ClickCommand = ViewModel?.ShowSortPickerCommand;
         AddActionView.ActionCommand = ViewModel?.AddNewActivityCommand;
+        AddActionView.ActionText = AppResources.AddActivity;
 
         // The handler is wired after the view model is set, so selections route to the current
         // view model.

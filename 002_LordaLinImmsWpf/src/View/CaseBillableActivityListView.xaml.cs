@@ -31,6 +31,7 @@ public partial class CaseBillableActivityListView : UserControlView<CaseBillable
         SectionHeader.SetHeader(AppResources.BillableActivities);
         SectionHeader.ClickCommand = ViewModel?.ShowSortPickerCommand;
         AddActionView.ActionCommand = ViewModel?.AddNewActivityCommand;
+        AddActionView.ActionText = AppResources.AddBillableActivity;
 
         // Selection is routed through the handler to the update command of the view model that is
         // current at the time.

@@ -36,6 +36,7 @@ namespace LordaLin.Imms.Wpf.View
 
             this.SectionHeader.SetHeader(AppResources.MaterialUsage);
             this.AddActionView.ActionCommand = this.ViewModel?.AddNewResourceUsageCommand;
+            this.AddActionView.ActionText = AppResources.AddMaterialUsage;
             this.MaterialUsageList.ItemsSource = this.models;
 
             if (this.ViewModel is null)

@@ -36,6 +36,7 @@ namespace LordaLin.Imms.Wpf.View
 
             this.SectionHeader.SetHeader(AppResources.MiscellaneousExpenses);
             this.AddActionView.ActionCommand = this.ViewModel?.AddNewResourceUsageCommand;
+            this.AddActionView.ActionText = AppResources.AddMiscellaneousExpense;
             this.MiscellaneousUsageList.ItemsSource = this.models;
 
             if (this.ViewModel is null)

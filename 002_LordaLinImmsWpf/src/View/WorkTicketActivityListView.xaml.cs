@@ -40,6 +40,7 @@ public partial class WorkTicketActivityListView
         SectionHeader.SetHeader(AppResources.Activities);
         SectionHeader.ClickCommand = ViewModel?.ShowSortPickerCommand;
         AddActionView.ActionCommand = ViewModel?.AddNewActivityCommand;
+        AddActionView.ActionText = AppResources.AddActivity;
         // Null is passed through as well, so clearing the selection also calls
         // UpdateActivityCommand.
         selectionHandler.SelectionChanged = model =>

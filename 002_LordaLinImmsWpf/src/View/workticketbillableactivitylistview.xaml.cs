@@ -28,6 +28,7 @@ public partial class WorkTicketBillableActivityListView
         SectionHeader.SetHeader(AppResources.BillableActivities);
         SectionHeader.ClickCommand = ViewModel?.ShowSortPickerCommand;
         AddActionView.ActionCommand = ViewModel?.AddNewActivityCommand;
+        AddActionView.ActionText = AppResources.AddBillableActivity;
         // Wired before the null check so the handler stays set even when the view model is
         // cleared; the command lookup then finds no view model and does nothing.
         selectionHandler.SelectionChanged = OnActivitySelected;

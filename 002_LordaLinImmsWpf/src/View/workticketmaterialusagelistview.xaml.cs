@@ -44,6 +44,7 @@ namespace LordaLin.Imms.Wpf.View
 
 			SectionHeader.SetHeader(AppResources.MaterialUsage);
 			AddActionView.ActionCommand = ViewModel?.AddNewResourceUsageCommand;
+			AddActionView.ActionText = AppResources.AddMaterialUsage;
 			// Set before the null check so that a cleared view model still leaves the list on the
 			// shared collection.
 			MaterialUsageList.ItemsSource = models;

@@ -43,6 +43,7 @@ namespace LordaLin.Imms.Wpf.View
 
 			SectionHeader.SetHeader(AppResources.MiscellaneousExpenses);
 			AddActionView.ActionCommand = ViewModel?.AddNewResourceUsageCommand;
+			AddActionView.ActionText = AppResources.AddMiscellaneousExpense;
 			// Set before the null check so a missing view model still leaves the list on the
 			// shared collection.
 			MiscellaneousUsageList.ItemsSource = models;
