@@ -242,9 +242,13 @@ public sealed class ServerState
                 foreach (object value in EntityGraph.Get(action, list) as System.Collections.IEnumerable ?? Array.Empty<object>())
                     EntityGraph.AddTo(stored.Dto, "CustomFieldValues", value);
             }
-            if (EntityGraph.Get(action, "FormData") is EntityWithId_DTO formData
+            // Submitted form data is kept as the server serves it: its revision (sent as a stub of the base type) and its task as references of their stored types.
+            if (EntityGraph.Get(action, "FormData") is WorkFormData_DTO formData
                 && stored.Dto.GetType().GetProperty("FormData") is PropertyInfo formProperty && formProperty.PropertyType.IsInstanceOfType(formData))
+            {
+                (formData.Revision, formData.Task) = (Reference(formData.Revision), Reference((Task_DTO)stored.Dto));
                 formProperty.SetValue(stored.Dto, formData);
+            }
             // A task created from a task set template for a subject case goes in a new task set of that template, on that case.
             if (id is null && action is DeviceTaskCreate { TaskSetTemplate: not null } create && stored.Dto is ImmsTask_DTO task)
             {
@@ -352,6 +356,17 @@ public sealed class ServerState
         foreach (StoredEntity stored in entities.Values.SelectMany(l => l))
             EntityGraph.Walk(stored.Dto, dto => found ??= dto is MachineTransition_DTO { Target: not null } t && t.Id == id ? t : null);
         return found;
+    }
+
+    /// <summary>A reference to the DTO, of the type of the one of its id a stored form holds (a revision is native or PDF), else of its own type.</summary>
+    private T Reference<T>(T dto) where T : EntityWithId_DTO
+    {
+        EntityWithId_DTO held = dto;
+        foreach (StoredEntity form in Stored("WorkForm"))
+            EntityGraph.Walk(form.Dto, d => held = d is T { ReferenceOnly: false } && d.Id == dto.Id ? d : held);
+        var reference = (T)Activator.CreateInstance(held.GetType());
+        (reference.Id, reference.ReferenceOnly) = (dto.Id, true);
+        return reference;
     }
 
     /// <summary>Adds a part kept as its own kind (a form task) to the list of its parent entity.</summary>

@@ -272,7 +272,7 @@ public class CaseJobTests : IAsyncLifetime
     }
 
     /// <summary>The native form a task click opens, its Vibration field typed and the form completed; the click's run, which ends when the form closes.</summary>
-    private static async Task CompleteNativeFormAsync(Func<Task> click)
+    internal static async Task CompleteNativeFormAsync(Func<Task> click)
     {
         var before = Store.ToList();
         var clicked = click();

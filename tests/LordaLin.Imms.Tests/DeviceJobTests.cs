@@ -325,18 +325,21 @@ public class DeviceJobTests
         Assert.NotNull(await StartedProgram.UntilAsync(() => list.Devices.Items.FirstOrDefault(d => d.Name == "Meter M-34")));
     }
 
-    [Fact]
-    public async Task TK5_ACompletedTasksNativeForm_OpensFromItsDetailsWithItsValues_AlsoAfterASynchronize()
+    /// <summary>Synchronize from the sync menu, as the user runs it.</summary>
+    private static async Task SynchronizeAsync()
     {
-        // A synchronize's clean-up removes only the form data that no task refers to.
         await (await StartedProgram.LoggedInAsync()).ShowSynchronizationMenuCommand.Execute().ToTask();
         var menu = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<SynchronizationMenuViewModel>().FirstOrDefault());
         await menu.SynchronizeDataCommand.Execute().ToTask();
-        var container = await DeviceDetailsAsync(34005);
-        var tab = await WorkflowAsync(container);
-        var task = await StartedProgram.UntilAsync(() => tab.DeviceWorkflowViewModel.WorkflowModels.Items.SelectMany(m => m.Tasks).FirstOrDefault(t => t.Name == "Meter reading"));
+    }
+
+    /// <summary>The Vibration value of a completed task's native form, viewed from the task's details as the user views it (the form closed again).</summary>
+    private static async Task<object> ViewedVibrationAsync(DeviceWorkflowTabContainerViewModel tab, string taskName)
+    {
+        var task = await StartedProgram.UntilAsync(() => tab.DeviceWorkflowViewModel.WorkflowModels.Items.SelectMany(m => m.Tasks).FirstOrDefault(t => t.Name == taskName));
         await tab.DeviceWorkflowViewModel.TaskClickedCommand.Execute((task, default)).ToTask();
         var details = await ShownAsync<DeviceTaskDetailsListViewModel>(d => d.Model?.ShowForm == true);
+        Assert.True(details != null, $"{taskName}: its details offer no form");
 
         // The command's run ends when the form closes.
         var shown = StartedProgram.Presenter.Shown.Count();
@@ -344,10 +347,43 @@ public class DeviceJobTests
         var form = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown).OfType<NativeFormViewModel>().FirstOrDefault(f => ((IViewModel)f).Metadata.Activated));
         Assert.True(form != null, string.Join(" | ", StartedProgram.Presenter.Shown.Skip(shown).OfType<MessageViewModel>().Select(m => m.MessageText)));
         var field = await StartedProgram.UntilAsync(() => (form.Model as Models.EntityNativeFormModel)?.GroupTypeMap?.Values.SelectMany(f => f).FirstOrDefault(f => f.AttributeName == "Vibration (mm/s)"));
-        Assert.Equal("3.1", field.Values.Single().Value);
         await form.CloseCommand.Execute().ToTask();
         await viewing.WaitAsync(TimeSpan.FromSeconds(30));
-        foreach (IViewModel screen in new IViewModel[] { details, tab, container })
+        await CloseAsync(details);
+        return field.Values.Single().Value;
+    }
+
+    [Fact]
+    public async Task TK5_ACompletedTasksNativeForm_OpensFromItsDetailsWithItsValues_AlsoAfterASynchronize()
+    {
+        // A synchronize's clean-up removes only the form data that no task refers to.
+        await SynchronizeAsync();
+        var container = await DeviceDetailsAsync(34005);
+        var tab = await WorkflowAsync(container);
+        Assert.Equal("3.1", await ViewedVibrationAsync(tab, "Meter reading"));
+        foreach (IViewModel screen in new IViewModel[] { tab, container })
+        {
+            await CloseAsync(screen);
+        }
+    }
+
+    [Fact]
+    public async Task TK5_ADeviceTaskCompletedThroughItsNativeForm_OpensReadOnly_AlsoAfterASynchronize_AsDoesAnotherTaskOnTheForm()
+    {
+        // The stand-in answers and serves the uploaded form data as the server does: its revision and task as references,
+        // so importing it keeps the form's native revision that every task on the form shares.
+        var container = await DeviceDetailsAsync(34005);
+        var tab = await WorkflowAsync(container);
+        var task = await StartedProgram.UntilAsync(() => tab.DeviceWorkflowViewModel.WorkflowModels.Items.SelectMany(m => m.Tasks).FirstOrDefault(t => t.Name == "Bearing reading"));
+        await CaseJobTests.CompleteNativeFormAsync(() => tab.DeviceWorkflowViewModel.TaskClickedCommand.Execute((task, default)).ToTask());
+        var queue = App.Services.GetRequiredService<IServerUpdateQueueService>();
+        await StartedProgram.UntilAsync(() => queue.HasUpdatePendingFor(typeof(DeviceTask), task.Id) ? null : queue);
+        Assert.Equal("4.2", await ViewedVibrationAsync(tab, "Bearing reading"));
+
+        await SynchronizeAsync();
+        Assert.Equal("4.2", await ViewedVibrationAsync(tab, "Bearing reading"));
+        Assert.Equal("3.1", await ViewedVibrationAsync(tab, "Meter reading"));
+        foreach (IViewModel screen in new IViewModel[] { tab, container })
         {
             await CloseAsync(screen);
         }
