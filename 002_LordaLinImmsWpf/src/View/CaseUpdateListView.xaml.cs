@@ -42,7 +42,7 @@ public sealed partial class CaseUpdateListView :
                 this.ViewModel.FileManager,
                 this.HandleClicked,
                 this.HandleAttachmentClicked,
-                false,
+                true,
                 true));
 
         // Gathers attachments across every update into one flat list, so an update with no
