@@ -1,4 +1,5 @@
-// Stand-in for Telerik's RadDataPager: pages a collection view (moves its current item) with previous/next buttons.
+// Stand-in for Telerik's RadDataPager: pages a collection view (moves its current item) with previous/next buttons;
+// PagedSource holds the current page's items.
 using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
@@ -12,8 +13,14 @@ public class RadDataPager : Control
         DependencyProperty.Register(nameof(PageIndex), typeof(int), typeof(RadDataPager),
             new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((RadDataPager)d).OnPageIndexChanged((int)e.OldValue, (int)e.NewValue)));
 
+    private static readonly DependencyPropertyKey PagedSourcePropertyKey =
+        DependencyProperty.RegisterReadOnly(nameof(PagedSource), typeof(IEnumerable), typeof(RadDataPager), new PropertyMetadata(null));
+
+    public static readonly DependencyProperty PagedSourceProperty = PagedSourcePropertyKey.DependencyProperty;
+
     private readonly StackPanel panel = new() { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Center };
     private IEnumerable? source;
+    private int pageSize = 1;
 
     public RadDataPager()
     {
@@ -35,10 +42,22 @@ public class RadDataPager : Control
         {
             source = value;
             PageIndex = PageCount > 0 ? Math.Clamp(PageIndex, 0, PageCount - 1) : -1;
+            UpdatePagedSource();
         }
     }
 
-    public int PageSize { get; set; } = 1;
+    public int PageSize
+    {
+        get => pageSize;
+        set
+        {
+            pageSize = value;
+            UpdatePagedSource();
+        }
+    }
+
+    /// <summary>The items of Source on the current page (all of them when PageSize is 0 or less).</summary>
+    public IEnumerable? PagedSource => (IEnumerable?)GetValue(PagedSourceProperty);
 
     public int PageIndex
     {
@@ -78,6 +97,15 @@ public class RadDataPager : Control
     {
         if (source is ICollectionView view && newIndex >= 0)
             view.MoveCurrentToPosition(newIndex * Math.Max(PageSize, 1));
+        UpdatePagedSource();
         PageIndexChanged?.Invoke(this, new PageIndexChangedEventArgs(oldIndex, newIndex));
+    }
+
+    private void UpdatePagedSource()
+    {
+        var items = source?.Cast<object>() ?? Enumerable.Empty<object>();
+        if (PageSize > 0)
+            items = items.Skip(Math.Max(PageIndex, 0) * PageSize).Take(PageSize);
+        SetValue(PagedSourcePropertyKey, items.ToArray());
     }
 }

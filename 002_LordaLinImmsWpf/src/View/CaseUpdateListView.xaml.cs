@@ -40,7 +40,7 @@ public sealed partial class CaseUpdateListView :
             new UpdateListItem(
                 model,
                 this.ViewModel.FileManager,
-                this.HandleClicked,
+                model.UpdateEntityType == Models.UpdateEntityType.WorkTicket ? this.HandleClicked : null,
                 this.HandleAttachmentClicked,
                 true,
                 true));

@@ -54,8 +54,9 @@ public sealed partial class DeviceTaskDetailsListView : UserControlView<DeviceTa
             this.BindCommand(viewModel, vm => vm.ShowCaseDetailsCommand, v => v.CaseEntry).DisposeWith(disposables);
             this.BindCommand(viewModel, vm => vm.ShowWorkTicketDetailsCommand, v => v.WorkTicketEntry).DisposeWith(disposables);
 
-            // The rows are refilled for every model the view model loads.
-            viewModel.WhenAnyValue(vm => vm.Model)
+            // The rows are refilled for every model the view model loads, and when RefreshUiToggle flips (the wrench
+            // presentation, which the Reset and Actions flags read, changes in place).
+            viewModel.WhenAnyValue(vm => vm.Model, vm => vm.RefreshUiToggle, (model, _) => model)
                 .Where(model => model != null)
                 .ObserveOn(RxApp.MainThreadScheduler)
                 .Subscribe(UpdateDetailsUi)
@@ -72,7 +73,7 @@ public sealed partial class DeviceTaskDetailsListView : UserControlView<DeviceTa
     /// <summary>
     /// Gives each row its name and the model's value; units, progress and build id show as
     /// ShowUnits/ShowProgress/ShowBuildId say, and a fact the model leaves empty collapses its
-    /// row.
+    /// row; the Actions and Reset buttons show as IsActionsButtonVisible/IsResetButtonVisible say.
     /// </summary>
     private void UpdateDetailsUi(DeviceTaskDetailsModel model)
     {
@@ -106,6 +107,9 @@ public sealed partial class DeviceTaskDetailsListView : UserControlView<DeviceTa
         SetEntry(UpdatedByEntry, AppResources.UpdatedBy, model.UpdatedBy);
         SetEntry(CaseEntry, AppResources.Case, model.CaseName);
         SetEntry(WorkTicketEntry, AppResources.WorkTicket, model.WorkTicketName);
+
+        ShowActionsButton.Visibility = model.IsActionsButtonVisible ? Visibility.Visible : Visibility.Collapsed;
+        ResetButton.Visibility = model.IsResetButtonVisible ? Visibility.Visible : Visibility.Collapsed;
     }
 
     private static void SetEntry(DetailsEntryLayout entry, string name, string? value)

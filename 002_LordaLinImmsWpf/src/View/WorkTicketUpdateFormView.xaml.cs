@@ -102,6 +102,17 @@ public sealed partial class WorkTicketUpdateFormView : UserControlView<WorkTicke
             .Subscribe(error => FormLayout.EstimatedTimeError.ErrorText = error)
             .DisposeWith(disposables);
 
+        ViewModel.WhenAnyValue(vm => vm.Model.FollowUpTaskName)
+            .Select(taskName => string.IsNullOrEmpty(taskName) ? Visibility.Collapsed : Visibility.Visible)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(visibility => FormLayout.FollowUpTaskLayout.Visibility = visibility)
+            .DisposeWith(disposables);
+
+        ViewModel.WhenAnyValue(vm => vm.Model.FollowUpTaskName)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(name => FormLayout.FollowUpTaskLayout.EntryValue = name)
+            .DisposeWith(disposables);
+
         // Rebuilds the form from scratch each time a model is set; null models are filtered out
         // because UpdateUi reads Model members directly.
         ViewModel
