@@ -41,6 +41,12 @@ public partial class BulkActionCustomFieldsView : UserControlView<BulkActionCust
 
         RefreshCustomFields(disposables);
 
+        // A refused save (a required value left empty) lists its messages below the fields.
+        ViewModel.ErrorMessages.Connect()
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(_ => UpdateErrorMessages())
+            .DisposeWith(disposables);
+
         // Save for an update, Continue for a task template or transition (SaveButtonText), and
         // held while attached files are still being processed (CanSave).
         this.BindCommand(ViewModel, vm => vm.SaveCommand, v => v.SaveButton)
@@ -55,6 +61,20 @@ public partial class BulkActionCustomFieldsView : UserControlView<BulkActionCust
             .DisposeWith(disposables);
         this.OneWayBind(ViewModel, vm => vm.Model.EntityModelsToUpdateString, v => v.ShowEntitiesButton.Content)
             .DisposeWith(disposables);
+    }
+
+    private void UpdateErrorMessages()
+    {
+        if (ViewModel == null)
+        {
+            return;
+        }
+
+        ErrorContainer?.Refresh([.. ViewModel.ErrorMessages.Items]);
+        if (ViewModel.ErrorMessages.Items.Any())
+        {
+            ScrollViewer.ScrollToBottom();
+        }
     }
 
     private void RefreshCustomFields(CompositeDisposable disposables)

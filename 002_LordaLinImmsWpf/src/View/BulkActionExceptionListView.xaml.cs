@@ -88,7 +88,7 @@ namespace LordaLin.Imms.Wpf.View
 
         /// <summary>
         /// Rows are refreshed in place: each gets a callback that flips its EntityId in the view
-        /// model, plus the view model's selection and select-all visibility.
+        /// model, plus the view model's selection; only overridable rows show a tick box.
         /// </summary>
         private void ReloadExceptionList()
         {
@@ -109,7 +109,7 @@ namespace LordaLin.Imms.Wpf.View
                         ViewModel.ToggleSelection(exceptionListModel.EntityId);
                     };
                     exceptionListModel.IsSelected = ViewModel.IsSelected(exceptionListModel.EntityId);
-                    exceptionListModel.IsSelectVisible = ViewModel.IsSelectAllVisible;
+                    exceptionListModel.IsSelectVisible = exceptionListModel.IsOverridable;
                 }
             }
         }

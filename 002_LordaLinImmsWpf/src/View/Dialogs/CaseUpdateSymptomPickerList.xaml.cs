@@ -2,6 +2,7 @@ using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using DynamicData;
 using DynamicData.Binding;
 using LordaLin.Imms.ViewModels;
@@ -36,6 +37,22 @@ public partial class CaseUpdateSymptomPickerList : UserControlView<CaseUpdateSym
 
         if (ViewModel is null)
             return;
+
+        Observable.FromEventPattern<TextChangedEventArgs>(
+                ItemHierarchicalPickerList.SearchTextBox, nameof(TextBox.TextChanged))
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Select(e => ItemHierarchicalPickerList.SearchTextBox.Text)
+            .Subscribe(text => ViewModel.SearchText = text)
+            .DisposeWith(disposables);
+
+        ItemHierarchicalPickerList.ClearSearchButton.Click += (sender, args) =>
+        {
+            ItemHierarchicalPickerList.SearchTextBox.Clear();
+        };
+
+        ItemHierarchicalPickerList.SearchBar.Visibility = ViewModel is {ShowSearch: true}
+            ? Visibility.Visible
+            : Visibility.Collapsed;
 
         // The container starts collapsed in XAML and is shown only when the view model asks for
         // it.

@@ -7,6 +7,8 @@ using ReactiveUI;
 using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using System.Windows;
+using System.Windows.Controls;
 
 namespace LordaLin.Imms.Wpf.View.Dialogs;
 
@@ -42,5 +44,23 @@ public partial class SymptomPickerList : UserControlView<SymptomPickerListViewMo
 
         // Set even when there is no view model, so the list then shows an empty collection.
         ItemHierarchicalPickerList.ItemList.ItemsSource = items;
+
+        if (ViewModel is null) return;
+
+        Observable.FromEventPattern<TextChangedEventArgs>(
+                ItemHierarchicalPickerList.SearchTextBox, nameof(TextBox.TextChanged))
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Select(e => ItemHierarchicalPickerList.SearchTextBox.Text)
+            .Subscribe(text => ViewModel.SearchText = text)
+            .DisposeWith(disposables);
+
+        ItemHierarchicalPickerList.ClearSearchButton.Click += (sender, args) =>
+        {
+            ItemHierarchicalPickerList.SearchTextBox.Clear();
+        };
+
+        ItemHierarchicalPickerList.SearchBar.Visibility = ViewModel is {ShowSearch: true}
+            ? Visibility.Visible
+            : Visibility.Collapsed;
     }
 }
