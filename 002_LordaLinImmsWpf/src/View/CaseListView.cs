@@ -202,6 +202,18 @@ public partial class CaseListView : UserControlView<CaseListViewModel>
         
         this.BindCommand(ViewModel, vm => vm.ShowSortPickerCommand, v => v.SortButton)
             .DisposeWith(disposables);
+
+        // The favourite button saves this list as a favourite screen, or removes it (ST10).
+        this.BindCommand(ViewModel, vm => vm.ToggleAddToFavoritesCommand, v => v.AddToFavoritesButton)
+            .DisposeWith(disposables);
+        ViewModel.WhenAnyValue(vm => vm.IsFavorite)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(isFavorite =>
+            {
+                AddToFavoritesGlyph.Glyph = isFavorite ? "\uE735" : "\uE734";
+                AddToFavoritesButton.ToolTip = isFavorite ? AppResources.RemoveFromFavorites : AppResources.AddToFavorites;
+            })
+            .DisposeWith(disposables);
         
         if (ViewModel == null)
         {

@@ -154,6 +154,22 @@ public sealed partial class CaseTaskListView
 		this.BindCommand(ViewModel, vm => vm.ShowSortPicker, v => v.SortButton)
 			 .DisposeWith(disposables);
 
+		// Favourites: the button saves this list as a favourite screen, or removes it (ST10); the
+		// list embedded in the case's tabs (not the centre frame) cannot be one, so it hides there.
+		this.OneWayBind(ViewModel, vm => vm.IsCenterFrame, v => v.AddToFavoritesButton.Visibility,
+				isCenterFrame => isCenterFrame ? Visibility.Visible : Visibility.Collapsed)
+			 .DisposeWith(disposables);
+		this.BindCommand(ViewModel, vm => vm.ToggleAddToFavoritesCommand, v => v.AddToFavoritesButton)
+			 .DisposeWith(disposables);
+		ViewModel.WhenAnyValue(vm => vm.IsFavorite)
+				 .ObserveOn(RxApp.MainThreadScheduler)
+				 .Subscribe(isFavorite =>
+				 {
+					 AddToFavoritesGlyph.Glyph = isFavorite ? "\uE735" : "\uE734";
+					 AddToFavoritesButton.ToolTip = isFavorite ? AppResources.RemoveFromFavorites : AppResources.AddToFavorites;
+				 })
+				 .DisposeWith(disposables);
+
 		// Configure ScrollViewer.
 		TaskListBox.ConfigureScrollViewer(ViewModel.ScrollPosition, ViewModel.UpdateScrollPosition);
 		// Infinite scroll is hooked up after the scroll position is restored, on the same list

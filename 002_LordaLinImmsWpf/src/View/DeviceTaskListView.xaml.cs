@@ -229,6 +229,18 @@ public partial class DeviceTaskListView
         this.BindCommand(ViewModel, vm => vm.ResetFiltersToDefaultCommand, v => v.ResetFiltersToDefaultButton)
             .DisposeWith(disposables);
 
+        // The favourite button saves this list as a favourite screen, or removes it (ST10).
+        this.BindCommand(ViewModel, vm => vm.ToggleAddToFavoritesCommand, v => v.AddToFavoritesButton)
+            .DisposeWith(disposables);
+        ViewModel.WhenAnyValue(vm => vm.IsFavorite)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(isFavorite =>
+            {
+                AddToFavoritesGlyph.Glyph = isFavorite ? "\uE735" : "\uE734";
+                AddToFavoritesButton.ToolTip = isFavorite ? AppResources.RemoveFromFavorites : AppResources.AddToFavorites;
+            })
+            .DisposeWith(disposables);
+
         // This repeats the check above because the binding calls in between can leave ViewModel
         // changed.
         if (ViewModel is null)

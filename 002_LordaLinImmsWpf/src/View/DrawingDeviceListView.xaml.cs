@@ -130,6 +130,22 @@ public partial class DrawingDeviceListView : UserControlView<DrawingDeviceListVi
         
         this.BindCommand(ViewModel, vm => vm.ToggleSelectAllCommand, v => v.SelectAllCheckBox)
             .DisposeWith(disposables);
+
+        // The favourite button saves this list as a favourite screen, or removes it (ST10); a
+        // list inside a drawing (secondary view) cannot be a favourite, so it hides there.
+        this.OneWayBind(ViewModel, vm => vm.CanAddToFavorites, v => v.AddToFavoritesButton.Visibility,
+                canAdd => canAdd ? Visibility.Visible : Visibility.Collapsed)
+            .DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.ToggleAddToFavoritesCommand, v => v.AddToFavoritesButton)
+            .DisposeWith(disposables);
+        ViewModel.WhenAnyValue(vm => vm.IsFavorite)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(isFavorite =>
+            {
+                AddToFavoritesGlyph.Glyph = isFavorite ? "\uE735" : "\uE734";
+                AddToFavoritesButton.ToolTip = isFavorite ? AppResources.RemoveFromFavorites : AppResources.AddToFavorites;
+            })
+            .DisposeWith(disposables);
         
         // Scroll position is restored from and saved back to the view model so the list keeps its
         // place across activations.

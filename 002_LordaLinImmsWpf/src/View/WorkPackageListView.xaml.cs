@@ -128,6 +128,16 @@ public partial class WorkPackageListView
             this.BindCommand(ViewModel, vm => vm.ToggleUnscheduledCommand, v => v.UnscheduledFilterButton).DisposeWith(disposables);
             this.BindCommand(ViewModel, vm => vm.ShowContractsPickerCommand, v => v.ContractFilterButton).DisposeWith(disposables);
             this.BindCommand(ViewModel, vm => vm.ResetFiltersCommand, v => v.ResetFiltersButton).DisposeWith(disposables);
+            // The favourite button saves this list as a favourite screen, or removes it (ST10).
+            this.BindCommand(ViewModel, vm => vm.ToggleAddToFavoritesCommand, v => v.AddToFavoritesButton).DisposeWith(disposables);
+            ViewModel.WhenAnyValue(vm => vm.IsFavorite)
+                     .ObserveOn(RxApp.MainThreadScheduler)
+                     .Subscribe(isFavorite =>
+                     {
+                         AddToFavoritesGlyph.Glyph = isFavorite ? "\uE735" : "\uE734";
+                         AddToFavoritesButton.ToolTip = isFavorite ? AppResources.RemoveFromFavorites : AppResources.AddToFavorites;
+                     })
+                     .DisposeWith(disposables);
             ListBoxWorkPackageList.ConfigureInfiniteScroll(ViewModel);
 
             FilterTabControl.EnableSwipe();

@@ -164,6 +164,17 @@ public partial class WorkTicketListView : UserControlView<WorkTicketListViewMode
             .DisposeWith(disposables);
         this.BindCommand(this.ViewModel, vm => vm.ResetFiltersToDefaultCommand, v => v.ResetFiltersToDefaultButton)
             .DisposeWith(disposables);
+        // The favourite button saves this list as a favourite screen, or removes it (ST10).
+        this.BindCommand(this.ViewModel, vm => vm.ToggleAddToFavoritesCommand, v => v.AddToFavoritesButton)
+            .DisposeWith(disposables);
+        this.ViewModel.WhenAnyValue(vm => vm.IsFavorite)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(isFavorite =>
+            {
+                this.AddToFavoritesGlyph.Glyph = isFavorite ? "\uE735" : "\uE734";
+                this.AddToFavoritesButton.ToolTip = isFavorite ? AppResources.RemoveFromFavorites : AppResources.AddToFavorites;
+            })
+            .DisposeWith(disposables);
 
         this.ListBoxWorkTicketList.ConfigureScrollViewer(this.ViewModel.ScrollPosition, this.ViewModel.UpdateScrollPosition);
         this.ListBoxWorkTicketList.ConfigureInfiniteScroll(this.ViewModel);

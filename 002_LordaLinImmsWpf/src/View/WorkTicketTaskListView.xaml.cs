@@ -159,6 +159,23 @@ public sealed partial class WorkTicketTaskListView : UserControlView<WorkTicketT
         this.BindCommand(ViewModel, vm => vm.ShowSortPicker, v => v.SortButton)
             .DisposeWith(disposables);
 
+        // The favourite button saves this list as a favourite screen, or removes it (ST10); the
+        // list embedded in the work ticket's tabs (not the centre frame) cannot be one, so it hides
+        // there.
+        this.OneWayBind(ViewModel, vm => vm.IsCenterFrame, v => v.AddToFavoritesButton.Visibility,
+                isCenterFrame => isCenterFrame ? Visibility.Visible : Visibility.Collapsed)
+            .DisposeWith(disposables);
+        this.BindCommand(ViewModel, vm => vm.ToggleAddToFavoritesCommand, v => v.AddToFavoritesButton)
+            .DisposeWith(disposables);
+        ViewModel.WhenAnyValue(vm => vm.IsFavorite)
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(isFavorite =>
+            {
+                AddToFavoritesGlyph.Glyph = isFavorite ? "\uE735" : "\uE734";
+                AddToFavoritesButton.ToolTip = isFavorite ? AppResources.RemoveFromFavorites : AppResources.AddToFavorites;
+            })
+            .DisposeWith(disposables);
+
 
         // The scroll position is restored from the view model and written back on scrolling, so
         // returning to this view keeps the place in the list.
