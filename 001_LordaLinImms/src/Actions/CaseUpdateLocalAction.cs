@@ -47,18 +47,15 @@ public abstract class CaseUpdateLocalAction<
 
 	protected static async Task ClearOrphanedLastUpdateReferencesAsync(DataContext dc, CancellationToken ct)
 	{
-		// Clears LastUpdateId on cases whose last update belongs to a different case. The second
-		// statement runs only when the first one changed rows.
-		var cnt = await dc.Set<SR>()
+		// Clears LastUpdateId and LastStateUpdateId on cases whose last update or last state update
+		// belongs to a different case.
+		await dc.Set<SR>()
 			.Where(it => it.LastUpdateId != null && it.LastUpdate!.SrId != it.Id)
 			.ExecuteUpdateAsync(setters => setters.SetProperty(it => it.LastUpdateId, default(long?)), ct);
 
-		if (cnt > 0)
-		{
-			cnt = await dc.Set<SR>()
-				.Where(it => it.LastStateUpdateId != null && it.LastUpdate!.SrId != it.Id)
-				.ExecuteUpdateAsync(setters => setters.SetProperty(it => it.LastStateUpdateId, default(long?)), ct);
-		}
+		await dc.Set<SR>()
+			.Where(it => it.LastStateUpdateId != null && it.LastStateUpdate!.SrId != it.Id)
+			.ExecuteUpdateAsync(setters => setters.SetProperty(it => it.LastStateUpdateId, default(long?)), ct);
 	}
 
 	protected async Task<SR_MDTO> UpdateLocalEntityAsync(
