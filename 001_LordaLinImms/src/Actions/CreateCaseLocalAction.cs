@@ -374,9 +374,9 @@ public sealed class CreateCaseLocalAction : CaseUpdateLocalAction<SRCreate, Crea
 
     private async Task AddCaseSymptomsAsync(DbContext dc, SR @case, CancellationToken ct)
     {        
-        // Any() counts disabled device models too. Case-level symptoms are added only when the
-        // model has no device entries at all, and AddCaseDevicesAsync keeps only the active ones.
-        if (Model!.DeviceModels.Items.Any())
+        // Disabled device models are not counted. Case-level symptoms are added only when the
+        // model has no active device entries, as AddCaseDevicesAsync keeps only the active ones.
+        if (Model!.DeviceModels.Items.Any(deviceModel => !deviceModel.Disabled))
             return;
     
         List<SRSymptom> symptoms = [];
