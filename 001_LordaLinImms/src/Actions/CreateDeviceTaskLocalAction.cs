@@ -150,7 +150,7 @@ public sealed class CreateDeviceTaskLocalAction(IHasUserSession hasUserSession, 
         // active rules match, instead of depending on the order rows come back from the database.
         var output = from it in await GetSrTaskRulesAsync(dc, contractId, deviceTypeId, deviceId, ct)
                      from jt in it.Srs
-                     orderby jt.SyncId, jt.Id
+                     orderby jt.SyncId == null, jt.SyncId, jt.Id
                      select jt;
 
         return output.FirstOrDefault();
