@@ -61,8 +61,8 @@ public class DeleteOrphanCaseAutomaticTransitionsAction : IDataAction
         }
 
         var caseIds = candidateRows.Select(it => it.CaseId).ToHashSet();
-        // Reruns the same filter only for the candidate cases and collects each case's transition
-        // ids, so it is bounded by the number of distinct cases found above.
+        // Reruns the same filter only for the candidate cases and collects each case's updates with
+        // their transition ids, so it is bounded by the number of distinct cases found above.
         var transitionIdsByCaseId = await
             (from srUpdate in dc.Set<SRUpdate>()
              where srUpdate.SyncId == null &&
@@ -75,13 +75,14 @@ public class DeleteOrphanCaseAutomaticTransitionsAction : IDataAction
                  it.TransitionId != null) on srUpdate.StateUpdateId.Value equals stateUpdate.Id
              select new
              {
+                 SRUpdateId = srUpdate.Id,
                  CaseId = srUpdate.SrId.Value,
                  TransitionId = stateUpdate.TransitionId!.Value
              })
             .GroupBy(it => it.CaseId)
             .ToDictionaryAsync(
                 it => it.Key,
-                it => it.Select(transition => transition.TransitionId).ToHashSet(),
+                it => it.Select(transition => (transition.SRUpdateId, transition.TransitionId)).ToHashSet(),
                 ct);
 
         var srUpdateIdsToDelete = new HashSet<long>();
@@ -89,10 +90,10 @@ public class DeleteOrphanCaseAutomaticTransitionsAction : IDataAction
 
         foreach (var candidateRow in candidateRows)
         {
-            // Keeps only candidates whose transition appears among its case's collected
-            // transitions; anything missing is skipped, not deleted.
+            // Keeps only candidates whose transition appears among its case's other collected
+            // updates; anything missing is skipped, not deleted.
             if (!transitionIdsByCaseId.TryGetValue(candidateRow.CaseId, out var transitionIds) ||
-                !transitionIds.Contains(candidateRow.TransitionId))
+                !transitionIds.Any(it => it.TransitionId == candidateRow.TransitionId && it.SRUpdateId != candidateRow.SRUpdateId))
                 continue;
 
             srUpdateIdsToDelete.Add(candidateRow.SRUpdateId);

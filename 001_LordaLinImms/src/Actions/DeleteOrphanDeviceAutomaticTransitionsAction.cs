@@ -84,8 +84,8 @@ public class DeleteOrphanDeviceAutomaticTransitionsAction : IDataAction
         // Only inspect the devices referenced by automatic updates to avoid a full table scan.
         var deviceIds = automaticUpdates.Select(it => it.DeviceId).ToHashSet();
 
-        // Maps each candidate device to the (DeviceId, TransitionId) pairs of all its local
-        // updates that have a transition, not only the automatic ones.
+        // Maps each candidate device to the (DeviceUpdateId, DeviceId, TransitionId) rows of all
+        // its local updates that have a transition, not only the automatic ones.
         var existingTransitionsByDeviceId = await dc.Set<DeviceUpdate>()
             .Where(it => !it.SyncId.HasValue
                 && it.SyncStatus == DataSyncStatus.Default
@@ -98,6 +98,7 @@ public class DeleteOrphanDeviceAutomaticTransitionsAction : IDataAction
                 stateUpdate => stateUpdate.Id,
                 (deviceUpdate, stateUpdate) => new
                 {
+                    DeviceUpdateId = deviceUpdate.Id,
                     DeviceId = deviceUpdate.DeviceId!.Value,
                     TransitionId = stateUpdate.TransitionId!.Value
                 })
@@ -117,7 +118,8 @@ public class DeleteOrphanDeviceAutomaticTransitionsAction : IDataAction
             if (!existingTransitionsByDeviceId.TryGetValue(automaticUpdate.DeviceId, out var existingTransitionIds))
                 continue;
 
-            if (existingTransitionIds.All(it => it.TransitionId != automaticUpdate.TransitionId))
+            if (existingTransitionIds.All(it => it.TransitionId != automaticUpdate.TransitionId
+                || it.DeviceUpdateId == automaticUpdate.DeviceUpdateId))
                 continue;
 
             // The update and its state record are collected together, so each device update id is
