@@ -855,7 +855,7 @@ public abstract partial class DeviceAction : BaseAction
     private static Task<List<TaskTemplateRecord>> GetTaskTemplatesWithoutTaskSetTemplateAsync(DbContext dc, ISet<long> deviceIds, ISet<long> workPackageIds, CancellationToken ct)
     {
         return SessionMemoryCache.Default.GetOrCreateAsync(
-            CacheKey.For<DeviceAction>(nameof(GetTaskTemplatesWithoutTaskSetTemplateAsync), string.Join(':', deviceIds.OrderBy(it => it))),
+            CacheKey.For<DeviceAction>(nameof(GetTaskTemplatesWithoutTaskSetTemplateAsync), string.Join(':', deviceIds.OrderBy(it => it)) + ":|" + string.Join(':', workPackageIds.OrderBy(it => it))),
             entry =>
             {
                 entry.WithProlongedExpiration();
