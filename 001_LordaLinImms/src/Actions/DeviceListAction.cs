@@ -196,8 +196,8 @@ namespace LordaLin.Imms.Actions
         }
         
         /// <summary>
-        /// Tasks of the activity's task template in sets without a task set template. The join
-        /// already drops templated sets, so the hasStateLink test below never excludes a row.
+        /// Tasks of the activity's task template in sets without a task set template, or in any
+        /// set when the task template has no state link in the devices' task set templates.
         /// </summary>
         protected async Task<IList<long>> GetNoStateTaskTemplateTaskIdsAsync(DbContext dc, CancellationToken ct)
         {
@@ -231,7 +231,7 @@ namespace LordaLin.Imms.Actions
                            .Where(it => it.DeviceId.HasValue && DeviceIds.Contains(it.DeviceId.Value) &&
                                         it.TaskTemplateId == WorkActivity.TaskTemplateId)
                            .Join(
-                               dc.Set<TaskSet>().Where(it => !it.TaskSetTemplateId.HasValue),
+                               dc.Set<TaskSet>(),
                                task => task.TaskSetId,
                                taskSet => taskSet.Id,
                                (task, taskSet) => new
