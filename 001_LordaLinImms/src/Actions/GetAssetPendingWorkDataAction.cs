@@ -136,10 +136,11 @@ public sealed class GetAssetPendingWorkDataAction : BaseAction, IDataAction<ILis
                     asmt.TransitionType == (byte)AssetTransitionType.SystemInitiated) &&
 
                     // Custom field mappings
-                    !asmt.CustomFieldMappings.Any(fm => new HashSet<long>(fm.FieldMappings
-                        .Select(fm => fm.TargetField.DefinitionId))
-                            .SetEquals(asmt.TargetState.DataPropertyDefinitions
-                                .Select(it => it.DefinitionId)))
+                    !asmt.CustomFieldMappings.Any(fm => fm.FieldMappings
+                        .All(m => asmt.TargetState.DataPropertyDefinitions
+                            .Any(it => it.DefinitionId == m.TargetField.DefinitionId)) &&
+                        asmt.TargetState.DataPropertyDefinitions
+                            .All(it => fm.FieldMappings.Any(m => m.TargetField.DefinitionId == it.DefinitionId)))
                 )
             )
 
