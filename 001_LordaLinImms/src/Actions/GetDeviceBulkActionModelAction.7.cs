@@ -22,7 +22,7 @@ public sealed partial class GetDeviceBulkActionModelAction(ILogger<GetDeviceBulk
         // The context is disposed only after the cached call completes, because the factory below
         // uses it when there is no cached entry.
         using var dc = dbFactory.CreateDbContext();
-        return await sessionCache.GetOrCreateAsync("get-bulk-type-attributes", async entry => {
+        return await sessionCache.GetOrCreateAsync($"get-bulk-type-attributes:{string.Join(',', typeIds)}", async entry => {
             entry.WithProlongedExpiration();
             var attributes = new List<DeviceTypeAttribute>();
             foreach (var typeIdChunk in SqliteParameterChunker.Chunk(typeIds, 0)) {
@@ -68,7 +68,7 @@ public sealed partial class GetDeviceBulkActionModelAction(ILogger<GetDeviceBulk
 
     private async Task<List<PMTask>> GetPMTasksAsync(IEnumerable<long> deviceIds, ICollection<string> transitionNames, CancellationToken ct) {
         using var dc = dbFactory.CreateDbContext();
-        return await sessionCache.GetOrCreateAsync("get-bulk-pm-tasks", async entry => {
+        return await sessionCache.GetOrCreateAsync($"get-bulk-pm-tasks:{string.Join(',', deviceIds)}:{string.Join('\u001f', transitionNames)}", async entry => {
             entry.WithProlongedExpiration();
             var tasks = new List<PMTask>();
             var idSet = new HashSet<long>();
@@ -101,7 +101,7 @@ public sealed partial class GetDeviceBulkActionModelAction(ILogger<GetDeviceBulk
 
     private async Task<List<DeviceMachineTransition>> GetMachineTransitionsAsync(ICollection<long> machineIds, CancellationToken ct) {
         using var dc = dbFactory.CreateDbContext();
-        return await sessionCache.GetOrCreateAsync("get-bulk-transitions", async entry => {
+        return await sessionCache.GetOrCreateAsync($"get-bulk-transitions:{string.Join(',', machineIds)}", async entry => {
             entry.WithProlongedExpiration();
             var transitions = new List<DeviceMachineTransition>();
             foreach (var machineIdChunk in SqliteParameterChunker.Chunk(machineIds, 0)) {
