@@ -100,7 +100,9 @@ public class GetDeviceListModelsAction : DeviceListAction, IDataAction<DeviceLis
             stepWatchStartTimestamp = Stopwatch.GetTimestamp();
         }
 
-        IQueryable<Device> pagedQuery = baseQuery;
+        IQueryable<Device> pagedQuery = baseQuery
+            .OrderBy(it => it.DisplayName ?? it.Name)
+            .ThenBy(it => it.Id);
         if (pageable.IsPaged)
         {
             pagedQuery = pagedQuery
@@ -188,7 +190,9 @@ public class GetDeviceListModelsAction : DeviceListAction, IDataAction<DeviceLis
                 .ThenInclude(it => it!.MaterializedPath)
                 .Include(it => it.Parent)
                 .Include(it => it.Asset!.Model!.Manufacturer)
-                .Where(it => deviceIds.Contains(it.Id));
+                .Where(it => deviceIds.Contains(it.Id))
+                .OrderBy(it => it.DisplayName ?? it.Name)
+                .ThenBy(it => it.Id);
 
             if (ExportConfig is CsvExportConfiguration { IncludeCustomFields: true })
             {
