@@ -228,11 +228,12 @@ public class GetDeviceTaskListModelAction : DeviceAction, IDataAction<TaskListDa
         IQueryable<DeviceTaskListQueryModel> query = GenerateDeviceTaskQuery(dc, rootSystem, materializedPaths);
 
         IPageable pageable = this;
-        // Skip and Take are applied to a query with no explicit ordering, so which rows fall on
-        // each page depends on the order the database returns them in.
+        // Skip and Take are applied after ordering by task ID, so each row falls on the same
+        // page from one request to the next.
         if(pageable.IsPaged)
         {
-            query = query.Skip(pageable.Offset)
+            query = query.OrderBy(model => model.DeviceTask.Id)
+                         .Skip(pageable.Offset)
                          .Take(pageable.PageSize);
         }
 
