@@ -106,6 +106,7 @@ public class GetDeviceUndoAutomaticTransitionAction: DeviceTaskAction, IDataActi
 						 && it.StateUpdate.Transition != null
 						 && it.StateUpdate.Transition.Target != null
 						 && it.StateUpdate.UndoneRecord == null
+						 && !dc.Set<DeviceUpdate>().Any(other => other.StateUpdate != null && other.StateUpdate.UndoneRecord == it.StateUpdate)
 						 && it.EffectiveTime != null)
 			.OrderByDescending(it => it.EffectiveTime)
 			.AsNoTrackingWithIdentityResolution()
