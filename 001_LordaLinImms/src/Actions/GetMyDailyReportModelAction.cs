@@ -205,12 +205,12 @@ public sealed class GetMyDailyReportModelAction : BaseHomeScreenAction, IDataAct
 
     private async Task<(int, string)> GetNumberOfActivitiesCreatedCountAsync(DataContext dc, long userId, CancellationToken ct)
     {
-        // Unlike the other queries, the upper bound is inclusive, so an activity starting exactly
-        // at midnight of the next day is counted here as well.
+        // Like the other queries, the upper bound is exclusive, so an activity starting exactly
+        // at midnight of the next day belongs to the next day's report.
         var result = await dc.Set<Activity>()
             .Where(it =>
                 it.StartDate >= DailyReportDateTime.Date
-                && it.StartDate <= DailyReportDateTime.AddDays(1).Date
+                && it.StartDate < DailyReportDateTime.AddDays(1).Date
                 && !it.Disabled
                 && it.AssigneeId == userId)
             .GroupBy(it => 1)
