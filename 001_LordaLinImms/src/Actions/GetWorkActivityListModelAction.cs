@@ -153,7 +153,7 @@ public class GetWorkActivityListModelAction : DeviceListAction, IDataAction<Work
                     FROM WorkPackage wp
                       JOIN Drawing d ON d.Id = wp.DrawingId
                       JOIN TaskSetEntityStateDeviceType tsted ON tsted.TaskSetTemplateId = d.TaskSetTemplateId
-                    WHERE wp.Id IN ({SelectedWorkPackageIds})
+                    WHERE wp.Id IN (SELECT value FROM json_each({System.Text.Json.JsonSerializer.Serialize(SelectedWorkPackageIds)}))
                   """)
                 .ToArrayAsync(ct))
                 .GroupBy(
@@ -228,7 +228,7 @@ public class GetWorkActivityListModelAction : DeviceListAction, IDataAction<Work
         // built in memory and passed into the query.
         var deviceStates = await dc.DeviceStates
             .Where(it => DrawingModel.DrawingDevices
-                .Where(i => i.Model?.CurrentState?.Id != null)
+                .Where(i => i.Model != null && i.Model.CurrentState != null && i.Model.CurrentState.Id != null)
                 .Select(i => i.Model!.CurrentState!.Id)
                 .Contains(it.Id))
             .ToArrayAsync(ct);
@@ -343,13 +343,17 @@ public class GetWorkActivityListModelAction : DeviceListAction, IDataAction<Work
         var recordActivity = new WorkActivity(null, -10, "Record", "square-pen.png");
         var noteActivity = new WorkActivity(null, -100, "Add Note", "notepad-text.png");
         var utilityActivity = new WorkActivity(null, -200, "Utilities", "sliders-horizontal.png");
-        // Order of the list: existing device tasks, then state templates collapsed by template id
-        // and name, then state templates with no matching device task, then the fixed actions.
+        // Order of the list: existing device tasks, then state templates matching a device task
+        // collapsed by template id and name, then state templates with no matching device task,
+        // then the fixed actions.
         return new WorkActivityListModel
         {
             AllWorkActivityList = [
                 ..deviceTaskList,
                 ..statesTaskList
+                    .Where(i => deviceTaskList.Any(it =>
+                        it.WorkActivity!.Value.TaskTemplateId.Equals(i.WorkActivity!.Value.TaskTemplateId) &&
+                        it.WorkActivity.Value.Name!.Equals(i.WorkActivity.Value.Name)))
                     .GroupBy(i => (i.WorkActivity!.Value.TaskTemplateId, i.WorkActivity.Value.Name))
                     .Select(i => i.First()),
                 ..statesTaskList.Where(i => deviceTaskList.All(it =>
