@@ -94,6 +94,24 @@ public class GetWorkActivityListModelActivitiesAction : DeviceAction, IDataActio
 
         var allStateTaskIds = new HashSet<long>();
 
+        foreach (var stateTaskActivity in WorkActivities)
+        {
+            if (stateTaskActivity.WorkActivity is not { } stateTaskValue
+                || stateTaskValue.GetWorkActivityType() != WorkActivity.Type.StateTaskTemplate)
+            {
+                continue;
+            }
+
+            if (templateStateIds.TryGetValue(stateTaskValue.TaskTemplateId, out var claimedStates)
+                && claimedStates.Contains(stateTaskValue.StateId)
+                && stateSetTemplateIds.TryGetValue(stateTaskValue.StateId, out var claimedSetTemplateIds))
+            {
+                allStateTaskIds.UnionWith(taskRowsByTemplateId[stateTaskValue.TaskTemplateId]
+                    .Where(row => row.TaskSetTemplateId.HasValue && claimedSetTemplateIds.Contains(row.TaskSetTemplateId.Value))
+                    .Select(row => row.Id));
+            }
+        }
+
         foreach (var workActivity in WorkActivities)
         {
             ct.ThrowIfCancellationRequested();
@@ -146,10 +164,8 @@ public class GetWorkActivityListModelActivitiesAction : DeviceAction, IDataActio
                 }
                 case WorkActivity.Type.TaskTemplate:
                 {
-                    // Only rows claimed by StateTaskTemplate activities earlier in WorkActivities
-                    // are excluded here, so list order matters. A state-task activity placed after
-                    // this one does not take its tasks out of this count, and the same task can
-                    // then be counted twice.
+                    // Rows claimed by any StateTaskTemplate activity in WorkActivities are
+                    // excluded here, whatever its position in the list.
                     var remainingRows = taskRowsByTemplateId[workActivity.WorkActivity.Value.TaskTemplateId]
                         .Where(row => !allStateTaskIds.Contains(row.Id))
                         .ToList();
