@@ -369,7 +369,11 @@ public sealed class GetWorkPackageListModelsAction
             totalFilteredCount = await query.CountAsync(ct);
 
             // Page is zero-based. For example, Page 2 with PageSize 25 skips 50 rows and takes 25.
-            query = query.Skip(pageable.Page * pageable.PageSize).Take(pageable.PageSize);
+            query = query
+                .OrderBy(sr => sr.DueDate == null ? 1 : 0)
+                .ThenBy(sr => sr.DueDate ?? sr.Created)
+                .ThenBy(sr => sr.Id)
+                .Skip(pageable.Page * pageable.PageSize).Take(pageable.PageSize);
             Logger.LogDebug("Applied SQL paging: Skip({Skip}) Take({Take})", pageable.Page * pageable.PageSize, pageable.PageSize);
         }
         else if (requiresInMemoryFiltering)
@@ -673,10 +677,10 @@ public sealed class GetWorkPackageListModelsAction
             _ => null // WorkPackagePriorityAndTiming.All
         };
 
-        // If the Unscheduled filter matched nearly every candidate, use all candidates.
+        // If the Unscheduled filter matched every candidate, use all candidates.
         if (PriorityAndTiming == WorkPackagePriorityAndTiming.Unscheduled
             && filteredWorkPackageIdList is { Count: > 0 }
-            && filteredWorkPackageIdList.Count >= workPackageEvaluationData.Count - 1)
+            && filteredWorkPackageIdList.Count >= workPackageEvaluationData.Count)
         {
             filteredWorkPackageIdList = workPackageEvaluationData.Select(wp => wp.WorkPackageId).ToList();
         }
