@@ -103,8 +103,8 @@ public class GetWorkTicketDetailsModelAction : IDataAction<WorkTicketDetailsMode
       var base0 = dc.Set<TaskWT>().NonRefOnly()
          .Where(it =>
            !it.Task.SyncStatus.HasFlag(DataSyncStatus.IsReference) &&
-            it.Wt.Category!.Type == MaintenanceCategoryType.Pm ||
-            it.Wt.Category!.Type == MaintenanceCategoryType.Task)
+            (it.Wt.Category!.Type == MaintenanceCategoryType.Pm ||
+            it.Wt.Category!.Type == MaintenanceCategoryType.Task))
          .GroupBy(it => it.WtId)
          .Where(it => it.Key == workTicket.Id)
          .Select(it => new ValueTuple<int, int>(
