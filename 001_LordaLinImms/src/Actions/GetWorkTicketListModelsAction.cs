@@ -142,6 +142,8 @@ namespace LordaLin.Imms.Actions
             var sw = Stopwatch.StartNew();
             // Only ids are fetched here. The models are built from them in a separate step, and
             // each step is timed on its own.
+            if (((IPageable)this).IsPaged)
+                q = q.Skip(Page * PageSize).Take(PageSize);
             var workTicketIds = await q.Select(it => it.Id).ToArrayAsync(ct);
             logger.LogInformation("{type}: It took {firstElapsedMilliseconds} ms to get IDs for {entityCount} workTickets",
                 TypeName, sw.ElapsedMilliseconds, workTicketIds.Length);
