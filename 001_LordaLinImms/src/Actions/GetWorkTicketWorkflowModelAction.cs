@@ -29,8 +29,8 @@ public sealed class GetWorkTicketWorkflowModelAction : WorkTicketAction, IDataAc
         var logStartTime = Stopwatch.GetTimestamp();
         logger.LogInformation("Executing {TypeName} ...", TypeName);
         var workTicket = await GetWorkTicketAsync(dc, ct);
-        // A missing ticket yields an empty view with no update permission instead of an error.
-        if (workTicket == null)
+        // A missing ticket or contract yields an empty view with no update permission instead of an error.
+        if (workTicket?.Contract == null)
         {
             logger.LogWorkflowDiagnostics([], false, "WT", WorkTicketId, UserId, "MissingWorkTicket");
             return new BaseWorkflowModel
