@@ -4,6 +4,7 @@ using LordaLin.Imms.Data;
 using LordaLin.Imms.Data.Entities;
 using Microsoft.Extensions.Logging;
 using System.Net;
+using System.Runtime.ExceptionServices;
 
 namespace LordaLin.Imms.Actions.Helpers;
 
@@ -47,6 +48,8 @@ internal static partial class EntityUpdateSplitHelper
         // if no split happened.
         if (!hasResourceUsage && !hasActivities) return false;
 
+        Exception? splitFailure = null;
+
         if (hasResourceUsage)
         {
             context.Logger.LogInformation("{Prefix} split: sending resource usages only request", context.LogPrefix);
@@ -62,9 +65,9 @@ internal static partial class EntityUpdateSplitHelper
                     StripActivities(resourceUpdate);
                     BumpEffectiveTime(context, resourceUpdate);
 
-                    // A failure here is logged and swallowed so the activities request below is
+                    // A failure here is logged and recorded so the activities request below is
                     // still attempted.
-                    await ExecuteIgnoringFailure(context, () => SendResourceUsagesAsync(context, resourceAction, ct), "resource usages only");
+                    await ExecuteIgnoringFailure(context, async () => { try { await SendResourceUsagesAsync(context, resourceAction, ct); } catch (Exception e) { splitFailure = e; throw; } }, "resource usages only");
                 }
             }
         }
@@ -83,17 +86,20 @@ internal static partial class EntityUpdateSplitHelper
                     StripResourceUsage(activitiesUpdate);
                     BumpEffectiveTime(context, activitiesUpdate);
 
-                    await ExecuteIgnoringFailure(context, () => SendActivitiesAsync(context, activitiesAction, ct), "activities only");
+                    await ExecuteIgnoringFailure(context, async () => { try { await SendActivitiesAsync(context, activitiesAction, ct); } catch (Exception e) { splitFailure ??= e; throw; } }, "activities only");
                 }
             }
         }
+
+        // A failed sub-request leaves the snapshot untouched and is passed on to the caller.
+        if (splitFailure != null) ExceptionDispatchInfo.Capture(splitFailure).Throw();
 
         // The snapshot loses its split-off content and gets a later effective time, so it is
         // ordered after both sub-requests.
         context.StripSnapshotAction?.Invoke();
         BumpEffectiveTime(context, context.GetSnapshotEntityUpdate?.Invoke());
 
-        // True even when a sub-request failed, since ExecuteIgnoringFailure hides those failures.
+        // True only when every sub-request was sent.
         return true;
     }
 
@@ -177,6 +183,7 @@ internal static partial class EntityUpdateSplitHelper
         }
         catch (HttpStatusCodeException) when (context.EnableSingleActivityRequests)
         {
+            Exception? singleFailure = null;
             foreach (Activity_DTO activity in context.GetEntityUpdate(action)?.Activities?.ToList() ?? [])
             {
                 TAction? singleAction = PrepareClone(context, action);
@@ -186,8 +193,11 @@ internal static partial class EntityUpdateSplitHelper
                 singleUpdate.Activities = [activity];
                 BumpEffectiveTime(context, singleUpdate);
 
-                await ExecuteIgnoringFailure(context, () => SendSingleActivityAsync(context, singleAction, activity, null, ct), "single activity");
+                await ExecuteIgnoringFailure(context, async () => { try { await SendSingleActivityAsync(context, singleAction, activity, null, ct); } catch (Exception e) { singleFailure ??= e; throw; } }, "single activity");
             }
+
+            // The other activities are still sent; the first failure is then passed on.
+            if (singleFailure != null) ExceptionDispatchInfo.Capture(singleFailure).Throw();
         }
     }
 
