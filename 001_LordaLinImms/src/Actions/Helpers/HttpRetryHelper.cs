@@ -81,8 +81,8 @@ public sealed class HttpRetryHelper
                 ExceptionHandler.OnIgnoredException(e);
             }
 
-            // The pause grows linearly. With the default 1000 ms unit, the pauses are 1000, 2000
-            // and then 3000 ms.
+            // The pause grows linearly. With the default 1000 ms unit, the pauses are 1000 and
+            // then 2000 ms.
             var delay = attempt * retryDelay;
             logger.LogInformation(
                 "Retry #{Attempt} of {MaxAttempts} in {Delay}ms ...",
@@ -139,7 +139,7 @@ public sealed class HttpRetryHelper
             return false;
         }
 
-        return attempt < maxAttempts + 1;
+        return attempt < maxAttempts;
     }
 
     /// <summary>
