@@ -153,8 +153,8 @@ public class GetActivitiesNetworkAction : AbstractNetworkAction, ITwoStepNetwork
     }
 
     /// <summary>
-    /// Deletes every local activity starting on or after startDate, the same window the server
-    /// request covers.
+    /// Deletes every synced local activity starting on or after startDate, the same window the
+    /// server request covers.
     /// </summary>
     private async Task RemoveLocalActivitiesAsync(DbContext dc, CancellationToken ct)
     {
@@ -166,8 +166,8 @@ public class GetActivitiesNetworkAction : AbstractNetworkAction, ITwoStepNetwork
         }
         var watch = Stopwatch.StartNew();
         var activitySyncIds = await dc.Set<Activity>()
-            .Where(it => it.StartDate >= startDate)
-            .Select(it => it.Id)
+            .Where(it => it.StartDate >= startDate && it.SyncId != null)
+            .Select(it => it.SyncId!.Value)
             .ToListAsync(ct);
         await dc.BatchDeleteObjectsBySyncIdsAsync<Activity>(
                 activitySyncIds,
