@@ -231,7 +231,7 @@ public class GetContractDataNetworkAction : AbstractNetworkAction, INetworkActio
         }
 
         // Use previous updatedAfter if configuration is same, otherwise download complete data set
-        var tasksUpdatedAfter = configuration is not ({ CanReadPmTasks: true } or { CanReadDeviceTasks: true }) || previousConfiguration is null || previousConfiguration.CanReadPmTasks != canReadPmTasks || previousConfiguration.CanReadDeviceTasks != canReadDeviceTasks || (previousConfiguration.CanReadCases != canReadCases && previousConfiguration.CanReadAllCases != canReadAllCases)
+        var tasksUpdatedAfter = configuration is not ({ CanReadPmTasks: true } or { CanReadDeviceTasks: true }) || previousConfiguration is null || previousConfiguration.CanReadPmTasks != canReadPmTasks || previousConfiguration.CanReadDeviceTasks != canReadDeviceTasks || (previousConfiguration.CanReadCases != canReadCases || previousConfiguration.CanReadAllCases != canReadAllCases)
             ? null
             : updatedAfter;
 
