@@ -534,7 +534,7 @@ namespace LordaLin.Imms.Actions.Network
                     var contractSyncIds =
                         hasUserSession.GetContractSyncIdsForDataLoaderType(dataLoaderType);
 
-                    contractSyncIds.UnionWith(contractIds!);
+                    contractSyncIds.UnionWith(contractIds ?? Array.Empty<long>());
 
                     foreach (var deviceSyncableSyncId in deviceSyncIdsAlreadyOnDevice)
                     {
