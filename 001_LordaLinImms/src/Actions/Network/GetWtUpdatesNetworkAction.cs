@@ -105,7 +105,7 @@ public class GetWtUpdatesNetworkAction : AbstractNetworkAction, INetworkAction
                 // Process remaining items
                 await ProcessChunk();
             },
-            throwOnError: false);
+            throwOnError: true);
 
         Logger.LogInformation("{TypeName} streamed {Items} updates. Import changes: {Changes}",
             TypeName, totalItems, totalChanges);
