@@ -899,8 +899,8 @@ namespace LordaLin.Imms.Actions.Network {
 				Func<DataContext, CancellationToken, Task>? pendingBeforeImport = beforeImport;
 
 				foreach (StaticDataFallbackIsolationGroup<T> group in CreateFallbackIsolationGroups(dc, itemArray, ct)) {
-					if (group.RequiresNonTargetedFallback) {
-						yield return BuildStaticDataImportFallbackChunk(dc, group.Items, pendingBeforeImport, telemetry, group.FallbackReason, ct);
+					if (group.RequiresNonTargetedFallback || group.Items.Length == itemArray.Length) {
+						yield return BuildStaticDataImportFallbackChunk(dc, group.Items, pendingBeforeImport, telemetry, group.FallbackReason ?? fallbackReason, ct);
 						pendingBeforeImport = null;
 					} else {
 						foreach (IDataImport import in BuildStaticDataImportChunkFirst(dc, group.Items, pendingBeforeImport, telemetry, maxExpandedModelCount, ct)) {
