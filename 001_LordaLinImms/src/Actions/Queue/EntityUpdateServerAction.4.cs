@@ -78,6 +78,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot>
             }
             else if (eavValueDto is EavFile_DTO { Value: not null } eavFileDto
                      && !existingEavFileSyncIds.Contains(eavFileDto.Id)
+                     && eavFileDto.Value.Digest is not null
                      && files.TryGetValue(eavFileDto.Value.Digest, out var file))
             {
                 var dtoAttributeId = eavValueDto.Attribute?.Id;
@@ -101,7 +102,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot>
             eavEntity.SyncStatus = DataSyncStatus.Synchronized;
             
             // The file behind the value gets the server file id so it is not sent again.
-            if (eavValueDto is EavFile_DTO eavFileDtoWithFile)
+            if (eavValueDto is EavFile_DTO { Value: not null } eavFileDtoWithFile)
             {
                 if (TryValidateDigestForLookup(eavFileDtoWithFile.Value.Digest, $"Server returned EAV file with missing digest [UUID: {eavFileDtoWithFile.Uuid}]", new Dictionary<string, string> { { "Uuid", eavFileDtoWithFile.Uuid }, { "Context", "ProcessSnapshotFilesBeforeSendingAsync" } })
                     && filesForEavFilesByDigest.TryGetValue(eavFileDtoWithFile.Value.Digest, out var matchFile))
