@@ -1005,6 +1005,7 @@ public sealed class ServerUpdateQueueService(
 
     private async Task<RollbackRefreshQueueData?> OnJobRolledBack(ServerUpdateJob job, IServerUpdateAction action, RollbackRefreshPlan rollbackRefreshPlan) {
         ClearUserSyncCrashLoopRetry(job);
+        ApplyJobAttempt(job, ServerUpdateStatus.RolledBack);
         // Uses CancellationToken.None so the rolled-back status and its marker are saved even
         // while stopping.
         var rollbackRefresh = await SaveJobAttemptAndRollbackRefreshMarker(job, action, rollbackRefreshPlan, CancellationToken.None);
