@@ -360,12 +360,12 @@ sealed class ImmutableHashSetConverter : JsonConverter
         {
             // The generic reader is built by reflection because the element type is known only at
             // run time.
-            return readerMethod.MakeGenericMethod(genericArguments[0]).Invoke(null, [reader, serializer]);
+            return readerMethod.MakeGenericMethod(genericArguments[0]).Invoke(null, System.Reflection.BindingFlags.DoNotWrapExceptions, null, [reader, serializer], null);
         }
 
         if (TryGetDictionaryReader(genericDefinition, out var dictionaryReaderMethod))
         {
-            return dictionaryReaderMethod.MakeGenericMethod(genericArguments).Invoke(null, [reader, serializer]);
+            return dictionaryReaderMethod.MakeGenericMethod(genericArguments).Invoke(null, System.Reflection.BindingFlags.DoNotWrapExceptions, null, [reader, serializer], null);
         }
 
         throw new JsonSerializationException($"Unsupported immutable collection type: {objectType}");
