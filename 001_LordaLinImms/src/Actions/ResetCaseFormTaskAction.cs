@@ -117,7 +117,7 @@ public class ResetCaseFormTaskLocalAction : CaseFormTaskUpdateLocalAction<SRForm
         {
             // Removing the form data needs the loaded form data, so a task whose form could not be
             // loaded cannot be reset to this status.
-            if (workFormData == null)
+            if (workFormData == null && task.FormData?.Uuid != null)
             {
                 throw new InvalidOperationException(nameof(workFormData));
             }
