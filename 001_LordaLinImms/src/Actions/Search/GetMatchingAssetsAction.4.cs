@@ -28,7 +28,7 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
             // reference-only assets are dropped by the join, not counted against the limit.
             var directMatches = await dc.Set<FTS_Asset>()
                 .Where(it => it.Match == FtsSearchQuery)
-                .OrderByDescending(fts => fts.Rank)
+                .OrderBy(fts => fts.Rank)
                 .Join(dc.Set<Asset>()
                     .Where(asset => !asset.SyncStatus.HasFlag(DataSyncStatus.IsReference)), fts => fts.RowId, asset => asset.Id, (fts, asset) => new DirectAssetMatch(
                     asset.Id,

@@ -236,7 +236,7 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
         fts => fts.RowId,
         asset => asset.Id,
         (fts, asset) => fts)
-      .OrderByDescending(fts => fts.Rank)
+      .OrderBy(fts => fts.Rank)
       .Take(100)
       .Select(fts => new DirectAssetMatch(
         fts.RowId,

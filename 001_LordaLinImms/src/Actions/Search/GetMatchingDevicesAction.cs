@@ -595,7 +595,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 		string columnSearchQuery = GetSearchQueryForColumns(["name", "tag", "serialNum"]);
 		return MatchingRows(dc.Set<FTS_Asset>(), columnSearchQuery)
 			.Join(SearchableDevices(dc).Where(device => device.AssetId.HasValue), fts => fts.RowId, device => device.AssetId!.Value, (fts, device) => new { fts, device.Id })
-			.OrderByDescending(it => it.fts.Rank)
+			.OrderBy(it => it.fts.Rank)
 			.Take(count)
 			.Select(it => new AssetDeviceResult(
 				it.Id,
