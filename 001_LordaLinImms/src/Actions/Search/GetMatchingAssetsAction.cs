@@ -48,7 +48,7 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
 
     // A full first page of direct matches is returned as is, so the slower attribute and substring
     // searches are skipped entirely. Fewer than 100 direct matches always falls through to them.
-    if (matchingAssets.Count == 100)
+    if (matchingAssets.Count >= 100)
     {
       this.logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName, StopwatchUtils.GetElapsedTime(totalWatchStartTimestamp));
       return matchingAssets;
@@ -129,8 +129,8 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
 #if ASSET_ITEM_MODEL_COPY // other version: these resolvers query ItemModel, ItemTypeModel and SearchExtensions.IEquals/AREquals/Defined, which this project doesn't have; the #else part queries this project's full-text tables as GetMatchingAssetsAction.4/.10/.11.cs do
   /// <summary>
   /// Direct matches compare the query exactly against the id and each identity column. This result
-  /// is not capped, so it can hold more than 100 assets; Execute then returns early only when the
-  /// count is exactly 100.
+  /// is not capped, so it can hold more than 100 assets; Execute then returns early when the
+  /// count is 100 or more.
   /// </summary>
   private async Task<ISet<AssetSearchListModel>> ResolveAssetAsync(DbContext dc, CancellationToken ct)
   {
