@@ -22,7 +22,7 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
 	{
 		ct.ThrowIfCancellationRequested();
 		// Long fields can only match a query that is an integer
-		if (!int.TryParse(SearchQuery, out _))
+		if (!long.TryParse(SearchQuery, out _))
 			return ImmutableHashSet<AssetSearchListModel>.Empty;
 		try
 		{

@@ -24,9 +24,9 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
     private async Task<ISet<CaseSearchListModel>> GetMatchingLongAttributeCasesAsync(DbContext dc, CancellationToken ct = default)
     {
         ct.ThrowIfCancellationRequested();
-        // Only queries that parse as an int can match a numeric attribute value, so any other
+        // Only queries that parse as a long can match a numeric attribute value, so any other
         // query skips the database.
-        if (!int.TryParse(SearchQuery, out var _))
+        if (!long.TryParse(SearchQuery, out var _))
             return ImmutableHashSet<CaseSearchListModel>.Empty;
         if (string.IsNullOrWhiteSpace(FtsSearchQuery))
             return new HashSet<CaseSearchListModel>();

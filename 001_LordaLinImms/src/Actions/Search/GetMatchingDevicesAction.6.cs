@@ -14,9 +14,9 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
     {
         // Cancellation is checked before parsing so a cancelled request never starts a query.
         ct.ThrowIfCancellationRequested();
-        // Only whole-number queries can match long attributes; anything that does not parse as an
-        // int returns an empty set without touching the database.
-        if (!int.TryParse(SearchQuery, out _))
+        // Only whole-number queries can match long attributes; anything that does not parse as a
+        // long returns an empty set without touching the database.
+        if (!long.TryParse(SearchQuery, out _))
             return ImmutableHashSet<DeviceSearchListModel>.Empty;
 
         try
