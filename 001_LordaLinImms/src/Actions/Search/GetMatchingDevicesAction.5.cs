@@ -58,7 +58,10 @@ public partial class GetMatchingDevicesAction(SearchSettings? searchSettings) : 
             return await BuildDeviceAttributeModelsAsync(dc,
                                                          matches,
                                                          static (device, _, match, _) =>
-                                                             DeviceSearchListModel.FromRecordWithAttribute(device, match.absnippet, match.fieldvalue, match.attributeid),
+                                                         {
+                                                             var (_, attributeId, _, snippet, fieldValue) = match;
+                                                             return DeviceSearchListModel.FromRecordWithAttribute(device, snippet, fieldValue, attributeId);
+                                                         },
                                                          SearchQuery,
                                                          ct).ConfigureAwait(false);
         }
