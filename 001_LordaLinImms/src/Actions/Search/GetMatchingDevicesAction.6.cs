@@ -52,7 +52,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
                     DisplayName = device.DisplayName,
                     MaterializedPath = device.MaterializedPath,
                     AttributeName = attributeName,
-                    AttributeValueRank = matchedAttribute.AttributeValueRank,
+                    AttributeValueRank = matchedAttribute.Rank,
                     AttributeValueSnippet = attributeValueSnippet
                 },
                 SearchQuery,
