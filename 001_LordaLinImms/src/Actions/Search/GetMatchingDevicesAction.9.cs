@@ -38,15 +38,17 @@ public partial class GetMatchingDevicesAction(IServiceProvider serviceProvider)
       // and a plain one with -1 tokens meant to hold the full column value.
       var assetDeviceQuery = dc.Set<Device>()
         .Where(device => !device.Disabled && !device.SyncStatus.HasFlag(DataSyncStatus.IsReference) && device.AssetId.HasValue)
-        .Join(dc.Set<FTS_Asset>().Where(fts => fts.Match == columnSearchQuery).OrderByDescending(fts => fts.Rank), device => device.AssetId!.Value, fts => fts.RowId, (device, fts) => new AssetDeviceResult(
-          device.Id,
-          fts.Rank,
-          DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", 20),
-          DataContext.Snippet(fts.Match, tagColumnIndex, "<b>", "</b>", "...", 20),
-          DataContext.Snippet(fts.Match, serialNumColumnIndex, "<b>", "</b>", "...", 20),
-          DataContext.Snippet(fts.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, -1),
-          DataContext.Snippet(fts.Match, tagColumnIndex, string.Empty, string.Empty, string.Empty, -1),
-          DataContext.Snippet(fts.Match, serialNumColumnIndex, string.Empty, string.Empty, string.Empty, -1)
+        .Join(dc.Set<FTS_Asset>().Where(fts => fts.Match == columnSearchQuery), device => device.AssetId!.Value, fts => fts.RowId, (device, fts) => new { device, fts })
+        .OrderBy(pair => pair.fts.Rank)
+        .Select(pair => new AssetDeviceResult(
+          pair.device.Id,
+          pair.fts.Rank,
+          DataContext.Snippet(pair.fts.Match, nameColumnIndex, "<b>", "</b>", "...", 20),
+          DataContext.Snippet(pair.fts.Match, tagColumnIndex, "<b>", "</b>", "...", 20),
+          DataContext.Snippet(pair.fts.Match, serialNumColumnIndex, "<b>", "</b>", "...", 20),
+          DataContext.Snippet(pair.fts.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, -1),
+          DataContext.Snippet(pair.fts.Match, tagColumnIndex, string.Empty, string.Empty, string.Empty, -1),
+          DataContext.Snippet(pair.fts.Match, serialNumColumnIndex, string.Empty, string.Empty, string.Empty, -1)
         ))
         .Take(100);
 
