@@ -170,20 +170,22 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
                     (joined, device) => joined.drawing.Id);
 
             // The join can drop the rank order produced before it, which is why the rows are
-            // sorted by rank again in memory below. Take(100) caps the full-text hits to the
-            // overall result limit.
+            // ordered by rank again after the join and in memory below. Take(100) caps the
+            // full-text hits to the overall result limit.
             var drawingMatches = await dc.Set<FTS_Drawing>().Where(fts => fts.Match == FtsSearchQuery)
-                .OrderByDescending(fts => fts.Rank)
+                .OrderBy(fts => fts.Rank)
                 .Join(
                     validDrawingIds,
                     fts => fts.RowId,
                     drawingId => drawingId,
-                    (fts, drawingId) => new RelatedDrawingSeed(
-                        drawingId,
-                        fts.Rank,
-                        DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)))
+                    (fts, drawingId) => new { fts, drawingId })
+                .OrderBy(joined => joined.fts.Rank)
                 .Take(100)
+                .Select(joined => new RelatedDrawingSeed(
+                        joined.drawingId,
+                        joined.fts.Rank,
+                        DataContext.Snippet(joined.fts.Match, "0", "<b>", "</b>", "...", 20),
+                        DataContext.Snippet(joined.fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)))
                 .AsNoTracking()
                 .ToListAsync(ct);
 
@@ -193,7 +195,7 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
             // ResolveDrawingRecordsAsync, so only drawings under an active, non-reference root
             // device survive.
             return drawingMatches
-                .OrderByDescending(it => it.Rank)
+                .OrderBy(it => it.Rank)
                 .Select(match => drawings.TryGetValue(match.RelatedId, out var drawing)
                     ? new DrawingSearchListModel(drawing.Id, match.Match)
                     {
