@@ -446,7 +446,7 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
         var drawings = await ResolveDrawingRecordsAsync(dc, matches.Select(it => it.DrawingId), ct);
 
         return matches
-            .OrderByDescending(it => it.Rank)
+            .OrderBy(it => it.Rank)
             .Select(match =>
             {
                 return drawings.TryGetValue(match.DrawingId, out var drawing)

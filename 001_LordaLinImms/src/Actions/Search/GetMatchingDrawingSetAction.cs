@@ -153,10 +153,10 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
                 return [];
             }
 
-            // Rank is ordered descending, so a larger Rank value comes first in this ordering.
+            // Rank is ordered ascending, so a smaller Rank value (a better match) comes first in this ordering.
             var matches = await dc.Set<FTS_DrawingSet>()
                 .Where(fts => fts.Match == FtsSearchQuery)
-                .OrderByDescending(fts => fts.Rank)
+                .OrderBy(fts => fts.Rank)
                 .Join(dc.Set<DrawingSet>()
                         .Where(drawingSet =>
                             drawingSet.SyncStatus.HasFlag(DataSyncStatus.IsReference) == false &&
@@ -180,7 +180,7 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
             // The join may not keep the database order, so the rank order is applied again in
             // memory.
             var models = matches
-                .OrderByDescending(match => match.Rank)
+                .OrderBy(match => match.Rank)
                 .Select(match =>
                 {
                     if (!records.TryGetValue(match.RelatedId, out var record))
