@@ -386,7 +386,7 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
         var drawingSets = await ResolveDrawingSetRecordsAsync(dc,
             matches.Select(it => it.DrawingSetId), ct);
         var models = matches
-            .OrderByDescending(it => it.Rank)
+            .OrderBy(it => it.Rank)
             .Select(match =>
             {
                 if (!drawingSets.TryGetValue(match.DrawingSetId, out var record))

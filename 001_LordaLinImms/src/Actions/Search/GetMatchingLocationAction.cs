@@ -151,7 +151,7 @@ public class GetMatchingLocationAction
             // exists. Take(100) then keeps the highest-ranked survivors.
             var matches = await dc.Set<FTS_Location>()
                 .Where(it => it.Match == FtsSearchQuery)
-                .OrderByDescending(fts => fts.Rank)
+                .OrderBy(fts => fts.Rank)
                 .Join(dc.Set<Location>()
                         .Where(location => !location.SyncStatus.HasFlag(DataSyncStatus.IsReference)),
                     fts => fts.RowId,
