@@ -23,8 +23,8 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
     {
         var results = new List<TaskSearchListModel>();
 
-        // One context serves both parallel searches. Only the locks around result collection keep
-        // its use sequential.
+        // One context serves both parallel searches. Only the locks around page queries and result
+        // collection keep its use sequential.
         await using (var dc = new DataContext(dcOptions, nameof(GetMatchingTasksAction)))
         {
             #region Task name search function
@@ -67,8 +67,8 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
             #region Task attribute search function
             IEnumerable<TaskSearchListModel> SearchTaskAttributesAsync(HashSet<long> chunk)
             {
-                // ToDictionary throws if an attribute id appears twice in the join result. The
-                // dictionary is then inverted so it is keyed by revision id.
+                // The join result is grouped so the dictionary is keyed by revision id, each holding
+                // its distinct attribute ids.
                 var revisionAttributeIdsDict = dc.Set<WorkFormAttribute>()
                     .Where(it => it.SectionId.HasValue
                               && chunk.Contains(it.Section!.RevisionId!.Value))
@@ -87,8 +87,8 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
                         }
                     )
                     .AsEnumerable()
-                    .ToDictionary(it => it.AttributeId, it => it.RevisionId)
-                    .Invert();
+                    .GroupBy(it => it.RevisionId)
+                    .ToDictionary(group => group.Key, group => group.Select(it => it.AttributeId).Distinct().ToList());
 
                 var validAttributeIdsFlattened = revisionAttributeIdsDict.Keys.SelectMany(key => revisionAttributeIdsDict[key].Select(value => (key, value))).Where(item => revisionAttributeIdsDict.ContainsKey(item.Item2)).ToHashSet();
 
@@ -133,14 +133,20 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
             {
                 var chunks = QueryAsync
                 (
-                    it => new HashSet<long>
-                    (
-                        dc.Set<ImmsTask>()
-                            .Where(task => !task.SyncStatus.HasFlag(DataSyncStatus.IsReference) && task.Form != null && !task.Form.SyncStatus.HasFlag(DataSyncStatus.IsReference))
-                            .Skip(it * DataContext.PageSize)
-                            .Take(DataContext.PageSize)
-                            .Select(task => task.Id)
-                    ),
+                    it =>
+                    {
+                        lock (results)
+                        {
+                            return new HashSet<long>
+                            (
+                                dc.Set<ImmsTask>()
+                                    .Where(task => !task.SyncStatus.HasFlag(DataSyncStatus.IsReference) && task.Form != null && !task.Form.SyncStatus.HasFlag(DataSyncStatus.IsReference))
+                                    .Skip(it * DataContext.PageSize)
+                                    .Take(DataContext.PageSize)
+                                    .Select(task => task.Id)
+                            );
+                        }
+                    },
                     out int count,
                     progress: progress
                 );
@@ -163,16 +169,22 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
             {
                 var chunks = QueryAsync
                 (
-                    it => new HashSet<long>
-                    (
-                        dc.Set<ImmsTask>()
-                          .Where(task => task.DeviceId.HasValue
-                                      && !task.SyncStatus.HasFlag(DataSyncStatus.IsReference)
-                                      && task.Form != null && !task.Form.SyncStatus.HasFlag(DataSyncStatus.IsReference))
-                          .Skip(it * DataContext.PageSize)
-                          .Take(DataContext.PageSize)
-                          .Select(task => task.DeviceId!.Value)
-                    ),
+                    it =>
+                    {
+                        lock (results)
+                        {
+                            return new HashSet<long>
+                            (
+                                dc.Set<ImmsTask>()
+                                  .Where(task => task.DeviceId.HasValue
+                                              && !task.SyncStatus.HasFlag(DataSyncStatus.IsReference)
+                                              && task.Form != null && !task.Form.SyncStatus.HasFlag(DataSyncStatus.IsReference))
+                                  .Skip(it * DataContext.PageSize)
+                                  .Take(DataContext.PageSize)
+                                  .Select(task => task.DeviceId!.Value)
+                            );
+                        }
+                    },
                     out int count,
                     progress: progress
                 );
