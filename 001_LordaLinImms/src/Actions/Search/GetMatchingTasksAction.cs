@@ -89,7 +89,7 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
             .Include(it => it.Form)
             .Where(it => it.Name != null)
             .Where( it => EF.Functions.Like(it.Name, SearchQuery) || EF.Functions.Like(it.Form.Name, SearchQuery)
-                || it.Form.Id == it.Id || EF.Functions.Like(it.Form.Id.ToString(), SearchQuery)
+                || EF.Functions.Like(it.Form.Id.ToString(), SearchQuery)
                 || EF.Functions.Like(it.Id.ToString(), SearchQuery)).Take(100).ToListAsync(ct);
         return matches.Select(it => it.TaskTypeName == ImmsTaskType.DeviceTaskName
                 ? new DeviceTaskSearchListModel(it.Id, it.Name!) : new PmTaskSearchListModel(it.Id, it.Name!) as TaskSearchListModel)
@@ -308,9 +308,9 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
                         $"{it.FormName}:Field" : $"{it.FormName}:{it.AttributeNameOrKey}")
                     .ToArray()
                 select SearchExtensions.WithSnippets(
-                    l.Key == 1
+                    l.Value.Count == 1
                         ? (taskType == "Device" ? new DeviceTaskSearchListModel(matches.First().Id, taskName) : new PmTaskSearchListModel(matches.First().Id, taskName) as TaskSearchListModel)
-                        : new ManySearchListModel(taskName, $"About {l.Key} {taskType} tasks with forms"),
+                        : new ManySearchListModel(taskName, $"About {l.Value.Count} {taskType} tasks with forms"),
                     [match], "StringField", attribute: attributeNames,
                     prefix: prefix, suffix: suffix, search: commonSearchTerms)).ToList();
         return modelResults;
@@ -479,8 +479,8 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
              FROM        (SELECT * FROM RevisionValue rv WHERE (rv.Deleted = 0 AND rv.StaticFileName GLOB '*' || @value || '*')) AS rv
 
              UNION
-             SELECT      rv.TaskId AS TaskId, IsDeviceTaskType AS Name, TaskName AS TaskName, NULL AS IdSnippets, p.Name AS FieldSnippets, 'Name' AS FileField, ra.Name AS FileAttributeName,
-                         null AS LongAttributeName, null AS LongField, false AS IsIdentitySubstringMatch, (CASE WHEN value = p.Name THEN 0 ELSE 1 END) AS OtherPriority
+             SELECT      rv.TaskId AS TaskId, IsDeviceTaskType AS Name, TaskName AS TaskName, NULL AS IdSnippets, s.Value AS FieldSnippets, 'Name' AS FileField, ra.Name AS FileAttributeName,
+                         null AS LongAttributeName, null AS LongField, false AS IsIdentitySubstringMatch, (CASE WHEN value = s.Value THEN 0 ELSE 1 END) AS OtherPriority
              FROM        (SELECT * FROM RevisionAttribute WHERE (FormFieldName = 'Picture' OR FormFieldName = 'File') AND Deleted = 0) AS ra
                          INNER JOIN (SELECT * FROM RevisionValue rv WHERE rv.Deleted = 0) AS rv ON ra.Id = rv.RevisionAttributeId
                          INNER JOIN Setting s ON rv.AttributeValue = s.Id AND s.Key = 'TaskAssetRevisionFile'
@@ -526,8 +526,8 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
             .Select(it =>
             {
                 var firstFileMatch = it.First();
-                var taskName = firstFileMatch.TaskName ?? it.First().TaskAssetRevision.Task.Form.Name;
-                var taskType = firstFileMatch.Name == "DeviceTask" ? "Device" : "PM";
+                var taskName = firstFileMatch.TaskName ?? "";
+                var taskType = firstFileMatch.Name == "1" ? "Device" : "PM";
                 var isDefaultFileFormField = it.First().FileField is "File" or "Picture" or "PdfFile" or "WordFile" or "ExcelFile";
                 var match = firstFileMatch.FileField == "FileName"
                     ? firstFileMatch.FieldSnippetsCleaned.FirstOrValue()
