@@ -72,9 +72,13 @@ public partial class GetMatchingAssetsAction
                 })
                 .ToHashSet();
         }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+            throw;
+        }
         catch (Exception ex)
         {
-            // Any failure is logged, reported, and turned into an empty set, so callers never see
+            // Any other failure is logged, reported, and turned into an empty set, so callers never see
             // the exception.
             logger.LogError(ex, "Failed to resolve assets by identity substring");
             CrashHelper.TrackError(ex, null, null, true);

@@ -131,6 +131,10 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
                 })
                 .ToHashSet();
         }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+            throw;
+        }
         catch (Exception ex)
         {
             logger.LogError(ex, "Failed to resolve drawings by identity substring");

@@ -134,6 +134,10 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
                 .ToHashSet();
             return models;
         }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+            throw;
+        }
         catch (Exception ex)
         {
             logger.LogError(ex, "Failed to resolve drawing sets by identity substring");

@@ -127,6 +127,10 @@ public class GetMatchingLocationAction
                 return model;
             }).ToHashSet();
         }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+            throw;
+        }
         catch (Exception exception)
         {
             logger.LogError(exception, "Failed to resolve locations by identity substring");

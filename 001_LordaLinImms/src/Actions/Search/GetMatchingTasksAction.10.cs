@@ -11,7 +11,7 @@ namespace LordaLin.Imms.Actions.Search;
 public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollection<TaskSearchListModel>>
 {
     /// <summary>
-    /// Cancellation before the query throws. Any other failure is logged and returns an empty set.
+    /// Cancellation before or during the query throws. Any other failure is logged and returns an empty set.
     /// </summary>
     public async Task<HashSet<TaskSearchListModel>> ExecuteAsync(DbContext dc, int count, ISet<long> excludedIds, CancellationToken ct)
     {
@@ -67,6 +67,10 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
                     return stubTask;
                 })
                 .ToHashSet();
+        }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+            throw;
         }
         catch (Exception e)
         {

@@ -193,6 +193,10 @@ public partial class GetMatchingWorkTicketsAction(string searchQuery, char[]? de
                 Summary = HighlightSubstring(match.Name, QueryFragments)
             }).ToHashSet();
         }
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
+        {
+            throw;
+        }
         catch (Exception ex)
         {
             logger.LogError(ex, "Failed to resolve work tickets by identity substring");
