@@ -33,7 +33,7 @@ public abstract class SearchAction
 
         // Each fragment is quoted and given a trailing star for FTS prefix matching, e.g. "ab cd"
         // becomes "ab"* "cd"*.
-        FtsSearchQuery = string.Join(" ", QueryFragments.Select(fragment => $"\"{fragment}\"*"));
+        FtsSearchQuery = string.Join(" ", QueryFragments.Select(fragment => $"\"{fragment.Replace("\"", "\"\"")}\"*"));
         SubstringPatterns = QueryFragments
             .Select(fragment => $"%{EscapeLikePattern(fragment)}%")
             .ToArray();
