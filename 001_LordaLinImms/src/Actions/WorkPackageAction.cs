@@ -275,9 +275,16 @@ public abstract class WorkPackageAction : BaseAction
                                                                             long        workPackageId,
                                                                             CancellationToken ct)
    {
-      // The cache is filled by the first call only, and only for that first work package ID. Later
-      // calls with other IDs get null from the lookup instead of triggering a fetch.
-      p6CustomFieldsCache ??= await new GetWorkPackageP6CustomFieldsAction([workPackageId]).Execute(dc, ct);
+      // Each work package ID not yet in the cache is fetched and its fields are added to the cache.
+      if (p6CustomFieldsCache?.ContainsKey(workPackageId) != true)
+      {
+         var fetched = await new GetWorkPackageP6CustomFieldsAction([workPackageId]).Execute(dc, ct);
+         p6CustomFieldsCache ??= new Dictionary<long, P6CustomFieldModel>();
+         foreach (var pair in fetched)
+         {
+            p6CustomFieldsCache[pair.Key] = pair.Value;
+         }
+      }
       return p6CustomFieldsCache.GetValueOrDefault(workPackageId);
    }
 
