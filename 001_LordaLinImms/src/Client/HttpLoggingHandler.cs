@@ -113,14 +113,14 @@ internal sealed class HttpLoggingHandler : DelegatingHandler
 
     private static readonly string[] TextContentTypes = { "html", "text", "xml", "json", "txt", "x-www-form-urlencoded" };
     /// <summary>
-    /// Always writes the stream length when Content-Length is missing; text bodies are written only
+    /// Writes the stream length when Content-Length is missing and the stream can report it; text bodies are written only
     /// at BodyContent or with overrideCheck.
     /// </summary>
     private async Task LogBody(long id, HttpContent content, bool overrideCheck = false)
     {
         var stream = await content.ReadAsStreamAsync();
 
-        if (!content.Headers.ContentLength.HasValue)
+        if (!content.Headers.ContentLength.HasValue && stream.CanSeek)
         {
             // Needs a stream that reports its length, such as buffered content.
             log($"[#{id}] Content-Length: {stream.Length}");
