@@ -59,6 +59,7 @@ public sealed class HttpRetryPolicy : HttpRequestExecutionPolicy
                 if (response is not HttpResponseMessage httpResponse ||
                     !ShouldRetry(request, httpResponse, null, attempt))
                     return response;
+                httpResponse.Dispose();
             }
             catch (Exception e) when (!ct.IsCancellationRequested && ShouldRetry(request, null, e, attempt))
             {
