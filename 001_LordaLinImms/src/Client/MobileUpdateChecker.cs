@@ -195,9 +195,9 @@ public sealed class MobileUpdateChecker : IMobileUpdateChecker
             using var stream = await client.GetStreamAsync(url, ct);
             // Parse the new version.
             string newVersionString = await new StreamReader(stream, Encoding.UTF8).ReadToEndAsync(ct);
-            // The file body is parsed as a whole; trailing whitespace or several lines will make
-            // parsing fail and the check end with no update.
-            var newVersion = SemanticVersion.Parse(newVersionString);
+            // The file body is parsed as a whole after trimming surrounding whitespace; several lines
+            // will make parsing fail and the check end with no update.
+            var newVersion = SemanticVersion.Parse(newVersionString.Trim());
             if (newVersion == null)
             {
                 // can not parse it.
