@@ -23,8 +23,12 @@ public sealed class ZenviVanOAuthTokenHandlerFilter : OAuthTokenHandlerFilter
         var uriPath = uri.AbsolutePath;
         if (string.IsNullOrWhiteSpace(uriPath)) return false;
 
-        var sessionPath = hasUserSession.UserSession?.Uri?.AbsolutePath;
+        var sessionUri = hasUserSession.UserSession?.Uri;
+        var sessionPath = sessionUri?.AbsolutePath;
         if (string.IsNullOrWhiteSpace(sessionPath)) return false;
+
+        if (Uri.Compare(uri, sessionUri, UriComponents.SchemeAndServer, UriFormat.Unescaped,
+                StringComparison.OrdinalIgnoreCase) != 0) return ProcessExternalUri(uriPath);
 
         // StartsWith here uses a culture-sensitive comparison. Any path outside the session path
         // goes to ProcessExternalUri, which always refuses.
