@@ -100,7 +100,8 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(bool?),
                 propertyInfo: typeof(FeedbackSetting).GetProperty("JiraFeedbackEnabled", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(FeedbackSetting).GetField("<JiraFeedbackEnabled>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                propertyAccessMode: PropertyAccessMode.Field);
+                propertyAccessMode: PropertyAccessMode.Field,
+                nullable: true);
 
             var jiraProject = runtimeEntityType.AddProperty(
                 "JiraProject",

@@ -105,7 +105,6 @@ namespace LordaLin.Imms.Data.Entities
         /// <summary>
         /// Enables feedback from users to the Jira.
         /// </summary>
-        [Required]
         public bool? JiraFeedbackEnabled
         {
             get => field;
