@@ -36,14 +36,16 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(float?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Geolocation).GetProperty("Latitude", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Geolocation).GetField("latitude", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
-                propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
+                propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
+                nullable: true);
 
             var Longitude = runtimeEntityType.AddProperty(
                 "Longitude",
                 typeof(float?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Geolocation).GetProperty("Longitude", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Geolocation).GetField("longitude", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
-                propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field);
+                propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.Field,
+                nullable: true);
 
             // Keying on LocationId gives at most one geolocation per location, matching the unique
             // foreign key below.

@@ -44,14 +44,16 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(float?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Geolocation).GetProperty("Latitude", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Geolocation).GetField("latitude", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                propertyAccessMode: PropertyAccessMode.Field);
+                propertyAccessMode: PropertyAccessMode.Field,
+                nullable: true);
 
             var longitude = runtimeEntityType.AddProperty(
                 "Longitude",
                 typeof(float?),
                 propertyInfo: typeof(global::LordaLin.Imms.Data.Entities.Geolocation).GetProperty("Longitude", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::LordaLin.Imms.Data.Entities.Geolocation).GetField("longitude", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                propertyAccessMode: PropertyAccessMode.Field);
+                propertyAccessMode: PropertyAccessMode.Field,
+                nullable: true);
 
             // The owner's id doubles as the primary key, which gives exactly one location per
             // history record.

@@ -45,7 +45,8 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(float?),
                 propertyInfo: typeof(Geolocation).GetProperty("Latitude", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(Geolocation).GetField("latitude", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                propertyAccessMode: PropertyAccessMode.Field);
+                propertyAccessMode: PropertyAccessMode.Field,
+                nullable: true);
             // Only this owned type overrides the column names, to Geolocation_Latitude1 and
             // Geolocation_Longitude1, so they do not clash with other Latitude/Longitude columns
             // mapped into the EntityUpdate table.
@@ -65,7 +66,8 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(float?),
                 propertyInfo: typeof(Geolocation).GetProperty("Longitude", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(Geolocation).GetField("longitude", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                propertyAccessMode: PropertyAccessMode.Field);
+                propertyAccessMode: PropertyAccessMode.Field,
+                nullable: true);
             var longitudeOverrides = new StoreObjectDictionary<RuntimeRelationalPropertyOverrides>();
             var longitudeEntityUpdate = new RuntimeRelationalPropertyOverrides(
                 longitude,

@@ -45,14 +45,16 @@ namespace LordaLin.Imms.CompiledModel
                 typeof(float?),
                 propertyInfo: typeof(Geolocation).GetProperty("Latitude", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(Geolocation).GetField("latitude", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                propertyAccessMode: PropertyAccessMode.Field);
+                propertyAccessMode: PropertyAccessMode.Field,
+                nullable: true);
 
             runtimeEntityType.AddProperty(
                 "Longitude",
                 typeof(float?),
                 propertyInfo: typeof(Geolocation).GetProperty("Longitude", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(Geolocation).GetField("longitude", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                propertyAccessMode: PropertyAccessMode.Field);
+                propertyAccessMode: PropertyAccessMode.Field,
+                nullable: true);
 
             var key = runtimeEntityType.AddKey(
                 new[] { currentGeolocationUserId });

@@ -1,4 +1,3 @@
-using System.ComponentModel.DataAnnotations;
 using LordaLin.Imms.Client;
 using Microsoft.EntityFrameworkCore;
 
@@ -14,12 +13,10 @@ public class Geolocation : DataComponent
 	private float? longitude;
 
 	/// <summary>
-	/// Both coordinates are nullable but marked Required, so validation rejects a null value.
+	/// Either coordinate may be null.
 	/// </summary>
-	[Required]
 	public float? Latitude { get => latitude; set => SetProperty(ref latitude, value); }
 
-	[Required]
 	public float? Longitude { get => longitude; set => SetProperty(ref longitude, value); }
 
 	/// <summary>
