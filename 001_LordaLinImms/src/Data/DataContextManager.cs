@@ -344,7 +344,8 @@ public sealed class DataContextManager(
             }
             finally
             {
-                // State is restored only after validation has finished. Session reset and full
+                // State is restored after validation has finished, or at once if the pass failed
+                // or was cancelled. Session reset and full
                 // sync leave the manager inactive and blocked. New contexts then fail fast until
                 // Resume is called.
                 if (pauseCompleted)
@@ -359,6 +360,10 @@ public sealed class DataContextManager(
                         isActive = wasActive;
                         isResetBlocked = wasResetBlocked;
                     }
+                }
+                else
+                {
+                    isActive = wasActive;
                 }
                 if (acquiredContextCreation)
                 {
@@ -724,6 +729,7 @@ public sealed class DataContextManager(
             return;
         }
 
+        var created = false;
         try
         {
             await using var stream = assembly.GetManifestResourceStream(resourceName);
@@ -732,6 +738,7 @@ public sealed class DataContextManager(
                 // CreateNew throws if the file appeared since the existence check. The catch below
                 // ignores that, leaving the other file in place.
                 var fileStream = new FileStream(databasePath, FileMode.CreateNew);
+                created = true;
                 await using (fileStream)
                 {
                     await stream.SafeCopyToAsync(fileStream, ct);
@@ -740,6 +747,12 @@ public sealed class DataContextManager(
         }
         catch (Exception ex)
         {
+            if (created)
+            {
+                File.Delete(databasePath);
+                throw;
+            }
+
             ExceptionHandler.OnIgnoredException(ex);
         }
     }
