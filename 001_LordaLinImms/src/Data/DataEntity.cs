@@ -56,6 +56,9 @@ public abstract class DataEntity : DataObject, IEquatable<DataEntity>
 		if (obj is null) return false;
 		if (GetType() != obj.GetType()) return false;
 		// Types must match exactly, so a subclass never equals its base even with the same keys.
+		// An entity with no id, sync id, composite key or uuid only equals itself.
+		if (id == 0 && syncId is null && (this as IHasCompositeKey)?.CompositeKey is null
+			&& (this as IHasUUID)?.Uuid is null) return false;
 		return id == obj.id && syncId == obj.syncId
 			&& Equals((this as IHasCompositeKey)?.CompositeKey, (obj as IHasCompositeKey)?.CompositeKey)
 			&& Equals((this as IHasUUID)?.Uuid, (obj as IHasUUID)?.Uuid);
