@@ -67,7 +67,7 @@ namespace LordaLin.Imms.Data
             // Fallback for subclasses: the first registered pair whose input accepts this object
             // and whose output is a base of the requested type, in dictionary order.
             types = compositeKeyMappings.Keys.FirstOrDefault(it =>
-                it.InputType.IsInstanceOfType(input) && outputType.IsAssignableFrom(it.OutputType));
+                it.InputType.IsInstanceOfType(input) && it.OutputType.IsAssignableFrom(outputType));
             if (types != default && compositeKeyMappings.TryGetValue(types, out mapping))
                 return mapping(input, Context.Append(types, types, input, null));
 
