@@ -279,6 +279,7 @@ public sealed class DatabaseIntegrityValidator : IDatabaseIntegrityValidator
             if (integrityResult.IsValid)
             {
                 // Replace old database with new one
+                SqliteConnection.ClearAllPools();
                 System.IO.File.Delete(databasePath);
                 System.IO.File.Move(newPath, databasePath);
 
@@ -345,6 +346,7 @@ public sealed class DatabaseIntegrityValidator : IDatabaseIntegrityValidator
             // returns the same result.
             if (System.IO.File.Exists(databasePath))
             {
+                SqliteConnection.ClearAllPools();
                 System.IO.File.Delete(databasePath);
                 logger.LogInformation("Deleted corrupted database at {Path}", databasePath);
             }
