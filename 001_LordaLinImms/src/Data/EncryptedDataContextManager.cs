@@ -132,7 +132,7 @@ public sealed class EncryptedDataContextManager : IDataContextManager
             }
 
             // Validate encryption key and migrate legacy passphrase databases to raw key format.
-            if (databaseExists && !await ValidateAndNormalizeEncryptionKeyAsync(databasePath, encryptionKey, ct))
+            if (databaseExists && strategy != DbInitStrategy.CreateNew && !await ValidateAndNormalizeEncryptionKeyAsync(databasePath, encryptionKey, ct))
             {
                 logger.LogError("Encryption key validation failed for existing database. Key may have been lost or changed.");
                 throw new DatabaseEncryptionKeyException(
@@ -641,7 +641,7 @@ public sealed class EncryptedDataContextManager : IDataContextManager
         catch (Exception ex)
         {
             logger.LogError(ex, "Unexpected error during encryption key validation (raw key: {RawKey})", useRawKey);
-            return false;
+            throw;
         }
     }
 
