@@ -195,7 +195,7 @@ namespace LordaLin.Imms.CompiledModel
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("BillOfMaterialId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.SetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
             var bomNavigation = declaringEntityType.AddNavigation("BillOfMaterial",

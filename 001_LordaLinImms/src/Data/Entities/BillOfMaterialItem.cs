@@ -82,10 +82,9 @@ namespace LordaLin.Imms.Data.Entities {
             this.Configure<BillOfMaterialItem>(entity);
             // Purchasing details are owned and stored in the item's row.
             PurchasingInfo.Configure(entity: entity.OwnsOne(x => x.PurchasingInfo));
-            // SetNull on a required foreign key cannot be carried out by nulling the column.
-            // Whether deleting the bill then fails or deletes its items depends on how Entity
-            // Framework resolves this combination.
-            entity.HasOne(x => x.BillOfMaterial).WithMany(x => x.Items).HasForeignKey(x => x.BillOfMaterialId).OnDelete(DeleteBehavior.SetNull);
+            // The foreign key to the bill of materials is required, so it cannot be nulled.
+            // Deleting the bill deletes its items with it.
+            entity.HasOne(x => x.BillOfMaterial).WithMany(x => x.Items).HasForeignKey(x => x.BillOfMaterialId).OnDelete(DeleteBehavior.Cascade);
             // Deleting a manufacturer or model keeps the item but clears the link.
             // CustomManufacturer and CustomCategory are free-text fields that stand apart from
             // these links.
