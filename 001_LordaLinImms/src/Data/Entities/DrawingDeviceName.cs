@@ -8,7 +8,7 @@ namespace LordaLin.Imms.Data.Entities
     /// <summary>
     /// A named device found in a drawing; the Name is unique only within its drawing.
     /// </summary>
-    public class DrawingDeviceName : EntityWithId, INamed, IEntityTypeConfiguration<DrawingDeviceName>
+    public partial class DrawingDeviceName : EntityWithId, INamed, IEntityTypeConfiguration<DrawingDeviceName>
     {
         private Drawing? drawing;
         private string? elementName;
