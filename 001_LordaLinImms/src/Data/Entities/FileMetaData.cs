@@ -102,9 +102,12 @@ namespace LordaLin.Imms.Data.Entities
         
         public override int GetHashCode()
         {
-            // Hashes the array reference, not its bytes, so two records that are equal by Equals
-            // can produce different hashes.
-            return HashCode.Combine(base.GetHashCode(), Digest);
+            // Hashes the digest bytes, so records that are equal by Equals produce the same hash.
+            var hash = new HashCode();
+            hash.Add(base.GetHashCode());
+            if (Digest is not null)
+                hash.AddBytes(Digest);
+            return hash.ToHashCode();
         }
 
         
