@@ -39,7 +39,7 @@ public static class DeviceIssueExtensions
 		// Same rule as the in-memory overload, run in the database; no matching link rows also
 		// yields true.
 		return dc.Set<WTDeviceIssue>()
-			.Where(it => it.DeviceIssueId == deviceIssueId)
+			.Where(it => it.DeviceIssueId == deviceIssueId && !it.Wt.SyncStatus.HasFlag(DataSyncStatus.IsReference))
 			.AllAsync(it => it.Wt.State.Logicals
 				.Any(logical => logical.Kind == canceledStateKind), ct);
 	}
