@@ -521,10 +521,9 @@ internal sealed class EntityUpdateImportHandler : UuidImportHandler
         if (model is WTUpdate_DTO wtu)
         {
             BindDiscriminator(cmd.Parameters[17], "WTUpdate");
-            // This uses the same columns @40 and @41 as SRUpdate. If a model matched both checks,
-            // this block runs later and its values win.
-            BindValue(cmd.Parameters[40], "Geolocation_Latitude", typeof(float?), wtu.Geolocation?.Latitude);
-            BindValue(cmd.Parameters[41], "Geolocation_Longitude", typeof(float?), wtu.Geolocation?.Longitude);
+            // This uses its own columns @53 and @54, kept apart from the SRUpdate columns @40 and @41.
+            BindValue(cmd.Parameters[53], "Geolocation_Latitude1", typeof(float?), wtu.Geolocation?.Latitude);
+            BindValue(cmd.Parameters[54], "Geolocation_Longitude1", typeof(float?), wtu.Geolocation?.Longitude);
         }
         if (model is AssetUpdate_DTO au)
         {
