@@ -31,8 +31,8 @@ internal static class SqliteSequenceImportHelper
             return sequenceByTable;
         }
 
-        // Values from sqlite_sequence are read first and then overwritten by the live maxima, so
-        // for every requested table the live maximum wins, even if it is lower.
+        // Values from sqlite_sequence are read first and then merged with the live maxima, so
+        // for every requested table the greater of the two wins.
         await using (var cmd = dbCommandFactory())
         {
             cmd.CommandText = "SELECT name, seq FROM sqlite_sequence";
@@ -143,7 +143,9 @@ internal static class SqliteSequenceImportHelper
         await using var reader = await cmd.ExecuteReaderAsync(ct);
         while (await reader.ReadAsync(ct))
         {
-            sequenceByTable[reader.GetString(0)] = reader.GetInt64(1);
+            var name = reader.GetString(0);
+            var seq = reader.GetInt64(1);
+            sequenceByTable[name] = sequenceByTable.TryGetValue(name, out var stored) ? Math.Max(stored, seq) : seq;
         }
     }
 
