@@ -242,7 +242,12 @@ public abstract class Mapper : IMapper
         if (types.OutputType == null)
             return defaultTypeMap.GetOrDefault(types.InputType);
 
-        return GetAllTypes(types.InputType).FirstOrDefault(it => types.OutputType.IsAssignableFrom(it.OutputType));
+        var resolved = GetAllTypes(types.InputType).FirstOrDefault(it => types.OutputType.IsAssignableFrom(it.OutputType));
+        if (resolved == default && IsRef(input) &&
+            GetAllTypes(types.InputType).Any(it => it.OutputType.IsAssignableFrom(types.OutputType)))
+            return types;
+
+        return resolved;
     }
 
     protected virtual object GetOutput(object input, [DynamicallyAccessedMembers(DynamicallyAccessedMemberTypes.All)] Type outputType)
