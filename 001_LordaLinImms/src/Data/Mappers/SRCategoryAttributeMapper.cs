@@ -20,9 +20,9 @@ internal static class SRCategoryAttributeMapper
 
     public static SRCategoryAttribute_MDTO Map(SRCategoryAttribute input, SRCategoryAttribute_MDTO output, IMapper mapper)
     {
-        // Nothing is added beyond the _DTO mapping, so StateBehaviors on the outgoing _MDTO stays
-        // unset.
+        // State behaviours are added on top of the _DTO mapping; clients receive a plain array.
         Map(input, (SRCategoryAttribute_DTO)output, mapper);
+        output.StateBehaviors = input.StateBehaviors?.Map<Client.SRCategoryAttributeStateBehavior_DTO>(mapper).ToArray();
         return output;
     }
 
