@@ -8,8 +8,8 @@ using System.Diagnostics;
 namespace LordaLin.Imms.Data.Migrations;
 
 /// <summary>
-/// Shifts every stored local date column to UTC in one pass, using the device's current UTC offset
-/// for all rows.
+/// Shifts every stored local date column to UTC in one pass, using the device's time zone rules
+/// for the date held in each row.
 /// </summary>
 public class V0033_DatesConversionToUtc : IScript
 {
@@ -25,19 +25,18 @@ public class V0033_DatesConversionToUtc : IScript
     {
         Stopwatch stopwatch = Stopwatch.StartNew();
         logger.LogInformation("Executing {TypeName} ...", GetType().Name);
-        // A device already on UTC needs no change, so the method returns without opening a
-        // transaction.
+        // A device on UTC with no daylight saving needs no change, so the method returns without
+        // opening a transaction.
         int offset = GetOffset();
-        if (offset == 0)
+        if (offset == 0 && !TimeZoneInfo.Local.SupportsDaylightSavingTime)
         {
             logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", GetType().Name, stopwatch.Elapsed);
             return string.Empty;
         }
 
-        // SQLite's modifier needs an explicit sign, so a positive offset gets '+': 120 becomes
-        // '+120 minutes' and -330 becomes '-330 minutes'.
-        var offsetString = offset > 0 ? $"+{offset}" : $"{offset}";
-        offsetString = $"{offsetString} minutes";
+        // SQLite's 'utc' modifier converts each local value using the offset in force on that
+        // value's own date, so summer and winter rows each shift by their own amount.
+        var offsetString = "utc";
         
         using (var dbCommand = dbCommandFactory())
         {
