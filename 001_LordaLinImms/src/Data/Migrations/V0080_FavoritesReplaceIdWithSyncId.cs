@@ -162,9 +162,9 @@ public class V0080_FavoritesReplaceIdWithSyncId : IScript
                     ProcessArray<Location>((JArray)item.Value!, dbCommandFactory);
                     break;
                 case StatusKey:
-                    // The ordinal, case-sensitive check looks for lower-case "task", so a type
-                    // name spelled "Task" is not skipped.
-                    if (screenType.Contains("task"))
+                    // The check ignores case, so a type name spelled "Task" or "task" is
+                    // skipped.
+                    if (screenType.Contains("task", StringComparison.OrdinalIgnoreCase))
                     {
                         // Continuing here skips to the next filter, the same as break would in
                         // this switch.
