@@ -60,17 +60,18 @@ public class V0093_ReplaceSubsytemsWithTopLevelSystemsInRecentFavoriteScreens : 
             var json = JArray.Parse(File.ReadAllText(path));
             foreach (var obj in json.Cast<JObject>())
             {
-                // Every screen is expected to hold a DeviceContainer object; a missing one makes
-                // ProcessObject throw on null and abandons the file.
+                // A screen without a DeviceContainer object is skipped.
                 var device = (obj.GetValue(DeviceContainerKey));
-                ProcessObject((JObject)device, dbCommandFactory);
+                if (device != null)
+                    ProcessObject((JObject)device, dbCommandFactory);
                 // A screen may also nest a device container inside its list parameter, handled the
                 // same way.
                 var list = (JObject)obj.GetValue(DeviceListParameterKey);
                 if (list != null)
                 {
                     var device2 = (list.GetValue(DeviceContainerKey));
-                    ProcessObject((JObject)device2, dbCommandFactory);
+                    if (device2 != null)
+                        ProcessObject((JObject)device2, dbCommandFactory);
                 }
             }
             File.WriteAllText(path, json.ToString());
