@@ -156,6 +156,8 @@ public static class NetworkActionExecutorExtensions
 		// low-memory episode is being handled.
 		using var lowMemEvent = new ManualResetEventSlim(true);
 		using var semaphore = new SemaphoreSlim(maxDownloads);
+		// Permits already taken by earlier low-memory events are kept, so later events only take the rest.
+		int permitsTaken = 0;
 
 		// On low memory, new downloads are paused while this takes all but one of the permits.
 		// That shrinks concurrency to a single download; with maxDownloads 3 it takes 2. When
@@ -167,7 +169,7 @@ public static class NetworkActionExecutorExtensions
 				lowMemEvent.Reset();
 				try
 				{
-					for (int i = 0; i < maxDownloads - 1; i++)
+					for (; permitsTaken < maxDownloads - 1; permitsTaken++)
 						semaphore.Wait(ct);
 				}
 				finally
