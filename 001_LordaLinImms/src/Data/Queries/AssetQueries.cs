@@ -70,10 +70,10 @@ namespace LordaLin.Imms.Data.Queries
             else if ((st.WarrantyStart == null) && (st.WarrantyEnd == null))
                 return true;
 
-            // Reached only when at least one bound is set; the start date is never checked, and a
-            // null end date makes the lifted comparison false, so a warranty with only a start
-            // date is reported invalid.
-            return DateTime.Now <= st.WarrantyEnd;
+            // Reached only when at least one bound is set; a missing bound leaves that side open.
+            var now = DateTime.Now;
+            return (st.WarrantyStart == null || st.WarrantyStart <= now)
+                && (st.WarrantyEnd == null || now <= st.WarrantyEnd);
         }
 
         private static string GetAssetCacheKey(long id)
