@@ -132,8 +132,8 @@ namespace LordaLin.Imms.Data.Queries
 
         /// <summary>
         /// Keyed by contract only, so every user of the session cache shares one entry per
-        /// contract. Global permissions pass the filter without the Read mode, user and enabled
-        /// checks that contract-scoped ones must meet.
+        /// contract. Global and contract-scoped permissions must both meet the Read mode, user and
+        /// enabled checks.
         /// </summary>
         public static Task<Dictionary<long, UserPermission>> GetCaseAssignableUserPermissionsAsync( this DbContext dc, long contractId, CancellationToken ct )
         {
@@ -144,16 +144,17 @@ namespace LordaLin.Imms.Data.Queries
                 return await dc.Set<UserPermission>()
                     .Include( it => it.Contracts )
                     .Where( it => it.Entity == PermissionTypes.CaseCanBeAssigned &&
+                                  it.Mode == PermissionMode.Read &&
+                                  it.UserId.HasValue &&
+                                  it.User.Status == UserStatus.Enabled &&
                                   ( it.Global ||
-                                    ( it.Contracts.Any( permissionContract => permissionContract.ContractId == contractId ) && it.Mode == PermissionMode.Read &&
-                                      it.UserId.HasValue &&
-                                      it.User.Status == UserStatus.Enabled ) ) )
+                                    it.Contracts.Any( permissionContract => permissionContract.ContractId == contractId ) ) )
                     .AsNoTracking()
                     .ToDictionaryAsync( permission =>
                     {
-                        // A global permission with no user would reach this point; it fails the
-                        // whole load rather than being dropped. Two permissions for the same user
-                        // also fail, because dictionary keys must be unique.
+                        // A permission with no user is filtered out above; should one reach this
+                        // point it fails the whole load. The unique (UserId, Entity, Mode) index
+                        // leaves one Read permission per user, so the keys are unique.
                         if( !permission.UserId.HasValue )
                             throw new InvalidOperationException( "A case-assignable permission must reference a user." );
 
