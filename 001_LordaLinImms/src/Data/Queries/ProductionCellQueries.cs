@@ -29,7 +29,7 @@ namespace LordaLin.Imms.Data.Queries
             // cached value is the list once the task completes, and later calls reuse it until
             // expiry.
             return SessionMemoryCache.Default
-                .GetOrCreate(
+                .GetOrCreateAsync(
                     CacheKey.For(typeof(ProductionCellQueries), nameof(GetProductionCellDrawingIdsAsync), productionCellId),
                     async entry =>
                     {
