@@ -52,6 +52,9 @@ namespace LordaLin.Imms.Diagnostics
 		{
 			using (sync.EnterScope())
 			{
+				if (currentRun is not null)
+					return startupDiagnostic;
+
 				// The previous run must be read and classified before the current run overwrites
 				// the same key.
 				var previousRun = ReadState();
