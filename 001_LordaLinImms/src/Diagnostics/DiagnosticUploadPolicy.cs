@@ -166,16 +166,16 @@ namespace LordaLin.Imms.Diagnostics
         /// A value may be single-quoted, double-quoted, or run until whitespace, comma, semicolon
         /// or closing parenthesis.
         /// </summary>
-        [GeneratedRegex(@"\b((?:ServerUri|AccountUrl|UserName|ContractName|ProductionCell|ProductionCellName|ProductionLine|ProductionLineName)\s*[:=]\s*)(?:'[^']*'|""""[^""""]*""""|[^\s,;)]+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
+        [GeneratedRegex(@"\b((?:ServerUri|AccountUrl|UserName|ContractName|ProductionCell|ProductionCellName|ProductionLine|ProductionLineName)\s*[:=]\s*)(?:'[^']*'|""[^""]*""|[^\s,;)]+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
         private static partial Regex SensitiveCompactKeyValueRegex();
 
         [GeneratedRegex(@"\b((?:Server Url|Account Url|User(?:name| Id)?|Job ID|Contract(?: Name| Sync Id|SyncId| Id)?|Production Cell(?: Name)?|Production Line(?: Name)?|WiFi Network|UUID|Uuid|Authorization|Cookie|Set-Cookie|Password|Access[-_ ]?Token|Refresh[-_ ]?Token|Client[-_ ]?Secret)\s*[:=]\s*)([^\r\n,;]+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
         private static partial Regex SensitiveKeyValueRegex();
 
-        [GeneratedRegex(@"\b((?:UserId|JobId|CaseId|AccountId|SessionId|ContractId|ContractSyncId|SelectId|UUID|Uuid)\s*[:=]\s*)(?:'[^']*'|""""[^""""]*""""|[^\s,;)]+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
+        [GeneratedRegex(@"\b((?:UserId|JobId|CaseId|AccountId|SessionId|ContractId|ContractSyncId|SelectId|UUID|Uuid)\s*[:=]\s*)(?:'[^']*'|""[^""]*""|[^\s,;)]+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
         private static partial Regex SensitiveCompactIdentifierRegex();
 
-        [GeneratedRegex(@"\b((?:User|UserId|JobId|CaseId|AccountId|SessionId|ContractId|ContractSyncId|Uuid|UUID|ServerUri|Authorization|Cookie|Password|AccessToken|RefreshToken|Token|Secret)\s*=\s*)(?:'[^']*'|""""[^""""]*""""|[^\s,;)]+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
+        [GeneratedRegex(@"\b((?:User|UserId|JobId|CaseId|AccountId|SessionId|ContractId|ContractSyncId|Uuid|UUID|ServerUri|Authorization|Cookie|Password|AccessToken|RefreshToken|Token|Secret)\s*=\s*)(?:'[^']*'|""[^""]*""|[^\s,;)]+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
         private static partial Regex SensitiveSqlValueRegex();
 
         [GeneratedRegex(@"([?&;](?:selectId|userId|jobId|accountId|sessionId|contractId|contractSyncId|uuid)=)([^&#;\s]+)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
