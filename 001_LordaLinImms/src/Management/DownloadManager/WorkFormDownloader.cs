@@ -121,7 +121,7 @@ public sealed class WorkFormPdfDownloader : BaseWorkFormDownloader
         Stopwatch totalWatch = Stopwatch.StartNew();
         Logger.LogInformation("Executing {TypeName} ...", nameof(WorkFormPdfDownloader));
 
-        if (Configuration.HasWorkFormPdfDataToDownload)
+        if (Configuration.HasWorkFormPdfDataToDownload && Configuration.WorkFormPdfData is not null)
         {
             await DownloadZippedFormDataAsync(DownloadType.WorkFormDataBatchPdf, Configuration.WorkFormPdfData, ct);
         }
