@@ -320,7 +320,7 @@ public sealed partial class ActivityUpdateModel : BaseActivityActionModel
                 CanAddAssignee = !Assignees.Items.Any() || IsCreate;
                 // The current user can add themself only with loaded permissions, with assignment
                 // rights on the contract, and when not already an assignee.
-                CanAddCurrentUser = User?.Permissions != null && User.CanBeAssignedToActivity(Contract.Id) &&
+                CanAddCurrentUser = User?.Permissions != null && Contract != null && User.CanBeAssignedToActivity(Contract.Id) &&
                                     !Assignees.Items.GetIds().Contains(User.Id);
             })
             .DisposeWith(Disposables);
