@@ -497,9 +497,10 @@ public abstract partial class BaseActivityActionModel : ReactiveObject, ISanitiz
         ArgumentNullException.ThrowIfNull(hasUserSession);
 
         // The server lookup runs only for a new activity moving to a different calendar day.
-        // Updates, clearing the date, and time changes within the same day just set the value and
-        // resynchronize End and Duration locally.
-        if (!IsCreate || date is null || (StartDate.HasValue && date.Value.Date == StartDate.Value.Date))
+        // Updates, clearing the date, a missing contract, and time changes within the same day just
+        // set the value and resynchronize End and Duration locally.
+        if (!IsCreate || date is null || Contract is null
+            || (StartDate.HasValue && date.Value.Date == StartDate.Value.Date))
         {
             SetStartDate(date);
             return;
@@ -507,8 +508,7 @@ public abstract partial class BaseActivityActionModel : ReactiveObject, ISanitiz
 
         await dataActionExecutor.Run(async (dc, ct) =>
         {
-            // Contract must already be set here. The null-forgiving operator throws
-            // NullReferenceException for a new activity with no contract.
+            // Contract is set here, because the check above returns early without one.
             var (startDate, endDate) = await ActivityUpdateViewModel.GetActivityStartAndEndDatesAsync(
                 dc, hasUserSession, date.Value, Contract!.Id, workTicketId, otherActivities, ct);
 
@@ -599,10 +599,11 @@ public abstract partial class BaseActivityActionModel : ReactiveObject, ISanitiz
             contractTimeZone = TimeZoneInfo.Local;
         }
 
-        // ToUniversalTime relies on the DateTime Kind. For Unspecified and Local kinds it converts
-        // using the machine's local zone, not the contract zone.
+        // StartDate is read as a time in the contract zone and converted with that zone to local
+        // time, the frame the other branches return and stored case dates are read in.
         return !contractTimeZone.Equals(TimeZoneInfo.Local)
-            ? StartDate.Value.ToUniversalTime()
+            ? TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(StartDate.Value, DateTimeKind.Unspecified),
+                contractTimeZone, TimeZoneInfo.Local)
             : StartDate;
     }
 
@@ -767,7 +768,7 @@ public abstract partial class BaseActivityActionModel : ReactiveObject, ISanitiz
             }
 
             // The reorder step only runs when two or more rows exist and any position differs from
-            // the assignee order. When it does, all rows are rebuilt in assignee order in one
+            // the assignee order. When it does, rows are moved into assignee order in one
             // pass.
             if (list.Count <= 1)
             {
@@ -791,9 +792,15 @@ public abstract partial class BaseActivityActionModel : ReactiveObject, ISanitiz
 
             // Every assignee is in the map at this point, because the loop above inserted each
             // missing one. So this indexer does not throw.
-            var reordered = assigneeList.Select(u => userIdBillableLaborModelMap[u.Id]);
-            list.Clear();
-            list.AddRange(reordered);
+            var reordered = assigneeList.Select(u => userIdBillableLaborModelMap[u.Id]).ToArray();
+            for (var i = 0; i < reordered.Length && i < list.Count; i++)
+            {
+                var currentIndex = list.IndexOf(reordered[i]);
+                if (currentIndex > i)
+                {
+                    list.Move(currentIndex, i);
+                }
+            }
         });
     }
 
