@@ -15,7 +15,7 @@ public abstract partial class BaseAssetModel : UpdateModel, IHasEntityCustomFiel
 
     /// <summary>
     /// Determines whether the given status is a <see cref="InventoryLogicalStateType.DisposeTarget" /> state
-    /// and the warranty of the asset is not valid.
+    /// and the warranty of the asset is valid.
     /// </summary>
     protected static async Task<bool> IsDisposingWithActiveWarrantyAsync(DataContext dc, long assetId, long statusId, CancellationToken ct = default)
     {
@@ -41,6 +41,6 @@ public abstract partial class BaseAssetModel : UpdateModel, IHasEntityCustomFiel
             return false;
         }
 
-        return !await dc.IsAssetWarrantyValidAsync(assetId, ct);
+        return await dc.IsAssetWarrantyValidAsync(assetId, ct);
     }
 }
