@@ -284,9 +284,13 @@ public abstract partial class BaseFormEntity : IBaseFormEntity
         }
 
         Contract ??= await GetContractAsync(dc, ct);
-        // With no contract the lookup uses id 0; if no user is found the query below dereferences
-        // a null User.
+        // With no contract the lookup uses id 0; if no user is found there is no task to return.
         User ??= await UserQueries.GetUserForContractAsync(dc, HasUserSession, Contract?.Id ?? 0, ct);
+        if (User == null)
+        {
+            return null;
+        }
+
         // Finds the newest completed task of type T by the same user on the same form revision,
         // excluding the current task; Id breaks ties on equal Created times.
         var workFormData = await dc.Set<WorkFormData>().AsNoTrackingWithIdentityResolution()
