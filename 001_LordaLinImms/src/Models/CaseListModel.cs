@@ -147,6 +147,10 @@ public sealed class CaseListModel : BaseCaseListModel
     /// </summary>
     public CaseListModel(CaseModel model, ITimeZoneOffsetProvider? timeZoneOffsetProvider = null) : base(model)
     {
+        categoryType = model.CategoryType;
+        issueTypes = [];
+        deviceNames = model.Devices?.ToArray() ?? [];
+
         // Format dates
         DueDate = model.DueDate?.ToString("MM/dd/yy hh:mm tt") ?? AppResources.NotSet;
         DateOnlyDueDate = FormatDateOnly(model.DueDate);
