@@ -12,6 +12,7 @@ namespace LordaLin.Imms.Models
                 throw new ArgumentNullException(nameof(hasUserSession));
             // Saved under its own store key, separate from the custom-fields key.
             hasUserSession.UserSession.Store.Set("ExportCsvOnlySelectedItems", OnlySelectedItems);
+            base.Save(hasUserSession);
         }
 
         public override void Restore(IHasUserSession hasUserSession)
@@ -21,6 +22,7 @@ namespace LordaLin.Imms.Models
             // When nothing has been saved, the option defaults to exporting all items rather than
             // only selected ones.
             OnlySelectedItems = hasUserSession.UserSession.Store.Get("ExportCsvOnlySelectedItems", false);
+            base.Restore(hasUserSession);
         }
     }
 }
