@@ -241,7 +241,7 @@ public sealed partial class CustomField : ReactiveObject
 
             // A single-instance field, or the last visible value, is cleared rather than removed,
             // so the field keeps one slot. Clearing also undoes any earlier delete mark.
-            if (!TypeAttributeModel.Attribute.MultiInstance || VisibleValues.Count <= 1)
+            if (!TypeAttributeModel.Attribute.MultiInstance || VisibleValues.Count - removedDraftValues.Count <= 1)
             {
                 customFieldValue.Value = null;
                 customFieldValue.IsDeleted = false;
