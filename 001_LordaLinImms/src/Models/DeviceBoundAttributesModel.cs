@@ -151,6 +151,7 @@ public sealed class DeviceBoundAttributesModel
                     foreach (var deviceAttributeId in deviceAttributeIds)
                     {
                         if (false == deviceCustomFieldMap.TryGetValue(deviceAttributeId, out var deviceCustomField) ||
+                            false == deviceCustomField.NotDeletedValues.Any() ||
                             conflictingAttributes.Contains(deviceCustomField.TypeAttributeModel.Attribute.Name))
                         {
                             continue;
