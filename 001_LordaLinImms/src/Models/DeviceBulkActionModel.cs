@@ -641,7 +641,7 @@ public sealed class DeviceBulkActionModel : BaseBulkActionModel {
     private ExceptionModel? GetExceptionForOptionalTask(long taskTemplateId, Device device, IEnumerable<DeviceTask> deviceTasks) {
         var optionalTaskSetTaskTemplateLink = DeviceOptionalTaskSetTemplateLinks
             .GetValueOrDefault(device.Id)?
-            .FirstOrDefault(it => it.Id == taskTemplateId);
+            .FirstOrDefault(it => it.TaskTemplateId == taskTemplateId);
         // A reference-only service request does not count as having one.
         var hasTaskWithServiceRequest = deviceTasks
             .Any(it => it.Sr != null && !it.Sr.SyncStatus.HasFlag(DataSyncStatus.IsReference));
