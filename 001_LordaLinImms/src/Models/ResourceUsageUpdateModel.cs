@@ -365,7 +365,7 @@ public partial class ResourceUsageUpdateModel : ReactiveObject, ISanitizable, ID
 
         // A missing, zero or negative per-SKU amount is treated as 1. This keeps GetCostAmount
         // from dividing by zero or flipping the sign of the cost.
-        if (this.perSkuAmount < 1) this.perSkuAmount = 1;
+        if (this.perSkuAmount <= 0) this.perSkuAmount = 1;
 
         this.AssetModel = assetModel;
         this.UpdateIsResourceAmountInteger();
@@ -460,7 +460,7 @@ public partial class ResourceUsageUpdateModel : ReactiveObject, ISanitizable, ID
         // perSkuAmount. With an average price of 12.00, a SKU of 4 and an amount of 10, the cost
         // is 12.00 * 10 / 4 = 30.00. A null ResourceAmount gives 0.
         var result = (this.perItemAmount * this.ResourceAmount) ?? 0;
-        // perSkuAmount is kept at 1 or more by SetAssetModel and starts at decimal.One, so this
+        // perSkuAmount is kept above zero by SetAssetModel and starts at decimal.One, so this
         // division cannot be by zero.
         return result / this.perSkuAmount;
     }
