@@ -100,7 +100,7 @@ public abstract class SRFieldBehaviorModel
                 {
                     null => valueExists ? FieldBehavior.ReadOnly : FieldBehavior.Hidden,
                     FieldBehavior.Optional or FieldBehavior.Required or FieldBehavior.Hidden => currentStateBehavior.Value,
-                    FieldBehavior.ReadOnly => FieldBehavior.Hidden,
+                    FieldBehavior.ReadOnly => valueExists ? FieldBehavior.ReadOnly : FieldBehavior.Hidden,
                     _ => throw new ArgumentOutOfRangeException(nameof(currentStateBehavior))
                 },
                 _ => throw new ArgumentOutOfRangeException(nameof(targetStateBehavior)),
