@@ -62,12 +62,14 @@ public class SplnxDocumentModel {
           loadImage = DrawingImageSizeAnalyzer.CanLoadBackingImage(result.Metadata.Width, result.Metadata.Height);
         }
 
-        // Below 100 MB (104,857,600 bytes) of available memory, loadImage is set to true
-        // regardless of the size check.
+        // Below 100 MB (104,857,600 bytes) of known available memory, loadImage is set to false
+        // regardless of the size check; unknown memory (0, MemoryUsage.Undefined) loads it.
         var availableMemory = DrawingImageSizeAnalyzer.GetAvailableMemory();
 
-        if(availableMemory < 100 * 1024 * 1024)
+        if(availableMemory <= 0)
           loadImage = true;
+        else if(availableMemory < 100 * 1024 * 1024)
+          loadImage = false;
 
         // forceLoadImage overrides a failed check; CanLoadImage stays false whenever loadImage was
         // passed as false.
