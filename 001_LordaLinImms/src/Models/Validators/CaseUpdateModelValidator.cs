@@ -185,7 +185,7 @@ public sealed class CaseUpdateModelValidator : BaseUpdateModelValidator<CaseUpda
                 // RESOLVE BEFORE
                 //////////////////////////////////////////////////////////////////////////////////////////////////////////////////////
 
-                When(model => model.IsResolveBeforeVisible && model.FieldBehaviorModel.IsRequired(SRField.ResolveBefore), () =>
+                When(model => !model.IsResolveBeforeVisible && model.FieldBehaviorModel.IsRequired(SRField.ResolveBefore), () =>
                 {
                     RuleForEach(model => model.VisibleDevices)
                         .Where(deviceModel => deviceModel.IsResolveBeforeVisible)
