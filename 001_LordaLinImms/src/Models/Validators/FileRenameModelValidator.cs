@@ -15,7 +15,7 @@ namespace LordaLin.Imms.Models.Validators
         public FileRenameModelValidator()
         {
             // Stop makes each rule end at its first failing check. The three FileName rules are
-            // separate rules, so a null name still reaches the IndexOfAny call below.
+            // separate rules, so a null name still reaches the rules below.
             RuleLevelCascadeMode = CascadeMode.Stop;
             RuleFor(model => model.FileName)
                 .Must(fileName => !string.IsNullOrEmpty(fileName))
@@ -23,7 +23,7 @@ namespace LordaLin.Imms.Models.Validators
             // Fails when any character that Path.GetInvalidFileNameChars reports for the current
             // platform appears in the name.
             RuleFor(model => model.FileName)
-                .Must(fileName => fileName.IndexOfAny(Path.GetInvalidFileNameChars()) < 0)
+                .Must(fileName => fileName == null || fileName.IndexOfAny(Path.GetInvalidFileNameChars()) < 0)
                 .WithMessage(AppResources.PropertyNameDashHasInvalidCharacters);
             // Path.HasExtension is false for a name with no dot or one ending in a dot, for
             // example "report." fails.
