@@ -57,6 +57,7 @@ public sealed class RedBadgeObject : TextObjectBase
     {
         Name = text;
         RefreshTextBlock();
+        CalculateDimensions();
     }
 
     protected override void UpdateScaleState(float sceneScale, float minScale, float maxScale)
