@@ -177,6 +177,8 @@ namespace LordaLin.Imms.Renderers
 			// third tap at 400 ms starts a new pair.
 			if ((now - wasLastTapDoubleTap) < doubleTapDelay)
 			{
+				StopTimer();
+
 				OnDoubleTap?.Invoke(this, eventArgs);
 
 				lastDoubleTapTime = now;
