@@ -289,6 +289,10 @@ namespace LordaLin.Imms.Renderers
             {
                 scaleTweener = new Tweener<float>(GetScale(), scale, ZoomAnimationDuration, Ease.Cubic.InOut, null);
             }
+            else
+            {
+                scaleTweener = null;
+            }
 
             return MoveToPointAnimationLoop(ct);
         }
@@ -344,6 +348,10 @@ namespace LordaLin.Imms.Renderers
                 {
                     scaleTweener.Update(TweenerUpdateStep);
                     Zoom(point, scaleTweener.Value);
+                }
+                else
+                {
+                    scaleTweener = null;
                 }
 
                 ct.ThrowIfCancellationRequested();
