@@ -63,8 +63,8 @@ namespace LordaLin.Imms.Renderers.TweenSupport.Betwixt
 	{
 		public static float Out(float percent)
 		{
-			// Gives 1 at t = 1 but 2^-10 ≈ 0.001, not 0, at t = 0.
-			return (float)Math.Pow(2, 10 * (percent - 1));
+			// Gives 0 at t = 0 but 1 - 2^-10 ≈ 0.999, not 1, at t = 1.
+			return (float)(1 - Math.Pow(2, -10 * percent));
 		}
 	}
 
