@@ -99,21 +99,29 @@ namespace LordaLin.Imms.Services
                     stopCts = System.Threading.CancellationTokenSource.CreateLinkedTokenSource(disposeCts.Token);
 
                     await DoStart(cts.Token);
+                    // A Dispose during DoStart ends the start here, so Running never replaces Disposed.
+                    EnsureNotDisposed();
                     State = ServiceState.Running;
                     Logger.LogInformation("Started [{ElapsedMilliseconds}ms]", sw.ElapsedMilliseconds);
                 }
                 catch
                 {
-                    // Any failure, cancellation included, leaves the state Failed before the
-                    // exception is rethrown.
-                    State = ServiceState.Failed;
+                    // Any failure, cancellation included, leaves the state Failed (unless Dispose
+                    // has run meanwhile) before the exception is rethrown.
+                    var current = System.Threading.Interlocked.Read(ref state);
+                    if (current != (long)ServiceState.Disposed && System.Threading.Interlocked.CompareExchange(ref state, (long)ServiceState.Failed, current) == current)
+                    {
+                        OnServiceStateChanged(ServiceState.Failed);
+                        StateChanged?.Invoke(this, new ServiceStateEventArgs(ServiceState.Failed));
+                    }
                     Logger.LogError("Failed");
                     throw;
                 }
             }
             finally
             {
-                stateSemaphore.Release();
+                try { stateSemaphore.Release(); }
+                catch (System.ObjectDisposedException) { }
             }
         }
 
