@@ -33,7 +33,7 @@ namespace LordaLin.Imms.Services
                 // Try to open without encryption key
                 // If it's plaintext, we can access sqlite_master
                 // If it's encrypted, we'll get an error
-                await using var connection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={databasePath}");
+                await using var connection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={databasePath};Pooling=False");
                 await connection.OpenAsync(ct);
 
                 await using var command = connection.CreateCommand();
@@ -97,7 +97,7 @@ namespace LordaLin.Imms.Services
             try
             {
                 this.logger.LogInformation("Starting database encryption migration for {Path}", databasePath);
-                await using (var sourceConnection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={databasePath}"))
+                await using (var sourceConnection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={databasePath};Pooling=False"))
                 {
                     await sourceConnection.OpenAsync(ct);
 
@@ -170,8 +170,8 @@ namespace LordaLin.Imms.Services
             {
                 this.logger.LogError(ex, "Failed to migrate database to encrypted format");
 
-                // Clean up temp file
-                if (System.IO.File.Exists(tempEncryptedPath))
+                // Clean up temp file, but only while the original database is still in place
+                if (System.IO.File.Exists(tempEncryptedPath) && System.IO.File.Exists(databasePath))
                 {
                     try
                     {
