@@ -183,8 +183,8 @@ public abstract class QueueService<TJob> : BackgroundService, IQueueService<TJob
         if (await ExecutePendingActions())
         {
             // A zero-timeout wait claims a free slot without blocking. The loop ends once every
-            // slot is taken or nothing can be processed.
-            while (CanProcessQueue() && await jobSemaphore.WaitAsync(0))
+            // slot is taken, an action is waiting or running, or nothing can be processed.
+            while (CanProcessQueue() && TryAcquireJobSlot())
             {
                 if (!queue.TryDequeue(out TJob? job))
                     jobSemaphore.Release();
@@ -213,6 +213,10 @@ public abstract class QueueService<TJob> : BackgroundService, IQueueService<TJob
                     _ = RunQueuedJobAsync(job).RunAndForget(OnUnhandledException);
                 }
             }
+
+            // An action queued while the loop ran gets another chance to start.
+            if (HasPendingActions)
+                RunQueue();
 
             if (this.IsEmptyOrBlocked())
                 await QueueFinishedRunning();
@@ -255,7 +259,7 @@ public abstract class QueueService<TJob> : BackgroundService, IQueueService<TJob
 
         // Actions run only when no job or other action holds a slot. Taking the action semaphore
         // with a zero timeout lets a concurrent ProcessQueue call back off instead of waiting.
-        if (IsRunning && HasPendingActions && RunningTasksCount == 0 && await actionSemaphore.WaitAsync(0))
+        if (TryAcquireActionSlot())
         {
             bool releaseSemaphore = true;
 
@@ -321,6 +325,18 @@ public abstract class QueueService<TJob> : BackgroundService, IQueueService<TJob
     {
         using (actionLock.EnterScope())
             return actions.TryDequeue(out action);
+    }
+
+    private bool TryAcquireJobSlot()
+    {
+        using (actionLock.EnterScope())
+            return actions.IsEmpty && actionSemaphore.CurrentCount == 1 && jobSemaphore.Wait(0);
+    }
+
+    private bool TryAcquireActionSlot()
+    {
+        using (actionLock.EnterScope())
+            return IsRunning && !actions.IsEmpty && RunningTasksCount == 0 && actionSemaphore.Wait(0);
     }
     
     private bool HasPendingActions
