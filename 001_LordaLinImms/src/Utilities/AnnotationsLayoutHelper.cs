@@ -117,7 +117,7 @@ public sealed class AnnotationsLayoutHelper
     {
         // Wraps to a new row when another label would reach the page width, e.g. width 500 fits x
         // 0, 160, 320 then wraps.
-        if (originX + WidthWithSpacing >= pWidth)
+        if (originX + WidthWithSpacing + AnnotationWidth >= pWidth)
         {
             originX = 0;
 
