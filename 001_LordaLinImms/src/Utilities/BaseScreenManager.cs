@@ -206,7 +206,7 @@ public abstract class BaseScreenManager : IScreenManager, IDisposable
 			// systems were found.
 			foreach (var screen in ScreenList.Items)
 			{
-				if (!screen.DeviceContainer.SystemId.HasValue)
+				if (screen.DeviceContainer.SystemId is null or 0)
 					continue;
 
 				await screen.UpdateAccessibility(dc, false, ct);
@@ -220,7 +220,7 @@ public abstract class BaseScreenManager : IScreenManager, IDisposable
 		var accessibilityUpdated = false;
 		foreach (var screen in ScreenList.Items)
 		{
-			if (!screen.DeviceContainer.SystemId.HasValue)
+			if (screen.DeviceContainer.SystemId is null or 0)
 				continue;
 
 			var systemRecord = systemInfo.FirstOrDefault(it => it.SyncId == screen.DeviceContainer.SystemSyncId);
