@@ -120,7 +120,7 @@ namespace LordaLin.Imms.Utilities
 
             // Seeds the entry immediately so it exists even if the change set stream emits nothing
             // during the transaction.
-            AddOrUpdate(key, collection.Items.ToList(), collectionComparer); 
+            AddOrUpdate(key, collection.Items.ToList(), collectionComparer, notifyOnChange); 
 
             return collection.Connect()
                 .ToCollection()
@@ -140,7 +140,7 @@ namespace LordaLin.Imms.Utilities
 
             var collectionComparer = new EqualityComparers.UnorderedCollectionComparer<TInput>(typeComparer);
 
-            AddOrUpdate(key, collection.ToList(), collectionComparer);
+            AddOrUpdate(key, collection.ToList(), collectionComparer, notifyOnChange);
 
             // AutoRefresh re-emits when an item's property changes, so edits inside items count as
             // collection changes, not just adds and removes.
