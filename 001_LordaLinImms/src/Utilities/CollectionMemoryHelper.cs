@@ -128,10 +128,11 @@ namespace LordaLin.Imms.Utilities
 
             if (source is IReadOnlyList<T> list)
             {
-                var slicedList = new List<T>(take);
+                var count = Math.Min(take, Math.Max(0, list.Count - skip));
+                var slicedList = new List<T>(count);
 
-                // When skip is past the end, end is below skip and the loop adds nothing.
-                for (int i = skip, end = Math.Min(skip + take, list.Count); i < end; i++)
+                // When skip is past the end, end equals skip and the loop adds nothing.
+                for (int i = skip, end = skip + count; i < end; i++)
                 {
                     slicedList.Add(list[i]);
                 }
@@ -140,7 +141,7 @@ namespace LordaLin.Imms.Utilities
             }
 
             {
-                var slicedList = new List<T>(take);
+                var slicedList = new List<T>();
 
                 using var enumerator = source.GetEnumerator();
                 // Stops early when the sequence runs out, so the second loop then adds nothing.
