@@ -68,6 +68,7 @@ public class CsvExportWriter : BaseExportWriter
 
         if (exportModel.FouoSetting is { } fouo2 && fouo2.PrintBeforeAfterDataRows && fouo2.Text != null)
         {
+            await csv.FlushAsync();
             await writer.WriteLineAsync(); // Empty line
             await writer.WriteLineAsync(exportModel.FouoSetting.Text);
         }
