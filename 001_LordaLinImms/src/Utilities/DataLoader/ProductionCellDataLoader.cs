@@ -863,7 +863,7 @@ public sealed class ProductionCellDataLoader(
 
         await SynchronizeProjectSpecificDataAsync(Configuration.AllSelectedContractSyncIds ?? ImmutableHashSet<long>.Empty, ct);
 
-        Configuration.HasUserSession.SetDataLoaderTypeLoadModels(Configuration.ContractSyncIdsToLoad
+        Configuration.HasUserSession.SetDataLoaderTypeLoadModels(contractSyncIds
             .Select(contractSyncId => new ContractStoreModel
             {
                 ContractSyncId = contractSyncId,
