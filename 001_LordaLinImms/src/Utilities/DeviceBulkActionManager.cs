@@ -225,13 +225,16 @@ public sealed class DeviceBulkActionManager(
 
 			if (taskSetTemplateLink != null)
 			{
-				// CreateTaskAsync returns null when nothing is queued, and task.Id would then
-				// throw.
+				// CreateTaskAsync returns null when nothing is queued, so a task is added only
+				// when one was created.
 				var task = await CreateTaskAsync(dc, taskSetTemplateLink, device.Id, ct);
 
-				optionalTasks.Add(task);
-				updatesActionData.Add(new UpdateActionData(task.Id, UpdateActionType.Create,
-					UpdateActionObject.DeviceTask));
+				if (task != null)
+				{
+					optionalTasks.Add(task);
+					updatesActionData.Add(new UpdateActionData(task.Id, UpdateActionType.Create,
+						UpdateActionObject.DeviceTask));
+				}
 			}
 		}
 
