@@ -41,7 +41,7 @@ public sealed class DeviceTaskActionManager(
         catch (ServerUpdateSnapshotRejectedException)
         {
         }
-        catch (Exception ex) when (ex.IsLocalUpdateConflict())
+        catch (Exception ex) when (ex.IsHandledLocalUpdateFailure())
         {
             Logger.LogError(ex, "Failed to create task -- Task Template Id: {TaskTemplateId}, Task Set Template Id: {TaskSetTemplateId}, Device Id: {DeviceId}",
                                 taskTemplateId, taskSetTemplateId, deviceId);
