@@ -152,13 +152,18 @@ internal sealed class DeviceTaskLastPushedValuePrompter
             try
             {
                 // If cancellation fires before the dialog is shown, viewModel stays null and the
-                // cancel path has nothing to dismiss.
+                // cancel path dismisses the dialog once it appears.
                 viewModel = await showTask.WaitAsync(operation.Cancellation.Token).ConfigureAwait(true);
                 confirmed = viewModel is not null &&
                     await viewModel.Result.WaitAsync(operation.Cancellation.Token).ConfigureAwait(true);
             }
             catch (OperationCanceledException)
             {
+                if (viewModel is null)
+                {
+                    _ = DismissWhenShownAsync(showTask);
+                }
+
                 await CloseCanceledAsync(viewModel, request).ConfigureAwait(true);
                 throw;
             }
@@ -268,6 +273,22 @@ internal sealed class DeviceTaskLastPushedValuePrompter
 
             answered.Add(operation.Request.Key);
             return true;
+        }
+    }
+
+    private async Task DismissWhenShownAsync(Task<MessageViewModel?> showTask)
+    {
+        try
+        {
+            MessageViewModel? shown = await showTask.ConfigureAwait(true);
+            if (shown?.Result is { IsCompleted: false })
+            {
+                await shown.DismissCommand.Execute();
+            }
+        }
+        catch (Exception exception)
+        {
+            getLogger().LogWarning(exception, "BTE last pushed value prompt could not be closed");
         }
     }
 
