@@ -607,7 +607,8 @@ public sealed class DownloadManager(
         // these types can be queued again later. Other completed types stay cached and identical
         // jobs are skipped until the cache is cleared on stop.
         if (dbJob.Type is DownloadType.WorkFormRevisionZip or DownloadType.WorkFormDataDeviceTask
-            or DownloadType.WorkFormDataPmTask or DownloadType.WorkFormDataSrFormTask)
+            or DownloadType.WorkFormDataPmTask or DownloadType.WorkFormDataSrFormTask
+            or DownloadType.WorkFormDataWtFormTask)
         {
             RemoveCachedJob(dbJob);
         }
@@ -783,7 +784,15 @@ public sealed class DownloadManager(
 
     private bool JobAlreadyQueued(DownloadType downloadType, byte[] jobHash)
     {
-        return cache.TryGetValue(downloadType, out var jobHashes) && jobHashes.Contains(jobHash);
+        if (!cache.TryGetValue(downloadType, out var jobHashes))
+        {
+            return false;
+        }
+
+        lock (jobHashes)
+        {
+            return jobHashes.Contains(jobHash);
+        }
     }
 
     private void CacheJob(DownloadJob job)
@@ -793,15 +802,22 @@ public sealed class DownloadManager(
 
     private void CacheJob(DownloadJob job, byte[] hash)
     {
-        cache.GetOrAdd(job.Type, _ => new HashSet<byte[]>(StructuralEqualityComparer<byte[]>.Default))
-            .Add(hash);
+        var jobHashes = cache.GetOrAdd(job.Type, _ => new HashSet<byte[]>(StructuralEqualityComparer<byte[]>.Default));
+        lock (jobHashes)
+        {
+            jobHashes.Add(hash);
+        }
     }
 
     private void RemoveCachedJob(DownloadJob job)
     {
         if (cache.TryGetValue(job.Type, out var jobHashes))
         {
-            jobHashes.Remove(GenerateJobHashCode(job));
+            var hash = GenerateJobHashCode(job);
+            lock (jobHashes)
+            {
+                jobHashes.Remove(hash);
+            }
         }
     }
 
