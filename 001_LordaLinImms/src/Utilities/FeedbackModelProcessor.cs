@@ -230,10 +230,9 @@ public partial class FeedbackModelProcessor(IFeedbackActionManager feedbackActio
 
         sb.AppendLine($"Preload Type: {preloadTypeDescription}");
 
-        if (dataLoaderType == DataLoaderType.ByAssignment)
+        if (dataLoaderType == DataLoaderType.ByAssignment && user != null)
         {
-            // This dereferences user without a null check, so the ByAssignment branch expects the
-            // user to have been found.
+            // The system elements line is written only when the user record is found.
             var preloadSystemElementsDescription = user.MobileSustainmentHasAllSystemElements() ? AppResources.YesInternal : AppResources.NoInternal;
 
             sb.AppendLine($"Preload System Elements: {preloadSystemElementsDescription}");
@@ -449,6 +448,11 @@ public partial class FeedbackModelProcessor(IFeedbackActionManager feedbackActio
         if (hasUserSession.UserSession.GetDataLoaderTypeLoadModels().Count > 0)
         {
             await EmitContractSynchronizationInformationAsync(dc, sb, "Production Cell Contracts Synchronized:", hasUserSession.UserSession.GetDataLoaderTypeLoadModels(), ct);
+        }
+
+        if (user == null)
+        {
+            return;
         }
             
         // Collecting into a hash set removes duplicate cell and line pairs before they are sorted
