@@ -137,6 +137,23 @@ public class FileAutoSavePersistence : IAutoSavePersistenceFacade, ITypedAutoSav
         }
         catch (OperationCanceledException)
         {
+            // Restore the previous contents so a partially written primary file is not left behind.
+            try
+            {
+                if (File.Exists(backUpFilePath))
+                {
+                    File.Copy(backUpFilePath, filePath, true);
+                }
+                else
+                {
+                    FileExtensions.SafeDelete(filePath);
+                }
+            }
+            catch (Exception restoreEx)
+            {
+                ExceptionHandler.OnIgnoredException(restoreEx);
+            }
+
             throw;
         }
         catch (Exception ex)
