@@ -101,6 +101,11 @@ public sealed class FilesDownloadManager : IDisposable
             logger.LogError(e, "Failed to download files");
             return;
         }
+        catch (OperationCanceledException)
+        {
+            networkActionMonitor.RemoveEventHandler(UserAuthenticated);
+            throw;
+        }
 
         networkActionMonitor.RemoveEventHandler(UserAuthenticated);
 
