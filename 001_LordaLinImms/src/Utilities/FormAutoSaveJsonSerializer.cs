@@ -125,7 +125,7 @@ internal static class FormAutoSaveJsonSerializer {
                 case JsonTokenType.Number:
                     // Whole numbers become Int64 and others Double, so 3 reads as a long and 3.5
                     // as a double.
-                    return reader.TryGetInt64(out Int64 longValue) ? longValue : reader.GetDouble();
+                    return reader.TryGetInt64(out Int64 longValue) ? (Object)longValue : reader.GetDouble();
                 case JsonTokenType.StartObject:
                     // Objects and arrays stay as JsonElement instead of becoming typed models.
                     return JsonSerializer.Deserialize<JsonElement>(ref reader, options);
