@@ -200,6 +200,11 @@ public class FormAutoSaveManager : IFormAutoSaveManager
             // Sealing first stops any later Store on this key from merging into an older pending
             // save that would rewrite data after this removal.
             SealAcceptingStore(autoSaveKey);
+            // Stores already queued for this key drop their payload so they complete without writing.
+            foreach (var queued in this.operations)
+            {
+                if (queued is StoreOperation pending && pending.Key == autoSaveKey) pending.Latest = null;
+            }
         }
 
         // Runs immediately outside the queue, so it can interleave with an already-running store
@@ -371,9 +376,11 @@ public class FormAutoSaveManager : IFormAutoSaveManager
                     SealAcceptingStore(store.Key, store);
                     // Latest is taken and cleared under the lock so the form reference is not
                     // retained after serialization starts.
-                    latest = store.Latest!;
+                    latest = store.Latest;
                     store.Latest = null;
                 }
+                // A synchronous Clear may have dropped the payload while this store was queued.
+                if (latest is null) return;
 
                 var autoSave = latest.Save();
                 await this.persistence.Store(store.Key, Serialize(autoSave), operation.CancellationToken);
