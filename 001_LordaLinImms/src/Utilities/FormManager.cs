@@ -202,6 +202,11 @@ public sealed partial class FormManager : IFormManager
     private static async Task<FormDisplayType> GetDisplayTypeAsync(DbContext dc, EntityBaseFormModel model, FormDisplayType formDisplayType,
         CancellationToken ct)
     {
+        if (model.BaseEntity is null)
+        {
+            return formDisplayType;
+        }
+
         // Both rights are read before the decision is made, so the entity is asked about updating
         // even when the action check later wins.
         var canUpdate = await model.BaseEntity.CanUpdateFormAsync(dc, ct);
