@@ -120,10 +120,10 @@ public sealed class BackgroundMonitor : IBackgroundMonitor
 
     private void NotifyStateSubscribersLocked(bool inBackground)
     {
-        foreach (var subscriber in stateSubscribers)
+        foreach (var subscriber in new List<Action<bool>>(stateSubscribers))
         {
-            // Subscribers run while the lock is held, so a subscriber that subscribes or
-            // unsubscribes during the callback changes the set while it is being enumerated.
+            // Subscribers run while the lock is held; a copy of the set is enumerated, so a
+            // subscriber may subscribe or unsubscribe during the callback.
             subscriber(inBackground);
         }
     }
