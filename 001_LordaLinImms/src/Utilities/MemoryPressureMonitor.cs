@@ -22,7 +22,7 @@ namespace LordaLin.Imms.Utilities
         /// 最小激活阈值（Minimum activation threshold）: 2 GB
         /// </summary>
         /// <remarks>
-        /// 只有当托管堆内存使用量超过此阈值，且总内存压力超过当前设备的判断比例时，才会触发内存压力检查。
+        /// 只有当托管堆内存使用量超过此阈值，且总内存压力超过当前设备的判断比例时，才会触发内存压力检查；总可用内存不足此值的设备不用此阈值。
         /// </remarks>
         private const long MinActivationThresholdBytes = 2L * 1024 * 1024 * 1024; // 2 GB
 
@@ -121,7 +121,7 @@ namespace LordaLin.Imms.Utilities
         /// </list>
         /// <para><b>激活机制：</b>只有当托管堆内存使用量超过最小激活阈值（2 GB）<b>且</b>超过
         /// 动态激活阈值（总可用内存的 <see cref="ActivationThresholdRatio"/>（默认 60%））时，
-        /// 才会返回真实的内存压力值；否则返回 0.0。</para>
+        /// 才会返回真实的内存压力值；否则返回 0.0。总可用内存不足 2 GB 时只比较动态激活阈值。</para>
         /// <para>这样可以避免在内存充足时进行不必要的检查。</para>
         /// </remarks>
         public static double GetMemoryPressure()
@@ -133,11 +133,13 @@ namespace LordaLin.Imms.Utilities
                 var totalMemory = GC.GetTotalMemory(false);
                 var memInfo = GC.GetGCMemoryInfo();
 
-                // 激活阈值 = max(2GB, 总可用内存 × 60%)
-                var activationThreshold = Math.Max(
-                    MinActivationThresholdBytes,
-                    memInfo.TotalAvailableMemoryBytes * ActivationThresholdRatio
-                );
+                // 激活阈值 = max(2GB, 总可用内存 × 60%)；总内存不足 2GB 时仅用 总可用内存 × 60%
+                var activationThreshold = memInfo.TotalAvailableMemoryBytes < MinActivationThresholdBytes
+                    ? memInfo.TotalAvailableMemoryBytes * ActivationThresholdRatio
+                    : Math.Max(
+                        MinActivationThresholdBytes,
+                        memInfo.TotalAvailableMemoryBytes * ActivationThresholdRatio
+                    );
 
                 // 只有当超过激活阈值时才返回内存压力（Memory pressure）
                 if (totalMemory < activationThreshold)
