@@ -18,6 +18,7 @@ public sealed class NetworkStatusLogger : INetworkStatusLogger, IDisposable
     {
         this.networkStatusMonitor = networkStatusMonitor ?? throw new ArgumentNullException(nameof(networkStatusMonitor));
         this.eventBus = eventBus ?? throw new ArgumentNullException(nameof(eventBus));
+        wasOnline = networkStatusMonitor.NetworkStatus == NetworkStatus.Available;
 
         networkStatusMonitor.StatusChanged += OnNetworkStatusChanged;
         eventBus.Subscribe(this);
@@ -41,7 +42,10 @@ public sealed class NetworkStatusLogger : INetworkStatusLogger, IDisposable
         object? sender,
         NetworkStatusEventArgs e)
     {
-        AddToLog(e.NetworkStatus == NetworkStatus.Available);
+        // The interval since lastUpdate belongs to the status that held before this event; sign-in
+        // and server compatibility changes raise it too, with the status unchanged.
+        AddToLog(wasOnline);
+        wasOnline = e.NetworkStatus == NetworkStatus.Available;
     }
 
     private void AddToLog(bool isOnline)
@@ -52,7 +56,7 @@ public sealed class NetworkStatusLogger : INetworkStatusLogger, IDisposable
         var now = DateTime.Now;
         if (isOnline)
         {
-            // The whole interval goes to the status being reported now, so it is taken to have
+            // The whole interval goes to the status passed in, so it is taken to have
             // held since lastUpdate.
             online += now.Subtract(lastUpdate);
         }
@@ -80,6 +84,7 @@ public sealed class NetworkStatusLogger : INetworkStatusLogger, IDisposable
     private readonly INetworkStatusMonitor networkStatusMonitor;
     private readonly IEventBus eventBus;
     private DateTime lastUpdate = DateTime.Now;
+    private bool wasOnline;
     private TimeSpan online = TimeSpan.Zero;
     private TimeSpan offline = TimeSpan.Zero;
     private readonly Lock locker = new();
