@@ -48,8 +48,8 @@ public sealed class AutodeskAccRemoteDrawingConnector(
             // Order of preference: a source link from the item tip, then a download that already
             // exists for this version, and only then a new download job to poll.
             var sourceDownloadUri = reference.SourceDownloadUri
-                ?? (await GetExistingDownloadAsync(client, reference, ct)
-                    ?? await CreateDownloadAsync(client, reference, ct))?.DownloadUri;
+                ?? (await GetExistingDownloadAsync(client, reference, ct))?.DownloadUri
+                ?? (await CreateDownloadAsync(client, reference, ct))?.DownloadUri;
             if (sourceDownloadUri == null) {
                 return RemoteDrawingConnectorDownloadResult.Failure(RemoteDrawingErrorCode.DownloadFailed);
             }
