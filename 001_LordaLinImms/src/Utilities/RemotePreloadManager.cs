@@ -207,7 +207,8 @@ public sealed class RemotePreloadManager : IRemotePreloadManager
 
         #endregion
 
-        await DownloadAndExtractArtifactAsync(remotePreloadModel, ArtifactType.FilesArchive, ct);
+        var filesResult = await DownloadAndExtractArtifactAsync(remotePreloadModel, ArtifactType.FilesArchive, ct);
+        if (!filesResult.Success) throw new IOException("File download failed");
     }
 
     public async Task CancelAsync(Uri preloadServerUri, RemotePreloadData remotePreloadData, CancellationToken ct = default)
