@@ -277,7 +277,6 @@ public class RemotePreloadManagerResultProcessor(
     /// </summary>
     private static string PreProcessCommand(string command) => command
         .Replace(":NewLineInData:", Environment.NewLine) 
-        .Replace("\"", "\\\"")
         .Replace("INSERT", "INSERT OR REPLACE")
         .Replace("UPDATE", "UPDATE OR REPLACE");
 
@@ -398,6 +397,7 @@ public class RemotePreloadManagerResultProcessor(
         }
         finally
         {
+            SessionMemoryCache.InvalidateCaches();
             dataContextManager.Resume();
             
             // start background services.
