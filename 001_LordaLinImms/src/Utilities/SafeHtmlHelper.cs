@@ -27,7 +27,7 @@ public static class SafeHtmlHelper
         @"^<\s*/?\s*([A-Za-z][A-Za-z0-9]*)",
         RegexOptions.Compiled);
     private static readonly Regex DangerousAttributePattern = new(
-        @"\s(?:href|src|on[a-z0-9-]*)\s*=",
+        @"[\s/](?:href|src|on[a-z0-9-]*)\s*=",
         RegexOptions.Compiled | RegexOptions.IgnoreCase);
     private static readonly ISet<string> DangerousTagNames =
         new HashSet<string>(System.StringComparer.OrdinalIgnoreCase)
