@@ -121,7 +121,7 @@ public class SearchHandler : ISearchHandler
             }
         }
 
-        // Exact matches are listed by name, then identifier matches by rank 1 to 4 and then name,
+        // Exact matches are listed by name, then identifier matches by rank 1 to 3 and then name,
         // cut off at the limit.
         var results = exactFieldMatches
             .OrderBy(it => it.Name)
@@ -155,7 +155,7 @@ public class SearchHandler : ISearchHandler
         var scoredFieldMatches = fieldMatches
             .Select(it => (Model: it, Rank: GetFieldRank(it, formattedQuery, query)));
 
-        // Field matches rank 5 to 9 and so always follow identifier matches (1 to 4); the combined
+        // Field matches rank 5 to 9 and so always follow identifier matches (1 to 3); the combined
         // list is capped again at 800.
         searchModels = results
             .Concat(
@@ -229,9 +229,9 @@ public class SearchHandler : ISearchHandler
     }
 
     /// <summary>
-    /// Rank 1 is an equal identifier, 2 a prefix, 3 a substring, all case-insensitive; a model with
-    /// identifiers that match none of these still gets 4, while one with no identifiers returns
-    /// null and is ranked as a field match.
+    /// Rank 1 is an equal identifier, 2 a prefix, 3 a substring, all case-insensitive; a model whose
+    /// identifiers match none of these, or that has no identifiers, returns null and is ranked as a
+    /// field match.
     /// </summary>
     private static int? GetIdRank(BaseSearchListModel model, string query)
     {
@@ -247,11 +247,7 @@ public class SearchHandler : ISearchHandler
         {
             return 3;
         }
-        if (model.IdSnippets.Count == 0)
-        {
-            return null;
-        }
-        return 4;
+        return null;
     }
 
     /// <summary>
