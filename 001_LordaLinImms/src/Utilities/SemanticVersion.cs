@@ -210,7 +210,7 @@ public sealed class SemanticVersion :
    /// Equality uses Canonical and so includes metadata, while CompareTo ignores it: 1.0+a and 1.0+b
    /// compare as 0 but are not Equals. The == operator follows CompareTo.
    /// </summary>
-   public bool Equals(SemanticVersion? other) => !(other is null) && (ReferenceEquals(this, other) || string.Equals(this.Canonical, other.Canonical));
+   public bool Equals(SemanticVersion? other) => !(other is null) && (ReferenceEquals(this, other) || (this.Patch == other.Patch && this.Revision == other.Revision && string.Equals(this.Canonical, other.Canonical)));
 
    public override bool Equals(object? obj) => obj is not null && (ReferenceEquals(this, obj) || (obj is SemanticVersion other && this.Equals(other)));
 
