@@ -95,7 +95,7 @@ public partial class Assembly
         // Lets the multiplication wrap instead of throwing on overflow.
         unchecked
         {
-            return (Id * 397) ^ (Name != null ? Name.GetHashCode() : 0);
+            return Id * 397;
         }
     }
 }
