@@ -62,7 +62,7 @@ public class AssemblyPolygon
         // Lets the multiplication wrap instead of throwing on overflow.
         unchecked
         {
-            return (AssemblyId * 397) ^ (Points != null ? Points.GetHashCode() : 0);
+            return (AssemblyId * 397) ^ (Points != null ? Points.Aggregate(0, (h, p) => h * 31 + p.GetHashCode()) : 0);
         }
     }
 }
