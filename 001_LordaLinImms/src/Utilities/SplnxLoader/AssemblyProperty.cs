@@ -37,6 +37,6 @@ public class AssemblyProperty
     // ReSharper disable once MemberCanBePrivate.Global
     internal void BuildUp(Dictionary<int, PropertyDefinition> pDef)
     {
-        PropertyDefinition = pDef.GetValueOrDefault(PropertyDefinitionId);
+        propertyDefinition = pDef.GetValueOrDefault(PropertyDefinitionId);
     }
 }
