@@ -35,6 +35,6 @@ public class AssemblyRecord
     internal void BuildUp(Dictionary<int, Assembly> aDef)
     {
         // The lookup uses the AssemblyId read from XML.
-        Assembly = aDef.GetValueOrDefault(AssemblyId);
+        assembly = aDef.GetValueOrDefault(AssemblyId);
     }
 }
