@@ -16,7 +16,7 @@ public class BillOfMaterialsRecord
         set
         {
             materialDefinition = value;
-            MaterialId = materialDefinition!.Id;
+            if (materialDefinition != null) MaterialId = materialDefinition.Id;
         }
     }
 
