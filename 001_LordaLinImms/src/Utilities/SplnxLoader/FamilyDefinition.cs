@@ -32,7 +32,7 @@ public class FamilyDefinition
         set
         {
             category = value;
-            CategoryId = category!.Id;
+            CategoryId = category?.Id ?? CategoryId;
         }
     }
 
@@ -43,7 +43,7 @@ public class FamilyDefinition
         set
         {
             unit = value;
-            UnitOfMeasureId = unit!.Id;
+            UnitOfMeasureId = unit?.Id ?? UnitOfMeasureId;
         }
     }
 
