@@ -28,7 +28,7 @@ public class MaterialDefinition
         set
         {
             familyDefinition = value;
-            FamilyDefinitionId = familyDefinition!.Id;
+            if (familyDefinition != null) FamilyDefinitionId = familyDefinition.Id;
         }
     }
 
