@@ -138,6 +138,11 @@ public sealed class SustainmentDrawingLoader
             return null;
         }
 
+        // Only contracts whose drawings the user can read are kept in the download set.
+        contractSyncIdsToDownload.IntersectWith(visibleContracts
+            .Where(it => it.SyncId.HasValue && user.CanReadDrawing(it.Id))
+            .Select(it => it.SyncId!.Value));
+
         return new DrawingDownloadScope(visibleContracts, user, contractSyncIdsToDownload);
     }
 
