@@ -56,7 +56,7 @@ namespace LordaLin.Imms.Utilities
                 // conversion falls back to the default value.
                 return (T)Convert.ChangeType(value, typeof(T));
             }
-            catch (InvalidCastException)
+            catch (Exception ex) when (ex is InvalidCastException || ex is FormatException || ex is OverflowException)
             {
                 return default(T)!;
             }
