@@ -130,26 +130,6 @@ public abstract class UserProfileImporter : IUserProfileImporter
             container.Seek(0, SeekOrigin.Begin);
         }
 
-        // Every existing profile with a non-empty id is deleted before the archive is even opened.
-        // A later failure therefore leaves the device with no profiles rather than the old ones. A
-        // single failed delete is logged and skipped.
-        profileManager.ReloadProfiles();
-
-        if (profileManager.Profiles != null)
-        {
-            foreach (var id in profileManager.Profiles.Select(it => it.Id).Where(it => it != Guid.Empty))
-            {
-                try
-                {
-                    profileManager.DeleteProfile(id);
-                }
-                catch (Exception ex)
-                {
-                    logger.LogWarning(ex, "Failed to delete existing profile: {ProfileId}", id);
-                }
-            }
-        }
-
         using var archiveContainer = new ZipArchive(container, ZipArchiveMode.Read);
 
         var profileId = Guid.Empty;
@@ -480,6 +460,25 @@ public abstract class UserProfileImporter : IUserProfileImporter
 
         try
         {
+            // Every existing profile with a non-empty id is deleted only once the archive has been
+            // extracted and its platform checked. A single failed delete is logged and skipped.
+            profileManager.ReloadProfiles();
+
+            if (profileManager.Profiles != null)
+            {
+                foreach (var id in profileManager.Profiles.Select(it => it.Id).Where(it => it != Guid.Empty).ToList())
+                {
+                    try
+                    {
+                        profileManager.DeleteProfile(id);
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.LogWarning(ex, "Failed to delete existing profile: {ProfileId}", id);
+                    }
+                }
+            }
+
             // Copy (non-destructively) the entire profiles directory back to the target
             // directory. This automatically overwrites and updates any existing files.
             DirectoryUtils.CopyDirectory(path, this.profileManager.Path, true);
