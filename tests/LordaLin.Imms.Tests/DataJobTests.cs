@@ -218,6 +218,35 @@ public class DataJobTests : IDisposable
     }
 
     [Fact]
+    public async Task TheCleanupAfterARefresh_KeepsLocalAutomaticWorkflowUpdatesNotYetUploaded()
+    {
+        var manager = await NewDatabaseAsync(folder);
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            // A completed task moved a device and its case on by their automatic transitions; neither update is uploaded yet.
+            var device = new Device { Name = "P-1" };
+            var deviceRecord = new DeviceStateUpdateRecord { Device = device, Transition = new DeviceMachineTransition { Name = "Start" } };
+            var @case = new SR { Name = "Leaking seal on P-1" };
+            var caseRecord = new SRStateUpdateRecord { Sr = @case, Transition = new SRMachineTransition { Name = "Work" } };
+            dc.AddRange(
+                new Data.Entities.DeviceUpdate { Device = device, StateUpdate = deviceRecord, Description = AppResources.AutomaticWorkflowUpdate },
+                new Data.Entities.SRUpdate { Sr = @case, StateUpdate = caseRecord, Description = AppResources.AutomaticWorkflowUpdate });
+            await dc.SaveChangesAsync();
+
+            Assert.Equal(0, (await new Actions.DeleteOrphanDataAction().ExecuteWithResultAsync(dc)).DeletedRowCount);
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            Assert.NotNull(await dc.Set<Data.Entities.DeviceUpdate>().SingleOrDefaultAsync(it => it.StateUpdateId != null));
+            Assert.NotNull(await dc.Set<Data.Entities.SRUpdate>().SingleOrDefaultAsync(it => it.StateUpdateId != null));
+        }
+
+        await manager.Close();
+    }
+
+    [Fact]
     public void ContractPermissionCoversOnlyItsContractsAndGlobalCoversAll()
     {
         var scoped = UserWithPermission(PermissionTypes.Drawing, PermissionMode.Read, global: false, 5);
