@@ -247,6 +247,34 @@ public class DataJobTests : IDisposable
     }
 
     [Fact]
+    public async Task ADrawingsActivityList_FollowsTheWorkPackagePickedEachTime()
+    {
+        var manager = await NewDatabaseAsync(folder);
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            // A device with an ad hoc task in each of two work packages (ids apart from other tests' devices and cases).
+            var device = new Device { Id = 9001, Name = "P-1" };
+            SR first = new() { Id = 9101, Name = "Package 1" }, second = new() { Id = 9102, Name = "Package 2" };
+            dc.AddRange(
+                new DeviceTask { Device = device, Sr = first, TaskSet = new TaskSet(), TaskTemplate = new DeviceTaskTemplate { Name = "Inspect" } },
+                new DeviceTask { Device = device, Sr = second, TaskSet = new TaskSet(), TaskTemplate = new DeviceTaskTemplate { Name = "Seal" } });
+            await dc.SaveChangesAsync();
+
+            async Task<string[]> ActivitiesAsync(SR package) => (await new Actions.GetWorkActivityListModelAction
+            {
+                DeviceIds = [device.Id],
+                DrawingModel = new Models.DrawingModel { SelectedWorkPackageIds = [package.Id] },
+            }.Execute(dc)).WorkActivities.Select(it => it.Name).ToArray();
+
+            Assert.Equal(["Inspect"], await ActivitiesAsync(first));
+            Assert.Equal(["Seal"], await ActivitiesAsync(second));
+        }
+
+        await manager.Close();
+    }
+
+    [Fact]
     public void ContractPermissionCoversOnlyItsContractsAndGlobalCoversAll()
     {
         var scoped = UserWithPermission(PermissionTypes.Drawing, PermissionMode.Read, global: false, 5);
