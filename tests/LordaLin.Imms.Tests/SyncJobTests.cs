@@ -318,9 +318,9 @@ public class SyncJobTests
             Assert.True(await LocalCaseAsync(name), Messages());
             Assert.Empty(StartedProgram.Presenter.Shown.Skip(shown).OfType<MessageViewModel>());
 
-            // The third refusal rolls the create back: the local case goes (the job is marked for rollback before it runs).
+            // The third refusal rolls the create back: the local case goes and the job ends rolled back.
             await SynchronizeFromTheMenuAsync(navigation);
-            Assert.NotNull(await StartedProgram.UntilAsync(() => CreateJobAsync(name).Result is { Status: ServerUpdateStatus.Rollback } job ? job : null, 60));
+            Assert.NotNull(await StartedProgram.UntilAsync(() => CreateJobAsync(name).Result is { Status: ServerUpdateStatus.RolledBack } job ? job : null, 60));
             Assert.NotNull(await StartedProgram.UntilAsync(() => LocalCaseAsync(name).Result ? null : name, 60));
         }
         finally
