@@ -114,6 +114,28 @@ public class ActionsRulesTests : IDisposable
         await manager.Close();
     }
 
+    [Fact]
+    public async System.Threading.Tasks.Task AssetSearch_WithMoreThan100FullTextHits_KeepsTheBestOnes()
+    {
+        var manager = await DataJobTests.NewDatabaseAsync(folder);
+        long best;
+        await using (var dc = await manager.NewDataContext())
+        {
+            var pump = new Asset { Name = "Pump" };
+            dc.AddRange(Enumerable.Range(1, 100).Select(i => new Asset { Name = $"Pump housing spare part kit {i}" }));
+            dc.Add(pump);
+            await dc.SaveChangesAsync();
+            best = pump.Id;
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            // Full-text rank is lower for a better hit; the plain "Pump" is the best of the 101.
+            Assert.Contains(await new GetMatchingAssetsAction("pump").Execute(dc), asset => asset.Id == best);
+        }
+        await manager.Close();
+    }
+
     private sealed record NoSession(UserProfile UserProfile = null, UserSession UserSession = null) : IHasUserSession;
 
     [Fact]
