@@ -136,6 +136,23 @@ public class ActionsRulesTests : IDisposable
         await manager.Close();
     }
 
+    [Fact]
+    public async System.Threading.Tasks.Task AssetSearch_ForASizeInInches_FindsTheAsset()
+    {
+        var manager = await DataJobTests.NewDatabaseAsync(folder);
+        await using (var dc = await manager.NewDataContext())
+        {
+            dc.Add(new Asset { Name = "Hose 6\"" });
+            await dc.SaveChangesAsync();
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            Assert.Single(await new GetMatchingAssetsAction("6\"").Execute(dc));
+        }
+        await manager.Close();
+    }
+
     private sealed record NoSession(UserProfile UserProfile = null, UserSession UserSession = null) : IHasUserSession;
 
     [Fact]
