@@ -275,6 +275,45 @@ public class DataJobTests : IDisposable
     }
 
     [Fact]
+    public async Task AServedFeedbackSettingWithAnEmailAndNoJiraFlag_ReadsBackWithItsEmail()
+    {
+        var manager = await NewDatabaseAsync(folder);
+
+        await using (var dc = await manager.NewDataContext())
+            await DataImport.NewDataModelImport(dc)
+                .Add(new InstanceSetting_MDTO { Id = 1, FeedbackSetting = new InstanceSettingFeedbackSetting_MDTO { Email = "support@plant.example" } })
+                .Build().RunImport(dc);
+
+        await using (var dc = await manager.NewDataContext())
+            Assert.Equal("support@plant.example", (await dc.Set<InstanceSetting>().Include(it => it.FeedbackSetting).SingleAsync()).FeedbackSetting?.Email);
+
+        await manager.Close();
+    }
+
+    [Fact]
+    public async Task AnIntegrityCheckCancelledWhileAContextIsOpen_LeavesTheDatabaseOpenToNewContexts()
+    {
+        var manager = await NewDatabaseAsync(folder);
+        await manager.Close();
+        // Opened again, the file is due its integrity check, which waits for open contexts to close.
+        await manager.Initialize(Path.Combine(folder, "imms.db"), DbInitStrategy.PerformUpgrade);
+
+        using var cancel = new CancellationTokenSource();
+        await using (await manager.NewDataContext())
+        {
+            var check = manager.PerformPendingIntegrityCheckAsync(cancel.Token);
+            await cancel.CancelAsync();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => check);
+        }
+
+        using var wait = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+        await using (var dc = await manager.NewDataContext(wait.Token))
+            Assert.Empty(await dc.Set<SR>().ToListAsync());
+
+        await manager.Close();
+    }
+
+    [Fact]
     public void ContractPermissionCoversOnlyItsContractsAndGlobalCoversAll()
     {
         var scoped = UserWithPermission(PermissionTypes.Drawing, PermissionMode.Read, global: false, 5);
