@@ -190,6 +190,52 @@ public class DataJobTests : IDisposable
     }
 
     [Fact]
+    public async Task ImportStoresAWorkTicketUpdateWithItsGeolocation()
+    {
+        var manager = await NewDatabaseAsync(folder);
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var import = DataImport.NewDataModelImport(dc)
+                .Add(new WTUpdate_DTO { Id = 60, Geolocation = new Geolocation_DTO { Latitude = 53.8f, Longitude = -1.5f } })
+                .Build();
+            await import.RunImport(dc);
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var update = await dc.Set<Data.Entities.WTUpdate>().SingleAsync();
+            Assert.Equal((53.8f, -1.5f), (update.Geolocation?.Latitude, update.Geolocation?.Longitude));
+        }
+
+        await manager.Close();
+    }
+
+    [Fact]
+    public async Task AGlobalCaseAssignPermissionInUpdateMode_LeavesOnlyTheContractsReadPermission()
+    {
+        var manager = await NewDatabaseAsync(folder);
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var contract = new Contract { Id = 870, SyncId = 870, Name = "North plant" };
+            var user = new User { SyncId = 871, FullName = "Ada King", Status = UserStatus.Enabled };
+            dc.AddRange(contract, user,
+                new UserPermission { User = user, Entity = PermissionTypes.CaseCanBeAssigned, Mode = PermissionMode.Update, Global = true },
+                new UserPermission { User = user, Entity = PermissionTypes.CaseCanBeAssigned, Mode = PermissionMode.Read, Contracts = new ObservableHashSet<UserPermissionContract> { new() { Contract = contract } } });
+            await dc.SaveChangesAsync();
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var permissions = await Data.Queries.CaseCreateQueries.GetCaseAssignableUserPermissionsAsync(dc, 870, default);
+            Assert.False(Assert.Single(permissions).Value.Global);
+        }
+
+        await manager.Close();
+    }
+
+    [Fact]
     public async Task ALaterDownloadWhoseIdsOmitACaseRemovesIt()
     {
         await using var server = StandIn.Build(["--Port=0"]);
