@@ -36,6 +36,14 @@ public class UtilitiesRulesTests
     }
 
     [Fact]
+    public void DiagnosticUploadPolicy_MasksAWholeDoubleQuotedValueWithSpaces()
+    {
+        var sanitized = LordaLin.Imms.Diagnostics.DiagnosticUploadPolicy.SanitizeDiagnosticText("Opened ContractName=\"North Plant Line\" ok");
+
+        Assert.Equal("Opened ContractName=[REDACTED] ok", sanitized);
+    }
+
+    [Fact]
     public void WrenchPreset_BandBecomesAWriteRequestThatMatchesTheToolByTrimmedNameAndExactTorques()
     {
         Assert.Equal(SnapOnWrenchPresetBandKind.Invalid, SnapOnWrenchPresetBand.BuildTorqueBand(0m, SnapOnTorqueUnit.FootPound, null).Kind);
