@@ -116,6 +116,35 @@ public class ExportJobTests
         await DrawingJobTests.AllSystemsAsync(navigation);
     }
 
+    /// <summary>
+    /// EX4: the device list's CSV settings keep the custom-fields choice: the export settings closed (which saves them) and
+    /// opened again for a device list show it as the user left it.
+    /// </summary>
+    [Fact]
+    public async Task TheDeviceListsCsvSettings_KeepTheCustomFieldsChoice()
+    {
+        await StartedProgram.LoggedInAsync();
+        var navigator = App.Services.GetRequiredService<IViewModelNavigator>();
+        // The export's settings for the device list, as ExportViewModel opens them; the CSV tab's view activates its settings.
+        async Task<ExportSettingsContainerViewModel> SettingsAsync()
+        {
+            var settings = await navigator.Navigate<ExportSettingsContainerViewModel, ExportSettingsContainerViewModel.Parameter>(
+                new() { ExportListType = ExportListType.DeviceList }, ViewPresenterOptionsProvider.GetOptions(duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow));
+            ((IActivatableViewModel)settings.CsvSettingsViewModel).Activator.Activate();
+            return settings;
+        }
+
+        var first = await SettingsAsync();
+        var include = !first.CsvSettingsViewModel.CsvExportConfig.IncludeCustomFields;
+        first.CsvSettingsViewModel.CsvExportConfig.IncludeCustomFields = include;
+        await navigator.Close(first);
+
+        var second = await SettingsAsync();
+        Assert.Equal(include, second.CsvSettingsViewModel.CsvExportConfig.IncludeCustomFields);
+        second.CsvSettingsViewModel.CsvExportConfig.IncludeCustomFields = !include;
+        await navigator.Close(second);
+    }
+
     /// <summary>EX3: the files picked on a new case's form are saved with the case's first update and uploaded with it.</summary>
     [Fact]
     public async Task FilesPickedOnANewCasesForm_AreSavedWithTheCase_AndReachTheServer()
