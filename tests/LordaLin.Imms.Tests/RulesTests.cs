@@ -43,6 +43,16 @@ public class RulesTests
         Assert.Equal(2, runs);
     }
 
+    [Fact]
+    public void ResourceUsageCost_KeepsAFractionalPerSkuAmount()
+    {
+        // A catalogue item priced 10.00 per SKU of half a unit: three units cost 60.00.
+        var usage = new LordaLin.Imms.Models.ResourceUsageUpdateModel { ResourceAmount = 3 };
+        usage.SetAssetModel(new LordaLin.Imms.Data.Entities.AssetModel { Id = 1, AvgPrice = new() { Amount = 10m }, PerSKUAmount = 0.5m });
+
+        Assert.Equal(60m, usage.CostAmount);
+    }
+
     static CameraScannerCandidate Candidate(string value, CameraScannerRect bounds, CameraScannerTargetKind kind = CameraScannerTargetKind.Barcode) =>
         new("id", value, kind, bounds, 1, null, false, default);
 
