@@ -335,6 +335,34 @@ public class SyncJobTests
         }
     }
 
+    /// <summary>
+    /// The device list the user opened under All Systems (a screen bound to no system) stays among the recent screens
+    /// when a synchronize checks the systems of the recent screens (here also North plant's case list).
+    /// </summary>
+    [Fact]
+    public async Task Synchronize_KeepsTheRecentDeviceListOfAllSystems()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        var main = StartedProgram.Presenter.Shown.OfType<MainViewModel>().Last();
+        await main.DisplayProjectHierarchyCommand.Execute().ToTask();
+        var systems = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<ProjectListViewModel>().LastOrDefault(p => p.ListItems.Items.Any(s => s.Name == "North plant")));
+        await systems.ProjectClickCommand.Execute(systems.ListItems.Items.First(s => s.Name == "North plant")).ToTask();
+        await StartedProgram.UntilAsync(() => navigation.DeviceContainer.SystemSyncId == 210 ? navigation : null);
+        await DrawingJobTests.AllSystemsAsync(navigation);
+        await navigation.DisplayDevicesCommand.Execute().ToTask();
+        var recent = App.Services.GetRequiredService<IRecentScreenManager>();
+        await StartedProgram.UntilAsync(() => recent.GetScreensOfType<DeviceListViewModel.Parameter>().FirstOrDefault(p => p.DeviceContainer.SystemId == 0));
+
+        var checkedScreens = new TaskCompletionSource();
+        using (App.Services.GetRequiredService<IEventBus>().Subscribe<ScreenAccessibilityUpdatedEvent>(_ => checkedScreens.TrySetResult()))
+        {
+            await SynchronizeFromTheMenuAsync(navigation);
+            await checkedScreens.Task.WaitAsync(TimeSpan.FromSeconds(60));
+        }
+
+        Assert.Contains(recent.GetScreensOfType<DeviceListViewModel.Parameter>(), p => p.DeviceContainer.SystemId == 0);
+    }
+
     /// <summary>The sync menu's synchronize, as the user taps it, until its progress view has closed.</summary>
     private static async Task SynchronizeFromTheMenuAsync(NavigationViewModel navigation)
     {
