@@ -1,6 +1,7 @@
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Utilities;
+using LordaLin.Imms.Utilities.SplnxLoader;
 using Xunit;
 
 namespace LordaLin.Imms.Tests;
@@ -84,5 +85,35 @@ public class UtilitiesRulesTests
         Assert.True(lists.Equals(["a", null], ["", "a"]));
         Assert.Equal(lists.GetHashCode(["a", "b"]), lists.GetHashCode(["b", "a"]));
         Assert.False(lists.Equals(["a", "a", "b"], ["a", "b", "b"]));
+    }
+
+    [Fact]
+    public async System.Threading.Tasks.Task ADrawingThatNamesADefinitionItDoesNotHold_StillOpens_AndKeepsTheIdsItNames()
+    {
+        // The package names a category, unit, family, material, property and device that it does not hold.
+        var drawing = new SplnxDocumentModel
+        {
+            Metadata = new PackageMetadata { Version = "1.3", Document = "Pump room", Width = 400, Height = 300, TimeStamp = DateTime.UtcNow },
+            Families = [new FamilyDefinition { Id = 1, Name = "Pumps", CategoryId = 7, UnitOfMeasureId = 8 }],
+            Materials = [new MaterialDefinition { Id = 2, Name = "Steel", FamilyDefinitionId = 9 }],
+            Assemblies = [new Assembly { Id = 1, UniqueId = "a1", Name = "Pump P-1", Type = "Device",
+                BillOfMaterials = [new BillOfMaterialsRecord { MaterialId = 5, Quantity = 1 }],
+                Properties = [new AssemblyProperty { PropertyDefinitionId = 6, Value = "Pump" }] }],
+            GroupSets = [new GroupSet { Name = "Systems", Groups = [new Group { Name = "Water", AssemblyRecords = [new AssemblyRecord { AssemblyId = 3 }] }] }],
+        };
+        var path = Path.GetTempFileName();
+        using (var package = new MemoryStream())
+        {
+            new SplnxWriter().Save(package, drawing);
+            await File.WriteAllBytesAsync(path, package.ToArray());
+        }
+
+        await using var file = File.OpenRead(path);
+        var opened = await SplnxDocumentModel.LoadAsync(file, loadImage: false);
+
+        Assert.NotNull(opened);
+        var assembly = opened.Assemblies.Single();
+        Assert.Equal((7, 8, 9, 5, 6, 3), (opened.Families.Single().CategoryId, opened.Families.Single().UnitOfMeasureId, opened.Materials.Single().FamilyDefinitionId,
+            assembly.BillOfMaterials!.Single().MaterialId, assembly.Properties!.Single().PropertyDefinitionId, opened.GroupSets.Single().Groups.Single().AssemblyRecords.Single().AssemblyId));
     }
 }
