@@ -102,7 +102,10 @@ public class WorkTicketActionManager(
             workTicket = await ExecuteCreateWorkTicketAsync(dc, model, ct);
         }
 
-        // If enqueue returned null, workTicket is null and this dereference throws.
+        // If enqueue returned null, there is no ticket to report or show.
+        if (workTicket is null)
+            return;
+
         if (onCreate is not null)
             await onCreate(workTicket.Id);
 
