@@ -256,7 +256,7 @@ public static class WorkTicketTransitionUtils
                 return dc.Set<WTState>()
                     .Include(it => it.Logicals)
                     .AsNoTrackingWithIdentityResolution()
-                    .FirstAsync(it => it.Id == id, ct);
+                    .FirstOrDefaultAsync(it => it.Id == id, ct);
             });
     }
 }
