@@ -121,6 +121,7 @@ public static class ZipEncryptionHelper
                     Logger.LogWarning("Zip file size {Size} bytes exceeds limit of {Limit} bytes for file: {FilePath} (estimation was incorrect)", 
                         fileOutputStream.Length, MaxZipSizeBytes, filePath);
                     await zipOutputStream.CloseEntryAsync(ct);
+                    await zipOutputStream.DisposeAsync();
                     File.Delete(zipFilePath); // Clean up the oversized zip
                     throw new ZipEncryptionHelperException($"The zip file size exceeds the limit of {MaxZipSizeBytes / (1024 * 1024)}MB. Database cannot be sent. Continuing will still send Technical Support without the database.");
                 }
