@@ -124,9 +124,8 @@ public sealed partial class ActivityDetailsViewModel : BaseDetailsFullScreenView
             return;
         }
 
-        // A related type whose id is absent falls through to the default case and throws, so a
-        // service request without SrId or a work ticket without WtId raises
-        // ArgumentOutOfRangeException.
+        // A service request without SrId or a work ticket without WtId is ignored, like an
+        // unknown related type.
         switch (Model.RelatedObjectType)
         {
             case ActivityRelatedObjectType.ServiceRequest when activity.SrId.HasValue:
@@ -180,6 +179,8 @@ public sealed partial class ActivityDetailsViewModel : BaseDetailsFullScreenView
                             duplicateViewModelPolicy: DuplicateViewModelPolicy.Allow), ct);
                 break;
 
+            case ActivityRelatedObjectType.ServiceRequest:
+            case ActivityRelatedObjectType.WorkTicket:
             case ActivityRelatedObjectType.Unknown:
                 break;
 
