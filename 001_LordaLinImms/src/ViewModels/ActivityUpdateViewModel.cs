@@ -1205,7 +1205,7 @@ public sealed class ActivityUpdateViewModel : BaseDataActionViewModel<ActivityUp
             Request = request,
             ResultAction = async (selectedIds, _, viewModel, ct) =>
             {
-                if (selectedIds is null)
+                if (selectedIds is null || !selectedIds.Any())
                 {
                     await Close(viewModel, ct);
                     return;
