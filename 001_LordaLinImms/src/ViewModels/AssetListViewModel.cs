@@ -207,11 +207,17 @@ public sealed partial class AssetListViewModel : ScreenViewModelWithContractFilt
         }
         
         AssetListDataModel model;
-        // The load is linked to DisposeToken as well as the caller's token, so leaving the screen
-        // cancels a pending page.
-        using (var cts = CancellationTokenSource.CreateLinkedTokenSource(ct, DisposeToken))
+        var filterToken = filterCancellationTokenSource?.Token ?? CancellationToken.None;
+        // The load is linked to DisposeToken, the current filter run and the caller's token, so
+        // leaving the screen or starting a new filter cancels a pending page.
+        using (var cts = CancellationTokenSource.CreateLinkedTokenSource(ct, DisposeToken, filterToken))
         {
             model = await DataActionExecutor.Run((dc, ct2) => LoadAssetListAsync(dc, currentPage + 1, ct2), cts.Token);
+        }
+
+        if (filterToken.IsCancellationRequested)
+        {
+            return;
         }
         
         // Pages are appended. Only DoFilterListAsync replaces the whole list and starts over from
