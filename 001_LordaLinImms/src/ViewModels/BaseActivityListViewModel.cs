@@ -45,6 +45,8 @@ public abstract partial class BaseActivityListViewModel : ViewModel
 
     private BehaviorSubject<bool> canExecuteCommands = new BehaviorSubject<bool>(true);
 
+    private readonly SerialDisposable canExecuteCommandsSource = new SerialDisposable();
+
     public IImmutableStack<ViewModelBackStackEntry> BackStack { get; set; }
 
     public virtual bool Billable => false;
@@ -58,8 +60,8 @@ public abstract partial class BaseActivityListViewModel : ViewModel
         this.analyticsManager = analyticsManager ?? throw new ArgumentNullException(nameof(analyticsManager));
         this.dataActionExecutor = dataActionExecutor ?? throw new ArgumentNullException(nameof(dataActionExecutor));
 
-        // The commands capture canExecuteCommands when they are constructed. Replacing the subject
-        // later through SetCanExecuteCommands does not reach these commands.
+        // The commands capture canExecuteCommands when they are constructed. SetCanExecuteCommands
+        // forwards the values of a new subject into this one, so these commands follow it.
         AddNewActivityCommand = LockableReactiveCommand.CreateFromLockableTask(DoAddNewActivityAsync,
             canExecuteCommands,
             this.WhenAnyValue(static vm => vm.CanCreateActivity).ObserveOn(RxApp.MainThreadScheduler));
@@ -134,7 +136,7 @@ public abstract partial class BaseActivityListViewModel : ViewModel
 
         // CanUpdateActivity is set here, before the models are built, because every
         // ActivityListModel takes its editable flag from this value at construction.
-        CanUpdateActivity = Permissions.CanUpdateActivity;
+        CanUpdateActivity = Billable ? Permissions.CanUpdateBillableActivity : Permissions.CanUpdateActivity;
         var activityListModels = GetActivityListModels(user, activityList);
 
         // Set replaces the whole list in one change, so subscribers see one update rather than a
@@ -146,7 +148,7 @@ public abstract partial class BaseActivityListViewModel : ViewModel
 
     public void SetCanExecuteCommands(BehaviorSubject<bool> canExecute)
     {
-        canExecuteCommands = canExecute;
+        canExecuteCommandsSource.Disposable = canExecute.Subscribe(canExecuteCommands.OnNext);
     }
 
     void SetNeedsUiRefresh()
