@@ -294,8 +294,9 @@ where TParameter : BaseCaseListParameter, new()
             }
 
             // After the removals, position by position either keep the matching row (swapping in
-            // the new instance if it differs) or insert the visible case, so the list follows the
-            // index's order with as few change notifications as possible.
+            // the new instance if it differs) or move the visible case there (taking out any later
+            // row with its id), so the list follows the index's order with as few change
+            // notifications as possible.
             for (var index = 0; index < visibleCases.Count; index++)
             {
                 var visibleCase = visibleCases[index];
@@ -308,6 +309,15 @@ where TParameter : BaseCaseListParameter, new()
                 }
                 else
                 {
+                    for (var laterIndex = index + 1; laterIndex < list.Count; laterIndex++)
+                    {
+                        if (list[laterIndex].Id == visibleCase.Id)
+                        {
+                            list.RemoveAt(laterIndex);
+                            break;
+                        }
+                    }
+
                     list.Insert(index, visibleCase);
                 }
             }
