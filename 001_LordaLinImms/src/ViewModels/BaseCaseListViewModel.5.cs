@@ -131,8 +131,8 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 
 		var contractsForSystems = await DeviceContractQueries.GetContractIdsForDeviceIdsAsync(dc, SystemIds, ct);
 		// An empty system lookup keeps the contract filter as is; otherwise the system's contracts
-		// are added to it (union), so assignees widen rather than narrow when systems are chosen.
-		return contractsForSystems.Count == 0 ? contractIds : contractIds.Union(contractsForSystems).ToHashSet();
+		// are intersected with it, so assignees narrow when systems are chosen.
+		return contractsForSystems.Count == 0 ? contractIds : contractIds.Intersect(contractsForSystems).ToHashSet();
 	}
 	#endregion AssigneePicker
 
