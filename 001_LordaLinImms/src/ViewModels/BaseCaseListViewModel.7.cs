@@ -16,13 +16,12 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 {
     private async Task<List<ItemPickerListViewModel.PickerItem>> GetUserPickerItems(DataContext dc, CancellationToken ct = default)
     {
-        // The cache key is fixed and does not include the contract ids, so the first computed list
-        // is reused for later calls until the entry expires, whatever contracts are then in
-        // effect.
-        var cacheKey = "__BaseCase_UserPickerItems";
         // Captured before the cache callback so the permission filter sees the contract ids in
         // effect at call time; a set keeps membership checks cheap across all users.
         ICollection<long> contractIds = new HashSet<long>(GetEffectiveContractIds());
+        // The cache key includes the contract ids, so a computed list is reused for later calls
+        // only while the same contracts are in effect, until the entry expires.
+        var cacheKey = "__BaseCase_UserPickerItems_" + string.Join(",", contractIds.OrderBy(id => id));
         var result = await SessionMemoryCache.Default.GetOrCreateAsync(cacheKey, async entry =>
         {
             entry.WithProlongedExpiration();
