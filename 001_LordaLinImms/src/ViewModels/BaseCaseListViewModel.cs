@@ -683,7 +683,9 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 				it.Schedules.Where(p => p.MaintenanceAction is not null)).ToHashSet(DataEntity.IdComparer);
 
 			await System.Threading.Tasks.Parallel.ForEachAsync(
-				schedules, ct, (schedule, _) => schedule.LoadScheduleQuestionnaireDataAync(ct, dc));
+				schedules,
+				new System.Threading.Tasks.ParallelOptions { MaxDegreeOfParallelism = 1, CancellationToken = ct },
+				(schedule, _) => schedule.LoadScheduleQuestionnaireDataAync(ct, dc));
 
 			foreach (var exportable in exportableItems)
 			{
