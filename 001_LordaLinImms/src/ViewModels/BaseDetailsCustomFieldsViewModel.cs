@@ -45,6 +45,7 @@ public abstract partial class BaseDetailsCustomFieldsViewModel : ViewModel, IRef
     public    ICustomFieldFileManager     CustomFieldFileManager  { get; }
     public    ITimeZoneOffsetProvider     TimeZoneOffsetProvider { get; }
     private   BehaviorSubject<bool>       canExecuteCommands = new ( true );
+    private readonly SerialDisposable     canExecuteForwarding = new ();
 
     #endregion
 
@@ -80,10 +81,9 @@ public abstract partial class BaseDetailsCustomFieldsViewModel : ViewModel, IRef
     public Task RefreshAsync ( DataContext dc, CancellationToken ct = default ) { return InitializeModelAsync ( dc, ct ); }
 
     /// <summary>
-    /// Replaces the subject passed to SaveCommand's canExecute in the constructor; whether the
-    /// command sees the new subject depends on LockableReactiveCommand.
+    /// Forwards the given subject's values into the subject SaveCommand was built with.
     /// </summary>
-    public void SetCanExecuteCommands ( BehaviorSubject<bool> canExecute ) { canExecuteCommands = canExecute; }
+    public void SetCanExecuteCommands ( BehaviorSubject<bool> canExecute ) { canExecuteForwarding.Disposable = canExecute.Subscribe ( canExecuteCommands.OnNext ); }
 
     protected abstract Task InitializeModelAsync ( DataContext dc, CancellationToken ct = default );
 
