@@ -1,6 +1,7 @@
 using System.Collections.Immutable;
 using System.Drawing;
 using System.Reactive;
+using System.Reactive.Disposables;
 using System.Reactive.Subjects;
 using LordaLin.Imms.Data;
 using LordaLin.Imms.Models;
@@ -34,11 +35,11 @@ public abstract partial class BaseDetailsPendingWorkViewModel : ViewModel, IRefr
 	public ReactiveCommand<(long EntityId, Point ButtonLocation), Unit> ShowTaskCommand { get; }
 
 	/// <summary>
-	/// Commands take this subject when they are built in the constructor, so a subject passed later
-	/// to SetCanExecuteCommands only replaces the field and does not reach commands that already
-	/// exist.
+	/// Commands take this subject when they are built in the constructor; SetCanExecuteCommands
+	/// forwards the values of a later subject into it.
 	/// </summary>
-	private BehaviorSubject<bool> canExecuteCommands = new(true);
+	private readonly BehaviorSubject<bool> canExecuteCommands = new(true);
+	private readonly SerialDisposable canExecuteForwarding = new();
 
 	protected BaseDetailsPendingWorkViewModel(IViewModelNavigator navigator, IHasUserSession hasUserSession, IAnalyticsManager analyticsManager)
 	{
@@ -60,12 +61,11 @@ public abstract partial class BaseDetailsPendingWorkViewModel : ViewModel, IRefr
 	}
 
 	/// <summary>
-	/// This has effect only if it runs before the constructor reads the field, and that never
-	/// happens, so commands built earlier keep the subject they started with.
+	/// Forwards the given subject's values to the commands built in the constructor.
 	/// </summary>
 	public void SetCanExecuteCommands(BehaviorSubject<bool> canExecute)
 	{
-		canExecuteCommands = canExecute;
+		canExecuteForwarding.Disposable = canExecute.Subscribe(canExecuteCommands.OnNext);
 	}
 
 	protected abstract Task InitializeModelAsync(DataContext dc, CancellationToken ct);
