@@ -184,7 +184,7 @@ public abstract partial class BaseTaskDetailsListViewModel : BaseDetailsFullScre
 	{
 		// Shows nothing, with no message, when the form image, its sync id or file, or the task
 		// sync id is missing.
-		if (formImage is null || formImage.SyncId is null || formImage.File is null || taskDetailsModel.SyncId is null)
+		if (formImage is null || formImage.SyncId is null || formImage.File is null || taskDetailsModel.SyncId is null || file is null)
 		{
 			return;
 		}
