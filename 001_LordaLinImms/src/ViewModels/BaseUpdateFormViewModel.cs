@@ -780,7 +780,7 @@ public abstract partial class BaseUpdateFormViewModel<TUpdateModel, TUpdateViewM
 
         if (caseResultAction == UnassignedCaseResultAction.Cancel)
         {
-            Model.UpdateAssignedUsers(originalAssignedUsers);
+            Model.UpdateAssignedUsers(originalAssignedUsers.Take(originalAssignedUsers.Count - 1).ToList());
             return false;
         }
        
