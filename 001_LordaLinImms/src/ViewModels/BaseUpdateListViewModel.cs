@@ -235,6 +235,9 @@ public abstract partial class BaseUpdateListViewModel : BaseAttachmentListViewMo
             DownloadCancellationTokenSource = new CancellationTokenSource();
         }
 
+        try
+        {
+
         // The work stops if either the caller's token or the shared download token is cancelled.
         using var cts = CancellationTokenSource.CreateLinkedTokenSource(ct, DownloadCancellationTokenSource.Token);
 
@@ -261,9 +264,13 @@ public abstract partial class BaseUpdateListViewModel : BaseAttachmentListViewMo
                 }
             }
         }
+        }
+        finally
+        {
         // Clears the shared token source so a later call can start a new run. This is also reached
         // when there was nothing to download.
         CancelAndDisposeDownloadToken();
+        }
     }
     /// <summary>
     /// Process downloaded thumbs. Called when the EntityUpdateFile content of the action response has been
