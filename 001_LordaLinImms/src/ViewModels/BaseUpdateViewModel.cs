@@ -536,7 +536,13 @@ public abstract partial class BaseUpdateViewModel : FormViewModelWithLockableSav
 
         // A selection is always written to the case-level symptoms as well, even when a single
         // device was being edited, so the case list follows the last edit made anywhere.
-        var selectedIds = await vm.Result;
+        ISet<long>? selectedIds = null;
+
+        try
+        {
+            selectedIds = await vm.Result;
+        }
+        catch (OperationCanceledException) { }
 
         if (selectedIds == null)
         {
