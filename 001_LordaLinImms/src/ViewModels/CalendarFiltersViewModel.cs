@@ -119,12 +119,10 @@ namespace LordaLin.Imms.ViewModels
                 return;
 
             var newModel = Model.Clone(result);
-            // An identical selection returns early, which avoids a needless Model change
+            // An identical selection skips the assignment, which avoids a needless Model change
             // notification.
-            if (Model.Equals(newModel))
-                return;
-
-            Model = newModel;
+            if (!Model.Equals(newModel))
+                Model = newModel;
 
             // Picking anyone switches the filter to Selected, so the chosen people take effect
             // without a separate tap.
