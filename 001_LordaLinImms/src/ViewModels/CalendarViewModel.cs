@@ -425,7 +425,7 @@ public sealed partial class CalendarViewModel : BaseScreenViewModel<CalendarView
         {
             EntityId = caseId,
             BackStack = AppDeviceIdiom.IsPhone ? ToBackStack() : []
-        }, ViewPresenterOptionsProvider.GetOptions(), ct);
+        }, ViewPresenterOptionsProvider.GetOptions("RightFrame"), ct);
     }
 
     private async Task DoShowWorkTicketDetailsAsync(long workTicketId, CancellationToken ct = default)
