@@ -100,9 +100,9 @@ public class CaseCreationDeviceSelectionViewModel : ViewModelWithBackStack<CaseC
             nameof(DoCreateCase),
             AnalyticsEventProperties.WithId(model.DeviceSyncId, nameof(CaseCreationDeviceSelectionModel.DeviceId)))
             .RunAndForget(false);
-        // SetResult throws if the result is already completed, so a second click or a close after
-        // choosing would fail.
-        result.SetResult(model.DeviceId);
+        // TrySetResult keeps the first completion, so a second click or a close after choosing is
+        // ignored.
+        result.TrySetResult(model.DeviceId);
     }
 
     private void DoCloseWindow()
@@ -112,6 +112,6 @@ public class CaseCreationDeviceSelectionViewModel : ViewModelWithBackStack<CaseC
             "CaseCreationDeviceSelectionViewCloseWindow",
             nameof(DoCloseWindow))
             .RunAndForget(false);
-        result.SetResult(default);
+        result.TrySetResult(default);
     }
 }
