@@ -92,12 +92,9 @@ public sealed class CaseDetailsContainerViewModel : DeferredInitializationViewMo
 
             try
             {
-                // A zero timeout makes an overlapping reload return instead of queueing behind the
-                // running one.
-                if (!await RefreshViewModelSemaphore.WaitAsync(millisecondsTimeout: 0, refreshCt))
-                {
-                    return;
-                }
+                // An overlapping reload queues behind the running one, which returns promptly once
+                // its case is replaced.
+                await RefreshViewModelSemaphore.WaitAsync(refreshCt);
             }
             catch (OperationCanceledException) when (IsContainerCancellationRequested(ct, replacementToken))
             {
