@@ -577,16 +577,16 @@ public sealed partial class CaseDetailsTabContainerViewModel : CaseContainerView
 
     private async Task<int> GetTimeAndMaterialsCountAsync(DbContext dc, CancellationToken ct)
     {
-        // Union removes duplicate ids, and material, miscellaneous and activity ids share one set.
-        // So equal ids from different tables are counted once, and the total can come out lower
-        // than the sum of rows.
+        // Concat keeps duplicate ids, because material, miscellaneous and activity ids share one set.
+        // So equal ids from different tables are each counted, and the total matches the sum of
+        // rows.
         var materialUsageCount = await dc.Set<ImmsEntityUpdate>()
             .Where(it => (it.GetType() == typeof(SRUpdate) || it.GetType() == typeof(WTUpdate)) && it.SrId == CaseId)
             .Join(dc.Set<MaterialUsage>().Where(it => !it.Disabled), update => update.Id, usage => usage.UpdateId, (@_, usage) => usage.Id)
-            .Union(dc.Set<ImmsEntityUpdate>()
+            .Concat(dc.Set<ImmsEntityUpdate>()
                 .Where(it => (it.GetType() == typeof(SRUpdate) || it.GetType() == typeof(WTUpdate)) && it.SrId == CaseId)
                 .Join(dc.Set<MiscellaneousUsage>().Where(it => !it.Disabled), update => update.Id, usage => usage.UpdateId, (@_, usage) => usage.Id))
-            .Union(dc.Set<Activity>()
+            .Concat(dc.Set<Activity>()
                 .Where(it => it.SrId == CaseId && !it.Disabled)
                 .Select(it => it.Id))
             .CountAsync(ct);
@@ -607,7 +607,7 @@ public sealed partial class CaseDetailsTabContainerViewModel : CaseContainerView
         }
 
         // Pm and Task cases skip the device and location requirements of their state.
-        if (Case.Category.Type is MaintenanceCategoryType.Pm or MaintenanceCategoryType.Task)
+        if (Case.Category?.Type is MaintenanceCategoryType.Pm or MaintenanceCategoryType.Task)
         {
             return true;
         }
