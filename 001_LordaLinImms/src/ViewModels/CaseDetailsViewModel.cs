@@ -368,12 +368,13 @@ namespace LordaLin.Imms.ViewModels
         }
 
         /// <summary>
-        /// Returns the last location target seen, not necessarily one from this model. The cache is
-        /// only overwritten when the location is visible and has a positive Id, and it is never
-        /// cleared. A null model or a hidden location therefore still yields the previous target.
+        /// Returns the location target for this model. The cache is set only when the location is
+        /// visible and has a positive Id, and is cleared otherwise. A null model or a hidden
+        /// location therefore yields null.
         /// </summary>
         private LocationNavigationTarget? UpdateCachedLocationNavigationTarget(CaseDetailsModel? caseDetails)
         {
+            cachedLocationNavigationTarget = null;
             if (caseDetails?.IsLocationVisible == true)
             {
                 if (caseDetails.Location is { Id: > 0 } location)
