@@ -83,6 +83,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
             : (entity.OrganizationId, entity.Organization!.ParentOrganizationId);
         // A site id of zero or less means no site organization is loaded.
         var siteOrganization = siteId > 0 ? await dc.Set<Organization>().Where(it => it.Id == siteId).FirstOrDefaultAsync(ct) : null;
+        var customerOrganization = customerId > 0 ? await dc.Set<Organization>().Where(it => it.Id == customerId).FirstOrDefaultAsync(ct) : null;
 
         // Finds the earliest stored entity data for this case, matched by the creating client and
         // its local id index.
@@ -112,7 +113,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
             JobNumbersData = default,
             CanEditJobNumber = false,
             SiteOrganizationData = siteOrganization,
-            CustomerOrganizationData = null,
+            CustomerOrganizationData = customerOrganization,
             TreesData = default,
             TreeId = null,
             LocationsData = default,
