@@ -76,12 +76,13 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
 
                 await DataActionExecutor.Run(async (dc, ct3) => {
                     var symptoms = await GetSymptomsAsync(dc, selectedIds, ct3);
-                    // The category used here is the one resolved above, not what the user picked,
-                    // so notified persons follow the preselected category.
-                    var notifiedPersons = await GetNotifiedPersonsFromPreviousCaseAsync(dc, contract, category, symptoms, ct3);
+                    // The category used here is the one the user picked, so notified persons
+                    // follow that choice.
+                    var selectedCategory = categories.FirstOrDefault(it => selectedIds.Contains(it.Id));
+                    var notifiedPersons = await GetNotifiedPersonsFromPreviousCaseAsync(dc, contract, selectedCategory, symptoms, ct3);
                     await DoShowCaseUpdateFormAsync(new() {
                         Contract = contract,
-                        Category = category,
+                        Category = selectedCategory,
                         Symptoms = symptoms,
                         NotifiedPersons = notifiedPersons,
                     }, customFieldsModel, ct3);
