@@ -124,13 +124,9 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
             if (caseDevices.Count > 0)
             {
                 var common = FindCommonContractsForDevices(caseDevices, enabledContracts);
-                // An empty intersection leaves the set unchanged, so devices with no shared active
-                // contract do not remove every option here; only a non-empty common set narrows
-                // the list.
-                if (common.Count > 0)
-                {
-                    enabledContracts.IntersectWith(common);
-                }
+                // An empty intersection empties the set, so devices with no shared active
+                // contract are reported as having no common contracts.
+                enabledContracts.IntersectWith(common);
             }
 
             // Upstream devices never narrow the list; they only set a flag when no contract is
@@ -224,9 +220,9 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
         var list = allowedContracts.ToList();
         var allowedSet = list.GetIdsSet();
 
-        // When every requested id is among the allowed contracts and this option is set, the whole
-        // allowed list is kept rather than narrowed to the requested ids.
-        if (OnlyFilterSelectedContractsIfAllExist && ContractIds!.All(allowedSet.Contains))
+        // When some requested id is not among the allowed contracts and this option is set, the
+        // whole allowed list is kept rather than narrowed to the requested ids.
+        if (OnlyFilterSelectedContractsIfAllExist && !ContractIds!.All(allowedSet.Contains))
         {
             return list;
         }
