@@ -34,7 +34,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
                 .FirstOrDefaultAsync(ct);
             // When no setting exists, a new one is created, so the filter flags are always
             // persisted.
-            var customerSetting = rs ?? new CustomerSetting();
+            var customerSetting = rs ?? new CustomerSetting { CustomerId = CustomerId ?? default, ProjectId = projectId };
             customerSetting.IsFilteringByUserLocationPath = IsFilteringByUserLocationPath;
             customerSetting.IsFilteringCaseListByService = IsFilteringCaseListByService;
 
@@ -60,7 +60,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel
             default;
         // This is a stable sort on a boolean, so the matching contract comes first and the rest
         // keep their order.
-        contracts = [.. contracts.OrderByDescending(it => it.Id == contract.Id)];
+        contracts = [.. contracts.OrderByDescending(it => it.Id == contract?.Id)];
         if (EditContext.Current.CustomerSideCase.CategoryData is {} categoryData) {
             foreach (var contract2 in contracts) {
                 // The category already held by the case replaces the loaded copy, at most once per
