@@ -151,9 +151,8 @@ public sealed partial class AssetEditViewModel : BaseAssetViewModel<AssetEditVie
 
 	protected override bool IsFormDirty()
 	{
-		// This reads assetEditModel without a null check, so it assumes a load or create has
-		// already finished.
-		return assetEditModel.IsModified;
+		// Before a load or create has set the model the form is treated as unmodified.
+		return assetEditModel?.IsModified ?? false;
 	}
 
 	public async Task ShowManufacturersListAsync(DataContext dc, AssetEditModel model, CancellationToken ct)

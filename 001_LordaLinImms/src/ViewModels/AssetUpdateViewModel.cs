@@ -167,9 +167,9 @@ public sealed partial class AssetUpdateViewModel
     }
 
     /// <summary>
-    /// Only valid after UpdateAssetAsync has set the model; before that it dereferences null.
+    /// Before UpdateAssetAsync has set the model the form is treated as unmodified.
     /// </summary>
-    protected override bool IsFormDirty() => assetUpdateModel!.IsModified;
+    protected override bool IsFormDirty() => assetUpdateModel?.IsModified ?? false;
 
     private async Task UpdateAssetAsync(DataContext dc, CancellationToken ct = default)
     {

@@ -561,7 +561,7 @@ public sealed partial class DeviceAssetTransitionViewModel : FormViewModel<Devic
 			TransitionId = transitionId,
 		}, ct);
 
-		// Without a model there is nothing to edit, and IsFormDirty dereferences this field.
+		// Without a model there is nothing to edit.
 		if (deviceAssetTransitionModel is null)
 		{
 			throw new InvalidOperationException(nameof(deviceAssetTransitionModel));
@@ -579,7 +579,7 @@ public sealed partial class DeviceAssetTransitionViewModel : FormViewModel<Devic
 	}
 
 	/// <summary>
-	/// Assumes the form has loaded; a call before the model exists throws.
+	/// Before the model exists the form is treated as unmodified.
 	/// </summary>
-	protected override bool IsFormDirty() => deviceAssetTransitionModel!.IsModified;
+	protected override bool IsFormDirty() => deviceAssetTransitionModel?.IsModified ?? false;
 }

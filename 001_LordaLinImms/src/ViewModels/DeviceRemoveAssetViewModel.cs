@@ -64,9 +64,9 @@ public sealed partial class DeviceRemoveAssetViewModel(
 
     protected override bool IsFormDirty()
     {
-        // Reads the form's model, so it relies on DeviceRemoveAssetFormViewModel being assigned;
-        // the property starts as null!.
-        return DeviceRemoveAssetFormViewModel.Model.IsModified;
+        // Until the form has set DeviceRemoveAssetFormViewModel (it starts as null!), the form is
+        // treated as unmodified.
+        return DeviceRemoveAssetFormViewModel?.Model.IsModified ?? false;
     }
 
     public async Task ShowWarehousesListAsync(DbContext dc, DeviceAssetRemoveModel model, CancellationToken ct)
