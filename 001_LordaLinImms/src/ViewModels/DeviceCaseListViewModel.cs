@@ -11,10 +11,11 @@ using ReactiveUI.SourceGenerators;
 public sealed partial class DeviceCaseListViewModel : ViewModel, IRefreshableViewModel, IActivatableViewModel, IDataLoadTimeoutViewModel
 {
 	/// <summary>
-	/// Replaced through SetCanExecuteCommands; commands built in the constructor keep the subject
-	/// they were created with.
+	/// Receives the values of the subject passed to SetCanExecuteCommands; commands built in the
+	/// constructor use this subject.
 	/// </summary>
 	private BehaviorSubject<bool> canExecuteCommands = new(true);
+	private readonly SerialDisposable canExecuteSubscription = new();
 	private readonly IHasUserSession hasUserSession;
 	private readonly IViewModelNavigator navigator;
 	private readonly IEventBus eventBus;
@@ -69,6 +70,7 @@ public sealed partial class DeviceCaseListViewModel : ViewModel, IRefreshableVie
 	public override void Dispose()
 	{
 		eventBus.Unsubscribe(this);
+		canExecuteSubscription.Dispose();
 		base.Dispose();
 	}
 	
@@ -82,7 +84,7 @@ public sealed partial class DeviceCaseListViewModel : ViewModel, IRefreshableVie
 	
 	public void SetCanExecuteCommands(BehaviorSubject<bool> canExecute)
 	{
-		canExecuteCommands = canExecute;
+		canExecuteSubscription.Disposable = canExecute.Subscribe(value => canExecuteCommands.OnNext(value));
 	}
 
 	private Task HandleCaseClickedAsync(long deviceId, CancellationToken ct) =>
