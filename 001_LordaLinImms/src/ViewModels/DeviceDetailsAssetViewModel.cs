@@ -32,10 +32,12 @@ public sealed partial class DeviceDetailsAssetViewModel
 	public ReactiveCommand<Unit, Unit> SelectAssetCommand { get; }
 
 	/// <summary>
-	/// Commands capture this subject when the constructor runs, so replacing it later does not
-	/// reach commands already built.
+	/// Commands capture this subject when the constructor runs; a replacement set later has its
+	/// values forwarded to the captured subject.
 	/// </summary>
 	private BehaviorSubject<bool> canExecuteCommands = new(true);
+	private readonly IObserver<bool> commandsCanExecute;
+	private IDisposable canExecuteSubscription;
 	
 	public DeviceDetailsAssetViewModel(IViewModelNavigator navigator, IHasUserSession hasUserSession, IDeviceActionManager deviceActionManager, IAnalyticsManager analyticsManager, IEventBus eventBus)
 	{
@@ -44,6 +46,7 @@ public sealed partial class DeviceDetailsAssetViewModel
 		this.deviceActionManager = deviceActionManager ?? throw new ArgumentNullException(nameof(deviceActionManager));
 		this.analyticsManager = analyticsManager ?? throw new ArgumentNullException(nameof(analyticsManager));
 		this.eventBus = eventBus ?? throw new ArgumentNullException(nameof(eventBus));
+		commandsCanExecute = canExecuteCommands;
 		ShowAssetDetailsCommand = LockableReactiveCommand.CreateFromLockableTask(DoDisplayAssetDetailsAsync, canExecuteCommands);
 		ShowDeviceAssetTransitionCommand = LockableReactiveCommand.CreateFromLockableTask<long>(DoDisplayDeviceAssetTransitionAsync, canExecuteCommands);
 		RemoveAssetCommand = LockableReactiveCommand.CreateFromLockableTask(DoRemoveAssetCommandAsync, canExecuteCommands);
@@ -56,10 +59,12 @@ public sealed partial class DeviceDetailsAssetViewModel
 	}
 
 	/// <summary>
-	/// Only swaps the field; the four commands keep gating on the subject they were created with.
+	/// Swaps the field and forwards the new subject's values to the subject the four commands gate on.
 	/// </summary>
 	public void SetCanExecuteCommands(BehaviorSubject<bool> canExecute)
 	{
+		canExecuteSubscription?.Dispose();
+		canExecuteSubscription = canExecute.Subscribe(commandsCanExecute.OnNext);
 		canExecuteCommands = canExecute;
 	}
 
@@ -81,8 +86,12 @@ public sealed partial class DeviceDetailsAssetViewModel
 
 	private async Task DoDisplayAssetDetailsAsync(CancellationToken ct = default)
 	{
-		// Reads Model without a null check, so it relies on a refresh having completed before the
-		// command runs.
+		// A model that has not loaded yet asks the user to refresh.
+		if (Model?.AssetDetailsModel == null)
+		{
+			await navigator.NavigateMessage(AppResources.InvalidAssetInformationPleaseRefresh, AppResources.Dismiss, ViewPresenterOptionsProvider.GetOptions(), ct);
+			return;
+		}
 		await analyticsManager.Add(GetType(), "ViewAssetDetails", nameof(DoDisplayAssetDetailsAsync), AnalyticsEventProperties.WithId(Model.AssetDetailsModel.SyncId, nameof(Model.AssetDetailsModel.SyncId)));
 		await navigator.Navigate<AssetDetailsViewModel, AssetDetailsViewModel.Parameter>(
 			new AssetDetailsViewModel.Parameter
