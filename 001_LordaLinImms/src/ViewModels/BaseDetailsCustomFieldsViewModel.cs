@@ -24,6 +24,7 @@ public abstract partial class BaseDetailsCustomFieldsViewModel : ViewModel, IRef
     protected readonly IHasUserSession        HasUserSession;
     private           long?                   entitySyncId;
     private           CancellationTokenSource? downloadCancellationTokenSource;
+    private readonly  Lock                    downloadLocker = new ();
 
     public static string LoadingText => AppResources.LoadingColonCustomFields;
 
@@ -147,27 +148,28 @@ public abstract partial class BaseDetailsCustomFieldsViewModel : ViewModel, IRef
     {
         ct.ThrowIfCancellationRequested ();
 
-        // if not downloading, download files
-        if ( !networkStatusMonitor.IsServerConnectionReady () ||
-             downloadCancellationTokenSource is not null )
-            return;
+        CancellationTokenSource source, cts;
+        using ( downloadLocker.EnterScope () )
+        {
+            // if not downloading, download files
+            if ( !networkStatusMonitor.IsServerConnectionReady () ||
+                 downloadCancellationTokenSource is not null )
+                return;
 
-        // The field is set before the first await, so a second call arriving during the run sees
-        // it and returns.
-        downloadCancellationTokenSource = new ();
-        // The linked token stops the batch when either the caller's token or the view's own
-        // download source (cancelled on deactivation) is cancelled.
-        var cts = CancellationTokenSource.CreateLinkedTokenSource ( ct, downloadCancellationTokenSource!.Token );
+            // The field is set under the lock, so a second call arriving during the run sees it
+            // and returns.
+            source = downloadCancellationTokenSource = new ();
+            // The linked token stops the batch when either the caller's token or the view's own
+            // download source (cancelled on deactivation) is cancelled.
+            cts = CancellationTokenSource.CreateLinkedTokenSource ( ct, source.Token );
+        }
 
         try
         {
+            // Without a model there is nothing to fetch; the finally clears the in-progress marker
+            // so a later call can start once the model has loaded.
             if ( Model is null )
-            {
-                // Clears the in-progress marker so a later call can start once the model has
-                // loaded.
-                CancelAndDisposeDownloadToken ();
                 return;
-            }
 
             // Only inline-image file attributes whose file reports a server thumbnail that is not
             // yet cached locally are queued; values without a digest or with HasThumbnail false
@@ -198,14 +200,12 @@ public abstract partial class BaseDetailsCustomFieldsViewModel : ViewModel, IRef
                     }
                 }
             }
-
-            // Reached only on normal completion; an exception or cancellation leaves the source in
-            // place, which blocks further runs until deactivation clears it.
-            CancelAndDisposeDownloadToken ();
         }
         finally
         {
-            cts?.Dispose ();
+            cts.Dispose ();
+            // Clears the marker so the next call can start a new run.
+            ReleaseDownloadToken ( source );
         }
     }
 
@@ -246,15 +246,30 @@ public abstract partial class BaseDetailsCustomFieldsViewModel : ViewModel, IRef
 
     private void CancelAndDisposeDownloadToken()
     {
-        // Cancel and Dispose run at most once per source; a source that is already cancelled is
-        // left assigned and is not cleared here.
-        if ( downloadCancellationTokenSource is null ||
-             downloadCancellationTokenSource.IsCancellationRequested )
-            return;
+        // Takes the source out under the lock so only one caller cancels and disposes it.
+        CancellationTokenSource? source;
+        using ( downloadLocker.EnterScope () )
+        {
+            source = downloadCancellationTokenSource;
+            downloadCancellationTokenSource = null;
+        }
 
-        downloadCancellationTokenSource.Cancel ();
-        downloadCancellationTokenSource.Dispose ();
-        downloadCancellationTokenSource = null;
+        source?.Cancel ();
+        source?.Dispose ();
+    }
+
+    private void ReleaseDownloadToken ( CancellationTokenSource source )
+    {
+        // A run clears only its own source, never the one a newer run has set.
+        using ( downloadLocker.EnterScope () )
+        {
+            if ( !ReferenceEquals ( downloadCancellationTokenSource, source ) )
+                return;
+
+            downloadCancellationTokenSource = null;
+        }
+
+        source.Dispose ();
     }
 
     #endregion

@@ -107,29 +107,33 @@ public sealed partial class DeviceDetailsCommentsViewModel
 	{
 		ct.ThrowIfCancellationRequested();
 		CancellationTokenSource cts;
+		CancellationTokenSource source;
 		using (locker.EnterScope())
 		{
 			// Skips when offline or when a batch is already running; a refresh during a batch does
 			// not start another.
 			if (!networkStatusMonitor.IsServerConnectionReady() || downloadCancellationTokenSource is not null) return;
-			downloadCancellationTokenSource = new CancellationTokenSource();
+			source = downloadCancellationTokenSource = new CancellationTokenSource();
+			cts = CancellationTokenSource.CreateLinkedTokenSource(ct, source.Token);
 		}
-		// Created outside the lock, so a concurrent cancel can dispose the source first and make
-		// this call throw.
-		using var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(ct, downloadCancellationTokenSource.Token);
-		cts = linkedCts;
-		// Only attachments that have a file id and no thumbnail yet are fetched; a missing update
-		// id throws while the list is built.
-		var downloadActions = Model.Attachments
-			.Where(it => !it.IsThumbnailDownloaded && it.UpdateFileSyncId != null)
-			.Select(attachmentModel => new DownloadDeviceUpdateFile(FileManager, Model.DeviceSyncId, attachmentModel.UpdateSyncId ?? throw new InvalidOperationException("UpdateSyncId == null"), attachmentModel.UpdateFileSyncId!.Value,
-				attachmentModel.FileMetaData.Digest, FileManagerType.Thumbnail, NetworkActionType.NonInteractive)).ToList();
-		
-		// At most 3 downloads run at once; the callback marks each finished attachment.
-		if (downloadActions.Count > 0) await networkActionExecutor.Batch(downloadActions, 3, DownloadActionCompleted, cts.Token);
-		
-		// Clears the field so the next refresh can start a new batch.
-		CancelAndDisposeDownloadToken();
+		try
+		{
+			// Only attachments that have a file id and no thumbnail yet are fetched; a missing update
+			// id throws while the list is built.
+			var downloadActions = Model.Attachments
+				.Where(it => !it.IsThumbnailDownloaded && it.UpdateFileSyncId != null)
+				.Select(attachmentModel => new DownloadDeviceUpdateFile(FileManager, Model.DeviceSyncId, attachmentModel.UpdateSyncId ?? throw new InvalidOperationException("UpdateSyncId == null"), attachmentModel.UpdateFileSyncId!.Value,
+					attachmentModel.FileMetaData.Digest, FileManagerType.Thumbnail, NetworkActionType.NonInteractive)).ToList();
+			
+			// At most 3 downloads run at once; the callback marks each finished attachment.
+			if (downloadActions.Count > 0) await networkActionExecutor.Batch(downloadActions, 3, DownloadActionCompleted, cts.Token);
+		}
+		finally
+		{
+			cts.Dispose();
+			// Clears the field so the next refresh can start a new batch.
+			ReleaseDownloadToken(source);
+		}
 	}
 
 	private void DownloadActionCompleted(INetworkAction downloadAction)
@@ -143,12 +147,26 @@ public sealed partial class DeviceDetailsCommentsViewModel
 
 	private void CancelAndDisposeDownloadToken()
 	{
-		// A source already cancelled is left in place, so the field stays non-null and later
-		// batches are skipped.
-		if (downloadCancellationTokenSource is null || downloadCancellationTokenSource.IsCancellationRequested) return;
-		downloadCancellationTokenSource.Cancel();
-		downloadCancellationTokenSource.Dispose();
-		downloadCancellationTokenSource = null;
+		// Takes the source out under the lock so only one caller cancels and disposes it.
+		CancellationTokenSource? source;
+		using (locker.EnterScope())
+		{
+			source = downloadCancellationTokenSource;
+			downloadCancellationTokenSource = null;
+		}
+		if (source is null) return;
+		source.Cancel();
+		source.Dispose();
+	}
+
+	private void ReleaseDownloadToken(CancellationTokenSource source)
+	{
+		using (locker.EnterScope())
+		{
+			if (!ReferenceEquals(downloadCancellationTokenSource, source)) return;
+			downloadCancellationTokenSource = null;
+		}
+		source.Dispose();
 	}
 
 	private async Task DoDisplayAttachmentAsync(BaseUpdateListModel.AttachmentModel model, CancellationToken ct)
