@@ -34,10 +34,11 @@ public sealed partial class DeviceDetailsCommentsViewModel
 	public ReactiveCommand<long, Unit> ShowCommentDetailsCommand { get; }
 
 	/// <summary>
-	/// Read once in the constructor; commands keep the subject they were built with even after
-	/// SetCanExecuteCommands.
+	/// Read once in the constructor; SetCanExecuteCommands forwards the given subject's values
+	/// into it.
 	/// </summary>
 	private BehaviorSubject<bool> canExecuteCommands = new(true);
+	private readonly SerialDisposable canExecuteForwarding = new();
 	/// <summary>
 	/// Non-null while a thumbnail batch runs; it doubles as the guard against starting a second
 	/// batch.
@@ -70,11 +71,11 @@ public sealed partial class DeviceDetailsCommentsViewModel
 	}
 	
 	/// <summary>
-	/// Later calls do not affect commands already constructed with the previous subject.
+	/// Forwards the given subject's values into the subject the commands were built with.
 	/// </summary>
 	public void SetCanExecuteCommands(BehaviorSubject<bool> canExecute)
 	{
-		canExecuteCommands = canExecute;
+		canExecuteForwarding.Disposable = canExecute.Subscribe(canExecuteCommands.OnNext);
 	}
 
 	protected override void OnDeactivated()

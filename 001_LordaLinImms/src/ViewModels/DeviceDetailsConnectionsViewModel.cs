@@ -1,3 +1,4 @@
+using System.Reactive.Disposables;
 using ReactiveUI.SourceGenerators;
 
 namespace LordaLin.Imms.ViewModels;
@@ -29,10 +30,11 @@ public sealed partial class DeviceDetailsConnectionsViewModel
 	public ReactiveCommand<long, Unit> ShowConnectedDeviceDetailsCommand { get; }
 
 	/// <summary>
-	/// Captured when the constructor runs; SetCanExecuteCommands cannot change what the command
-	/// observes.
+	/// Captured when the constructor runs; SetCanExecuteCommands forwards the given subject's
+	/// values into it.
 	/// </summary>
 	private BehaviorSubject<bool> canExecuteCommands = new(true);
+	private readonly SerialDisposable canExecuteForwarding = new();
 
 	public DeviceDetailsConnectionsViewModel(IViewModelNavigator navigator, IAnalyticsManager analyticsManager, IHasUserSession hasUserSession)
 	{
@@ -57,7 +59,7 @@ public sealed partial class DeviceDetailsConnectionsViewModel
 
 	public void SetCanExecuteCommands(BehaviorSubject<bool> canExecute)
 	{
-		canExecuteCommands = canExecute;
+		canExecuteForwarding.Disposable = canExecute.Subscribe(canExecuteCommands.OnNext);
 	}
 
 	private async Task ShowConnectedDeviceDetailsAsync(long deviceId, CancellationToken ct = default)

@@ -69,6 +69,7 @@ public sealed partial class DeviceDetailsViewModel
     private DateTime? lastRefreshAt;
 
     private BehaviorSubject<bool> canExecuteCommands = new(true);
+    private readonly SerialDisposable canExecuteForwarding = new();
 
     public long DeviceId { get; set; }
 
@@ -343,13 +344,12 @@ public sealed partial class DeviceDetailsViewModel
     }
 
     /// <summary>
-    /// This swaps the field for a new subject, but the commands built in the constructor already
-    /// captured the earlier subject. Calling this afterwards does not change the lock those
-    /// commands observe.
+    /// The commands built in the constructor keep the subject they captured; this forwards the
+    /// given subject's values into it.
     /// </summary>
     public void SetCanExecuteCommands(BehaviorSubject<bool> canExecute)
     {
-        this.canExecuteCommands = canExecute;
+        canExecuteForwarding.Disposable = canExecute.Subscribe(canExecuteCommands.OnNext);
     }
 
     public void UpdateRefreshStatus(DateTime? refreshedAt, bool isRefreshing)
