@@ -43,10 +43,12 @@ public partial class DeviceDetailsFeederViewModel : ViewModel, IRefreshableViewM
     public ReactiveCommand<Unit, Unit> PerformToTerminationTransitionCommand { get; }
 
     /// <summary>
-    /// Replaced by SetCanExecuteCommands, but each command built in the constructor keeps the
-    /// subject it was given then, so a later swap only affects commands created afterwards.
+    /// Held by each command built in the constructor; SetCanExecuteCommands forwards the values of
+    /// a later subject into it, so the commands follow that subject.
     /// </summary>
     private BehaviorSubject<bool> canExecuteCommands = new(true);
+
+    private IDisposable? canExecuteCommandsSubscription;
 
     public DeviceDetailsFeederViewModel(
         IDataActionExecutor dataActionExecutor,
@@ -142,12 +144,13 @@ public partial class DeviceDetailsFeederViewModel : ViewModel, IRefreshableViewM
     }
 
     /// <summary>
-    /// Call this before construction-time wiring matters; the commands already hold the earlier
-    /// subject and are not rebuilt here.
+    /// The commands keep the subject they were built with and are not rebuilt here; the values of
+    /// the supplied subject are forwarded into it instead.
     /// </summary>
     public void SetCanExecuteCommands(BehaviorSubject<bool> canExecute)
     {
-        canExecuteCommands = canExecute;
+        canExecuteCommandsSubscription?.Dispose();
+        canExecuteCommandsSubscription = canExecute.Subscribe(value => canExecuteCommands.OnNext(value));
     }
 
     private async Task PerformFromTerminationTransitionAsync(CancellationToken ct = default)
