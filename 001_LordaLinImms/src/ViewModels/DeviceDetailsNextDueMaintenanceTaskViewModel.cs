@@ -1,6 +1,7 @@
 using System.Collections.Immutable;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
+using System.Reactive.Disposables;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
@@ -22,10 +23,11 @@ public partial class DeviceDetailsNextDueMaintenanceTaskViewModel : ViewModel, I
     private readonly IViewModelNavigator navigator;
     private readonly IAnalyticsManager analyticsManager;
     /// <summary>
-    /// The commands capture this subject when they are built in the constructor, so replacing it
-    /// later through SetCanExecuteCommands does not change what the existing commands observe.
+    /// The commands capture this subject when they are built in the constructor;
+    /// SetCanExecuteCommands forwards the values of a later subject into it.
     /// </summary>
-    private BehaviorSubject<bool> canExecuteCommands = new(true);
+    private readonly BehaviorSubject<bool> canExecuteCommands = new(true);
+    private readonly SerialDisposable canExecuteForwarding = new();
 
     [Reactive]
     private bool dataLoadTimedOut = false;
@@ -151,9 +153,7 @@ public partial class DeviceDetailsNextDueMaintenanceTaskViewModel : ViewModel, I
     /// <param name="canExecute">The behavior subject to set.</param>
     public void SetCanExecuteCommands(BehaviorSubject<bool> canExecute)
     {
-        // This only replaces the field. The commands created in the constructor keep the subject
-        // they were given at that point.
-        canExecuteCommands = canExecute;
+        canExecuteForwarding.Disposable = canExecute.Subscribe(canExecuteCommands.OnNext);
     }
 
     private async Task DoShowTaskDetailsAsync(TaskModel taskModel, CancellationToken ct = default)
