@@ -25,12 +25,13 @@ public sealed partial class DeviceDetailsProductionCellTasksViewModel : ViewMode
     public Func<HashSet<long>?>? PendingTaskIds { get; set; }
 
     private BehaviorSubject<bool> canExecuteCommands = new BehaviorSubject<bool>(true);
+    private IDisposable? canExecuteSubscription;
 
     public DeviceDetailsProductionCellTasksViewModel(IHasUserSession hasUserSession, IDeviceTaskActionManager deviceTaskActionManager)
     {
         this.hasUserSession = hasUserSession ?? throw new ArgumentNullException(nameof(hasUserSession));
         this.deviceTaskActionManager = deviceTaskActionManager ?? throw new ArgumentNullException(nameof(deviceTaskActionManager));
-        // The command runs only while the subject given here reports true.
+        // The command runs only while the subject given here, or the one last set, reports true.
         ShowTaskCommand = LockableReactiveCommand.CreateFromLockableTask<(long taskId, Point la)>(DoShowTaskAsync, canExecuteCommands);
     }
 
@@ -41,7 +42,8 @@ public sealed partial class DeviceDetailsProductionCellTasksViewModel : ViewMode
     public Task RefreshAsync(DataContext dc, CancellationToken ct = default) => InitializeModelAsync(dc, ct);
     public void SetCanExecuteCommands(BehaviorSubject<bool> canExecute)
     {
-        canExecuteCommands = canExecute;
+        canExecuteSubscription?.Dispose();
+        canExecuteSubscription = canExecute.Subscribe(value => canExecuteCommands.OnNext(value));
     }
 
     private async Task InitializeModelAsync(DataContext dc, CancellationToken ct)
