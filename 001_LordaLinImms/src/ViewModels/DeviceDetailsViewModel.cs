@@ -450,6 +450,9 @@ public sealed partial class DeviceDetailsViewModel
 
     private async Task ShowStatusDetailsAsync(CancellationToken ct = default)
     {
+        if (this.Model is null)
+            return;
+
         // The analytics event is recorded before the status entity is checked, so it is logged
         // even when there is nothing to open.
         await this.analyticsManager.Add(this.GetType(), "DeviceDetailsViewShowStatus", nameof(ShowStatusDetailsAsync), AnalyticsEventProperties.WithId(this.Model.SyncId, nameof(this.Model.SyncId)));
@@ -489,6 +492,9 @@ public sealed partial class DeviceDetailsViewModel
 
     private async Task ShowLocationAsync(CancellationToken ct = default)
     {
+        if (this.Model is null)
+            return;
+
         // This assumes Model.Location is non-null. The command is enabled only while
         // Model.IsValidLocation is true.
         await this.analyticsManager.Add(this.GetType(), "DeviceDetailsViewShowLocation", nameof(ShowLocationAsync), AnalyticsEventProperties.WithId(this.Model.Location.SyncId, nameof(this.Model.Location.SyncId)));
