@@ -294,7 +294,7 @@ SELECT *
             var action = new GetDeviceListModelsAction
             {
                 DeviceId = ParentId ?? 0,
-                ContractIds = Contracts?.GetIds().ToHashSet() ?? [],
+                ContractIds = AreContractsSet ? Contracts.GetIds().ToHashSet() : [],
                 Page = page,
                 PageSize = PageSize,
                 NameSearchQuery = SearchText,
