@@ -131,7 +131,7 @@ public sealed partial class DeviceTaskActionsViewModel : FormViewModelWithLockab
         base.OnActivated(disposables);
         // Conditional field tracking lives only while the view is active and is disposed with the
         // activation scope.
-        CustomFieldsModel.TrackConditionalFields().DisposeWith(disposables);
+        CustomFieldsModel?.TrackConditionalFields().DisposeWith(disposables);
     }
 
     public override void SetParameter(Parameter parameter)
@@ -470,7 +470,7 @@ public sealed partial class DeviceTaskActionsViewModel : FormViewModelWithLockab
     private async Task DoShowCaseAsync(CancellationToken ct = default)
     {
         // A task without a linked case has nothing to navigate to, so the command does nothing.
-        if (task.SrId is null)
+        if (task?.SrId is null)
             return;
 
         await AnalyticsManager.Add(GetType(), "DeviceTaskActionsViewShowCase", nameof(DoShowCaseAsync), AnalyticsEventProperties.WithId(task.Sr?.SyncId));
