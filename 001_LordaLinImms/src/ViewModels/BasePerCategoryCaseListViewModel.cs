@@ -112,6 +112,7 @@ public abstract partial class BasePerCategoryCaseListViewModel<TParameter> : Bas
 
 		try {
 			var result = await (await CreateCaseListModelsActionAsync(dc, page, config, null, ct)).Execute(dc, ct);
+			if (page < 0) return result!;
 			CurrentPage = page;
 			// A full page of exactly 100 means more may follow; a short page, or a null result,
 			// stops paging. This must match PageSize in CreateCaseListModelsActionAsync.

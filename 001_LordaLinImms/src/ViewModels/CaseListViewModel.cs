@@ -63,6 +63,7 @@ public class CaseListViewModel(
         try
         {
             var result = await CreateCaseListModelsAction(page, config).Execute(dc, ct);
+            if (page < 0) return result;
             // Only advanced after Execute succeeds, so a failed page request keeps the previous
             // page number.
             CurrentPage = page;

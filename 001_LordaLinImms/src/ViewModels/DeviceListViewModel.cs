@@ -536,13 +536,13 @@ public partial class DeviceListViewModel : ScreenViewModelWithContractFilter<Dev
             // of the newer one.
             if (generation.HasValue && generation.Value != scopeGeneration) return model;
 
+            // Page -1 (export or by-id loads) leaves the paging state and the selectable ids alone.
+            if (page == -1) return model;
+
             currentPage = page;
             // A full page implies that more may follow. An exact multiple of PageSize causes one
             // extra, empty load.
             CanLoadMore = model.Models.Count == PageSize;
-
-            // Page -1 (export or by-id loads) does not replace the selectable ids.
-            if (page == -1) return model;
 
             // The set of all selectable ids comes with page 0, so select-all covers every filtered
             // device and not just the loaded pages.

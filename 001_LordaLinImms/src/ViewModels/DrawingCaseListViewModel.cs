@@ -126,6 +126,7 @@ public partial class DrawingCaseListViewModel : BasePerCategoryCaseListViewModel
         {
             var caseListModels =
                 await CreateDrawingCaseListModelsAction(page, config).Execute(dc, ct);
+            if (page < 0) return caseListModels;
 
             CurrentPage = page;
             // A full page of exactly 100 is taken to mean more may follow, so a final page of

@@ -1014,7 +1014,7 @@ public sealed partial class DrawingDeviceListViewModel : PageableListViewModel<D
                     HasUserSession = hasUserSession,
                     UserId = hasUserSession.UserSession.UserId,
                     DeviceIds = !string.IsNullOrWhiteSpace(SearchQuery)
-                        ? model.Models?.Select(it => it.Id).ToList() ?? []
+                        ? model.DeviceIds?.ToList() ?? model.Models?.Select(it => it.Id).ToList() ?? []
                         : drawingModel is { IsIsolationEnabled: true } && drawingModel.IsolatedDeviceIdsCount > 0
                             ? cachedIsolatedDeviceIds ??= drawingModel.GetIsolatedDeviceIdsSnapshot()
                             : drawingModel?.Devices?.Select(it => it.Id).ToList() ?? [],
@@ -1071,6 +1071,11 @@ public sealed partial class DrawingDeviceListViewModel : PageableListViewModel<D
         var model = await CreateDeviceListModelsAction(page, segment, config).Execute(dc, ct);
         if (generation < 0)
         {
+            if (page < 0)
+            {
+                return model;
+            }
+
             await RunOnOwnerAsync(() =>
             {
                 currentPage = page;
