@@ -157,6 +157,7 @@ public sealed partial class DrawingListViewModel : SearchableBaseScreenViewModel
     protected override void OnViewAppeared(ViewStateFlags flags)
     {
         base.OnViewAppeared(flags);
+        isNavigatingToDrawingViewer = false;
         EventBus.Post(new NavigationMenuExpandedEvent(false)).RunAndForget();
     }
 
@@ -196,13 +197,14 @@ public sealed partial class DrawingListViewModel : SearchableBaseScreenViewModel
                 ProductionCellId = hasUserSession.GetCurrentProductionCellId(),
             }.Execute(dc, ct)).OfType<SetListModelBase>().ToList();
 
-            // Sets are published before thumbnails and locations load, because both read the
-            // cached lists filled here.
+            // Thumbnails are compared against the previous cache before the sets are published;
+            // locations load afterwards, because they read the cached lists filled here.
+            var thumbnailTask = LoadThumbnails(models, ct);
             UpdateDrawingSets([.. models]);
 
             var tasks = new[]
             {
-                LoadThumbnails(models, ct),
+                thumbnailTask,
                 UpdateLocationHierarchy(dc, ct)
             };
 
@@ -574,8 +576,8 @@ public sealed partial class DrawingListViewModel : SearchableBaseScreenViewModel
     {
         if (item.Item2 < 0 || item.Item2 >= item.Item1.SetListItemModels.Items.Count()) return;
 
-        // The flag is never cleared here, so later search-query events are ignored by this screen
-        // once a drawing has been opened.
+        // The flag is cleared when this screen appears again, so search-query events are ignored
+        // by this screen while a drawing is being opened.
         isNavigatingToDrawingViewer = true;
 
         var backStack = Navigator.ViewPresenter.FindBackStackByTag("RightFrame");
