@@ -114,6 +114,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 					EventBus.Post(new DeviceContainerDisplayEvent(ScreenParameter.DeviceContainer, this.GetType()))
 						.RunAndForget();
 				};
+				await pc.DisposeAsync().ConfigureAwait(false);
 			}
 		}
 		else
