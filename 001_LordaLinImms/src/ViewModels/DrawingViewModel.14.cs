@@ -199,9 +199,8 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 				caseModelsById.TryAdd(pinModel.EntityId, pinModel);
 			}
 
-			// Starts at the selected pin, so case pins ordered before it keep their old colour and
-			// their models keep their old state.
-			for (var i = sourcePinIndex; i < exceptSourcePin.Length; i++)
+			// Covers every case pin, including those ordered before the selected pin.
+			for (var i = 0; i < exceptSourcePin.Length; i++)
 			{
 				var pin = exceptSourcePin[i];
 				if (!casesById.TryGetValue(pin.EntityId, out var caseEntity))
