@@ -55,6 +55,14 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
             await UpdateAssembliesAsync(assembliesToRestore, ct: ct);
         }
 
+        using (safetyLockSync.EnterScope())
+        {
+            if (!safetyLockEnabled)
+            {
+                return;
+            }
+        }
+
         objectSelectionManager.DeselectAll(SelectedObjectType.Device);
         // Isolation mode is turned on before the locked devices are selected, so the selection is
         // shown in isolation.
