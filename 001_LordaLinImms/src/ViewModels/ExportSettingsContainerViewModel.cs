@@ -78,6 +78,7 @@ public sealed partial class ExportSettingsContainerViewModel
         base.Dispose();
         this.PdfSettingsViewModel.ExportConfig?.Save(this.hasUserSession);
         this.CsvSettingsViewModel.ExportConfig?.Save(this.hasUserSession);
+        result.TrySetResult(null);
     }
 
     private void DoExport()
