@@ -52,6 +52,8 @@ public sealed class ExternalLoginViewModel : ViewModel , IViewModel<LoginViewMod
     public void SetParameter(LoginViewModel parameter) 
     {
         loginViewModel = parameter;   
+        this.RaisePropertyChanged(nameof(ServerUri));
+        this.RaisePropertyChanged(nameof(RedirectUrl));
     }
 
     public Task CloseWindowAsync(CancellationToken ct = default)
