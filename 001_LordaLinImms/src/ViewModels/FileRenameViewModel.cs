@@ -74,7 +74,7 @@ public sealed partial class FileRenameViewModel : FormViewModel<FileRenameViewMo
 		}
 		// Result is set before closing, so the caller gets the name even if the close path keeps
 		// the view open.
-		result.SetResult(Model.FileName);
+		result.TrySetResult(Model.FileName);
 		Logger.LogInformation("Old file name: {OldFileName}, new file name: {FileName}", fileName, Model.FileName);
 		await CloseIfNotDirty(overrideCheck: true, ct: ct);
 	}
