@@ -341,7 +341,7 @@ public abstract partial class ItemHierarchicalPickerListViewModel
             {
                 await ExpandItemAsync(item, ct);
             }
-            else if (!selectedIds.Overlaps(SelectedIds!))
+            else if (item.CanBeSelected && !selectedIds.Overlaps(SelectedIds!))
             {
                 SelectedIds!.Add(item.Id);
             }
