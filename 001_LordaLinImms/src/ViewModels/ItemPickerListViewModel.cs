@@ -199,12 +199,12 @@ public partial class ItemPickerListViewModel : ViewModelWithBackStack<ItemPicker
 			// A non-positive page size means no paging, so every item is shown at once; otherwise
 			// only the first page is shown and later pages come through LoadMoreAsync. With show
 			// more/less on, the list is filled by UpdateItemLists instead.
-			items.Set((parameter.PageSize <= 0) ? parameter.Items : parameter.Items.Take(parameter.PageSize));
+			items.Set((parameter.PageSize <= 0) ? parameter.Items ?? [] : (parameter.Items ?? []).Take(parameter.PageSize));
 		}
 		TopItemsSourceList.Set(parameter.TopItems ?? []);
 		// The search bar depends on the full item count, not on the first page, so a paged list of
 		// 100 items shows search even when only 20 are loaded. More than 15 items are needed.
-		ShowSearch = parameter.Items.Count > DisplaySearchBarCount;
+		ShowSearch = parameter.Items?.Count > DisplaySearchBarCount;
 
 		IsSingleValue = parameter.IsSingleValue;
 		CanClearValue = parameter.CanClearValue;
@@ -226,7 +226,7 @@ public partial class ItemPickerListViewModel : ViewModelWithBackStack<ItemPicker
 		// more.
 		CanLoadMore = parameter.PageSize > 0 && items.Count == parameter.PageSize;
 
-		originalPickerItems = parameter.Items;
+		originalPickerItems = parameter.Items ?? [];
 		topItems = parameter.TopItems ?? [];
 
 		// The branches are exclusive and checked in order: clear takes priority when closing on
@@ -372,7 +372,14 @@ public partial class ItemPickerListViewModel : ViewModelWithBackStack<ItemPicker
 		}
 
 		// search or refresh
-		var filtered = await itemLoader.LoadItemsAsync(0, pageSize, SearchText, ct);
+		var query = SearchText;
+		var filtered = await itemLoader.LoadItemsAsync(0, pageSize, query, ct);
+
+		// Results for search text that has since changed are dropped.
+		if (query != SearchText)
+		{
+			return;
+		}
 
 		// Update observable
 		items.Set(filtered);
@@ -523,10 +530,21 @@ public partial class ItemPickerListViewModel : ViewModelWithBackStack<ItemPicker
 
 	private void UpdateItemLists(bool needsUiRefresh)
 	{
-		// Without show more/less, or with no top items, the toggle row is never added and the list
-		// is left as it is.
-		if (isUsingShowMoreLess is false || topItems.Count == 0)
+		// Without show more/less the list is left as it is. With no top items the toggle row is
+		// never added and every original item is shown.
+		if (isUsingShowMoreLess is false)
 		{
+			return;
+		}
+
+		if (topItems.Count == 0)
+		{
+			items.Set(originalPickerItems);
+			if (needsUiRefresh)
+			{
+				SetNeedsUiRefresh();
+			}
+
 			return;
 		}
 
@@ -535,11 +553,11 @@ public partial class ItemPickerListViewModel : ViewModelWithBackStack<ItemPicker
 		updatedTopItems.Add(new PickerItem(ShowMoreLessPickerItemId, isShowingMore ? AppResources.ShowLess : AppResources.ShowMore));
 		TopItemsSourceList.Set(updatedTopItems);
 
-		// When collapsed, only the top items are visible. When expanded, the original items are
-		// shown, cut to the first page if paging is on.
+		// When collapsed, only the top items are visible. When expanded, all the original items
+		// are shown, as paging does not apply in this mode.
 		IEnumerable<PickerItem> visibleItems = isShowingMore is false
 			? Array.Empty<PickerItem>()
-			: (pageSize <= 0) ? originalPickerItems : originalPickerItems.Take(pageSize);
+			: originalPickerItems;
 		items.Set(visibleItems);
 
 		// An active search replaces the expanded list with the loader's results. That path does
