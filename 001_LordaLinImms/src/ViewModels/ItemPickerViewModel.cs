@@ -28,7 +28,7 @@ public class ItemPickerViewModel : ViewModelWithBackStack<ItemPickerListViewMode
 
     public override void SetParameter(ItemPickerListViewModel.Parameter navigationParameter)
     {
-        base.SetParameter(parameter);
+        base.SetParameter(navigationParameter);
         parameter = navigationParameter;
     }
 
