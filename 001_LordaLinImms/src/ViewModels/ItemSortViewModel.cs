@@ -17,6 +17,8 @@ public sealed class ItemSortViewModel : ViewModelWithBackStack<ItemSortListViewM
 
     ItemSortListViewModel itemSortListViewModel;
 
+    bool hasNavigated;
+
     readonly TaskCompletionSource<ItemSortListViewModel.SortSelectedItem> result = new(TaskCreationOptions.RunContinuationsAsynchronously);
     public override Task<ItemSortListViewModel.SortSelectedItem> Result => result.Task;
 
@@ -27,7 +29,7 @@ public sealed class ItemSortViewModel : ViewModelWithBackStack<ItemSortListViewM
 
     public override void SetParameter(ItemSortListViewModel.Parameter navigationParameter)
     {
-        base.SetParameter(parameter);
+        base.SetParameter(navigationParameter);
         parameter = navigationParameter;
     }
 
@@ -38,7 +40,10 @@ public sealed class ItemSortViewModel : ViewModelWithBackStack<ItemSortListViewM
     {
         base.OnViewCreated(flags);
 
-        // Has no first-run guard, so each view creation navigates to the list again.
+        // Navigates to the list only on the first view creation.
+        if (hasNavigated)
+            return;
+        hasNavigated = true;
         NavigateAsync().RunAndForget();
     }
 
