@@ -65,9 +65,9 @@ public sealed class LocationPickerListViewModel(IDataActionExecutor dataActionEx
                     .Where(it => !it.SyncStatus.HasFlag(DataSyncStatus.IsReference))
                     .Where(it => it.ParentId == ParentId)
                     .Where(it => !IsLocationCategorySet || it.Category == LocationContext!.Category)
-                    .Where(it => !IsContractIdSet || (LocationContext!.ContractIds!.Count == 1
-                        ? it.Contracts.Any(locationContract => locationContract.Contract.Id == LocationContext.ContractIds.First())
-                        : it.Contracts.All(locationContract => LocationContext.ContractIds.Contains(locationContract.ContractId))))
+                    .Where(it => !IsContractIdSet || (LocationContext!.LocationContractMustBeInAllContracts
+                        ? it.Contracts.All(locationContract => LocationContext.ContractIds!.Contains(locationContract.ContractId))
+                        : it.Contracts.Any(locationContract => LocationContext.ContractIds!.Contains(locationContract.ContractId))))
                     .OrderBy(it => it.Name)
                     .ToListAsync(ct);
 
@@ -220,9 +220,9 @@ public sealed class LocationPickerListViewModel(IDataActionExecutor dataActionEx
             .Where(it => !it.SyncStatus.HasFlag(DataSyncStatus.IsReference))
             .Where(it => !ParentId.HasValue || (it.Id != ParentId.Value && it.MaterializedPath.Path.StartsWith(parentPath!)))
             .Where(it => !IsLocationCategorySet || it.Category == LocationContext!.Category)
-            .Where(it => !IsContractIdSet || (LocationContext!.ContractIds!.Count == 1
-                ? it.Contracts.Any(locationContract => locationContract.Contract.Id == LocationContext.ContractIds.First())
-                : it.Contracts.All(locationContract => LocationContext.ContractIds.Contains(locationContract.ContractId))))
+            .Where(it => !IsContractIdSet || (LocationContext!.LocationContractMustBeInAllContracts
+                ? it.Contracts.All(locationContract => LocationContext.ContractIds!.Contains(locationContract.ContractId))
+                : it.Contracts.Any(locationContract => LocationContext.ContractIds!.Contains(locationContract.ContractId))))
             .Where(it => EF.Functions.Like(it.Name, string.Format("%{0}%", SearchText)))
             .OrderBy(it => it.Name);
 
