@@ -32,10 +32,10 @@ public class ProblemCausePickerListViewModel : ItemHierarchicalPickerListViewMod
     {
         var selectionSummary = base.GetSelectionSummary(range, entityWithId);
         // In single-value mode only an exact id match counts as selected; otherwise a node with an
-        // empty descendant range is marked selected even when the base summary says it is not.
+        // empty descendant range is selected only when its own id is selected.
         return selectionSummary with
         {
-            IsSelected = IsSingleValue ? SelectedIds.Contains(entityWithId.Id) : (range.Count == 0 || selectionSummary.IsSelected),
+            IsSelected = IsSingleValue ? SelectedIds.Contains(entityWithId.Id) : (range.Count == 0 ? SelectedIds.Contains(entityWithId.Id) : selectionSummary.IsSelected),
         };
     }
 
