@@ -209,9 +209,9 @@ public partial class ProductionCellsViewModel :
         SelectedProductionCell = hasUserSession.GetCurrentProductionCell();
         if (SelectedProductionCell is not null)
         {
-            // Only the non-assigned lines are searched here. A remembered cell found in none of
-            // them, including one on an assigned line, is cleared from the session.
-            if (allProductionLines.Items.SelectMany(it => it.Cells).All(it => it.Id != SelectedProductionCell.Id))
+            // Both the assigned and the non-assigned lines are searched here. A remembered cell
+            // found in none of them is cleared from the session.
+            if (allProductionLines.Items.Concat(assignedProductionLines.Items).SelectMany(it => it.Cells).All(it => it.Id != SelectedProductionCell.Id))
             {
                 hasUserSession.ClearCurrentProductionCell();
                 SelectedProductionCell = null;
