@@ -31,10 +31,12 @@ public abstract partial class ResourceUsageListViewModel : ViewModel
 	public ReactiveCommand<ResourceUsageModel, Unit> UpdateResourceUsageCommand { get; }
 
 	/// <summary>
-	/// Replaced through SetCanExecuteCommands. The commands were created with this initial subject
-	/// in the constructor, so a replacement made later may never reach them.
+	/// The commands were created with this subject in the constructor. SetCanExecuteCommands links
+	/// a caller's subject to it in both directions, so its values reach the commands.
 	/// </summary>
 	private BehaviorSubject<bool> canExecuteCommands = new(true);
+
+	private readonly SerialDisposable canExecuteCommandsLink = new();
 
 	protected ResourceUsageListViewModel(
 		IAnalyticsManager analyticsManager
@@ -115,7 +117,9 @@ public abstract partial class ResourceUsageListViewModel : ViewModel
 
 	public void SetCanExecuteCommands(BehaviorSubject<bool> canExecute)
 	{
-		canExecuteCommands = canExecute;
+		canExecuteCommandsLink.Disposable = new CompositeDisposable(
+			canExecute.DistinctUntilChanged().Subscribe(canExecuteCommands.OnNext),
+			canExecuteCommands.DistinctUntilChanged().Subscribe(canExecute.OnNext));
 	}
 
 	private async Task DoCreateResourceUsageItemAsync(CancellationToken ct = default)
