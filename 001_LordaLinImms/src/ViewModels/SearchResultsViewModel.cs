@@ -529,7 +529,7 @@ public partial class SearchResultsViewModel :
             ScreenParameter.DeviceContainer.SystemId, SearchType.Default, ct);
 
         // A failed search keeps the old results but rebuilds the segments. A successful search
-        // keeps the chosen segment and refilters.
+        // rebuilds the segments, keeps the chosen segment where it still exists and refilters.
         if (loadedSearchResults == null)
         {
             filterSegments.Set(GetSegments());
@@ -537,6 +537,9 @@ public partial class SearchResultsViewModel :
         }
 
         allSearchModels.Set(loadedSearchResults);
+        filterSegments.Set(GetSegments());
+        SelectedSegment = FilterSegments.Items.FirstOrDefault(it => it.Name == SelectedSegment?.Name)
+                          ?? FilterSegments.Items.FirstOrDefault();
         UpdateFilterSegments(SelectedSegment);
     }
 
