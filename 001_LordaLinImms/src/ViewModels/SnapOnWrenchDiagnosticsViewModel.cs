@@ -299,7 +299,7 @@ public sealed partial class SnapOnWrenchDiagnosticsViewModel : ViewModel
             // event.
             if (!result.Succeeded)
             {
-                ConnectionState = SnapOnWrenchConnectionState.Disconnected;
+                ScheduleOnUi(() => ConnectionState = SnapOnWrenchConnectionState.Disconnected);
                 AddError(new SnapOnWrenchError("Connect", result.Message));
             }
         }
@@ -312,7 +312,7 @@ public sealed partial class SnapOnWrenchDiagnosticsViewModel : ViewModel
                 return;
             }
 
-            ConnectionState = SnapOnWrenchConnectionState.Disconnected;
+            ScheduleOnUi(() => ConnectionState = SnapOnWrenchConnectionState.Disconnected);
             AddError(new SnapOnWrenchError("Connect", ex.Message));
         }
     }
