@@ -461,6 +461,16 @@ public sealed partial class SplnxWorkPackageListViewModel :
             // and leave the summary and empty-state text as they were.
             if (page == 0)
             {
+                using (this.loadingStateLock.EnterScope())
+                {
+                    // A newer first-page load started while this one was loading, so these rows
+                    // belong to an outdated filter and must not replace the list.
+                    if (generation != this.listGeneration)
+                    {
+                        return;
+                    }
+                }
+
                 this.filteredWorkPackages.Set(models);
                 this.SummaryBarModel = data.SummaryBarModel;
                 this.HasNoWorkPackages = models.Count == 0;
