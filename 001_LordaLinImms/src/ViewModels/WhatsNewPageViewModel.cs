@@ -48,17 +48,21 @@ public sealed partial class WhatsNewPageViewModel : ViewModelWithBackStack<ViewM
     /// </summary>
     public void HandleWhatsNewFileSavedEvent(WhatsNewFileSavedEvent @event)
     {
-        // Any saved file for this version refreshes the page, even one for another media id.
+        // Image and video pages take only the saved file for their own media id.
         if (PageModel.AppVersion != @event.AppVersion)
             return;
 
         switch (PageModel.PageModelType)
         {
             case WhatsNewPageType.Image:
+                if (PageModel.ImageMediaModel?.MediaId != @event.MediaId)
+                    return;
                 ImagePath = @event.LocalPath;
                 RefreshUiToggle = !RefreshUiToggle;
                 break;
             case WhatsNewPageType.Video:
+                if (PageModel.VideoMediaModel?.MediaId != @event.MediaId)
+                    return;
                 VideoPath = @event.LocalPath;
                 RefreshUiToggle = !RefreshUiToggle;
                 break;
