@@ -310,15 +310,15 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
 
     private async Task<int> GetTimeAndMaterialsCountAsync(DbContext dc, CancellationToken ct)
     {
-        // This counts distinct material, miscellaneous and active activity ids together through
-        // Union, so an id shared across those sets is counted once. Billable labor activities are
-        // added on top and may also be counted in the first set.
+        // This counts material, miscellaneous and active activity records together through
+        // Concat, so records from different tables are each counted even when their ids match.
+        // Billable labor activities are added on top, as the billable list shows them again.
         var updateCount = await dc
             .Set<ImmsEntityUpdate>().Where(it => (it.GetType() == typeof(SRUpdate) || it.GetType() == typeof(WTUpdate)) && it.WtId == WorkTicketId)
             .Join(dc.Set<MaterialUsage>().Where(it => !it.Disabled), update => update.Id, usage => usage.UpdateId, (_, usage) => usage.Id)
-            .Union(dc.Set<ImmsEntityUpdate>().Where(it => (it.GetType() == typeof(SRUpdate) || it.GetType() == typeof(WTUpdate)) && it.WtId == WorkTicketId)
+            .Concat(dc.Set<ImmsEntityUpdate>().Where(it => (it.GetType() == typeof(SRUpdate) || it.GetType() == typeof(WTUpdate)) && it.WtId == WorkTicketId)
                 .Join(dc.Set<MiscellaneousUsage>().Where(it => !it.Disabled), update => update.Id, usage => usage.UpdateId, (_, usage) => usage.Id))
-            .Union(dc.Set<Activity>().Where(it => it.WtId == WorkTicketId && !it.Disabled).Select(it => it.Id))
+            .Concat(dc.Set<Activity>().Where(it => it.WtId == WorkTicketId && !it.Disabled).Select(it => it.Id))
             .CountAsync(ct);
 
         var activityCount = await dc.Set<Activity>().Where(it => it.WtId == WorkTicketId && it.BillableLaborId.HasValue)
