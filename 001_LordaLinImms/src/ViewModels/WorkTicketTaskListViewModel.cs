@@ -159,7 +159,7 @@ public sealed partial class WorkTicketTaskListViewModel : BaseTaskListViewModel,
 		// the IDs I choose are unstable and can have different values between app installs.
 		return dc.Set<WT>()
 			.Include(it => it.Sr).ThenInclude(it => it!.WorkTickets)
-			.Where(it => it.SyncId == workTicketSyncId)
+			.Where(it => workTicketSyncId != null ? it.SyncId == workTicketSyncId : it.Id == workTicketId)
 			.FirstOrDefaultAsync(ct);
 	}
 
