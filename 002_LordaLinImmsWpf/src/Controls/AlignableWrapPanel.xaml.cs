@@ -99,9 +99,11 @@ internal class AlignableWrapPanel : Panel
                     // The oversized child is arranged alone. If it is the last child,
                     // startOfLineIndex becomes Count and the trailing-line arrange below is
                     // skipped.
-                    ArrangeLine(verticalPosition, sz, arrangeBounds.Width, i, ++i);
+                    ArrangeLine(verticalPosition, sz, arrangeBounds.Width, i, i + 1);
                     verticalPosition += sz.Height;
                     line = new Size();
+                    startOfLineIndex = i + 1;
+                    continue;
                 }
                 startOfLineIndex = i;
             }
