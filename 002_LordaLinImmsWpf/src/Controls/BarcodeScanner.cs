@@ -135,7 +135,7 @@ public partial class BarcodeScanner
         {
             // The decode thread is created once and kept across device switches. It runs until the
             // control is unloaded.
-            scanThread = new Thread(DecodeFrame);
+            scanThread = new Thread(DecodeFrame) { IsBackground = true };
             scanThread.Start();
         }
     }
