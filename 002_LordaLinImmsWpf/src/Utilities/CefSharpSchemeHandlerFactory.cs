@@ -48,9 +48,9 @@ public sealed class CefSharpSchemeHandlerFactory : ISchemeHandlerFactory {
 
         string extension = Path.GetExtension(filePath);
 
-        // The stream is not auto-disposed here; CefSharp's resource handler owns the stream it
+        // The stream is auto-disposed here; CefSharp's resource handler owns the stream it
         // opens from the file path.
-        return ResourceHandler.FromFilePath(filePath, ResourceHandler.GetMimeType(extension), autoDisposeStream: false);
+        return ResourceHandler.FromFilePath(filePath, ResourceHandler.GetMimeType(extension), autoDisposeStream: true);
     }
 
     /// <summary>
