@@ -1082,7 +1082,7 @@ public sealed partial class Win32EssentialsProvider
         /// normally. Errors are reported but never rethrown.
         /// </summary>
         static Task DisplayFileDialog(ShareFileRequest request) =>
-            Task.Run(() =>
+            Application.Current.Dispatcher.InvokeAsync(() =>
             {
                 try
                 {
@@ -1109,7 +1109,7 @@ public sealed partial class Win32EssentialsProvider
                 {
                     ExceptionHandler.OnIgnoredException(ex);
                 }
-            });
+            }).Task;
     }
 
     private sealed class BrowserImpl
