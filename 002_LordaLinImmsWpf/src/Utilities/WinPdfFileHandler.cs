@@ -284,7 +284,7 @@ public sealed class WinPdfFileHandler : IPdfFileHandler {
                 await operation();
                 break;
             }
-            catch (Exception e) when (e is IOException or UnauthorizedAccessException) {
+            catch (Exception e) when (IsTransientPdfCopyException(e)) {
                 // The last attempt rethrows instead of waiting, so the loop never ends silently
                 // without success.
                 if (attempt == 14) {
