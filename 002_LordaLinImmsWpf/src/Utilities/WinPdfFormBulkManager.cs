@@ -76,6 +76,7 @@ public sealed class WinPdfFormBulkManager : IPdfFormBulkManager {
             ForceClose = true
         };
 
+        using var copyCts = CancellationTokenSource.CreateLinkedTokenSource(ct);
         try {
             // The browser and window must be created and used on the UI thread; Unwrap waits for
             // the async body itself, not just for it to be queued.
@@ -87,9 +88,10 @@ public sealed class WinPdfFormBulkManager : IPdfFormBulkManager {
                     importFormFieldMap,
                     exportFormFieldMap,
                     exportPdfPath,
-                    ct)).Task.Unwrap().TimeoutAfter(CopyTimeout, "copy");
+                    copyCts.Token)).Task.Unwrap().TimeoutAfter(CopyTimeout, "copy");
         }
         catch (TimeoutException ex) {
+            copyCts.Cancel();
             logger.LogError("PDF copy timeout");
             ExceptionHandler.OnIgnoredException(ex);
             return null;
@@ -185,7 +187,7 @@ public sealed class WinPdfFormBulkManager : IPdfFormBulkManager {
             try {
                 // A timeout returns null; the finally below still tears down the browser, the
                 // session and the window.
-                await loadTcs.Task.TimeoutAfter(PdfLoadTimeout, "load");
+                await loadTcs.Task.WaitAsync(ct).TimeoutAfter(PdfLoadTimeout, "load");
             }
             catch (TimeoutException ex) {
                 logger.LogError("PDF load timeout");
