@@ -333,9 +333,12 @@ public sealed class WpfViewPresenter : ViewPresenter
         {
             viewModel.Metadata.Binder?.Dispose();
             viewModel.Metadata.Binder = viewModelBinder;
+            var previousContent = contentControl.Content;
+            contentControl.Content = newView;
 
             if (ct.IsCancellationRequested || !IsCurrentTaggedPresentationRequest(presentation, presentationRequestId))
             {
+                contentControl.Content = previousContent;
                 viewModel.Metadata.Binder.Dispose();
                 viewModel.Metadata.Binder = null;
                 viewModel.Release();
@@ -343,6 +346,9 @@ public sealed class WpfViewPresenter : ViewPresenter
                 (newView as IDisposable)?.Dispose();
                 return false;
             }
+
+            (previousContent as IDisposable)?.Dispose();
+            (previousContent as IView)?.ViewModel?.Release();
 
             Logger.LogDebug("Attached {AttachedTypeName} to {TypeName} using {BinderTypeName}",
                 viewModel.GetType(), newView.GetType().Name, viewModelBinder.GetType().Name);
