@@ -68,7 +68,7 @@ public partial class ActivityUpdateFormView : UserControlView<ActivityUpdateForm
             .DisposeWith(disposables);
 
         ViewModel
-            .WhenAnyValue(vm => vm.Model.ShouldShowBillableLabor, vm => vm.Model.IsContractActivity)
+            .WhenAnyValue(vm => vm.Model.ShouldShowBillableLabor, vm => vm.Model.IsContractActivity, vm => vm.Model.Category)
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ =>
             {
@@ -221,6 +221,8 @@ public partial class ActivityUpdateFormView : UserControlView<ActivityUpdateForm
         StartDateEntryLayout.EntryValuePicker.SelectionChanged -= StartDateContainer_OnSourceUpdated;
         TimeSpentEntryLayout.EntryValuePicker.ValueChanged -= TimeSpentContainer_OnSourceUpdated;
         EndDateEntryLayout.EntryValuePicker.SelectionChanged -= EndDateContainer_OnSourceUpdated;
+        AddAssigneeLayout.AddButton.Click -= AddAssigneeButton_OnClick;
+        AddAssigneeLayout.AddCurrentUser.Click -= AddCurrentUserButton_OnClick;
         base.OnDeactivated();
     }
 
@@ -273,15 +275,21 @@ public partial class ActivityUpdateFormView : UserControlView<ActivityUpdateForm
             return;
         }
 
-        AddAssigneeLayout.AddButton.Click += (_, _) =>
-        {
-            ViewModel.AddAssigneeCommand.InvokeCommand();
-        };
+        AddAssigneeLayout.AddButton.Click -= AddAssigneeButton_OnClick;
+        AddAssigneeLayout.AddButton.Click += AddAssigneeButton_OnClick;
 
-        AddAssigneeLayout.AddCurrentUser.Click += (_, _) =>
-        {
-            ViewModel.AddCurrentUserCommand.InvokeCommand();
-        };
+        AddAssigneeLayout.AddCurrentUser.Click -= AddCurrentUserButton_OnClick;
+        AddAssigneeLayout.AddCurrentUser.Click += AddCurrentUserButton_OnClick;
+    }
+
+    private void AddAssigneeButton_OnClick(object sender, EventArgs e)
+    {
+        ViewModel?.AddAssigneeCommand.InvokeCommand();
+    }
+
+    private void AddCurrentUserButton_OnClick(object sender, EventArgs e)
+    {
+        ViewModel?.AddCurrentUserCommand.InvokeCommand();
     }
 
     private void UpdateAssignees()
@@ -346,6 +354,7 @@ public partial class ActivityUpdateFormView : UserControlView<ActivityUpdateForm
         };
 
         TimeZoneContainer.EntryValueComboBox.Events().SelectionChanged
+            .Where(it => it.AddedItems.Count > 0)
             .Select(it => it.AddedItems[0]?.ToString())
             .Select(displayName => lptt.FirstOrDefault(model => model.DisplayName == displayName)?.IsLocalTimeZone ?? true)
             .Subscribe(isLocalTimeZone => ViewModel.Model.IsActivityInLocalTimeZone = isLocalTimeZone)
