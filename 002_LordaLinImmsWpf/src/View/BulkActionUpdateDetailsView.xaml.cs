@@ -29,7 +29,7 @@ public partial class BulkActionUpdateDetailsView : UserControlView<BulkActionUpd
 
     protected override void OnActivated(CompositeDisposable disposables)
     {
-        base.OnViewModelChanged(disposables);
+        base.OnActivated(disposables);
 
         ViewModel?
             .WhenAnyValue(vm => vm.Model)
