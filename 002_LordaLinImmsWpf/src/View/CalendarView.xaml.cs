@@ -80,6 +80,8 @@ public partial class CalendarView : UserControlView<CalendarViewModel>
         var selectedCalendar = ViewModel?.SelectedCalendar ?? SelectedCalendar.DayCalendar;
         UpdateSelectedCalendar(selectedCalendar);
 
+        ScheduleView.ShowDialog          -= CalendarShowDialog;
+        ScheduleView.VisibleRangeChanged -= CalendarVisibleRangeChanged;
         ScheduleView.ShowDialog          += CalendarShowDialog;
         ScheduleView.VisibleRangeChanged += CalendarVisibleRangeChanged;
 
