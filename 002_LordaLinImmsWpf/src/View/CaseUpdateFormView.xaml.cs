@@ -244,32 +244,32 @@ public sealed partial class CaseUpdateFormView : UserControlView<CaseUpdateFormV
             .Subscribe(_ => UpdateContainersVisibility())
             .DisposeWith(disposables);
 
-        ViewModel.Model.AssignedUsers.Connect()
+        ViewModel.WhenAnyValue(vm => vm.Model).Where(model => model is not null).Select(model => model.AssignedUsers.Connect()).Switch()
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ => UpdateAssignedUsers())
             .DisposeWith(disposables);
 
-        ViewModel.Model.Symptoms.Connect()
+        ViewModel.WhenAnyValue(vm => vm.Model).Where(model => model is not null).Select(model => model.Symptoms.Connect()).Switch()
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ => UpdateSymptoms())
             .DisposeWith(disposables);
 
-        ViewModel.Model.DeviceModels.Connect()
+        ViewModel.WhenAnyValue(vm => vm.Model).Where(model => model is not null).Select(model => model.DeviceModels.Connect()).Switch()
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ => UpdateDevices())
             .DisposeWith(disposables);
 
-        ViewModel.Model.NotifiedPersons.Connect()
+        ViewModel.WhenAnyValue(vm => vm.Model).Where(model => model is not null).Select(model => model.NotifiedPersons.Connect()).Switch()
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ => UpdateNotifiedPersons())
             .DisposeWith(disposables);
 
-        ViewModel.Model.Activities.Connect()
+        ViewModel.WhenAnyValue(vm => vm.Model).Where(model => model is not null).Select(model => model.Activities.Connect()).Switch()
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ => UpdateActivities())
             .DisposeWith(disposables);
 
-        ViewModel.Model.ResourceUsages.Connect()
+        ViewModel.WhenAnyValue(vm => vm.Model).Where(model => model is not null).Select(model => model.ResourceUsages.Connect()).Switch()
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ => UpdateResourceUsages())
             .DisposeWith(disposables);
