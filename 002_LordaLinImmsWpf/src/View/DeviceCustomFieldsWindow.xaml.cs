@@ -75,7 +75,10 @@ public sealed partial class DeviceCustomFieldsWindow : BaseFormWindow<DeviceCust
 
         // Change monitoring starts only after all subscriptions exist, so early changes are not
         // missed by the form.
-        ViewModel?.Model.StartChangeMonitoring();
+        ViewModel?.WhenAnyValue(vm => vm.Model)
+            .Where(model => model != null)
+            .Subscribe(model => { model!.StartChangeMonitoring(); })
+            .DisposeWith(disposables);
     }
 
     private void UpdateUi(CompositeDisposable disposables)
