@@ -196,6 +196,9 @@ public partial class DeviceTaskListView
         // so it needs a non-null view model; the earlier calls tolerate null through the
         // conditional operator instead.
         caseCreateButton = TaskListGrid.AddAdorner(new CaseCreateButtonAdorner(TaskListGrid), ViewModel.ShowCaseCreateCommand);
+        var addedAdorner = caseCreateButton;
+        Disposable.Create(() => AdornerLayer.GetAdornerLayer(TaskListGrid)?.Remove(addedAdorner!))
+            .DisposeWith(disposables);
 
         ViewModel
             .WhenAnyValue(vm => vm.CanBulkUpdate)
