@@ -55,6 +55,7 @@ public partial class RecentActivityUserPickerList : UserControlView<RecentActivi
         {
             // Sections take a snapshot of the current items, so later changes to TopItems or Items
             // are not reflected until the next activation.
+            sectionModels.Clear();
             sectionModels.Add(new ItemSection(ViewModel.TopItemsTitle, ViewModel.TopItems.Items, ViewModel));
 
             // An empty second section is left out, so only the top section shows when Items has
