@@ -84,6 +84,7 @@ public partial class DrawingCaseListView : UserControlView<DrawingCaseListViewMo
 
         // Cases are grouped by report date; the group description must be added before the source
         // is set.
+        collectionView.GroupDescriptions.Clear();
         collectionView.GroupDescriptions.Add(new PropertyGroupDescription($"{nameof(CaseListModel.ReportedOnDate)}"));
         collectionView.Source = cases;
         CaseList.ItemsSource = collectionView.View;
