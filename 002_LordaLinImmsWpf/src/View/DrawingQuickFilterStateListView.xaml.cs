@@ -50,9 +50,9 @@ public partial class DrawingQuickFilterStateListView : UserControlView<DrawingQu
 
     private void OnItemSelect(object sender, SelectionChangedEventArgs e)
     {
-        // Only the first added WorkActivity is forwarded; if there is none, the command receives
+        // Only the model of the first added row is forwarded; if there is none, the command receives
         // null.
-        var states = e.AddedItems.OfType<WorkActivity>().FirstOrDefault();
+        var states = e.AddedItems.OfType<DrawingQuickFilterStateListItem>().FirstOrDefault()?.Model;
         ViewModel?.SelectItemCommand.InvokeCommand(states);
     }
 }
