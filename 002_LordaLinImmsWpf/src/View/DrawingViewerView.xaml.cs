@@ -335,6 +335,10 @@ public partial class DrawingViewerView : ISnapshotHandler
                 imageSize.Height,
                 configuration);
             var snapshotPath = CreateSnapshotFilePath();
+            // A scene dropped by a size or drawing change is built for the export only and dropped
+            // again below, so the next paint still builds it at the canvas's new size.
+            var isSceneBuiltForSnapshot = scene is null;
+            if (isSceneBuiltForSnapshot) InitializeScene();
             var shouldInvertColors = sceneRenderer?.ShouldInvertColors ?? false;
             try
             {
@@ -366,6 +370,7 @@ public partial class DrawingViewerView : ISnapshotHandler
             {
                 if (sceneRenderer is not null) sceneRenderer.ShouldInvertColors = shouldInvertColors;
                 ViewModel.UpdateDrawingForSnapshot(true);
+                if (isSceneBuiltForSnapshot) ClearScene();
             }
         });
 
@@ -711,7 +716,7 @@ public partial class DrawingViewerView : ISnapshotHandler
 
         // Inertia deltas are damped at low zoom. Clamping to at most 1 means zoomed-in views pan
         // at the raw speed, never faster.
-        var clampedScale = Math.Clamp(scene!.GetScale(), scene.MinScale, 1);
+        var clampedScale = Math.Clamp(scene!.GetScale(), Math.Min(scene.MinScale, 1), 1);
         
         var delta = new SKPoint(
             (float)args.HorizontalChange * clampedScale,
@@ -832,7 +837,10 @@ public partial class DrawingViewerView : ISnapshotHandler
             // This measures the time since the press or the last movement. A release under 500 ms
             // is a tap, and a longer hold without moving is a long tap.
             if (args.Timestamp - lastMouseMoveTimestamp < 500)
-                sceneGestureResponder!.OnTap(lastMousePosition, args.ClickCount, true);
+            {
+                if (args.ClickCount != 2)
+                    sceneGestureResponder!.OnTap(lastMousePosition, args.ClickCount, true);
+            }
             else
                 sceneGestureResponder!.OnLongTap(lastMousePosition, true);
         }
@@ -895,6 +903,7 @@ public partial class DrawingViewerView : ISnapshotHandler
         UpdateViewport();
         args.Handled = true;
         mouseMoving = true;
+        lastMouseMoveTimestamp = args.Timestamp;
     }
 
     private SKPoint ConvertToScenePoint(System.Windows.Point touchPoint)
