@@ -45,12 +45,15 @@ public sealed partial class ExportSettingsContainerView : UserControlView<Export
     }
 
     /// <summary>
-    /// Adds tabs on every activation with no removal, so calling it again would duplicate tabs.
+    /// Rebuilds the tabs on every activation, removing any added by an earlier activation.
     /// </summary>
     private void UpdateTabs()
     {
         if (ViewModel == null)
             return;
+
+        var exportType = ViewModel.CurrentExportType;
+        TabControl.Items.Clear();
 
         // Without PDF, CSV becomes index 0; SelectedIndex from CurrentExportType then only matches
         // when the CSV member has value 0.
@@ -61,7 +64,7 @@ public sealed partial class ExportSettingsContainerView : UserControlView<Export
 
         TabControl.Items.Add(new RadTabItem { Header = AppResources.CsvCapitalized, Content = new ExportCsvSettingsView { ViewModel = ViewModel.CsvSettingsViewModel } });
 
-        TabControl.SelectedIndex = (int)ViewModel.CurrentExportType;
+        TabControl.SelectedIndex = (int)exportType;
 
         TabControl.UpdateHeaderElementVisibility(true);
 
