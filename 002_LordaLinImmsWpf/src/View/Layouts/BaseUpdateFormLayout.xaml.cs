@@ -134,9 +134,9 @@ public sealed partial class BaseUpdateFormLayout
         // name is allowed to flow back.
         NameContainer.WhenAnyValue(v => v.EntryValue).Skip(1).Where(name => name != viewModel.Model.Name).ObserveOn(RxApp.MainThreadScheduler).Subscribe(name => viewModel.Model.Name = name).DisposeWith(disposables);
         // Both this subscription and the IsCreate one below set NameContainer.Visibility.
-        // Whichever emits last decides whether the field is shown.
+        // Either way, IsNameVisible decides whether the field is shown.
         viewModel.WhenAnyValue(vm => vm.Model.IsNameVisible).ObserveOn(RxApp.MainThreadScheduler).Subscribe(isNameVisible => NameContainer.Visibility = isNameVisible ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
-        viewModel.WhenAnyValue(vm => vm.Model.IsCreate).ObserveOn(RxApp.MainThreadScheduler).Subscribe(isVisible => NameContainer.Visibility = isVisible ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
+        viewModel.WhenAnyValue(vm => vm.Model.IsCreate).ObserveOn(RxApp.MainThreadScheduler).Subscribe(_ => NameContainer.Visibility = viewModel.Model.IsNameVisible ? Visibility.Visible : Visibility.Collapsed).DisposeWith(disposables);
         viewModel.WhenAnyValue(vm => vm.Model.DescriptionHint).ObserveOn(RxApp.MainThreadScheduler).Subscribe(hint => DescriptionContainer.EntryName = hint).DisposeWith(disposables);
         viewModel.WhenAnyValue(vm => vm.Model.Description).ObserveOn(RxApp.MainThreadScheduler).Subscribe(description => DescriptionContainer.EntryValue = description).DisposeWith(disposables);
         // Skip(1) is used here for the same reason as on the name field: the control's initial
