@@ -32,6 +32,7 @@ public sealed class CustomFieldFileFieldLayout : CustomFieldLayout, IFilesLayout
 
     private readonly ObservableCollection<FileFieldValueItem> fileItems = [];
     private readonly ObservableCollection<FileFieldValueItemWithThumbnail> fileWithThumbsItems = [];
+    private readonly SerialDisposable thumbnailItemsDisposable = new();
 
     public CustomFieldFileFieldLayout(CustomField customField, CompositeDisposable disposables,
         ICustomFieldFileManager customFieldFileManager, EntityDetailsModel? entityDetailsModel) : base(customField,
@@ -39,6 +40,7 @@ public sealed class CustomFieldFileFieldLayout : CustomFieldLayout, IFilesLayout
     {
         this.customFieldFileManager = customFieldFileManager ?? throw new ArgumentNullException(nameof(customFieldFileManager));
         this.entityDetailsModel = entityDetailsModel;
+        thumbnailItemsDisposable.DisposeWith(Disposables);
         InitializeComponent();
 
         FileManager = customFieldFileManager.FileManager;
@@ -122,10 +124,12 @@ public sealed class CustomFieldFileFieldLayout : CustomFieldLayout, IFilesLayout
 
         // Both lists are fully rebuilt on each call. Any earlier item instances are dropped, so
         // nothing should keep references to them.
+        var itemDisposables = new CompositeDisposable();
+        thumbnailItemsDisposable.Disposable = itemDisposables;
         fileWithThumbsItems.Clear();
         fileWithThumbsItems.AddRange(thumbFileValues.Select(cfValue => new FileFieldValueItemWithThumbnail(CustomField,
             cfValue, customFieldFileManager, entityDetailsModel, OnDeleteButtonClick, OnRenameButtonClick,
-            Disposables)).ToList());
+            itemDisposables)).ToList());
 
         fileItems.Clear();
         fileItems.AddRange(allFileValues.Except(thumbFileValues).Select(cfValue =>
@@ -350,8 +354,8 @@ public sealed class CustomFieldFileFieldLayout : CustomFieldLayout, IFilesLayout
             entityDetailsModel, deleteButtonClickCallback, renameButtonClickCallback)
         {
             ShowImageThumbnail(customFieldValue, customFieldFileManager.FileManager);
-            // The subscription is tied to the layout's disposables, not to this item. It therefore
-            // lives as long as the layout, even after UpdateItems has replaced the item.
+            // The subscription is tied to the disposables passed in, which the layout releases
+            // when UpdateItems replaces the item.
             customFieldValue.WhenAnyValue(value => value.IsThumbnailDownloaded)
                 .Where(isThumbnailDownloaded => isThumbnailDownloaded)
                 .ObserveOn(RxApp.MainThreadScheduler).Subscribe(_ =>
