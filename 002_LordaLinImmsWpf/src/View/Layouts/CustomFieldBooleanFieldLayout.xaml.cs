@@ -63,6 +63,10 @@ public sealed class CustomFieldBooleanFieldLayout : CustomFieldLayout
         {
             AddButton.Visibility = Visibility.Visible;
         }
+        else
+        {
+            AddButton.Visibility = Visibility.Collapsed;
+        }
     }
 
     /// <summary>

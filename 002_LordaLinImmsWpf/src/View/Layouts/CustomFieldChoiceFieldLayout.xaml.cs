@@ -155,6 +155,10 @@ public class CustomFieldChoiceFieldLayout : CustomFieldLayout
         {
             AddButton.Visibility = Visibility.Visible;
         }
+        else
+        {
+            AddButton.Visibility = Visibility.Collapsed;
+        }
     }
 
     /// <summary>

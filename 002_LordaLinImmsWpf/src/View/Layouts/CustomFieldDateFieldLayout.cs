@@ -65,6 +65,10 @@ namespace LordaLin.Imms.Wpf.View.Layouts
             {
                 AddButton.Visibility = Visibility.Visible;
             }
+            else
+            {
+                AddButton.Visibility = Visibility.Collapsed;
+            }
         }
 
         protected override void OnDeleteButtonClick(CustomFieldItem customFieldItem)

@@ -54,6 +54,10 @@ namespace LordaLin.Imms.Wpf.View.Layouts
             {
                 AddButton.Visibility = Visibility.Visible;
             }
+            else
+            {
+                AddButton.Visibility = Visibility.Collapsed;
+            }
         }
 
         public sealed class DoubleFieldValueItem : NumericFieldValueItem<double?>

@@ -127,10 +127,11 @@ public abstract partial class CustomFieldLayout : UserControl
             new CustomFieldItem(CustomField, cfValue, OnDeleteButtonClick, OnValueChanged)).ToList();
         CustomFieldValueItems.Clear();
         CustomFieldValueItems.AddRange(customFieldValues);
-        // This only ever makes the add button visible; nothing here hides it again once the limit
-        // is reached.
+        // The add button is shown or collapsed on every rebuild to follow ShouldDisplayAddRow.
         if (ShouldDisplayAddRow())
             AddButton.Visibility = Visibility.Visible;
+        else
+            AddButton.Visibility = Visibility.Collapsed;
     }
 
     protected virtual void OnAddButtonClick()

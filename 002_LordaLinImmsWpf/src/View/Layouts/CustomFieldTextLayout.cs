@@ -68,6 +68,10 @@ namespace LordaLin.Imms.Wpf.View.Layouts
             {
                 AddButton.Visibility = Visibility.Visible;
             }
+            else
+            {
+                AddButton.Visibility = Visibility.Collapsed;
+            }
         }
 
         /// <summary>
