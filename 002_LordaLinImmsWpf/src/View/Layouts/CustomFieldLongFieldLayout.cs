@@ -48,6 +48,8 @@ public sealed class CustomFieldLongFieldLayout : CustomFieldNumericLayout
         }
         if (ShouldDisplayAddRow())
             AddButton.Visibility = Visibility.Visible;
+        else
+            AddButton.Visibility = Visibility.Collapsed;
     }
     
     public sealed class LongFieldValueItem : NumericFieldValueItem<long?>
