@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -107,7 +108,7 @@ public partial class TextInputWithWrappingLayout
   /// </summary>
   private void TextInputField_KeyUp(object sender, KeyEventArgs e)
   {
-    if (AutoCompleteList.Items.IsEmpty) return;
+    if (!AutoCompleteList.Items.SourceCollection.Cast<object>().Any()) return;
     if (e.Key == Key.Enter)
     {
       TextInputField.Focus();
