@@ -33,6 +33,7 @@ public partial class LoadingOverlayLayout : UserControl
         // Starts hidden because IsActive defaults to false and the change callback does not run
         // for the default value.
         Visibility = Visibility.Collapsed;
+        Loaded += OnLoaded;
         Unloaded += OnUnloaded;
     }
 
@@ -116,6 +117,14 @@ public partial class LoadingOverlayLayout : UserControl
         catch (OperationCanceledException)
         {
             // Loading done before delay elapsed; suppress spinner
+        }
+    }
+
+    private void OnLoaded(object sender, RoutedEventArgs e)
+    {
+        if (IsActive && Visibility != System.Windows.Visibility.Visible)
+        {
+            ShowOverlay();
         }
     }
 
