@@ -72,8 +72,8 @@ public partial class WorkActivityListView : UserControlView<WorkActivityListView
         ViewModel?
             .WhenAnyValue(vm => vm.Model.WorkActivities)
             .Where(it => it != null)
-            .SelectMany(it => it!.ToObservable())
-            .ToObservableChangeSet()
+            .Select(it => it!.AsObservableChangeSet())
+            .Switch()
             .Transform(CreateWorkActivityListItem)
             .Bind(workActivities, 25)
             .Subscribe()
