@@ -46,6 +46,10 @@ public partial class TaskUpdateFormView : UserControlView<TaskUpdateFormViewMode
         
         MiscellaneousUsagesSectionHeader.SetHeader(AppResources.MiscellaneousExpenses);
         AddMiscellaneousUsageLayout.Label.Content = AppResources.MiscellaneousExpense;
+
+        ConfigureActivitiesSection();
+        ConfigureMaterialUsagesSection();
+        ConfigureMiscellaneousUsagesSection();
     }
     
     #endregion
@@ -156,10 +160,6 @@ public partial class TaskUpdateFormView : UserControlView<TaskUpdateFormViewMode
         EffectiveTimeContainer.EntryName = AppResources.EffectiveTime;
         this.Bind(ViewModel, vm => vm.Model.EffectiveTime, v => v.EffectiveTimeContainer.EntryValue)
             .DisposeWith(disposables);
-
-        ConfigureActivitiesSection();
-        ConfigureMaterialUsagesSection();
-        ConfigureMiscellaneousUsagesSection();
     }
     
     private void DoClearEffectiveTime()
@@ -171,8 +171,8 @@ public partial class TaskUpdateFormView : UserControlView<TaskUpdateFormViewMode
     }
     
     /// <summary>
-    /// Click handlers are added with +=, so attaching another view model adds another handler next
-    /// to the earlier ones.
+    /// Called once from the constructor; each handler reads the current view model when clicked, so
+    /// attaching another view model adds no handler.
     /// </summary>
     private void ConfigureActivitiesSection()
     {

@@ -22,6 +22,8 @@ public sealed partial class WorkTicketUpdateFormView : UserControlView<WorkTicke
 {
     private ReactiveCommand<Unit, Unit> ClearEffectiveTimeCommand { get; }
 
+    private bool sectionsConfigured;
+
     public WorkTicketUpdateFormView()
     {
         InitializeComponent();
@@ -92,6 +94,7 @@ public sealed partial class WorkTicketUpdateFormView : UserControlView<WorkTicke
         // not echo straight back as a second write of the same time.
         FormLayout.EstimatedTimeSection
             .WhenAnyValue(v => v.EntryValue)
+            .Skip(1)
             .Where(time => time != ViewModel.Model.EstimatedTime)
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(time => ViewModel.Model.EstimatedTime = time)
@@ -170,9 +173,13 @@ public sealed partial class WorkTicketUpdateFormView : UserControlView<WorkTicke
             .Subscribe(visibility => FormLayout.EffectiveTimeContainer.DeleteButtonVisibility = visibility)
             .DisposeWith(disposables);
 
-        ConfigureAssignedUsersSection();
-        ConfigureActivitiesSection();
-        ConfigureResourceUsagesSections();
+        if (!sectionsConfigured)
+        {
+            ConfigureAssignedUsersSection();
+            ConfigureActivitiesSection();
+            ConfigureResourceUsagesSections();
+            sectionsConfigured = true;
+        }
         ActivateDateTimeZone(disposables);
 
         // Started only after every subscription above is in place, so the initial values pushed
