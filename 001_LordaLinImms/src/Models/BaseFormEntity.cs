@@ -495,12 +495,12 @@ public abstract partial class BaseFormEntity : IBaseFormEntity
 
     private static void SetupDateValues(IDictionary<string, object> dictionary, DateTime date)
     {
-        dictionary["_CurrentDate_"] = date.ToString(DateFormat);
-        dictionary["_CurrentDateUTC_"] = date.ToString(DateUtcFormat);
-        dictionary["_CurrentDateTime_"] = date.ToString(DateTimeFormat);
-        dictionary["_CurrentDateTimeUTC_"] = date.ToString(DateTimeUtcFormat);
-        dictionary["_CurrentDateTime24_"] = date.ToString(DateTime24Format);
-        dictionary["_CurrentDateTime24UTC_"] = date.ToString(DateTime24UtcFormat);
+        dictionary["_CurrentDate_"] = date.ToString(DateFormat, CultureInfo.InvariantCulture);
+        dictionary["_CurrentDateUTC_"] = date.ToString(DateUtcFormat, CultureInfo.InvariantCulture);
+        dictionary["_CurrentDateTime_"] = date.ToString(DateTimeFormat, CultureInfo.InvariantCulture);
+        dictionary["_CurrentDateTimeUTC_"] = date.ToString(DateTimeUtcFormat, CultureInfo.InvariantCulture);
+        dictionary["_CurrentDateTime24_"] = date.ToString(DateTime24Format, CultureInfo.InvariantCulture);
+        dictionary["_CurrentDateTime24UTC_"] = date.ToString(DateTime24UtcFormat, CultureInfo.InvariantCulture);
     }
 
     private async Task SetupUserValues(DbContext dc, IDictionary<string, object> dictionary, CancellationToken ct)
@@ -844,9 +844,9 @@ public abstract partial class BaseFormEntity : IBaseFormEntity
         dictionary["_CaseCreatedByFullName_"] = @case?.CreatedBy?.FullName ?? string.Empty;
         dictionary["_CaseUpdatedByFullName_"] = @case?.UpdatedBy?.FullName ?? string.Empty;
         dictionary["_CaseSystemElementList_"] = @case != null ? string.Join(",", @case.GetDevices().Select(it => it.ResolveName)) : string.Empty;
-        dictionary["_CaseReportedOn_"] = @case?.ReportedOn?.ToString(DateFormat) ?? string.Empty;
-        dictionary["_CaseUpdated_"] = @case?.Updated?.ToString(DateFormat) ?? string.Empty;
-        dictionary["_CaseDueDate_"] = @case?.DueDate?.ToString(DateFormat) ?? string.Empty;
+        dictionary["_CaseReportedOn_"] = @case?.ReportedOn?.ToString(DateFormat, CultureInfo.InvariantCulture) ?? string.Empty;
+        dictionary["_CaseUpdated_"] = @case?.Updated?.ToString(DateFormat, CultureInfo.InvariantCulture) ?? string.Empty;
+        dictionary["_CaseDueDate_"] = @case?.DueDate?.ToString(DateFormat, CultureInfo.InvariantCulture) ?? string.Empty;
 
         if (@case?.Category != null)
         {

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using CefSharp;
 using CefSharp.Wpf;
 using LordaLin.Imms.Diagnostics;
@@ -113,7 +114,7 @@ public sealed class WinPdfFormManager : IPdfFormManager
             string? valueString = value switch
             {
                 string stringValue => stringValue,
-                DateTime dateTimeValue => dateTimeValue.ToString("MM/dd/yyyy"),
+                DateTime dateTimeValue => dateTimeValue.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture),
                 _ => null
             };
             data[field] = valueString;

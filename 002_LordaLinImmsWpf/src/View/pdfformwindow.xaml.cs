@@ -12,6 +12,7 @@ using Newtonsoft.Json;
 using ReactiveUI;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reactive;
@@ -459,7 +460,7 @@ namespace LordaLin.Imms.Wpf.View
                         var stringValue = rawValue switch
                         {
                             string s => s,
-                            DateTime dateTime => dateTime.ToString("MM/dd/yy"),
+                            DateTime dateTime => dateTime.ToString("MM/dd/yy", CultureInfo.InvariantCulture),
                             _ => null
                         };
 
