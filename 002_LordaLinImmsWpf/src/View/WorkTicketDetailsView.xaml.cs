@@ -65,8 +65,8 @@ public sealed partial class WorkTicketDetailsView: UserControlView<WorkTicketDet
     }
 
     /// <summary>
-    /// Colours are only ever set to red and never reset, so a date stays red after the model stops
-    /// marking it past due.
+    /// A date is red while the model marks it past due and takes the label colour again once it
+    /// does not.
     /// </summary>
     private void UpdateUi(WorkTicketDetailsModel model)
     {
@@ -84,6 +84,8 @@ public sealed partial class WorkTicketDetailsView: UserControlView<WorkTicketDet
         SetEntry(TimeZoneOffsetEntry, AppResources.TimeZoneDifference, model.TimeZoneOffset, model.Scheduled is not null || model.Due is not null);
         SetEntry(TasksProgressEntry, AppResources.Tasks, model.TasksProgressString);
         if (model.IsDueDatePastDue) DueDate.EntryValueColor = Brushes.Red;
+        else DueDate.SetResourceReference(Layouts.DetailsEntryLayout.EntryValueColorProperty, "LabelPrimary");
         if (model.IsScheduledPastDue) ScheduledDate.EntryValueColor = Brushes.Red;
+        else ScheduledDate.SetResourceReference(Layouts.DetailsEntryLayout.EntryValueColorProperty, "LabelPrimary");
     }
 }
