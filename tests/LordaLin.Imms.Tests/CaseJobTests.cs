@@ -271,6 +271,32 @@ public class CaseJobTests : IAsyncLifetime
         await App.Services.GetRequiredService<IViewModelNavigator>().Close(details);
     }
 
+    /// <summary>A new case from feeder F-1's details: its end F-1-A, clicked twice in the device choice, is the one the new case opens for.</summary>
+    [Fact]
+    public async Task AFeedersEndClickedTwiceInTheNewCasesDeviceChoice_OpensTheNewCaseForThatEnd()
+    {
+        var container = await DeviceJobTests.DeviceDetailsAsync(23130);
+        var cases = container.DeviceCaseListViewModel;
+        Assert.NotNull(await StartedProgram.UntilAsync(() => cases.Model is { ShowCaseDeviceSelection: true } m ? m : null));
+        var before = Store.ToList();
+        var creating = cases.CreateCaseCommand.Execute().ToTask();
+        var choice = await NewShownAsync<CaseCreationDeviceSelectionViewModel>(before);
+        var end = await ItemAsync(() => choice.Models.Items, m => m.Name == "F-1-A");
+
+        await choice.CreateCaseCommand.Execute(end).ToTask();
+        await choice.CreateCaseCommand.Execute(end).ToTask();
+        await creating;
+
+        Assert.Equal(end.DeviceId, await choice.Result);
+        Assert.NotNull(await NewShownAsync<CaseUpdateViewModel>(before));
+        foreach (var shown in Store.Where(v => !before.Contains(v)).Reverse().ToList())
+        {
+            await App.Services.GetRequiredService<IViewModelNavigator>().Close(shown);
+        }
+
+        await DeviceJobTests.CloseAsync(container);
+    }
+
     /// <summary>The native form a task click opens, its Vibration field typed and the form completed; the click's run, which ends when the form closes.</summary>
     internal static async Task CompleteNativeFormAsync(Func<Task> click)
     {
