@@ -52,4 +52,71 @@ public class SearchJobTests
             }
         }
     }
+
+    /// <summary>
+    /// Search results left open while a second matching case is created: the synchronize that follows refreshes
+    /// them, and the segments' titles count the new case.
+    /// </summary>
+    [Fact]
+    public async Task GlobalSearch_RefreshedAfterASecondMatchingCase_CountsItInTheSegmentTitles()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        var main = StartedProgram.Presenter.Shown.OfType<MainViewModel>().Last();
+        var before = StartedProgram.Presenter.ViewModelStore.ToList();
+        var word = "Drip" + Guid.NewGuid().ToString("N")[..8];
+        try
+        {
+            await CreateCaseAsync(navigation, word + " under P-1");
+            await main.ActivateSearchCommand.Execute(false).ToTask();
+            if (!main.IsGlobalSearch)
+            {
+                main.SetGlobalSearch(string.Empty);
+            }
+
+            var shown = StartedProgram.Presenter.Shown.Count();
+            await main.OnSearchQuerySubmitAsync(word);
+            var results = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown).OfType<SearchResultsViewModel>()
+                .FirstOrDefault(r => r.FilterSegments.Items.Any(s => s.Title.EndsWith("(1)"))), 10);
+            Assert.NotNull(results);
+
+            await CreateCaseAsync(navigation, word + " under P-2");
+            await navigation.ShowSynchronizationMenuCommand.Execute().ToTask();
+            var menu = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<SynchronizationMenuViewModel>().FirstOrDefault());
+            await menu.SynchronizeDataCommand.Execute().ToTask();
+
+            var refreshed = await StartedProgram.UntilAsync(() => results.FilterSegments.Items.All(s => s.Title.EndsWith("(2)")) ? results : null, 60);
+            Assert.True(refreshed != null, string.Join(" | ", results.FilterSegments.Items.Select(s => s.Title)));
+        }
+        finally
+        {
+            await main.DeactivateSearchCommand.Execute().ToTask();
+            foreach (var opened in StartedProgram.Presenter.ViewModelStore.Except(before).ToList())
+            {
+                await App.Services.GetRequiredService<IViewModelNavigator>().Close(opened);
+            }
+        }
+    }
+
+    /// <summary>A case of that name, created from the case list in the problem category with the issue Noise.</summary>
+    private static async Task CreateCaseAsync(NavigationViewModel navigation, string name)
+    {
+        await navigation.DisplayCasesCommand.Execute().ToTask();
+        var list = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<CaseListViewModel>().FirstOrDefault());
+        var before = StartedProgram.Presenter.ViewModelStore.ToList();
+        await list.ShowCaseCreationFormCommand.Execute().ToTask();
+        // A case the user created in the category lately is offered first: "create a new case".
+        if (await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.FirstOrDefault(v => !before.Contains(v)
+                && v is CaseUpdateRecentCasesViewModel or CaseUpdateSymptomPickerListViewModel)) is CaseUpdateRecentCasesViewModel recent)
+        {
+            await recent.CreateCaseCommand.Execute().ToTask();
+        }
+
+        var symptoms = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<CaseUpdateSymptomPickerListViewModel>()
+            .FirstOrDefault(v => !before.Contains(v) && v.Items.Items.Any(i => i.Name == "Noise")));
+        await symptoms.SelectItemCommand.Execute(symptoms.Items.Items.First(i => i.Name == "Noise")).ToTask();
+        await symptoms.ConfirmSelectionCommand.Execute().ToTask();
+        var form = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<CaseUpdateFormViewModel>().FirstOrDefault(v => !before.Contains(v)));
+        form.Model.Name = name;
+        Assert.True(await form.SaveFormCommand.Execute().ToTask());
+    }
 }
