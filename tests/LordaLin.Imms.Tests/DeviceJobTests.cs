@@ -237,6 +237,43 @@ public class DeviceJobTests
     }
 
     [Fact]
+    public async Task ADevicesSections_CannotBeTappedWhileItsAddToFavoritesDialogIsOpen()
+    {
+        var container = await DeviceDetailsAsync(23130);
+        var feeder = container.DeviceDetailsFeederViewModel;
+        Assert.NotNull(await StartedProgram.UntilAsync(() => feeder.Model?.FromTermination != null ? feeder : null));
+        // Each button as it shows: enabled, or not.
+        var buttons = new Dictionary<string, IObservable<bool>>
+        {
+            ["favorite"] = container.ToggleFavoriteCommand.CanExecute,
+            ["details"] = container.DeviceDetailsViewModel.ShowChildTasksCommand.CanExecute,
+            ["cases"] = container.DeviceCaseListViewModel.CaseClickedCommand.CanExecute,
+            ["connections"] = container.DeviceDetailsConnectionsViewModel.ShowConnectedDeviceDetailsCommand.CanExecute,
+            ["asset"] = container.DeviceDetailsAssetViewModel.SelectAssetCommand.CanExecute,
+            ["feeder"] = feeder.ShowFromTerminationDetailsCommand.CanExecute,
+            ["comments"] = container.DeviceDetailsCommentsViewModel.CreateNewCommentCommand.CanExecute,
+            ["next due task"] = container.DeviceDetailsNextDueMaintenanceTaskViewModel.ShowTaskListCommand.CanExecute,
+            ["production cell tasks"] = container.DeviceDetailsProductionCellTasksViewModel.ShowTaskCommand.CanExecute,
+        };
+        var enabled = new System.Collections.Concurrent.ConcurrentDictionary<string, bool>();
+        using var watching = new System.Reactive.Disposables.CompositeDisposable(buttons.Select(b => b.Value.Subscribe(value => enabled[b.Key] = value)));
+        var appLocked = true;
+        using var watchingLock = App.Services.GetRequiredService<Utilities.IReactiveCommandLockProvider>().Locked.Subscribe(value => appLocked = value);
+        Assert.NotNull(await StartedProgram.UntilAsync(() => enabled.Count == buttons.Count && enabled.Values.All(it => it) ? enabled : null));
+
+        var adding = container.ToggleFavoriteCommand.Execute().ToTask();
+        var dialog = await ShownAsync<SaveToFavoritesViewModel>();
+        Assert.NotNull(await StartedProgram.UntilAsync(() => ((IViewModel)dialog).Metadata.Activated && !appLocked ? dialog : null));
+        // While the dialog asks for the favorite's name, the details' sections are locked as the details' own buttons are.
+        Assert.Empty(enabled.Where(b => b.Value).Select(b => b.Key));
+
+        await dialog.CloseCommand.Execute().ToTask();
+        await adding;
+        Assert.NotNull(await StartedProgram.UntilAsync(() => enabled.Values.All(it => it) ? enabled : null));
+        await CloseAsync(container);
+    }
+
+    [Fact]
     public async Task TK3_PendingWorksOptionalTasks_ListTheRulesOptionalTaskWhichIsCreatedStoredAndSent()
     {
         var container = await DeviceDetailsAsync(23132);
