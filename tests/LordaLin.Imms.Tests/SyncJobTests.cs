@@ -255,6 +255,45 @@ public class SyncJobTests
         }
     }
 
+    /// <summary>
+    /// LG3: the address the browser follows back to the server, handed to the sign-in page as its window hands it over
+    /// (the page's Login invoked, which waits for the page to allow it), signs the typed user in.
+    /// </summary>
+    [Fact]
+    public async Task TheExternalSignInPage_TakesTheFollowedAddressAsItsWindowHandsItOver()
+    {
+        await StartedProgram.LoggedInAsync();
+        var appModel = App.Services.GetRequiredService<AppModel>();
+        ExternalLoginViewModel page = null;
+        try
+        {
+            await appModel.EndUserSessionAsync(appModel.UserSession);
+            var login = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.ViewModelStore.OfType<LoginViewModel>().FirstOrDefault());
+            login.ServerUri = ImmsServer.StandIn.HttpsAddress(await StartedProgram.Server).ToString();
+            login.SetSelectedAuthenticationProvider(await StartedProgram.UntilAsync(() => login.AuthenticationProviders.Items.FirstOrDefault(p => p.Name == "External")));
+            login.Username = "exttech";
+            var shown = StartedProgram.Presenter.Shown.Count();
+            var loggingIn = login.LoginUser.Execute().ToTask();
+            page = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown).OfType<ExternalLoginViewModel>().FirstOrDefault());
+
+            using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+            using var answer = await browser.GetAsync(page.RedirectUrl);
+            page.Login.InvokeCommand(answer.Headers.Location!.AbsoluteUri);
+            Assert.NotNull(await StartedProgram.UntilAsync(() => appModel.UserSession is { UserName: "exttech" } ? appModel : null, 60));
+            await loggingIn;
+        }
+        finally
+        {
+            // A page left open keeps the login waiting for it.
+            if (page != null && StartedProgram.Presenter.ViewModelStore.Contains(page))
+            {
+                await page.CloseWindowAsync();
+            }
+
+            await BackToTechAsync();
+        }
+    }
+
     /// <summary>LG4: closing the smart-card certificate dialog without a choice leaves the login screen, with no error.</summary>
     [Fact]
     public async Task ClosingTheCertificateDialog_LeavesTheLoginScreenWithoutAnError()
