@@ -59,6 +59,27 @@ public class ExportJobTests
     }
 
     /// <summary>
+    /// EX5: the case list's export settings closed by their window, with neither Export nor Close, end the export: its
+    /// window closes with them.
+    /// </summary>
+    [Fact]
+    public async Task TheExportSettings_ClosedByTheirWindow_EndTheExport()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        await navigation.DisplayCasesCommand.Execute().ToTask();
+        await StartedProgram.UntilAsync(() => Store.OfType<CaseListViewModel>().FirstOrDefault(l => l.Cases.Items.Any()));
+        var main = StartedProgram.Presenter.Shown.OfType<MainViewModel>().Last();
+        var before = Store.ToList();
+
+        _ = main.ExportAsync();
+        var settings = await StartedProgram.UntilAsync(() => Store.OfType<ExportSettingsContainerViewModel>().FirstOrDefault(v => !before.Contains(v)));
+        var export = Store.OfType<ExportViewModel>().Single(v => !before.Contains(v));
+        await App.Services.GetRequiredService<IViewModelNavigator>().Close(settings);
+
+        Assert.NotNull(await StartedProgram.UntilAsync(() => Store.Contains(export) ? null : export));
+    }
+
+    /// <summary>
     /// EX2: with Pump room open, its side list exported as a PDF (the export button, PDF settings) shows the PDF, and the
     /// viewer's share (which offers the save) hands over a one-page PDF with the drawing and the list's rows.
     /// </summary>
