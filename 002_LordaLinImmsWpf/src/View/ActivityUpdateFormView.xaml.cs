@@ -333,8 +333,8 @@ public partial class ActivityUpdateFormView : UserControlView<ActivityUpdateForm
         // that case.
         if (ViewModel == null || !ViewModel.Model.IsContractTimeZoneDifferent) return;
 
-        var lptt = ViewModel.Model.GetTimeZoneModels().ToList();
-        TimeZoneContainer.EntryValueComboBox.ItemsSource = lptt.Select(it => it.DisplayName);
+        var timeZoneModels = ViewModel.Model.GetTimeZoneModels().ToList();
+        TimeZoneContainer.EntryValueComboBox.ItemsSource = timeZoneModels.Select(it => it.DisplayName);
         // The selection subscription waits for the combo box to load, so SelectedIndex is set only
         // once the control holds its items.
         TimeZoneContainer.EntryValueComboBox.Loaded += (_, _) =>
@@ -346,9 +346,9 @@ public partial class ActivityUpdateFormView : UserControlView<ActivityUpdateForm
                 {
                     // The chosen entry is the first model whose IsLocalTimeZone matches, so each
                     // flag value maps to one entry only.
-                    var selectedItem = lptt.FirstOrDefault(timeZoneModel => timeZoneModel.IsLocalTimeZone == isLocalTimeZone);
+                    var selectedItem = timeZoneModels.FirstOrDefault(timeZoneModel => timeZoneModel.IsLocalTimeZone == isLocalTimeZone);
                     if (selectedItem is null) return;
-                    TimeZoneContainer.EntryValueComboBox.SelectedIndex = lptt.IndexOf(selectedItem);
+                    TimeZoneContainer.EntryValueComboBox.SelectedIndex = timeZoneModels.IndexOf(selectedItem);
                 })
                 .DisposeWith(disposables);
         };
@@ -356,7 +356,7 @@ public partial class ActivityUpdateFormView : UserControlView<ActivityUpdateForm
         TimeZoneContainer.EntryValueComboBox.Events().SelectionChanged
             .Where(it => it.AddedItems.Count > 0)
             .Select(it => it.AddedItems[0]?.ToString())
-            .Select(displayName => lptt.FirstOrDefault(model => model.DisplayName == displayName)?.IsLocalTimeZone ?? true)
+            .Select(displayName => timeZoneModels.FirstOrDefault(model => model.DisplayName == displayName)?.IsLocalTimeZone ?? true)
             .Subscribe(isLocalTimeZone => ViewModel.Model.IsActivityInLocalTimeZone = isLocalTimeZone)
             .DisposeWith(disposables);
     }
