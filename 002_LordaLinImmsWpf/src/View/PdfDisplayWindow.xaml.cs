@@ -16,7 +16,7 @@ namespace LordaLin.Imms.Wpf.View {
         protected override void OnViewModelChanged(System.Reactive.Disposables.CompositeDisposable disposables) {
             base.OnViewModelChanged(disposables);
             LordaLin.Imms.ViewModels.PdfDisplayViewModel d = ViewModel;
-            if ((object)d == null) {
+            if (d == null) {
                 return;
             }
             System.Reactive.Disposables.DisposableMixins.DisposeWith<System.IDisposable>(System.ObservableExtensions.Subscribe<string>(System.Reactive.Linq.Observable.ObserveOn<string>(System.Reactive.Linq.Observable.Where<string>(ReactiveUI.WhenAnyMixin.WhenAnyValue<LordaLin.Imms.ViewModels.PdfDisplayViewModel, string>(d, (System.Linq.Expressions.Expression<System.Func<LordaLin.Imms.ViewModels.PdfDisplayViewModel, string>>)(vm => vm.FilePath)), new System.Func<string, bool>((string model) => {
@@ -37,7 +37,7 @@ namespace LordaLin.Imms.Wpf.View {
             LordaLin.Imms.Utilities.TaskExtensions.RunAndForget(UpdatePdfAsync(windowLifetimeCancellationTokenSource.Token), false);
         }
         private async System.Threading.Tasks.Task UpdatePdfAsync(System.Threading.CancellationToken ct = default) {
-            if ((object)ViewModel == null) {
+            if (ViewModel == null) {
                 return;
             }
             try
@@ -56,18 +56,18 @@ namespace LordaLin.Imms.Wpf.View {
                             await PrepareFilesAsync(val, ct);
                             ct.ThrowIfCancellationRequested();
                             webBrowser = LordaLin.Imms.Wpf.Utilities.NutrientBrowserFactory.Create(val.IndexFileUrl);
-                            webBrowser.DownloadHandler = (CefSharp.IDownloadHandler)new LordaLin.Imms.Wpf.Utilities.PdfDownloadHandler(Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<LordaLin.Imms.Wpf.Utilities.WinFileShareHelper>(LordaLin.Imms.App.Services));
+                            webBrowser.DownloadHandler = new LordaLin.Imms.Wpf.Utilities.PdfDownloadHandler(Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<LordaLin.Imms.Wpf.Utilities.WinFileShareHelper>(LordaLin.Imms.App.Services));
                             webBrowser.JavascriptMessageReceived += OnBrowserJavascriptMessageReceived;
-                            ((System.Windows.Controls.Panel)WebBrowserContainer).Children.Add((System.Windows.UIElement)webBrowser);
+                            WebBrowserContainer.Children.Add(webBrowser);
                             pdfFileSession = val;
                             val = null;
                         }
                     }
                     finally
                     {
-                        if ((object)val != null)
+                        if (val != null)
                         {
-                            ((global::System.IDisposable)val).Dispose();
+                            val.Dispose();
                         }
                     }
                 }
@@ -119,7 +119,7 @@ namespace LordaLin.Imms.Wpf.View {
                         ContentType = (defaultMimeType ?? "image/*"),
                         Rect = boundingBox
                     };
-                    arg = Newtonsoft.Json.JsonConvert.SerializeObject((object)winPSPDFKitImageAnnotationModel);
+                    arg = Newtonsoft.Json.JsonConvert.SerializeObject(winPSPDFKitImageAnnotationModel);
                     num += ((val != null) ? val.Width : 0);
                 } catch (System.Exception exception) {
                     LordaLin.Imms.Diagnostics.ExceptionHandler.OnIgnoredException(exception);
@@ -150,7 +150,7 @@ namespace LordaLin.Imms.Wpf.View {
                                 Height = 40f.ToString(System.Globalization.CultureInfo.InvariantCulture)
                             }
                         };
-                        arg = Newtonsoft.Json.JsonConvert.SerializeObject((object)winPSPDFKitFreeTextAnnotationModel);
+                        arg = Newtonsoft.Json.JsonConvert.SerializeObject(winPSPDFKitFreeTextAnnotationModel);
                         annotationsLayoutHelper.NextPoint();
                     } catch (System.Exception exception) {
                         LordaLin.Imms.Diagnostics.ExceptionHandler.OnIgnoredException(exception);
@@ -166,7 +166,7 @@ namespace LordaLin.Imms.Wpf.View {
                 return false;
             }
             try {
-                CefSharp.WebBrowserExtensions.ExecuteScriptAsync((CefSharp.IChromiumWebBrowserBase)browser, script);
+                CefSharp.WebBrowserExtensions.ExecuteScriptAsync(browser, script);
                 return true;
             } catch (System.Exception exception) when (IsJavaScriptDispatchUnavailableException(exception)) {
                 LordaLin.Imms.Diagnostics.ExceptionHandler.OnIgnoredException(exception);
@@ -174,7 +174,7 @@ namespace LordaLin.Imms.Wpf.View {
             }
         }
         private static bool CanExecuteJavaScript(CefSharp.Wpf.ChromiumWebBrowser browser) {
-            if ((object)browser == null) {
+            if (browser == null) {
                 return false;
             }
             try {
@@ -203,7 +203,7 @@ namespace LordaLin.Imms.Wpf.View {
             if (dictionary == null || !dictionary.TryGetValue("action", out string value)) {
                 return;
             }
-            System.Windows.Threading.Dispatcher dispatcher = ((System.Windows.Threading.DispatcherObject)System.Windows.Application.Current)?.Dispatcher;
+            System.Windows.Threading.Dispatcher dispatcher = System.Windows.Application.Current?.Dispatcher;
             if (dispatcher == null) {
                 return;
             }
@@ -216,7 +216,7 @@ namespace LordaLin.Imms.Wpf.View {
                 if (!dictionary.TryGetValue("data", out string value2)) {
                     return;
                 }
-                dispatcher.BeginInvoke((System.Delegate)new System.Action(delegate {
+                dispatcher.BeginInvoke(new System.Action(delegate {
                     AddImageAnnotations();
                     string[] array = value2.Split(',');
                     if (array != null && array.Length == 2) {
@@ -230,34 +230,34 @@ namespace LordaLin.Imms.Wpf.View {
                 return;
             }
             if (dictionary.TryGetValue("data", out string value3)) {
-                dispatcher.BeginInvoke((System.Delegate)new System.Action(delegate {
+                dispatcher.BeginInvoke(new System.Action(delegate {
                     SavePdfFile(value3);
                 }), System.Array.Empty<object?>());
             }
         }
         private void SavePdfFile(string pdfString) {
-            if ((object)ViewModel == null || string.IsNullOrWhiteSpace(pdfString)) {
+            if (ViewModel == null || string.IsNullOrWhiteSpace(pdfString)) {
                 return;
             }
             byte[] array = System.Convert.FromBase64String(pdfString);
             try {
                 System.IO.File.WriteAllBytes(ViewModel.FilePath, array);
                 if (ViewModel.ShouldAllowExternalSave) {
-                    LordaLin.Imms.Utilities.ReactiveCommandExtensions.InvokeCommand<System.Reactive.Unit, System.Reactive.Unit>((ReactiveUI.ReactiveCommandBase<System.Reactive.Unit, System.Reactive.Unit>)ViewModel.ShareCommand, default(System.Reactive.Unit));
+                    LordaLin.Imms.Utilities.ReactiveCommandExtensions.InvokeCommand<System.Reactive.Unit, System.Reactive.Unit>(ViewModel.ShareCommand, default(System.Reactive.Unit));
                 } else if (ViewModel.ShouldAllowLocalSave) {
-                    LordaLin.Imms.Utilities.ReactiveCommandExtensions.InvokeCommand<System.Reactive.Unit, System.Reactive.Unit>((ReactiveUI.ReactiveCommandBase<System.Reactive.Unit, System.Reactive.Unit>)ViewModel.SaveCommand, default(System.Reactive.Unit));
+                    LordaLin.Imms.Utilities.ReactiveCommandExtensions.InvokeCommand<System.Reactive.Unit, System.Reactive.Unit>(ViewModel.SaveCommand, default(System.Reactive.Unit));
                 }
             } catch (System.Exception exception) {
                 LordaLin.Imms.Diagnostics.ExceptionHandler.OnIgnoredException(exception);
             }
         }
         private void CleanupWebBrowser() {
-            if ((object)webBrowser == null) {
+            if (webBrowser == null) {
                 return;
             }
             webBrowser.JavascriptMessageReceived -= OnBrowserJavascriptMessageReceived;
-            if (((System.Windows.Controls.Panel)WebBrowserContainer).Children.Contains((System.Windows.UIElement)webBrowser)) {
-                ((System.Windows.Controls.Panel)WebBrowserContainer).Children.Remove((System.Windows.UIElement)webBrowser);
+            if (WebBrowserContainer.Children.Contains(webBrowser)) {
+                WebBrowserContainer.Children.Remove(webBrowser);
             }
             webBrowser.Dispose();
             webBrowser = null;
