@@ -92,7 +92,7 @@ namespace LordaLin.Imms.Wpf.View {
             TryExecuteJavaScript(webBrowser, "window.page.exportPdf('exportPdf');");
         }
         private void AddImageAnnotations() {
-            System.Collections.Generic.IEnumerable<System.IO.FileInfo> enumerable = ViewModel?.GetAnnotationFiles((LordaLin.Imms.Utilities.AnnotationType)0);
+            System.Collections.Generic.IEnumerable<System.IO.FileInfo> enumerable = ViewModel?.GetAnnotationFiles(LordaLin.Imms.Utilities.AnnotationType.Image);
             if (enumerable == null) {
                 return;
             }
@@ -130,7 +130,7 @@ namespace LordaLin.Imms.Wpf.View {
             }
         }
         private void AddFreeTextAnnotations((float pageWidth, float pageHeight) pageDimensions) {
-            System.Collections.Generic.IEnumerable<System.IO.FileInfo> enumerable = ViewModel?.GetAnnotationFiles((LordaLin.Imms.Utilities.AnnotationType)1);
+            System.Collections.Generic.IEnumerable<System.IO.FileInfo> enumerable = ViewModel?.GetAnnotationFiles(LordaLin.Imms.Utilities.AnnotationType.TextFile);
             if (enumerable == null || pageDimensions.pageWidth == 0f || pageDimensions.pageHeight == 0f) {
                 return;
             }
