@@ -15,11 +15,11 @@ namespace LordaLin.Imms.Wpf.View {
         }
         protected override void OnViewModelChanged(System.Reactive.Disposables.CompositeDisposable disposables) {
             base.OnViewModelChanged(disposables);
-            LordaLin.Imms.ViewModels.PdfDisplayViewModel d = ViewModel;
-            if (d == null) {
+            LordaLin.Imms.ViewModels.PdfDisplayViewModel viewModel = ViewModel;
+            if (viewModel == null) {
                 return;
             }
-            System.Reactive.Disposables.DisposableMixins.DisposeWith<System.IDisposable>(System.ObservableExtensions.Subscribe<string>(System.Reactive.Linq.Observable.ObserveOn<string>(System.Reactive.Linq.Observable.Where<string>(ReactiveUI.WhenAnyMixin.WhenAnyValue<LordaLin.Imms.ViewModels.PdfDisplayViewModel, string>(d, (System.Linq.Expressions.Expression<System.Func<LordaLin.Imms.ViewModels.PdfDisplayViewModel, string>>)(vm => vm.FilePath)), new System.Func<string, bool>((string model) => {
+            System.Reactive.Disposables.DisposableMixins.DisposeWith<System.IDisposable>(System.ObservableExtensions.Subscribe<string>(System.Reactive.Linq.Observable.ObserveOn<string>(System.Reactive.Linq.Observable.Where<string>(ReactiveUI.WhenAnyMixin.WhenAnyValue<LordaLin.Imms.ViewModels.PdfDisplayViewModel, string>(viewModel, (System.Linq.Expressions.Expression<System.Func<LordaLin.Imms.ViewModels.PdfDisplayViewModel, string>>)(vm => vm.FilePath)), new System.Func<string, bool>((string model) => {
                 return model != null;
             } )), ReactiveUI.RxApp.MainThreadScheduler), new System.Action<string>((string _) => {
                 UpdateUi();
@@ -45,29 +45,29 @@ namespace LordaLin.Imms.Wpf.View {
                 await updatePdfSemaphore.WaitAsync(ct);
                 try
                 {
-                    LordaLin.Imms.Wpf.Utilities.IPdfFileSession val = null;
+                    LordaLin.Imms.Wpf.Utilities.IPdfFileSession session = null;
                     try
                     {
                         LordaLin.Imms.Wpf.Utilities.IPdfFileHandler pdfFileHandler = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<LordaLin.Imms.Wpf.Utilities.IPdfFileHandler>(LordaLin.Imms.App.Services);
                         CleanupWebBrowser();
                         ReleasePdfFileSession();
-                        val = await pdfFileHandler.AcquireSessionAsync(IndexFileName, ct);
+                        session = await pdfFileHandler.AcquireSessionAsync(IndexFileName, ct);
                         {
-                            await PrepareFilesAsync(val, ct);
+                            await PrepareFilesAsync(session, ct);
                             ct.ThrowIfCancellationRequested();
-                            webBrowser = LordaLin.Imms.Wpf.Utilities.NutrientBrowserFactory.Create(val.IndexFileUrl);
+                            webBrowser = LordaLin.Imms.Wpf.Utilities.NutrientBrowserFactory.Create(session.IndexFileUrl);
                             webBrowser.DownloadHandler = new LordaLin.Imms.Wpf.Utilities.PdfDownloadHandler(Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<LordaLin.Imms.Wpf.Utilities.WinFileShareHelper>(LordaLin.Imms.App.Services));
                             webBrowser.JavascriptMessageReceived += OnBrowserJavascriptMessageReceived;
                             WebBrowserContainer.Children.Add(webBrowser);
-                            pdfFileSession = val;
-                            val = null;
+                            pdfFileSession = session;
+                            session = null;
                         }
                     }
                     finally
                     {
-                        if (val != null)
+                        if (session != null)
                         {
-                            val.Dispose();
+                            session.Dispose();
                         }
                     }
                 }
@@ -82,22 +82,22 @@ namespace LordaLin.Imms.Wpf.View {
             }
         }
         private async System.Threading.Tasks.Task PrepareFilesAsync(LordaLin.Imms.Wpf.Utilities.IPdfFileSession session, System.Threading.CancellationToken ct) {
-            string text = ViewModel?.FilePath;
-            if (string.IsNullOrWhiteSpace(text)) {
+            string filePath = ViewModel?.FilePath;
+            if (string.IsNullOrWhiteSpace(filePath)) {
                 return;
             }
-            await session.CopyPdfFileAsync(text, ct);
+            await session.CopyPdfFileAsync(filePath, ct);
         }
         private void ExportPdf() {
             TryExecuteJavaScript(webBrowser, "window.page.exportPdf('exportPdf');");
         }
         private void AddImageAnnotations() {
-            System.Collections.Generic.IEnumerable<System.IO.FileInfo> enumerable = ViewModel?.GetAnnotationFiles(LordaLin.Imms.Utilities.AnnotationType.Image);
-            if (enumerable == null) {
+            System.Collections.Generic.IEnumerable<System.IO.FileInfo> annotationFiles = ViewModel?.GetAnnotationFiles(LordaLin.Imms.Utilities.AnnotationType.Image);
+            if (annotationFiles == null) {
                 return;
             }
-            int num = 0;
-            foreach (System.IO.FileInfo item in enumerable) {
+            int left = 0;
+            foreach (System.IO.FileInfo item in annotationFiles) {
                 string fullName = item?.FullName;
                 if (!System.IO.File.Exists(fullName)) {
                     break;
@@ -105,13 +105,13 @@ namespace LordaLin.Imms.Wpf.View {
                 string arg;
                 try {
                     string defaultMimeType = SixLabors.ImageSharp.Image.DetectFormat(fullName).DefaultMimeType;
-                    SixLabors.ImageSharp.IImageInfo val = SixLabors.ImageSharp.Image.Identify(fullName);
+                    SixLabors.ImageSharp.IImageInfo imageInfo = SixLabors.ImageSharp.Image.Identify(fullName);
                     // Bounding box and model are init-only, so both are built in their initializers.
                     LordaLin.Imms.Models.WinPSPDFKitBaseAnnotationModel.BoundingBox boundingBox = new LordaLin.Imms.Models.WinPSPDFKitBaseAnnotationModel.BoundingBox {
                         Top = string.Empty,
-                        Left = num.ToString(),
-                        Width = ((val != null) ? val.Width.ToString() : null) ?? "0",
-                        Height = ((val != null) ? val.Height.ToString() : null) ?? "0"
+                        Left = left.ToString(),
+                        Width = ((imageInfo != null) ? imageInfo.Width.ToString() : null) ?? "0",
+                        Height = ((imageInfo != null) ? imageInfo.Height.ToString() : null) ?? "0"
                     };
                     LordaLin.Imms.Models.WinPSPDFKitImageAnnotationModel winPSPDFKitImageAnnotationModel = new LordaLin.Imms.Models.WinPSPDFKitImageAnnotationModel {
                         Base64Image = System.Convert.ToBase64String(System.IO.File.ReadAllBytes(fullName)),
@@ -120,7 +120,7 @@ namespace LordaLin.Imms.Wpf.View {
                         Rect = boundingBox
                     };
                     arg = Newtonsoft.Json.JsonConvert.SerializeObject(winPSPDFKitImageAnnotationModel);
-                    num += ((val != null) ? val.Width : 0);
+                    left += ((imageInfo != null) ? imageInfo.Width : 0);
                 } catch (System.Exception exception) {
                     LordaLin.Imms.Diagnostics.ExceptionHandler.OnIgnoredException(exception);
                     break;
@@ -130,12 +130,12 @@ namespace LordaLin.Imms.Wpf.View {
             }
         }
         private void AddFreeTextAnnotations((float pageWidth, float pageHeight) pageDimensions) {
-            System.Collections.Generic.IEnumerable<System.IO.FileInfo> enumerable = ViewModel?.GetAnnotationFiles(LordaLin.Imms.Utilities.AnnotationType.TextFile);
-            if (enumerable == null || pageDimensions.pageWidth == 0f || pageDimensions.pageHeight == 0f) {
+            System.Collections.Generic.IEnumerable<System.IO.FileInfo> annotationFiles = ViewModel?.GetAnnotationFiles(LordaLin.Imms.Utilities.AnnotationType.TextFile);
+            if (annotationFiles == null || pageDimensions.pageWidth == 0f || pageDimensions.pageHeight == 0f) {
                 return;
             }
             LordaLin.Imms.Utilities.AnnotationsLayoutHelper annotationsLayoutHelper = new LordaLin.Imms.Utilities.AnnotationsLayoutHelper(pageDimensions.pageHeight, pageDimensions.pageWidth);
-            foreach (System.IO.FileInfo item in enumerable) {
+            foreach (System.IO.FileInfo item in annotationFiles) {
                 string label = LordaLin.Imms.Utilities.FileInfoExtensions.TryReadAllText(item);
                 if (!string.IsNullOrWhiteSpace(label)) {
                     (float x, float y) currentPoint = annotationsLayoutHelper.GetCurrentPoint();
@@ -195,43 +195,43 @@ namespace LordaLin.Imms.Wpf.View {
             return true;
         }
         private void OnBrowserJavascriptMessageReceived(object? sender, CefSharp.JavascriptMessageReceivedEventArgs e) {
-            string text = (string)e.Message;
-            if (string.IsNullOrEmpty(text)) {
+            string message = (string)e.Message;
+            if (string.IsNullOrEmpty(message)) {
                 return;
             }
-            System.Collections.Generic.Dictionary<string, string>? dictionary = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, string>>(text);
-            if (dictionary == null || !dictionary.TryGetValue("action", out string value)) {
+            System.Collections.Generic.Dictionary<string, string>? dictionary = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, string>>(message);
+            if (dictionary == null || !dictionary.TryGetValue("action", out string action)) {
                 return;
             }
             System.Windows.Threading.Dispatcher dispatcher = System.Windows.Application.Current?.Dispatcher;
             if (dispatcher == null) {
                 return;
             }
-            string text2 = value;
+            string text2 = action;
             if (!(text2 == "instanceLoaded")) {
                 if (!(text2 == "exportPdf")) {
                     return;
                 }
             } else {
-                if (!dictionary.TryGetValue("data", out string value2)) {
+                if (!dictionary.TryGetValue("data", out string pageDimensions)) {
                     return;
                 }
                 dispatcher.BeginInvoke(new System.Action(delegate {
                     AddImageAnnotations();
-                    string[] array = value2.Split(',');
-                    if (array != null && array.Length == 2) {
-                        string text3 = array[0];
-                        string text4 = array[1];
-                        if (float.TryParse(text3, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float result) && float.TryParse(text4, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float result2)) {
-                            AddFreeTextAnnotations((result, result2));
+                    string[] parts = pageDimensions.Split(',');
+                    if (parts != null && parts.Length == 2) {
+                        string widthText = parts[0];
+                        string heightText = parts[1];
+                        if (float.TryParse(widthText, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float pageWidth) && float.TryParse(heightText, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float pageHeight)) {
+                            AddFreeTextAnnotations((pageWidth, pageHeight));
                         }
                     }
                 }), System.Array.Empty<object?>());
                 return;
             }
-            if (dictionary.TryGetValue("data", out string value3)) {
+            if (dictionary.TryGetValue("data", out string pdfString)) {
                 dispatcher.BeginInvoke(new System.Action(delegate {
-                    SavePdfFile(value3);
+                    SavePdfFile(pdfString);
                 }), System.Array.Empty<object?>());
             }
         }
@@ -239,9 +239,9 @@ namespace LordaLin.Imms.Wpf.View {
             if (ViewModel == null || string.IsNullOrWhiteSpace(pdfString)) {
                 return;
             }
-            byte[] array = System.Convert.FromBase64String(pdfString);
+            byte[] pdfBytes = System.Convert.FromBase64String(pdfString);
             try {
-                System.IO.File.WriteAllBytes(ViewModel.FilePath, array);
+                System.IO.File.WriteAllBytes(ViewModel.FilePath, pdfBytes);
                 if (ViewModel.ShouldAllowExternalSave) {
                     LordaLin.Imms.Utilities.ReactiveCommandExtensions.InvokeCommand<System.Reactive.Unit, System.Reactive.Unit>(ViewModel.ShareCommand, default(System.Reactive.Unit));
                 } else if (ViewModel.ShouldAllowLocalSave) {
