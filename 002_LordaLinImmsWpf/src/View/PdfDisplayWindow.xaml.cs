@@ -207,9 +207,8 @@ namespace LordaLin.Imms.Wpf.View {
             if (dispatcher == null) {
                 return;
             }
-            string text2 = action;
-            if (!(text2 == "instanceLoaded")) {
-                if (!(text2 == "exportPdf")) {
+            if (!(action == "instanceLoaded")) {
+                if (!(action == "exportPdf")) {
                     return;
                 }
             } else {
