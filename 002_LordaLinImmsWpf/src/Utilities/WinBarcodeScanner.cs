@@ -12,7 +12,7 @@ public sealed class WinBarcodeScanner : IBarcodeScanner
     {
         // The result is set by the first barcode found; later finds do nothing because
         // TrySetResult is used.
-        var tsc = new TaskCompletionSource<string?>();
+        var tcs = new TaskCompletionSource<string?>();
 
         var win = new Window
         {
@@ -31,7 +31,7 @@ public sealed class WinBarcodeScanner : IBarcodeScanner
         var scanner = new BarcodeScanner();
         scanner.BarcodeFound += (sender, args) =>
         {
-            tsc.TrySetResult(args.Text?.Trim());
+            tcs.TrySetResult(args.Text?.Trim());
             // Closing is queued on the dispatcher so the window does not close while the scanner
             // is still raising its event.
             win.Dispatcher.BeginInvoke(() => win.Close());
@@ -44,12 +44,12 @@ public sealed class WinBarcodeScanner : IBarcodeScanner
         win.ShowDialog();
 
         // Closing the window without a barcode gives a cancelled task instead of a null result.
-        if(!tsc.Task.IsCompleted)
+        if(!tcs.Task.IsCompleted)
         {
-            tsc.TrySetCanceled();
+            tcs.TrySetCanceled();
         }
 
-        return tsc.Task;
+        return tcs.Task;
     }
 
     public Task Cancel(CancellationToken ct = default) => Task.CompletedTask;
