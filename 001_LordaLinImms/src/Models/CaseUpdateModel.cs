@@ -570,8 +570,8 @@ public sealed partial class CaseUpdateModel : BaseUpdateModel, IHasEntityCustomF
         if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.Device)) UpdateDeviceModels(InitialValues.DeviceModels);
         if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.Location)) Location = InitialValues.Location;
         if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.Symptom)) UpdateSymptoms(InitialValues.Symptoms);
-        if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.ProblemCause)) Cause = (ProblemCause?)InitialValues.Cause;
-        if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.Resolution)) Resolution = (Resolution?)InitialValues.Resolution;
+        if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.ProblemCause)) Cause = InitialValues.Cause;
+        if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.Resolution)) Resolution = InitialValues.Resolution;
         if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.JobNumber)) JobNumber = InitialValues.JobNumber;
         if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.Estimate))
         {

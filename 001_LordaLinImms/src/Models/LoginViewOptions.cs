@@ -17,7 +17,7 @@ namespace LordaLin.Imms.Models
             Tag = options?.Tag;
             AccessibilityIdentifier = options?.AccessibilityIdentifier;
             // When no options are given, the policy falls back to its default value.
-            DuplicateViewModelPolicy = (DuplicateViewModelPolicy)(options?.DuplicateViewModelPolicy ?? default);
+            DuplicateViewModelPolicy = options?.DuplicateViewModelPolicy ?? default;
         }
     }
 }

@@ -107,7 +107,7 @@ public sealed partial class TaskUpdateModel : UpdateModel
 
         // Building a new list and assigning it raises the reactive property change; editing the
         // old collection in place would not.
-        var newActivityUpdateModels = (ActivityUpdateModels?.Where(it => it.Uuid != model.Uuid).ToList() ?? []) as List<ActivityUpdateModel>;
+        var newActivityUpdateModels = ActivityUpdateModels?.Where(it => it.Uuid != model.Uuid).ToList() ?? [];
         var newActivityUpdateModelsSplit = ActivityActionManager.SplitActivityUpdateModel(model);
 
         if (!model.Disabled && newActivityUpdateModelsSplit.Count > 0)
@@ -140,7 +140,7 @@ public sealed partial class TaskUpdateModel : UpdateModel
     /// </summary>
     public void UpdateResourceUsage(ResourceUsageUpdateModel model)
     {
-        var newResourceUsageUpdateModels = (ResourceUsageUpdateModels?.Where(it => it.Uuid != model.Uuid).ToList() ?? []) as List<ResourceUsageUpdateModel>;
+        var newResourceUsageUpdateModels = ResourceUsageUpdateModels?.Where(it => it.Uuid != model.Uuid).ToList() ?? [];
 
         if (!model.Disabled)
         {
