@@ -165,9 +165,9 @@ public static class BaseActivityActionModelExtensions
 
         foreach (var row in items)
         {
-            var model2 = row?.Model;
-            var id = model2?.Category?.Id;
-            if (model2 is null || !id.HasValue)
+            var rowModel = row?.Model;
+            var id = rowModel?.Category?.Id;
+            if (rowModel is null || !id.HasValue)
             {
                 continue;
             }
@@ -178,7 +178,7 @@ public static class BaseActivityActionModelExtensions
                 continue;
             }
 
-            model2.UpdateRateTermFrom(match);
+            rowModel.UpdateRateTermFrom(match);
         }
     }
 }
