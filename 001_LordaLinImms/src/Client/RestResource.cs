@@ -94,10 +94,9 @@ public abstract class RestResource
         await using (stream)
         {
             // An empty or missing body yields default(T) rather than an exception.
-            T? result = stream is not null
+            return stream is not null
                             ? await Client.DtoSerializer.Deserialize<T>(stream, ct).ConfigureAwait(false)
                             : default;
-            return result;
         }
     }
 

@@ -39,8 +39,7 @@ public sealed class WTResource : RestResource
 		// parameters are not carried over to these requests.
 		uriBuilder.Query = query.ToString();
 		var requestUri = uriBuilder.Uri;
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	/// <summary>
@@ -64,8 +63,7 @@ public sealed class WTResource : RestResource
 			;
 		uriBuilder.Query = query.ToString();
 		var requestUri = uriBuilder.Uri;
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	/// <summary>
@@ -92,8 +90,7 @@ public sealed class WTResource : RestResource
 			;
 		uriBuilder.Query = query.ToString();
 		var requestUri = uriBuilder.Uri;
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<MobileListResult<WT_MDTO>>> Search(string searchParams, int offset, int limit, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
@@ -116,8 +113,7 @@ public sealed class WTResource : RestResource
 			;
 		uriBuilder.Query = query.ToString();
 		var requestUri = uriBuilder.Uri;
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<MobileListResult<WT_MDTO>>> EntityById(long id, ISet<string> metadataLastModified = null, bool fetchUpdates = false, bool skipDependencies = true, CancellationToken ct = default, bool includeData = false, bool includeSignatures = false)
@@ -131,8 +127,7 @@ public sealed class WTResource : RestResource
 	{
 		// This path has no query string, so it is built as a plain Uri without UriBuilder.
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/FormTask/{formTaskId}/WorkFormData/{formDataId}/content");
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<Stream>> Content(long id, long formTaskId, long formDataId, CancellationToken ct = default)
@@ -145,8 +140,7 @@ public sealed class WTResource : RestResource
 	public HttpRequestMessage NewFileContentRequest(long id, long updateId, long updateFileId)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/Update/{updateId}/File/{updateFileId}/content");
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<Stream>> FileContent(long id, long updateId, long updateFileId, CancellationToken ct = default)
@@ -159,8 +153,7 @@ public sealed class WTResource : RestResource
 	public HttpRequestMessage NewFileThumbnailRequest(long id, long updateId, long updateFileId)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/Update/{updateId}/File/{updateFileId}/thumbnail");
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<Stream>> FileThumbnail(long id, long updateId, long updateFileId, CancellationToken ct = default)
@@ -176,8 +169,7 @@ public sealed class WTResource : RestResource
 		// The body is serialized when the request is built, so later changes to arg0 do not reach
 		// a request that already exists.
 		var content = this.NewJsonContent(arg0);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
 	/// <summary>
@@ -195,8 +187,7 @@ public sealed class WTResource : RestResource
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}");
 		var content = this.NewJsonContent(arg1);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
 	public Task<HttpResult<MobileListResult<WT_MDTO>>> Edit(long id, WTEdit arg1, CancellationToken ct = default)
@@ -210,8 +201,7 @@ public sealed class WTResource : RestResource
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/FormTask");
 		var content = this.NewJsonContent(arg0);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
 	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> CreateFormTask(long id, WTFormTaskCreate arg0, CancellationToken ct = default)
@@ -225,8 +215,7 @@ public sealed class WTResource : RestResource
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/FormTask/{formTaskId}/reset");
 		var content = this.NewJsonContent(arg1);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
 	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> ResetFormTask(long id, long formTaskId, WTFormTaskReset arg1, CancellationToken ct = default)
@@ -243,8 +232,7 @@ public sealed class WTResource : RestResource
 		// called.
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/FormTask/{formTaskId}/submit/PDF");
 		var content = this.NewJsonContent(arg1);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
 	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> UpdateFormTask(long id, long formTaskId, WTFormTaskSubmitPDF arg1, CancellationToken ct = default)
@@ -260,8 +248,7 @@ public sealed class WTResource : RestResource
 		// which makes the choice of endpoint explicit.
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/FormTask/{formTaskId}/submit/native");
 		var content = this.NewJsonContent(arg1);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
 	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> UpdateFormTask(long id, long formTaskId, WTFormTaskSubmitNative arg1, CancellationToken ct = default)
@@ -275,8 +262,7 @@ public sealed class WTResource : RestResource
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/Update/{updateId}/File/{updateFileId}");
 		var content = this.NewJsonContent(arg3);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
 	/// <summary>
@@ -293,8 +279,7 @@ public sealed class WTResource : RestResource
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/Update/{updateId}/MaterialUsage/{materialUsageId}");
 		var content = this.NewJsonContent(arg3);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
 	public Task<HttpResult<MobileListResult<MaterialUsage_DTO>>> EditMaterialUsage(long id, long updateId, long materialUsageId, WTMaterialUsageEdit arg3, CancellationToken ct = default)
@@ -308,8 +293,7 @@ public sealed class WTResource : RestResource
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/Update/{updateId}/MiscellaneousUsage/{miscellaneousUsageId}");
 		var content = this.NewJsonContent(arg3);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
 	public Task<HttpResult<MobileListResult<MiscellaneousUsage_DTO>>> EditMiscellaneousUsage(long id, long updateId, long miscellaneousUsageId, WTMiscellaneousUsageEdit arg3, CancellationToken ct = default)
@@ -323,8 +307,7 @@ public sealed class WTResource : RestResource
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/comment");
 		var content = this.NewJsonContent(arg1);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
 	public Task<HttpResult<MobileListResult<WT_MDTO>>> Comment(long id, WTUpdate arg1, CancellationToken ct = default)
@@ -339,8 +322,7 @@ public sealed class WTResource : RestResource
 		// A state change is sent as a POST on its own path and returns the updated ticket list.
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/transit");
 		var content = this.NewJsonContent(arg1);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
 	public Task<HttpResult<MobileListResult<WT_MDTO>>> Transit(long id, WTTransit arg1, CancellationToken ct = default)
@@ -354,8 +336,7 @@ public sealed class WTResource : RestResource
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/update");
 		var content = this.NewJsonContent(arg1);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
 	public Task<HttpResult<MobileListResult<WT_MDTO>>> Update(long id, WTUpdate arg1, CancellationToken ct = default)
@@ -376,8 +357,7 @@ public sealed class WTStateMachineResource : RestResource
 	public HttpRequestMessage NewAllEntitiesRequest()
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WTStateMachine");
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<MobileListResult<WTStateMachine_DTO>>> AllEntities(CancellationToken ct = default)
@@ -395,8 +375,7 @@ public sealed class WTStateResource : RestResource
 	public HttpRequestMessage NewAllEntitiesRequest()
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WTState");
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<MobileListResult<WTState_DTO>>> AllEntities(CancellationToken ct = default)
@@ -426,8 +405,7 @@ public sealed class WTUpdateResource : RestResource
 			;
 		uriBuilder.Query = query.ToString();
 		var requestUri = uriBuilder.Uri;
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<MobileListResult<ImmsEntityUpdate_DTO>>> Entities(ICollection<long>? contractIds = null, ICollection<long>? workTicketIdSyncIds = null, ISet<long> categoryIds = null, long? updatedAfter = null, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, long? minimumSyncInfoId = null, bool returnAll = false)

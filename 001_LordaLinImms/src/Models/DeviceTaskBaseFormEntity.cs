@@ -196,30 +196,27 @@ public abstract class DeviceTaskBaseFormEntity : BaseFormEntity
         // Pause, resume, reset and skip all require a loaded task whose status allows the action,
         // permission to change status, and a user for the contract with the matching right. The &&
         // chain stops at the first failure, so later lookups are skipped.
-        var result = (this.Task ?? (this.Task = await GetDeviceTaskAsync(dc, ct))) is { } task && 
+        return (this.Task ?? (this.Task = await GetDeviceTaskAsync(dc, ct))) is { } task && 
                task.Status.CanPause() && task.CanChangeStatus && 
                (await GetUserForContractAsync(dc, ct)) is { } user && user.CanUpdateDeviceTask(task)  && await CanExecuteFormActionAsync(dc, ct);
-        return result;
     }
 
     public override async Task<bool> CanResumeFormAsync(DbContext dc, CancellationToken ct = default)
     {
         ArgumentNullException.ThrowIfNull(dc);
 
-        var result = (this.Task ?? (this.Task = await GetDeviceTaskAsync(dc, ct))) is { } task && 
+        return (this.Task ?? (this.Task = await GetDeviceTaskAsync(dc, ct))) is { } task && 
                task.Status.CanResume() && task.CanChangeStatus &&
                (await GetUserForContractAsync(dc, ct)) is { } user && user.CanUpdateDeviceTask(task)  && await CanExecuteFormActionAsync(dc, ct);
-        return result;
     }
 
     public override async Task<bool> CanResetFormAsync(DbContext dc, CancellationToken ct = default)
     {
         ArgumentNullException.ThrowIfNull(dc);
 
-        var result = (this.Task ?? (this.Task = await GetDeviceTaskAsync(dc, ct))) is { } task && 
+        return (this.Task ?? (this.Task = await GetDeviceTaskAsync(dc, ct))) is { } task && 
                task.Status.CanReset() && task.CanChangeStatus && 
                (await GetUserForContractAsync(dc, ct)) is { } user && user.CanResetDeviceTask(task)  && await CanExecuteFormActionAsync(dc, ct);
-        return result;
     }
 
     public override async Task<bool> CanUnableToPerformFormAsync(DbContext dc, CancellationToken ct = default)
@@ -228,11 +225,10 @@ public abstract class DeviceTaskBaseFormEntity : BaseFormEntity
 
         // Skipping also needs the task template to allow it; a missing template counts as not
         // allowed.
-        var result = (this.Task ?? (this.Task = await GetDeviceTaskAsync(dc, ct))) is { } task &&
+        return (this.Task ?? (this.Task = await GetDeviceTaskAsync(dc, ct))) is { } task &&
                      task.Status.CanUnableToPerform() && task.CanChangeStatus &&
                task.TaskTemplate?.AllowSkip == true &&
                (await GetUserForContractAsync(dc, ct)) is { } user && user.CanUpdateDeviceTask(task)  && user.CanAbandonDeviceTask(task)  && await CanExecuteFormActionAsync(dc, ct);
-        return result;
     }
 
     public override async Task<bool> CanExecuteFormActionAsync(DbContext dc, CancellationToken ct = default)

@@ -241,7 +241,7 @@ public partial class ResourceUsageUpdateModel : ReactiveObject, ISanitizable, ID
 
         // Each related object resolves to its owning case. If no row matches, FirstOrDefaultAsync
         // returns 0, not null.
-        var result = this.Related switch
+        return this.Related switch
         {
             RelatedObject.Case => this.RelatedObjectId,
             RelatedObject.WorkTicket => await dc.Set<WT>()
@@ -261,7 +261,6 @@ public partial class ResourceUsageUpdateModel : ReactiveObject, ISanitizable, ID
                 .FirstOrDefaultAsync(ct),
             _ => throw new ArgumentOutOfRangeException(nameof(this.Related)),
         };
-        return result;
     }
 
     public void Update(ImmsEntityUpdate update)
@@ -472,7 +471,7 @@ public partial class ResourceUsageUpdateModel : ReactiveObject, ISanitizable, ID
         var skuUnits = this.AssetModel?.SkuMeasureCategory ?? this.Uom?.MeasureCategory();
         if (skuUnits is null) return false;
 
-        var result = skuUnits
+        return skuUnits
             switch
             {
                 MeasureCategory.Mass => true,
@@ -480,8 +479,6 @@ public partial class ResourceUsageUpdateModel : ReactiveObject, ISanitizable, ID
                 MeasureCategory.Count => true,
                 _ => false
             };
-
-        return result;
     }
 
     private void UpdateIsResourceAmountInteger()

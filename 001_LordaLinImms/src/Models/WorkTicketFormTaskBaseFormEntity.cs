@@ -33,8 +33,7 @@ public abstract class WorkTicketFormTaskBaseFormEntity : BaseFormEntity
     public override async Task<LordaLin.Imms.Data.Entities.Task?> GetTaskAsync(DbContext dc, CancellationToken ct = default)
     {
         ArgumentNullException.ThrowIfNull(dc);
-        var task = Task ??= await GetWorkTicketFormTaskAsync(dc, ct);
-        return task;
+        return Task ??= await GetWorkTicketFormTaskAsync(dc, ct);
     }
 
     public override Task<Device?> GetDeviceAsync(DbContext dc, CancellationToken ct = default)
