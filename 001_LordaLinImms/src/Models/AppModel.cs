@@ -242,12 +242,12 @@ namespace LordaLin.Imms.Models {
                 await this.HandleDatabaseEncryptionKeyLossAsync(databaseFilePath, databaseBackupFilePath, newSession, eke, ct);
                 return false;
             }
-            catch (SqliteException se) when (se.SqliteErrorCode == 11) {
+            catch (SqliteException se) when (se.SqliteErrorCode == SQLitePCL.raw.SQLITE_CORRUPT) {
                 // Database is corrupt - delete it and let user know                                                
                 await this.HandleCorruptDatabaseDuringInitializationAsync(databaseFilePath, databaseBackupFilePath, backupRestoreAttemptFailed, se, ct); 
                 return false;
             }
-            catch (SqliteException se) when (se.SqliteErrorCode == 26) {   
+            catch (SqliteException se) when (se.SqliteErrorCode == SQLitePCL.raw.SQLITE_NOTADB) {   
                 // Database encryption error (SQLITE_NOTADB) - another cause of database encryption key mismatch
                 this.logger.LogError(se, "Database encryption error (SQLITE_NOTADB) for session {SessionId}", newSession.Id);
                 await this.HandleDatabaseEncryptionKeyLossAsync(databaseFilePath, databaseBackupFilePath, newSession, se, ct);

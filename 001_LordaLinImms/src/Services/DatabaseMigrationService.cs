@@ -45,7 +45,7 @@ namespace LordaLin.Imms.Services
                 this.logger.LogDebug("Database is plaintext and needs migration");
                 return true;
             }
-            catch (Microsoft.Data.Sqlite.SqliteException ex) when (ex.Message.Contains("file is not a database") || ex.SqliteErrorCode == 26)
+            catch (Microsoft.Data.Sqlite.SqliteException ex) when (ex.Message.Contains("file is not a database") || ex.SqliteErrorCode == SQLitePCL.raw.SQLITE_NOTADB)
             {
                 // Error code 26 = SQLITE_NOTADB, indicates encrypted database
                 this.logger.LogDebug("Database appears to be encrypted or corrupted (does not need migration)");
