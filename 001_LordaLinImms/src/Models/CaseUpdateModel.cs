@@ -94,7 +94,7 @@ public sealed partial class CaseUpdateModel : BaseUpdateModel, IHasEntityCustomF
     [Reactive] private string? estimatedCostError;
     [Reactive] private string? estimatedCostCurrencyError;
     [Reactive] private string? externalNumberError;
-    private string? qcl;
+    private string? autoSaveKey;
 
     /// <summary>
     /// A restored create draft counts as modified even before any edit, so the draft is not dropped
@@ -108,7 +108,7 @@ public sealed partial class CaseUpdateModel : BaseUpdateModel, IHasEntityCustomF
     /// The key is built once, on first use, from the state at that moment. Later changes to
     /// contract, category or devices do not change it.
     /// </summary>
-    public string AutoSaveKey => qcl ??= BuildCaseCreateAutoSaveKey();
+    public string AutoSaveKey => autoSaveKey ??= BuildCaseCreateAutoSaveKey();
     public bool HasActivities => ActivityUpdateModels is { } && ActivityUpdateModels.Any() && !AreActivitiesForTargetState;
     public bool HasActivitiesForTargetState => ActivityUpdateModels is { } && ActivityUpdateModels.Any() && AreActivitiesForTargetState;
     public bool HasResourceUsage => ResourceUsageUpdateModels is { } && ResourceUsageUpdateModels.Any();
