@@ -753,12 +753,12 @@ public sealed partial class CaseUpdateModel : BaseUpdateModel, IHasEntityCustomF
         foreach (var keyValuePair in customFieldsValuesMap.Where(autoSavePair => customFields.ContainsKey(autoSavePair.Key)))
         {
             var customField = customFields[keyValuePair.Key];
-            var edaValueAttribute = customField.TypeAttributeModel.Attribute;
+            var attribute = customField.TypeAttributeModel.Attribute;
             foreach (var customFieldValue in keyValuePair.Value)
             {
-                customFieldValue.Attribute = edaValueAttribute;
+                customFieldValue.Attribute = attribute;
                 customFieldValue.NormalizeDynamicValues();
-                if (edaValueAttribute.IsFile && customFieldValue.IsDeleted != true)
+                if (attribute.IsFile && customFieldValue.IsDeleted != true)
                 {
                     // A restored file value is marked deleted when its digest is missing or the
                     // file no longer exists.
@@ -772,8 +772,8 @@ public sealed partial class CaseUpdateModel : BaseUpdateModel, IHasEntityCustomF
 
     private static string CaseCreateCustomFieldKey(CustomField customField)
     {
-        var edaValueAttribute = customField.TypeAttributeModel.Attribute;
-        return string.IsNullOrEmpty(edaValueAttribute.Uuid) ? edaValueAttribute.Id.ToString() : edaValueAttribute.Uuid;
+        var attribute = customField.TypeAttributeModel.Attribute;
+        return string.IsNullOrEmpty(attribute.Uuid) ? attribute.Id.ToString() : attribute.Uuid;
     }
 
     private void ReportedDateUpdated()
