@@ -111,8 +111,8 @@ public abstract class ViewPresenter : IViewPresenter, IViewModelNavigator
 			return vm;
 
 		// attempt to navigate to the view...
-		var request2 = new ViewRequest(vm, request.Options);
-		if (await OnViewRequest(request2, view, ct) == true)
+		var viewRequest = new ViewRequest(vm, request.Options);
+		if (await OnViewRequest(viewRequest, view, ct) == true)
 			return vm;
 
 		// otherwise remove and discard the view-model...
