@@ -29,15 +29,15 @@ namespace LordaLin.Imms.Client
             // A relative path with no leading slash resolves against BaseUri by RFC 3986 rules. If
             // BaseUri does not end in '/', its last segment is replaced, not kept.
             var uri = new UriBuilder(new Uri(Client.BaseUri, $"Asset"));
-            var querybuilder0 = new HttpQueryBuilder();
-            querybuilder0.Add("contractId", contractId);
-            querybuilder0.Add("metadataLastModified", metadataLastModified);
-            querybuilder0.Add("skipDependencies", skipDependencies);
+            var queryBuilder = new HttpQueryBuilder();
+            queryBuilder.Add("contractId", contractId);
+            queryBuilder.Add("metadataLastModified", metadataLastModified);
+            queryBuilder.Add("skipDependencies", skipDependencies);
             // Setting Query replaces any query already on BaseUri. It is not merged.
-            uri.Query = querybuilder0.ToString();
-            var result0 = uri.Uri;
+            uri.Query = queryBuilder.ToString();
+            var requestUri = uri.Uri;
 
-            return new HttpRequestMessage(HttpMethod.Get, result0)
+            return new HttpRequestMessage(HttpMethod.Get, requestUri)
                 { Headers = { CacheControl = cacheControl ? new() { NoCache = true } : null } };
         }
         /// <summary>
@@ -55,14 +55,14 @@ namespace LordaLin.Imms.Client
         public HttpRequestMessage NewEntityDeletedRequest(long? updatedAfter, ISet<string> metadataLastModified, bool skipDependencies)
         {
             var uri = new UriBuilder(new Uri(Client.BaseUri, $"Asset/deleted"));
-            var querybuilder0 = new HttpQueryBuilder();
-            querybuilder0.Add("updatedAfter", updatedAfter);
-            querybuilder0.Add("metadataLastModified", metadataLastModified);
-            querybuilder0.Add("skipDependencies", skipDependencies);
-            uri.Query = querybuilder0.ToString();
-            var result0 = uri.Uri;
+            var queryBuilder = new HttpQueryBuilder();
+            queryBuilder.Add("updatedAfter", updatedAfter);
+            queryBuilder.Add("metadataLastModified", metadataLastModified);
+            queryBuilder.Add("skipDependencies", skipDependencies);
+            uri.Query = queryBuilder.ToString();
+            var requestUri = uri.Uri;
 
-            return new HttpRequestMessage(HttpMethod.Get, result0)
+            return new HttpRequestMessage(HttpMethod.Get, requestUri)
                 {
                 };
         }
@@ -76,12 +76,12 @@ namespace LordaLin.Imms.Client
         public HttpRequestMessage NewEntityDeletedIdsRequest(long? updatedAfter)
         {
             var uri = new UriBuilder(new Uri(Client.BaseUri, $"Asset/deletedIds"));
-            var querybuilder0 = new HttpQueryBuilder();
-            querybuilder0.Add("updatedAfter", updatedAfter);
-            uri.Query = querybuilder0.ToString();
-            var result0 = uri.Uri;
+            var queryBuilder = new HttpQueryBuilder();
+            queryBuilder.Add("updatedAfter", updatedAfter);
+            uri.Query = queryBuilder.ToString();
+            var requestUri = uri.Uri;
 
-            return new HttpRequestMessage(HttpMethod.Get, result0)
+            return new HttpRequestMessage(HttpMethod.Get, requestUri)
                 {
                 };
         }
@@ -96,17 +96,17 @@ namespace LordaLin.Imms.Client
         public HttpRequestMessage NewEntitiesRequest(ISet<long> contractId, string searchParams, int offset, int limit, ISet<string> metadataLastModified, bool skipDependencies)
         {
             var uri = new UriBuilder(new Uri(Client.BaseUri, $"Asset/search"));
-            var querybuilder0 = new HttpQueryBuilder();
-            querybuilder0.Add("contractId", contractId);
-            querybuilder0.Add("searchParams", searchParams);
-            querybuilder0.Add("offset", offset);
-            querybuilder0.Add("limit", limit);
-            querybuilder0.Add("metadataLastModified", metadataLastModified);
-            querybuilder0.Add("skipDependencies", skipDependencies);
-            uri.Query = querybuilder0.ToString();
-            var result0 = uri.Uri;
+            var queryBuilder = new HttpQueryBuilder();
+            queryBuilder.Add("contractId", contractId);
+            queryBuilder.Add("searchParams", searchParams);
+            queryBuilder.Add("offset", offset);
+            queryBuilder.Add("limit", limit);
+            queryBuilder.Add("metadataLastModified", metadataLastModified);
+            queryBuilder.Add("skipDependencies", skipDependencies);
+            uri.Query = queryBuilder.ToString();
+            var requestUri = uri.Uri;
 
-            return new HttpRequestMessage(HttpMethod.Get, result0)
+            return new HttpRequestMessage(HttpMethod.Get, requestUri)
                 {
                 };
         }
@@ -120,14 +120,14 @@ namespace LordaLin.Imms.Client
         public HttpRequestMessage NewEntitySparesRequest(ISet<long> contractId, ISet<string> metadataLastModified = null, bool skipDependencies = true)
         {
             var uri = new UriBuilder(new Uri(Client.BaseUri, $"Asset/spare"));
-            var querybuilder0 = new HttpQueryBuilder();
-            querybuilder0.Add("contractId", contractId);
-            querybuilder0.Add("metadataLastModified", metadataLastModified);
-            querybuilder0.Add("skipDependencies", skipDependencies);
-            uri.Query = querybuilder0.ToString();
-            var result0 = uri.Uri;
+            var queryBuilder = new HttpQueryBuilder();
+            queryBuilder.Add("contractId", contractId);
+            queryBuilder.Add("metadataLastModified", metadataLastModified);
+            queryBuilder.Add("skipDependencies", skipDependencies);
+            uri.Query = queryBuilder.ToString();
+            var requestUri = uri.Uri;
 
-            return new HttpRequestMessage(HttpMethod.Get, result0)
+            return new HttpRequestMessage(HttpMethod.Get, requestUri)
                 {
                 };
         }
@@ -143,13 +143,13 @@ namespace LordaLin.Imms.Client
         public HttpRequestMessage NewEntityByIdRequest(long id, ISet<string> metadataLastModified = null, bool skipDependencies = true, bool cacheControl = false)
         {
             var uri = new UriBuilder(new Uri(Client.BaseUri, Invariant($"Asset/{Uri.EscapeDataString(Invariant($"{id}"))}")));
-            var querybuilder0 = new HttpQueryBuilder();
-            querybuilder0.Add("metadataLastModified", metadataLastModified);
-            querybuilder0.Add("skipDependencies", skipDependencies);
-            uri.Query = querybuilder0.ToString();
-            var result0 = uri.Uri;
+            var queryBuilder = new HttpQueryBuilder();
+            queryBuilder.Add("metadataLastModified", metadataLastModified);
+            queryBuilder.Add("skipDependencies", skipDependencies);
+            uri.Query = queryBuilder.ToString();
+            var requestUri = uri.Uri;
 
-            return new HttpRequestMessage(HttpMethod.Get, result0)
+            return new HttpRequestMessage(HttpMethod.Get, requestUri)
                 { Headers = { CacheControl = cacheControl ? new() { NoCache = true } : null } };
         }
         /// <summary>

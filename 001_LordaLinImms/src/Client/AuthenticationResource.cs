@@ -40,11 +40,11 @@ namespace LordaLin.Imms.Client
         {
             var uri = new Uri(Client.BaseUri, Invariant($"auth/introspect"));
 
-            var contentbuilder0 = new FormContentBuilder();
-            contentbuilder0.Add("token", token);
+            var contentBuilder = new FormContentBuilder();
+            contentBuilder.Add("token", token);
             return new HttpRequestMessage(HttpMethod.Post, uri)
                 {
-                    Content = contentbuilder0.ToContent(),
+                    Content = contentBuilder.ToContent(),
                 };
         }
         /// <summary>
@@ -123,12 +123,12 @@ namespace LordaLin.Imms.Client
         {
             var uri = new Uri(Client.BaseUri, Invariant($"auth/token"));
 
-            var contentbuilder0 = new FormContentBuilder();
-            contentbuilder0.Add("audience", audience);
-            contentbuilder0.Add("issuer", issuer);
+            var contentBuilder = new FormContentBuilder();
+            contentBuilder.Add("audience", audience);
+            contentBuilder.Add("issuer", issuer);
             return new HttpRequestMessage(HttpMethod.Post, uri)
                 {
-                    Content = contentbuilder0.ToContent(),
+                    Content = contentBuilder.ToContent(),
                 };
         }
         /// <summary>

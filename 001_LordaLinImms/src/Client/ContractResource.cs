@@ -39,16 +39,16 @@ namespace LordaLin.Imms.Client
             // This path is a plain string, not Invariant(...), which is fine because it contains
             // no values to format.
             var uri = new UriBuilder(new Uri(Client.BaseUri, $"Contract/SR"));
-            var querybuilder0 = new HttpQueryBuilder();
-            querybuilder0.Add("contractIds", contractIds);
-            querybuilder0.Add("dueDate", dueDate);
-            querybuilder0.Add("updatedAfter", updatedAfter);
-            querybuilder0.Add("metadataLastModified", metadataLastModified);
-            querybuilder0.Add("skipDependencies", skipDependencies);
-            uri.Query = querybuilder0.ToString();
-            var result0 = uri.Uri;
+            var queryBuilder = new HttpQueryBuilder();
+            queryBuilder.Add("contractIds", contractIds);
+            queryBuilder.Add("dueDate", dueDate);
+            queryBuilder.Add("updatedAfter", updatedAfter);
+            queryBuilder.Add("metadataLastModified", metadataLastModified);
+            queryBuilder.Add("skipDependencies", skipDependencies);
+            uri.Query = queryBuilder.ToString();
+            var requestUri = uri.Uri;
 
-            return new HttpRequestMessage(HttpMethod.Get, result0)
+            return new HttpRequestMessage(HttpMethod.Get, requestUri)
                 {
                 };
         }
