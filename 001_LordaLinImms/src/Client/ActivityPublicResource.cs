@@ -16,16 +16,16 @@ public sealed class ActivityPublicResource : RestResource
     /// The filters travel as a JSON POST body rather than a query string, so URL length does not
     /// limit them; the path sits under public/.
     /// </summary>
-    public HttpRequestMessage NewEntitiesRequest(ActivityFilters_PIDTO arg0)
+    public HttpRequestMessage NewEntitiesRequest(ActivityFilters_PIDTO body)
     {
         Uri uri = new Uri(Client.BaseUri, $"public/activities/search");
         return new HttpRequestMessage(HttpMethod.Post, uri)
         {
-            Content = NewJsonContent(arg0),
+            Content = NewJsonContent(body),
         };
     }
 
-    public Task<HttpResult<string>> Entities(ActivityFilters_PIDTO arg0, CancellationToken ct = default) =>
+    public Task<HttpResult<string>> Entities(ActivityFilters_PIDTO body, CancellationToken ct = default) =>
         CallVoid(
-            () => NewEntitiesRequest(arg0), ct);
+            () => NewEntitiesRequest(body), ct);
 }

@@ -66,48 +66,48 @@ public sealed class ActivityResource : RestResource
             () => NewEntityByIdRequest(id, metadataLastModified, skipDependencies), ct);
 
 
-    public HttpRequestMessage NewCreateRequest(ActivityCreate arg0)
+    public HttpRequestMessage NewCreateRequest(ActivityCreate body)
     {
         Uri uri = new Uri(Client.BaseUri, $"Activity");
         return new HttpRequestMessage(HttpMethod.Post, uri)
         {
-            Content = NewJsonContent(arg0),
+            Content = NewJsonContent(body),
         };
     }
 
-    public Task<HttpResult<MobileListResult<Activity_DTO>>> Create(ActivityCreate arg0, CancellationToken ct = default) =>
+    public Task<HttpResult<MobileListResult<Activity_DTO>>> Create(ActivityCreate body, CancellationToken ct = default) =>
         Call<MobileListResult<Activity_DTO>>(
-            () => NewCreateRequest(arg0), ct);
+            () => NewCreateRequest(body), ct);
 
 
     /// <summary>
     /// Update by id is a POST of an ActivityEdit to Activity/{id}. The overload below is a PUT of
     /// whole Activity_DTO items to Activity; the parameter types pick the overload.
     /// </summary>
-    public HttpRequestMessage NewUpdateRequest(long id, ActivityEdit arg1)
+    public HttpRequestMessage NewUpdateRequest(long id, ActivityEdit body)
     {
         Uri uri = new Uri(Client.BaseUri, FormattableString.Invariant($"Activity/{id}"));
         return new HttpRequestMessage(HttpMethod.Post, uri)
         {
-            Content = NewJsonContent(arg1),
+            Content = NewJsonContent(body),
         };
     }
 
-    public Task<HttpResult<MobileListResult<Activity_DTO>>> Update(long id, ActivityEdit arg1, CancellationToken ct = default) =>
+    public Task<HttpResult<MobileListResult<Activity_DTO>>> Update(long id, ActivityEdit body, CancellationToken ct = default) =>
         Call<MobileListResult<Activity_DTO>>(
-            () => NewUpdateRequest(id, arg1), ct);
+            () => NewUpdateRequest(id, body), ct);
 
 
-    public HttpRequestMessage NewUpdateRequest(IList<Activity_DTO> arg0)
+    public HttpRequestMessage NewUpdateRequest(IList<Activity_DTO> body)
     {
         Uri uri = new Uri(Client.BaseUri, $"Activity");
         return new HttpRequestMessage(HttpMethod.Put, uri)
         {
-            Content = NewJsonContent(arg0),
+            Content = NewJsonContent(body),
         };
     }
 
-    public Task<HttpResult<string>> Update(IList<Activity_DTO> arg0, CancellationToken ct = default) =>
+    public Task<HttpResult<string>> Update(IList<Activity_DTO> body, CancellationToken ct = default) =>
         CallVoid(
-            () => NewUpdateRequest(arg0), ct);
+            () => NewUpdateRequest(body), ct);
 }

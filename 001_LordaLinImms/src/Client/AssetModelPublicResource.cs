@@ -12,37 +12,37 @@ public sealed class AssetModelPublicResource : RestResource
 {
     internal AssetModelPublicResource(ImmsClient client) : base(client) { }
 
-    public HttpRequestMessage NewCreateRequest(AssetModel_PIDTO arg0)
+    public HttpRequestMessage NewCreateRequest(AssetModel_PIDTO body)
     {
         Uri uri = new Uri(Client.BaseUri, $"public/assetmodels/create");
         return new HttpRequestMessage(HttpMethod.Post, uri)
         {
-            Content = NewJsonContent(arg0),
+            Content = NewJsonContent(body),
         };
     }
 
     /// <summary>
     /// Create posts the same AssetModel_PIDTO shape that Update posts; only the path differs.
     /// </summary>
-    public Task<HttpResult<string>> Create(AssetModel_PIDTO arg0, CancellationToken ct = default) =>
+    public Task<HttpResult<string>> Create(AssetModel_PIDTO body, CancellationToken ct = default) =>
         CallVoid(
-            () => NewCreateRequest(arg0), ct);
+            () => NewCreateRequest(body), ct);
 
 
     /// <summary>
     /// Update is a POST, not a PUT. The id is formatted with the invariant culture, so 42 yields
     /// "public/assetmodels/update/42".
     /// </summary>
-    public HttpRequestMessage NewUpdateRequest(long id, AssetModel_PIDTO arg1)
+    public HttpRequestMessage NewUpdateRequest(long id, AssetModel_PIDTO body)
     {
         Uri uri = new Uri(Client.BaseUri, FormattableString.Invariant($"public/assetmodels/update/{id}"));
         return new HttpRequestMessage(HttpMethod.Post, uri)
         {
-            Content = NewJsonContent(arg1),
+            Content = NewJsonContent(body),
         };
     }
 
-    public Task<HttpResult<string>> Update(long id, AssetModel_PIDTO arg1, CancellationToken ct = default) =>
+    public Task<HttpResult<string>> Update(long id, AssetModel_PIDTO body, CancellationToken ct = default) =>
         CallVoid(
-            () => NewUpdateRequest(id, arg1), ct);
+            () => NewUpdateRequest(id, body), ct);
 }

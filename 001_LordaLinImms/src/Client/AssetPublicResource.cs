@@ -16,66 +16,66 @@ public sealed class AssetPublicResource : RestResource
     /// The search posts AssetFilters_PIDTO as JSON and, unlike the activity search, expects a typed
     /// AssetList_PDTO back.
     /// </summary>
-    public HttpRequestMessage NewEntitiesRequest(AssetFilters_PIDTO arg0)
+    public HttpRequestMessage NewEntitiesRequest(AssetFilters_PIDTO body)
     {
         Uri uri = new Uri(Client.BaseUri, $"public/assets/search");
         return new HttpRequestMessage(HttpMethod.Post, uri)
         {
-            Content = NewJsonContent(arg0),
+            Content = NewJsonContent(body),
         };
     }
 
-    public Task<HttpResult<AssetList_PDTO>> Entities(AssetFilters_PIDTO arg0, CancellationToken ct = default) =>
+    public Task<HttpResult<AssetList_PDTO>> Entities(AssetFilters_PIDTO body, CancellationToken ct = default) =>
         Call<AssetList_PDTO>(
-            () => NewEntitiesRequest(arg0), ct);
+            () => NewEntitiesRequest(body), ct);
 
 
     /// <summary>
     /// Type create and update mirror the asset model pair. Both POST an AssetType_PIDTO, and update
     /// puts the id in the path, as in "types/update/5".
     /// </summary>
-    public HttpRequestMessage NewCreateTypeRequest(AssetType_PIDTO arg0)
+    public HttpRequestMessage NewCreateTypeRequest(AssetType_PIDTO body)
     {
         Uri uri = new Uri(Client.BaseUri, $"public/assets/types/create");
         return new HttpRequestMessage(HttpMethod.Post, uri)
         {
-            Content = NewJsonContent(arg0),
+            Content = NewJsonContent(body),
         };
     }
 
-    public Task<HttpResult<string>> CreateType(AssetType_PIDTO arg0, CancellationToken ct = default) =>
+    public Task<HttpResult<string>> CreateType(AssetType_PIDTO body, CancellationToken ct = default) =>
         CallVoid(
-            () => NewCreateTypeRequest(arg0), ct);
+            () => NewCreateTypeRequest(body), ct);
 
 
-    public HttpRequestMessage NewUpdateTypeRequest(long id, AssetType_PIDTO arg1)
+    public HttpRequestMessage NewUpdateTypeRequest(long id, AssetType_PIDTO body)
     {
         Uri uri = new Uri(Client.BaseUri, FormattableString.Invariant($"public/assets/types/update/{id}"));
         return new HttpRequestMessage(HttpMethod.Post, uri)
         {
-            Content = NewJsonContent(arg1),
+            Content = NewJsonContent(body),
         };
     }
 
-    public Task<HttpResult<string>> UpdateType(long id, AssetType_PIDTO arg1, CancellationToken ct = default) =>
+    public Task<HttpResult<string>> UpdateType(long id, AssetType_PIDTO body, CancellationToken ct = default) =>
         CallVoid(
-            () => NewUpdateTypeRequest(id, arg1), ct);
+            () => NewUpdateTypeRequest(id, body), ct);
 
 
     /// <summary>
     /// Despite the update segment, this is a search. It posts field filters to
     /// public/assets/update/search and gets back a list of AssetUpdate_PDTO.
     /// </summary>
-    public HttpRequestMessage NewUpdateEntitiesRequest(AssetUpdateFieldFilters_PIDTO arg0)
+    public HttpRequestMessage NewUpdateEntitiesRequest(AssetUpdateFieldFilters_PIDTO body)
     {
         Uri uri = new Uri(Client.BaseUri, $"public/assets/update/search");
         return new HttpRequestMessage(HttpMethod.Post, uri)
         {
-            Content = NewJsonContent(arg0),
+            Content = NewJsonContent(body),
         };
     }
 
-    public Task<HttpResult<IList<AssetUpdate_PDTO>>> UpdateEntities(AssetUpdateFieldFilters_PIDTO arg0, CancellationToken ct = default) =>
+    public Task<HttpResult<IList<AssetUpdate_PDTO>>> UpdateEntities(AssetUpdateFieldFilters_PIDTO body, CancellationToken ct = default) =>
         Call<IList<AssetUpdate_PDTO>>(
-            () => NewUpdateEntitiesRequest(arg0), ct);
+            () => NewUpdateEntitiesRequest(body), ct);
 }

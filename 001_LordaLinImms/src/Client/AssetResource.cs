@@ -192,100 +192,100 @@ namespace LordaLin.Imms.Client
 
         /// <summary>
         /// NewJsonContent serializes the body when the request is built. Call runs this factory
-        /// again on each attempt, so each attempt serializes arg0 again.
+        /// again on each attempt, so each attempt serializes body again.
         /// </summary>
-        public HttpRequestMessage NewCreateRequest(AssetCreate arg0)
+        public HttpRequestMessage NewCreateRequest(AssetCreate body)
         {
             var uri = new Uri(Client.BaseUri, Invariant($"Asset"));
 
             return new HttpRequestMessage(HttpMethod.Post, uri)
                 {
-                    Content = NewJsonContent(arg0),
+                    Content = NewJsonContent(body),
                 };
         }
-        public Task<HttpResult<MobileListResult<Asset_MDTO>>> Create(AssetCreate arg0, CancellationToken ct = default)
-            => Call<MobileListResult<Asset_MDTO>>(() => NewCreateRequest(arg0), ct);
+        public Task<HttpResult<MobileListResult<Asset_MDTO>>> Create(AssetCreate body, CancellationToken ct = default)
+            => Call<MobileListResult<Asset_MDTO>>(() => NewCreateRequest(body), ct);
 
 
         /// <summary>
         /// Sends the ids in a POST body rather than in the query, which avoids a limit on URL
         /// length when there are many ids.
         /// </summary>
-        public HttpRequestMessage NewAssetsRequest(AssetIdsData_Dto arg0)
+        public HttpRequestMessage NewAssetsRequest(AssetIdsData_Dto body)
         {
             var uri = new Uri(Client.BaseUri, Invariant($"Asset/assets"));
 
             return new HttpRequestMessage(HttpMethod.Post, uri)
                 {
-                    Content = NewJsonContent(arg0),
+                    Content = NewJsonContent(body),
                 };
         }
-        public Task<HttpResult<MobileListResult<Asset_MDTO>>> Assets(AssetIdsData_Dto arg0, CancellationToken ct = default)
-            => Call<MobileListResult<Asset_MDTO>>(() => NewAssetsRequest(arg0), ct);
+        public Task<HttpResult<MobileListResult<Asset_MDTO>>> Assets(AssetIdsData_Dto body, CancellationToken ct = default)
+            => Call<MobileListResult<Asset_MDTO>>(() => NewAssetsRequest(body), ct);
 
 
         /// <summary>
         /// An edit is a POST to the item path, not a PUT or PATCH.
         /// </summary>
-        public HttpRequestMessage NewEditRequest(long id, AssetEdit arg1)
+        public HttpRequestMessage NewEditRequest(long id, AssetEdit body)
         {
             var uri = new Uri(Client.BaseUri, Invariant($"Asset/{Uri.EscapeDataString(Invariant($"{id}"))}"));
 
             return new HttpRequestMessage(HttpMethod.Post, uri)
                 {
-                    Content = NewJsonContent(arg1),
+                    Content = NewJsonContent(body),
                 };
         }
-        public Task<HttpResult<MobileListResult<Asset_MDTO>>> Edit(long id, AssetEdit arg1, CancellationToken ct = default)
-            => Call<MobileListResult<Asset_MDTO>>(() => NewEditRequest(id, arg1), ct);
+        public Task<HttpResult<MobileListResult<Asset_MDTO>>> Edit(long id, AssetEdit body, CancellationToken ct = default)
+            => Call<MobileListResult<Asset_MDTO>>(() => NewEditRequest(id, body), ct);
 
 
         /// <summary>
         /// Same request shape as NewEditRequest, with a "/confirm" suffix on the path.
         /// </summary>
-        public HttpRequestMessage NewConfirmRequest(long id, AssetConfirm arg1)
+        public HttpRequestMessage NewConfirmRequest(long id, AssetConfirm body)
         {
             var uri = new Uri(Client.BaseUri, Invariant($"Asset/{Uri.EscapeDataString(Invariant($"{id}"))}/confirm"));
 
             return new HttpRequestMessage(HttpMethod.Post, uri)
                 {
-                    Content = NewJsonContent(arg1),
+                    Content = NewJsonContent(body),
                 };
         }
-        public Task<HttpResult<MobileListResult<Asset_MDTO>>> Confirm(long id, AssetConfirm arg1, CancellationToken ct = default)
-            => Call<MobileListResult<Asset_MDTO>>(() => NewConfirmRequest(id, arg1), ct);
+        public Task<HttpResult<MobileListResult<Asset_MDTO>>> Confirm(long id, AssetConfirm body, CancellationToken ct = default)
+            => Call<MobileListResult<Asset_MDTO>>(() => NewConfirmRequest(id, body), ct);
 
 
         /// <summary>
         /// Same request shape as NewEditRequest, with a "/transit" suffix on the path.
         /// </summary>
-        public HttpRequestMessage NewTransitRequest(long id, AssetTransit arg1)
+        public HttpRequestMessage NewTransitRequest(long id, AssetTransit body)
         {
             var uri = new Uri(Client.BaseUri, Invariant($"Asset/{Uri.EscapeDataString(Invariant($"{id}"))}/transit"));
 
             return new HttpRequestMessage(HttpMethod.Post, uri)
                 {
-                    Content = NewJsonContent(arg1),
+                    Content = NewJsonContent(body),
                 };
         }
-        public Task<HttpResult<MobileListResult<Asset_MDTO>>> Transit(long id, AssetTransit arg1, CancellationToken ct = default)
-            => Call<MobileListResult<Asset_MDTO>>(() => NewTransitRequest(id, arg1), ct);
+        public Task<HttpResult<MobileListResult<Asset_MDTO>>> Transit(long id, AssetTransit body, CancellationToken ct = default)
+            => Call<MobileListResult<Asset_MDTO>>(() => NewTransitRequest(id, body), ct);
 
 
         /// <summary>
         /// Same request shape as NewEditRequest, with an "/update" suffix on the path.
         /// </summary>
-        public HttpRequestMessage NewUpdateRequest(long id, AssetUpdate arg1)
+        public HttpRequestMessage NewUpdateRequest(long id, AssetUpdate body)
         {
             var uri = new Uri(Client.BaseUri, Invariant($"Asset/{Uri.EscapeDataString(Invariant($"{id}"))}/update"));
 
             return new HttpRequestMessage(HttpMethod.Post, uri)
                 {
-                    Content = NewJsonContent(arg1),
+                    Content = NewJsonContent(body),
                 };
         }
-        public Task<HttpResult<MobileListResult<Asset_MDTO>>> Update(long id, AssetUpdate arg1, CancellationToken ct = default)
-            => Call<MobileListResult<Asset_MDTO>>(() => NewUpdateRequest(id, arg1), ct);
+        public Task<HttpResult<MobileListResult<Asset_MDTO>>> Update(long id, AssetUpdate body, CancellationToken ct = default)
+            => Call<MobileListResult<Asset_MDTO>>(() => NewUpdateRequest(id, body), ct);
 
 
     }

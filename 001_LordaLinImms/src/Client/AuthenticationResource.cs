@@ -69,13 +69,13 @@ namespace LordaLin.Imms.Client
             => CallVoid(() => NewInvalidateLongestNotUsedSessionRequest(), ct);
 
 
-        public HttpRequestMessage NewLoginRequest(LoginParameters arg0)
+        public HttpRequestMessage NewLoginRequest(LoginParameters body)
         {
             var uri = new Uri(Client.BaseUri, Invariant($"auth/login"));
 
             return new HttpRequestMessage(HttpMethod.Post, uri)
                 {
-                    Content = NewJsonContent(arg0),
+                    Content = NewJsonContent(body),
                 };
         }
         /// <summary>
@@ -83,8 +83,8 @@ namespace LordaLin.Imms.Client
         /// for example to add headers. It runs again each time Call invokes the factory, so it must
         /// be safe to repeat.
         /// </summary>
-        public Task<HttpResult<AuthenticateResult>> Login(LoginParameters arg0, Action<HttpRequestMessage> configure = null, CancellationToken ct = default)
-            => Call<AuthenticateResult>(() => { var requestMessage = NewLoginRequest(arg0); configure?.Invoke(requestMessage); return requestMessage; }, ct);
+        public Task<HttpResult<AuthenticateResult>> Login(LoginParameters body, Action<HttpRequestMessage> configure = null, CancellationToken ct = default)
+            => Call<AuthenticateResult>(() => { var requestMessage = NewLoginRequest(body); configure?.Invoke(requestMessage); return requestMessage; }, ct);
 
 
         public HttpRequestMessage NewLogoutRequest()
@@ -102,17 +102,17 @@ namespace LordaLin.Imms.Client
         /// <summary>
         /// Same request body as NewLoginRequest, sent to "auth/pkilogin".
         /// </summary>
-        public HttpRequestMessage NewLoginPkiRequest(LoginParameters arg0)
+        public HttpRequestMessage NewLoginPkiRequest(LoginParameters body)
         {
             var uri = new Uri(Client.BaseUri, Invariant($"auth/pkilogin"));
 
             return new HttpRequestMessage(HttpMethod.Post, uri)
                 {
-                    Content = NewJsonContent(arg0),
+                    Content = NewJsonContent(body),
                 };
         }
-        public Task<HttpResult<AuthenticateResult>> LoginPki(LoginParameters arg0, CancellationToken ct = default)
-            => Call<AuthenticateResult>(() => NewLoginPkiRequest(arg0), ct);
+        public Task<HttpResult<AuthenticateResult>> LoginPki(LoginParameters body, CancellationToken ct = default)
+            => Call<AuthenticateResult>(() => NewLoginPkiRequest(body), ct);
 
 
         /// <summary>

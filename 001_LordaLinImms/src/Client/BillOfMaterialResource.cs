@@ -28,13 +28,13 @@ public sealed class BillOfMaterialResource : RestResource
         => Call<MobileListResult<BillOfMaterial_DTO>>(() => NewGetInStatusRequest(status, statusInverted), ct);
 
     // POST /BillOfMaterial/{id}/purchasingInfo
-    public HttpRequestMessage NewUpdatePurchasingInfoRequest(long id, BillOfMaterial_DTO arg1)
+    public HttpRequestMessage NewUpdatePurchasingInfoRequest(long id, BillOfMaterial_DTO body)
     {
         // Invariant formatting keeps the id free of culture-specific digit grouping.
         var uri = new Uri(Client.BaseUri, FormattableString.Invariant($"BillOfMaterial/{id}/purchasingInfo"));
-        return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg1) };
+        return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
     }
 
-    public Task<HttpResult<string>> UpdatePurchasingInfo(long id, BillOfMaterial_DTO arg1, CancellationToken ct = default)
-        => CallVoid(() => NewUpdatePurchasingInfoRequest(id, arg1), ct);
+    public Task<HttpResult<string>> UpdatePurchasingInfo(long id, BillOfMaterial_DTO body, CancellationToken ct = default)
+        => CallVoid(() => NewUpdatePurchasingInfoRequest(id, body), ct);
 }

@@ -20,17 +20,17 @@ namespace LordaLin.Imms.Client
         /// Builds the POST for "public/contracts/search". The response is a ContractList_PDTO, not
         /// a MobileListResult.
         /// </summary>
-        public HttpRequestMessage NewEntitiesRequest(ContractFilters_PIDTO arg0)
+        public HttpRequestMessage NewEntitiesRequest(ContractFilters_PIDTO body)
         {
             var uri = new Uri(Client.BaseUri, Invariant($"public/contracts/search"));
 
             return new HttpRequestMessage(HttpMethod.Post, uri)
                 {
-                    Content = NewJsonContent(arg0),
+                    Content = NewJsonContent(body),
                 };
         }
-        public Task<HttpResult<ContractList_PDTO>> Entities(ContractFilters_PIDTO arg0, CancellationToken ct = default)
-            => Call<ContractList_PDTO>(() => NewEntitiesRequest(arg0), ct);
+        public Task<HttpResult<ContractList_PDTO>> Entities(ContractFilters_PIDTO body, CancellationToken ct = default)
+            => Call<ContractList_PDTO>(() => NewEntitiesRequest(body), ct);
 
 
     }

@@ -20,17 +20,17 @@ namespace LordaLin.Imms.Client
         /// Builds the POST for "public/deployments/search". The response is a
         /// DeploymentHistoryList_PDTO, not a MobileListResult.
         /// </summary>
-        public HttpRequestMessage NewEntitiesRequest(DeploymentHistoryFilters_PIDTO arg0)
+        public HttpRequestMessage NewEntitiesRequest(DeploymentHistoryFilters_PIDTO body)
         {
             var uri = new Uri(Client.BaseUri, Invariant($"public/deployments/search"));
 
             return new HttpRequestMessage(HttpMethod.Post, uri)
                 {
-                    Content = NewJsonContent(arg0),
+                    Content = NewJsonContent(body),
                 };
         }
-        public Task<HttpResult<DeploymentHistoryList_PDTO>> Entities(DeploymentHistoryFilters_PIDTO arg0, CancellationToken ct = default)
-            => Call<DeploymentHistoryList_PDTO>(() => NewEntitiesRequest(arg0), ct);
+        public Task<HttpResult<DeploymentHistoryList_PDTO>> Entities(DeploymentHistoryFilters_PIDTO body, CancellationToken ct = default)
+            => Call<DeploymentHistoryList_PDTO>(() => NewEntitiesRequest(body), ct);
 
 
     }

@@ -20,17 +20,17 @@ namespace LordaLin.Imms.Client
         /// Builds the POST for "public/devicebasedtasks/search". The response is a
         /// DeviceBasedTaskList_PDTO, not a MobileListResult.
         /// </summary>
-        public HttpRequestMessage NewEntitiesRequest(DeviceBasedTaskFilters_PIDTO arg0)
+        public HttpRequestMessage NewEntitiesRequest(DeviceBasedTaskFilters_PIDTO body)
         {
             var uri = new Uri(Client.BaseUri, Invariant($"public/devicebasedtasks/search"));
 
             return new HttpRequestMessage(HttpMethod.Post, uri)
                 {
-                    Content = NewJsonContent(arg0),
+                    Content = NewJsonContent(body),
                 };
         }
-        public Task<HttpResult<DeviceBasedTaskList_PDTO>> Entities(DeviceBasedTaskFilters_PIDTO arg0, CancellationToken ct = default)
-            => Call<DeviceBasedTaskList_PDTO>(() => NewEntitiesRequest(arg0), ct);
+        public Task<HttpResult<DeviceBasedTaskList_PDTO>> Entities(DeviceBasedTaskFilters_PIDTO body, CancellationToken ct = default)
+            => Call<DeviceBasedTaskList_PDTO>(() => NewEntitiesRequest(body), ct);
 
 
     }

@@ -187,25 +187,25 @@ namespace LordaLin.Imms.Client
         { return this.Call<MobileListResult<SR_MDTO>>(() => NewMaintenanceForDeviceRequest(id, metadataLastModified, skipDependencies), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for Create</summary>
-        public HttpRequestMessage NewCreateRequest(DeviceCreate arg0)
+        public HttpRequestMessage NewCreateRequest(DeviceCreate body)
         {
             var uri = new Uri(Client.BaseUri, $"Device");
             // This POST body is the only input, and the path carries no id.
-            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
         }
         /// <summary>POST  /Device</summary>
-        public Task<HttpResult<MobileListResult<Device_MDTO>>> Create(DeviceCreate arg0, CancellationToken ct = default)
-        { return this.Call<MobileListResult<Device_MDTO>>(() => NewCreateRequest(arg0), ct); }
+        public Task<HttpResult<MobileListResult<Device_MDTO>>> Create(DeviceCreate body, CancellationToken ct = default)
+        { return this.Call<MobileListResult<Device_MDTO>>(() => NewCreateRequest(body), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for DevicesForAccViewer</summary>
-        public HttpRequestMessage NewDevicesForAccViewerRequest(DeviceForAccViewerGetList arg0)
+        public HttpRequestMessage NewDevicesForAccViewerRequest(DeviceForAccViewerGetList body)
         {
             var uri = new Uri(Client.BaseUri, $"Device/AccViewer");
-            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
         }
         /// <summary>POST  /Device/AccViewer</summary>
-        public Task<HttpResult<MobileListResult<DeviceAccDrawing_MDTO>>> DevicesForAccViewer(DeviceForAccViewerGetList arg0, CancellationToken ct = default)
-        { return this.Call<MobileListResult<DeviceAccDrawing_MDTO>>(() => NewDevicesForAccViewerRequest(arg0), ct); }
+        public Task<HttpResult<MobileListResult<DeviceAccDrawing_MDTO>>> DevicesForAccViewer(DeviceForAccViewerGetList body, CancellationToken ct = default)
+        { return this.Call<MobileListResult<DeviceAccDrawing_MDTO>>(() => NewDevicesForAccViewerRequest(body), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for UpdateDeletedGuids</summary>
         public HttpRequestMessage NewUpdateDeletedGuidsRequest(string deviceGuid, bool deletedSuccessfully)
@@ -221,111 +221,111 @@ namespace LordaLin.Imms.Client
         { return this.Call<MobileListResult<PowerDBDeviceGuid_DTO>>(() => NewUpdateDeletedGuidsRequest(deviceGuid, deletedSuccessfully), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for GetPowerDBEntities</summary>
-        public HttpRequestMessage NewGetPowerDBEntitiesRequest(bool isNewDevices, string timeZone, string dateFormat, long? updatedAfter, PowerDBAssetSearch_MDTO arg4)
+        public HttpRequestMessage NewGetPowerDBEntitiesRequest(bool isNewDevices, string timeZone, string dateFormat, long? updatedAfter, PowerDBAssetSearch_MDTO body)
         {
             // The filter object goes in the JSON body, while the paging and format options
             // (timeZone, dateFormat, updatedAfter) stay in the query string.
             var uri = new UriBuilder(new Uri(Client.BaseUri, $"Device/PowerDB/search")) { Query = new HttpQueryBuilder() { { "isNewDevices", isNewDevices }, { "timeZone", timeZone }, { "dateFormat", dateFormat }, { "updatedAfter", updatedAfter } }.ToString() }.Uri;
-            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg4) };
+            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
         }
         /// <summary>POST  /Device/PowerDB/search</summary>
-        public Task<HttpResult<MobileListResult<DeviceForPowerDB_MDTO>>> GetPowerDBEntities(bool isNewDevices, string timeZone, string dateFormat, long? updatedAfter, PowerDBAssetSearch_MDTO arg4, CancellationToken ct = default)
-        { return this.Call<MobileListResult<DeviceForPowerDB_MDTO>>(() => NewGetPowerDBEntitiesRequest(isNewDevices, timeZone, dateFormat, updatedAfter, arg4), ct); }
+        public Task<HttpResult<MobileListResult<DeviceForPowerDB_MDTO>>> GetPowerDBEntities(bool isNewDevices, string timeZone, string dateFormat, long? updatedAfter, PowerDBAssetSearch_MDTO body, CancellationToken ct = default)
+        { return this.Call<MobileListResult<DeviceForPowerDB_MDTO>>(() => NewGetPowerDBEntitiesRequest(isNewDevices, timeZone, dateFormat, updatedAfter, body), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for UpdatePowerDBEntities</summary>
-        public HttpRequestMessage NewUpdatePowerDBEntitiesRequest(IList<PowerDBDeviceGuid_DTO> arg0, long contractId)
+        public HttpRequestMessage NewUpdatePowerDBEntitiesRequest(IList<PowerDBDeviceGuid_DTO> body, long contractId)
         {
             // The list of guids is sent as the JSON body, and contractId is sent as a query
             // parameter.
             var uri = new UriBuilder(new Uri(Client.BaseUri, $"Device/PowerDB/updateGuids")) { Query = new HttpQueryBuilder() { { "contractId", contractId } }.ToString() }.Uri;
-            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
         }
         /// <summary>POST  /Device/PowerDB/updateGuids</summary>
         /// <summary>Updates specified list of assets</summary>
-        public Task<HttpResult<MobileListResult<PowerDBDeviceGuid_DTO>>> UpdatePowerDBEntities(IList<PowerDBDeviceGuid_DTO> arg0, long contractId, CancellationToken ct = default)
-        { return this.Call<MobileListResult<PowerDBDeviceGuid_DTO>>(() => NewUpdatePowerDBEntitiesRequest(arg0, contractId), ct); }
+        public Task<HttpResult<MobileListResult<PowerDBDeviceGuid_DTO>>> UpdatePowerDBEntities(IList<PowerDBDeviceGuid_DTO> body, long contractId, CancellationToken ct = default)
+        { return this.Call<MobileListResult<PowerDBDeviceGuid_DTO>>(() => NewUpdatePowerDBEntitiesRequest(body, contractId), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for RemoveAsset</summary>
-        public HttpRequestMessage NewRemoveAssetRequest(DeviceAssetRemove arg0)
+        public HttpRequestMessage NewRemoveAssetRequest(DeviceAssetRemove body)
         {
             var uri = new Uri(Client.BaseUri, $"Device/RemoveAsset");
-            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
         }
         /// <summary>POST  /Device/RemoveAsset</summary>
-        public Task<HttpResult<MobileListResult<Device_MDTO>>> RemoveAsset(DeviceAssetRemove arg0, CancellationToken ct = default)
-        { return this.Call<MobileListResult<Device_MDTO>>(() => NewRemoveAssetRequest(arg0), ct); }
+        public Task<HttpResult<MobileListResult<Device_MDTO>>> RemoveAsset(DeviceAssetRemove body, CancellationToken ct = default)
+        { return this.Call<MobileListResult<Device_MDTO>>(() => NewRemoveAssetRequest(body), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for SetAsset</summary>
-        public HttpRequestMessage NewSetAssetRequest(DeviceAssetSet arg0)
+        public HttpRequestMessage NewSetAssetRequest(DeviceAssetSet body)
         {
             var uri = new Uri(Client.BaseUri, $"Device/SetAsset");
-            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
         }
         /// <summary>POST  /Device/SetAsset</summary>
         /// <summary>Downloads the specified PowerDB asset and adds an Imms device in the specified system</summary>
-        public Task<HttpResult<MobileListResult<Device_MDTO>>> SetAsset(DeviceAssetSet arg0, CancellationToken ct = default)
-        { return this.Call<MobileListResult<Device_MDTO>>(() => NewSetAssetRequest(arg0), ct); }
+        public Task<HttpResult<MobileListResult<Device_MDTO>>> SetAsset(DeviceAssetSet body, CancellationToken ct = default)
+        { return this.Call<MobileListResult<Device_MDTO>>(() => NewSetAssetRequest(body), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for AllEntitiesResolveById</summary>
-        public HttpRequestMessage NewAllEntitiesResolveByIdRequest(ISet<long> arg0)
+        public HttpRequestMessage NewAllEntitiesResolveByIdRequest(ISet<long> body)
         {
             var uri = new Uri(Client.BaseUri, $"Device/all");
             // The id set travels as the body here, so the URL length does not grow with the number
             // of ids, unlike the GET form's query string.
-            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
         }
         /// <summary>POST  /Device/all</summary>
-        public Task<HttpResult<MobileListResult<Device_MDTO>>> AllEntitiesResolveById(ISet<long> arg0, CancellationToken ct = default)
-        { return this.Call<MobileListResult<Device_MDTO>>(() => NewAllEntitiesResolveByIdRequest(arg0), ct); }
+        public Task<HttpResult<MobileListResult<Device_MDTO>>> AllEntitiesResolveById(ISet<long> body, CancellationToken ct = default)
+        { return this.Call<MobileListResult<Device_MDTO>>(() => NewAllEntitiesResolveByIdRequest(body), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for DeviceContractIds</summary>
-        public HttpRequestMessage NewDeviceContractIdsRequest(DevicePostIdsGetData arg0)
+        public HttpRequestMessage NewDeviceContractIdsRequest(DevicePostIdsGetData body)
         {
             var uri = new Uri(Client.BaseUri, $"Device/contractids");
-            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
         }
         /// <summary>POST  /Device/contractids</summary>
-        public Task<HttpResult<MobileListResult<DeviceContractMap_MDTO>>> DeviceContractIds(DevicePostIdsGetData arg0, CancellationToken ct = default)
-        { return this.Call<MobileListResult<DeviceContractMap_MDTO>>(() => NewDeviceContractIdsRequest(arg0), ct); }
+        public Task<HttpResult<MobileListResult<DeviceContractMap_MDTO>>> DeviceContractIds(DevicePostIdsGetData body, CancellationToken ct = default)
+        { return this.Call<MobileListResult<DeviceContractMap_MDTO>>(() => NewDeviceContractIdsRequest(body), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for Devices</summary>
-        public HttpRequestMessage NewDevicesRequest(DevicePostIdsGetData arg0)
+        public HttpRequestMessage NewDevicesRequest(DevicePostIdsGetData body)
         {
             var uri = new Uri(Client.BaseUri, $"Device/devices");
-            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
         }
         /// <summary>POST  /Device/devices</summary>
         /// <summary>Post get device.</summary>
         /// <remarks>Returns all device info - Manufacturer/description can be empty for family</remarks>
-        public Task<HttpResult<MobileListResult<Device_MDTO>>> Devices(DevicePostIdsGetData arg0, CancellationToken ct = default)
-        { return this.Call<MobileListResult<Device_MDTO>>(() => NewDevicesRequest(arg0), ct); }
+        public Task<HttpResult<MobileListResult<Device_MDTO>>> Devices(DevicePostIdsGetData body, CancellationToken ct = default)
+        { return this.Call<MobileListResult<Device_MDTO>>(() => NewDevicesRequest(body), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for Refresh</summary>
-        public HttpRequestMessage NewRefreshRequest(DevicesGet arg0)
+        public HttpRequestMessage NewRefreshRequest(DevicesGet body)
         {
             var uri = new Uri(Client.BaseUri, $"Device/refresh");
             // Unlike the other endpoints, this returns a DeviceGetBundle_MDTO rather than a
             // MobileListResult.
-            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
         }
         /// <summary>POST  /Device/refresh</summary>
         /// <summary>Retreive specific device information</summary>
         /// <remarks>Returns all device info - Manufacturer/description can be empty for family</remarks>
-        public Task<HttpResult<DeviceGetBundle_MDTO>> Refresh(DevicesGet arg0, CancellationToken ct = default)
-        { return this.Call<DeviceGetBundle_MDTO>(() => NewRefreshRequest(arg0), ct); }
+        public Task<HttpResult<DeviceGetBundle_MDTO>> Refresh(DevicesGet body, CancellationToken ct = default)
+        { return this.Call<DeviceGetBundle_MDTO>(() => NewRefreshRequest(body), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for Edit</summary>
-        public HttpRequestMessage NewEditRequest(long id, DeviceEdit arg1)
+        public HttpRequestMessage NewEditRequest(long id, DeviceEdit body)
         {
             var uri = new Uri(Client.BaseUri, $"Device/{id}".ToString(CultureInfo.InvariantCulture));
             // Edits use POST to "Device/{id}", the same path the GET in EntityById reads from.
             // Only the HTTP method separates them.
-            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg1) };
+            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
         }
         /// <summary>POST  /Device/{id}</summary>
         /// <summary>Edit an entity</summary>
-        public Task<HttpResult<MobileListResult<Device_MDTO>>> Edit(long id, DeviceEdit arg1, CancellationToken ct = default)
-        { return this.Call<MobileListResult<Device_MDTO>>(() => NewEditRequest(id, arg1), ct); }
+        public Task<HttpResult<MobileListResult<Device_MDTO>>> Edit(long id, DeviceEdit body, CancellationToken ct = default)
+        { return this.Call<MobileListResult<Device_MDTO>>(() => NewEditRequest(id, body), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for IssueCasesForDevice</summary>
         public HttpRequestMessage NewIssueCasesForDeviceRequest(long id)
@@ -338,27 +338,27 @@ namespace LordaLin.Imms.Client
         { return this.Call<MobileListResult<SR_MDTO>>(() => NewIssueCasesForDeviceRequest(id), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for Transit</summary>
-        public HttpRequestMessage NewTransitRequest(long id, DeviceTransit arg1)
+        public HttpRequestMessage NewTransitRequest(long id, DeviceTransit body)
         {
             var uri = new Uri(Client.BaseUri, $"Device/{id}/transit".ToString(CultureInfo.InvariantCulture));
-            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg1) };
+            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
         }
         /// <summary>POST  /Device/{id}/transit</summary>
-        public Task<HttpResult<MobileListResult<Device_MDTO>>> Transit(long id, DeviceTransit arg1, CancellationToken ct = default)
-        { return this.Call<MobileListResult<Device_MDTO>>(() => NewTransitRequest(id, arg1), ct); }
+        public Task<HttpResult<MobileListResult<Device_MDTO>>> Transit(long id, DeviceTransit body, CancellationToken ct = default)
+        { return this.Call<MobileListResult<Device_MDTO>>(() => NewTransitRequest(id, body), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for Update</summary>
-        public HttpRequestMessage NewUpdateRequest(long id, DeviceUpdate arg1)
+        public HttpRequestMessage NewUpdateRequest(long id, DeviceUpdate body)
         {
             // The lowercase "update" in this path differs from the capitalised "Update" used by
             // the GET routes above. The two strings are written separately and are not
             // interchangeable unless the server ignores case.
             var uri = new Uri(Client.BaseUri, $"Device/{id}/update".ToString(CultureInfo.InvariantCulture));
-            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg1) };
+            return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
         }
         /// <summary>POST  /Device/{id}/update</summary>
-        public Task<HttpResult<MobileListResult<Device_MDTO>>> Update(long id, DeviceUpdate arg1, CancellationToken ct = default)
-        { return this.Call<MobileListResult<Device_MDTO>>(() => NewUpdateRequest(id, arg1), ct); }
+        public Task<HttpResult<MobileListResult<Device_MDTO>>> Update(long id, DeviceUpdate body, CancellationToken ct = default)
+        { return this.Call<MobileListResult<Device_MDTO>>(() => NewUpdateRequest(id, body), ct); }
         
         /// <summary>Build a POST HttpRequestMessage for Transit</summary>
         public HttpRequestMessage NewTransitRequest(long id, string transition)

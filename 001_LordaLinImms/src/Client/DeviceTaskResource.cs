@@ -182,25 +182,25 @@ public sealed class DeviceTaskResource : RestResource
     /// <summary>
     /// Create returns a list, so one create call may yield several tasks.
     /// </summary>
-    public HttpRequestMessage NewCreateRequest(DeviceTaskCreate arg0)
+    public HttpRequestMessage NewCreateRequest(DeviceTaskCreate body)
     {
         Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask");
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg0) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
-    public async Task<HttpResult<MobileListResult<DeviceTask_DTO>>> Create(DeviceTaskCreate arg0, CancellationToken ct = default)
+    public async Task<HttpResult<MobileListResult<DeviceTask_DTO>>> Create(DeviceTaskCreate body, CancellationToken ct = default)
     {
-        return await Call<MobileListResult<DeviceTask_DTO>>(() => NewCreateRequest(arg0), ct);
+        return await Call<MobileListResult<DeviceTask_DTO>>(() => NewCreateRequest(body), ct);
     }
     #endregion
 
     #region AssignPowerDBForm
 
     /// <summary>
-    /// The ids travel in the query while arg2 is serialized as a JSON string body, so the body is a
+    /// The ids travel in the query while body is serialized as a JSON string body, so the body is a
     /// quoted string, not raw text.
     /// </summary>
-    public HttpRequestMessage NewAssignPowerDBFormRequest(long? id, long? fileId, string arg2)
+    public HttpRequestMessage NewAssignPowerDBFormRequest(long? id, long? fileId, string body)
     {
         HttpQueryBuilder queryBuilder = new();
         queryBuilder.Add("id", id);
@@ -208,12 +208,12 @@ public sealed class DeviceTaskResource : RestResource
         UriBuilder builder = new(new Uri(Client.BaseUri, $"DeviceTask/PowerDB/assignForm"));
         builder.Query = queryBuilder.ToString();
         Uri requestUri = builder.Uri;
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg2) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
-    public async Task<HttpResult<MobileListResult<DeviceTaskForPowerDB_MDTO>>> AssignPowerDBForm(long? id, long? fileId, string arg2, CancellationToken ct = default)
+    public async Task<HttpResult<MobileListResult<DeviceTaskForPowerDB_MDTO>>> AssignPowerDBForm(long? id, long? fileId, string body, CancellationToken ct = default)
     {
-        return await Call<MobileListResult<DeviceTaskForPowerDB_MDTO>>(() => NewAssignPowerDBFormRequest(id, fileId, arg2), ct);
+        return await Call<MobileListResult<DeviceTaskForPowerDB_MDTO>>(() => NewAssignPowerDBFormRequest(id, fileId, body), ct);
     }
     #endregion
 
@@ -246,7 +246,7 @@ public sealed class DeviceTaskResource : RestResource
     /// Contract filter and completion flag go in the query, the task payloads in the JSON body;
     /// completeTasks decides whether the sent tasks are also completed.
     /// </summary>
-    public HttpRequestMessage NewCompletePowerDBTasksRequest(IList<long> contractIds, bool completeTasks, IList<PowerDBTask_MDTO> arg2)
+    public HttpRequestMessage NewCompletePowerDBTasksRequest(IList<long> contractIds, bool completeTasks, IList<PowerDBTask_MDTO> body)
     {
         HttpQueryBuilder queryBuilder = new();
         queryBuilder.Add("contractIds", contractIds);
@@ -254,12 +254,12 @@ public sealed class DeviceTaskResource : RestResource
         UriBuilder builder = new(new Uri(Client.BaseUri, $"DeviceTask/PowerDB/update"));
         builder.Query = queryBuilder.ToString();
         Uri requestUri = builder.Uri;
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg2) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
-    public async Task<HttpResult<MobileListResult<DeviceTaskForPowerDB_MDTO>>> CompletePowerDBTasks(IList<long> contractIds, bool completeTasks, IList<PowerDBTask_MDTO> arg2, CancellationToken ct = default)
+    public async Task<HttpResult<MobileListResult<DeviceTaskForPowerDB_MDTO>>> CompletePowerDBTasks(IList<long> contractIds, bool completeTasks, IList<PowerDBTask_MDTO> body, CancellationToken ct = default)
     {
-        return await Call<MobileListResult<DeviceTaskForPowerDB_MDTO>>(() => NewCompletePowerDBTasksRequest(contractIds, completeTasks, arg2), ct);
+        return await Call<MobileListResult<DeviceTaskForPowerDB_MDTO>>(() => NewCompletePowerDBTasksRequest(contractIds, completeTasks, body), ct);
     }
     #endregion
 
@@ -269,15 +269,15 @@ public sealed class DeviceTaskResource : RestResource
     /// The path nests task, update and usage ids, so the usage must belong to that update of that
     /// task.
     /// </summary>
-    public HttpRequestMessage NewEditMaterialUsageRequest(long id, long updateId, long materialUsageId, DeviceTaskMaterialUsageEdit arg3)
+    public HttpRequestMessage NewEditMaterialUsageRequest(long id, long updateId, long materialUsageId, DeviceTaskMaterialUsageEdit body)
     {
         Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/Update/{updateId}/MaterialUsage/{materialUsageId}".ToString(CultureInfo.InvariantCulture));
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg3) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
-    public async Task<HttpResult<MobileListResult<MaterialUsage_DTO>>> EditMaterialUsage(long id, long updateId, long materialUsageId, DeviceTaskMaterialUsageEdit arg3, CancellationToken ct = default)
+    public async Task<HttpResult<MobileListResult<MaterialUsage_DTO>>> EditMaterialUsage(long id, long updateId, long materialUsageId, DeviceTaskMaterialUsageEdit body, CancellationToken ct = default)
     {
-        return await Call<MobileListResult<MaterialUsage_DTO>>(() => NewEditMaterialUsageRequest(id, updateId, materialUsageId, arg3), ct);
+        return await Call<MobileListResult<MaterialUsage_DTO>>(() => NewEditMaterialUsageRequest(id, updateId, materialUsageId, body), ct);
     }
     #endregion
 
@@ -286,46 +286,46 @@ public sealed class DeviceTaskResource : RestResource
     /// <summary>
     /// Mirrors EditMaterialUsage for miscellaneous usage under the same task and update nesting.
     /// </summary>
-    public HttpRequestMessage NewEditMiscellaneousUsageRequest(long id, long updateId, long miscellaneousUsageId, DeviceTaskMiscellaneousUsageEdit arg3)
+    public HttpRequestMessage NewEditMiscellaneousUsageRequest(long id, long updateId, long miscellaneousUsageId, DeviceTaskMiscellaneousUsageEdit body)
     {
         Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/Update/{updateId}/MiscellaneousUsage/{miscellaneousUsageId}".ToString(CultureInfo.InvariantCulture));
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg3) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
-    public async Task<HttpResult<MobileListResult<MiscellaneousUsage_DTO>>> EditMiscellaneousUsage(long id, long updateId, long miscellaneousUsageId, DeviceTaskMiscellaneousUsageEdit arg3, CancellationToken ct = default)
+    public async Task<HttpResult<MobileListResult<MiscellaneousUsage_DTO>>> EditMiscellaneousUsage(long id, long updateId, long miscellaneousUsageId, DeviceTaskMiscellaneousUsageEdit body, CancellationToken ct = default)
     {
-        return await Call<MobileListResult<MiscellaneousUsage_DTO>>(() => NewEditMiscellaneousUsageRequest(id, updateId, miscellaneousUsageId, arg3), ct);
+        return await Call<MobileListResult<MiscellaneousUsage_DTO>>(() => NewEditMiscellaneousUsageRequest(id, updateId, miscellaneousUsageId, body), ct);
     }
     #endregion
 
     #region Reset
 
     /// <summary>
-    /// Reset is a POST with a body, not a DELETE, so the server gets the reset details in arg1.
+    /// Reset is a POST with a body, not a DELETE, so the server gets the reset details in body.
     /// </summary>
-    public HttpRequestMessage NewResetRequest(long id, DeviceTaskReset arg1)
+    public HttpRequestMessage NewResetRequest(long id, DeviceTaskReset body)
     {
         Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/reset".ToString(CultureInfo.InvariantCulture));
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg1) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
-    public async Task<HttpResult<MobileListResult<DeviceTask_DTO>>> Reset(long id, DeviceTaskReset arg1, CancellationToken ct = default)
+    public async Task<HttpResult<MobileListResult<DeviceTask_DTO>>> Reset(long id, DeviceTaskReset body, CancellationToken ct = default)
     {
-        return await Call<MobileListResult<DeviceTask_DTO>>(() => NewResetRequest(id, arg1), ct);
+        return await Call<MobileListResult<DeviceTask_DTO>>(() => NewResetRequest(id, body), ct);
     }
     #endregion
 
     #region Update
 
-    public HttpRequestMessage NewUpdateRequest(long id, DeviceTaskUpdate arg1)
+    public HttpRequestMessage NewUpdateRequest(long id, DeviceTaskUpdate body)
     {
         Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/update".ToString(CultureInfo.InvariantCulture));
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg1) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
-    public async Task<HttpResult<MobileListResult<DeviceTask_DTO>>> Update(long id, DeviceTaskUpdate arg1, CancellationToken ct = default)
+    public async Task<HttpResult<MobileListResult<DeviceTask_DTO>>> Update(long id, DeviceTaskUpdate body, CancellationToken ct = default)
     {
-        return await Call<MobileListResult<DeviceTask_DTO>>(() => NewUpdateRequest(id, arg1), ct);
+        return await Call<MobileListResult<DeviceTask_DTO>>(() => NewUpdateRequest(id, body), ct);
     }
     #endregion
 
@@ -335,15 +335,15 @@ public sealed class DeviceTaskResource : RestResource
     /// Two Submit overloads exist; the argument type picks the endpoint, the PDF path here and the
     /// native path below.
     /// </summary>
-    public HttpRequestMessage NewSubmitRequest(long id, DeviceTaskSubmitPDFForm arg1)
+    public HttpRequestMessage NewSubmitRequest(long id, DeviceTaskSubmitPDFForm body)
     {
         Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/update/PDF".ToString(CultureInfo.InvariantCulture));
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg1) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
-    public async Task<HttpResult<MobileListResult<DeviceTask_DTO>>> Submit(long id, DeviceTaskSubmitPDFForm arg1, CancellationToken ct = default)
+    public async Task<HttpResult<MobileListResult<DeviceTask_DTO>>> Submit(long id, DeviceTaskSubmitPDFForm body, CancellationToken ct = default)
     {
-        return await Call<MobileListResult<DeviceTask_DTO>>(() => NewSubmitRequest(id, arg1), ct);
+        return await Call<MobileListResult<DeviceTask_DTO>>(() => NewSubmitRequest(id, body), ct);
     }
     #endregion
 
@@ -353,15 +353,15 @@ public sealed class DeviceTaskResource : RestResource
     /// Native form submission goes to update/native; passing a DeviceTaskSubmitPDFForm would select
     /// the PDF overload instead.
     /// </summary>
-    public HttpRequestMessage NewSubmitRequest(long id, DeviceTaskSubmitNativeForm arg1)
+    public HttpRequestMessage NewSubmitRequest(long id, DeviceTaskSubmitNativeForm body)
     {
         Uri requestUri = new Uri(Client.BaseUri, $"DeviceTask/{id}/update/native".ToString(CultureInfo.InvariantCulture));
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg1) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
-    public async Task<HttpResult<MobileListResult<DeviceTask_DTO>>> Submit(long id, DeviceTaskSubmitNativeForm arg1, CancellationToken ct = default)
+    public async Task<HttpResult<MobileListResult<DeviceTask_DTO>>> Submit(long id, DeviceTaskSubmitNativeForm body, CancellationToken ct = default)
     {
-        return await Call<MobileListResult<DeviceTask_DTO>>(() => NewSubmitRequest(id, arg1), ct);
+        return await Call<MobileListResult<DeviceTask_DTO>>(() => NewSubmitRequest(id, body), ct);
     }
     #endregion
 }

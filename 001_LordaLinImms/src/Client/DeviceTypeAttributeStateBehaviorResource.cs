@@ -34,15 +34,15 @@ public sealed class DeviceTypeAttributeStateBehaviorResource : RestResource
     /// Filtering is done with POST so the filter object travels as JSON in the body instead of the
     /// query.
     /// </summary>
-    public HttpRequestMessage NewEntitiesRequest(DeviceTypeAttributeStateBehaviorGetData arg0)
+    public HttpRequestMessage NewEntitiesRequest(DeviceTypeAttributeStateBehaviorGetData body)
     {
         Uri requestUri = new Uri(Client.BaseUri, $"DeviceTypeAttributeStateBehavior/entities");
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg0) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
-    public async Task<HttpResult<MobileListResult<DeviceTypeAttributeStateBehavior_DTO>>> Entities(DeviceTypeAttributeStateBehaviorGetData arg0, CancellationToken ct = default)
+    public async Task<HttpResult<MobileListResult<DeviceTypeAttributeStateBehavior_DTO>>> Entities(DeviceTypeAttributeStateBehaviorGetData body, CancellationToken ct = default)
     {
-        return await Call<MobileListResult<DeviceTypeAttributeStateBehavior_DTO>>(() => NewEntitiesRequest(arg0), ct);
+        return await Call<MobileListResult<DeviceTypeAttributeStateBehavior_DTO>>(() => NewEntitiesRequest(body), ct);
     }
     #endregion
 }

@@ -16,18 +16,18 @@ public sealed class DeviceUpdateResource : RestResource
 
     #region Entities
 
-    public HttpRequestMessage NewEntitiesRequest(DeviceUpdateFetchData arg0)
+    public HttpRequestMessage NewEntitiesRequest(DeviceUpdateFetchData body)
     {
         Uri requestUri = new Uri(Client.BaseUri, $"DeviceUpdate");
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg0) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
     /// <summary>
-    /// The results depend only on the criteria in arg0; no query parameters are added.
+    /// The results depend only on the criteria in body; no query parameters are added.
     /// </summary>
-    public async Task<HttpResult<MobileListResult<DeviceUpdate_DTO>>> Entities(DeviceUpdateFetchData arg0, CancellationToken ct = default)
+    public async Task<HttpResult<MobileListResult<DeviceUpdate_DTO>>> Entities(DeviceUpdateFetchData body, CancellationToken ct = default)
     {
-        return await Call<MobileListResult<DeviceUpdate_DTO>>(() => NewEntitiesRequest(arg0), ct);
+        return await Call<MobileListResult<DeviceUpdate_DTO>>(() => NewEntitiesRequest(body), ct);
     }
     #endregion
 }

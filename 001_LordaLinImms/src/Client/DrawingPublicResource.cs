@@ -18,15 +18,15 @@ public sealed class DrawingPublicResource : RestResource
 
     #region Create
 
-    public HttpRequestMessage NewCreateRequest(DrawingCreateEdit_IDTO arg0)
+    public HttpRequestMessage NewCreateRequest(DrawingCreateEdit_IDTO body)
     {
         Uri requestUri = new Uri(Client.BaseUri, $"public/drawings");
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg0) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
-    public async Task<HttpResult<Drawing_PDTO>> Create(DrawingCreateEdit_IDTO arg0, CancellationToken ct = default)
+    public async Task<HttpResult<Drawing_PDTO>> Create(DrawingCreateEdit_IDTO body, CancellationToken ct = default)
     {
-        return await Call<Drawing_PDTO>(() => NewCreateRequest(arg0), ct);
+        return await Call<Drawing_PDTO>(() => NewCreateRequest(body), ct);
     }
     #endregion
 
@@ -36,15 +36,15 @@ public sealed class DrawingPublicResource : RestResource
     /// CallVoid returns the response as a string result, since the endpoint sends back no typed
     /// body.
     /// </summary>
-    public HttpRequestMessage NewCreateOrEditByExternalIdRequest(DrawingCreateEditByExternalId_IDTO arg0)
+    public HttpRequestMessage NewCreateOrEditByExternalIdRequest(DrawingCreateEditByExternalId_IDTO body)
     {
         Uri requestUri = new Uri(Client.BaseUri, $"public/drawings/createOrEdit/external");
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg0) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
-    public async Task<HttpResult<string>> CreateOrEditByExternalId(DrawingCreateEditByExternalId_IDTO arg0, CancellationToken ct = default)
+    public async Task<HttpResult<string>> CreateOrEditByExternalId(DrawingCreateEditByExternalId_IDTO body, CancellationToken ct = default)
     {
-        return await CallVoid(() => NewCreateOrEditByExternalIdRequest(arg0), ct);
+        return await CallVoid(() => NewCreateOrEditByExternalIdRequest(body), ct);
     }
     #endregion
 
@@ -53,15 +53,15 @@ public sealed class DrawingPublicResource : RestResource
     /// <summary>
     /// Also uses CallVoid; success is shown only by the result status, with no drawing returned.
     /// </summary>
-    public HttpRequestMessage NewResyncAccRequest(AccDrawing_PIDTO arg0)
+    public HttpRequestMessage NewResyncAccRequest(AccDrawing_PIDTO body)
     {
         Uri requestUri = new Uri(Client.BaseUri, $"public/drawings/resyncAcc");
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg0) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
-    public async Task<HttpResult<string>> ResyncAcc(AccDrawing_PIDTO arg0, CancellationToken ct = default)
+    public async Task<HttpResult<string>> ResyncAcc(AccDrawing_PIDTO body, CancellationToken ct = default)
     {
-        return await CallVoid(() => NewResyncAccRequest(arg0), ct);
+        return await CallVoid(() => NewResyncAccRequest(body), ct);
     }
     #endregion
 
@@ -71,15 +71,15 @@ public sealed class DrawingPublicResource : RestResource
     /// Search uses POST so the filter object goes in the body; the result is one list object, not a
     /// mobile list result.
     /// </summary>
-    public HttpRequestMessage NewEntitiesRequest(DrawingFilters_PIDTO arg0)
+    public HttpRequestMessage NewEntitiesRequest(DrawingFilters_PIDTO body)
     {
         Uri requestUri = new Uri(Client.BaseUri, $"public/drawings/search");
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg0) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
-    public async Task<HttpResult<DrawingList_PDTO>> Entities(DrawingFilters_PIDTO arg0, CancellationToken ct = default)
+    public async Task<HttpResult<DrawingList_PDTO>> Entities(DrawingFilters_PIDTO body, CancellationToken ct = default)
     {
-        return await Call<DrawingList_PDTO>(() => NewEntitiesRequest(arg0), ct);
+        return await Call<DrawingList_PDTO>(() => NewEntitiesRequest(body), ct);
     }
     #endregion
 
@@ -89,15 +89,15 @@ public sealed class DrawingPublicResource : RestResource
     /// Edit uses POST to the drawing id path rather than PUT, and takes the same payload type as
     /// Create.
     /// </summary>
-    public HttpRequestMessage NewEditRequest(long id, DrawingCreateEdit_IDTO arg1)
+    public HttpRequestMessage NewEditRequest(long id, DrawingCreateEdit_IDTO body)
     {
         Uri requestUri = new Uri(Client.BaseUri, $"public/drawings/{id}".ToString(CultureInfo.InvariantCulture));
-        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(arg1) };
+        return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = NewJsonContent(body) };
     }
 
-    public async Task<HttpResult<Drawing_PDTO>> Edit(long id, DrawingCreateEdit_IDTO arg1, CancellationToken ct = default)
+    public async Task<HttpResult<Drawing_PDTO>> Edit(long id, DrawingCreateEdit_IDTO body, CancellationToken ct = default)
     {
-        return await Call<Drawing_PDTO>(() => NewEditRequest(id, arg1), ct);
+        return await Call<Drawing_PDTO>(() => NewEditRequest(id, body), ct);
     }
     #endregion
 }

@@ -89,26 +89,26 @@ public sealed class DrawingResource : RestResource
 	public Task<HttpResult<Stream>> FileThumbnail(long id, CancellationToken ct = default)
 		=> Download(() => NewFileThumbnailRequest(id), ct);
 
-	public HttpRequestMessage NewDevicesForDrawingsRequest(DevicesForDrawingsData arg0)
+	public HttpRequestMessage NewDevicesForDrawingsRequest(DevicesForDrawingsData body)
 		=> new(
 				HttpMethod.Post,
 				new Uri(Client.BaseUri, $"Drawing/DevicesForDrawings")
-			) { Content = NewJsonContent(arg0) };
+			) { Content = NewJsonContent(body) };
 
 	/// <summary>
 	/// Marked obsolete; DevicesForDrawingsMapList takes the same body and returns
 	/// DrawingAssembly_MDTO entries.
 	/// </summary>
 	[Obsolete]
-	public Task<HttpResult<MobileListResult<DrawingDeviceMap_MDTO>>> DevicesForDrawings(DevicesForDrawingsData arg0, CancellationToken ct = default)
-		=> Call<MobileListResult<DrawingDeviceMap_MDTO>>(() => NewDevicesForDrawingsRequest(arg0), ct);
+	public Task<HttpResult<MobileListResult<DrawingDeviceMap_MDTO>>> DevicesForDrawings(DevicesForDrawingsData body, CancellationToken ct = default)
+		=> Call<MobileListResult<DrawingDeviceMap_MDTO>>(() => NewDevicesForDrawingsRequest(body), ct);
 
-	public HttpRequestMessage NewDevicesForDrawingsMapListRequest(DevicesForDrawingsData arg0)
+	public HttpRequestMessage NewDevicesForDrawingsMapListRequest(DevicesForDrawingsData body)
 		=> new(
 				HttpMethod.Post,
 				new Uri(Client.BaseUri, $"Drawing/DevicesForDrawingsMapList")
-			) { Content = NewJsonContent(arg0) };
+			) { Content = NewJsonContent(body) };
 
-	public Task<HttpResult<MobileListResult<DrawingAssembly_MDTO>>> DevicesForDrawingsMapList(DevicesForDrawingsData arg0, CancellationToken ct = default)
-		=> Call<MobileListResult<DrawingAssembly_MDTO>>(() => NewDevicesForDrawingsMapListRequest(arg0), ct);
+	public Task<HttpResult<MobileListResult<DrawingAssembly_MDTO>>> DevicesForDrawingsMapList(DevicesForDrawingsData body, CancellationToken ct = default)
+		=> Call<MobileListResult<DrawingAssembly_MDTO>>(() => NewDevicesForDrawingsMapListRequest(body), ct);
 }

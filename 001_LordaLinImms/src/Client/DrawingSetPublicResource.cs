@@ -16,37 +16,37 @@ public sealed class DrawingSetPublicResource : RestResource
 {
 	internal DrawingSetPublicResource(ImmsClient client) : base(client) { }
 
-	public HttpRequestMessage NewCreateRequest(DrawingSetCreateEdit_IDTO arg0)
+	public HttpRequestMessage NewCreateRequest(DrawingSetCreateEdit_IDTO body)
 		=> new(
 				HttpMethod.Post,
 				new Uri(Client.BaseUri, $"public/drawingsets")
-			) { Content = NewJsonContent(arg0) };
+			) { Content = NewJsonContent(body) };
 
-	public Task<HttpResult<DrawingSet_PDTO>> Create(DrawingSetCreateEdit_IDTO arg0, CancellationToken ct = default)
-		=> Call<DrawingSet_PDTO>(() => NewCreateRequest(arg0), ct);
+	public Task<HttpResult<DrawingSet_PDTO>> Create(DrawingSetCreateEdit_IDTO body, CancellationToken ct = default)
+		=> Call<DrawingSet_PDTO>(() => NewCreateRequest(body), ct);
 
 	/// <summary>
 	/// The search is a POST with the filters as a JSON body, not query parameters.
 	/// </summary>
-	public HttpRequestMessage NewEntitiesRequest(DrawingSetFilters_PIDTO arg0)
+	public HttpRequestMessage NewEntitiesRequest(DrawingSetFilters_PIDTO body)
 		=> new(
 				HttpMethod.Post,
 				new Uri(Client.BaseUri, $"public/drawingsets/search")
-			) { Content = NewJsonContent(arg0) };
+			) { Content = NewJsonContent(body) };
 
-	public Task<HttpResult<DrawingSetList_PDTO>> Entities(DrawingSetFilters_PIDTO arg0, CancellationToken ct = default)
-		=> Call<DrawingSetList_PDTO>(() => NewEntitiesRequest(arg0), ct);
+	public Task<HttpResult<DrawingSetList_PDTO>> Entities(DrawingSetFilters_PIDTO body, CancellationToken ct = default)
+		=> Call<DrawingSetList_PDTO>(() => NewEntitiesRequest(body), ct);
 
 	/// <summary>
 	/// Edit is sent as POST to the id path with the same DTO type that Create uses, so one payload
 	/// shape serves both calls.
 	/// </summary>
-	public HttpRequestMessage NewEditRequest(long id, DrawingSetCreateEdit_IDTO arg1)
+	public HttpRequestMessage NewEditRequest(long id, DrawingSetCreateEdit_IDTO body)
 		=> new(
 				HttpMethod.Post,
 				new Uri(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"public/drawingsets/{id}"))
-			) { Content = NewJsonContent(arg1) };
+			) { Content = NewJsonContent(body) };
 
-	public Task<HttpResult<DrawingSet_PDTO>> Edit(long id, DrawingSetCreateEdit_IDTO arg1, CancellationToken ct = default)
-		=> Call<DrawingSet_PDTO>(() => NewEditRequest(id, arg1), ct);
+	public Task<HttpResult<DrawingSet_PDTO>> Edit(long id, DrawingSetCreateEdit_IDTO body, CancellationToken ct = default)
+		=> Call<DrawingSet_PDTO>(() => NewEditRequest(id, body), ct);
 }

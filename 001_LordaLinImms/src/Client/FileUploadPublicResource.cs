@@ -13,12 +13,12 @@ public sealed class FileUploadPublicResource : RestResource
 {
 	internal FileUploadPublicResource(ImmsClient client) : base(client) { }
 
-	public HttpRequestMessage NewUploadRequest(MultipartFormDataContent arg0)
+	public HttpRequestMessage NewUploadRequest(MultipartFormDataContent body)
 		=> new(
 				HttpMethod.Post,
 				new Uri(Client.BaseUri, $"public/file")
-			) { Content = arg0 };
+			) { Content = body };
 
-	public Task<HttpResult<FileMetaData_PDTO>> Upload(MultipartFormDataContent arg0, CancellationToken ct = default)
-		=> Call<FileMetaData_PDTO>(() => NewUploadRequest(arg0), ct);
+	public Task<HttpResult<FileMetaData_PDTO>> Upload(MultipartFormDataContent body, CancellationToken ct = default)
+		=> Call<FileMetaData_PDTO>(() => NewUploadRequest(body), ct);
 }

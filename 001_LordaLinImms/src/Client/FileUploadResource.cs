@@ -17,12 +17,12 @@ public sealed class FileUploadResource : RestResource
 	/// The multipart content is set as the request body unchanged, so the caller prepares all parts
 	/// and field names.
 	/// </summary>
-	public HttpRequestMessage NewUploadRequest(MultipartFormDataContent arg0)
+	public HttpRequestMessage NewUploadRequest(MultipartFormDataContent body)
 		=> new(
 				HttpMethod.Post,
 				new Uri(Client.BaseUri, $"File")
-			) { Content = arg0 };
+			) { Content = body };
 
-	public Task<HttpResult<MobileListResult<FileMetaData_DTO>>> Upload(MultipartFormDataContent arg0, CancellationToken ct = default)
-		=> Call<MobileListResult<FileMetaData_DTO>>(() => NewUploadRequest(arg0), ct);
+	public Task<HttpResult<MobileListResult<FileMetaData_DTO>>> Upload(MultipartFormDataContent body, CancellationToken ct = default)
+		=> Call<MobileListResult<FileMetaData_DTO>>(() => NewUploadRequest(body), ct);
 }

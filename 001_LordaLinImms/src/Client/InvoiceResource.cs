@@ -46,16 +46,16 @@ public sealed class InvoiceResource : RestResource
 	/// <summary>
 	/// PUT to the invoice path replaces it with the DTO body.
 	/// </summary>
-	public HttpRequestMessage NewUpdateRequest(long id, Invoice_MDTO arg1)
+	public HttpRequestMessage NewUpdateRequest(long id, Invoice_MDTO body)
 		=> new(
 				HttpMethod.Put,
 				new Uri(Client.BaseUri, string.Create(CultureInfo.InvariantCulture, $"Invoice/{id}"))
-			) { Content = NewJsonContent(arg1) };
+			) { Content = NewJsonContent(body) };
 
 	/// <summary>
 	/// CallVoid returns HttpResult&lt;string&gt; in place of a deserialized object, so the reply is
 	/// used as text.
 	/// </summary>
-	public Task<HttpResult<string>> Update(long id, Invoice_MDTO arg1, CancellationToken ct = default)
-		=> CallVoid(() => NewUpdateRequest(id, arg1), ct);
+	public Task<HttpResult<string>> Update(long id, Invoice_MDTO body, CancellationToken ct = default)
+		=> CallVoid(() => NewUpdateRequest(id, body), ct);
 }

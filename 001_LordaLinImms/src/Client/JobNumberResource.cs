@@ -29,12 +29,12 @@ public sealed class JobNumberResource : RestResource
 	/// The whole list is sent as one JSON array in a single POST to the same route used for
 	/// reading.
 	/// </summary>
-	public HttpRequestMessage NewUpdateRequest(IList<JobNumber_DTO> arg0)
+	public HttpRequestMessage NewUpdateRequest(IList<JobNumber_DTO> body)
 		=> new(
 				HttpMethod.Post,
 				new Uri(Client.BaseUri, $"JobNumber")
-			) { Content = NewJsonContent(arg0) };
+			) { Content = NewJsonContent(body) };
 
-	public Task<HttpResult<string>> Update(IList<JobNumber_DTO> arg0, CancellationToken ct = default)
-		=> CallVoid(() => NewUpdateRequest(arg0), ct);
+	public Task<HttpResult<string>> Update(IList<JobNumber_DTO> body, CancellationToken ct = default)
+		=> CallVoid(() => NewUpdateRequest(body), ct);
 }

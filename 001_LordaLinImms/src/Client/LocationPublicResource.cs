@@ -13,12 +13,12 @@ public sealed class LocationPublicResource : RestResource
 {
 	internal LocationPublicResource(ImmsClient client) : base(client) { }
 
-	public HttpRequestMessage NewEntitiesRequest(LocationFilters_PIDTO arg0)
+	public HttpRequestMessage NewEntitiesRequest(LocationFilters_PIDTO body)
 		=> new(
 				HttpMethod.Post,
 				new Uri(Client.BaseUri, $"public/locations/search")
-			) { Content = NewJsonContent(arg0) };
+			) { Content = NewJsonContent(body) };
 
-	public Task<HttpResult<LocationList_PDTO>> Entities(LocationFilters_PIDTO arg0, CancellationToken ct = default)
-		=> Call<LocationList_PDTO>(() => NewEntitiesRequest(arg0), ct);
+	public Task<HttpResult<LocationList_PDTO>> Entities(LocationFilters_PIDTO body, CancellationToken ct = default)
+		=> Call<LocationList_PDTO>(() => NewEntitiesRequest(body), ct);
 }

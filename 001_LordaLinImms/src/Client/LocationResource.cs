@@ -134,16 +134,16 @@ public sealed class LocationResource : RestResource {
 	/// Create and Edit both use POST with a JSON body. Edit differs only by the id in the path, and
 	/// both return the location list wrapper instead of a single item.
 	/// </summary>
-	public HttpRequestMessage NewCreateRequest(LocationCreate arg0) {
+	public HttpRequestMessage NewCreateRequest(LocationCreate body) {
 		var _uri = new Uri(Client.BaseUri, $"Location");
-		return new HttpRequestMessage(HttpMethod.Post, _uri) { Content = NewJsonContent(arg0) };
+		return new HttpRequestMessage(HttpMethod.Post, _uri) { Content = NewJsonContent(body) };
 	}
-	public Task<HttpResult<MobileListResult<Location_MDTO>>> Create(LocationCreate arg0, CancellationToken ct = default) =>
-		Call<MobileListResult<Location_MDTO>>(() => NewCreateRequest(arg0), ct);
-	public HttpRequestMessage NewEditRequest(long id, LocationEdit arg1) {
+	public Task<HttpResult<MobileListResult<Location_MDTO>>> Create(LocationCreate body, CancellationToken ct = default) =>
+		Call<MobileListResult<Location_MDTO>>(() => NewCreateRequest(body), ct);
+	public HttpRequestMessage NewEditRequest(long id, LocationEdit body) {
 		var _uri = new Uri(Client.BaseUri, $"Location/{id}".ToString(CultureInfo.InvariantCulture));
-		return new HttpRequestMessage(HttpMethod.Post, _uri) { Content = NewJsonContent(arg1) };
+		return new HttpRequestMessage(HttpMethod.Post, _uri) { Content = NewJsonContent(body) };
 	}
-	public Task<HttpResult<MobileListResult<Location_MDTO>>> Edit(long id, LocationEdit arg1, CancellationToken ct = default) =>
-		Call<MobileListResult<Location_MDTO>>(() => NewEditRequest(id, arg1), ct);
+	public Task<HttpResult<MobileListResult<Location_MDTO>>> Edit(long id, LocationEdit body, CancellationToken ct = default) =>
+		Call<MobileListResult<Location_MDTO>>(() => NewEditRequest(id, body), ct);
 }

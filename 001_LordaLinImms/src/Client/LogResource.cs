@@ -13,20 +13,20 @@ namespace LordaLin.Imms.Client;
 /// </summary>
 public sealed class LogResource : RestResource {
 	internal LogResource(ImmsClient client) : base(client) { }
-	public HttpRequestMessage NewLogRequest(RequestLogCreate arg0) {
+	public HttpRequestMessage NewLogRequest(RequestLogCreate body) {
 		var _uri = new Uri(Client.BaseUri, $"Log");
-		return new HttpRequestMessage(HttpMethod.Post, _uri) { Content = NewJsonContent(arg0) };
+		return new HttpRequestMessage(HttpMethod.Post, _uri) { Content = NewJsonContent(body) };
 	}
-	public Task<HttpResult<string>> Log(RequestLogCreate arg0, CancellationToken ct = default) =>
-		CallVoid(() => NewLogRequest(arg0), ct);
+	public Task<HttpResult<string>> Log(RequestLogCreate body, CancellationToken ct = default) =>
+		CallVoid(() => NewLogRequest(body), ct);
 	/// <summary>
 	/// A dump is sent as plain UTF-8 text, not JSON, so the server gets the string exactly as
 	/// given.
 	/// </summary>
-	public HttpRequestMessage NewDumpRequest(string arg0) {
+	public HttpRequestMessage NewDumpRequest(string body) {
 		var _uri = new Uri(Client.BaseUri, $"Log/dump");
-		return new HttpRequestMessage(HttpMethod.Post, _uri) { Content = new StringContent(arg0, Encoding.UTF8, "text/plain") };
+		return new HttpRequestMessage(HttpMethod.Post, _uri) { Content = new StringContent(body, Encoding.UTF8, "text/plain") };
 	}
-	public Task<HttpResult<string>> Dump(string arg0, CancellationToken ct = default) =>
-		CallVoid(() => NewDumpRequest(arg0), ct);
+	public Task<HttpResult<string>> Dump(string body, CancellationToken ct = default) =>
+		CallVoid(() => NewDumpRequest(body), ct);
 }

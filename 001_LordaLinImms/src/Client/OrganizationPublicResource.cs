@@ -13,20 +13,20 @@ namespace LordaLin.Imms.Client;
 /// </summary>
 public sealed class OrganizationPublicResource : RestResource {
 	internal OrganizationPublicResource(ImmsClient client) : base(client) { }
-	public HttpRequestMessage NewCreateRequest(Organization_PIDTO arg0) {
+	public HttpRequestMessage NewCreateRequest(Organization_PIDTO body) {
 		var _uri = new Uri(Client.BaseUri, $"public/organizations/create");
-		return new HttpRequestMessage(HttpMethod.Post, _uri) { Content = NewJsonContent(arg0) };
+		return new HttpRequestMessage(HttpMethod.Post, _uri) { Content = NewJsonContent(body) };
 	}
-	public Task<HttpResult<string>> Create(Organization_PIDTO arg0, CancellationToken ct = default) =>
-		CallVoid(() => NewCreateRequest(arg0), ct);
+	public Task<HttpResult<string>> Create(Organization_PIDTO body, CancellationToken ct = default) =>
+		CallVoid(() => NewCreateRequest(body), ct);
 	/// <summary>
 	/// Update is a POST to a path that contains the id, not a PUT, so the id in the body and the id
 	/// in the path are separate values.
 	/// </summary>
-	public HttpRequestMessage NewUpdateRequest(long id, Organization_PIDTO arg1) {
+	public HttpRequestMessage NewUpdateRequest(long id, Organization_PIDTO body) {
 		var _uri = new Uri(Client.BaseUri, $"public/organizations/update/{id}".ToString(CultureInfo.InvariantCulture));
-		return new HttpRequestMessage(HttpMethod.Post, _uri) { Content = NewJsonContent(arg1) };
+		return new HttpRequestMessage(HttpMethod.Post, _uri) { Content = NewJsonContent(body) };
 	}
-	public Task<HttpResult<string>> Update(long id, Organization_PIDTO arg1, CancellationToken ct = default) =>
-		CallVoid(() => NewUpdateRequest(id, arg1), ct);
+	public Task<HttpResult<string>> Update(long id, Organization_PIDTO body, CancellationToken ct = default) =>
+		CallVoid(() => NewUpdateRequest(id, body), ct);
 }

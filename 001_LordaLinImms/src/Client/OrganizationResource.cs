@@ -22,10 +22,10 @@ public sealed class OrganizationResource : RestResource {
 	/// The full list is posted to the same path as the list read. A POST is used with no id, so
 	/// each item must carry its own identity.
 	/// </summary>
-	public HttpRequestMessage NewUpdateRequest(IList<Organization_DTO> arg0) {
+	public HttpRequestMessage NewUpdateRequest(IList<Organization_DTO> body) {
 		var _uri = new Uri(Client.BaseUri, $"Organization");
-		return new HttpRequestMessage(HttpMethod.Post, _uri) { Content = NewJsonContent(arg0) };
+		return new HttpRequestMessage(HttpMethod.Post, _uri) { Content = NewJsonContent(body) };
 	}
-	public Task<HttpResult<string>> Update(IList<Organization_DTO> arg0, CancellationToken ct = default) =>
-		CallVoid(() => NewUpdateRequest(arg0), ct);
+	public Task<HttpResult<string>> Update(IList<Organization_DTO> body, CancellationToken ct = default) =>
+		CallVoid(() => NewUpdateRequest(body), ct);
 }

@@ -186,7 +186,7 @@ public sealed class PMTaskResource : RestResource
   /// Posts the id set as the JSON body while sameWorkForm rides in the query, so long id lists do
   /// not swell the URL.
   /// </summary>
-  public HttpRequestMessage NewEntitiesWithMostRecentCompletedRequest(bool sameWorkForm, ISet<long> arg1)
+  public HttpRequestMessage NewEntitiesWithMostRecentCompletedRequest(bool sameWorkForm, ISet<long> body)
   {
     var uriBuilder = new UriBuilder(new Uri(Client.BaseUri, $"PMTask/recentCompleted"));
 
@@ -198,36 +198,36 @@ public sealed class PMTaskResource : RestResource
 
     return new HttpRequestMessage(HttpMethod.Post, uriBuilder.Uri)
     {
-      Content = NewJsonContent(arg1),
+      Content = NewJsonContent(body),
     };
   }
 
-  public Task<HttpResult<MobileListResult<PMTask_MDTO>>> EntitiesWithMostRecentCompleted(bool sameWorkForm, ISet<long> arg1, CancellationToken ct = default)
+  public Task<HttpResult<MobileListResult<PMTask_MDTO>>> EntitiesWithMostRecentCompleted(bool sameWorkForm, ISet<long> body, CancellationToken ct = default)
   {
     return Call<MobileListResult<PMTask_MDTO>>(() =>
     {
-      return NewEntitiesWithMostRecentCompletedRequest(sameWorkForm, arg1);
+      return NewEntitiesWithMostRecentCompletedRequest(sameWorkForm, body);
     }, ct);
   }
 
   /// <summary>
   /// Looks up tasks by the ids carried in the posted body rather than in the query.
   /// </summary>
-  public HttpRequestMessage NewTasksRequest(PMTaskIdsGetList arg0)
+  public HttpRequestMessage NewTasksRequest(PMTaskIdsGetList body)
   {
     var uri = new Uri(Client.BaseUri, $"PMTask/tasks");
 
     return new HttpRequestMessage(HttpMethod.Post, uri)
     {
-      Content = NewJsonContent(arg0),
+      Content = NewJsonContent(body),
     };
   }
 
-  public Task<HttpResult<MobileListResult<PMTask_DTO>>> Tasks(PMTaskIdsGetList arg0, CancellationToken ct = default)
+  public Task<HttpResult<MobileListResult<PMTask_DTO>>> Tasks(PMTaskIdsGetList body, CancellationToken ct = default)
   {
     return Call<MobileListResult<PMTask_DTO>>(() =>
     {
-      return NewTasksRequest(arg0);
+      return NewTasksRequest(body);
     }, ct);
   }
 
@@ -235,126 +235,126 @@ public sealed class PMTaskResource : RestResource
   /// Links the follow-up service request srId to task id; this overload is told apart from the
   /// other NewUpdateRequest only by its parameters.
   /// </summary>
-  public HttpRequestMessage NewUpdateRequest(long id, long srId, PMTaskSetFollowupSR arg2)
+  public HttpRequestMessage NewUpdateRequest(long id, long srId, PMTaskSetFollowupSR body)
   {
     var uri = new Uri(Client.BaseUri, $"PMTask/{id}/SR/{srId}".ToString(CultureInfo.InvariantCulture));
 
     return new HttpRequestMessage(HttpMethod.Post, uri)
     {
-      Content = NewJsonContent(arg2),
+      Content = NewJsonContent(body),
     };
   }
 
-  public Task<HttpResult<MobileListResult<PMTask_DTO>>> Update(long id, long srId, PMTaskSetFollowupSR arg2, CancellationToken ct = default)
+  public Task<HttpResult<MobileListResult<PMTask_DTO>>> Update(long id, long srId, PMTaskSetFollowupSR body, CancellationToken ct = default)
   {
     return Call<MobileListResult<PMTask_DTO>>(() =>
     {
-      return NewUpdateRequest(id, srId, arg2);
+      return NewUpdateRequest(id, srId, body);
     }, ct);
   }
 
   /// <summary>
   /// Edits one material usage line of a task update; the reply lists MaterialUsage_DTO, not tasks.
   /// </summary>
-  public HttpRequestMessage NewEditMaterialUsageRequest(long id, long updateId, long materialUsageId, PMTaskMaterialUsageEdit arg3)
+  public HttpRequestMessage NewEditMaterialUsageRequest(long id, long updateId, long materialUsageId, PMTaskMaterialUsageEdit body)
   {
     var uri = new Uri(Client.BaseUri, $"PMTask/{id}/Update/{updateId}/MaterialUsage/{materialUsageId}".ToString(CultureInfo.InvariantCulture));
 
     return new HttpRequestMessage(HttpMethod.Post, uri)
     {
-      Content = NewJsonContent(arg3),
+      Content = NewJsonContent(body),
     };
   }
 
-  public Task<HttpResult<MobileListResult<MaterialUsage_DTO>>> EditMaterialUsage(long id, long updateId, long materialUsageId, PMTaskMaterialUsageEdit arg3, CancellationToken ct = default)
+  public Task<HttpResult<MobileListResult<MaterialUsage_DTO>>> EditMaterialUsage(long id, long updateId, long materialUsageId, PMTaskMaterialUsageEdit body, CancellationToken ct = default)
   {
     return Call<MobileListResult<MaterialUsage_DTO>>(() =>
     {
-      return NewEditMaterialUsageRequest(id, updateId, materialUsageId, arg3);
+      return NewEditMaterialUsageRequest(id, updateId, materialUsageId, body);
     }, ct);
   }
 
   /// <summary>
   /// Mirrors the material usage edit for miscellaneous usage lines.
   /// </summary>
-  public HttpRequestMessage NewEditMiscellaneousUsageRequest(long id, long updateId, long miscellaneousUsageId, PMTaskMiscellaneousUsageEdit arg3)
+  public HttpRequestMessage NewEditMiscellaneousUsageRequest(long id, long updateId, long miscellaneousUsageId, PMTaskMiscellaneousUsageEdit body)
   {
     var uri = new Uri(Client.BaseUri, $"PMTask/{id}/Update/{updateId}/MiscellaneousUsage/{miscellaneousUsageId}".ToString(CultureInfo.InvariantCulture));
 
     return new HttpRequestMessage(HttpMethod.Post, uri)
     {
-      Content = NewJsonContent(arg3),
+      Content = NewJsonContent(body),
     };
   }
 
-  public Task<HttpResult<MobileListResult<MiscellaneousUsage_DTO>>> EditMiscellaneousUsage(long id, long updateId, long miscellaneousUsageId, PMTaskMiscellaneousUsageEdit arg3, CancellationToken ct = default)
+  public Task<HttpResult<MobileListResult<MiscellaneousUsage_DTO>>> EditMiscellaneousUsage(long id, long updateId, long miscellaneousUsageId, PMTaskMiscellaneousUsageEdit body, CancellationToken ct = default)
   {
     return Call<MobileListResult<MiscellaneousUsage_DTO>>(() =>
     {
-      return NewEditMiscellaneousUsageRequest(id, updateId, miscellaneousUsageId, arg3);
+      return NewEditMiscellaneousUsageRequest(id, updateId, miscellaneousUsageId, body);
     }, ct);
   }
 
   /// <summary>
   /// Posts a reset of the task, with details in the body; the reply holds the affected tasks.
   /// </summary>
-  public HttpRequestMessage NewResetRequest(long id, PMTaskReset arg1)
+  public HttpRequestMessage NewResetRequest(long id, PMTaskReset body)
   {
     var uri = new Uri(Client.BaseUri, $"PMTask/{id}/reset".ToString(CultureInfo.InvariantCulture));
 
     return new HttpRequestMessage(HttpMethod.Post, uri)
     {
-      Content = NewJsonContent(arg1),
+      Content = NewJsonContent(body),
     };
   }
 
-  public Task<HttpResult<MobileListResult<PMTask_DTO>>> Reset(long id, PMTaskReset arg1, CancellationToken ct = default)
+  public Task<HttpResult<MobileListResult<PMTask_DTO>>> Reset(long id, PMTaskReset body, CancellationToken ct = default)
   {
     return Call<MobileListResult<PMTask_DTO>>(() =>
     {
-      return NewResetRequest(id, arg1);
+      return NewResetRequest(id, body);
     }, ct);
   }
 
   /// <summary>
   /// PDF submission; the body type alone chooses between this overload and the native one.
   /// </summary>
-  public HttpRequestMessage NewSubmitRequest(long id, PMTaskSubmitPDFForm arg1)
+  public HttpRequestMessage NewSubmitRequest(long id, PMTaskSubmitPDFForm body)
   {
     var uri = new Uri(Client.BaseUri, $"PMTask/{id}/submit/PDF".ToString(CultureInfo.InvariantCulture));
 
     return new HttpRequestMessage(HttpMethod.Post, uri)
     {
-      Content = NewJsonContent(arg1),
+      Content = NewJsonContent(body),
     };
   }
 
-  public Task<HttpResult<MobileListResult<PMTask_DTO>>> Submit(long id, PMTaskSubmitPDFForm arg1, CancellationToken ct = default)
+  public Task<HttpResult<MobileListResult<PMTask_DTO>>> Submit(long id, PMTaskSubmitPDFForm body, CancellationToken ct = default)
   {
     return Call<MobileListResult<PMTask_DTO>>(() =>
     {
-      return NewSubmitRequest(id, arg1);
+      return NewSubmitRequest(id, body);
     }, ct);
   }
 
   /// <summary>
   /// Native form submission; same id and reply shape as the PDF overload, but a different path.
   /// </summary>
-  public HttpRequestMessage NewSubmitRequest(long id, PMTaskSubmitNativeForm arg1)
+  public HttpRequestMessage NewSubmitRequest(long id, PMTaskSubmitNativeForm body)
   {
     var uri = new Uri(Client.BaseUri, $"PMTask/{id}/submit/native".ToString(CultureInfo.InvariantCulture));
 
     return new HttpRequestMessage(HttpMethod.Post, uri)
     {
-      Content = NewJsonContent(arg1),
+      Content = NewJsonContent(body),
     };
   }
 
-  public Task<HttpResult<MobileListResult<PMTask_DTO>>> Submit(long id, PMTaskSubmitNativeForm arg1, CancellationToken ct = default)
+  public Task<HttpResult<MobileListResult<PMTask_DTO>>> Submit(long id, PMTaskSubmitNativeForm body, CancellationToken ct = default)
   {
     return Call<MobileListResult<PMTask_DTO>>(() =>
     {
-      return NewSubmitRequest(id, arg1);
+      return NewSubmitRequest(id, body);
     }, ct);
   }
 
@@ -362,21 +362,21 @@ public sealed class PMTaskResource : RestResource
   /// General task update posted to PMTask/{id}/update, lowercase, which differs from the Update/...
   /// file routes.
   /// </summary>
-  public HttpRequestMessage NewUpdateRequest(long id, PMTaskUpdate arg1)
+  public HttpRequestMessage NewUpdateRequest(long id, PMTaskUpdate body)
   {
     var uri = new Uri(Client.BaseUri, $"PMTask/{id}/update".ToString(CultureInfo.InvariantCulture));
 
     return new HttpRequestMessage(HttpMethod.Post, uri)
     {
-      Content = NewJsonContent(arg1),
+      Content = NewJsonContent(body),
     };
   }
 
-  public Task<HttpResult<MobileListResult<PMTask_DTO>>> Update(long id, PMTaskUpdate arg1, CancellationToken ct = default)
+  public Task<HttpResult<MobileListResult<PMTask_DTO>>> Update(long id, PMTaskUpdate body, CancellationToken ct = default)
   {
     return Call<MobileListResult<PMTask_DTO>>(() =>
     {
-      return NewUpdateRequest(id, arg1);
+      return NewUpdateRequest(id, body);
     }, ct);
   }
 }

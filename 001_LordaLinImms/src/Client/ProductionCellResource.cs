@@ -14,42 +14,42 @@ public sealed class ProductionCellResource : RestResource
   /// The configuration goes in the JSON body and the ProductionCell/SRWT route answers with case
   /// work ticket data.
   /// </summary>
-  public HttpRequestMessage NewCaseWorkTicketsRequest(ProductionCellCaseWorkTicketConfig arg0)
+  public HttpRequestMessage NewCaseWorkTicketsRequest(ProductionCellCaseWorkTicketConfig body)
   {
     var uri = new Uri(Client.BaseUri, $"ProductionCell/SRWT");
 
     return new HttpRequestMessage(HttpMethod.Post, uri)
     {
-      Content = NewJsonContent(arg0),
+      Content = NewJsonContent(body),
     };
   }
 
-  public Task<HttpResult<ProductionCellCaseWorkTicketData>> CaseWorkTickets(ProductionCellCaseWorkTicketConfig arg0, CancellationToken ct = default)
+  public Task<HttpResult<ProductionCellCaseWorkTicketData>> CaseWorkTickets(ProductionCellCaseWorkTicketConfig body, CancellationToken ct = default)
   {
     return Call<ProductionCellCaseWorkTicketData>(() =>
     {
-      return NewCaseWorkTicketsRequest(arg0);
+      return NewCaseWorkTicketsRequest(body);
     }, ct);
   }
 
   /// <summary>
   /// Posts a task configuration and returns ProductionCellTaskData.
   /// </summary>
-  public HttpRequestMessage NewTasksRequest(ProductionCellTaskConfig arg0)
+  public HttpRequestMessage NewTasksRequest(ProductionCellTaskConfig body)
   {
     var uri = new Uri(Client.BaseUri, $"ProductionCell/Tasks");
 
     return new HttpRequestMessage(HttpMethod.Post, uri)
     {
-      Content = NewJsonContent(arg0),
+      Content = NewJsonContent(body),
     };
   }
 
-  public Task<HttpResult<ProductionCellTaskData>> Tasks(ProductionCellTaskConfig arg0, CancellationToken ct = default)
+  public Task<HttpResult<ProductionCellTaskData>> Tasks(ProductionCellTaskConfig body, CancellationToken ct = default)
   {
     return Call<ProductionCellTaskData>(() =>
     {
-      return NewTasksRequest(arg0);
+      return NewTasksRequest(body);
     }, ct);
   }
 }

@@ -16,24 +16,24 @@ public sealed class ReportingPublicResource : RestResource
   /// entity is put into the path as given, so the caller decides its value; the grid options go in
   /// the body.
   /// </summary>
-  public HttpRequestMessage NewEntitiesRequest(string entity, GridLoadOptions_PDTO arg1)
+  public HttpRequestMessage NewEntitiesRequest(string entity, GridLoadOptions_PDTO body)
   {
     var uri = new Uri(Client.BaseUri, $"public/reporting/{entity}/data".ToString(CultureInfo.InvariantCulture));
 
     return new HttpRequestMessage(HttpMethod.Post, uri)
     {
-      Content = NewJsonContent(arg1),
+      Content = NewJsonContent(body),
     };
   }
 
   /// <summary>
   /// CallVoid yields the response as a string, so the caller parses the reporting data itself.
   /// </summary>
-  public Task<HttpResult<string>> Entities(string entity, GridLoadOptions_PDTO arg1, CancellationToken ct = default)
+  public Task<HttpResult<string>> Entities(string entity, GridLoadOptions_PDTO body, CancellationToken ct = default)
   {
     return CallVoid(() =>
     {
-      return NewEntitiesRequest(entity, arg1);
+      return NewEntitiesRequest(entity, body);
     }, ct);
   }
 

@@ -28,19 +28,19 @@ public sealed class SRPublicResource : RestResource {
 		return await Download(() => NewAttributeFileRequest(fileId), ct);
 	}
 	
-	public System.Net.Http.HttpRequestMessage NewCreateRequest(SRCreate_IDTO arg0) {
+	public System.Net.Http.HttpRequestMessage NewCreateRequest(SRCreate_IDTO body) {
 		var uri = new Uri(Client.BaseUri, "public/cases/create");
-		return new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+		return new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, uri) { Content = NewJsonContent(body) };
 	}
-	public async System.Threading.Tasks.Task<HttpResult<SR_PDTO>> Create(SRCreate_IDTO arg0, CancellationToken ct = default) {
-		return await Call<SR_PDTO>(() => NewCreateRequest(arg0), ct);
+	public async System.Threading.Tasks.Task<HttpResult<SR_PDTO>> Create(SRCreate_IDTO body, CancellationToken ct = default) {
+		return await Call<SR_PDTO>(() => NewCreateRequest(body), ct);
 	}
-	public System.Net.Http.HttpRequestMessage NewCreateLinkRequest(SRLinkCreate_PIDTO arg0) {
+	public System.Net.Http.HttpRequestMessage NewCreateLinkRequest(SRLinkCreate_PIDTO body) {
 		var uri = new Uri(Client.BaseUri, "public/cases/links/create");
-		return new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+		return new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, uri) { Content = NewJsonContent(body) };
 	}
-	public async System.Threading.Tasks.Task<HttpResult<string>> CreateLink(SRLinkCreate_PIDTO arg0, CancellationToken ct = default) {
-		return await CallVoid(() => NewCreateLinkRequest(arg0), ct);
+	public async System.Threading.Tasks.Task<HttpResult<string>> CreateLink(SRLinkCreate_PIDTO body, CancellationToken ct = default) {
+		return await CallVoid(() => NewCreateLinkRequest(body), ct);
 	}
 	/// <summary>
 	/// The link id travels in the path and the request carries no body, yet it is still sent as
@@ -53,31 +53,31 @@ public sealed class SRPublicResource : RestResource {
 	public async System.Threading.Tasks.Task<HttpResult<string>> DeleteLink(long id, CancellationToken ct = default) {
 		return await CallVoid(() => NewDeleteLinkRequest(id), ct);
 	}
-	public System.Net.Http.HttpRequestMessage NewEntitiesRequest(SRFilters_PIDTO arg0) {
+	public System.Net.Http.HttpRequestMessage NewEntitiesRequest(SRFilters_PIDTO body) {
 		var uri = new Uri(Client.BaseUri, "public/cases/search");
-		return new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+		return new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, uri) { Content = NewJsonContent(body) };
 	}
-	public async System.Threading.Tasks.Task<HttpResult<SRList_PDTO>> Entities(SRFilters_PIDTO arg0, CancellationToken ct = default) {
-		return await Call<SRList_PDTO>(() => NewEntitiesRequest(arg0), ct);
+	public async System.Threading.Tasks.Task<HttpResult<SRList_PDTO>> Entities(SRFilters_PIDTO body, CancellationToken ct = default) {
+		return await Call<SRList_PDTO>(() => NewEntitiesRequest(body), ct);
 	}
-	public System.Net.Http.HttpRequestMessage NewUpdateSearchRequest(SRUpdateFieldFilters_PIDTO arg0) {
+	public System.Net.Http.HttpRequestMessage NewUpdateSearchRequest(SRUpdateFieldFilters_PIDTO body) {
 		var uri = new Uri(Client.BaseUri, "public/cases/update/search");
-		return new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+		return new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, uri) { Content = NewJsonContent(body) };
 	}
 	/// <summary>
 	/// The search posts its filters as JSON and returns a list of updates rather than cases.
 	/// </summary>
-	public async System.Threading.Tasks.Task<HttpResult<System.Collections.Generic.IList<SRUpdate_PDTO>>> UpdateSearch(SRUpdateFieldFilters_PIDTO arg0, CancellationToken ct = default) {
-		return await Call<System.Collections.Generic.IList<SRUpdate_PDTO>>(() => NewUpdateSearchRequest(arg0), ct);
+	public async System.Threading.Tasks.Task<HttpResult<System.Collections.Generic.IList<SRUpdate_PDTO>>> UpdateSearch(SRUpdateFieldFilters_PIDTO body, CancellationToken ct = default) {
+		return await Call<System.Collections.Generic.IList<SRUpdate_PDTO>>(() => NewUpdateSearchRequest(body), ct);
 	}
 	/// <summary>
 	/// The case id goes in the path while the field changes go in the JSON body.
 	/// </summary>
-	public System.Net.Http.HttpRequestMessage NewUpdateRequest(long id, SRUpdate_PIDTO arg1) {
+	public System.Net.Http.HttpRequestMessage NewUpdateRequest(long id, SRUpdate_PIDTO body) {
 		var uri = new Uri(Client.BaseUri, $"public/cases/update/{id}");
-		return new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, uri) { Content = NewJsonContent(arg1) };
+		return new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, uri) { Content = NewJsonContent(body) };
 	}
-	public async System.Threading.Tasks.Task<HttpResult<SRUpdate_PDTO>> Update(long id, SRUpdate_PIDTO arg1, CancellationToken ct = default) {
-		return await Call<SRUpdate_PDTO>(() => NewUpdateRequest(id, arg1), ct);
+	public async System.Threading.Tasks.Task<HttpResult<SRUpdate_PDTO>> Update(long id, SRUpdate_PIDTO body, CancellationToken ct = default) {
+		return await Call<SRUpdate_PDTO>(() => NewUpdateRequest(id, body), ct);
 	}
 }

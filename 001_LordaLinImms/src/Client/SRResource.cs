@@ -358,29 +358,29 @@ namespace LordaLin.Imms.Client
 
         // --- create --------------------------------------------------------------------
 
-        public HttpRequestMessage NewCreateRequest(SRCreate arg0)
+        public HttpRequestMessage NewCreateRequest(SRCreate body)
         {
             var uri = new Uri(Client.BaseUri, $"SR");
             return new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = NewJsonContent(arg0),
+                Content = NewJsonContent(body),
             };
         }
 
         /// <summary>
         /// Create posts to "SR", the same path the list overload reads with GET.
         /// </summary>
-        public Task<HttpResult<MobileListResult<SR_MDTO>>> Create(SRCreate arg0, CancellationToken ct = default)
-            => Call<MobileListResult<SR_MDTO>>(() => NewCreateRequest(arg0), ct);
+        public Task<HttpResult<MobileListResult<SR_MDTO>>> Create(SRCreate body, CancellationToken ct = default)
+            => Call<MobileListResult<SR_MDTO>>(() => NewCreateRequest(body), ct);
 
         // --- createPowerDBIssue --------------------------------------------------------
 
-        public HttpRequestMessage NewCreatePowerDBIssueRequest(IList<SRForPowerDBDeficiency_MDTO> arg0)
+        public HttpRequestMessage NewCreatePowerDBIssueRequest(IList<SRForPowerDBDeficiency_MDTO> body)
         {
             var uri = new Uri(Client.BaseUri, $"SR/PowerDB/createIssue");
             return new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = NewJsonContent(arg0),
+                Content = NewJsonContent(body),
             };
         }
 
@@ -388,17 +388,17 @@ namespace LordaLin.Imms.Client
         /// Sends the whole list in one request and returns the resulting requests in one list
         /// result.
         /// </summary>
-        public Task<HttpResult<MobileListResult<SR_MDTO>>> CreatePowerDBIssue(IList<SRForPowerDBDeficiency_MDTO> arg0, CancellationToken ct = default)
-            => Call<MobileListResult<SR_MDTO>>(() => NewCreatePowerDBIssueRequest(arg0), ct);
+        public Task<HttpResult<MobileListResult<SR_MDTO>>> CreatePowerDBIssue(IList<SRForPowerDBDeficiency_MDTO> body, CancellationToken ct = default)
+            => Call<MobileListResult<SR_MDTO>>(() => NewCreatePowerDBIssueRequest(body), ct);
 
         // --- contractsdevices ----------------------------------------------------------
 
-        public HttpRequestMessage NewContractsDevicesRequest(SRForContractsAndDevicesGetList arg0)
+        public HttpRequestMessage NewContractsDevicesRequest(SRForContractsAndDevicesGetList body)
         {
             var uri = new Uri(Client.BaseUri, $"SR/contractsdevices");
             return new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = NewJsonContent(arg0),
+                Content = NewJsonContent(body),
             };
         }
 
@@ -406,64 +406,64 @@ namespace LordaLin.Imms.Client
         /// Contract and device filters travel in the JSON body, so this lookup is a POST even
         /// though it only reads.
         /// </summary>
-        public Task<HttpResult<MobileListResult<SR_MDTO>>> ContractsDevices(SRForContractsAndDevicesGetList arg0, CancellationToken ct = default)
-            => Call<MobileListResult<SR_MDTO>>(() => NewContractsDevicesRequest(arg0), ct);
+        public Task<HttpResult<MobileListResult<SR_MDTO>>> ContractsDevices(SRForContractsAndDevicesGetList body, CancellationToken ct = default)
+            => Call<MobileListResult<SR_MDTO>>(() => NewContractsDevicesRequest(body), ct);
 
         // --- refresh ------------------------------------------------------------------
 
-        public HttpRequestMessage NewRefreshRequest(SRsGet arg0)
+        public HttpRequestMessage NewRefreshRequest(SRsGet body)
         {
             var uri = new Uri(Client.BaseUri, $"SR/refresh");
             return new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = NewJsonContent(arg0),
+                Content = NewJsonContent(body),
             };
         }
 
         /// <summary>
         /// Refresh uses POST with an SRsGet body instead of query parameters.
         /// </summary>
-        public Task<HttpResult<MobileListResult<SR_MDTO>>> Refresh(SRsGet arg0, CancellationToken ct = default)
-            => Call<MobileListResult<SR_MDTO>>(() => NewRefreshRequest(arg0), ct);
+        public Task<HttpResult<MobileListResult<SR_MDTO>>> Refresh(SRsGet body, CancellationToken ct = default)
+            => Call<MobileListResult<SR_MDTO>>(() => NewRefreshRequest(body), ct);
 
         // --- edit ---------------------------------------------------------------------
 
-        public HttpRequestMessage NewEditRequest(long id, SREdit arg1)
+        public HttpRequestMessage NewEditRequest(long id, SREdit body)
         {
             // Edits use POST to "SR/{id}", the same path that EntityById reads with GET; the HTTP
             // method alone separates read from write.
             var uri = new Uri(Client.BaseUri, FormattableString.Invariant($"SR/{id}"));
             return new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = NewJsonContent(arg1),
+                Content = NewJsonContent(body),
             };
         }
 
-        public Task<HttpResult<MobileListResult<SR_MDTO>>> Edit(long id, SREdit arg1, CancellationToken ct = default)
-            => Call<MobileListResult<SR_MDTO>>(() => NewEditRequest(id, arg1), ct);
+        public Task<HttpResult<MobileListResult<SR_MDTO>>> Edit(long id, SREdit body, CancellationToken ct = default)
+            => Call<MobileListResult<SR_MDTO>>(() => NewEditRequest(id, body), ct);
 
         // --- createFormTask -------------------------------------------------------------
 
-        public HttpRequestMessage NewCreateFormTaskRequest(long id, SRFormTaskCreate arg0)
+        public HttpRequestMessage NewCreateFormTaskRequest(long id, SRFormTaskCreate body)
         {
             var uri = new Uri(Client.BaseUri, FormattableString.Invariant($"SR/{id}/FormTask"));
             return new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = NewJsonContent(arg0),
+                Content = NewJsonContent(body),
             };
         }
 
-        public Task<HttpResult<MobileListResult<SRFormTask_DTO>>> CreateFormTask(long id, SRFormTaskCreate arg0, CancellationToken ct = default)
-            => Call<MobileListResult<SRFormTask_DTO>>(() => NewCreateFormTaskRequest(id, arg0), ct);
+        public Task<HttpResult<MobileListResult<SRFormTask_DTO>>> CreateFormTask(long id, SRFormTaskCreate body, CancellationToken ct = default)
+            => Call<MobileListResult<SRFormTask_DTO>>(() => NewCreateFormTaskRequest(id, body), ct);
 
         // --- resetFormTask ---------------------------------------------------------------
 
-        public HttpRequestMessage NewResetFormTaskRequest(long id, long formTaskId, SRFormTaskReset arg1)
+        public HttpRequestMessage NewResetFormTaskRequest(long id, long formTaskId, SRFormTaskReset body)
         {
             var uri = new Uri(Client.BaseUri, FormattableString.Invariant($"SR/{id}/FormTask/{formTaskId}/reset"));
             return new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = NewJsonContent(arg1),
+                Content = NewJsonContent(body),
             };
         }
 
@@ -471,17 +471,17 @@ namespace LordaLin.Imms.Client
         /// Reset goes through a POST with its own body type at ".../reset" and returns the form
         /// task, not the request.
         /// </summary>
-        public Task<HttpResult<MobileListResult<SRFormTask_DTO>>> ResetFormTask(long id, long formTaskId, SRFormTaskReset arg1, CancellationToken ct = default)
-            => Call<MobileListResult<SRFormTask_DTO>>(() => NewResetFormTaskRequest(id, formTaskId, arg1), ct);
+        public Task<HttpResult<MobileListResult<SRFormTask_DTO>>> ResetFormTask(long id, long formTaskId, SRFormTaskReset body, CancellationToken ct = default)
+            => Call<MobileListResult<SRFormTask_DTO>>(() => NewResetFormTaskRequest(id, formTaskId, body), ct);
 
         // --- updateFormTask --------------------------------------------------------------
 
-        public HttpRequestMessage NewUpdateFormTaskRequest(long id, long formTaskId, SRFormTaskSubmitPDF arg1)
+        public HttpRequestMessage NewUpdateFormTaskRequest(long id, long formTaskId, SRFormTaskSubmitPDF body)
         {
             var uri = new Uri(Client.BaseUri, FormattableString.Invariant($"SR/{id}/FormTask/{formTaskId}/submit/PDF"));
             return new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = NewJsonContent(arg1),
+                Content = NewJsonContent(body),
             };
         }
 
@@ -491,15 +491,15 @@ namespace LordaLin.Imms.Client
         /// the argument chooses the endpoint, and an untyped null argument is ambiguous and will
         /// not compile.
         /// </summary>
-        public Task<HttpResult<MobileListResult<SRFormTask_DTO>>> UpdateFormTask(long id, long formTaskId, SRFormTaskSubmitPDF arg1, CancellationToken ct = default)
-            => Call<MobileListResult<SRFormTask_DTO>>(() => NewUpdateFormTaskRequest(id, formTaskId, arg1), ct);
+        public Task<HttpResult<MobileListResult<SRFormTask_DTO>>> UpdateFormTask(long id, long formTaskId, SRFormTaskSubmitPDF body, CancellationToken ct = default)
+            => Call<MobileListResult<SRFormTask_DTO>>(() => NewUpdateFormTaskRequest(id, formTaskId, body), ct);
 
-        public HttpRequestMessage NewUpdateFormTaskRequest(long id, long formTaskId, SRFormTaskSubmitNative arg1)
+        public HttpRequestMessage NewUpdateFormTaskRequest(long id, long formTaskId, SRFormTaskSubmitNative body)
         {
             var uri = new Uri(Client.BaseUri, FormattableString.Invariant($"SR/{id}/FormTask/{formTaskId}/submit/native"));
             return new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = NewJsonContent(arg1),
+                Content = NewJsonContent(body),
             };
         }
 
@@ -507,17 +507,17 @@ namespace LordaLin.Imms.Client
         /// Native-form submission; same return shape as the PDF overload, only the path and body
         /// type differ.
         /// </summary>
-        public Task<HttpResult<MobileListResult<SRFormTask_DTO>>> UpdateFormTask(long id, long formTaskId, SRFormTaskSubmitNative arg1, CancellationToken ct = default)
-            => Call<MobileListResult<SRFormTask_DTO>>(() => NewUpdateFormTaskRequest(id, formTaskId, arg1), ct);
+        public Task<HttpResult<MobileListResult<SRFormTask_DTO>>> UpdateFormTask(long id, long formTaskId, SRFormTaskSubmitNative body, CancellationToken ct = default)
+            => Call<MobileListResult<SRFormTask_DTO>>(() => NewUpdateFormTaskRequest(id, formTaskId, body), ct);
 
         // --- editFile -------------------------------------------------------------------
 
-        public HttpRequestMessage NewEditFileRequest(long id, long updateId, long updateFileId, SRUpdateFileEdit arg3)
+        public HttpRequestMessage NewEditFileRequest(long id, long updateId, long updateFileId, SRUpdateFileEdit body)
         {
             var uri = new Uri(Client.BaseUri, FormattableString.Invariant($"SR/{id}/Update/{updateId}/File/{updateFileId}"));
             return new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = NewJsonContent(arg3),
+                Content = NewJsonContent(body),
             };
         }
 
@@ -525,17 +525,17 @@ namespace LordaLin.Imms.Client
         /// Edits a file of a specific update; the returned list holds UpdateFile_DTO, not the
         /// parent request.
         /// </summary>
-        public Task<HttpResult<MobileListResult<UpdateFile_DTO>>> EditFile(long id, long updateId, long updateFileId, SRUpdateFileEdit arg3, CancellationToken ct = default)
-            => Call<MobileListResult<UpdateFile_DTO>>(() => NewEditFileRequest(id, updateId, updateFileId, arg3), ct);
+        public Task<HttpResult<MobileListResult<UpdateFile_DTO>>> EditFile(long id, long updateId, long updateFileId, SRUpdateFileEdit body, CancellationToken ct = default)
+            => Call<MobileListResult<UpdateFile_DTO>>(() => NewEditFileRequest(id, updateId, updateFileId, body), ct);
 
         // --- editMaterialUsage ---------------------------------------------------------
 
-        public HttpRequestMessage NewEditMaterialUsageRequest(long id, long updateId, long materialUsageId, SRMaterialUsageEdit arg3)
+        public HttpRequestMessage NewEditMaterialUsageRequest(long id, long updateId, long materialUsageId, SRMaterialUsageEdit body)
         {
             var uri = new Uri(Client.BaseUri, FormattableString.Invariant($"SR/{id}/Update/{updateId}/MaterialUsage/{materialUsageId}"));
             return new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = NewJsonContent(arg3),
+                Content = NewJsonContent(body),
             };
         }
 
@@ -543,31 +543,31 @@ namespace LordaLin.Imms.Client
         /// Returns MaterialUsage_DTO entries rather than the whole request, unlike Comment, Update
         /// and Transit.
         /// </summary>
-        public Task<HttpResult<MobileListResult<MaterialUsage_DTO>>> EditMaterialUsage(long id, long updateId, long materialUsageId, SRMaterialUsageEdit arg3, CancellationToken ct = default)
-            => Call<MobileListResult<MaterialUsage_DTO>>(() => NewEditMaterialUsageRequest(id, updateId, materialUsageId, arg3), ct);
+        public Task<HttpResult<MobileListResult<MaterialUsage_DTO>>> EditMaterialUsage(long id, long updateId, long materialUsageId, SRMaterialUsageEdit body, CancellationToken ct = default)
+            => Call<MobileListResult<MaterialUsage_DTO>>(() => NewEditMaterialUsageRequest(id, updateId, materialUsageId, body), ct);
 
         // --- editMiscellaneousUsage ---------------------------------------------------------
 
-        public HttpRequestMessage NewEditMiscellaneousUsageRequest(long id, long updateId, long miscellaneousUsageId, SRMiscellaneousUsageEdit arg3)
+        public HttpRequestMessage NewEditMiscellaneousUsageRequest(long id, long updateId, long miscellaneousUsageId, SRMiscellaneousUsageEdit body)
         {
             var uri = new Uri(Client.BaseUri, FormattableString.Invariant($"SR/{id}/Update/{updateId}/MiscellaneousUsage/{miscellaneousUsageId}"));
             return new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = NewJsonContent(arg3),
+                Content = NewJsonContent(body),
             };
         }
 
-        public Task<HttpResult<MobileListResult<MiscellaneousUsage_DTO>>> EditMiscellaneousUsage(long id, long updateId, long miscellaneousUsageId, SRMiscellaneousUsageEdit arg3, CancellationToken ct = default)
-            => Call<MobileListResult<MiscellaneousUsage_DTO>>(() => NewEditMiscellaneousUsageRequest(id, updateId, miscellaneousUsageId, arg3), ct);
+        public Task<HttpResult<MobileListResult<MiscellaneousUsage_DTO>>> EditMiscellaneousUsage(long id, long updateId, long miscellaneousUsageId, SRMiscellaneousUsageEdit body, CancellationToken ct = default)
+            => Call<MobileListResult<MiscellaneousUsage_DTO>>(() => NewEditMiscellaneousUsageRequest(id, updateId, miscellaneousUsageId, body), ct);
 
         // --- comment ------------------------------------------------------------------
 
-        public HttpRequestMessage NewCommentRequest(long id, SRUpdate arg1)
+        public HttpRequestMessage NewCommentRequest(long id, SRUpdate body)
         {
             var uri = new Uri(Client.BaseUri, FormattableString.Invariant($"SR/{id}/comment"));
             return new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = NewJsonContent(arg1),
+                Content = NewJsonContent(body),
             };
         }
 
@@ -575,17 +575,17 @@ namespace LordaLin.Imms.Client
         /// Comment and Update both send an SRUpdate body; only the final path segment ("comment" or
         /// "update") differs, so the same payload type can land on either action.
         /// </summary>
-        public Task<HttpResult<MobileListResult<SR_MDTO>>> Comment(long id, SRUpdate arg1, CancellationToken ct = default)
-            => Call<MobileListResult<SR_MDTO>>(() => NewCommentRequest(id, arg1), ct);
+        public Task<HttpResult<MobileListResult<SR_MDTO>>> Comment(long id, SRUpdate body, CancellationToken ct = default)
+            => Call<MobileListResult<SR_MDTO>>(() => NewCommentRequest(id, body), ct);
 
         // --- transit ------------------------------------------------------------------
 
-        public HttpRequestMessage NewTransitRequest(long id, SRTransit arg1)
+        public HttpRequestMessage NewTransitRequest(long id, SRTransit body)
         {
             var uri = new Uri(Client.BaseUri, FormattableString.Invariant($"SR/{id}/transit"));
             return new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = NewJsonContent(arg1),
+                Content = NewJsonContent(body),
             };
         }
 
@@ -593,17 +593,17 @@ namespace LordaLin.Imms.Client
         /// Moves the request through its workflow; the target is described entirely by the
         /// SRTransit body.
         /// </summary>
-        public Task<HttpResult<MobileListResult<SR_MDTO>>> Transit(long id, SRTransit arg1, CancellationToken ct = default)
-            => Call<MobileListResult<SR_MDTO>>(() => NewTransitRequest(id, arg1), ct);
+        public Task<HttpResult<MobileListResult<SR_MDTO>>> Transit(long id, SRTransit body, CancellationToken ct = default)
+            => Call<MobileListResult<SR_MDTO>>(() => NewTransitRequest(id, body), ct);
 
         // --- update ------------------------------------------------------------------
 
-        public HttpRequestMessage NewUpdateRequest(long id, SRUpdate arg1)
+        public HttpRequestMessage NewUpdateRequest(long id, SRUpdate body)
         {
             var uri = new Uri(Client.BaseUri, FormattableString.Invariant($"SR/{id}/update"));
             return new HttpRequestMessage(HttpMethod.Post, uri)
             {
-                Content = NewJsonContent(arg1),
+                Content = NewJsonContent(body),
             };
         }
 
@@ -611,7 +611,7 @@ namespace LordaLin.Imms.Client
         /// Posts to "SR/{id}/update", which differs from Edit ("SR/{id}") and from the per-update
         /// file and usage edits under "SR/{id}/Update/{updateId}".
         /// </summary>
-        public Task<HttpResult<MobileListResult<SR_MDTO>>> Update(long id, SRUpdate arg1, CancellationToken ct = default)
-            => Call<MobileListResult<SR_MDTO>>(() => NewUpdateRequest(id, arg1), ct);
+        public Task<HttpResult<MobileListResult<SR_MDTO>>> Update(long id, SRUpdate body, CancellationToken ct = default)
+            => Call<MobileListResult<SR_MDTO>>(() => NewUpdateRequest(id, body), ct);
     }
 }

@@ -40,7 +40,7 @@ public sealed class TaskResource : RestResource
     /// <summary>
     ///  POST: [org]/Task/entities -> MobileListResult_of_Task_DTO
     /// </summary>
-    public HttpRequestMessage NewEntitiesRequest(ISet<string>? metadataLastModified, bool ReturnPartial, TaskGetAllList? arg2)
+    public HttpRequestMessage NewEntitiesRequest(ISet<string>? metadataLastModified, bool ReturnPartial, TaskGetAllList? body)
     {
         // Posting to the separate entities path lets the filter travel in the body instead of a
         // long query string.
@@ -54,16 +54,16 @@ public sealed class TaskResource : RestResource
         Uri uri = uriBuilder.Uri;
         // A null argument is still handed to NewJsonContent, so what the body holds for null
         // depends on that method.
-        return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg2) };
+        return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
     }
 
     /// <summary>
     ///  POST: [org]/Task/entities -> MobileListResult_of_Task_DTO
     /// </summary>
-    public Task<HttpResult<MobileListResult<ImmsTask_DTO>>> Entities(ISet<string>? metadataLastModified, bool ReturnPartial, TaskGetAllList? arg2, CancellationToken ct = default)
+    public Task<HttpResult<MobileListResult<ImmsTask_DTO>>> Entities(ISet<string>? metadataLastModified, bool ReturnPartial, TaskGetAllList? body, CancellationToken ct = default)
     {
         // Overloaded by parameter list with the GET Entities above; both return the same result
         // type.
-        return Call<MobileListResult<ImmsTask_DTO>>(() => NewEntitiesRequest(metadataLastModified, ReturnPartial, arg2), ct);
+        return Call<MobileListResult<ImmsTask_DTO>>(() => NewEntitiesRequest(metadataLastModified, ReturnPartial, body), ct);
     }
 }

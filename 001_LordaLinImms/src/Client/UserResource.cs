@@ -253,89 +253,89 @@ public sealed class UserResource : RestResource
     /// <summary>
     ///  POST: [org]/User -> void
     /// </summary>
-    public HttpRequestMessage NewUpdateRequest(IList<User_DTO>? arg0)
+    public HttpRequestMessage NewUpdateRequest(IList<User_DTO>? body)
     {
         // Same relative path as the GET list; the POST method makes it an update.
         Uri uri = new Uri(Client.BaseUri, $"User");
 
         // The whole list is serialised as one JSON body, and a null list is still passed to
         // NewJsonContent.
-        return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+        return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
     }
 
     /// <summary>
     ///  POST: [org]/User -> void
     /// </summary>
-    public Task<HttpResult<string>> Update(IList<User_DTO>? arg0, CancellationToken ct = default)
+    public Task<HttpResult<string>> Update(IList<User_DTO>? body, CancellationToken ct = default)
     {
         // CallVoid is used because the endpoint returns no list, and the result carries a string
         // instead.
-        return CallVoid(() => NewUpdateRequest(arg0), ct);
+        return CallVoid(() => NewUpdateRequest(body), ct);
     }
 
     /// <summary>
     ///  POST: [org]/User/CurrentGeolocation -> MobileListResult_of_User_MDTO
     /// </summary>
-    public HttpRequestMessage NewUpdateGeolocationRequest(UserCurrentGeolocationUpdate? arg0)
+    public HttpRequestMessage NewUpdateGeolocationRequest(UserCurrentGeolocationUpdate? body)
     {
         // The path has no user id, so the service must identify the user from the request itself.
         Uri uri = new Uri(Client.BaseUri, $"User/CurrentGeolocation");
 
         // A null update is still passed to NewJsonContent as the body.
-        return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+        return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
     }
 
     /// <summary>
     ///  POST: [org]/User/CurrentGeolocation -> MobileListResult_of_User_MDTO
     /// </summary>
-    public Task<HttpResult<MobileListResult<User_MDTO>>> UpdateGeolocation(UserCurrentGeolocationUpdate? arg0, CancellationToken ct = default)
+    public Task<HttpResult<MobileListResult<User_MDTO>>> UpdateGeolocation(UserCurrentGeolocationUpdate? body, CancellationToken ct = default)
     {
         // The updated user comes back as a list wrapper, so callers read it from the list.
-        return Call<MobileListResult<User_MDTO>>(() => NewUpdateGeolocationRequest(arg0), ct);
+        return Call<MobileListResult<User_MDTO>>(() => NewUpdateGeolocationRequest(body), ct);
     }
 
     /// <summary>
     ///  POST: [org]/User/SR/openWork -> MobileListResult_of_MobileOpenServiceRequest
     ///  Get SRs for `Open Work` in one call for the current user.
     /// </summary>
-    public HttpRequestMessage NewServiceRequestsOpenWorkRequest(SROpenWorkConfig? arg0)
+    public HttpRequestMessage NewServiceRequestsOpenWorkRequest(SROpenWorkConfig? body)
     {
         // POST with a JSON config rather than GET query parameters; the user comes from the
         // request, not the path.
         Uri uri = new Uri(Client.BaseUri, $"User/SR/openWork");
 
-        return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+        return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
     }
 
     /// <summary>
     ///  POST: [org]/User/SR/openWork -> MobileListResult_of_MobileOpenServiceRequest
     ///  Get SRs for `Open Work` in one call for the current user.
     /// </summary>
-    public Task<HttpResult<MobileListResult<SR_MDTO>>> ServiceRequestsOpenWork(SROpenWorkConfig? arg0, CancellationToken ct = default)
+    public Task<HttpResult<MobileListResult<SR_MDTO>>> ServiceRequestsOpenWork(SROpenWorkConfig? body, CancellationToken ct = default)
     {
         // Returns SR_MDTO items like ServiceRequests, so both can share the same handling.
-        return Call<MobileListResult<SR_MDTO>>(() => NewServiceRequestsOpenWorkRequest(arg0), ct);
+        return Call<MobileListResult<SR_MDTO>>(() => NewServiceRequestsOpenWorkRequest(body), ct);
     }
 
     /// <summary>
     ///  POST: [org]/User/WT/openWork -> MobileListResult_of_MobileOpenWT
     ///  Get WTs for `Open Work` in one call for the current user
     /// </summary>
-    public HttpRequestMessage NewWorkTicketsOpenWorkRequest(WTOpenWorkConfig? arg0)
+    public HttpRequestMessage NewWorkTicketsOpenWorkRequest(WTOpenWorkConfig? body)
     {
         // Same pattern as the SR open-work call; only the path and config type differ.
         Uri uri = new Uri(Client.BaseUri, $"User/WT/openWork");
 
-        return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(arg0) };
+        return new HttpRequestMessage(HttpMethod.Post, uri) { Content = NewJsonContent(body) };
     }
 
     /// <summary>
     ///  POST: [org]/User/WT/openWork -> MobileListResult_of_MobileOpenWT
     ///  Get WTs for `Open Work` in one call for the current user
     /// </summary>
-    public Task<HttpResult<MobileListResult<WT_MDTO>>> WorkTicketsOpenWork(WTOpenWorkConfig? arg0, CancellationToken ct = default)
+    public Task<HttpResult<MobileListResult<WT_MDTO>>> WorkTicketsOpenWork(WTOpenWorkConfig? body, CancellationToken ct = default)
     {
         // Returns WT_MDTO items like WorkTickets, so one handler can serve both.
-        return Call<MobileListResult<WT_MDTO>>(() => NewWorkTicketsOpenWorkRequest(arg0), ct);
+        return Call<MobileListResult<WT_MDTO>>(() => NewWorkTicketsOpenWorkRequest(body), ct);
     }
 }

@@ -163,12 +163,12 @@ public sealed class WTResource : RestResource
 	// POST WT
 	//
 
-	public HttpRequestMessage NewCreateRequest(WTCreate arg0)
+	public HttpRequestMessage NewCreateRequest(WTCreate body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT");
-		// The body is serialized when the request is built, so later changes to arg0 do not reach
+		// The body is serialized when the request is built, so later changes to body do not reach
 		// a request that already exists.
-		var content = this.NewJsonContent(arg0);
+		var content = this.NewJsonContent(body);
 		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
@@ -176,171 +176,171 @@ public sealed class WTResource : RestResource
 	/// Create and Edit return the list wrapper rather than a single entity, the same shape the GET
 	/// calls return.
 	/// </summary>
-	public Task<HttpResult<MobileListResult<WT_MDTO>>> Create(WTCreate arg0, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewCreateRequest(arg0), ct);
+	public Task<HttpResult<MobileListResult<WT_MDTO>>> Create(WTCreate body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewCreateRequest(body), ct);
 
 	//
 	// POST WT/{id}
 	//
 
-	public HttpRequestMessage NewEditRequest(long id, WTEdit arg1)
+	public HttpRequestMessage NewEditRequest(long id, WTEdit body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}");
-		var content = this.NewJsonContent(arg1);
+		var content = this.NewJsonContent(body);
 		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WT_MDTO>>> Edit(long id, WTEdit arg1, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewEditRequest(id, arg1), ct);
+	public Task<HttpResult<MobileListResult<WT_MDTO>>> Edit(long id, WTEdit body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewEditRequest(id, body), ct);
 
 	//
 	// POST WT/{id}/FormTask
 	//
 
-	public HttpRequestMessage NewCreateFormTaskRequest(long id, WTFormTaskCreate arg0)
+	public HttpRequestMessage NewCreateFormTaskRequest(long id, WTFormTaskCreate body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/FormTask");
-		var content = this.NewJsonContent(arg0);
+		var content = this.NewJsonContent(body);
 		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> CreateFormTask(long id, WTFormTaskCreate arg0, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewCreateFormTaskRequest(id, arg0), ct);
+	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> CreateFormTask(long id, WTFormTaskCreate body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewCreateFormTaskRequest(id, body), ct);
 
 	//
 	// POST WT/{id}/FormTask/{formTaskId}/reset
 	//
 
-	public HttpRequestMessage NewResetFormTaskRequest(long id, long formTaskId, WTFormTaskReset arg1)
+	public HttpRequestMessage NewResetFormTaskRequest(long id, long formTaskId, WTFormTaskReset body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/FormTask/{formTaskId}/reset");
-		var content = this.NewJsonContent(arg1);
+		var content = this.NewJsonContent(body);
 		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> ResetFormTask(long id, long formTaskId, WTFormTaskReset arg1, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewResetFormTaskRequest(id, formTaskId, arg1), ct);
+	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> ResetFormTask(long id, long formTaskId, WTFormTaskReset body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewResetFormTaskRequest(id, formTaskId, body), ct);
 
 	//
 	// POST WT/{id}/FormTask/{formTaskId}/submit/PDF
 	//
 
-	public HttpRequestMessage NewUpdateFormTaskRequest(long id, long formTaskId, WTFormTaskSubmitPDF arg1)
+	public HttpRequestMessage NewUpdateFormTaskRequest(long id, long formTaskId, WTFormTaskSubmitPDF body)
 	{
 		// This overload and the one below share a name and differ only in body type and path
 		// suffix, so the argument's static type decides whether the PDF or the native endpoint is
 		// called.
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/FormTask/{formTaskId}/submit/PDF");
-		var content = this.NewJsonContent(arg1);
+		var content = this.NewJsonContent(body);
 		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> UpdateFormTask(long id, long formTaskId, WTFormTaskSubmitPDF arg1, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewUpdateFormTaskRequest(id, formTaskId, arg1), ct);
+	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> UpdateFormTask(long id, long formTaskId, WTFormTaskSubmitPDF body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewUpdateFormTaskRequest(id, formTaskId, body), ct);
 
 	//
 	// POST WT/{id}/FormTask/{formTaskId}/submit/native
 	//
 
-	public HttpRequestMessage NewUpdateFormTaskRequest(long id, long formTaskId, WTFormTaskSubmitNative arg1)
+	public HttpRequestMessage NewUpdateFormTaskRequest(long id, long formTaskId, WTFormTaskSubmitNative body)
 	{
 		// A null argument has no single static type and does not compile here unless it is cast,
 		// which makes the choice of endpoint explicit.
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/FormTask/{formTaskId}/submit/native");
-		var content = this.NewJsonContent(arg1);
+		var content = this.NewJsonContent(body);
 		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> UpdateFormTask(long id, long formTaskId, WTFormTaskSubmitNative arg1, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewUpdateFormTaskRequest(id, formTaskId, arg1), ct);
+	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> UpdateFormTask(long id, long formTaskId, WTFormTaskSubmitNative body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewUpdateFormTaskRequest(id, formTaskId, body), ct);
 
 	//
 	// POST WT/{id}/Update/{updateId}/File/{updateFileId}
 	//
 
-	public HttpRequestMessage NewEditFileRequest(long id, long updateId, long updateFileId, WTUpdateFileEdit arg3)
+	public HttpRequestMessage NewEditFileRequest(long id, long updateId, long updateFileId, WTUpdateFileEdit body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/Update/{updateId}/File/{updateFileId}");
-		var content = this.NewJsonContent(arg3);
+		var content = this.NewJsonContent(body);
 		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
 	/// <summary>
 	/// The ids form a nested path of ticket, then update, then file, and all three are required.
 	/// </summary>
-	public Task<HttpResult<MobileListResult<UpdateFile_DTO>>> EditFile(long id, long updateId, long updateFileId, WTUpdateFileEdit arg3, CancellationToken ct = default)
-		=> this.Call<MobileListResult<UpdateFile_DTO>>(() => this.NewEditFileRequest(id, updateId, updateFileId, arg3), ct);
+	public Task<HttpResult<MobileListResult<UpdateFile_DTO>>> EditFile(long id, long updateId, long updateFileId, WTUpdateFileEdit body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<UpdateFile_DTO>>(() => this.NewEditFileRequest(id, updateId, updateFileId, body), ct);
 
 	//
 	// POST WT/{id}/Update/{updateId}/MaterialUsage/{materialUsageId}
 	//
 
-	public HttpRequestMessage NewEditMaterialUsageRequest(long id, long updateId, long materialUsageId, WTMaterialUsageEdit arg3)
+	public HttpRequestMessage NewEditMaterialUsageRequest(long id, long updateId, long materialUsageId, WTMaterialUsageEdit body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/Update/{updateId}/MaterialUsage/{materialUsageId}");
-		var content = this.NewJsonContent(arg3);
+		var content = this.NewJsonContent(body);
 		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<MaterialUsage_DTO>>> EditMaterialUsage(long id, long updateId, long materialUsageId, WTMaterialUsageEdit arg3, CancellationToken ct = default)
-		=> this.Call<MobileListResult<MaterialUsage_DTO>>(() => this.NewEditMaterialUsageRequest(id, updateId, materialUsageId, arg3), ct);
+	public Task<HttpResult<MobileListResult<MaterialUsage_DTO>>> EditMaterialUsage(long id, long updateId, long materialUsageId, WTMaterialUsageEdit body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<MaterialUsage_DTO>>(() => this.NewEditMaterialUsageRequest(id, updateId, materialUsageId, body), ct);
 
 	//
 	// POST WT/{id}/Update/{updateId}/MiscellaneousUsage/{miscellaneousUsageId}
 	//
 
-	public HttpRequestMessage NewEditMiscellaneousUsageRequest(long id, long updateId, long miscellaneousUsageId, WTMiscellaneousUsageEdit arg3)
+	public HttpRequestMessage NewEditMiscellaneousUsageRequest(long id, long updateId, long miscellaneousUsageId, WTMiscellaneousUsageEdit body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/Update/{updateId}/MiscellaneousUsage/{miscellaneousUsageId}");
-		var content = this.NewJsonContent(arg3);
+		var content = this.NewJsonContent(body);
 		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<MiscellaneousUsage_DTO>>> EditMiscellaneousUsage(long id, long updateId, long miscellaneousUsageId, WTMiscellaneousUsageEdit arg3, CancellationToken ct = default)
-		=> this.Call<MobileListResult<MiscellaneousUsage_DTO>>(() => this.NewEditMiscellaneousUsageRequest(id, updateId, miscellaneousUsageId, arg3), ct);
+	public Task<HttpResult<MobileListResult<MiscellaneousUsage_DTO>>> EditMiscellaneousUsage(long id, long updateId, long miscellaneousUsageId, WTMiscellaneousUsageEdit body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<MiscellaneousUsage_DTO>>(() => this.NewEditMiscellaneousUsageRequest(id, updateId, miscellaneousUsageId, body), ct);
 
 	//
 	// POST WT/{id}/comment
 	//
 
-	public HttpRequestMessage NewCommentRequest(long id, WTUpdate arg1)
+	public HttpRequestMessage NewCommentRequest(long id, WTUpdate body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/comment");
-		var content = this.NewJsonContent(arg1);
+		var content = this.NewJsonContent(body);
 		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WT_MDTO>>> Comment(long id, WTUpdate arg1, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewCommentRequest(id, arg1), ct);
+	public Task<HttpResult<MobileListResult<WT_MDTO>>> Comment(long id, WTUpdate body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewCommentRequest(id, body), ct);
 
 	//
 	// POST WT/{id}/transit
 	//
 
-	public HttpRequestMessage NewTransitRequest(long id, WTTransit arg1)
+	public HttpRequestMessage NewTransitRequest(long id, WTTransit body)
 	{
 		// A state change is sent as a POST on its own path and returns the updated ticket list.
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/transit");
-		var content = this.NewJsonContent(arg1);
+		var content = this.NewJsonContent(body);
 		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WT_MDTO>>> Transit(long id, WTTransit arg1, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewTransitRequest(id, arg1), ct);
+	public Task<HttpResult<MobileListResult<WT_MDTO>>> Transit(long id, WTTransit body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewTransitRequest(id, body), ct);
 
 	//
 	// POST WT/{id}/update
 	//
 
-	public HttpRequestMessage NewUpdateRequest(long id, WTUpdate arg1)
+	public HttpRequestMessage NewUpdateRequest(long id, WTUpdate body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/update");
-		var content = this.NewJsonContent(arg1);
+		var content = this.NewJsonContent(body);
 		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WT_MDTO>>> Update(long id, WTUpdate arg1, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewUpdateRequest(id, arg1), ct);
+	public Task<HttpResult<MobileListResult<WT_MDTO>>> Update(long id, WTUpdate body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewUpdateRequest(id, body), ct);
 }
 
 /// <summary>

@@ -80,36 +80,36 @@ public sealed class WorkFormDataResource : RestResource
 	/// <summary>
 	/// The batch request travels as a JSON body in a POST, not in the query string.
 	/// </summary>
-	public HttpRequestMessage NewWorkFormDataBatchNativeRequest(WorkFormDataBatchGet arg0)
+	public HttpRequestMessage NewWorkFormDataBatchNativeRequest(WorkFormDataBatchGet body)
 	{
 		var uri = new Uri(Client.BaseUri, $"WorkFormData/batchnative");
 		var message = new HttpRequestMessage(HttpMethod.Post, uri);
-		message.Content = NewJsonContent(arg0);
+		message.Content = NewJsonContent(body);
 		return message;
 	}
 
 	/// <summary>
 	/// Returns a batch of native digital form as json
 	/// </summary>
-	public Task<HttpResult<MobileListResult<WorkFormNativeData_MDTO>>> WorkFormDataBatchNative(WorkFormDataBatchGet arg0, CancellationToken ct = default)
+	public Task<HttpResult<MobileListResult<WorkFormNativeData_MDTO>>> WorkFormDataBatchNative(WorkFormDataBatchGet body, CancellationToken ct = default)
 	{
-		return Call<MobileListResult<WorkFormNativeData_MDTO>>(() => NewWorkFormDataBatchNativeRequest(arg0), ct);
+		return Call<MobileListResult<WorkFormNativeData_MDTO>>(() => NewWorkFormDataBatchNativeRequest(body), ct);
 	}
 
-	public HttpRequestMessage NewWorkFormDataBatchPdfRequest(WorkFormDataBatchGet arg0)
+	public HttpRequestMessage NewWorkFormDataBatchPdfRequest(WorkFormDataBatchGet body)
 	{
 		var uri = new Uri(Client.BaseUri, $"WorkFormData/batchpdf");
 		var message = new HttpRequestMessage(HttpMethod.Post, uri);
-		message.Content = NewJsonContent(arg0);
+		message.Content = NewJsonContent(body);
 		return message;
 	}
 
 	/// <summary>
 	/// Returns a batch of pdf forms of the given id
 	/// </summary>
-	public Task<HttpResult<Stream>> WorkFormDataBatchPdf(WorkFormDataBatchGet arg0, CancellationToken ct = default)
+	public Task<HttpResult<Stream>> WorkFormDataBatchPdf(WorkFormDataBatchGet body, CancellationToken ct = default)
 	{
 		// The result is a raw stream of PDF data; the caller owns it and must dispose it.
-		return Download(() => NewWorkFormDataBatchPdfRequest(arg0), ct);
+		return Download(() => NewWorkFormDataBatchPdfRequest(body), ct);
 	}
 }
