@@ -39,8 +39,7 @@ public sealed class WTResource : RestResource
 		// parameters are not carried over to these requests.
 		uriBuilder.Query = query.ToString();
 		var requestUri = uriBuilder.Uri;
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	/// <summary>
@@ -64,8 +63,7 @@ public sealed class WTResource : RestResource
 			;
 		uriBuilder.Query = query.ToString();
 		var requestUri = uriBuilder.Uri;
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	/// <summary>
@@ -92,8 +90,7 @@ public sealed class WTResource : RestResource
 			;
 		uriBuilder.Query = query.ToString();
 		var requestUri = uriBuilder.Uri;
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<MobileListResult<WT_MDTO>>> Search(string searchParams, int offset, int limit, ISet<string> metadataLastModified, bool skipDependencies, CancellationToken ct = default)
@@ -116,8 +113,7 @@ public sealed class WTResource : RestResource
 			;
 		uriBuilder.Query = query.ToString();
 		var requestUri = uriBuilder.Uri;
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<MobileListResult<WT_MDTO>>> EntityById(long id, ISet<string> metadataLastModified = null, bool fetchUpdates = false, bool skipDependencies = true, CancellationToken ct = default, bool includeData = false, bool includeSignatures = false)
@@ -131,8 +127,7 @@ public sealed class WTResource : RestResource
 	{
 		// This path has no query string, so it is built as a plain Uri without UriBuilder.
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/FormTask/{formTaskId}/WorkFormData/{formDataId}/content");
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<Stream>> Content(long id, long formTaskId, long formDataId, CancellationToken ct = default)
@@ -145,8 +140,7 @@ public sealed class WTResource : RestResource
 	public HttpRequestMessage NewFileContentRequest(long id, long updateId, long updateFileId)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/Update/{updateId}/File/{updateFileId}/content");
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<Stream>> FileContent(long id, long updateId, long updateFileId, CancellationToken ct = default)
@@ -159,8 +153,7 @@ public sealed class WTResource : RestResource
 	public HttpRequestMessage NewFileThumbnailRequest(long id, long updateId, long updateFileId)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/Update/{updateId}/File/{updateFileId}/thumbnail");
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<Stream>> FileThumbnail(long id, long updateId, long updateFileId, CancellationToken ct = default)
@@ -170,196 +163,184 @@ public sealed class WTResource : RestResource
 	// POST WT
 	//
 
-	public HttpRequestMessage NewCreateRequest(WTCreate arg0)
+	public HttpRequestMessage NewCreateRequest(WTCreate body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT");
-		// The body is serialized when the request is built, so later changes to arg0 do not reach
+		// The body is serialized when the request is built, so later changes to body do not reach
 		// a request that already exists.
-		var content = this.NewJsonContent(arg0);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		var content = this.NewJsonContent(body);
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
 	/// <summary>
 	/// Create and Edit return the list wrapper rather than a single entity, the same shape the GET
 	/// calls return.
 	/// </summary>
-	public Task<HttpResult<MobileListResult<WT_MDTO>>> Create(WTCreate arg0, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewCreateRequest(arg0), ct);
+	public Task<HttpResult<MobileListResult<WT_MDTO>>> Create(WTCreate body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewCreateRequest(body), ct);
 
 	//
 	// POST WT/{id}
 	//
 
-	public HttpRequestMessage NewEditRequest(long id, WTEdit arg1)
+	public HttpRequestMessage NewEditRequest(long id, WTEdit body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}");
-		var content = this.NewJsonContent(arg1);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		var content = this.NewJsonContent(body);
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WT_MDTO>>> Edit(long id, WTEdit arg1, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewEditRequest(id, arg1), ct);
+	public Task<HttpResult<MobileListResult<WT_MDTO>>> Edit(long id, WTEdit body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewEditRequest(id, body), ct);
 
 	//
 	// POST WT/{id}/FormTask
 	//
 
-	public HttpRequestMessage NewCreateFormTaskRequest(long id, WTFormTaskCreate arg0)
+	public HttpRequestMessage NewCreateFormTaskRequest(long id, WTFormTaskCreate body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/FormTask");
-		var content = this.NewJsonContent(arg0);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		var content = this.NewJsonContent(body);
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> CreateFormTask(long id, WTFormTaskCreate arg0, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewCreateFormTaskRequest(id, arg0), ct);
+	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> CreateFormTask(long id, WTFormTaskCreate body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewCreateFormTaskRequest(id, body), ct);
 
 	//
 	// POST WT/{id}/FormTask/{formTaskId}/reset
 	//
 
-	public HttpRequestMessage NewResetFormTaskRequest(long id, long formTaskId, WTFormTaskReset arg1)
+	public HttpRequestMessage NewResetFormTaskRequest(long id, long formTaskId, WTFormTaskReset body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/FormTask/{formTaskId}/reset");
-		var content = this.NewJsonContent(arg1);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		var content = this.NewJsonContent(body);
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> ResetFormTask(long id, long formTaskId, WTFormTaskReset arg1, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewResetFormTaskRequest(id, formTaskId, arg1), ct);
+	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> ResetFormTask(long id, long formTaskId, WTFormTaskReset body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewResetFormTaskRequest(id, formTaskId, body), ct);
 
 	//
 	// POST WT/{id}/FormTask/{formTaskId}/submit/PDF
 	//
 
-	public HttpRequestMessage NewUpdateFormTaskRequest(long id, long formTaskId, WTFormTaskSubmitPDF arg1)
+	public HttpRequestMessage NewUpdateFormTaskRequest(long id, long formTaskId, WTFormTaskSubmitPDF body)
 	{
 		// This overload and the one below share a name and differ only in body type and path
 		// suffix, so the argument's static type decides whether the PDF or the native endpoint is
 		// called.
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/FormTask/{formTaskId}/submit/PDF");
-		var content = this.NewJsonContent(arg1);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		var content = this.NewJsonContent(body);
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> UpdateFormTask(long id, long formTaskId, WTFormTaskSubmitPDF arg1, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewUpdateFormTaskRequest(id, formTaskId, arg1), ct);
+	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> UpdateFormTask(long id, long formTaskId, WTFormTaskSubmitPDF body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewUpdateFormTaskRequest(id, formTaskId, body), ct);
 
 	//
 	// POST WT/{id}/FormTask/{formTaskId}/submit/native
 	//
 
-	public HttpRequestMessage NewUpdateFormTaskRequest(long id, long formTaskId, WTFormTaskSubmitNative arg1)
+	public HttpRequestMessage NewUpdateFormTaskRequest(long id, long formTaskId, WTFormTaskSubmitNative body)
 	{
 		// A null argument has no single static type and does not compile here unless it is cast,
 		// which makes the choice of endpoint explicit.
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/FormTask/{formTaskId}/submit/native");
-		var content = this.NewJsonContent(arg1);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		var content = this.NewJsonContent(body);
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> UpdateFormTask(long id, long formTaskId, WTFormTaskSubmitNative arg1, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewUpdateFormTaskRequest(id, formTaskId, arg1), ct);
+	public Task<HttpResult<MobileListResult<WTFormTask_DTO>>> UpdateFormTask(long id, long formTaskId, WTFormTaskSubmitNative body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WTFormTask_DTO>>(() => this.NewUpdateFormTaskRequest(id, formTaskId, body), ct);
 
 	//
 	// POST WT/{id}/Update/{updateId}/File/{updateFileId}
 	//
 
-	public HttpRequestMessage NewEditFileRequest(long id, long updateId, long updateFileId, WTUpdateFileEdit arg3)
+	public HttpRequestMessage NewEditFileRequest(long id, long updateId, long updateFileId, WTUpdateFileEdit body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/Update/{updateId}/File/{updateFileId}");
-		var content = this.NewJsonContent(arg3);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		var content = this.NewJsonContent(body);
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
 	/// <summary>
 	/// The ids form a nested path of ticket, then update, then file, and all three are required.
 	/// </summary>
-	public Task<HttpResult<MobileListResult<UpdateFile_DTO>>> EditFile(long id, long updateId, long updateFileId, WTUpdateFileEdit arg3, CancellationToken ct = default)
-		=> this.Call<MobileListResult<UpdateFile_DTO>>(() => this.NewEditFileRequest(id, updateId, updateFileId, arg3), ct);
+	public Task<HttpResult<MobileListResult<UpdateFile_DTO>>> EditFile(long id, long updateId, long updateFileId, WTUpdateFileEdit body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<UpdateFile_DTO>>(() => this.NewEditFileRequest(id, updateId, updateFileId, body), ct);
 
 	//
 	// POST WT/{id}/Update/{updateId}/MaterialUsage/{materialUsageId}
 	//
 
-	public HttpRequestMessage NewEditMaterialUsageRequest(long id, long updateId, long materialUsageId, WTMaterialUsageEdit arg3)
+	public HttpRequestMessage NewEditMaterialUsageRequest(long id, long updateId, long materialUsageId, WTMaterialUsageEdit body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/Update/{updateId}/MaterialUsage/{materialUsageId}");
-		var content = this.NewJsonContent(arg3);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		var content = this.NewJsonContent(body);
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<MaterialUsage_DTO>>> EditMaterialUsage(long id, long updateId, long materialUsageId, WTMaterialUsageEdit arg3, CancellationToken ct = default)
-		=> this.Call<MobileListResult<MaterialUsage_DTO>>(() => this.NewEditMaterialUsageRequest(id, updateId, materialUsageId, arg3), ct);
+	public Task<HttpResult<MobileListResult<MaterialUsage_DTO>>> EditMaterialUsage(long id, long updateId, long materialUsageId, WTMaterialUsageEdit body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<MaterialUsage_DTO>>(() => this.NewEditMaterialUsageRequest(id, updateId, materialUsageId, body), ct);
 
 	//
 	// POST WT/{id}/Update/{updateId}/MiscellaneousUsage/{miscellaneousUsageId}
 	//
 
-	public HttpRequestMessage NewEditMiscellaneousUsageRequest(long id, long updateId, long miscellaneousUsageId, WTMiscellaneousUsageEdit arg3)
+	public HttpRequestMessage NewEditMiscellaneousUsageRequest(long id, long updateId, long miscellaneousUsageId, WTMiscellaneousUsageEdit body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/Update/{updateId}/MiscellaneousUsage/{miscellaneousUsageId}");
-		var content = this.NewJsonContent(arg3);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		var content = this.NewJsonContent(body);
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<MiscellaneousUsage_DTO>>> EditMiscellaneousUsage(long id, long updateId, long miscellaneousUsageId, WTMiscellaneousUsageEdit arg3, CancellationToken ct = default)
-		=> this.Call<MobileListResult<MiscellaneousUsage_DTO>>(() => this.NewEditMiscellaneousUsageRequest(id, updateId, miscellaneousUsageId, arg3), ct);
+	public Task<HttpResult<MobileListResult<MiscellaneousUsage_DTO>>> EditMiscellaneousUsage(long id, long updateId, long miscellaneousUsageId, WTMiscellaneousUsageEdit body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<MiscellaneousUsage_DTO>>(() => this.NewEditMiscellaneousUsageRequest(id, updateId, miscellaneousUsageId, body), ct);
 
 	//
 	// POST WT/{id}/comment
 	//
 
-	public HttpRequestMessage NewCommentRequest(long id, WTUpdate arg1)
+	public HttpRequestMessage NewCommentRequest(long id, WTUpdate body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/comment");
-		var content = this.NewJsonContent(arg1);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		var content = this.NewJsonContent(body);
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WT_MDTO>>> Comment(long id, WTUpdate arg1, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewCommentRequest(id, arg1), ct);
+	public Task<HttpResult<MobileListResult<WT_MDTO>>> Comment(long id, WTUpdate body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewCommentRequest(id, body), ct);
 
 	//
 	// POST WT/{id}/transit
 	//
 
-	public HttpRequestMessage NewTransitRequest(long id, WTTransit arg1)
+	public HttpRequestMessage NewTransitRequest(long id, WTTransit body)
 	{
 		// A state change is sent as a POST on its own path and returns the updated ticket list.
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/transit");
-		var content = this.NewJsonContent(arg1);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		var content = this.NewJsonContent(body);
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WT_MDTO>>> Transit(long id, WTTransit arg1, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewTransitRequest(id, arg1), ct);
+	public Task<HttpResult<MobileListResult<WT_MDTO>>> Transit(long id, WTTransit body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewTransitRequest(id, body), ct);
 
 	//
 	// POST WT/{id}/update
 	//
 
-	public HttpRequestMessage NewUpdateRequest(long id, WTUpdate arg1)
+	public HttpRequestMessage NewUpdateRequest(long id, WTUpdate body)
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WT/{id}/update");
-		var content = this.NewJsonContent(arg1);
-		var request = new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
-		return request;
+		var content = this.NewJsonContent(body);
+		return new HttpRequestMessage(HttpMethod.Post, requestUri) { Content = content };
 	}
 
-	public Task<HttpResult<MobileListResult<WT_MDTO>>> Update(long id, WTUpdate arg1, CancellationToken ct = default)
-		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewUpdateRequest(id, arg1), ct);
+	public Task<HttpResult<MobileListResult<WT_MDTO>>> Update(long id, WTUpdate body, CancellationToken ct = default)
+		=> this.Call<MobileListResult<WT_MDTO>>(() => this.NewUpdateRequest(id, body), ct);
 }
 
 /// <summary>
@@ -376,8 +357,7 @@ public sealed class WTStateMachineResource : RestResource
 	public HttpRequestMessage NewAllEntitiesRequest()
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WTStateMachine");
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<MobileListResult<WTStateMachine_DTO>>> AllEntities(CancellationToken ct = default)
@@ -395,8 +375,7 @@ public sealed class WTStateResource : RestResource
 	public HttpRequestMessage NewAllEntitiesRequest()
 	{
 		var requestUri = new Uri(this.Client.BaseUri, $"WTState");
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<MobileListResult<WTState_DTO>>> AllEntities(CancellationToken ct = default)
@@ -426,8 +405,7 @@ public sealed class WTUpdateResource : RestResource
 			;
 		uriBuilder.Query = query.ToString();
 		var requestUri = uriBuilder.Uri;
-		var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
-		return request;
+		return new HttpRequestMessage(HttpMethod.Get, requestUri);
 	}
 
 	public Task<HttpResult<MobileListResult<ImmsEntityUpdate_DTO>>> Entities(ICollection<long>? contractIds = null, ICollection<long>? workTicketIdSyncIds = null, ISet<long> categoryIds = null, long? updatedAfter = null, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, long? minimumSyncInfoId = null, bool returnAll = false)

@@ -94,7 +94,7 @@ public sealed partial class CaseUpdateModel : BaseUpdateModel, IHasEntityCustomF
     [Reactive] private string? estimatedCostError;
     [Reactive] private string? estimatedCostCurrencyError;
     [Reactive] private string? externalNumberError;
-    private string? qcl;
+    private string? autoSaveKey;
 
     /// <summary>
     /// A restored create draft counts as modified even before any edit, so the draft is not dropped
@@ -108,7 +108,7 @@ public sealed partial class CaseUpdateModel : BaseUpdateModel, IHasEntityCustomF
     /// The key is built once, on first use, from the state at that moment. Later changes to
     /// contract, category or devices do not change it.
     /// </summary>
-    public string AutoSaveKey => qcl ??= BuildCaseCreateAutoSaveKey();
+    public string AutoSaveKey => autoSaveKey ??= BuildCaseCreateAutoSaveKey();
     public bool HasActivities => ActivityUpdateModels is { } && ActivityUpdateModels.Any() && !AreActivitiesForTargetState;
     public bool HasActivitiesForTargetState => ActivityUpdateModels is { } && ActivityUpdateModels.Any() && AreActivitiesForTargetState;
     public bool HasResourceUsage => ResourceUsageUpdateModels is { } && ResourceUsageUpdateModels.Any();
@@ -570,8 +570,8 @@ public sealed partial class CaseUpdateModel : BaseUpdateModel, IHasEntityCustomF
         if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.Device)) UpdateDeviceModels(InitialValues.DeviceModels);
         if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.Location)) Location = InitialValues.Location;
         if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.Symptom)) UpdateSymptoms(InitialValues.Symptoms);
-        if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.ProblemCause)) Cause = (ProblemCause?)InitialValues.Cause;
-        if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.Resolution)) Resolution = (Resolution?)InitialValues.Resolution;
+        if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.ProblemCause)) Cause = InitialValues.Cause;
+        if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.Resolution)) Resolution = InitialValues.Resolution;
         if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.JobNumber)) JobNumber = InitialValues.JobNumber;
         if (FieldBehaviorModel.ShouldRemainUnchanged(SRField.Estimate))
         {
@@ -753,12 +753,12 @@ public sealed partial class CaseUpdateModel : BaseUpdateModel, IHasEntityCustomF
         foreach (var keyValuePair in customFieldsValuesMap.Where(autoSavePair => customFields.ContainsKey(autoSavePair.Key)))
         {
             var customField = customFields[keyValuePair.Key];
-            var edaValueAttribute = customField.TypeAttributeModel.Attribute;
+            var attribute = customField.TypeAttributeModel.Attribute;
             foreach (var customFieldValue in keyValuePair.Value)
             {
-                customFieldValue.Attribute = edaValueAttribute;
+                customFieldValue.Attribute = attribute;
                 customFieldValue.NormalizeDynamicValues();
-                if (edaValueAttribute.IsFile && customFieldValue.IsDeleted != true)
+                if (attribute.IsFile && customFieldValue.IsDeleted != true)
                 {
                     // A restored file value is marked deleted when its digest is missing or the
                     // file no longer exists.
@@ -772,8 +772,8 @@ public sealed partial class CaseUpdateModel : BaseUpdateModel, IHasEntityCustomF
 
     private static string CaseCreateCustomFieldKey(CustomField customField)
     {
-        var edaValueAttribute = customField.TypeAttributeModel.Attribute;
-        return string.IsNullOrEmpty(edaValueAttribute.Uuid) ? edaValueAttribute.Id.ToString() : edaValueAttribute.Uuid;
+        var attribute = customField.TypeAttributeModel.Attribute;
+        return string.IsNullOrEmpty(attribute.Uuid) ? attribute.Id.ToString() : attribute.Uuid;
     }
 
     private void ReportedDateUpdated()
