@@ -75,7 +75,7 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
     return matchingAssets;
   }
 
-#if ASSET_SUBSTRING_SQL_COPY // other version: its tables assets and identity aren't in this schema (Asset, FTS_Asset); GetMatchingAssetsAction.9.cs searches the identity columns by substring
+#if ASSET_SUBSTRING_SQL_COPY // other version: its tables assets and identity aren't in this schema (Asset, FTS_Asset); GetMatchingAssetsAction.IdentitySubstringMatches.cs searches the identity columns by substring
   /// <summary>
   /// Runs raw SQL through FromSqlInterpolated and then composes the exclusion, Take and projection
   /// on top of it. The raw query must keep returning whole rows from assets for that composition to
@@ -126,7 +126,7 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
   }
 #endif
 
-#if ASSET_ITEM_MODEL_COPY // other version: these resolvers query ItemModel, ItemTypeModel and SearchExtensions.IEquals/AREquals/Defined, which this project doesn't have; the #else part queries this project's full-text tables as GetMatchingAssetsAction.4/.10/.11.cs do
+#if ASSET_ITEM_MODEL_COPY // other version: these resolvers query ItemModel, ItemTypeModel and SearchExtensions.IEquals/AREquals/Defined, which this project doesn't have; the #else part queries this project's full-text tables as GetMatchingAssetsAction.DirectMatchesGetData/.ModelMatches/.TypeMatches.cs do
   /// <summary>
   /// Direct matches compare the query exactly against the id and each identity column. This result
   /// is not capped, so it can hold more than 100 assets; Execute then returns early when the
@@ -364,7 +364,7 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
     return result;
   }
 
-#if ASSET_ITEM_MODEL_COPY // other version: these resolvers query ModelData, TypeData, FileData, ModelValueModel, TypeValueModel, UpdateDescriptionModel, UpdateEventModel and CreateAttributeMatchModel, which this project doesn't have; the #else part queries this project's full-text tables as GetMatchingAssetsAction.5/.6/.7/.8/.12.cs do
+#if ASSET_ITEM_MODEL_COPY // other version: these resolvers query ModelData, TypeData, FileData, ModelValueModel, TypeValueModel, UpdateDescriptionModel, UpdateEventModel and CreateAttributeMatchModel, which this project doesn't have; the #else part queries this project's full-text tables as GetMatchingAssetsAction.DoubleFieldMatches/.FileFieldsExecute/.LongFieldMatches/.StringFieldsRun/.UpdateExecuteAndMatchInterface.cs do
   private async Task<ISet<AssetSearchListModel>> ResolveAssetStringFieldsAsync(DbContext dc, CancellationToken ct)
   {
     var modelAssets = dc.Set<ModelData<long, string>>()
@@ -628,7 +628,7 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
 
 #else
   // Custom-field values of each kind (column 0 of the kind's full-text table); the attribute name
-  // comes from BuildAttributeResultsAsync (GetMatchingAssetsAction.3.cs).
+  // comes from BuildAttributeResultsAsync (GetMatchingAssetsAction.AttributeResults.cs).
   private async Task<ISet<AssetSearchListModel>> ResolveAssetStringFieldsAsync(DbContext dc, CancellationToken ct)
   {
     var matches = await this.MatchingRows(dc.Set<FTS_AssetAttributeString>())

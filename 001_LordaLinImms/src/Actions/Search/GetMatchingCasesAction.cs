@@ -60,7 +60,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
         return matchingCases;
     }
 
-#if CASE_SUB_ACTIONS_COPY // other version: these resolvers run GetMatchingCases*Action classes declared nowhere, set CaseSearchListModel members (Category, MatchingProperty, SerialNumber, IsPm …) and SR members (CategoryLabel, IsOpen) this project lacks; the #else part queries the full-text tables as GetMatchingCasesAction.4/.9-.14.cs do
+#if CASE_SUB_ACTIONS_COPY // other version: these resolvers run GetMatchingCases*Action classes declared nowhere, set CaseSearchListModel members (Category, MatchingProperty, SerialNumber, IsPm …) and SR members (CategoryLabel, IsOpen) this project lacks; the #else part queries the full-text tables as GetMatchingCasesAction.CaseIconsAndAttributeExecute/.FtsAndIdentitySubstringSearch/.DeviceMatches/.JobNumberMatches/.LocationMatches/.PmTaskDeviceMatches/.UpdateExecuteAndMatchInterface.cs do
     private async Task<ISet<CaseSearchListModel>> ResolveCasesBySubstringAsync(DbContext dc, ISet<long> excludedIds, int count, CancellationToken ct)
     {
         // A null delimiter list is passed as empty so the substring action always receives a list.
@@ -175,13 +175,13 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
 #else
     private async Task<ISet<CaseSearchListModel>> ResolveCasesBySubstringAsync(DbContext dc, ISet<long> excludedIds, int count, CancellationToken ct)
     {
-        // GetMatchingCasesAction.9.cs holds this search on the case's number, name and external number.
+        // GetMatchingCasesAction.FtsAndIdentitySubstringSearch.cs holds this search on the case's number, name and external number.
         return await SearchByIdentitySubstringsAsync(dc, count, excludedIds, ct);
     }
 
     private static async Task PopulateCaseIconStatesAsync(DbContext dc, ICollection<CaseSearchListModel> matchingCases, CancellationToken ct)
     {
-        // GetMatchingCasesAction.4.cs sets the category, icon and priority colour this project's model shows.
+        // GetMatchingCasesAction.CaseIconsAndAttributeExecute.cs sets the category, icon and priority colour this project's model shows.
         await PopulateCaseIconsAsync(dc, matchingCases, ct);
     }
 
@@ -265,7 +265,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
 
     private async Task<ISet<CaseSearchListModel>> ResolveCasesWithMatchingLocationsAsync(DbContext dc, CancellationToken ct)
     {
-        // GetMatchingCasesAction.12.cs holds this search on the location's name.
+        // GetMatchingCasesAction.LocationMatches.cs holds this search on the location's name.
         return await InvokeAsync(dc, ct);
     }
 
@@ -358,7 +358,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
         return allCustomFieldCases;
     }
 
-#if CASE_SUB_ACTIONS_COPY // other version: GetMatchingCasesWithUpdateDescriptionAction is declared nowhere; the #else part queries as GetMatchingCasesAction.14.cs does
+#if CASE_SUB_ACTIONS_COPY // other version: GetMatchingCasesWithUpdateDescriptionAction is declared nowhere; the #else part queries as GetMatchingCasesAction.UpdateExecuteAndMatchInterface.cs does
     private async Task<ISet<CaseSearchListModel>> ResolveCasesWithMatchingUpdateDescriptionAsync(DbContext dc, CancellationToken ct)
     {
         var action = new GetMatchingCasesWithUpdateDescriptionAction(SearchQuery);
@@ -405,7 +405,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
         {
             return new HashSet<CaseSearchListModel>();
         }
-        // The attribute's name is handed to createModel, as GetMatchingCasesAction.4.cs does.
+        // The attribute's name is handed to createModel, as GetMatchingCasesAction.CaseIconsAndAttributeExecute.cs does.
         var attributeIds = topMatches.Select(it => it.AttributeId).Distinct().ToList();
         var attributes = await dc.Set<EavAttribute>().Where(attribute => attributeIds.Contains(attribute.Id)).Select(attribute => new { attribute.Id, attribute.Name }).AsNoTracking().ToDictionaryAsync(attribute => attribute.Id, attribute => attribute.Name, ct);
         // Matches whose case or attribute was not returned by the lookups yield null and are dropped by OfType.

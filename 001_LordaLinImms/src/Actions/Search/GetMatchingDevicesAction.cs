@@ -621,7 +621,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 	}
 
 	private IQueryable<AttributeDeviceMatch> GetMatchingFileCustomFieldsForDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {
-		// DeviceAttributeFile is no IDeviceAttribute, so its rows are read as GetMatchingDevicesAction.5.cs reads them.
+		// DeviceAttributeFile is no IDeviceAttribute, so its rows are read as GetMatchingDevicesAction.FileFieldsProcess.cs reads them.
 		return MatchingRows(dc.Set<FTS_EavFile>())
 			.Join(dc.Set<DeviceAttributeFile>().Where(field => field.DeviceId != null && field.AttributeId != null), fts => fts.RowId, field => field.Id, (fts, field) => new { fts, field })
 			.OrderByDescending(it => it.fts.Rank)

@@ -56,7 +56,7 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
         return matchingTasks;
     }
 
-#if TASK_REVISION_COPY // other version: these resolvers query RevisionValue, TaskAssetRevision, ImmsMediaFile, Revision, TaskType, TaskAsset and use ManySearchListModel, SearchExtensions.WithSnippets and form-result records, none of which this project has; the #else part queries this project's full-text tables as GetMatchingTasksAction.2-.12.cs do
+#if TASK_REVISION_COPY // other version: these resolvers query RevisionValue, TaskAssetRevision, ImmsMediaFile, Revision, TaskType, TaskAsset and use ManySearchListModel, SearchExtensions.WithSnippets and form-result records, none of which this project has; the #else part queries this project's full-text tables as the GetMatchingTasksAction.*.cs pieces do
     private async Task<HashSet<TaskSearchListModel>> ResolveTasksBySubstringAsync(DbContext dc,
         ISet<long> excludedIds, int count, CancellationToken ct)
     {
@@ -731,7 +731,7 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
     private async Task<HashSet<TaskSearchListModel>> ResolveTasksBySubstringAsync(DbContext dc,
         ISet<long> excludedIds, int count, CancellationToken ct)
     {
-        // GetMatchingTasksAction.10.cs holds this search on the task's form name.
+        // GetMatchingTasksAction.SubstringExecute.cs holds this search on the task's form name.
         return await ExecuteAsync(dc, count, excludedIds, ct);
     }
 

@@ -12,7 +12,7 @@ namespace LordaLin.Imms.Actions.Search;
 /// </summary>
 public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollection<AssetSearchListModel>>
 {
-#if ASSET_RELATION_COPY // one-of-several copy: GetMatchingAssetsAction.2.cs declares AssetRelation beside the other match records
+#if ASSET_RELATION_COPY // one-of-several copy: GetMatchingAssetsAction.MatchRecords.cs declares AssetRelation beside the other match records
   private sealed record AssetRelation (long AssetId, long RelatedId);
 #endif
 

@@ -96,7 +96,7 @@ namespace LordaLin.Imms.Actions.Search
             string? Snippet
         ) : ICaseMatch;
 
-#if ATTRIBUTE_CASE_MATCH_COPY // one-of-several copy: GetMatchingCasesAction.3.cs holds the positional AttributeCaseMatch; this part's constructor repeats it
+#if ATTRIBUTE_CASE_MATCH_COPY // one-of-several copy: GetMatchingCasesAction.AttributeMatchAndRelation.cs holds the positional AttributeCaseMatch; this part's constructor repeats it
         /// <summary>
         /// Maps match data from case or device attributes to a case ID.
         /// </summary>
