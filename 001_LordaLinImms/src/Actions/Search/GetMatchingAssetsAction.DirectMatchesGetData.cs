@@ -33,16 +33,16 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
                     .Where(asset => !asset.SyncStatus.HasFlag(DataSyncStatus.IsReference)), fts => fts.RowId, asset => asset.Id, (fts, asset) => new DirectAssetMatch(
                     asset.Id,
                     fts.Rank,
-                    DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, "2", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, "3", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, "4", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, -1),
-                    DataContext.Snippet(fts.Match, "1", string.Empty, string.Empty, string.Empty, -1),
-                    DataContext.Snippet(fts.Match, "2", string.Empty, string.Empty, string.Empty, -1),
-                    DataContext.Snippet(fts.Match, "3", string.Empty, string.Empty, string.Empty, -1),
-                    DataContext.Snippet(fts.Match, "4", string.Empty, string.Empty, string.Empty, -1)))
+                    DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, "2", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, "3", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, "4", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize),
+                    DataContext.Snippet(fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize),
+                    DataContext.Snippet(fts.Match, "2", string.Empty, string.Empty, string.Empty, SnippetSize),
+                    DataContext.Snippet(fts.Match, "3", string.Empty, string.Empty, string.Empty, SnippetSize),
+                    DataContext.Snippet(fts.Match, "4", string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .Take(100)
                 .AsNoTracking()
                 .ToListAsync(ct);

@@ -38,8 +38,8 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
                     x.field.AssetId!.Value,
                     x.field.AttributeId!.Value,
                     x.fts.Rank,
-                    DataContext.Snippet(x.fts.Match, "0", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(x.fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)))
+                    DataContext.Snippet(x.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(x.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .AsNoTracking()
                 .ToListAsync(ct);
 

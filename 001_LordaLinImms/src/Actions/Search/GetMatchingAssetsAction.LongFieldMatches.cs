@@ -37,8 +37,8 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
 						field.AssetId!.Value,
 						field.AttributeId!.Value,
 						fts.Rank,
-						DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-						DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)
+						DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+						DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)
 					)
 				)
 				.AsNoTracking()

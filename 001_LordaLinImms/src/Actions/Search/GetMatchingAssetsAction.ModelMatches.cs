@@ -41,10 +41,10 @@ namespace LordaLin.Imms.Actions.Search
                     .Select(fts => new ModelAssetMatch(
                         fts.RowId,
                         fts.Rank,
-                        DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, -1),
-                        DataContext.Snippet(fts.Match, "1", string.Empty, string.Empty, string.Empty, -1)
+                        DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize),
+                        DataContext.Snippet(fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize)
                     ))
                     .Take(AppConstants.SqliteInChunkSize)
                     .AsNoTracking()

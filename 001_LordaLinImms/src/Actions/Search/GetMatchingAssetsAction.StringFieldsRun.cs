@@ -48,8 +48,8 @@ namespace LordaLin.Imms.Actions.Search
                         // We use the static column index 0 of the FTS table for AssetAttributeString
                         // Column indices are relative to the FTS table ---in order of their column definition/creation
                         // This is why we don't need to specify the table name in the snippet function
-                        DataContext.Snippet(x.fts.Match, "0", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(x.fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)
+                        DataContext.Snippet(x.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(x.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)
                     ))
                     .AsNoTracking()
                     .ToListAsync(ct);

@@ -27,8 +27,8 @@ namespace LordaLin.Imms.Actions.Search
 					.Select(fts => new RelatedAssetResult(
 						fts.RowId,
 						fts.Rank,
-						DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-						DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)))
+						DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+						DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
 					.Take(AppConstants.SqliteInChunkSize)
 					.AsNoTracking()
 					.ToListAsync(ct);

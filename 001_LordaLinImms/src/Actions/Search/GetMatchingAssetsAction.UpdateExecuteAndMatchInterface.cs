@@ -46,9 +46,9 @@ public partial class GetMatchingAssetsAction
                     fts.RowId,
                     fts.Rank,
                     DataContext.Snippet(
-                        fts.Match, "0", "<b>", "</b>", "...", 20),
+                        fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
                     DataContext.Snippet(
-                        fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)))
+                        fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .Take(AppConstants.SqliteInChunkSize)
                 .AsNoTracking()
                 .ToListAsync(ct);

@@ -45,10 +45,10 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
                 {
                     CaseId             = sr.Id,
                     CaseNumber         = sr.Number,
-                    NameMatch          = DataContext.Snippet(x.fts.Match, nameColumnIndex,        "<b>", "</b>", "...", 20),
-                    DisplayNameMatch   = DataContext.Snippet(x.fts.Match, displayNameColumnIndex, "<b>", "</b>", "...", 20),
-                    NameSnippet        = DataContext.Snippet(x.fts.Match, nameColumnIndex,        string.Empty, string.Empty, string.Empty, -1),
-                    DisplayNameSnippet = DataContext.Snippet(x.fts.Match, displayNameColumnIndex, string.Empty, string.Empty, string.Empty, -1)
+                    NameMatch          = DataContext.Snippet(x.fts.Match, nameColumnIndex,        "<b>", "</b>", "...", HighlightSize),
+                    DisplayNameMatch   = DataContext.Snippet(x.fts.Match, displayNameColumnIndex, "<b>", "</b>", "...", HighlightSize),
+                    NameSnippet        = DataContext.Snippet(x.fts.Match, nameColumnIndex,        string.Empty, string.Empty, string.Empty, SnippetSize),
+                    DisplayNameSnippet = DataContext.Snippet(x.fts.Match, displayNameColumnIndex, string.Empty, string.Empty, string.Empty, SnippetSize)
                 })
                 .Take(100)
                 .AsNoTracking()

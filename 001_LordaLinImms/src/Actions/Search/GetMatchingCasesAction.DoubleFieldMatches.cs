@@ -48,8 +48,8 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
                     joined.field.SrId!.Value,
                     joined.field.AttributeId!.Value,
                     joined.fts.Rank,
-                    DataContext.Snippet(joined.fts.Match, "0", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(joined.fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)))
+                    DataContext.Snippet(joined.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(joined.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .AsNoTracking()
                 .ToListAsync(ct);
 

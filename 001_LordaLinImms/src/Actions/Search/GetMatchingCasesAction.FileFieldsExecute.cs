@@ -46,8 +46,8 @@ public partial class GetMatchingCasesAction(SearchAction? searchAction = null) :
                 x.field.SrId!.Value,
                 x.field.AttributeId!.Value,
                 x.fts.Rank,
-                DataContext.Snippet(x.fts.Match, "0", "<b>", "</b>", "...", 20),
-                DataContext.Snippet(x.fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)
+                DataContext.Snippet(x.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                DataContext.Snippet(x.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)
             ))
             .AsNoTracking()
             .ToListAsync(ct);

@@ -44,12 +44,12 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
                 (fts, sr) => new DirectCaseMatch(
                     sr.Id,
                     fts.Rank,
-                    DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, "2", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, "0", String.Empty, String.Empty, String.Empty, -1),
-                    DataContext.Snippet(fts.Match, "1", String.Empty, String.Empty, String.Empty, -1),
-                    DataContext.Snippet(fts.Match, "2", String.Empty, String.Empty, String.Empty, -1)
+                    DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, "2", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, "0", String.Empty, String.Empty, String.Empty, SnippetSize),
+                    DataContext.Snippet(fts.Match, "1", String.Empty, String.Empty, String.Empty, SnippetSize),
+                    DataContext.Snippet(fts.Match, "2", String.Empty, String.Empty, String.Empty, SnippetSize)
                 ))
               .Take(100)
               .AsNoTracking()

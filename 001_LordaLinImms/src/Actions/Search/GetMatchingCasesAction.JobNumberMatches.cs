@@ -41,7 +41,7 @@ namespace LordaLin.Imms.Actions.Search
 							"<b>",
 							"</b>",
 							"...",
-							20
+							HighlightSize
 						),
 						DataContext.Snippet(
 							fts.Match,
@@ -49,7 +49,7 @@ namespace LordaLin.Imms.Actions.Search
 							string.Empty,
 							string.Empty,
 							string.Empty,
-							-1
+							SnippetSize
 						)))
 					.Take(AppConstants.SqliteInChunkSize)
 					.AsNoTracking()

@@ -42,8 +42,8 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
                 .Select(fts => new RelatedCaseSeed(
                     fts.RowId,
                     fts.Rank,
-                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, -1)))
+                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .Take(AppConstants.SqliteInChunkSize)
                 .AsNoTracking()
                 .ToListAsync(ct);

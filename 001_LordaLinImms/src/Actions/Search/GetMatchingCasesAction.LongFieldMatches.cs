@@ -42,8 +42,8 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
                     @t.field.SrId.Value,
                     @t.field.AttributeId.Value,
                     @t.fts.Rank,
-                    DataContext.Snippet(@t.fts.Match, "0", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(@t.fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)
+                    DataContext.Snippet(@t.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(@t.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)
                 ))
                 .AsNoTracking()
                 .ToListAsync(ct);

@@ -43,8 +43,8 @@ public partial class GetMatchingCasesAction(ILogger logger) : SearchAction(logge
                     field.SrId!.Value,
                     field.AttributeId!.Value,
                     fts.Rank,
-                    DataContext.Snippet(fts.Match!, "0", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match!, "0", string.Empty, string.Empty, string.Empty, -1)
+                    DataContext.Snippet(fts.Match!, "0", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match!, "0", string.Empty, string.Empty, string.Empty, SnippetSize)
                 );
 
             // The matches are read untracked and loaded fully before building the models, so no

@@ -60,7 +60,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
                         string.Empty,
                         string.Empty,
                         string.Empty,
-                        -1)
+                        SnippetSize)
                 })
                 .Take(AppConstants.SqliteInChunkSize)
                 .ToListAsync(ct);

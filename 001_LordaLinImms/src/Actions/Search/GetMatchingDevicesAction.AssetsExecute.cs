@@ -43,12 +43,12 @@ public partial class GetMatchingDevicesAction(IServiceProvider serviceProvider)
         .Select(pair => new AssetDeviceResult(
           pair.device.Id,
           pair.fts.Rank,
-          DataContext.Snippet(pair.fts.Match, nameColumnIndex, "<b>", "</b>", "...", 20),
-          DataContext.Snippet(pair.fts.Match, tagColumnIndex, "<b>", "</b>", "...", 20),
-          DataContext.Snippet(pair.fts.Match, serialNumColumnIndex, "<b>", "</b>", "...", 20),
-          DataContext.Snippet(pair.fts.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, -1),
-          DataContext.Snippet(pair.fts.Match, tagColumnIndex, string.Empty, string.Empty, string.Empty, -1),
-          DataContext.Snippet(pair.fts.Match, serialNumColumnIndex, string.Empty, string.Empty, string.Empty, -1)
+          DataContext.Snippet(pair.fts.Match, nameColumnIndex, "<b>", "</b>", "...", HighlightSize),
+          DataContext.Snippet(pair.fts.Match, tagColumnIndex, "<b>", "</b>", "...", HighlightSize),
+          DataContext.Snippet(pair.fts.Match, serialNumColumnIndex, "<b>", "</b>", "...", HighlightSize),
+          DataContext.Snippet(pair.fts.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, SnippetSize),
+          DataContext.Snippet(pair.fts.Match, tagColumnIndex, string.Empty, string.Empty, string.Empty, SnippetSize),
+          DataContext.Snippet(pair.fts.Match, serialNumColumnIndex, string.Empty, string.Empty, string.Empty, SnippetSize)
         ))
         .Take(100);
 

@@ -38,8 +38,8 @@ namespace LordaLin.Imms.Actions.Search
                                 field.DeviceId.Value,
                                 field.AttributeId.Value,
                                 fts.Rank,
-                                Data.DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-                                Data.DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)
+                                Data.DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                                Data.DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)
                             );
 
                 var matchingDevices = await query.AsNoTracking().ToListAsync(ct);

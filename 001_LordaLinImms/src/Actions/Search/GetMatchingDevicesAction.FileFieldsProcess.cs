@@ -48,8 +48,8 @@ public partial class GetMatchingDevicesAction(SearchSettings? searchSettings) : 
                        select new AttributeDeviceMatch(field.DeviceId!.Value,
                                                        field.AttributeId!.Value,
                                                        fts.Rank,
-                                                       DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-                                                       DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)))
+                                                       DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                                                       DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
                       .AsNoTracking()
                       .ToListAsync(ct).ConfigureAwait(false);
 

@@ -35,8 +35,8 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
                     r.field.DeviceId!.Value,
                     r.field.AttributeId!.Value,
                     r.fts.Rank,
-                    DataContext.Snippet(r.fts.Match, "0", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(r.fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)
+                    DataContext.Snippet(r.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(r.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)
                 ))
                 .AsNoTracking()
                 .ToListAsync(ct);

@@ -35,8 +35,8 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
                 {
                     fts.RowId,
                     fts.Rank,
-                    Match = DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-                    Snippet = DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, -1),
+                    Match = DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                    Snippet = DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize),
                 })
                 .Take(AppConstants.SqliteInChunkSize)
                 .AsNoTracking()

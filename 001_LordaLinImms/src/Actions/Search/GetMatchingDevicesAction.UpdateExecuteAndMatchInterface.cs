@@ -41,7 +41,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
                                {
                                    fts.RowId,
                                    fts.Rank,
-                                   Match = DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
+                                   Match = DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
                                    Snippet =
                                        DataContext.Snippet(
                                            fts.Match,
@@ -49,7 +49,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
                                            string.Empty,
                                            string.Empty,
                                            string.Empty,
-                                           -1)
+                                           SnippetSize)
                                })
                       .Take(AppConstants.SqliteInChunkSize)
                       .AsNoTracking()

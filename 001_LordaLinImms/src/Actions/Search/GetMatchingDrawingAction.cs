@@ -188,8 +188,8 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
                 .Select(joined => new RelatedDrawingSeed(
                         joined.drawingId,
                         joined.fts.Rank,
-                        DataContext.Snippet(joined.fts.Match, "0", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(joined.fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)))
+                        DataContext.Snippet(joined.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(joined.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .AsNoTracking()
                 .ToListAsync(ct);
 
@@ -233,8 +233,8 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
                 .Select(fts => new RelatedDrawingSeed(
                     fts.RowId,
                     fts.Rank,
-                    DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)))
+                    DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .Take(AppConstants.SqliteInChunkSize)
                 .AsNoTracking()
                 .ToListAsync(ct);
@@ -302,8 +302,8 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
                 .Select(fts => new RelatedDrawingSeed(
                     fts.RowId,
                     fts.Rank,
-                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, -1)))
+                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .Take(AppConstants.SqliteInChunkSize)
                 .AsNoTracking()
                 .ToListAsync(ct))
@@ -376,8 +376,8 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
                 .Select(fts => new RelatedDrawingSeed(
                     fts.RowId,
                     fts.Rank,
-                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, -1)))
+                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .Take(AppConstants.SqliteInChunkSize)
                 .AsNoTracking()
                 .ToListAsync(ct))

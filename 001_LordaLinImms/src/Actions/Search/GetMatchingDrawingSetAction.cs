@@ -170,9 +170,9 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
                     (fts, drawingSet) => new DrawingSetSeed(
                         drawingSet.Id,
                         fts.Rank,
-                        DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
+                        DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
                         DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty,
-                            string.Empty, -1)))
+                            string.Empty, SnippetSize)))
                 .AsNoTracking() // Fast: no change tracking for read-only queries
                 .Take(100)
                 .ToListAsync(ct);
@@ -236,9 +236,9 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
                         fts.RowId,
                         fts.Rank,
                         DataContext.Snippet(fts.Match, nameColumnIndex, "<b>",
-                            "</b>", "...", 20),
+                            "</b>", "...", HighlightSize),
                         DataContext.Snippet(fts.Match, nameColumnIndex, string.Empty,
-                            string.Empty, string.Empty, -1)))
+                            string.Empty, string.Empty, SnippetSize)))
                 .AsNoTracking()
                 .Take(AppConstants.SqliteInChunkSize)
                 .ToListAsync(ct);
@@ -317,9 +317,9 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
                         fts.RowId,
                         fts.Rank,
                         DataContext.Snippet(fts.Match, nameColumnIndex, "<b>",
-                            "</b>", "...", 20),
+                            "</b>", "...", HighlightSize),
                         DataContext.Snippet(fts.Match, nameColumnIndex, string.Empty,
-                            string.Empty, string.Empty, -1)))
+                            string.Empty, string.Empty, SnippetSize)))
                 .AsNoTracking()
                 .Take(AppConstants.SqliteInChunkSize)
                 .ToListAsync(ct);

@@ -163,16 +163,16 @@ public class GetMatchingLocationAction
                     (fts, location) => new DirectLocationMatch(
                         location.Id,
                         fts.Rank,
-                        DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, -1),
-                        DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(fts.Match, "1", string.Empty, string.Empty, string.Empty, -1),
-                        DataContext.Snippet(fts.Match, "2", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(fts.Match, "2", string.Empty, string.Empty, string.Empty, -1),
-                        DataContext.Snippet(fts.Match, "3", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(fts.Match, "3", string.Empty, string.Empty, string.Empty, -1),
-                        DataContext.Snippet(fts.Match, "4", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(fts.Match, "4", string.Empty, string.Empty, string.Empty, -1)))
+                        DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize),
+                        DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize),
+                        DataContext.Snippet(fts.Match, "2", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(fts.Match, "2", string.Empty, string.Empty, string.Empty, SnippetSize),
+                        DataContext.Snippet(fts.Match, "3", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(fts.Match, "3", string.Empty, string.Empty, string.Empty, SnippetSize),
+                        DataContext.Snippet(fts.Match, "4", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(fts.Match, "4", string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .Take(100)
                 .AsNoTracking()
                 .ToListAsync(ct);
@@ -229,8 +229,8 @@ public class GetMatchingLocationAction
                 .Select(fts => new LocationTypeSeed(
                     fts.RowId,
                     fts.Rank,
-                    DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)))
+                    DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .Take(AppConstants.SqliteInChunkSize)
                 .AsNoTracking()
                 .ToListAsync(ct);

@@ -35,12 +35,12 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
                     p.RowId,
                     p.Match,
                     p.Rank,
-                    NameMatch = DataContext.Snippet(p.Match, nameColumnIndex, "<b>", "</b>", "...", 20),
-                    NameSnippet = DataContext.Snippet(p.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, -1),
-                    TagMatch = DataContext.Snippet(p.Match, tagColumnIndex, "<b>", "</b>", "...", 20),
-                    TagSnippet = DataContext.Snippet(p.Match, tagColumnIndex, string.Empty, string.Empty, string.Empty, -1),
-                    SerialNumMatch = DataContext.Snippet(p.Match, serialNumColumnIndex, "<b>", "</b>", "...", 20),
-                    SerialNumSnippet = DataContext.Snippet(p.Match, serialNumColumnIndex, string.Empty, string.Empty, string.Empty, -1)
+                    NameMatch = DataContext.Snippet(p.Match, nameColumnIndex, "<b>", "</b>", "...", HighlightSize),
+                    NameSnippet = DataContext.Snippet(p.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, SnippetSize),
+                    TagMatch = DataContext.Snippet(p.Match, tagColumnIndex, "<b>", "</b>", "...", HighlightSize),
+                    TagSnippet = DataContext.Snippet(p.Match, tagColumnIndex, string.Empty, string.Empty, string.Empty, SnippetSize),
+                    SerialNumMatch = DataContext.Snippet(p.Match, serialNumColumnIndex, "<b>", "</b>", "...", HighlightSize),
+                    SerialNumSnippet = DataContext.Snippet(p.Match, serialNumColumnIndex, string.Empty, string.Empty, string.Empty, SnippetSize)
                 })
                 .AsNoTracking()
                 .ToListAsync(ct);

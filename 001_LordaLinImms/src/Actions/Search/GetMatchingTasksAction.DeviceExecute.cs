@@ -32,16 +32,16 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
                     p.RowId,
                     p.Match,
                     p.Rank,
-                    NameMatch = DataContext.Snippet(p.Match, nameColumnIndex, "<b>", "</b>", "...", 20),
-                    DisplayNameMatch = DataContext.Snippet(p.Match, displayNameColumnIndex, "<b>", "</b>", "...", 20),
-                    NameSnippet = DataContext.Snippet(p.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, -1),
+                    NameMatch = DataContext.Snippet(p.Match, nameColumnIndex, "<b>", "</b>", "...", HighlightSize),
+                    DisplayNameMatch = DataContext.Snippet(p.Match, displayNameColumnIndex, "<b>", "</b>", "...", HighlightSize),
+                    NameSnippet = DataContext.Snippet(p.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, SnippetSize),
                     DisplayNameSnippet = DataContext.Snippet(
                         p.Match,
                         displayNameColumnIndex,
                         string.Empty,
                         string.Empty,
                         string.Empty,
-                        -1)
+                        SnippetSize)
                 })
                 .AsNoTracking()
                 .ToListAsync(ct);

@@ -57,14 +57,14 @@ public partial class GetMatchingTasksAction :
                                 "<b>",
                                 "</b>",
                                 "...",
-                                20),
+                                HighlightSize),
                             Snippet = DataContext.Snippet(
                                 fts.Match,
                                 "0",
                                 String.Empty,
                                 String.Empty,
                                 String.Empty,
-                                -1),
+                                SnippetSize),
                         })
                     .ToListAsync(ct));
 

@@ -41,8 +41,8 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
 				{
 					fts.RowId,
 					fts.Rank,
-					Match = DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-					Snippet = DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)
+					Match = DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+					Snippet = DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)
 				})
 				.ToListAsync(ct);
 

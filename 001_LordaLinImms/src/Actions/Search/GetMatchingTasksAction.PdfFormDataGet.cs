@@ -57,8 +57,8 @@ namespace LordaLin.Imms.Actions.Search
                         record.TaskTypeName,
                         record.TaskName,
                         record.FormName,
-                        Match = DataContext.Snippet(fts.Match!, "0", "<b>", "</b>", "...", 20),
-                        Snippet = DataContext.Snippet(fts.Match!, "0", string.Empty, string.Empty, string.Empty, -1)
+                        Match = DataContext.Snippet(fts.Match!, "0", "<b>", "</b>", "...", HighlightSize),
+                        Snippet = DataContext.Snippet(fts.Match!, "0", string.Empty, string.Empty, string.Empty, SnippetSize)
                     })
                     .OrderByDescending(fts => fts.Rank)
                     .Take(100)

@@ -35,7 +35,7 @@ public partial class GetMatchingTasksAction : SearchAction, global::LordaLin.Imm
             var searchResults = await dc.Set<FTS_WorkForm>()
                 .Where(it => it.Match == this.FtsSearchQuery)
                 .OrderByDescending(fts => fts.Rank)
-                .Select(p => new { p.RowId, p.Match, p.Name, p.Rank, NameMatch = DataContext.Snippet(p.Match, "0", "<b>", "</b>", "...", 20), NameSnippet = DataContext.Snippet(p.Match, "0", string.Empty, string.Empty, string.Empty, -1) })
+                .Select(p => new { p.RowId, p.Match, p.Name, p.Rank, NameMatch = DataContext.Snippet(p.Match, "0", "<b>", "</b>", "...", HighlightSize), NameSnippet = DataContext.Snippet(p.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize) })
                 .Take(100)
                 .AsNoTracking()
                 .ToListAsync(ct);

@@ -235,10 +235,10 @@ public partial class GetMatchingWorkTicketsAction(string searchQuery, char[]? de
                     (fts, wt) => new DirectWorkTicketMatch(
                         wt.Id,
                         fts.Rank,
-                        DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(fts.Match, "0", "", "", "", -1),
-                        DataContext.Snippet(fts.Match, "1", "", "", "", -1)))
+                        DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(fts.Match, "0", "", "", "", SnippetSize),
+                        DataContext.Snippet(fts.Match, "1", "", "", "", SnippetSize)))
                 .Take(100)
                 .AsNoTracking()
                 .ToListAsync(ct);
@@ -290,8 +290,8 @@ public partial class GetMatchingWorkTicketsAction(string searchQuery, char[]? de
                 .Select(fts => new RelatedWorkTicketSeed(
                     fts.RowId,
                     fts.Rank,
-                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, nameColumnIndex, "", "", "", -1)))
+                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, nameColumnIndex, "", "", "", SnippetSize)))
                 .Take(AppConstants.SqliteInChunkSize)
                 .AsNoTracking()
                 .ToListAsync(ct);
@@ -368,8 +368,8 @@ public partial class GetMatchingWorkTicketsAction(string searchQuery, char[]? de
                 .Select(fts => new RelatedWorkTicketSeed(
                     fts.RowId,
                     fts.Rank,
-                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, nameColumnIndex, "", "", "", -1)))
+                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, nameColumnIndex, "", "", "", SnippetSize)))
                 .Take(AppConstants.SqliteInChunkSize)
                 .AsNoTracking()
                 .ToListAsync(ct);
@@ -462,10 +462,10 @@ public partial class GetMatchingWorkTicketsAction(string searchQuery, char[]? de
                 .Select(fts => new CaseWorkTicketSeed(
                     fts.RowId,
                     fts.Rank,
-                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, numberColumnIndex, "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, nameColumnIndex, "", "", "", -1),
-                    DataContext.Snippet(fts.Match, numberColumnIndex, "", "", "", -1)))
+                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, numberColumnIndex, "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, nameColumnIndex, "", "", "", SnippetSize),
+                    DataContext.Snippet(fts.Match, numberColumnIndex, "", "", "", SnippetSize)))
                 .Take(AppConstants.SqliteInChunkSize)
                 .AsNoTracking()
                 .ToListAsync(ct);
@@ -541,8 +541,8 @@ public partial class GetMatchingWorkTicketsAction(string searchQuery, char[]? de
                 {
                     fts.RowId,
                     fts.Rank,
-                    Match = DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-                    Snippet = DataContext.Snippet(fts.Match, "0", "", "", "", -1)
+                    Match = DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                    Snippet = DataContext.Snippet(fts.Match, "0", "", "", "", SnippetSize)
                 })
                 .Take(AppConstants.SqliteInChunkSize)
                 .ToListAsync(ct);
