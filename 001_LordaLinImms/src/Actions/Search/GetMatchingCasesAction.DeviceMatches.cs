@@ -56,7 +56,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
 
             // Collecting into a set folds repeated case rows together only as far as
             // CaseSearchListModel equality allows.
-            var results = matchedDevices
+            return matchedDevices
                 .Select(r => new CaseSearchListModel
                 {
                     Id       = r.CaseId,
@@ -65,8 +65,6 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
                     DisplayNameMatch = new SearchHighlight { OriginalString = r.DisplayNameMatch },
                 })
                 .ToHashSet();
-
-            return results;
         }
         catch (Exception ex)
         {

@@ -83,19 +83,15 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
                 .Select(a => new RelatedCaseMatch(a.relation.CaseId, a.fts.Rank, a.fts.Match, a.fts.Snippet));
 
             // Step 3 — hydrate case models
-            var caseModels = await BuildCaseModelsAsync(dc, relatedCaseMatches.ToList(), (record, match, query) =>
+            return await BuildCaseModelsAsync(dc, relatedCaseMatches.ToList(), (record, match, query) =>
             {
-                var model = new CaseSearchListModel(record.Id, record.Number)
+                return new CaseSearchListModel(record.Id, record.Number)
                 {
                     FieldSnippets = new[] { match.Snippet }.FilterValid(query),
                     LocationName  = match.Match
                 };
-
-                return model;
             },
             SearchQuery, ct);
-
-            return caseModels;
         }
         catch (Exception ex)
         {

@@ -68,12 +68,10 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
 
         // Reference-only cases are left out, so some requested ids may be missing from the
         // dictionary.
-        var cases = await dc.Set<Data.Entities.SR>()
+        return await dc.Set<Data.Entities.SR>()
             .Where(sr => ids.Contains(sr.Id) && !sr.SyncStatus.HasFlag(DataSyncStatus.IsReference))
             .Select(sr => new CaseRecord(sr.Id, sr.Number))
             .AsNoTracking()
             .ToDictionaryAsync(sr => sr.Id, ct);
-
-        return cases;
     }
 }

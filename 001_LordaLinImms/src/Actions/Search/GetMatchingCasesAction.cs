@@ -68,8 +68,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
         var bySubstingResults = await bySubstringSearchAction.Execute(dc, ct);
         // Number, name and external number are highlighted against the query fragments, and
         // snippets are filtered against the whole query.
-        var bySubstingModels = bySubstingResults.Select(match => new CaseSearchListModel(match.Id, HighlightSubstring(match.Number, QueryFragments)) { IdSnippets = new[] { match.Number }.FilterValid(SearchQuery), IsIdentitySubstringMatch = true, FieldSnippets = new[] { match.Name, match.ExternalNumber }.FilterValid(SearchQuery), Summary = HighlightSubstring(match.Name, QueryFragments), ExternalNumber = HighlightSubstring(match.ExternalNumber, QueryFragments) }).ToHashSet();
-        return bySubstingModels;
+        return bySubstingResults.Select(match => new CaseSearchListModel(match.Id, HighlightSubstring(match.Number, QueryFragments)) { IdSnippets = new[] { match.Number }.FilterValid(SearchQuery), IsIdentitySubstringMatch = true, FieldSnippets = new[] { match.Name, match.ExternalNumber }.FilterValid(SearchQuery), Summary = HighlightSubstring(match.Name, QueryFragments), ExternalNumber = HighlightSubstring(match.ExternalNumber, QueryFragments) }).ToHashSet();
     }
 
     private static async Task PopulateCaseIconStatesAsync(DbContext dc, ICollection<CaseSearchListModel> matchingCases, CancellationToken ct)
@@ -449,8 +448,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
             return new Dictionary<long, CaseRecord>();
         }
         // AsNoTracking because these rows are only read to build display models.
-        var cases = await dc.Set<SR>().AsNoTracking().Where(sr => ids.Contains(sr.Id)).Select(sr => new CaseRecord(sr.Id, sr.Number)).ToDictionaryAsync(record => record.Id, ct);
-        return cases;
+        return await dc.Set<SR>().AsNoTracking().Where(sr => ids.Contains(sr.Id)).Select(sr => new CaseRecord(sr.Id, sr.Number)).ToDictionaryAsync(record => record.Id, ct);
     }
 
     private sealed record CaseRecord(long Id, string Number);

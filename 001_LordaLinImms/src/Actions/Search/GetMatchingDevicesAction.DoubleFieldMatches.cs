@@ -44,7 +44,7 @@ namespace LordaLin.Imms.Actions.Search
 
                 var matchingDevices = await query.AsNoTracking().ToListAsync(ct);
 
-                var models = await BuildDeviceAttributeModelsAsync
+                return await BuildDeviceAttributeModelsAsync
                 (
                     dc,
                     matchingDevices,
@@ -52,8 +52,6 @@ namespace LordaLin.Imms.Actions.Search
                     SearchQuery,
                     ct
                 );
-
-                return models;
             }
             catch (Exception ex)
             {

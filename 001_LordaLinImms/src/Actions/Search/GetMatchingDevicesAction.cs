@@ -283,7 +283,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 		List<AttributeDeviceMatch> ftsMatches = await ftsVariableQuery
 			.ToListAsync(ct);
 
-		ISet<DeviceSearchListModel> matches = await BuildDeviceAttributeModelsAsync(
+		return await BuildDeviceAttributeModelsAsync(
 			dc,
 			ftsMatches,
 			(record, attributeName, eav, searchQuery) => new DeviceSearchListModel(record) {
@@ -294,7 +294,6 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			SearchQuery,
 			ct
 		);
-		return matches;
 	}
 
 	private async Task<ISet<DeviceSearchListModel>> ResolveDeviceDoubleFieldsAsync(DbContext dc, CancellationToken ct) {
@@ -307,7 +306,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 		List<AttributeDeviceMatch> ftsMatches = await ftsVariableQuery
 			.ToListAsync(ct);
 
-		ISet<DeviceSearchListModel> matches = await BuildDeviceAttributeModelsAsync(
+		return await BuildDeviceAttributeModelsAsync(
 			dc,
 			ftsMatches,
 			(record, attributeName, eav, searchQuery) => new DeviceSearchListModel(record) {
@@ -318,7 +317,6 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			SearchQuery,
 			ct
 		);
-		return matches;
 	}
 
 	private async Task<ISet<DeviceSearchListModel>> ResolveDeviceLongFieldsAsync(DbContext dc, CancellationToken ct) {
@@ -331,7 +329,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 		List<AttributeDeviceMatch> ftsMatches = await ftsVariableQuery
 			.ToListAsync(ct);
 
-		ISet<DeviceSearchListModel> matches = await BuildDeviceAttributeModelsAsync(
+		return await BuildDeviceAttributeModelsAsync(
 			dc,
 			ftsMatches,
 			(record, attributeName, eav, searchQuery) => new DeviceSearchListModel(record) {
@@ -342,8 +340,6 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			SearchQuery,
 			ct
 		);
-		
-		return matches;
 	}
 
 	private async Task<ISet<DeviceSearchListModel>> ResolveDeviceFileFieldsAsync(DbContext dc, CancellationToken ct) {
@@ -356,7 +352,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 		List<AttributeDeviceMatch> ftsMatches = await ftsFileQuery
 			.ToListAsync(ct);
 
-		ISet<DeviceSearchListModel> matches = await BuildDeviceAttributeModelsAsync(
+		return await BuildDeviceAttributeModelsAsync(
 			dc,
 			ftsMatches,
 			(record, attributeName, eav, searchQuery) => new DeviceSearchListModel(record) {
@@ -367,7 +363,6 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			SearchQuery,
 			ct
 		);
-		return matches;
 	}
 	
 	/// <summary>
@@ -383,7 +378,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 		List<RelatedDeviceResult> ftsMatches = await updateQuery
 			.ToListAsync(ct);
 
-		ISet<DeviceSearchListModel> matches = await BuildDeviceModelsAsync(
+		return await BuildDeviceModelsAsync(
 			dc,
 			ftsMatches,
 			(record, match, searchQuery) => new DeviceSearchListModel(record) {
@@ -393,7 +388,6 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			SearchQuery,
 			ct
 		);
-		return matches;
 	}
 
 	/// <summary>
@@ -502,7 +496,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 
 		// Read-only projection: no tracking, so the entities loaded for search results are not
 		// attached to the context.
-		Dictionary<long, DeviceSearchListModel.DeviceRecord> records = await dc
+		return await dc
 			.Set<Device>()
 			.AsNoTracking()
 			.Include(device => device.Type)
@@ -515,8 +509,6 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 				MaterializedPath = device.MaterializedPath.Path
 			})
 			.ToDictionaryAsync(device => device.Id, ct);
-
-		return records;
 	}
 
 	private static async Task<ISet<DeviceSearchListModel>> FilterDeviceCustomFieldsByVisibilityAsync(

@@ -121,13 +121,11 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
                 {
                     // The displayed name highlights the query fragments, and the match is flagged
                     // as an identity substring hit.
-                    var result = new DrawingSearchListModel(match.Id, HighlightSubstring(match.Name, QueryFragments))
+                    return new DrawingSearchListModel(match.Id, HighlightSubstring(match.Name, QueryFragments))
                     {
                         IdSnippets = new[] { match.Name }.FilterValid(SearchQuery),
                         IsIdentitySubstringMatch = true
                     };
-
-                    return result;
                 })
                 .ToHashSet();
         }

@@ -120,19 +120,17 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
                 .Take(count)
                 .ToListAsync(ct);
 
-            var models = matchedDrawingSets
+            return matchedDrawingSets
                 .Select(match =>
                 {
-                    var drawingSet = new DrawingSetSearchListModel(match.Id,
+                    return new DrawingSetSearchListModel(match.Id,
                         HighlightSubstring(match.Name, QueryFragments))
                     {
                         IdSnippets = new[] { match.Name }.FilterValid(SearchQuery),
                         IsIdentitySubstringMatch = true
                     };
-                    return drawingSet;
                 })
                 .ToHashSet();
-            return models;
         }
         catch (OperationCanceledException) when (ct.IsCancellationRequested)
         {
@@ -183,7 +181,7 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
                 matches.Select(it => it.RelatedId), ct);
             // The join may not keep the database order, so the rank order is applied again in
             // memory.
-            var models = matches
+            return matches
                 .OrderBy(match => match.Rank)
                 .Select(match =>
                 {
@@ -192,16 +190,13 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
                         return null;
                     }
 
-                    var drawingSet = new DrawingSetSearchListModel(record.Id, match.Match)
+                    return new DrawingSetSearchListModel(record.Id, match.Match)
                     {
                         IdSnippets = new[] { match.Snippet }.FilterValid(SearchQuery)
                     };
-
-                    return drawingSet;
                 })
                 .OfType<DrawingSetSearchListModel>()
                 .ToList();
-            return models;
         }
         catch (Exception ex)
         {
@@ -278,13 +273,11 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
 
             return await BuildDrawingSetModelsAsync(dc, matches, (record, match, query) =>
             {
-                var model = new DrawingSetSearchListModel(record.Id, record.Name)
+                return new DrawingSetSearchListModel(record.Id, record.Name)
                 {
                     FieldSnippets = new[] { match.Snippet }.FilterValid(query),
                     LocationName = match.Match
                 };
-
-                return model;
             }, SearchQuery, ct);
         }
         catch (Exception ex)
@@ -356,13 +349,11 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
 
             return await BuildDrawingSetModelsAsync(dc, matches, (record, match, query) =>
             {
-                var model = new DrawingSetSearchListModel(record.Id, record.Name)
+                return new DrawingSetSearchListModel(record.Id, record.Name)
                 {
                     FieldSnippets = new[] { match.Snippet }.FilterValid(query),
                     RootDeviceName = match.Match
                 };
-
-                return model;
             }, SearchQuery, ct);
         }
         catch (Exception ex)
@@ -389,7 +380,7 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
 
         var drawingSets = await ResolveDrawingSetRecordsAsync(dc,
             matches.Select(it => it.DrawingSetId), ct);
-        var models = matches
+        return matches
             .OrderBy(it => it.Rank)
             .Select(match =>
             {
@@ -404,8 +395,6 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
             .Cast<DrawingSetSearchListModel>()
             .Take(100)
             .ToList();
-
-        return models;
     }
 
     private async Task<Dictionary<long, DrawingSetRecord>> ResolveDrawingSetRecordsAsync(

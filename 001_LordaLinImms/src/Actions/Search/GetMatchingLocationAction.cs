@@ -118,13 +118,11 @@ public class GetMatchingLocationAction
             {
                 // Substring hits have no snippet from the database, so the name is highlighted in
                 // memory against the query fragments.
-                var model = new LocationSearchListModel(match.Id, HighlightSubstring(match.Name, QueryFragments))
+                return new LocationSearchListModel(match.Id, HighlightSubstring(match.Name, QueryFragments))
                 {
                     IdSnippets = new[] { match.Name }.FilterValid(SearchQuery),
                     IsIdentitySubstringMatch = true
                 };
-
-                return model;
             }).ToHashSet();
         }
         catch (OperationCanceledException) when (ct.IsCancellationRequested)
@@ -281,13 +279,11 @@ public class GetMatchingLocationAction
                     if (!records.TryGetValue(match.LocationId, out var location))
                         return null;
 
-                    var model = new LocationSearchListModel(location.Id, location.Name)
+                    return new LocationSearchListModel(location.Id, location.Name)
                     {
                         FieldSnippets = new[] { match.Snippet }.FilterValid(SearchQuery),
                         TypeName = match.Match
                     };
-
-                    return model;
                 })
                 .OfType<LocationSearchListModel>()
                 .Take(100)

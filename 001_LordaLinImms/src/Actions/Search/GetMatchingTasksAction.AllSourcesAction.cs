@@ -21,33 +21,30 @@ namespace LordaLin.Imms.Actions.Search
             var ftsTasks = await new[] { EntityType.TASK, EntityType.DEVICE_TASK }.SelectAsync(async entityType =>
             {
                 var ftsResults = await SearchFts(dc, entityType, "NameFtsIndex", ct);
-                var tasksFts = ftsResults
+                return ftsResults
                     .Join((await GetTaskNames(dc, [.. ftsResults.Select(m => m.RowId)], ct)),
                         fts => fts.RowId, task => task.FormId,
                         (fts, task) => new { fts.Rank, task.TaskId, task.TaskName, task.TaskTypeName, fts.Name, fts.Match, fts.NameSnippet });
-                return tasksFts;
             });
             // The display-name, tag and serial index is searched only for device tasks, and its
             // row ids are device ids.
             var deviceTasks = await new[] { EntityType.DEVICE_TASK }.SelectAsync(async entityType =>
                 {
                     var ftsResults = await SearchFts(dc, entityType, "DisplayNameTagSerialNumFtsIndex", ct);
-                    var tasksFts = ftsResults
+                    return ftsResults
                         .Join((await GetDeviceTaskNames(dc, [.. ftsResults.Select(m => m.RowId)], ct)),
                             fts => fts.RowId, task => task.DeviceId,
                             (fts, task) => new { fts.Rank, task.TaskId, task.TaskName, task.FormName, task.TaskTypeName, fts.Match, fts.NameSnippet, fts.DisplayNameSnippet, fts.DisplayNameMatch, fts.NameMatch });
-                    return tasksFts;
                 });
             // Asset name, tag and serial hits use SearchFtsX, and their row ids are asset ids
             // joined to the owning tasks.
             var ftsForms = await new[] { EntityType.TASK, EntityType.DEVICE_TASK }.SelectAsync(async entityType =>
             {
                 var ftsResults = await SearchFtsX(dc, entityType, "NameTagSerialNumFtsIndex", ct);
-                var tasksFtsQ = ftsResults
+                return ftsResults
                     .Join((await GetTaskAssetProperties(dc, [.. ftsResults.Select(m => m.RowId)], ct)),
                         fts => fts.RowId, task => task.AssetId,
                         (fts, task) => new { fts.Rank, task.TaskId, task.TaskName, task.FormId, task.FormDataId, task.FormCurrentId, task.FormName, task.TaskTypeName, fts.Match, fts.NameMatch, fts.NameSnippet, fts.TagMatch, fts.TagSnippet, fts.SerialNumMatch, fts.SerialNumSnippet });
-                return tasksFtsQ;
             });
 
             var doubleFts = await SearchFts(dc, EntityType.FORM_ATTRIBUTES_VAL_DOUBLE, ct);

@@ -74,7 +74,7 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
             // LINQ Join keeps the outer (fts) order, so tasks stay ranked by device relevance; a
             // device with several tasks yields one row per task, all sharing that device's
             // snippets.
-            var result = fts.Join(
+            return fts.Join(
                     devices,
                     fts => fts.RowId,
                     task => task.DeviceId,
@@ -94,8 +94,6 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
                 .Take(100)
                 .Select(CreateTaskSearchListModel)
                 .ToList();
-
-            return result;
         }
         catch (Exception ex)
         {

@@ -60,7 +60,7 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
     private async Task<HashSet<TaskSearchListModel>> ResolveTasksBySubstringAsync(DbContext dc,
         ISet<long> excludedIds, int count, CancellationToken ct)
     {
-        var tasks = (await dc.Set<ImmsTask>()
+        return (await dc.Set<ImmsTask>()
             .Include(it => it.TaskType)
             .Include(it => it.Form)
             .Where(it => (it.Name != null && EF.Functions.Like(it.Name, SearchQuery)) ||
@@ -78,7 +78,6 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
                 model.IsIdentitySubstringMatch = true;
                 return model;
             }).ToHashSet();
-        return tasks;
     }
 
     private async Task<HashSet<TaskSearchListModel>> ResolveTasksAsync(DbContext dc, CancellationToken ct)
@@ -291,7 +290,7 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
         var resultsByRevisionValueName = textFieldMatches
             .GroupBy(it => it.Id)
             .ToDictionary(it => it.Key, it => it.ToList());
-        var modelResults = (from l in resultsByRevisionValueName
+        return (from l in resultsByRevisionValueName
                 let result = l.Value.First()
                 let match = result.Match
                 let commonSearchTerms =  parameters.All
@@ -313,7 +312,6 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
                         : new ManySearchListModel(taskName, $"About {l.Value.Count} {taskType} tasks with forms"),
                     [match], "StringField", attribute: attributeNames,
                     prefix: prefix, suffix: suffix, search: commonSearchTerms)).ToList();
-        return modelResults;
     }
     private async Task<List<TaskSearchListModel>> ResolveFormDoubleFieldValuesAsync(DbContext dc, CancellationToken ct)
     {
@@ -332,7 +330,7 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
         var resultsByRevisionValueName = filteredResults
             .GroupBy(it => it.Id)
             .ToDictionary(it => it.Key, it => it.ToList());
-        var modelResults = (from l in resultsByRevisionValueName
+        return (from l in resultsByRevisionValueName
             let matches = l.Value
             let firstMatch = matches.First()
             let taskName = firstMatch.TaskName ?? firstMatch.FormName
@@ -345,7 +343,6 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
                     ? (taskType == "Device" ? new DeviceTaskSearchListModel(matches.First().Id, taskName) : new PmTaskSearchListModel(matches.First().Id, taskName) as TaskSearchListModel)
                     : new ManySearchListModel(taskName, $"About {l.Key} {taskType} tasks with forms"),
                 snippets: [match.ToString()!], attribute: attributeNames, factor: "NumberField")).ToList();
-        return modelResults;
     }
 
     private async Task<List<TaskSearchListModel>> ResolveFormLongFieldValuesAsync(DbContext dc, CancellationToken ct)
@@ -365,7 +362,7 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
         var resultsByRevisionValueName = filteredResults
             .GroupBy(it => it.Id)
             .ToDictionary(it => it.Key, it => it.ToList());
-        var modelResults = (from l in resultsByRevisionValueName
+        return (from l in resultsByRevisionValueName
             let matches = l.Value
             let firstMatch = matches.First()
             let taskName = firstMatch.TaskName ?? firstMatch.FormName
@@ -378,7 +375,6 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
                     ? (taskType == "Device" ? new DeviceTaskSearchListModel(matches.First().Id, taskName) : new PmTaskSearchListModel(matches.First().Id, taskName) as TaskSearchListModel)
                     : new ManySearchListModel(taskName, $"About {l.Key} {taskType} tasks with forms"),
                 snippets: [match.ToString()!], attribute: attributeNames, factor: "NumberField")).ToList();
-        return modelResults;
     }
 
     private async Task<ISet<TaskSearchListModel>> ResolveFormFileFieldValuesAsync(DbContext dc,CancellationToken ct)
@@ -522,7 +518,7 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
 
         var resultsByTask = results.GroupBy(it => it.Id)
             .ToList();
-        var modelResults = resultsByTask
+        return resultsByTask
             .Select(it =>
             {
                 var firstFileMatch = it.First();
@@ -559,7 +555,6 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
                     longAttributeName: null
                 );
             }).ToHashSet();
-        return modelResults;
     }
 
     private async Task<List<TaskSearchListModel>> ResolveAssetsWithMatchingUpdateDescriptionAsync(DbContext dc,

@@ -87,9 +87,7 @@ public abstract class SearchAction
         if (excludedIds.Count <= MaxExcludedIdCount)
             return (IReadOnlyCollection<long>)excludedIds;
 
-        var limited = excludedIds.Take(MaxExcludedIdCount).ToList();
-
-        return limited;
+        return excludedIds.Take(MaxExcludedIdCount).ToList();
     }
 
     protected static string HighlightSubstring(string value, IReadOnlyList<string>? fragments)
