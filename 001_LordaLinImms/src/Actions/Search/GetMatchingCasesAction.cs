@@ -65,10 +65,10 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
     {
         // A null delimiter list is passed as empty so the substring action always receives a list.
         var bySubstringSearchAction = new GetMatchingCasesIdAndNumberBySubstringAction(SearchQuery, DelimiterList ?? [], excludedIds, count);
-        var bySubstingResults = await bySubstringSearchAction.Execute(dc, ct);
+        var bySubstringResults = await bySubstringSearchAction.Execute(dc, ct);
         // Number, name and external number are highlighted against the query fragments, and
         // snippets are filtered against the whole query.
-        return bySubstingResults.Select(match => new CaseSearchListModel(match.Id, HighlightSubstring(match.Number, QueryFragments)) { IdSnippets = new[] { match.Number }.FilterValid(SearchQuery), IsIdentitySubstringMatch = true, FieldSnippets = new[] { match.Name, match.ExternalNumber }.FilterValid(SearchQuery), Summary = HighlightSubstring(match.Name, QueryFragments), ExternalNumber = HighlightSubstring(match.ExternalNumber, QueryFragments) }).ToHashSet();
+        return bySubstringResults.Select(match => new CaseSearchListModel(match.Id, HighlightSubstring(match.Number, QueryFragments)) { IdSnippets = new[] { match.Number }.FilterValid(SearchQuery), IsIdentitySubstringMatch = true, FieldSnippets = new[] { match.Name, match.ExternalNumber }.FilterValid(SearchQuery), Summary = HighlightSubstring(match.Name, QueryFragments), ExternalNumber = HighlightSubstring(match.ExternalNumber, QueryFragments) }).ToHashSet();
     }
 
     private static async Task PopulateCaseIconStatesAsync(DbContext dc, ICollection<CaseSearchListModel> matchingCases, CancellationToken ct)
