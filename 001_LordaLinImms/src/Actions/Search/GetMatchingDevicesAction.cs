@@ -16,13 +16,13 @@ namespace LordaLin.Imms.Actions.Search;
 public partial class GetMatchingDevicesAction : SearchAction, IDataAction<ICollection<DeviceSearchListModel>> {
 	private const string TypeName = nameof(GetMatchingDevicesAction);
 	
-	private long? uav;
+	private long? systemId;
 	
 	private readonly ILogger logger;
 
 	public GetMatchingDevicesAction(string searchQuery, long? systemId, char[]? delimiters = null)
 		: base(searchQuery, delimiters) {
-		uav = systemId;
+		this.systemId = systemId;
 		logger = Logging.GetLogger<GetMatchingDevicesAction>();
 	}
 	
@@ -77,9 +77,9 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 
 		// The system device is loaded only when results are under the limit, because only this
 		// path reorders by descendants.
-		Device? rootNode = uav == null ? null : await DeviceAction.GetDeviceAsync(
+		Device? rootNode = systemId == null ? null : await DeviceAction.GetDeviceAsync(
 			dc,
-			uav.Value,
+			systemId.Value,
 			ct
 		);
 
