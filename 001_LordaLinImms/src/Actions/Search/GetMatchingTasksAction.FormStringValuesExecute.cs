@@ -34,7 +34,7 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
 		{
 			// Rows come back best match first; the later joins keep this outer order, so the 100
 			// results stay ranked by relevance.
-			var getFtsResult = await dc.Set<FTS_WorkFormValueString>()
+			var ftsMatches = await dc.Set<FTS_WorkFormValueString>()
 				.Where(it => it.Match == FtsSearchQuery)
 				.OrderByDescending(fts => fts.Rank)
 				.Select(fts => new
@@ -47,12 +47,12 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
 				.ToListAsync(ct);
 
 			// No FTS hits means no value ids to look up, so the chunked queries are skipped.
-			if (getFtsResult.Count == 0)
+			if (ftsMatches.Count == 0)
 				return [];
 
 			// Identify valueStrings and workForms
-			var getValues = await ToChunkedListAsync(
-				getFtsResult.Select(e => e.RowId).ToList(),
+			var values = await ToChunkedListAsync(
+				ftsMatches.Select(e => e.RowId).ToList(),
 				ids => dc.Set<WorkFormValueString>()
 					.Where(e => e.Id != null && ids.Contains(e.Id.Value))
 					.Select(e => new
@@ -70,12 +70,12 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
 
 			// Matched rows whose value string no longer resolves to a WorkFormValueString drop out
 			// here; with none left there are no forms to search tasks by.
-			if (getValues.Count == 0)
+			if (values.Count == 0)
 				return [];
 
 			// Identify matching tasks
-			var getTasks = await ToChunkedListAsync(
-				getValues.Select(e => e.WorkFormId).ToList(),
+			var tasks = await ToChunkedListAsync(
+				values.Select(e => e.WorkFormId).ToList(),
 				ids => dc.Set<TaskEntity>()
 					.Where(e => e.FormId != null && ids.Contains(e.FormId))
 					.Select(e => new
@@ -90,15 +90,15 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
 			);
 
 			// Associate FTS rank to matching tasks
-			return getFtsResult
+			return ftsMatches
 				.Join(
-					getValues,
+					values,
 					fts => fts.RowId,
 					value => value.Id,
 					(fts, value) => new { Fts = fts, Value = value }
 				)
 				.Join(
-					getTasks,
+					tasks,
 					zip => zip.Value.WorkFormId,
 					task => (long?)task.WorkFormId,
 					(zip, task) => new
