@@ -39,9 +39,9 @@ public partial class GetMatchingAssetsAction
             foreach (var pattern in SubstringPatterns)
             {
                 query = query.Where(asset =>
-                    EF.Functions.Like(asset.Name, pattern, "\\")
-                    || EF.Functions.Like(asset.Tag, pattern, "\\")
-                    || EF.Functions.Like(asset.SerialNum, pattern, "\\"));
+                    EF.Functions.Like(asset.Name, pattern, LikeEscapeCharacter)
+                    || EF.Functions.Like(asset.Tag, pattern, LikeEscapeCharacter)
+                    || EF.Functions.Like(asset.SerialNum, pattern, LikeEscapeCharacter));
             }
 
             var matchedAssets = query

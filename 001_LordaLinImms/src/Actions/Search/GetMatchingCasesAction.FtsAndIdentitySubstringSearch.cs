@@ -98,9 +98,9 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
             {
                 substringMatches = substringMatches
                   .Where(sr =>
-                    EF.Functions.Like(sr.Number, pattern, @"\") ||
-                    EF.Functions.Like(sr.Name, pattern, @"\") ||
-                    EF.Functions.Like(sr.ExternalNumber, pattern, @"\"));
+                    EF.Functions.Like(sr.Number, pattern, LikeEscapeCharacter) ||
+                    EF.Functions.Like(sr.Name, pattern, LikeEscapeCharacter) ||
+                    EF.Functions.Like(sr.ExternalNumber, pattern, LikeEscapeCharacter));
             }
 
             var matches = await substringMatches

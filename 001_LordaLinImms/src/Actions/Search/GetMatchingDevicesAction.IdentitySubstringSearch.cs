@@ -37,9 +37,9 @@ public partial class GetMatchingDevicesAction(ILoggerFactory loggerFactory) : Se
 			// character.
 			foreach (var pattern in SubstringPatterns)
 				baseQuery = baseQuery.Where(device =>
-					EF.Functions.Like(device.DisplayName, pattern, "\\") ||
-					EF.Functions.Like(device.Name, pattern, "\\") ||
-					EF.Functions.Like(device.Uuid, pattern, "\\"));
+					EF.Functions.Like(device.DisplayName, pattern, LikeEscapeCharacter) ||
+					EF.Functions.Like(device.Name, pattern, LikeEscapeCharacter) ||
+					EF.Functions.Like(device.Uuid, pattern, LikeEscapeCharacter));
 
 			// Ordering by Id before Take keeps the chosen rows stable between calls.
 			var deviceQuery = baseQuery

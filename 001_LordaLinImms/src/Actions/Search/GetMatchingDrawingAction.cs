@@ -105,7 +105,7 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
                 // Each pattern adds another LIKE, so a name must contain every fragment. The
                 // backslash is the escape character, which lets patterns carry a literal '%' or
                 // '_'.
-                matches = matches.Where(match => EF.Functions.Like(match.Name, pattern, "\\"));
+                matches = matches.Where(match => EF.Functions.Like(match.Name, pattern, LikeEscapeCharacter));
             }
 
             // Ordering by Id makes Take(count) pick the same rows on every run. Substring hits

@@ -106,7 +106,7 @@ public class GetMatchingDrawingSetAction(string searchQuery, char[]? delimiters 
             foreach (var pattern in SubstringPatterns)
             {
                 rows = rows.Where(drawingSet =>
-                    EF.Functions.Like(drawingSet.Name, pattern, @"\"));
+                    EF.Functions.Like(drawingSet.Name, pattern, LikeEscapeCharacter));
             }
 
             var matchedDrawingSets = await rows

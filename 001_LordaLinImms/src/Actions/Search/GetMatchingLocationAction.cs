@@ -101,7 +101,7 @@ public class GetMatchingLocationAction
             // backslash is the escape character, so the patterns can match literal % and _
             // characters.
             foreach (var pattern in SubstringPatterns)
-                query = query.Where(location => EF.Functions.Like(location.Name, pattern, @"\"));
+                query = query.Where(location => EF.Functions.Like(location.Name, pattern, LikeEscapeCharacter));
 
             var matches = await query
                 .Select(location => new

@@ -44,7 +44,7 @@ public partial class GetMatchingTasksAction : SearchAction, IDataAction<ICollect
             {
                 // Each pass adds another AND condition, so a form name must contain every pattern.
                 // The third argument makes backslash the LIKE escape character.
-                matches = matches.Where(match => EF.Functions.Like(match.FormName, pattern, "\\"));
+                matches = matches.Where(match => EF.Functions.Like(match.FormName, pattern, LikeEscapeCharacter));
             }
 
             // Ordering by Id before Take keeps the limited set stable between calls. With count

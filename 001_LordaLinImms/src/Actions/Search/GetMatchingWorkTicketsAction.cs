@@ -170,8 +170,8 @@ public partial class GetMatchingWorkTicketsAction(string searchQuery, char[]? de
             {
 #pragma warning disable CA1310
                 query = query.Where(wt =>
-                    EF.Functions.Like(wt.Number, pattern, @"\") ||
-                    EF.Functions.Like(wt.Name, pattern, @"\"));
+                    EF.Functions.Like(wt.Number, pattern, LikeEscapeCharacter) ||
+                    EF.Functions.Like(wt.Name, pattern, LikeEscapeCharacter));
 #pragma warning restore CA1310
             }
 
