@@ -53,19 +53,19 @@ public class DeviceSearchListModel(DeviceSearchListModel.DeviceRecord device) : 
 
             // Asset name, tag and number share one "Asset" entry, e.g. "Asset: Pump, T-1, 42", and
             // the entry is left out when all three are blank.
-            List<string> assetQuery = [];
+            List<string> assetParts = [];
 
             if (!string.IsNullOrWhiteSpace(AssetName))
-                assetQuery.Add(AssetName);
+                assetParts.Add(AssetName);
 
             if (!string.IsNullOrWhiteSpace(AssetTag))
-                assetQuery.Add(AssetTag);
+                assetParts.Add(AssetTag);
 
             if (!string.IsNullOrWhiteSpace(AssetNumber))
-                assetQuery.Add(AssetNumber);
+                assetParts.Add(AssetNumber);
 
-            if (assetQuery.Count > 0)
-                list.Add($"{AppResources.Asset}: {string.Join(", ", assetQuery)}");
+            if (assetParts.Count > 0)
+                list.Add($"{AppResources.Asset}: {string.Join(", ", assetParts)}");
 
             if (!string.IsNullOrWhiteSpace(UpdateDescription))
                 list.Add($"{AppResources.UpdateComment}: {UpdateDescription} ");
