@@ -60,16 +60,15 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
         return matchingCases;
     }
 
-#if CASE_SUB_ACTIONS_COPY // other version: these resolvers run GetMatchingCases*Action classes declared nowhere, set CaseSearchListModel members (Category, MatchingProperty, SerialNumber, IsPm …) and SR members (CategoryLabel, IsOpen) this project lacks; the #else part queries the full-text tables as GetMatchingCasesAction.4/.9-.14.cs do
+#if CASE_SUB_ACTIONS_COPY // other version: these resolvers run GetMatchingCases*Action classes declared nowhere, set CaseSearchListModel members (Category, MatchingProperty, SerialNumber, IsPm …) and SR members (CategoryLabel, IsOpen) this project lacks; the #else part queries the full-text tables as GetMatchingCasesAction.CaseIconsAndAttributeExecute/.FtsAndIdentitySubstringSearch/.DeviceMatches/.JobNumberMatches/.LocationMatches/.PmTaskDeviceMatches/.UpdateExecuteAndMatchInterface.cs do
     private async Task<ISet<CaseSearchListModel>> ResolveCasesBySubstringAsync(DbContext dc, ISet<long> excludedIds, int count, CancellationToken ct)
     {
         // A null delimiter list is passed as empty so the substring action always receives a list.
         var bySubstringSearchAction = new GetMatchingCasesIdAndNumberBySubstringAction(SearchQuery, DelimiterList ?? [], excludedIds, count);
-        var bySubstingResults = await bySubstringSearchAction.Execute(dc, ct);
+        var bySubstringResults = await bySubstringSearchAction.Execute(dc, ct);
         // Number, name and external number are highlighted against the query fragments, and
         // snippets are filtered against the whole query.
-        var bySubstingModels = bySubstingResults.Select(match => new CaseSearchListModel(match.Id, HighlightSubstring(match.Number, QueryFragments)) { IdSnippets = new[] { match.Number }.FilterValid(SearchQuery), IsIdentitySubstringMatch = true, FieldSnippets = new[] { match.Name, match.ExternalNumber }.FilterValid(SearchQuery), Summary = HighlightSubstring(match.Name, QueryFragments), ExternalNumber = HighlightSubstring(match.ExternalNumber, QueryFragments) }).ToHashSet();
-        return bySubstingModels;
+        return bySubstringResults.Select(match => new CaseSearchListModel(match.Id, HighlightSubstring(match.Number, QueryFragments)) { IdSnippets = new[] { match.Number }.FilterValid(SearchQuery), IsIdentitySubstringMatch = true, FieldSnippets = new[] { match.Name, match.ExternalNumber }.FilterValid(SearchQuery), Summary = HighlightSubstring(match.Name, QueryFragments), ExternalNumber = HighlightSubstring(match.ExternalNumber, QueryFragments) }).ToHashSet();
     }
 
     private static async Task PopulateCaseIconStatesAsync(DbContext dc, ICollection<CaseSearchListModel> matchingCases, CancellationToken ct)
@@ -175,13 +174,13 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
 #else
     private async Task<ISet<CaseSearchListModel>> ResolveCasesBySubstringAsync(DbContext dc, ISet<long> excludedIds, int count, CancellationToken ct)
     {
-        // GetMatchingCasesAction.9.cs holds this search on the case's number, name and external number.
+        // GetMatchingCasesAction.FtsAndIdentitySubstringSearch.cs holds this search on the case's number, name and external number.
         return await SearchByIdentitySubstringsAsync(dc, count, excludedIds, ct);
     }
 
     private static async Task PopulateCaseIconStatesAsync(DbContext dc, ICollection<CaseSearchListModel> matchingCases, CancellationToken ct)
     {
-        // GetMatchingCasesAction.4.cs sets the category, icon and priority colour this project's model shows.
+        // GetMatchingCasesAction.CaseIconsAndAttributeExecute.cs sets the category, icon and priority colour this project's model shows.
         await PopulateCaseIconsAsync(dc, matchingCases, ct);
     }
 
@@ -265,7 +264,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
 
     private async Task<ISet<CaseSearchListModel>> ResolveCasesWithMatchingLocationsAsync(DbContext dc, CancellationToken ct)
     {
-        // GetMatchingCasesAction.12.cs holds this search on the location's name.
+        // GetMatchingCasesAction.LocationMatches.cs holds this search on the location's name.
         return await InvokeAsync(dc, ct);
     }
 
@@ -358,7 +357,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
         return allCustomFieldCases;
     }
 
-#if CASE_SUB_ACTIONS_COPY // other version: GetMatchingCasesWithUpdateDescriptionAction is declared nowhere; the #else part queries as GetMatchingCasesAction.14.cs does
+#if CASE_SUB_ACTIONS_COPY // other version: GetMatchingCasesWithUpdateDescriptionAction is declared nowhere; the #else part queries as GetMatchingCasesAction.UpdateExecuteAndMatchInterface.cs does
     private async Task<ISet<CaseSearchListModel>> ResolveCasesWithMatchingUpdateDescriptionAsync(DbContext dc, CancellationToken ct)
     {
         var action = new GetMatchingCasesWithUpdateDescriptionAction(SearchQuery);
@@ -405,7 +404,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
         {
             return new HashSet<CaseSearchListModel>();
         }
-        // The attribute's name is handed to createModel, as GetMatchingCasesAction.4.cs does.
+        // The attribute's name is handed to createModel, as GetMatchingCasesAction.CaseIconsAndAttributeExecute.cs does.
         var attributeIds = topMatches.Select(it => it.AttributeId).Distinct().ToList();
         var attributes = await dc.Set<EavAttribute>().Where(attribute => attributeIds.Contains(attribute.Id)).Select(attribute => new { attribute.Id, attribute.Name }).AsNoTracking().ToDictionaryAsync(attribute => attribute.Id, attribute => attribute.Name, ct);
         // Matches whose case or attribute was not returned by the lookups yield null and are dropped by OfType.
@@ -449,8 +448,7 @@ public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollect
             return new Dictionary<long, CaseRecord>();
         }
         // AsNoTracking because these rows are only read to build display models.
-        var cases = await dc.Set<SR>().AsNoTracking().Where(sr => ids.Contains(sr.Id)).Select(sr => new CaseRecord(sr.Id, sr.Number)).ToDictionaryAsync(record => record.Id, ct);
-        return cases;
+        return await dc.Set<SR>().AsNoTracking().Where(sr => ids.Contains(sr.Id)).Select(sr => new CaseRecord(sr.Id, sr.Number)).ToDictionaryAsync(record => record.Id, ct);
     }
 
     private sealed record CaseRecord(long Id, string Number);

@@ -16,13 +16,13 @@ namespace LordaLin.Imms.Actions.Search;
 public partial class GetMatchingDevicesAction : SearchAction, IDataAction<ICollection<DeviceSearchListModel>> {
 	private const string TypeName = nameof(GetMatchingDevicesAction);
 	
-	private long? uav;
+	private long? systemId;
 	
 	private readonly ILogger logger;
 
 	public GetMatchingDevicesAction(string searchQuery, long? systemId, char[]? delimiters = null)
 		: base(searchQuery, delimiters) {
-		uav = systemId;
+		this.systemId = systemId;
 		logger = Logging.GetLogger<GetMatchingDevicesAction>();
 	}
 	
@@ -77,9 +77,9 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 
 		// The system device is loaded only when results are under the limit, because only this
 		// path reorders by descendants.
-		Device? rootNode = uav == null ? null : await DeviceAction.GetDeviceAsync(
+		Device? rootNode = systemId == null ? null : await DeviceAction.GetDeviceAsync(
 			dc,
-			uav.Value,
+			systemId.Value,
 			ct
 		);
 
@@ -283,7 +283,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 		List<AttributeDeviceMatch> ftsMatches = await ftsVariableQuery
 			.ToListAsync(ct);
 
-		ISet<DeviceSearchListModel> matches = await BuildDeviceAttributeModelsAsync(
+		return await BuildDeviceAttributeModelsAsync(
 			dc,
 			ftsMatches,
 			(record, attributeName, eav, searchQuery) => new DeviceSearchListModel(record) {
@@ -294,7 +294,6 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			SearchQuery,
 			ct
 		);
-		return matches;
 	}
 
 	private async Task<ISet<DeviceSearchListModel>> ResolveDeviceDoubleFieldsAsync(DbContext dc, CancellationToken ct) {
@@ -307,7 +306,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 		List<AttributeDeviceMatch> ftsMatches = await ftsVariableQuery
 			.ToListAsync(ct);
 
-		ISet<DeviceSearchListModel> matches = await BuildDeviceAttributeModelsAsync(
+		return await BuildDeviceAttributeModelsAsync(
 			dc,
 			ftsMatches,
 			(record, attributeName, eav, searchQuery) => new DeviceSearchListModel(record) {
@@ -318,7 +317,6 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			SearchQuery,
 			ct
 		);
-		return matches;
 	}
 
 	private async Task<ISet<DeviceSearchListModel>> ResolveDeviceLongFieldsAsync(DbContext dc, CancellationToken ct) {
@@ -331,7 +329,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 		List<AttributeDeviceMatch> ftsMatches = await ftsVariableQuery
 			.ToListAsync(ct);
 
-		ISet<DeviceSearchListModel> matches = await BuildDeviceAttributeModelsAsync(
+		return await BuildDeviceAttributeModelsAsync(
 			dc,
 			ftsMatches,
 			(record, attributeName, eav, searchQuery) => new DeviceSearchListModel(record) {
@@ -342,8 +340,6 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			SearchQuery,
 			ct
 		);
-		
-		return matches;
 	}
 
 	private async Task<ISet<DeviceSearchListModel>> ResolveDeviceFileFieldsAsync(DbContext dc, CancellationToken ct) {
@@ -356,7 +352,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 		List<AttributeDeviceMatch> ftsMatches = await ftsFileQuery
 			.ToListAsync(ct);
 
-		ISet<DeviceSearchListModel> matches = await BuildDeviceAttributeModelsAsync(
+		return await BuildDeviceAttributeModelsAsync(
 			dc,
 			ftsMatches,
 			(record, attributeName, eav, searchQuery) => new DeviceSearchListModel(record) {
@@ -367,7 +363,6 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			SearchQuery,
 			ct
 		);
-		return matches;
 	}
 	
 	/// <summary>
@@ -383,7 +378,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 		List<RelatedDeviceResult> ftsMatches = await updateQuery
 			.ToListAsync(ct);
 
-		ISet<DeviceSearchListModel> matches = await BuildDeviceModelsAsync(
+		return await BuildDeviceModelsAsync(
 			dc,
 			ftsMatches,
 			(record, match, searchQuery) => new DeviceSearchListModel(record) {
@@ -393,7 +388,6 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 			SearchQuery,
 			ct
 		);
-		return matches;
 	}
 
 	/// <summary>
@@ -502,7 +496,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 
 		// Read-only projection: no tracking, so the entities loaded for search results are not
 		// attached to the context.
-		Dictionary<long, DeviceSearchListModel.DeviceRecord> records = await dc
+		return await dc
 			.Set<Device>()
 			.AsNoTracking()
 			.Include(device => device.Type)
@@ -515,8 +509,6 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 				MaterializedPath = device.MaterializedPath.Path
 			})
 			.ToDictionaryAsync(device => device.Id, ct);
-
-		return records;
 	}
 
 	private static async Task<ISet<DeviceSearchListModel>> FilterDeviceCustomFieldsByVisibilityAsync(
@@ -621,7 +613,7 @@ public partial class GetMatchingDevicesAction : SearchAction, IDataAction<IColle
 	}
 
 	private IQueryable<AttributeDeviceMatch> GetMatchingFileCustomFieldsForDevices(DbContext dc, IReadOnlyList<string> fragments, int count) {
-		// DeviceAttributeFile is no IDeviceAttribute, so its rows are read as GetMatchingDevicesAction.5.cs reads them.
+		// DeviceAttributeFile is no IDeviceAttribute, so its rows are read as GetMatchingDevicesAction.FileFieldsProcess.cs reads them.
 		return MatchingRows(dc.Set<FTS_EavFile>())
 			.Join(dc.Set<DeviceAttributeFile>().Where(field => field.DeviceId != null && field.AttributeId != null), fts => fts.RowId, field => field.Id, (fts, field) => new { fts, field })
 			.OrderByDescending(it => it.fts.Rank)

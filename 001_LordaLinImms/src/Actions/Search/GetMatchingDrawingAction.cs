@@ -105,7 +105,7 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
                 // Each pattern adds another LIKE, so a name must contain every fragment. The
                 // backslash is the escape character, which lets patterns carry a literal '%' or
                 // '_'.
-                matches = matches.Where(match => EF.Functions.Like(match.Name, pattern, "\\"));
+                matches = matches.Where(match => EF.Functions.Like(match.Name, pattern, LikeEscapeCharacter));
             }
 
             // Ordering by Id makes Take(count) pick the same rows on every run. Substring hits
@@ -121,13 +121,11 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
                 {
                     // The displayed name highlights the query fragments, and the match is flagged
                     // as an identity substring hit.
-                    var result = new DrawingSearchListModel(match.Id, HighlightSubstring(match.Name, QueryFragments))
+                    return new DrawingSearchListModel(match.Id, HighlightSubstring(match.Name, QueryFragments))
                     {
                         IdSnippets = new[] { match.Name }.FilterValid(SearchQuery),
                         IsIdentitySubstringMatch = true
                     };
-
-                    return result;
                 })
                 .ToHashSet();
         }
@@ -188,8 +186,8 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
                 .Select(joined => new RelatedDrawingSeed(
                         joined.drawingId,
                         joined.fts.Rank,
-                        DataContext.Snippet(joined.fts.Match, "0", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(joined.fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)))
+                        DataContext.Snippet(joined.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(joined.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .AsNoTracking()
                 .ToListAsync(ct);
 
@@ -233,8 +231,8 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
                 .Select(fts => new RelatedDrawingSeed(
                     fts.RowId,
                     fts.Rank,
-                    DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)))
+                    DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .Take(AppConstants.SqliteInChunkSize)
                 .AsNoTracking()
                 .ToListAsync(ct);
@@ -302,8 +300,8 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
                 .Select(fts => new RelatedDrawingSeed(
                     fts.RowId,
                     fts.Rank,
-                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, -1)))
+                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .Take(AppConstants.SqliteInChunkSize)
                 .AsNoTracking()
                 .ToListAsync(ct))
@@ -376,8 +374,8 @@ public class GetMatchingDrawingAction : SearchAction, IDataAction<ICollection<Dr
                 .Select(fts => new RelatedDrawingSeed(
                     fts.RowId,
                     fts.Rank,
-                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, -1)))
+                    DataContext.Snippet(fts.Match, nameColumnIndex, "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, nameColumnIndex, string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .Take(AppConstants.SqliteInChunkSize)
                 .AsNoTracking()
                 .ToListAsync(ct))

@@ -101,7 +101,7 @@ public class GetMatchingLocationAction
             // backslash is the escape character, so the patterns can match literal % and _
             // characters.
             foreach (var pattern in SubstringPatterns)
-                query = query.Where(location => EF.Functions.Like(location.Name, pattern, @"\"));
+                query = query.Where(location => EF.Functions.Like(location.Name, pattern, LikeEscapeCharacter));
 
             var matches = await query
                 .Select(location => new
@@ -118,13 +118,11 @@ public class GetMatchingLocationAction
             {
                 // Substring hits have no snippet from the database, so the name is highlighted in
                 // memory against the query fragments.
-                var model = new LocationSearchListModel(match.Id, HighlightSubstring(match.Name, QueryFragments))
+                return new LocationSearchListModel(match.Id, HighlightSubstring(match.Name, QueryFragments))
                 {
                     IdSnippets = new[] { match.Name }.FilterValid(SearchQuery),
                     IsIdentitySubstringMatch = true
                 };
-
-                return model;
             }).ToHashSet();
         }
         catch (OperationCanceledException) when (ct.IsCancellationRequested)
@@ -163,16 +161,16 @@ public class GetMatchingLocationAction
                     (fts, location) => new DirectLocationMatch(
                         location.Id,
                         fts.Rank,
-                        DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, -1),
-                        DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(fts.Match, "1", string.Empty, string.Empty, string.Empty, -1),
-                        DataContext.Snippet(fts.Match, "2", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(fts.Match, "2", string.Empty, string.Empty, string.Empty, -1),
-                        DataContext.Snippet(fts.Match, "3", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(fts.Match, "3", string.Empty, string.Empty, string.Empty, -1),
-                        DataContext.Snippet(fts.Match, "4", "<b>", "</b>", "...", 20),
-                        DataContext.Snippet(fts.Match, "4", string.Empty, string.Empty, string.Empty, -1)))
+                        DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize),
+                        DataContext.Snippet(fts.Match, "1", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(fts.Match, "1", string.Empty, string.Empty, string.Empty, SnippetSize),
+                        DataContext.Snippet(fts.Match, "2", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(fts.Match, "2", string.Empty, string.Empty, string.Empty, SnippetSize),
+                        DataContext.Snippet(fts.Match, "3", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(fts.Match, "3", string.Empty, string.Empty, string.Empty, SnippetSize),
+                        DataContext.Snippet(fts.Match, "4", "<b>", "</b>", "...", HighlightSize),
+                        DataContext.Snippet(fts.Match, "4", string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .Take(100)
                 .AsNoTracking()
                 .ToListAsync(ct);
@@ -229,8 +227,8 @@ public class GetMatchingLocationAction
                 .Select(fts => new LocationTypeSeed(
                     fts.RowId,
                     fts.Rank,
-                    DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", 20),
-                    DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, -1)))
+                    DataContext.Snippet(fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
+                    DataContext.Snippet(fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)))
                 .Take(AppConstants.SqliteInChunkSize)
                 .AsNoTracking()
                 .ToListAsync(ct);
@@ -281,13 +279,11 @@ public class GetMatchingLocationAction
                     if (!records.TryGetValue(match.LocationId, out var location))
                         return null;
 
-                    var model = new LocationSearchListModel(location.Id, location.Name)
+                    return new LocationSearchListModel(location.Id, location.Name)
                     {
                         FieldSnippets = new[] { match.Snippet }.FilterValid(SearchQuery),
                         TypeName = match.Match
                     };
-
-                    return model;
                 })
                 .OfType<LocationSearchListModel>()
                 .Take(100)
