@@ -126,11 +126,9 @@ public sealed partial class DataContext : DbContext
         }
         catch (SqliteException ex) when (ex.SqliteErrorCode == 5 /* DB_BUSY */)
         {
-            // 1) WHY: Disposal can still observe SQLITE_BUSY after application-level retries when another
-            // connection owns the database. Logging this path makes disposal contention observable.
-            // MASTER ISSUE: [JCX-4254] Assertion failed: REQUIREMENT: Disposal should not silently hide SQLite
-            // contention from diagnostics. SOLUTION: Emit the SQLite error before swallowing the busy exception,
-            // preserving the existing disposal behavior while restoring observability.
+            // Disposal can still observe SQLITE_BUSY after application-level retries when another
+            // connection owns the database. The SQLite error is logged before the busy exception is
+            // swallowed, so disposal contention shows in diagnostics.
             Logging.GetLogger(GetType()).LogError(ex, "[JCX-4254] Failed to release SQLite connection");
         }
         finally
