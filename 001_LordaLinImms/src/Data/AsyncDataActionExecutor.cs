@@ -56,7 +56,7 @@ public sealed class AsyncDataActionExecutor : IDataActionExecutor
 
                     throw new DatabaseCorruptionException("Database corruption detected", ex);
                 }
-                catch (SqliteException ex) when (ex.SqliteErrorCode == 5) // SQLITE_BUSY
+                catch (SqliteException ex) when (ex.SqliteErrorCode == SQLitePCL.raw.SQLITE_BUSY)
                 {
                     Logging.GetLogger<AsyncDataActionExecutor>().LogWarning(ex, "Database busy, operation may need retry");
                     throw;
@@ -103,7 +103,7 @@ public sealed class AsyncDataActionExecutor : IDataActionExecutor
 
                         throw new DatabaseCorruptionException("Database corruption detected", ex);
                     }
-                    catch (SqliteException ex) when (ex.SqliteErrorCode == 5) // SQLITE_BUSY
+                    catch (SqliteException ex) when (ex.SqliteErrorCode == SQLitePCL.raw.SQLITE_BUSY)
                     {
                         Logging.GetLogger<AsyncDataActionExecutor>().LogWarning(ex, "Database busy, operation may need retry");
                         throw;

@@ -124,7 +124,7 @@ public sealed partial class DataContext : DbContext
             // propagate after the finally runs.
             await base.DisposeAsync();
         }
-        catch (SqliteException ex) when (ex.SqliteErrorCode == 5 /* DB_BUSY */)
+        catch (SqliteException ex) when (ex.SqliteErrorCode == SQLitePCL.raw.SQLITE_BUSY)
         {
             // Disposal can still observe SQLITE_BUSY after application-level retries when another
             // connection owns the database. The SQLite error is logged before the busy exception is
