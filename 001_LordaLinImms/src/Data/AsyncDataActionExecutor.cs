@@ -47,7 +47,7 @@ public sealed class AsyncDataActionExecutor : IDataActionExecutor
                     connectionString = dc.Database.GetDbConnection().ConnectionString;
                     await action(dc, ct);
                 }
-                catch (SqliteException ex) when (ex.SqliteErrorCode == 11) // SQLITE_CORRUPT
+                catch (SqliteException ex) when (ex.SqliteErrorCode == SQLitePCL.raw.SQLITE_CORRUPT)
                 {
                     var logger = Logging.GetLogger<AsyncDataActionExecutor>();
                     logger.LogCritical(ex, "Database corruption detected during action execution");
@@ -94,7 +94,7 @@ public sealed class AsyncDataActionExecutor : IDataActionExecutor
                         connectionString = dc.Database.GetDbConnection().ConnectionString;
                         result = await action(dc, ct);
                     }
-                    catch (SqliteException ex) when (ex.SqliteErrorCode == 11) // SQLITE_CORRUPT
+                    catch (SqliteException ex) when (ex.SqliteErrorCode == SQLitePCL.raw.SQLITE_CORRUPT)
                     {
                         var logger = Logging.GetLogger<AsyncDataActionExecutor>();
                         logger.LogCritical(ex, "Database corruption detected during action execution");

@@ -405,7 +405,7 @@ public sealed class DataContextManager(
             await SetSqliteOptions(dc.Database.GetDbConnection(), ct);
             return dc;
         }
-        catch (SqliteException ex) when (ex.SqliteErrorCode == 11) // SQLITE_CORRUPT
+        catch (SqliteException ex) when (ex.SqliteErrorCode == SQLitePCL.raw.SQLITE_CORRUPT)
         {
             if (dc is not null)
             {

@@ -64,7 +64,7 @@ public sealed class DatabaseIntegrityValidator : IDatabaseIntegrityValidator
             return new DatabaseIntegrityResult
             {
                 IsValid = false,
-                CorruptionLevel = ex.SqliteErrorCode == 11 ? DatabaseCorruptionLevel.Catastrophic : DatabaseCorruptionLevel.Severe,
+                CorruptionLevel = ex.SqliteErrorCode == SQLitePCL.raw.SQLITE_CORRUPT ? DatabaseCorruptionLevel.Catastrophic : DatabaseCorruptionLevel.Severe,
                 ErrorMessage = ex.Message
             };
         }

@@ -633,7 +633,7 @@ public sealed class EncryptedDataContextManager : IDataContextManager
         }
         catch (SqliteException ex) when (
             ex.Message.Contains("file is not a database") ||
-            ex.SqliteErrorCode == 26)
+            ex.SqliteErrorCode == SQLitePCL.raw.SQLITE_NOTADB)
         {
             logger.LogWarning(ex, "Encryption key validation failed (raw key: {RawKey})", useRawKey);
             return false;
