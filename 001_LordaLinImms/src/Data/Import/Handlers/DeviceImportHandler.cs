@@ -82,32 +82,32 @@ internal sealed class DeviceImportHandler : SyncIdImportHandler
 		pId.IsNullable	  = false;
 		cmd.Parameters.Add(pId);
 
-		var pCVD = cmd.CreateParameter();	// @1
-		pCVD.ParameterName = "@1";
-		pCVD.Direction	   = ParameterDirection.Input;
-		pCVD.DbType		   = DbType.DateTime;
-		pCVD.IsNullable	   = true;
-		cmd.Parameters.Add(pCVD);
+		var pCompositionValidationDate = cmd.CreateParameter();	// @1
+		pCompositionValidationDate.ParameterName = "@1";
+		pCompositionValidationDate.Direction	   = ParameterDirection.Input;
+		pCompositionValidationDate.DbType		   = DbType.DateTime;
+		pCompositionValidationDate.IsNullable	   = true;
+		cmd.Parameters.Add(pCompositionValidationDate);
 
-		var pMFP = cmd.CreateParameter();	// @2
-		pMFP.ParameterName = "@2";
-		pMFP.Direction	   = ParameterDirection.Input;
-		pMFP.DbType		   = DbType.Boolean;
-		pMFP.IsNullable	   = false;
-		cmd.Parameters.Add(pMFP);
+		var pMarkedForPurge = cmd.CreateParameter();	// @2
+		pMarkedForPurge.ParameterName = "@2";
+		pMarkedForPurge.Direction	   = ParameterDirection.Input;
+		pMarkedForPurge.DbType		   = DbType.Boolean;
+		pMarkedForPurge.IsNullable	   = false;
+		cmd.Parameters.Add(pMarkedForPurge);
 
-		var pPSRs = cmd.CreateParameter();	// @3
-		pPSRs.ParameterName = "@3";
-		pPSRs.Direction		= ParameterDirection.Input;
-		pPSRs.DbType		= DbType.Int64;
-		pPSRs.IsNullable	= false;
-		cmd.Parameters.Add(pPSRs);
+		var pProblemSRs = cmd.CreateParameter();	// @3
+		pProblemSRs.ParameterName = "@3";
+		pProblemSRs.Direction		= ParameterDirection.Input;
+		pProblemSRs.DbType		= DbType.Int64;
+		pProblemSRs.IsNullable	= false;
+		cmd.Parameters.Add(pProblemSRs);
 
-		var pNPAWV = cmd.CreateParameter();	// @4
-		pNPAWV.ParameterName = "@4";
-		pNPAWV.Direction	 = ParameterDirection.Input;
-		pNPAWV.IsNullable	 = true;
-		cmd.Parameters.Add(pNPAWV);
+		var pNotPermittedAttributesWithValues = cmd.CreateParameter();	// @4
+		pNotPermittedAttributesWithValues.ParameterName = "@4";
+		pNotPermittedAttributesWithValues.Direction	 = ParameterDirection.Input;
+		pNotPermittedAttributesWithValues.IsNullable	 = true;
+		cmd.Parameters.Add(pNotPermittedAttributesWithValues);
 
 		var pSyncId = cmd.CreateParameter();	// @5
 		pSyncId.ParameterName = "@5";
@@ -123,12 +123,12 @@ internal sealed class DeviceImportHandler : SyncIdImportHandler
 		pSyncStatus.IsNullable	  = false;
 		cmd.Parameters.Add(pSyncStatus);
 
-		var pCC = cmd.CreateParameter();	// @7
-		pCC.ParameterName = "@7";
-		pCC.Direction	  = ParameterDirection.Input;
-		pCC.DbType		  = DbType.Int32;
-		pCC.IsNullable	  = false;
-		cmd.Parameters.Add(pCC);
+		var pChildrenCount = cmd.CreateParameter();	// @7
+		pChildrenCount.ParameterName = "@7";
+		pChildrenCount.Direction	  = ParameterDirection.Input;
+		pChildrenCount.DbType		  = DbType.Int32;
+		pChildrenCount.IsNullable	  = false;
+		cmd.Parameters.Add(pChildrenCount);
 
 		var pDesc = cmd.CreateParameter();	// @8
 		pDesc.ParameterName = "@8";
@@ -143,17 +143,17 @@ internal sealed class DeviceImportHandler : SyncIdImportHandler
 		pDisabled.IsNullable	= false;
 		cmd.Parameters.Add(pDisabled);
 
-		var pFPN = cmd.CreateParameter();	// @10
-		pFPN.ParameterName = "@10";
-		pFPN.Direction	   = ParameterDirection.Input;
-		pFPN.IsNullable	   = true;
-		cmd.Parameters.Add(pFPN);
+		var pFullPathName = cmd.CreateParameter();	// @10
+		pFullPathName.ParameterName = "@10";
+		pFullPathName.Direction	   = ParameterDirection.Input;
+		pFullPathName.IsNullable	   = true;
+		cmd.Parameters.Add(pFullPathName);
 
-		var pMFPPath = cmd.CreateParameter();	// @11
-		pMFPPath.ParameterName = "@11";
-		pMFPPath.Direction	   = ParameterDirection.Input;
-		pMFPPath.IsNullable	   = true;
-		cmd.Parameters.Add(pMFPPath);
+		var pMaterializedPath = cmd.CreateParameter();	// @11
+		pMaterializedPath.ParameterName = "@11";
+		pMaterializedPath.Direction	   = ParameterDirection.Input;
+		pMaterializedPath.IsNullable	   = true;
+		cmd.Parameters.Add(pMaterializedPath);
 
 		var pName = cmd.CreateParameter();	// @12
 		pName.ParameterName = "@12";
@@ -316,12 +316,12 @@ internal sealed class DeviceImportHandler : SyncIdImportHandler
 		pUpdatedById.IsNullable	   = true;
 		cmd.Parameters.Add(pUpdatedById);
 
-		var pPCV = cmd.CreateParameter();	// @36
-		pPCV.ParameterName = "@36";
-		pPCV.Direction	   = ParameterDirection.Input;
-		pPCV.DbType		   = DbType.Boolean;
-		pPCV.IsNullable	   = false;
-		cmd.Parameters.Add(pPCV);
+		var pPreventCompositionValidation = cmd.CreateParameter();	// @36
+		pPreventCompositionValidation.ParameterName = "@36";
+		pPreventCompositionValidation.Direction	   = ParameterDirection.Input;
+		pPreventCompositionValidation.DbType		   = DbType.Boolean;
+		pPreventCompositionValidation.IsNullable	   = false;
+		cmd.Parameters.Add(pPreventCompositionValidation);
 
 		var pAccUrl = cmd.CreateParameter();	// @37
 		pAccUrl.ParameterName = "@37";
@@ -455,17 +455,17 @@ internal sealed class DeviceImportHandler : SyncIdImportHandler
 		if (device == null)
 			return false;
 
-		long? staLocal = device.LastStateUpdate == null
+		long? lastStateUpdateLocalId = device.LastStateUpdate == null
 			? null
 			: DataModelImportHandler.ByTable["StateUpdateRecord"].ToLocalId(device.LastStateUpdate, modelSet,
 				idSet);
-		long? euLocal = device.LastUpdate == null
+		long? lastUpdateLocalId = device.LastUpdate == null
 			? null
 			: DataModelImportHandler.ByTable["EntityUpdate"].ToLocalId(device.LastUpdate, modelSet, idSet);
 
 		// With both ids absent there is nothing to clear, so the violation is reported as
 		// unhandled.
-		if (!staLocal.HasValue && !euLocal.HasValue)
+		if (!lastStateUpdateLocalId.HasValue && !lastUpdateLocalId.HasValue)
 			return false;
 
 		await using var clearCmd = dbCommandFactory();
@@ -476,20 +476,20 @@ internal sealed class DeviceImportHandler : SyncIdImportHandler
 			$"UPDATE Device SET \"LastStateUpdateId\" = CASE WHEN \"LastStateUpdateId\" = @0 THEN NULL "
 			+ $"ELSE \"LastStateUpdateId\" END, \"LastUpdateId\" = CASE WHEN \"LastUpdateId\" = @1 THEN NULL "
 			+ $"ELSE \"LastUpdateId\" END WHERE \"LastStateUpdateId\" = @0 OR \"LastUpdateId\" = @1";
-		var pSta  = clearCmd.CreateParameter();
-		pSta.ParameterName = "@0";
-		pSta.Direction	   = ParameterDirection.Input;
-		pSta.DbType		   = DbType.Int64;
-		pSta.IsNullable	   = true;
-		pSta.Value		   = staLocal ?? (object)DBNull.Value;
-		clearCmd.Parameters.Add(pSta);
-		var pEu   = clearCmd.CreateParameter();
-		pEu.ParameterName = "@1";
-		pEu.Direction	  = ParameterDirection.Input;
-		pEu.DbType		  = DbType.Int64;
-		pEu.IsNullable	  = true;
-		pEu.Value		  = euLocal ?? (object)DBNull.Value;
-		clearCmd.Parameters.Add(pEu);
+		var pLastStateUpdateId  = clearCmd.CreateParameter();
+		pLastStateUpdateId.ParameterName = "@0";
+		pLastStateUpdateId.Direction	   = ParameterDirection.Input;
+		pLastStateUpdateId.DbType		   = DbType.Int64;
+		pLastStateUpdateId.IsNullable	   = true;
+		pLastStateUpdateId.Value		   = lastStateUpdateLocalId ?? (object)DBNull.Value;
+		clearCmd.Parameters.Add(pLastStateUpdateId);
+		var pLastUpdateId   = clearCmd.CreateParameter();
+		pLastUpdateId.ParameterName = "@1";
+		pLastUpdateId.Direction	  = ParameterDirection.Input;
+		pLastUpdateId.DbType		  = DbType.Int64;
+		pLastUpdateId.IsNullable	  = true;
+		pLastUpdateId.Value		  = lastUpdateLocalId ?? (object)DBNull.Value;
+		clearCmd.Parameters.Add(pLastUpdateId);
 		await clearCmd.ExecuteNonQueryAsync(ct);
 		return true;
 	}
