@@ -79,7 +79,6 @@ public abstract class HierarchicalObject<TEntity> : EntityWithId, IHasUUID, INam
 		// Without sorting, row order is whatever the database returns.
 		if (sorted)
 			query = query.OrderBy(it => it.MaterializedPath!.Path);
-		var matches = await query.ToListAsync(ct);
-		return matches;
+		return await query.ToListAsync(ct);
 	}
 }

@@ -29,10 +29,8 @@ public static class WTMachineTransitionExtensions
 
         // With includeAll true, the source state filter is dropped, but machine, disabled and undo
         // filters still apply. Results are ordered by the target state's Order.
-        var result = query.Include(it => it.Target).Include(it => it.Permission)
+        return query.Include(it => it.Target).Include(it => it.Permission)
             .Where(it => (includeAll || it.Source.Id == stateId) && it.Machine.Id == machineId && !it.Disabled && !it.Undo)
             .OrderBy(it => it.Target.Order);
-
-        return result;
     }
 }

@@ -36,7 +36,7 @@ public static class WTUpdateExtensions
     public static IQueryable<WTUpdate> GetUpdates(this IQueryable<WTUpdate> query, ISet<long> workTicketIds)
     {
         // Filtering runs after the includes, and newest updates come first by Created.
-        var result = query.Include(it => it.Wt)
+        return query.Include(it => it.Wt)
             .Include(it => it.CreatedBy)
             .Include(it => it.StateUpdate)
             .ThenInclude(it => it.Transition)
@@ -45,8 +45,6 @@ public static class WTUpdateExtensions
             .ThenInclude(it => it.MetaData)
             .GetUpdatesWhere(workTicketIds)
             .OrderByDescending(it => it.Created);
-
-        return result;
     }
 
     /// <summary>
@@ -88,10 +86,8 @@ public static class WTUpdateExtensions
     {
         // This builds on the shared filter, so attachment lists hide the same undone updates as
         // the full update list.
-        var result = query.GetUpdatesWhere(workTicketIds)
+        return query.GetUpdatesWhere(workTicketIds)
         .Where(it => it.Files.Any());
-
-        return result;
     }
 
     /// <summary>
@@ -121,7 +117,7 @@ public static class WTUpdateExtensions
         // Status and colour fall back to null and 0 when there is no state change; a missing
         // Created time becomes the current local time, and a missing creator shows the Unknown
         // resource text.
-        var result = new UpdateModel()
+        return new UpdateModel()
         {
             CreationType = creationType,
             UpdateEntityType = UpdateEntityType.WorkTicket,
@@ -138,7 +134,5 @@ public static class WTUpdateExtensions
                 .Where(updateFile => updateFile.MetaData != null)
                 .Select(updateFile => updateFile.ToAttachmentModel(fileManager, UpdateEntityType.WorkTicket, update.Wt.SyncId, update.SyncId))]
         };
-
-        return result;
     }
 }

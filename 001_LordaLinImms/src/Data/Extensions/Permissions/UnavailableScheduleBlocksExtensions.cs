@@ -19,8 +19,6 @@ public static class UnavailableScheduleBlocksExtensions
     {
         // The check asks only for Read mode on the UnavailableScheduleBlock permission type; the
         // method name mentions profile, but no separate profile permission is consulted here.
-        var result = user.HasPermission(PermissionTypes.UnavailableScheduleBlock, PermissionMode.Read);
-
-        return result;
+        return user.HasPermission(PermissionTypes.UnavailableScheduleBlock, PermissionMode.Read);
     }
 }
