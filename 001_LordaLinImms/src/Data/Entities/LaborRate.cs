@@ -14,7 +14,7 @@ public class LaborRate : EntityWithId, IEntityTypeConfiguration<LaborRate>
     /// The three default ids are the top of the long range: long.MaxValue, then one and two below
     /// it. This keeps them away from ordinary ids and lets IsDefault recognize them by id alone.
     /// </summary>
-    private const long DefaultId1 = 9223372036854775807L;
+    private const long DefaultId1 = long.MaxValue;
     private const long DefaultId2 = DefaultId1 - 1;
     private const long DefaultId3 = DefaultId1 - 2;
 
