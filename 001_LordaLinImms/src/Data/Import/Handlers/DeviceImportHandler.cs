@@ -161,11 +161,11 @@ internal sealed class DeviceImportHandler : SyncIdImportHandler
 		pName.IsNullable	= true;
 		cmd.Parameters.Add(pName);
 
-		var pSFPName = cmd.CreateParameter();	// @13
-		pSFPName.ParameterName = "@13";
-		pSFPName.Direction	   = ParameterDirection.Input;
-		pSFPName.IsNullable	   = true;
-		cmd.Parameters.Add(pSFPName);
+		var pSortFullPathName = cmd.CreateParameter();	// @13
+		pSortFullPathName.ParameterName = "@13";
+		pSortFullPathName.Direction	   = ParameterDirection.Input;
+		pSortFullPathName.IsNullable	   = true;
+		cmd.Parameters.Add(pSortFullPathName);
 
 		var pSortName = cmd.CreateParameter();	// @14
 		pSortName.ParameterName = "@14";
