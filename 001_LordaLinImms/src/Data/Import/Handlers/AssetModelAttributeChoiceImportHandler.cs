@@ -93,17 +93,17 @@ namespace LordaLin.Imms.Data.Import.Handlers
         protected override void BindParameters(DbCommand cmd, long id, IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet)
         {
             // A model of any other type leaves the parameters holding whatever was bound before.
-            if (model is AssetModelAttributeChoice_DTO mdl)
+            if (model is AssetModelAttributeChoice_DTO dto)
             {
                 BindId(cmd.Parameters[0], id);
-                BindSyncId(cmd.Parameters[1], mdl.Id);
-                BindSyncStatus(cmd.Parameters[2], mdl);
+                BindSyncId(cmd.Parameters[1], dto.Id);
+                BindSyncStatus(cmd.Parameters[2], dto);
                 // Foreign keys are resolved through modelSet and idSet. They store the local row
                 // id of the linked record, not its server id.
-                BindForeignKey(cmd.Parameters[3], "AttributeId", "EavAttribute", mdl.Attribute, modelSet, idSet);
-                BindValue(cmd.Parameters[4], nameof(AssetModelAttributeChoice_DTO.Uuid), typeof(string), mdl.Uuid);
-                BindForeignKey(cmd.Parameters[5], "ValueId", "AttributeChoice", mdl.Value, modelSet, idSet);
-                BindForeignKey(cmd.Parameters[6], "AssetModelId", "AssetModel", mdl.AssetModel, modelSet, idSet);
+                BindForeignKey(cmd.Parameters[3], "AttributeId", "EavAttribute", dto.Attribute, modelSet, idSet);
+                BindValue(cmd.Parameters[4], nameof(AssetModelAttributeChoice_DTO.Uuid), typeof(string), dto.Uuid);
+                BindForeignKey(cmd.Parameters[5], "ValueId", "AttributeChoice", dto.Value, modelSet, idSet);
+                BindForeignKey(cmd.Parameters[6], "AssetModelId", "AssetModel", dto.AssetModel, modelSet, idSet);
             }
         }
     }

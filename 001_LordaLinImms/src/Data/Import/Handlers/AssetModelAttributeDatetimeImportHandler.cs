@@ -91,17 +91,17 @@ namespace LordaLin.Imms.Data.Import.Handlers
         protected override void BindParameters(DbCommand cmd, long id, IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet)
         {
             // Models of another type are skipped without binding.
-            if (model is AssetModelAttributeDatetime_DTO mdl)
+            if (model is AssetModelAttributeDatetime_DTO dto)
             {
                 BindId(cmd.Parameters[0], id);
-                BindSyncId(cmd.Parameters[1], mdl.Id);
-                BindSyncStatus(cmd.Parameters[2], mdl);
+                BindSyncId(cmd.Parameters[1], dto.Id);
+                BindSyncStatus(cmd.Parameters[2], dto);
                 // The attribute and equipment-model links are translated to local ids via idSet
                 // before binding.
-                BindForeignKey(cmd.Parameters[3], "AttributeId", "EavAttribute", mdl.Attribute, modelSet, idSet);
-                BindValue(cmd.Parameters[4], nameof(AssetModelAttributeDatetime_DTO.Uuid), typeof(string), mdl.Uuid);
-                BindValue(cmd.Parameters[5], nameof(AssetModelAttributeDatetime_DTO.Value), typeof(DateTime), mdl.Value);
-                BindForeignKey(cmd.Parameters[6], "AssetModelId", "AssetModel", mdl.AssetModel, modelSet, idSet);
+                BindForeignKey(cmd.Parameters[3], "AttributeId", "EavAttribute", dto.Attribute, modelSet, idSet);
+                BindValue(cmd.Parameters[4], nameof(AssetModelAttributeDatetime_DTO.Uuid), typeof(string), dto.Uuid);
+                BindValue(cmd.Parameters[5], nameof(AssetModelAttributeDatetime_DTO.Value), typeof(DateTime), dto.Value);
+                BindForeignKey(cmd.Parameters[6], "AssetModelId", "AssetModel", dto.AssetModel, modelSet, idSet);
             }
         }
     }

@@ -95,15 +95,15 @@ namespace LordaLin.Imms.Data.Import.Handlers
         protected override void BindParameters(DbCommand cmd, long id, IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet)
         {
             // Other model types are ignored, so no parameters are rebound for them.
-            if (model is AssetModelAttributeDouble_DTO mdl)
+            if (model is AssetModelAttributeDouble_DTO dto)
             {
                 BindId(cmd.Parameters[0], id);
-                BindSyncId(cmd.Parameters[1], mdl.Id);
-                BindSyncStatus(cmd.Parameters[2], mdl);
-                BindForeignKey(cmd.Parameters[3], "AttributeId", "EavAttribute", mdl.Attribute, modelSet, idSet);
-                BindValue(cmd.Parameters[4], nameof(AssetModelAttributeDouble_DTO.Uuid), typeof(string), mdl.Uuid);
-                BindValue(cmd.Parameters[5], nameof(AssetModelAttributeDouble_DTO.Value), typeof(double), mdl.Value);
-                BindForeignKey(cmd.Parameters[6], "AssetModelId", "AssetModel", mdl.AssetModel, modelSet, idSet);
+                BindSyncId(cmd.Parameters[1], dto.Id);
+                BindSyncStatus(cmd.Parameters[2], dto);
+                BindForeignKey(cmd.Parameters[3], "AttributeId", "EavAttribute", dto.Attribute, modelSet, idSet);
+                BindValue(cmd.Parameters[4], nameof(AssetModelAttributeDouble_DTO.Uuid), typeof(string), dto.Uuid);
+                BindValue(cmd.Parameters[5], nameof(AssetModelAttributeDouble_DTO.Value), typeof(double), dto.Value);
+                BindForeignKey(cmd.Parameters[6], "AssetModelId", "AssetModel", dto.AssetModel, modelSet, idSet);
             }
         }
     }

@@ -89,16 +89,16 @@ namespace LordaLin.Imms.Data.Import.Handlers
         protected override void BindParameters(DbCommand cmd, long id, IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet)
         {
             // Any other model type leaves the command unbound.
-            if (model is AssetModelAttributeLong_DTO mdl)
+            if (model is AssetModelAttributeLong_DTO dto)
             {
                 BindId(cmd.Parameters[0], id);
-                BindSyncId(cmd.Parameters[1], mdl.Id);
-                BindSyncStatus(cmd.Parameters[2], mdl);
+                BindSyncId(cmd.Parameters[1], dto.Id);
+                BindSyncStatus(cmd.Parameters[2], dto);
                 // Links are stored as local row ids looked up through modelSet and idSet.
-                BindForeignKey(cmd.Parameters[3], "AttributeId", "EavAttribute", mdl.Attribute, modelSet, idSet);
-                BindValue(cmd.Parameters[4], nameof(AssetModelAttributeLong_DTO.Uuid), typeof(string), mdl.Uuid);
-                BindValue(cmd.Parameters[5], nameof(AssetModelAttributeLong_DTO.Value), typeof(long), mdl.Value);
-                BindForeignKey(cmd.Parameters[6], "AssetModelId", "AssetModel", mdl.AssetModel, modelSet, idSet);
+                BindForeignKey(cmd.Parameters[3], "AttributeId", "EavAttribute", dto.Attribute, modelSet, idSet);
+                BindValue(cmd.Parameters[4], nameof(AssetModelAttributeLong_DTO.Uuid), typeof(string), dto.Uuid);
+                BindValue(cmd.Parameters[5], nameof(AssetModelAttributeLong_DTO.Value), typeof(long), dto.Value);
+                BindForeignKey(cmd.Parameters[6], "AssetModelId", "AssetModel", dto.AssetModel, modelSet, idSet);
             }
         }
     }

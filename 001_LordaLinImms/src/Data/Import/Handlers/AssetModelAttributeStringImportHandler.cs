@@ -88,15 +88,15 @@ namespace LordaLin.Imms.Data.Import.Handlers
         protected override void BindParameters(DbCommand cmd, long id, IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet)
         {
             // A model of another type is skipped, leaving the parameters unbound.
-            if (model is AssetModelAttributeString_DTO mdl)
+            if (model is AssetModelAttributeString_DTO dto)
             {
                 BindId(cmd.Parameters[0], id);
-                BindSyncId(cmd.Parameters[1], mdl.Id);
-                BindSyncStatus(cmd.Parameters[2], mdl);
-                BindForeignKey(cmd.Parameters[3], "AttributeId", "EavAttribute", mdl.Attribute, modelSet, idSet);
-                BindValue(cmd.Parameters[4], nameof(AssetModelAttributeString_DTO.Uuid), typeof(string), mdl.Uuid);
-                BindValue(cmd.Parameters[5], nameof(AssetModelAttributeString_DTO.Value), typeof(string), mdl.Value);
-                BindForeignKey(cmd.Parameters[6], "AssetModelId", "AssetModel", mdl.AssetModel, modelSet, idSet);
+                BindSyncId(cmd.Parameters[1], dto.Id);
+                BindSyncStatus(cmd.Parameters[2], dto);
+                BindForeignKey(cmd.Parameters[3], "AttributeId", "EavAttribute", dto.Attribute, modelSet, idSet);
+                BindValue(cmd.Parameters[4], nameof(AssetModelAttributeString_DTO.Uuid), typeof(string), dto.Uuid);
+                BindValue(cmd.Parameters[5], nameof(AssetModelAttributeString_DTO.Value), typeof(string), dto.Value);
+                BindForeignKey(cmd.Parameters[6], "AssetModelId", "AssetModel", dto.AssetModel, modelSet, idSet);
             }
         }
     }

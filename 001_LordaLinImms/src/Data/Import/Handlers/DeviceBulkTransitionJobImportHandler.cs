@@ -237,37 +237,37 @@ namespace LordaLin.Imms.Data.Import.Handlers {
 		protected override void BindParameters(DbCommand cmd, long id, global::LordaLin.Imms.Client.IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet) {
 			// A model of any other type leaves every parameter unbound, and the command then runs
 			// with the values from the previous bind.
-			if(model is global::LordaLin.Imms.Client.DeviceBulkTransitionJob_DTO mdl) {
+			if(model is global::LordaLin.Imms.Client.DeviceBulkTransitionJob_DTO dto) {
 				BindId(cmd.Parameters[0], id);
-				BindValue(cmd.Parameters[1], "Comment", typeof(string), mdl.Comment);
-				BindValue(cmd.Parameters[2], "DeviceIds", typeof(string), mdl.DeviceIds);
-				BindValue(cmd.Parameters[3], "EffectiveTime", typeof(DateTime?), mdl.EffectiveTime);
-				BindValue(cmd.Parameters[4], "EnforceDependencyTransition", typeof(bool), mdl.EnforceDependencyTransition);
+				BindValue(cmd.Parameters[1], "Comment", typeof(string), dto.Comment);
+				BindValue(cmd.Parameters[2], "DeviceIds", typeof(string), dto.DeviceIds);
+				BindValue(cmd.Parameters[3], "EffectiveTime", typeof(DateTime?), dto.EffectiveTime);
+				BindValue(cmd.Parameters[4], "EnforceDependencyTransition", typeof(bool), dto.EnforceDependencyTransition);
 				// TargetStateId, CancelRequestedById and CreatedById are resolved through idSet
 				// into local ids of the EntityState and Person tables instead of being copied from
 				// the DTO.
-				BindForeignKey(cmd.Parameters[5], "TargetStateId", "EntityState", mdl.TargetState, modelSet, idSet);
-				BindValue(cmd.Parameters[6], "Undo", typeof(bool), mdl.Undo);
+				BindForeignKey(cmd.Parameters[5], "TargetStateId", "EntityState", dto.TargetState, modelSet, idSet);
+				BindValue(cmd.Parameters[6], "Undo", typeof(bool), dto.Undo);
 				// The DTO's own Id becomes SyncId, while the local primary key comes from the id
 				// argument, so the two ids are kept apart.
-				BindSyncId(cmd.Parameters[7], mdl.Id);
-				BindSyncStatus(cmd.Parameters[8], mdl);
-				BindValue(cmd.Parameters[9], "Attempt", typeof(int?), mdl.Attempt);
-				BindValue(cmd.Parameters[10], "CancelRequested", typeof(bool?), mdl.CancelRequested);
-				BindValue(cmd.Parameters[11], "CancelRequestedAt", typeof(DateTime?), mdl.CancelRequestedAt);
-				BindForeignKey(cmd.Parameters[12], "CancelRequestedById", "Person", mdl.CancelRequestedBy, modelSet, idSet);
-				BindValue(cmd.Parameters[13], "Completed", typeof(DateTime?), mdl.Completed);
-				BindForeignKey(cmd.Parameters[14], "CreatedById", "Person", mdl.CreatedBy, modelSet, idSet);
-				BindValue(cmd.Parameters[15], "Created", typeof(DateTime?), mdl.Created);
-				BindValue(cmd.Parameters[16], "LastUpdated", typeof(DateTime?), mdl.LastUpdated);
-				BindValue(cmd.Parameters[17], "Messages", typeof(string), mdl.Messages);
-				BindValue(cmd.Parameters[18], "ProcessedCount", typeof(int?), mdl.ProcessedCount);
-				BindValue(cmd.Parameters[19], "Started", typeof(DateTime?), mdl.Started);
+				BindSyncId(cmd.Parameters[7], dto.Id);
+				BindSyncStatus(cmd.Parameters[8], dto);
+				BindValue(cmd.Parameters[9], "Attempt", typeof(int?), dto.Attempt);
+				BindValue(cmd.Parameters[10], "CancelRequested", typeof(bool?), dto.CancelRequested);
+				BindValue(cmd.Parameters[11], "CancelRequestedAt", typeof(DateTime?), dto.CancelRequestedAt);
+				BindForeignKey(cmd.Parameters[12], "CancelRequestedById", "Person", dto.CancelRequestedBy, modelSet, idSet);
+				BindValue(cmd.Parameters[13], "Completed", typeof(DateTime?), dto.Completed);
+				BindForeignKey(cmd.Parameters[14], "CreatedById", "Person", dto.CreatedBy, modelSet, idSet);
+				BindValue(cmd.Parameters[15], "Created", typeof(DateTime?), dto.Created);
+				BindValue(cmd.Parameters[16], "LastUpdated", typeof(DateTime?), dto.LastUpdated);
+				BindValue(cmd.Parameters[17], "Messages", typeof(string), dto.Messages);
+				BindValue(cmd.Parameters[18], "ProcessedCount", typeof(int?), dto.ProcessedCount);
+				BindValue(cmd.Parameters[19], "Started", typeof(DateTime?), dto.Started);
 				// Status is bound as a nullable enum against an Int32 parameter, so its stored
 				// form is the enum's integer value.
-				BindValue(cmd.Parameters[20], "Status", typeof(global::LordaLin.Imms.Client.ProcessingStatus?), mdl.Status);
-				BindValue(cmd.Parameters[21], "Submitted", typeof(DateTime?), mdl.Submitted);
-				BindValue(cmd.Parameters[22], "Success", typeof(bool?), mdl.Success);
+				BindValue(cmd.Parameters[20], "Status", typeof(global::LordaLin.Imms.Client.ProcessingStatus?), dto.Status);
+				BindValue(cmd.Parameters[21], "Submitted", typeof(DateTime?), dto.Submitted);
+				BindValue(cmd.Parameters[22], "Success", typeof(bool?), dto.Success);
 			}
 		}
 	}

@@ -197,28 +197,28 @@ namespace LordaLin.Imms.Data.Import.Handlers {
 		/// <param name="idSet">The mapping of data ids from the model set to the database.</param>
 		protected override void BindParameters(DbCommand cmd, long id, global::LordaLin.Imms.Client.IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet) {
 			// Any other model type leaves the parameters holding whatever was bound last.
-			if(model is global::LordaLin.Imms.Client.DeviceComplianceJob_DTO mdl) {
+			if(model is global::LordaLin.Imms.Client.DeviceComplianceJob_DTO dto) {
 				BindId(cmd.Parameters[0], id);
 				// DeviceId, CancelRequestedById and CreatedById are mapped through idSet into
 				// local Device and Person ids, not taken as-is from the DTO.
-				BindForeignKey(cmd.Parameters[1], "DeviceId", "Device", mdl.Device, modelSet, idSet);
+				BindForeignKey(cmd.Parameters[1], "DeviceId", "Device", dto.Device, modelSet, idSet);
 				// The DTO Id is stored as SyncId, while Id (@0) is the local key passed in as id.
-				BindSyncId(cmd.Parameters[2], mdl.Id);
-				BindSyncStatus(cmd.Parameters[3], mdl);
-				BindValue(cmd.Parameters[4], "Attempt", typeof(int?), mdl.Attempt);
-				BindValue(cmd.Parameters[5], "CancelRequested", typeof(bool?), mdl.CancelRequested);
-				BindValue(cmd.Parameters[6], "CancelRequestedAt", typeof(DateTime?), mdl.CancelRequestedAt);
-				BindForeignKey(cmd.Parameters[7], "CancelRequestedById", "Person", mdl.CancelRequestedBy, modelSet, idSet);
-				BindValue(cmd.Parameters[8], "Completed", typeof(DateTime?), mdl.Completed);
-				BindForeignKey(cmd.Parameters[9], "CreatedById", "Person", mdl.CreatedBy, modelSet, idSet);
-				BindValue(cmd.Parameters[10], "Created", typeof(DateTime?), mdl.Created);
-				BindValue(cmd.Parameters[11], "LastUpdated", typeof(DateTime?), mdl.LastUpdated);
-				BindValue(cmd.Parameters[12], "Messages", typeof(string), mdl.Messages);
-				BindValue(cmd.Parameters[13], "ProcessedCount", typeof(int?), mdl.ProcessedCount);
-				BindValue(cmd.Parameters[14], "Started", typeof(DateTime?), mdl.Started);
-				BindValue(cmd.Parameters[15], "Status", typeof(global::LordaLin.Imms.Client.ProcessingStatus?), mdl.Status);
-				BindValue(cmd.Parameters[16], "Submitted", typeof(DateTime?), mdl.Submitted);
-				BindValue(cmd.Parameters[17], "Success", typeof(bool?), mdl.Success);
+				BindSyncId(cmd.Parameters[2], dto.Id);
+				BindSyncStatus(cmd.Parameters[3], dto);
+				BindValue(cmd.Parameters[4], "Attempt", typeof(int?), dto.Attempt);
+				BindValue(cmd.Parameters[5], "CancelRequested", typeof(bool?), dto.CancelRequested);
+				BindValue(cmd.Parameters[6], "CancelRequestedAt", typeof(DateTime?), dto.CancelRequestedAt);
+				BindForeignKey(cmd.Parameters[7], "CancelRequestedById", "Person", dto.CancelRequestedBy, modelSet, idSet);
+				BindValue(cmd.Parameters[8], "Completed", typeof(DateTime?), dto.Completed);
+				BindForeignKey(cmd.Parameters[9], "CreatedById", "Person", dto.CreatedBy, modelSet, idSet);
+				BindValue(cmd.Parameters[10], "Created", typeof(DateTime?), dto.Created);
+				BindValue(cmd.Parameters[11], "LastUpdated", typeof(DateTime?), dto.LastUpdated);
+				BindValue(cmd.Parameters[12], "Messages", typeof(string), dto.Messages);
+				BindValue(cmd.Parameters[13], "ProcessedCount", typeof(int?), dto.ProcessedCount);
+				BindValue(cmd.Parameters[14], "Started", typeof(DateTime?), dto.Started);
+				BindValue(cmd.Parameters[15], "Status", typeof(global::LordaLin.Imms.Client.ProcessingStatus?), dto.Status);
+				BindValue(cmd.Parameters[16], "Submitted", typeof(DateTime?), dto.Submitted);
+				BindValue(cmd.Parameters[17], "Success", typeof(bool?), dto.Success);
 			}
 		}
 	}

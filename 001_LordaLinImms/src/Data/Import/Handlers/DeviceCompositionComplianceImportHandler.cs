@@ -124,21 +124,21 @@ namespace LordaLin.Imms.Data.Import.Handlers {
 		/// <param name="idSet">The mapping of data ids from the model set to the database.</param>
 		protected override void BindParameters(DbCommand cmd, long id, global::LordaLin.Imms.Client.IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet) {
 			// Any other model type leaves all parameters holding their previous values.
-			if(model is global::LordaLin.Imms.Client.DeviceCompositionCompliance_DTO mdl) {
+			if(model is global::LordaLin.Imms.Client.DeviceCompositionCompliance_DTO dto) {
 				BindId(cmd.Parameters[0], id);
 				// True when Compliance is present and NULL otherwise, never false. For example, a
 				// DTO with no Compliance stores NULL here and NULL in the message and flag
 				// columns.
-				BindValue(cmd.Parameters[1], "Compliance_Defined", typeof(bool?), mdl.Compliance != null ? true : null);
-				BindValue(cmd.Parameters[2], "Compliance_ComplianceMessage", typeof(string), mdl.Compliance?.ComplianceMessage);
+				BindValue(cmd.Parameters[1], "Compliance_Defined", typeof(bool?), dto.Compliance != null ? true : null);
+				BindValue(cmd.Parameters[2], "Compliance_ComplianceMessage", typeof(string), dto.Compliance?.ComplianceMessage);
 				// Declared as bool, but the value is null when Compliance is absent, so the stored
 				// flag is NULL in that case.
-				BindValue(cmd.Parameters[3], "Compliance_NonCompliant", typeof(bool), mdl.Compliance?.NonCompliant);
+				BindValue(cmd.Parameters[3], "Compliance_NonCompliant", typeof(bool), dto.Compliance?.NonCompliant);
 				// DeviceId is resolved through idSet into a local Device id.
-				BindForeignKey(cmd.Parameters[4], "DeviceId", "Device", mdl.Device, modelSet, idSet);
-				BindValue(cmd.Parameters[5], "Type", typeof(global::LordaLin.Imms.Client.CompositionComplianceType?), mdl.Type);
-				BindSyncId(cmd.Parameters[6], mdl.Id);
-				BindSyncStatus(cmd.Parameters[7], mdl);
+				BindForeignKey(cmd.Parameters[4], "DeviceId", "Device", dto.Device, modelSet, idSet);
+				BindValue(cmd.Parameters[5], "Type", typeof(global::LordaLin.Imms.Client.CompositionComplianceType?), dto.Type);
+				BindSyncId(cmd.Parameters[6], dto.Id);
+				BindSyncStatus(cmd.Parameters[7], dto);
 			}
 		}
 	}

@@ -86,23 +86,23 @@ internal sealed class SRSubscriptionPriorityImportHandler : SyncIdImportHandler
 
 	protected override void BindParameters(DbCommand cmd, long id, IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet)
 	{
-		var mdl = (model as SRSubscriptionPriority_DTO);
+		var dto = (model as SRSubscriptionPriority_DTO);
 		// A model of any other type leaves every parameter unbound and returns quietly.
-		if (mdl is null) { return; }
+		if (dto is null) { return; }
 		BindId(cmd.Parameters[0], id);
-		BindSyncId(cmd.Parameters[1], mdl.Id);
-		BindSyncStatus(cmd.Parameters[2], mdl);
+		BindSyncId(cmd.Parameters[1], dto.Id);
+		BindSyncStatus(cmd.Parameters[2], dto);
 		// Turns the referenced subscription into its local SRSubscription row id, which may differ
 		// from the remote id.
 		BindForeignKey(
 			cmd.Parameters[3],
 			"SubscriptionId",
 			"SRSubscription",
-			mdl.Subscription,
+			dto.Subscription,
 			modelSet,
 			idSet);
 		// The declared type is the nullable enum, so a missing priority can be written as NULL.
 		BindValue(cmd.Parameters[4], nameof(SRSubscriptionPriority_DTO.PriorityEnum),
-			typeof(PriorityEnum?), mdl.PriorityEnum);
+			typeof(PriorityEnum?), dto.PriorityEnum);
 	}
 }

@@ -84,26 +84,26 @@ internal sealed class SRSubscriptionSRCategoryImportHandler : SyncIdImportHandle
 
 	protected override void BindParameters(DbCommand cmd, long id, IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet)
 	{
-		var mdl = (model as SRSubscriptionSRCategory_DTO);
+		var dto = (model as SRSubscriptionSRCategory_DTO);
 		// When the model is not this DTO type, nothing is bound and the method returns.
-		if (mdl is null) { return; }
+		if (dto is null) { return; }
 		BindId(cmd.Parameters[0], id);
-		BindSyncId(cmd.Parameters[1], mdl.Id);
-		BindSyncStatus(cmd.Parameters[2], mdl);
+		BindSyncId(cmd.Parameters[1], dto.Id);
+		BindSyncStatus(cmd.Parameters[2], dto);
 		// Both foreign keys point at local row ids looked up through idSet, not at the remote ids
 		// carried in the DTO.
 		BindForeignKey(
 			cmd.Parameters[3],
 			"SubscriptionId",
 			"SRSubscription",
-			mdl.Subscription,
+			dto.Subscription,
 			modelSet,
 			idSet);
 		BindForeignKey(
 			cmd.Parameters[4],
 			"CategoryId",
 			"EntityCategory",
-			mdl.Category,
+			dto.Category,
 			modelSet,
 			idSet);
 	}

@@ -84,17 +84,17 @@ internal sealed class SRSubscriptionSRStateImportHandler : SyncIdImportHandler
 
 	protected override void BindParameters(DbCommand cmd, long id, IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet)
 	{
-		var mdl = (model as SRSubscriptionSRState_DTO);
+		var dto = (model as SRSubscriptionSRState_DTO);
 		// A model of a different type is skipped and no parameters are bound.
-		if (mdl is null) { return; }
+		if (dto is null) { return; }
 		BindId(cmd.Parameters[0], id);
-		BindSyncId(cmd.Parameters[1], mdl.Id);
-		BindSyncStatus(cmd.Parameters[2], mdl);
+		BindSyncId(cmd.Parameters[1], dto.Id);
+		BindSyncStatus(cmd.Parameters[2], dto);
 		BindForeignKey(
 			cmd.Parameters[3],
 			"SubscriptionId",
 			"SRSubscription",
-			mdl.Subscription,
+			dto.Subscription,
 			modelSet,
 			idSet);
 		// The state link refers to the EntityState table. The WT variant of this handler uses the
@@ -103,7 +103,7 @@ internal sealed class SRSubscriptionSRStateImportHandler : SyncIdImportHandler
 			cmd.Parameters[4],
 			"StateId",
 			"EntityState",
-			mdl.State,
+			dto.State,
 			modelSet,
 			idSet);
 	}

@@ -84,17 +84,17 @@ internal sealed class SRSubscriptionSRStateReasonImportHandler : SyncIdImportHan
 
 	protected override void BindParameters(DbCommand cmd, long id, IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet)
 	{
-		var mdl = (model as SRSubscriptionSRStateReason_DTO);
+		var dto = (model as SRSubscriptionSRStateReason_DTO);
 		// Any other model type leaves the command unbound.
-		if (mdl is null) { return; }
+		if (dto is null) { return; }
 		BindId(cmd.Parameters[0], id);
-		BindSyncId(cmd.Parameters[1], mdl.Id);
-		BindSyncStatus(cmd.Parameters[2], mdl);
+		BindSyncId(cmd.Parameters[1], dto.Id);
+		BindSyncStatus(cmd.Parameters[2], dto);
 		BindForeignKey(
 			cmd.Parameters[3],
 			"SubscriptionId",
 			"SRSubscription",
-			mdl.Subscription,
+			dto.Subscription,
 			modelSet,
 			idSet);
 		// ReasonId is resolved against the StateReason table, as it is in the WT reason handler.
@@ -102,7 +102,7 @@ internal sealed class SRSubscriptionSRStateReasonImportHandler : SyncIdImportHan
 			cmd.Parameters[4],
 			"ReasonId",
 			"StateReason",
-			mdl.Reason,
+			dto.Reason,
 			modelSet,
 			idSet);
 	}

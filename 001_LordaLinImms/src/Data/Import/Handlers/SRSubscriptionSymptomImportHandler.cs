@@ -84,17 +84,17 @@ internal sealed class SRSubscriptionSymptomImportHandler : SyncIdImportHandler
 
 	protected override void BindParameters(DbCommand cmd, long id, IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet)
 	{
-		var mdl = (model as SRSubscriptionSymptom_DTO);
+		var dto = (model as SRSubscriptionSymptom_DTO);
 		// The method returns without binding anything when the model is not this DTO type.
-		if (mdl is null) { return; }
+		if (dto is null) { return; }
 		BindId(cmd.Parameters[0], id);
-		BindSyncId(cmd.Parameters[1], mdl.Id);
-		BindSyncStatus(cmd.Parameters[2], mdl);
+		BindSyncId(cmd.Parameters[1], dto.Id);
+		BindSyncStatus(cmd.Parameters[2], dto);
 		BindForeignKey(
 			cmd.Parameters[3],
 			"SubscriptionId",
 			"SRSubscription",
-			mdl.Subscription,
+			dto.Subscription,
 			modelSet,
 			idSet);
 		// The symptom link is stored as the local Symptom row id found through idSet.
@@ -102,7 +102,7 @@ internal sealed class SRSubscriptionSymptomImportHandler : SyncIdImportHandler
 			cmd.Parameters[4],
 			"SymptomId",
 			"Symptom",
-			mdl.Symptom,
+			dto.Symptom,
 			modelSet,
 			idSet);
 	}

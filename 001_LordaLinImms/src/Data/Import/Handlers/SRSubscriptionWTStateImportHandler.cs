@@ -84,17 +84,17 @@ internal sealed class SRSubscriptionWTStateImportHandler : SyncIdImportHandler
 
 	protected override void BindParameters(DbCommand cmd, long id, IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet)
 	{
-		var mdl = (model as SRSubscriptionWTState_DTO);
+		var dto = (model as SRSubscriptionWTState_DTO);
 		// Models of other types are ignored and nothing is bound.
-		if (mdl is null) { return; }
+		if (dto is null) { return; }
 		BindId(cmd.Parameters[0], id);
-		BindSyncId(cmd.Parameters[1], mdl.Id);
-		BindSyncStatus(cmd.Parameters[2], mdl);
+		BindSyncId(cmd.Parameters[1], dto.Id);
+		BindSyncStatus(cmd.Parameters[2], dto);
 		BindForeignKey(
 			cmd.Parameters[3],
 			"SubscriptionId",
 			"SRSubscription",
-			mdl.Subscription,
+			dto.Subscription,
 			modelSet,
 			idSet);
 		// This uses the same EntityState table as the SR state handler, with only the link table
@@ -103,7 +103,7 @@ internal sealed class SRSubscriptionWTStateImportHandler : SyncIdImportHandler
 			cmd.Parameters[4],
 			"StateId",
 			"EntityState",
-			mdl.State,
+			dto.State,
 			modelSet,
 			idSet);
 	}

@@ -84,17 +84,17 @@ internal sealed class SRSubscriptionWTStateReasonImportHandler : SyncIdImportHan
 
 	protected override void BindParameters(DbCommand cmd, long id, IClassCode model, IDataModelMapSet modelSet, IReadOnlyDictionary<string, IDataTableIdMap> idSet)
 	{
-		var mdl = (model as SRSubscriptionWTStateReason_DTO);
+		var dto = (model as SRSubscriptionWTStateReason_DTO);
 		// When the model is not this DTO type, the command is left unbound.
-		if (mdl is null) { return; }
+		if (dto is null) { return; }
 		BindId(cmd.Parameters[0], id);
-		BindSyncId(cmd.Parameters[1], mdl.Id);
-		BindSyncStatus(cmd.Parameters[2], mdl);
+		BindSyncId(cmd.Parameters[1], dto.Id);
+		BindSyncStatus(cmd.Parameters[2], dto);
 		BindForeignKey(
 			cmd.Parameters[3],
 			"SubscriptionId",
 			"SRSubscription",
-			mdl.Subscription,
+			dto.Subscription,
 			modelSet,
 			idSet);
 		// ReasonId is resolved to a local StateReason row id, the same way the SR reason handler
@@ -103,7 +103,7 @@ internal sealed class SRSubscriptionWTStateReasonImportHandler : SyncIdImportHan
 			cmd.Parameters[4],
 			"ReasonId",
 			"StateReason",
-			mdl.Reason,
+			dto.Reason,
 			modelSet,
 			idSet);
 	}
