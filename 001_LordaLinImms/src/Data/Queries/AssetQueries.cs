@@ -63,17 +63,17 @@ namespace LordaLin.Imms.Data.Queries
 
         public static async Task<bool> IsAssetWarrantyValidAsync(this DbContext dc, long assetId, CancellationToken ct = default)
         {
-            var st = await dc.Set<Asset>().Where(it => it.Id == assetId).Select(it => new { it.Warranty.WarrantyStart, it.Warranty.WarrantyEnd }).FirstOrDefaultAsync(ct);
+            var warranty = await dc.Set<Asset>().Where(it => it.Id == assetId).Select(it => new { it.Warranty.WarrantyStart, it.Warranty.WarrantyEnd }).FirstOrDefaultAsync(ct);
             // A missing asset, or one with neither warranty date, counts as valid.
-            if (st == null)
+            if (warranty == null)
                 return true;
-            else if ((st.WarrantyStart == null) && (st.WarrantyEnd == null))
+            else if ((warranty.WarrantyStart == null) && (warranty.WarrantyEnd == null))
                 return true;
 
             // Reached only when at least one bound is set; a missing bound leaves that side open.
             var now = DateTime.Now;
-            return (st.WarrantyStart == null || st.WarrantyStart <= now)
-                && (st.WarrantyEnd == null || now <= st.WarrantyEnd);
+            return (warranty.WarrantyStart == null || warranty.WarrantyStart <= now)
+                && (warranty.WarrantyEnd == null || now <= warranty.WarrantyEnd);
         }
 
         private static string GetAssetCacheKey(long id)
