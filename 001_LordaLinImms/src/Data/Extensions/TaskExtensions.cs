@@ -55,7 +55,7 @@ public static class TaskExtensions
             IsActive = isActive,
             StatusColor = task.Color is null or 0 ? 255 : task.Color.Value,
             HasCustomFields = task.HasCustomFields(),
-            FormType = (WorkFormType?)task.FormRevision?.FormType() ?? WorkFormType.None,
+            FormType = task.FormRevision?.FormType() ?? WorkFormType.None,
             FormImage = task.FormImage, Type = GetTaskType(task),
         };
 
