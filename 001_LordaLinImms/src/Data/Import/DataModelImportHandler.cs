@@ -27,7 +27,7 @@ internal abstract class DataModelImportHandler : IDataModelImportHandler
 
     private const int DefaultBatchSize = 50;
     private const int SqliteMaxParameterCount = 999;
-    private const int SqliteConstraintErrorCode = 19;
+    private const int SqliteConstraintErrorCode = SQLitePCL.raw.SQLITE_CONSTRAINT;
     protected const string IdColumn = "Id";
     protected const string SyncIdColumn = "SyncId";
 
