@@ -181,13 +181,13 @@ public sealed class DataLoadManager(
             // Wait for the feedback queue to be empty or blocked
             await feedbackQueueService.WhenQueueIsEmptyOrBlocked(ct);
             // Configure the service
-            var drlwldmConfig = new DataLoadWithLocalDatabaseDeleteManager.Configuration
+            var dataLoadConfiguration = new DataLoadWithLocalDatabaseDeleteManager.Configuration
             {
                 DataLoader = dataLoader,
                 DataLoadManager = this,
                 BeforeSessionServicesRestartAsync = completeDataLoadAsync
             };
-            await dataLoadWithLocalDatabaseDeleteManager.PerformDataLoadAsync(drlwldmConfig, ct);
+            await dataLoadWithLocalDatabaseDeleteManager.PerformDataLoadAsync(dataLoadConfiguration, ct);
         }
         else
         {
