@@ -80,9 +80,9 @@ public sealed class UserCasesDataLoader : BaseDataLoader
         SessionMemoryCache.User.RemoveAll();
         await DoRefreshUserPermissionsAsync(ct);
 
-        var ddlt = await _userDataLoaderTypeManager.SetUserDataLoaderType(ct);
+        var dataLoaderTypeSet = await _userDataLoaderTypeManager.SetUserDataLoaderType(ct);
         // A false result ends the process with exit code 0 and skips all remaining loading.
-        if (!ddlt)
+        if (!dataLoaderTypeSet)
         {
             Environment.Exit(0);
             return;
