@@ -56,7 +56,7 @@ public sealed partial class BulkActionFormManager(IDataActionExecutor dataAction
                 missingFormRevisions.Add(formRevision);
                 continue;
             }
-            var aaa = await DisplayRevisionFormAsync(
+            var status = await DisplayRevisionFormAsync(
                 dc,
                 formRevision,
                 AppResources.InformationFromTheLastFormWillBeCopiedToRemainingForms,
@@ -65,7 +65,7 @@ public sealed partial class BulkActionFormManager(IDataActionExecutor dataAction
             );
             // A null status means the form was left without a result, which stops all remaining
             // revisions and also skips the missing-forms message.
-            if (aaa == null)
+            if (status == null)
             {
                 return;
             }

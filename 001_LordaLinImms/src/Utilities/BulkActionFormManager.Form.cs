@@ -95,10 +95,10 @@ public sealed partial class BulkActionFormManager
                 }
                 // Each target task gets the template task's status, reason and comments; the
                 // updates from all targets are posted as one event at the end.
-                var aaa = await formActionManager.UpdateFormData(model, templateTask.Status.Value, pc, ct);
-                if (aaa != null)
+                var updates = await formActionManager.UpdateFormData(model, templateTask.Status.Value, pc, ct);
+                if (updates != null)
                 {
-                    updatesActionData.AddRange(aaa);
+                    updatesActionData.AddRange(updates);
                 }
             }
         }
