@@ -174,14 +174,14 @@ public sealed partial class DataLoadWithLocalDatabaseDeleteManager(
         {
             CrashHelper.TrackError(ex);
             logger.LogError(ex, "Local database file could not be reset");
-            var wvmSingleUser = await messagePresenter.Present(
+            var messageViewModel = await messagePresenter.Present(
                 AppResources.DataIssueDetectedPleaseLoginAgainToContinue, false, ct: ct);
             // With no prompt to wait for, the session is not ended.
-            if (wvmSingleUser == null)
+            if (messageViewModel == null)
             {
                 return false;
             }
-            await wvmSingleUser.Result;
+            await messageViewModel.Result;
             // The session ends only after the user dismisses the message, and runs unawaited so
             // this method can return first.
             TaskExtensions.RunAndForget(
@@ -221,13 +221,13 @@ public sealed partial class DataLoadWithLocalDatabaseDeleteManager(
         {
             CrashHelper.TrackError(ex);
             logger.LogError(ex, "Local database copy could not be removed while making a backup");
-            var wvmSingleUser = await messagePresenter.Present(
+            var messageViewModel = await messagePresenter.Present(
                 AppResources.DataIssueDetectedPleaseLoginAgainToContinue, false, ct: ct);
-            if (wvmSingleUser == null)
+            if (messageViewModel == null)
             {
                 return false;
             }
-            await wvmSingleUser.Result;
+            await messageViewModel.Result;
             TaskExtensions.RunAndForget(
                 App.Services.GetRequiredService<AppModel>().EndUserSessionAsync(CancellationToken.None), false);
             return false;
