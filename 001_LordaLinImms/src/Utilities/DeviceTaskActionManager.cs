@@ -427,7 +427,7 @@ public sealed class DeviceTaskActionManager(
     {
         ct.ThrowIfCancellationRequested();
         
-        var bssPermissions = task.SrId is long caseId && activityActionDataProvider is not null
+        var timeAndMaterialPermissions = task.SrId is long caseId && activityActionDataProvider is not null
             ? await new GetTimeAndMaterialPermissionsAction(activityActionDataProvider)
             {
                 UserId = HasUserSession.UserSession.UserId,
@@ -441,7 +441,7 @@ public sealed class DeviceTaskActionManager(
         var isCommentsRequired = isStatusReasonVisible && !statusReasons.Any();
         isStatusReasonRequired = isStatusReasonRequired || statusReasons.Any();
         var isBackdatingEnabled = HasUserSession.IsBackdatingEnabled();
-        var canCreateBillableLabor = bssPermissions?.CanCreateBillableActivity ?? false;
+        var canCreateBillableLabor = timeAndMaterialPermissions?.CanCreateBillableActivity ?? false;
 
         using var updateModel = new TaskUpdateModel
         {
@@ -459,7 +459,7 @@ public sealed class DeviceTaskActionManager(
         updateModel.TaskModel = taskModel;
         updateModel.Title = AppResources.TaskUpdate;
         updateModel.EffectiveTime = HasUserSession.GetLastUsedEffectiveTime();
-        updateModel.CanCreateActivity = bssPermissions?.CanCreateActivity ?? false;
+        updateModel.CanCreateActivity = timeAndMaterialPermissions?.CanCreateActivity ?? false;
 
         var viewModel = await navigator.Navigate<TaskUpdateViewModel, TaskUpdateViewModel.Parameter>(new TaskUpdateViewModel.Parameter
         {
