@@ -15,11 +15,11 @@ namespace LordaLin.Imms.Utilities;
 public static class HasUserSessionExtensions
 {
 	/// <summary>
-	/// Tries to determine if the application has run the 354803 data upgrade.
+	/// Tries to determine if the application has run the data loader type upgrade.
 	/// </summary>
 	/// <param name="hasUserSession"></param>
 	/// <returns></returns>
-	public static bool ApplicationHasRun354803Upgrade(this IHasUserSession hasUserSession)
+	public static bool ApplicationHasRunDataLoaderTypeUpgrade(this IHasUserSession hasUserSession)
 	{
 		// Only the presence of the key is checked. Once the setter has been called with any value,
 		// including false, this returns true until the key is removed.
@@ -31,7 +31,7 @@ public static class HasUserSessionExtensions
 	/// </summary>
 	/// <param name="hasUserSession"></param>
 	/// <param name="hasRunUpgrade"></param>
-	public static void SetApplicationHasRun354803Upgrade(this IHasUserSession hasUserSession, bool hasRunUpgrade)
+	public static void SetApplicationHasRunDataLoaderTypeUpgrade(this IHasUserSession hasUserSession, bool hasRunUpgrade)
 	{
 		hasUserSession.UserSession.Store.Set("Upgrade354803HasBeenRun", hasRunUpgrade);
 	}

@@ -55,7 +55,7 @@ public class UserDataLoaderTypeManager : IUserDataLoaderTypeManager
         }
 
         // Only do if not run
-        if (!hasUserSession.ApplicationHasRun354803Upgrade())
+        if (!hasUserSession.ApplicationHasRunDataLoaderTypeUpgrade())
         {
             // THIS IS THE UPGRADE ERROR CHECK!
             // This case is only a problem if a contract has been loaded
@@ -72,7 +72,7 @@ public class UserDataLoaderTypeManager : IUserDataLoaderTypeManager
             // The resolved type is stored here, before the general mismatch check below. On this
             // one-time path, that check then sees equal values and cannot log the worker out.
             hasUserSession.UserSession.DataLoaderType = dataLoaderType.Value;
-            hasUserSession.SetApplicationHasRun354803Upgrade(true);
+            hasUserSession.SetApplicationHasRunDataLoaderTypeUpgrade(true);
         }
 
         // If we are synchronized, we need to check this again: If the loader has changed, that interferes with the data.
