@@ -81,8 +81,7 @@ public sealed class BteTorqueReportGenerator(
             BteTorqueCustomFieldWriter.RecordCompletionCheckpoint(
                 "BteTorqueReportGenerator.ReportBuilt",
                 taskId);
-            var document = await renderer.RenderAsync(report, ct);
-            return document;
+            return await renderer.RenderAsync(report, ct);
         }
         catch (OperationCanceledException) when (ct.IsCancellationRequested)
         {

@@ -609,9 +609,7 @@ namespace LordaLin.Imms.Utilities
                 return null;
             }
 
-            var m = await viewModel.Result;
-
-            return m;
+            return await viewModel.Result;
         }
 
         private async Task<(bool, bool)> DoCreateTaskUpdateAsync(

@@ -18,8 +18,7 @@ public static class ExpressionExtensions
         // Expression.And evaluates both sides and does not short-circuit.
         var exprBody = Expression.And(leftExpression.Body, rightExpression.Body);
         exprBody = (BinaryExpression)new ParameterReplacer(paramExpr).Visit(exprBody);
-        var finalExpr = Expression.Lambda<Func<T, bool>>(exprBody, paramExpr);
-        return finalExpr;
+        return Expression.Lambda<Func<T, bool>>(exprBody, paramExpr);
     }
     
     public static Expression<Func<T, bool>>? Or<T>(this Expression<Func<T, bool>>? leftExpression, 
@@ -32,7 +31,6 @@ public static class ExpressionExtensions
         // Expression.Or likewise evaluates both operands.
         var exprBody = Expression.Or(leftExpression.Body, rightExpression.Body);
         exprBody = (BinaryExpression)new ParameterReplacer(paramExpr).Visit(exprBody);
-        var finalExpr = Expression.Lambda<Func<T, bool>>(exprBody, paramExpr);
-        return finalExpr;
+        return Expression.Lambda<Func<T, bool>>(exprBody, paramExpr);
     }
 }

@@ -29,7 +29,6 @@ public sealed class JwtPreloadTokenProvider : IPreloadTokenProvider
             {"version", Version}, // DO NOT CHANGE
             {"jwt", accessToken.Content},
         };
-        var result = Convert.ToBase64String(Encoding.UTF8.GetBytes(obj.ToString()));
-        return result;
+        return Convert.ToBase64String(Encoding.UTF8.GetBytes(obj.ToString()));
     }
 }

@@ -180,8 +180,7 @@ namespace LordaLin.Imms.Utilities
             {
                 return null;
             }
-            var result = await messageViewModel.Result;
-            return result;
+            return await messageViewModel.Result;
 
         }
         #endregion

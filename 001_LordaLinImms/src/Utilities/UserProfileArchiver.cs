@@ -56,8 +56,7 @@ public abstract class UserProfileArchiver : IUserProfileArchiver
         {
             // The archive work runs on the thread pool so the file and zip I/O stays off the
             // caller's thread.
-            var result = await Task.Run(async () => await DoArchiveProfileAsync(id, options, ct), ct);
-            return result;
+            return await Task.Run(async () => await DoArchiveProfileAsync(id, options, ct), ct);
         }
         catch (OperationCanceledException)
         {

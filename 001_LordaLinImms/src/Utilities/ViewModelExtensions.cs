@@ -91,8 +91,7 @@ public static class ViewModelExtensions
         where TViewModel : IViewModelWithResult<TResult?>
     {
         TViewModel vm = task != null ? await task : throw new ArgumentNullException(nameof(task));
-        TResult? result = await vm.Result;
-        return result;
+        return await vm.Result;
     }
 
     /// <summary>

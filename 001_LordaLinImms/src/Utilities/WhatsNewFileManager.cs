@@ -59,8 +59,7 @@ public sealed class WhatsNewFileManager : IWhatsNewFileManager
         ArgumentNullException.ThrowIfNull(mediaId);
 
         var filePath = GenerateFilePath(appVersion, mediaId);
-        bool fileExists = File.Exists(filePath);
-        return fileExists;
+        return File.Exists(filePath);
     }
 
     /// <summary>
@@ -72,8 +71,7 @@ public sealed class WhatsNewFileManager : IWhatsNewFileManager
         ArgumentNullException.ThrowIfNull(appVersion);
         ArgumentNullException.ThrowIfNull(mediaId);
 
-        string filePath = GenerateFilePath(appVersion, mediaId);
-        return filePath;
+        return GenerateFilePath(appVersion, mediaId);
     }
 
     private string GenerateFilePath(string appVersion, string mediaId)

@@ -146,8 +146,7 @@ public class WorkTicketActionManager(
         // The created ticket is reloaded by UUID; a missing row after a successful enqueue is
         // treated as an error.
         var updateUuid = updateResult.Snapshot.Action.Entity.Uuid;
-        var workTicket = await GetWorkTicketAsync(dc, updateUuid, ct) ?? throw new InvalidOperationException("workTicket");
-        return workTicket;
+        return await GetWorkTicketAsync(dc, updateUuid, ct) ?? throw new InvalidOperationException("workTicket");
     }
 
     private async Task<UpdateActionData?> DoCreateUpdateAsync(

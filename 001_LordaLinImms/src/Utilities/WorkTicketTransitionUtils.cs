@@ -106,9 +106,7 @@ public static class WorkTicketTransitionUtils
             return false;
         }
 
-        var valid = await AreFormTasksValidAsync(dc, workTicket, machine, state, ct);
-
-        return valid;
+        return await AreFormTasksValidAsync(dc, workTicket, machine, state, ct);
     }
 
     public static async Task<List<WTMachineTransition>> GetActiveTransitionsAsync(

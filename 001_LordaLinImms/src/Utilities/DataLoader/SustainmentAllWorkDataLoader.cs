@@ -135,8 +135,7 @@ public sealed class SustainmentAllWorkDataLoader : BaseSustainmentDataLoader
                 // after it.
                 var action = new GetContractSyncIdsByUserAssignedWorkAction { UserId = Configuration.HasUserSession.UserSession.UserId };
 
-                var result = await action.Execute(dc, ct);
-                return result;
+                return await action.Execute(dc, ct);
             }, ct);
 
         var contractSyncIdsWorkedOn = await GetContractsWorkedOnSyncIdsAsync(ct);

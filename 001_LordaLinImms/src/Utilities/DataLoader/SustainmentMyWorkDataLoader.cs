@@ -115,8 +115,7 @@ public sealed class SustainmentMyWorkDataLoader : BaseSustainmentDataLoader
             async (dc, ct) =>
             {
                 var action = new GetContractSyncIdsByUserAssignedWorkAction { UserId = Configuration.HasUserSession.UserSession.UserId };
-                var result = await action.Execute(dc, ct);
-                return result;
+                return await action.Execute(dc, ct);
             }, ct);
 
         var contractSyncIdsWorkedOn = await GetContractsWorkedOnSyncIdsAsync(ct);

@@ -27,9 +27,7 @@ internal static class ColorConverter
             var green = int.Parse(greenHex, NumberStyles.HexNumber);
             var blue = int.Parse(blueHex, NumberStyles.HexNumber);
 
-            var color = Color.FromArgb(red, green, blue);
-
-            return color;
+            return Color.FromArgb(red, green, blue);
         }
         catch 
         {
