@@ -74,7 +74,7 @@ public static class DataContextExtensions
                 {
                     this.Rollback();
                 }
-                catch (SqliteException ex) when (ex.SqliteErrorCode is 10 or 13)
+                catch (SqliteException ex) when (ex.SqliteErrorCode is SQLitePCL.raw.SQLITE_IOERR or SQLitePCL.raw.SQLITE_FULL)
                 {
                     Logging.GetLogger(typeof(TransactionHandler)).LogError(ex, "Transaction rollback failed during disposal (disk full or I/O error)");
 
@@ -106,7 +106,7 @@ public static class DataContextExtensions
                 {
                     await this.RollbackAsync();
                 }
-                catch (SqliteException ex) when (ex.SqliteErrorCode is 10 or 13)
+                catch (SqliteException ex) when (ex.SqliteErrorCode is SQLitePCL.raw.SQLITE_IOERR or SQLitePCL.raw.SQLITE_FULL)
                 {
                     Logging.GetLogger(typeof(TransactionHandler))
                         .LogError(ex, "Transaction rollback failed during disposal (disk full or I/O error)");
@@ -516,7 +516,7 @@ public static class DataContextExtensions
             {
                 await dc.ExecuteSqlRawAsync($"DELETE FROM {tableName} WHERE {idColumnName} IN ({slice})", ct);
             }
-            catch (SqliteException ex) when (skipConstraintViolations && ex.SqliteErrorCode is 19)
+            catch (SqliteException ex) when (skipConstraintViolations && ex.SqliteErrorCode is SQLitePCL.raw.SQLITE_CONSTRAINT)
             {
                 // Error code 19 is the SQLite constraint error. When the caller opts in, only the
                 // failing slice is retried one id at a time, so that the rows that can go still
@@ -542,7 +542,7 @@ public static class DataContextExtensions
                 // up culture-specific digits or group separators.
                 await dc.ExecuteSqlRawAsync($"DELETE FROM {tableName} WHERE {idColumnName} = {id.ToString(NumberFormatInfo.InvariantInfo)}", ct);
             }
-            catch (SqliteException ex) when (skipConstraintViolations && ex.SqliteErrorCode is 19)
+            catch (SqliteException ex) when (skipConstraintViolations && ex.SqliteErrorCode is SQLitePCL.raw.SQLITE_CONSTRAINT)
             {
                 failedIds.Add(id);
             }

@@ -150,7 +150,7 @@ public static class SnapOnWrenchPresetBand
         {
             // The upper alert edge may not exceed 110% of the wrench maximum; with a maximum of
             // 100 it caps at 110.
-            var rangeCapUpper = wrenchMax * 1.10m;
+            var rangeCapUpper = wrenchMax * WrenchRangeMaxCapFraction;
             if (rawMaxUpper > rangeCapUpper)
             {
                 rawMaxUpper = rangeCapUpper;

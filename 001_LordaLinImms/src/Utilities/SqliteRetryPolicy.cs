@@ -38,7 +38,7 @@ internal abstract class SqliteRetryPolicy
     /// </summary>
     private static bool IsStorageFull(SqliteException exception)
     {
-        return exception.SqliteErrorCode == 13 || (exception.SqliteErrorCode == 10 && exception.SqliteExtendedErrorCode == 7178);
+        return exception.SqliteErrorCode == SQLitePCL.raw.SQLITE_FULL || (exception.SqliteErrorCode == SQLitePCL.raw.SQLITE_IOERR && exception.SqliteExtendedErrorCode == SqliteIoErrNoSpcExtendedCode);
     }
 
     /// <summary>

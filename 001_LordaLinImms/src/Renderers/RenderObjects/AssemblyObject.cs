@@ -67,7 +67,7 @@ public sealed class AssemblyObject : RenderObjectBase, IZoomableObject
         fillPaint = new SKPaint
         {
             Style = SKPaintStyle.Fill,
-            Color = color.WithAlpha((byte)(255 * 0.5f)) // 50% transparency
+            Color = color.WithAlpha((byte)(255 * FillPaintTransparencyPercent)) // 50% transparency
         };
         // Stroke paints are cloned because border colour and width are changed per object; editing
         // the shared style paints would recolour every assembly.
