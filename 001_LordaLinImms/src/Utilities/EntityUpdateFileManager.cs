@@ -84,7 +84,7 @@ public sealed class EntityUpdateFileManager : IEntityUpdateFileManager
 
         // 26214400 bytes is 25 MiB (25 × 1024 × 1024); larger files need the user's confirmation
         // before downloading.
-        if (fileMetaData.Size > 26214400L && !await FileDownloadManager.ConfirmDownload(navigator, fileMetaData.Size, ct: ct))
+        if (fileMetaData.Size > AppConstants.FileWarningSize && !await FileDownloadManager.ConfirmDownload(navigator, fileMetaData.Size, ct: ct))
             return;
 
         // A failed or cancelled download returns quietly; any error message was already shown
@@ -128,7 +128,7 @@ public sealed class EntityUpdateFileManager : IEntityUpdateFileManager
         // Only the first page shown asks for large-download confirmation; other pages are queued
         // without prompting.
         if (!fileManager.Exists(FileManagerType.File, model.FileMetaData.Digest)
-            && model.FileMetaData.Size > 26214400L
+            && model.FileMetaData.Size > AppConstants.FileWarningSize
             && !await FileDownloadManager.ConfirmDownload(navigator, model.FileMetaData.Size, ct: ct))
         {
             return;

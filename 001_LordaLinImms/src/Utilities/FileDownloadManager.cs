@@ -116,7 +116,7 @@ public sealed class FileDownloadManager : IDisposable
 
         // Files over 26214400 bytes (25 MiB) ask for confirmation first; declining returns false
         // without downloading.
-        if (size > 26214400L && !await ConfirmDownload(navigator, size, ct: ct))
+        if (size > AppConstants.FileWarningSize && !await ConfirmDownload(navigator, size, ct: ct))
         {
             return false;
         }
