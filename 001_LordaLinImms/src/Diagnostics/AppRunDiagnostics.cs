@@ -347,7 +347,7 @@ namespace LordaLin.Imms.Diagnostics
 				if (!BranchBehaviors.IsSentryCrashReportingEnabled || !Sentry.SentrySdk.IsEnabled)
 					return;
 
-				var activities = (IReadOnlyList<AppRunActivity>)(previousRun is null ? Array.Empty<AppRunActivity>() : GetPreviousRunActivities(previousRun));
+				var activities = previousRun is null ? Array.Empty<AppRunActivity>() : GetPreviousRunActivities(previousRun);
 				Sentry.SentrySdk.ConfigureScope(scope =>
 				{
 					scope.SetTag("zenvivan.previous_run_exit", classification.ToString());

@@ -710,7 +710,7 @@ public static class DataContextExtensions
                 it.Contracts.Any(deviceContract => deviceContract.Contract.SyncId.HasValue && contractSyncIds.Contains(deviceContract.Contract.SyncId.Value)))
             .Join(
                 dc.Set<DeviceType>()
-                    .Where(it => (DeviceClass?)it.DeviceClass == DeviceClass.System),
+                    .Where(it => it.DeviceClass == DeviceClass.System),
                 device => device.TypeId,
                 deviceType => deviceType.Id,
                 (device, _) => device)

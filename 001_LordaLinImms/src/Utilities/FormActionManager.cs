@@ -76,7 +76,7 @@ public sealed class FormActionManager(
 		caseUpdateModel.CustomFieldsModel = model.FormSaveData.CaseCustomFieldsModel;
 		caseUpdateModel.Description = FormFieldsExportedComment;
 
-		return await ((IActionManager<CaseUpdateModel>)_caseActionManager).CreateEntityUpdate(caseUpdateModel, pc, options, ct);
+		return await _caseActionManager.CreateEntityUpdate(caseUpdateModel, pc, options, ct);
 	}
 
 	/// <summary>
