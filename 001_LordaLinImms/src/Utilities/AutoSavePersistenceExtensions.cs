@@ -11,7 +11,7 @@ public static class AutoSavePersistenceExtensions
     {
         // Uses local time, matching File.GetLastWriteTime. A draft saved exactly seven days ago is
         // removed because the comparison is <=.
-        var minimumSaveDate = DateTime.Now.AddDays(-7);
+        var minimumSaveDate = DateTime.Now.AddDays(-AppConstants.KeepAutoSavedDataDays);
 
         foreach (var autoSavedId in persistence.GetAutoSavedIds())
         {

@@ -449,7 +449,7 @@ public static class HasUserSessionExtensions
 		var recentUsersHashSet = hasUserSession.GetRecentUsers();
 		// Entries last updated 30 or more days ago are purged on every save, before the new user
 		// is added.
-		var purgeDate = DateTime.Now.AddDays(-30);
+		var purgeDate = DateTime.Now.AddDays(-AppConstants.MaxRecentUserDays);
 		recentUsersHashSet.RemoveWhere(it => it.LastUpdated <= purgeDate);
 
 		var newRecentUser = new RecentUserModel(id)

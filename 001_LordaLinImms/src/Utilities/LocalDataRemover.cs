@@ -87,7 +87,7 @@ public sealed class LocalDataRemover
         // Contracts whose last synchronization is more than 30 days before the current local time
         // qualify; a contract synced exactly 30 days ago to the tick is kept, because the
         // comparison is strict.
-        var purgeDate = DateTime.Now.AddDays(-30);
+        var purgeDate = DateTime.Now.AddDays(-AppConstants.RemoveContractIfNotSyncedInDays);
         var contractSyncIds = contractStoreModels
             .Where(it => it.LastSynchronizationDate < purgeDate)
             .Select(it => it.ContractSyncId)

@@ -234,7 +234,7 @@ public class RecentScreenManager(
 
         // Example: at 10:00 on a Monday, a screen last visited at 10:00 the Monday before is
         // removed, because the boundary is inclusive.
-        DateTime purgeDate = DateTime.Now.AddDays(-7);
+        DateTime purgeDate = DateTime.Now.AddDays(-AppConstants.KeepRecentScreens);
         IEnumerable<BaseScreenParameter> staleScreens = ScreenList.Items.Where(it => it.LastVisit <= purgeDate);
         // The query is lazy and runs against the list while RemoveMany works, so the matches are
         // taken at removal time.

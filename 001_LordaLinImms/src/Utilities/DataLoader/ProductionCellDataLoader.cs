@@ -252,7 +252,7 @@ public sealed class ProductionCellDataLoader(
     {
         // Up to 20000 ids go in one request. Larger sets are sent in ordered batches of 20000, so
         // 45000 ids make three requests of 20000, 20000 and 5000.
-        if (deviceSyncIds.Count <= 20000)
+        if (deviceSyncIds.Count <= AppConstants.DeviceCountForBatching)
         {
             await new GetDevicesNetworkAction(deviceSyncIds)
                 .WithPreAction(() => ReportStep(DataLoadProgressStep.LoadingDeviceData))
@@ -263,7 +263,7 @@ public sealed class ProductionCellDataLoader(
 
         await CollectionMemoryHelper.ProcessInBatchesAsync(
             deviceSyncIds.OrderBy(syncId => syncId),
-            20000,
+            AppConstants.DeviceCountForBatching,
             async batch =>
             {
                 // Cancellation is checked between batches because one batch can be a long network
