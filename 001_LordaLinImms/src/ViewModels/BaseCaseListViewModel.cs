@@ -305,7 +305,7 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 		base.OnViewDestroyed(flags);
 	}
 
-#if DETAIL_SELECTION_COPY // other version of the details selection (uses DetailSelectionRequestLifecycle members and sidebar helpers that are not declared); BaseCaseListViewModel.8.cs ShowEntityDetails fits the declared API and is the one called
+#if DETAIL_SELECTION_COPY // other version of the details selection (uses DetailSelectionRequestLifecycle members and sidebar helpers that are not declared); BaseCaseListViewModel.ShowEntityDetails.cs's ShowEntityDetails fits the declared API and is the one called
 	/// <summary>
 	/// Shows the details sidebar for this entity.
 	/// </summary>
@@ -660,7 +660,7 @@ public abstract partial class BaseCaseListViewModel<TParameter>
 
 	#region Export (From ExportManager)
 
-#if CASE_EXPORT_COPY // other version of DoExportItemsAsync (concrete BaseExportModel, ProcessSummaryData); BaseCaseListViewModel.7.cs holds the one ExportManager calls through IExportableListViewModel
+#if CASE_EXPORT_COPY // other version of DoExportItemsAsync (concrete BaseExportModel, ProcessSummaryData); BaseCaseListViewModel.ExportCreationAndPickers.cs holds the one ExportManager calls through IExportableListViewModel
 	public async Task<BaseExportModel> DoExportItemsAsync(
 		DataContext dc,
 		ExportConfiguration config,
