@@ -45,7 +45,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
     public sealed record DrawingWorkPackageData(string WorkPackageName, long WorkPackageId, bool IsP6ActivityId = false);
 
-#if BADGE_UPDATE_COPY // one-of-several copy: DrawingViewModel.4.cs declares it beside its one caller
+#if BADGE_UPDATE_COPY // one-of-several copy: DrawingViewModel.DeviceUpdates.cs declares it beside its one caller
     private sealed record DeviceBadgeLockoutUpdate(
         long DeviceId,
         int OpenIssuesCount,

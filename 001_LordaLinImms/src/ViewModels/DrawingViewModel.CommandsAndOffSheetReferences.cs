@@ -343,7 +343,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
             DisposeToken);
     }
 
-#if REPORT_LIST_COPY // other version of the report picker: DrawingReportListViewModel and its report items exist nowhere; DrawingViewModel.12.cs's DoSelectDrawingReport picks the drawing's reports for SelectDrawingReportCommand
+#if REPORT_LIST_COPY // other version of the report picker: DrawingReportListViewModel and its report items exist nowhere; DrawingViewModel.Startup.cs's DoSelectDrawingReport picks the drawing's reports for SelectDrawingReportCommand
     private async Task DoSelectDrawingReport(CancellationToken ct)
     {
         var options = ViewPresenterOptionsProvider.GetOptions();
