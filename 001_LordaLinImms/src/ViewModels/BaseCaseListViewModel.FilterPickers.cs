@@ -84,13 +84,12 @@ public abstract partial class BaseCaseListViewModel<TParameter> : ScreenViewMode
 	{
 		ISessionMemoryCache cache = SessionMemoryCache.Default;
 		// The key includes the contract ids, so each contract selection gets its own cached entry.
-		var ret = await cache.GetOrCreateAsync(CacheKey.For(typeof(BaseCaseListViewModel<TParameter>), nameof(GetUsersAsync), string.Join(':', contractIds?.OrderBy(it => it) ?? Enumerable.Empty<long>())), async entry =>
+		return await cache.GetOrCreateAsync(CacheKey.For(typeof(BaseCaseListViewModel<TParameter>), nameof(GetUsersAsync), string.Join(':', contractIds?.OrderBy(it => it) ?? Enumerable.Empty<long>())), async entry =>
 		{
 			entry.WithProlongedExpiration();
 
 			return await dc.GetUsersForItemPickerListAsync(ct);
 		});
-			return ret;
 	}
 
 	private static string TimeSpanToString(long timeSpan)

@@ -91,8 +91,7 @@ public class CaseUpdateListViewModel : BaseUpdateListViewModel {
 	}
 	
 	protected override UpdateFilterOptions GetUpdateFilterOptions() {
-		var result = HasUserSession.GetCaseUpdateListFilterOption();
-		return result;
+		return HasUserSession.GetCaseUpdateListFilterOption();
 	}
 	
 	protected override async Task<long?> GetEntitySyncIdAsync(CancellationToken ct) {

@@ -496,9 +496,7 @@ public sealed partial class DeviceAssetTransitionViewModel : FormViewModel<Devic
 
 		// The picker is single-value, so at most one id is expected; the first matching entity
 		// wins.
-		var selectedEntity = entitiesWithId.FirstOrDefault(it => selectedIds.Contains(it.Id));
-
-		return selectedEntity;
+		return entitiesWithId.FirstOrDefault(it => selectedIds.Contains(it.Id));
 	}
 
 	private async Task<ISet<long>?> ShowSelectedIdsAsync(

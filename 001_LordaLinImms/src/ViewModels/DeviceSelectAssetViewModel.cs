@@ -229,7 +229,6 @@ public sealed partial class DeviceSelectAssetViewModel : BaseAssetViewModel<Devi
         // transition out of the current state is offered.
         var validAssetStateIds = await dc.Set<InventoryLogicalState>().Where(it => it.Kind == InventoryLogicalStateType.DefaultInstallationState.GetEnumMemberAttributeValue() && it.StateId.HasValue).Select(it => it.StateId!.Value).ToListAsync(ct);
         // With no asset state id the query matches nothing and an empty list comes back.
-        var result = await dc.Set<AssetMachineTransition>().Include(it => it.Target).Where(it => it.SourceId.HasValue && assetStateId.HasValue && it.SourceId.Value == assetStateId.Value && (validAssetStateIds.Count == 0 || validAssetStateIds.Contains(it.TargetId!.Value))).ToListAsync(ct);
-        return result;
+        return await dc.Set<AssetMachineTransition>().Include(it => it.Target).Where(it => it.SourceId.HasValue && assetStateId.HasValue && it.SourceId.Value == assetStateId.Value && (validAssetStateIds.Count == 0 || validAssetStateIds.Contains(it.TargetId!.Value))).ToListAsync(ct);
     }
 }

@@ -56,7 +56,7 @@ public sealed class DeviceStateUpdateDetailsListViewModel : BaseStateUpdateDetai
         // data; a missing user yields an empty model rather than partial details.
         var canUpdate = user.CanUpdateDevice(update.Device!.GetActiveContractIds());
 
-        var model = new EntityStateUpdateDetailsModel
+        return new EntityStateUpdateDetailsModel
         {
             Created = update.EffectiveTime?.ToString("MM/dd/yy HH:mm"),
             CreatedBy = update.CreatedBy?.FullName,
@@ -68,8 +68,6 @@ public sealed class DeviceStateUpdateDetailsListViewModel : BaseStateUpdateDetai
             UndoneBy = undoUpdate?.CreatedBy?.FullName,
             CanBeUndone = undoUpdate is null && canUpdate && await CanStatusUpdateBeUndoneAsync(dc, update, ct),
         };
-
-        return model;
     }
 
     /// <summary>

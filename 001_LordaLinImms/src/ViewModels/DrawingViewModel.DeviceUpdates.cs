@@ -258,8 +258,7 @@ public partial class DrawingViewModel
         if (workActivity.IsAllWork)
         {
             var action = new GetDeviceBorderColorListAction() { DeviceIds = deviceIds };
-            var result = await DataActionExecutor.Run(action, ct);
-            return result;
+            return await DataActionExecutor.Run(action, ct);
         }
 
         return new Dictionary<long, int>();

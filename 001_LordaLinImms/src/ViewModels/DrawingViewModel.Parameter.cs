@@ -61,10 +61,7 @@ namespace LordaLin.Imms.ViewModels
                 IsAccessible = drawingId != default;
                 if (IsAccessible)
                 {
-                    // The id is widened to long? to fit the nullable parameter of
-                    // RefreshDeviceContainer.
-                    long? nullable = drawingId;
-                    RefreshDeviceContainer(null, nullable);
+                    RefreshDeviceContainer(null, drawingId);
                     // Keeps only ids from the saved set whose drawing still exists locally, so a
                     // drawing deleted since saving drops out of the set. Inside the query a null
                     // list makes the filter false, and the result is then an empty list rather

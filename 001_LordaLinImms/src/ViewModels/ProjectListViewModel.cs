@@ -120,7 +120,7 @@ public class ProjectListViewModel
 	{
 		ct.ThrowIfCancellationRequested();
 
-		var systems = await (
+		return await (
 			from d in dc.GetSynchronizedTopLevelSystemsForContractSyncIds(contractSyncIds)
 			select new SynchronizedProjectsListModel()
 			{
@@ -132,8 +132,6 @@ public class ProjectListViewModel
 			}
 
 		).ToListAsync(ct);
-
-		return systems;
 	}
 
 	public sealed class Parameter : ViewModelBackStackParameter

@@ -91,7 +91,7 @@ public abstract partial class WorkTicketContainerViewModel<TParameter>(
 
     protected Task RefreshIfWorkTicketHasFormTasks(IEnumerable<long> formTaskIds, CancellationToken ct = default)
     {
-        var result = DataActionExecutor.Run(async (dc, ct2) =>
+        return DataActionExecutor.Run(async (dc, ct2) =>
         {
             // query only to determine whether it's worth refreshing
             var any = await dc.Set<WT>()
@@ -102,8 +102,6 @@ public abstract partial class WorkTicketContainerViewModel<TParameter>(
                 await RefreshViewModelAsync(dc, ct2);
             }
         }, ct);
-
-        return result;
     }
 
     [Subscribe(EventHandlerType.MainThread)]

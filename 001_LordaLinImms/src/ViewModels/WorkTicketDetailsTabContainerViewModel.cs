@@ -451,9 +451,7 @@ public sealed partial class WorkTicketDetailsTabContainerViewModel : WorkTicketC
 
     private Task<int> GetUpdatesCountAsync(DbContext dc, CancellationToken ct)
     {
-        var count = dc.Set<WTUpdate>().GetUpdatesWhere(WorkTicketId).CountAsync(ct);
-
-        return count;
+        return dc.Set<WTUpdate>().GetUpdatesWhere(WorkTicketId).CountAsync(ct);
     }
 
     private async Task RefreshWorkTicketDetailsFromServerAsync(DetailsRefreshMode refreshMode, CancellationToken ct, int? expectedRefreshGeneration = null)
