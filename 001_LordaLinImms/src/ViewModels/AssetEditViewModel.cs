@@ -632,9 +632,9 @@ public sealed partial class AssetEditViewModel : BaseAssetViewModel<AssetEditVie
 
 		var user = await UserQueries.GetUserAsync(dc, hasUserSession, ct);
 		// A missing session user is an error condition, not a case of having no contracts.
-		var user1 = user ?? throw new InvalidOperationException(nameof(user));
+		var sessionUser = user ?? throw new InvalidOperationException(nameof(user));
 
-		return GetFilteredContracts(await ContractQueries.GetVisibleContractsWithoutCacheAsync(dc, ct), user1, true).ToList();
+		return GetFilteredContracts(await ContractQueries.GetVisibleContractsWithoutCacheAsync(dc, ct), sessionUser, true).ToList();
 	}
 
 	/// <summary>
@@ -656,10 +656,10 @@ public sealed partial class AssetEditViewModel : BaseAssetViewModel<AssetEditVie
 	private async Task<List<Contract>> DoGetNotAvailableContractsToUserAsync(DbContext dc, ICollection<long> assignedContractIds, CancellationToken ct)
 	{
 		var user = await UserQueries.GetUserAsync(dc, hasUserSession, ct);
-		var user1 = user ?? throw new InvalidOperationException(nameof(user));
+		var sessionUser = user ?? throw new InvalidOperationException(nameof(user));
 
 		return GetFilteredContracts(
-			await ContractQueries.GetContractsByIdsAsync(dc, assignedContractIds, ct), user1, false)
+			await ContractQueries.GetContractsByIdsAsync(dc, assignedContractIds, ct), sessionUser, false)
 			.ToList();
 	}
 
