@@ -303,7 +303,7 @@ public sealed partial class DeviceCustomFieldsViewModel : FormViewModelWithLocka
 		IDictionary<string, string?>? properties = null,
 		AppRunActivityPersistence persistence = AppRunActivityPersistence.Immediate)
 	{
-		var properties2 = new Dictionary<string, string?>()
+		var activityProperties = new Dictionary<string, string?>()
 		{
 			["DeviceId"] = deviceId.ToString(),
 			["DeviceSyncId"] = deviceSyncId?.ToString() ?? string.Empty,
@@ -315,10 +315,10 @@ public sealed partial class DeviceCustomFieldsViewModel : FormViewModelWithLocka
 			{
 				// TryAdd keeps the device and transition ids fixed; a caller's property with the
 				// same key is ignored.
-				properties2.TryAdd(it.Key, it.Value);
+				activityProperties.TryAdd(it.Key, it.Value);
 			}
 		}
-		AppRunDiagnosticsRecorder.RecordActivity("DeviceCustomFieldsSave", name, properties2, persistence);
+		AppRunDiagnosticsRecorder.RecordActivity("DeviceCustomFieldsSave", name, activityProperties, persistence);
 	}
 
 	/// <summary>
