@@ -43,13 +43,13 @@ public partial class DrawingViewModel
         var selectedColor = isDownstream ? AppConstants.DownstreamDeviceColor : AppConstants.UpstreamDeviceColor;
         foreach (var selectedId in selectedIds)
         {
-            if (!sceneObjectIndex.TryGetAssembly(selectedId, out var aObj))
+            if (!sceneObjectIndex.TryGetAssembly(selectedId, out var assembly))
                 continue;
 
-            if (aObj.EntityId == deviceId)
-                selectedAssembly = aObj;
-            else if (deviceIds.Contains(aObj.EntityId))
-                aObj.UpdateColor(objectsColor);
+            if (assembly.EntityId == deviceId)
+                selectedAssembly = assembly;
+            else if (deviceIds.Contains(assembly.EntityId))
+                assembly.UpdateColor(objectsColor);
         }
 
         selectedAssembly?.UpdateColor(selectedColor);
