@@ -174,11 +174,11 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
         }
 
         //Create pin markers.
-        var pins2 = new List<PinObject>(assemblies.Count);
+        var pinObjects = new List<PinObject>(assemblies.Count);
         foreach (var drawingPin in pins)
         {
             if (drawingPin is null) continue;
-            pins2.Add(new PinObject(drawingPin));
+            pinObjects.Add(new PinObject(drawingPin));
         }
 
         ct.ThrowIfCancellationRequested();
@@ -193,7 +193,7 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
                 return;
             }
 
-            UpdateSceneObjects(assemblies, labels, pins2);
+            UpdateSceneObjects(assemblies, labels, pinObjects);
 
             RestoreFilter();
         });
