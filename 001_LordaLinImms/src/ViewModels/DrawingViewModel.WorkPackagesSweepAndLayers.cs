@@ -566,13 +566,13 @@ public partial class DrawingViewModel : BaseScreenViewModel<DrawingViewModel.Par
 
                 // The stored drawing pin gets the new coordinates so that the drawing model
                 // matches what is rendered.
-                var pinE = drawingModel!.DrawingPins.FirstOrDefault(it =>
+                var drawingPin = drawingModel!.DrawingPins.FirstOrDefault(it =>
                     it.EntityId == currentPin.EntityId && it.EntityType == currentPin.EntityType);
 
-                if (pinE != null)
+                if (drawingPin != null)
                 {
-                    pinE.X = currentPin.X;
-                    pinE.Y = currentPin.Y;
+                    drawingPin.X = currentPin.X;
+                    drawingPin.Y = currentPin.Y;
                 }
 
                 OnSurfaceChanged();
