@@ -34,7 +34,7 @@ public partial class LotoCaseListViewModel
     /// Fallback category scope holding only -1, used by IncludedSrCategoryIds while
     /// lotoSrCategoryIds is empty.
     /// </summary>
-    private HashSet<long> pbh = new() { -1 };
+    private HashSet<long> placeholderCategoryIds = new() { -1 };
 
     public LotoCaseListViewModel(IHasUserSession hasUserSession,
         IDataActionExecutor dataActionExecutor,
@@ -70,7 +70,7 @@ public partial class LotoCaseListViewModel
     /// empty set, so an empty scope is never passed on as the category filter.
     /// </summary>
     protected override HashSet<long> IncludedSrCategoryIds =>
-        lotoSrCategoryIds.Count == 0 ? pbh : lotoSrCategoryIds;
+        lotoSrCategoryIds.Count == 0 ? placeholderCategoryIds : lotoSrCategoryIds;
 
     /// <summary>
     /// Without a screen parameter, ownership defaults to created, assigned or watched cases.
