@@ -942,10 +942,10 @@ public sealed partial class LoginViewModel : ViewModel, IViewModelWithRequest
         try
         {
             ThrowIfLoginObsolete(uri, ct);
-            var lp = await GenerateLoginParametersAsync(uri, provider, scheme, initialLogin, ct);
+            var loginParameters = await GenerateLoginParametersAsync(uri, provider, scheme, initialLogin, ct);
             ThrowIfLoginObsolete(uri, ct);
             logger.LogInformation(LoginDiagnosticLog.DetailEvent, "Backend login started: phase={Phase} type={Type}", phase, provider.Type);
-            var result = await authService.Login(uri, lp, ct);
+            var result = await authService.Login(uri, loginParameters, ct);
             logger.LogInformation(LoginDiagnosticLog.DetailEvent,
                 "Backend login returned: success={Success} oauthRedirect={OAuthRedirect} externalRedirect={ExternalRedirect}",
                 result?.Success, !string.IsNullOrWhiteSpace(result?.RedirectParametersJSON), !string.IsNullOrWhiteSpace(result?.RedirectUrl));
@@ -965,7 +965,7 @@ public sealed partial class LoginViewModel : ViewModel, IViewModelWithRequest
                 {
                     // CancellationToken.None keeps the save from being abandoned if the view
                     // closes right after success.
-                    await internalSecureStorageService.SetLoginParameterAsync(uri.Authority, lp, CancellationToken.None);
+                    await internalSecureStorageService.SetLoginParameterAsync(uri.Authority, loginParameters, CancellationToken.None);
                 }
             }
             else if (!string.IsNullOrWhiteSpace(result.RedirectParametersJSON))
@@ -1090,8 +1090,8 @@ public sealed partial class LoginViewModel : ViewModel, IViewModelWithRequest
         try
         {
             ThrowIfLoginObsolete(uri, ct);
-            var lp = new LoginParameters { Username = Username, Provider = provider.Name };
-            var result = await authService.ExternalLogin(uri, lp, new Uri(referer), ct);
+            var loginParameters = new LoginParameters { Username = Username, Provider = provider.Name };
+            var result = await authService.ExternalLogin(uri, loginParameters, new Uri(referer), ct);
             ThrowIfLoginObsolete(uri, ct);
             if (result is null)
             {
