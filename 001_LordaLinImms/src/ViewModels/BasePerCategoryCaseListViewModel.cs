@@ -116,7 +116,7 @@ public abstract partial class BasePerCategoryCaseListViewModel<TParameter> : Bas
 			CurrentPage = page;
 			// A full page of exactly 100 means more may follow; a short page, or a null result,
 			// stops paging. This must match PageSize in CreateCaseListModelsActionAsync.
-			CanLoadMore = result?.Models.Count == 100;
+			CanLoadMore = result?.Models.Count == PageSize;
 
 			return result!;
 		} finally {
@@ -165,7 +165,7 @@ public abstract partial class BasePerCategoryCaseListViewModel<TParameter> : Bas
 			SortAscending = SortAscending,
 			SearchQuery = SearchQuery,
 			Page = page,
-			PageSize = 100,
+			PageSize = PageSize,
 			ExportConfig = config,
 			FilterByCurrentUserUpdates = ((BaseCaseListParameter?) ScreenParameter)?.FilterByCurrentUserUpdates ?? false,
 			LotoMyCaseOwnership = LotoMyCaseOwnership,

@@ -69,7 +69,7 @@ public class CaseListViewModel(
             CurrentPage = page;
             // A full page of 100 is taken to mean more may follow; a short page, an empty page or
             // a null result stops paging. Must match PageSize below.
-            CanLoadMore = result?.Models.Count == 100;
+            CanLoadMore = result?.Models.Count == PageSize;
             return result;
         }
         finally
@@ -113,7 +113,7 @@ public class CaseListViewModel(
         SortAscending = SortAscending,
         SearchQuery = SearchQuery,
         Page = page,
-        PageSize = 100,
+        PageSize = PageSize,
         ExportConfig = config,
         FilterByCurrentUserUpdates = ScreenParameter?.FilterByCurrentUserUpdates ?? false,
         CaseIds = caseIds == null ? [] : new HashSet<long>(caseIds)

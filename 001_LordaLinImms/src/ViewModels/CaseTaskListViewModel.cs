@@ -82,13 +82,13 @@ public partial class CaseTaskListViewModel(
                 UserId = HasUserSession.UserSession.UserId,
                 IncludeAll = IsCenterFrame,
                 Page = page,
-                PageSize = 100,
+                PageSize = PageSize,
                 SearchQuery = SearchQuery,
             }.Execute(dc, ct);
             CurrentPage = page;
             // A full page of 100 suggests more rows may follow, e.g. 100 rows enables loading more
             // and 37 disables it.
-            CanLoadMore = model.TaskModels.Count == 100;
+            CanLoadMore = model.TaskModels.Count == PageSize;
             return model;
         }
         finally

@@ -132,7 +132,7 @@ public partial class DrawingCaseListViewModel : BasePerCategoryCaseListViewModel
             // A full page of exactly 100 is taken to mean more may follow, so a final page of
             // exactly 100 leads to one more request that returns nothing. This 100 must stay equal
             // to PageSize in CreateDrawingCaseListModelsAction.
-            CanLoadMore = caseListModels.Models.Count == 100;
+            CanLoadMore = caseListModels.Models.Count == PageSize;
 
             return caseListModels;
         }
@@ -162,7 +162,7 @@ public partial class DrawingCaseListViewModel : BasePerCategoryCaseListViewModel
                      {
                          DrawingModel = DrawingModel,
                          Page = page,
-                         PageSize = 100,
+                         PageSize = PageSize,
                          CalculateSegments = !IsSecondaryView || !LastViewport.HasValue,
                          SegmentName = ScreenParameter?.SegmentName,
                          SelectedStatusId = selectedStatusId,

@@ -91,14 +91,14 @@ public sealed partial class WorkTicketTaskListViewModel : BaseTaskListViewModel,
 				UserId = HasUserSession.UserSession.UserId,
 				IncludeAll = IsCenterFrame,
 				Page = page,
-				PageSize = 100,
+				PageSize = PageSize,
 				// See the comment in 'EntityTaskListViewModel.GetModelTaskAsync' as to why
 				// I do not use the search suggestion here.
 				SearchQuery = SearchQuery
 			}.Execute(dc, ct);
 
 			CurrentPage = page;
-			CanLoadMore = model.TaskModels.Count == 100;
+			CanLoadMore = model.TaskModels.Count == PageSize;
 
 			return model;
 		}
