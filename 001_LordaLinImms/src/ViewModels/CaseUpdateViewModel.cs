@@ -93,7 +93,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
 		List<SR> cases;
 		if (customFieldsModel != null && customFieldsModel.HasRestrictedFields)
 		{
-			MessageViewModel msgboxViewModel = await Navigator.NavigateMessage(string.Format(AppResources.EntityCannotBeCreated, AppResources.Case.ToLowerInvariant()), (string)null, (IViewPresenterOptions)null, ct);
+			MessageViewModel msgboxViewModel = await Navigator.NavigateMessage(string.Format(AppResources.EntityCannotBeCreated, AppResources.Case.ToLowerInvariant()), null, null, ct);
 			// If the message cannot be shown, this returns without closing the screen.
 			// DoShowCaseUpdateFormAsync closes in the same situation.
 			if (msgboxViewModel == null)
@@ -171,7 +171,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
 		ct.ThrowIfCancellationRequested();
 		if (customFieldsModel != null && customFieldsModel.HasRestrictedFields)
 		{
-			MessageViewModel msgboxViewModel = await Navigator.NavigateMessage(string.Format(AppResources.EntityCannotBeCreated, AppResources.Case.ToLowerInvariant()), (string)null, (IViewPresenterOptions)null, ct);
+			MessageViewModel msgboxViewModel = await Navigator.NavigateMessage(string.Format(AppResources.EntityCannotBeCreated, AppResources.Case.ToLowerInvariant()), null, null, ct);
 			// This closes even when no message box was shown, so a case with restricted fields
 			// never reaches the form.
 			if (msgboxViewModel != null)
@@ -200,7 +200,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
 			// see the null and treat the form as not built.
 			if (caseUpdateModel == null)
 			{
-				MessageViewModel msgboxViewModel2 = await Navigator.NavigateMessage($"{AppResources.UnableToCreateCase} {AppResources.PleaseTrySynchronizingTheApplication} {AppResources.IfTheProblemPersistsPleaseContactYourSystemAdministrator}", (string)null, GetRootViewPresenterOptions(), ct);
+				MessageViewModel msgboxViewModel2 = await Navigator.NavigateMessage($"{AppResources.UnableToCreateCase} {AppResources.PleaseTrySynchronizingTheApplication} {AppResources.IfTheProblemPersistsPleaseContactYourSystemAdministrator}", null, GetRootViewPresenterOptions(), ct);
 				if (msgboxViewModel2 == null)
 				{
 					return;
@@ -410,7 +410,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
 			// The screen is closed before the message is shown, so the message does not appear
 			// over a half-initialized form.
 			await Navigator.Close(this, null, ct);
-			await Navigator.NavigateMessage($"{AppResources.UnableToUpdateCase} {AppResources.PleaseTrySynchronizingTheApplication} {AppResources.IfTheProblemPersistsPleaseContactYourSystemAdministrator}", (string)null, (IViewPresenterOptions)null, ct);
+			await Navigator.NavigateMessage($"{AppResources.UnableToUpdateCase} {AppResources.PleaseTrySynchronizingTheApplication} {AppResources.IfTheProblemPersistsPleaseContactYourSystemAdministrator}", null, null, ct);
 		}
 	}
 
