@@ -214,8 +214,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
 			// Only Android phones carry this screen's back stack into the form. Other devices
 			// start the form with an empty stack.
 			parameter.BackStack = (AppDeviceIdiom.IsAndroidPhone ? ToBackStack() : ImmutableStack<ViewModelBackStackEntry>.Empty);
-			CaseUpdateFormViewModel.Parameter parameter2 = parameter;
-			await Navigator.Navigate<CaseUpdateFormViewModel, CaseUpdateFormViewModel.Parameter>(parameter2, ViewPresenterOptionsProvider.GetOptions(null, null, DuplicateViewModelPolicy.Allow), ct);
+			await Navigator.Navigate<CaseUpdateFormViewModel, CaseUpdateFormViewModel.Parameter>(parameter, ViewPresenterOptionsProvider.GetOptions(null, null, DuplicateViewModelPolicy.Allow), ct);
 		}
 	}
 
