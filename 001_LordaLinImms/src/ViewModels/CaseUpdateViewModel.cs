@@ -200,12 +200,12 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
 			// see the null and treat the form as not built.
 			if (caseUpdateModel == null)
 			{
-				MessageViewModel msgboxViewModel2 = await Navigator.NavigateMessage($"{AppResources.UnableToCreateCase} {AppResources.PleaseTrySynchronizingTheApplication} {AppResources.IfTheProblemPersistsPleaseContactYourSystemAdministrator}", null, GetRootViewPresenterOptions(), ct);
-				if (msgboxViewModel2 == null)
+				MessageViewModel msgboxViewModel = await Navigator.NavigateMessage($"{AppResources.UnableToCreateCase} {AppResources.PleaseTrySynchronizingTheApplication} {AppResources.IfTheProblemPersistsPleaseContactYourSystemAdministrator}", null, GetRootViewPresenterOptions(), ct);
+				if (msgboxViewModel == null)
 				{
 					return;
 				}
-				await msgboxViewModel2.Result;
+				await msgboxViewModel.Result;
 				await Close(this, ct);
 				return;
 			}
