@@ -350,22 +350,22 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
 		{
 			return;
 		}
-		ISet<long> selectedIds2 = null;
+		ISet<long> pickedIds = null;
 		try
 		{
-			selectedIds2 = await vm.Result;
+			pickedIds = await vm.Result;
 		}
 		catch (OperationCanceledException)
 		{
 		}
-		if (selectedIds2 != null)
+		if (pickedIds != null)
 		{
 			ProblemCause problemCause = null;
 			// An empty selection clears the cause. A selected id missing from the database throws
 			// instead of silently clearing it.
-			if (selectedIds2.Any())
+			if (pickedIds.Any())
 			{
-				problemCause = await dc.Set<ProblemCause>().FirstOrDefaultAsync((ProblemCause it) => it.Id == selectedIds2.First(), ct) ?? throw new InvalidOperationException("problemCause");
+				problemCause = await dc.Set<ProblemCause>().FirstOrDefaultAsync((ProblemCause it) => it.Id == pickedIds.First(), ct) ?? throw new InvalidOperationException("problemCause");
 			}
 			if (deviceModel != null)
 			{
