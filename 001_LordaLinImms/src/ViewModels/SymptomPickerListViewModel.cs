@@ -185,26 +185,26 @@ namespace LordaLin.Imms.ViewModels
                 children = symptom.Children;
             }
 
-            int count2;
+            int childrenCount;
             if (forSearch)
             {
                 // In search mode the count comes from the filtered tree, minus the symptom itself.
                 // A range of 4 entries that includes the symptom gives 3. A range holding only the
                 // symptom, or nothing, gives 0.
-                count2 = descendants.Count == 0 || descendants.Count == 1 && descendants.Contains(symptom.Id)
+                childrenCount = descendants.Count == 0 || descendants.Count == 1 && descendants.Contains(symptom.Id)
                     ? 0 
                     : descendants.Count - 1;
             }
             else
             {
                 // Outside search mode, only the direct children that pass IsValidItem are counted.
-                count2 = children.Count(IsValidItem);
+                childrenCount = children.Count(IsValidItem);
             }
 
             return new PickerItem(
                 symptom.Id,
                 ResolvePickerItemName(symptom, summary),
-                count2,
+                childrenCount,
                 !IsOnlyLeafItemSelectable || !symptom.Children.Any(IsValidItem),
                 summary.IsSelected,
                 summary.IsParentOnlySelected,
@@ -460,9 +460,9 @@ namespace LordaLin.Imms.ViewModels
                     break;
                 }
 
-                foreach (var parent2 in parents)
+                foreach (var parentSymptom in parents)
                 {
-                    roots.Add(parent2.Id);
+                    roots.Add(parentSymptom.Id);
                 }
 
                 symptoms.AddRange(parents);
