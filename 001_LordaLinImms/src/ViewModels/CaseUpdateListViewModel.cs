@@ -113,13 +113,11 @@ public class CaseUpdateListViewModel : BaseUpdateListViewModel {
 		CancellationToken ct) {
 		
 		// ConvertAll widens each item to the base type the override must return.
-		var result = (await GetDownloadUpdateThumbnailsAsync<DownloadSrUpdateFile>(
+		return (await GetDownloadUpdateThumbnailsAsync<DownloadSrUpdateFile>(
 			entitySyncId,
 			entityUpdateFileIds,
 			ct))
 			.ConvertAll(it => it as DownloadUpdateFileBase);
-		
-		return result;
 		
 	}
 	

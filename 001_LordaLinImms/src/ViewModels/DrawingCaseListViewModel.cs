@@ -158,7 +158,7 @@ public partial class DrawingCaseListViewModel : BasePerCategoryCaseListViewModel
 
     private GetDrawingCaseListModelsAction CreateDrawingCaseListModelsAction(int page, ExportConfiguration? config, ISet<long>? caseIds = null)
     {
-        var action = new GetDrawingCaseListModelsAction(TimeZoneOffsetProvider, Logging.GetLogger<GetDrawingCaseListModelsAction>())
+        return new GetDrawingCaseListModelsAction(TimeZoneOffsetProvider, Logging.GetLogger<GetDrawingCaseListModelsAction>())
                      {
                          DrawingModel = DrawingModel,
                          Page = page,
@@ -171,7 +171,6 @@ public partial class DrawingCaseListViewModel : BasePerCategoryCaseListViewModel
                          CaseIds = caseIds?.ToHashSet() ?? [],
                          ExportConfig = config
                      };
-        return action;
     }
 
     protected override async Task<CaseListDataModel> DoFilterListAsync(DataContext dc, CancellationToken ct = default)
@@ -233,11 +232,10 @@ public partial class DrawingCaseListViewModel : BasePerCategoryCaseListViewModel
     {
         // A remembered name that no longer exists falls back to the first segment. With no
         // segments this returns null.
-        var selectedSegment = ScreenParameter?.SegmentName is not null
+        return ScreenParameter?.SegmentName is not null
             ? FilterSegments.Items.FirstOrDefault(it => it.Name == ScreenParameter.SegmentName)
               ?? FilterSegments.Items.FirstOrDefault()
             : FilterSegments.Items.FirstOrDefault();
-        return selectedSegment;
     }
 
     #region Segment - Tabs

@@ -613,10 +613,9 @@ public sealed partial class DrawingDeviceListViewModel : PageableListViewModel<D
                 return null;
             }
 
-            var loadedIds = ownLoading
+            return ownLoading
                 ? await RunWithLoadingAsync(() => LoadMoreCoreAsync(generation, ct))
                 : await LoadMoreCoreAsync(generation, ct);
-            return loadedIds;
         }
         finally
         {

@@ -28,11 +28,10 @@ public sealed class LocationPickerListViewModel(IDataActionExecutor dataActionEx
         return await DataActionExecutor
             .Run(async (dc, ct) =>
             {
-                string? parentName = await dc.Set<Location>()
+                return await dc.Set<Location>()
                     .Where(it => it.Id == ParentId)
                     .Select(it => it.Name)
                     .FirstOrDefaultAsync(ct);
-                return parentName;
             }, ct);
     }
 

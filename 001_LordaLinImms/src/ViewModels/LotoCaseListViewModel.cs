@@ -218,7 +218,7 @@ public partial class LotoCaseListViewModel
             }
         }
 
-        var pickerItems = allCategories
+        return allCategories
             .Select(pair => new
             {
                 Id = pair.Key,
@@ -229,8 +229,6 @@ public partial class LotoCaseListViewModel
             .ThenBy(category => category.Name)
             .Select(category => new ItemPickerListViewModel.PickerItem(category.Id, category.Name))
             .ToList();
-
-        return pickerItems;
     }
 
     protected override async Task<IList<SRState>> GetStatesAsync(

@@ -420,11 +420,9 @@ namespace LordaLin.Imms.ViewModels
 
             // The result holds only top-level category symptoms and the ancestors pulled in by the
             // climb. Category symptoms that have a parent appear only through those ancestors.
-            var result = symptoms
+            return symptoms
                 .Where(it => roots.Contains(it.Id))
                 .ToList();
-
-            return result;
         }
 
         private async Task<List<Symptom>> GetSymptomListForSearchAsync(DataContext dc, Symptom? parent, CancellationToken ct)
@@ -468,11 +466,9 @@ namespace LordaLin.Imms.ViewModels
                 symptoms.AddRange(parents);
             }
 
-            var result = symptoms
+            return symptoms
                 .Where(it => roots.Contains(it.Id))
                 .ToList();
-
-            return result;
         }
 
         /// <summary>

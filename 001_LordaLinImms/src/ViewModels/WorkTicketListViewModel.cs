@@ -865,7 +865,7 @@ public sealed partial class WorkTicketListViewModel : ScreenViewModelWithContrac
         {
             dc.Database.SetCommandTimeout(TimeSpan.FromSeconds(30));
 
-            var priorities = await dc
+            return await dc
                     .Set<Priority>()
 #if PRIORITY_PRODCELL_COPY // another version's production cell of a priority: neither the entity nor the model has one, and nothing reads it
                     .Include(it => it.ProdCell)
@@ -874,8 +874,6 @@ public sealed partial class WorkTicketListViewModel : ScreenViewModelWithContrac
                     .Where(it => selectedContractIds == null || it.ContractId.HasValue && selectedContractIds.Contains(it.ContractId.Value))
                     .OrderBy(it => it.Name)
                     .ToListAsync(ct);
-
-            return priorities;
         });
 
     private static Task<List<ItemPickerListViewModel.PickerItem>> GetSrCategoriesAsync(DbContext dc, CancellationToken ct)
