@@ -1116,11 +1116,11 @@ public sealed partial class MainViewModel : ViewModelWithBackStack<ViewModelBack
 
 		if (navigationPoint == NavigationPoint.Drawing)
 		{
-			if (recentScreenManager.GetLast() is DrawingViewModel.Parameter parameter2)
+			if (recentScreenManager.GetLast() is DrawingViewModel.Parameter drawingParameter)
 			{
-				parameter2.SceneCenter = SKPoint.Empty;
-				parameter2.SceneScale = 1;
-				recentScreenManager.Save(parameter2, true);
+				drawingParameter.SceneCenter = SKPoint.Empty;
+				drawingParameter.SceneScale = 1;
+				recentScreenManager.Save(drawingParameter, true);
 			}
 		}
 
