@@ -79,9 +79,9 @@ public sealed class DeviceClosedCasesContainerViewModel
     private Task<bool> HasClosedCasesAsync(long deviceId, ClosedCasesType closedCasesType, CancellationToken ct)
     {
         return DataActionExecutor.Run(
-            async (dc2, ct2) =>
+            async (dc, ct2) =>
             {
-                var cases = await new GetDeviceClosedCasesByTypeAction { HasUserSession = hasUserSession,DeviceId = deviceId, ClosedCasesType = closedCasesType}.Execute(dc2, ct2);
+                var cases = await new GetDeviceClosedCasesByTypeAction { HasUserSession = hasUserSession,DeviceId = deviceId, ClosedCasesType = closedCasesType}.Execute(dc, ct2);
                 return cases.Count > 0;
             },
             ct);
