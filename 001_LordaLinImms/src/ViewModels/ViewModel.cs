@@ -81,7 +81,7 @@ public abstract class ViewModel : ReactiveObject, IViewModel
 
 			foreach (var attachedViewModel in attachedViewModels)
 			{
-				var currentState = ((IViewModel)attachedViewModel).Metadata.ViewState;
+				var currentState = attachedViewModel.Metadata.ViewState;
 
 				// Only children with no visible view are disposed now; the others are marked and
 				// left to their own lifecycle.
@@ -91,7 +91,7 @@ public abstract class ViewModel : ReactiveObject, IViewModel
 				}
 				else
 				{
-					((IViewModel)attachedViewModel).Metadata.MarkedForRelease = true;
+					attachedViewModel.Metadata.MarkedForRelease = true;
 				}
 			}
 		}

@@ -27,7 +27,7 @@ public sealed class ViewModelFactory(IServiceFactory serviceFactory) : IViewMode
 
 		try
 		{
-			((IViewModel)vm).Metadata.ViewModelType = request.ViewModelType;
+			vm.Metadata.ViewModelType = request.ViewModelType;
 
 			if (vm is IViewModelWithRequest vmWithRequest)
 			{
