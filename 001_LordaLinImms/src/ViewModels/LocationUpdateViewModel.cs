@@ -108,8 +108,8 @@ public sealed partial class LocationUpdateViewModel : BaseDataActionViewModel<Lo
         {
             // FirstAsync throws when no location with this id exists, so the form is never opened
             // for a missing row.
-            Entity.Location t = await GetLocationAsync(dc, locationId.Value, ct);
-            EntityCustomFieldsModel cfm = await new GetEntityCustomFieldsAction<LocationCustomFieldsEntity>
+            Entity.Location location = await GetLocationAsync(dc, locationId.Value, ct);
+            EntityCustomFieldsModel customFieldsModel = await new GetEntityCustomFieldsAction<LocationCustomFieldsEntity>
             {
                 Entity = new LocationCustomFieldsEntity(locationId.Value),
                 UserSyncId = hasUserSession.UserSession.UserId,
@@ -118,7 +118,7 @@ public sealed partial class LocationUpdateViewModel : BaseDataActionViewModel<Lo
 
             // The same model instance is shared with the form, so changes made there are what
             // IsFormDirty checks.
-            locationUpdateModel = new LocationUpdateModel(t) { CustomFieldsModel = cfm };
+            locationUpdateModel = new LocationUpdateModel(location) { CustomFieldsModel = customFieldsModel };
             Title = locationUpdateModel.GetFormTitle;
 
             await Navigator.Navigate<LocationUpdateFormViewModel, LocationUpdateFormViewModel.Parameter>(new LocationUpdateFormViewModel.Parameter
