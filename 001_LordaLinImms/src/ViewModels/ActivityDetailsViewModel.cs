@@ -206,15 +206,15 @@ public sealed partial class ActivityDetailsViewModel : BaseDetailsFullScreenView
             .Where(it => it.Id == activityId)
             .Join(inner: dc.Set<Contract>(),
                 outerKeySelector: activity => activity.ContractId,
-                innerKeySelector: contract => (long?)contract.Id,
+                innerKeySelector: contract => contract.Id,
                 resultSelector: (activity, contract) => new { Activity = activity, Contract = contract })
             .Join(inner: dc.Set<ActivityCategory>(),
                 outerKeySelector: data => data.Activity.CategoryId,
-                innerKeySelector: category => (long?)category.Id,
+                innerKeySelector: category => category.Id,
                 resultSelector: (data, category) => new { data.Activity, data.Contract, Category = category })
             .Join(inner: dc.Set<User>(),
                 outerKeySelector: data => data.Activity.AssigneeId,
-                innerKeySelector: assignee => (long?)assignee.Id,
+                innerKeySelector: assignee => assignee.Id,
                 resultSelector: (data, assignee) => new
                 {
                     data.Activity,

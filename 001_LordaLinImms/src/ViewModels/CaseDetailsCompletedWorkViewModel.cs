@@ -17,7 +17,7 @@ public sealed class CaseDetailsCompletedWorkViewModel(IViewModelNavigator naviga
         var results = await dc.Set<Data.Entities.SRFormTask>()
             .GetDetails()
             .Where(it =>
-                it.SrId == (long?)EntityId &&
+                it.SrId == EntityId &&
                 it.Status == Client.TaskStatus.Completed)
             .AsNoTracking()
             .ToArrayAsync(ct);

@@ -651,7 +651,7 @@ public sealed partial class CaseDetailsTabContainerViewModel : CaseContainerView
         AppRunDiagnosticsRecorder.RecordActivity(
             "CaseDetails",
             "CaseDetailsTabContainerViewModel.RefreshFromServerStart",
-            AnalyticsEventProperties.WithId((long?)CaseId, nameof(CaseId)).WithProperty("RefreshMode", refreshMode.ToString()),
+            AnalyticsEventProperties.WithId(CaseId, nameof(CaseId)).WithProperty("RefreshMode", refreshMode.ToString()),
             AppRunActivityPersistence.Immediate);
 
         if (!hasUserSession.HasActiveUserSession(Logger))
@@ -695,7 +695,7 @@ public sealed partial class CaseDetailsTabContainerViewModel : CaseContainerView
         AppRunDiagnosticsRecorder.RecordActivity(
             "CaseDetails",
             "CaseDetailsTabContainerViewModel.RefreshContextResolved",
-            AnalyticsEventProperties.WithId((long?)refreshContext.CaseId, nameof(refreshContext.CaseId)).WithId(refreshContext.CaseSyncId, "SyncId")
+            AnalyticsEventProperties.WithId(refreshContext.CaseId, nameof(refreshContext.CaseId)).WithId(refreshContext.CaseSyncId, "SyncId")
                 .WithProperty("RefreshMode", refreshMode.ToString()),
             AppRunActivityPersistence.Immediate);
 

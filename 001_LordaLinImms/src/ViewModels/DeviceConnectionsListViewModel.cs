@@ -210,7 +210,7 @@ public partial class DeviceConnectionsListViewModel : ViewModelWithBackStack<Dev
                 .Include(it => it.To.State)
                 .Where(it => !it.Disabled)
                 .Where(it => it.ProviderId.HasValue)
-                .Where(it => it.FromId == (long?)DeviceId || it.ToId == (long?)DeviceId)
+                .Where(it => it.FromId == DeviceId || it.ToId == DeviceId)
                 .Join(
                     dc.Set<Device>().Where(provider => !provider.Disabled),
                     deviceLink => deviceLink.ProviderId,

@@ -160,7 +160,7 @@ public class DevicePickerListViewModel : PageableItemHierarchicalPickerListViewM
                     .Join(
                         dc.Set<DeviceType>().Where(it => it.DeviceClass != null && (DeviceClasses.Count == 0 || DeviceClasses.Contains(it.DeviceClass!.Value))),
                         device => device.TypeId,
-                        deviceType => (long?)deviceType.Id,
+                        deviceType => deviceType.Id,
                         (device, deviceType) => device
                     )
                     .AnyAsync(ct),
@@ -233,7 +233,7 @@ SELECT *
             .Join(
                 dc.Set<DeviceType>().Where(it => it.DeviceClass != null && (DeviceClasses.Count == 0 || DeviceClasses.Contains(it.DeviceClass.Value))),
                 device => device.TypeId,
-                deviceType => (long?)deviceType.Id,
+                deviceType => deviceType.Id,
                 (device, deviceType) => device
             );
     }

@@ -153,7 +153,7 @@ public partial class DrawingCaseListViewModel : BasePerCategoryCaseListViewModel
         var caseListModels =
             await CreateDrawingCaseListModelsAction(-1, null, caseIds: caseIds).Execute(dc, ct);
         return caseListModels?.Models
-               ?? (ICollection<CaseListModel>)ArraySegment<CaseListModel>.Empty;
+               ?? ArraySegment<CaseListModel>.Empty;
     }
 
     private GetDrawingCaseListModelsAction CreateDrawingCaseListModelsAction(int page, ExportConfiguration? config, ISet<long>? caseIds = null)

@@ -53,7 +53,7 @@ public class LogonBannerViewModel
         // The close action is recorded in analytics before the view model is closed through the
         // navigator.
         await analyticsManager.Add(GetType(), "CloseLogonBannerView", nameof(DoCloseWindowAsync));
-        await navigator.Close((IViewModel)this, ct: ct);
+        await navigator.Close(this, ct: ct);
     }
 
     /// <summary>

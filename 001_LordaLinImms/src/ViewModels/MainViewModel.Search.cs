@@ -543,7 +543,7 @@ public partial class MainViewModel
 			ParentDeviceContainer = deviceContainer,
 			EntityId = model.Id,
 			BackStack = backStack,
-			OnZoomHere = drawingViewModel != null ? (Action<long>)drawingViewModel.ZoomToDevice : null,
+			OnZoomHere = drawingViewModel != null ? drawingViewModel.ZoomToDevice : null,
 			SearchQuery = searchQuery,
 			SearchResults = searchModels,
 			IsBarcodeResult = isBarcodeSearch,

@@ -81,7 +81,7 @@ public sealed class ProjectHierarchyViewModel : ViewModelWithBackStack<ProjectHi
 			return Navigator.Close(this, ct: default);
 		}
 
-		((ReactiveCommandBase<Unit, Unit>)GoBackCommand).InvokeCommand(Unit.Default);
+		GoBackCommand.InvokeCommand(Unit.Default);
 
 		return Task.CompletedTask;
 	}

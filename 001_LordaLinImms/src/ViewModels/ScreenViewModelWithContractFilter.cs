@@ -321,7 +321,7 @@ namespace LordaLin.Imms.ViewModels
             // as it is.
             if (vm is null) return;
 
-            var result = await ((IViewModelWithResult<HashSet<long>>)vm).Result;
+            var result = await vm.Result;
             // A null result leaves the selection, title and list untouched; an empty set is still
             // applied.
             if (result is not null)

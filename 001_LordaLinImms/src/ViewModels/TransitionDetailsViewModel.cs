@@ -49,7 +49,7 @@ public sealed partial class TransitionDetailsViewModel :
 		: base(navigator, analyticsManager, messagePresenter)
 	{
 		ShowStateReasonsCommand = LockableReactiveCommand.CreateFromTask(
-			(Func<CancellationToken, Task>)ShowStateReasonSelectionAsync);
+			ShowStateReasonSelectionAsync);
 
 		DeleteStateReasonCommand = ReactiveCommand.Create(() => { DoDeleteStateReason(); });
 

@@ -11,7 +11,7 @@ public sealed class WorkTicketDetailsCompletedWorkViewModel(IViewModelNavigator 
         Model = new BaseCompletedWorkModel()
         {
             CompletedTasks = (await dc.Set<WTFormTask>().GetDetails()
-                .Where(it => it.WtId == (long?)EntityId
+                .Where(it => it.WtId == EntityId
                     && it.Status == Client.TaskStatus.Completed)
                 .AsNoTracking()
                 .ToArrayAsync(ct))

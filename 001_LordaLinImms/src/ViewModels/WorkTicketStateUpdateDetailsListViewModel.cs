@@ -28,7 +28,7 @@ public sealed class WorkTicketStateUpdateDetailsListViewModel : BaseStateUpdateD
 
     public override async Task Initialize(CancellationToken ct = default)
     {
-        Model = await DataActionExecutor.Run((Func<DataContext, CancellationToken, Task<EntityStateUpdateDetailsModel>>)GetStateUpdateDetailsInfoAsync, ct);
+        Model = await DataActionExecutor.Run(GetStateUpdateDetailsInfoAsync, ct);
     }
 
 
