@@ -91,8 +91,7 @@ public class CaseUpdateListViewModel : BaseUpdateListViewModel {
 	}
 	
 	protected override UpdateFilterOptions GetUpdateFilterOptions() {
-		var result = HasUserSession.GetCaseUpdateListFilterOption();
-		return result;
+		return HasUserSession.GetCaseUpdateListFilterOption();
 	}
 	
 	protected override async Task<long?> GetEntitySyncIdAsync(CancellationToken ct) {
@@ -114,13 +113,11 @@ public class CaseUpdateListViewModel : BaseUpdateListViewModel {
 		CancellationToken ct) {
 		
 		// ConvertAll widens each item to the base type the override must return.
-		var result = (await GetDownloadUpdateThumbnailsAsync<DownloadSrUpdateFile>(
+		return (await GetDownloadUpdateThumbnailsAsync<DownloadSrUpdateFile>(
 			entitySyncId,
 			entityUpdateFileIds,
 			ct))
 			.ConvertAll(it => it as DownloadUpdateFileBase);
-		
-		return result;
 		
 	}
 	

@@ -93,7 +93,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
 		List<SR> cases;
 		if (customFieldsModel != null && customFieldsModel.HasRestrictedFields)
 		{
-			MessageViewModel msgboxViewModel = await Navigator.NavigateMessage(string.Format(AppResources.EntityCannotBeCreated, AppResources.Case.ToLowerInvariant()), (string)null, (IViewPresenterOptions)null, ct);
+			MessageViewModel msgboxViewModel = await Navigator.NavigateMessage(string.Format(AppResources.EntityCannotBeCreated, AppResources.Case.ToLowerInvariant()), null, null, ct);
 			// If the message cannot be shown, this returns without closing the screen.
 			// DoShowCaseUpdateFormAsync closes in the same situation.
 			if (msgboxViewModel == null)
@@ -171,7 +171,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
 		ct.ThrowIfCancellationRequested();
 		if (customFieldsModel != null && customFieldsModel.HasRestrictedFields)
 		{
-			MessageViewModel msgboxViewModel = await Navigator.NavigateMessage(string.Format(AppResources.EntityCannotBeCreated, AppResources.Case.ToLowerInvariant()), (string)null, (IViewPresenterOptions)null, ct);
+			MessageViewModel msgboxViewModel = await Navigator.NavigateMessage(string.Format(AppResources.EntityCannotBeCreated, AppResources.Case.ToLowerInvariant()), null, null, ct);
 			// This closes even when no message box was shown, so a case with restricted fields
 			// never reaches the form.
 			if (msgboxViewModel != null)
@@ -200,12 +200,12 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
 			// see the null and treat the form as not built.
 			if (caseUpdateModel == null)
 			{
-				MessageViewModel msgboxViewModel2 = await Navigator.NavigateMessage($"{AppResources.UnableToCreateCase} {AppResources.PleaseTrySynchronizingTheApplication} {AppResources.IfTheProblemPersistsPleaseContactYourSystemAdministrator}", (string)null, GetRootViewPresenterOptions(), ct);
-				if (msgboxViewModel2 == null)
+				MessageViewModel msgboxViewModel = await Navigator.NavigateMessage($"{AppResources.UnableToCreateCase} {AppResources.PleaseTrySynchronizingTheApplication} {AppResources.IfTheProblemPersistsPleaseContactYourSystemAdministrator}", null, GetRootViewPresenterOptions(), ct);
+				if (msgboxViewModel == null)
 				{
 					return;
 				}
-				await msgboxViewModel2.Result;
+				await msgboxViewModel.Result;
 				await Close(this, ct);
 				return;
 			}
@@ -214,8 +214,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
 			// Only Android phones carry this screen's back stack into the form. Other devices
 			// start the form with an empty stack.
 			parameter.BackStack = (AppDeviceIdiom.IsAndroidPhone ? ToBackStack() : ImmutableStack<ViewModelBackStackEntry>.Empty);
-			CaseUpdateFormViewModel.Parameter parameter2 = parameter;
-			await Navigator.Navigate<CaseUpdateFormViewModel, CaseUpdateFormViewModel.Parameter>(parameter2, ViewPresenterOptionsProvider.GetOptions(null, null, DuplicateViewModelPolicy.Allow), ct);
+			await Navigator.Navigate<CaseUpdateFormViewModel, CaseUpdateFormViewModel.Parameter>(parameter, ViewPresenterOptionsProvider.GetOptions(null, null, DuplicateViewModelPolicy.Allow), ct);
 		}
 	}
 
@@ -351,22 +350,22 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
 		{
 			return;
 		}
-		ISet<long> selectedIds2 = null;
+		ISet<long> pickedIds = null;
 		try
 		{
-			selectedIds2 = await vm.Result;
+			pickedIds = await vm.Result;
 		}
 		catch (OperationCanceledException)
 		{
 		}
-		if (selectedIds2 != null)
+		if (pickedIds != null)
 		{
 			ProblemCause problemCause = null;
 			// An empty selection clears the cause. A selected id missing from the database throws
 			// instead of silently clearing it.
-			if (selectedIds2.Any())
+			if (pickedIds.Any())
 			{
-				problemCause = await dc.Set<ProblemCause>().FirstOrDefaultAsync((ProblemCause it) => it.Id == selectedIds2.First(), ct) ?? throw new InvalidOperationException("problemCause");
+				problemCause = await dc.Set<ProblemCause>().FirstOrDefaultAsync((ProblemCause it) => it.Id == pickedIds.First(), ct) ?? throw new InvalidOperationException("problemCause");
 			}
 			if (deviceModel != null)
 			{
@@ -410,7 +409,7 @@ public sealed partial class CaseUpdateViewModel : BaseUpdateViewModel, IViewMode
 			// The screen is closed before the message is shown, so the message does not appear
 			// over a half-initialized form.
 			await Navigator.Close(this, null, ct);
-			await Navigator.NavigateMessage($"{AppResources.UnableToUpdateCase} {AppResources.PleaseTrySynchronizingTheApplication} {AppResources.IfTheProblemPersistsPleaseContactYourSystemAdministrator}", (string)null, (IViewPresenterOptions)null, ct);
+			await Navigator.NavigateMessage($"{AppResources.UnableToUpdateCase} {AppResources.PleaseTrySynchronizingTheApplication} {AppResources.IfTheProblemPersistsPleaseContactYourSystemAdministrator}", null, null, ct);
 		}
 	}
 

@@ -132,7 +132,7 @@ public partial class DrawingCaseListViewModel : BasePerCategoryCaseListViewModel
             // A full page of exactly 100 is taken to mean more may follow, so a final page of
             // exactly 100 leads to one more request that returns nothing. This 100 must stay equal
             // to PageSize in CreateDrawingCaseListModelsAction.
-            CanLoadMore = caseListModels.Models.Count == 100;
+            CanLoadMore = caseListModels.Models.Count == PageSize;
 
             return caseListModels;
         }
@@ -153,16 +153,16 @@ public partial class DrawingCaseListViewModel : BasePerCategoryCaseListViewModel
         var caseListModels =
             await CreateDrawingCaseListModelsAction(-1, null, caseIds: caseIds).Execute(dc, ct);
         return caseListModels?.Models
-               ?? (ICollection<CaseListModel>)ArraySegment<CaseListModel>.Empty;
+               ?? ArraySegment<CaseListModel>.Empty;
     }
 
     private GetDrawingCaseListModelsAction CreateDrawingCaseListModelsAction(int page, ExportConfiguration? config, ISet<long>? caseIds = null)
     {
-        var action = new GetDrawingCaseListModelsAction(TimeZoneOffsetProvider, Logging.GetLogger<GetDrawingCaseListModelsAction>())
+        return new GetDrawingCaseListModelsAction(TimeZoneOffsetProvider, Logging.GetLogger<GetDrawingCaseListModelsAction>())
                      {
                          DrawingModel = DrawingModel,
                          Page = page,
-                         PageSize = 100,
+                         PageSize = PageSize,
                          CalculateSegments = !IsSecondaryView || !LastViewport.HasValue,
                          SegmentName = ScreenParameter?.SegmentName,
                          SelectedStatusId = selectedStatusId,
@@ -171,7 +171,6 @@ public partial class DrawingCaseListViewModel : BasePerCategoryCaseListViewModel
                          CaseIds = caseIds?.ToHashSet() ?? [],
                          ExportConfig = config
                      };
-        return action;
     }
 
     protected override async Task<CaseListDataModel> DoFilterListAsync(DataContext dc, CancellationToken ct = default)
@@ -233,11 +232,10 @@ public partial class DrawingCaseListViewModel : BasePerCategoryCaseListViewModel
     {
         // A remembered name that no longer exists falls back to the first segment. With no
         // segments this returns null.
-        var selectedSegment = ScreenParameter?.SegmentName is not null
+        return ScreenParameter?.SegmentName is not null
             ? FilterSegments.Items.FirstOrDefault(it => it.Name == ScreenParameter.SegmentName)
               ?? FilterSegments.Items.FirstOrDefault()
             : FilterSegments.Items.FirstOrDefault();
-        return selectedSegment;
     }
 
     #region Segment - Tabs

@@ -43,13 +43,13 @@ public partial class DrawingViewModel
         var selectedColor = isDownstream ? AppConstants.DownstreamDeviceColor : AppConstants.UpstreamDeviceColor;
         foreach (var selectedId in selectedIds)
         {
-            if (!sceneObjectIndex.TryGetAssembly(selectedId, out var aObj))
+            if (!sceneObjectIndex.TryGetAssembly(selectedId, out var assembly))
                 continue;
 
-            if (aObj.EntityId == deviceId)
-                selectedAssembly = aObj;
-            else if (deviceIds.Contains(aObj.EntityId))
-                aObj.UpdateColor(objectsColor);
+            if (assembly.EntityId == deviceId)
+                selectedAssembly = assembly;
+            else if (deviceIds.Contains(assembly.EntityId))
+                assembly.UpdateColor(objectsColor);
         }
 
         selectedAssembly?.UpdateColor(selectedColor);
@@ -258,8 +258,7 @@ public partial class DrawingViewModel
         if (workActivity.IsAllWork)
         {
             var action = new GetDeviceBorderColorListAction() { DeviceIds = deviceIds };
-            var result = await DataActionExecutor.Run(action, ct);
-            return result;
+            return await DataActionExecutor.Run(action, ct);
         }
 
         return new Dictionary<long, int>();
