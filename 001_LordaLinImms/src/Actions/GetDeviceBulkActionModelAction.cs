@@ -21,7 +21,7 @@ public sealed partial class GetDeviceBulkActionModelAction(
 
     public HashSet<long> DeviceIds { get; init; } = [];
 
-#if REPOSITORY_EXECUTE_COPY // other version (Repository, DeviceActionModel … declared nowhere); GetDeviceBulkActionModelAction.9.cs holds Execute
+#if REPOSITORY_EXECUTE_COPY // other version (Repository, DeviceActionModel … declared nowhere); GetDeviceBulkActionModelAction.Execute.cs holds Execute
     public async Task<DeviceBulkActionModel> Execute(DataContext dc, CancellationToken ct = default) {
         // SingleAsync throws if the session user's record is missing.
         var user = await dc.Users.SingleAsync(it => it.Id == hasUserSession.UserSession.UserId, ct);
