@@ -313,7 +313,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 		}
 	}
 
-#if EAV_UPLOAD_COPY // one-of-several copy: EntityUpdateServerAction.9.cs holds the UploadEavFilesAsync built on .7's UploadEavFileDtoFileAsync
+#if EAV_UPLOAD_COPY // one-of-several copy: EntityUpdateServerAction.UploadEavAndUpdateFiles.cs holds the UploadEavFilesAsync built on EntityUpdateServerAction.FileUpload.cs's UploadEavFileDtoFileAsync
 	protected async Task UploadEavFilesAsync<TEavFileDto>(DataContext dc, ImmsClient client,
 		IList<TEavFileDto> eavFileDtos, bool isNativeForm, CancellationToken ct)
 		where TEavFileDto : EavFile_DTO

@@ -137,7 +137,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
         return null;
     }
 
-#if RESTORE_ACCESSOR_COPY // one-of-several copy: EntityUpdateServerAction.7.cs holds the record struct its callers construct and deconstruct
+#if RESTORE_ACCESSOR_COPY // one-of-several copy: EntityUpdateServerAction.FileUpload.cs holds the record struct its callers construct and deconstruct
     private readonly partial struct RestorePropertyAccessor : IEquatable<RestorePropertyAccessor>
     {
         public void Deconstruct(out EntityEntry Entry, out PropertyEntry PropertyEntry)
