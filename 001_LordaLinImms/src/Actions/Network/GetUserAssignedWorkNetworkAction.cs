@@ -199,15 +199,15 @@ public class GetUserAssignedWorkNetworkAction : AbstractTwoStepNetworkAction
       Progress?.Report(new ProgressUpdate { Message = AppResources.ImportingAssignedWork });
       Logger.LogInformation("Importing data ...");
       stepWatch.Restart();
-      var bldr = DataImport.NewDataModelImport(dc);
-      bldr.AddRange(caseData, emptyCancellationToken)
+      var importBuilder = DataImport.NewDataModelImport(dc);
+      importBuilder.AddRange(caseData, emptyCancellationToken)
           .AddRange(workTicketData, emptyCancellationToken)
           .AddRange(assetData, emptyCancellationToken)
           .AddRange(activityData, emptyCancellationToken);
       Logger.LogInformation("Data import completed. Time Elapsed: {Elapsed}", stepWatch.Elapsed);
       stepWatch.Restart();
 
-      var import = bldr.Build(emptyCancellationToken);
+      var import = importBuilder.Build(emptyCancellationToken);
       Logger.LogInformation("Import created. Elapsed: {Elapsed}", stepWatch.Elapsed);
 
       // The fields are cleared before the import runs, so a later ProcessData call throws rather
