@@ -39,7 +39,7 @@ public sealed class CaseErrorProcessorRefreshNetworkAction : AbstractNetworkActi
         var srIds = new HashSet<long> { CaseId };
         var caseResult = await client.SR.AllEntities(null, srIds, null, null, null, true, ct);
         var updatesResult = await client.SRUpdate.Entities(null, srIds, null, null, null, true, ct);
-        var srftResult = await client.SRFormTask.Entities(null, srIds, null, null, true, ct);
+        var formTasksResult = await client.SRFormTask.Entities(null, srIds, null, null, true, ct);
 
         var di = DataImport.NewDataModelImport(dc)
             .RunBeforeImport(async (dc, ct) =>
@@ -52,7 +52,7 @@ public sealed class CaseErrorProcessorRefreshNetworkAction : AbstractNetworkActi
             })
             .AddRange(caseResult.Content!.Data!, ct)
             .AddRange(updatesResult.Content!.Data!, ct)
-            .AddRange(srftResult.Content!.Data!, ct)
+            .AddRange(formTasksResult.Content!.Data!, ct)
             .Build(ct);
         logger.LogInformation("Import created. Elapsed: {Elapsed}", stepWatch.Elapsed);
         try
