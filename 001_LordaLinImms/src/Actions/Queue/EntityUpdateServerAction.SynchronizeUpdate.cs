@@ -105,7 +105,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 
         FileMetaData_DTO[] files = updateFileDtos.Select(it => it.MetaData).ToArray();
 
-        Dictionary<byte[], FileMetaData> metaDatts = await LoadFileMetaDataByDigestAsync(
+        Dictionary<byte[], FileMetaData> metaDataByDigest = await LoadFileMetaDataByDigestAsync(
             dc,
             files.Select(it => it?.Digest),
             ct);
@@ -120,7 +120,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
                     ["FileMetaDataId"] = file.Id.ToString(),
                     ["Context"] = nameof(ProcessSnapshotFilesBeforeSendingAsync)
                 }) &&
-                metaDatts.TryGetValue(file.Digest, out FileMetaData? fileMetaData))
+                metaDataByDigest.TryGetValue(file.Digest, out FileMetaData? fileMetaData))
             {
                 fileMetaData.SyncId = file.Id;
             }
