@@ -125,7 +125,7 @@ public class GetDeviceListFilterSegmentsAction : DeviceListAction, IDataAction<D
 
         //? Segment NotReady
         List<long> notReadyDeviceIds = [.. deviceIds.Except(readyDeviceIds).Except(completedDeviceIds)];
-        Segment notReadytSegment = new() { Name = AppResources.NotReady, Title = $"{AppResources.NotReady} ({notReadyDeviceIds.Count})", Value = DeviceFilterSegmentStateOption.NotReady };
+        Segment notReadySegment = new() { Name = AppResources.NotReady, Title = $"{AppResources.NotReady} ({notReadyDeviceIds.Count})", Value = DeviceFilterSegmentStateOption.NotReady };
 
         Dictionary<Guid, ImmutableHashSet<long>> deviceIdsBySegmentId = new()
         {
@@ -133,13 +133,13 @@ public class GetDeviceListFilterSegmentsAction : DeviceListAction, IDataAction<D
             { readySegment.Id, readyDeviceIds.ToImmutableHashSet() },
             { inMilestoneSegment.Id, inMilestoneDeviceIds.ToImmutableHashSet() },
             { completedSegment.Id, completedDeviceIds.ToImmutableHashSet() },
-            { notReadytSegment.Id, notReadyDeviceIds.ToImmutableHashSet() },
+            { notReadySegment.Id, notReadyDeviceIds.ToImmutableHashSet() },
         };
 
         return
         new()
         {
-            Segments = [allSegment, readySegment, inMilestoneSegment, completedSegment, notReadytSegment],
+            Segments = [allSegment, readySegment, inMilestoneSegment, completedSegment, notReadySegment],
             DeviceIdsBySegmentId = deviceIdsBySegmentId
         };
     }
