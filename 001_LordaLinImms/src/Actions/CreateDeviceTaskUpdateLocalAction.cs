@@ -152,12 +152,12 @@ public sealed class CreateDeviceTaskUpdateLocalAction(IHasUserSession hasUserSes
     {
         // With no custom field values in any group, nothing is pre-processed, saved or logged.
         if (CustomFields?.GroupTypeMap.SelectMany(it => it.Value).ToArray() is not
-            { Length: > 0 } newCustomFiledValues)
+            { Length: > 0 } newCustomFieldValues)
         {
             return;
         }
 
-        await PreProcessCustomFieldFileDigestsAsync(dc, newCustomFiledValues,
+        await PreProcessCustomFieldFileDigestsAsync(dc, newCustomFieldValues,
             isWorkForm: false, ct);
 
         // Existing values are keyed by Uuid; blank Uuids are dropped and only the first value per
@@ -167,24 +167,24 @@ public sealed class CreateDeviceTaskUpdateLocalAction(IHasUserSession hasUserSes
             .Where(it => it.Any()).ToDictionary(it => it.Key, it => it.First());
 
         // Update CustomField EAV
-        await UpdateCustomFieldsAsync(dc, eavValues, newCustomFiledValues,
+        await UpdateCustomFieldsAsync(dc, eavValues, newCustomFieldValues,
             cfv => cfv.ToDeviceAttributeValue(device), ct);
 
         // Update device task update action
         new DeviceTaskUpdateActionBuilder<DeviceTaskUpdate>(action)
-            .AddRange(newCustomFiledValues)
+            .AddRange(newCustomFieldValues)
             .Build();
 
         // The action's file values are rebuilt from the new custom field values after the builder
         // has added them.
-        action.FileValues = GetNewFileValues(action.FileValues, newCustomFiledValues);
+        action.FileValues = GetNewFileValues(action.FileValues, newCustomFieldValues);
 
         // Ensure required custom field values
-        if (newCustomFiledValues.Where(it => it.IsRequired).ToArray() is { Length: > 0 } requiredCustomFilelValues)
+        if (newCustomFieldValues.Where(it => it.IsRequired).ToArray() is { Length: > 0 } requiredCustomFieldValues)
         {
             // This only writes the required fields' state to the log; it does not reject the
             // update.
-            var requeireCustomFieldValues = requiredCustomFilelValues.Select(it => new
+            var requiredCustomFieldStates = requiredCustomFieldValues.Select(it => new
             {
                 it.Name,
                 VALUES = eavValues.Values.Where(eav => eav.AttributeId == it.TypeAttributeModel.Attribute.Id)
@@ -199,7 +199,7 @@ public sealed class CreateDeviceTaskUpdateLocalAction(IHasUserSession hasUserSes
             });
 
             logger.LogInformation("Required custom field values: {RequiredCustomFields}",
-                System.Text.Json.JsonSerializer.Serialize(requeireCustomFieldValues));
+                System.Text.Json.JsonSerializer.Serialize(requiredCustomFieldStates));
         }
     }
 }
