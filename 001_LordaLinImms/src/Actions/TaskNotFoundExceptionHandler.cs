@@ -33,10 +33,10 @@ namespace LordaLin.Imms.Actions
         private readonly IDeviceActionManager deviceActionManager;
         private readonly IHasUserSession hasUserSession;
         private readonly IEventBus eventBus;
-        private IServerUpdateQueueService uam;
+        private IServerUpdateQueueService serverUpdateQueueService;
         public TaskNotFoundExceptionHandler(IDeviceActionManager deviceActionManager, IHasUserSession hasUserSession, IEventBus eventBus, IServerUpdateQueueService queueService)
         {
-            uam = queueService;
+            serverUpdateQueueService = queueService;
             logger = Logging.GetLogger<TaskNotFoundExceptionHandler>();
 
             this.deviceActionManager = deviceActionManager ?? throw new ArgumentNullException(nameof(deviceActionManager));
@@ -164,7 +164,7 @@ namespace LordaLin.Imms.Actions
             // Queued jobs for this task are marked for discard before the row is deleted, so they
             // are not sent to the server for a task that no longer exists there; this runs even
             // when no device update was made.
-            int removedJobs = await uam.MarkQueuedJobsForDiscardRollback(taskUpdate.Task.GetType(), taskUpdate.Task.Id, ct);
+            int removedJobs = await serverUpdateQueueService.MarkQueuedJobsForDiscardRollback(taskUpdate.Task.GetType(), taskUpdate.Task.Id, ct);
             if (removedJobs > 0)
             {
                 logger.LogInformation("Discarding {Count} related jobs ...", removedJobs);
