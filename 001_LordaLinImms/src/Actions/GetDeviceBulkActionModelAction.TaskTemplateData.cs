@@ -85,7 +85,7 @@ namespace LordaLin.Imms.Actions
 			deviceTaskTemplateAttributeIdDictionary[device.Id] = _taskTemplateAttributeIdDictionary;
 			deviceTaskTemplateRequiredAttributeIdDictionary[device.Id] = _taskTemplateRequiredAttributeIdDictionary;
 
-			//CV#02330 Include set of Task Set Templates
+			// Include set of Task Set Templates
 			var _deviceTaskRuleValidatedTaskSetTemplateIds = taskSetTemplates
 				.Where(it => IsInDeviceContracts(it, deviceContractIds) && HasActiveTaskRules(it, device, deviceTaskSetTemplateIds,
 					taskRuleDeviceTypeTaskSetTemplatesByTaskSetTemplateId, taskRuleDeviceTaskSetTemplatesByTaskSetTemplateId))
