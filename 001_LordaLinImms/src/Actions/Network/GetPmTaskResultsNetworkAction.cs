@@ -222,7 +222,7 @@ public class GetPmTaskResultsNetworkAction : AbstractNetworkAction, INetworkActi
         {
             await action();
         }
-        catch (SqliteException ex) when (ex.SqliteErrorCode == 11) // SQLITE_CORRUPT
+        catch (SqliteException ex) when (ex.SqliteErrorCode == SQLitePCL.raw.SQLITE_CORRUPT)
         {
             // Captured before showing recovery, which receives the connection string rather than
             // the context.

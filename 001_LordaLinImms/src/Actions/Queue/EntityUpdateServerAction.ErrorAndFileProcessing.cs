@@ -93,9 +93,9 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 		{
 			if (current is SqliteException
 			    {
-				    // 19 is SQLite's primary result code for a constraint failure, which covers
+				    // SQLITE_CONSTRAINT is SQLite's primary result code for a constraint failure, which covers
 				    // foreign key, unique, not-null and check violations alike.
-				    SqliteErrorCode: 19
+				    SqliteErrorCode: SQLitePCL.raw.SQLITE_CONSTRAINT
 			    })
 			{
 				return true;
