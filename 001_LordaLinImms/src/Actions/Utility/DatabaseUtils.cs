@@ -17,7 +17,7 @@ namespace LordaLin.Imms.Actions.Utility;
 /// </summary>
 public static class DatabaseUtils
 {
-    private static readonly ILogger Logger = Logging.GetLogger("DatabaseUtils");
+    private static readonly ILogger Logger = Logging.GetLogger(TypeName);
 
     /// <summary>
     /// Size plus a flag telling a measured zero apart from a failed measurement. Known clamps
