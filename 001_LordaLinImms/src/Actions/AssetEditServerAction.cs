@@ -27,8 +27,7 @@ public abstract class AssetEditServerAction<TServerAction, TSnapshot>(
     {
         // The asset is located by the id held in the snapshot.
         var id = Snapshot.GetEntityId(typeof(Asset));
-        var asset = AssetQueries.GetAssetForUpdateWithCustomFieldsAsync(dc, id, ct);
-        return asset;
+        return AssetQueries.GetAssetForUpdateWithCustomFieldsAsync(dc, id, ct);
     }
 
     protected async Task ProcessResultEntityAsync(DataContext dc, Asset asset, Asset_MDTO assetMdto, CancellationToken ct)

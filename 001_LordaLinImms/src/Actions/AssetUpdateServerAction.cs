@@ -26,8 +26,7 @@ public abstract class AssetUpdateServerAction<TServerAction, TSnapshot> : Entity
         // The asset id comes from the snapshot taken when the action was queued, not from the live
         // action.
         var id = Snapshot.GetEntityId(typeof(Asset));
-        var asset = AssetQueries.GetAssetForUpdateWithCustomFieldsAsync(dc, id, ct);
-        return asset;
+        return AssetQueries.GetAssetForUpdateWithCustomFieldsAsync(dc, id, ct);
     }
 
     protected async Task ProcessResultEntityAsync(DataContext dc, Asset asset, Asset_MDTO assetMdto, CancellationToken ct)

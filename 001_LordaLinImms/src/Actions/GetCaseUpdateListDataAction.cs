@@ -42,12 +42,11 @@ public sealed class GetCaseUpdateListDataAction(IFileManager fileManager)
         var user = await GetUserAsync(dc, ct) ?? throw new InvalidOperationException("user");
         var updates = await GetAllCaseUpdatesAsync(dc, ct);
 
-        var model = new CaseUpdateListModel
+        return new CaseUpdateListModel
         {
             CanCreateUpdate = user.CanCreateCaseUpdate(@case),
             UpdateModels = updates,
         };
-        return model;
     }
 
     private async Task<List<UpdateModel>> GetAllCaseUpdatesAsync(DataContext dc, CancellationToken ct)
@@ -66,7 +65,7 @@ public sealed class GetCaseUpdateListDataAction(IFileManager fileManager)
                 (it.StateUpdate == null || it.StateUpdate.UndoneRecord == null));
 
         // Each branch orders newest first before loading, so the returned list keeps that order.
-        var resultingUpdateList = UpdateFilterOptions switch
+        return UpdateFilterOptions switch
         {
             // Only show _case_ updates
             UpdateFilterOptions.CaseUpdates => DoGetUpdateModelsFromUpdates(await queryable
@@ -98,7 +97,6 @@ public sealed class GetCaseUpdateListDataAction(IFileManager fileManager)
 
             _ => throw new ArgumentOutOfRangeException(),
         };
-        return resultingUpdateList;
     }
 
     /// <summary>

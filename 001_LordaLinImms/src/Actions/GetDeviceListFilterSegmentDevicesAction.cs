@@ -90,15 +90,13 @@ public class GetDeviceListFilterSegmentDevicesAction : DeviceListAction, IDataAc
     private async Task<List<long>> GetDeviceIdsForStateTaskTemplateAsync(DbContext dc, CancellationToken ct)
     {
         var taskIds = await GetStateTaskTemplateTaskIdsAsync(dc, ct);
-        var result = await GetTaskTemplateDeviceIdsAsync(dc, taskIds, ct);
-        return result;
+        return await GetTaskTemplateDeviceIdsAsync(dc, taskIds, ct);
     }
     
     private async Task<List<long>> GetDeviceIdsForTaskTemplateAsync(DbContext dc, CancellationToken ct)
     {
         var taskIds = await GetNoStateTaskTemplateTaskIdsAsync(dc, ct);
-        var result = await GetTaskTemplateDeviceIdsAsync(dc, taskIds, ct);
-        return result;
+        return await GetTaskTemplateDeviceIdsAsync(dc, taskIds, ct);
     }
     
     private async Task<List<long>> GetTaskTemplateDeviceIdsAsync(DbContext dc, ICollection<long> taskIds, CancellationToken ct)

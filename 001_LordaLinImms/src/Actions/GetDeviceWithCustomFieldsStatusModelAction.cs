@@ -165,14 +165,13 @@ public class GetDeviceWithCustomFieldsStatusModelAction : DeviceListAction, IDat
 		});
 		// Grouping by device id keeps one row per device, so ToDictionaryAsync cannot throw on a
 		// duplicate key.
-		var result = deviceWithState.GroupBy(it => it.Id, (_, it) => it.Select(d => new DeviceStatusModel
+		return deviceWithState.GroupBy(it => it.Id, (_, it) => it.Select(d => new DeviceStatusModel
 		{
 			DeviceId = d.Id,
 			StateId = d.StateId,
 			Name = d.StateName,
 			Order = d.Order
 		}).First()).ToDictionaryAsync(it => it.DeviceId, ct);
-		return result;
 	}
 
 	/// <summary>

@@ -124,11 +124,9 @@ public class GetDrawingQuickFilterValuesAction : DeviceListAction,
                 DeviceIds = it.Select(d => d.DeviceId!.Value).ToList()
             });
 
-        var result = await queryable
+        return await queryable
             .AsNoTrackingWithIdentityResolution()
             .ToListAsync(ct);
-
-        return result;
     }
 
     /// <summary>
@@ -172,7 +170,7 @@ public class GetDrawingQuickFilterValuesAction : DeviceListAction,
         // A device counts only when its completed task is the one
         // GetLastCompletedWorkflowDeviceTasksAsync returned for it, so an older completion of a
         // listed task does not qualify.
-        var result = completedDeviceTaskPairs
+        return completedDeviceTaskPairs
             .Where(it => lastCompletedDeviceTasks.TryGetValue(it.DeviceId, out var task) && task.Id == it.TaskId)
             .Where(it =>
                 !lastTransitionedDeviceDates.TryGetValue(it.DeviceId, out var date)
@@ -180,7 +178,5 @@ public class GetDrawingQuickFilterValuesAction : DeviceListAction,
             .Select(it => it.DeviceId)
             .Distinct()
             .ToList();
-
-        return result;
     }
 }

@@ -283,8 +283,7 @@ public sealed partial class GetSplnxWorkPackageListModelsAction : IDataAction<Sp
         }
 
         GetWorkPackageP6CustomFieldsAction action = new GetWorkPackageP6CustomFieldsAction(srIds);
-        Dictionary<long, P6CustomFieldModel> resultDict = await action.Execute(dc, ct);
-        return resultDict;
+        return await action.Execute(dc, ct);
     }
 
     private static async Task<Dictionary<long, (int, int)?>> ResolveTasksProgressDictionary(
