@@ -12,12 +12,12 @@ internal static class CalendarProjectionBuilder {
     public static ICollection<long> GetAssigneeIds(CalendarFiltersModel calendarFiltersModel, User user) {
         // An empty set stands for "All"; "Selected" returns the filter's own collection, not a
         // copy.
-        return ((ICollection<long>) (calendarFiltersModel.Type switch {
+        return calendarFiltersModel.Type switch {
             CalendarFiltersModel.AssigneeType.All => new HashSet<long>(),
             CalendarFiltersModel.AssigneeType.My => new HashSet<long>() { user.Id },
             CalendarFiltersModel.AssigneeType.Selected => calendarFiltersModel.SelectedAssigneeIds,
             _ => throw new InvalidEnumArgumentException(nameof (Type))
-        }));
+        };
     }
 
     public static CalendarEvent CreateActivityEvent(Activity activity) {
@@ -64,7 +64,7 @@ internal static class CalendarProjectionBuilder {
     /// times.
     /// </summary>
     public static IReadOnlyList<CalendarEvent> CreateCaseEvents(SR @case) {
-        return GetCaseDates(@case).Select<Tuple<DateTime, DateTime>, CalendarEvent>((Func<Tuple<DateTime, DateTime>, CalendarEvent>) (dates => new CalendarEvent() {
+        return GetCaseDates(@case).Select<Tuple<DateTime, DateTime>, CalendarEvent>(dates => new CalendarEvent() {
             EntityId = @case.Id,
             EntitySyncId = @case.SyncId,
             Name = @case.Number,
@@ -72,7 +72,7 @@ internal static class CalendarProjectionBuilder {
             Start = dates.Item1,
             End = dates.Item2,
             ArgbColor = @case.PriorityColor.ToArgbColor()
-        })).ToList<CalendarEvent>();
+        }).ToList<CalendarEvent>();
     }
 
     public static CalendarEvent CreateUnavailableBlockEvent(UnavailableScheduleBlock unavailableBlock) {
@@ -122,7 +122,7 @@ internal static class CalendarProjectionBuilder {
             return new List<Tuple<DateTime, DateTime>>();
         // Sorting by start is what lets one pass merge; each span need only be checked against the
         // last merged one.
-        List<Tuple<DateTime, DateTime>> tupleList = dates.OrderBy<Tuple<DateTime, DateTime>, DateTime>((Func<Tuple<DateTime, DateTime>, DateTime>) (it => it.Item1)).ToList<Tuple<DateTime, DateTime>>();
+        List<Tuple<DateTime, DateTime>> tupleList = dates.OrderBy<Tuple<DateTime, DateTime>, DateTime>(it => it.Item1).ToList<Tuple<DateTime, DateTime>>();
         List<Tuple<DateTime, DateTime>> tupleList2 = new List<Tuple<DateTime, DateTime>>() {
             tupleList.First<Tuple<DateTime, DateTime>>()
         };

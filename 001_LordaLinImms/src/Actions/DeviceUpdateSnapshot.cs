@@ -59,6 +59,6 @@ public abstract class DeviceUpdateSnapshot<TServerAction> : LordaLin.Imms.Action
 
         // Assigns a new list rather than editing in place, so earlier copies from FileValues keep
         // their old contents.
-        Action.FileValues = ((LordaLin.Imms.Client.EntityUpdateAction<LordaLin.Imms.Client.Device_MDTO, LordaLin.Imms.Client.DeviceAttributeString_DTO, LordaLin.Imms.Client.DeviceAttributeLong_DTO, LordaLin.Imms.Client.DeviceAttributeDouble_DTO, LordaLin.Imms.Client.DeviceAttributeChoice_DTO, LordaLin.Imms.Client.DeviceAttributeDatetime_DTO, LordaLin.Imms.Client.DeviceAttributeFile_DTO, LordaLin.Imms.Client.DeviceUpdate_DTO>)Action).FileValues.Where(it => fileUuids.Contains(it.Uuid)).ToList();
+        Action.FileValues = Action.FileValues.Where(it => fileUuids.Contains(it.Uuid)).ToList();
     }
 }

@@ -228,7 +228,7 @@ public sealed partial class GetMyCasesModelAction : BaseHomeScreenAction, IDataA
             {
                 record.ContractSyncId,
                 record.CategorySyncId,
-                DueDate = (DateTime?)record.Sr.DueDate
+                DueDate = record.Sr.DueDate
             })
             .GroupBy(record => new { record.ContractSyncId, record.CategorySyncId })
             .Select(g => new

@@ -66,7 +66,7 @@ public sealed class GetWorkTicketWorkflowModelAction : WorkTicketAction, IDataAc
         List<WTMachineTransition> activeTransitions = await WorkTicketTransitionUtils.GetActiveTransitionsAsync(dc, WorkTicketId, list.GetIds(), ct);
         List<TaskSetEntityStateTaskTemplateLink> links = await GetFormTaskSetTaskTemplateLinksAsync(dc, workTicket, machine, ct);
         List<WTFormTask> tasks = await (from it in dc.Set<WTFormTask>().GetDetails()
-                                        where (long?)it.WtId == workTicket.Id
+                                        where it.WtId == workTicket.Id
                                         select it).AsNoTrackingWithIdentityResolution().ToListAsync(ct);
         // Only updates with a resolved target state and no undo record are loaded, oldest first,
         // so completed states reflect the live history.

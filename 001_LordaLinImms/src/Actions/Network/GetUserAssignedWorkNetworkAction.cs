@@ -175,10 +175,10 @@ public class GetUserAssignedWorkNetworkAction : AbstractTwoStepNetworkAction
       // starts, the remove, reconcile and import sequence is not interrupted by ct.
       var emptyCancellationToken = CancellationToken.None;
       // A missing Content or Data is imported as an empty list.
-      var caseData = (IList<SR_MDTO>?)caseResult.Content?.Data ?? [];
-      var workTicketData = (IList<WT_MDTO>?)workTicketResult.Content?.Data ?? [];
-      var assetData = (IList<Asset_MDTO>?)assetResult.Content?.Data ?? [];
-      var activityData = (IList<Activity_DTO>?)activitiesResult.Content?.Data ?? [];
+      var caseData = caseResult.Content?.Data ?? [];
+      var workTicketData = workTicketResult.Content?.Data ?? [];
+      var assetData = assetResult.Content?.Data ?? [];
+      var activityData = activitiesResult.Content?.Data ?? [];
 
       var stepWatch = Stopwatch.StartNew();
 

@@ -814,7 +814,7 @@ public sealed class SrDetailsRefreshNetworkAction(IHasUserSession hasUserSession
         CancellationToken ct
     ) {
         if (assignee?.UserId is > 0) {
-            return Task.FromResult((long?)assignee.UserId);
+            return Task.FromResult(assignee.UserId);
         }
 
         if (assignee?.User?.Id > 0) {
