@@ -32,7 +32,7 @@ internal static class CalendarProjectionBuilder {
         calendarEvent1.Start = startDate1 ?? DateTime.Now;
         DateTime? endDate = activity.EndDate;
         calendarEvent1.End = endDate ?? DateTime.Now;
-        calendarEvent1.ArgbColor = 65535.ToArgbColor();
+        calendarEvent1.ArgbColor = AppConstants.CalendarActivityColor.ToArgbColor();
         return calendarEvent1;
     }
 
@@ -85,7 +85,7 @@ internal static class CalendarProjectionBuilder {
         calendarEvent1.Start = startDateTime ?? DateTime.Now;
         DateTime? endDateTime = unavailableBlock.EndDateTime;
         calendarEvent1.End = endDateTime ?? DateTime.Now;
-        calendarEvent1.ArgbColor = (-741092353).ToArgbColor();
+        calendarEvent1.ArgbColor = AppConstants.CalendarUnavailableBlockColor.ToArgbColor();
         return calendarEvent1;
     }
 

@@ -164,15 +164,15 @@ namespace LordaLin.Imms.Actions
 			{
 				if (completedDeviceIdSet.Contains(eligibleDeviceId))
 				{
-					result[eligibleDeviceId] = 8388863;
+					result[eligibleDeviceId] = AppConstants.DeviceCompletedColor;
 				}
 				else if (deviceIdReadySet.Contains(eligibleDeviceId))
 				{
-					result[eligibleDeviceId] = 1687547391;
+					result[eligibleDeviceId] = AppConstants.DeviceReadyColor;
 				}
 				else
 				{
-					result[eligibleDeviceId] = -741092353;
+					result[eligibleDeviceId] = AppConstants.DeviceInactiveColor;
 				}
 			}
 

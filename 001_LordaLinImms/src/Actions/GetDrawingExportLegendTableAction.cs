@@ -14,9 +14,9 @@ public sealed class GetDrawingExportLegendTableAction : DeviceListAction, IDataA
     private readonly ILogger logger = Logging.GetLogger<GetDrawingExportLegendTableAction>();
     private const string TypeName = nameof(GetDrawingExportLegendTableAction);
 
-    private const int ReadyStatusColor = 1687547391;
-    private const int CompletedStatusColor = 8388863;
-    private const int NotReadyStatusColor = -741092353;
+    private const int ReadyStatusColor = AppConstants.DeviceReadyColor;
+    private const int CompletedStatusColor = AppConstants.DeviceCompletedColor;
+    private const int NotReadyStatusColor = AppConstants.DeviceInactiveColor;
 
     public IObjectSelectionManager? ObjectSelectionManager { get; init; }
 
