@@ -21,42 +21,42 @@ internal static class CalendarProjectionBuilder {
     }
 
     public static CalendarEvent CreateActivityEvent(Activity activity) {
-        CalendarEvent calendarEvent1 = new CalendarEvent();
-        calendarEvent1.EntityId = activity.Id;
-        calendarEvent1.EntitySyncId = activity.SyncId;
-        calendarEvent1.Name = activity.Category?.Name;
-        calendarEvent1.Description = activity.Description;
+        CalendarEvent calendarEvent = new CalendarEvent();
+        calendarEvent.EntityId = activity.Id;
+        calendarEvent.EntitySyncId = activity.SyncId;
+        calendarEvent.Name = activity.Category?.Name;
+        calendarEvent.Description = activity.Description;
         DateTime? startDate1 = activity.StartDate;
         // A missing start or end falls back to the current local time, so such an activity shows
         // as a zero-length event at now.
-        calendarEvent1.Start = startDate1 ?? DateTime.Now;
+        calendarEvent.Start = startDate1 ?? DateTime.Now;
         DateTime? endDate = activity.EndDate;
-        calendarEvent1.End = endDate ?? DateTime.Now;
-        calendarEvent1.ArgbColor = AppConstants.CalendarActivityColor.ToArgbColor();
-        return calendarEvent1;
+        calendarEvent.End = endDate ?? DateTime.Now;
+        calendarEvent.ArgbColor = AppConstants.CalendarActivityColor.ToArgbColor();
+        return calendarEvent;
     }
 
     public static CalendarEvent CreateWorkTicketEvent(WT workTicket, bool hasWorkTicketWorkflowPermission) {
-        CalendarEvent calendarEvent1 = new CalendarEvent();
-        calendarEvent1.EntityId = workTicket.Id;
-        calendarEvent1.EntitySyncId = workTicket.SyncId;
-        calendarEvent1.Name = workTicket.Number;
-        calendarEvent1.Description = workTicket.Name;
+        CalendarEvent calendarEvent = new CalendarEvent();
+        calendarEvent.EntityId = workTicket.Id;
+        calendarEvent.EntitySyncId = workTicket.SyncId;
+        calendarEvent.Name = workTicket.Number;
+        calendarEvent.Description = workTicket.Name;
         DateTime? scheduled = workTicket.Scheduled;
-        calendarEvent1.Start = scheduled ?? DateTime.Now;
-        calendarEvent1.End = workTicket.CalendarEndDate();
-        CalendarEvent calendarEvent2 = calendarEvent1;
-        int? nullable1;
+        calendarEvent.Start = scheduled ?? DateTime.Now;
+        calendarEvent.End = workTicket.CalendarEndDate();
+        CalendarEvent calendarEvent2 = calendarEvent;
+        int? stateColor;
         // The state colour is used only with workflow permission; the priority colour is the
         // fallback, including when the state or its colour is null.
         if (!hasWorkTicketWorkflowPermission) {
             int? nullable2 = new int?();
-            nullable1 = nullable2;
+            stateColor = nullable2;
         } else
-            nullable1 = workTicket.State?.Color.ToArgbColor();
-        int? nullable3 = nullable1;
+            stateColor = workTicket.State?.Color.ToArgbColor();
+        int? nullable3 = stateColor;
         calendarEvent2.ArgbColor = nullable3 ?? workTicket.PriorityColor.ToArgbColor();
-        return calendarEvent1;
+        return calendarEvent;
     }
 
     /// <summary>
@@ -76,17 +76,17 @@ internal static class CalendarProjectionBuilder {
     }
 
     public static CalendarEvent CreateUnavailableBlockEvent(UnavailableScheduleBlock unavailableBlock) {
-        CalendarEvent calendarEvent1 = new CalendarEvent();
-        calendarEvent1.EntityId = unavailableBlock.Id;
-        calendarEvent1.EntitySyncId = unavailableBlock.SyncId;
-        calendarEvent1.Name = unavailableBlock.Category?.Name ?? AppResources.Unavailable;
-        calendarEvent1.Description = unavailableBlock.Description;
+        CalendarEvent calendarEvent = new CalendarEvent();
+        calendarEvent.EntityId = unavailableBlock.Id;
+        calendarEvent.EntitySyncId = unavailableBlock.SyncId;
+        calendarEvent.Name = unavailableBlock.Category?.Name ?? AppResources.Unavailable;
+        calendarEvent.Description = unavailableBlock.Description;
         DateTime? startDateTime = unavailableBlock.StartDateTime;
-        calendarEvent1.Start = startDateTime ?? DateTime.Now;
+        calendarEvent.Start = startDateTime ?? DateTime.Now;
         DateTime? endDateTime = unavailableBlock.EndDateTime;
-        calendarEvent1.End = endDateTime ?? DateTime.Now;
-        calendarEvent1.ArgbColor = AppConstants.CalendarUnavailableBlockColor.ToArgbColor();
-        return calendarEvent1;
+        calendarEvent.End = endDateTime ?? DateTime.Now;
+        calendarEvent.ArgbColor = AppConstants.CalendarUnavailableBlockColor.ToArgbColor();
+        return calendarEvent;
     }
 
     /// <summary>
@@ -122,20 +122,20 @@ internal static class CalendarProjectionBuilder {
             return new List<Tuple<DateTime, DateTime>>();
         // Sorting by start is what lets one pass merge; each span need only be checked against the
         // last merged one.
-        List<Tuple<DateTime, DateTime>> tupleList = dates.OrderBy<Tuple<DateTime, DateTime>, DateTime>(it => it.Item1).ToList<Tuple<DateTime, DateTime>>();
-        List<Tuple<DateTime, DateTime>> tupleList2 = new List<Tuple<DateTime, DateTime>>() {
-            tupleList.First<Tuple<DateTime, DateTime>>()
+        List<Tuple<DateTime, DateTime>> sortedDates = dates.OrderBy<Tuple<DateTime, DateTime>, DateTime>(it => it.Item1).ToList<Tuple<DateTime, DateTime>>();
+        List<Tuple<DateTime, DateTime>> mergedDates = new List<Tuple<DateTime, DateTime>>() {
+            sortedDates.First<Tuple<DateTime, DateTime>>()
         };
-        for (int index = 1; index < tupleList.Count; ++index) {
-            Tuple<DateTime, DateTime> tuple1 = tupleList[index];
-            Tuple<DateTime, DateTime> tuple2 = tupleList2.Last<Tuple<DateTime, DateTime>>();
+        for (int index = 1; index < sortedDates.Count; ++index) {
+            Tuple<DateTime, DateTime> current = sortedDates[index];
+            Tuple<DateTime, DateTime> lastMerged = mergedDates.Last<Tuple<DateTime, DateTime>>();
             // Touching spans merge too: a start equal to the current end counts as overlap.
             // Example: 09:00–10:00 and 10:00–11:00 become 09:00–11:00.
-            if (tuple1.Item1 <= tuple2.Item2)
-                tupleList2[tupleList2.Count - 1] = new Tuple<DateTime, DateTime>(tuple2.Item1, tuple1.Item2 > tuple2.Item2 ? tuple1.Item2 : tuple2.Item2);
+            if (current.Item1 <= lastMerged.Item2)
+                mergedDates[mergedDates.Count - 1] = new Tuple<DateTime, DateTime>(lastMerged.Item1, current.Item2 > lastMerged.Item2 ? current.Item2 : lastMerged.Item2);
             else
-                tupleList2.Add(tuple1);
+                mergedDates.Add(current);
         }
-        return tupleList2;
+        return mergedDates;
     }
 }
