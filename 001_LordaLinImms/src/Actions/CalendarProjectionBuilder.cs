@@ -26,12 +26,10 @@ internal static class CalendarProjectionBuilder {
         calendarEvent.EntitySyncId = activity.SyncId;
         calendarEvent.Name = activity.Category?.Name;
         calendarEvent.Description = activity.Description;
-        DateTime? startDate1 = activity.StartDate;
         // A missing start or end falls back to the current local time, so such an activity shows
         // as a zero-length event at now.
-        calendarEvent.Start = startDate1 ?? DateTime.Now;
-        DateTime? endDate = activity.EndDate;
-        calendarEvent.End = endDate ?? DateTime.Now;
+        calendarEvent.Start = activity.StartDate ?? DateTime.Now;
+        calendarEvent.End = activity.EndDate ?? DateTime.Now;
         calendarEvent.ArgbColor = AppConstants.CalendarActivityColor.ToArgbColor();
         return calendarEvent;
     }
@@ -42,20 +40,16 @@ internal static class CalendarProjectionBuilder {
         calendarEvent.EntitySyncId = workTicket.SyncId;
         calendarEvent.Name = workTicket.Number;
         calendarEvent.Description = workTicket.Name;
-        DateTime? scheduled = workTicket.Scheduled;
-        calendarEvent.Start = scheduled ?? DateTime.Now;
+        calendarEvent.Start = workTicket.Scheduled ?? DateTime.Now;
         calendarEvent.End = workTicket.CalendarEndDate();
-        CalendarEvent calendarEvent2 = calendarEvent;
         int? stateColor;
         // The state colour is used only with workflow permission; the priority colour is the
         // fallback, including when the state or its colour is null.
         if (!hasWorkTicketWorkflowPermission) {
-            int? nullable2 = new int?();
-            stateColor = nullable2;
+            stateColor = new int?();
         } else
             stateColor = workTicket.State?.Color.ToArgbColor();
-        int? nullable3 = stateColor;
-        calendarEvent2.ArgbColor = nullable3 ?? workTicket.PriorityColor.ToArgbColor();
+        calendarEvent.ArgbColor = stateColor ?? workTicket.PriorityColor.ToArgbColor();
         return calendarEvent;
     }
 
@@ -81,10 +75,8 @@ internal static class CalendarProjectionBuilder {
         calendarEvent.EntitySyncId = unavailableBlock.SyncId;
         calendarEvent.Name = unavailableBlock.Category?.Name ?? AppResources.Unavailable;
         calendarEvent.Description = unavailableBlock.Description;
-        DateTime? startDateTime = unavailableBlock.StartDateTime;
-        calendarEvent.Start = startDateTime ?? DateTime.Now;
-        DateTime? endDateTime = unavailableBlock.EndDateTime;
-        calendarEvent.End = endDateTime ?? DateTime.Now;
+        calendarEvent.Start = unavailableBlock.StartDateTime ?? DateTime.Now;
+        calendarEvent.End = unavailableBlock.EndDateTime ?? DateTime.Now;
         calendarEvent.ArgbColor = AppConstants.CalendarUnavailableBlockColor.ToArgbColor();
         return calendarEvent;
     }
