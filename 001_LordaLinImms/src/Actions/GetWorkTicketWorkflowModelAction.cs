@@ -58,12 +58,12 @@ public sealed class GetWorkTicketWorkflowModelAction : WorkTicketAction, IDataAc
         List<WTMachineTransition> transitions = await GetTransitionsAsync(dc, workTicket, machine, ct, true);
         // Only transitions leaving the current state define the next targets; the full list is
         // still used later to find missing states.
-        List<WTMachineTransition> list = transitions.Where((WTMachineTransition it) => it.SourceId == workTicket.StateId).ToList();
-        List<WTState> targetStates = list.Select((WTMachineTransition it) => it.Target).ToList();
+        List<WTMachineTransition> availableTransitions = transitions.Where((WTMachineTransition it) => it.SourceId == workTicket.StateId).ToList();
+        List<WTState> targetStates = availableTransitions.Select((WTMachineTransition it) => it.Target).ToList();
         // Targets stay listed even when the user may not take their transition; only the included
         // transitions are filtered by permission.
-        List<WTMachineTransition> includedTransitions = list.Where((WTMachineTransition it) => user.CanTransitionWorkTicket(workTicket, it)).ToList();
-        List<WTMachineTransition> activeTransitions = await WorkTicketTransitionUtils.GetActiveTransitionsAsync(dc, WorkTicketId, list.GetIds(), ct);
+        List<WTMachineTransition> includedTransitions = availableTransitions.Where((WTMachineTransition it) => user.CanTransitionWorkTicket(workTicket, it)).ToList();
+        List<WTMachineTransition> activeTransitions = await WorkTicketTransitionUtils.GetActiveTransitionsAsync(dc, WorkTicketId, availableTransitions.GetIds(), ct);
         List<TaskSetEntityStateTaskTemplateLink> links = await GetFormTaskSetTaskTemplateLinksAsync(dc, workTicket, machine, ct);
         List<WTFormTask> tasks = await (from it in dc.Set<WTFormTask>().GetDetails()
                                         where it.WtId == workTicket.Id
@@ -91,8 +91,8 @@ public sealed class GetWorkTicketWorkflowModelAction : WorkTicketAction, IDataAc
         {
             // Completed states that are also reachable next are left out here because the
             // target-state lists below already include them.
-            List<WTState> completedStates2 = completedStates.Where((WTState it) => !targetStates.Contains(it)).ToList();
-            workflowListModels.AddRange(completedStates2.GetWorkflowModels(updates, tasks, links, includedTransitions, activeTransitions, null, areCompletedStates: true, areFutureStates: false));
+            List<WTState> completed = completedStates.Where((WTState it) => !targetStates.Contains(it)).ToList();
+            workflowListModels.AddRange(completed.GetWorkflowModels(updates, tasks, links, includedTransitions, activeTransitions, null, areCompletedStates: true, areFutureStates: false));
         }
 
         workflowListModels.AddRange(targetStates.GetWorkflowModels(updates, tasks, links, includedTransitions, activeTransitions, null, areCompletedStates: false, areFutureStates: false));
@@ -109,9 +109,9 @@ public sealed class GetWorkTicketWorkflowModelAction : WorkTicketAction, IDataAc
 
         // States reachable from anywhere in the machine but neither current targets, completed,
         // nor the initial state are shown as missing-state entries, ordered by their Order.
-        List<WTState> list2 = transitions.Where((WTMachineTransition it) => it.Target != machine.DefaultInitialState && !completedStates.Contains(it.Target) && !targetStates.Contains(it.Target)).Select((WTMachineTransition it) => it.Target).Distinct()
+        List<WTState> orphanedStates = transitions.Where((WTMachineTransition it) => it.Target != machine.DefaultInitialState && !completedStates.Contains(it.Target) && !targetStates.Contains(it.Target)).Select((WTMachineTransition it) => it.Target).Distinct()
             .OrderBy((WTState it) => it.Order).ToList();
-        workflowListModels.AddRange(list2.GetWorkflowModels(updates, tasks, links, includedTransitions, activeTransitions, null, areCompletedStates: false, areFutureStates: true));
+        workflowListModels.AddRange(orphanedStates.GetWorkflowModels(updates, tasks, links, includedTransitions, activeTransitions, null, areCompletedStates: false, areFutureStates: true));
         // With no task-template links, no task can be matched to a state, so every task is listed
         // together under the missing-state heading.
         if (links.Count == 0 && tasks.Count != 0)
@@ -127,15 +127,15 @@ public sealed class GetWorkTicketWorkflowModelAction : WorkTicketAction, IDataAc
         // tasks shown nowhere else.
         HashSet<long> includedTaskIds = workflowListModels.SelectMany((WorkflowListModel it) => it.Tasks).Select((TaskModel it) => it.Id)
             .ToHashSet();
-        List<WTFormTask> list3 = await WorkTicketQueries.GetOtherTasksAsync(dc, workTicket.Id, includedTaskIds, ct);
-        if (list3.Count > 0)
+        List<WTFormTask> otherTasks = await WorkTicketQueries.GetOtherTasksAsync(dc, workTicket.Id, includedTaskIds, ct);
+        if (otherTasks.Count > 0)
         {
             // Leftover tasks are inserted at the front, ahead of every state list, rather than
             // appended.
             workflowListModels.Insert(0, new WorkflowListModel
             {
                 Activity = AppResources.OtherTasks,
-                Tasks = list3.Select((WTFormTask formTask) => formTask.ToTaskModel()).ToList()
+                Tasks = otherTasks.Select((WTFormTask formTask) => formTask.ToTaskModel()).ToList()
             });
         }
 
