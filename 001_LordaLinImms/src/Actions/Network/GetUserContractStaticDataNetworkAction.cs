@@ -32,11 +32,11 @@ public sealed class GetUserContractStaticDataNetworkAction : AbstractStaticDataN
 		ArgumentNullException.ThrowIfNull(entities);
 		ArgumentOutOfRangeException.ThrowIfNegativeOrZero(maxPermissionContractLinksPerBatch);
 
-		var contracts = entities.TryGetValue(LordaLin.Imms.Client.MetadataEntities.Contract, out var item1)
-			? item1.ToArray()
+		var contracts = entities.TryGetValue(LordaLin.Imms.Client.MetadataEntities.Contract, out var contractEntities)
+			? contractEntities.ToArray()
 			: [];
-		var users = entities.TryGetValue(LordaLin.Imms.Client.MetadataEntities.User, out var item2)
-			? item2.ToArray()
+		var users = entities.TryGetValue(LordaLin.Imms.Client.MetadataEntities.User, out var userEntities)
+			? userEntities.ToArray()
 			: [];
 		var batches = new List<IReadOnlyList<IModelId>>();
 		var currentBatch = new List<IModelId>();
