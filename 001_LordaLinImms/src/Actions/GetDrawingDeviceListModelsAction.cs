@@ -121,7 +121,7 @@ public sealed partial class GetDrawingDeviceListModelsAction : DeviceListAction,
         if (!useOrderedFilteredDeviceIds && Segment is not null)
         {
             // Use GetDeviceListFilterSegmentDevicesAction
-            var action2 = new GetDeviceListFilterSegmentDevicesAction
+            var segmentDevicesAction = new GetDeviceListFilterSegmentDevicesAction
             {
                 HasUserSession = HasUserSession,
                 UserId = UserId,
@@ -130,7 +130,7 @@ public sealed partial class GetDrawingDeviceListModelsAction : DeviceListAction,
                 Segment = Segment
             };
 
-            deviceIds = await action2.Execute(dc, ct);
+            deviceIds = await segmentDevicesAction.Execute(dc, ct);
 
             if (deviceIds.Count == 0)
             {
