@@ -100,7 +100,7 @@ public class GetWorkTicketDetailsModelAction : IDataAction<WorkTicketDetailsMode
 
       // Get progress number from the database: This work ticket, tasks.
       // Scope: Tasks on the same WT with specific statuses based on category type.
-      var base0 = dc.Set<TaskWT>().NonRefOnly()
+      var progressQuery = dc.Set<TaskWT>().NonRefOnly()
          .Where(it =>
            !it.Task.SyncStatus.HasFlag(DataSyncStatus.IsReference) &&
             (it.Wt.Category!.Type == MaintenanceCategoryType.Pm ||
@@ -121,7 +121,7 @@ public class GetWorkTicketDetailsModelAction : IDataAction<WorkTicketDetailsMode
       // ticket always gets a progress value. The first item counts finished tasks and the second
       // counts all tasks. For PM, finished means any status other than Open or InProgress. For
       // Task, finished means Completed only.
-      var result = await base0.FirstOrDefaultAsync(ct);
+      var result = await progressQuery.FirstOrDefaultAsync(ct);
 
       // Done.
       return result;
