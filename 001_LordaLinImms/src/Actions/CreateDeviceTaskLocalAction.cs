@@ -76,7 +76,7 @@ public sealed class CreateDeviceTaskLocalAction(IHasUserSession hasUserSession, 
 
         var obj = new DeviceTask();
         var action = UpdateLocalEntity(obj, device, taskTemplate, user, now, mapper);
-        var dmt = new DeviceTaskCreate {
+        var deviceTaskCreate = new DeviceTaskCreate {
             ActionId = Guid.NewGuid().ToString(),
             SkipDependencies = true,
             Entity = action,
@@ -100,7 +100,7 @@ public sealed class CreateDeviceTaskLocalAction(IHasUserSession hasUserSession, 
         logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName, StopwatchUtils.GetElapsedTime(startTimestamp));
 
         return new CreateDeviceTaskSnapshot {
-            Action   = dmt,
+            Action   = deviceTaskCreate,
             Updates  = UpdateRecords.Values.ToImmutableHashSet(),
             DeviceId = DeviceId
         };
