@@ -389,13 +389,13 @@ public abstract class CaseUpdateLocalAction<
 			// merged set holds different instances for the same id.
 			foreach (var it in persons.DistinctBy(it => it.Id))
 			{
-				var strSubscriber = new SRSubscriptionMobile
+				var subscription = new SRSubscriptionMobile
 				{
 					Sr = @case,
 					Person = await dc.FindAsync<Person>([it.Id], ct),
 				};
 
-				notified.Add(strSubscriber);
+				notified.Add(subscription);
 			}
 
 			@case.PersonNotificationSubscribers = notified
