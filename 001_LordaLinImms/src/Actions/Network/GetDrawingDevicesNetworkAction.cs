@@ -104,12 +104,12 @@ public class GetDrawingDevicesNetworkAction : AbstractTwoStepNetworkAction
             DrawingSyncIds.UnionWith(drawingAssemblies.Select(drawingAssembly => drawingAssembly.Drawing.Id));
             // The delete runs as the importer's before-import step, so the old rows are removed
             // just before the new ones are added.
-            var ds = Data.Import.DataImport.NewDataModelImport(dc)
+            var import = Data.Import.DataImport.NewDataModelImport(dc)
                 .RunBeforeImport(DoRemoveDrawingAssembliesForProvidedContractsAsync)
                 .AddRange(drawingAssemblies, ct)
                 .Build(ct);
             Logger.LogInformation("Start Drawing Assembly import ...");
-            await ds.RunImport(dc, ct);
+            await import.RunImport(dc, ct);
         }
         finally
         {
