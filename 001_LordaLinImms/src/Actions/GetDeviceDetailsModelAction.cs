@@ -26,7 +26,7 @@ public class GetDeviceDetailsModelAction : DeviceAction, IDataAction<DeviceDetai
 
         // A single start timestamp is used for every log line, so each Elapsed value is
         // cumulative. Only the status update step also logs its own step time.
-        var stw = Stopwatch.GetTimestamp();
+        var startTimestamp = Stopwatch.GetTimestamp();
         logger.LogInformation("Executing {TypeName} ...", TypeName);
 
         try
@@ -82,13 +82,13 @@ public class GetDeviceDetailsModelAction : DeviceAction, IDataAction<DeviceDetai
             }
             else
             {
-                var stwLastStatusUpdate = Stopwatch.GetTimestamp();
+                var lastStatusUpdateTimestamp = Stopwatch.GetTimestamp();
                 lastStatusUpdate = await DeviceQueries.GetDeviceLastStatusUpdateAsync(dc, DeviceId, ct);
 
                 logger.LogInformation(
                     "{TypeName} last status update resolved. Found: {FoundLastStatusUpdate}. StepElapsed: {StepElapsed}. TotalElapsed: {Elapsed}",
-                    TypeName, lastStatusUpdate is not null, StopwatchUtils.GetElapsedTime(stwLastStatusUpdate),
-                    StopwatchUtils.GetElapsedTime(stw));
+                    TypeName, lastStatusUpdate is not null, StopwatchUtils.GetElapsedTime(lastStatusUpdateTimestamp),
+                    StopwatchUtils.GetElapsedTime(startTimestamp));
 
                 if (lastStatusUpdate is not null)
                 {
@@ -104,7 +104,7 @@ public class GetDeviceDetailsModelAction : DeviceAction, IDataAction<DeviceDetai
                 ResolveDeviceStatus(task, lastStatusUpdate, device.State);
 
             logger.LogInformation("{TypeName} status resolved. Elapsed: {Elapsed}", TypeName,
-                StopwatchUtils.GetElapsedTime(stw));
+                StopwatchUtils.GetElapsedTime(startTimestamp));
 
             // Termination lookup applies only to termination-type devices that have a parent. The
             // parent id is what gets queried, not the device's own id.
@@ -133,34 +133,34 @@ public class GetDeviceDetailsModelAction : DeviceAction, IDataAction<DeviceDetai
             }
 
             logger.LogInformation("{TypeName} termination details resolved. Elapsed: {Elapsed}", TypeName,
-                StopwatchUtils.GetElapsedTime(stw));
+                StopwatchUtils.GetElapsedTime(startTimestamp));
 
             deviceDetails.ComponentsCount = await DoGetDeviceComponentsCountAsync(dc, ct);
 
             logger.LogInformation("{TypeName} components count resolved. Count: {ComponentsCount}. Elapsed: {Elapsed}",
-                TypeName, deviceDetails.ComponentsCount, StopwatchUtils.GetElapsedTime(stw));
+                TypeName, deviceDetails.ComponentsCount, StopwatchUtils.GetElapsedTime(startTimestamp));
 
             deviceDetails.ConnectionsCount = await DeviceQueries.GetDeviceConnectionsCountAsync(dc, device.Id, ct);
 
             logger.LogInformation(
                 "{TypeName} connections count resolved. Count: {ConnectionsCount}. Elapsed: {Elapsed}",
-                TypeName, deviceDetails.ConnectionsCount, StopwatchUtils.GetElapsedTime(stw));
+                TypeName, deviceDetails.ConnectionsCount, StopwatchUtils.GetElapsedTime(startTimestamp));
 
             logger.LogInformation("{TypeName} completed. Elapsed: {Elapsed}", TypeName,
-                StopwatchUtils.GetElapsedTime(stw));
+                StopwatchUtils.GetElapsedTime(startTimestamp));
 
             return deviceDetails;
         }
         catch (OperationCanceledException)
         {
             logger.LogInformation("{TypeName} cancelled. Elapsed: {Elapsed}", TypeName,
-                StopwatchUtils.GetElapsedTime(stw));
+                StopwatchUtils.GetElapsedTime(startTimestamp));
             throw;
         }
         catch (Exception err)
         {
             logger.LogError(err, "{TypeName} failed. Elapsed: {Elapsed}", TypeName,
-                StopwatchUtils.GetElapsedTime(stw));
+                StopwatchUtils.GetElapsedTime(startTimestamp));
             throw;
         }
     }
