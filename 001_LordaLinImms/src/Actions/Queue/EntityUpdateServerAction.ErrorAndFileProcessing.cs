@@ -488,8 +488,8 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 		// This matches TaskSet exactly rather than subclasses, and Single() still requires exactly
 		// one such insert.
 		var entityUpdateId = Snapshot.Updates
-			.Where(it => it is { UpdateType: EntityUpdateType.Add, EntityType: var sstype } &&
-			             sstype == typeof(TaskSet))
+			.Where(it => it is { UpdateType: EntityUpdateType.Add, EntityType: var entityType } &&
+			             entityType == typeof(TaskSet))
 			.Select(it => it.EntityId)
 			.Single();
 
