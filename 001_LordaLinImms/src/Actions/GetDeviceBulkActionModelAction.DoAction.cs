@@ -13,11 +13,11 @@ using LordaLin.Imms.Utilities;
 
 namespace LordaLin.Imms.Actions;
 
-public sealed partial class GetDeviceBulkActionModelAction(ILogger<GetDeviceBulkActionModelAction> lgr,
-    IDbContextFactory<ImmsDbContext> dbf,
+public sealed partial class GetDeviceBulkActionModelAction(ILogger<GetDeviceBulkActionModelAction> logger,
+    IDbContextFactory<ImmsDbContext> dbContextFactory,
     ISessionCache sessionCache,
-    IServiceProvider svp)
-    : BaseAction(lgr, dbf, sessionCache, svp), IDataAction<DeviceBulkActionModel> {
+    IServiceProvider serviceProvider)
+    : BaseAction(logger, dbContextFactory, sessionCache, serviceProvider), IDataAction<DeviceBulkActionModel> {
     private async Task<List<DeviceTypeAttribute>> GetDeviceTypeAttributesAsync(ICollection<long> typeIds, CancellationToken ct) {
         // The context is disposed only after the cached call completes, because the factory below
         // uses it when there is no cached entry.
