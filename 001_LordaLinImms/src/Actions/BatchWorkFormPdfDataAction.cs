@@ -228,7 +228,7 @@ public sealed class BatchWorkFormPdfDataAction : IDataAction
             .Set<WorkFormPDFData>()
             .Include(it => it.Revision)
             .Include(it => it.File)
-            .Where(it => it.SyncId != null && it.File != null && it.File.SyncId != null && it.File.Digest != null && it.File.Size < (10485760L /* 10 * 1024 * 1024 bytes = 10mb */)
+            .Where(it => it.SyncId != null && it.File != null && it.File.SyncId != null && it.File.Digest != null && it.File.Size < AppConstants.MaximumFileDownloadSize
                          && formDataIds.Contains(it.Id))
             .ToListAsync(ct);
 
