@@ -74,17 +74,17 @@ public sealed class CreateThumbnailAction
 				if (image.Width > image.Height)
 				{
 					// Width is greater
-					thumbnailSize.Width = 150;
+					thumbnailSize.Width = AppConstants.ThumbnailLongSideSize;
 					// Longer side becomes 150; e.g. 600x400 gives a scale of 0.25 and a 150x100
 					// thumbnail. Square images take the height branch.
-					float scaleFactor = (float)150 / image.Width;
+					float scaleFactor = (float)AppConstants.ThumbnailLongSideSize / image.Width;
 					thumbnailSize.Height = (int)System.Math.Round((double)(image.Height * scaleFactor));
 				}
 				else
 				{
 					// Height is greater
-					thumbnailSize.Height = 150;
-					float scaleFactor = (float)150 / image.Height;
+					thumbnailSize.Height = AppConstants.ThumbnailLongSideSize;
+					float scaleFactor = (float)AppConstants.ThumbnailLongSideSize / image.Height;
 					thumbnailSize.Width = (int)System.Math.Round((double)(image.Width * scaleFactor));
 				}
 
