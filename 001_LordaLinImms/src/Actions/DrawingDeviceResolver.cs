@@ -101,7 +101,7 @@ internal static partial class DrawingDeviceResolver
         // Floor plans with 1500 or fewer subtree devices use the subtree query, and so does any
         // drawing without a document; for example, a floor plan with 1600 devices and a document
         // goes to the one-line query instead.
-        if (drawingModel.IsFloorPlan && deviceCount <= 1500
+        if (drawingModel.IsFloorPlan && deviceCount <= AppConstants.MaximumFloorPlanDevices
             || drawingModel.SplnxDocument is null)
         {
             query = GetFloorPlanDevicesQuery(dc, drawingModel, root);
