@@ -159,12 +159,12 @@ namespace LordaLin.Imms.Actions.Network
                 ? await DoGetAllDeviceIdsForContractsAsync(client, contractIds.ToHashSet(), ct)
                 : null;
 
-            if (deviceSyncIdsToFetch != null && deviceSyncIdsToFetch.Count > 20000)
+            if (deviceSyncIdsToFetch != null && deviceSyncIdsToFetch.Count > AppConstants.DeviceCountForBatching)
             {
                 // Process in large batches to keep memory bounded on huge contract downloads.
                 await CollectionMemoryHelper.ProcessInBatchesAsync(
                     deviceSyncIdsToFetch,
-                    20000,
+                    AppConstants.DeviceCountForBatching,
                     async batch =>
                     {
                         var batchIds = batch.ToHashSet();
@@ -295,12 +295,12 @@ namespace LordaLin.Imms.Actions.Network
                     ? await DoGetAllDeviceIdsForContractsAsync(client, contractIds.ToHashSet(), ct)
                     : null;
 
-                if (deviceSyncIdsToFetch != null && deviceSyncIdsToFetch.Count > 20000)
+                if (deviceSyncIdsToFetch != null && deviceSyncIdsToFetch.Count > AppConstants.DeviceCountForBatching)
                 {
                     // Process in large batches to keep memory bounded on huge contract downloads.
                     await CollectionMemoryHelper.ProcessInBatchesAsync(
                         deviceSyncIdsToFetch,
-                        20000,
+                        AppConstants.DeviceCountForBatching,
                         async batch =>
                         {
                             var batchIds = batch.ToHashSet();
