@@ -41,7 +41,7 @@ public static class DeviceIssueExtensions
             Id = serviceRequest?.Id ?? 0,
             CategoryName = categoryName ?? AppResources.NSlashA,
             Symptoms = issueType ?? string.Empty,
-            ReportedOn = serviceRequest?.Created?.ToString("MM/dd/yy"),
+            ReportedOn = serviceRequest?.Created?.ToString(AppConstants.DateFormat),
             Summary = summary,
             IsOpen = isOpen,
             DueDate = serviceRequest?.DueDate,

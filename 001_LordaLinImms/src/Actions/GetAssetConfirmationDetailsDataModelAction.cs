@@ -67,7 +67,7 @@ namespace LordaLin.Imms.Actions
                     Confirmed = asset.Confirmed,
                     ConfirmArgbColor = asset.Confirmed.GetConfirmArgbColor(),
                     ConfirmedByName = asset.ConfirmedByName ?? AppResources.NotAvailable,
-                    ConfirmedDateString = asset.Confirmed?.ToString("MM/dd/yy hh:mm tt") ?? AppResources.NotConfirmed
+                    ConfirmedDateString = asset.Confirmed?.ToString(AppConstants.DateTimeFormat12Hour) ?? AppResources.NotConfirmed
                 },
 
                 CanResetAssetConfirmation = canResetAssetConfirmation

@@ -54,7 +54,7 @@ public class GetCaseAdditionalDetailsModelAction(long caseId) : IDataAction<Case
         model.CompositeJobNumber = sr.JobNumber?.CompositeJobNumber;
         // The report date falls back to the creation date; both use a 12-hour format with AM/PM,
         // e.g. "03/07/24 02:15 PM".
-        model.ReportedOn = sr.ReportedOn?.ToString("MM/dd/yy hh:mm tt") ?? sr.Created?.ToString("MM/dd/yy hh:mm tt");
+        model.ReportedOn = sr.ReportedOn?.ToString(AppConstants.DateTimeFormat12Hour) ?? sr.Created?.ToString(AppConstants.DateTimeFormat12Hour);
         // An unknown creator shows the localized "not available" text instead of null.
         model.ReportedBy = sr.CreatedBy?.FullName ?? AppResources.NotAvailable;
         model.EstimatedCost = sr.EstimatedCost?.ToString(false);
