@@ -89,7 +89,7 @@ public sealed class CreateFeedbackAction : FeedbackAction
         var labels = new List<string>();
         // Labels are '|'-separated, with the marker label removed, e.g.
         // "a|FeedbackUserInitiatedLabel|b" gives ["a","b"].
-        labels.AddRange(job.Labels.Split('|').Where(it => it != "FeedbackUserInitiatedLabel"));
+        labels.AddRange(job.Labels.Split('|').Where(it => it != AppConstants.FeedbackUserInitiatedLabel));
 
         var fields = new JiraIssueCreateFields()
         {

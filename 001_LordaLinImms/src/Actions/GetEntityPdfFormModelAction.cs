@@ -39,7 +39,7 @@ public sealed class GetEntityPdfFormModelAction<TEntity> : IDataAction<EntityPdf
 	public bool ForcePreload { get; init; }
 	public bool IsBulk { get; init; }
 
-	private string XfdfLocalPath => Path.Combine(HasUserSession.UserSession.Path, "data.xfdf");
+	private string XfdfLocalPath => Path.Combine(HasUserSession.UserSession.Path, AppConstants.XfdfLocalFileName);
 
 	public async Task<EntityPdfFormModel> Execute(DataContext dc, CancellationToken ct = default)
 	{

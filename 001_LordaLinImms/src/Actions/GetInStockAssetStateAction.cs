@@ -42,7 +42,7 @@ public sealed class GetInStockAssetStateAction
 		// FirstOrDefaultAsync takes no ordering, so if several rows share the name, which one
 		// comes back is not fixed.
 		var result = await dc.Set<AssetState>()
-			.FirstOrDefaultAsync(it => it.Name == "In Stock", ct);
+			.FirstOrDefaultAsync(it => it.Name == AppConstants.InStockAssetName, ct);
 
 		logger.LogInformation(
 			"{TypeName} completed. Elapsed: {Elapsed}",

@@ -33,7 +33,7 @@ public class GetUnavailableScheduleBlocksNetworkAction : AbstractNetworkAction, 
 
         // Fetch unavailable schedule blocks from two weeks ago to prevent unbounded data pull
         var twoWeeksAgo = DateTime.Today
-            .AddDays(-14);
+            .AddDays(AppConstants.UnavailableBlocksSinceDaysAgo);
 
         var result = await client.User.UnavailableScheduleBlocks(
             UserId: UserId,

@@ -74,14 +74,14 @@ public sealed class FeedbackQueueService : NetworkQueueService<FeedbackJob>, IFe
 		{
 			if (model.UserInitiatedFeedback)
 			{
-				labels.Add("FeedbackUserInitiatedLabel");
+				labels.Add(AppConstants.FeedbackUserInitiatedLabel);
 			}
 
 			job.Labels = string.Join('|', labels);
 		}
 		else if (model.UserInitiatedFeedback)
 		{
-			job.Labels = "FeedbackUserInitiatedLabel";
+			job.Labels = AppConstants.FeedbackUserInitiatedLabel;
 		}
 
 		await SaveJob(job, ct);
@@ -206,7 +206,7 @@ public sealed class FeedbackQueueService : NetworkQueueService<FeedbackJob>, IFe
 			Logger.LogInformation("Job[#{Id}]: {Type} --> Committing ...", job.Id, job.Type);
 			// Read before the commit, because the issue key is only reported to listeners for
 			// user-initiated feedback.
-			bool userInitiatedFeedback = job.Labels?.Contains("FeedbackUserInitiatedLabel") == true;
+			bool userInitiatedFeedback = job.Labels?.Contains(AppConstants.FeedbackUserInitiatedLabel) == true;
 			IFeedbackAction action = await LoadAction(job);
 			if (IsStopping)
 			{

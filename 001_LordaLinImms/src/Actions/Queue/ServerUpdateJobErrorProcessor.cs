@@ -462,7 +462,7 @@ public sealed class ServerUpdateJobErrorProcessor : IDisposable
 
         await FeedbackModelProcessor.Process(new FeedbackModel
         {
-            Labels = ["FeedbackProcessingErrorOccurred"],
+            Labels = [AppConstants.FeedbackProcessingErrorOccurredLabel],
             Comments =
                 $"Application processing error occurred, Job ID: {job.Id}, Action: {action.GetType().GetFullName()}",
             UserInitiatedFeedback = false

@@ -253,7 +253,7 @@ namespace LordaLin.Imms.Actions.Queue
                 await feedbackModelProcessor.Process(
                     new FeedbackModel
                     {
-                        Labels = ["NotAddedToQueue"],
+                        Labels = [AppConstants.FeedbackNotAddedToQueue],
                         Comments = result.ErrorMessage,
                         UserInitiatedFeedback = false
                     },
