@@ -153,7 +153,7 @@ public class GetDrawingSetDrawingsNetworkAction : AbstractNetworkAction, INetwor
         // batches so reconciliation sees the full result.
         await CollectionMemoryHelper.ProcessInBatchesAsync(
             ContractIds,
-            150,
+            AppConstants.MaxGetRequestParameterCount,
             async batch =>
             {
                 HashSet<long> contractIds = batch.ToHashSet();
@@ -244,7 +244,7 @@ public class GetDrawingSetDrawingsNetworkAction : AbstractNetworkAction, INetwor
         List<Drawing_DTO> drawings = new();
         HashSet<long> returnedDrawingSetSyncIds = new();
 
-        await CollectionMemoryHelper.ProcessInBatchesAsync(ContractIds, 150, async batch =>
+        await CollectionMemoryHelper.ProcessInBatchesAsync(ContractIds, AppConstants.MaxGetRequestParameterCount, async batch =>
         {
             HashSet<long> contractIds = batch.ToHashSet();
             using (HttpResult<MobileListResult<DrawingSet_DTO>> drawingSetsResult = await client.DrawingSet.AllEntities(
