@@ -36,8 +36,7 @@ public abstract class DeviceUpdateLocalAction<TServerAction, TSnapshot> : Entity
   protected virtual async Task ProcessCustomFieldsAsync(DataContext dc, Device device, TServerAction action, CancellationToken ct) {
     // With no custom field map this is an empty array, so the whole block below is skipped and the
     // action's field and file values stay untouched.
-    var    entities    = CustomFields?.GroupTypeMap.Values.SelectMany(it => it).ToArray() ?? Array.Empty<CustomField>();
-    var presentEntities = entities;
+    var    presentEntities    = CustomFields?.GroupTypeMap.Values.SelectMany(it => it).ToArray() ?? Array.Empty<CustomField>();
     if (presentEntities.Any()) {
       await PreProcessCustomFieldFileDigestsAsync(dc, presentEntities, ct: ct);
       // Saved values keyed by Uuid; blank Uuids are dropped and for duplicate Uuids only the first

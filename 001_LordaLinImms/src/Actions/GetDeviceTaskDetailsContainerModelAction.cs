@@ -109,11 +109,9 @@ public class GetDeviceTaskDetailsContainerModelAction(
             TorqueManagementDetails = await new GetTorqueManagementTaskDetailsAction(deviceTask, FileManager, HasUserSession).Execute(dc, ct)
         };
 
-        DeviceTaskDetailsModel model = detailsModel;
-
         var containerModel = new DeviceTaskDetailsContainerModel
         {
-            Model = model,
+            Model = detailsModel,
             RelatedCases = relatedCases,
             CanCreateCase = canCreateCase,
             ShowRelatedCases = showRelatedCases,
