@@ -12,51 +12,45 @@ internal static class CalendarProjectionBuilder {
     public static ICollection<long> GetAssigneeIds(CalendarFiltersModel calendarFiltersModel, User user) {
         // An empty set stands for "All"; "Selected" returns the filter's own collection, not a
         // copy.
-        return ((ICollection<long>) (calendarFiltersModel.Type switch {
+        return calendarFiltersModel.Type switch {
             CalendarFiltersModel.AssigneeType.All => new HashSet<long>(),
             CalendarFiltersModel.AssigneeType.My => new HashSet<long>() { user.Id },
             CalendarFiltersModel.AssigneeType.Selected => calendarFiltersModel.SelectedAssigneeIds,
             _ => throw new InvalidEnumArgumentException(nameof (Type))
-        }));
+        };
     }
 
     public static CalendarEvent CreateActivityEvent(Activity activity) {
-        CalendarEvent calendarEvent1 = new CalendarEvent();
-        calendarEvent1.EntityId = activity.Id;
-        calendarEvent1.EntitySyncId = activity.SyncId;
-        calendarEvent1.Name = activity.Category?.Name;
-        calendarEvent1.Description = activity.Description;
-        DateTime? startDate1 = activity.StartDate;
+        CalendarEvent calendarEvent = new CalendarEvent();
+        calendarEvent.EntityId = activity.Id;
+        calendarEvent.EntitySyncId = activity.SyncId;
+        calendarEvent.Name = activity.Category?.Name;
+        calendarEvent.Description = activity.Description;
         // A missing start or end falls back to the current local time, so such an activity shows
         // as a zero-length event at now.
-        calendarEvent1.Start = startDate1 ?? DateTime.Now;
-        DateTime? endDate = activity.EndDate;
-        calendarEvent1.End = endDate ?? DateTime.Now;
-        calendarEvent1.ArgbColor = 65535.ToArgbColor();
-        return calendarEvent1;
+        calendarEvent.Start = activity.StartDate ?? DateTime.Now;
+        calendarEvent.End = activity.EndDate ?? DateTime.Now;
+        calendarEvent.ArgbColor = AppConstants.CalendarActivityColor.ToArgbColor();
+        return calendarEvent;
     }
 
     public static CalendarEvent CreateWorkTicketEvent(WT workTicket, bool hasWorkTicketWorkflowPermission) {
-        CalendarEvent calendarEvent1 = new CalendarEvent();
-        calendarEvent1.EntityId = workTicket.Id;
-        calendarEvent1.EntitySyncId = workTicket.SyncId;
-        calendarEvent1.Name = workTicket.Number;
-        calendarEvent1.Description = workTicket.Name;
-        DateTime? scheduled = workTicket.Scheduled;
-        calendarEvent1.Start = scheduled ?? DateTime.Now;
-        calendarEvent1.End = workTicket.CalendarEndDate();
-        CalendarEvent calendarEvent2 = calendarEvent1;
-        int? nullable1;
+        CalendarEvent calendarEvent = new CalendarEvent();
+        calendarEvent.EntityId = workTicket.Id;
+        calendarEvent.EntitySyncId = workTicket.SyncId;
+        calendarEvent.Name = workTicket.Number;
+        calendarEvent.Description = workTicket.Name;
+        calendarEvent.Start = workTicket.Scheduled ?? DateTime.Now;
+        calendarEvent.End = workTicket.CalendarEndDate();
+        int? stateColor;
         // The state colour is used only with workflow permission; the priority colour is the
         // fallback, including when the state or its colour is null.
         if (!hasWorkTicketWorkflowPermission) {
-            int? nullable2 = new int?();
-            nullable1 = nullable2;
+            stateColor = new int?();
         } else
-            nullable1 = workTicket.State?.Color.ToArgbColor();
-        int? nullable3 = nullable1;
-        calendarEvent2.ArgbColor = nullable3 ?? workTicket.PriorityColor.ToArgbColor();
-        return calendarEvent1;
+            stateColor = workTicket.State?.Color.ToArgbColor();
+        calendarEvent.ArgbColor = stateColor ?? workTicket.PriorityColor.ToArgbColor();
+        return calendarEvent;
     }
 
     /// <summary>
@@ -64,7 +58,7 @@ internal static class CalendarProjectionBuilder {
     /// times.
     /// </summary>
     public static IReadOnlyList<CalendarEvent> CreateCaseEvents(SR @case) {
-        return GetCaseDates(@case).Select<Tuple<DateTime, DateTime>, CalendarEvent>((Func<Tuple<DateTime, DateTime>, CalendarEvent>) (dates => new CalendarEvent() {
+        return GetCaseDates(@case).Select<Tuple<DateTime, DateTime>, CalendarEvent>(dates => new CalendarEvent() {
             EntityId = @case.Id,
             EntitySyncId = @case.SyncId,
             Name = @case.Number,
@@ -72,21 +66,19 @@ internal static class CalendarProjectionBuilder {
             Start = dates.Item1,
             End = dates.Item2,
             ArgbColor = @case.PriorityColor.ToArgbColor()
-        })).ToList<CalendarEvent>();
+        }).ToList<CalendarEvent>();
     }
 
     public static CalendarEvent CreateUnavailableBlockEvent(UnavailableScheduleBlock unavailableBlock) {
-        CalendarEvent calendarEvent1 = new CalendarEvent();
-        calendarEvent1.EntityId = unavailableBlock.Id;
-        calendarEvent1.EntitySyncId = unavailableBlock.SyncId;
-        calendarEvent1.Name = unavailableBlock.Category?.Name ?? AppResources.Unavailable;
-        calendarEvent1.Description = unavailableBlock.Description;
-        DateTime? startDateTime = unavailableBlock.StartDateTime;
-        calendarEvent1.Start = startDateTime ?? DateTime.Now;
-        DateTime? endDateTime = unavailableBlock.EndDateTime;
-        calendarEvent1.End = endDateTime ?? DateTime.Now;
-        calendarEvent1.ArgbColor = (-741092353).ToArgbColor();
-        return calendarEvent1;
+        CalendarEvent calendarEvent = new CalendarEvent();
+        calendarEvent.EntityId = unavailableBlock.Id;
+        calendarEvent.EntitySyncId = unavailableBlock.SyncId;
+        calendarEvent.Name = unavailableBlock.Category?.Name ?? AppResources.Unavailable;
+        calendarEvent.Description = unavailableBlock.Description;
+        calendarEvent.Start = unavailableBlock.StartDateTime ?? DateTime.Now;
+        calendarEvent.End = unavailableBlock.EndDateTime ?? DateTime.Now;
+        calendarEvent.ArgbColor = AppConstants.CalendarUnavailableBlockColor.ToArgbColor();
+        return calendarEvent;
     }
 
     /// <summary>
@@ -122,20 +114,20 @@ internal static class CalendarProjectionBuilder {
             return new List<Tuple<DateTime, DateTime>>();
         // Sorting by start is what lets one pass merge; each span need only be checked against the
         // last merged one.
-        List<Tuple<DateTime, DateTime>> tupleList = dates.OrderBy<Tuple<DateTime, DateTime>, DateTime>((Func<Tuple<DateTime, DateTime>, DateTime>) (it => it.Item1)).ToList<Tuple<DateTime, DateTime>>();
-        List<Tuple<DateTime, DateTime>> tupleList2 = new List<Tuple<DateTime, DateTime>>() {
-            tupleList.First<Tuple<DateTime, DateTime>>()
+        List<Tuple<DateTime, DateTime>> sortedDates = dates.OrderBy<Tuple<DateTime, DateTime>, DateTime>(it => it.Item1).ToList<Tuple<DateTime, DateTime>>();
+        List<Tuple<DateTime, DateTime>> mergedDates = new List<Tuple<DateTime, DateTime>>() {
+            sortedDates.First<Tuple<DateTime, DateTime>>()
         };
-        for (int index = 1; index < tupleList.Count; ++index) {
-            Tuple<DateTime, DateTime> tuple1 = tupleList[index];
-            Tuple<DateTime, DateTime> tuple2 = tupleList2.Last<Tuple<DateTime, DateTime>>();
+        for (int index = 1; index < sortedDates.Count; ++index) {
+            Tuple<DateTime, DateTime> current = sortedDates[index];
+            Tuple<DateTime, DateTime> lastMerged = mergedDates.Last<Tuple<DateTime, DateTime>>();
             // Touching spans merge too: a start equal to the current end counts as overlap.
             // Example: 09:00–10:00 and 10:00–11:00 become 09:00–11:00.
-            if (tuple1.Item1 <= tuple2.Item2)
-                tupleList2[tupleList2.Count - 1] = new Tuple<DateTime, DateTime>(tuple2.Item1, tuple1.Item2 > tuple2.Item2 ? tuple1.Item2 : tuple2.Item2);
+            if (current.Item1 <= lastMerged.Item2)
+                mergedDates[mergedDates.Count - 1] = new Tuple<DateTime, DateTime>(lastMerged.Item1, current.Item2 > lastMerged.Item2 ? current.Item2 : lastMerged.Item2);
             else
-                tupleList2.Add(tuple1);
+                mergedDates.Add(current);
         }
-        return tupleList2;
+        return mergedDates;
     }
 }

@@ -175,10 +175,10 @@ public class GetUserAssignedWorkNetworkAction : AbstractTwoStepNetworkAction
       // starts, the remove, reconcile and import sequence is not interrupted by ct.
       var emptyCancellationToken = CancellationToken.None;
       // A missing Content or Data is imported as an empty list.
-      var caseData = (IList<SR_MDTO>?)caseResult.Content?.Data ?? [];
-      var workTicketData = (IList<WT_MDTO>?)workTicketResult.Content?.Data ?? [];
-      var assetData = (IList<Asset_MDTO>?)assetResult.Content?.Data ?? [];
-      var activityData = (IList<Activity_DTO>?)activitiesResult.Content?.Data ?? [];
+      var caseData = caseResult.Content?.Data ?? [];
+      var workTicketData = workTicketResult.Content?.Data ?? [];
+      var assetData = assetResult.Content?.Data ?? [];
+      var activityData = activitiesResult.Content?.Data ?? [];
 
       var stepWatch = Stopwatch.StartNew();
 
@@ -199,15 +199,15 @@ public class GetUserAssignedWorkNetworkAction : AbstractTwoStepNetworkAction
       Progress?.Report(new ProgressUpdate { Message = AppResources.ImportingAssignedWork });
       Logger.LogInformation("Importing data ...");
       stepWatch.Restart();
-      var bldr = DataImport.NewDataModelImport(dc);
-      bldr.AddRange(caseData, emptyCancellationToken)
+      var importBuilder = DataImport.NewDataModelImport(dc);
+      importBuilder.AddRange(caseData, emptyCancellationToken)
           .AddRange(workTicketData, emptyCancellationToken)
           .AddRange(assetData, emptyCancellationToken)
           .AddRange(activityData, emptyCancellationToken);
       Logger.LogInformation("Data import completed. Time Elapsed: {Elapsed}", stepWatch.Elapsed);
       stepWatch.Restart();
 
-      var import = bldr.Build(emptyCancellationToken);
+      var import = importBuilder.Build(emptyCancellationToken);
       Logger.LogInformation("Import created. Elapsed: {Elapsed}", stepWatch.Elapsed);
 
       // The fields are cleared before the import runs, so a later ProcessData call throws rather

@@ -93,9 +93,9 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 		{
 			if (current is SqliteException
 			    {
-				    // 19 is SQLite's primary result code for a constraint failure, which covers
+				    // SQLITE_CONSTRAINT is SQLite's primary result code for a constraint failure, which covers
 				    // foreign key, unique, not-null and check violations alike.
-				    SqliteErrorCode: 19
+				    SqliteErrorCode: SQLitePCL.raw.SQLITE_CONSTRAINT
 			    })
 			{
 				return true;
@@ -313,7 +313,7 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 		}
 	}
 
-#if EAV_UPLOAD_COPY // one-of-several copy: EntityUpdateServerAction.9.cs holds the UploadEavFilesAsync built on .7's UploadEavFileDtoFileAsync
+#if EAV_UPLOAD_COPY // one-of-several copy: EntityUpdateServerAction.UploadEavAndUpdateFiles.cs holds the UploadEavFilesAsync built on EntityUpdateServerAction.FileUpload.cs's UploadEavFileDtoFileAsync
 	protected async Task UploadEavFilesAsync<TEavFileDto>(DataContext dc, ImmsClient client,
 		IList<TEavFileDto> eavFileDtos, bool isNativeForm, CancellationToken ct)
 		where TEavFileDto : EavFile_DTO
@@ -488,8 +488,8 @@ public abstract partial class EntityUpdateServerAction<TSnapshot> : ServerUpdate
 		// This matches TaskSet exactly rather than subclasses, and Single() still requires exactly
 		// one such insert.
 		var entityUpdateId = Snapshot.Updates
-			.Where(it => it is { UpdateType: EntityUpdateType.Add, EntityType: var sstype } &&
-			             sstype == typeof(TaskSet))
+			.Where(it => it is { UpdateType: EntityUpdateType.Add, EntityType: var entityType } &&
+			             entityType == typeof(TaskSet))
 			.Select(it => it.EntityId)
 			.Single();
 
