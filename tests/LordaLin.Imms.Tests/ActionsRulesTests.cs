@@ -186,4 +186,24 @@ public class ActionsRulesTests : IDisposable
         await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => List((UpdateFilterOptions)1));
         await manager.Close();
     }
+
+    [Fact]
+    public async System.Threading.Tasks.Task CaseContainerContext_ForAMissingCase_IsNull_AndACaseWithoutCategoryLoads()
+    {
+        var manager = await DataJobTests.NewDatabaseAsync(folder);
+        await using (var dc = await manager.NewDataContext())
+        {
+            dc.Add(new SR { Id = 9501, Number = "C-9501" });
+            await dc.SaveChangesAsync();
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            Assert.Null(await new GetCaseContainerContextAction(9502).Execute(dc));
+            var @case = await new GetCaseContainerContextAction(9501).Execute(dc);
+            Assert.Equal("C-9501", @case.Number);
+            Assert.Null(@case.Category);
+        }
+        await manager.Close();
+    }
 }

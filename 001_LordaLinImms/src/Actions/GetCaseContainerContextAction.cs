@@ -56,7 +56,7 @@ public sealed partial class GetCaseContainerContextAction(long caseId)
 		// Return entry logical states
 		var entryLogicalState = await dc
 			.Set<SRLogicalState>()
-			.Where(it => it.CategoryId == @case!.Category!.Id)
+			.Where(it => it.CategoryId == @case.Case.CategoryId)
 			.Select(it => new SRLogicalState
 			{
 				Id = it.Id,
