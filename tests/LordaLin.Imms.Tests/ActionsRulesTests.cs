@@ -206,4 +206,32 @@ public class ActionsRulesTests : IDisposable
         }
         await manager.Close();
     }
+
+    [Fact]
+    public async System.Threading.Tasks.Task CaseTaskList_SortedBySystem_ListsTheTasksInDeviceNameOrder_EitherWay()
+    {
+        var manager = await DataJobTests.NewDatabaseAsync(folder);
+        await using (var dc = await manager.NewDataContext())
+        {
+            var @case = new SR { Id = 9601, Number = "C-9601" };
+            var ticket = new WT { Id = 9601, Number = "W-9601", Sr = @case };
+            dc.AddRange(new[] { "Pump B", "Pump C", "Pump A" }.Select(name =>
+                new TaskWT { Wt = ticket, Task = new DeviceTask { Name = "Check", Sr = @case, Device = new Device { Name = name } } }));
+            await dc.SaveChangesAsync();
+        }
+
+        async Task<string[]> List(bool ascending, HashSet<long> workTicketIds)
+        {
+            await using var dc = await manager.NewDataContext();
+            var action = new GetEntityTaskListModelAction(workTicketIds, [], [], [], [], [], 0, 0, "System", ascending) { CaseId = 9601 };
+            return (await action.Execute(dc)).TaskModels.Select(it => it.DeviceName).ToArray();
+        }
+
+        // The case's task list, then the work ticket's.
+        Assert.Equal(["Pump A", "Pump B", "Pump C"], await List(true, []));
+        Assert.Equal(["Pump C", "Pump B", "Pump A"], await List(false, []));
+        Assert.Equal(["Pump A", "Pump B", "Pump C"], await List(true, [9601]));
+        Assert.Equal(["Pump C", "Pump B", "Pump A"], await List(false, [9601]));
+        await manager.Close();
+    }
 }

@@ -162,7 +162,7 @@ public class GetEntityTaskListModelAction(
             );
         }
         
-        return await DoApplySortingPagingAndProjectionAsync(query, ct);
+        return await DoApplySortingPagingAndProjectionAsync(query.OrderBySortItemDirectionTaskWt(SortItem, UserId, SortAscending), ct);
     }
 
     private async Task<IList<EntityTaskListModel.Model>> GetCaseTasksAsync(
@@ -212,7 +212,7 @@ public class GetEntityTaskListModelAction(
             );
         }
 
-        return await DoApplySortingPagingAndProjectionAsync(query, ct);
+        return await DoApplySortingPagingAndProjectionAsync(query.OrderBySortItemDirectionImmsTask(SortItem, UserId, SortAscending), ct);
     }
 
     private IQueryable<QueryTaskModel> DoApplyFilters(IQueryable<QueryTaskModel> query, DateTime now, DataContext dc,
@@ -398,8 +398,7 @@ public class GetEntityTaskListModelAction(
         IQueryable<QueryTaskModel> query,
         CancellationToken ct)
     {
-        // No ordering is applied before Take or Skip, so which rows fall on a page is decided by
-        // the database.
+        // The query comes ordered by the sort item and direction, so Skip and Take cut pages in that order.
         return await AddPaging(query).Select(model => new EntityTaskListModel.Model(model.Task, model.Device, false)).ToArrayAsync(ct);
     }
 
