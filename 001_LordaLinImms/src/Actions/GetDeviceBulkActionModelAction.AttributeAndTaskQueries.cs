@@ -101,12 +101,11 @@ public sealed partial class GetDeviceBulkActionModelAction : BaseAction, IDataAc
 
     /// <summary>
     /// Loads the open tasks on the chosen devices whose form has a category named after one of
-    /// the given transition names. The cache key is built from the device ids only, so a call with other
-    /// transition names for the same devices gets the first cached result.
+    /// the given transition names. The result is cached per pair of device ids and transition names.
     /// </summary>
     private Task<List<Data.Entities.PMTask>> GetIncompletePmTasksAsync(DbContext dc, ICollection<string?> transitionNames, CancellationToken ct) =>
         LordaLin.Imms.Utilities.SessionMemoryCache.Default
-                .GetOrCreateAsync(LordaLin.Imms.Utilities.CacheKey.For(typeof(GetDeviceBulkActionModelAction), nameof(GetIncompletePmTasksAsync), string.Join(':', DeviceIds.OrderBy(it => it))), async entry =>
+                .GetOrCreateAsync(LordaLin.Imms.Utilities.CacheKey.For(typeof(GetDeviceBulkActionModelAction), nameof(GetIncompletePmTasksAsync), string.Join(':', DeviceIds.OrderBy(it => it)), string.Join(':', transitionNames.OrderBy(it => it))), async entry =>
                 {
                     entry.WithProlongedExpiration();
                     List<Data.Entities.PMTask> pmTasks = [];
