@@ -234,4 +234,30 @@ public class ActionsRulesTests : IDisposable
         Assert.Equal(["Pump C", "Pump B", "Pump A"], await List(false, [9601]));
         await manager.Close();
     }
+
+    [Fact]
+    public async System.Threading.Tasks.Task CaseTaskList_OfExactlyOneFullPage_LoadsNoTaskTwiceWhenTheNextPageIsAskedFor()
+    {
+        var manager = await DataJobTests.NewDatabaseAsync(folder);
+        await using (var dc = await manager.NewDataContext())
+        {
+            var @case = new SR { Id = 9602, Number = "C-9602" };
+            var pump = new Device { Name = "Pump" };
+            dc.AddRange(Enumerable.Range(1, 100).Select(i => new DeviceTask { Name = $"Check {i}", Sr = @case, Device = pump }));
+            await dc.SaveChangesAsync();
+        }
+
+        // As the full task list asks: page 0, then the next page while the last one was full.
+        async Task<int> Count(int page)
+        {
+            await using var dc = await manager.NewDataContext();
+            var action = new GetEntityTaskListModelAction([], [], [], [], [], [], 0, 0, "Due Date", true)
+                { CaseId = 9602, IncludeAll = true, Page = page, PageSize = 100 };
+            return (await action.Execute(dc)).TaskModels.Count;
+        }
+
+        Assert.Equal(100, await Count(0));
+        Assert.Equal(0, await Count(1));
+        await manager.Close();
+    }
 }

@@ -407,12 +407,13 @@ public class GetEntityTaskListModelAction(
     private IQueryable<QueryTaskModel> AddPaging(IQueryable<QueryTaskModel> query)
     {
         // Without IncludeAll the result is a preview of at most ten rows, the same number used for
-        // HasMoreThanTenTasks. With IncludeAll, pages are 1-based: Page 3 with PageSize 20 skips
-        // 40 rows and takes 20. A Page or PageSize of zero or less returns every row.
+        // HasMoreThanTenTasks. With IncludeAll, pages count from 0 as IPageable's Offset does: Page 3
+        // with PageSize 20 skips 60 rows and takes 20. A Page or PageSize of zero or less returns
+        // every row.
         return !IncludeAll
             ? query.Take(ShowMoreCountThreshold)
             : Page > 0 && PageSize > 0
-                ? query.Skip((Page - 1) * PageSize).Take(PageSize)
+                ? query.Skip(Page * PageSize).Take(PageSize)
                 : query;
     }
 
