@@ -2,6 +2,7 @@ using System.Net;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using LordaLin.Imms.Actions;
+using LordaLin.Imms.Actions.Network;
 using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
@@ -9,6 +10,7 @@ using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
 using LordaLin.Imms.Services;
 using LordaLin.Imms.Utilities;
+using LordaLin.Imms.Utilities.DataLoader;
 using LordaLin.Imms.ViewModels;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -400,6 +402,32 @@ public class SyncJobTests
         }
 
         Assert.Contains(recent.GetScreensOfType<DeviceListViewModel.Parameter>(), p => p.DeviceContainer.SystemId == 0);
+    }
+
+    /// <summary>
+    /// A contract's asset download since a date brings only the assets changed after it: an asset the server has not
+    /// changed since keeps what is stored of it.
+    /// </summary>
+    [Fact]
+    public async Task AssetDownloadSinceADate_LeavesTheAssetsUnchangedSinceAsStored()
+    {
+        await StartedProgram.LoggedInAsync();
+        var client = App.Services.GetRequiredService<IImmsClientFactory>().NewImmsClient(App.Services.GetRequiredService<IHasUserSession>().UserSession.Uri);
+        var executor = App.Services.GetRequiredService<IDataActionExecutor>();
+        var since = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        var stored = await executor.Run((dc, ct) => dc.Set<Asset>().Where(it => it.SyncId == 23040).Select(it => it.Name).SingleAsync(ct));
+        try
+        {
+            await executor.Run((dc, ct) => dc.Set<Asset>().Where(it => it.SyncId == 23040).ExecuteUpdateAsync(u => u.SetProperty(it => it.Name, "Renamed here"), ct));
+
+            await executor.Run((dc, ct) => new GetAssetsByContractNetworkAction(new HashSet<long> { 100 }, since, DataLoaderType.Contract).Execute(dc, client, ct));
+
+            Assert.Equal("Renamed here", await executor.Run((dc, ct) => dc.Set<Asset>().Where(it => it.SyncId == 23040).Select(it => it.Name).SingleAsync(ct)));
+        }
+        finally
+        {
+            await executor.Run((dc, ct) => dc.Set<Asset>().Where(it => it.SyncId == 23040).ExecuteUpdateAsync(u => u.SetProperty(it => it.Name, stored), ct));
+        }
     }
 
     /// <summary>The sync menu's synchronize, as the user taps it, until its progress view has closed.</summary>

@@ -21,16 +21,17 @@ namespace LordaLin.Imms.Client
         internal AssetResource(ImmsClient client) : base(client) { }
 
         /// <summary>
-        /// Query string from contract ids, metadata timestamps and the dependency flag.
+        /// Query string from contract ids, the updatedAfter date, metadata timestamps and the dependency flag.
         /// HttpQueryBuilder decides how the sets and the bool are written.
         /// </summary>
-        public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId, ISet<string> metadataLastModified = null, bool skipDependencies = true, bool cacheControl = false)
+        public HttpRequestMessage NewAllEntitiesRequest(ISet<long> contractId, ISet<string> metadataLastModified = null, bool skipDependencies = true, bool cacheControl = false, long? updatedAfter = null)
         {
             // A relative path with no leading slash resolves against BaseUri by RFC 3986 rules. If
             // BaseUri does not end in '/', its last segment is replaced, not kept.
             var uri = new UriBuilder(new Uri(Client.BaseUri, $"Asset"));
             var queryBuilder = new HttpQueryBuilder();
             queryBuilder.Add("contractId", contractId);
+            queryBuilder.Add("updatedAfter", updatedAfter);
             queryBuilder.Add("metadataLastModified", metadataLastModified);
             queryBuilder.Add("skipDependencies", skipDependencies);
             // Setting Query replaces any query already on BaseUri. It is not merged.
@@ -44,8 +45,8 @@ namespace LordaLin.Imms.Client
         /// The factory is passed as a delegate and not as a built message. Call can then create a
         /// new HttpRequestMessage on each attempt, since a sent message cannot be sent again.
         /// </summary>
-        public Task<HttpResult<MobileListResult<Asset_MDTO>>> AllEntities(ISet<long> contractId, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, bool cacheControl = false)
-            => Call<MobileListResult<Asset_MDTO>>(() => NewAllEntitiesRequest(contractId, metadataLastModified, skipDependencies, cacheControl: cacheControl), ct);
+        public Task<HttpResult<MobileListResult<Asset_MDTO>>> AllEntities(ISet<long> contractId, ISet<string> metadataLastModified = null, bool skipDependencies = true, CancellationToken ct = default, bool cacheControl = false, long? updatedAfter = null)
+            => Call<MobileListResult<Asset_MDTO>>(() => NewAllEntitiesRequest(contractId, metadataLastModified, skipDependencies, cacheControl: cacheControl, updatedAfter: updatedAfter), ct);
 
 
         /// <summary>

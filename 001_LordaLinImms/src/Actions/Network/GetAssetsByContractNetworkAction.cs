@@ -91,7 +91,7 @@ public sealed class GetAssetsByContractNetworkAction : AbstractNetworkAction, IN
         
         // Unlike the single-asset action, no pending-update guard applies here, so these imports
         // can overwrite local changes.
-        var result = await client.Asset.AllEntities(contractSyncIds, cacheControl: true, ct: ct);
+        var result = await client.Asset.AllEntities(contractSyncIds, cacheControl: true, updatedAfter: updatedAfter, ct: ct);
         
         if (result?.Content?.Data == null)
         {
@@ -123,7 +123,7 @@ public sealed class GetAssetsByContractNetworkAction : AbstractNetworkAction, IN
 
         var count = await StreamingImportHelper.FetchAndImportStreamingAsync<Asset_MDTO>(
             client,
-            requestFactory: () => client.Asset.NewAllEntitiesRequest(contractSyncIds, cacheControl: true),
+            requestFactory: () => client.Asset.NewAllEntitiesRequest(contractSyncIds, cacheControl: true, updatedAfter: updatedAfter),
             builderAccessor: () => importBuilder,
             itemCallback: async asset =>
             {
