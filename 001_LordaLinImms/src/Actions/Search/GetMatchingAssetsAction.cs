@@ -77,9 +77,9 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
 
 #if ASSET_SUBSTRING_SQL_COPY // other version: its tables assets and identity aren't in this schema (Asset, FTS_Asset); GetMatchingAssetsAction.IdentitySubstringMatches.cs searches the identity columns by substring
   /// <summary>
-  /// Runs raw SQL through FromSqlInterpolated and then composes the exclusion, Take and projection
-  /// on top of it. The raw query must keep returning whole rows from assets for that composition to
-  /// work.
+  /// Runs raw SQL through FromSqlInterpolated and then composes the substring filter, exclusion,
+  /// Take and projection on top of it. The raw query must keep returning whole rows from assets for
+  /// that composition to work.
   /// </summary>
   private async Task<ISet<AssetSearchListModel>> ResolveAssetsBySubstringAsync(DbContext dc, ISet<long> excludedIds, int count, CancellationToken ct)
   {
@@ -88,6 +88,9 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
          SELECT * FROM assets
          WHERE id IN (SELECT id FROM identity)
          """)
+      .Where(asset => SubstringPatterns.All(pattern => EF.Functions.Like(asset.Name, pattern, LikeEscapeCharacter)
+        || EF.Functions.Like(asset.Tag, pattern, LikeEscapeCharacter)
+        || EF.Functions.Like(asset.SerialNum, pattern, LikeEscapeCharacter)))
       .Where(asset => !excludedIds.Contains(asset.Id))
       .Take(count)
       .AsNoTracking()
