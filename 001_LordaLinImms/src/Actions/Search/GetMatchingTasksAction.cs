@@ -192,7 +192,9 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
         const string nameFunction = "REVERSE";
         const string valueFunction = "GLOB"; // Default to GLOB for right-to-left compatibility (e.g. Arabic)
         var parameters = SearchExtensions.GetGlobReversedCaseInsensitiveLikeParameters(SearchQuery);
-        var results = await dc.Database.SqlQuery<StringFormAttributeResult>(
+        // Raw SQL: the function names and field constants go into the text, the values in as
+        // parameters (@value the query, @nameValue its *query* glob reversed).
+        var results = await dc.Database.SqlQueryRaw<StringFormAttributeResult>(
             $"""
                 SELECT
                 rv.TaskId AS TaskId, TaskName, IsDeviceTaskType, FormName, a.Name AS AttributeNameOrKey, s.Name AS Match
@@ -281,7 +283,7 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
                 WHERE   a.FormFieldName = '{FormConstants.ContentField}' AND cf.Code IS NULL
                         AND (a.deleted = 0) AND ({nameFunction}(cf.Name) {valueFunction} @nameValue OR {valueFunction}(cf.Name, @value) = 1)
                         {parameters.AndUnreversedReversed}
-                """).ToListAsync(ct);
+                """, new Microsoft.Data.Sqlite.SqliteParameter("@value", SearchQuery), new Microsoft.Data.Sqlite.SqliteParameter("@nameValue", new string($"*{SearchQuery}*".Reverse().ToArray()))).ToListAsync(ct);
 
         var textFieldMatches = results
             .Select(it => new FormTaskStringFieldValueResult(it.Id, it.TaskName, it.IsDeviceTaskType,
@@ -382,7 +384,7 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
         const string nameFunction = "REVERSE";
         const string valueFunction = "GLOB"; // Default to GLOB for right-to-left compatibility (e.g. Arabic)
         var parameters = SearchExtensions.GetGlobReversedCaseInsensitiveLikeParameters(SearchQuery);
-        var results = await dc.Database.SqlQuery<string>(
+        var results = await dc.Database.SqlQueryRaw<string>(
             $"""
              SELECT   o.Name
              FROM     PdfRepository o
@@ -413,7 +415,7 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
              FROM    RevisionValue o
              WHERE   o.Deleted = 0 AND ({nameFunction}(o.StaticFileName) {valueFunction} @nameValue OR {valueFunction}(o.StaticFileName, @value) = 1)
                      {parameters.AndUnreversedReversed}
-             """)
+             """, new Microsoft.Data.Sqlite.SqliteParameter("@value", SearchQuery), new Microsoft.Data.Sqlite.SqliteParameter("@nameValue", new string($"*{SearchQuery}*".Reverse().ToArray())))
             .ToListAsync(cancellationToken: ct);
         var propertyNames = results
             .Select(it => it.ToString()!)
@@ -462,7 +464,7 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
     private async Task<ISet<TaskSearchListModel>> ResolveFormWithMatchingFilesAsync(DbContext dc,
         CancellationToken ct)
     {
-        var results = await dc.Database.SqlQuery<TaskSearchListModel>(
+        var results = await dc.Database.SqlQueryRaw<TaskSearchListModel>(
             $"""
              SELECT      i.TaskId AS Id, IsDeviceTaskType AS Name, TaskName AS TaskName, NULL AS IdSnippets, i.FileName AS FieldSnippets, 'FileName' AS FileField, null AS FileAttributeName,
                          null AS LongAttributeName, null AS LongField, false AS IsIdentitySubstringMatch, 0 AS OtherPriority
@@ -514,7 +516,7 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
              INNER JOIN ImmsMediaFile f ON tar.Id = f.TaskAssetRevisionId
              WHERE       (f.Deleted = 0) AND (f.FileName GLOB '*' || @value || '*')
              ORDER BY OtherPriority
-             """).ToHashSetAsync(ct);
+             """, new Microsoft.Data.Sqlite.SqliteParameter("@value", SearchQuery)).ToHashSetAsync(ct);
 
         var resultsByTask = results.GroupBy(it => it.Id)
             .ToList();
