@@ -174,6 +174,33 @@ public class ClientTests
         Assert.True(asset.Headers.CacheControl!.NoCache);
     }
 
+    /// <summary>
+    /// The case-create reply as CreateCaseServerAction reads it: a file digest the server writes
+    /// in hex and one it writes in Base64 both come back as the digest's own bytes.
+    /// </summary>
+    [Fact]
+    public async Task CaseCreateReplyReadsHexAndBase64FileDigests()
+    {
+        byte[] hexDigest = System.Security.Cryptography.SHA256.HashData(Encoding.UTF8.GetBytes("seal.jpg"));
+        byte[] base64Digest = System.Security.Cryptography.SHA512.HashData(Encoding.UTF8.GetBytes("pump.pdf"));
+        var handler = new RecordingHandler(_ => Json(HttpStatusCode.OK,
+            $"{{\"data\":[{{\"id\":5,\"allUpdates\":[{{\"id\":8,\"files\":[{{\"id\":9,\"metaData\":{{\"id\":10,\"digest\":\"{Convert.ToHexString(hexDigest)}\"}}}}]}}]," +
+            $"\"customFieldValues\":[{{\"classCode\":\"adc90d2e4017f1e67913b93cfa30a598\",\"id\":11,\"value\":{{\"id\":12,\"digest\":\"{Convert.ToBase64String(base64Digest)}\"}}}}]}}]}}"));
+        using var client = NewClient(handler);
+        var create = typeof(ImmsClient).Assembly.GetType("LordaLin.Imms.Client.SRCreateResponseClient")!.GetMethod("CreateAsync")!;
+
+        var call = (Task)create.Invoke(null, [client, new SRCreate { ActionId = Guid.NewGuid().ToString(), Entity = new SR_MDTO { Uuid = Guid.NewGuid().ToString() } }, CancellationToken.None])!;
+        await call;
+        using var reply = (IDisposable)call.GetType().GetProperty("Result")!.GetValue(call)!;
+        object content = reply.GetType().GetProperty("Content")!.GetValue(reply)!;
+        object created = Assert.Single((IEnumerable<object>)content.GetType().GetProperty("Data")!.GetValue(content)!);
+        var updates = (IReadOnlyList<ImmsEntityUpdate_DTO>)created.GetType().GetProperty("AllUpdates")!.GetValue(created)!;
+        var fields = (IReadOnlyList<EavValue_DTO>)created.GetType().GetProperty("CustomFieldValues")!.GetValue(created)!;
+
+        Assert.Equal(hexDigest, Assert.Single(Assert.Single(updates).Files).MetaData.Digest);
+        Assert.Equal(base64Digest, Assert.IsType<EavFile_DTO>(Assert.Single(fields)).Value.Digest);
+    }
+
     private static ImmsClient NewClient(HttpMessageHandler handler, HttpRequestExecutionPolicy policy = null) =>
         new ImmsClientFactory(handlerProvider: () => handler,
                               configurator: settings => settings.HttpRequestExecutionPolicy = policy)

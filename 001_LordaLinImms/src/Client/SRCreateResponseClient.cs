@@ -276,8 +276,8 @@ internal static class SRCreateResponseClient
         return null;
     }
     /// <summary>
-    /// Base64 is tried before hex. A string valid in both forms is read as Base64: "abcd" gives 3
-    /// bytes, not the 2 that hex would give.
+    /// Hex is tried before Base64, since a hex digest of a length divisible by four is also valid
+    /// Base64: "abcd" gives the 2 bytes of hex, not the 3 of Base64.
     /// </summary>
     private static byte[]? GetBytesFromBase64OrHex(JsonElement element, string propertyName)
     {
@@ -288,13 +288,13 @@ internal static class SRCreateResponseClient
             return null;
         try
         {
-            return Convert.FromBase64String(value);
+            return Convert.FromHexString(value);
         }
         catch (FormatException)
         {
             try
             {
-                return Convert.FromHexString(value);
+                return Convert.FromBase64String(value);
             }
             catch (FormatException)
             {
