@@ -201,6 +201,29 @@ public class ClientTests
         Assert.Equal(base64Digest, Assert.IsType<EavFile_DTO>(Assert.Single(fields)).Value.Digest);
     }
 
+    /// <summary>
+    /// An update with subscriber changes, sent with a case update, names its own type on the wire
+    /// (not the plain update's) and is read back as that type with the changes.
+    /// </summary>
+    [Fact]
+    public async Task CaseUpdateWithSubscriberChangesIsSentAsItsOwnType()
+    {
+        var handler = new RecordingHandler(_ => Json(HttpStatusCode.OK, "{\"apiVersion\":\"3.5.54\",\"data\":[]}"));
+        using var client = NewClient(handler);
+
+        using var sent = await client.SR.Update(300, new SRUpdate
+        {
+            ActionId = Guid.NewGuid().ToString(),
+            EntityUpdate = new SRUpdate_MDTO { Uuid = Guid.NewGuid().ToString(), AddNotificationSubscribers = [new Person_DTO { Id = 11 }] },
+        });
+
+        using var body = JsonDocument.Parse(Assert.Single(handler.Requests).Body);
+        JsonElement update = body.RootElement.GetProperty("entityUpdate");
+        Assert.NotEqual(new SRUpdate_DTO().ClassCode, update.GetProperty("classCode").GetString());
+        var read = Assert.IsType<SRUpdate_MDTO>(update.Deserialize<ImmsEntityUpdate_DTO>(Serializer.Options));
+        Assert.Equal(11, Assert.Single(read.AddNotificationSubscribers).Id);
+    }
+
     private static ImmsClient NewClient(HttpMessageHandler handler, HttpRequestExecutionPolicy policy = null) =>
         new ImmsClientFactory(handlerProvider: () => handler,
                               configurator: settings => settings.HttpRequestExecutionPolicy = policy)

@@ -486,6 +486,7 @@ namespace LordaLin.Imms.Client
 			{ "c4d893ed5dc86ecde72ea5975c399441", new Tuple<Type, Func<IClassCode>>(typeof(SKU_DTO), () => { return new SKU_DTO(); }) },
 			{ "c4dbdecc28eedbd10f78b5ca6dce17f5", new Tuple<Type, Func<IClassCode>>(typeof(ImmsEntityUpdate_DTO), () => { return new ImmsEntityUpdate_DTO(); }) },
 			{ "c51ba8199c12266a29f3b1b02379a321", new Tuple<Type, Func<IClassCode>>(typeof(EavAssociation_DTO), () => { return new EavAssociation_DTO(); }) },
+			{ "c57ba7ab71a44c660bc5109a94ae2126", new Tuple<Type, Func<IClassCode>>(typeof(SRUpdate_MDTO), () => { return new SRUpdate_MDTO(); }) },
 			{ "c6b77dd5beacba7913aea4e752c1b646", new Tuple<Type, Func<IClassCode>>(typeof(LaborCategory_DTO), () => { return new LaborCategory_DTO(); }) },
 			{ "c700c3bfc569c19187a495e9fde0141a", new Tuple<Type, Func<IClassCode>>(typeof(ValueRange_DTO), () => { return new ValueRange_DTO(); }) },
 			{ "c709464a11d44ee58db442d5e52dd75f", new Tuple<Type, Func<IClassCode>>(typeof(DeploymentData_DTO), () => { return new DeploymentData_DTO(); }) },

@@ -34,8 +34,7 @@ public class SRUpdate_DTO : ImmsEntityUpdate_DTO
     public bool RestartMetrics { get; set; }
 
     /// <summary>
-    /// SRUpdate_MDTO inherits this code without overriding it, so both serialize with the same
-    /// value.
+    /// SRUpdate_MDTO overrides this code with its own.
     /// </summary>
     [JsonPropertyName("classCode")]
     public override string ClassCode { get; set; } = "6fb4783ac6cdfbbd58cb7c489bccca40";

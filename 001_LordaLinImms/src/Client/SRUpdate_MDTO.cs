@@ -3,7 +3,8 @@ using System.Text.Json.Serialization;
 
 namespace LordaLin.Imms.Client;
 /// <summary>
-/// Adds changes to the subscriber list to an update. It keeps the class code of SRUpdate_DTO.
+/// Adds changes to the subscriber list to an update. It has a class code of its own, so the JSON
+/// tells it apart from SRUpdate_DTO.
 /// </summary>
 public class SRUpdate_MDTO : SRUpdate_DTO
 {
@@ -15,4 +16,7 @@ public class SRUpdate_MDTO : SRUpdate_DTO
 
     [JsonPropertyName("deleteNotificationSubscribers")]
     public ICollection<Person_DTO>? DeleteNotificationSubscribers { get; set; }
+
+    [JsonPropertyName("classCode")]
+    public override string ClassCode { get; set; } = "c57ba7ab71a44c660bc5109a94ae2126";
 }
