@@ -337,6 +337,39 @@ public class DataJobTests : IDisposable
     }
 
     [Fact]
+    public async Task TwoChoicesOfOneTemplateElementAndTwoTimesOfOneSiteAttribute_AllReadBack()
+    {
+        var manager = await NewDatabaseAsync(folder);
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var attribute = new EavAttribute { Name = "Finish" };
+            var element = new AssemblyTemplateElement { Name = "Rack" };
+            element.ChoiceFields = new ObservableHashSet<AssemblyTemplateElementAttributeChoice>
+            {
+                new() { Attribute = attribute, Value = new AttributeChoice { Attribute = attribute } },
+                new() { Attribute = attribute, Value = new AttributeChoice { Attribute = attribute } },
+            };
+            var site = new Location { Name = "Plant" };
+            site.TimeFields = new ObservableHashSet<LocationAttributeDatetime>
+            {
+                new() { Attribute = attribute, Value = new DateTime(2024, 1, 1) },
+                new() { Attribute = attribute, Value = new DateTime(2024, 2, 1) },
+            };
+            dc.AddRange(element, site);
+            await dc.SaveChangesAsync();
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            Assert.Equal(2, (await dc.Set<AssemblyTemplateElement>().Include(it => it.ChoiceFields).SingleAsync()).ChoiceFields!.Count);
+            Assert.Equal(2, (await dc.Set<Location>().Include(it => it.TimeFields!).ThenInclude(it => it.Attribute).SingleAsync()).TimeFields!.Count(it => it.Attribute?.Name == "Finish"));
+        }
+
+        await manager.Close();
+    }
+
+    [Fact]
     public async Task AnIntegrityCheckCancelledWhileAContextIsOpen_LeavesTheDatabaseOpenToNewContexts()
     {
         var manager = await NewDatabaseAsync(folder);
