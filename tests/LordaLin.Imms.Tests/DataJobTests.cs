@@ -370,6 +370,29 @@ public class DataJobTests : IDisposable
     }
 
     [Fact]
+    public async Task ClearingABoundValuesJobsAssetModel_KeepsTheJobWithNoModel()
+    {
+        var manager = await NewDatabaseAsync(folder);
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            dc.Add(new DevicesAssetModelBoundValuesJob { SyncId = 5, AssetModel = new AssetModel { Name = "Pump" } });
+            await dc.SaveChangesAsync();
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            (await dc.Set<DevicesAssetModelBoundValuesJob>().Include(it => it.AssetModel).SingleAsync()).AssetModel = null;
+            await dc.SaveChangesAsync();
+        }
+
+        await using (var dc = await manager.NewDataContext())
+            Assert.Null((await dc.Set<DevicesAssetModelBoundValuesJob>().SingleAsync(it => it.SyncId == 5)).AssetModelId);
+
+        await manager.Close();
+    }
+
+    [Fact]
     public async Task AnIntegrityCheckCancelledWhileAContextIsOpen_LeavesTheDatabaseOpenToNewContexts()
     {
         var manager = await NewDatabaseAsync(folder);
