@@ -212,6 +212,36 @@ public class DataJobTests : IDisposable
     }
 
     [Fact]
+    public async Task DeletingAWorkForm_DeletesTheRuleLinksThatUseIt()
+    {
+        var manager = await NewDatabaseAsync(folder);
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            var form = new WorkForm { SyncId = 5, Name = "Inspection" };
+            var rule = new PMRule { SyncId = 6 };
+            dc.AddRange(form, rule, new PMRuleDevice { SyncId = 7, Rule = rule, WorkForm = form }, new PMRuleDeviceType { SyncId = 8, Rule = rule, WorkForm = form });
+            await dc.SaveChangesAsync();
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            // The rule's links are loaded, so the context itself sees which rows use the form.
+            _ = await dc.Set<PMRule>().Include(it => it.Devices).Include(it => it.DeviceTypes).SingleAsync();
+            dc.Remove(await dc.Set<WorkForm>().SingleAsync());
+            await dc.SaveChangesAsync();
+        }
+
+        await using (var dc = await manager.NewDataContext())
+        {
+            Assert.Empty(await dc.Set<PMRuleDevice>().ToListAsync());
+            Assert.Empty(await dc.Set<PMRuleDeviceType>().ToListAsync());
+        }
+
+        await manager.Close();
+    }
+
+    [Fact]
     public async Task AGlobalCaseAssignPermissionInUpdateMode_LeavesOnlyTheContractsReadPermission()
     {
         var manager = await NewDatabaseAsync(folder);

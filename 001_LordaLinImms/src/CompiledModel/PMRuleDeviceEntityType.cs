@@ -163,15 +163,15 @@ namespace LordaLin.Imms.CompiledModel
         }
 
         /// <summary>
-        /// Links WorkFormId to WorkForm without an explicit delete behaviour. For an optional
-        /// relationship EF Core then defaults to ClientSetNull, so deleting a work form nulls the
-        /// column on tracked links and does not delete them.
+        /// Links WorkFormId to WorkForm with cascade delete, so deleting a work form deletes the
+        /// links that use it.
         /// </summary>
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey3(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("WorkFormId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: false);
 
             var workForm = declaringEntityType.AddNavigation("WorkForm",

@@ -17,9 +17,9 @@ public abstract class PMRuleWorkFormAssociation : PMRuleAssociation
 	private WorkForm workForm;
 	public WorkForm WorkForm { get { return workForm; } set { SetProperty(ref workForm, value); } }
 
-	public void Configure(EntityTypeBuilder<PMRuleWorkFormAssociation> entity)
+	public new void Configure<T>(EntityTypeBuilder<T> entity) where T : PMRuleWorkFormAssociation
 	{
-		Configure<PMRuleWorkFormAssociation>(entity);
+		base.Configure(entity);
 		// Deleting a work form cascades and removes every rule association that uses it.
 		entity.HasOne(p => p.WorkForm).WithMany().HasForeignKey(p => p.WorkFormId).OnDelete(DeleteBehavior.Cascade);
 	}
