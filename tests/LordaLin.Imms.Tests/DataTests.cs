@@ -1,5 +1,9 @@
+using LordaLin.Imms.Client;
+using LordaLin.Imms.Data;
+using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Utilities.DataLoader;
 using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
 
 namespace LordaLin.Imms.Tests;
 
@@ -64,5 +68,22 @@ public class DataTests
 
         Execute(connection, "DELETE FROM Asset WHERE Id = $id", ("$id", 7L));
         Assert.Empty(SearchAssets(connection, "valve"));
+    }
+
+    [Fact]
+    public void NewDatabaseSchemaDeletesTheRuleLinksOfADeletedWorkForm()
+    {
+        using var connection = new SqliteConnection("Data Source=:memory:");
+        connection.Open();
+        CreateSchema(connection);
+
+        Execute(connection, "INSERT INTO WorkForm (Id, Disabled, SyncStatus) VALUES (5, 0, 0)");
+        Execute(connection, "INSERT INTO PMRuleDevice (Id, SyncStatus, WorkFormId) VALUES (7, 0, 5)");
+        Execute(connection, "INSERT INTO PMRuleDeviceType (Id, SyncStatus, WorkFormId) VALUES (8, 0, 5)");
+        Execute(connection, "DELETE FROM WorkForm WHERE Id = 5");
+
+        using var command = connection.CreateCommand();
+        command.CommandText = "SELECT (SELECT COUNT(*) FROM PMRuleDevice) + (SELECT COUNT(*) FROM PMRuleDeviceType)";
+        Assert.Equal(0L, command.ExecuteScalar());
     }
 }

@@ -4372,7 +4372,7 @@ CREATE TABLE "PMRuleDevice" (
     "WorkFormId" INTEGER NULL,
     CONSTRAINT "FK_PMRuleDevice_Device_DeviceId" FOREIGN KEY ("DeviceId") REFERENCES "Device" ("Id") ON DELETE CASCADE,
     CONSTRAINT "FK_PMRuleDevice_PMRule_RuleId" FOREIGN KEY ("RuleId") REFERENCES "PMRule" ("Id") ON DELETE CASCADE,
-    CONSTRAINT "FK_PMRuleDevice_WorkForm_WorkFormId" FOREIGN KEY ("WorkFormId") REFERENCES "WorkForm" ("Id")
+    CONSTRAINT "FK_PMRuleDevice_WorkForm_WorkFormId" FOREIGN KEY ("WorkFormId") REFERENCES "WorkForm" ("Id") ON DELETE CASCADE
 );
 
 CREATE TABLE "PMRuleDeviceType" (
@@ -4384,7 +4384,7 @@ CREATE TABLE "PMRuleDeviceType" (
     "WorkFormId" INTEGER NULL,
     CONSTRAINT "FK_PMRuleDeviceType_DeviceType_DeviceTypeId" FOREIGN KEY ("DeviceTypeId") REFERENCES "DeviceType" ("Id") ON DELETE CASCADE,
     CONSTRAINT "FK_PMRuleDeviceType_PMRule_RuleId" FOREIGN KEY ("RuleId") REFERENCES "PMRule" ("Id") ON DELETE CASCADE,
-    CONSTRAINT "FK_PMRuleDeviceType_WorkForm_WorkFormId" FOREIGN KEY ("WorkFormId") REFERENCES "WorkForm" ("Id")
+    CONSTRAINT "FK_PMRuleDeviceType_WorkForm_WorkFormId" FOREIGN KEY ("WorkFormId") REFERENCES "WorkForm" ("Id") ON DELETE CASCADE
 );
 
 CREATE TABLE "SR" (
