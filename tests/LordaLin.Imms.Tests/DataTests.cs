@@ -86,4 +86,14 @@ public class DataTests
         command.CommandText = "SELECT (SELECT COUNT(*) FROM PMRuleDevice) + (SELECT COUNT(*) FROM PMRuleDeviceType)";
         Assert.Equal(0L, command.ExecuteScalar());
     }
+
+    [Fact]
+    public void APriorityMapsItsServiceTermsToTheClientRecord()
+    {
+        var priority = new Priority { SyncId = 4, Name = "High", PriorityServiceTerms = new PriorityServiceTerms { SyncId = 9 } };
+
+        var dto = new DataMapper().Map<Priority_DTO>(priority);
+
+        Assert.Equal(9L, dto.PriorityServiceTerms?.Id);
+    }
 }

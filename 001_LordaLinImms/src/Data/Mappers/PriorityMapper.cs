@@ -56,8 +56,6 @@ internal static class PriorityMapper
 		// A missing client priority number is stored as the type's default, so an absent value and
 		// an explicit default look the same once stored.
 		output.PriorityNum = input.PriorityNum ?? default;
-		// Only the inbound direction copies service terms; the outbound map leaves the client
-		// record's terms as they were.
 		output.PriorityServiceTerms = mapper.Map<Entities.PriorityServiceTerms>( input.PriorityServiceTerms );
 		output.ResolutionRealThreshold = input.ResolutionRealThreshold;
 		output.ResolutionRealWarning = input.ResolutionRealWarning;
@@ -110,6 +108,7 @@ internal static class PriorityMapper
 		output.OnSiteWorkWarning = input.OnSiteWorkWarning;
 		output.PriorityEnum = input.PriorityEnum;
 		output.PriorityNum = input.PriorityNum;
+		output.PriorityServiceTerms = mapper.Map<Client.PriorityServiceTerms_DTO>( input.PriorityServiceTerms );
 		output.ResolutionRealThreshold = input.ResolutionRealThreshold;
 		output.ResolutionRealWarning = input.ResolutionRealWarning;
 		output.ResolutionWorkThreshold = input.ResolutionWorkThreshold;
