@@ -96,4 +96,15 @@ public class DataTests
 
         Assert.Equal(9L, dto.PriorityServiceTerms?.Id);
     }
+
+    [Fact]
+    public void AnSrStateKeepsItsRequiredWtStatesThroughTheClientRecord()
+    {
+        var state = new SRState { SyncId = 3, Name = "Open", RequiredWtStateIds = new ObservableHashSet<string> { "11", "12" } };
+
+        var dto = new DataMapper().Map<SRState_MDTO>(state);
+        var stored = new DataMapper().Map<SRState_MDTO, SRState>(dto, new SRState { RequiredWtStateIds = new ObservableHashSet<string> { "11", "12" } });
+
+        Assert.Equal(["11", "12"], stored.RequiredWtStateIds.Order());
+    }
 }

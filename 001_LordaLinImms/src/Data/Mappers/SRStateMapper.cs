@@ -27,7 +27,7 @@ internal static class SRStateMapper
         Map(input, (Client.SRState_DTO)output, mapper);
 
         output.RequiredPMTaskStates = input.RequiredPmTaskStates;
-        output.RequiredWTStates = ArraySegment<Client.WTState_DTO>.Empty;
+        output.RequiredWTStates = input.RequiredWtStateIds?.Select(it => new Client.WTState_DTO { Id = long.Parse(it), ReferenceOnly = true }).ToArray();
         return output;
     }
 
