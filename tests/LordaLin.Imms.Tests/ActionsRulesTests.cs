@@ -1,5 +1,7 @@
+using System.Net;
 using LordaLin.Imms.Actions;
 using LordaLin.Imms.Actions.Network;
+using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Actions.Search;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
@@ -7,6 +9,12 @@ using LordaLin.Imms.Models.Search;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using Xunit;
+using ImmsClientFactory = LordaLin.Imms.Client.ImmsClientFactory;
+using INetworkStatusMonitor = LordaLin.Imms.Client.INetworkStatusMonitor;
+using INetworkStatusProvider = LordaLin.Imms.Client.INetworkStatusProvider;
+using NetworkStatus = LordaLin.Imms.Client.NetworkStatus;
+using NetworkStatusMonitor = LordaLin.Imms.Client.NetworkStatusMonitor;
+using DataContextManager = LordaLin.Imms.Data.DataContextManager;
 
 namespace LordaLin.Imms.Tests;
 
@@ -184,6 +192,66 @@ public class ActionsRulesTests : IDisposable
         Assert.Equal(["ticket comment"], await List(UpdateFilterOptions.AllWorkTicketComments));
         Assert.Equal(3, (await List(UpdateFilterOptions.AllUpdates)).Length);
         await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => List((UpdateFilterOptions)1));
+        await manager.Close();
+    }
+
+    /// <summary>A server that answers every request with 404, keeping the paths it was sent.</summary>
+    private sealed class Refusing(List<string> paths) : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
+        {
+            paths.Add(request.RequestUri!.AbsolutePath);
+            return System.Threading.Tasks.Task.FromResult(new HttpResponseMessage(HttpStatusCode.NotFound) { RequestMessage = request });
+        }
+    }
+
+    private sealed class NoNetworkChange : INetworkStatusProvider
+    {
+        public event EventHandler<EventArgs> StatusChanged { add { } remove { } }
+        public NetworkStatus Status => default;
+        public void Refresh() { }
+    }
+
+    /// <summary>Commits the queued server action against a server that refuses it; returns the path it was sent to.</summary>
+    private static async Task<string> SentPathAsync<TAction>(DataContextManager manager, Func<IFileManager, IEventBus, IHasUserSession, INetworkStatusMonitor, TAction> create)
+        where TAction : IServerUpdateAction
+    {
+        var session = new NoSession();
+        var bus = new EventBus("Default");
+        var action = create(new FileManager(session), bus, session, new NetworkStatusMonitor(bus, session, new NoNetworkChange()));
+        var paths = new List<string>();
+        using var client = new ImmsClientFactory(handlerProvider: () => new Refusing(paths)).NewImmsClient(new Uri("http://imms.test/app/"));
+        await using (var dc = await manager.NewDataContext())
+            await Assert.ThrowsAnyAsync<Exception>(() => action.Commit(dc, client));
+        return Assert.Single(paths);
+    }
+
+    [Fact]
+    public async System.Threading.Tasks.Task AssetUpdate_OfAnAssetCreatedOffline_IsQueuedAndSentWithTheServerIdTheAssetGetsLater()
+    {
+        var manager = await DataJobTests.NewDatabaseAsync(folder);
+        var session = new NoSession();
+        CreateAssetUpdateSnapshot snapshot;
+        await using (var dc = await manager.NewDataContext())
+        {
+            var asset = new Asset { Name = "Spare pump", Uuid = Guid.NewGuid().ToString() };
+            dc.AddRange(new User { SyncId = 11 }, asset);
+            await dc.SaveChangesAsync();
+            snapshot = await new CreateAssetUpdateLocalAction(session, new FileManager(session))
+            {
+                UserId = 11,
+                EntityId = asset.Id,
+                Model = new AssetUpdateModel(asset) { AssetId = asset.Id, AssetSyncId = null, Transition = null, Description = "oiled" },
+            }.Execute(dc);
+            // The asset's create, queued ahead of the update, brings it its server id.
+            asset.SyncId = 900;
+            await dc.SaveChangesAsync();
+        }
+
+        var path = await SentPathAsync(manager, (files, bus, user, network) => new CreateAssetUpdateServerAction(files, bus, user, network) { Snapshot = snapshot });
+
+        Assert.EndsWith("/Asset/900/update", path);
+        Assert.Equal(900, snapshot.Action.EntityUpdate.Asset.Id);
         await manager.Close();
     }
 }

@@ -56,11 +56,6 @@ public class CreateAssetUpdateLocalAction(IHasUserSession hasUserSession, IFileM
 		if (asset is null)
 			throw new InvalidOperationException(nameof(asset));
 
-		// An asset without a SyncId has no server counterpart to update, so the action refuses to
-		// build a snapshot.
-		if (asset.SyncId is null)
-			throw new InvalidOperationException("asset.SyncId");
-
 		// Setup action dependencies
 		var dataMapper = new DataMapper();
 

@@ -30,8 +30,9 @@ public sealed class CreateAssetUpdateServerAction(IFileManager fileManager, IEve
 			throw new InvalidOperationException(AppResources.AssetCreationOnTheServerFailed);
 		}
 
-		// Only the entity id is replaced here; the update payload keeps its own references.
+		// Both the entity and the update's own asset reference must carry the server id.
 		Snapshot.Action.Entity.Id = asset.SyncId.Value; // Update with the actual server assigned id
+		Snapshot.Action.EntityUpdate.Asset.Id = asset.SyncId.Value;
 
 		await ProcessUploadFilesAsync(dc, client, ct);
 		await ProcessCustomFieldsAsync(dc, client, ct);
