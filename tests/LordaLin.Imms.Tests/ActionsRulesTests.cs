@@ -254,4 +254,35 @@ public class ActionsRulesTests : IDisposable
         Assert.Equal(900, snapshot.Action.EntityUpdate.Asset.Id);
         await manager.Close();
     }
+
+    [Fact]
+    public async System.Threading.Tasks.Task PmTaskMiscellaneousUsageEdit_IsSentToTheTasksServerId()
+    {
+        var manager = await DataJobTests.NewDatabaseAsync(folder);
+        var session = new NoSession();
+        EditPmTaskMiscellaneousUsageSnapshot snapshot;
+        await using (var dc = await manager.NewDataContext())
+        {
+            var task = new PMTask { SyncId = 500, Name = "Lubrication" };
+            var usage = new MiscellaneousUsage
+            {
+                SyncId = 700, Name = "Rags", Uuid = Guid.NewGuid().ToString(), Cost = new Price { Amount = 1 },
+                Update = new PMTaskUpdate { SyncId = 600, Task = task },
+            };
+            dc.AddRange(new User { SyncId = 11 }, usage);
+            await dc.SaveChangesAsync();
+            Assert.NotEqual(500, task.Id);
+            snapshot = await new EditPmTaskMiscellaneousUsageLocalAction(session, new FileManager(session))
+            {
+                UserId = 11,
+                EntityId = usage.Id,
+                Model = new ResourceUsageUpdateModel { Type = ResourceUsageModelType.MiscellaneousUsage, Name = "Rags", ResourceAmount = 2, RelatedObjectId = task.Id },
+            }.Execute(dc);
+        }
+
+        var path = await SentPathAsync(manager, (files, bus, user, network) => new EditPmTaskMiscellaneousUsageServerAction(files, bus, user, network) { Snapshot = snapshot });
+
+        Assert.EndsWith("/PMTask/500/Update/600/MiscellaneousUsage/700", path);
+        await manager.Close();
+    }
 }
