@@ -255,34 +255,50 @@ public class ActionsRulesTests : IDisposable
         await manager.Close();
     }
 
-    [Fact]
-    public async System.Threading.Tasks.Task PmTaskMiscellaneousUsageEdit_IsSentToTheTasksServerId()
+    [Theory]
+    [InlineData(nameof(PMTask), nameof(MiscellaneousUsage))]
+    [InlineData(nameof(DeviceTask), nameof(MiscellaneousUsage))]
+    public async System.Threading.Tasks.Task TaskUsageEdit_IsSentToTheTasksServerId(string taskType, string usageType)
     {
         var manager = await DataJobTests.NewDatabaseAsync(folder);
         var session = new NoSession();
-        EditPmTaskMiscellaneousUsageSnapshot snapshot;
+        var files = new FileManager(session);
+        var device = taskType == nameof(DeviceTask);
+        var material = usageType == nameof(MaterialUsage);
+        Func<IFileManager, IEventBus, IHasUserSession, INetworkStatusMonitor, IServerUpdateAction> server;
         await using (var dc = await manager.NewDataContext())
         {
-            var task = new PMTask { SyncId = 500, Name = "Lubrication" };
-            var usage = new MiscellaneousUsage
-            {
-                SyncId = 700, Name = "Rags", Uuid = Guid.NewGuid().ToString(), Cost = new Price { Amount = 1 },
-                Update = new PMTaskUpdate { SyncId = 600, Task = task },
-            };
+            ImmsTask task = device ? new DeviceTask { SyncId = 500, Name = "Lubrication" } : new PMTask { SyncId = 500, Name = "Lubrication" };
+            ResourceUsage usage = material ? new MaterialUsage() : new MiscellaneousUsage();
+            usage.SyncId = 700;
+            usage.Name = "Rags";
+            usage.Uuid = Guid.NewGuid().ToString();
+            usage.Cost = new Price { Amount = 1 };
+            usage.Update = device ? new DeviceTaskUpdate { SyncId = 600, Task = task } : new PMTaskUpdate { SyncId = 600, Task = task };
             dc.AddRange(new User { SyncId = 11 }, usage);
             await dc.SaveChangesAsync();
             Assert.NotEqual(500, task.Id);
-            snapshot = await new EditPmTaskMiscellaneousUsageLocalAction(session, new FileManager(session))
+            var model = new ResourceUsageUpdateModel
             {
-                UserId = 11,
-                EntityId = usage.Id,
-                Model = new ResourceUsageUpdateModel { Type = ResourceUsageModelType.MiscellaneousUsage, Name = "Rags", ResourceAmount = 2, RelatedObjectId = task.Id },
-            }.Execute(dc);
+                Type = material ? ResourceUsageModelType.MaterialUsage : ResourceUsageModelType.MiscellaneousUsage,
+                Name = "Rags", ResourceAmount = 2, RelatedObjectId = task.Id,
+            };
+            switch ((device, material))
+            {
+                case (false, false):
+                    var pmMiscellaneous = await new EditPmTaskMiscellaneousUsageLocalAction(session, files) { UserId = 11, EntityId = usage.Id, Model = model }.Execute(dc);
+                    server = (f, b, u, n) => new EditPmTaskMiscellaneousUsageServerAction(f, b, u, n) { Snapshot = pmMiscellaneous };
+                    break;
+                default:
+                    var deviceMiscellaneous = await new EditDeviceTaskMiscellaneousUsageLocalAction(session, files) { UserId = 11, EntityId = usage.Id, Model = model }.Execute(dc);
+                    server = (f, b, u, n) => new EditDeviceTaskMiscellaneousUsageServerAction(f, b, u, n) { Snapshot = deviceMiscellaneous };
+                    break;
+            }
         }
 
-        var path = await SentPathAsync(manager, (files, bus, user, network) => new EditPmTaskMiscellaneousUsageServerAction(files, bus, user, network) { Snapshot = snapshot });
+        var path = await SentPathAsync(manager, server);
 
-        Assert.EndsWith("/PMTask/500/Update/600/MiscellaneousUsage/700", path);
+        Assert.EndsWith($"/{taskType}/500/Update/600/{usageType}/700", path);
         await manager.Close();
     }
 }

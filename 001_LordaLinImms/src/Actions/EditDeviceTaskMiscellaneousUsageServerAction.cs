@@ -18,6 +18,7 @@ public sealed class EditDeviceTaskMiscellaneousUsageServerAction(
 {
     private long miscellaneousUsageId;
     private long updateId;
+    private long taskId;
 
     /// <inheritdoc />
     protected override async Task CommitUpdates(DataContext dc, ImmsClient client, CancellationToken ct)
@@ -28,6 +29,9 @@ public sealed class EditDeviceTaskMiscellaneousUsageServerAction(
         // the commit with an exception.
         this.miscellaneousUsageId = miscellaneousUsage.SyncId ?? throw new InvalidOperationException(nameof(miscellaneousUsage.SyncId));
         this.updateId = miscellaneousUsage.Update.SyncId ?? throw new InvalidOperationException(nameof(miscellaneousUsage.Update.SyncId));
+        // Snapshot.EntityId is the task's local id; the server knows the task by its SyncId.
+        this.taskId = await dc.Set<Data.Entities.DeviceTask>().Where(it => it.Id == Snapshot.EntityId).Select(it => it.SyncId).FirstOrDefaultAsync(ct)
+            ?? throw new InvalidOperationException("task.SyncId");
 
         // An id of 0 in the queued DTO is filled in from the local entity's server id; a non-zero
         // id is kept as it is.
@@ -39,7 +43,7 @@ public sealed class EditDeviceTaskMiscellaneousUsageServerAction(
 
         // The ids are stored in fields because the logging request is built from them after this
         // method has set them.
-        var result = await client.DeviceTask.EditMiscellaneousUsage(Snapshot.EntityId, this.updateId, this.miscellaneousUsageId, Snapshot.Action, ct);
+        var result = await client.DeviceTask.EditMiscellaneousUsage(this.taskId, this.updateId, this.miscellaneousUsageId, Snapshot.Action, ct);
 
         await PersistServerResultAsync(dc, result, ct);
     }
@@ -47,7 +51,7 @@ public sealed class EditDeviceTaskMiscellaneousUsageServerAction(
     /// <inheritdoc />
     protected override HttpRequestMessage GetHttpRequestForLogging(ImmsClient client)
     {
-        // This relies on CommitUpdates having run first; before that, both ids are still 0.
-        return client.DeviceTask.NewEditMiscellaneousUsageRequest(Snapshot.EntityId, this.updateId, this.miscellaneousUsageId, Snapshot.Action);
+        // This relies on CommitUpdates having run first; before that, the ids are still 0.
+        return client.DeviceTask.NewEditMiscellaneousUsageRequest(this.taskId, this.updateId, this.miscellaneousUsageId, Snapshot.Action);
     }
 }
