@@ -258,6 +258,7 @@ public class ActionsRulesTests : IDisposable
     [Theory]
     [InlineData(nameof(PMTask), nameof(MiscellaneousUsage))]
     [InlineData(nameof(DeviceTask), nameof(MiscellaneousUsage))]
+    [InlineData(nameof(PMTask), nameof(MaterialUsage))]
     public async System.Threading.Tasks.Task TaskUsageEdit_IsSentToTheTasksServerId(string taskType, string usageType)
     {
         var manager = await DataJobTests.NewDatabaseAsync(folder);
@@ -288,6 +289,10 @@ public class ActionsRulesTests : IDisposable
                 case (false, false):
                     var pmMiscellaneous = await new EditPmTaskMiscellaneousUsageLocalAction(session, files) { UserId = 11, EntityId = usage.Id, Model = model }.Execute(dc);
                     server = (f, b, u, n) => new EditPmTaskMiscellaneousUsageServerAction(f, b, u, n) { Snapshot = pmMiscellaneous };
+                    break;
+                case (false, true):
+                    var pmMaterial = await new EditPmTaskMaterialUsageLocalAction(session, files) { UserId = 11, EntityId = usage.Id, Model = model }.Execute(dc);
+                    server = (f, b, u, n) => new EditPmTaskMaterialUsageServerAction(f, b, u, n) { Snapshot = pmMaterial };
                     break;
                 default:
                     var deviceMiscellaneous = await new EditDeviceTaskMiscellaneousUsageLocalAction(session, files) { UserId = 11, EntityId = usage.Id, Model = model }.Execute(dc);
