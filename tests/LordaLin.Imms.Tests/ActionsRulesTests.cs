@@ -259,6 +259,7 @@ public class ActionsRulesTests : IDisposable
     [InlineData(nameof(PMTask), nameof(MiscellaneousUsage))]
     [InlineData(nameof(DeviceTask), nameof(MiscellaneousUsage))]
     [InlineData(nameof(PMTask), nameof(MaterialUsage))]
+    [InlineData(nameof(DeviceTask), nameof(MaterialUsage))]
     public async System.Threading.Tasks.Task TaskUsageEdit_IsSentToTheTasksServerId(string taskType, string usageType)
     {
         var manager = await DataJobTests.NewDatabaseAsync(folder);
@@ -293,6 +294,10 @@ public class ActionsRulesTests : IDisposable
                 case (false, true):
                     var pmMaterial = await new EditPmTaskMaterialUsageLocalAction(session, files) { UserId = 11, EntityId = usage.Id, Model = model }.Execute(dc);
                     server = (f, b, u, n) => new EditPmTaskMaterialUsageServerAction(f, b, u, n) { Snapshot = pmMaterial };
+                    break;
+                case (true, true):
+                    var deviceMaterial = await new EditDeviceTaskMaterialUsageLocalAction(session, files) { UserId = 11, EntityId = usage.Id, Model = model }.Execute(dc);
+                    server = (f, b, u, n) => new EditDeviceTaskMaterialUsageServerAction(f, b, u, n) { Snapshot = deviceMaterial };
                     break;
                 default:
                     var deviceMiscellaneous = await new EditDeviceTaskMiscellaneousUsageLocalAction(session, files) { UserId = 11, EntityId = usage.Id, Model = model }.Execute(dc);

@@ -43,8 +43,8 @@ public sealed class EditDeviceTaskMaterialUsageLocalAction(IHasUserSession hasUs
 
         await SaveUpdateRecordsAsync(dc, ct);
 
-        // EntityId is the related object id from the model, used unchanged as the task id when
-        // sent.
+        // EntityId is the related object id from the model, the task's local id; the server step
+        // sends the task's SyncId.
         return new EditDeviceTaskMaterialUsageSnapshot
         {
             EntityId = Model.RelatedObjectId,

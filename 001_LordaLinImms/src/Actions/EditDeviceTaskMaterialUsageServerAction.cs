@@ -12,6 +12,7 @@ public sealed class EditDeviceTaskMaterialUsageServerAction(IFileManager fileMan
 {
     private long materialUsageId;
     private long updateId;
+    private long taskId;
 
     /// <summary>
     /// Throws if the usage or its update has no server SyncId, so the edit is not sent.
@@ -21,14 +22,17 @@ public sealed class EditDeviceTaskMaterialUsageServerAction(IFileManager fileMan
         var materialUsage = await LoadEntityAsync(dc, ct);
         materialUsageId = materialUsage.SyncId ?? throw new InvalidOperationException(nameof(materialUsage.SyncId));
         updateId = materialUsage.Update.SyncId ?? throw new InvalidOperationException(nameof(materialUsage.Update.SyncId));
+        // Snapshot.EntityId is the task's local id; the server knows the task by its SyncId.
+        taskId = await dc.Set<Data.Entities.DeviceTask>().Where(it => it.Id == Snapshot.EntityId).Select(it => it.SyncId).FirstOrDefaultAsync(ct)
+            ?? throw new InvalidOperationException("task.SyncId");
 
         // A 0 Id is replaced with the server SyncId, since the DTO may predate server creation.
         if (Snapshot.Action.Entity.Id == 0) Snapshot.Action.Entity.Id = materialUsageId;
         if (Snapshot.Action.Entity.Update.Id == 0) Snapshot.Action.Entity.Update.Id = updateId;
 
-        var response = await client.DeviceTask.EditMaterialUsage(Snapshot.EntityId, updateId, materialUsageId, Snapshot.Action, ct);
+        var response = await client.DeviceTask.EditMaterialUsage(taskId, updateId, materialUsageId, Snapshot.Action, ct);
         await PersistServerResultAsync(dc, response, ct);
     }
 
-    protected override HttpRequestMessage GetHttpRequestForLogging(ImmsClient client) => client.DeviceTask.NewEditMaterialUsageRequest(Snapshot.EntityId, updateId, materialUsageId, Snapshot.Action);
+    protected override HttpRequestMessage GetHttpRequestForLogging(ImmsClient client) => client.DeviceTask.NewEditMaterialUsageRequest(taskId, updateId, materialUsageId, Snapshot.Action);
 }
