@@ -1,5 +1,7 @@
+using System.Net;
 using LordaLin.Imms.Actions;
 using LordaLin.Imms.Actions.Network;
+using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Actions.Search;
 using LordaLin.Imms.Data.Entities;
 using LordaLin.Imms.Models;
@@ -7,6 +9,12 @@ using LordaLin.Imms.Models.Search;
 using LordaLin.Imms.Utilities;
 using LordaLin.Imms.ViewModels;
 using Xunit;
+using ImmsClientFactory = LordaLin.Imms.Client.ImmsClientFactory;
+using INetworkStatusMonitor = LordaLin.Imms.Client.INetworkStatusMonitor;
+using INetworkStatusProvider = LordaLin.Imms.Client.INetworkStatusProvider;
+using NetworkStatus = LordaLin.Imms.Client.NetworkStatus;
+using NetworkStatusMonitor = LordaLin.Imms.Client.NetworkStatusMonitor;
+using DataContextManager = LordaLin.Imms.Data.DataContextManager;
 
 namespace LordaLin.Imms.Tests;
 
@@ -258,6 +266,123 @@ public class ActionsRulesTests : IDisposable
 
         Assert.Equal(100, await Count(0));
         Assert.Equal(0, await Count(1));
+        await manager.Close();
+    }
+
+    /// <summary>A server that answers every request with 404, keeping the paths it was sent.</summary>
+    private sealed class Refusing(List<string> paths) : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
+        {
+            paths.Add(request.RequestUri!.AbsolutePath);
+            return System.Threading.Tasks.Task.FromResult(new HttpResponseMessage(HttpStatusCode.NotFound) { RequestMessage = request });
+        }
+    }
+
+    private sealed class NoNetworkChange : INetworkStatusProvider
+    {
+        public event EventHandler<EventArgs> StatusChanged { add { } remove { } }
+        public NetworkStatus Status => default;
+        public void Refresh() { }
+    }
+
+    /// <summary>Commits the queued server action against a server that refuses it; returns the path it was sent to.</summary>
+    private static async Task<string> SentPathAsync<TAction>(DataContextManager manager, Func<IFileManager, IEventBus, IHasUserSession, INetworkStatusMonitor, TAction> create)
+        where TAction : IServerUpdateAction
+    {
+        var session = new NoSession();
+        var bus = new EventBus("Default");
+        var action = create(new FileManager(session), bus, session, new NetworkStatusMonitor(bus, session, new NoNetworkChange()));
+        var paths = new List<string>();
+        using var client = new ImmsClientFactory(handlerProvider: () => new Refusing(paths)).NewImmsClient(new Uri("http://imms.test/app/"));
+        await using (var dc = await manager.NewDataContext())
+            await Assert.ThrowsAnyAsync<Exception>(() => action.Commit(dc, client));
+        return Assert.Single(paths);
+    }
+
+    [Fact]
+    public async System.Threading.Tasks.Task AssetUpdate_OfAnAssetCreatedOffline_IsQueuedAndSentWithTheServerIdTheAssetGetsLater()
+    {
+        var manager = await DataJobTests.NewDatabaseAsync(folder);
+        var session = new NoSession();
+        CreateAssetUpdateSnapshot snapshot;
+        await using (var dc = await manager.NewDataContext())
+        {
+            var asset = new Asset { Name = "Spare pump", Uuid = Guid.NewGuid().ToString() };
+            dc.AddRange(new User { SyncId = 11 }, asset);
+            await dc.SaveChangesAsync();
+            snapshot = await new CreateAssetUpdateLocalAction(session, new FileManager(session))
+            {
+                UserId = 11,
+                EntityId = asset.Id,
+                Model = new AssetUpdateModel(asset) { AssetId = asset.Id, AssetSyncId = null, Transition = null, Description = "oiled" },
+            }.Execute(dc);
+            // The asset's create, queued ahead of the update, brings it its server id.
+            asset.SyncId = 900;
+            await dc.SaveChangesAsync();
+        }
+
+        var path = await SentPathAsync(manager, (files, bus, user, network) => new CreateAssetUpdateServerAction(files, bus, user, network) { Snapshot = snapshot });
+
+        Assert.EndsWith("/Asset/900/update", path);
+        Assert.Equal(900, snapshot.Action.EntityUpdate.Asset.Id);
+        await manager.Close();
+    }
+
+    [Theory]
+    [InlineData(nameof(PMTask), nameof(MiscellaneousUsage))]
+    [InlineData(nameof(DeviceTask), nameof(MiscellaneousUsage))]
+    [InlineData(nameof(PMTask), nameof(MaterialUsage))]
+    [InlineData(nameof(DeviceTask), nameof(MaterialUsage))]
+    public async System.Threading.Tasks.Task TaskUsageEdit_IsSentToTheTasksServerId(string taskType, string usageType)
+    {
+        var manager = await DataJobTests.NewDatabaseAsync(folder);
+        var session = new NoSession();
+        var files = new FileManager(session);
+        var device = taskType == nameof(DeviceTask);
+        var material = usageType == nameof(MaterialUsage);
+        Func<IFileManager, IEventBus, IHasUserSession, INetworkStatusMonitor, IServerUpdateAction> server;
+        await using (var dc = await manager.NewDataContext())
+        {
+            ImmsTask task = device ? new DeviceTask { SyncId = 500, Name = "Lubrication" } : new PMTask { SyncId = 500, Name = "Lubrication" };
+            ResourceUsage usage = material ? new MaterialUsage() : new MiscellaneousUsage();
+            usage.SyncId = 700;
+            usage.Name = "Rags";
+            usage.Uuid = Guid.NewGuid().ToString();
+            usage.Cost = new Price { Amount = 1 };
+            usage.Update = device ? new DeviceTaskUpdate { SyncId = 600, Task = task } : new PMTaskUpdate { SyncId = 600, Task = task };
+            dc.AddRange(new User { SyncId = 11 }, usage);
+            await dc.SaveChangesAsync();
+            Assert.NotEqual(500, task.Id);
+            var model = new ResourceUsageUpdateModel
+            {
+                Type = material ? ResourceUsageModelType.MaterialUsage : ResourceUsageModelType.MiscellaneousUsage,
+                Name = "Rags", ResourceAmount = 2, RelatedObjectId = task.Id,
+            };
+            switch ((device, material))
+            {
+                case (false, false):
+                    var pmMiscellaneous = await new EditPmTaskMiscellaneousUsageLocalAction(session, files) { UserId = 11, EntityId = usage.Id, Model = model }.Execute(dc);
+                    server = (f, b, u, n) => new EditPmTaskMiscellaneousUsageServerAction(f, b, u, n) { Snapshot = pmMiscellaneous };
+                    break;
+                case (false, true):
+                    var pmMaterial = await new EditPmTaskMaterialUsageLocalAction(session, files) { UserId = 11, EntityId = usage.Id, Model = model }.Execute(dc);
+                    server = (f, b, u, n) => new EditPmTaskMaterialUsageServerAction(f, b, u, n) { Snapshot = pmMaterial };
+                    break;
+                case (true, true):
+                    var deviceMaterial = await new EditDeviceTaskMaterialUsageLocalAction(session, files) { UserId = 11, EntityId = usage.Id, Model = model }.Execute(dc);
+                    server = (f, b, u, n) => new EditDeviceTaskMaterialUsageServerAction(f, b, u, n) { Snapshot = deviceMaterial };
+                    break;
+                default:
+                    var deviceMiscellaneous = await new EditDeviceTaskMiscellaneousUsageLocalAction(session, files) { UserId = 11, EntityId = usage.Id, Model = model }.Execute(dc);
+                    server = (f, b, u, n) => new EditDeviceTaskMiscellaneousUsageServerAction(f, b, u, n) { Snapshot = deviceMiscellaneous };
+                    break;
+            }
+        }
+
+        var path = await SentPathAsync(manager, server);
+
+        Assert.EndsWith($"/{taskType}/500/Update/600/{usageType}/700", path);
         await manager.Close();
     }
 }
