@@ -27,10 +27,10 @@ public sealed class SynchronizationState : ISynchronizationState
 
             try
             {
-                // The default of 0 counts as a real value if 0 is a defined DataLoaderType member.
-                // The -1 written for "none" is rejected by IsDefined and falls through to the
+                // A missing value reads as -1, the value written for "none", since 0 is a defined
+                // DataLoaderType member. -1 is rejected by IsDefined and falls through to the
                 // string path.
-                var rawEnumValue = store.Get(nameof(ActiveSynchronizationDataLoaderType), 0);
+                var rawEnumValue = store.Get(nameof(ActiveSynchronizationDataLoaderType), -1);
                 if (Enum.IsDefined(typeof(DataLoaderType), rawEnumValue))
                 {
                     return (DataLoaderType)rawEnumValue;
