@@ -160,6 +160,42 @@ public class SyncJobTests
     }
 
     /// <summary>
+    /// The full-sync reminder at 12 hours, confirmed, runs the sync; 12 hours after that sync the reminder shows again.
+    /// </summary>
+    [Fact]
+    public async Task TheConfirmedTwelveHourReminder_ShowsAgainTwelveHoursAfterItsSync()
+    {
+        await StartedProgram.LoggedInAsync();
+        var checker = App.Services.GetRequiredService<IStaticDataLastSyncChecker>();
+        Task SyncedAgoAsync(int hours) => App.Services.GetRequiredService<IDataActionExecutor>()
+            .Run((dc, ct) => App.Services.GetRequiredService<ILocalSettingManager>().SaveLastSync(dc, DateTime.Now.AddHours(-hours), ct));
+        Task<MessageViewModel> ReminderAsync(int shown) => StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown)
+            .OfType<MessageViewModel>().FirstOrDefault(m => m.MessageTitle == AppResources.DataSyncRecommended), 15);
+        try
+        {
+            await SyncedAgoAsync(13);
+            var shown = StartedProgram.Presenter.Shown.Count();
+            var checking = checker.Check();
+            var reminder = await ReminderAsync(shown);
+            Assert.NotNull(reminder);
+            await reminder.ConfirmCommand.Execute().ToTask();
+            await checking;
+
+            await SyncedAgoAsync(13);
+            shown = StartedProgram.Presenter.Shown.Count();
+            checking = checker.Check();
+            var again = await ReminderAsync(shown);
+            Assert.NotNull(again);
+            await again.DismissCommand.Execute().ToTask();
+            await checking;
+        }
+        finally
+        {
+            await SyncedAgoAsync(0);
+        }
+    }
+
+    /// <summary>
     /// LG9: after the server session has ended, the sync menu's synchronize asks for the login; once the user
     /// has logged in again, the synchronisation runs and brings a case another client opened meanwhile.
     /// </summary>

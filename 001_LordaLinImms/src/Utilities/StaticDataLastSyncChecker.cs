@@ -196,15 +196,16 @@ public sealed class StaticDataLastSyncChecker : IStaticDataLastSyncChecker, IDis
 					return;
 				}
 
-				await DoDisplayUserMessageAsync(stage, ct);
-
 				using (gate.EnterScope())
 				{
 					// The time was taken before the dialog, so the interval runs from when the
-					// reminder was shown, not from when it was closed.
+					// reminder was shown, not from when it was closed. Recorded before the dialog, so
+					// the reset after a confirmed sync stands.
 					lastReminderSentAt = now;
 					lastReminderStage = stage;
 				}
+
+				await DoDisplayUserMessageAsync(stage, ct);
 			}
 
 			using (gate.EnterScope())
