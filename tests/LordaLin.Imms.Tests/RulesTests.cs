@@ -70,6 +70,19 @@ public class RulesTests
     }
 
     [Fact]
+    public void CameraScannerSelectionEngine_AfterInvalidate_StillTakesATap()
+    {
+        var engine = new CameraScannerSelectionEngine();
+        engine.Reset(CameraScannerMode.Barcode, 1);
+        var frame = new CameraScannerFrame(TimeSpan.Zero, 1, CameraScannerMode.Barcode, 1, [Candidate("ABC", new CameraScannerRect(0.1, 0.1, 0.2, 0.1))]);
+
+        // Invalidate clears the tracking; the session stays open.
+        engine.Invalidate();
+
+        Assert.Equal("ABC", engine.SelectCandidate(frame, "id").Selection?.Value);
+    }
+
+    [Fact]
     public void CameraScannerTextCandidateBuilder_OffersARowOnlyForHorizontalLines()
     {
         var row = new CameraScannerRect(0.1, 0.1, 0.6, 0.1);

@@ -62,8 +62,6 @@ public sealed class CameraScannerSelectionEngine
     public void Invalidate()
     {
         trackedTarget = null;
-        // Marking the engine completed blocks all further frames until Reset.
-        completed = true;
         automaticSelectionSuppressed = false;
         emptySceneSince = null;
     }
