@@ -37,14 +37,17 @@ namespace LordaLin.Imms.Utilities
         /// </summary>
         public async Task RefreshViewModels(CancellationToken ct = default)
         {
+            // The request is flagged before the wait, so a holder that releases after this wait
+            // failed still sees it.
+            Interlocked.Exchange(ref pendingRefresh, 1);
             if (!await refreshSemaphore.WaitAsync(0, ct))
             {
-                Interlocked.Exchange(ref pendingRefresh, 1);
                 return;
             }
 
             try
             {
+                Interlocked.Exchange(ref pendingRefresh, 0);
                 await RefreshDeferredViewModels(ct);
             }
             finally 
@@ -53,17 +56,17 @@ namespace LordaLin.Imms.Utilities
             }
 
             // Reruns while requests arrived during the last pass; if another caller took the
-            // semaphore, the flag is restored for it to handle.
-            while (Interlocked.Exchange(ref pendingRefresh, 0) == 1)
+            // semaphore, the flag stays set for it to handle.
+            while (Volatile.Read(ref pendingRefresh) == 1)
             {
                 if (!await refreshSemaphore.WaitAsync(0, ct))
                 {
-                    Interlocked.Exchange(ref pendingRefresh, 1);
                     return;
                 }
 
                 try
                 { 
+                    Interlocked.Exchange(ref pendingRefresh, 0);
                     await RefreshDeferredViewModels(ct);
                 }
                 finally
