@@ -391,8 +391,8 @@ public sealed partial class CustomField : ReactiveObject
 
     /// <summary>
     /// In bulk edit, differing values block updates unless they are being deleted, or unless a
-    /// multi-instance field allows more than one instance. A missing maximum counts as zero here,
-    /// so updates are still blocked.
+    /// multi-instance field allows more than one instance. A missing maximum means no limit, so
+    /// updates are allowed.
     /// </summary>
     public bool UpdateForbidden => Type == CustomFieldType.Bulk && BulkHasDifferentValues && !BulkDeletePreviousValues
         && (TypeAttributeModel.Attribute.MultiInstance
