@@ -141,13 +141,8 @@ public sealed class UserCasesDataLoader : BaseDataLoader
     private async Task<HashSet<long>> DoGetContractsToSynchronizeConfigurationAsync(CancellationToken ct)
     {
         var contractsWorkedOn = HasUserSession.GetLoadingContractSyncIds();
-        // An empty loading set returns no contracts; a null set fails this test and the query
-        // below runs with it.
-        if (contractsWorkedOn?.Count == 0)
-        {
-            return [];
-        }
-
+        // A null or empty loading set excludes no contract, so every contract of the stored SRs
+        // is returned.
         var contractSyncIds = await DataActionExecutor.Run(
             async (dc, ct) => await dc.Set<Data.Entities.SR>()
                 .NonRefOnly()
