@@ -203,6 +203,8 @@ public class DeviceJobTests
         var material = selection.Model.CustomFieldsModel.GetAllCustomFields().Single(f => f.AttributeName == "Seal material");
         selection.ToggleSelection(material.TypeAttributeModel.Attribute.Id);
         await selection.ContinueCommand.Execute().ToTask();
+        // A second tap while the selection is still shown keeps the first choice.
+        await selection.ContinueCommand.Execute().ToTask();
         var fields = await ShownAsync<BulkActionCustomFieldsViewModel>();
         fields.Model.CustomFieldsModel.GetAllCustomFields().Single(f => f.AttributeName == "Seal material").VisibleValues.First().Value = "PTFE";
         await fields.SaveCommand.Execute().ToTask();

@@ -1,6 +1,8 @@
 using System.Collections.Concurrent;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
+using LordaLin.Imms.Actions;
+using LordaLin.Imms.Actions.Network;
 using LordaLin.Imms.Actions.Queue;
 using LordaLin.Imms.Client;
 using LordaLin.Imms.Data;
@@ -115,6 +117,25 @@ public class ServicesJobTests
 
         Assert.True(result.Succeeded, string.Join(", ", StartedProgram.Presenter.Shown.OfType<MessageViewModel>().Select(m => m.MessageText)));
         Assert.True(await App.Services.GetRequiredService<IDataActionExecutor>().Run((dc, ct) => dc.Set<SR>().AnyAsync(it => it.Name == name, ct)));
+    }
+
+    /// <summary>
+    /// A file download with a progress message whose attempt was already cancelled (its progress view is then not
+    /// shown): the download ends as cancelled instead of leaving its caller waiting.
+    /// </summary>
+    [Fact]
+    public async Task FileDownload_WithAMessageAndACancelledAttempt_EndsAsCancelled()
+    {
+        await StartedProgram.LoggedInAsync();
+        using var cancelled = new CancellationTokenSource();
+        await cancelled.CancelAsync();
+        using var download = new FileDownloadManager(App.Services.GetRequiredService<IViewModelNavigator>(), App.Services.GetRequiredService<INetworkActionExecutor>(),
+            App.Services.GetRequiredService<INetworkActionMonitor>(), App.Services.GetRequiredService<IEventBus>());
+        var action = new DownloadSrUpdateFile(App.Services.GetRequiredService<IFileManager>(), 300, 1, 26070, [1], FileManagerType.File);
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(
+            () => download.DownloadFile(action, AppResources.DownloadingFile, CancellationToken.None, cancelled.Token).WaitAsync(TimeSpan.FromSeconds(30)));
+        Assert.True(download.FileDownloadCancelled);
     }
 
     [Fact]

@@ -155,18 +155,28 @@ public sealed class FileDownloadManager : IDisposable
             return;
         }
 
-        var pc = await navigator.DisplayProgressAsync(ct: ct);
+        ProgressContext? pc = null;
         bool? downloadResult;
         try
         {
+            pc = await navigator.DisplayProgressAsync(ct: ct);
             pc.Report(message);
             // The progress view's own token lets the user cancel, replacing the caller's attempt
-            // token for this run.
-            downloadResult = await ExecuteFileDownloadAsync(pc.ViewModel.GetCancellationToken());
+            // token for this run; when no progress view was shown, the attempt token stays.
+            downloadResult = await ExecuteFileDownloadAsync(pc.ViewModel?.GetCancellationToken() ?? ct);
+        }
+        catch (OperationCanceledException)
+        {
+            downloadResult = null;
+        }
+        catch (Exception ex)
+        {
+            ExceptionHandler.OnIgnoredException(ex);
+            downloadResult = false;
         }
         finally
         {
-            // Guards against a null progress controller from the navigator.
+            // Null when showing the progress view failed.
             if (pc is not null)
             {
                 await pc.DisposeAsync();

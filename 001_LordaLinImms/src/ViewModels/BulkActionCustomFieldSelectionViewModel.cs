@@ -137,9 +137,9 @@ public sealed partial class BulkActionCustomFieldSelectionViewModel : ViewModelW
                                  .Concat(groupTypeMap.Keys.Where(it => it.Name is null).OrderBy(it => it.Order))
                                  .ToArray();
 
-        // SetResult throws if Result has already been completed, so this must run at most once per
-        // view model.
-        result.SetResult(new EntityCustomFieldsModel
+        // Only the first Continue sets Result; a later tap while the view is still shown changes
+        // nothing.
+        result.TrySetResult(new EntityCustomFieldsModel
         {
             Groups = groups,
             GroupTypeMap = groupTypeMap

@@ -74,9 +74,7 @@ public sealed class NativeFormViewModel : TaskFormViewModel
 
     protected override void OnActivated(CompositeDisposable compositeDisposable)
     {
-        // The base receives the previous activation's disposables, not the incoming one, so it can
-        // be null on the first activation; the field is only updated on the next line.
-        base.OnActivated(disposables!);
+        base.OnActivated(compositeDisposable);
 
         disposables = compositeDisposable;
 
