@@ -399,6 +399,44 @@ public class CaseJobTests : IAsyncLifetime
     }
 
     /// <summary>
+    /// With per-category case screens on, a task category's created tile on the home screen opens the generic case list
+    /// on the home screen's report date (the date was kept for that list only with per-category screens off).
+    /// </summary>
+    [Fact]
+    public async Task ATaskCategorysCreatedTileWithPerCategoryScreens_OpensTheCaseListOnTheReportDate()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        await SetPerCategoryCaseScreensAsync(true);
+        CaseListViewModel list = null;
+        try
+        {
+            await navigation.DisplayHomeScreenCommand.Execute().ToTask();
+            var home = await StartedProgram.UntilAsync(() => Store.OfType<HomeScreenViewModel>().FirstOrDefault(h => h.DailyReportItems.Count > 0));
+            var built = home.DailyReportItems;
+            home.DailyReportDateTime = DateTime.Today.AddDays(-3).AddHours(9);
+            await StartedProgram.UntilAsync(() => home.DailyReportItems != built ? home : null);
+
+            var categoryId = await Local((dc, ct) => dc.Set<SRCategory>().Where(c => c.Name == "Work package").Select(c => c.Id).SingleAsync(ct));
+            var shown = StartedProgram.Presenter.Shown.Count();
+            await home.DisplayCreatedCasesByCategoryCommand.Execute(categoryId).ToTask();
+            list = await StartedProgram.UntilAsync(() => StartedProgram.Presenter.Shown.Skip(shown).OfType<CaseListViewModel>().FirstOrDefault());
+            await StartedProgram.UntilAsync(() => list.CreatedButtonTitle != "Created" ? list : null);
+            Assert.Equal(home.DailyReportDateTime.ToShortDateString(), list.CreatedButtonTitle);
+        }
+        finally
+        {
+            if (list != null) await App.Services.GetRequiredService<IViewModelNavigator>().Close(list);
+            await SetPerCategoryCaseScreensAsync(false);
+        }
+    }
+
+    private static Task<bool> SetPerCategoryCaseScreensAsync(bool on) => Local(async (dc, ct) =>
+    {
+        (await dc.Set<InstanceSetting>().FirstAsync(ct)).ShowPerCategoryCaseScreens = on;
+        return await dc.SaveChangesAsync(ct) > 0;
+    });
+
+    /// <summary>
     /// The case list's contract choice offers the contracts of the user's cases, also one that holds no work package
     /// (sustain's Plant South; the choice listed only contracts with work packages).
     /// </summary>

@@ -870,7 +870,7 @@ public sealed partial class HomeScreenViewModel : BaseScreenViewModel<HomeScreen
     DisplayWorkPackageSection = HasVisibleWorkPackageSection(homeScreenModel.WorkPackageModel);
     Model = homeScreenModel;
     // This must be set before BuildItemsFromModel and before any case command runs, because
-    // ProblemCaseRoute, ResolveCaseRoute and SetCaseRouteCreatedDate all read it. The always-on
+    // ProblemCaseRoute and ResolveCaseRoute both read it. The always-on
     // branch behavior skips the instance setting lookup entirely.
     showPerCategoryCaseScreens = BranchBehaviors.IsAlwaysShowPerCategoryCaseScreensEnabled || (BranchBehaviors.IsShowPerCategoryCaseScreensEnabled && await IsServerConfiguredForPerCategoryScreensAsync(dc, ct));
     // Expanded state is loaded only for the contracts in the new model, so contracts that no
@@ -1188,12 +1188,9 @@ public sealed partial class HomeScreenViewModel : BaseScreenViewModel<HomeScreen
         hasUserSession.SetPreventiveMaintenanceListingCustomCreatedDateValue(DailyReportDateTime);
         return;
       case CaseRoute.Cases:
-        // When per-category screens are on, the generic case list is not the problem route, so its
-        // custom created date is left unchanged.
-        if (!showPerCategoryCaseScreens)
-        {
-          hasUserSession.SetCaseListingCustomCreatedDateValue(DailyReportDateTime);
-        }
+        // The generic case list is also the route of task categories when per-category screens are
+        // on, so its custom created date is set whenever it opens.
+        hasUserSession.SetCaseListingCustomCreatedDateValue(DailyReportDateTime);
         return;
       // This is unreachable for the current CaseRoute values; a new route must be added to this
       // switch, CreateCaseRouteParameter and CreateCaseRouteEvent together.
