@@ -106,9 +106,9 @@ public sealed class ExportPdfSettingsViewModel : BaseExportSettingsViewModel
             return;
         }
         
-        // An explicitly empty selection gets an empty set, so later IntersectWith and the label
-        // work on a real set; a null selection skips this and goes on to selected-only export.
-        if (this.SelectedIds is { Count: 0 })
+        // A null or empty selection gets an empty set, so later IntersectWith and the label work on
+        // a real set; only a non-empty selection goes on to selected-only export.
+        if (this.SelectedIds is not { Count: > 0 })
         {
             // Empty container for attribute IDs
             config.SelectedAttributeIds = [];
