@@ -165,6 +165,25 @@ public class CaseJobTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task CS1_TheCaseListsIssueFilter_ListsTheIssuesOfTheLevelItIsOpenAt()
+    {
+        var navigation = await StartedProgram.LoggedInAsync();
+        await navigation.DisplayCasesCommand.Execute().ToTask();
+        var list = await StartedProgram.UntilAsync(() => Store.OfType<CaseListViewModel>().FirstOrDefault());
+        var before = Store.ToList();
+
+        // Leak holds Seal leak, which holds Drip: the top level offers Leak, and Leak opened offers Seal leak alone.
+        var picking = list.ShowSymptomPickerCommand.Execute().ToTask();
+        var symptoms = await NewShownAsync<SymptomPickerListViewModel>(before, p => p.Items.Items.Any(i => i.Name == "Leak"));
+        Assert.DoesNotContain(symptoms.Items.Items, i => i.Name is "Seal leak" or "Drip");
+        await symptoms.ExpandItemCommand.Execute(symptoms.Items.Items.First(i => i.Name == "Leak")).ToTask();
+        await StartedProgram.UntilAsync(() => symptoms.Items.Items.All(i => i.Name != "Noise") ? symptoms : null);
+        Assert.Equal(["Seal leak"], symptoms.Items.Items.Select(i => i.Name));
+        await symptoms.ConfirmSelectionCommand.Execute().ToTask();
+        await picking;
+    }
+
+    [Fact]
     public async Task CS8_CS9_ACaseWithADeviceClosedThroughItsWorkflowWithTheDevicesIssuePickedAndTheCloseUndone_ChangeStateLocallyAndOnTheServer()
     {
         var details = await OpenCaseAsync("Needle sticks on G-33");

@@ -391,7 +391,7 @@ namespace LordaLin.Imms.ViewModels
 
             //Add parent symptoms
             var roots = symptoms
-                .Where(it => it.ParentId == null)
+                .Where(it => it.ParentId == ParentId)
                 .Select(it => it.Id)
                 .ToHashSet();
 
@@ -418,10 +418,11 @@ namespace LordaLin.Imms.ViewModels
                 symptoms.AddRange(parents);
             }
 
-            // The result holds only top-level category symptoms and the ancestors pulled in by the
-            // climb. Category symptoms that have a parent appear only through those ancestors.
+            // The result holds only the current level's category symptoms and the ancestors pulled
+            // in by the climb at that level. Deeper category symptoms appear only through those
+            // ancestors.
             return symptoms
-                .Where(it => roots.Contains(it.Id))
+                .Where(it => it.ParentId == ParentId)
                 .ToList();
         }
 
