@@ -266,11 +266,12 @@ public partial class LotoCaseListViewModel
                 .Where(access => access.Deleted == null)
                 .Where(access => access.Entity == CaseAccessEntityType.Contract)
                 .Where(access => (access.Flags & CaseAccess.FlagNotifiedBySecurityDesk) == 0)
-                .Where(access => categoryChunk.Any(
-                    categoryId => categoryId == access.EntityId))
+                .Where(access => contractIds.Contains(access.EntityId))
                 .SelectMany(access => access.SafetyRestriction
                     .SrCategories
                     .Where(category => category.Deleted == null)
+                    .Where(category => categoryChunk.Any(
+                        categoryId => categoryId == category.Id))
                     .Where(category
                         => !category.NotifyBySecurityDeskUponCaseCreation
                            && !category.NotifyBySecurityDeskUponCaseUpdate)
