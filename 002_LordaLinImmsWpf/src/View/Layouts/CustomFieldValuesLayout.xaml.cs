@@ -43,13 +43,13 @@ public sealed partial class CustomFieldValuesLayout : UserControl
 
         foreach (var customFieldValue in customField.VisibleValues)
         {
-            // Files get file items, URL values get hyperlinks, and everything else
+            // Files get file items, URL and email values get hyperlinks, and everything else
             // is shown as text.
             if (customFieldValue.IsFile)
             {
                 items.Add(new CustomFieldValueFileItem(customFieldValue, isFirst, customField, entityDetails, customFieldFileManager, saveAction, disposables));
             }
-            else if (customFieldValue.Attribute.Datatype is EavDatatype.Url)
+            else if (customFieldValue.Attribute.Datatype is EavDatatype.Url or EavDatatype.Email)
             {
                 items.Add(new CustomFieldValueHyperlinkItem(customFieldValue, isFirst, customFieldFileManager));
             }
