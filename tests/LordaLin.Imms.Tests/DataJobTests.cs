@@ -112,18 +112,19 @@ public class DataJobTests : IDisposable
         await using (var dc = await manager.NewDataContext())
         {
             var user = new User { SyncId = 3, FirstName = "Ada", LastName = "King", FullName = "Ada King" };
+            var second = new User { SyncId = 4, FirstName = "Bo", LastName = "Lind", FullName = "Bo Lind" };
             var sr = new SR { SyncId = 9 };
-            dc.AddRange(user, sr, new SRSubscriptionMobile { Sr = sr, Person = user });
+            dc.AddRange(user, second, sr, new SRSubscriptionMobile { Sr = sr, Person = user }, new SRSubscriptionMobile { Sr = sr, Person = second });
             await dc.SaveChangesAsync();
         }
 
         await using (var dc = await manager.NewDataContext())
         {
-            var user = await dc.Users.Include(it => it.SrSubscriptionMobiles).ThenInclude(it => it.Sr).SingleAsync();
+            var user = await dc.Users.Include(it => it.SrSubscriptionMobiles).ThenInclude(it => it.Sr).SingleAsync(it => it.SyncId == 3);
             Assert.Equal(9, Assert.Single(user.SrSubscriptionMobiles).Sr!.SyncId);
 
             var sr = await dc.Set<SR>().Include(it => it.PersonNotificationSubscribers).ThenInclude(it => it.Person).SingleAsync();
-            Assert.Equal("Ada King", Assert.Single(sr.GetNotified()).FullName);
+            Assert.Equal(["Ada King", "Bo Lind"], sr.GetNotified().Select(it => it.FullName).Order());
         }
 
         await manager.Close();
