@@ -96,21 +96,22 @@ public partial class TaskUpdateFormView : UserControlView<TaskUpdateFormViewMode
             .Subscribe(visibility => EffectiveTimeContainer.DeleteButtonVisibility = visibility)
             .DisposeWith(disposables);
 
-        // The model's Activities and ResourceUsages collections are read once here. If Model is
-        // later replaced, these change streams still follow the old collections, and only the
-        // UpdateUi path rebuilds from the new model.
+        // The change streams follow the Activities and ResourceUsages collections of the current
+        // Model, switching to the new model's collections when Model is replaced.
         ViewModel?
-            .Model
-            .Activities
-            .Connect()
+            .WhenAnyValue(vm => vm.Model)
+            .Where(model => model is not null)
+            .Select(model => model.Activities.Connect())
+            .Switch()
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ => UpdateActivities())
             .DisposeWith(disposables);
 
         ViewModel?
-            .Model
-            .ResourceUsages
-            .Connect()
+            .WhenAnyValue(vm => vm.Model)
+            .Where(model => model is not null)
+            .Select(model => model.ResourceUsages.Connect())
+            .Switch()
             .ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(_ => UpdateResourceUsages())
             .DisposeWith(disposables);

@@ -5,6 +5,9 @@ namespace LordaLin.Imms.Wpf.View.Extensions;
 
 public static class StackPanelExtensions
 {
+    // The subscriptions of the fields each panel shows, ended when the panel is rebuilt.
+    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<StackPanel, CompositeDisposable> panelFieldDisposables = new();
+
     /// <summary>
     /// Rebuilds the editable form from scratch: groups whose fields are all forbidden to view get
     /// no header, and each shown header follows the group's IsVisible live.
@@ -18,10 +21,16 @@ public static class StackPanelExtensions
         ArgumentNullException.ThrowIfNull(disposables);
 
         panel.Children.Clear();
+        // The cleared fields' subscriptions end with them; the new fields' end at the next rebuild
+        // or with the parent's disposables.
+        if (panelFieldDisposables.TryGetValue(panel, out var clearedFieldDisposables))
+            disposables.Remove(clearedFieldDisposables);
+        var fieldDisposables = new CompositeDisposable().DisposeWith(disposables);
+        panelFieldDisposables.AddOrUpdate(panel, fieldDisposables);
         // Must run before the factory builds views, since field views may rely on the references
         // it sets up.
         model.InitializeFieldReferences();
-        var factory = new CustomFieldFactory(entityDetails, customFieldFileManager, autoCompleteProvider, onValueChanged, disposables);
+        var factory = new CustomFieldFactory(entityDetails, customFieldFileManager, autoCompleteProvider, onValueChanged, fieldDisposables);
 
         foreach (var group in model.Groups)
         {

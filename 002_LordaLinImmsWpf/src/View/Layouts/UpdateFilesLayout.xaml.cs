@@ -211,6 +211,9 @@ public partial class UpdateFilesLayout : UserControl, IFilesLayout
             return;
         }
 
+        // As with rename, the click must not bubble to the file button and open the deleted file.
+        eventArgs.Handled = true;
+
         formFileManager.DeleteFile(file: it.File, files: files);
     }
 
