@@ -317,14 +317,16 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
     }
     private async Task<List<TaskSearchListModel>> ResolveFormDoubleFieldValuesAsync(DbContext dc, CancellationToken ct)
     {
-        var results = await dc.Database.SqlQuery<DoubleFormAttributeResult>(
+        // Raw SQL as in ResolveFormStringFieldValuesAsync; @value is the query as a double (NULL, matching
+        // nothing, when it is not a number).
+        var results = await dc.Database.SqlQueryRaw<DoubleFormAttributeResult>(
             $"""
              SELECT rv.TaskId AS TaskId, TaskName, IsDeviceTaskType, FormName, a.Name AS AttributeNameOrKey, DoubleValue AS Match
              FROM (SELECT * FROM RevisionValue v WHERE v.Deleted = 0) AS rv
                 INNER JOIN RevisionAttribute a ON rv.RevisionId = a.RevisionId
              WHERE a.FormFieldName = '{FormConstants.NumberField}' AND (a.deleted = 0)
                 AND rv.DoubleValue = @value {SqliteParameterChunker.ConstructChunkedWhereOrAndClausesForProperty("rv", nameof(FormTaskDoubleFieldValueResult.Id))}
-            """).ToListAsync(ct);
+            """, new Microsoft.Data.Sqlite.SqliteParameter("@value", double.TryParse(SearchQuery, out var number) ? number : DBNull.Value)).ToListAsync(ct);
         var filteredResults = results
             .Select(it => new FormTaskDoubleFieldValueResult(it.Id, it.TaskName, it.IsDeviceTaskType,
                 it.FormName, it.AttributeNameOrKey, it.Match))
@@ -341,22 +343,23 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
                         let attributeNames = l.Value.Where(it => it.Match == match)
                     .Select(it => it.AttributeNameOrKey == null ? 
                         $"{it.FormName}:Field" : $"{it.FormName}:{it.AttributeNameOrKey}").ToArray()
-            select SearchExtensions.WithSnippets(check: l.Key == 1
+            select SearchExtensions.WithSnippets(check: l.Value.Count == 1
                     ? (taskType == "Device" ? new DeviceTaskSearchListModel(matches.First().Id, taskName) : new PmTaskSearchListModel(matches.First().Id, taskName) as TaskSearchListModel)
-                    : new ManySearchListModel(taskName, $"About {l.Key} {taskType} tasks with forms"),
+                    : new ManySearchListModel(taskName, $"About {l.Value.Count} {taskType} tasks with forms"),
                 snippets: [match.ToString()!], attribute: attributeNames, factor: "NumberField")).ToList();
     }
 
     private async Task<List<TaskSearchListModel>> ResolveFormLongFieldValuesAsync(DbContext dc, CancellationToken ct)
     {
-        var results = await dc.Database.SqlQuery<LongFormAttributeResult>(
+        // As above, @value the query as a long.
+        var results = await dc.Database.SqlQueryRaw<LongFormAttributeResult>(
             $"""
              SELECT rv.TaskId AS TaskId, TaskName, IsDeviceTaskType, FormName, a.Name AS AttributeNameOrKey, LongValue AS Match
              FROM (SELECT * FROM RevisionValue v WHERE v.Deleted = 0) AS rv
                 INNER JOIN RevisionAttribute a ON rv.RevisionId = a.RevisionId
              WHERE a.FormFieldName = '{FormConstants.NumberField}' AND (a.deleted = 0)
              AND rv.LongValue = @value {SqliteParameterChunker.ConstructChunkedWhereOrAndClausesForProperty("rv", nameof(FormTaskLongFieldValueResult.Id))}
-             """).ToListAsync(ct);
+             """, new Microsoft.Data.Sqlite.SqliteParameter("@value", long.TryParse(SearchQuery, out var number) ? number : DBNull.Value)).ToListAsync(ct);
         var filteredResults = results
             .Select(it => new FormTaskLongFieldValueResult(it.Id, it.TaskName, it.IsDeviceTaskType,
                 it.FormName, it.AttributeNameOrKey, it.Match))
@@ -373,9 +376,9 @@ public partial class GetMatchingTasksAction(string searchQuery, char[]? delimite
             let attributeNames = l.Value.Where(it => it.Match == match)
                 .Select(it => it.AttributeNameOrKey == null ? 
                     $"{it.FormName}:Field" : $"{it.FormName}:{it.AttributeNameOrKey}").ToArray()
-            select SearchExtensions.WithSnippets(l.Key == 1
+            select SearchExtensions.WithSnippets(l.Value.Count == 1
                     ? (taskType == "Device" ? new DeviceTaskSearchListModel(matches.First().Id, taskName) : new PmTaskSearchListModel(matches.First().Id, taskName) as TaskSearchListModel)
-                    : new ManySearchListModel(taskName, $"About {l.Key} {taskType} tasks with forms"),
+                    : new ManySearchListModel(taskName, $"About {l.Value.Count} {taskType} tasks with forms"),
                 snippets: [match.ToString()!], attribute: attributeNames, factor: "NumberField")).ToList();
     }
 
