@@ -37,6 +37,24 @@ public class UtilitiesRulesTests
     }
 
     [Fact]
+    public void ChangeMonitor_ResetAndTrackedAgain_TakesTheCurrentValueAsTheNewBaseline()
+    {
+        var favorite = new FavoriteScreenModel { Name = "Pumps" };
+        var monitor = new ChangeMonitor();
+        monitor.BeginTransaction();
+        monitor.TrackProperty(favorite, m => m.Name);
+        monitor.EndTransaction();
+        favorite.Name = "Valves";
+
+        monitor.Reset();
+        monitor.BeginTransaction();
+        monitor.TrackProperty(favorite, m => m.Name);
+        monitor.EndTransaction();
+
+        Assert.False(monitor.HasChanges);
+    }
+
+    [Fact]
     public void DiagnosticUploadPolicy_MasksAWholeDoubleQuotedValueWithSpaces()
     {
         var sanitized = LordaLin.Imms.Diagnostics.DiagnosticUploadPolicy.SanitizeDiagnosticText("Opened ContractName=\"North Plant Line\" ok");

@@ -245,6 +245,7 @@ namespace LordaLin.Imms.Utilities
                 }
 
                 disposables = new();
+                trackedValues.Clear();
                 state = TransactionState.Uninitialized;
             }
         }
