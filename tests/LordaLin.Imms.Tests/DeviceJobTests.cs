@@ -188,6 +188,18 @@ public class DeviceJobTests
         await CloseAsync(container);
     }
 
+    /// <summary>North plant's children: Valve V-24's closed breakdown is a related issue, Valve V-23's work package is not.</summary>
+    [Fact]
+    public async Task ADevicesRelatedIssues_HoldOnlyItsChildrensProblemCases()
+    {
+        var container = await DeviceDetailsAsync(210);
+
+        var model = await StartedProgram.UntilAsync(() => container.DeviceCaseListViewModel.Model is { RelatedIssueCases.ClosedCasesCount: > 0 } m ? m : null);
+
+        Assert.Empty(model.RelatedIssueCases.Cases);
+        await CloseAsync(container);
+    }
+
     [Fact]
     public async Task DV8_ABulkUpdateOfTwoSelectedDevices_StoresAndSendsTheFieldOfEach()
     {

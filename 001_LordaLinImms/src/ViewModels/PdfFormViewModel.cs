@@ -561,7 +561,8 @@ public sealed partial class PdfFormViewModel : TaskFormViewModel
         ShouldGetOverallResult = false;
 
         // When the PDF yields no result, the user is asked to pick one. Closing the picker or
-        // choosing Undefined again stops the chain, and Model.Result is left unchanged.
+        // choosing Undefined again re-enables saving and stops the chain, and Model.Result is left
+        // unchanged.
         if (result == FormResult.NotSet)
         {
             var viewModel =
@@ -575,6 +576,7 @@ public sealed partial class PdfFormViewModel : TaskFormViewModel
 
             if (viewModel is null)
             {
+                SetCanSave(true);
                 return;
             }
 
@@ -582,6 +584,7 @@ public sealed partial class PdfFormViewModel : TaskFormViewModel
 
             if (result == FormResult.NotSet)
             {
+                SetCanSave(true);
                 return;
             }
         }
