@@ -41,9 +41,9 @@ public abstract class QueueService<TJob> : BackgroundService, IQueueService<TJob
     {
         base.OnServiceStateChanged(newState);
 
-        // Jobs loaded in DoStart only begin once the state is Running, because RunQueue ignores
-        // calls before that.
-        if (newState == ServiceState.Running && PendingJobsCount > 0)
+        // Jobs loaded in DoStart, and actions queued while starting, only begin once the state is
+        // Running, because RunQueue ignores calls before that.
+        if (newState == ServiceState.Running && (PendingJobsCount > 0 || HasPendingActions))
             RunQueue();
     }
 
