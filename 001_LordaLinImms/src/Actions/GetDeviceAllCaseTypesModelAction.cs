@@ -136,7 +136,6 @@ public sealed class GetDeviceAllCaseTypesModelAction : DeviceAction, IDataAction
             .AddRequiredIncludes()
             .Where(deviceIssue => deviceIssue.Device.ParentId == DeviceId &&
                 !deviceIssue.Disabled &&
-                deviceIssue.Sr.Category.CreatedManually &&
                 deviceIssue.Sr.Category.Type == MaintenanceCategoryType.Problem)
             .AsNoTrackingWithIdentityResolution()
             .ToListAsync(ct);
