@@ -41,7 +41,6 @@ public partial class GetMatchingAssetsAction : SearchAction, IDataAction<ICollec
                      .Select(x => new AttributeAssetMatch(
                          x.field.AssetId!.Value,
                          x.field.AttributeId!.Value,
-                         x.field.Value,
                          x.fts.Rank,
                          DataContext.Snippet(x.fts.Match, "0", "<b>", "</b>", "...", HighlightSize),
                          DataContext.Snippet(x.fts.Match, "0", string.Empty, string.Empty, string.Empty, SnippetSize)

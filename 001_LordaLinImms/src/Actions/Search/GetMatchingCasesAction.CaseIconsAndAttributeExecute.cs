@@ -2,8 +2,8 @@ namespace LordaLin.Imms.Actions.Search;
 
 public partial class GetMatchingCasesAction : SearchAction, IDataAction<ICollection<CaseSearchListModel>>
 {
-#if CASE_ATTRIBUTE_EXECUTE_COPY // other version: nothing calls this ExecuteAsync (GetMatchingCasesAction.cs's BuildCaseAttributeModelsAsync does the job), and its public signature names the action's private records
-    public async Task<ISet<CaseSearchListModel>> ExecuteAsync(
+#if CASE_ATTRIBUTE_EXECUTE_COPY // other version: nothing calls this ExecuteAsync (GetMatchingCasesAction.cs's BuildCaseAttributeModelsAsync does the job)
+    private async Task<ISet<CaseSearchListModel>> ExecuteAsync(
         Func<CaseRecord, string, AttributeCaseMatch, string, CaseSearchListModel> createModel,
         DbContext dc, IReadOnlyCollection<AttributeCaseMatch> matches, string searchQuery,
         CancellationToken ct = default)
